@@ -1,0 +1,14 @@
+namespace PrivaVia.ErrorHandling
+{
+   /// <summary>
+   /// For errors that carry an ErrorReason. The reason can be reassigned.
+   /// </summary>
+   public interface IHaveErrorReason
+   {
+      #region Members
+
+      ErrorReason Reason { get; set; }
+
+      #endregion
+   }
+}

@@ -1,0 +1,6 @@
+using PrivaVia.Log;
+using PrivaVia.Utility;
+
+namespace PrivaVia.FileHandling
+{
+}

@@ -1,0 +1,6 @@
+namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
+{
+    public partial class ApprovalProcessService
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using PrivaVia.Cabinet.Server.Server.General;
+using PrivaVia.Cabinet.Server.Server.ModuleHandling.Exceptions;
+using PrivaVia.Cabinet.Server.Server.Systems;
+using PrivaVia.Database;
+using PrivaVia.Product.F2.Common.CAI;
+using PrivaVia.Product.F2.Common.Systems;
+using PrivaVia.Product.F2.Common.Exceptions;
+
+namespace PrivaVia.Cabinet.Server.Server.CAI
+{
+    /// <summary>
+    /// Access checks for AI assistance. The Validate methods are expected to throw when access is
+    /// missing.
+    /// </summary>
+    public interface ICAIAuthenticationService
+    {
+        bool CanAdminUserEditPrompts { get; }
+        bool CanAdminUserUseAI { get; }
+        bool CanCurrentUserUseAI { get; }
+        bool HasAdminEditLicense { get; }
+        bool HasAssistantLicense { get; }
+        void ValidateAccessToCAI();
+
+        void ValidateAdminAccessToCAI();
+
+        void ValidateAdminEditAccessToCAI();
+    }
+}

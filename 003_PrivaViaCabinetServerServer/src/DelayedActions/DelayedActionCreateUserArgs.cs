@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
+using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Product.F2.Common.Members;
+using System.ComponentModel.DataAnnotations;
+
+namespace PrivaVia.Cabinet.Server.Server.DelayedActions;
+
+/// <summary>
+/// Request to create a user. It holds the party, memberships, login, access flag and controlled
+/// membership exactly as they were submitted.
+/// </summary>
+public class DelayedActionCreateUserArgs : DelayedActionArgs
+{
+    public EsdhParty UserAsParty { get; set; }
+    public List<MembershipObject> Memberships { get; set; }
+    public string Login { get; set; }
+    public bool LimitedUserAccess { get; set; }
+    public ControlledMembership ControlledMembership { get; set; }
+
+    /// <summary>
+    /// Parameterless constructor kept for XML deserialization; properties are filled from the
+    /// stored XML.
+    /// </summary>
+    public DelayedActionCreateUserArgs() { }
+
+    public DelayedActionCreateUserArgs(
+        ICurrentUserInformation currentUserInformation, 
+        EsdhParty userAsParty, 
+        List<MembershipObject> memberships, 
+        string login, 
+        bool limitedUserAccess, 
+        ControlledMembership controlledMembership)
+        : base(currentUserInformation)
+    {
+        UserAsParty = userAsParty;
+        // The list is stored by reference, so changes made by the caller before serialization end
+        // up in the stored request.
+        Memberships = memberships;
+        Login = login;
+        LimitedUserAccess = limitedUserAccess;
+        ControlledMembership = controlledMembership;
+    }
+}

@@ -1,0 +1,16 @@
+using PrivaVia.Cabinet.Server.DomainEvents;
+using PrivaVia.Cabinet.Server.Server.Endorsement;
+using PrivaVia.Product.F2.Common;
+
+namespace PrivaVia.Cabinet.Server.Server.Endorsement.DomainEvents
+{
+    /// <summary>
+    /// Carries the user and the updated endorsement to domain event handlers.
+    /// </summary>
+    public class EndorsementUpdatedDomainEvent : F2ObjectDomainEventBase<PrivaVia.Cabinet.Server.Server.Endorsement.Endorsement>
+    {
+        public EndorsementUpdatedDomainEvent(EsdhUserInfo uinf, Endorsement endorsement): base (uinf, endorsement)
+        {
+        }
+    }
+}

@@ -1,0 +1,471 @@
+using PrivaVia;
+using PrivaVia.Utility;
+using PrivaVia.Cabinet.Common.Query;
+using PrivaVia.Cabinet.Server.Database.Query;
+using PrivaVia.Cabinet.Server.Server.Case;
+using PrivaVia.Cabinet.Server.Server.CurrentUser;
+using PrivaVia.Cabinet.Server.Server.Database;
+using PrivaVia.Cabinet.Server.Server.Dossier;
+using PrivaVia.Cabinet.Server.Server.Organization;
+using PrivaVia.Cabinet.Server.Server.Signing;
+using PrivaVia.Cabinet.Server.Server.Users;
+using PrivaVia.Cabinet.Shared.Dossier;
+using PrivaVia.Database;
+using PrivaVia.ErrorHandling;
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.AnalyzedCaseData;
+using PrivaVia.Product.F2.Common.AutoCompleteData;
+using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Product.F2.Common.ExtraEmails;
+using PrivaVia.Product.F2.Common.RolePrivilege;
+using PrivaVia.Product.F2.Common.UserSettings;
+using PrivaVia.Product.F2.Interface.Common;
+using PrivaVia.Product.F2.Interface.Common.AutoCompleteData;
+using PrivaVia.Product.F2.Interface.Common.LookUp;
+using PrivaVia.Product.F2.Interface.Common.Users;
+using PrivaVia.Product.F2.Interface.Sending;
+using PrivaVia.Product.F2.SelfService.Common.Cases;
+using PrivaVia.Product.F2.SelfService.Common.Permits;
+using PrivaVia.Product.F2.SelfService.Common.Permits.CheckPermit;
+using PrivaVia.Product.F2.UIRules.Logic;
+using PrivaVia.Product.F2.UIRules.TaskManagement.Logic;
+using PrivaVia.Product.F2.UIRules.TaskManagement.Models;
+using PrivaVia.Product.F2.UIRules.Utility;
+using PrivaVia.Security.Interface;
+using PrivaVia.Server.Common;
+using PrivaVia.Server.Server.CaseRelations;
+using CsvHelper;
+using CsvHelper.Configuration;
+using OutputManager.Messages.ClientServer.Files;
+using OutputManager.Messages.ClientServer.Merge;
+using OutputManager.Messages.ClientServer.Recipients;
+using OutputManager.Messages.ClientServer.Shared;
+using OutputManager.Messages.ClientServer.Templates;
+using OutputManager.Messages.ClientServer.TypeResolving;
+using OutputManager.Server.Common.RequestObjects;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TemplateModel = OutputManager.Messages.ClientServer.Templates.Template;
+using System.Net.Mail;
+using System.Net.Sockets;
+using PrivaVia.Cabinet.Server.Server.Node;
+using PrivaVia.Cabinet.Server.Database.Rules;
+using PrivaVia.Cabinet.Server.Server.ExtraEmails;
+using PrivaVia.Cabinet.Server.Server.Exceptions;
+using SignatureLocationPreferences = PrivaVia.Product.F2.Common.UserSettings.SignatureSettingsSection.SignatureLocationPreferences;
+using Newtonsoft.Json.Linq;
+using System.Dynamic;
+using Newtonsoft.Json;
+using PrivaVia.Cabinet.Server.Server.Employee;
+using PrivaVia.Cabinet.Server.Server.Node.NodeRelations.UserTask.UserTaskHandling;
+using PrivaVia.Cabinet.Server.Server.Encryption;
+using PrivaVia.Cabinet.Server.Server.Exchange;
+using PrivaVia.Cabinet.Server.Server.F2Commons;
+using PrivaVia.Cabinet.Server.Server.Mail;
+using PrivaVia.Cabinet.Server.Server.Print;
+using PrivaVia.Cabinet.Server.Server.Production;
+using PrivaVia.Cabinet.Server.Server.Productions;
+using PrivaVia.F2.Exceptions;
+using PrivaVia.F2.HealthCheck.Interface;
+using PrivaVia.F2.Interface;
+using PrivaVia.F2.Interface.Exceptions;
+using PrivaVia.F2.UIRules.TaskManagement.DTO;
+using PrivaVia.Product.F2.Common.Permits;
+using PrivaVia.Product.F2.Interface.Common.AccessRights;
+using PrivaVia.Product.F2.SelfService.Common.Enums;
+using PrivaVia.SignalR;
+using OutputManager.Messages.ClientServer.Queue;
+using PrivaVia.Windows;
+using F2ModuleReference = PrivaVia.Cabinet.Server.Modularity.F2ModuleReference;
+using PrivaVia.F2.DTO.A_Case.Input;
+using PrivaVia.F2.DTO.A_Case.Output;
+using PrivaVia.F2.DTO.CaseFormContent.Input;
+using PrivaVia.F2.DTO.Receiver;
+using PrivaVia.Cabinet.Server.Server.IDataAccess.Voting;
+using static PrivaVia.Product.F2.Common.F2UserSettings;
+using PrivaVia.F2.Client.Mail;
+using PrivaVia.F2.Common.Listing;
+using PrivaVia.F2.GNP.LegacyListing;
+using PrivaVia.F2.Interface.Task;
+using OutputManager.Messages.ClientServer.OfflineJob.Install;
+using PrivaVia.Cabinet.Server.Server.MetadataAssistantServices;
+using PrivaVia.Product.F2.Common.MetadataAssistant;
+using PrivaVia.Cabinet.Server.Server.Dossier.MetadataAssistent;
+using PrivaVia.F2.UIRules.Constants;
+using CloudEventAgent.Client;
+using CloudEventAgent.Common.CloudEvents;
+using Newtonsoft.Json.Serialization;
+using PrivaVia.F2.UIRules.Validation;
+using PrivaVia.Authenticate.Server;
+using PrivaVia.Cabinet.Server.Server.UserInfo;
+using PrivaVia.Shared;
+using PushService.Common.Context;
+using PushService.Messages.F2UserWebPushHandling;
+using PushService.Messages.SubscriptionQuery;
+using Friflyt;
+using PrivaVia.Cabinet.Server.Database.QueueDataAccess;
+using Rebus.Handlers;
+using PrivaVia.Cabinet.Server.Server.Listing;
+using PrivaVia.LegacyListing;
+using PrivaVia.F2.Listing;
+using PrivaVia.F2.UIRules.Handlers;
+using PrivaVia.Caching.Interface;
+using PrivaVia.F2.UIRules.Caching;
+using SignatureControlSettings = PrivaVia.F2.UIRules.DocumentCenter.SigningChoice.SignatureControlSettings;
+using NotificationOptions = PrivaVia.F2.AuditLog.DataAccess.Options.NotificationOptions;
+using ApproveMethod = PrivaVia.F2.AuditLog.DataAccess.Options.ApproveMethod;
+using PrivaVia.Product.F2.Common.ReceiverManagement;
+using PrivaVia.F2.DTO.ReceiverManagement.Output;
+using CompleteActivityAndCasesResultOutput = PrivaVia.F2.DTO.Calendar.CompleteActivityAndCasesResponse;
+using CalendarActivityExtensions = PrivaVia.F2.DomainEvent.Server.Calendar.Extensions.CalendarActivityExtensions;
+using PrivaVia.Cabinet.Server.Server.Door2Door;
+using PrivaVia.Product.F2.Common.DossierRelations.DocumentRelations;
+using PrivaVia.Cabinet.Server.Server.Message;
+using CaseSentCloneableFlag = PrivaVia.F2.CaseSentCloneableFlag.Server.Shared.CaseSentCloneableFlag;
+using PrivaVia.F2.PaymentDocument.Server.Shared.SmsPayment;
+using PrivaVia.F2.Test;
+
+using PrivaVia.F2.DTO.Node;
+using PrivaVia.F2.DTO.Node.Input;
+using PrivaVia.F2.DTO.F2Common;
+using PrivaVia.F2.CaseSentCloneableFlag.Server.Shared;
+using PrivaVia.F2.DTO.Folder;
+using PrivaVia.Product.F2.Common.DeliverySettings;
+using PrivaVia.F2.PaymentDocument.Server.Shared.VendorPay;
+using PrivaVia.F2.PaymentDocument.Server.DataAccess.VendorPay;
+using PrivaVia.Shared.Shared;
+using PrivaVia.F2.PaymentDocument.Server.DataAccess.SmsPayment;
+using PrivaVia.F2.NgDP.Sending.Context;
+using PrivaVia.Cabinet.Server.Server.Provisioning;
+using PrivaVia.F2.UIRules.Handlers.CalendarHome.DTO;
+using PrivaVia.F2.DomainEvent.Server.Calendar.Extensions;
+using PrivaVia.F2.UIRules.Handlers.CalendarHome.Presenter;
+using PrivaVia.F2.UIRules.Handlers.CalendarHome.DataAccess;
+using PrivaVia.F2.UIRules.Handlers.CalendarHome;
+using PrivaVia.F2.DomainEvent.Server.Calendar.Query;
+using PrivaVia.F2.DTO.Calendar;
+using PrivaVia.Cabinet.Assist.Common;
+using PrivaVia.F2.DocumentCenter.Interface.Users;
+using PrivaVia.F2.DocumentCenter.Interface.Sending;
+using PrivaVia.F2.DocumentCenter.Interface.RelationsInfo;
+using PrivaVia.F2.DocumentCenter.Interface.Common;
+using PrivaVia.F2.DocumentCenter.Interface.LookUp;
+using PrivaVia.F2.DocumentCenter.Interface.Sms;
+using PrivaVia.F2.PaymentDocument.Server.DataAccess.TedPay;
+using static PrivaVia.F2.CaseSentCloneableFlag.Server.Shared.CaseCloneFlagHandler;
+using PrivaVia.F2.DomainEvent.Server.Workflow.SchedulingACase;
+using PrivaVia.F2.UIRules.TaskManagement.Logic.DTO;
+using PrivaVia.F2.UIRules.Handlers.BusinessProcess;
+
+using PrivaVia.Cabinet.Server.Server.Auditlog;
+using CaseUserAccessDataObject = PrivaVia.Cabinet.Server.Server.Auditlog.CaseUserAccessDataObject;
+using PrivaVia.Product.F2.Common.F2CaseQuery;
+using PrivaVia.Cabinet.Server.Database.F2CaseQueryConverter;
+using PrivaVia.Product.F2.Client.Dossier;
+using MarkerType = PrivaVia.Product.F2.Common.F2DossierBaseState.MarkerType;
+using PrivaVia.Caching.Interface.Distributed;
+using CaseStatus = PrivaVia.Product.F2.Common.CaseBase.CaseStatus;
+using static PrivaVia.F2.AuditLog.DataAccess.Options.JournalOptions;
+using static PrivaVia.F2.AuditLog.DataAccess.Options.F2DocumentOptions;
+using static PrivaVia.F2.AuditLog.DataAccess.Options.F2DossierOptions;
+using PrivaVia.F2.AuditLog.DataAccess.Options;
+using ChangeCaseMethod = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.ChangeCaseMethod;
+using CaseRoleOn = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.CaseRoleOn;
+using Generic = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.Generic;
+using CaseStatusOn = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.CaseStatusOn;
+using VoteOnCaseMethod = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.VoteOnCaseMethod;
+using AddGrpAccessToCase = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddGrpAccessToCase;
+using ChgGrpAccessToCase = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgGrpAccessToCase;
+using CancelDossier = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.CancelDossier;
+using AddUsrAccessToCase = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddUsrAccessToCase;
+using ChgUsrAccessToCase = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgUsrAccessToCase;
+using AddGrpAccessToDocument = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddGrpAccessToDocument;
+using ChgGrpAccessToDocument = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgGrpAccessToDocument;
+using DeleteGrpAccessToDossier = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.DeleteGrpAccessToDossier;
+using ChgUsrAccessToDocument = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgUsrAccessToDocument;
+using AddUserToSecurityGroup = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddUserToSecurityGroup;
+using AddUsrAccessToDossier = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddUsrAccessToDossier;
+using ChgUsrAccessToDossier = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgUsrAccessToDossier;
+using SharePartyInvite = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.SharePartyInvite;
+using LockedOn = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.LockedOn;
+using MissingAccessRightsFilledIn = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.MissingAccessRightsFilledIn;
+using LoginMethod = PrivaVia.F2.AuditLog.DataAccess.Options.CurrentUserOptions.LoginMethod;
+using CaseSentQuota = PrivaVia.Product.F2.Common.QuotaCalculator.CaseSentQuota;
+using FileDeleteOn2Quota = PrivaVia.Product.F2.Common.QuotaCalculator.FileDeleteOn2Quota;
+
+namespace PrivaVia.Cabinet.Server.Server.F2
+{
+    public partial class F2DossierHandler : EsdhDossierBaseHandler
+    {
+        public CanResult CanSendDossier(F2Dossier dossier)
+        {
+            // Stays null for dossiers that are not journalized or whose parent case cannot be
+            // read; the business logic receives null in both cases.
+            var caseStatus = default(F2Case.CaseStatus?);
+            if (dossier.IsJournalized)
+            {
+                var parentCase = (new CaseHandler()).Read(dossier.parentId, false);
+                if (parentCase != null)
+                {
+                    caseStatus = parentCase.Status;
+                }
+            }
+
+            var hasSender = EsdhPartyHandler.GetPartyCount(dossier.NodeId, PartyType.sender) > 0;
+
+            var receivers = GetAllReceivers(dossier.NodeId);
+            var hasReceivers = receivers.Count > 0;
+
+            // Private dossiers skip the security-group access check for the expanded receivers.
+            if (!dossier.IsPrivate)
+            {
+                // Distribution lists are expanded so the check sees the individual users in the
+                // authority.
+                var allUsersInAuthorityOnly = ExpandDistributionListsGetUsersInAuthorityOnly(receivers);
+                var conflicts = NodeAccessHandler.CheckSecurityGroupAccessForUsers(allUsersInAuthorityOnly, dossier.NodeId, CurrentUserInfo);
+            }
+
+            // Sender and receiver presence are worked out here so the overload can also be called
+            // by code that already knows them.
+            return CanSendDossier(dossier, hasSender, hasReceivers, caseStatus);
+        }
+
+        public CanResult CanSendDossier(F2Dossier dossier, bool hasSender, bool hasReceivers, F2Case.CaseStatus? caseStatus)
+        {
+            ServerDossierBusinessLogic serverDossierBusinessLogic = new ServerDossierBusinessLogic(dossier, new ServerContextInformation(CurrentUserInfo));
+            return serverDossierBusinessLogic.CanSendDossierWithResult(hasSender, hasReceivers, caseStatus);
+        }
+
+        public string[] GetTrustedDomains()
+        {
+            var domains = (string)DossierAppSettings.MetadataAssistentTrustedDomains;
+
+            // When no domains are configured the result is a one-element array holding an empty
+            // string, not an empty array; callers always receive at least one entry.
+            var domainsArray = new[] { "" };
+            if (!string.IsNullOrEmpty(domains))
+            {
+                // Lower-cased before splitting so comparisons can be case-insensitive. Entries are
+                // not trimmed, so "a.com; b.com" yields " b.com" with a leading space, and a
+                // trailing ';' yields an empty entry.
+                domains = domains.ToLower();
+                domainsArray = domains.Split(';');
+            }
+
+            return domainsArray;
+        }
+    
+        public ExternalReceiverTypes CanActivateMetaDataAssistent(long dossierNodeId, List<EsdhParty> parties, EsdhUserInfo userInfo)
+        {
+
+            var result = EsdhPartyHandler.HasExternalReceiverAndTrustedReceiver(parties, userInfo.AuthorityId, GetTrustedDomains(), true, userInfo);
+            return result;
+        }
+
+        /// <summary>
+        /// Resolves the mailbox to send on behalf of. For an organization, a shared-mailbox extra
+        /// email takes precedence over the organization account, which takes precedence over the
+        /// party's own address.
+        /// </summary>
+        private string GetSentOnBehalfOfEmailAccount(long dossierNodeId, User user)
+        {
+            EsdhParty sender = EsdhPartyHandler.GetSender(dossierNodeId, CurrentUserInfo);
+            // Returns null when the current user is the sender; no lookup of an on-behalf-of
+            // address is needed then.
+            if (user.Id == sender.DocId.Value)
+                return null;
+
+            string senderEmail;
+            if (sender.IsOrganization)
+            {
+                DataRow dataRow = (new OrganizationAPI()).Get(sender.DocId.Value);
+                senderEmail = GetOrganizationSenderWithExtraEmails(sender, dataRow);
+            }
+            else
+            {
+                senderEmail = UserHandler.GetUserById(sender.DocId.Value).MailserverAccountId;
+            }
+            // Throws only after the current user is known not to be the sender, so a sender
+            // without an address blocks only sending on someone else's behalf.
+            if (string.IsNullOrEmpty(senderEmail))
+                throw new NonCriticalServerException(_("Send on behalf of account has no E-mail account"));
+
+            // A user without a mail server account, or one whose account already equals the sender
+            // address, sends as themselves, so null means "no send-on-behalf".
+            if (user.MailserverAccountId == null || senderEmail == user.MailserverAccountId)
+                return null;
+
+            return senderEmail;
+        }
+
+        private string GetOrganizationSenderWithExtraEmails(EsdhParty sender, DataRow senderOrganization)
+        {
+            if (sender.IsExtraEmail)
+            {
+                // An empty result from the extra-email lookup falls through to the organization's
+                // own account instead of failing.
+                var extraSenderEmail = GetExtraEmailSender(sender);
+
+                if (!string.IsNullOrEmpty(extraSenderEmail))
+                    return extraSenderEmail;
+            }
+
+            // A database null in mailServerAccountId falls back to the party's email, which may
+            // itself be null or empty and is then caught by the caller.
+            return senderOrganization["mailServerAccountId"] == DBNull.Value ? sender.EMail : (string)senderOrganization["mailServerAccountId"];
+        }
+
+        private string GetExtraEmailSender(EsdhParty sender)
+        {
+            if (!sender.DocId.HasValue)
+                return null;
+
+            var result = FindExtraEmail(sender.DocId.Value, sender.EMail);
+            if (result == null)
+                return null;
+
+            // Prefers the account of the extra email over its address; for example, an entry with
+            // an empty Account and a filled Email returns the Email.
+            if (string.IsNullOrEmpty(result.Account))
+                return result.Email;
+
+            return result.Account;
+        }
+
+        private ExtraEmailDTO FindExtraEmail(int docId, string email)
+        {
+            // Without the shared-mailbox license, extra emails are never looked up and the
+            // organization account is used.
+            if (!SharedMailboxesLicensed)
+                return null;
+
+            List<ExtraEmailDTO> extraEmailDTOS = new ExtraEmailsService().GetExtraEmails(docId);
+            // The match is exact and case-sensitive on the stored email; the first match wins when
+            // several entries are the same.
+            return extraEmailDTOS.FirstOrDefault((ExtraEmailDTO e) => e.Email == email);
+        }
+
+        public MailAddress ValidateSenderEmailAddress(F2Dossier dossier)
+        {
+            var sender = EsdhPartyHandler.GetSender(dossier.NodeId, CurrentUserInfo);
+            if (sender == null)
+                throw new NonCriticalServerException("Please specify a sender for the dossier.");
+
+            // BuildMailAddress either returns an address or throws MalformedEmailException; any
+            // other exception propagates unchanged.
+            MailAddress senderAddress = null;
+            try
+            {
+                senderAddress = BuildMailAddress(sender.EMail, sender.Name);
+            }
+            catch (MalformedEmailException e)
+            {
+                var senderText = new StringBuilder();
+                senderText.AppendLine(_("The dossier could not be sent, because there is a problem with the sender email address:\n{0}", e.Message));
+                senderText.AppendLine().AppendLine();
+                // The advice in the message depends on whether the current user has the Edit
+                // privilege to correct the address.
+                var hasEditPriv = CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.Edit);
+                if (hasEditPriv)
+                    senderText.Append(_("Please update the email address."));
+                else
+                    senderText.Append(_("Please contact the system administrator to update the email address for '{0}'.", sender.Name));
+
+                throw new NonCriticalServerException(senderText.ToString());
+            }
+
+            return senderAddress;
+        }
+
+        /// <summary>
+        /// Validates supplementary caseworkers and fills in default access rights in place on the
+        /// given parties. A null sequence is accepted and does nothing; an empty one also passes.
+        /// </summary>
+        private void ValidateSupplementaryParties(IEnumerable<EsdhParty> supplementaryParties)
+        {
+            if (supplementaryParties == null)
+                return;
+
+            foreach (EsdhParty supplementaryParty in supplementaryParties)
+            {
+                // The name check runs first, so a whitespace-only name fails even for a party
+                // whose category would be accepted.
+                if (string.IsNullOrWhiteSpace(supplementaryParty.Name))
+                {
+                    throw new ValidationException(_("All parties must have a valid name (must contain characters other than whitespace)."));
+                }
+
+                // External organizations are rejected, while persons, users, security groups and
+                // internal organizations pass.
+                bool hasSupplementaryCaseworkerAccess = supplementaryParty.PartyCategory == PartyCategory.Person ||
+                                                        supplementaryParty.PartyCategory == PartyCategory.User ||
+                                                        (supplementaryParty.IsOrganization && !supplementaryParty.IsExternal) ||
+                                                        supplementaryParty.PartyCategory == PartyCategory.SecurityGroup;
+                if (!hasSupplementaryCaseworkerAccess)
+                {
+                    throw new ValidationException(_("Only F2 users are allowed as supplementary caseworkers. as case workers"));
+                }
+
+                // Defaults are applied only when the party has no read access yet, so rights
+                // already set on a party are left as they are.
+                if (!supplementaryParty.ReadAccessToNode)
+                {
+                    supplementaryParty.ReadAccessToNode = true;
+
+                    DossierAccessControl additionalCaseWorkerDefaultAccessRights = F2UserSettingsHandler
+                        .GetSettingsForUser().AdditionalCaseWorkerDefaultAccessRights;
+
+                    // The two flags come from one setting and are mutually exclusive:
+                    // DocumentAndDossier grants document write only, Dossier grants dossier write
+                    // only, and any other value leaves both false with read access alone.
+                    supplementaryParty.DocumentWriteAccess = additionalCaseWorkerDefaultAccessRights == DossierAccessControl.DocumentAndDossier;
+
+                    supplementaryParty.WriteAccessToNode = additionalCaseWorkerDefaultAccessRights == DossierAccessControl.Dossier;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Builds one MailAddress per non-list party, in input order. The first malformed address
+        /// stops the whole validation with a MalformedEmailException.
+        /// </summary>
+        private List<MailAddress> ValidateEmailAdressesForExtendedSMTPSend(List<EsdhParty> parties, F2Dossier dossier)
+        {
+            List<MailAddress> toParties = new List<MailAddress>();
+            foreach (EsdhParty party in parties)
+            {
+                // Distribution lists are skipped here and never produce an address in the result,
+                // so the returned list can be shorter than the input.
+                if (!party.IsDistributionList)
+                {
+                    try
+                    {
+                        MailAddress mailAddress = BuildEsdhPartyMailAddress(party);
+                        toParties.Add(mailAddress);
+                    }
+                    catch (MalformedEmailException e)
+                    {
+                        // Internal receivers of a non-private dossier get the dossier inside the
+                        // system, yet their addresses still go on the outgoing mail so external
+                        // receivers can see who else received it, which is why a bad internal
+                        // address still blocks the send.
+                        if (!dossier.IsPrivate && !EsdhPartyHandler.SendToThisPartyAsEmail(party, CurrentUserInfo))
+                        {
+                            throw new MalformedEmailException(_("There is a problem with the email-address of one of the internal receivers:\n - {0}\n\nThe dossier has both internal and external receivers. The internal receivers will receive the dossier inside F2, and the external receivers will receive an email.\nTo allow the external receivers to see which internal receivers the dossier has been sent to, we need a valid email-address for the internal receivers.", e.Message));
+                        }
+                        // Rethrows the original exception for private dossiers and for parties
+                        // that are sent to as plain email; the longer message is used only when an
+                        // internal receiver in a non-private dossier lacks a valid address.
+                        throw;
+                    }
+                }
+            }
+
+            return toParties;
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using PrivaVia.Collections.Dictionary;
+using PrivaVia.DBAppSettings;
+using PrivaVia.StringUtility;
+using PrivaVia.Utility;
+
+namespace PrivaVia.Cabinet.Server.Server.MailImport
+{
+	/// <summary>
+	/// For database app settings for something related to mail import
+	/// </summary>
+	public class MailImportServerAppSettings
+	{
+		/// <summary>
+		/// Stored as a database app setting, listed under both the Mail and Units groups, and off
+		/// by default.
+		/// </summary>
+		public static readonly DBAppSetting<bool> AttachReplyToCaseWhenUnitNotInCaseAccessRestriction = new DBAppSetting<bool>(
+			//BEGIN TRANSLATION
+			description: "Attach a reply to a unit mailbox to its case when the case does not have the given unit in its access restriction and add the unit to the dossier access restriction.", defaultValue: false,
+			//END TRANSLATION
+			name: "AttachReplyToCaseWhenUnitNotInCaseAccessRestriction",
+			settingGroups: new List<DBAppSettingGroupEnum>()
+			{
+				DBAppSettingGroupEnum.Mail,
+				DBAppSettingGroupEnum.Units,
+			},
+			dBAppSettingFlags: DBAppSettingFlagEnum.NoFlags,
+			orderNumber: 35);
+
+		/// <summary>
+		/// Keys are compared ordinal ignoring case, so "Example.COM" and "example.com" hit the same
+		/// entry. The default is an empty dictionary, so no domain has a mailbox until one is
+		/// configured.
+		/// </summary>
+		public static readonly DBAppSetting<Dictionary<string, string>, OrdinalIgnoreCaseStringDictionary<string>> DefaultImportDomainToMailBox = DBAppSettingHelper.CreateOrdinalIgnoreCaseStringDictionaryDBAppSetting<string>(
+			name: "DefaultImportDomainToMailBox",
+			//BEGIN NOTRANSLATE
+			defaultValue: new OrdinalIgnoreCaseStringDictionary<string>(),
+			defaultSampleValue: "", orderNumbers: new List<int> { 34 },
+			//END NOTRANSLATE
+			settingGroups: new List<DBAppSettingGroupEnum>
+			{
+				DBAppSettingGroupEnum.Mail,
+			},
+			dBAppSettingFlags: new List<DBAppSettingFlagEnum>
+			{
+				DBAppSettingFlagEnum.MultiLine,
+			});
+
+		/// <summary>
+		/// Parsed from a human readable size such as the default "200 MB", and the parsed long is
+		/// what callers read. Per the description, 0 means no limit.
+		/// </summary>
+		public static readonly DBAppSettingCached<long, string> MaxMessageSize = new DBAppSettingCached<long, string>(
+			name: "MaxMessageSize",
+			parseMethod: HumanReadableByteSizeConverter.ConvertFromString,
+			//BEGIN NOTRANSLATE
+			defaultValue: "200 MB",
+			description: "The maximal size of mails to import into F2. Set to 0 for unlimited.",
+			//END NOTRANSLATE
+			orderNumber: 35,
+			settingGroup: DBAppSettingGroupEnum.Mail);
+
+		/// <summary>
+		/// The default is a placeholder token rather than an address. Per the description, an empty
+		/// value makes the system user the sender.
+		/// </summary>
+		public static readonly DBAppSetting<string> MailIssuesNotificationSender = new DBAppSetting<string>(
+			//BEGIN TRANSLATION
+			description: "The email address to use as sender in notifications about mail import problems. The system user will be used if empty.",
+			//END TRANSLATION
+			//BEGIN NOTRANSLATE
+			defaultValue: "$SupportMailSender$",
+			name: "MailIssuesNotificationSender",
+			//END NOTRANSLATE
+			settingGroup: DBAppSettingGroupEnum.Mail,
+			orderNumber: 35);
+
+		/// <summary>
+		/// Get the default mailbox for a given domain
+		/// </summary>
+		/// <param name="domain"></param>
+		/// <returns>null if no mailbox found for the given domain</returns>
+		public static string GetDefaultMailBoxForDomain(string domain)
+		{
+			// Returns null both when the domain is absent and when it maps to a null value, so
+			// callers can't tell those two cases apart.
+			string defaultMailbox;
+
+			return (DefaultImportDomainToMailBox.Value.TryGetValue(domain, out defaultMailbox)) ? defaultMailbox : null;
+		}
+	}
+}

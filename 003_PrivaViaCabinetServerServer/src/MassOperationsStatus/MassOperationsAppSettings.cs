@@ -1,0 +1,41 @@
+using PrivaVia.DBAppSettings;
+using PrivaVia.StringUtility;
+using PrivaVia.Web.Logging;
+
+namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
+{
+    /// <summary>
+    /// Database-backed settings, changeable by an ESDH admin, for case-help behaviour during
+    /// mass-operation replays.
+    /// </summary>
+    public class MassOperationsAppSettings
+    {
+        /// <summary>
+        /// This setting can be set to true to disable case-help suggestions on right-click operations from the main
+        /// window as well as on reply/forward.
+        /// </summary>
+        public static readonly DBAppSetting<bool> DisableCaseHelpOnMainWindowActions = new DBAppSetting<bool>(
+            appSetting: "DisableCaseHelpOnMainWindowActions",
+            defaultValue: false,
+            description: "When set, case help suggestions on right-click operations from the main window as well as reply/forward are disabled",
+            privileges: DBAppSettingPrivileges.EsdhAdmin,
+            groups: DBAppSettingGroupEnum.AdhocActivities
+        );
+
+        /// <summary>
+        /// Enabled by default, but has no effect unless DisableCaseHelpOnMainWindowActions is
+        /// false.
+        /// </summary>
+        public static readonly DBAppSetting<bool> DecideOnceForAllEnabled = new DBAppSetting<bool>(
+            appSetting: "DecideOnceForAllEnabled",
+            defaultValue: true,
+            description: "When replaying a mass operation, which failed because the user must respond to suggestions from casehelp, " + 
+                "this settings enables the user to answer 'Do this for all following dossiers with the same suggestions'." +
+                System.Environment.NewLine + System.Environment.NewLine +
+                "Requires DisableCaseHelpOnMainWindowActions = false",
+            privileges: DBAppSettingPrivileges.EsdhAdmin,
+            groups: DBAppSettingGroupEnum.AdhocActivities,
+            flags: DBAppSettingFlagEnum.BackendSetting
+        );
+    }
+}

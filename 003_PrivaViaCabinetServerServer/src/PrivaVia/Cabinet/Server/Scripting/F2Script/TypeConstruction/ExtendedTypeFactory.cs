@@ -1,0 +1,24 @@
+using PrivaVia.Cabinet.Server.Scripting.F2Script.Types;
+using PrivaVia.F2.UIRules.TaskManagement.F2Script;
+using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types;
+using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types.TypeConstruction;
+
+namespace PrivaVia.Cabinet.Server.Scripting.F2Script.TypeConstruction
+{
+	/// <summary>
+	/// Factory that swaps in the types extended with default values.
+	/// </summary>
+	public class ExtendedTypeFactory : SharedExtendableTypeFactory
+	{
+		public override F2ScriptCaseType Case(F2ScriptTypeEnvironment typeEnvironment, bool isWritable, bool isImported) => new F2ScriptCaseTypeExtended(typeEnvironment, isWritable, isImported);
+		/// <summary>
+		/// Dossier builds the base type, so dossiers made through this factory carry no default
+		/// value.
+		/// </summary>
+		public override F2ScriptDossierType Dossier(F2ScriptTypeEnvironment typeEnvironment) => new F2ScriptDossierType(typeEnvironment);
+		/// <summary>
+		/// The enum type is created with a default value of an empty entry.
+		/// </summary>
+		public override F2ScriptEnumType Enum() => new F2ScriptEnumTypeExtended();
+	}
+}

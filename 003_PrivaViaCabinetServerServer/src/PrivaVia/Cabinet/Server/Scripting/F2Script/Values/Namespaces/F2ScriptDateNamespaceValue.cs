@@ -1,0 +1,18 @@
+using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types.Namespaces;
+using PrivaVia.F2.UIRules.Utility.Calculation.Values.Interfaces.ValueNamespace;
+using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces.TypeNamespace;
+using PrivaVia.Cabinet.Server.Scripting.F2Script.Values;
+
+namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values.Namespaces
+{
+	/// <summary>
+	/// Namespace value for dates. A new type object is returned on each access, and the empty value
+	/// is null.
+	/// </summary>
+	public class F2ScriptDateNamespaceValue : F2ScriptValueNamespaceBase
+	{
+		public override F2ScriptTypeNamespaceBase NamespaceType => new F2ScriptDateNamespaceType();
+
+		public override object EmptyValue => null;
+	}
+}

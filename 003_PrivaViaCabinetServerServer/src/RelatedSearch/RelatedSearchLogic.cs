@@ -1,0 +1,11 @@
+namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
+{
+    /// <summary>
+    /// How related search conditions are combined.
+    /// </summary>
+    public enum RelatedSearchLogic
+    {
+        OR,
+        AND
+    }
+}

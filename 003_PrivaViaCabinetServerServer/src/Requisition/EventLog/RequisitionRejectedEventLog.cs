@@ -1,0 +1,21 @@
+using PrivaVia.Database.Generic;
+using PrivaVia.Product.F2.Common.RequisitionsNew.DTOs;
+
+namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog {
+    /// <summary>
+    /// Stored as a child of the commented log relation, one level below the base table.
+    /// </summary>
+    [Relation("RequisitionRejectedEventLog", BaseTypeRelationColumn = "RequisitionCommentedEventLogId")]
+    public class RequisitionRejectedEventLog : RequisitionCommentedEventLog {
+        protected override string MergeStatus => _("Rejected by:");
+
+        /// <summary>
+        /// Only the base fields are copied into this DTO.
+        /// </summary>
+        public override RequisitionLogMessageBaseDTO ToDTO() {
+            var eventLog = new RequisitionRejectedLogMessageDTO();
+            PopulateDTO(eventLog);
+            return eventLog;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using PrivaVia.DBAppSettings;
+
+namespace PrivaVia.Cabinet.Server.Server.Search;
+
+public class SearchAppSettings
+{
+    /// <summary>
+    /// Hiding this option can affect saved searches that already use it.
+    /// </summary>
+    public static readonly DBAppSetting<bool> ShowCurrentDossierTitleSearchOption =
+        new DBAppSetting<bool>(
+        "ShowCurrentDossierTitleSearchOption",
+        defaultValue: false,
+        description: "Adds current dossier title option to title search dropdown, saved searches could be affected when hiding it.",
+        orderIndex: 34,
+        groupId: DBAppSettingGroupEnum.Search,
+        hideIfNotInHierarchy: true
+        );
+
+    /// <summary>
+    /// When set, an active search is suspended while a dossier is updated and then restarted.
+    /// </summary>
+    public static readonly DBAppSetting<bool> PostponeRegularSearchOnDossierUpdate =
+        new DBAppSetting<bool>(
+            "PostponeRegularSearchOnDossierUpdate",
+            defaultValue: false,
+            description:
+            "When updating a dossier this setting allows the temporary cancelling of any active search and restarts the temporary cancelled search after the handling of dossier update.",
+            orderIndex: 33,
+            groupId: DBAppSettingGroupEnum.Search
+        );
+
+    /// <summary>
+    /// The name is taken from the field name, so renaming the field changes the stored setting key.
+    /// </summary>
+    public static readonly DBAppSetting<bool> UseCSearchForArchiveAndMyArchiveSearches =
+        new DBAppSetting<bool>(
+            nameof(UseCSearchForArchiveAndMyArchiveSearches),
+            defaultValue: false,
+            description:
+            "Setting this to true causes textual searches in Archive or My Archive to be transparently forwarded to cSearch instead of the regular search procedure. The results from cSearch will be used to populate the main window result list.",
+            privileges: (DBAppSettingPrivileges.EditOwn | DBAppSettingPrivileges.EditUser),
+            groups: new GroupList { DBAppSettingGroupEnum.Client, DBAppSettingGroupEnum.Search },
+            hideIfNotInHierarchy: true
+        );
+}

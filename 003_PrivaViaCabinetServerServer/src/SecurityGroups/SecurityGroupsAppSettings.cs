@@ -1,0 +1,47 @@
+using PrivaVia.DBAppSettings;
+using PrivaVia.Product.F2.Common.SecurityGroups;
+
+namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
+{
+    /// <summary>
+    /// Database-backed settings for security groups. Only users with the ManageSecurityGroups
+    /// privilege may change them.
+    /// </summary>
+    public static class SecurityGroupsAppSettings
+    {
+        /// <summary>
+        /// The default deactivates existing groups in the authority that are missing from the
+        /// import file. Groups that are listed in the file are never affected by this setting.
+        /// </summary>
+        public static readonly DBAppSetting<ImportSecurityGroupsFromFileArgs.DeactivateSecurityGroupsAction> DeactivateGroups =
+            new DBAppSetting<ImportSecurityGroupsFromFileArgs.DeactivateSecurityGroupsAction>(
+                "SecurityGroupImport.DeactivateGroups",
+                defaultValue: ImportSecurityGroupsFromFileArgs.DeactivateSecurityGroupsAction.DeactivateGroupsNotSpecifiedInFile,
+                help:
+                "Choose which of the existing groups in the authority should be deactivated when importing security groups from a file. This only applies to groups that are not specified in the import file.",
+                groups: DBAppSettingGroupEnum.OrganizationManagement,
+                privileges: DBAppSettingPrivileges.ManageSecurityGroups);
+
+        /// <summary>
+        /// When true, groups are hidden from menus and trees and the security group window is
+        /// deactivated. The groups themselves are not changed.
+        /// </summary>
+        public static readonly DBAppSetting<bool> DeactivateSecurityGroupsForAdministration = new DBAppSetting<bool>(
+            key: "DeactivateSecurityGroupsForAdministration",
+            defaultValue: false,
+            help: "If true security groups will not be shown in dropdown menus and navigation trees, and the security group window will get deactivated.",
+            groups: DBAppSettingGroupEnum.OrganizationManagement,
+            privileges: DBAppSettingPrivileges.ManageSecurityGroups);
+
+        /// <summary>
+        /// Hides only roletypes that were created automatically. Roletypes created manually are
+        /// still shown.
+        /// </summary>
+        public static readonly DBAppSetting<bool> HideAutomaticallyCreatedRoletypes = new DBAppSetting<bool>(
+            key: "HideAutomaticallyCreatedRoletypes",
+            defaultValue: false,
+            help: "If true roletypes that have been created automatically will not be shown in dropdown menus and navigation trees.",
+            groups: DBAppSettingGroupEnum.OrganizationManagement,
+            privileges: DBAppSettingPrivileges.ManageSecurityGroups);
+    }
+}

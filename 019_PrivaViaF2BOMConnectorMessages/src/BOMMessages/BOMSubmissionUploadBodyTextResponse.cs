@@ -1,0 +1,15 @@
+using System;
+
+namespace PrivaVia.F2.BOMConnector.Messages.BOMMessages
+{
+    /// <summary>
+    /// Reply holding the portal URL of the uploaded body text.
+    /// </summary>
+    public class BOMSubmissionUploadBodyTextResponse : IHasError
+    {
+        public Guid AnsoegningId { get; set; }
+        public string BOMDocumentUrl { get; set; }
+
+        public bool HasError { get; set; }
+    }
+}

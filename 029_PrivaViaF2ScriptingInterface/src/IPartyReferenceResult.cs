@@ -1,0 +1,7 @@
+namespace PrivaVia.F2.Scripting.Interface
+{
+    public interface IPartyReferenceResult: IBasePartyReferenceResult
+    {
+        IEnumReferenceResult PartyType { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace PrivaVia.F2.SelfService.Common
+{
+    public enum FormatType
+    {
+        /// <summary>
+        /// Encoding of the request body sent to external services.
+        /// </summary>
+        MultipartFormData,
+        FormUrlEncoded,
+        JSON
+    }
+}

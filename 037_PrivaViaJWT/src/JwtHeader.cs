@@ -1,0 +1,10 @@
+namespace PrivaVia.JWT
+{
+	public class JwtHeader
+	{
+		public string typ { get; set; }
+		public string alg { get; set; }
+		public string kid { get; set; }
+
+	}
+}

@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using PrivaVia.NgDP.DigitalMail;
+using PrivaVia.Log;
+
+namespace PrivaVia.NgDP.Sending
+{
+	public class DigitalMailDumper : IDigitalMailSender
+	{
+		private static ILog Logger { get; } = LogManager.GetLogger(typeof(DigitalMailDumper));
+
+		public Task<Receipt> Send(DigitalMail.DigitalMail digitalMail, ISendDigitalMailConfiguration digitalMailAppSettings)
+		{
+			Logger.Info("Dumping memo to desktop.");
+			string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+			string filePath = Path.Combine(desktopPath, "NgDP memo dump.txt");
+
+			string memoSerialized = digitalMail.SerializeToString(withClassfication: false);
+			// The file name is fixed, so each dump overwrites the previous one.
+			File.WriteAllText(filePath, memoSerialized);
+
+			return Task.FromResult(new Receipt { TransmissionId = default, TimeStamp = DateTime.UtcNow });
+		}
+	}
+}

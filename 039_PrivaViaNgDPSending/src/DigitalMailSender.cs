@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+using PrivaVia.NgDP.DigitalMail;
+
+namespace PrivaVia.NgDP.Sending
+{
+	public class DigitalMailSender : IDigitalMailSender
+	{
+		public Task<Receipt> Send(DigitalMail.DigitalMail digitalMail, ISendDigitalMailConfiguration digitalMailAppSettings)
+		{
+			// Sends the mail through a new DigitalMailPoster for each call.
+			var poster = new DigitalMailPoster(digitalMail, digitalMailAppSettings);
+			return poster.Post();
+		}
+	}
+}

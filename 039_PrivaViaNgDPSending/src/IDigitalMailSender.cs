@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using PrivaVia.NgDP.DigitalMail;
+
+namespace PrivaVia.NgDP.Sending
+{
+	/// <summary>
+	/// Implemented both by the real sender and by the desktop dumper.
+	/// </summary>
+	public interface IDigitalMailSender
+	{
+		Task<Receipt> Send(DigitalMail.DigitalMail digitalMail, ISendDigitalMailConfiguration digitalMailAppSettings);
+	}
+}

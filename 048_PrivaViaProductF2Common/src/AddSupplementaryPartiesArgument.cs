@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using PrivaVia.Product.F2.Common.Requisitions.Internal;
+
+namespace PrivaVia.Product.F2.Common
+{
+	public class AddSupplementaryPartiesArgument
+	{
+		/// <summary>
+		/// Carries the same parties for every dossier listed in DossierMassOperationArgs.
+		/// </summary>
+		public List<EsdhParty> SupplementaryParties { get; set; }
+		public List<DossierMassOperationArgs> DossierMassOperationArgs { get; set; }
+	}
+}

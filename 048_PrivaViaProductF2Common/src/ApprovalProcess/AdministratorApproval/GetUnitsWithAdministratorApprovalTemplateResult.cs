@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval.Interfaces;
+
+namespace PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval
+{
+    /// <summary>
+    /// Used as MVC Model.
+    /// </summary>
+    public sealed class GetUnitsWithAdministratorApprovalTemplateResult : IContainUnitsWithAdministatorApproval
+    {
+
+        /// <summary>
+        /// Gets or sets <see cref="UnitWithAdministratorApprovalTemplateDTO"/>.
+        /// </summary>
+        public List<UnitWithAdministratorApprovalTemplateDTO> Units { get; set; }
+
+
+        /// <summary>
+        /// Creates object.
+        /// </summary>
+        [Obsolete("For serialization only!")]
+        public GetUnitsWithAdministratorApprovalTemplateResult()
+        {
+        }
+
+        /// <summary>
+        /// Creates object.
+        /// </summary>
+        public GetUnitsWithAdministratorApprovalTemplateResult(List<UnitWithAdministratorApprovalTemplateDTO> units)
+            => Units = units ?? throw new ArgumentNullException(nameof(units));
+
+    }
+}

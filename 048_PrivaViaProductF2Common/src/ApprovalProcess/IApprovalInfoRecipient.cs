@@ -1,0 +1,8 @@
+namespace PrivaVia.Product.F2.Common.ApprovalProcess
+{
+    [System.Serializable]
+    public abstract class IApprovalInfoRecipient
+    {
+        public abstract int? IApprovalInfoRecipientDocId { get; }
+    }
+}

@@ -1,0 +1,29 @@
+namespace PrivaVia.Product.F2.Common.DossierOperations
+{
+	/// <summary>
+	/// Added with F2-974, current status of dossiers user has beenw orking on so we can allow next/previous/additional information
+	/// </summary>
+	public class DossierOpenedArgs
+	{
+		#region Properties
+		public long DossierNodeId { get; set; }
+		public int? FromUnitListInOrganization { get; set; }
+		/// <summary>
+		/// True exactly when a unit list is given; null means the dossier was opened from somewhere
+		/// else.
+		/// </summary>
+		public bool OpenedFromUnitList { get { return FromUnitListInOrganization.HasValue; } }
+		#endregion
+
+		/// <summary>
+		/// Parameterless constructor for serializers; code should use the public constructor.
+		/// </summary>
+		private DossierOpenedArgs() { }
+
+		public DossierOpenedArgs(long dossierNodeId, int? fromUnitListInOrganization)
+		{
+			DossierNodeId = dossierNodeId;
+			FromUnitListInOrganization = fromUnitListInOrganization;
+		}
+	}
+}

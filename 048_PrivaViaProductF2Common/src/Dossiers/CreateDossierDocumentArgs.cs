@@ -1,0 +1,16 @@
+using PrivaVia.Database.Common.Download;
+using PrivaVia.Product.F2.Common.Doc;
+using PrivaVia.Product.F2.Common.Documents.Services;
+using PrivaVia.Utility;
+using log4net;
+
+namespace PrivaVia.Product.F2.Common.Dossiers
+{
+    /// <summary>
+    /// Identifies the dossier a document is created for.
+    /// </summary>
+    public class CreateDossierDocumentArgs
+    {
+        public long DossierNodeId { get; set; }
+    }
+}

@@ -1,0 +1,38 @@
+namespace PrivaVia.Product.F2.Common.ExternalMessage
+{
+	/// <summary>
+	/// Possible extra datafile types for an external message.
+	/// </summary>
+	public enum ExternalMessageTypes
+	{
+		/// <summary>
+		/// No extra datafile
+		/// </summary>
+		None,
+
+		/// <summary>
+		/// Requisition message
+		/// </summary>
+		Requisition,
+
+		/// <summary>
+		/// Requisition answer message
+		/// </summary>
+		RequisitionAnswer,
+
+		/// <summary>
+		/// Distributed requisition answer
+		/// </summary>
+		DistributedRequisitionAnswer,
+
+		/// <summary>
+		/// Distributed requisition
+		/// </summary>
+		DistributedRequisition,
+
+		/// <summary>
+		/// External requisition datafile
+		/// </summary>
+		ExternalRequisitionDataFile
+	}
+}

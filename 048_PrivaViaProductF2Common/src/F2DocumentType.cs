@@ -1,0 +1,18 @@
+namespace PrivaVia.Product.F2.Common
+{
+    /// <summary>
+    /// Document types.
+    /// </summary>
+    public enum F2DocumentType
+    {
+        None = 0,
+        DossierDocument = 1,
+        /// <summary>
+        /// Value 2 is not used, so do not reuse it without care.
+        /// </summary>
+        SecureEmailWrapper = 3,
+        DossierMetadataDescription = 4,
+        AttachedDossierDocument = 5,
+        ApprovalProcessDocument = 6,
+    }
+}

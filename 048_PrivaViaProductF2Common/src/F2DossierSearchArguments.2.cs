@@ -1,0 +1,1450 @@
+using System;
+using System.Linq;
+using System.Text;
+using PrivaVia.Database;
+using System.Collections.Generic;
+using PrivaVia.Utility;
+using PrivaVia.Database.Rules;
+using PrivaVia.Office;
+using PrivaVia.F2.CSearch.Common;
+using System.Xml.Serialization;
+using System.Data.SqlClient;
+using PrivaVia.Product.F2.Common.ApprovalProcess.ApprovalVerification;
+using PrivaVia.Product.F2.Common.ApprovalProcess.Secretariat;
+using PrivaVia.Product.F2.Common.SearchTemplates.Utility;
+using PrivaVia.Product.F2.Common.ApprovalProcess;
+using PrivaVia.Product.F2.Common.Extensions.Services;
+using PrivaVia.Castle;
+using Castle.MicroKernel.Registration;
+using PrivaVia.Messaging;
+using PrivaVia.F2.UIRules;
+using PrivaVia.Product.F2.Common.ApprovalProcess.ApprovalVerification.NEW;
+using PrivaVia.Product.F2.Common.F2Document;
+using PrivaVia.Product.F2.Common.Extensions.DataConstituents;
+using PrivaVia.Product.F2.Common.ApprovalProcess.Versions;
+
+namespace PrivaVia.Product.F2.Common
+{
+  public partial class F2DossierSearchArguments : NodeSearchArguments, ISearchArguments, PrivaVia.Product.F2.Common.SearchTemplates.Utility.ISearchTemplateArgs
+  {
+    #region Environnement
+    /// <summary>
+    /// Builds the dossier part of the search filter and appends it to the base class expression.
+    /// Some conditions point at temp tables or table variables that PreSelect declares and fills,
+    /// so PreSelect must run in the same batch before the statement that uses this WHERE text.
+    /// </summary>
+    public override string WhereExpression(SqlCommand cmd, UserInfoBasic uinf, Nullable<int> currentUserId)
+    {
+      // Both values are cleared on every call so that a second call on the same object does not
+      // append another copy of the same declarations to PreSelect.
+      this.AllFieldsDocumentNumber = null;
+      this.PreSelect = null; 
+      
+      // AclFilter collects conditions on the ApprovalProcess table. It starts as "1=1" so every
+      // later piece can be appended with AND. At the end it is compared with "1=1" to tell whether
+      // any approval-process condition was added.
+      string AclFilter;
+      AclFilter = "";
+      AclFilter += "1=1";
+      
+      string where = base.WhereExpression(cmd, uinf, currentUserId);
+      
+      where += "\r\n" + "-- StandardSearch: " + this.StandardSearch + "\r\n" + "-- Authority: " + uinf.AuthorityId + "\r\n             ";
+      // Each predefined view adds its own fixed block. The week and non-week mail folder views
+      // produce the same SQL here.
+      switch (this.StandardSearch)
+      {
+        // A StandardSearch value with no case below adds nothing at this point.
+        case StandardSearch.InboxForMe:
+          where += this.InboxForMeSql();
+          break;
+        case StandardSearch.InboxForMyUnit:
+          where += this.InboxForMyUnitSql();
+          break;
+        case StandardSearch.InProgressForMe:
+          where += this.InProgressForMeSql();
+          break;
+        case StandardSearch.InProgressForMyUnit:
+          where += this.InProgressForMyUnitSql();
+          break;
+        case StandardSearch.DeadlineTomorrowForMe:
+          where += this.DeadlineTomorrowForMeSql();
+          break;
+        case StandardSearch.DeadlineTomorrowForMyUnit:
+          where += this.DeadlineTomorrowForMyUnitSql();
+          break;
+        case StandardSearch.RequistionFromMyUnit:
+          where += this.RequisitionFromMyUnitSql();
+          break;
+        case StandardSearch.RequistionToMyUnit:
+          where += this.RequisitionToMyUnitSql();
+          break;
+        case StandardSearch.NoResposibleUnits:
+          where += this.NoResponsibleUnitSql();
+          break;
+        case StandardSearch.NoResposibleInUnit:
+          where += this.NoResponsibleInUnitSql();
+          break;
+        case StandardSearch.F2MailFolderUnit:
+          where += F2MailFolderUnitSql();
+          break;
+        case StandardSearch.F2MailFolderUnitWeek:
+          where += F2MailFolderUnitSql();
+          break;
+        case StandardSearch.F2MailFolderForMe:
+          where += F2MailFolderForMeSql();
+          break;
+        case StandardSearch.F2MailFolderForMeWeek:
+          where += F2MailFolderForMeSql();
+          break;
+        case StandardSearch.DesktopForMe:
+          where += this.DesktopForMeSql();
+          break;
+        case StandardSearch.ArchiveForMe:
+          where += this.ArchiveForMeSql();
+          break;
+				case StandardSearch.DesktopForMyUnit:
+					where += this.DesktopForMyUnitSql();
+				break;
+				case StandardSearch.ArchiveForMyUnit:
+					where += this.ArchiveForMyUnitSql();
+					break;
+				case StandardSearch.DossiersForMyUnitToBePlaced:
+					where += this.DossiersForMyUnitToBePlacedSql();
+					break; 
+        case StandardSearch.SendDossiersByMe:
+					where += SendDossiersByMeSql();
+					break;
+        case StandardSearch.F2RequistionFromMyUnit:
+          where += this.F2RequisitionFromMyUnitSql();
+          break;
+        case StandardSearch.F2RequistionToMyUnit:
+          where += this.F2RequisitionToMyUnitSql();
+          break;
+        case StandardSearch.OutboxForMe:
+          where += this.OutboxForMeSql();
+          break;
+        case StandardSearch.DossiersChattedByMe:
+          where += this.DossiersChattedByMeSql();
+          break;
+      }
+      // Free-text fields count only when parsing them leaves a non-empty search string. Input made
+      // only of characters the parser drops adds no condition.
+      if (!String.IsNullOrEmpty(this.AllFields) && new PrivaVia.Database.ExtendedSearchExpression(this.AllFields).SearchString.Length > 0)
+      {
+        where += this.GenerateAllFieldsExpression();
+      }
+      // The full-text content search runs once into a table variable. The WHERE text only reads
+      // the ids, so the @ContentSearchTmpTable declaration in PreSelect and this IN clause must
+      // stay together. @ContainsExpr and @UserDocId must be set as parameters.
+      if (!String.IsNullOrEmpty(this.Content) && new PrivaVia.Database.ExtendedSearchExpression(this.Content).SearchString.Length > 0)
+      {
+        // The function name comes from ContentFieldsSearchFunction and is pasted into the SQL
+        // text, not passed as a parameter.
+        this.PreSelect += @"
+DECLARE  @ContentSearchTmpTable TABLE (id BigINT PRIMARY KEY)
+INSERT INTO @ContentSearchTmpTable
+select * from " + this.ContentFieldsSearchFunction + "( @ContainsExpr, @UserDocId)\r\n";
+        where += " and F2dossier.nodeId in \r\n" +
+                  "                  (\r\n" +
+                  "                    select id from @ContentSearchTmpTable\r\n" +
+                  "                   )";
+      }
+      // The localized word for "Undefined" typed as the title means "dossiers without a title": a
+      // null or empty title matches, and no full-text search is run.
+      if (!String.IsNullOrEmpty(this.Title) && this.Title.Trim().Equals(_("Undefined")))
+        where += " and (EsdhDossierBase.title is null or EsdhDossierBase.title = '')";
+      else
+      if (!String.IsNullOrEmpty(this.Title) && new PrivaVia.Database.ExtendedSearchExpression(this.Title).SearchString.Length > 0)
+      {
+        where += " and (F2dossier.nodeId in( select nodeid from @titleSearchTable))";
+        // The IN clause above reads @titleSearchTable, so this declaration and its INSERT must end
+        // up in PreSelect whenever that clause is added.
+        PreSelect += "        \r\n" +
+                     "        DECLARE @titleSearchTable TABLE (nodeid INT PRIMARY KEY)\r\n" +
+                     "        insert into @titleSearchTable ";
+        // Dossiers and DossiersAndCases search both title and OriginalTitle of the dossier itself.
+        if (this.TitleTypeSearch == TitleTypesSearch.Dossiers || this.TitleTypeSearch == TitleTypesSearch.DossiersAndCases)
+        {
+          this.PreSelect += " select x0.[key] from containstable([EsdhDossierBase], (title, OriginalTitle) , @title) x0\r\n" +
+                            "                        ";
+        }
+        // UNION is added only when both the dossier branch and the case branch follow. Otherwise
+        // the INSERT would hold a dangling UNION.
+        if (this.TitleTypeSearch == TitleTypesSearch.DossiersAndCases)
+          this.PreSelect += " union " +
+                          " \n";
+        // Node type 13 is the parent case. A dossier matches here when the title of its parent
+        // case matches, and deleted dossiers are left out.
+        if (this.TitleTypeSearch == TitleTypesSearch.DossiersAndCases || this.TitleTypeSearch == TitleTypesSearch.Cases)
+          this.PreSelect += "select dossiernode.id \r\n " +
+                              "                           from node dossiernode \r\n " +
+                              "                           join node casenode on casenode.id= dossiernode.parentid and casenode.nodetype=13 and dossiernode.deleted is null\r\n" +
+                              "                           where dossiernode.parentid in( select x0.[key] from containstable([esdhcasebase], title, @title) x0)\r\n" +
+                              "                        ";
+        // CurrentDossiers matches on the current title only, not OriginalTitle.
+        if (this.TitleTypeSearch == TitleTypesSearch.CurrentDossiers)
+          this.PreSelect += " select x0.[key] from containstable([EsdhDossierBase], (title) , @title) x0";
+      }
+
+      where = this.AppendDeadlineSQL(where);
+      // Closed date of a dossier: ClosedDate if set, otherwise the lastupdated value of its active
+      // version whose status is Completed.
+      string closedDatePropertyName = "ISNULL(ClosedDate,(select lastupdated from EsdhDossierBase where EsdhDossierBase.nodeId=F2Dossier.nodeId and Activeversion=1 AND Status=" + (int)PrivaVia.Product.F2.Common.F2Document.DokumentStatusType.Completed + "))";
+      // Closed date of the parent case (node type 13) of the dossier, read from EsdhCaseBase.
+      string caseClosedDatePropertyName =
+  @"(select EsdhCaseBase.closedDate
+  from node dossiernode
+  join node casenode on dossiernode.id=F2Dossier.nodeid and casenode.id = dossiernode.parentid and casenode.nodetype = 13 and dossiernode.deleted is null
+  join esdhcasebase on esdhcasebase.nodeid = casenode.id)";
+
+      // If either end of the letter date range is the "undefined" named date, the range is
+      // ignored. The search then asks for dossiers with no dossier date, no received date and no
+      // sent date.
+      if ((this.LetterDateFrom != null && this.LetterDateFrom.NamedDate is UndefinedDate) ||
+          (this.LetterDateTo != null && this.LetterDateTo.NamedDate is UndefinedDate))
+      {
+        where += " and EsdhDossierBase.mailreceiveddate is null and EsdhDossierBase.mailsenddate is null and f2Dossier.DossierDate is null";
+      }
+      else
+      {
+        // A null bound is passed on as null. CreateDateRangeCheck gets one or both ends and
+        // returns an empty string when it builds no condition.
+        Nullable<DateTime> letterDateFrom = null;
+        Nullable<DateTime> letterDateTo = null;
+        if (this.LetterDateFrom != null)
+          letterDateFrom = this.LetterDateFrom.DisplayValue;
+        if (this.LetterDateTo != null)
+          letterDateTo = this.LetterDateTo.DisplayValue;
+        // Letter date falls back in this order: DossierDate, then mailreceiveddate, then
+        // mailsenddate. For example, a dossier with no DossierDate but a received date is compared
+        // on its received date.
+        string letterDateCond = PrivaVia.Database.Utility.CreateDateRangeCheck("letterDateFrom", letterDateFrom, "letterDateTo", letterDateTo, "isnull(f2Dossier.DossierDate, isnull(EsdhDossierBase.mailreceiveddate, EsdhDossierBase.mailsenddate) )");
+        if (letterDateCond.Length > 0)
+          where += " and " + letterDateCond;
+      }
+
+      // Status can apply to the dossier, the parent case, or either one through UNION. Every
+      // branch reads the same @status parameter.
+      if (this.Status != StatusTypesSearch.DontCare)
+      {
+        var sb = new StringBuilder();
+        sb.AppendLine(" and F2Dossier.nodeid in (");
+        if (this.StatusTypeSearch == BaseDocumentTypesSearch.Dossiers || this.StatusTypeSearch == BaseDocumentTypesSearch.DossiersAndCases)
+          {
+            sb.AppendLine("select nodeid from f2dossier where status = @status");
+          }
+          // UNION only between the two branches, as in the title search.
+          if (this.StatusTypeSearch == BaseDocumentTypesSearch.DossiersAndCases)
+            sb.AppendLine("union"); 
+          if (this.StatusTypeSearch == BaseDocumentTypesSearch.Cases || this.StatusTypeSearch == BaseDocumentTypesSearch.DossiersAndCases)
+          {
+            sb.AppendLine(@"select dossiernode.id
+                            from node dossiernode
+                            join node casenode on casenode.id = dossiernode.parentid and casenode.nodetype = 13 and dossiernode.deleted is null
+                            join esdhcasebase on esdhcasebase.nodeid = casenode.id
+                          where esdhcasebase.status = @status");
+          }
+        // If StatusTypeSearch is none of the three handled values, this gives "in ( )". Callers
+        // set it whenever Status is set.
+        sb.AppendLine(")");
+        where += sb.ToString();
+      }
+      // The closed-date range is checked against the dossier's closed date, the parent case's
+      // closed date, or, in the last branch, either of them.
+      if (this.ClosedDateTypeSearch == BaseDocumentTypesSearch.Dossiers)
+      {
+        // An "undefined" end means "not closed": the chosen closed date must be null.
+        if ((this.ClosedDateFrom != null && this.ClosedDateFrom.NamedDate is UndefinedDate) || (this.ClosedDateTo != null && this.ClosedDateTo.NamedDate is  UndefinedDate))
+        {
+          where += " and " + closedDatePropertyName + " is null";
+        }
+        else
+        { Nullable<DateTime> closedDateFrom = null;
+          Nullable<DateTime> closedDateTo = null;
+          if (this.ClosedDateFrom != null)
+            closedDateFrom = this.ClosedDateFrom.DisplayValue;
+          if (this.ClosedDateTo != null)
+            closedDateTo = this.ClosedDateTo.DisplayValue;
+          string closedDateCond = PrivaVia.Database.Utility.CreateDateRangeCheck("closedDateFrom", closedDateFrom, "closedDateTo", closedDateTo, closedDatePropertyName);
+          if (closedDateCond.Length > 0)
+            where += " and " + closedDateCond;
+        }
+      }
+      else if(this.ClosedDateTypeSearch == BaseDocumentTypesSearch.Cases)
+      {
+        if ((this.ClosedDateFrom != null && this.ClosedDateFrom.NamedDate is UndefinedDate) || (this.ClosedDateTo != null && this.ClosedDateTo.NamedDate is UndefinedDate))
+        {
+          where += " and " + caseClosedDatePropertyName + " is null";
+        }
+        else
+        {
+          Nullable<DateTime> closedDateFrom = null;
+          Nullable<DateTime> closedDateTo = null;
+          if (this.ClosedDateFrom != null)
+            closedDateFrom = this.ClosedDateFrom.DisplayValue;
+          if (this.ClosedDateTo != null)
+            closedDateTo = this.ClosedDateTo.DisplayValue;
+          string closedDateCond = PrivaVia.Database.Utility.CreateDateRangeCheck("closedDateFrom", closedDateFrom, "closedDateTo", closedDateTo, caseClosedDatePropertyName);
+          if (closedDateCond.Length > 0)
+            where += " and " + closedDateCond;
+        }
+      }
+      else
+      {
+        // For any other scope, an undefined end requires both the dossier and the case closed
+        // dates to be null.
+        if ((this.ClosedDateFrom != null && this.ClosedDateFrom.NamedDate is UndefinedDate) || (this.ClosedDateTo != null && this.ClosedDateTo.NamedDate is UndefinedDate))
+        {
+          where += " and " + closedDatePropertyName + " is null and "+caseClosedDatePropertyName+" is null";
+        }
+        else
+        {
+          string closedDateCond1 = "";
+          Nullable<DateTime> closedDateFrom = null; 
+          Nullable<DateTime> closedDateTo = null;
+          if (this.ClosedDateFrom != null)
+            closedDateFrom = this.ClosedDateFrom.DisplayValue;
+          if (this.ClosedDateTo != null)
+            closedDateTo = this.ClosedDateTo.DisplayValue;
+          closedDateCond1 = PrivaVia.Database.Utility.CreateDateRangeCheck("closedDateFrom", closedDateFrom, "closedDateTo", closedDateTo, closedDatePropertyName);
+          string closedDateCond2 = "";
+          // The same bounds are read again because the case condition uses the same parameter
+          // names as the dossier condition.
+          closedDateTo = null;
+          closedDateFrom = null;
+          if (this.ClosedDateFrom != null)
+            closedDateFrom = this.ClosedDateFrom.DisplayValue;
+          if (this.ClosedDateTo != null)
+            closedDateTo = this.ClosedDateTo.DisplayValue;
+          closedDateCond2 = PrivaVia.Database.Utility.CreateDateRangeCheck("closedDateFrom", closedDateFrom, "closedDateTo", closedDateTo, caseClosedDatePropertyName);
+          string closedDateCond;
+          // Whichever condition is non-empty is used alone. If both are present, either may match,
+          // so they are joined with OR inside brackets.
+          if (closedDateCond2 == null || closedDateCond2.Length == 0)
+            closedDateCond = closedDateCond1;
+          else if (closedDateCond1 == null || closedDateCond1.Length == 0)
+            closedDateCond = closedDateCond2;
+          else
+          {
+            closedDateCond = "(" + closedDateCond1 + " or " + closedDateCond2 + ")";
+          }
+          if (closedDateCond.Length > 0)
+            where += " and " + closedDateCond;
+        }
+      }
+      
+      // The Undefined id means "no access type set". The Empty id means "no filter", so it adds
+      // nothing. Any other id is compared through @DocumentAccess.
+      if (object.Equals(this.DocumentAccessType, EnumTypeItem.Undefined.Id))
+      {
+        switch (this.DocumentAccessSearchType)
+        {
+          case BaseDocumentTypesSearch.Dossiers:
+            where += " and F2Dossier.DocumentAccessType is null";
+            break;
+          case BaseDocumentTypesSearch.Cases:
+            where += " and node.ParentId IN (SELECT NodeId FROM F2Case WHERE DocumentAccessType is null)";
+            break;
+          // Node type 14 is a dossier. The UNION adds dossiers whose parent case has a matching
+          // access type.
+          case BaseDocumentTypesSearch.DossiersAndCases:
+            where += @" and F2Dossier.nodeId in 
+                      (select F2Dossier.nodeId from F2Dossier where F2Dossier.DocumentAccessType is null
+                      union
+                      select Node.id from Node where Node.nodetype = 14 and node.parentid in (select F2Case.nodeId from F2Case where DocumentAccessType is null))";
+            break;
+        }
+      }
+      else if(!object.Equals(this.DocumentAccessType,EnumTypeItem.Empty.Id))
+      {
+        switch (this.DocumentAccessSearchType)
+        {
+          case BaseDocumentTypesSearch.Dossiers:
+            where += " and F2Dossier.DocumentAccessType = @DocumentAccess";
+            break;
+          case BaseDocumentTypesSearch.Cases:
+            where += " and node.ParentId IN (SELECT NodeId FROM F2Case WHERE DocumentAccessType = @DocumentAccess)";
+            break;
+          case BaseDocumentTypesSearch.DossiersAndCases:
+            where += @" and F2Dossier.nodeId in 
+                      (select F2Dossier.nodeId from F2Dossier where F2Dossier.DocumentAccessType = @DocumentAccess
+                      union
+                      select Node.id from Node where Node.nodetype = 14 and node.parentid in (select F2Case.nodeId from F2Case where DocumentAccessType = @DocumentAccess))";
+            break;
+        }
+      }
+
+      if (this.Sent == YesNoDontCareType.Yes)
+        where += " and EsdhDossierBase.mailSendDate is not null";
+      if (this.Sent == YesNoDontCareType.No)
+        where += " and EsdhDossierBase.mailSendDate is null";
+
+
+      // When approval-process responsibles are given, they replace the Responsibles list for this
+      // filter.
+      var responsibles = this.ApprovalProcessResponsible != null && this.ApprovalProcessResponsible.Count > 0 ? this.ApprovalProcessResponsible : this.Responsibles;
+
+      if ((this.ApprovalProcessResponsible != null && this.ApprovalProcessResponsible.Count > 0) || (this.Responsibles != null && this.Responsibles.Count > 0)) // Tom lista = inget sök filter. Dokument ska me andra ord ha minst en ansvarig för att visas.
+      {
+        if(this.ApprovalProcessResponsible != null && this.ApprovalProcessResponsible.Count > 0)
+        {
+          // Approval-process responsibles are always matched on the dossier itself. The
+          // ResponsibleTypeSearch property is overwritten, and the change stays on the object
+          // after this call.
+          AclFilter += " And 1=1";
+          ResponsibleTypeSearch = BaseDocumentTypesSearch.Dossiers;  
+        }
+
+        where += " and (";
+
+      // An undefined entry means "no active responsible unit party", tested at the chosen scope.
+      // For DossiersAndCases, a lack on either the dossier or the parent case matches.
+      if (responsibles.Any(u => u.IsUndefined))
+      {
+        switch (this.ResponsibleTypeSearch)
+        {
+          case BaseDocumentTypesSearch.Dossiers:
+            where += " F2Dossier.nodeId not in (select distinct nodeId" +
+                     " from nodeparty where nodeParty.active = 1"+
+                     " and  PartyType = @responsibleUnitPartyType)";
+            break;
+          case BaseDocumentTypesSearch.Cases:
+            where += " node.parentId not in (select distinct nodeId" +
+                     " from nodeparty where nodeParty.active = 1" +
+                     " and  PartyType = @responsibleUnitPartyType)";
+            break;
+          case BaseDocumentTypesSearch.DossiersAndCases:
+            where += " f2Dossier.nodeId not in (select distinct nodeId" +
+                     " from nodeparty where nodeParty.active = 1" +
+                     " and  PartyType = @responsibleUnitPartyType)";
+            where += " or node.parentId not in (select distinct nodeId" +
+                     " from nodeparty where nodeParty.active = 1" +
+                     " and  PartyType = @responsibleUnitPartyType)";
+            break;
+        }
+        
+        // OR joins the "none" test to the named responsibles only when at least one named
+        // responsible exists. This keeps the bracket well formed.
+        if (responsibles.Any(u => !u.IsUndefined))
+          where += " or ";
+      }
+          if (responsibles.Any(u => !u.IsUndefined))
+          {
+            string responsibleList = "(";
+            // Parameter names use the position in the full list, so undefined entries leave gaps.
+            // For example, [undefined, A, B] gives "(@Responsibles1, @Responsibles2)". Parameters
+            // must be bound with the same indexes.
+            for (int i = 0; i < responsibles.Count; i++)
+            {
+              if (!responsibles[i].IsUndefined)
+              {
+                responsibleList += String.Format("@Responsibles{0}, ", i);
+              }
+            }
+            // Removes the trailing ", ". At least one defined entry exists here, so at least one
+            // name was written.
+            responsibleList = responsibleList.Remove(responsibleList.Length - 2);
+            responsibleList += ")";
+
+
+
+            if (ResponsibleTypeSearch == BaseDocumentTypesSearch.Dossiers || ResponsibleTypeSearch == BaseDocumentTypesSearch.DossiersAndCases)
+            {
+              // Dropped before it is created because a # temp table lasts for the session and may
+              // remain from an earlier search.
+              this.PreSelect += PrivaVia.Database.DBHandler.DropTempTableIfExistsSQL(@"#dossierResponsiblesTempTable");
+              this.PreSelect += String.Format(@"CREATE TABLE #dossierResponsiblesTempTable (id BigINT PRIMARY KEY)");
+              // A dossier matches if a listed party is an active caseworker on it. It also matches
+              // if a listed party is its responsible unit and the dossier has no active
+              // caseworker. Only active dossiers are included.
+              string whereClauseDossier = @"select distinct nodeId from nodeparty where nodeparty.docId in " + responsibleList + @"
+                                                                and nodeParty.active = 1
+                                                                and exists (select 1 from F2Dossier where nodeid=NodeParty.NodeId and Active=1)
+                                                                and (PartyType = @caseWorkerPartyType OR
+                                                                     (PartyType = @responsibleUnitPartyType 
+                                                                       and not exists 
+                                                                      (select 1 from nodeParty cw 
+                                                                         where cw.nodeid=nodeParty.nodeid 
+                                                                           and PartyType = @caseWorkerPartyType
+                                                                           and cw.active = 1 
+                                                                  )))";
+              this.PreSelect += String.Format(@"INSERT INTO {0} {1}", "#dossierResponsiblesTempTable", whereClauseDossier);
+            }
+
+            // The case table is filled with the same rule, applied to F2Case nodes.
+            if (this.ResponsibleTypeSearch == BaseDocumentTypesSearch.Cases || this.ResponsibleTypeSearch == BaseDocumentTypesSearch.DossiersAndCases)
+            {
+              this.PreSelect += String.Format(@"CREATE TABLE #caseResponsiblesTempTable (id BigINT PRIMARY KEY)");
+              string whereClauseCaseResponsibles = @"select distinct nodeId from nodeparty where nodeparty.docId in " + responsibleList + @"
+                                                                and nodeParty.active = 1
+                                                                and exists (select 1 from F2Case where nodeid=NodeParty.NodeId)
+                                                                and (PartyType = @caseWorkerPartyType OR
+                                                                     (PartyType = @responsibleUnitPartyType 
+                                                                       and not exists 
+                                                                      (select 1 from nodeParty cw 
+                                                                         where cw.nodeid=nodeParty.nodeid 
+                                                                           and PartyType = @caseWorkerPartyType
+                                                                           and cw.active = 1 
+                                                                  )))";
+              this.PreSelect += String.Format(@"INSERT INTO {0} {1}", "#caseResponsiblesTempTable", whereClauseCaseResponsibles);
+
+
+            }
+
+            switch (this.ResponsibleTypeSearch)
+            {
+              // Every ResponsibleTypeSearch handled above reads the temp table it created. A scope
+              // with no temp table must also have no branch here.
+              case BaseDocumentTypesSearch.Dossiers:
+                where += " f2Dossier.nodeId in (select id from #dossierResponsiblesTempTable)";
+                break;
+              case BaseDocumentTypesSearch.Cases:
+                where += " node.parentId  in (select id from #caseResponsiblesTempTable)";
+                break;
+              // Dossiers whose own responsibles match, plus dossiers (node type 14) under cases
+              // whose responsibles match.
+              case BaseDocumentTypesSearch.DossiersAndCases:
+                where += @" F2Dossier.nodeId in (select id from #dossierResponsiblesTempTable";
+                where += @"                      union
+                                             select node.id from node where nodetype=14 and parentid in ( select id from #caseResponsiblesTempTable))";
+                break;
+            }
+          }
+
+          where += ")";
+
+      }
+      // "Seen" is the dossierRead flag on an active caseworker party of this node.
+      if (this.ResponsibleSeen == YesNoDontCareType.Yes)
+        where += " and exists (select 1 from nodeparty where NodeParty.dossierRead = 1 \r\n" +
+                 "                                                        and nodeid=node.id\r\n" +
+                    "                                                        and active=1 \r\n" +
+                 "                                                        and partyType = @caseWorkerPartyType)";
+      else if (this.ResponsibleSeen == YesNoDontCareType.No)
+        where += " and NOT exists (select 1 from nodeparty where NodeParty.dossierRead = 1 \r\n" +
+                 "                                                        and nodeid=node.id \r\n" +
+                 "                                                        and active=1 \r\n" +
+                 "                                                        and partyType = @caseWorkerPartyType)";
+
+      // Quality stamps belong to the parent case. Dossiers without a case parent never match Yes.
+      if (this.QualityStamped == YesNoDontCareType.Yes)
+        where += " and exists (select 1 from F2Case join QualityStamp on F2Case.nodeId=QualityStamp.CaseNodeId and F2Case.nodeId=node.parentid)";
+      else if (this.QualityStamped == YesNoDontCareType.No)
+        where += " and NOT exists (select 1 from F2Case join QualityStamp on F2Case.nodeId=QualityStamp.CaseNodeId and F2Case.nodeId=node.parentid)";
+
+      // ResponsibleUnits is read without a null check, so it must be an empty list when unused.
+      if (this.ResponsibleUnits.Count > 0)
+      {
+        string responsibleUnitList = this.GetUnitsParamList(this.ResponsibleUnits, ResponsibleUnitsParamName);
+        string responsibleUnitQuery = @"select NodeId
+                                           from NodeParty 
+                                          where Active=1 
+                                            and PartyType = @responsibleUnitPartyType
+                                            and DocId IN (" + responsibleUnitList + ")";
+        switch (this.ResponsibleUnitsSearchType)
+        {
+          case BaseDocumentTypesSearch.Dossiers:
+            where += " and F2Dossier.NodeId in (" + responsibleUnitQuery + ")";
+            break;
+          case BaseDocumentTypesSearch.Cases:
+            where += " and Node.ParentId in (" + responsibleUnitQuery + ")";
+            break;
+          // Dossiers with a matching responsible unit, plus dossiers under a case with one. The
+          // unit subquery appears twice with the same parameters.
+          case BaseDocumentTypesSearch.DossiersAndCases:
+            where += @" and F2Dossier.NodeId in
+                       (
+                         " + responsibleUnitQuery + @"
+                         union
+                         select Node.Id from Node where Nodetype=14 and ParentId in (" + responsibleUnitQuery + @")
+                        )";
+            break;
+        }
+
+
+
+
+      }
+      // Undefined asks for a null DocumentType. DontCare adds nothing.
+      if (this.DocumentType == DocumentTypesSearch.Undefined)
+        where += " and DocumentType is null";
+      else if (this.DocumentType != DocumentTypesSearch.DontCare)
+        where += " and DocumentType = @documentType";
+
+      // Read state is per user, keyed by @dossierUnreadDocId. A dossier with no F2DossierUnread
+      // row for that user matches neither Yes nor No.
+      if (this.Read == YesNoDontCareType.Yes)
+        where += " and exists (select 1 from F2DossierUnread where dossierId = node.id and docId=@dossierUnreadDocId and unread = 0)";
+      else if (this.Read == YesNoDontCareType.No)
+        where += " and exists (select 1 from F2DossierUnread where dossierId = node.id and docId=@dossierUnreadDocId and unread = 1)";
+
+
+      if (this.AccessType == AccessTypesSearch.Undefined)
+        where += " and AccessType is null";
+      else if (this.AccessType != AccessTypesSearch.DontCare)
+        where += " and AccessType = @accessType";
+
+      // Sender units and sender e-mail addresses are combined with OR inside one bracket. An OR is
+      // written only when a later part follows.
+      if (this.From.Count > 0 || this.FromEmails.Count > 0)
+      {
+        where += " and (";
+        if (this.From.Count > 0)
+        {
+          //If the user typed a "-" we want to search for dossiers without unit as From.
+          if (From.Any(u => u.IsUndefined))
+          {
+            where += " (F2Dossier.nodeId not in (select distinct nodeId" +
+                     " from nodeparty where nodeParty.active = 1" +
+                     " and  PartyType = @senderPartyType))";
+            if (From.Any(u => !u.IsUndefined) || this.FromEmails.Count > 0)
+              where += " or ";
+          }
+          if (From.Any(u => !u.IsUndefined))
+          {
+            // From is overwritten with only the defined entries. This keeps @From0..@FromN in step
+            // with the list, so sender parameters must be bound from the list after this call.
+            this.From = this.From.Where(u => !u.IsUndefined).ToList();//These are not used from now on.
+            string fromList = "(";
+            for (int i = 0; i < this.From.Count; i++)
+            {
+              // For three senders the list is "(@From0, @From1, @From2 )". The last item has no
+              // comma.
+              if (i == this.From.Count - 1)
+                fromList += String.Format("@From{0} ", i);
+              else
+                fromList += String.Format("@From{0}, ", i);
+            }
+            fromList += ")";
+            this.PreSelect += String.Format(@"DECLARE @fromTempTable TABLE (id BigINT PRIMARY KEY)");
+            // A sender matches directly by docId, or through a membership in a listed unit
+            // (EmployeesInOrgList). Both the general and the specific sender party types count.
+            string whereClause = @"
+                        select nodeParty.nodeId from nodeParty 
+                          where (partyType=@senderPartyType or partyType=@specificSenderType)
+                            and nodeParty.active = 1
+                            and docId in " + fromList + @"
+                         union 
+                         select nodeParty.nodeId from nodeParty 
+                          where (partyType=@senderPartyType or partyType=@specificSenderType)
+                            and nodeParty.active = 1 and
+                          nodeParty.membershipid in " + EmployeesInOrgList(fromList);
+            this.PreSelect += String.Format(@"INSERT INTO @{0} {1}", "fromTempTable", whereClause);
+            where += " (F2Dossier.nodeId in (select id from @fromTempTable))";
+            if (this.FromEmails.Count > 0)
+              where += " or ";
+          }
+        }
+        if (this.FromEmails.Count > 0)
+        {
+          string fromList = "(";
+          for (int i = 0; i < this.FromEmails.Count; i++)
+          {
+            if (i == this.FromEmails.Count - 1)
+              fromList += String.Format("@FromEmails{0} ", i);
+            else
+              fromList += String.Format("@FromEmails{0}, ", i);
+          }
+          fromList += ")";
+          where += @" (F2Dossier.nodeid in (
+                        select nodeParty.nodeId from nodeParty 
+                          where (partyType=@senderPartyType or partyType=@specificSenderType)
+                            and nodeParty.active = 1
+                            and eMail in " + fromList + "))";
+        }
+        where += ")";
+      }
+      // Receivers work the same way as senders, and CC receivers also count. To is not cleaned of
+      // undefined entries.
+      if (this.To.Count > 0 || this.ToEmails.Count > 0)
+      {
+        where += " and (";
+        
+        if (this.To.Count > 0)
+        {
+          string toList = "(";
+          for (int i = 0; i < this.To.Count; i++)
+          {
+            if (i == this.To.Count - 1)
+              toList += String.Format("@To{0} ", i);
+            else
+              toList += String.Format("@To{0}, ", i);
+          }
+          toList += ")";
+          this.PreSelect += String.Format(@"DECLARE @toTempTable TABLE (id BigINT PRIMARY KEY)");
+          string whereClause = @"
+                        select nodeParty.nodeId from nodeParty 
+                          where (   partyType=@receiverPartyType 
+                                 or partyType=@specificReceiverType
+                                 or partyType=@ccReceiverPartyType)
+                            and nodeParty.active = 1
+                            and docId in " + toList + @"
+                         union 
+                         select nodeParty.nodeId from nodeParty 
+                          where (   partyType=@receiverPartyType
+                                 or partyType=@specificReceiverType
+                                 or partyType=@ccReceiverPartyType)
+                            and nodeParty.active = 1 and
+                          nodeParty.membershipid in " + EmployeesInOrgList(toList);
+          this.PreSelect += String.Format(@"INSERT INTO @{0} {1}", "toTempTable", whereClause);
+          where += " (f2Dossier.nodeId in (select id from @toTempTable))";
+          if (this.ToEmails.Count > 0)
+            where += " or ";
+        }
+        if (this.ToEmails.Count > 0)
+        {
+          string toList = "(";
+          for (int i = 0; i < this.ToEmails.Count; i++)
+          {
+            if (i == this.ToEmails.Count - 1)
+              toList += String.Format("@ToEmails{0} ", i);
+            else
+              toList += String.Format("@ToEmails{0}, ", i);
+          }
+          toList += ")";
+          where += @" (F2Dossier.nodeid in (
+                        select nodeParty.nodeId from nodeParty 
+                          where (partyType=@receiverPartyType or partyType=@specificReceiverType or partyType=@ccReceiverPartyType)
+                            and nodeParty.active = 1
+                            and eMail in " + toList + "))";
+        }
+        where += ")";
+      }
+      // The localized "Undefined" and "Defined" words test whether the parent node is a case. Any
+      // other text is a case number bound as @F2CaseNumber.
+      if (!string.IsNullOrEmpty(this.CaseNumber))
+      {
+        if (CaseNumber.Trim().Equals(_("Undefined")))
+          where += " and parentNode.nodeType <> 13"; //Documented can either not have aparent, or the parent is a dossier and not a case
+        else if (CaseNumber.Trim().Equals(_("Defined")))
+          where += " and parentNode.nodeType = 13";
+        else
+          where += " and node.parentid in (select nodeid from F2Case WHERE F2CaseNumber = @F2CaseNumber)";
+      }
+      if (this.DocumentNumber.HasValue)
+        where += " and DocumentNumber = @documentNumber";
+      // A DossierNumber marked Undefined asks for dossiers without a number.
+      if (this.DossierNumber != null && this.DossierNumber.Undefined)
+        where += " and F2DossierNumber is null";
+      else if (this.DossierNumber != null)
+        where += " and F2DossierNumber = @F2DossierNumber";
+      if (this.Archived != ArchiveStatus.DontCare)
+        where += " and f2dossier.Archived = @archived";
+
+      // An undefined Receiver means no active receiver-registration party on the dossier.
+      if (this.Receiver != null && this.Receiver.IsUndefined)
+        where += " and (not exists\r\n" +
+          "                        (select 1 from nodeParty \r\n" +
+          "                          where partyType=@receiverRegistrationPartyType and nodeId=node.id\r\n" +
+                   "                            and nodeParty.active = 1\r\n" +
+          "                         )\r\n" +
+          "                       )";
+      else if (this.Receiver != null)
+      {
+        where += @" and F2Dossier.nodeId in 
+                        (select nodeParty.nodeId from nodeParty 
+                          where partyType=@receiverRegistrationPartyType
+                            and nodeParty.active = 1
+                            and docId=@receiverDocId
+                ";
+        where = this.AddReceiverSeenCriteria(where);
+        where += @"union
+                select nodeParty.nodeId from nodeParty 
+                    where partyType=@receiverRegistrationPartyType
+                            and nodeParty.active = 1
+                            and nodeparty.membershipId in " + EmployeesInOrg("@receiverDocId");
+        where = this.AddReceiverSeenCriteria(where);
+        where += ")";
+      }
+      else
+      {
+
+        // ReceiverSeen is used only when no specific receiver is chosen. All: at least one
+        // receiver and none unread. Some: at least one has read it. NotAll: at least one has not.
+        // NoBody: receivers exist and none has read it. A null dossierRead counts as unread.
+        if (this.ReceiverSeen == YesNoAllSomeType.All)
+          where += " and exists(select 1 from nodeParty \r\n" +
+                   "                                where partyType=@receiverRegistrationPartyType and nodeId=node.id\r\n" +
+                   "                                  and nodeParty.active = 1) \r\n" +
+                   "                    and not exists(select 1 from nodeParty \r\n" +
+                   "                                    where partyType=@receiverRegistrationPartyType and (dossierRead=0 or dossierRead is null) and nodeId=node.id\r\n" +
+                   "                                      and nodeParty.active = 1)";
+        else if (this.ReceiverSeen == YesNoAllSomeType.Some)
+          where += " and exists(select 1 from nodeParty \r\n" +
+                   "                                where partyType=@receiverRegistrationPartyType and dossierRead=1 and nodeId=node.id\r\n" +
+                   "                                  and nodeParty.active = 1)";
+        else if (this.ReceiverSeen == YesNoAllSomeType.NotAll)
+          where += " and exists(select 1 from nodeParty \r\n" +
+                   "                                where partyType=@receiverRegistrationPartyType and (dossierRead is null or dossierRead=0) and nodeId=node.Id\r\n" +
+                   "                                  and nodeParty.active = 1)";
+        else if (this.ReceiverSeen == YesNoAllSomeType.NoBody)
+          where += " and exists(select 1 from nodeParty \r\n" +
+                   "                                where partyType=@receiverRegistrationPartyType and nodeId=node.Id\r\n" +
+                   "                                  and nodeParty.active = 1)\r\n" +
+                   "                    and not exists(select 1 from nodeParty \r\n" +
+                   "                                    where partyType=@receiverRegistrationPartyType and dossierRead=1 and nodeId=node.Id\r\n" +
+                   "                                      and nodeParty.active = 1)";
+      }
+
+      // Without usable endorsement text, any endorsement matches. With text, a full-text CONTAINS
+      // is run on all indexed columns.
+      if (this.HasEndorsement)
+      {
+        if (string.IsNullOrEmpty(this.EndorsementText) || new PrivaVia.Database.ExtendedSearchExpression(this.EndorsementText).SearchString.Length == 0)
+          where += " AND F2Dossier.nodeid in (select nodeId from Endorsement)";
+        else
+          where += " AND F2Dossier.nodeid in (select nodeId from Endorsement WHERE contains(*, @endorsementText))";
+      }
+      if (this.HasChat)
+      {
+        string chatParticipant = "";
+        // An optional extra participant narrows chats through INTERSECT inside the chat id
+        // subquery.
+        if (this.ChatParticipant != null && !this.ChatParticipant.IsUndefined && this.ChatParticipant.DocId.HasValue)
+        {
+          chatParticipant = " INTERSECT\r\n" +
+                            "                                  SELECT chatId FROM chatParticipants WHERE userdocid = @chatParticipantDocId ";
+        }
+
+        string addedChatTitleExclusion = "";
+        if (!String.IsNullOrEmpty(this.ChatTitle) && new PrivaVia.Database.ExtendedSearchExpression(this.ChatTitle).SearchString.Length > 0)
+        {
+          addedChatTitleExclusion = @"AND CONTAINS(title, @chatTitle) ";
+        }
+
+        string chatEntryParticipantIntersects = "";
+        // The entry-participant filter is dropped completely if any listed participant is
+        // undefined.
+        if (this.ChatEntryParticipants != null && this.ChatEntryParticipants.Count > 0 && ! this.ChatEntryParticipants.Any(p => p.IsUndefined))
+        {
+          string inList = "";
+          for (int i = 0; i < this.ChatEntryParticipants.Count; i++)
+          {
+            if (i == this.ChatEntryParticipants.Count - 1)
+              inList += string.Format("(@ChatEntryParticipant{0}) ", i);
+            else
+              inList += string.Format("(@ChatEntryParticipant{0}), ", i);
+          }
+
+          string tableName = "#chatEntryParticipantsTempTable";
+          this.PreSelect += DBHandler.DropTempTableIfExistsSQL(tableName);
+          this.PreSelect += string.Format("CREATE TABLE {0}(id BigINT PRIMARY KEY)", tableName);
+          // The ids are inserted as a VALUES list, one row per participant. Duplicate ids would
+          // break the primary key insert.
+          this.PreSelect += string.Format("INSERT INTO {0} VALUES {1}", tableName, inList); 
+          // HAVING keeps only chats with entries written by every listed participant. For example,
+          // with 2 listed ids a chat needs entries from both, not just one.
+          chatEntryParticipantIntersects = 
+                 @" INTERSECT
+                                        SELECT CE.ChatID
+		                                    FROM ChatEntry AS CE, " + tableName + @" as CEPT
+		                                    WHERE CE.UserDocId = CEPT.id
+		                                    GROUP BY CE.ChatId
+		                                    HAVING COUNT(DISTINCT(CE.UserDocId)) = (SELECT COUNT(id) FROM "+tableName+") ";
+        }
+
+        // Only chats of type null or 0 in which the current user (@userDocId) takes part are
+        // searched.
+        if (string.IsNullOrEmpty(this.ChatText) || new PrivaVia.Database.ExtendedSearchExpression(this.ChatText).SearchString.Length == 0)
+          where += @" AND F2Dossier.nodeid in  (select Chat.DossierId 
+                                       from Chat
+                                      where ([type] is null OR [type]=0) " + addedChatTitleExclusion + @"and Chat.id in (select chatid from chatParticipants where userdocid = @userDocId" + chatParticipant + chatEntryParticipantIntersects + "))";
+        else
+          where += @" AND F2Dossier.nodeid in  (select Chat.DossierId
+                                       from chat
+                                       where ([type] is null OR [type]=0) " + addedChatTitleExclusion + @"and Chat.id in (select ChatEntry.chatId from Chatentry where contains(*, @chatText)
+                                              intersect
+                                              select chatId from chatParticipants where userdocid = @userDocId" + chatParticipant + chatEntryParticipantIntersects + "))";
+      }
+
+      if (HasNote)
+      {
+        if (NoteParticipant != null && !NoteParticipant.IsUndefined && NoteParticipant.DocId.HasValue)
+        {
+          where += GetNoteParticipantSearchSQL();
+        }
+        if (!String.IsNullOrEmpty(NoteTitle) && new PrivaVia.Database.ExtendedSearchExpression(NoteTitle).SearchString.Length > 0)
+        {
+          where += GetNoteTitleSearchSQL(this.NoteTitleTypeSearch);
+        }
+
+        // For notes, the same all-participants rule is built twice: once as an INTERSECT tail and
+        // once as a standalone SELECT. GetNoteEntryParticipantSearchSQL picks the form that fits
+        // its query.
+        string chatEntryParticipantIntersect = "";
+        string chatEntryParticipantIntersectAlternative = "";
+        if (NoteEntryParticipants != null && NoteEntryParticipants.Count > 0 && !NoteEntryParticipants.Any(p => p.IsUndefined))
+        {
+          string inList = "";
+          for (int i = 0; i < NoteEntryParticipants.Count; i++)
+          {
+            if (i == NoteEntryParticipants.Count - 1)
+              inList += string.Format("(@noteEntryParticipant{0}) ", i);
+            else
+              inList += string.Format("(@noteEntryParticipant{0}), ", i);
+          }
+
+          // Dropped first for the same session reason as the responsibles temp table.
+          string tableName = "#noteEntryParticipantsTempTable";
+          this.PreSelect += DBHandler.DropTempTableIfExistsSQL(tableName);
+          this.PreSelect += string.Format("CREATE TABLE {0}(id BigINT PRIMARY KEY)", tableName);
+          this.PreSelect += string.Format("INSERT INTO {0} VALUES {1}", tableName, inList);
+          chatEntryParticipantIntersect = @" INTERSECT
+                                                SELECT CE.ChatID
+		                                            FROM ChatEntry AS CE, " + tableName + @" as CEPT
+		                                            WHERE CE.UserDocId = CEPT.id
+		                                            GROUP BY CE.ChatId
+		                                            HAVING COUNT(DISTINCT(CE.UserDocId)) = (SELECT COUNT(id) FROM "+ tableName + @") ";
+          chatEntryParticipantIntersectAlternative = @" SELECT CE.ChatID
+		                                        FROM ChatEntry AS CE, " + tableName + @" as CEPT
+		                                        WHERE CE.UserDocId = CEPT.id
+		                                        GROUP BY CE.ChatId
+		                                        HAVING COUNT(DISTINCT(CE.UserDocId)) = (SELECT COUNT(id) FROM " + tableName + @") ";
+          where += GetNoteEntryParticipantSearchSQL(this.NoteEntryParticipantsTypeSearch, chatEntryParticipantIntersect, chatEntryParticipantIntersectAlternative);
+        }
+        if (!String.IsNullOrEmpty(NoteText) && new PrivaVia.Database.ExtendedSearchExpression(NoteText).SearchString.Length > 0)
+        {
+          where += GetNoteTextSearchSQL(this.NoteTextTypeSearch);
+        }
+      }
+
+      // From here on, the conditions apply to columns of ApprovalProcess. They are collected in
+      // AclFilter and applied together in one subquery.
+      AclFilter = AclFilter.AppendWithAND(PrivaVia.Database.Utility.CreateDateRangeCheck("approvalDeadLineFrom", this.ApprovalProcessDeadLineFrom, "approvalDeadLineTo", this.ApprovalProcessDeadLineTo, "Deadline"));
+      AclFilter = AclFilter.AppendWithAND(PrivaVia.Database.Utility.CreateDateRangeCheck("approvalFinishedDateFrom", this.ApprovalProcessFinishedDateFrom, "approvalFinishedDateTo", this.ApprovalProcessFinishedDateTo, "FinishedDate"));
+      string stepDeadlineCond = PrivaVia.Database.Utility.CreateDateRangeCheck("approvalStepDeadlineFrom", this.ApprovalProcessStepDeadLineFrom, "approvalStepDeadlineTo", this.ApprovalProcessStepDeadLineTo, "Deadline");
+      // The step deadline is checked on the current step of the process only.
+      if (stepDeadlineCond != "")
+        AclFilter = AclFilter.AppendWithAND("ApprovalProcess.CurrentStepId in (select ApprovalStep.Id from ApprovalStep where " + stepDeadlineCond + ")");
+      AclFilter = AclFilter.AppendWithAND(PrivaVia.Database.Utility.CreateDateRangeCheck("approvalStartDateFrom", this.ApprovalProcessStartDateFrom, "approvalStartDateTo", this.ApprovalProcessStartDateTo, "StartDate"));
+
+      if (this.ApprovalProcessUrgent == YesNoDontCareType.Yes)
+        AclFilter += " AND Urgent = cast(1 as bit)";
+      else if (this.ApprovalProcessUrgent == YesNoDontCareType.No)
+        AclFilter += " AND Urgent = cast(0 as bit)";
+
+      if (this.ApprovalProcessStarted == YesNoDontCareType.Yes)
+        AclFilter += " AND StartDate is not null";
+      else if (this.ApprovalProcessStarted == YesNoDontCareType.No)
+        AclFilter += " AND StartDate is null";
+
+      if (this.ApprovalProcessFinished == YesNoDontCareType.Yes)
+        AclFilter += " AND FinishedDate is not null";
+      else if (this.ApprovalProcessFinished == YesNoDontCareType.No)
+        AclFilter += " AND FinishedDate is null";
+
+      if (this.ApprovalProcessCancelled == YesNoDontCareType.Yes)
+        AclFilter += " AND CancelledDate is not null";
+      else if (this.ApprovalProcessCancelled == YesNoDontCareType.No)
+        AclFilter += " AND CancelledDate is null";
+
+      // A type of 0 or null means no type filter.
+      if (this.ApprovalProcessType.HasValue && this.ApprovalProcessType.Value != 0)
+        AclFilter += " AND ApprovalType = @approvalProcessType";
+
+      if (this.ApprovalState != ApprovalStateType.Undefined)
+      {
+        // Conditionally approved and returned both look at actors in revising status, either as
+        // step approvers or as responsibles. They differ only in the return-progress values.
+        if (this.ApprovalState == ApprovalStateType.ConditionallyApproved)
+          AclFilter += @" AND ApprovalProcess.Id in (
+select ApprovalStep.ApprovalProcessId ProcessId from ApprovalActor join Approver on Approver.ApprovalActor_Id = ApprovalActor.Id join ApprovalStep on Approver.ApprovalStepId=ApprovalStep.Id where ApprovalActor.ApprovalStatus = @revisingApprovalStatus AND ApprovalActor.ReturnersReturnProgress = @nextReturnProgress
+union
+select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join ApprovalResponsible on ApprovalResponsible.ApprovalActor_Id = ApprovalActor.Id where ApprovalActor.ApprovalStatus = @revisingApprovalStatus AND ApprovalActor.ReturnersReturnProgress = @nextReturnProgress
+)";
+        else if (this.ApprovalState == ApprovalStateType.ApprovalReturned)
+          AclFilter += @" AND ApprovalProcess.Id in (
+select ApprovalStep.ApprovalProcessId ProcessId from ApprovalActor join Approver on Approver.ApprovalActor_Id = ApprovalActor.Id join ApprovalStep on Approver.ApprovalStepId=ApprovalStep.Id where ApprovalActor.ApprovalStatus = @revisingApprovalStatus AND ApprovalActor.ReturnersReturnProgress in (@allReturnProgress,@meReturnProgress)
+union
+select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join ApprovalResponsible on ApprovalResponsible.ApprovalActor_Id = ApprovalActor.Id where ApprovalActor.ApprovalStatus = @revisingApprovalStatus AND ApprovalActor.ReturnersReturnProgress in (@allReturnProgress,@meReturnProgress)
+)";
+        else if (this.ApprovalState == ApprovalStateType.Approved)
+          AclFilter += @" And ApprovalProcess.Id not in (
+select ApprovalStep.ApprovalProcessId ProcessId from ApprovalActor join Approver on Approver.ApprovalActor_Id = ApprovalActor.Id join ApprovalStep on Approver.ApprovalStepId=ApprovalStep.Id where ApprovalActor.ApprovalStatus = @revisingApprovalStatus
+union
+select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join ApprovalResponsible on ApprovalResponsible.ApprovalActor_Id = ApprovalActor.Id where ApprovalActor.ApprovalStatus = @revisingApprovalStatus 
+)";
+      }
+
+      // The subquery is added only when at least one approval-process condition was appended.
+      // Otherwise AclFilter still holds its starting value.
+      if(AclFilter != "1=1")
+      {
+        where +=" AND F2Dossier.nodeid in (select DossierNodeId from ApprovalProcess where " + AclFilter + ")";
+      }
+
+
+      
+
+      if (this.ApprovalProcessApprover != null)
+      {
+        if (this.ApprovalProcessApprover.Any(p => !p.IsUndefined && p.DocId.HasValue))
+        {
+          // Undefined or id-less entries are sent as 0. The check above ensures at least one real
+          // id is present.
+          List<long> allApprovalProcessApproverDocIds = ApprovalProcessApprover.Select(p => p.DocId.HasValue ? p.DocId.Value : 0).ToList();
+          string selectQueryForInputXml;
+          string whereStringForInputXml;
+          // The ids are passed as an XML parameter. PreSelect gets the code that turns it into
+          // rows, and the IN clause reads those rows, so both parts must be used together.
+          this.GenerateIdListAsXML(allApprovalProcessApproverDocIds, "ApprovalProcessApproverIdList", "@ApprovalProcessApproverIdXMLHandle", "@ApprovalProcessApproverIdsAsXml", out selectQueryForInputXml, out whereStringForInputXml, out _approvalProcessApproverIdsAsXml);
+          
+          this.PreSelect += selectQueryForInputXml;
+          where += @" AND F2Dossier.nodeid in (select NodeId from NodeParty where PartyType=@approverPartyType and Active=1
+                                  and docId in (" + whereStringForInputXml + @"))";
+        }
+      }
+
+      if (this.ApprovalProcessInfoRecipients != null && this.ApprovalProcessInfoRecipients.Any(p => !p.IsUndefined && p.DocId.HasValue))
+      {
+        List<long> allApprovalProcessInfoRecipientDocIds = ApprovalProcessInfoRecipients.Select(p => p.DocId.HasValue ? p.DocId.Value : 0).ToList();
+        string selectQueryForInputXml;
+        string whereStringForInputXml;
+        this.GenerateIdListAsXML(allApprovalProcessInfoRecipientDocIds, "ApprovalProcessInfoRecipientsIdList", "@ApprovalProcessInfoRecipientsIdXMLHandle", "@ApprovalProcessInfoRecipientsIdsAsXml", out selectQueryForInputXml, out whereStringForInputXml, out _approvalProcessInfoRecipientsIdsAsXml);
+        
+        this.PreSelect += selectQueryForInputXml;
+        where += @" AND F2Dossier.nodeid in (select NodeId from NodeParty where PartyType=@infoRecipientPartyType and Active=1
+                                and docId in (" + whereStringForInputXml + @"))";
+      }
+
+      if (this.IsApprovalProcessInfoRecipient)
+      {
+        // The window setting is read from the container on every call.
+        var sharedSettsingsService = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>();
+        var syncWindowSize = sharedSettsingsService.InfoRecipientSyncWindowSize;
+        
+        where += " AND F2Dossier.nodeid in (select NodeId from NodeParty where PartyType=@infoRecipientPartyType and (AddedToInboxDate is not null and AddedToInboxDate + " + syncWindowSize.ToString() + " >= GETDATE()) and Active=1 and docId = @approvalinforecipientUserId and exists (select top 1 1 from approvalinforecipient where approvalinforecipient.recipientnodepartyid=nodeparty.id and approvalinforecipient.seen <> 1))";
+      }
+
+      // Only dossiers where the user is an active chat participant and whose latest inbox sortDate
+      // for that user is within the window. With no inbox row, the subquery is null and the
+      // dossier does not match.
+      if (this.IsApprovalChatOriented)
+      {
+        var ourSharedSettsingsService = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>();
+        var syncWindowSize = ourSharedSettsingsService.ChatOrientedSyncWindowSize;
+        where += $@" AND EXISTS
+                    (
+                      SELECT 1 
+                      FROM nodeparty 
+                      WHERE f2dossier.nodeid=nodeparty.nodeid 
+                        AND nodeparty.PartyType=@chatParticipantType 
+	                    AND active=1 
+	                    AND nodeparty.docId=@userDocId
+                    )
+                    AND
+                    (
+                      SELECT TOP 1 sortDate 
+                      FROM DossierLocation 
+                      WHERE location={((int)DossierLocationType.Inbox)} 
+                        AND docId = @userDocId 
+                        AND nodeId = F2Dossier.nodeId
+                      ORDER BY sortDate DESC
+                    ) + {syncWindowSize} >= GETDATE()";
+      }
+
+
+      // The approver must be on the process's current step, not just anywhere in it.
+      if (this.ApprovalProcessApproverCurrentStep != null)
+      {
+        if (this.ApprovalProcessApproverCurrentStep.Any(p => !p.IsUndefined && p.DocId.HasValue))
+        {
+          List<long> allApprovalProcessApproverDocIds = ApprovalProcessApproverCurrentStep.Select(p => p.DocId.HasValue ? p.DocId.Value : 0).ToList();
+          string selectQueryForInputXml;
+          string whereStringForInputXml;
+          this.GenerateIdListAsXML(allApprovalProcessApproverDocIds, "ApprovalProcessApproverCurrentStepIdList", "@ApprovalProcessApproverCurrentStepIdXMLHandle", "@ApprovalProcessApproverCurrentStepIdsAsXml", out selectQueryForInputXml, out whereStringForInputXml, out _approvalProcessApproverCurrentStepIdsAsXml);
+          
+          this.PreSelect += selectQueryForInputXml;
+          where += @" AND F2Dossier.nodeid in (select np.NodeId from NodeParty np where  np.PartyType=@approverPartyType and np.Active=1
+                                    and docId in (" + whereStringForInputXml + @")
+                                    and 
+                                    exists (select 1 
+                                              from  Approver app
+                                              join ApprovalProcess on app.ApprovalStepId = ApprovalProcess.CurrentStepId
+                                              where ApproverNodePartyId  =np.id))";
+        }
+      }
+
+      // Both the start date and the staff id are needed. The staff member matches as the version
+      // creator, as the one impersonated, or as the impersonator.
+      if (ApprovalProcessSearchFromDate.HasValue && ApprovalProcessSearchStaffId.HasValue)
+      {
+        where += @" AND F2Dossier.nodeid in (
+                  select distinct DossierNodeId 
+                    from 
+                      ApprovalProcessVersion 
+	                  join 
+	                    ApprovalProcess on ApprovalProcess_Id = ApprovalProcess.Id
+					          join 
+					            UserDetails on ApprovalProcessVersion.VersionCreatedActorUserId=userId 
+					          left join 
+					            impersonation on OnBehalfOfStaffId=UserDetails.StaffId and impersonation.scope = 1
+                    where (VersionCreatedDate >= @ApprovalProcessSearchFromDate) and (@ApprovalProcessSearchStaffId=Impersonation.StaffId or @ApprovalProcessSearchStaffId=UserDetails.StaffId or @ApprovalProcessSearchStaffId=VersionCreatedActorImpersonatorStaffId)";
+
+        // The action-type list closes the subquery bracket itself, so each branch must end with
+        // exactly one ")".
+        if (ApprovalProcessSearchVersionActionTypes != null && ApprovalProcessSearchVersionActionTypes.Count > 0)
+          where += " AND VersionCreatedActionType in (" + string.Join(",", ApprovalProcessSearchVersionActionTypes.Select(x => (int)x)) + "))";
+        else
+          where += ")";
+      }
+
+      if(ApprovalProcessApproverCurrentStepOrAfter != null)
+      {
+        if (this.ApprovalProcessApproverCurrentStepOrAfter.Any(p => !p.IsUndefined && p.DocId.HasValue))
+        {
+          where += GetAprovalProcessesWhereUserIsApproverOnCurrentOrLaterStep(ApprovalProcessApproverCurrentStepOrAfter.Select( p => p.DocId.Value).ToList(), false);
+        }
+      }
+
+      // A null ShowInactive counts as false, so only active versions are returned.
+      if(this.ShowInactive != true)
+        where += " and ActiveVersion = cast(1 as bit)";
+
+      if (this.ExchangeEntryId != null)          
+        where += " and ExchangeEntryId = @exchangeEntryId";
+
+
+      if (!string.IsNullOrWhiteSpace(TaskGuideKey))
+      {
+        if (TaskGuideKey.Trim().Equals(_("Undefined")))
+          where += " and parentNode.nodeType = 13 and not exists (select 1 from TaskGuideInstance where CaseNodeId = node.parentid)";
+        else
+          where += " and node.parentid in (select nodeid from F2Case join TaskGuideInstance on CaseNodeId = nodeid WHERE TaskGuideKey = @TaskGuideKey)";
+      }
+
+
+       // Process steps are filtered only together with a task guide key. Ids are written into the
+       // SQL as integers.
+       if(!string.IsNullOrWhiteSpace(TaskGuideKey) && SelectedProcessSteps != null && SelectedProcessSteps.Any())
+       {
+         string values = "(" + string.Join(",", SelectedProcessSteps.Select(i => (int)i?.Id).ToArray()) + ")";
+
+         where += " and F2Dossier.ProcessStepId in " + values;
+       }
+
+
+      // A positive id filters on that progress code. Zero or a negative id asks for cases with no
+      // progress code.
+      if (ProgressCode != null && ProgressCode.Id.HasValue)
+      {
+        if(ProgressCode.Id.Value > 0)
+          where += " and node.parentid in (select nodeid from F2Case WHERE ProgressCodeId = @ProgressCodeId)";
+        else
+          where += " and node.parentid in (select nodeid from F2Case WHERE ProgressCodeId is NULL)";
+      }
+      where = AddDossierExtensionSearchSql(where, Bool01, "Bool1", "@Bool01");
+      where = AddDossierExtensionSearchSql(where, Bool02, "Bool2", "@Bool02");
+      where = AddDossierExtensionSearchSql(where, Bool03, "Bool3", "@Bool03");
+      where = AddDossierExtensionSearchSql(where, Bool04, "Bool4", "@Bool04");
+      where = AddDossierExtensionSearchSql(where, Bool05, "Bool5", "@Bool05");
+      where = AddDossierExtensionSearchSql(where, Text01, "Text1", "@Text01");
+      where = AddDossierExtensionSearchSql(where, Text02, "Text2", "@Text02");
+      where = AddDossierExtensionSearchSql(where, Text03, "Text3", "@Text03");
+      where = AddDossierExtensionSearchSql(where, Text04, "Text4", "@Text04");
+      where = AddDossierExtensionSearchSql(where, Text05, "Text5", "@Text05");
+      where = AddDossierExtensionSearchSql(where, Text06, "Text6", "@Text06");
+      where = AddDossierExtensionSearchSql(where, Text07, "Text7", "@Text07");
+      where = AddDossierExtensionSearchSql(where, Text08, "Text8", "@Text08");
+      where = AddDossierExtensionSearchSql(where, Text09, "Text9", "@Text09");
+      where = AddDossierExtensionSearchSql(where, Text10, "Text10", "@Text10");
+
+      where = AddCaseExtensionSearchSql(where, CaseBool01, "Bool1", "@CaseBool01");
+      where = AddCaseExtensionSearchSql(where, CaseBool02, "Bool2", "@CaseBool02");
+      where = AddCaseExtensionSearchSql(where, CaseBool03, "Bool3", "@CaseBool03");
+      where = AddCaseExtensionSearchSql(where, CaseBool04, "Bool4", "@CaseBool04");
+      where = AddCaseExtensionSearchSql(where, CaseBool05, "Bool5", "@CaseBool05");
+      where = AddCaseExtensionSearchSql(where, CaseText01, "Text1", "@CaseText01");
+      where = AddCaseExtensionSearchSql(where, CaseText02, "Text2", "@CaseText02");
+      where = AddCaseExtensionSearchSql(where, CaseText03, "Text3", "@CaseText03");
+      where = AddCaseExtensionSearchSql(where, CaseText04, "Text4", "@CaseText04");
+      where = AddCaseExtensionSearchSql(where, CaseText05, "Text5", "@CaseText05");
+      where = AddCaseExtensionSearchSql(where, CaseText06, "Text6", "@CaseText06");
+      where = AddCaseExtensionSearchSql(where, CaseText07, "Text7", "@CaseText07");
+      where = AddCaseExtensionSearchSql(where, CaseText08, "Text8", "@CaseText08");
+      where = AddCaseExtensionSearchSql(where, CaseText09, "Text9", "@CaseText09");
+      where = AddCaseExtensionSearchSql(where, CaseText10, "Text10", "@CaseText10");
+
+
+
+      where = AddExtensionDataConstituentSearchStrings(where, this.ExtensionDataConstituentDictionaries);
+
+      // This limits where the dossier lives. Normal leaves out BA, library and private folders and
+      // binned nodes. Binned shows what the staff member binned or what lies in the user's binned
+      // location. Any adds nothing.
+      switch (this.SearchType)
+      {
+        case SearchTypes.Normal:
+          where += $" AND parentNode.nodeType NOT IN ({(int)NodeType.BAFolder}, {(int)NodeType.Library}, {(int)NodeType.Private}) AND node.binnedDate IS NULL";
+          break;
+        case SearchTypes.Binned:
+          where += $@"
+              AND node.id IN (SELECT id
+                                FROM [Node]
+                               WHERE node.binnedBy = @standardSearch_staffId
+                                 AND deleted IS NULL
+                                 AND nodetype = {(int)NodeType.Dossier}
+                              UNION
+                              SELECT nodeid 
+                                FROM [DossierLocation]
+                               WHERE location = {(int)DossierLocationType.Binned}
+                                 AND docId = @userDocId)
+              ";
+          break;
+        case SearchTypes.Library:
+          where += $" AND parentNode.nodeType = {(int)NodeType.Library} AND node.binnedDate IS NULL";
+          break;
+        case SearchTypes.Private:
+          where += $" AND parentNode.nodeType = {(int)NodeType.Private} AND node.binnedDate IS NULL";
+          break;
+        case SearchTypes.Any:
+          break;
+        case SearchTypes.AnyExceptBinned:
+          where += " AND node.binnedDate IS NULL";
+          break;
+      }
+
+      if (this.ActiveNodeId.HasValue)                                                                                  
+        where += " and activeNodeId  = @ActiveNodeId";
+
+      // AccessDimension 0 is the restriction being searched. Undefined means no such entry on the
+      // dossier, or for the Dossiers scope on an inheriting dossier's case.
+      if (AccessRestriction != null && AccessRestriction.IsUndefined)
+      {
+        switch (this.AccessRestrictionSearchType)
+        {
+          case BaseDocumentTypesSearch.Dossiers:
+            where += " and not exists\r\n" +
+                     "                          (\r\n" +
+                     "                            SELECT 1 FROM nodeaccess WHERE nodeid=node.Id and AccessDimension=0\r\n" +
+                     "                            UNION\r\n" +
+                     "                            SELECT 1 FROM nodeaccess join node casenode on node.inherit = 1 and casenode.id=nodeaccess.nodeid WHERE nodeaccess.nodeid=node.ParentId and casenode.nodetype=13 and AccessDimension=0\r\n" +
+                     "                          )";
+            break;
+          case BaseDocumentTypesSearch.Cases:
+            where += " and not exists\r\n" +
+                     "                          (\r\n" +
+                     "                            SELECT 1 FROM nodeaccess join node casenode on casenode.id=nodeaccess.nodeid WHERE nodeid=node.ParentId and casenode.nodetype=13 and AccessDimension=0\r\n" +
+                     "                          )";
+            break;
+          case BaseDocumentTypesSearch.DossiersAndCases:
+            where += " and not exists\r\n" +
+                     "                          (\r\n" +
+                     "                            SELECT 1 FROM nodeaccess WHERE nodeid=node.Id and AccessDimension=0\r\n" +
+                     "                            UNION\r\n" +
+                     "                            SELECT 1 FROM nodeaccess join node casenode on casenode.id=nodeaccess.nodeid WHERE nodeaccess.nodeid=node.ParentId and casenode.nodetype=13 and AccessDimension=0\r\n" +
+                     "                          )";
+            break;
+        }
+      }
+      else if (AccessRestriction != null && !AccessRestriction.IsUndefined)
+      {
+        // The chosen restriction id is checked both as an organization access group and as a
+        // user's staff id, so either kind of party matches.
+        switch (this.AccessRestrictionSearchType)
+        {
+          case BaseDocumentTypesSearch.Dossiers:
+            where += " and F2Dossier.NodeId in \r\n" +
+                     "                        (select node.id \r\n" +
+                     "                            from \r\n" +
+                     "                              node join \r\n" +
+                     "                              nodeaccess on node.id=nodeid\r\n" +
+                     "                            where \r\n" +
+                     "                              nodetype=14 and \r\n" +
+                     "                              GroupId = (select accessGroupId from organization where organizationId=@AccessRestrictionDocId) and \r\n" +
+                     "                              AccessDimension=0 and \r\n" +
+                     "                              deleted is null\r\n" +
+                     "                          union    \r\n" +
+                     "                          select \r\n" +
+                     "                              node.id \r\n" +
+                     "                            from \r\n" +
+                     "                              node join \r\n" +
+                     "                              nodeaccess on node.id=nodeid\r\n" +
+                     "                            where \r\n" +
+                     "                              nodetype=14 and \r\n" +
+                     "                              StaffId = (select [User].StaffId from [User] where userId=@AccessRestrictionDocId) and\r\n" +
+                     "                              AccessDimension=0 and \r\n" +
+                     "                              deleted is null)";
+            break;
+          case BaseDocumentTypesSearch.Cases:
+            where += " and F2Dossier.nodeid in\r\n" +
+                     "                         (select dossiernode.id \r\n" +
+                     "                            from node dossiernode\r\n" +
+                     "                            join node casenode on casenode.id = dossiernode.parentid\r\n" +
+                     "                            join nodeaccess on casenode.id=nodeid\r\n" +
+                     "                              where \r\n" +
+                     "                                casenode.nodetype=13 and \r\n" +
+                     "                                GroupId = (select accessGroupId from organization where organizationId=@AccessRestrictionDocId) and \r\n" +
+                     "                                AccessDimension=0 and \r\n" +
+                     "                                dossiernode.deleted is null\r\n" +
+                     "                          union    \r\n" +
+                     "                          select dossiernode.id \r\n" +
+                     "                            from node dossiernode\r\n" +
+                     "                            join node casenode on casenode.id = dossiernode.parentid\r\n" +
+                     "                            join nodeaccess on casenode.id=nodeid\r\n" +
+                     "                            where \r\n" +
+                     "                              casenode.nodetype=13 and \r\n" +
+                     "                              StaffId = (select [User].StaffId from [User] where userId=@AccessRestrictionDocId) and\r\n" +
+                     "                              AccessDimension=0 and \r\n" +
+                     "                              dossiernode.deleted is null)";
+            break;
+          case BaseDocumentTypesSearch.DossiersAndCases:
+            where += " and F2Dossier.nodeid in \r\n" +
+                     "                        (select node.id \r\n" +
+                     "                            from \r\n" +
+                     "                              node join \r\n" +
+                     "                              nodeaccess on node.id=nodeid\r\n" +
+                     "                            where \r\n" +
+                     "                              nodetype=14 and \r\n" +
+                     "                              GroupId = (select accessGroupId from organization where organizationId=@AccessRestrictionDocId) and \r\n" +
+                     "                              AccessDimension=0 and \r\n" +
+                     "                              deleted is null\r\n" +
+                     "                          union    \r\n" +
+                     "                          select \r\n" +
+                     "                              node.id \r\n" +
+                     "                            from \r\n" +
+                     "                              node join \r\n" +
+                     "                              nodeaccess on node.id=nodeid\r\n" +
+                     "                            where \r\n" +
+                     "                              nodetype=14 and \r\n" +
+                     "                              StaffId = (select [User].StaffId from [User] where userId=@AccessRestrictionDocId) and\r\n" +
+                     "                              AccessDimension=0 and \r\n" +
+                     "                              deleted is null\r\n" +
+                     "                          union\r\n" +
+                     "                          select dossiernode.id \r\n" +
+                     "                            from node dossiernode\r\n" +
+                     "                            join node casenode on casenode.id = dossiernode.parentid\r\n" +
+                     "                            join nodeaccess on casenode.id=nodeid\r\n" +
+                     "                              where \r\n" +
+                     "                                casenode.nodetype=13 and \r\n" +
+                     "                                GroupId = (select accessGroupId from organization where organizationId=@AccessRestrictionDocId) and \r\n" +
+                     "                                AccessDimension=0 and \r\n" +
+                     "                                dossiernode.deleted is null\r\n" +
+                     "                          union    \r\n" +
+                     "                          select dossiernode.id \r\n" +
+                     "                            from node dossiernode\r\n" +
+                     "                            join node casenode on casenode.id = dossiernode.parentid\r\n" +
+                     "                            join nodeaccess on casenode.id=nodeid\r\n" +
+                     "                            where \r\n" +
+                     "                              casenode.nodetype=13 and \r\n" +
+                     "                              StaffId = (select [User].StaffId from [User] where userId=@AccessRestrictionDocId) and\r\n" +
+                     "                              AccessDimension=0 and \r\n" +
+                     "                              dossiernode.deleted is null\r\n" +
+                     "                         )";
+            break;
+        }
+      }
+
+      // Dossiers linked from the folder. When LinkCreated is set, only links created after it
+      // count.
+      if (this.FolderNodeId.HasValue)
+      {
+        string linkSearchSpec = @"parentid = @FolderNodeId";
+
+        if (LinkCreated.HasValue)
+          linkSearchSpec += @" and created > @LinkCreated";
+
+        where += @" and F2Dossier.nodeid in (
+                                   SELECT targetid
+                                     FROM links JOIN node linknode on linknode.id = links.nodeid
+                                    WHERE " + linkSearchSpec + @"
+                                  )";
+      }
+      
+      if (this.LastUpdated.HasValue)
+        where += " and EsdhDossierBase.LastUpdated > @DossierLastUpdated";
+
+      if (this.BucketId.HasValue)
+      {
+        where += @" And 
+        (
+            F2dossier.nodeId in 
+            (
+                  select F2Dossier_NodeId
+                  From MeetingDossier
+                  where MeetingDossiersBucket_Id=@BucketId
+            )
+         )
+      ";
+      }
+
+      if(SecretariatDocId.HasValue)
+      {
+        if(SecretariatSearchType == SecretariatSearchEnum.ApprovalProcessesOnTheWay)
+        {
+          where += GetAprovalProcessesWhereUserIsApproverOnCurrentOrLaterStep(new List<long>() { SecretariatDocId.Value }, true);
+        }
+        else
+        {
+          // DontCare ignores the secretariat location and matches on the doc id alone.
+          string docIdPart  = SecretariatSearchType != SecretariatSearchEnum.DontCare ? "CurrentLocation = @SecretariatLocation AND "+ " docId = @SecretariatDocId": " docId = @SecretariatDocId";
+
+          // Both searches approvers and info recipients handled by the secretariat. Any other
+          // actor type adds nothing.
+          if (this.SecretariatActorType == SecretariatActorTypeSearchEnum.Both)
+          {
+            where += @" And 
+            (
+              F2dossier.nodeId in 
+              (
+                select nodeId from Approver
+                  join ApprovalSecretariat on Approver.SecretariatId = ApprovalSecretariat.Id
+                  join NodeParty on NodeParty.id = ApproverNodePartyId
+                where " + docIdPart + @"
+
+                union
+
+                select nodeId from ApprovalInfoRecipient
+                  join ApprovalSecretariat on ApprovalInfoRecipient.SecretariatId = ApprovalSecretariat.Id
+                  join NodeParty on NodeParty.id = RecipientNodePartyId
+                where " + docIdPart + @"
+              )
+            )";
+          }
+          else if (this.SecretariatActorType == SecretariatActorTypeSearchEnum.Approver)
+          {
+            where += @" And 
+            (
+              F2dossier.nodeId in 
+              (
+                select nodeId from Approver
+                  join ApprovalSecretariat on Approver.SecretariatId = ApprovalSecretariat.Id
+                  join NodeParty on NodeParty.id = ApproverNodePartyId
+                where " + docIdPart + @"
+              )
+            )";
+          }
+          else if (this.SecretariatActorType == SecretariatActorTypeSearchEnum.InfoRecipient)
+          {
+            where += @" And 
+            (
+              F2dossier.nodeId in 
+              (
+                select nodeId from ApprovalInfoRecipient
+                  join ApprovalSecretariat on ApprovalInfoRecipient.SecretariatId = ApprovalSecretariat.Id
+                  join NodeParty on NodeParty.id = RecipientNodePartyId
+                where " + docIdPart + @"
+              )
+            )";
+          }
+        }
+      }
+
+      // Only dossiers in the user's archive location.
+      if (SearchOnlyMyArchive)
+      {
+        where += @" AND exists(select top 1 1 from DossierLocation where docid=@userId and location=" + ((int)DossierLocationType.Archive).ToString() + " and nodeid = f2dossier.nodeid)\n";
+      }
+      where += this.SecondaryFieldsWhereExpression(cmd, uinf, currentUserId);
+
+      
+      where += this.AddFilterWhereExpression(cmd, uinf, currentUserId);
+
+      // The result is a chain of "and ..." pieces following the base expression. PreSelect must be
+      // run before it.
+      return where;
+    }
+    #endregion
+  }
+}

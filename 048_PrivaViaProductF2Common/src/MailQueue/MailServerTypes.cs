@@ -1,0 +1,11 @@
+namespace PrivaVia.Product.F2.Common.MailQueue
+{
+    /// <summary>
+    /// Implicit values; Smtp is 0.
+    /// </summary>
+    public enum MailServerTypes {
+        Smtp,
+        ExtendedSmtp,
+        M4Mail
+    }
+}

@@ -1,0 +1,93 @@
+namespace PrivaVia.Product.F2.Common
+{
+    /// <summary>
+    /// Tools introducing nodes, delivers the type given in this enum when the js-call. For a description of the convert-tools
+    /// please refer to each sections in the the IntroductionWizard.
+    /// See meta data to find this value for 
+    /// - Create dossier: StructuredCasePdfGenerator
+    /// - Create dossier and attach to existing: StructuredCasePdfGenerator
+    /// - Add document to dossier: StructuredCasePdfGenerator
+    /// More to come in other areas (sharepoint): Publiker (import): FolderImport
+    /// </summary>    
+    public enum NodeInfoTypes
+    {
+        /// <summary>
+        /// Case- or dossier-creation
+        /// </summary>
+        SupplCaseWorker,
+        /// <summary>
+        /// Send a mail or a multiple set of mails from F2
+        /// </summary>
+        SendMail,
+        /// <summary>
+        /// Import a folder of documents from the disk using filesystem watcher
+        /// </summary>
+        FolderImport,
+        /// <summary>
+        /// Import an e-mail with attachments from Outlook (F25) through the F25 addin
+        /// </summary>
+        MailImport,
+        /// <summary>
+        /// Create a pdf-document based on a predefined xml and docx (F2 web service)
+        /// </summary>
+        PDFGenerator,
+        /// <summary>
+        /// Other channels
+        /// </summary>
+        Other,
+        /// <summary>
+        /// Addition of unit-attachments
+        /// </summary>
+        SupplUnit,
+        /// <summary>
+        /// Distributes a dossier to a client
+        /// </summary>
+        DossierSend,
+        /// <summary>
+        /// Case attached based on a specialq list of approvers
+        /// </summary>
+        Approver,
+        /// <summary>
+        /// The NodeInfo was the result of a dispatch to the ITIRIS system
+        /// </summary>
+        OutputManagerDispatch,
+        /// <summary>
+        /// Approver that was created under another approver
+        /// </summary>
+        OnBehalfOfApprover,
+
+        /// <summary>
+        /// Document created by digital emails
+        /// </summary>
+        DigitalMail,
+
+        /// <summary>
+        /// BOM
+        /// </summary>
+        SendToBOM,
+
+        /// <summary>
+        /// F2AntiVirusScannerService (Error document that is uploaded when virus is detected)
+        /// </summary>
+        F2AntiVirusScannerService,
+
+        /// <summary>
+        /// Requisition
+        /// </summary>
+        Requisition,
+        /// <summary>
+        /// F2RestAntiVirusScanner (Error document that is uploaded when virus is detected)
+        /// </summary>
+        F2RestAntiVirusScanner,
+        /// <summary>
+        /// Undocumented channel type. Members have no explicit values, so new ones must go at the
+        /// end to keep stored numbers.
+        /// </summary>
+        NgDP,
+
+        /// <summary>
+        /// CShare
+        /// </summary>
+        CShare
+    }
+}

@@ -1,0 +1,81 @@
+using System.ComponentModel;
+using PrivaVia.Utility;
+
+namespace PrivaVia.Product.F2.Common
+{
+    /// <summary>
+    /// Tagversion of PrivaVia.Database.F2Connection.PartyType with an extended description attribute
+    /// </summary>
+    [TypeConverter(typeof(EnumLocalizer))]
+    public enum PartyType
+    {
+        /// <summary>
+        /// Values mirror the database party type and are stored, so existing numbers must never be
+        /// reused or changed.
+        /// </summary>
+        AdditionalUnit = 0,
+        ResponsibleUnit = 1,
+        CaseWorker = 2,
+        Sender = 3,
+        Receiver = 4,
+        CopyTo = 5,
+        ReceiverRegistration = 6,
+
+        // Used for Departmental printouts
+        IntroductionUnit = 7,
+        IntroductionDep = 8,
+        IntroductionDepartement = 9,
+        IntroductionMinister = 10,
+
+        SpecificSender = 11,
+        SpecificReceiver = 12,
+        AdditionalCaseWorker = 13,
+        InvolvedParty = 14,
+        Creator = 15,
+        BCCReceiver = 16,
+        /// <summary>
+        /// Number 18 is skipped between ChatParticipant and DossierAccessTypeRepresentation. New
+        /// members must not take it without checking stored data.
+        /// </summary>
+        ChatParticipant = 17,
+
+        #region Dossier Access
+
+        //For handling multiple users
+        DossierAccessTypeRepresentation = 19,
+
+        #endregion
+
+        #region OnBehalfOf
+        OnBehalfOfDepHead = 20,
+        OnBehalfOfMinister = 21,
+        AdditionalIntroductionUnit = 22,
+        #endregion
+
+
+        /// <summary>
+        /// Members are grouped by region, not by number, so the next free value is 37.
+        /// </summary>
+        IntroductionObserver = 23,
+
+        #region Requisition types
+        Requisitioner = 24,
+        Executor = 25,
+        #endregion
+
+        Approver = 26,
+        PrimaryParty = 27,
+        MeetingParticipant = 28,
+        MeetingStakeholder = 29,
+        Observer = 30,
+        MeetingAbsentee = 31,
+
+        ApprovalInfoRecipient = 32,
+        MeetingExternalStakeholder = 33,
+        ReplyTo = 34,
+
+        ActiveDocumentEditor = 35,
+
+        NoteParticipant = 36,
+    }
+}

@@ -1,0 +1,23 @@
+using PrivaVia.DateAndTime;
+using PrivaVia.Product.F2.Common.Dossiers;
+using PrivaVia.Product.F2.Common.SystemSettings;
+
+namespace PrivaVia.Product.F2.Common.Requisitions
+{
+    /// <summary>
+    /// Icon chosen for a requisition in lists; each Edited variant marks a change after sending.
+    /// </summary>
+    public enum RequisitionIcon
+    {
+        Retracted,
+        Assessed,
+        Executed,
+        Overdue,
+        OverdueEdited,
+        Urgent,
+        UrgentEdited,
+        OnTime,
+        OnTimeEdited,
+        Rejected
+    }
+}

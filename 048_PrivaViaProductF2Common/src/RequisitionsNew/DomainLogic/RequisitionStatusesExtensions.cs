@@ -1,0 +1,33 @@
+using System;
+
+namespace PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic
+{
+	public static class RequisitionStatusesExtensions
+	{
+		/// <summary>
+		/// Finished and both retracted states count as before acceptance. Any status not listed
+		/// throws, so a new enum member must be added to one group.
+		/// </summary>
+		public static bool IsBeforeReceiverAcceptance(this RequisitionStatuses status)
+		{
+			switch (status)
+			{
+				case RequisitionStatuses.Created:
+				case RequisitionStatuses.AwaitingReceiver:
+				case RequisitionStatuses.Finished:
+				case RequisitionStatuses.RetractedByPending:
+				case RequisitionStatuses.RetractedByAccepted:
+					return true;
+				case RequisitionStatuses.Forwarded:
+				case RequisitionStatuses.Accepted:
+				case RequisitionStatuses.Rejected:
+				case RequisitionStatuses.Answered:
+				case RequisitionStatuses.Approved:
+				case RequisitionStatuses.Completed:
+					return false;
+				default:
+					throw new InvalidOperationException(string.Format("Unknown {0} value encountered: {1}", nameof (RequisitionStatuses), status));
+			}
+		}
+	}
+}

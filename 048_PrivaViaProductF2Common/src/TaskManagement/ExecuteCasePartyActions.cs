@@ -1,0 +1,12 @@
+namespace PrivaVia.Product.F2.Common.TaskManagement
+{
+    public enum ExecuteCasePartyActions
+    {
+        Default,
+        GiveMoreInfo,
+        GetAssignedParties,
+
+        // Input forced definitions
+        ExecuteOne
+    }
+}

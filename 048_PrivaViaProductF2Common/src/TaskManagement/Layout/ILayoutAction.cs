@@ -1,0 +1,15 @@
+namespace PrivaVia.Product.F2.Common.TaskManagement.Layout;
+
+using Modules.Common.Services;
+
+/// <summary>
+/// A layout action named and tied to a record type, checked during layout validation.
+/// </summary>
+public interface ILayoutAction
+{
+    public string LayoutActionName { get; }
+
+    public string LayoutActionRecordType { get; }
+
+    void LayoutCheck(CheckLayoutArgs args);
+}

@@ -1,0 +1,26 @@
+using PrivaVia.Product.F2.Common.Domain;
+using PrivaVia.Product.F2.Common.Extensions;
+using PrivaVia.Product.F2.UIRules;
+
+namespace PrivaVia.Product.F2.Common.TaskManagement
+{
+    /// <summary>
+    /// Input for saving a task within a case.
+    /// </summary>
+    public class SaveTaskArgs
+    {
+        /// <summary>
+        /// Same as the TaskGuideInstanceId
+        /// </summary>
+        public long TaskId { get; set; }
+
+        public long CaseNodeId { get; set; }
+    }
+
+    /// <summary>
+    /// Adds nothing to the base result, so its logging comes entirely from TaskResultBase.
+    /// </summary>
+    public class SaveTaskResult : TaskResultBase
+    {
+    }
+}

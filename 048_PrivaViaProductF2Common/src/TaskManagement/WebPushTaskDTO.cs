@@ -1,0 +1,6 @@
+namespace PrivaVia.Product.F2.Common.TaskManagement;
+
+public class WebPushTaskDTO : ActionTaskBaseDTO
+{
+
+}

@@ -1,0 +1,11 @@
+namespace PrivaVia.Product.F2.Common
+{
+    public enum VerticalContentAlignment
+    {
+        /// <summary>
+        /// Stretch is the zero default.
+        /// </summary>
+        Stretch,
+        Bottom
+    }
+}

@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Rebus.Handlers;
+using Rebus.Logging;
+using Rebus.Messages;
+using Rebus.Pipeline;
+using Rebus.Retry;
+using Rebus.Retry.ErrorTracking;
+using Rebus.Retry.Simple;
+using Rebus.Threading;
+using Rebus.Time;
+using Rebus.Transport;
+
+namespace PrivaVia.Rebus
+{
+	/// <summary>
+	/// Wraps InMemErrorTracker with two extra rules. Once a handler marked NoRetryAttribute fails,
+	/// the message counts as failed at once. Second-level attempts ("-2nd-level" ids) whose message
+	/// type is not in BusDriver.locallyHandledFailures also fail at once.
+	/// </summary>
+	internal class SecondLevelRetryOnlyForLocalHandlersErrorTrackerHelper : IErrorTracker
+	{
+		private IErrorTracker realErrorTracker;
+		private readonly ConcurrentDictionary<HandlerTypeMessageTypePair, bool> hasNoRetryAttributeCache = new ConcurrentDictionary<HandlerTypeMessageTypePair, bool>();
+		private readonly ConcurrentDictionary<string, bool> failedHasNoRetryAttributeMessages = new ConcurrentDictionary<string, bool>();
+
+		public SecondLevelRetryOnlyForLocalHandlersErrorTrackerHelper(SimpleRetryStrategySettings simpleRetryStrategySettings,
+			IRebusLoggerFactory rebusLoggerFactory, IAsyncTaskFactory asyncTaskFactory,
+			ITransport transport, IRebusTime rebusTime)
+		{
+			realErrorTracker = new InMemErrorTracker(simpleRetryStrategySettings, rebusLoggerFactory, asyncTaskFactory,
+				transport, rebusTime);
+		}
+
+		public void CleanUp(string messageId)
+		{
+			realErrorTracker.CleanUp(messageId);
+			bool result;
+			// Drops the no-retry mark together with the inner tracker's state, so the id starts
+			// fresh if it is seen again.
+			failedHasNoRetryAttributeMessages.TryRemove(messageId, out result);
+		}
+
+		public IEnumerable<Exception> GetExceptions(string messageId)
+		{
+			return realErrorTracker.GetExceptions(messageId);
+		}
+
+		public string GetFullErrorDescription(string messageId)
+		{
+			return realErrorTracker.GetFullErrorDescription(messageId);
+		}
+
+		public string GetShortErrorDescription(string messageId)
+		{
+			return realErrorTracker.GetShortErrorDescription(messageId);
+		}
+
+		private bool HasFailedTooManyTimesCore(string messageId)
+		{
+			bool hasNoRetry;
+			// A no-retry mark wins over the inner tracker's failure count.
+			if (failedHasNoRetryAttributeMessages.TryGetValue(messageId, out hasNoRetry))
+				return true;
+
+			return realErrorTracker.HasFailedTooManyTimes(messageId);
+		}
+
+		public bool HasFailedTooManyTimes(string messageId)
+		{
+			if (!messageId.EndsWith("-2nd-level"))
+				return HasFailedTooManyTimesCore(messageId);
+
+			var currentMessageContext = MessageContext.Current;
+			var currentTransportMessage = currentMessageContext.TransportMessage;
+			if (currentTransportMessage == null)
+				return HasFailedTooManyTimesCore(messageId);
+
+			string messageTypeName;
+			if (!currentTransportMessage.Headers.TryGetValue(Headers.Type, out messageTypeName))
+				return HasFailedTooManyTimesCore(messageId);
+
+			var messageType = Type.GetType(messageTypeName);
+			// Second-level retry is kept only for types listed as handled locally; any other type
+			// goes straight to failure handling.
+			if (!BusDriver.locallyHandledFailures.Contains(messageType))
+				return true;
+
+			return HasFailedTooManyTimesCore(messageId);
+		}
+
+		public void MarkAsFinal(string messageId)
+		{
+			realErrorTracker.MarkAsFinal(messageId);
+		}
+
+		public void RegisterError(string messageId, Exception exception)
+		{
+			// The error is registered with the inner tracker first, so it is counted even when the
+			// no-retry lookup returns early.
+			realErrorTracker.RegisterError(messageId, exception);
+
+			var handlerInvokers = MessageContext.Current.IncomingStepContext?.Load<HandlerInvokers>();
+			if (handlerInvokers == null)
+				return;
+
+			var messageType = MessageContext.Current.Message?.Body?.GetType();
+			if (messageType == null)
+				return;
+
+			bool? hasNoRetry = null;
+			foreach (var handlerInvoker in handlerInvokers)
+			{
+				if (!(handlerInvoker.Handler is IHandleMessages))
+					continue;
+
+				bool currentNoRetry = HasNoRetryAttribute(((object)handlerInvoker.Handler).GetType(), messageType);
+				// All handlers of a message must agree on NoRetryAttribute. A mix throws from
+				// inside error registration.
+				if (hasNoRetry != null && hasNoRetry.Value != currentNoRetry)
+				{
+					throw new NotSupportedException("Multiple handlers with different HasNoRetryAttribute is not supported");
+				}
+
+				if (hasNoRetry == null)
+					hasNoRetry = currentNoRetry;
+			}
+
+			if (hasNoRetry == null)
+				return;
+
+			if (hasNoRetry.Value)
+			{
+				// The mark is only ever set here and is removed only by CleanUp.
+				failedHasNoRetryAttributeMessages[messageId] = true;
+			}
+		}
+
+
+
+		private bool HasNoRetryAttribute(Type handlerType, Type messageType)
+		{
+			// Cached per handler type and message type. The attribute counts when it is on the
+			// handler class, or on the Handle method that implements IHandleMessages for this
+			// message type.
+			var result = hasNoRetryAttributeCache.GetOrAdd(new HandlerTypeMessageTypePair(handlerType, messageType), htmt =>
+			{
+				if (htmt.HandlerType.GetCustomAttribute<NoRetryAttribute>() != null)
+					return true;
+
+				var handleMessageImplementation = typeof(IHandleMessages<>).MakeGenericType(messageType);
+				var handleMethod = handleMessageImplementation.GetMethod("Handle");
+
+				// GetInterfaceMap requires the handler to implement IHandleMessages for exactly
+				// this runtime message type.
+				var map = htmt.HandlerType.GetInterfaceMap(handleMessageImplementation);
+
+				MethodInfo targetMethod = null;
+				for (int i = 0; i < map.InterfaceMethods.Length; i++)
+				{
+					// Matching through the interface map also finds explicit interface
+					// implementations of Handle.
+					if (map.InterfaceMethods[i].Equals(handleMethod))
+					{
+						targetMethod = map.TargetMethods[i];
+						break;
+					}
+				}
+
+				return targetMethod.GetCustomAttribute<NoRetryAttribute>() != null;
+			});
+
+			return result;
+		}
+
+		private struct HandlerTypeMessageTypePair
+		{
+			public Type HandlerType { get; private set; }
+			public Type MessageType { get; private set; }
+
+			public HandlerTypeMessageTypePair(Type handlerType, Type messageType)
+				: this()
+			{
+				HandlerType = handlerType;
+				MessageType = messageType;
+			}
+
+			public override bool Equals(object obj)
+			{
+				if (!(obj is HandlerTypeMessageTypePair))
+					return false;
+
+				var pair = (HandlerTypeMessageTypePair)obj;
+				// Types are compared by reference identity, which matches the hash built from both
+				// types below.
+				return pair.HandlerType == HandlerType && pair.MessageType == MessageType;
+			}
+
+			public override int GetHashCode()
+			{
+				int hash = 23;
+				hash = hash * 37 + HandlerType.GetHashCode();
+				hash = hash * 37 + MessageType.GetHashCode();
+				return hash;
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using PrivaVia.Database;
+using PrivaVia.QueryTools;
+using PrivaVia.QueryTools.Utility;
+using DigitalMail.Server.Schema;
+using log4net;
+using Ramone;
+using Tavis.UriTemplates;
+
+namespace DigitalMail.Server.Utilities;
+
+public class DispatchHelper<T> where T : class
+  {
+    protected static readonly ILog Logger = LogManager.GetLogger(typeof(DispatchHelper<T>));
+  }

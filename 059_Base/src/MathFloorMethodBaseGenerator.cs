@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+using PrivaVia.F2.UIRules.Utility.Types;
+using F2ExtensionGenerator.Base.Specification.Actions;
+
+public class MathFloorMethodBaseGenerator : IMethodGenerator
+{
+    public string GetCSharpModelCode(string code, ExpressionType thisType, IReadOnlyList<string> parameters, bool IsInRecord)
+        => "Math.Floor(System.Convert.ToDecimal(" + parameters[0] + "))";
+
+    public string GetJavaScriptCode(string code, ExpressionType thisType, IReadOnlyList<string> parameters, bool IsInRecord)
+    {
+        string p = parameters[0];
+        // Collapses doubled backslashes in the already generated parameter text before it is
+        // placed into script.
+        string result = p.Replace(@"\\",@"\");
+        return "Actions.Floor(" + result + ")";
+    }
+}
