@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PrivaVia.Authenticate.Client;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Caching;
@@ -12,8 +11,8 @@ using System.Linq;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.NodeAccess;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 
 

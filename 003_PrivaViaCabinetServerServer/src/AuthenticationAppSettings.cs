@@ -1,4 +1,3 @@
-using PrivaVia.F2.Configuration;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server

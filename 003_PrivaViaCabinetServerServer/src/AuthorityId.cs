@@ -1,5 +1,4 @@
 using PrivaVia.Database;
-using PrivaVia.Macaroons;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server

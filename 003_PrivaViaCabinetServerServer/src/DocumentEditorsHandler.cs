@@ -2,19 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
-using PrivaVia.ApprovalsAndSignatures.Server.ApprovalAndSignature;
 using PrivaVia.Cabinet.Server.Server.Locking.DomainEvents;
-using PrivaVia.Cabinet.Server.Server.NodeHandlers;
 using PrivaVia.DocumentEditors;
 using log4net;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Server.DBInterface;
 using PrivaVia.Utility;
-using Crm.Library.Common.Collections;
-using Crm.Library.Data.DomainModel;
-using Crm.UIRules.Globalization;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

@@ -1,6 +1,5 @@
 using System.Collections;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Books.Implementation;
 using PrivaVia.Product.F2.Common.MergeFields;
 using PrivaVia.Utility;
 

@@ -13,7 +13,6 @@ using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using CuttingEdge.Conditions;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;
-using PrivaVia.Product.F2.UIRules;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

@@ -2,12 +2,9 @@ using System.Diagnostics.CodeAnalysis;
 using PrivaVia.Cabinet.Server.Server.Members;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Generic.Query;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Comment;
 using PrivaVia.Linq;
 using PrivaVia.Utility;
-using PrivaVia.Cabinet.Server.Server.Metering;
 using log4net;
 
 

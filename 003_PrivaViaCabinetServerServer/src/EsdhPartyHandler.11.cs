@@ -2,7 +2,6 @@ using PrivaVia.Cabinet.Server.Server.Members;
 using PrivaVia.Cabinet.Server.Server.SearchTemplates.SearchTemplatesParsing;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Reflection;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Members;

@@ -4,19 +4,12 @@ using System.Linq;
 using System.Data;
 using PrivaVia.Database;
 using System.Data.SqlClient;
-using PrivaVia.EntityTypes;
-using PrivaVia.Cabinet.Server.Server.EntityBehaviors;
-using PrivaVia.LEXRequest.Common;
 using Detached = PrivaVia.EntityTypes.Detached;
-using PrivaVia.StructuredTable;
 using DataTable = PrivaVia.EntityTypes.DataTable;
-using PrivaVia.Cabinet.Server.Server.Augmentations;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.F2.DAL;
-using PrivaVia.Product.F2.Common.EmployeePartyData;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Cabinet.Server.Server.Members;
 using PrivaVia.Utility;
 using PrivaVia.Cabinet.Server.Server.Organization;
@@ -25,7 +18,6 @@ using System.Buffers.Text;
 using PrivaVia.Comparison;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.DossierPartyData;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

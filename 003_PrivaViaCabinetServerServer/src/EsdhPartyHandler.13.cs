@@ -5,20 +5,11 @@ namespace PrivaVia.Cabinet.Server.Server
     using System.Data;
     using System.Data.SqlClient;
     using System.Linq;
-    using PrivaVia.Cabinet.Server.Server.Dossiers;
-    using PrivaVia.Cabinet.Server.Server.Mapping;
-    using PrivaVia.Cabinet.Server.Server.Organizations.Import;
-    using PrivaVia.Cabinet.Server.Server.Utils;
-    using PrivaVia.ConfigurationElementsAccess.Server;
-    using PrivaVia.Core;
     using PrivaVia.CPR;
     using PrivaVia.Database;
     using PrivaVia.ErrorHandling;
     using PrivaVia.Log;
-    using PrivaVia.Product.F2.BusinessLogic.Services;
     using PrivaVia.Utility;
-    using static PrivaVia.Product.F2.Common.DossierCommon;
-    using PrivaVia.Core.Common;
 
     public static partial class EsdhPartyHandler
     {

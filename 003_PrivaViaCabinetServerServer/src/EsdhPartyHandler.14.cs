@@ -4,10 +4,6 @@ using PrivaVia.Utility;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Comment;
-using PrivaVia.Product.F2.Common.Lookup;
-using PrivaVia.Product.F2.Common.MetaData;
-using PrivaVia.Product.F2.Common.Versioning;
 
 
 namespace PrivaVia.Cabinet.Server.Server {

@@ -1,4 +1,3 @@
-using PrivaVia.Cabinet.Config;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.CPR;
 using PrivaVia.Cabinet.Server.Server.Node;
@@ -6,9 +5,7 @@ using PrivaVia.Cabinet.Server.Server.NodeInfo;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
 using PrivaVia.CPR;
 using PrivaVia.Database;
-using PrivaVia.Database.CacheSubscriptions;
 using PrivaVia.ErrorHandling;
-using PrivaVia.UOSE;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;

@@ -8,7 +8,6 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Cabinet.Server.Server.DistributionList;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.Party;
-using PrivaVia.Cabinet.Server.Server.Security;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier;

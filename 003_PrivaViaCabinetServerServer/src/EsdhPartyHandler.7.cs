@@ -6,29 +6,13 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using PrivaVia;
-using PrivaVia.Cabinet.Server.Server.AzureBlobStorage;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.Rebus;
 using PrivaVia.Product.F2.Common.SuggestionService;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.ExchangeInboundProcessing;
-using PrivaVia.Cabinet.Server.Server.ExchangeOutboundProcessing;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
-using PrivaVia.Product.F2.Common.CaseHearingParties;
-using PrivaVia.Product.F2.Common.DistributionLists;
-using PrivaVia.Product.F2.Common.Ldap.Caching;
-using PrivaVia.Cabinet.Server.Server.Logging;
-using PrivaVia.Product.F2.Common.Pdf;
-using PrivaVia.Product.F2.Common.Notification;
-using PrivaVia.Product.F2.Common.Customer;
-using PrivaVia.Product.F2.Common.Product;
-using PrivaVia.Product.F2.Common.WorkflowEngine;
-using PrivaVia.Product.F2.Common.WorkflowEngine.Model;
-using PrivaVia.Product.F2.Common.F2State;
-using PrivaVia.Product.F2.Common.RecipientData;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

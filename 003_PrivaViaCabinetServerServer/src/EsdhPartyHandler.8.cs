@@ -6,30 +6,15 @@ using PrivaVia.Product.F2.Common.Members;
 
 using PrivaVia.Utility;
 using PrivaVia.StringUtility;
-using PrivaVia.CPROTools;
-using PrivaVia.Expressions;
 
 
 using System.Data.SqlClient;
 using PrivaVia.Database;
-using PrivaVia.Windows.MessageHandling;
 using Macaroon.Net;
-using PrivaVia.MembershipInvitationClient;
 using PrivaVia.Office.Common;
-using PrivaVia.F2.Confirmations;
-using PrivaVia.CPort.Site;
 using System.Linq;
 using PrivaVia.Cabinet.Server.Server.Members;
 using PrivaVia.Product.F2.Common.SuggestionService;
-using PrivaVia.UserDetails;
-using PrivaVia.IdPortenClient;
-using PrivaVia.MRAV;
-using PrivaVia.Product.F2.Common.Members.SATCommunities;
-using PrivaVia.StringUtility.Algorithms;
-using PrivaVia.Product.F2.Common.Push;
-using PrivaVia.Printing;
-using PrivaVia.PrintNodeClient;
-using PrivaVia.ESDH.Print;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

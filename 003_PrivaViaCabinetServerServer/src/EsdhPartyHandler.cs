@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using System.Reflection;
 using PrivaVia.Cabinet.Server.Server.F2.Services;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Cabinet.Server.Server.Access;
-using PrivaVia.Cabinet.Server.Server.Helper;
 using PrivaVia.CPR;
 using PrivaVia.Database;
 using PrivaVia.Cabinet.Server.Server.PushNotifications;

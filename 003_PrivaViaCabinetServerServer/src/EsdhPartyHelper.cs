@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PrivaVia.Cabinet.Server.Server;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Lookup;
 using PrivaVia.Utility;
 using PrivaVia.Cabinet.Server.Server.Members;
 

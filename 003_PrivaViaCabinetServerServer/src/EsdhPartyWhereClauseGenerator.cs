@@ -4,7 +4,6 @@ using System.Text;
 using PrivaVia.CPR;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Castle;
-using PrivaVia.Cabinet.Server.Database;
 using System.Linq;
 
 namespace PrivaVia.Cabinet.Server.Server

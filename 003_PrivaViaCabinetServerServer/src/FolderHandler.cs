@@ -4,12 +4,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Xml;
-using PrivaVia.Authenticate.Client;
 using PrivaVia.Database;
-using PrivaVia.Database.CoreExtensions;
 using PrivaVia.Database.Generic;
-using PrivaVia.Cabinet.Server.Server.API.Targets;
-using PrivaVia.Cabinet.Server.Server.API.Targets.Enums;
 using PrivaVia.Cabinet.Server.Server.Caching;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.Members;
@@ -21,7 +17,6 @@ using PrivaVia.Product.F2.Common.FolderTrees;
 using PrivaVia.Utility;
 using log4net;
 using PrivaVia.Cabinet.Server.Server.License;
-using PrivaVia.Windows.Common;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

@@ -1,4 +1,3 @@
-using PrivaVia.Product.F2.Common.LogoutAll;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

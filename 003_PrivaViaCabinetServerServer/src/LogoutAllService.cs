@@ -1,8 +1,6 @@
-using PrivaVia.MailMerge;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.LogoutAll;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.DomainEvents;

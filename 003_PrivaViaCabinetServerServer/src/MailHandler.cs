@@ -14,7 +14,6 @@ using PrivaVia.PdfGenerator.Common.Domain;
 using PrivaVia.PdfGenerator.Server;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Documents;
-using PrivaVia.Product.F2.Common.Exceptions;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
 using PrivaVia.Windows.FileHandling;

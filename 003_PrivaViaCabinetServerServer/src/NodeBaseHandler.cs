@@ -8,7 +8,7 @@ using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

@@ -8,7 +8,6 @@ using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.NodeChanged;
-using PrivaVia.Product.F2.Common.NodeDomainEvents;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server

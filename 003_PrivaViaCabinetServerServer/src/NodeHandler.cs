@@ -8,9 +8,8 @@ using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using System.Linq;
-using PrivaVia.Database.Extensions;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
 using log4net;
 

@@ -6,7 +6,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Product.F2.Common.BetaMode;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.F2Case;
+using static PrivaVia.Product.F2.Common.F2Case;
 using PrivaVia.Product.F2.Common.F2Subscriptions.ApprovalProcess;
 using PrivaVia.Product.F2.Common.F2UserSettings;
 using PrivaVia.Product.F2.Common.OutputManager;

@@ -3,15 +3,10 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.Abstractions;
 using PrivaVia.StringUtility;
 using PrivaVia;
 using PrivaVia.Cabinet.Server.Server;
 using PrivaVia.Database;
-using PrivaVia.Cabinet.Server.Server.SQLBuilding;
-using PrivaVia.Product.F2.Common.Exceptions;
-using PrivaVia.Cabinet.Server.Server.PartyRegistry;
-using PrivaVia.Cabinet.Server.Server.F2.Extensions;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

@@ -1,4 +1,3 @@
-using PrivaVia.Abstractions;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

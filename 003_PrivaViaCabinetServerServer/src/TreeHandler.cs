@@ -8,10 +8,8 @@ using PrivaVia.Utility;
 
 using PrivaVia.Product.F2.Common;
 using isr = PrivaVia.F2.Interface.StorageRoot;
-using PrivaVia.Product.F2.Common.NodeAccess;
-using PrivaVia.Product.F2.Common.NodeHierarchy.Interface;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Cabinet.Server.Log;
-using PrivaVia.Cabinet.Server.Server.Node.ExecXsltRemote;
 using PrivaVia.Cabinet.Server.Server.Node.DomainEvents;
 
 namespace PrivaVia.Cabinet.Server.Server

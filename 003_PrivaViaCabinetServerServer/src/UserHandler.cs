@@ -7,7 +7,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
 using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Product.F2.Common.ErrorHandling;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using log4net;
 using PrivaVia.Caching;

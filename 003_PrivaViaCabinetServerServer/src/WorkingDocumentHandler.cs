@@ -9,27 +9,14 @@ using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.History;
-using PrivaVia.Cabinet.Server.Server.ITSystem;
-using PrivaVia.Cabinet.Server.Server.Template;
-using PrivaVia.Cabinet.Server.SignatureIntegration;
-using PrivaVia.Cabinet.Server.SignatureIntegration.Guard.ForDatabaseCommands;
 using PrivaVia.Castle;
 using PrivaVia.Database;
-using PrivaVia.Database.DbSchemaInformation;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Generic.GenericSearching;
 using PrivaVia.EncodingTools;
 using PrivaVia.ErrorHandling;
-using PrivaVia.OfficeOnline.Log;
-using PrivaVia.OfficeOnline.Wopi.Utility;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.A2ExecutionPlans;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.DossierOperations;
-using PrivaVia.Product.F2.Common.FieldPermissions;
-using PrivaVia.Product.F2.Common.FilteredList;
-using PrivaVia.Product.F2.Common.IT;
-using PrivaVia.Product.F2.Common.LargeFilteredList;
 using PrivaVia.Product.F2.Common.Templates;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
@@ -37,7 +24,6 @@ using log4net;
 using File = System.IO.File;
 using Path = System.IO.Path;
 using PrivaVia.F2;
-using PrivaVia.Cabinet.Server.Server.Notifications;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

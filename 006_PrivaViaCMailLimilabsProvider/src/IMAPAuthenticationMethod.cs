@@ -1,8 +1,5 @@
-using PrivaVia.Core;
 using PrivaVia.CMail;
 using PrivaVia.Log;
-using PrivaVia.Common.CMail;
-using PrivaVia.CMail.LimilabsProvider.Extensions;
 using Limilabs.Client.IMAP;
 using Limilabs.Client.IMAP.Responses;
 using Limilabs.Mail.Headers;
@@ -10,7 +7,6 @@ using Limilabs.Mail.MIME;
 using static PrivaVia.Log.LoggerTextWriterTraceListener;
 using RLog = PrivaVia.Common.CMail.CustomLimilabsMailLogger;
 using PrivaVia.Utility;
-using PrivaVia.Common;
 
 namespace PrivaVia.CMail.LimilabsProvider
 {

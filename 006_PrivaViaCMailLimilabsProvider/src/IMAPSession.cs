@@ -2,7 +2,6 @@ using log4net;
 
 namespace PrivaVia.CMail.LimilabsProvider
 {
-	using Exceptions;
 	using FolderInfo = Limilabs.Client.IMAP.FolderInfo;
 
     /// <summary>

@@ -1,6 +1,4 @@
 using PrivaVia.CMail;
-using PrivaVia.Common;
-using PrivaVia.Data;
 using Limilabs.Mail.MIME;
 using System;
 using System.Collections.Generic;
@@ -9,12 +7,9 @@ using System.Linq;
 using System.Text;
 using System.Linq.Expressions;
 using Ramone.Utility;
-using PrivaVia.MessageFlows.SendContext;
 using Limilabs.Mail.Headers;
 using static PrivaVia.CMail.LimilabsProvider.LimilabsMail;
 using PrivaVia.Utility;
-using static PrivaVia.Utility.Crypto;
-using PrivaVia.Core;
 using Limilabs.Mail.MSG;
 
 namespace PrivaVia.CMail.LimilabsProvider

@@ -1,4 +1,3 @@
-using PrivaVia.Core;
 using PrivaVia.CMail;
 using PrivaVia.Log;
 using PrivaVia.Utility;

@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using PrivaVia.Linq;
-using SQLAPI;
 using StrUtil = PrivaVia.StringUtility.Utility;
 
 namespace PrivaVia.Database

@@ -9,7 +9,6 @@ using PrivaVia.Collections.Dictionary;
 using PrivaVia.Database;
 using PrivaVia.DBAppSettings.Utility;
 using PrivaVia.ErrorHandling;
-using PrivaVia.Extensions;
 using PrivaVia.Utility;
 using Castle.MicroKernel;
 using CuttingEdge.Conditions;

@@ -1,5 +1,4 @@
-using PrivaVia.F2.Configuration;
-using PrivaVia.Utility.ApplicationEventBus;
+using static PrivaVia.Utility.ApplicationEventBus;
 
 namespace PrivaVia.F2
 {

@@ -11,7 +11,6 @@ using PrivaVia.F2.Rest.Interface.Chats;
 using PrivaVia.F2.Rest.Interface.Parties;
 using PrivaVia.F2.Rest.Interface.Cases;
 using PrivaVia.F2.Rest.Interface.Documents;
-using PrivaVia.F2.Rest.Interface.SecurityGroups;
 using PrivaVia.F2.Rest.Interface.Matters;
 using PrivaVia.F2.Rest.Interface.MergeFields;
 using PrivaVia.F2.Rest.Interface.Meetings;
@@ -23,9 +22,7 @@ using PrivaVia.F2.Rest.Interface.Collections;
 using PrivaVia.F2.Rest.Interface.EnumerationItems;
 using PrivaVia.F2.Rest.Interface.Approvals;
 using PrivaVia.F2.Rest.Interface.OAuth;
-using PrivaVia.F2.Rest.Interface.TaskManagement;
 using PrivaVia.F2.Rest.Interface.MailImport;
-using PrivaVia.F2.Rest.Interface.SubmissionEventLog;
 
 namespace PrivaVia.F2.Rest.Interface
 {

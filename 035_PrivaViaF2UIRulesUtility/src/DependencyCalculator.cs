@@ -5,7 +5,6 @@ using static PrivaVia.F2.UIRules.Utility.ExpressionConversion.Expr;
 using static PrivaVia.F2.UIRules.Utility.ExpressionConversion.Expr.Lambda;
 using static PrivaVia.F2.UIRules.Utility.Types.ExpressionType;
 using System.Linq;
-using static PrivaVia.F2.UIRules.Utility.ExpressionConversion.ExpressionIteratorTDBU;
 
 namespace PrivaVia.F2.UIRules.Utility
 {

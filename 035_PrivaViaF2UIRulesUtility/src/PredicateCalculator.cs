@@ -1,6 +1,5 @@
 using PrivaVia.F2.UIRules.AST;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
-using PrivaVia.F2.UIRules.TypeChecking;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Methods;

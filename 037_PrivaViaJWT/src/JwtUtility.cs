@@ -1,4 +1,3 @@
-using PrivaVia.JSON;
 using PrivaVia.Security;
 using PrivaVia.Utility;
 using PrivaVia.Web;

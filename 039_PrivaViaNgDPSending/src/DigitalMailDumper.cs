@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using PrivaVia.NgDP.DigitalMail;
+using static PrivaVia.NgDP.DigitalMail;
 using PrivaVia.Log;
 
 namespace PrivaVia.NgDP.Sending

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PrivaVia.NgDP.DigitalMail;
+using static PrivaVia.NgDP.DigitalMail;
 using Tavis.UriTemplates;
 
 namespace PrivaVia.NgDP.Sending

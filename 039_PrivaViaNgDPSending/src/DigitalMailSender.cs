@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using PrivaVia.NgDP.DigitalMail;
+using static PrivaVia.NgDP.DigitalMail;
 
 namespace PrivaVia.NgDP.Sending
 {

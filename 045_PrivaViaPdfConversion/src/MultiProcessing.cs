@@ -16,11 +16,9 @@ using PrivaVia.Pdf.Common;
 using PrivaVia.Pdf.Common.Configuration;
 using PrivaVia.Pdf.Common.Multiprocessing;
 using PrivaVia.Pdf.Common.Multiprocessing.Diagnostics;
-using PrivaVia.Pdf.Conversion.DesktopIsolation;
 using PrivaVia.Pdf.Slave;
 using PrivaVia.Windows.FileHandling;
 using PrivaVia.Windows.ProcessUtility;
-using PrivaVia.DebugUtils;
 using System.IO.Pipes;
 
 namespace PrivaVia.Pdf.Conversion {

@@ -7,7 +7,6 @@ using System.IO.Pipes;
 using System.Threading;
 using PrivaVia.Pdf.Common.Multiprocessing;
 using PrivaVia.Windows.ProcessUtility;
-using PrivaVia.Pdf.Conversion.DesktopIsolation;
 using Microsoft.Win32.SafeHandles;
 
 namespace PrivaVia.Pdf.Conversion

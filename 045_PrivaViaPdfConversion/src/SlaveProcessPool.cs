@@ -12,12 +12,10 @@ using System.Security;
 using System.Runtime.InteropServices;
 using PrivaVia.Collections;
 using PrivaVia.Collections.Dictionary;
-using PrivaVia.DebugUtils;
 using PrivaVia.Log;
 using PrivaVia.Pdf.Common;
 using PrivaVia.Pdf.Common.Configuration;
 using PrivaVia.Pdf.Common.Multiprocessing;
-using PrivaVia.Pdf.Conversion.DesktopIsolation;
 using PrivaVia.Windows.WinApi;
 
 namespace PrivaVia.Pdf.Conversion

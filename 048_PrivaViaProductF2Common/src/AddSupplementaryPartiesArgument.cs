@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PrivaVia.Product.F2.Common.Requisitions.Internal;
 
 namespace PrivaVia.Product.F2.Common
 {

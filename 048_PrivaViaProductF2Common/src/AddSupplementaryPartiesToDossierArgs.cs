@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PrivaVia.Product.F2.Common.DossierOperations;
-using PrivaVia.Product.F2.Common.Requisitions.Internal;
 using Newtonsoft.Json;
 
 namespace PrivaVia.Product.F2.Common

@@ -9,8 +9,6 @@ using PrivaVia.Product.F2.Common.NgDP;
 using PrivaVia.Product.F2.Common.NodeChanged;
 using PrivaVia.Product.F2.Common.OutputManager;
 using PrivaVia.Product.F2.Common.Requisitions;
-using PrivaVia.Db.Common;
-using PrivaVia.Product.Esdh.Modules.Chat;
 using PrivaVia.Product.F2.Common.Dossiers;
 
 namespace PrivaVia.Product.F2.Common

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
-using PrivaVia.Data;
 using System.Reflection;
-using PrivaVia.F2.Utility;
 using System.Data.SqlClient;
-using PrivaVia.Core;
 using PrivaVia.Parsing;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Utility.Extensions;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Product.F2.Common

@@ -1,4 +1,3 @@
-using PrivaVia.DataAccess;
 using PrivaVia.Product.F2.Common;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using PrivaVia.Database.DAL.EntityClasses;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Product.F2.Common

@@ -1,6 +1,4 @@
 using PrivaVia.Utility;
-using PrivaVia.Database.DAL.EntityClasses;
-using PrivaVia.Database.DAL.HelperClasses;
 
 namespace PrivaVia.Product.F2.Common
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.SqlCorrelated;
 using PrivaVia.Functional;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;

@@ -7,14 +7,12 @@ using PrivaVia.Utility;
 using PrivaVia.StringUtility;
 using PrivaVia.Modelling;
 using PrivaVia.Product.F2.Common.Party;
-using PrivaVia.Product.F2.Common.Modules.UIConstraints;
 using PrivaVia.Product.F2.Common.DistributionList;
 
 using ProtoBuf;
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Mail;
-using PrivaVia.Product.F2.Common.Party.OutOfOffice;
 using Castle.Core.Internal;
 
 namespace PrivaVia.Product.F2.Common

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
-using DynamicEnums;
 
 namespace PrivaVia.Product.F2.Common
 {

@@ -1,11 +1,9 @@
 using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.Product.ASPService;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Cases;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.PdfFormGenerators.Models;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;

@@ -4,23 +4,16 @@ using System.Text;
 using PrivaVia.Database;
 using System.Collections.Generic;
 using PrivaVia.Utility;
-using PrivaVia.Database.Rules;
 using PrivaVia.Office;
 using PrivaVia.F2.CSearch.Common;
 using System.Xml.Serialization;
 using System.Data.SqlClient;
-using PrivaVia.Product.F2.Common.ApprovalProcess.ApprovalVerification;
 using PrivaVia.Product.F2.Common.ApprovalProcess.Secretariat;
 using PrivaVia.Product.F2.Common.SearchTemplates.Utility;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
-using PrivaVia.Product.F2.Common.Extensions.Services;
 using PrivaVia.Castle;
 using Castle.MicroKernel.Registration;
-using PrivaVia.Messaging;
 using PrivaVia.F2.UIRules;
-using PrivaVia.Product.F2.Common.ApprovalProcess.ApprovalVerification.NEW;
-using PrivaVia.Product.F2.Common.F2Document;
-using PrivaVia.Product.F2.Common.Extensions.DataConstituents;
 using PrivaVia.Product.F2.Common.ApprovalProcess.Versions;
 
 namespace PrivaVia.Product.F2.Common

@@ -1,14 +1,10 @@
 using PrivaVia.F2;
-using PrivaVia.F2.UIRules.Filters;
-using PrivaVia.F2.UIRules.SearchTemplates;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.Product.F2.Common.ProcessingQueue;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
-using PrivaVia.F2.SearchTemplates.Utility;
 using PrivaVia.Utility;
 using System.Xml.Serialization;
 using PrivaVia.Product.F2.Common.ApprovalProcess.Versions;

@@ -1,4 +1,3 @@
-using PrivaVia.Database.DAL.EntityClasses;
 
 namespace PrivaVia.Product.F2.Common
 {

@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using PrivaVia.Database.Generic;
 using PrivaVia.Utility;
-using PrivaVia.Database.Converter;
 using PrivaVia.Castle;
 using System.Collections.Generic;
 using System.Linq;

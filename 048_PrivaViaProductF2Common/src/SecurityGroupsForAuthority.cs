@@ -1,6 +1,5 @@
 using PrivaVia.Product.F2.Common.SecurityGroups;
 using PrivaVia.Utility;
-using PrivaVia.Utility.List;
 using System;
 using System.Collections.Generic;
 

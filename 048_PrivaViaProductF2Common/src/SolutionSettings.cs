@@ -1,4 +1,3 @@
-using PrivaVia.ExceptionManagement;
 
 
 namespace PrivaVia.Product.F2.Common

@@ -4,7 +4,6 @@ using System.Security.Cryptography.X509Certificates;
 using PrivaVia.DBAppSettings;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;
-using DigitalMail.Services.Utility;
 
 namespace DigitalMail.Server;
 

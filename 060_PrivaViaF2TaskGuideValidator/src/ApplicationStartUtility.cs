@@ -1,7 +1,4 @@
-using PrivaVia.F2.BatchDataProcessing.Extensions;
-using PrivaVia.F2.BatchDataProcessing.Settings;
 using PrivaVia.F2.StandaloneParser;
-using PrivaVia.F2.StandaloneParser.Settings;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using System;

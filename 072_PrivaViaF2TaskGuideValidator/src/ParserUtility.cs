@@ -6,11 +6,11 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement;
 using System.Collections.Generic;
 using System.Xml.Schema;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing.InfoFieldsValidator;
+using static PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing.InfoFieldsValidator;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating.FormsValidator;
+using static PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating.FormsValidator;
 using PrivaVia.ErrorHandling;
 using PrivaVia.F2.StandaloneParser;
 

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;
-using PrivaVia.XmlStore;
 
 namespace PrivaVia.ErrorHandling
 {

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using PrivaVia.Lib.Gui20.Modelling;
 using PrivaVia.Modelling;
 
 namespace PrivaVia.Modelling

@@ -9,13 +9,8 @@ using System.Text.RegularExpressions;
 using PrivaVia.Log;
 using System.Linq;
 using System.Xml.Serialization;
-using PrivaVia.Utility.Localization;
-using PrivaVia.Dom.ASOT.Models.Common;
 using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
-using PrivaVia.Dom.ASOT;
-using PrivaVia.Utility.Localization.Models;
-using PrivaVia.Utility.Localization.Data;
 
 namespace PrivaVia.Utility
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using PrivaVia.Database;
 using PrivaVia.DBAppSettings;
 using PrivaVia.Logging;
-using PrivaVia.Resources;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.ADFS

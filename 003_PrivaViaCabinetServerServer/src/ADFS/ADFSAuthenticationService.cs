@@ -6,7 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using PrivaVia.Collections.Dictionary;
 using PrivaVia.ErrorHandling;
-using PrivaVia.Resources;
 using PrivaVia.Security;
 using PrivaVia.Utility;
 using log4net;

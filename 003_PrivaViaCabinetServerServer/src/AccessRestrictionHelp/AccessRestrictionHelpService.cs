@@ -1,14 +1,8 @@
-using PrivaVia.Cabinet.Server.Server.Dossiers.Handler;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Operations.DTO;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Operations.Handler;
 using PrivaVia.Database;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.DataActivity;
 using PrivaVia.Product.F2.Common.DossierOperations;
-using PrivaVia.Product.F2.Common.Exceptions;
-using PrivaVia.Product.F2.Common.Parties;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.SecurityGroups.Utility;
 

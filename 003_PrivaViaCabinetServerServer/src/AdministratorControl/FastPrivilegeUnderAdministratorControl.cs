@@ -4,7 +4,7 @@ using System;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
 using PrivaVia.Product.F2.Common.EventLog;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using Castle.Core.Internal;
 

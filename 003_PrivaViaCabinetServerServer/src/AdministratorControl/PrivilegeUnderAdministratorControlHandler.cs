@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog;
 using PrivaVia.Cabinet.Server.Server.AdministratorControl.Remover;
 using PrivaVia.Database.Generic;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 
 #endregion
 

@@ -5,7 +5,7 @@ using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
 using PrivaVia.Product.F2.Common.EventLog;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 
 #endregion

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.Cabinet.Server.Server.ApprovalProcess.DomainEvents;
 using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using PrivaVia.Castle;
 using PrivaVia.Client;
-using PrivaVia.Client.Config;
-using PrivaVia.Core.Diagnostics;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.ApprovalProcess;

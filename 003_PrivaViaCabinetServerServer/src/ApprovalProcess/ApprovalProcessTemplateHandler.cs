@@ -6,7 +6,7 @@ using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Product.F2.Common.F2Subscriptions.ApprovalProcess;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 
 

@@ -1,7 +1,6 @@
 using System;
 using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
-using PrivaVia.F2.Settings.ApprovalProcess;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Product.F2.Common.CurrentUser;

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Transaction;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;

@@ -8,7 +8,6 @@ using PrivaVia.Utility;
 using log4net;
 using CuttingEdge.Conditions;
 using PrivaVia.DBAppSettings;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Templates;
 using PrivaVia.Product.F2.Common.F2Subscriptions.ApprovalProcess;
 
 namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess

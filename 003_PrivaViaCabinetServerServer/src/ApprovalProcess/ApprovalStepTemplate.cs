@@ -4,7 +4,6 @@ using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
 using PrivaVia.DBAppSettings;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Templates;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.F2Subscriptions.ApprovalProcess;
 using log4net;

@@ -1,4 +1,3 @@
-using PrivaVia.Cabinet.Server.Server.ApprovalProcess.Utilities;
 using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
@@ -7,11 +6,6 @@ using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Product.F2.Common.ApprovalProcess.Secretariat;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Impersonation;
-using PrivaVia.Product.F2.Common.Messages.Attributes;
-using PrivaVia.Product.F2.Common.Messages.Parser;
-using PrivaVia.Product.F2.Common.Sending;
-using PrivaVia.Product.F2.Common.UnitNodePartyRegistry;
-using PrivaVia.Product.F2.Common.Utility;
 using PrivaVia.Security;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;

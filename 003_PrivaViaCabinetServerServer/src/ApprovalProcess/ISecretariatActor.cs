@@ -3,19 +3,11 @@ using PrivaVia.F2;
 using PrivaVia.Database;
 using PrivaVia;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Antirecord;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Cases;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Doc;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Doc.Global;
-using PrivaVia.Product.F2.Common.ApprovalProcess.EmailApproval;
 using PrivaVia.Product.F2.Common.ApprovalProcess.Secretariat;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Workflow;
 using PrivaVia.Product.F2.Common.Artifacts;
 using PrivaVia.Product.F2.Common.Impersonation;
 using PrivaVia.Product.F2.Common.Interfaces;
-using PrivaVia.Product.F2.Common.Utility;
 using PrivaVia.F2.SelfService.Interface;
-using PrivaVia.Windows.Security;
 
 namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 {

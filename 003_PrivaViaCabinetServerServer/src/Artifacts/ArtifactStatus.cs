@@ -1,4 +1,3 @@
-using PrivaVia.Utilities;
 
 namespace PrivaVia.Cabinet.Server.Server.Artifacts
 {

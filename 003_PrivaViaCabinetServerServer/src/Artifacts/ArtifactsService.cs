@@ -13,7 +13,7 @@ using System.IO;
 using PrivaVia.FileHandling;
 using PrivaVia.DBAppSettings;
 using PrivaVia.Utility;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Log;
 
 namespace PrivaVia.Cabinet.Server.Server.Artifacts;

@@ -1,6 +1,6 @@
 using System.Security.Cryptography.X509Certificates;
 using PrivaVia.F2.BOMConnector.BOMAPI;
-using PrivaVia.Utility.ApplicationEventBus;
+using static PrivaVia.Utility.ApplicationEventBus;
 using log4net;
 
 namespace PrivaVia.Cabinet.Server.Server.BOM

@@ -17,7 +17,6 @@ using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using EncodingUtility = PrivaVia.EncodingTools.EncodingUtility;
 using Rebus.Bus;
-using PrivaVia.Cabinet.Server.Server.Services.ObjectLocking;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
 
 namespace PrivaVia.Cabinet.Server.Server.BOM

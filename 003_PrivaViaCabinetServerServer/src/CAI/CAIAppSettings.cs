@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PrivaVia.DBAppSettings;
 using PrivaVia.Product.F2.Common.CAI;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 
 namespace PrivaVia.Cabinet.Server.Server.CAI
 {

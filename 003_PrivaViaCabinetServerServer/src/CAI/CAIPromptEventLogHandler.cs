@@ -2,7 +2,6 @@ using PrivaVia.Cabinet.Server.Server.CAI.Models;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Database.Generic.LoggingProvider;
-using PrivaVia.Database.Linq.DBExtension;
 using System.Collections.Generic;
 
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using PrivaVia.Cabinet.Server.Server.CAI.Models;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
-using PrivaVia.CAIPromptsEncrypting;
 using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.Log;

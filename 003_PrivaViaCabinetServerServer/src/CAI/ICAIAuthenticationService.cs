@@ -1,10 +1,5 @@
-using PrivaVia.Cabinet.Server.Server.General;
-using PrivaVia.Cabinet.Server.Server.ModuleHandling.Exceptions;
-using PrivaVia.Cabinet.Server.Server.Systems;
 using PrivaVia.Database;
 using PrivaVia.Product.F2.Common.CAI;
-using PrivaVia.Product.F2.Common.Systems;
-using PrivaVia.Product.F2.Common.Exceptions;
 
 namespace PrivaVia.Cabinet.Server.Server.CAI
 {

@@ -3,13 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using PrivaVia.Cabinet.BusinessLogic;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Database.Generic.LoggingProvider;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;
-using PrivaViaResources;
 using log4net;
 
 namespace PrivaVia.Cabinet.Server.Server.CPR

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Castle;
-using PrivaVia.Cabinet.BusinessLogic;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PrivaVia.Cabinet.BusinessLogic;
 using PrivaVia.CPR;
 using PrivaVia.Product.F2.Common;
 using log4net;

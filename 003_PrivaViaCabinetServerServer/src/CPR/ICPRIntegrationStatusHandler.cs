@@ -2,11 +2,8 @@ using System;
 using PrivaVia.F2;
 using PrivaVia.F2.SelfService.Interface;
 using PrivaVia.Database;
-using PrivaVia.Windows.Security;
 using PrivaVia;
 using PrivaVia.Product.F2.Common.CPR;
-using PrivaVia.Product.F2.Common.Cabinet;
-using PrivaVia.Product.F2.Common.Importing;
 
 namespace PrivaVia.Cabinet.Server.Server.CPR
 {

@@ -1,9 +1,7 @@
-using PrivaVia.Cabinet.Server.Server.Cabinet.OrganizationCPR;
 using PrivaVia.Product.F2.Common.CPR;
 using PrivaVia.Database;
 using PrivaVia.Utility;
 using PrivaVia;
-using PrivaVia.Product.F2.Common.Exceptions;
 
 namespace PrivaVia.Cabinet.Server.Server.CPR
 {

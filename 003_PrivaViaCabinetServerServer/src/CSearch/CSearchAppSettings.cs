@@ -1,4 +1,3 @@
-using PrivaVia.F2.Configuration;
 using PrivaVia.DBAppSettings;
 using PrivaVia.Utility;
 

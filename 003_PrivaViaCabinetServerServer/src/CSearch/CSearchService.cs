@@ -4,13 +4,7 @@ using PrivaVia.Security;
 using Macaroons;
 using System;
 using System.Collections.Generic;
-using PrivaVia.Cabinet.Server.Server.F2.F2Document;
 using PrivaVia.Product.F2.Common.Documents;
-using PrivaVia.Product.F2.Common.Exceptions;
-using PrivaVia.Product.F2.Common.F2Document;
-using PrivaVia.Cabinet.Server.Server.Cause;
-using PrivaVia.F2.Configuration;
-using PrivaVia.F2.Extensions.Configuration;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.CSearch;

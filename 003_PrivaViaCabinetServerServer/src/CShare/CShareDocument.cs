@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.Extension;
 using PrivaVia.Product.F2.Common.DocumentSharing;
-using PrivaVia.Product.F2.Common.Node;
 using Newtonsoft.Json;
 
 namespace PrivaVia.Cabinet.Server.Server.CShare

@@ -1,4 +1,3 @@
-using PrivaVia.Cabinet.Server.Server.CShare.GeneratedClasses;
 using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;

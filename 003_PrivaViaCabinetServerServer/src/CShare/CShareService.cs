@@ -6,7 +6,7 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.CShare;
 using PrivaVia.Product.F2.Common.DocumentSharing;
 using PrivaVia.Product.F2.Common.License;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
 
@@ -15,7 +15,6 @@ using PrivaVia.Security;
 
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.F2.F2Document.EditDocument;
 using PrivaVia.Cabinet.Server.Server.MassOperationsStatus;
 using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.EncodingTools;

@@ -3,7 +3,6 @@ using PrivaVia.Cabinet.Server.Server.EnumType;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
-using PrivaVia.F2.ConfigurationConstants;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ActionCode;
 using PrivaVia.Product.F2.Common.EnumType;

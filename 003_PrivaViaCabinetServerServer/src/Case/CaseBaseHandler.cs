@@ -5,7 +5,6 @@ using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.EventLog;
-using PrivaVia.Product.F2.Common.Search;
 using PrivaVia.Utility;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.Data;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.Case

@@ -20,7 +20,6 @@ using PrivaVia.Product.F2.Common.SearchTemplates.Utility;
 using PrivaVia.Product.F2.Common.SuggestionService;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
-using PrivaVia.Utility.List;
 using System;
 using System.Collections.Generic;
 using System.Data;

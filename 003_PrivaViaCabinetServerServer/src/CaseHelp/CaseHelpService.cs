@@ -8,12 +8,10 @@ using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Product.F2.Common.DossierOperations.ErrorHandling;
 using PrivaVia.Cabinet.Server.Server.CaseHelpAdm;
 using PrivaVia.Cabinet.Server.Server.Dossier;
-using PrivaVia.Cabinet.Server.Server.Letter.Dossier;
 using PrivaVia.Product.F2.Common.Dossiers;
 using PrivaVia.Product.F2.Common.UserInteraction;
 using PrivaVia.Castle;
 using PrivaVia.Utility;
-using PrivaVia.Utility.List;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 

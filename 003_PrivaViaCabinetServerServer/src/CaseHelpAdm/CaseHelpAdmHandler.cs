@@ -1,4 +1,3 @@
-using PrivaVia.Database.DataLayer;
 using PrivaVia.Database.Generic;
 
 namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm

@@ -6,7 +6,7 @@ using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Cases;
 using PrivaVia.Product.F2.Common.ErrorHandling;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 using log4net;

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
-using PrivaVia.F2.Configuration;
 using PrivaVia.StringUtility;
 
 namespace PrivaVia.Cabinet.Server.Server.ClientFeedback

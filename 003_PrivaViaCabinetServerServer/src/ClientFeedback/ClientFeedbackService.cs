@@ -1,11 +1,9 @@
 using PrivaVia.Cabinet.Server.Log.ClientErrorLog;
 using PrivaVia.Castle;
-using PrivaVia.Cabinet.Server.Log.ClientInfoLog;
 using PrivaVia.Product.F2.Common.ClientFeedback;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
 using log4net;
-using PrivaVia.F2.Configuration;
 using PrivaVia.Product.F2.Common;
 using CuttingEdge.Conditions;
 

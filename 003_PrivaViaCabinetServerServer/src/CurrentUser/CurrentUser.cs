@@ -4,7 +4,7 @@ using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.CurrentUser

@@ -1,9 +1,7 @@
 using PrivaVia.Database.Generic;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Product.F2.Common.GridSettings;
-using PrivaVia.Product.F2.Common.Lingos;
-using PrivaVia.Product.F2.Common.RolePrivilege;
-using PrivaVia.Product.F2.Common.Version;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Windows;
 using System.Xml.Serialization;
 using PrivaVia.Product.F2.Common.F2UserSettings;

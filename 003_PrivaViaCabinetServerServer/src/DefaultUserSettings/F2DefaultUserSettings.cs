@@ -1,6 +1,4 @@
 using PrivaVia.Database.Generic;
-using PrivaVia.Product.F2.Common.Lingos;
-using PrivaVia.Product.F2.Common.Version;
 
 namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 {

@@ -6,18 +6,14 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Product.F2.Common.F2UserSettings;
 using PrivaVia.Product.F2.Common.GridSettings;
-using PrivaVia.Product.F2.Common.Logging;
-using PrivaVia.Product.F2.Common.Logging.CPortEnablerTypes;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.RolePrivilege;
-using PrivaVia.Product.F2.Common.Version;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using log4net;
 using MappingAttribute = PrivaVia.Database.Generic.MappingAttribute;
 using System.Transactions;
-using PrivaVia.Product.F2.Common.Lingos;
 using PrivaVia.Cabinet.Server.Server.F2;
 
 namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings

@@ -1,7 +1,5 @@
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.DefaultUserSettings;
-using PrivaVia.Product.F2.Common.Lingos;
-using PrivaVia.Product.F2.Common.Version;
 
 namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 {

@@ -5,12 +5,8 @@ using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.DefaultUserSettings;
 using PrivaVia.Product.F2.Common.F2UserSettings;
 using PrivaVia.Product.F2.Common.GridSettings;
-using PrivaVia.Product.F2.Common.Lingos;
-using PrivaVia.Product.F2.Common.Version;
 using System.Xml.Serialization;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.F2.DefaultUserSetting;
-using PrivaVia.Cabinet.Server.Server.F2.RibbonSettings;
 
 namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 {

@@ -1,16 +1,11 @@
 using System.Collections.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.F2.DocPayerExtension;
-using PrivaVia.Cabinet.Server.Server.F2.Users;
 using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Product.F2.Common.Users;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.ErrorHandling;
-using PrivaVia.Product.F2.Common.Logging;
-using PrivaVia.Product.F2.Common.Logging.CPortEnablerTypes;
-using PrivaVia.Product.F2.Common.RolePrivilege;
-using PrivaVia.Product.F2.Common.Version;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using System.Data.SqlClient;
 using PrivaVia.Database.Generic;
@@ -18,22 +13,11 @@ using PrivaVia.Database;
 using PrivaVia.Product.F2.Common.F2UserSettings;
 using PrivaVia.Product.F2.Common.Documents;
 using PrivaVia.ErrorHandling;
-using PrivaVia.Product.F2.Common.Documents.Parameters.Settings;
-using PrivaVia.Product.F2.Common.DocProductInfo;
 using System.Linq;
-using PrivaVia.Cabinet.Server.Server.RDBACL;
 using log4net;
 using System.Transactions;
-using PrivaVia.Product.F2.Common.Products;
-using PrivaVia.Cabinet.Server.Server.F2.DefaultUserSetting;
-using PrivaVia.Product.F2.Common.PublishedNews;
-using PrivaVia.Product.F2.Common.RibbonSettings;
-using PrivaVia.Product.F2.Common.Ribbon;
-using PrivaVia.Product.F2.Common.F2UserSettings.Base;
 using PrivaVia.Product.F2.Common.GridSettings;
-using PrivaVia.Cabinet.Server.Server.F2.RibbonSettings;
-using PrivaVia.Cabinet.Server.Server.F2.PanelSettings;
-using PrivaVia.Cabinet.Server.Server.F2.GridSettings;
+using static PrivaVia.Cabinet.Server.Server.F2.GridSettings;
 
 namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 {

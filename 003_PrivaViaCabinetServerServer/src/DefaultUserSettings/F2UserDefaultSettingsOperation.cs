@@ -1,8 +1,6 @@
 using System;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Lingos;
-using PrivaVia.Product.F2.Common.Version;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings

@@ -1,7 +1,5 @@
 using PrivaVia.Cabinet.Server.Server.CaseTemplates;
-using PrivaVia.Cabinet.Server.Server.Helpers;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.MetaInformation;
 using PrivaVia.Castle;
 using PrivaVia.DBAppSettings;
 using PrivaVia.ErrorHandling;
@@ -9,8 +7,7 @@ using PrivaVia.Log;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.DefaultUserSettings;
 using PrivaVia.Product.F2.Common.F2UserSettings;
-using PrivaVia.Product.F2.Common.IdpIntegration;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using System;
 using System.Collections.Generic;
@@ -238,7 +235,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
   using PrivaVia.ErrorHandling;
   using PrivaVia.Product.F2.Common;
   using PrivaVia.Product.F2.Common.Members;
-  using PrivaVia.Product.F2.Common.RolePrivilege;
+  using static PrivaVia.Product.F2.Common.RolePrivilege;
   using log4net;
   using System.Linq;
   using static PrivaVia.Utility.FileLocalizer;
@@ -370,12 +367,8 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
   using PrivaVia.ErrorHandling;
   using PrivaVia.OpenID;
   using PrivaVia.Product.F2.Common;
-  using PrivaVia.Product.F2.Common.AD.Impl;
-  using PrivaVia.Product.F2.Common.AD.Interface;
-  using PrivaVia.Product.F2.Common.DTOs;
   using PrivaVia.Product.F2.Common.Members;
-  using PrivaVia.Product.F2.Common.Mocks;
-  using PrivaVia.Product.F2.Common.RolePrivilege;
+  using static PrivaVia.Product.F2.Common.RolePrivilege;
   using PrivaVia.Utility;
   using System;
   using System.Collections.Generic;
@@ -403,7 +396,6 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
 {
   using PrivaVia.Database.Generic;
   using PrivaVia.DBAppSettings;
-  using PrivaVia.DBAppSettings.Definition;
   using PrivaVia.ErrorHandling;
   using log4net;
   using System;

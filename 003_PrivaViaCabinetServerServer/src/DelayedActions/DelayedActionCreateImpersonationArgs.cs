@@ -1,5 +1,3 @@
-using PrivaVia.Extensions.Lists;
-using PrivaVia.Product.F2.Common.AllManagers.Administration.AdministratorControl;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Impersonation;
 

@@ -1,7 +1,5 @@
-using PrivaVia.Product.F2.Common.ActivityInformation;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.Messages;
 
 namespace PrivaVia.Cabinet.Server.Server.DelayedActions;
 

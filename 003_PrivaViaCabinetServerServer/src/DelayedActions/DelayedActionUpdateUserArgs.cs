@@ -4,7 +4,6 @@ using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Members;
 using System.ComponentModel.DataAnnotations;
-using PrivaVia.Product.F2.Common.ActivityInformation;
 
 namespace PrivaVia.Cabinet.Server.Server.DelayedActions;
 

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using PrivaVia.Product.F2.Common.DossierLocation;
 
 namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
 {

@@ -11,7 +11,6 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.License;
 using PrivaVia.Product.F2.Common.WorkHours;
 using PrivaVia.Log;
-using PrivaVia.Services;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions

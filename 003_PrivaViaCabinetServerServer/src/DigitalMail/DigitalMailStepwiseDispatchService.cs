@@ -1,6 +1,4 @@
 using System;
-using PrivaVia.Product.F2.Common.Dossier;
-using PrivaVia.Product.F2.Common.Dossier.DossierSend;
 using PrivaVia.Utility;
 using System.Threading.Tasks;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
@@ -9,7 +7,6 @@ using PrivaVia.Log;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.DigitalMail;
 using PrivaVia.Product.F2.Common.DossierOperations;
-using PrivaVia.Product.F2.Common.M2MMessenger;
 using CuttingEdge.Conditions;
 using DigitalMail.Messages;
 using DigitalMail.Server;

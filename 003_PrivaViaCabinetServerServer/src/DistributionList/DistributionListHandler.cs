@@ -7,11 +7,9 @@ using PrivaVia.Cabinet.Server.LoggingProvider;
 using PrivaVia.Cabinet.Server.Server.Organization;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Search;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ErrorHandling;
-using PrivaVia.Product.F2.Common.IntegratedQuery;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.DistributionList

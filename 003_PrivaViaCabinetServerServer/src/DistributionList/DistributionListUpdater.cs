@@ -1,8 +1,6 @@
 using System;
-using PrivaVia.Cabinet.Server.Server.Base;
 using PrivaVia.Cabinet.Server.Server.Members;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Database.Actions.Search;
 
 namespace PrivaVia.Cabinet.Server.Server.DistributionList
 {

@@ -1,6 +1,5 @@
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.Organization.DomainEvents;
-using PrivaVia.Database.Events;
 using PrivaVia.Product.F2.Common.DistributionList;
 using PrivaVia.Utility;
 

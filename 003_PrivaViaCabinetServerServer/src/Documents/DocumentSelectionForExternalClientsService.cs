@@ -15,7 +15,6 @@ using Ramone;
 // ReSharper disable RedundantUsingDirective
 using static PrivaVia.Cabinet.Server.Server.Documents.DocumentsAppSettings;
 using System.Xml.Serialization;
-using PrivaVia.F2.SignalRMessages.INCA;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.Documents

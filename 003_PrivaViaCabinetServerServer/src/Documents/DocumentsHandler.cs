@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PrivaVia.Database;
-using PrivaVia.Database.Search;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Documents;
 using PrivaVia.Utility.StringExtensions;

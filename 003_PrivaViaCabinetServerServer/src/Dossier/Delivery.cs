@@ -3,8 +3,6 @@ using System.Linq;
 using PrivaVia.Database.Generic;
 using PrivaVia.Database;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Library.Helpers;
-using PrivaVia.Wwf.Modules.ChangeDossier;
 
 using PrivaVia.Utility;
 using PrivaVia.Product.F2.Common.DossierOperations;

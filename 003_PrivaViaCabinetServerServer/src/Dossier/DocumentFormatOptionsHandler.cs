@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.Cabinet.Server.Server.Session;
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Database.Generic;

@@ -1,8 +1,6 @@
 using PrivaVia.Cabinet.Server.Server.CaseHelpAdm;
-using PrivaVia.Cabinet.Server.Server.Rebus;
 using PrivaVia.Collections.Dictionary;
 using PrivaVia.DBAppSettings;
-using PrivaVia.F2.Common.DBAppSettings;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CaseHelpAdm.Args;
 using PrivaVia.Product.F2.Common.CaseHelpAdm.DTOs;

@@ -1,5 +1,4 @@
 using PrivaVia.Cabinet.Server.Server.EnumType;
-using PrivaVia.Cabinet.Server.Server.Util;
 using PrivaVia.Product.F2.Common;
 
 namespace PrivaVia.Cabinet.Server.Server.Dossier

@@ -1,18 +1,11 @@
-using PrivaVia.ASE.Common;
 using System;
 using PrivaVia.Cabinet.Server.Server.Caching;
 using PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.ASE;
-using PrivaVia.Product.F2.Common.AsyncSession;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.DossierOperations;
-using PrivaVia.Product.F2.Common.Messaging;
-using PrivaVia.Product.F2.Common.NDA;
-using PrivaVia.Product.F2.Service.Interface.Flex;
-using PrivaVia.Service.Interface.Business;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 

@@ -1,4 +1,3 @@
-using PrivaVia.Cabinet.Server.Interface;
 using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
@@ -7,8 +6,6 @@ using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;
 using System.Linq;
-using PrivaVia.Cabinet.Server.Common.Service;
-using Configuration;
 using PrivaVia.Database;
 using PrivaVia.Rebus;
 

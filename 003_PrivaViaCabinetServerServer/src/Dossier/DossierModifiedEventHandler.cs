@@ -1,10 +1,8 @@
 using PrivaVia.Cabinet.Server.DomainEvents;
-using PrivaVia.Cabinet.Server.Server.ApprovalProcess.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.AttachedDossiers.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Chat.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Documents.DomainEvents;
-using PrivaVia.Cabinet.Server.Server.DossierUnread;
 using PrivaVia.Cabinet.Server.Server.Endorsement.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.NodeInfo;
 using PrivaVia.Cabinet.Server.Server.OldRequisitions;

@@ -1,7 +1,6 @@
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Endorsements;
-using PrivaVia.Product.F2.Common.Node;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,21 +1,16 @@
 using PrivaVia.Cabinet.Server.LoggingProvider;
 using PrivaVia.Cabinet.Server.Server.Endorsement.DomainEvents;
-using PrivaVia.Cabinet.Server.Server.Documents.Trace;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
-using PrivaVia.EsdhDomainEvents;
 
 using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.DomainEvents;
 
 using PrivaVia.Product.F2.Common.Endorsements;
 
-using PrivaVia.Product.F2.Common.Util;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
-using PrivaVia.ExternalAuthentication;
 using CuttingEdge.Conditions;
 using System;
 using System.Collections.Generic;

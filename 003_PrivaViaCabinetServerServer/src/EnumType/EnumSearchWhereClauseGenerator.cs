@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
-using PrivaVia.Cabinet.Server.Database;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Product.F2.Common.EnumType;
 using PrivaVia.Product.F2.Common;

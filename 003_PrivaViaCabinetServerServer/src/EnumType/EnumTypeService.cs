@@ -1,13 +1,7 @@
-using PrivaVia.Core;
-using PrivaVia.Database.Transaction;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common.EnumType;
 using PrivaVia.Product.F2.Common.ErrorHandling;
-using PrivaVia.Product.F2.Common.Node;
-using PrivaVia.Product.F2.Common.NodeType;
-using PrivaVia.Product.F2.Common.NodeTypeLabel;
-using PrivaVia.Product.F2.Common.Util;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.License;
 using CuttingEdge.Conditions;

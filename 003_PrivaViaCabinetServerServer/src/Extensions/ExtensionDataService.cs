@@ -6,8 +6,7 @@ using PrivaVia.Product.F2.Common.Extensions;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
-using PrivaVia.Product.F2.Common.Actions.CallServer;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.Extensions

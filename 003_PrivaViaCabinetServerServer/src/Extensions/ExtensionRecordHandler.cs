@@ -6,7 +6,6 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Castle;
 using PrivaVia.Utility;
-using static PrivaVia.Cabinet.Server.Server.Extensions.AccessHandler;
 
 namespace PrivaVia.Cabinet.Server.Server.Extensions
 {

@@ -3,7 +3,6 @@ using PrivaVia.Cabinet.Server.Server.Organization.DomainEvents;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ExtraEmails;
-using PrivaVia.ServiceCompetencePart;
 using PrivaVia.Utility;
 using log4net;
 

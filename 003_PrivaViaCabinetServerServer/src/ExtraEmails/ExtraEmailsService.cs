@@ -4,14 +4,12 @@ using System.Linq;
 using System.Net.Mail;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
-using PrivaVia.Messages;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.ExtraEmails;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
-using PrivaVia.ServiceCompetencePart;
 using System.Configuration;
 
 namespace PrivaVia.Cabinet.Server.Server.ExtraEmails;

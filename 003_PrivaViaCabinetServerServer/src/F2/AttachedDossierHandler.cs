@@ -1,6 +1,5 @@
 using System;
 using PrivaVia.Cabinet.Server.LoggingProvider;
-using PrivaVia.Contract.Notification;
 using log4net;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -13,7 +12,7 @@ using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
 using DBDateTypesEnum = PrivaVia.Database.DBDateTypesEnum;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Cabinet.Server.Server.AttachedDossiers.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;

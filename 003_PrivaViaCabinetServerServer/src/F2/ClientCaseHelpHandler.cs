@@ -1,5 +1,4 @@
 using PrivaVia.Cabinet.Server.Server.CaseHelpAdm;
-using PrivaVia.Cabinet.Server.Server.Database;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 
 namespace PrivaVia.Cabinet.Server.Server.F2

@@ -7,11 +7,8 @@ using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Functional;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.EsdhTemplate;
-using PrivaVia.Product.F2.Common.NodeAccess;
-using PrivaVia.Product.F2.Common.Security;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Product.F2.Common.Templates;
-using PrivaVia.F2.InternalCalls.BackOfficeIntegration;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 

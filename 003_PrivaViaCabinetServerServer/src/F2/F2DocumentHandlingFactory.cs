@@ -8,7 +8,6 @@ using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Utility.Model;
 using PrivaVia.Database;
 
 namespace PrivaVia.Cabinet.Server.Server.F2

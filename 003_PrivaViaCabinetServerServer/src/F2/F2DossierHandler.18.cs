@@ -1,26 +1,17 @@
-using PrivaVia.Cabinet.Server.Server.ExtensionData;
 using PrivaVia.Cabinet.Server.Server.MergeParty;
 using PrivaVia.Cabinet.Server.Server.SecurityGroups;
-using PrivaVia.Cabinet.Server.Server.Symbiosis;
-using PrivaVia.Common.Scope;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Functional;
-using PrivaVia.IntegrationBase;
 using PrivaVia.Log;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.DossierOperations.ErrorHandling;
-using PrivaVia.Product.F2.Common.Doccat;
-using PrivaVia.Product.F2.Common.DocumentExtensionData;
 using PrivaVia.Product.F2.Common.Dossiers;
-using PrivaVia.Product.F2.Common.ExtensionData;
+using static PrivaVia.Product.F2.Common.ExtensionData;
 using PrivaVia.Product.F2.Common.Signatures;
 using PrivaVia.Product.F2.Common.UserInteraction;
-using PrivaVia.Product.F2.Common.WorkflowClock;
-using PrivaVia.Product.F2.UIRules;
-using PrivaVia.Product.F2.Utilities;
 using PrivaVia.Security;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
@@ -32,8 +23,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using PrivaVia.ErrorHandling.EntityNotFoundExceptions;
-using PrivaVia.Product.F2.Common.EntityNotFoundExceptions;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 
 namespace PrivaVia.Cabinet.Server.Server.F2

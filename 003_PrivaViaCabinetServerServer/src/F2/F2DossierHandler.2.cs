@@ -16,19 +16,16 @@ using PrivaVia.Cabinet.Server.Server.MeetingOrganizer;
 using PrivaVia.Cabinet.Server.Server.F2Manager;
 using PrivaVia.Cabinet.Server.Server.Localization;
 using PrivaVia.Database;
-using PrivaVia.Database.DAL;
 using PrivaVia.EncodingTools;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Functional;
 using PrivaVia.Localization;
 using PrivaVia.OpenXml;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Access;
-using PrivaVia.Product.F2.Common.Document;
+using static PrivaVia.Product.F2.Common.Document;
 using PrivaVia.Product.F2.Common.Dossiers;
 using PrivaVia.Product.F2.Common.Localization;
 using PrivaVia.StringUtility;
-using PrivaVia.ExtendedMath;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.F2 {

@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using System.Security.Principal;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Cabinet.Server.Template;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common.Dossiers;
 using PrivaVia.Database.Generic;
 using log4net;
-using PrivaVia.Cabinet.Server.Security;
 using CuttingEdge.Conditions;
 using PrivaVia.CPR;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Cabinet.Server.Server.Case;
-using PrivaVia.Cabinet.Server.Server.Configurable;
-using PrivaVia.Product.F2.Common.Doc;
 using PrivaVia.Cabinet.Server.Server.CPR;
 using PrivaVia.Cabinet.Server.Server.F2.Services;
 

@@ -3,7 +3,6 @@ using CuttingEdge.Conditions;
 using PrivaVia.Log;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
-using PrivaVia.Location.Service;
 
 using System;
 using System.Collections.Generic;
@@ -17,11 +16,8 @@ using PrivaVia.Cabinet.Server.Server.Extensions;
 
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Dossiers;
-using PrivaVia.Product.F2.Common.Utility;
 using PrivaVia.Product.F2.Common.DossierOperations;
-using PrivaVia.Product.F2.Common.StringTemplate;
 using PrivaVia.Utility;
-using PrivaVia.Product.F2.Common.Utility.Messages;
 
 
 

@@ -7,12 +7,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     using PrivaVia.Cabinet.Server.Server.Members;
     using PrivaVia.Cabinet.Server.Server.NgDP;
     using PrivaVia.Cabinet.Server.Server.Signatures;
-    using PrivaVia.Cabinet.Server.Server.Utilities;
     using PrivaVia.Database;
     using PrivaVia.Database.Generic;
     using PrivaVia.ErrorHandling;
-    using PrivaVia.ErrorHandling.NonCritical;
-    using PrivaVia.F2.Messages.Msg;
     using PrivaVia.EncodingTools;
     using PrivaVia.HtmlAgilityPack;
     using PrivaVia.Log;
@@ -25,7 +22,6 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     using PrivaVia.Product.F2.Common.F2UserSettings;
     using PrivaVia.Product.F2.Common.Members;
     using PrivaVia.Product.F2.Common.Signatures;
-    using PrivaVia.Product.F2.Common.UIRules;
     using PrivaVia.Utility;
     using EsdhPartyHandler = PrivaVia.Cabinet.Server.Server.Addresses.EsdhPartyHandler;
     using PrivaVia.Utility.StringExtensions;

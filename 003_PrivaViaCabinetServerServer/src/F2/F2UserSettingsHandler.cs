@@ -14,7 +14,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.DefaultUserSettings;
 using PrivaVia.Product.F2.Common.ErrorHandling;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using F2UserSettings = PrivaVia.Product.F2.Common.F2UserSettings;
 
 namespace PrivaVia.Cabinet.Server.Server.F2

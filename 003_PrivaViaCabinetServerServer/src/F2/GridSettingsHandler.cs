@@ -6,7 +6,6 @@ using System.Linq;
 using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.F2.UserOrganization;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;

@@ -1,6 +1,5 @@
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.UserManager;
 
 using CuttingEdge.Conditions;
 

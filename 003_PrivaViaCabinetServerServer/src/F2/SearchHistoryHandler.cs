@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using PrivaVia.Authenticate;
 using PrivaVia.Database.Generic;
 using PrivaVia.Database.Generic.LoggingProvider;
 

@@ -1,6 +1,4 @@
-using PrivaVia.Authenticate;
 using PrivaVia.Cabinet.Server.LoggingProvider;
-using PrivaVia.Cabinet.Server.Server.F2.F2Service;
 using PrivaVia.Cabinet.Server.Server.Users;
 using PrivaVia.Castle;
 using PrivaVia.Database;

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using PrivaVia.Product.EsdhCommon;
 using System.Security.Principal;
 using PrivaVia.F2;
 using PrivaVia.F2.Messages.F2CShare;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.F2Subscriptions;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.EsdhObjects.Notification;
-using PrivaVia.Authenticate.Common;
-using PrivaVia.Authenticate.Client;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.F2;
 

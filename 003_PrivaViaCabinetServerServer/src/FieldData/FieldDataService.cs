@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using PrivaVia.Castle;
-using PrivaVia.Database.Schema;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Cabinet.Server.Server.AppSettings;
-using PrivaVia.Product.F2.Common.NodeAttributes;
 using PrivaVia.Cabinet.Server.Server.FieldMap;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Generic.FieldAdapter;
-using PrivaVia.Database.Generic.Relation;
 
 
 namespace PrivaVia.Cabinet.Server.Server.FieldData

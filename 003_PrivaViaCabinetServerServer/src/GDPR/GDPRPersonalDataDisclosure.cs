@@ -2,16 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using PrivaVia;
 using PrivaVia.Utility;
-using PrivaVia.CMAFE;
 using PrivaVia.Database;
-using PrivaVia.Database.DataModel;
-using PrivaVia.Domain.GeneralUtility.Conditions;
 using log4net;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.GDPR;
 using PrivaVia.Product.F2.Common;
 using System.Data.SqlClient;
-using PrivaVia.Product.F2.Interface.ImplementSupport.Utilities;
 
 namespace PrivaVia.Cabinet.Server.Server.GDPR
 {

@@ -1,10 +1,7 @@
 using System;
 using PrivaVia;
 using PrivaVia.Utility;
-using PrivaVia.CMAFE;
 using PrivaVia.Database;
-using PrivaVia.Database.DataModel;
-using PrivaVia.Domain.GeneralUtility.Conditions;
 using log4net;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.GDPR;

@@ -1,8 +1,8 @@
 using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.EsdhPartySearchArguments;
+using static PrivaVia.Product.F2.Common.EsdhPartySearchArguments;
 using PrivaVia.Product.F2.Common.IdentityReferences;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 
 namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
 {

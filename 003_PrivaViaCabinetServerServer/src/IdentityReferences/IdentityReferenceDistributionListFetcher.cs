@@ -1,6 +1,6 @@
 using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.EsdhPartySearchArguments;
+using static PrivaVia.Product.F2.Common.EsdhPartySearchArguments;
 using PrivaVia.Product.F2.Common.IdentityReferences;
 
 namespace PrivaVia.Cabinet.Server.Server.IdentityReferences

@@ -1,11 +1,9 @@
 using log4net;
-using PrivaVia.DBAppSettings.Logging;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
-using PrivaVia.ErrorHandling.Logging;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.EnumType;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using System.Collections.Generic;
 using System.Linq;

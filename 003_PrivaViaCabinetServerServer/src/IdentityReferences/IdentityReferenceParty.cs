@@ -1,7 +1,7 @@
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.IdentityReferences;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Cabinet.Server.Server.IdentityReferences.IdentityReferencesParsing;
 using System.Linq;
 

@@ -1,10 +1,9 @@
 using PrivaVia.Cabinet.Server.Server.IdentityReferences.IdentityReferencesParsing;
 using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.Database.Generic;
-using PrivaVia.F2.Services.EsdhOrgChart;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.IdentityReferences;
-using PrivaVia.Product.F2.Common.EsdhPartySearchArguments;
+using static PrivaVia.Product.F2.Common.EsdhPartySearchArguments;
 using Newtonsoft.Json;
 using RebusTransport.Server;
 

@@ -1,6 +1,6 @@
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.EventLog;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using System.Data.SqlClient;
 using System.Linq;
 

@@ -1,7 +1,5 @@
 using log4net;
-using PrivaVia.DBAppSettings.Logging;
 using PrivaVia.Database.Generic;
-using PrivaVia.ErrorHandling.Logging;
 using PrivaVia.Utility;
 using System.Collections.Generic;
 using static PrivaVia.Utility.FileLocalizer;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Cabinet.Server.Server.IgnoreFilter.IgnoreFilterParsing;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.IgnoreFilter;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.IgnoreFilter

@@ -9,7 +9,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Impersonation;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using log4net;
 using CuttingEdge.Conditions;

@@ -1,10 +1,8 @@
 using PrivaVia.Cabinet.Server.Server.TaskManagement;
-using PrivaVia.Cabinet.Server.Server.Utility;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.GuideDistribution.General;
 using CuttingEdge.Conditions;
 using PrivaVia.Product.F2.Common.NgDP;
 using PrivaVia.Utility;

@@ -1,10 +1,8 @@
 using PrivaVia.ErrorHandling;
-using PrivaVia.F2.UIRules.Finder;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.EventLog;
 using PrivaVia.Product.F2.Common.Links;
-using PrivaVia.Product.F2.Common.NewFolderStructure;
 using PrivaVia.Utility;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using PrivaVia.Cabinet.Server.Localization;
 using PrivaVia.Localization;
 using PrivaVia.Product.F2.Common.Localization;
 using PrivaVia.DBAppSettings;

@@ -1,5 +1,4 @@
 using System;
-using PrivaVia.Cabinet.Server.Localization;
 using PrivaVia.Localization;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.Localization;
@@ -7,7 +6,6 @@ using System.IO;
 using System.Collections.Generic;
 using PrivaVia.Database;
 using PrivaVia.DBAppSettings;
-using PrivaVia.F2.Tools;
 using PrivaVia.Utility;
 using System.Threading;
 using NotificationEventArgs = PrivaVia.Database.Generic.NotificationEventArgs;

@@ -4,19 +4,14 @@ using log4net;
 
 
 using PrivaVia.Castle;
-using PrivaVia.Cabinet.Server.Helpers;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Database;
-using PrivaVia.DataTransfer;
 using PrivaVia.DocumentEditors;
-using PrivaVia.F2.Tools;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Locking;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Documents;
 using PrivaVia.Rebus;
-using PrivaVia.Windows.ErrorHandling;
-using PrivaVia.Product.F2.Common.Staff.Basic;
 using PrivaVia.Utility;
 
 

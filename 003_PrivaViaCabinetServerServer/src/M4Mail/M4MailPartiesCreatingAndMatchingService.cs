@@ -1,17 +1,11 @@
 using System;
 using PrivaVia.Database;
-using PrivaVia.F2.DomainHandling.Utility;
 using CuttingEdge.Conditions;
 using PrivaVia.ErrorHandling;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.Cabinet.Server.Global.MailStatus;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
-using PrivaVia.Cabinet.Server.Server.F2.F2Service;
 using PrivaVia.Cabinet.Server.Server.F2.Services;
-using PrivaVia.DocumentParties.NameMatching;
-using PrivaVia.F2.Mailq;
-using PrivaVia.F2.Tools;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 

@@ -1,13 +1,11 @@
 using System.Linq;
 using PrivaVia.Castle;
-using PrivaVia.Cabinet.Server.Server.F2.F2Service;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 using PrivaVia.Cabinet.Server.Server.License;
 using PrivaVia.F2.M4Mail.Gateway;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Dossiers;
-using PrivaVia.Product.F2.Common.M4Mail;
 using PrivaVia.Product.F2.Common.MailQueue;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using PrivaVia.Cabinet.Server.Server.Case;
-using PrivaVia.Cabinet.Server.Server.Tasks;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.MassOperationsStatus;
 using log4net;

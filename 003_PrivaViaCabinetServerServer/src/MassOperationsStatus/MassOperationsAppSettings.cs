@@ -1,6 +1,5 @@
 using PrivaVia.DBAppSettings;
 using PrivaVia.StringUtility;
-using PrivaVia.Web.Logging;
 
 namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 {

@@ -1,4 +1,3 @@
-using PrivaVia.BusinessObjects.Support;
 using PrivaVia.Cabinet.Server.Server.DistributionList;
 using PrivaVia.Cabinet.Server.Server.F2Manager;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
@@ -13,10 +12,9 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.F2Manager;
 using PrivaVia.Product.F2.Common.MeetingOrganizer;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Utility;
 using log4net;
-using PdfGenerator.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

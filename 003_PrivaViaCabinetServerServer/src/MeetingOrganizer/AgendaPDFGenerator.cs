@@ -6,19 +6,14 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using PrivaVia.Castle;
-using PrivaVia.MessageBroking;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.MeetingOrganizer;
-using PrivaVia.Product.F2.SignalRMessages;
 using PrivaVia.Utility;
-using PrivaVia.Locatio.MeetingOrganizer.Server;
 using PrivaVia.F2;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Utilities.Logging;
 using PrivaVia.Pdf.Common;
 using PrivaVia.StringUtility;
-using PrivaVia.Communication;
 using PrivaVia;
 
 namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PrivaVia.Castle;
-using PrivaVia.CoreLibrary.DatabaseAccess;
 using PrivaVia.Database.Generic;
 using PrivaVia.Database.Generic.LoggingProvider;
 using PrivaVia.Product.F2.Common;

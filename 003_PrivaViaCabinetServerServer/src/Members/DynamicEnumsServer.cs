@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PrivaVia.Database;
 using PrivaVia.Utility;
-using PrivaVia.DataAccess.Persistence;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.EnumType;
 using PrivaVia.Cabinet.Server.Server.EnumType;

@@ -3,41 +3,20 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using PrivaVia.Castle;
-using PrivaVia.Cabinet.Server.Report;
 using PrivaVia.Cabinet.Server.Server.EnumType;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.Members.GovernmentalRelation;
 using PrivaVia.Cabinet.Server.Server.PartyProperties;
-using PrivaVia.Cabinet.Server.Server.PartyProperties.PartyProperties;
 using PrivaVia.Database;
-using PrivaVia.Database.Config;
-using PrivaVia.Database.Human;
-using PrivaVia.Database.Parties;
-using PrivaVia.Database.Parties.DocFileProperties;
-using PrivaVia.DataAccess.Form2;
-using PrivaVia.DataAccess.Persistence;
 using PrivaVia.ErrorHandling;
-using PrivaVia.F2.Core;
 using PrivaVia.F2;
-using PrivaVia.Generic;
-using PrivaVia.PdfGenerator.Framework;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.Members.Kle;
-using PrivaVia.Product.F2.Common.Members.Parties;
-using PrivaVia.Product.F2.Common.Members.Settings;
-using PrivaVia.Product.F2.Common.Members.DocumentAccessCodes;
 using PrivaVia.Product.F2.Common.PartyProperties;
 using PrivaVia.Product.F2.Common.PartyProperties.Args;
-using PrivaVia.Product.F2.Common.Pdf;
-using PrivaVia.Product.F2.Common.Pdf.Settings;
-using PrivaVia.Server;
-using PrivaVia.Server.Common.IDBroker;
 using PrivaVia.Utility;
 
 using Party = PrivaVia.Product.F2.Common.Party;
 using ESDHConsts = PrivaVia.Database.ESDHConsts;
-using PrivaVia.Cabinet.Server.ESDH.F2.Security;
 
 
 namespace PrivaVia.Cabinet.Server.Server.Members

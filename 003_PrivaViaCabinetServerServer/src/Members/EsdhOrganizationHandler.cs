@@ -1,4 +1,3 @@
-using PrivaVia.Cabinet.Server.Server.Membership;
 using PrivaVia.Cabinet.Server.Server.Organization;
 using PrivaVia.Cabinet.Server.Server.Organization.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Party;
@@ -6,7 +5,6 @@ using PrivaVia.Cabinet.Server.Server.AdministratorControl;
 using PrivaVia.Cabinet.Server.Server.CPR;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.DistributionList;
-using PrivaVia.Cabinet.Server.Server.Extension;
 using PrivaVia.Cabinet.Server.Server.ExtraEmails;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.SecurityGroups;
@@ -19,10 +17,8 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.Organization;
 using PrivaVia.Product.F2.Common.Party;
 using PrivaVia.Product.F2.Common.SecurityGroups;
-using PrivaVia.Product.F2.Common.Utility.Perfect;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
 using PrivaVia.Cabinet.Server.Server.Party.PartyPicture;
@@ -36,7 +32,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using PrivaVia.Product.F2.Common.License;
-using PrivaVia.Product.F2.Common.Extension;
 using PrivaVia.Castle;
 
 namespace PrivaVia.Cabinet.Server.Server.Members

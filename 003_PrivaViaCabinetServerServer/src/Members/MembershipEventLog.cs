@@ -1,5 +1,4 @@
 using PrivaVia.Database.Generic;
-using PrivaVia.EventLogProvider.EventLogs;
 using PrivaVia.Product.F2.Common.EventLog;
 using static PrivaVia.Product.F2.Common.EventLog.EventLogDTO;
 

@@ -1,7 +1,6 @@
 using System.Data.Common;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.EventLogProvider.EventLogs;
 using PrivaVia.Product.F2.Common.Members;
 
 namespace PrivaVia.Cabinet.Server.Server.Members

@@ -4,7 +4,7 @@ using PrivaVia.Cabinet.Server.Server.DelayedActions;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Product.F2.Common.Party;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Cabinet.Server.Server;

@@ -5,10 +5,9 @@ using PrivaVia.Database;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using System.Linq;
 using PrivaVia.Utility;
-using PrivaVia.Product.F2.Common.Daf;
 
 namespace PrivaVia.Cabinet.Server.Server.Members
 {

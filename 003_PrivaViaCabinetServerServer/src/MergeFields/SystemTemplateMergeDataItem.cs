@@ -1,4 +1,3 @@
-using PrivaVia.OpenXmlGeneration4.UserControlledMerge;
 using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;
 using PrivaVia.Utility.Types;

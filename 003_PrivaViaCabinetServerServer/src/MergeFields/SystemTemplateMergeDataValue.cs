@@ -1,5 +1,4 @@
 using System.Collections;
-using PrivaVia.OpenXmlGeneration4.UserControlledMerge;
 using PrivaVia.Utility;
 using PrivaVia.Utility.Types;
 

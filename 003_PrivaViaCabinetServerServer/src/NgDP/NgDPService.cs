@@ -4,7 +4,6 @@ using PrivaVia.F2.NgDP.Sending;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.NgDP;
-using PrivaVia.Utility.Comparison;
 using PrivaVia.Collections.Dictionary;
 using CuttingEdge.Conditions;
 using PrivaVia.ErrorHandling;

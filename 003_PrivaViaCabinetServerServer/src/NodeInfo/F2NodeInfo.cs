@@ -1,5 +1,4 @@
 using System;
-using PrivaVia.Browser.Server.Server.NodeInfo;
 using PrivaVia.Comparison;
 using PrivaVia.Database.Generic;
 using PrivaVia.Functional;

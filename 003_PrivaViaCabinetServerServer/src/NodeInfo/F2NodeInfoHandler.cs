@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using PrivaVia.Cabinet.Server.Server.NodeInfo;
-using PrivaVia.Browser.Server.Server.NodeInfo.DomainEvents;
 using PrivaVia.Log;
 using PrivaVia.Utility;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using System.Data;
 using PrivaVia.Castle;
 using PrivaVia.Localization;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.CurrentUser.DependencyInjection;
 using PrivaVia.Cabinet.Server.Server.Localization;
 using System.Linq;
 using PrivaVia.Functional;

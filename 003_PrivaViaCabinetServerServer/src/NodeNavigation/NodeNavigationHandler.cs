@@ -6,7 +6,6 @@ using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.CurrentUser.DependencyInjection;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 

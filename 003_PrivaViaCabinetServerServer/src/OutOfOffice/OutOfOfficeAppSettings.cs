@@ -1,5 +1,4 @@
 using PrivaVia.DBAppSettings;
-using PrivaVia.UtilityServices.CustomizableSettings;
 
 namespace PrivaVia.Cabinet.Server.Server.OutOfOffice
 {

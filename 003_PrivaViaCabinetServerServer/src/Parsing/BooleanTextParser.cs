@@ -6,7 +6,7 @@ using PrivaVia.Cabinet.Server.Server.DBAppSettings;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.License;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using PrivaVia.Functional;
 using PrivaVia.Log;

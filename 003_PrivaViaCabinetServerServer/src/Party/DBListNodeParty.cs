@@ -3,11 +3,8 @@ using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Party;
 using PrivaVia.Castle;
-using PrivaVia.F2.Company;
-using PrivaVia.QueryLanguage;
 using PrivaVia.Utility;
 using log4net;
-using static PrivaVia.Product.F2.Common.EfoSeparator;
 
 namespace PrivaVia.Cabinet.Server.Server.Party
 {

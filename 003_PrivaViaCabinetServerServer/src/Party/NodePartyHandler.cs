@@ -2,19 +2,15 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Product.F2.Common.Party;
-using PrivaVia.Product.F2.Common.Settings;
 using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Generic.Criteria;
 using PrivaVia.Utility;
 using log4net;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using static PrivaVia.Product.F2.Common.EfoSeparator;
-using static PrivaVia.Product.F2.Common.Node;
 
 namespace PrivaVia.Cabinet.Server.Server.Party
 {

@@ -1,12 +1,8 @@
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Generic.Criteria;
-using PrivaVia.Product.F2.Common.NDBSettings;
 using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static PrivaVia.Product.F2.Common.EfoSeparator;
-using static PrivaVia.Product.F2.Common.Node;
 
 namespace PrivaVia.Cabinet.Server.Server.Party
 {

@@ -4,7 +4,7 @@ using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Party;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Product.F2.Common.SearchTemplates.DTOs;
 using PrivaVia.Utility;
 

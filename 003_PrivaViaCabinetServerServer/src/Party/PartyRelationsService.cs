@@ -3,7 +3,6 @@ using System.Linq;
 using PrivaVia.CPR;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.DossierParty;
 using PrivaVia.Product.F2.Common.Party;
 using PrivaVia.Utility;
 

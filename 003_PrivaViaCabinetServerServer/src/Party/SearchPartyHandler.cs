@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.DossierParty;
 using PrivaVia.Product.F2.Common.Party;
 
 namespace PrivaVia.Cabinet.Server.Server.Party

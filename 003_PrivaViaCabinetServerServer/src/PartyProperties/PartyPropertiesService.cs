@@ -22,7 +22,6 @@ using PrivaVia.Product.F2.Common.PartyProperties.FieldDTOs;
 using PrivaVia.Product.F2.Common.PartyProperties.LayoutDTOs;
 using PrivaVia.Product.F2.Common.PartyProperties.Specifications;
 using PrivaVia.Utility;
-using PrivaVia.Utility.Helper;
 using CuttingEdge.Conditions;
 
 namespace PrivaVia.Cabinet.Server.Server.PartyProperties

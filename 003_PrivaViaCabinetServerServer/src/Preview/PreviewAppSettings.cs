@@ -1,7 +1,5 @@
 using System.Linq;
 using PrivaVia.DBAppSettings;
-using PrivaVia.DBAppSettings.Extensions;
-using PrivaVia.Product.F2.Common.Configuration;
 using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;
 using log4net;

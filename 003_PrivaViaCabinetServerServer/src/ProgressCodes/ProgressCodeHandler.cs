@@ -8,18 +8,14 @@ namespace PrivaVia.Cabinet.Server.Server.ProgressCodes
     using PrivaVia.Castle;
     using PrivaVia.Cabinet.Server.Server.PublicDisclosure;
     using PrivaVia.Database;
-    using PrivaVia.Database.EntityValidation.UIValidators;
     using PrivaVia.Database.Generic;
-    using PrivaVia.Document;
     using PrivaVia.ErrorHandling;
     using PrivaVia.Cabinet.Server.LoggingProvider;
     using PrivaVia.Product.F2.Common;
     using PrivaVia.Product.F2.Common.CurrentUser;
     using PrivaVia.Product.F2.Common.ProgressCodes;
-    using PrivaVia.Product.F2.UIRules.ProgressCode.Messages.DTOBlueprints;
     using PrivaVia.Utility;
     using log4net;
-    using UIRules.Exceptions;
     using DateTime = System.DateTime;
     using ILog = log4net.ILog;
 

@@ -10,9 +10,8 @@ using System.Xml;
 using System.Xml.Serialization;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Addressbook;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.F2Case;
+using static PrivaVia.Product.F2.Common.F2Case;
 using PrivaVia.Product.F2.Common.PublicDisclosure;
 using log4net;
 

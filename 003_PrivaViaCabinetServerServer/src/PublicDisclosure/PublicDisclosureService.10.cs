@@ -5,18 +5,11 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure {
     using System.Collections.Concurrent;
     using System.Net.Mail;
 
-    using PrivaVia.Authenticate.Client;
     using PrivaVia.CMail;
     using PrivaVia.Product.F2.Common;
     using PrivaVia.Product.F2.Common.CurrentUser;
-    using PrivaVia.Product.F2.Common.F2DocumentHandling;
-    using PrivaVia.Product.F2.Common.IgnoreFilter;
-    using PrivaVia.Product.F2.Common.IgnoreFilter.DTO;
     using PrivaVia.Product.F2.Common.MergeFields;
-    using PrivaVia.Product.F2.Common.Person;
     using PrivaVia.Product.F2.Common.PublicDisclosure;
-    using PrivaVia.Product.F2.Common.PublicDisclosure.DTO;
-    using PrivaVia.Product.F2.UIRules.Utility;
 
     using Document = PrivaVia.Product.F2.Common.Document;
 

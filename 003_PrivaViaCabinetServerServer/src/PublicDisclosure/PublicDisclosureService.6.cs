@@ -4,7 +4,6 @@ using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.Endorsement;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.GDPR;
-using PrivaVia.Cabinet.Server.Server.PublicDisclosure.Email;
 using PrivaVia.Cabinet.Server.Server.Requisition;
 using PrivaVia.Cabinet.Server.Server.Templates;
 using PrivaVia.CMail;
@@ -25,7 +24,6 @@ using Rebus.Bus;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static PrivaVia.F2.F2Server;
 
 namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 {

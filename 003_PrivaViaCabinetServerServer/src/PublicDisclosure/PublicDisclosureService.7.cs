@@ -1,4 +1,3 @@
-using PrivaVia.Cabinet.Server.Handlers;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;

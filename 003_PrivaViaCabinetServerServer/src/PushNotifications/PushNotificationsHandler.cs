@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.Cabinet.Server.Server.F2Search;
-using PrivaVia.Cabinet.Server.Server.UserMails;
 using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;

@@ -1,4 +1,3 @@
-using PrivaVia.ObjectCreator;
 using PrivaVia.DBAppSettings;
 using PrivaVia.Utility;
 using System;

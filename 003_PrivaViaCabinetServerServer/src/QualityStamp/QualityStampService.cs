@@ -3,13 +3,11 @@ using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
 using PrivaVia.Castle;
-using PrivaVia.ConstantManagement;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Product.F2.Common.QualityStamp;
-using PrivaVia.Product.F2.Common.UnitUserManagement;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.QualityStamp

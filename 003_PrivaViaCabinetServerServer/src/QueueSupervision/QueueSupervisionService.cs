@@ -2,7 +2,7 @@ using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.QueueSupervision;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
 using System.Collections.Generic;
 

@@ -12,7 +12,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.QuickMail;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
 using PrivaVia.Zip;

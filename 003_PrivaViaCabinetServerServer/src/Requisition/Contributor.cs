@@ -1,7 +1,6 @@
 using PrivaVia.Database.Generic;
 using PrivaVia.StringUtility;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Authorization.OrgAuth.BOs;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {

@@ -3,7 +3,6 @@ using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using System.Collections.Generic;
-using PrivaVia.Authorization.OrgAuth.BOs;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CuttingEdge.Conditions;
 using PrivaVia.Castle;
-using PrivaVia.CaseHandling;
-using PrivaVia.CaseHandling.F2;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
 using PrivaVia.LogUtility;
@@ -12,15 +10,10 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
 using PrivaVia.Product.F2.Common.ExternalMessage;
 using PrivaVia.Product.F2.Common.Requisitions;
-using PrivaVia.Product.F2.Common.System;
 using PrivaVia.Product.F2.Common.License;
-using PrivaVia.Product.F2.Common.Membership;
-using PrivaVia.Product.F2.Common.ObjectUtility;
 using PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic;
 using PrivaVia.Product.F2.Common.RequisitionsNew.DTOs;
-using PrivaVia.Product.F2.Common.Utility;
 using PrivaVia.Utility.StringExtensions;
-using PrivaVia.Utility.List;
 using PrivaVia.Product.F2.Common.CurrentUser;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition

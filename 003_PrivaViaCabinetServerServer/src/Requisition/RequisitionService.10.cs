@@ -1,25 +1,15 @@
 #region Using Directives
 
-using PrivaVia.Cabinet.Server.Database.Dossier;
 using PrivaVia.Cabinet.Server.Log;
-using PrivaVia.Cabinet.Server.Server.Contracts;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.Node;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
 using PrivaVia.Cabinet.Server.Server.Party;
-using PrivaVia.Cabinet.Server.Server.SelfService;
-using PrivaVia.Cabinet.Server.Server.Share;
-using PrivaVia.Cabinet.Server.Server.Utility;
-using PrivaVia.Cabinet.Server.Server.User;
-using PrivaVia.DistributedRequisitions.Client;
 using PrivaVia.ErrorHandling;
 using PrivaVia.F2;
 using PrivaVia.Localization;
-using PrivaVia.PdfSharp.Pdf;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.DossierEditing;
-using PrivaVia.Product.F2.Common.Mimer;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Product.F2.Common.SharedServices;
 using PrivaVia.Rebus;
@@ -27,8 +17,6 @@ using PrivaVia.Utility;
 using CsvHelper;
 using CsvHelper.Configuration;
 using CuttingEdge.Conditions;
-using PushService.Messages.Models;
-using PushService.Messages.Topics;
 using System;
 using System.Collections.Generic;
 using System.Linq;

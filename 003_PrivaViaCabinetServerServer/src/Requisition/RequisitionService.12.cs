@@ -3,43 +3,29 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 
-using PrivaVia.Authenticate.Client.ExternalServices;
-using PrivaVia.CabinetSchema;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.Dossier;
-using PrivaVia.Cabinet.Server.Server.Dossier.Category;
-using PrivaVia.Cabinet.Server.Server.Dossier.CreatePDF;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.F2.Services;
 using PrivaVia.Cabinet.Server.Server.License;
 using PrivaVia.Cabinet.Server.Server.NodeInfo;
-using PrivaVia.Cabinet.Server.Server.Notification;
-using PrivaVia.Cabinet.Server.Server.Notification.Email;
 using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.CMail;
-using PrivaVia.Cabinet.Server.Server.F2.F2DossierImport;
-using PrivaVia.Cabinet.Server.Server.Notification.Email.TemplateBased;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
-using PrivaVia.Server.Services.FileHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Product.F2.Common.SharedServices;
 using PushService.Messages;
-using PrivaVia.Cabinet.Server.Server.SelfServiceMessage;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
 using PrivaVia.Localization;
-using PrivaVia.Server.Services.FileHandling.DTO;
 using PrivaVia.Product.F2.Common.DossierOperations;
-using PrivaVia.Product.F2.Common.SharedServices.Cases;
 using CuttingEdge.Conditions;
 using Macaroons;
 using Feature = PrivaVia.SharedMetaData.Licensing.License.Feature;
-using PrivaVia.Product.F2.Common.Notification;
-using PrivaVia.Product.F2.Common.NodeAccess;
-using PrivaVia.Cabinet.Server.Server.F2.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {

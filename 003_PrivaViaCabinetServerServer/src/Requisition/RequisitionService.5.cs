@@ -1,34 +1,19 @@
-using PrivaVia.Authenticate.Client;
-using PrivaVia.Authenticate;
-using PrivaVia.Cabinet.Log;
-using PrivaVia.Cabinet.Server.Dao;
-using PrivaVia.Cabinet.Server.F2Log;
-using PrivaVia.Cabinet.Server.License;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 using PrivaVia.Cabinet.Server.Server.EventLog;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.Log;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
-using PrivaVia.Cabinet.Server.Server.Person;
 using PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
-using PrivaVia.Cabinet.Server.Utility;
 using PrivaVia.DBAppSettings;
 using PrivaVia.ErrorHandling;
 using PrivaVia.F2;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Exceptions;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Product.F2.Common.Party;
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Product.F2.Common.SharedServices;
-using PrivaVia.Product.F2.Common.Utility;
-using PrivaVia.Product.F2.Reporting;
-using PrivaVia.Product.F2.Reporting.Dao;
-using PrivaVia.Product.F2.Reporting.Log;
 using CPort.Domain;
 using CuttingEdge.Conditions;
-using F2Messages;
 using PushService.Messages;
 using System;
 using System.Collections.Generic;
@@ -38,12 +23,6 @@ using System.Net.Mail;
 using ListDictionary = System.Collections.Specialized.ListDictionary;
 using IDatatag = CPort.Domain.IDatatag;
 using EventLogSearchArgs = PrivaVia.Product.F2.Common.Search.EventLogSearchArgs;
-using PrivaVia.Core.Party;
-using PrivaVia.Core.Unit;
-using PrivaVia.Product.F2.Common.Person;
-using PrivaVia.ErrorHandling.XMLSupport;
-using F2Messages.ExecTask;
-using PrivaVia.RestSharp.F2;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {

@@ -8,26 +8,17 @@ using PrivaVia.Cabinet.Server.Server.Documents;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
-using PrivaVia.Cabinet.Server.Server.Requisitions;
 using PrivaVia.EncodingTools;
 using PrivaVia.ErrorHandling;
-using PrivaVia.F2.Core.ExceptionHandling;
-using PrivaVia.F2.Core.Services;
 using PrivaVia.Functional;
 using PrivaVia.Log;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Addressees;
-using PrivaVia.Product.F2.Common.Messages.Events;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic;
-using PrivaVia.Product.F2.Common.SelfService.Dossier.DossierHistory;
-using PrivaVia.Product.F2.Common.SelfService.Interface;
 using PrivaVia.Product.F2.Common.SharedServices;
 using PrivaVia.Utility;
-using PrivaVia.InversionOfControl;
 using RequisitionStatuses = PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic.RequisitionStatuses;
-using PrivaVia.Time;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {

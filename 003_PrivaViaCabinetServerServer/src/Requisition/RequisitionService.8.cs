@@ -10,15 +10,12 @@ using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Product.F2.Common.SharedServices;
-using PrivaVia.Cabinet.Server.Server.Utilities;
-using PrivaVia.Cabinet.Server.Server.Utilities.Exceptions;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 using PrivaVia.StringUtility;
 using PrivaVia.ErrorHandling;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.TaskManagement;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.F2.InboxUnread;
 using PrivaVia.Product.F2.Common;
 using static PrivaVia.Product.F2.Common.EsdhPartySearchArguments;
 using PrivaVia.Cabinet.Server.Server.Search;
@@ -28,9 +25,6 @@ using PrivaVia.Cabinet.Server.Server.Users;
 using PrivaVia.Cabinet.Server.Server.EnumType;
 using PrivaVia.Cabinet.Server.Server.SecurityGroups.Utility;
 using static PrivaVia.Product.F2.Common.F2Dossier;
-using static PrivaVia.Product.F2.Common.NodeAccessConstants;
-using PrivaVia.Cabinet.Server.Rebus.Publish.F2OperationMessages;
-using PrivaVia.Authenticate.Common;
 using PrivaVia.F2.Messages;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition

@@ -1,6 +1,6 @@
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Rebus;
 using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;

@@ -7,7 +7,6 @@ using PrivaVia.Cabinet.Server.Server.SearchTemplates.SearchTemplatesParsing;
 using FileWatch = PrivaVia.Cabinet.Server.Server.TaskManagement.FileWatchParser<string, PrivaVia.Cabinet.Server.Server.SearchTemplates.SearchTemplatesParsing.SearchTemplateDefinition>;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.XmlUtility;
 using PrivaVia.FileHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.SearchTemplates.Utility;

@@ -5,7 +5,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
 using PrivaVia.Product.F2.Common.SystemMessage;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.ErrorHandling;
 using System.Collections.Generic;
 using Rebus.Bus;

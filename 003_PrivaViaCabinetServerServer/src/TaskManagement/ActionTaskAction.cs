@@ -1,8 +1,6 @@
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
-using PrivaVia.Core.Extensions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 using PrivaVia.Database.Generic;
-using PrivaVia.F2.Interfaces.Backend;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Utility;

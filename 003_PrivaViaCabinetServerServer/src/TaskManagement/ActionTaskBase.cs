@@ -1,7 +1,6 @@
 using PrivaVia.APM;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using PrivaVia.Database.Generic;
-using PrivaVia.F2.Interfaces.Backend;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
 using PrivaVia.Castle;
-using PrivaVia.Cabinet.Server.Server.Task;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;

@@ -12,7 +12,6 @@ using System.Xml.Serialization;
 using System.IO;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 using LocalizeFormatDelegate = PrivaVia.Utility.LocalizeFormatDelegate;
-using PrivaVia.Utility.CachedCollection;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -1,7 +1,6 @@
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using System.Linq.Expressions;
-using PrivaVia.Database.Generic.Clause;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -5,7 +5,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     using System.Linq;
     using PrivaVia;
     using PrivaVia.Cabinet.Server.Server.F2;
-    using PrivaVia.Cabinet.Server.Server.Products.Files.GetForm;
     using PrivaVia.Castle;
     using PrivaVia.Database.Generic;
     using PrivaVia.Database.Generic.LoggingProvider;
@@ -13,8 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     using PrivaVia.Product.F2.Common;
     using PrivaVia.Product.F2.Common.CurrentUser;
     using PrivaVia.Product.F2.Common.Extensions;
-    using PrivaVia.Product.F2.Common.Modifications;
-    using PrivaVia.Product.F2.Common.NodeAccess;
+    using static PrivaVia.Product.F2.Common.NodeAccess;
     using PrivaVia.Product.F2.Common.TaskManagement;
     using log4net;
     using PrivaVia.Utility;

@@ -8,7 +8,6 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Communication;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Utility;
 

@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using PrivaVia.Cabinet.Server.Server.TaskManagement.VarParsing;
 using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Scripting;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using CuttingEdge.Conditions;
 

@@ -1,8 +1,6 @@
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.VarParsing;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Varying;
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Extensions;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.Product.F2.Common.TaskManagement.UIRulesExtensions;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.Product.F2.Common;
@@ -12,7 +11,7 @@ using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Methods;
 using PrivaVia.F2.UIRules.Utility.Types;
-using PrivaVia.Cabinet.Server.Server.Extensions.ExtensionRecordService;
+using static PrivaVia.Cabinet.Server.Server.Extensions.ExtensionRecordService;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;
 using PrivaVia.Collections.Dictionary;

@@ -6,15 +6,9 @@ using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.Variants;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.GuideDistribution;
-using PrivaVia.Product.F2.Common.Guides;
 using PrivaVia.Utility;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.ApprovalProcess;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.VariableValidator;
-using PrivaVia.Database.ComplexSaveHelpers;
 using PrivaVia.ErrorHandling;
-using PrivaVia.F2.Servers.Utility;
-using PrivaVia.Product.F2.Common.GuideDistribution.General;
 using PrivaVia.Product.F2.Common.NgDP;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Generic.Queries;
 using PrivaVia.ErrorHandling;
 using log4net;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Generic.Queries;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using CuttingEdge.Conditions;

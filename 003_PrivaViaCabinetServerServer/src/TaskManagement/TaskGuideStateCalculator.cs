@@ -17,7 +17,6 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Extensions;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.ExpressionConversion;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Utility;
 using PrivaVia.Log;

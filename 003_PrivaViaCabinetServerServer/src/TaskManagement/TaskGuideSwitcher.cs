@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
-using PrivaVia.Cabinet.Server.Server.Exceptions;
 using PrivaVia.Cabinet.Server.Server.Extensions;
-using PrivaVia.Cabinet.Server.Server.Localizations;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
 using PrivaVia.F2.NgDP.Sending;
-using PrivaVia.F2.UIRules.Utility.Exceptions;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Extensions;
@@ -20,7 +17,6 @@ using PrivaVia.Utility;
 using log4net;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings;
 using PrivaVia.Cabinet.Server.Log;
-using PrivaVia.Cabinet.Server.ModuleAccess;
 using static PrivaVia.F2.NgDP.Sending.NgDPAppSettings;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement

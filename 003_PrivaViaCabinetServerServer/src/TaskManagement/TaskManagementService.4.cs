@@ -13,24 +13,18 @@ using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.UIRules;
-using PrivaVia.Product.F2.Common.UIRules.Model;
 using Rebus.Topics;
-using PrivaVia.F2.UIRules.Utility.TaskGuideExtensions;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
 using static PrivaVia.Product.F2.Common.TaskManagement.TaskGuideExpressionConversion;
 using static PrivaVia.F2.UIRules.Utility.ExpressionComparison;
 using PrivaVia.Product.F2.Common.Variants;
-using PrivaVia.F2.UIRules.SearchTemplates;
-using PrivaVia.F2.Messages.Settings;
 using Ramone.Utility;
 using static PrivaVia.APM.APMGlobal;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.F2.NgDP.Sending;
 using PrivaVia.Product.F2.Common.Extensions;
-using static PrivaVia.Product.F2.Common.Constants.Constants;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -1,18 +1,9 @@
 #nullable enable
 
-using PrivaVia.Cabinet.Server.Extensions;
-using PrivaVia.Cabinet.Server.Linq;
-using PrivaVia.Cabinet.Server.MatterJournal.Outbox.Messages.Setup;
-using PrivaVia.Cabinet.Server.Query;
 using PrivaVia.Cabinet.Server.Scripting;
 using PrivaVia.Cabinet.Server.Scripting.IronRuby;
-using PrivaVia.Cabinet.Server.SearchIndexing;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.Plugins;
-using PrivaVia.Cabinet.Server.Server.Security;
-using PrivaVia.Cabinet.Server.Server.Security.Encryption;
-using PrivaVia.Cabinet.Server.Server.Services;
 using PrivaVia.Cabinet.Server.Server.TaskManagement;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
@@ -21,16 +12,11 @@ using PrivaVia.Database.Generic;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Extensions;
-using PrivaVia.Product.F2.Common.F2CaseV2;
-using PrivaVia.Product.F2.Common.SearchIndexing;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.Examples;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.Variants;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.F2.UIRules.Utility.Variants;
-using PrivaVia.Nucleus;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 using log4net;
@@ -38,13 +24,7 @@ using Macaroons;
 using Macaroons.Fluent;
 using Taskbar = PrivaVia.Product.F2.Common.Taskbar;
 using TaskbarHandler = PrivaVia.Cabinet.Server.Server.Security.TaskbarHandler;
-using PrivaVia.F2.Messages.CaseV2.Attendance.Queries;
-using PrivaVia.F2.Messages.CaseV2.AttendancePlan;
-using PrivaVia.F2.Messages.CaseV2.AttendancePlan.Queries;
 using DateTimeOffsetRange = PrivaVia.F2.Messages.DateTimeOffsetRange;
-using PrivaVia.Cabinet.Server.Server.Dossier.Parties;
-using PrivaVia.Cabinet.Server.Server.Plugins.Options;
-using PrivaVia.Cabinet.Server.Server.Plugins.Options.Value;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement

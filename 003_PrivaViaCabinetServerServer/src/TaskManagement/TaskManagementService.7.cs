@@ -8,32 +8,19 @@ using PrivaVia.Base;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.Utilities;
-using PrivaVia.SCP.Utils;
 using PrivaVia.Utility;
 using log4net;
 using Ramone;
 using Task = PrivaVia.Product.F2.Common.TaskManagement.Task;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using PrivaVia.Cabinet.Server.Server.Case;
-using PrivaVia.Cabinet.Server.Messaging;
-using PrivaVia.Product.F2.Common.Document;
-using static PrivaVia.Cabinet.Server.Server.TaskManagement.TaskActionResultFromRebusHasMessage;
-using PrivaVia.Product.F2.Common.Messages;
+using static PrivaVia.Product.F2.Common.Document;
 using CuttingEdge.Conditions;
-using PrivaVia.F2.Utilities.TaskManagement;
 using System.Runtime.CompilerServices;
 using PrivaVia.F2.ExternalAutoCompleter;
 using PrivaVia.Cabinet.Server.Log;
 using Newtonsoft.Json.Linq;
-using PrivaVia.Cabinet.Server.Server.Helpers;
-using PrivaVia.Cabinet.Server.Server.SendingInformation;
-using PrivaVia.Cabinet.Server.Simalto;
-using PrivaVia.Cabinet.Server.F2UIRulesProxy;
-using PrivaVia.Cabinet.Server.Server.Document;
-using PrivaVia.Cabinet.Server.NgDP.Sending;
 using PrivaVia.Database;
-using static PrivaVia.Product.F2.Common.TaskManagement.TaskGuideCancelReasons;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -10,12 +10,10 @@ using log4net;
 
 
 using PrivaVia.APM;
-using PrivaVia.ApplicationParameters;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Extensions;
-using PrivaVia.Product.F2.Common.Log;
 using PrivaVia.Product.F2.Common.TaskManagement;
 
 using PrivaVia.Rebus;
@@ -23,40 +21,19 @@ using PrivaVia.Rebus;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 
-using CPort.Domain.TaskManagement.Exceptions;
-using CPort.Domain.TaskManagement.Models;
-using CPort.Domain.TaskManagement.RubyScripts;
-using CPort.Domain.TaskManagement.TaskGuideDefinitions.Implementations;
-using CPort.Domain.TaskManagement.TaskGuideDefinitions.Interfaces;
 
 
 
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Scripting.IronRuby;
-using PrivaVia.Cabinet.Server.Server.Core.Mail;
 using PrivaVia.Cabinet.Server.Server.Extensions;
 using PrivaVia.Cabinet.Server.Server.License;
-using PrivaVia.Cabinet.Server.Server.SelfService;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.ApprovalProcess;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.InformalCase;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.MeasurementTime;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.PetitionFlow.Handling;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.RelatedData;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.RepetitionCalculationContext;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.ScriptedInformalCase;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TableMetadata;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TableMetadata.SourceTypes;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.ScriptObjecModel.Extensions;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Visitors;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScripts;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScripts.MessageBoxHandling;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Tasks;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Validation;
-using CPort.Domain.TaskManagement.Utils;
 using TaskFlowInformalCaseUtility = PrivaVia.Product.F2.Common.TaskManagement.TaskFlowInformalCaseUtility;
 using TaskGuideUtility = PrivaVia.Product.F2.Common.TaskManagement.TaskGuideUtility;
 

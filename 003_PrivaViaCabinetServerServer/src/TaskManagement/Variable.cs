@@ -1,5 +1,4 @@
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
-using PrivaVia.Product.F2.Common.TaskManagement.Validation;
 using PrivaVia.Product.F2.Common.Variants;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;

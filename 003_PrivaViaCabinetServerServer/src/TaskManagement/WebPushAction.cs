@@ -5,7 +5,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
     using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing;
     using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
-    using PrivaVia.CoreSourceCode.ConnectionHandling;
     using PrivaVia.Database.Generic;
     using PrivaVia.Product.F2.Common.TaskManagement;
     using PrivaVia.Product.F2.Common.TaskManagement.Fields;
@@ -24,24 +23,14 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     using PrivaVia.Product.F2.Common.Extensions;
     using PrivaVia.Linq;
     using PrivaVia.F2.UIRules.Utility;
-    using PrivaVia.CoreSourceCode.F2SanityCheck.FieldAccessValidation;
     using System.Xml.Serialization;
     using PrivaVia.ErrorHandling;
-    using PrivaVia.SharedSourceCode.F2SanityCheck.Exceptions;
-    using Product.F2.Common.TaskManagement.Helpers;
-    using PrivaVia.Cabinet.Server.Server.Server.Middleware;
     using Newtonsoft.Json;
     using PrivaVia.Product.F2.Common;
-    using PrivaVia.Cabinet.Server.Server.GeoIntegration;
-    using PrivaVia.Cabinet.Server.Server.Server;
-    using PrivaVia.Cabinet.Server.Server.Server.DefaultState.Extensions;
-    using PrivaVia.Cabinet.Server.Server.Server.DefaultState.Extensions.Services;
     using PrivaVia.Cabinet.Server.Server.Variants;
-    using PrivaVia.Product.F2.Common.Extensions.ExtensionListUpdateArgs;
-    using PrivaVia.Cabinet.Server.Server.Server.TaskManagement;
+    using static PrivaVia.Product.F2.Common.Extensions.ExtensionListUpdateArgs;
     using PrivaVia.Cabinet.Server.Server.TaskManagement.Messages;
     using PrivaVia.Utility;
-    using static PrivaVia.Cabinet.Server.Server.TaskManagement.ParsedSchemaTaskAction;
     using static PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers.ExternalRequestHelper;
 
     [Relation("TaskGuideWebPushAction", BaseTypeRelationColumn = "TaskGuideBaseAction_Id")]

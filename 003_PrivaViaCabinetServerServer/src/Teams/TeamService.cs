@@ -8,7 +8,7 @@ using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
 using log4net;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Cabinet.Server.Server.DistributionList;
 using PrivaVia.Product.F2.Common.Members;

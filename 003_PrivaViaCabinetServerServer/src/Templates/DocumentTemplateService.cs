@@ -7,7 +7,7 @@ using PrivaVia.ErrorHandling;
 using PrivaVia.Linq;
 using PrivaVia.OpenXml.Merge;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.NodeAccess;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Product.F2.Common.Templates;
 using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;

@@ -8,7 +8,7 @@ using PrivaVia.OpenXml.Merge;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.License;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Product.F2.Common.Templates;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;

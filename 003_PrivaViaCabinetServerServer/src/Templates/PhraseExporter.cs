@@ -13,7 +13,6 @@ using PrivaVia.OpenXml.Merge;
 using System.IO;
 using PrivaVia.OpenXml;
 using PrivaVia.Utility;
-using PrivaVia.Product.F2.Services.TaskServices;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Database;
 using PrivaVia.Product.F2.Common.CurrentUser;

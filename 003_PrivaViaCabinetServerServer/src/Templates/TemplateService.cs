@@ -1,21 +1,10 @@
-using PrivaVia.COM;
 using PrivaVia.Castle;
-using PrivaVia.CorrespondenceModule.F2;
-using PrivaVia.CorrespondenceModule.F2.Promotion;
-using PrivaVia.Cabinet.Server.Server.F2.ObjectCopy;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.NodeAccess;
-using PrivaVia.Product.F2.Common.Role;
+using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Product.F2.Common.Templates;
-using PrivaVia.Product.F2.Common.Workflow;
-using PrivaVia.Product.F2.IntegrationManager.CaseIntegration.Common.Argument;
-using PrivaVia.Cabinet.Server.Server.Acl;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.F2.Case;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
-using PrivaVia.File;
-using PrivaVia.Product.F2.Common.Visitor;
 using PrivaVia.Utility;
 using PrivaVia.Windows;
 using log4net;
@@ -24,7 +13,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Xml.XPath;
-using PrivaVia.Product.F2.Common.DocumentTemplates;
 using CuttingEdge.Conditions;
 
 namespace PrivaVia.Cabinet.Server.Server.Templates

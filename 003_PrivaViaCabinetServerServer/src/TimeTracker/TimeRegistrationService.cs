@@ -8,8 +8,6 @@ using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Utility;
 using PrivaVia.Cabinet.Server.Server.EnumType;
 using PrivaVia.Castle;
-using PrivaVia.CaseData;
-using PrivaVia.Cabinet.Server.Server.SearchTools;
 using PrivaVia.ErrorHandling;
 using CuttingEdge.Conditions;
 

@@ -1,6 +1,6 @@
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.EventLog.EventLogDTO;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.EventLog.EventLogDTO;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 
 namespace PrivaVia.Cabinet.Server.Server.TrustCode
 {

@@ -1,5 +1,5 @@
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.EventLog.EventLogDTO;
+using static PrivaVia.Product.F2.Common.EventLog.EventLogDTO;
 using PrivaVia.Database.Generic;
 
 namespace PrivaVia.Cabinet.Server.Server.TrustCode

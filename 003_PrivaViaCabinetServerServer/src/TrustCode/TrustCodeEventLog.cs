@@ -1,4 +1,4 @@
-using PrivaVia.Product.F2.Common.EventLog.EventLogDTO;
+using static PrivaVia.Product.F2.Common.EventLog.EventLogDTO;
 using PrivaVia.Product.F2.Common.EventLog;
 			
 namespace PrivaVia.Cabinet.Server.Server.TrustCode

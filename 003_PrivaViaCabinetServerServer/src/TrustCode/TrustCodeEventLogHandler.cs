@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.EventLog.EventLogDTO;
+using static PrivaVia.Product.F2.Common.EventLog.EventLogDTO;
 using PrivaVia.Cabinet.Server.Server.EventLog;
 using PrivaVia.Database.Generic;
 

@@ -9,7 +9,6 @@ using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.EventLog;
-using PrivaVia.Product.F2.Common.EventLog.Filters;
 using PrivaVia.StringUtility;
 
 namespace PrivaVia.Cabinet.Server.Server.Users

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Cabinet.Server.Server.Members;
-using PrivaVia.Cabinet.Server.Server.Msg;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;

@@ -10,7 +10,7 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Product.F2.Common.PartyProperties;
 using PrivaVia.Product.F2.Common.PartyProperties.Args;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Product.F2.Common.Users;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.Members;

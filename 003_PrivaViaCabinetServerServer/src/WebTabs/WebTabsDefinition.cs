@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Generic.GenericSearching.Collections;
 using PrivaVia.Product.F2.Common.WebTabs;
 
 namespace PrivaVia.Cabinet.Server.Server.WebTabs

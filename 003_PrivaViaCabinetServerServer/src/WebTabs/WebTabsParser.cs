@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using PrivaVia.Cabinet.Server.Server.Parsing;
 using PrivaVia.Castle;
-using PrivaVia.Filehandling;
 using PrivaVia.FileHandling;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.WebTabs;

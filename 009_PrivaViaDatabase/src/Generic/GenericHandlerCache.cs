@@ -1,9 +1,5 @@
 using System;
-using PrivaVia.Diagnostics.Logging;
-using PrivaVia.Database.Cluster;
-using PrivaVia.Database.Interface;
 using PrivaVia.Configuration;
-using PrivaVia.Node;
 using PrivaVia.Caching;
 
 namespace PrivaVia.Database.Generic

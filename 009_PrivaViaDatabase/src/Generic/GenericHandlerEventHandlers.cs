@@ -1,5 +1,4 @@
 using System;
-using PrivaVia.Database.Interface;
 using PrivaVia.Configuration;
 using System.Data.SqlClient;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.F2.Email;
 using log4net;
 using log4net.Appender;
 using log4net.Core;

@@ -14,8 +14,6 @@ using log4net.Util;
 using log4net.Util.TypeConverters;
 using PrivaVia.Configuration;
 using PrivaVia.Database;
-using PrivaVia.F2.Configuration;
-using PrivaVia.F2.Email;
 using PrivaVia.Log4net;
 using PrivaVia.Utility;
 

@@ -1,5 +1,4 @@
 using System;
-using PrivaVia.Core;
 using System.ComponentModel.DataAnnotations;
 
 namespace PrivaVia.F2.SelfService.Common.DataTypes

@@ -7,7 +7,6 @@ using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.F2.UIRules.Utility.Methods;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
-using PrivaVia.F2.AST.HelperClasses;
 using PrivaVia.F2.UIRules.AST;
 
 namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion;

@@ -5,7 +5,6 @@ using PrivaVia.F2.UIRules.Utility.Methods;
 using PrivaVia.F2.UIRules.Utility.Types;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.F2.UIRules.Utility.AST;
 
 namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
 {

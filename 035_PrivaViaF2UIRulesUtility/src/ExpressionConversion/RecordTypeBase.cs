@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.F2.UIRules.Utility.ExpressionConversion.Extensions;
+using static PrivaVia.F2.UIRules.Utility.ExpressionConversion.Extensions;
 using PrivaVia.F2.UIRules.Utility.Types;
 using CuttingEdge.Conditions;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
-using PrivaVia.F2.UIRules.Utility.FixedMethods;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Utility;
 

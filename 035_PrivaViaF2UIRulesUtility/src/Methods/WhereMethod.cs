@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
-using PrivaVia.F2.UIRules.Utility.FixedMethods;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Utility;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.F2.UIRules.Utility.Calculation.Types.Implementations;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
-using PrivaVia.F2.UIRules.Utility.Calculation.Types.Reflection;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Utility;
 

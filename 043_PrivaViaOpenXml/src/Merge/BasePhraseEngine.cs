@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using PrivaVia.Log;
 using PrivaVia.Utility;
-using PrivaVia.UtilityT;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading;
 using PrivaVia.Log;
-using PrivaVia.UtilityT;
 
 namespace PrivaVia.OpenXml.Merge
 {

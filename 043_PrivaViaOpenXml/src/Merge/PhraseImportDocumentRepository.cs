@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocumentFormat.OpenXml.Packaging;
-using PrivaVia.Extensions;
 using PrivaVia.FileHandling;
 
 namespace PrivaVia.OpenXml.Merge

@@ -2,8 +2,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocumentFormat.OpenXml.Packaging;
 using PrivaVia.FileHandling;
-using PrivaVia.Extensions;
-using PrivaVia.ProgressTracking;
 
 namespace PrivaVia.OpenXml.Merge
 {

@@ -6,8 +6,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using PrivaVia.FileHandling;
-using PrivaVia.ProgressTracking;
-using PrivaVia.Extensions;
 
 namespace PrivaVia.OpenXml.Merge
 {

@@ -11,7 +11,6 @@ using PrivaVia.StringUtility;
 using Transformation = PrivaVia.PdfGenerator.Common.Domain.Transform;
 using Microsoft.SqlServer.Server;
 using PrivaVia.Log;
-using PrivaVia.Utility.NameValueCollectionExtensions;
 using PrivaVia.DataLifecycleManagement;
 
 namespace PrivaVia.PdfGenerator.Server

@@ -1,4 +1,3 @@
-using PrivaVia.Product.F2.Common.DataTransportObjects;
 
 namespace PrivaVia.Product.F2.Common.CAI
 {

@@ -1,4 +1,3 @@
-using static PrivaVia.Utility.EsdhPartySearchArguments;
 
 namespace PrivaVia.Product.F2.Common.CPR;
 

@@ -3,7 +3,6 @@ using PrivaVia.Product.F2.Common.DataTemplates;
 using PrivaVia.Product.F2.Common.EnumType;
 using PrivaVia.Product.F2.Common.Extensions;
 using PrivaVia.Product.F2.Common.ProgressCodes;
-using PrivaVia.Product.F2.Common.Utility;
 
 namespace PrivaVia.Product.F2.Common.CaseTemplates
 {

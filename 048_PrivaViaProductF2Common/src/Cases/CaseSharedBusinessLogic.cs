@@ -1,7 +1,5 @@
 using System;
-using PrivaVia.DataAccessLayer;
 using PrivaVia.Product.F2.Common.Party;
-using PrivaVia.SharedBusinessLogic;
 
 namespace PrivaVia.Product.F2.Common.Cases
 {

@@ -1,7 +1,4 @@
-using PrivaVia.Core;
-using PrivaVia.F2.Dossiers.Cases;
 using PrivaVia.Product.F2.Common.DossierOperations;
-using PrivaVia.Product.F2.Common.Dossiers.DTOs;
 
 namespace PrivaVia.Product.F2.Common.Cases
 {

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using PrivaVia.Product.F2.Common.CleaningLists.Interfaces;
 using PrivaVia.Product.F2.Common.CleaningLists.SearchCriteriaDTOs;
 using PrivaVia.Utility;
-using PrivaVia.Utility.List;
 
 namespace PrivaVia.Product.F2.Common.CleaningLists
 {

@@ -1,19 +1,12 @@
-using PrivaVia.Services.ProcessCMIS.CMIS;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.CDF;
 using PrivaVia.Utility;
 using System.Xml;
-using PrivaVia.AutoSuggest;
-using PrivaVia.AutoSuggest.Source;
-using PrivaVia.Product.F2.AutoSuggestExtensions;
 using DataDictionary2 = PrivaVia.Product.F2.Common.DataDictionary.DataDictionary2;
 using FKStructureInfo = PrivaVia.Product.F2.Common.DataDictionary.FKStructureInfo;
 using System.Web;
-using PrivaVia.F2.StartupSettingsReading;
 using System.IO;
-using PrivaVia.Product.F2.Common.Communication.CTMIntegration;
 
 namespace PrivaVia.Product.F2.Common.DossierOperations
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PrivaVia.Product.F2.Common.DossierOperations;
-using PrivaVia.Product.F2.Common.Versions;
+using static PrivaVia.Product.F2.Common.Versions;
 
 namespace PrivaVia.Product.F2.Common.Dossiers
 {

@@ -1,6 +1,3 @@
-using PrivaVia.Database.Common.Download;
-using PrivaVia.Product.F2.Common.Doc;
-using PrivaVia.Product.F2.Common.Documents.Services;
 using PrivaVia.Utility;
 using log4net;
 

@@ -1,4 +1,3 @@
-using PrivaVia.Product.F2.Common.Doc;
 using PrivaVia.Product.F2.Common.Documents;
 
 namespace PrivaVia.Product.F2.Common.Dossiers

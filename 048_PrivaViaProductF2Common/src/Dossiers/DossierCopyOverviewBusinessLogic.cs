@@ -1,7 +1,6 @@
 using System;
 using PrivaVia.Utility;
 using System.Collections.Generic;
-using PrivaVia.Product.F2.Common.Doc;
 
 namespace PrivaVia.Product.F2.Common.Dossiers
 {

@@ -1,4 +1,3 @@
-using PrivaVia.Product.F2.Common.Meetings;
 
 namespace PrivaVia.Product.F2.Common.F2Manager
 {

@@ -1,6 +1,5 @@
 using PrivaVia.Product.F2.Common.ApprovalProcess.Notifications;
 using PrivaVia.Product.F2.Common.F2Subscriptions.ApprovalProcess;
-using PrivaVia.Product.F2.Common.Utility;
 using System;
 
 namespace PrivaVia.Product.F2.Common.F2Subscriptions

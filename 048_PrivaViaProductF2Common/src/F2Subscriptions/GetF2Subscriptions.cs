@@ -1,6 +1,4 @@
-using PrivaVia.Core;
 using PrivaVia.Database;
-using PrivaVia.Database.Databases.FileDB;
 using PrivaVia.Product.F2.Common.F2Subscriptions.ApprovalProcess;
 
 namespace PrivaVia.Product.F2.Common.F2Subscriptions

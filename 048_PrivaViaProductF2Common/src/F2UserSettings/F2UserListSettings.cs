@@ -1,5 +1,3 @@
-using PrivaVia.F2.DataAccess.SearchFields;
-using PrivaVia.F2.SearchFields;
 using PrivaVia.Windows;
 using System;
 using PrivaVia.Product.F2.Common.GridSettings;

@@ -1,6 +1,4 @@
 using PrivaVia.Database.Generic;
-using PrivaVia.F2.DataAccess.SearchFields;
-using PrivaVia.F2.SearchFields;
 using PrivaVia.Windows;
 
 namespace PrivaVia.Product.F2.Common.F2UserSettings

@@ -1,11 +1,8 @@
-using PrivaVia.Core;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
-using PrivaVia.NetCoreHelpers;
 using PrivaVia.Product.F2.Common.BetaMode;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.Dossiers;
-using PrivaVia.Product.F2.Common.Parties;
 using PrivaVia.Utility;
 using System;
 using System.Collections.Generic;

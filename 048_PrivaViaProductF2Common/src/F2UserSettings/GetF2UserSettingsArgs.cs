@@ -1,6 +1,4 @@
-using PrivaVia.Core;
 using PrivaVia.Database;
-using PrivaVia.Database.Databases.FileDB;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Product.F2.Common.F2UserSettings

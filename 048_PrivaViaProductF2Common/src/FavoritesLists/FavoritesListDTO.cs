@@ -1,4 +1,3 @@
-using PrivaVia.CMS.Core;
 using System;
 
 namespace PrivaVia.Product.F2.Common.FavoritesLists

@@ -1,4 +1,3 @@
-using PrivaVia.Database.Data;
 using System.Collections.Generic;
 
 namespace PrivaVia.Product.F2.Common.FavoritesLists

@@ -1,4 +1,3 @@
-using PrivaVia.TranslationSystem.DBAppSettings.Configuration;
 using System;
 
 namespace PrivaVia.Product.F2.Common.FavoritesLists

@@ -1,4 +1,3 @@
-using PrivaVia.F2.Core;
 using System;
 
 namespace PrivaVia.Product.F2.Common.FolderTrees

@@ -1,5 +1,4 @@
 using System;
-using PrivaVia.F2.Core;
 
 namespace PrivaVia.Product.F2.Common.FolderTrees
 {

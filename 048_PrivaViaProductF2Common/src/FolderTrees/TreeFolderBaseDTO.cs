@@ -1,4 +1,3 @@
-using PrivaVia.Database.Data;
 using PrivaVia.Product.F2.Common.GridSettings;
 using System;
 using System.Xml.Serialization;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using PrivaVia.Core;
 using PrivaVia.Product.F2.Common.ApprovalProcess.Secretariat;
-using PrivaVia.Product.F2.Common.Core;
 using PrivaVia.Product.F2.Common.FavoritesLists;
 using PrivaVia.Product.F2.Common.FolderTrees;
 using PrivaVia.Product.F2.Common.GridSettings;
@@ -12,7 +10,6 @@ using PrivaVia.Product.F2.Common.PersonalInbox;
 using PrivaVia.Product.F2.Common.PublicDisclosure;
 using PrivaVia.Product.F2.Common.SavedSearches;
 using PrivaVia.Product.F2.Common.SearchTemplates.DTOs;
-using PrivaVia.Search;
 
 
 namespace PrivaVia.Product.F2.Common.Navigation

@@ -1,7 +1,4 @@
 using PrivaVia.F2;
-using PrivaVia.Database.Services;
-using PrivaVia.Product.F2.Common.FileDownload;
-using PrivaVia.Product.F2.Common.MultiFactorCheck;
 using System.ComponentModel;
 
 namespace PrivaVia.Product.F2.Common.NgDP {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PrivaVia.Database.Enum;
 
 namespace PrivaVia.Product.F2.Common.Party
 {

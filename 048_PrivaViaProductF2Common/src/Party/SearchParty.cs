@@ -1,6 +1,5 @@
 using PrivaVia.F2.CSearch.Common;
 using PrivaVia.Modelling;
-using PrivaVia.Product.F2.Common.Generic;
 using PrivaVia.Utility;
 using System;
 

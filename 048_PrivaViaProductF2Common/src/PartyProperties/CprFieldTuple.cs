@@ -1,4 +1,3 @@
-using PrivaVia.F2.UIRules.CollectionView;
 
 namespace PrivaVia.Product.F2.Common.PartyProperties;
 

@@ -1,4 +1,3 @@
-using PrivaVia.F2.Api.UIRules.DTO;
 using PrivaVia.Functional;
 using PrivaVia.Product.F2.Common.PartyProperties.LayoutDTOs;
 using System.Collections.Generic;

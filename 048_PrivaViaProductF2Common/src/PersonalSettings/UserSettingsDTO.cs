@@ -1,4 +1,3 @@
-using PrivaVia.Database.Enum;
 using PrivaVia.Product.F2.Common.F2UserSettings;
 
 namespace PrivaVia.Product.F2.Common.PersonalSettings

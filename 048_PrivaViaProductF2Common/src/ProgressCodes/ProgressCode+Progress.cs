@@ -1,7 +1,6 @@
 using System;
-using PrivaVia.Database.Config.Interface;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Utility;
+using static PrivaVia.Database.Utility;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;
 

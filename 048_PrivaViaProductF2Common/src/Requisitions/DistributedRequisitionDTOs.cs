@@ -1,7 +1,6 @@
 using PrivaVia.F2;
 using PrivaVia.Functional;
 using PrivaVia.Utility;
-using PrivaVia.F2.Outlook;
 using System;
 
 namespace PrivaVia.Product.F2.Common.Requisitions {

@@ -1,5 +1,4 @@
 using PrivaVia.Database;
-using PrivaVia.Database.Interface.MetaData;
 
 namespace PrivaVia.Product.F2.Common.Requisitions
 {

@@ -1,6 +1,4 @@
-using PrivaVia.DateAndTime;
 using PrivaVia.Product.F2.Common.Dossiers;
-using PrivaVia.Product.F2.Common.SystemSettings;
 
 namespace PrivaVia.Product.F2.Common.Requisitions
 {

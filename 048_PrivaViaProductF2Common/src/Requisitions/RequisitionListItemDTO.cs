@@ -1,7 +1,5 @@
 using System;
 using PrivaVia.Product.F2.Common.ExternalMessage;
-using PrivaVia.Product.F2.Common.VirtualConstants;
-using PrivaVia.Product.F2.Common.MasterDetails;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.Localization;
 using PrivaVia.Castle;

@@ -1,10 +1,6 @@
 using PrivaVia.Product.F2.Common.SharedServices;
 using PrivaVia.Utility;
 using PrivaVia.Product.F2.Common.ExternalMessage;
-using PrivaVia.Product.F2.Common.ExternalOrganisation;
-using PrivaVia.Product.F2.Common.Membership;
-using PrivaVia.Product.F2.Common.OrganisationalUnit;
-using PrivaVia.Product.F2.Common.Person;
 using PrivaVia.Product.F2.Common.Localization;
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common.CurrentUser;

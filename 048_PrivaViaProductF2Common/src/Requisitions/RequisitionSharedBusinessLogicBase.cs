@@ -1,18 +1,9 @@
 using System;
 using PrivaVia.Product.F2.Common.SharedServices;
 using PrivaVia.Product.F2.Common.Requisitions;
-using PrivaVia.Product.F2.Common.Authorization;
-using PrivaVia.Product.F2.Common.Common;
 using PrivaVia.Utility;
 using PrivaVia.Product.F2.Common.ExternalMessage;
-using PrivaVia.Product.F2.Common.ExternalOrganisation;
-using PrivaVia.Product.F2.Common.Membership;
-using PrivaVia.Product.F2.Common.AccessRestriction;
-using PrivaVia.Product.F2.Common.OrganisationalUnit;
-using PrivaVia.Product.F2.Common.Person;
-using PrivaVia.Product.F2.Common.Meeting;
 using PrivaVia.Product.F2.Common.Localization;
-using PrivaVia.Product.F2.Common.VirtualConstants;
 using PrivaVia.StringUtility;
 
 namespace PrivaVia.Product.F2.Common.Requisitions

@@ -1,8 +1,4 @@
-using PrivaVia.Product.F2.Common.Authorization;
-using PrivaVia.Product.F2.Common.Person;
 using CuttingEdge.Conditions;
-using PrivaVia.Product.F2.Common.Membership;
-using PrivaVia.Product.F2.Common.OrganisationalUnit;
 using IDependencyResolver = PrivaVia.Utility.IDependencyResolver;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Castle;

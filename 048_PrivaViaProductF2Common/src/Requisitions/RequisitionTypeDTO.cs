@@ -1,5 +1,4 @@
 using PrivaVia.Product.F2.Common.Localization;
-using PrivaVia.Product.F2.Common.VirtualConstants;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Product.F2.Common.Requisitions

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using PrivaVia.Database;
-using PrivaVia.Database.Interface;
 
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Product.F2.Common.Requisitions.Preview;

@@ -1,5 +1,4 @@
 using PrivaVia.Database;
-using PrivaVia.Database.Interface;
 
 using PrivaVia.Product.F2.Common.Requisitions;
 

@@ -1,5 +1,4 @@
 using PrivaVia.Database;
-using PrivaVia.Database.Deep;
 using PrivaVia.Utility;
 using System.Xml.Serialization;
 using System.Xml.XPath;

@@ -1,4 +1,3 @@
-using PrivaVia.DateAndTime;
 using System;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.Create.Update.Delete;
 using PrivaVia.Functional;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement

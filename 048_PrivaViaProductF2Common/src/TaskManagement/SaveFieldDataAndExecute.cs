@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PrivaVia.Product.F2.Common.Domain;
 using PrivaVia.Product.F2.Common.Extensions;
 using System.Xml.Serialization;
 

@@ -1,4 +1,3 @@
-using PrivaVia.Product.F2.Common.Domain;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement
 {

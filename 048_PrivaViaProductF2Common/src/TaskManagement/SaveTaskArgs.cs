@@ -1,6 +1,4 @@
-using PrivaVia.Product.F2.Common.Domain;
 using PrivaVia.Product.F2.Common.Extensions;
-using PrivaVia.Product.F2.UIRules;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement
 {

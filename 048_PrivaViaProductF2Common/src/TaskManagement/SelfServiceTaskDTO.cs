@@ -1,4 +1,3 @@
-using PrivaVia.Product.F2.Common.Domain;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.Product.F2.Common.Domain;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement
 {

@@ -1,5 +1,4 @@
 using PrivaVia.Product.F2.Common.Extensions;
-using PrivaVia.Product.F2.UIRules;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement
 {

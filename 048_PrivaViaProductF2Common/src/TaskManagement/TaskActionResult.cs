@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using PrivaVia.Product.F2.Common.Domain;
 using PrivaVia.Product.F2.Common.Extensions;
-using PrivaVia.Product.F2.UIRules;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement
 {

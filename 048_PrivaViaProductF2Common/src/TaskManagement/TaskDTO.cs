@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PrivaVia.Product.F2.Common.Domain;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using PrivaVia.Castle;
-using PrivaVia.F2.UIRules.Utility.AST;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
-using PrivaVia.Product.F2.Common.Domain;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement

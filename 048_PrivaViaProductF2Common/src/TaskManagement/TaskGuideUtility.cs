@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.F2.Configuration;
-using PrivaVia.F2.Log;
 using PrivaVia.Log;
 using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.F2.Utility;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement;
 

@@ -1,4 +1,3 @@
-using PrivaVia.F2.Nodes;
 using PrivaVia.Utility;
 using System;
 

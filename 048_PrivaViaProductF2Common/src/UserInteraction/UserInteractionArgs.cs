@@ -1,4 +1,3 @@
-using PrivaVia.Common.Interfaces;
 using PrivaVia.Product.F2.Common.CaseHelp;
 using PrivaVia.Product.F2.Common.CaseTemplates;
 using PrivaVia.Product.F2.Common.DossierOperations;

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Comparison;
-using PrivaVia.F2.Linq;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.GraphAlgorithms.TopologicalOrdering;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.VariableRules;
 
 namespace PrivaVia.Product.F2.Common.Variants
 {

@@ -1,4 +1,3 @@
-using PrivaVia.F2.Interfaces;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Linq;

@@ -1,10 +1,7 @@
 using System.Management;
 
 using PrivaVia.Log;
-using PrivaVia.Schedule;
-using PrivaVia.Windows.Config;
 using PrivaVia.Windows.Utility;
-using PrivaVia.Windows.Service;
 
 namespace PrivaVia.Windows.ProcessUtility
 {

@@ -1,4 +1,3 @@
-using PrivaVia.Windows.Config;
 using System;
 using System.Management;
 using System.Net.NetworkInformation;

@@ -1,7 +1,4 @@
 using PrivaVia.Database;
-using PrivaVia.QueryTools;
-using PrivaVia.QueryTools.Utility;
-using DigitalMail.Server.Schema;
 using log4net;
 using Ramone;
 using Tavis.UriTemplates;

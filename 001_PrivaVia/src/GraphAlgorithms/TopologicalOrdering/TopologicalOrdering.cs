@@ -1,4 +1,3 @@
-using PrivaVia.Collections.List;
 using System;
 using System.Collections.Generic;
 using System.Linq;

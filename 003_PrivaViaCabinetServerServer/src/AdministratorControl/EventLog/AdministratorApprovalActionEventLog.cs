@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.EventLog;
-using static PrivaVia.Product.F2.Common.ApprovalProcess.ApprovalProcessBaseDTO;
 
 namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog;
 

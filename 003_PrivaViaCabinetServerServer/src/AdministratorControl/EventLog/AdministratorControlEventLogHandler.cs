@@ -1,24 +1,13 @@
 using System.Data.SqlClient;
-using PrivaVia.Communication.Common.MetaData;
 using PrivaVia.F2;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Doc;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Doc.Global;
 using PrivaVia.Product.F2.Common.Artifacts;
-using PrivaVia.Product.F2.Common.ContactSystem;
-using PrivaVia.Product.F2.Common.Doc;
 using PrivaVia.Product.F2.Common.Interfaces;
-using PrivaVia.Product.F2.Common.Meta;
-using PrivaVia.Product.F2.Common.Tags;
-using PrivaVia.Product.F2.Utility;
-using PrivaVia.Authenticate.Common;
 using PrivaVia.Database;
 using PrivaVia.F2.SelfService.Interface;
-using PrivaVia.Utilities;
 using PrivaVia;
 using PrivaVia.Product.F2.Common.EventLog;
-using PrivaVia.Product.F2.Common.Exceptions;
 
 namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog
 {

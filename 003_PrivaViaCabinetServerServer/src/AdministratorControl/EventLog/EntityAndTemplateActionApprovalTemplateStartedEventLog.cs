@@ -1,11 +1,8 @@
 using System;
-using PrivaVia.Cabinet.Server.Server.AdministratorControl.AdminApproval;
-using PrivaVia.Cabinet.Server.Server.AdministratorControl.DTO;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.EventLog;
-using PrivaVia.Product.F2.Common.Resources;
 
 namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog
 {

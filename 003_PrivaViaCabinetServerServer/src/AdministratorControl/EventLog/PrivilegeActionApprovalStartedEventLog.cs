@@ -1,10 +1,9 @@
 using System;
-using PrivaVia.Cabinet.Server.Server.AdministratorControl.DTO;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.EventLog;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 
 namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog
 {

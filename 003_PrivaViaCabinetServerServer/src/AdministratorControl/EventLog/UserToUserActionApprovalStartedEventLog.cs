@@ -1,6 +1,4 @@
 using System;
-using PrivaVia.Cabinet.Server.Server.AdministratorControl.AdminApproval;
-using PrivaVia.Cabinet.Server.Server.AdministratorControl.DTO;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;

@@ -6,7 +6,6 @@ using PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
 using PrivaVia.Cabinet.Server.Server.DelayedActions;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.UsesApprovalTemplate;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Functional;
@@ -19,7 +18,6 @@ using PrivaVia.Utility;
 using PrivaVia.Linq;
 using static System.String;
 using static PrivaVia.Utility.HtmlUtil;
-using static PrivaVia.Product.F2.Common.ApprovalProcess.ApprovalProcessBaseDTO;
 
 namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.Remover;
 

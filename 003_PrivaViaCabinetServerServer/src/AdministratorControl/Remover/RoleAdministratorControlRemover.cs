@@ -1,6 +1,5 @@
 using PrivaVia.Cabinet.Server.Server.DelayedActions;
 using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
-using PrivaVia.Product.F2.Common.Roles;
 
 namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.Remover;
 

@@ -1,22 +1,12 @@
-using PrivaVia.Core;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
 using PrivaVia.Database;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Caching;
-using PrivaVia.Windows.CPort.Subnodes;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.F2.UIRules.Cache;
 using PrivaVia.Castle;
-using PrivaVia.F2.UIRules.Cache.CancelRecharge;
 using log4net;
-using PrivaVia.Cabinet.Flags;
 using System.Data.SqlClient;
-using PrivaVia.F2.UIRules.DAL;
-using PrivaVia.Cabinet.Server.Flags;
-using PrivaVia.Windows.CPort.Handler;
-using PrivaVia.Windows.CPort;
 using CPort.Domain;
 
 namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess.Versions

@@ -1,5 +1,4 @@
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.DossierTransaction;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
 using PrivaVia.Database;

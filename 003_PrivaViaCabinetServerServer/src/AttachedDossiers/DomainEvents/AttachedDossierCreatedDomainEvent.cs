@@ -1,5 +1,4 @@
 using PrivaVia.Cabinet.Server.DomainEvents;
-using PrivaVia.Cabinet.Server.Server.Indexing;
 using PrivaVia.Product.F2.Common;
 namespace PrivaVia.Cabinet.Server.Server.AttachedDossiers.DomainEvents
 {

@@ -3,7 +3,6 @@ using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CAI;
 using PrivaVia.Product.F2.Common.EventLog;
-using PrivaVia.Product.F2.Common.Resources;
 
 namespace PrivaVia.Cabinet.Server.Server.CAI.Models
 {

@@ -11,7 +11,6 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Interfaces;
 using static PrivaVia.Product.F2.Common.NodeAccess;
-using PrivaVia.Product.F2.Common.OrganisationHierarchy;
 
 using CPort.Domain.Configuration.Interfaces;
 using CPort.Domain.Report;
@@ -19,7 +18,7 @@ using CPort.Domain.Report;
 using PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers;
 using System.Diagnostics;
 using static PrivaVia.Product.F2.Common.EsdhPartySearchArguments;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 
 namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
 {

@@ -1,5 +1,4 @@
 using CPort.Domain.Report;
-using CPort.Domain.Report.Conditions.User;
 using System.Collections.Generic;
 using CPort.Domain.Interfaces;
 using PrivaVia.Product.F2.Common.Interfaces;

@@ -16,7 +16,7 @@ using Newtonsoft.Json;
 using Product.F2.Common.CurrentUser;
 using Product.F2.Common.Interfaces;
 using Product.F2.Common.License;
-using Product.F2.Common.RolePrivilege;
+using static Product.F2.Common.RolePrivilege;
 using ReportFoundation;
 using Server.ReportConfiguration;
 using Server.ReportConfiguration.Handlers;

@@ -1,10 +1,7 @@
 using CPort.Domain.Foundation;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Interfaces;
-using PrivaVia.Product.F2.Common.Meta;
-using PrivaVia.Product.F2.Common.Queries;
 using System.Collections.Generic;
-using CPort.Domain.Conventions;
 
 namespace PrivaVia.Cabinet.Server.Server.CPort.ReportFoundation
 {

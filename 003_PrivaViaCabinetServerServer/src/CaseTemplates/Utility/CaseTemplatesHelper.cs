@@ -1,5 +1,4 @@
 using PrivaVia.DBAppSettings;
-using PrivaVia.F2.Common.Search;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.EnumType;

@@ -7,7 +7,6 @@ using PrivaVia.Utility;
 using log4net;
 using Encoding = System.Text.Encoding;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Utility.DataTransferObject;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Cabinet.Server.Server.F2;

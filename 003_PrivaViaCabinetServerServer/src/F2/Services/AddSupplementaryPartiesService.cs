@@ -1,7 +1,3 @@
-using PrivaVia.Cabinet.Server.Finding;
-using PrivaVia.Cabinet.Server.Server.Dossier.Services;
-using PrivaVia.Cabinet.Server.Server.DossierDocuments.Services;
-using PrivaVia.Cabinet.Server.Server.F2.F2Service;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;

@@ -7,7 +7,6 @@ using PrivaVia.Product.F2.Common.Dossiers.Preview;
 using PrivaVia.Product.F2.Common.Party;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Castle;
-using PrivaVia.Cabinet.Server.Server.CaseHandling;
 using PrivaVia.Cabinet.Server.Server.License;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
 using PrivaVia.Product.F2.Common.CurrentUser;

@@ -1,4 +1,3 @@
-using GenericExtensions.Collections.Concurrent;
 using System.Xml;
 using System.Xml.Serialization;
 

@@ -1,16 +1,7 @@
 using PrivaVia.Cabinet.Server.Server;
 using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.Cabinet.Server.Server.SignalR;
-using PrivaVia.Cabinet.Server.ServiceExtensions;
-using PrivaVia.Core;
-using PrivaVia.Core.CPSM.CApsmClasses;
-using PrivaVia.F2.Services;
-using PrivaVia.F2.Services.EsdhOrgChart;
-using PrivaVia.F2.Services.EsdhStampsService;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.EsdhKeywordSearchArguments;
-using Csv;
-using GenericExtensions.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

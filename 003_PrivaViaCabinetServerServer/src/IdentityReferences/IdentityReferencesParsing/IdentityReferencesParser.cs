@@ -15,7 +15,6 @@ using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.EnumType;
 using PrivaVia.Product.F2.Common.IdentityReferences;
-using PrivaVia.Userdatabase;
 
 namespace PrivaVia.Cabinet.Server.Server.IdentityReferences.IdentityReferencesParsing
 {

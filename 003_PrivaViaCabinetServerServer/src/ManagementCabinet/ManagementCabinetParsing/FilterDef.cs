@@ -1,4 +1,4 @@
-using PrivaVia.Product.F2.Common.XmlDataSerializer;
+using static PrivaVia.Product.F2.Common.XmlDataSerializer;
 using System.Xml.Serialization;
 
 namespace PrivaVia.Cabinet.Server.Server.ManagementCabinet.ManagementCabinetParsing

@@ -1,4 +1,4 @@
-using PrivaVia.Product.F2.Common.XmlDataSerializer;
+using static PrivaVia.Product.F2.Common.XmlDataSerializer;
 
 namespace PrivaVia.Cabinet.Server.Server.ManagementCabinet.ManagementCabinetParsing
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using PrivaVia.Cabinet.Server.Server.Members;
 using PrivaVia.CSV;
-using PrivaVia.Database.DBHandler;
+using static PrivaVia.Database.DBHandler;
 using PrivaVia.Product.F2.Common;
 using log4net;
 

@@ -1,4 +1,3 @@
-using PrivaVia.CabinetService;
 using PrivaVia.Database;
 using PrivaVia.Drawing;
 using PrivaVia.ErrorHandling;

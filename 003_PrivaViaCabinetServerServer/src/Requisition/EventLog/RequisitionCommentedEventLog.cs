@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using PrivaVia.Database.Generic;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common.RequisitionsNew.DTOs;
-using PrivaVia.Product.F2.Common.RequisitionsNew.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 

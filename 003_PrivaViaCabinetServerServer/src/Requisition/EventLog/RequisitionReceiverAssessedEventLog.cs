@@ -1,10 +1,6 @@
 using PrivaVia.Database.Generic;
-using PrivaVia.F2.GenericObject;
 using PrivaVia.HtmlAgilityPack;
 using PrivaVia.Product.F2.Common.RequisitionsNew.DTOs;
-using static PrivaVia.Cabinet.Server.Server.Requisition.ReceiverAssessment.RequisitionReceiverAssessment;
-using PrivaVia.F2.GenericObject.F2Persistence.SingleObject;
-using PrivaVia.F2.GenericObject.F2Persistence.GenericPersistenceOperations;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog {
     /// <summary>

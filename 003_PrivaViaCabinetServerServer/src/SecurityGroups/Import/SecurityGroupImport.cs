@@ -12,7 +12,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Product.F2.Common.SecurityGroups;
-using PrivaVia.Product.F2.Common.SecurityGroups.ImportSecurityGroupsFromFileArgs;
+using static PrivaVia.Product.F2.Common.SecurityGroups.ImportSecurityGroupsFromFileArgs;
 using PrivaVia.Product.F2.Common.TrustCode;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;

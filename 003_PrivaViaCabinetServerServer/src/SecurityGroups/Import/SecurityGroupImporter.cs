@@ -9,7 +9,7 @@ using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.SecurityGroups.ImportSecurityGroupsFromFileArgs;
+using static PrivaVia.Product.F2.Common.SecurityGroups.ImportSecurityGroupsFromFileArgs;
 using PrivaVia.StringUtility;
 
 namespace PrivaVia.Cabinet.Server.Server.SecurityGroups.Import;

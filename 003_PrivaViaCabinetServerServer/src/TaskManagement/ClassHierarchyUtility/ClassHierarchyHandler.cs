@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using PrivaVia.Database.Generic;
-using PrivaVia.Database.Conditions;
-using PrivaVia.Database.Exceptions;
 using System.Data.Common;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ClassHierarchyUtility

@@ -4,14 +4,11 @@ using System.Collections.Immutable;
 using System.Linq;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.ErrorHandling;
-using PrivaVia.ExtensionMethods;
 using PrivaVia.JWT;
 using PrivaVia.Log;
 using PrivaVia.Product.F2.Common.Extensions;
-using PrivaVia.Product.F2.Common.Layout;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
-using PrivaVia.Product.F2.Common.TrayManagement;
 using PrivaVia.Product.F2.Common.Variants;
 using PrivaVia.Security;
 using PrivaVia.StringUtility;
@@ -20,7 +17,6 @@ using log4net;
 using Macaroons;
 using Macaroons.Compat;
 using Ramone;
-using PrivaVia.TextProcessing;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers

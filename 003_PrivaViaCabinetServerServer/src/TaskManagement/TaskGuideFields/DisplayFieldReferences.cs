@@ -13,7 +13,7 @@ using System;
 using System.Linq;
 using PrivaVia.StringUtility;
 using System.Reflection;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuide;
+using static PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuide;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
 {

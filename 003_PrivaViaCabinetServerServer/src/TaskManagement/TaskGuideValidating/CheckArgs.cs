@@ -6,7 +6,6 @@ using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
-using PrivaVia.Product.F2.Common.TaskManagement.MailForwardingTasks;
 using PrivaVia.Utility;
 using System;
 using System.Collections.Generic;

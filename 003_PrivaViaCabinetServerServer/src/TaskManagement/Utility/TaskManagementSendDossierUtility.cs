@@ -3,10 +3,8 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.NgDP;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Web.UI.NgDP;
 using System.Threading.Tasks;
 using PrivaVia.Product.F2.Common.Localization;
-using PrivaVia.Bulk;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
 {

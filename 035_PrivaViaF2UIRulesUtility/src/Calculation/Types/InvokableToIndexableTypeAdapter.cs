@@ -1,6 +1,5 @@
 using PrivaVia.Collections;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
-using PrivaVia.F2.UIRules.Utility.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Types;
 
 namespace PrivaVia.F2.UIRules.Utility.Calculation.Types;

@@ -1,6 +1,5 @@
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values.Interfaces;
-using PrivaVia.F2.UIRules.Utility.Interfaces;
 
 namespace PrivaVia.F2.UIRules.Utility.Calculation.Values;
 

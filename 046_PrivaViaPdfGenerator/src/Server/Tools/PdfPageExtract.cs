@@ -1,7 +1,6 @@
 using PrivaVia.ErrorHandling;
 using PrivaVia.iText.Base;
 using PrivaVia.Log;
-using PrivaVia.Utility.NameValueCollectionExtensions;
 using PrivaVia.Windows.FileHandling;
 using System;
 using System.Configuration;

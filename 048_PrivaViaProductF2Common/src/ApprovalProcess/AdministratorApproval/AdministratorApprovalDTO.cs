@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval.Interfaces;
-using PrivaVia.Product.F2.Common.DossierOperations.Memberships;
 using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Utility;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.Serialization;
-using PrivaVia.Collections.Bound;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common.Members;
-using PrivaVia.Product.F2.Common.ProcessSpecificationGraph;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;

@@ -1,4 +1,3 @@
-using PrivaVia.Product.F2.Common.Artifacts.DTOs;
 
 namespace PrivaVia.Product.F2.Common.Artifacts.Interfaces
 {

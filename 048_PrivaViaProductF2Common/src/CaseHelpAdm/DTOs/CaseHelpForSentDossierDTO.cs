@@ -1,7 +1,5 @@
 using System;
 using PrivaVia.Product.F2.Common.CaseHelpAdm.DTOs.Features;
-using PrivaVia.Product.F2.Common.F2Dossiers.DTOs;
-using PrivaVia.UIRules;
 
 namespace PrivaVia.Product.F2.Common.CaseHelpAdm.DTOs
 {

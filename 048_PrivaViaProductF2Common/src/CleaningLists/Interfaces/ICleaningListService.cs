@@ -1,7 +1,6 @@
 using PrivaVia.Product.F2.Common.CleaningLists.Args;
 using PrivaVia.Product.F2.Common.CleaningLists.ItemDTOs;
 using PrivaVia.Product.F2.Common.CleaningLists.TopLevelDTOs;
-using PrivaVia.Product.F2.Common.Dossiers.Cases;
 using System.Collections.Generic;
 
 namespace PrivaVia.Product.F2.Common.CleaningLists.Interfaces

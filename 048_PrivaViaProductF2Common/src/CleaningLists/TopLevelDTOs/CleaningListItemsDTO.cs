@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PrivaVia.Product.F2.Common.CleaningLists.ItemDTOs;
 using PrivaVia.Utility;
-using PrivaVia.Utility.List;
 
 namespace PrivaVia.Product.F2.Common.CleaningLists.TopLevelDTOs
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PrivaVia.Utility;
-using PrivaVia.Utility.List;
 
 namespace PrivaVia.Product.F2.Common.CleaningLists.TopLevelDTOs
 {

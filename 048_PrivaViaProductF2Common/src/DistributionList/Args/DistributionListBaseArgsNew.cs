@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using PrivaVia.Utility.List;
 
 namespace PrivaVia.Product.F2.Common.DistributionList.Args;
 

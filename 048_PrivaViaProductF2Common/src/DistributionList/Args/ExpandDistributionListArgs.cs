@@ -1,6 +1,5 @@
 namespace PrivaVia.Product.F2.Common.DistributionList.Args;
 using System;
-using PrivaVia.Product.F2.Common.Search;
 
 /// <summary>
 /// Only DistributionListDocId is set by the constructor. All the filters default to false or null.

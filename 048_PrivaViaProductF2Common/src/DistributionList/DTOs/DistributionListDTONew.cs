@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using PrivaVia.Utility;
-using PrivaVia.Utility.List;
 
 namespace PrivaVia.Product.F2.Common.DistributionList.DTOs;
 

@@ -1,5 +1,3 @@
-using PrivaVia.F2.NewMailWizard;
-using PrivaVia.Product.F2.Mail;
 
 namespace PrivaVia.Product.F2.Common.PartyProperties.Args
 {

@@ -1,8 +1,4 @@
-using PrivaVia.F2.NewMailWizard;
 using PrivaVia.F2.UIRules;
-using PrivaVia.Product.F2.Registry;
-using PrivaVia.Product.F2.Registry.UI;
-using F2;
 
 namespace PrivaVia.Product.F2.Common.PartyProperties.Args
 {

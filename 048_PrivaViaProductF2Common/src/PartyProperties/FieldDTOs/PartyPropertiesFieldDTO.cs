@@ -2,17 +2,8 @@ using PrivaVia.Castle;
 using PrivaVia.Castle.Internal;
 using PrivaVia.CMail;
 using PrivaVia.F2;
-using PrivaVia.F2.NewMailWizard;
-using PrivaVia.F2.TranslationProvider;
 using PrivaVia.F2.UIRules;
-using PrivaVia.Mailbox;
 using PrivaVia.Product.F2.Common.PartyProperties.Interfaces;
-using PrivaVia.Product.F2.Common.Setting;
-using PrivaVia.Product.F2.Mail;
-using PrivaVia.Product.F2.PartyAndRoleRegistry;
-using PrivaVia.Product.F2.Registry;
-using PrivaVia.Product.F2.Registry.UI;
-using F2;
 using System.Collections.Generic;
 using static Castle.MicroKernel.ModelBuilder.Descriptors.InterceptorDescriptor;
 

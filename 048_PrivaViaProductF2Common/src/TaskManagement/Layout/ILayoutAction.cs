@@ -1,6 +1,5 @@
 namespace PrivaVia.Product.F2.Common.TaskManagement.Layout;
 
-using Modules.Common.Services;
 
 /// <summary>
 /// A layout action named and tied to a record type, checked during layout validation.

@@ -11,7 +11,6 @@ using PrivaVia.F2.SelfService.Common;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Methods;
 using PrivaVia.F2.UIRules.Utility.Types;
-using PrivaVia.F2.UIRules.Utility.BatchTypes;
 using F2ExtensionGenerator.Base.Specification;
 using F2ExtensionGenerator.Base.Specification.Variables;
 using F2ExtensionGenerator.Base.Specification.Properties;

@@ -12,7 +12,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.RolePrivilege;
+using static PrivaVia.Product.F2.Common.RolePrivilege;
 
 namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
 {

@@ -1,6 +1,5 @@
 using PrivaVia.Database;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;
 

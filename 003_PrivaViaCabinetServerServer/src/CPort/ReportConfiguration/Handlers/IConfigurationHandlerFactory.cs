@@ -1,4 +1,3 @@
-using PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.DBConfiguration;
 using PrivaVia.Cabinet.Server.Server.CPort.Server.ReportConfiguration.Handlers;
 
 namespace PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.Handlers

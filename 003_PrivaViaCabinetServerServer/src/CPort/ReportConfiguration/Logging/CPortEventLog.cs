@@ -4,7 +4,6 @@ using PrivaVia.Database.Generic.LoggingProvider;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.EventLog;
 using PrivaVia.Product.F2.Common.Interfaces;
-using PrivaVia.Product.F2.Database;
 using CPort.Domain.Configuration;
 using CPort.Domain.Enums;
 using Newtonsoft.Json;

@@ -1,22 +1,10 @@
-using PrivaVia.Communication.Common.MetaData;
 using PrivaVia.F2;
-using PrivaVia.F2.Common.StandardContract.Dossier;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Doc.Global;
 using PrivaVia.Product.F2.Common.Cases;
-using PrivaVia.Product.F2.Common.Doc;
-using PrivaVia.Product.F2.Common.Search;
 using PrivaVia.Database;
 using PrivaVia.F2.SelfService.Interface;
-using PrivaVia.Windows.Security;
 using PrivaVia;
-using PrivaVia.F2.Common.StandardContract;
-using PrivaVia.F2.Common.StandardContract.Correspondence;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Product.F2.Common.Interfaces;
-using PrivaVia.Product.F2.Common.Meta;
-using PrivaVia.Product.F2.Common.Queries;
-using PrivaVia.Product.F2.Utility;
-using PrivaVia.Product.F2.Common.STS;
 namespace PrivaVia.Cabinet.Server.Server.CleaningLists.SearchCriteriaItems.Base
 {
     /// <summary>

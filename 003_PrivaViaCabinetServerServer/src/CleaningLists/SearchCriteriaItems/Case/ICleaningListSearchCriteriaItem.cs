@@ -1,16 +1,10 @@
 using PrivaVia.Database;
 using PrivaVia.F2;
-using PrivaVia.F2.Common.StandardContract.Cases;
 using PrivaVia.F2.SelfService.Interface;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CleaningLists.SearchCriteriaDTOs;
 using PrivaVia.Product.F2.Common.Cases;
 using PrivaVia.Product.F2.Common.Interfaces;
-using PrivaVia.Business.Client.Service.Cases;
-using PrivaVia.Business.Client.Service.Cases.Common;
-using PrivaVia.Product.F2.Common.Exceptions;
-using PrivaVia.Product.F2.Common.ApprovalProcess.Cases.UtilityTables;
-using PrivaVia.Product.F2.Common.ApprovalProcess.SagLog;
 
 namespace PrivaVia.Cabinet.Server.Server.CleaningLists.SearchCriteriaItems.Case
 {

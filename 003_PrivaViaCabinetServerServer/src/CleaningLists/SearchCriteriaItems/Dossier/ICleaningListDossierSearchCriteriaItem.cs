@@ -1,5 +1,4 @@
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.CleaningLists.SearchCriteria;
 using PrivaVia.Product.F2.Common.CleaningLists.SearchCriteriaDTOs;
 
 namespace PrivaVia.Cabinet.Server.Server.CleaningLists.SearchCriteriaItems.Dossier

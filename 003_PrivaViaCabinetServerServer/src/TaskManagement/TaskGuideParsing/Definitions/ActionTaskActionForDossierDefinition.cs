@@ -2,7 +2,6 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
-using PrivaVia.Product.Pdf.Common.TaskManagement;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

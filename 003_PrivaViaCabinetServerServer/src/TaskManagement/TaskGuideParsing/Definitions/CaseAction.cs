@@ -1,13 +1,8 @@
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideAction;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.CoreDomain.Utility;
 using PrivaVia.Linq;
-using PrivaVia.MBUtil;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.ExecuteActions;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
-using PrivaVia.Server.F2;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -15,31 +15,19 @@ using PrivaVia.ErrorHandling;
 using PrivaVia.Database;
 using PrivaVia.APM;
 using PrivaVia.Web;
-using PrivaVia.Web.UrlLibrary;
 using PrivaVia.Castle;
 using PrivaVia.Utility;
 
 using PrivaVia.StringUtility;
 
-using PrivaVia.Cabinet.DataAccess;
 using PrivaVia.Cabinet.Server.Server.F2;
-using PrivaVia.Cabinet.Server.Server.Merge;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.EnumType;
 
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Cases;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScriptEvaluation;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideReferenceHandling;
 
-using PrivaVia.F2.DossierGuard;
-using PrivaVia.F2.Processes;
-using PrivaVia.F2.Processes.Steps.Routing;
-using PrivaVia.F2.ContentRepository;
-using PrivaVia.Product.F2.Common.Host;
 using PrivaVia.F2.Logging;
-using PrivaVia.F2.CompoundDocumentEngine.DossierCollector;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.RelatedCase;
@@ -48,8 +36,6 @@ using PrivaVia.Product.F2.Common.Extensions;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Cabinet.Server.Server.RelatedCase;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Creation;
-using PrivaVia.F2.SandboxIntegration;
 using PrivaVia.Cabinet.Server.Server.Extensions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using System.Runtime.InteropServices;

@@ -12,7 +12,6 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
-using PrivaVia.Product.F2.Common.TaskManagement.MailAccount;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using PrivaVia.Utility;
 

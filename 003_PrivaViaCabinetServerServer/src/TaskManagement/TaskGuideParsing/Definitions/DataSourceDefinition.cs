@@ -1,7 +1,7 @@
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 
 using System.Xml.Serialization;
-using TaskGuideEnvironment;
+using static TaskGuideEnvironment;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using TaskGuideValidating;

@@ -1,17 +1,10 @@
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.Product.F2.Common.TaskManagement.Query;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Query;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.Data;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using System.Xml.Serialization;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideEvaluation;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideEvaluation.SwitchUtil;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.TaskManagement.TaskGuideParsing.Expressions;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.ErrorHandling;
 
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions

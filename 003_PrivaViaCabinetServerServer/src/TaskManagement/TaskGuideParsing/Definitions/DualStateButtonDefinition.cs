@@ -1,16 +1,8 @@
-using PrivaVia.Product.F2.Common.TaskManagement.Query;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Query;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.Data;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.ExpressionParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.ErrorHandling;
-using PrivaVia.TaskManagement.TaskGuideParsing.Expressions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideEvaluation;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideEvaluation.SwitchUtil;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 
 

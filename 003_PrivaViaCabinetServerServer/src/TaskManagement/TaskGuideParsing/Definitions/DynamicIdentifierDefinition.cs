@@ -1,17 +1,10 @@
-using PrivaVia.Product.F2.Common.TaskManagement.Query;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Query;
-using PrivaVia.Product.F2.Common.TaskManagement.Flow;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.Data;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using System.Xml.Serialization;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.ErrorHandling;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
-using PrivaVia.TaskManagement.TaskGuideParsing.Expressions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskFlowValidating;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions
 {

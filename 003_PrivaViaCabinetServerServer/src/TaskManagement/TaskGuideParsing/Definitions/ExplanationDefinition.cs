@@ -1,14 +1,8 @@
-using PrivaVia.Product.F2.Common.TaskManagement.Query;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Query;
-using PrivaVia.Product.F2.Common.TaskManagement.Flow;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.Data;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using System.Xml.Serialization;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.ErrorHandling;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
-using PrivaVia.TaskManagement.TaskGuideParsing.Expressions;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions
 {

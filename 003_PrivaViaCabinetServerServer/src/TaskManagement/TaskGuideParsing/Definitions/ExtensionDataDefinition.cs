@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using PrivaVia.Cabinet.Server.Server.Extensions;
-using PrivaVia.Cabinet.Server.Server.Out;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.Casper.Core.LockManagement;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Designer;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Utility;
 

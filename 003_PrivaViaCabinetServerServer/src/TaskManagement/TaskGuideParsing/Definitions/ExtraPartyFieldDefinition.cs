@@ -1,17 +1,9 @@
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.Product.F2.Common.PortalRecord;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.Data;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.ErrorHandling;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Query;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideEvaluation;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideEvaluation.SwitchUtil;
-using PrivaVia.CabinetData.PortalDataCache;
-using PrivaVia.Product.F2.Common.TaskManagement.Query;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions
 {

@@ -15,8 +15,6 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
 using PrivaVia.Utility;
-using PrivaVia.Utility.EnumerableHelpers;
-using PrivaVia.Utility.Expressions;
 using PrivaVia.Utility.StringExtensions;
 using PrivaVia.Utility.Types;
 using PrivaVia.Values;

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.Script;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.TaskManagement;
 #if !SILVERLIGHT && !NG
-using PrivaVia.Cabinet.Server.Server.TaskManagement.ErrorHandling;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 #else
 using PrivaVia.F2.UIRules.TaskManagement;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.Product.F2.Common.TaskManagement.Fields.Security;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using PrivaVia.Utility;
-using PrivaVia.Utility.EnumerableHelpers;
 using PrivaVia.Utility.StringExtensions;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 

@@ -1,22 +1,15 @@
 using System;
 using System.Collections.Generic;
-using PrivaVia.Cabinet.Server.Server.Out;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.Casper.Core.LockManagement;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Designer;
 using PrivaVia.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using System.Xml.Serialization;
 using PrivaVia.Cabinet.Server.Server.Dossier;
-using PrivaVia.Cabinet.Server.Server.Document;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using PrivaVia.CasperBridge.ServerMessages.Intranet;
-using PrivaVia.CasperBridge.ServerMessages.Party;
 using System.Xml;
-using PrivaVia.Cabinet.Server.Server.Scripting;
 using log4net;
 using PrivaVia.Cabinet.Server.Server.Case;
 

@@ -1,15 +1,10 @@
-using PrivaVia.AppSettings;
 using PrivaVia.Cabinet.Server.Server.Dossier;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.TaskGuideProfile;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using PrivaVia.Collections;
 using PrivaVia.Collections.Dictionary;
-using PrivaVia.Extensions;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.NgDP;
-using PrivaVia.Product.F2.Common.NgDP.Descriptors;
-using PrivaVia.Product.F2.Common.Security;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;

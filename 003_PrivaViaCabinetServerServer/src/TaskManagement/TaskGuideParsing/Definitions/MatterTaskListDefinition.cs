@@ -1,6 +1,5 @@
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.NgDP.Descriptors;
 using System.Xml.Serialization;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions

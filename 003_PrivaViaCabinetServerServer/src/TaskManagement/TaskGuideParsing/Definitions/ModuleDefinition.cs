@@ -1,4 +1,3 @@
-using PrivaVia.Extensions;
 using PrivaVia.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using PrivaVia.Cabinet.Server.Server.NodeNavigation;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Converters;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.InstallationQueries;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Manipulators;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.CommonCore.ExpressionEngine;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.EnvironmentService;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions
 {

@@ -1,5 +1,4 @@
 using PrivaVia.Linq;
-using PrivaVia.Product.F2.Common.NgDP.Descriptors;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;

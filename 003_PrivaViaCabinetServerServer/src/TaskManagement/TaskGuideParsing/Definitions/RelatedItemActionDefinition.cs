@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using System.Linq;
 using System.Xml.Serialization;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Checking;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.Runtime;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using PrivaVia.F2.UIRules.Utility;
@@ -12,10 +10,8 @@ using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Methods;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Linq;
-using PrivaVia.Product.F2.Common.Customize;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
-using PrivaVia.Product.F2.Common.TaskManagement.KeywordHandling;
 using ScriptType = PrivaVia.Product.F2.Common.TaskManagement.ScriptLanguageType;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions

@@ -2,16 +2,12 @@ using System.Collections.Generic;
 using System.Reflection;
 using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
-using PrivaVia.CasperBridge.ServerMessages.Party;
-using PrivaVia.CasperBridge.ServerMessages.Registry;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.Designer;
 using PrivaVia.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using log4net;
 using PrivaVia.Cabinet.Server.Server.Extensions;
-using PrivaVia.Cabinet.Server.Server.Scripting;
 using System.Xml.Serialization;
 using PrivaVia.Database;
 

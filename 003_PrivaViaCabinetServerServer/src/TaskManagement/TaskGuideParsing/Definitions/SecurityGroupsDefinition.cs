@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using PrivaVia.Castle;
-using PrivaVia.CommonCore.ExpressionEngine;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Converters;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.EnvironmentService;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.InstallationQueries;
-using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Manipulators;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using NodeAccess = PrivaVia.Product.F2.Common.NodeAccess;
 

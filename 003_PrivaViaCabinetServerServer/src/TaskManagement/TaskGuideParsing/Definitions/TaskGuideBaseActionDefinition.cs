@@ -3,7 +3,6 @@ using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using static PrivaVia.Utility.LocalizeFormatHelpers;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions
 {

@@ -11,14 +11,12 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Helpers;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.Comparison;
 using PrivaVia.ErrorHandling;
-using PrivaVia.Extensions;
 using PrivaVia.Linq;
 using PrivaVia.Utility;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
-using PrivaVia.TaskGuide.Definition;
 using FieldReference = PrivaVia.Product.F2.Common.TaskManagement.FieldReference;
 
 

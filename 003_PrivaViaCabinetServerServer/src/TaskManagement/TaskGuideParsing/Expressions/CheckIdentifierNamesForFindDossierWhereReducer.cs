@@ -7,7 +7,6 @@ using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Functional;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
-using PrivaVia.Product.F2.Common.TaskManagement.Functions;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
 

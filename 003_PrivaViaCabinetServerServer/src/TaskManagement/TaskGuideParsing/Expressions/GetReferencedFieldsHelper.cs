@@ -4,8 +4,6 @@ using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
-using PrivaVia.Product.Pdf.Common.TaskManagement;
-using static PrivaVia.Product.F2.Common.TaskManagement.PathFunctions;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
 

@@ -4,11 +4,9 @@ using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields.Utility;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout.Fields;
-using PrivaVia.Product.F2.Common.TaskManagement.Layout.Utility;
 using GuideVarReference = PrivaVia.Product.F2.Common.TaskManagement.Fields.GuideVars.GuideVarReference;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.Product.F2.Common.Exceptions;
 using System.Linq;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement.Layout.DataFieldExtensions

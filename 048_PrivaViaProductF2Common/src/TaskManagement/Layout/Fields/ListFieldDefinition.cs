@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
-using PrivaVia.Product.F2.Common.TaskManagement.Layout.Utility;
 using Tuple = System.Tuple;
 using Errors = PrivaVia.ErrorHandling.Errors;
 using PrivaVia.Utility;

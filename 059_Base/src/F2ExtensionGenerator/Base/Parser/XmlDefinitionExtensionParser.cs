@@ -1,4 +1,3 @@
-using PrivaVia.Abstract.Html;
 using PrivaVia.F2.SelfService.Common.ExternalValidators;
 using PrivaVia.Linq;
 using PrivaVia.Utility;
@@ -7,10 +6,8 @@ using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Methods;
 using PrivaVia.F2.UIRules.Utility.Types;
 using F2ExtensionGenerator.Base.Definitions;
-using F2ExtensionGenerator.Base.Definitions.CustomMetaelements;
 using F2ExtensionGenerator.Base.Definitions.MyCases;
 using F2ExtensionGenerator.Base.Definitions.MyCases.Layout;
-using F2ExtensionGenerator.Base.Definitions.MyMessages;
 using F2ExtensionGenerator.Base.Specification;
 using F2ExtensionGenerator.Base.Specification.DisplayTypes;
 using F2ExtensionGenerator.Base.Specification.InternalValidators;

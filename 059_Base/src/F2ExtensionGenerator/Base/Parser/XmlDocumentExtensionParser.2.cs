@@ -13,9 +13,7 @@ using F2ExtensionGenerator.Base.Specification.Resources;
 using F2ExtensionGenerator.Base.Specification.Types;
 using F2ExtensionGenerator.Base.Specification.Variables;
 using PrivaVia.F2.UIRules.Utility.Types;
-using PrivaVia.F2.UIRules.Utility.Nodes;
 using PrivaVia.Utility.StringExtensions;
-using F2ExtensionGenerator.Base.Utility;
 
 
 namespace F2ExtensionGenerator.Base.Parser

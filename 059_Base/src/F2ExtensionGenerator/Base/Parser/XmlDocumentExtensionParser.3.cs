@@ -8,7 +8,6 @@ using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Utility;
 using PrivaVia.F2.SelfService.Common.DataTypes;
-using PrivaVia.F2.SelfService.Common.ResponseParsing;
 using F2ExtensionGenerator.Base.Specification;
 using F2ExtensionGenerator.Base.Specification.Actions;
 using F2ExtensionGenerator.Base.Specification.DisplayTypes;

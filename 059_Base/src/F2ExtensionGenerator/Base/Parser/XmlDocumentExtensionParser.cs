@@ -41,7 +41,6 @@ using F2ExtensionGenerator.Base.Specification.Validations;
 using Validators = F2ExtensionGenerator.Base.Specification.Validations;
 
 using log4net;
-using PrivaVia.F2.Utility.XmlExtensions;
 using DelegateExtensions = PrivaVia.Utility.DelegateExtensions.DelegateExtensions;
 
 using System.Xml.XPath;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PrivaVia.F2.SelfService.Common.DataTypes;
-using PrivaVia.UICommon.Utility.Extensions;
 
 namespace F2ExtensionGenerator.Base.Specification
 {

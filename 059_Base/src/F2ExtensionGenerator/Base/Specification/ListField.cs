@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.UICommon.Utility.Extensions;
 using F2ExtensionGenerator.Base.Specification.Layouts;
 
 namespace F2ExtensionGenerator.Base.Specification

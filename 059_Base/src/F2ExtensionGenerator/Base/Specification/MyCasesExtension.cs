@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using PrivaVia.F2.UIRules;
 using PrivaVia.F2.UIRules.Utility;
-using F2ExtensionGenerator.Base.Definitions.Extensions.Specification.Layouts;
 using F2ExtensionGenerator.Base.Definitions.MyCases;
 using F2ExtensionGenerator.Base.Definitions.MyCases.Layout;
 using F2ExtensionGenerator.Base.Specification.Layouts;

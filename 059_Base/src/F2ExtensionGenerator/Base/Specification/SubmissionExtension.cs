@@ -13,7 +13,6 @@ using F2ExtensionGenerator.Base.Specification.Types;
 using F2ExtensionGenerator.Base.Specification.Validations;
 using F2ExtensionGenerator.Base.Specification.Variables;
 using PrivaVia.Linq;
-using PrivaVia.Utility.Booleans;
 using PrivaVia.StringUtility;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.Methods;
@@ -21,8 +20,6 @@ using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.F2.UIRules;
 using PrivaVia.F2.SelfService.Common;
 using PrivaVia.F2.SelfService.Common.DataTypes;
-using PrivaVia.F2.SelfService.Common.FieldExtensions;
-using PrivaVia.F2.SelfService.Common.LocalizedTexts;
 
 namespace F2ExtensionGenerator.Base.Specification
 {

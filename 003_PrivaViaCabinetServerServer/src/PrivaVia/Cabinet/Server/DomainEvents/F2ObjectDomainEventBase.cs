@@ -1,6 +1,5 @@
 #nullable enable
 using Castle.MicroKernel;
-using PrivaVia.F2.Utility;
 using Rebus.Bus;
 
 namespace PrivaVia.Cabinet.Server.DomainEvents

@@ -6,7 +6,6 @@ using PrivaVia.Values;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Linq;
 using PrivaVia.Functional;
-using PrivaVia.F2.UIRules.TaskManagement.Element;
 
 namespace PrivaVia.Cabinet.Server.Scripting
 {

@@ -1,4 +1,3 @@
-using PrivaVia.OfficeOnline.Wopi.Utility;
 
 namespace PrivaVia.OfficeOnline.Wopi.Models
 {

@@ -1,7 +1,6 @@
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Types;
-using console.Utility;
 using F2ExtensionGenerator.Base.Specification.Properties;
 using System;
 using System.Collections.Generic;

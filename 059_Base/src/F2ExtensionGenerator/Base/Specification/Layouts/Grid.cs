@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.UICommon.Utility.Extensions;
 
 namespace F2ExtensionGenerator.Base.Specification.Layouts
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PrivaVia.F2.UIRules.Utility;
-using PrivaVia.UICommon.Utility.Extensions;
 
 
 namespace F2ExtensionGenerator.Base.Specification.Layouts

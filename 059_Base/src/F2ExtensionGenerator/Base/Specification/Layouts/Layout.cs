@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PrivaVia.UICommon.Utility.Extensions;
 using CuttingEdge.Conditions;
 
 namespace F2ExtensionGenerator.Base.Specification.Layouts

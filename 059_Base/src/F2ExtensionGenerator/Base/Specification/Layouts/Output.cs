@@ -1,4 +1,3 @@
-using PrivaVia.UICommon.Utility.Extensions;
 
 namespace F2ExtensionGenerator.Base.Specification.Layouts {
     public class Output : Base {

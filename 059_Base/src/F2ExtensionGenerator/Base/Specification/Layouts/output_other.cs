@@ -1,11 +1,9 @@
 using PrivaVia;
 using PrivaVia.Functional;
 using PrivaVia.F2.UIRules;
-using PrivaVia.F2.UIRules.Exceptions;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using F2ExtensionGenerator.Base.Internal;
 using System;
 
 namespace F2ExtensionGenerator.Base.Specification.Layouts

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using log4net.Appender;
-using PrivaVia.Product.F2.Common.Log;
 using System.Security.Principal;
 using log4net;
 using log4net.Core;

@@ -1,6 +1,5 @@
 using log4net;
 using PrivaVia.Cabinet.Server.Log.PerformanceLog;
-using PrivaVia.BackendCommon;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
 using System.Configuration;

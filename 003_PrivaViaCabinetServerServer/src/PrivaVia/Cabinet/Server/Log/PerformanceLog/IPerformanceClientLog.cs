@@ -1,4 +1,3 @@
-using PrivaVia.Windows.Logging;
 using log4net.Core;
 using log4net;
 using System.Collections.Concurrent;

@@ -1,7 +1,6 @@
 using System;
 using PrivaVia.API;
 using PrivaVia.F2;
-using PrivaVia.F2.Login.OpenID;
 using PrivaVia.JWT;
 using log4net;
 using log4net.Core;

@@ -1,6 +1,4 @@
 using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types.Namespaces;
-using PrivaVia.F2.UIRules.Utility.Calculation.Values.Interfaces.ValueNamespace;
-using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces.TypeNamespace;
 using PrivaVia.Cabinet.Server.Scripting.F2Script.Values;
 
 namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values.Namespaces
