@@ -26,7 +26,7 @@ namespace PrivaVia.Utility
       bus.Invoke<T>(new string[] { assemblyName }, methodName, args);
     }
 
-    public static void Invoke<T>(Assembly a, IDependencyContainer container, string methodName, IArgs args) where T : IListener
+    public static void Invoke<T>(Assembly a, IDependencyContainer container, string methodName, IArgs args = null) where T : IListener
     {
       ApplicationEventBus bus = new ApplicationEventBus(container);
       bus.Invoke<T>(new Assembly[] { a }, methodName, args);
@@ -149,6 +149,13 @@ namespace PrivaVia.Utility
     public interface IListener
     {
       int ApplicationInitLevel { get; }
+    }
+
+    /// <summary>
+    /// Argument object relayed to all listeners.
+    /// </summary>
+    public interface IArgs
+    {
     }
   }
 }
