@@ -49,7 +49,6 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.F2;
-using PrivaVia.Castle.Windsor.Installer;
 using PrivaVia.Product.F2.Common.Artifacts;
 using Castle.Facilities.TypedFactory;
 using Castle.MicroKernel.Registration;

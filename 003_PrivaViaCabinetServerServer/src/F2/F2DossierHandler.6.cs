@@ -39,7 +39,6 @@ using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 using PrivaVia.Pdf.Common;
 using PrivaVia.Cabinet.Server.Log;
-using PrivaVia.Castle.ExportHandlers.Common;
 using Rebus.Bus;
 using Rebus.Injection;
 using Rebus.Retry.Simple;

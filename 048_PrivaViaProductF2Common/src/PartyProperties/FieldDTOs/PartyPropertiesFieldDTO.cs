@@ -1,5 +1,4 @@
 using PrivaVia.Castle;
-using PrivaVia.Castle.Internal;
 using PrivaVia.CMail;
 using PrivaVia.F2;
 using PrivaVia.F2.UIRules;
