@@ -15,7 +15,7 @@ namespace PrivaVia.Tests.Base
                 if (Interlocked.Increment(ref runs) == 1)
                     throw new InvalidOperationException("first run fails");
                 ranTwice.Set();
-            }, TimeSpan.Zero, TimeSpan.FromMilliseconds(300));
+            }, TimeSpan.Zero, TimeSpan.FromSeconds(1));
 
             Assert.True(ranTwice.Wait(TimeSpan.FromSeconds(10)));
             Thread.Sleep(100); // dispose between two runs
