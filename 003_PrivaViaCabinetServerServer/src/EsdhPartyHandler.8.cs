@@ -10,7 +10,6 @@ using PrivaVia.StringUtility;
 
 using System.Data.SqlClient;
 using PrivaVia.Database;
-using Macaroon.Net;
 using PrivaVia.Office.Common;
 using System.Linq;
 using PrivaVia.Cabinet.Server.Server.Members;

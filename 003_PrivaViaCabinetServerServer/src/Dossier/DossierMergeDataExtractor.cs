@@ -7,7 +7,6 @@ using System.Linq;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Castle;
 using PrivaVia.F2;
-using Macaroons.Net;
 using PrivaVia.Product.F2.Common.MergeFields;
 using PrivaVia.CMail;
 using PrivaVia.Cabinet.Server.Server.F2.Services;

@@ -2,7 +2,6 @@ using PrivaVia.Cabinet.Server.Log.PerformanceLog;
 using System.Security.Cryptography;
 using DocumentFormat.OpenXml.Wordprocessing;
 using PrivaVia.Cabinet.Server.Server.Extensions;
-using Macaroons.Extensions;
 using Newtonsoft.Json.Linq;
 using PrivaVia.Cabinet.Server.Server.DistributionList;
 using PrivaVia.Product.F2.Common.Calendar;

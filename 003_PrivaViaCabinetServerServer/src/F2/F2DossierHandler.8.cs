@@ -27,8 +27,6 @@ using PrivaVia.Cabinet.Server.Server.F2;
 using sys = System;
 using PrivaVia.F2.Messages;
 using PrivaVia.Rebus;
-using Macaroons.Net;
-using Macaroons.Net.Context;
 using OutputManager.Messages;
 
 

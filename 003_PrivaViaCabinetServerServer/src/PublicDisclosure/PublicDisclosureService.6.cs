@@ -19,7 +19,6 @@ using PrivaVia.Rebus;
 using PrivaVia.Utility;
 using PrivaVia.Windows.FileHandling;
 using CuttingEdge.Conditions;
-using Macaroons.Net.Forward.JsonV2;
 using Rebus.Bus;
 using System;
 using System.Collections.Generic;

@@ -20,7 +20,6 @@ using PrivaVia.Utility;
 using System.Security.Cryptography;
 using CPort.Domain;
 using Macaroons;
-using Macaroons.Net;
 using Newtonsoft.Json;
 using PushService.Messages;
 using PrivaVia.Cabinet.Server.Server.Requisition.EventLog;

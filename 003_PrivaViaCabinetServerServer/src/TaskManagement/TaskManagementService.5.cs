@@ -21,7 +21,6 @@ using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 using log4net;
 using Macaroons;
-using Macaroons.Fluent;
 using Taskbar = PrivaVia.Product.F2.Common.Taskbar;
 using TaskbarHandler = PrivaVia.Cabinet.Server.Server.Security.TaskbarHandler;
 using DateTimeOffsetRange = PrivaVia.F2.Messages.DateTimeOffsetRange;

@@ -15,7 +15,6 @@ using PrivaVia.StringUtility;
 using CuttingEdge.Conditions;
 using log4net;
 using Macaroons;
-using Macaroons.Compat;
 using Ramone;
 using PrivaVia.Utility;
 
