@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using PrivaVia.Linq;
 
 namespace PrivaVia.Comparison
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Security.AccessControl;
-using PrivaVia.BusinessInfrastructure;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Utility;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using PrivaVia.BusinessInfrastructure;
 using PrivaVia.ErrorHandling;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;

@@ -12,6 +12,14 @@ namespace PrivaVia.Functional
         public T Value { get; }
 
         /// <summary>
+        /// Throws ArgumentNullException for null, so a Surely never holds null.
+        /// </summary>
+        public Surely(T value)
+        {
+            Value = value ?? throw new ArgumentNullException(nameof(value));
+        }
+
+        /// <summary>
         /// Lets the wrapper be passed wherever T is expected, yielding Value.
         /// </summary>
         public static implicit operator T(Surely<T> surely) => surely.Value;

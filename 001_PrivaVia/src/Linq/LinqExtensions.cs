@@ -5,6 +5,7 @@ using System.Linq;
 
 using PrivaVia.Collections;
 using PrivaVia.Collections.Dictionary;
+using PrivaVia.Collections.List;
 using PrivaVia.Comparison;
 using PrivaVia.Functional;
 using PrivaVia.Utility;

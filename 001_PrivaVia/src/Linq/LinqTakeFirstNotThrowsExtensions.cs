@@ -17,7 +17,7 @@ namespace PrivaVia.Linq
         /// </summary>
         public static TReturn TakeFirstNotThrows<TReturn, TException>(this IEnumerable<Func<TReturn>> source)
             where TException : Exception =>
-            source.TakeFirstNotThrows<TReturn, TException>(default);
+            source.TakeFirstNotThrows<TReturn, TException>(default(TReturn));
         public static TReturn TakeFirstNotThrows<TReturn>(this IEnumerable<Func<TReturn>> source) =>
             source.TakeFirstNotThrows<TReturn, Exception>();
         /// <summary>

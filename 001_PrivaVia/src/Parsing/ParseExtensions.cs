@@ -72,6 +72,21 @@ namespace PrivaVia.Parsing
     }
 
     /// <summary>
+    /// Returns null when the parser throws TException; any other exception is not caught.
+    /// </summary>
+    public static U? TryParseStruct<T, U, TException>(this T inValue, Func<T, U> parser) where U : struct where TException : Exception
+    {
+      try { return parser(inValue); }
+      catch (TException) { return null; }
+    }
+
+    public static U TryParseObject<T, U, TException>(this T inValue, Func<T, U> parser) where U : class where TException : Exception
+    {
+      try { return parser(inValue); }
+      catch (TException) { return null; }
+    }
+
+    /// <summary>
     /// Tries to convert a string to a nullable integer, returns null if it fails.
     /// </summary>
     /// <param name="s"></param>

@@ -18,11 +18,11 @@ namespace PrivaVia.StringUtility
             Type type = typeof(CharUnicodeInfo);
             BindingFlags flags = BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.InvokeMethod;
             // Relies on a non-public member of CharUnicodeInfo; if it is absent, method is null
-            // and delegate creation throws.
+            // and the first call throws.
             MethodInfo method = type.GetMethod("GetBidiCategory", flags);
 
-            // Optimize subsequent accesses by creating a factory delegate:
-            var func = (Func<string, int, BidiCategory>)Delegate.CreateDelegate(typeof(Func<string, int, BidiCategory>), method);
+            // The framework's enum is not public, so its value is carried over by name:
+            Func<string, int, BidiCategory> func = (str, i) => (BidiCategory)Enum.Parse(typeof(BidiCategory), method.Invoke(null, new object[] { str, i }).ToString());
             // Cache the factory delegate for future invocations
             getBidiCategoryFunc = func;
             return func(s, index);

@@ -1,3 +1,4 @@
+using PrivaVia.Collections.List;
 using System;
 using System.Collections.Generic;
 using System.Linq;

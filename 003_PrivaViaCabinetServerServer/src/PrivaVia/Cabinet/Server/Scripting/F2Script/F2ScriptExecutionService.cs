@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PrivaVia.Collections.List;
 using PrivaVia.Cabinet.Server.Scripting.F2Script.TypeConstruction;
 using PrivaVia.F2.Scripting.Interface.Assertion;
 using PrivaVia.F2.UIRules;

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PrivaVia.Collections.List
+{
+    public static class ReadOnlyListExtensions
+    {
+        /// <summary>
+        /// A reversed copy, kept as a list.
+        /// </summary>
+        public static IReadOnlyList<T> Reverse<T>(this IReadOnlyList<T> src) => Enumerable.Reverse(src).ToList();
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using PrivaVia.ErrorHandling;
+
+namespace PrivaVia.Utility
+{
+    /// <summary>
+    /// Answer to a "can this be done?" check: Can, or Cannot with a message for the user and an
+    /// optional reason that callers compare against a known ErrorReason.
+    /// </summary>
+    [Serializable]
+    public class CanResult
+    {
+        public bool Can { get; set; }
+        public bool Cannot => !Can;
+        public string Message { get; set; }
+        public ErrorReason Reason { get; set; }
+
+        public static CanResult Success => new CanResult { Can = true };
+        public static CanResult Fail => new CanResult { Can = false };
+
+        /// <summary>
+        /// reason is the ExternalId of an ErrorReason; null leaves Reason unset.
+        /// </summary>
+        public static CanResult Failure(string message, string reason = null)
+        {
+            return new CanResult { Can = false, Message = message, Reason = reason == null ? null : new ErrorReason(reason) };
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+
+namespace PrivaVia.Utility
+{
+    public static class DateTimeUtility
+    {
+        /// <summary>
+        /// The time the product works with: the local time of this machine.
+        /// </summary>
+        public static DateTime GetPrivaViaNow() => DateTime.Now;
+
+        /// <summary>
+        /// Whole years from birthDate to date; the year of age is reached on the birthday itself
+        /// (29 February counts as reached on 1 March in other years).
+        /// </summary>
+        public static int GetAge(DateTime birthDate, DateTime date)
+        {
+            int age = date.Year - birthDate.Year;
+            if (date.Month < birthDate.Month || (date.Month == birthDate.Month && date.Day < birthDate.Day))
+                age--;
+            return age;
+        }
+
+        /// <summary>
+        /// The later of two dates; null only when both are null.
+        /// </summary>
+        public static DateTime? GetLatestDate(DateTime? a, DateTime? b)
+        {
+            if (a == null) return b;
+            if (b == null) return a;
+            return a > b ? a : b;
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+
+namespace PrivaVia.Utility.StringExtensions
+{
+    public static class StringExtensions
+    {
+        public static bool IsNullOrEmpty(this string s) => string.IsNullOrEmpty(s);
+
+        public static bool IsNullOrWhiteSpace(this string s) => string.IsNullOrWhiteSpace(s);
+
+        /// <summary>
+        /// Cuts s to at most maxLength characters, the last of which are suffix when anything is
+        /// cut: "abcdef".Truncate(5) gives "ab...". Pass "" to cut without a mark. Null stays null.
+        /// </summary>
+        public static string Truncate(this string s, int maxLength, string suffix = "...")
+        {
+            if (s == null || s.Length <= maxLength)
+                return s;
+            suffix = suffix ?? "";
+            if (maxLength <= suffix.Length)
+                return s.Substring(0, maxLength);
+            return s.Substring(0, maxLength - suffix.Length) + suffix;
+        }
+
+        /// <summary>
+        /// Whether value occurs in s at position index.
+        /// </summary>
+        public static bool StartsWithFrom(this string s, string value, int index)
+        {
+            return index >= 0 && s.Length - index >= value.Length && string.CompareOrdinal(s, index, value, 0, value.Length) == 0;
+        }
+
+        public static bool Contains(this string source, string toCheck, StringComparison comparison)
+        {
+            return source != null && toCheck != null && source.IndexOf(toCheck, comparison) >= 0;
+        }
+
+        public static string Join<T>(this IEnumerable<T> values, string separator) => string.Join(separator, values);
+
+        /// <summary>
+        /// Appends text after a blank line; an empty s gives text alone.
+        /// </summary>
+        public static string AppendTwoLines(this string s, string text)
+        {
+            return string.IsNullOrEmpty(s) ? text : s + Environment.NewLine + Environment.NewLine + text;
+        }
+    }
+}

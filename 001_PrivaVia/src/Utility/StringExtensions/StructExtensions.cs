@@ -1,0 +1,6 @@
+namespace PrivaVia.Utility.StringExtensions
+{
+    public static class StructExtensions
+    {
+    }
+}
