@@ -75,9 +75,9 @@ namespace PrivaVia.Utility
                 using (XmlWriter writer = XmlWriter.Create(stringWriter))
                 {
                     _mySerializer.Serialize(writer, data);
-                    // Returned inside the XmlWriter's using block, so ToString runs before Dispose
-                    // and may miss output the writer still buffers; keep a flush ahead of this
-                    // read if the order changes.
+                    // Returned inside the XmlWriter's using block, so ToString runs before Dispose;
+                    // the flush hands on the output the writer still buffers.
+                    writer.Flush();
                     return stringWriter.ToString();
                 }
             }
@@ -138,19 +138,11 @@ namespace PrivaVia.Utility
 
             try
             {
-                using (MemoryStream mStream = new MemoryStream())
+                // Read as text, so the encoding that Serialize(T) declares (UTF-16, that of its
+                // StringWriter) is not taken for the encoding of bytes.
+                using (var reader = new StringReader(xml))
                 {
-                    // StreamWriter encodes the string as UTF-8, which the serializer reads back
-                    // from the start of the stream.
-                    using (TextWriter tw = new StreamWriter(mStream))
-                    {
-                        tw.Write(xml);
-                        tw.Flush();
-                        // Rewinds after writing; without it the serializer would begin reading at
-                        // the end of the stream and find no data.
-                        mStream.Position = 0;
-                        return Result.Ok<T>((T)_mySerializer.Deserialize(mStream));
-                    }
+                    return Result.Ok<T>((T)_mySerializer.Deserialize(reader));
                 }
             }
             catch (Exception ex)

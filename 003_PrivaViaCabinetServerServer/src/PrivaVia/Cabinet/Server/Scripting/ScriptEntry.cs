@@ -10,6 +10,7 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.Castle;
 using PrivaVia.Comparison;
 using PrivaVia.Either;
+using Result = PrivaVia.Either.Result;
 using PrivaVia.ErrorHandling;
 using PrivaVia.F2.Scripting.Interface;
 using PrivaVia.F2.Scripting.Interface.Assertion;
