@@ -144,7 +144,7 @@ namespace PrivaVia.Cabinet.Server.Server
                                                                                                                 34,
                                                                                                                 DBAppSettingGroupEnum.ExternalPartyData,
                                                                                                                 DBAppSettingFlagEnum.LocalSettable,
-                                                                                                                false, null, AppSetting.TrimSetting.Trim, false, false, false);
+                                                                                                                false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
 
         public static readonly DBAppSetting<Boolean> CompatibilityModeShowButton = new DBAppSetting<Boolean>("CompatibilityModeShowButton",
                                                                                                             true,
@@ -152,7 +152,7 @@ namespace PrivaVia.Cabinet.Server.Server
                                                                                                             34,
                                                                                                             DBAppSettingGroupEnum.ExternalPartyData,
                                                                                                             DBAppSettingFlagEnum.LocalSettable,
-                                                                                                            false, null, AppSetting.TrimSetting.Trim, false, false, false);
+                                                                                                            false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
 
         public static readonly DBAppSetting<String[]> WebBrowserBlockFileExtensions = new DBAppSetting<String[]>("WebBrowserBlockFileExtensions",
                                                                                                                   new[] { ".svg", ".svgz" },
@@ -165,15 +165,15 @@ namespace PrivaVia.Cabinet.Server.Server
         /// NumberStyles.Any accepts signs, thousands separators, currency symbols, exponents and
         /// surrounding white space when parsing.
         /// </summary>
-        public static readonly DBAppSetting<NumberStyles>            IntNumberStyle      = new DBAppSetting<NumberStyles>           ("IntNumberStyle",     NumberStyles.Any,      "Number style for parsing integer numbers (see .NET System.Globalization.NumberStyles)",                                                                                      36, DBAppSettingGroupEnum.Setup, DBAppSettingFlagEnum.LocalSettable, false, null, AppSetting.TrimSetting.Trim, false, false, false);
-        public static readonly DBAppSetting<string>                  IntFormat           = new DBAppSetting<string>                 ("IntFormat",          "D",                   "Display format for integer numbers (see .NET Standard Numeric Format Strings)",                                                                                             36, DBAppSettingGroupEnum.Setup, DBAppSettingFlagEnum.LocalSettable, false, null, AppSetting.TrimSetting.Trim, false, false, false);
-        public static readonly DBAppSetting<NumberStyles>            DecimalNumberStyle  = new DBAppSetting<NumberStyles>           ("DecimalNumberStyle", NumberStyles.Any,      "Number style for parsing decimal numbers (see .NET System.Globalization.NumberStyles)",                                                                                     36, DBAppSettingGroupEnum.Setup, DBAppSettingFlagEnum.LocalSettable, false, null, AppSetting.TrimSetting.Trim, false, false, false);
+        public static readonly DBAppSetting<NumberStyles>            IntNumberStyle      = new DBAppSetting<NumberStyles>           ("IntNumberStyle",     NumberStyles.Any,      "Number style for parsing integer numbers (see .NET System.Globalization.NumberStyles)",                                                                                      36, DBAppSettingGroupEnum.Setup, DBAppSettingFlagEnum.LocalSettable, false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
+        public static readonly DBAppSetting<string>                  IntFormat           = new DBAppSetting<string>                 ("IntFormat",          "D",                   "Display format for integer numbers (see .NET Standard Numeric Format Strings)",                                                                                             36, DBAppSettingGroupEnum.Setup, DBAppSettingFlagEnum.LocalSettable, false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
+        public static readonly DBAppSetting<NumberStyles>            DecimalNumberStyle  = new DBAppSetting<NumberStyles>           ("DecimalNumberStyle", NumberStyles.Any,      "Number style for parsing decimal numbers (see .NET System.Globalization.NumberStyles)",                                                                                     36, DBAppSettingGroupEnum.Setup, DBAppSettingFlagEnum.LocalSettable, false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
         /// <summary>
         /// Values pass through FormatConverter, so the standard format "G" is replaced by the
         /// fixed-point custom pattern.
         /// </summary>
         public static readonly DBAppSetting<string,string>           DecimalFormat       = new DBAppSetting<string,string>          ("DecimalFormat",      FormatConverter,       "N",                                                                                                       "Display format for decimal numbers (see .NET Standard Numeric Format Strings)",  new List<Int32>() { 36 }, new List<DBAppSettingGroupEnum>() { DBAppSettingGroupEnum.Setup }, new List<DBAppSettingFlagEnum>() { DBAppSettingFlagEnum.LocalSettable });
-        public static readonly DBAppSetting<NumberStyles>            DoubleNumberStyle   = new DBAppSetting<NumberStyles>           ("DoubleNumberStyle",  NumberStyles.Any,      "Number style for parsing double numbers (see .NET System.Globalization.NumberStyles)",                                                                                      36, DBAppSettingGroupEnum.Setup, DBAppSettingFlagEnum.LocalSettable, false, null, AppSetting.TrimSetting.Trim, false, false, false);
+        public static readonly DBAppSetting<NumberStyles>            DoubleNumberStyle   = new DBAppSetting<NumberStyles>           ("DoubleNumberStyle",  NumberStyles.Any,      "Number style for parsing double numbers (see .NET System.Globalization.NumberStyles)",                                                                                      36, DBAppSettingGroupEnum.Setup, DBAppSettingFlagEnum.LocalSettable, false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
         /// <summary>
         /// The default matches what FormatConverter returns for "G": up to 300 fractional digits,
         /// no trailing zeros and no exponent.
@@ -308,7 +308,7 @@ namespace PrivaVia.Cabinet.Server.Server
                                                                                                   privileges: DBAppSettingPrivileges.AdminOnly, // Don't want users changing this in F2 settings.
                                                                                                   adminGroups: new List<DBAppSettingGroupEnum>{ DBAppSettingGroupEnum.Databases },
                                                                                                   flags: DBAppSettingFlagEnum.None,
-                                                                                                  false, null, AppSetting.TrimSetting.Trim, true);
+                                                                                                  false, null, AppSetting.TrimSetting.EnableTrim, true);
         
         
         /// <summary>

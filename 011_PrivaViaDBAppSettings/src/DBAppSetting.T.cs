@@ -17,7 +17,7 @@ namespace PrivaVia.DBAppSettings
     /// Settings built through these constructors are never required, and have no missing handler.
     /// </summary>
     public DBAppSetting(string appSettingKey, T defaultValue, string description, List<int> privileges, List<DBAppSettingGroupEnum> groups, List<DBAppSettingFlagEnum> flags = null,
-    bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.Enable, bool hideFromUnderprivilegedUsers = false,
+    bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim, bool hideFromUnderprivilegedUsers = false,
     bool blockMultiValueTypeInClient = false, bool logErrorIfNoItemInDataBase = true)
       : base(appSettingKey, x => x, defaultValue, description, privileges, groups, flags, false, emptyIsDefault, null, onParseFailed, trim, hideFromUnderprivilegedUsers, blockMultiValueTypeInClient, logErrorIfNoItemInDataBase)
     {
@@ -28,7 +28,7 @@ namespace PrivaVia.DBAppSettings
     /// a flag.
     /// </summary>
     public DBAppSetting(string appSettingKey, T defaultValue, string description, int privilege, DBAppSettingGroupEnum group, DBAppSettingFlagEnum flag = DBAppSettingFlagEnum.Empty,
-      bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.Enable, bool hideFromUnderprivilegedUsers = false,
+      bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim, bool hideFromUnderprivilegedUsers = false,
       bool blockMultiValueTypeInClient = false, bool logErrorIfNoItemInDataBase = true)
       : this(appSettingKey, defaultValue, description, new List<int> { privilege }, new List<DBAppSettingGroupEnum> { group }, new List<DBAppSettingFlagEnum> { flag },
       emptyIsDefault, onParseFailed, trim, hideFromUnderprivilegedUsers, blockMultiValueTypeInClient, logErrorIfNoItemInDataBase)
@@ -36,7 +36,7 @@ namespace PrivaVia.DBAppSettings
     }
 
     public DBAppSetting(string appSettingKey, T defaultValue, string description, int privilege, List<DBAppSettingGroupEnum> groups, DBAppSettingFlagEnum flag = DBAppSettingFlagEnum.Empty,
-      bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.Enable, bool hideFromUnderprivilegedUsers = false,
+      bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim, bool hideFromUnderprivilegedUsers = false,
       bool blockMultiValueTypeInClient = false, bool logErrorIfNoItemInDataBase = true)
       : this(appSettingKey, defaultValue, description, new List<int> { privilege }, groups, new List<DBAppSettingFlagEnum> { flag },
       emptyIsDefault, onParseFailed, trim, hideFromUnderprivilegedUsers, blockMultiValueTypeInClient, logErrorIfNoItemInDataBase)
@@ -44,7 +44,7 @@ namespace PrivaVia.DBAppSettings
     }
 
     public DBAppSetting(string appSettingKey, T defaultValue, string description, int privilege, DBAppSettingGroupEnum group, List<DBAppSettingFlagEnum> flags,
-      bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.Enable, bool hideFromUnderprivilegedUsers = false,
+      bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim, bool hideFromUnderprivilegedUsers = false,
       bool blockMultiValueTypeInClient = false, bool logErrorIfNoItemInDataBase = true)
       : this(appSettingKey, defaultValue, description, new List<int> { privilege }, new List<DBAppSettingGroupEnum> { group }, flags,
       emptyIsDefault, onParseFailed, trim, hideFromUnderprivilegedUsers, blockMultiValueTypeInClient, logErrorIfNoItemInDataBase)
@@ -56,7 +56,7 @@ namespace PrivaVia.DBAppSettings
     /// list is expected.
     /// </summary>
     public DBAppSetting(string appSettingKey, T defaultValue, string description, PrivilegeList privileges, GroupList groups, FlagList flags = null,
-      bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.Enable, bool hideFromUnderprivilegedUsers = false,
+      bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim, bool hideFromUnderprivilegedUsers = false,
       bool blockMultiValueTypeInClient = false, bool logErrorIfNoItemInDataBase = true)
       : base(appSettingKey, x => x, defaultValue, description, privileges, groups, flags, false, emptyIsDefault, null, onParseFailed, trim, hideFromUnderprivilegedUsers, blockMultiValueTypeInClient, logErrorIfNoItemInDataBase)
     {

@@ -100,7 +100,7 @@ namespace PrivaVia.DBAppSettings
     #endregion
 
     public DBAppSetting(string appSettingKey, Func<T, R> transform, R defaultValue, string description, List<int> privileges, List<DBAppSettingGroupEnum> groups,
-      List<DBAppSettingFlagEnum> flags, System.Type dtoType = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.None)
+      List<DBAppSettingFlagEnum> flags, System.Type dtoType = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.NoTrim)
       : this(appSettingKey, transform, defaultValue, description, privileges, groups, flags, false, false, null, null, trim)
     {
       DTOType = dtoType;
@@ -112,7 +112,7 @@ namespace PrivaVia.DBAppSettings
 
     protected DBAppSetting(string appSettingKey, Func<T, R> transform, R defaultValue, string description, List<int> privileges, List<DBAppSettingGroupEnum> groups,
       List<DBAppSettingFlagEnum> flags, bool isRequired, bool emptyIsDefault, AppSettingMissingHandler onMissing, AppSettingParseFailedHandler onParseFailed,
-      AppSetting.TrimSetting trim = AppSetting.TrimSetting.None, bool hideFromUnderprivilegedUsers = false, bool blockMultiValueTypeInClient = false, bool logErrorIfNoItemInDataBase = true) :
+      AppSetting.TrimSetting trim = AppSetting.TrimSetting.NoTrim, bool hideFromUnderprivilegedUsers = false, bool blockMultiValueTypeInClient = false, bool logErrorIfNoItemInDataBase = true) :
       base(appSettingKey, transform, defaultValue, isRequired, emptyIsDefault, onMissing, onParseFailed, trim)
     {
       // Every setting must declare at least one privilege and one group; an empty list throws

@@ -27,7 +27,7 @@ namespace PrivaVia.DBAppSettings
       DBAppSettingFlagEnum flag = DBAppSettingFlagEnum.Empty,
       bool emptyIsDefault = false,
       AppSettingParseFailedHandler onParseFailed = null,
-      AppSetting.TrimSetting trim = AppSetting.TrimSetting.Enable,
+      AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim,
       bool hideFromUnderprivilegedUsers = false,
       bool blockMultiValueTypeInClient = false,
       bool logErrorIfNoItemInDataBase = true

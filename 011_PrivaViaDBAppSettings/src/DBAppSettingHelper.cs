@@ -19,7 +19,7 @@ namespace PrivaVia.DBAppSettings
     /// </summary>
     public static DBAppSetting<Dictionary<string, T>, OrdinalIgnoreCaseStringDictionary<T>> CreateOrdinalIgnoreCaseStringDictionaryDBAppSetting<T>(string appSettingKey,
       OrdinalIgnoreCaseStringDictionary<T> defaultValue, string description, List<int> privileges, List<DBAppSettingGroupEnum> groups, List<DBAppSettingFlagEnum> flags,
-      System.Type dtoType = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.None)
+      System.Type dtoType = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.NoTrim)
     {
       return new DBAppSetting<Dictionary<string, T>, OrdinalIgnoreCaseStringDictionary<T>>(appSettingKey, loadedValue => new OrdinalIgnoreCaseStringDictionary<T>(loadedValue), defaultValue, description, privileges, groups, flags,
         dtoType, trim);

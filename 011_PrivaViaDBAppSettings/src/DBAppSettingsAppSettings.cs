@@ -11,6 +11,6 @@ namespace PrivaVia.DBAppSettings
   /// </summary>
   public static class DBAppSettingsAppSettings
   {
-    public static readonly AppSetting<string> TargetKey = new AppSetting<string>("DBAppSettings.TargetKey", null, trim: AppSetting.TrimSetting.Enable);
+    public static readonly AppSetting<string> TargetKey = new AppSetting<string>("DBAppSettings.TargetKey", null, trim: AppSetting.TrimSetting.EnableTrim);
   }
 }

@@ -236,7 +236,7 @@ namespace PrivaVia.F2.Authentication.Server
         /// Comma-separated domain list, trimmed; it is read both for SSO validation and as the bind
         /// domains.
         /// </summary>
-        public static readonly AppSetting<string[]> RequiredDomain = new AppSetting<string[]>("RequiredDomain", trimSetting: Utility.AppSetting.TrimSetting.Yes);
-        public static readonly AppSetting<AuthenticationTokenType> TokenType = new AppSetting<AuthenticationTokenType>("AuthenticationTokenType", AuthenticationTokenType.Guid, false, null, Utility.AppSetting.TrimSetting.Yes);
+        public static readonly AppSetting<string[]> RequiredDomain = new AppSetting<string[]>("RequiredDomain", trim: Utility.AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<AuthenticationTokenType> TokenType = new AppSetting<AuthenticationTokenType>("AuthenticationTokenType", AuthenticationTokenType.Guid, false, null, Utility.AppSetting.TrimSetting.EnableTrim);
     }
 }

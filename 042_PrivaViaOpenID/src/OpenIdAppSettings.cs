@@ -7,6 +7,6 @@ namespace PrivaVia.OpenID
         /// <summary>
         /// Value replaces "$webroot$" in configured provider endpoints; it is trimmed.
         /// </summary>
-        public static MergeableAppSetting IdentityProvidersWebRoot = new MergeableAppSetting("IdentityProviders.WebRoot", null, false, null, AppSetting.TrimSetting.Trim);
+        public static MergeableAppSetting IdentityProvidersWebRoot = new MergeableAppSetting("IdentityProviders.WebRoot", null, false, null, AppSetting.TrimSetting.EnableTrim);
     }
 }

@@ -18,7 +18,7 @@ namespace PrivaVia.Rebus
     public static class RebusEndpointPrefixHelper
     {
         private static ILog logger = LogManager.GetLogger(typeof(RebusEndpointPrefixHelper));
-        private static AppSetting<string> IgnoredWorkspaces = new AppSetting<string>("Rebus.IgnoredWorkspaces", null, trimSetting: AppSetting.TrimSetting.TrimWhiteSpaces);
+        private static AppSetting<string> IgnoredWorkspaces = new AppSetting<string>("Rebus.IgnoredWorkspaces", null, trim: AppSetting.TrimSetting.EnableTrim);
 
         /// <summary>
         /// Asks the p4 client for workspaces as "client,host,root" lines and picks the first one on

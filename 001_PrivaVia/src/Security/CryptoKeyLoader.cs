@@ -44,7 +44,7 @@ namespace PrivaVia.Security
         {
             // The secret's UTF-8 bytes become an HS256 symmetric key.
             byte[] bytes = Encoding.UTF8.GetBytes(secret);
-            return new CryptoKey(CryptoKeyType.HS256, bytes);
+            return new CryptoKey(CryptoKeyType.Aes128_SHA256, bytes);
         }
 
         public static ICryptoKey LoadKey(StoreLocation? location, string thumbprint, bool requirePrivateKeys = true)
@@ -61,17 +61,17 @@ namespace PrivaVia.Security
             switch (key)
             {
                 case RSA _:
-                    return CryptoKeyType.RS256;
+                    return CryptoKeyType.RSA_PrivatePublic_SHA256;
                 case ECDsa _:
                     // P-521 curves report a key size of 521, not 512.
                     switch (key.KeySize)
                     {
                         case 256:
-                            return CryptoKeyType.ES256;
+                            return CryptoKeyType.ECDSA_PrivatePublic_SHA256;
                         case 384:
-                            return CryptoKeyType.ES384;
+                            return CryptoKeyType.ECDSA_PrivatePublic_SHA384;
                         case 521:
-                            return CryptoKeyType.RS512;
+                            return CryptoKeyType.ECDSA_PrivatePublic_SHA512;
                         default:
                             throw new NotSupportedException($"Unsupported ECDSA key size: {key.KeySize}");
                     }

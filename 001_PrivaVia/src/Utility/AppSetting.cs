@@ -21,7 +21,7 @@ namespace PrivaVia.Utility
 
   public class AppSetting<T> : AppSetting<T, T>
   {
-    public AppSetting(string appSettingKey, T defaultValue, bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim)
+    public AppSetting(string appSettingKey, T defaultValue = default, bool emptyIsDefault = false, AppSettingParseFailedHandler onParseFailed = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim)
       : base(appSettingKey, (x) => x, defaultValue, false, emptyIsDefault, null, onParseFailed, trim)
     {}
   }

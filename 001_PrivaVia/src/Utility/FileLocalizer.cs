@@ -9,8 +9,10 @@ using System.Text.RegularExpressions;
 using PrivaVia.Log;
 using System.Linq;
 using System.Xml.Serialization;
+using PrivaVia.Utility.Localization;
 using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
+using PrivaVia.Utility.Localization.Models;
 
 namespace PrivaVia.Utility
 {

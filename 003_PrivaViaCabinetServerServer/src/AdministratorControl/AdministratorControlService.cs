@@ -1166,10 +1166,10 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
             // here are.
             var trustName = isForSecurityGroup ? _(toBeCreatedTrustName + "{noext}") : _(trustCode.TrustName + "{noext}");
 
-            var mainDocument = _("Approval of privilege '{0}' added to the role '{1}'", privilege.PrivilegeType.GetEnumDescription(true), trustName);
+            var mainDocument = _("Approval of privilege '{0}' added to the role '{1}'", EnumLocalizer.GetEnumDescription(privilege.PrivilegeType, true), trustName);
                 
             var approvalDocument = _("The administrator '{0}' wishes to add the privilege '{1}' to the role '{2}'. Adding the privilege '{1}' to a role requires an approval. The privilege will be added to the role upon final approval.",
-                CurrentUserInfo.Username, privilege.PrivilegeType.GetEnumDescription(true), trustName);
+                CurrentUserInfo.Username, EnumLocalizer.GetEnumDescription(privilege.PrivilegeType, true), trustName);
             var (approvalProcessId, dossierId) = StartApprovalProcessFromTemplate(validateControlAreaId.Value, mainDocument, approvalDocument, startApprovalWithInactiveConfirmed);
 
             return (validateControlAreaId.Value, apt.Name, approvalProcessId, dossierId, mainDocument);

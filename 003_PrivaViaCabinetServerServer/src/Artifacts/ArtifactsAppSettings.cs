@@ -10,31 +10,31 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
     /// </summary>
     public static class ArtifactsAppSettings
     {
-        public static readonly AppSetting<string> UploadDir = new ("UploadDir", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> F2DevOpsSecret = new("F2DevOpsSecret", trimSetting: AppSetting.TrimSetting.End);
+        public static readonly AppSetting<string> UploadDir = new ("UploadDir", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> F2DevOpsSecret = new("F2DevOpsSecret", trim: AppSetting.TrimSetting.EnableTrim);
         /// <summary>
         /// DevelMode and TemplateMakerMode default to false, so they stay off unless set.
         /// </summary>
-        public static readonly AppSetting<bool> DevelMode = new("DevelMode", false, trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<bool> TemplateMakerMode = new("TemplateMakerMode", false, trimSetting: AppSetting.TrimSetting.End);
+        public static readonly AppSetting<bool> DevelMode = new("DevelMode", false, trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<bool> TemplateMakerMode = new("TemplateMakerMode", false, trim: AppSetting.TrimSetting.EnableTrim);
         /// <summary>
         /// The default is a relative path, so the folder it points to depends on the working
         /// directory of the process.
         /// </summary>
-        public static readonly AppSetting<string> DevelUploadFolder = new("DevelUploadFolder", "../../../../ArtifactService.Lib", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> DevelUploadSubFolder = new("DevelUploadSubFolder", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> DevelUploadInput = new("DevelUploadInput", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> ApplicationServerUrl = new("ApplicationServerUrl", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> IntegrationServerUrl = new("IntegrationServerUrl", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> MobileServerUrl = new("MobileServerUrl", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> MYCASES_SECRET = new("MYCASES_SECRET", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> CPRCVR_SS_SHAREDSECRET = new("CPRCVR_SS_SHAREDSECRET", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> IdentityProvider = new("IdentityProvider", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> SelfServiceSubmissionUser = new("SelfServiceSubmissionUser", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> IMCustomQuerySecret = new("IMCustomQuerySecret", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> OPUSCustomQuerySecret = new("OPUSCustomQuerySecret", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> NoReplyUserId = new("NoReplyUserId", trimSetting: AppSetting.TrimSetting.End);
-        public static readonly AppSetting<string> LicenseFilePath = new("LicenseFilePath", trimSetting: AppSetting.TrimSetting.End);
+        public static readonly AppSetting<string> DevelUploadFolder = new("DevelUploadFolder", "../../../../ArtifactService.Lib", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> DevelUploadSubFolder = new("DevelUploadSubFolder", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> DevelUploadInput = new("DevelUploadInput", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> ApplicationServerUrl = new("ApplicationServerUrl", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> IntegrationServerUrl = new("IntegrationServerUrl", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> MobileServerUrl = new("MobileServerUrl", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> MYCASES_SECRET = new("MYCASES_SECRET", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> CPRCVR_SS_SHAREDSECRET = new("CPRCVR_SS_SHAREDSECRET", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> IdentityProvider = new("IdentityProvider", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> SelfServiceSubmissionUser = new("SelfServiceSubmissionUser", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> IMCustomQuerySecret = new("IMCustomQuerySecret", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> OPUSCustomQuerySecret = new("OPUSCustomQuerySecret", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> NoReplyUserId = new("NoReplyUserId", trim: AppSetting.TrimSetting.EnableTrim);
+        public static readonly AppSetting<string> LicenseFilePath = new("LicenseFilePath", trim: AppSetting.TrimSetting.EnableTrim);
         /// <summary>
         /// The empty default leaves this URL blank until it is configured.
         /// </summary>
@@ -45,7 +45,7 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
         applicationIdentifier: 33,
         group: DBAppSettingGroupEnum.VisualDevOpsApplicationServer | DBAppSettingGroupEnum.OpusApplicationServer,
         isMultiValue: false,
-        trimSetting: AppSetting.TrimSetting.End,
+        trim: AppSetting.TrimSetting.EnableTrim,
         isUserSetting: true);
         /// <summary>
         /// The default is an empty list, so uploaded artifacts are sent to no endpoint until one is
@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
                 applicationIdentifier: 33,
                 group: DBAppSettingGroupEnum.VisualDevOpsApplicationServer | DBAppSettingGroupEnum.OpusApplicationServer,
                 DBAppSettingFlagEnum.None,
-                trimSetting: AppSetting.TrimSetting.End,
+                trim: AppSetting.TrimSetting.EnableTrim,
                 isUserSetting: true);
         /// <summary>
         /// Each tuple gives id, display name, file filter, file count and description, in that
@@ -84,7 +84,7 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
                              "Valid file types are defined using the property definition found here: https://docs.microsoft.com/en-us/dotnet/api/microsoft.win32.filedialog.filter. ';' and ',' needs to be escaped, you must use ';;' and ',,' instead.",
                 applicationIdentifier: 33,
                 group: DBAppSettingGroupEnum.VisualDevOpsApplicationServer | DBAppSettingGroupEnum.OpusApplicationServer,
-                trimSetting: AppSetting.TrimSetting.End,
+                trim: AppSetting.TrimSetting.EnableTrim,
                 isUserSetting: true);
     }
 }

@@ -11,12 +11,12 @@ public class CaseTemplatesAppSettings
     public static readonly DBAppSetting<string> Dir = 
         new DBAppSetting<string>("CaseTemplatesDir", "CaseTemplates", "Directory to place case template .config files.",
             33, DBAppSettingGroupEnum.Case_templates, DBAppSettingFlagEnum.RestartRequired, false, null,
-            AppSetting.TrimSetting.Start_And_End, false, false, true);
+            AppSetting.TrimSetting.EnableTrim, false, false, true);
     
     public static readonly DBAppSetting<string> SchemaDir = 
         new DBAppSetting<string>("CaseTemplatesSchemaDir", null, "Directory to place case templates schema definition.",
             33, DBAppSettingGroupEnum.Case_templates, DBAppSettingFlagEnum.RestartRequired, false, null,
-            AppSetting.TrimSetting.Start_And_End, false, false, true);
+            AppSetting.TrimSetting.EnableTrim, false, false, true);
 
     /// <summary>
     /// False by default: a template is shown once any one of its access restrictions matches the
@@ -28,5 +28,5 @@ public class CaseTemplatesAppSettings
             "True: Case templates that contain security groups in the access restriction which the user does not have access to, will not be shown.\n" +
             "False: Case templates are shown as long as the user has access to one of the access retrictions.",
             35, DBAppSettingGroupEnum.Case_templates, DBAppSettingFlagEnum.None, false, null,
-            AppSetting.TrimSetting.Start_And_End, false, false, true);
+            AppSetting.TrimSetting.EnableTrim, false, false, true);
 }

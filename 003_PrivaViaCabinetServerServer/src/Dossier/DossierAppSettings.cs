@@ -25,7 +25,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
     public static readonly AppSetting<string> ReceiveSecureEmailAddress = new AppSetting<string>(
       "ReceiveSecureEmailAddress",
       " __Undefined__ ",
-      trim: AppSetting.TrimSetting.Value
+      trim: AppSetting.TrimSetting.EnableTrim
     );
 
     /// <summary>
@@ -34,7 +34,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
     public static readonly AppSetting<bool> WriteAccessToAccessTypeAll = new AppSetting<bool>(
       "Dossier.WriteAccessToAccessTypeAll",
       false,
-      trim: AppSetting.TrimSetting.Value
+      trim: AppSetting.TrimSetting.EnableTrim
     );
 
     /// <summary>
@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
     public static readonly AppSetting<bool> AllowDefaultDossierTitleOnSaveAndSend = new AppSetting<bool>(
       "Dossier.AllowDefaultTitleOnSaveAndSend",
       false,
-      trim: AppSetting.TrimSetting.Value
+      trim: AppSetting.TrimSetting.EnableTrim
     );
 
     /// <summary>
@@ -94,13 +94,13 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
     /// Defaults to true, and the value is trimmed before it is parsed as a bool.
     /// </summary>
     public static readonly AppSetting<bool> CanSuppressMetadataAssistent =
-      new AppSetting<bool>("CanSuppressMetadataAssistent", true, trim: AppSetting.TrimSetting.Value);
+      new AppSetting<bool>("CanSuppressMetadataAssistent", true, trim: AppSetting.TrimSetting.EnableTrim);
 
     /// <summary>
     /// Used to determine if the skip button in the metadata assistent is actually functional
     /// </summary>
     public static readonly AppSetting<string> MetadataAssistentTrustedDomains =
-      new AppSetting<string>("MetadataAssistentTrustedDomains", trim: AppSetting.TrimSetting.Value);
+      new AppSetting<string>("MetadataAssistentTrustedDomains", trim: AppSetting.TrimSetting.EnableTrim);
 
     /// <summary>
     /// This determines the behaviour of encoding the not-ANSI file names for email attachments.
@@ -109,14 +109,14 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
     public static readonly AppSetting<bool> UseBase64ForAttachmentFileNameEncoding = new AppSetting<bool>(
       "useBase64ForAttachmentFileNameEncoding",
       false,
-      trim: AppSetting.TrimSetting.Value
+      trim: AppSetting.TrimSetting.EnableTrim
     );
 
     /// <summary>
     /// Determines the maximum attachments that can be on a single mail. Outlook by default has a limit of 255.
     /// </summary>
     public static readonly AppSetting<int> MailServerMaxAttachements =
-      new AppSetting<int>("MailServerMaxAttachements", int.MaxValue, trim: AppSetting.TrimSetting.Value);
+      new AppSetting<int>("MailServerMaxAttachements", int.MaxValue, trim: AppSetting.TrimSetting.EnableTrim);
 
     /// <summary>
     /// This is one of three related settings, together with CreateDossierDocumentIsChecked and
@@ -271,7 +271,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       DBAppSettingFlagEnum.AllServers,
       false,
       null,
-      AppSetting.TrimSetting.Value,
+      AppSetting.TrimSetting.EnableTrim,
       false,
       false,
       false
@@ -288,7 +288,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       DBAppSettingPrivileges.Configurator,
       new GroupList(DBAppSettingGroupEnum.TilFaellesKomponenter, DBAppSettingGroupEnum.BrugertilKonfiguration),
       flags: DBAppSettingFlagEnum.AllServers,
-      trim: AppSetting.TrimSetting.Value
+      trim: AppSetting.TrimSetting.EnableTrim
     );
 
     /// <summary>

@@ -27,7 +27,7 @@ public class DossierDispatchAppSettings
     DBAppSettingPrivileges.InstallerandMaintainer,
     new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.DigitalPost, DBAppSettingGroupEnum.Fjernprint },
     flags: DBAppSettingFlagEnum.AllServers,
-    trim: AppSetting.TrimSetting.Value);
+    trim: AppSetting.TrimSetting.EnableTrim);
 
   /// <summary>
   /// Defines how long we wait between retries when sending a dossier. The input format is: hh:mm[:ss[.fffffff]],
@@ -39,7 +39,7 @@ public class DossierDispatchAppSettings
     "Defines how long we wait between retries when sending a dossier. The input format is: hh:mm[:ss[.fffffff]], where '[]' is optional.",
     DBAppSettingPrivileges.Administrator,
     DBAppSettingGroupEnum.OutputManager,
-    trim: AppSetting.TrimSetting.Value
+    trim: AppSetting.TrimSetting.EnableTrim
   );
 
   /// <summary>

@@ -107,7 +107,7 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 			DBAppSettingFlagEnum.None,
 			false,
 			null,
-			AppSetting.TrimSetting.Trim,
+			AppSetting.TrimSetting.EnableTrim,
 			false,
 			false,
 			false);

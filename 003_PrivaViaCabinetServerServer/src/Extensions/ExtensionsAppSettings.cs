@@ -15,7 +15,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 			new DBAppSetting<bool>("Extensions." + nameof(StoreTimezoneOffsetWithDates), true,
 				"Enable/disable storing of time zone offset together with task guide date values.",
 				34, DBAppSettingGroupEnum.DBAppSettingGroupDevelopment, DBAppSettingFlagEnum.None, false, null,
-				AppSetting.TrimSetting.Trim, false, false, true);
+				AppSetting.TrimSetting.EnableTrim, false, false, true);
 
 		/// <summary>
 		/// Defaults to true; controls whether the offset is stripped when date values are loaded.
@@ -24,6 +24,6 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 			new DBAppSetting<bool>("Extensions." + nameof(RemoveTimezoneOffsetWhenLoadingDates), true,
 				"Remove time zone offset for guide date values when they are loaded from database",
 				34, DBAppSettingGroupEnum.DBAppSettingGroupDevelopment, DBAppSettingFlagEnum.None, false, null,
-				AppSetting.TrimSetting.Trim, false, false, true);
+				AppSetting.TrimSetting.EnableTrim, false, false, true);
 	}
 }

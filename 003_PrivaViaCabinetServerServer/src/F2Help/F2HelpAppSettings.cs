@@ -21,6 +21,6 @@ namespace PrivaVia.Cabinet.Server.Server.F2Help
             privileges: DBAppSettingPrivileges.EditF2Config | DBAppSettingPrivileges.ViewF2Config,
             group: DBAppSettingGroupEnum.Help,
             flags: DBAppSettingFlagEnum.CacheInvalidateOnSet,
-            trimSetting: AppSetting.TrimSetting.DeleteLeadingTrailingWhiteSpaces);
+            trim: AppSetting.TrimSetting.EnableTrim);
     }
 }

@@ -8,7 +8,7 @@ public static class AgendaAppSettings
     /// <summary>
     /// Mapping for characters not allowed in file names; the value is trimmed when read.
     /// </summary>
-    public static readonly AppSetting<string> InvalidFileNameCharacterMapping = new AppSetting<string>("Agenda.InvalidFileNameCharacterMapping", "/:-",false,null,AppSetting.TrimSetting.EnableTrimSetting);
+    public static readonly AppSetting<string> InvalidFileNameCharacterMapping = new AppSetting<string>("Agenda.InvalidFileNameCharacterMapping", "/:-",false,null,AppSetting.TrimSetting.EnableTrim);
     /// <summary>
     /// Defaults to true.
     /// </summary>

@@ -17,8 +17,8 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 		public static readonly AppSetting<bool> RemoveOriginalDossierFromCaseByDefault = new AppSetting<bool>(
 			"MergeParty.RemoveOriginalDossierFromCaseByDefault",
 			defaultValue: false,
-			parseFainledHandler: null, 
-			makeEmptyStringNull: false
+			onParseFailed: null,
+			emptyIsDefault: false
 		);
 
 		/// <summary>

@@ -82,7 +82,7 @@ public static class PartyAppSettings
     public static readonly DBAppSetting<bool> ShowRolesTabOnUsers = new DBAppSetting<bool>(
         "ShowRolesTabOnUsers", false,
         "This setting determines whether the 'roles' tab are shown when showing the user properties/details outside of the 'Units and users' administrator dialog.",
-        34, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientOnly, false, null, AppSetting.TrimSetting.Trim, false, false, false);
+        34, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientOnly, false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
 
     public static readonly DBAppSetting<bool> ShowSuggestionDetailsOnMouseOver = new DBAppSetting<bool>(
         "ShowSuggestionDetailsOnMouseOver", false,

@@ -22,7 +22,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -40,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -79,7 +79,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -100,7 +100,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -121,7 +121,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -140,7 +140,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -160,7 +160,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -181,7 +181,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -233,7 +233,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -262,7 +262,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -291,7 +291,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -311,7 +311,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -333,7 +333,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Office,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -351,7 +351,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -369,7 +369,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Office,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -389,7 +389,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 DBAppSettingFlagEnum.Cabinet,
                 false,
                 null,
-                AppSetting.TrimSetting.Untouched,
+                AppSetting.TrimSetting.NoTrim,
                 false,
                 false,
                 true);
@@ -398,7 +398,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         /// This setting is for debugging purposes and is only used in the background auto-sender job when sending notifications of distributed requisitions.
         /// </summary>
         public static readonly PrivaVia.Utility.AppSetting<string> DISTRIBUTED_REQUISITION_DEBUG_RECEIVER_AUTHORITYNAME =
-            new PrivaVia.Utility.AppSetting<string>("DISTRIBUTED_REQUISITION_DEBUG_RECEIVER_AUTHORITYNAME", null, false, null, AppSetting.TrimSetting.Untouched);
+            new PrivaVia.Utility.AppSetting<string>("DISTRIBUTED_REQUISITION_DEBUG_RECEIVER_AUTHORITYNAME", null, false, null, AppSetting.TrimSetting.NoTrim);
 
         /// <summary>
         /// If the return to of a requisition can't be resolved, the requisition answer will be sent to this unit
@@ -412,7 +412,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Database,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -435,7 +435,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -469,7 +469,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Database,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -488,7 +488,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -513,7 +513,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -531,7 +531,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -554,7 +554,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -573,7 +573,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -591,7 +591,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -610,7 +610,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -628,7 +628,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -646,7 +646,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -664,7 +664,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             DBAppSettingFlagEnum.Cabinet,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);
@@ -683,7 +683,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             null,
             false,
             null,
-            AppSetting.TrimSetting.Untouched,
+            AppSetting.TrimSetting.NoTrim,
             false,
             false,
             true);

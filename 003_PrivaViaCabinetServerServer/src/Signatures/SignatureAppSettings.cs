@@ -8,7 +8,7 @@ public static class SignatureAppSettings
     /// <summary>
     /// No default value, and the value is trimmed, so a blank setting is treated as unset.
     /// </summary>
-    public static readonly AppSetting<string> DefaultSignatureTemplatesDir = new AppSetting<string>("DefaultSignatureTemplatesDir", null, null, Utility.AppSetting.TrimSetting.TrimNull);
+    public static readonly AppSetting<string> DefaultSignatureTemplatesDir = new AppSetting<string>("DefaultSignatureTemplatesDir", null, false, null, Utility.AppSetting.TrimSetting.EnableTrim);
 
     /// <summary>
     /// Stored in the database and exposed to the client; false keeps manual insertion available.

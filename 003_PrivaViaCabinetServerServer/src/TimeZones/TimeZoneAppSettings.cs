@@ -16,7 +16,7 @@ namespace PrivaVia.Cabinet.Server.Server.TimeZones
             new DBAppSetting<bool>("ShowTimeZonesInSettings", false,
                 "Enable users to select whether or not to use the local time zone of the client in F2. Setting the value to true will cause an option for time zones to appear in the user Settings dialog under User.",
                 (int)AppSettingGroup.TimeZone, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.None, false, null,
-                AppSetting.TrimSetting.Trim, false, false, true);
+                AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
         /// Server timezone

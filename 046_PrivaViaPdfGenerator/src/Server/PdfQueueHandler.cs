@@ -22,12 +22,12 @@ namespace PrivaVia.PdfGenerator.Server
     /// and 1 day. GetNextAttempt indexes this by attempt count, and the last element is also used
     /// for the final attempt and beyond.
     /// </summary>
-    public static readonly AppSetting<int[], TimeSpan[]> RetryWaitTimes = new AppSetting<int[], TimeSpan[]>("PdfGeneratorService.RetryWaitTimes", intVals => intVals.Select(v => TimeSpan.FromSeconds(v)).ToArray(), new[] {TimeSpan.FromMinutes(15), TimeSpan.FromHours(1), TimeSpan.FromHours(12), TimeSpan.FromDays(1)}, supportsThreadSafeDynamicRefresh: true, trimSetting: AppSetting.TrimSetting.Trim);
+    public static readonly AppSetting<int[], TimeSpan[]> RetryWaitTimes = new AppSetting<int[], TimeSpan[]>("PdfGeneratorService.RetryWaitTimes", intVals => intVals.Select(v => TimeSpan.FromSeconds(v)).ToArray(), new[] {TimeSpan.FromMinutes(15), TimeSpan.FromHours(1), TimeSpan.FromHours(12), TimeSpan.FromDays(1)}, trim: AppSetting.TrimSetting.EnableTrim);
     /// <summary>
     /// Entries whose NumOfAttempts reaches this value are deleted by PurgeQueue the next time the
     /// queue is read, and PdfFailed logs the give-up error.
     /// </summary>
-    public static readonly AppSetting<int> NumberOfAttempts = new AppSetting<int>("PdfGeneratorService.NumberOfAttempts", 3, trimSetting: AppSetting.TrimSetting.Trim);
+    public static readonly AppSetting<int> NumberOfAttempts = new AppSetting<int>("PdfGeneratorService.NumberOfAttempts", 3, trim: AppSetting.TrimSetting.EnableTrim);
 
     private static readonly ILog logger = LogManager.GetLogger(typeof (PdfQueueHandler));
 

@@ -21,7 +21,7 @@ namespace PrivaVia.Product.F2.Common.PublicDocuments
 			IBasicJwtPayload payload = JwtUtility.GenerateBasicPayload(Issuer, userName, Audience, validTimeSpan, header);
 			// The secret is UTF-8 encoded for HMAC. The same string must be used in ReadToken, or
 			// the signature check fails.
-			using (CryptoKey key = new (CryptoKeyType.HMAC, Encoding.UTF8.GetBytes(keyString)))
+			using (CryptoKey key = new (CryptoKeyType.Aes128_SHA256, Encoding.UTF8.GetBytes(keyString)))
 			{
 				return JwtUtility.GenerateToken(payload, key);
 			}
@@ -33,7 +33,7 @@ namespace PrivaVia.Product.F2.Common.PublicDocuments
 		/// </summary>
 		public static PublicDocumentHeader ReadToken(string token, string keyString)
 		{
-			using (CryptoKey key = new (CryptoKeyType.HMAC, Encoding.UTF8.GetBytes(keyString)))
+			using (CryptoKey key = new (CryptoKeyType.Aes128_SHA256, Encoding.UTF8.GetBytes(keyString)))
 			{
 				return JwtUtility.ReadToken<PublicDocumentHeader>(token, key);
 			}

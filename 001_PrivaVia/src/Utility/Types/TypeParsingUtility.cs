@@ -287,8 +287,15 @@ namespace PrivaVia.Utility.Types
             return Activator.CreateInstance(type, itemsParsed);
         }
 
-        public static object LoadFromAppSettingValue(string value, Type t, bool trimValue = true)
+        public static object LoadFromAppSettingValue(string value, Type t, bool trimValue = true, bool defaultOnFailure = false)
         {
+            // With defaultOnFailure a value that cannot be read gives the type's default instead of throwing.
+            if (defaultOnFailure)
+            {
+                try { return LoadFromAppSettingValue(value, t, trimValue); }
+                catch (Exception) { return t.IsValueType ? Activator.CreateInstance(t) : null; }
+            }
+
             // A null value returns null for every target type, including value types.
             if (value is null)
                 return null;

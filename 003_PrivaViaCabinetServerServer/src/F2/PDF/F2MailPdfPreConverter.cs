@@ -33,8 +33,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2.PDF
 		/// replacement at index i, or removed when that replacement is missing. For example,
 		/// patterns [a,b] with replacements [x] turn "ab" into "x".
 		/// </summary>
-		private AppSetting<string[]> RegexReplacementMatches = new AppSetting<string[]>("F2MailPdfPreConverter.RegexReplacementMatches", new string[0], false, trim: AppSetting.TrimSetting.Trim);
-		private AppSetting<string[]> RegexReplacements       = new AppSetting<string[]>("F2MailPdfPreConverter.RegexReplacements", new string[0], false, trim: AppSetting.TrimSetting.Trim);
+		private AppSetting<string[]> RegexReplacementMatches = new AppSetting<string[]>("F2MailPdfPreConverter.RegexReplacementMatches", new string[0], false, trim: AppSetting.TrimSetting.EnableTrim);
+		private AppSetting<string[]> RegexReplacements       = new AppSetting<string[]>("F2MailPdfPreConverter.RegexReplacements", new string[0], false, trim: AppSetting.TrimSetting.EnableTrim);
 		
 		private IMailHandler MailHandler => ObjectContainer.Instance.Resolve<IMailHandler>();
 

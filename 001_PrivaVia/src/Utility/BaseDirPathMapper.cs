@@ -1,0 +1,17 @@
+using System;
+using System.IO;
+
+namespace PrivaVia.Utility
+{
+   /// <summary>
+   /// Maps "~/x" (or "x") to x under the application's base directory.
+   /// </summary>
+   public class BaseDirPathMapper : ICurrentDirContext
+   {
+      public string MapPath(string path)
+      {
+         string relative = path.TrimStart('~').TrimStart('/', '\\').Replace('/', Path.DirectorySeparatorChar).Replace('\\', Path.DirectorySeparatorChar);
+         return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relative);
+      }
+   }
+}
