@@ -76,6 +76,7 @@ namespace PrivaVia.StringUtility
             string strValue = "";
             while (tokenizer.state.nextToken.Type !=TextMergeTokenizer.TokenType.T_eof)
             {
+                var statementStart = tokenizer.state.nextToken;
                 try
                 {
                     strValue += ParseStatement();
@@ -87,11 +88,12 @@ namespace PrivaVia.StringUtility
                         strValue += ex.Message;
                         // On an embedded error, tokens are skipped until the next token that can
                         // start a statement (if, set, foreach, text) or eof, so one bad statement
-                        // does not swallow the rest of the output.
-                        do
+                        // does not swallow the rest of the output. The bad statement's first token is
+                        // always skipped; a statement start already read after it is kept.
+                        while (tokenizer.state.nextToken == statementStart || (tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_eof && tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_if && tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_set && tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_foreach && tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_text))
                         {
                             tokenizer.FetchNextToken();
-                        } while (tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_eof && tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_if && tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_set && tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_foreach && tokenizer.state.nextToken.Type != TextMergeTokenizer.TokenType.T_text);
+                        }
                     }
                     else throw;
                 }
@@ -471,13 +473,21 @@ namespace PrivaVia.StringUtility
                 return left;
         }
 
+        // Left to right, so 10 - 3 - 2 gives 5.
         object ParseExpressionAddSub(bool allowNullValue = false)
         {
             object left = ParseExpressionDivMultMod(allowNullValue);
+            while (tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_add || tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_sub)
+                left = ParseExpressionAddSub(left, allowNullValue);
+            return left;
+        }
+
+        object ParseExpressionAddSub(object left, bool allowNullValue)
+        {
             if (tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_add)
             {
                 tokenizer.FetchNextToken();
-                object right = ParseExpressionAddSub(allowNullValue);
+                object right = ParseExpressionDivMultMod(allowNullValue);
                 // '+' concatenates when either side is a string, so "a" + 1 gives "a1". Otherwise
                 // it adds numbers.
                 if (left is string || right is string)
@@ -495,7 +505,7 @@ namespace PrivaVia.StringUtility
             else if (tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_sub)
             {
                 tokenizer.FetchNextToken();
-                object right = ParseExpressionAddSub(allowNullValue);
+                object right = ParseExpressionDivMultMod(allowNullValue);
                 if (left is int && right is int)
                     return (int)left - (int)right;
                 if (left is int && right is decimal)
@@ -512,10 +522,17 @@ namespace PrivaVia.StringUtility
         object ParseExpressionDivMultMod(bool allowNullValue = false)
         {
             object left = ParseExpressionTerminal(allowNullValue);
+            while (tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_mult || tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_div || tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_mod)
+                left = ParseExpressionDivMultMod(left, allowNullValue);
+            return left;
+        }
+
+        object ParseExpressionDivMultMod(object left, bool allowNullValue)
+        {
             if (tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_mult)
             {
                 tokenizer.FetchNextToken();
-                object right = ParseExpressionDivMultMod(allowNullValue);
+                object right = ParseExpressionTerminal(allowNullValue);
                 if (left is int && right is int)
                     return (int)left * (int)right;
                 if (left is int && right is decimal)
@@ -529,7 +546,7 @@ namespace PrivaVia.StringUtility
             else if (tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_div)
             {
                 tokenizer.FetchNextToken();
-                object right = ParseExpressionDivMultMod(allowNullValue);
+                object right = ParseExpressionTerminal(allowNullValue);
                 // The zero check runs before the type checks, so 5 / 0 and 5 / 0.0 both report
                 // division by zero.
                 if ((right is int && (int)right == 0) || (right is decimal && (decimal)right == 0))
@@ -548,7 +565,7 @@ namespace PrivaVia.StringUtility
             else if (tokenizer.state.nextToken.Type == TextMergeTokenizer.TokenType.T_mod)
             {
                 tokenizer.FetchNextToken();
-                object right = ParseExpressionDivMultMod(allowNullValue);
+                object right = ParseExpressionTerminal(allowNullValue);
                 if ((right is int && (int)right == 0) || (right is decimal && (decimal)right == 0))
                     throw tokenizer.BuildError("Division by zero");
                 if (left is int && right is int)

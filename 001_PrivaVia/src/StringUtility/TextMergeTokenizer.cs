@@ -224,7 +224,7 @@ namespace PrivaVia.StringUtility
             else if((rt = TryTokenWordMatch("separator", TokenType.T_separator, mw)) != null) return rt;
             else if((rt = TryTokenMatch("(", TokenType.T_lpar)) != null) return rt;
             else if((rt = TryTokenMatch(")", TokenType.T_rpar)) != null) return rt;
-            else if((rt = TryTokenWordMatch(",", TokenType.T_comma, mw)) != null) return rt;
+            else if((rt = TryTokenMatch(",", TokenType.T_comma)) != null) return rt;
 
             else if((rt = TryTokenWordMatch("and", TokenType.T_and, mw)) != null) return rt;
             else if((rt = TryTokenWordMatch("or", TokenType.T_or, mw)) != null) return rt;
