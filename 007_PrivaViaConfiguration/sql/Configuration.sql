@@ -11,7 +11,7 @@ create table ConfigurationBase (
 
 create table ConfigurationAppSetting (
   ConfigurationId int primary key references ConfigurationBase(Id),
-  Value nvarchar(max) null,
+  Value nvarchar(max) not null,
   OriginalValue nvarchar(max) null
 );
 
