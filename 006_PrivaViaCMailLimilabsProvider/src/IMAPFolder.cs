@@ -30,6 +30,12 @@ namespace PrivaVia.CMail.LimilabsProvider
 			Mails = new IMAPMails(this);
 		}
 
+		public IMAPFolder(IMAPStore store, IMAPFolder parent, Limilabs.Client.IMAP.FolderInfo folder)
+			: this(store, parent, folder.Name, folder.SeparatorCharacter)
+		{
+			Folder = folder;
+		}
+
 		/// <summary>
 		/// Returns the part after the last separator: "INBOX/Work" with '/' gives "Work". With no
 		/// separator, LastIndexOf gives -1 and the whole name comes back.

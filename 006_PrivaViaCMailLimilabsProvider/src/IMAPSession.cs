@@ -10,7 +10,7 @@ namespace PrivaVia.CMail.LimilabsProvider
     /// </summary>
     internal class IMAPSession : ICMSession
 	{
-		internal Ramone.OAuth2.OAuth2AccessTokenResponse OAuth2Token;
+		internal global::Ramone.OAuth2.OAuth2AccessTokenResponse OAuth2Token;
 		internal System.DateTime OAuth2TokenExpiryTime;
 
 		/// <summary>
@@ -34,23 +34,23 @@ namespace PrivaVia.CMail.LimilabsProvider
 			return OAuth2Token.access_token;
 		}
 
-		Ramone.OAuth2.OAuth2AccessTokenResponse GetOAuth2Token(string targetUser)
+		global::Ramone.OAuth2.OAuth2AccessTokenResponse GetOAuth2Token(string targetUser)
 		{
 			// Signs an RS256 JWT assertion with the certificate's private key. Subject is the
 			// impersonated user, or null to act as the service account itself.
 			var cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(ConnectionConfig.OAuth2PrivateKeyFile, ConnectionConfig.OAuth2PrivateKeyFileSecret, System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.Exportable);
-			var session = Ramone.RamoneConfiguration.NewSession();
-			Ramone.OAuth2.OAuth2Extensions.OAuth2_Configure(session, new Ramone.OAuth2.OAuth2Settings { ClientAuthenticationMethod = Ramone.OAuth2.OAuth2Settings.DefaultClientAuthenticationMethods.RequestBody, TokenEndpoint = new System.Uri(ConnectionConfig.OAuth2TokenEndpoint) });
+			var session = global::Ramone.RamoneConfiguration.NewSession();
+			global::Ramone.OAuth2.OAuth2Extensions.OAuth2_Configure(session, new global::Ramone.OAuth2.OAuth2Settings { ClientAuthenticationMethod = global::Ramone.OAuth2.OAuth2Settings.DefaultClientAuthenticationMethods.RequestBody, TokenEndpoint = new System.Uri(ConnectionConfig.OAuth2TokenEndpoint) });
 			using (var rsa = System.Security.Cryptography.X509Certificates.RSACertificateExtensions.GetRSAPrivateKey(cert))
 			{
-				Ramone.Utility.JsonWebToken.AssertionArgs aa = new Ramone.Utility.JsonWebToken.AssertionArgs
+				global::Ramone.Utility.JsonWebToken.AssertionArgs aa = new global::Ramone.Utility.JsonWebToken.AssertionArgs
 				{
 					Audience = ConnectionConfig.OAuth2TokenEndpoint,
 					Issuer = ConnectionConfig.OAuth2ServiceAccountId,
 					Scope = ConnectionConfig.OAuth2Scope,
 					Subject = targetUser,
 				};
-				return Ramone.OAuth2.OAuth2Extensions.OAuth2_GetAccessTokenFromJWT(session, Jose.JwsAlgorithm.RS256, rsa, aa, true);
+				return global::Ramone.OAuth2.OAuth2Extensions.OAuth2_GetAccessTokenFromJWT(session, Jose.JwsAlgorithm.RS256, rsa, aa, true);
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace PrivaVia.CMail.LimilabsProvider
 			// EH must exist before the RetryDelay and RetryCount setters run, because they write
 			// to it. This copies the session's 0 and 0 over EH's own defaults, so no retries
 			// happen until RetryCount is set.
-			ErrorMode = CMailErrorMode.LogErrorAndContinue;
+			ErrorMode = CMailErrorMode.Log;
 			EH = new IMAPSessionEH(this);
 			EH.RetryDelay = RetryDelay;
 			EH.RetryCount = RetryCount;
@@ -105,7 +105,7 @@ namespace PrivaVia.CMail.LimilabsProvider
 		{
 			openStores.RemoveAll(wr => !wr.IsAlive);
 
-			// On failure without ThrowExceptions, this returns null.
+			// On failure without the Exception mode, this returns null.
 			return EH.Wrap(logger, "Failed logging into mailbox " + mailbox, () =>
 			{
 				var store = new IMAPStore(this, mailbox, mailImportArgs);
@@ -158,12 +158,12 @@ namespace PrivaVia.CMail.LimilabsProvider
 
 			internal void Error(log4net.ILog logger, string message, System.Exception exception = null)
 			{
-				// ThrowExceptions wins when both flags are set.
-				if (Session.ErrorMode.HasFlag(CMailErrorMode.ThrowExceptions))
+				// Exception wins when both flags are set.
+				if (Session.ErrorMode.HasFlag(CMailErrorMode.Exception))
 				{
 					throw new CMailUnexpectedException(message, exception);
 				}
-				else if (Session.ErrorMode.HasFlag(CMailErrorMode.LogErrorAndContinue))
+				else if (Session.ErrorMode.HasFlag(CMailErrorMode.Log))
 				{
 					// With LogAsWarningAfterOneError, only the first error is logged at Error
 					// level; later ones are logged as warnings.

@@ -11,7 +11,7 @@ namespace PrivaVia.CMail.LimilabsProvider
     /// Wraps one MIME part of a mail so the rest of the program sees a file name, display name and
     /// inline flag.
     /// </summary>
-    internal class LimilabsAttachment : PrivaVia.ICMAttachment, IDisposable
+    internal class LimilabsAttachment : ICMAttachment, IDisposable
     {
         public MimeData MimeData { get; private set; }
         public LimilabsMail Mail { get; private set; }
@@ -52,7 +52,7 @@ namespace PrivaVia.CMail.LimilabsProvider
         private string GetDisplayName()
         {
             // When SafeFileName is empty the raw FileName is used, and it must not be null here.
-            string r = Path.GetFileNameWithoutExtension(!string.IsNullOrEmpty(this.MimeData.SafeFileName) ? this.MimeData.SafeFileName : this.MimeData.FileName.SanitizeFilename());
+            string r = Path.GetFileNameWithoutExtension(!string.IsNullOrEmpty(this.MimeData.SafeFileName) ? this.MimeData.SafeFileName : StringUtility.Utility.SanitizeFilename(this.MimeData.FileName));
             if (string.IsNullOrWhiteSpace(r)) return this.GetEmptyName();
             return r;
         }

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Linq.Expressions;
-using Ramone.Utility;
 using Limilabs.Mail.Headers;
 using static PrivaVia.CMail.LimilabsProvider.LimilabsMail;
 using PrivaVia.Utility;
