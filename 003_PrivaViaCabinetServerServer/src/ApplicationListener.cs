@@ -13,6 +13,7 @@ using PrivaVia.Cabinet.Server.Server.CPort.ReportFoundation.Handlers;
 using PrivaVia.Cabinet.Server.Server.CPort.ReportFoundation.Repositories;
 using PrivaVia.Cabinet.Server.Server.M4Mail;
 using PrivaVia.Windows.Performance;
+using PrivaVia.Logging.Logs;
 using PrivaVia.Cabinet.Server.Server.Members;
 using PrivaVia.DBAppSettings;
 using PrivaVia.CMail;

@@ -50,7 +50,7 @@ namespace PrivaVia.OpenXml
         }
         public delegate System.Uri InvalidUrlRewriter(string invalidUriTarget);
 
-        public static WordprocessingDocument OpenAndRewriteHyperlinks(Stream stream, OpenSettings openSettings = null)
+        public static WordprocessingDocument OpenAndRewriteHyperlinks(this Stream stream, OpenSettings openSettings = null)
         {
             // One generator per document, so the replacement map covers only the links of this
             // open.

@@ -2,6 +2,7 @@ using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.Performance.Log;
 using PrivaVia.Utility;
 using PrivaVia.Windows.Performance;
+using PrivaVia.Logging.Logs;
 using System;
 using System.Collections;
 using System.Data.SqlClient;

@@ -1,5 +1,6 @@
 using System;
 using PrivaVia.Utility.StringExtensions;
+using PrivaVia.StringUtility;
 using DocumentFormat.OpenXml.Spreadsheet;
 
 namespace PrivaVia.OpenXml.Excel
@@ -68,8 +69,8 @@ namespace PrivaVia.OpenXml.Excel
                     default:
                         cell.DataType = CellValues.String;
                         // Anything else is stored as its ToString() text, after
-                        // RemoveInvalidCharacters is applied.
-                        cell.CellValue = new CellValue(value.ToString().RemoveInvalidCharacters());
+                        // the invalid control characters are removed.
+                        cell.CellValue = new CellValue(TextValidator.RemoveIllegalCharacters(value.ToString()));
                         break;
                 }
 

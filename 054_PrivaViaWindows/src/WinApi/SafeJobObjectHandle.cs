@@ -16,7 +16,7 @@ namespace PrivaVia.Windows.WinApi
 
         protected override bool ReleaseHandle()
         {
-            return UnsafeNativeMethods.CloseHandle(handle);
+            return UncheckedNativeMethods.CloseHandle(handle);
         }
     }
 }

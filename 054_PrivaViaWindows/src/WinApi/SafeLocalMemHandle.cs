@@ -53,7 +53,7 @@ namespace PrivaVia.Windows.WinApi
         {
             // AllocHGlobal memory comes from LocalAlloc, so LocalReAlloc fits it; LMEM_MOVEABLE
             // lets the block move, and zero means failure with the old block untouched.
-            return UnsafeNativeMethods.LocalReAlloc(orgHandle, new UIntPtr( newSize ), UnsafeNativeMethods.LMEM_MOVEABLE);
+            return UncheckedNativeMethods.LocalReAlloc(orgHandle, new UIntPtr( newSize ), UncheckedNativeMethods.LMEM_MOVEABLE);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace PrivaVia.Windows.WinApi
         protected override bool ReleaseHandle()
         {
             // LocalFree returns null on success, so only zero counts as released.
-            return UnsafeNativeMethods.LocalFree(base.handle) == IntPtr.Zero;
+            return UncheckedNativeMethods.LocalFree(base.handle) == IntPtr.Zero;
         }
     }
 }

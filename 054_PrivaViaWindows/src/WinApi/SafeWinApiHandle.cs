@@ -26,7 +26,7 @@ namespace PrivaVia.Windows.WinApi
         {
             // Zero and -1 count as invalid and never reach here, so the current-process pseudo
             // handle is never closed through this class.
-            return UnsafeNativeMethods.CloseHandle(handle);
+            return UncheckedNativeMethods.CloseHandle(handle);
         }
     }
     #endregion

@@ -1,4 +1,4 @@
-using Castle.Core.Internal;
+using PrivaVia.Utility.StringExtensions;
 using CPort.Domain.Enums;
 using CPort.Domain.Foundation;
 using CPort.Domain.Interfaces;
