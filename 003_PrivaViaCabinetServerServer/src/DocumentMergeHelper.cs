@@ -139,12 +139,12 @@ namespace PrivaVia.Cabinet.Server.Server
 				DecimalFormat = F2GeneralServerAppSettings.DecimalFormat,
 				DoubleFormat = F2GeneralServerAppSettings.DoubleFormat,
 			};
-			WordTemplateMerger.MergeFeatures mergeFeatures = WordTemplateMerger.MergeFeatures.FieldMergeKeys |
-				WordTemplateMerger.MergeFeatures.PhraseManipulation;
+			WordTemplateMerger.MergeFeatures mergeFeatures = WordTemplateMerger.MergeFeatures.DollarFields |
+				WordTemplateMerger.MergeFeatures.Phrases;
 			// Without a licensed phrase engine, phrase manipulation is turned off and field
 			// merging still runs.
 			if(phraseEngine == null)
-				mergeFeatures &= ~WordTemplateMerger.MergeFeatures.PhraseManipulation;
+				mergeFeatures &= ~WordTemplateMerger.MergeFeatures.Phrases;
 
 			// The merger writes to a temp file, whose bytes are read back before the file is
 			// disposed.

@@ -271,8 +271,9 @@ namespace PrivaVia.OpenXml.Excel
 
     public void Dispose()
     {
-      stream.Dispose();
+      // The document goes first: disposing an unsaved document writes to the stream.
       Document.Dispose();
+      stream.Dispose();
     }
   }
 }
