@@ -14,6 +14,7 @@ using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.EncodingTools;
 using PrivaVia.ErrorHandling;
+using PrivaVia.OfficeOnline.Wopi.Utility;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.DossierOperations;

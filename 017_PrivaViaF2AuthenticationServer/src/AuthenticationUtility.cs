@@ -196,7 +196,7 @@ namespace PrivaVia.F2.Authentication.Server
 
             var match = pattern.Match(networkUsername);
             if (!match.Success)
-                throw new AccessDeniedException("User " + networkUsername + " is not a valid domain user", logError: false, showPopup: false);
+                throw new AccessDeniedException("User " + networkUsername + " is not a valid domain user", localizeMsg: true, showMessageOnClient: false);
 
             var requiredDomains = CommonAuthenticationAppSettings.RequiredDomain.Value;
 
@@ -217,7 +217,7 @@ namespace PrivaVia.F2.Authentication.Server
             }
 
             if (!isValidDomain)
-                throw new AccessDeniedException("User " + networkUsername + " is not member of domain(s) " + string.Join(",", requiredDomains), logError: false, showPopup: false);
+                throw new AccessDeniedException("User " + networkUsername + " is not member of domain(s) " + string.Join(",", requiredDomains), localizeMsg: true, showMessageOnClient: false);
 
             return match.Groups["username"].Value;
         }

@@ -1,5 +1,6 @@
 using PrivaVia.F2.CSearch.Common;
 using Microsoft.AspNetCore.WebUtilities;
+using System.Net.Http;
 using System.Net.Http.Json;
 
 namespace PrivaVia.F2.CSearch.Client;
@@ -184,7 +185,7 @@ public class CSearchServiceClient : ICSearchServiceClient
     /// </summary>
     private async Task<T> GetValue<T>(HttpResponseMessage response)
     {
-        if (response.StatusCode == System.Net.HttpStatusCode.UnprocessableEntity) throw new PrivaVia.F2.CSearch.Common.ParseErrorException();
+        if (response.StatusCode == (System.Net.HttpStatusCode)422) throw new PrivaVia.F2.CSearch.Common.ParseErrorException();
         // Any other non-success status throws an HttpRequestException here.
         response.EnsureSuccessStatusCode();
         // The body is read as JSON; a JSON null body yields the default of T.

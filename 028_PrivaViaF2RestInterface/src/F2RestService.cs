@@ -11,6 +11,7 @@ using PrivaVia.F2.Rest.Interface.Chats;
 using PrivaVia.F2.Rest.Interface.Parties;
 using PrivaVia.F2.Rest.Interface.Cases;
 using PrivaVia.F2.Rest.Interface.Documents;
+using PrivaVia.F2.Rest.Interface.SecurityGroups;
 using PrivaVia.F2.Rest.Interface.Matters;
 using PrivaVia.F2.Rest.Interface.MergeFields;
 using PrivaVia.F2.Rest.Interface.Meetings;
@@ -22,7 +23,12 @@ using PrivaVia.F2.Rest.Interface.Collections;
 using PrivaVia.F2.Rest.Interface.EnumerationItems;
 using PrivaVia.F2.Rest.Interface.Approvals;
 using PrivaVia.F2.Rest.Interface.OAuth;
+using PrivaVia.F2.Rest.Interface.TaskManagement;
 using PrivaVia.F2.Rest.Interface.MailImport;
+using PrivaVia.F2.Rest.Interface.SubmissionEventLog;
+
+using Party = PrivaVia.F2.Rest.Interface.Parties.Party;
+using Field = PrivaVia.F2.Rest.Interface.Fields.Field;
 
 namespace PrivaVia.F2.Rest.Interface
 {

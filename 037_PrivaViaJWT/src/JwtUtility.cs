@@ -1,3 +1,4 @@
+using PrivaVia.JSON;
 using PrivaVia.Security;
 using PrivaVia.Utility;
 using PrivaVia.Web;

@@ -225,7 +225,7 @@ namespace PrivaVia.OpenID
         /// Only private_key_jwt signs with a certificate; every other method uses the provider's
         /// client secret.
         /// </summary>
-        CryptoKeyReferenceType ICryptoKeyReference.Type => TokenEndpointAuthenticationMethod == TokenEndpointAuthMethodType.PRIVATE_KEY_JWT ? CryptoKeyReferenceType.X509Certificate : CryptoKeyReferenceType.Secret;
+        CryptoKeyReferenceType ICryptoKeyReference.Type => TokenEndpointAuthenticationMethod == TokenEndpointAuthMethodType.PRIVATE_KEY_JWT ? CryptoKeyReferenceType.Certificate : CryptoKeyReferenceType.Secret;
         string ICryptoKeyReference.Secret => IdentityProvider.ClientSecret;
         StoreLocation ICryptoKeyReference.CertificateLocation => CertificateLocation;
         string ICryptoKeyReference.CertificateThumbprint => CertificateThumbprint;

@@ -30,5 +30,15 @@ namespace PrivaVia.Utility
             if (b == null) return a;
             return a > b ? a : b;
         }
+
+        /// <summary>
+        /// Seconds since 1970-01-01 UTC; a local or unspecified time is taken as local.
+        /// </summary>
+        public static long ToUnixTime(this DateTime date) => new DateTimeOffset(date.Kind == DateTimeKind.Utc ? date : DateTime.SpecifyKind(date, DateTimeKind.Local)).ToUnixTimeSeconds();
+
+        /// <summary>
+        /// The local time of a count of seconds since 1970-01-01 UTC.
+        /// </summary>
+        public static DateTime ToLocalTime(this long unixTime) => DateTimeOffset.FromUnixTimeSeconds(unixTime).LocalDateTime;
     }
 }

@@ -25,6 +25,7 @@ using PrivaVia.Client;
 using PrivaVia.OfficeOnline.Wopi;
 using PrivaVia.OfficeOnline.Wopi.Models;
 using PrivaVia.OfficeOnline.Wopi.Repositories;
+using PrivaVia.OfficeOnline.Wopi.Utility;
 using PrivaVia.PdfGenerator.Server;
 using PrivaVia.PublicF2Service;
 using PrivaVia.PublicF2Service.DBAppSettings;

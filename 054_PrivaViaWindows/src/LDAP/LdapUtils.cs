@@ -151,8 +151,8 @@ namespace PrivaVia.Windows.LDAP
 					// Collects the trailing DC= values in reverse order, so
 					// "OU=Staff,DC=corp,DC=example" gives "example","corp". These must equal the
 					// reversed login domain parts exactly, or the search is abandoned.
-					var rootDomainSuffix = rootDN.Parts.Reverse().TakeWhile(p => p.AttributeType.Equals("DC", StringComparison.OrdinalIgnoreCase)).Select(p => p.Value);
-					if (!rootDomainSuffix.SequenceEqual(domainParts.Reverse(), StringComparer.OrdinalIgnoreCase))
+					var rootDomainSuffix = Enumerable.Reverse(rootDN.Parts).TakeWhile(p => p.AttributeType.Equals("DC", StringComparison.OrdinalIgnoreCase)).Select(p => p.Value);
+					if (!rootDomainSuffix.SequenceEqual(Enumerable.Reverse(domainParts), StringComparer.OrdinalIgnoreCase))
 						// It is not a suffix-based match, so the search filter probably has meaning we don't understand
 						return null;
 				}

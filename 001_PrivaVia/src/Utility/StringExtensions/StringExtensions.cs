@@ -7,6 +7,13 @@ namespace PrivaVia.Utility.StringExtensions
     {
         public static bool IsNullOrEmpty(this string s) => string.IsNullOrEmpty(s);
 
+        /// <summary>
+        /// Equal after trimming and Unicode compatibility normalization (NFKC), ignoring case; two
+        /// nulls are equal.
+        /// </summary>
+        public static bool EqualsNormalized(this string s, string other)
+            => string.Equals(s?.Trim().Normalize(System.Text.NormalizationForm.FormKC), other?.Trim().Normalize(System.Text.NormalizationForm.FormKC), StringComparison.OrdinalIgnoreCase);
+
         public static bool IsNullOrWhiteSpace(this string s) => string.IsNullOrWhiteSpace(s);
 
         /// <summary>

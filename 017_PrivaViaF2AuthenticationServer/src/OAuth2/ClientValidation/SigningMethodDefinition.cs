@@ -29,9 +29,9 @@ namespace PrivaVia.F2.Authentication.Server.OAuth2.ClientValidation
             switch (Method)
             {
                 case MethodType.Secret:
-                    return CryptoKeyReferenceType.Symmetric;
+                    return CryptoKeyReferenceType.Secret;
                 case MethodType.Certificate:
-                    return CryptoKeyReferenceType.Asymmetric;
+                    return CryptoKeyReferenceType.Certificate;
                 default:
                     throw new ArgumentException($"Unknown signing method '{Method}'.");
             }

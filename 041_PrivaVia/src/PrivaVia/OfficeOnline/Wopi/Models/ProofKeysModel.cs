@@ -1,3 +1,4 @@
+using PrivaVia.OfficeOnline.Wopi.Utility;
 
 namespace PrivaVia.OfficeOnline.Wopi.Models
 {

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using PrivaVia.Log;
 using PrivaVia.OfficeOnline.Wopi.Models;
+using PrivaVia.OfficeOnline.Wopi.Utility;
 using PrivaVia.Utility.StringExtensions;
 using Wopi.Application.Repositories;
 
