@@ -55,7 +55,7 @@ namespace PrivaVia.F2.UIRules.Utility
             return left;
         }
 
-        public IEnumerable<string> ObjectInitializer(ObjectInitializer objectInitializer, IReadOnlyList<(string name, IEnumerable<string>)> assignments)
+        public IEnumerable<string> ObjectInitializer(ObjectInitializer objectInitializer, IReadOnlyList<(string Name, IEnumerable<string> Expr)> assignments)
         {
             return assignments.SelectMany(a => a.Item2);
         }

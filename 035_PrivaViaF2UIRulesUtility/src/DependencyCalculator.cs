@@ -183,7 +183,7 @@ namespace PrivaVia.F2.UIRules.Utility
         }
         
 
-        public HashSet<Identifier> Lambda(Lambda l, State input, IReadOnlyList<LambdaParameter> parameters, Expr expr)
+        public HashSet<Identifier> Lambda(Lambda l, State input, IReadOnlyList<Expr.Lambda.LambdaParameter> parameters, Expr expr)
         {
             // The finally pops exactly what was pushed, so the stack stays balanced even when
             // reducing the body throws.
@@ -217,8 +217,8 @@ namespace PrivaVia.F2.UIRules.Utility
             conditionDeps.UnionWith(falseExprDeps);
             return conditionDeps;
         }
-        public HashSet<Identifier> ObjectInitializer(ObjectInitializer objectInitializer, State input, IReadOnlyList<(string name, Func<State, HashSet<Identifier>> expr)> assignments) {
-            return assignments.SelectMany(t => t.expr(new State())).ToHashSet();
+        public HashSet<Identifier> ObjectInitializer(ObjectInitializer objectInitializer, State input, IReadOnlyList<(string, Func<State, HashSet<Identifier>>)> assignments) {
+            return assignments.SelectMany(t => t.Item2(new State())).ToHashSet();
         }
 
         /// <summary>

@@ -96,9 +96,9 @@ namespace PrivaVia.F2.UIRules.Utility
 			return Union(condDep, Union(trueDep, falseDep));
 		}
 
-		public Scope ObjectInitializer(Expr.ObjectInitializer objectInitializer, Scope input, IReadOnlyList<(string Name, Func<Scope, Scope> Expr)> assignments)
+		public Scope ObjectInitializer(Expr.ObjectInitializer objectInitializer, Scope input, IReadOnlyList<(string, Func<Scope, Scope>)> assignments)
 		{
-			var deps = assignments.Select(t => t.Expr(null));
+			var deps = assignments.Select(t => t.Item2(null));
 
 			// Seeding with an empty scope keeps the result valid when there are no assignments.
 			return deps.Aggregate(new Scope(), Union);

@@ -12,7 +12,7 @@ namespace PrivaVia.F2.UIRules.Utility
     public interface IExpressionReduce<T>
     {
         T Constant(Constant c);
-        T Identifier(Identifier id);
+        T Identifier(Expr.Identifier id);
         T ConvertTo(ConvertTo c, T operand);
         T Unary(Unary u, T operand);
         T Binary(Binary b, T left, T right);
@@ -38,7 +38,7 @@ namespace PrivaVia.F2.UIRules.Utility
     public interface IExpressionReduce<Ti, To>
     {
         To Constant(Constant c, Ti input);
-        To Identifier(Identifier id, Ti input);
+        To Identifier(Expr.Identifier id, Ti input);
         To ConvertTo(ConvertTo c, Ti input, Func<Ti, To> operand);
         To Unary(Unary u, Ti input, Func<Ti, To> operand);
         To Binary(Binary b, Ti input, Func<Ti, To> left, Func<Ti, To> right);

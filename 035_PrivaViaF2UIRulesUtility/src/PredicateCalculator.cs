@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using ConstantValue = PrivaVia.F2.UIRules.Utility.ExpressionConversion.ConstantValue;
 
 namespace PrivaVia.F2.UIRules.Utility
 {

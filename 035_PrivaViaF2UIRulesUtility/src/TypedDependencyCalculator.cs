@@ -137,7 +137,7 @@ namespace PrivaVia.F2.UIRules.Utility
         }
 
         public IEnumerable<TypedIdentifier> Lambda(Lambda l, State input,
-            IReadOnlyList<LambdaParameter> parameters,
+            IReadOnlyList<Expr.Lambda.LambdaParameter> parameters,
             Expr expr)
         {
             try

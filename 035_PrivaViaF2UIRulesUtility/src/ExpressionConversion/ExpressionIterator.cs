@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PrivaVia.F2.UIRules.AST;
 using CuttingEdge.Conditions;
-using PosInfoExpr = PrivaVia.F2.UIRules.AST.Expr<PrivaVia.F2.UIRules.AST.PosInfo>;
+using PosInfoExpr = PrivaVia.F2.UIRules.AST.Expr<PrivaVia.F2.UIRules.PosInfo>;
 
 namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using PrivaVia.F2.UIRules.AST;
 using PrivaVia.Linq;
 using ExpressionType = PrivaVia.F2.UIRules.Utility.Types.ExpressionType;
-using PosInfoExpr = PrivaVia.F2.UIRules.AST.Expr<PrivaVia.F2.UIRules.AST.PosInfo>;
+using PosInfoExpr = PrivaVia.F2.UIRules.AST.Expr<PrivaVia.F2.UIRules.PosInfo>;
 using static System.String;
 
 namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.F2.UIRules.Utility.Calculation.Environment;
+using PrivaVia.F2.UIRules.Utility.Calculation.Types;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values.Interfaces;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
@@ -188,7 +189,7 @@ public class F2ScriptExecutor
             // Yields the value of the first return, or else of the last statement, or null for an
             // empty body.
             return result.Value;
-        }));
+        }) { Type = new StandardInvokableType(function.Parameters.Select(p => p.Type).ToList(), function.ReturnType) });
 
         return F2ScriptStatementResult.Empty;
     }
