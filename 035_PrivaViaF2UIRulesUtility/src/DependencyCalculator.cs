@@ -20,12 +20,12 @@ namespace PrivaVia.F2.UIRules.Utility
         /// Lambda parameters currently in scope, innermost on top; Lambda pushes and pops them in
         /// pairs.
         /// </summary>
-        protected Stack<LambdaParameter> LambdaParameters { get; set; } 
+        protected Stack<Expr.Lambda.LambdaParameter> LambdaParameters { get; set; } 
 
         public DependencyCalculator(bool excludeMethods, bool includeLambdaParameterIdentifiers) {
             ExcludeMethods = excludeMethods;
             IncludeLambdaParameterIdentifiers = includeLambdaParameterIdentifiers;
-            LambdaParameters = new Stack<LambdaParameter>();
+            LambdaParameters = new Stack<Expr.Lambda.LambdaParameter>();
         }
 
         public HashSet<Identifier> Constant(Constant c, State state)

@@ -36,10 +36,10 @@ namespace PrivaVia.F2.UIRules.Utility
 			// in the same bucket; the structural comparison below then settles equality.
 			Func<T, int> hash = v => ExpressionHasher.HashExpr(cachedParser(v)).GetHashCode();
 
-			return new DelegateEqualityComparer<T>(equals: (t1, t2) =>
+			return new DelegateEqualityComparer<T>(comparer: (t1, t2) =>
 			{
-				return cachedParser(t1).ExprEqual(cachedParser(t2));
-			}, hash: hash);
+				return StructuralExpressionComparison.ExprEqual(cachedParser(t1), cachedParser(t2));
+			}, hashCodeFunc: hash);
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace PrivaVia.F2.UIRules.Utility
 		/// <param name="visitor">The visitor used to process the expression. Cannot be null.</param>
 		/// <returns>The result of the reduction.</returns>
 		/// <exception cref="System.InvalidOperationException">Thrown when the provided expression type is not supported.</exception>
-		public static T Reduce<T>(Expr expr, IExpressionReduce<T> visitor)
+		public static T Reduce<T>(this Expr expr, IExpressionReduce<T> visitor)
 		{
 			// Only the visitor is checked; a null expr falls through every type test and reaches
 			// the throw below, whose message then ends in an empty string.
@@ -63,7 +63,7 @@ namespace PrivaVia.F2.UIRules.Utility
 		/// <param name="visitor">An object implementing the IExpressionReduce interface.</param>
 		/// <returns>The result of the predicate, as a boolean.</returns>
 		/// <exception cref="EvaluationException">Thrown when the expression could not be reduced to a boolean result.</exception>
-		public static bool ReducePredicate(Expr expr, IExpressionReduce<object> visitor)
+		public static bool ReducePredicate(this Expr expr, IExpressionReduce<object> visitor)
 		{
 			// The visitor must produce a bool or null; any other result type is treated as a
 			// failure rather than coerced.
@@ -83,7 +83,7 @@ namespace PrivaVia.F2.UIRules.Utility
 			else
 			{
 				// The expression text is kept in the message so the failing rule can be found.
-				throw new EvaluationException(string.Format("Could not reduce expression: '{0}' to a boolean result.", expr.ToString()), null);
+				throw new EvaluationException(string.Format("Could not reduce expression: '{0}' to a boolean result.", expr.ToString()), (PosInfo)null);
 			}
 		}
 		

@@ -11,13 +11,13 @@ namespace PrivaVia.F2.UIRules.Utility
 	/// function of an input value, so the visitor chooses what context flows down and whether a
 	/// child is reduced at all.
 	/// </summary>
-	public class ExpressionIteratorTDBU
+	public static class ExpressionIteratorTDBU
 	{
 		/// <summary>
 		/// Reduce takes the expression and visitor function,
 		/// and based on the expression type, calls the appropriate method and recursively reduces subexpressions (if any).
 		/// </summary>
-		public static To Reduce<Ti, To>(Expr expr, IExpressionReduce<Ti, To> visitor, Ti input)
+		public static To Reduce<Ti, To>(this Expr expr, IExpressionReduce<Ti, To> visitor, Ti input)
 		{
 			// Unlike the eager iterator, UnboundLambda has no branch here, so such a node reaches
 			// the throw.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using ConstantValue = PrivaVia.F2.UIRules.Utility.ExpressionConversion.ConstantValue;
 using PrivaVia.F2.UIRules.AST;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Types;

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using PrivaVia.Linq.Framework;
 using ConstantValue = PrivaVia.F2.UIRules.Utility.ExpressionConversion.ConstantValue;
 
 namespace PrivaVia.F2.UIRules.Utility
@@ -62,7 +63,7 @@ namespace PrivaVia.F2.UIRules.Utility
             if (c.Item != null)
                 return c.Item.Item;
 
-            throw new EvaluationException($"Unhandled constant type '{c.GetType()}'", null);
+            throw new EvaluationException($"Unhandled constant type '{c.GetType()}'", (PosInfo)null);
         }
 
         public virtual object Identifier(Expr.Identifier id)
@@ -72,13 +73,13 @@ namespace PrivaVia.F2.UIRules.Utility
                 if (ClassTypes.HasClassType(id.Item))
                     return null; // actual class type value does not matter in this process, because upon member access the class type method is determined anyway (see MemberAccess())
 
-                throw new EvaluationException($"Unknown Classtype '" + id.Item + "'", null);
+                throw new EvaluationException($"Unknown Classtype '" + id.Item + "'", (PosInfo)null);
             }
 
             // Unlike other operands, an absent key is an error; only a present key with a null
             // value falls through to default substitution later.
             if (!Environment.ContainsKey(id.Item))
-                throw new EvaluationException($"Undefined identifier '{id.Item}'", null);
+                throw new EvaluationException($"Undefined identifier '{id.Item}'", (PosInfo)null);
 
             return Environment[id.Item];
         }
@@ -118,17 +119,17 @@ namespace PrivaVia.F2.UIRules.Utility
                 else if (operand is decimal)
                     return -(decimal)operand;
                 else
-                    throw new EvaluationException($"'{ConvertValueToString(operand)}' could not be recognized as an long, double or decimal", null);
+                    throw new EvaluationException($"'{ConvertValueToString(operand)}' could not be recognized as an long, double or decimal", (PosInfo)null);
             }
             else if (u.Item1 == Expr.Unary.UnaryOperator.UPlus)
             {
                 if (IsNumber(operand))
                     return operand;
                 else
-                    throw new EvaluationException($"'{ConvertValueToString(operand)}' could not be recognized as an long, double or decimal", null);
+                    throw new EvaluationException($"'{ConvertValueToString(operand)}' could not be recognized as an long, double or decimal", (PosInfo)null);
             }
 
-            throw new EvaluationException($"Unhandled unary type '{u.GetType()}'", null);
+            throw new EvaluationException($"Unhandled unary type '{u.GetType()}'", (PosInfo)null);
         }
 
         public virtual object Binary(Expr.Binary b, object left, object right)
@@ -182,7 +183,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 // The check uses == 0 on the dynamic value, so 0, 0L, 0.0 and 0m all trigger it.
                 // Integer operands give integer division, e.g. 7 / 2 is 3.
                 if (ConvertToNumber(right) == 0)
-                    throw new EvaluationException("Division by zero error in " + b.Print(), null);
+                    throw new EvaluationException("Division by zero error in " + b.Print(), (PosInfo)null);
 
                 return ConvertToNumber(left) / ConvertToNumber(right);
             }
@@ -194,7 +195,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 return object.Equals(new EmptyMethod().Invoke(left, Array.Empty<object>()), true) ? right : left;
             }
 
-            throw new EvaluationException($"Unhandled binary type '{b.GetType()}'", null);
+            throw new EvaluationException($"Unhandled binary type '{b.GetType()}'", (PosInfo)null);
         }
 
         public virtual object MemberAccess(Expr.MemberAccess m, object left)
@@ -213,7 +214,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 if (classType.ClassTypeDefinition.Methods.TryGetMethod(m.Item2, Types.ExpressionType.ClassType, false, out method))
                     return new ExpressionDelegate(classType.ClassTypeDefinition.Name, method);
 
-                throw new EvaluationException($"Unknown method '{m.Item2}' for ClassType '{classType.ClassTypeDefinition.Name}'", null);
+                throw new EvaluationException($"Unknown method '{m.Item2}' for ClassType '{classType.ClassTypeDefinition.Name}'", (PosInfo)null);
             }
 
             // Records built by ObjectInitializer are dictionaries, so their fields are read by key
@@ -223,7 +224,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 if (expando.ContainsKey(m.Item2))
                     return expando[m.Item2];
 
-                throw new EvaluationException($"Unknown member '{m.Item2}' in {m.Item1}.", null);
+                throw new EvaluationException($"Unknown member '{m.Item2}' in {m.Item1}.", (PosInfo)null);
             }
             else if (left is SetValue)
             {
@@ -246,7 +247,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 return defaultValue;
             }
 
-            throw new EvaluationException($"Unhandled member access '{m.Item2}' on type '{left?.GetType()}'", null);
+            throw new EvaluationException($"Unhandled member access '{m.Item2}' on type '{left?.GetType()}'", (PosInfo)null);
         }
 
         public virtual object Invocation(Expr.Invocation i, object reference, IReadOnlyList<object> parameters)
@@ -295,7 +296,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 }
             }
 
-            throw new EvaluationException($"Unhandled method invocation on type '{reference}'", null);
+            throw new EvaluationException($"Unhandled method invocation on type '{reference}'", (PosInfo)null);
         }
 
         public object Indexer(Expr.Indexer i, object reference, IReadOnlyList<object> parameters)
@@ -336,7 +337,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 }
             }
 
-            throw new EvaluationException($"Unhandled indexing on type '{reference}'", null);
+            throw new EvaluationException($"Unhandled indexing on type '{reference}'", (PosInfo)null);
         }
 
         public virtual object Lambda(Expr.Lambda l, IReadOnlyList<Expr.Lambda.LambdaParameter> parameters, Expr expr)
@@ -369,12 +370,12 @@ namespace PrivaVia.F2.UIRules.Utility
                     return ExpressionIterator.Reduce<object>(expr, calc);
                 });
 
-            throw new EvaluationException($"Cannot evaluate lambda expression with {parameters.Count} parameters.", null);
+            throw new EvaluationException($"Cannot evaluate lambda expression with {parameters.Count} parameters.", (PosInfo)null);
         }
 
         public object UnboundLambda(Expr.UnboundLambda l, IReadOnlyList<string> parameters, Expr<PosInfo> expr)
         {
-            throw new EvaluationException($"Cannot evaluate unbound lambda expression '{expr}'.", null);
+            throw new EvaluationException($"Cannot evaluate unbound lambda expression '{expr}'.", (PosInfo)null);
         }
 
         public object IfThenElse(Expr.IfThenElse ifElse, object condition, BranchResult<object> trueExpr, BranchResult<object> falseExpr)
@@ -469,7 +470,7 @@ namespace PrivaVia.F2.UIRules.Utility
             {
                 return (bool)cv;
             }
-            throw new EvaluationException($"'{ConvertValueToString(cv)}' could not be converted to boolean", null);
+            throw new EvaluationException($"'{ConvertValueToString(cv)}' could not be converted to boolean", (PosInfo)null);
         }
 
         private dynamic ConvertToNumber(object cv)
@@ -478,7 +479,7 @@ namespace PrivaVia.F2.UIRules.Utility
             {
                 return cv;
             }
-            throw new EvaluationException($"'{ConvertValueToString(cv)}' could not be converted to long, double or decimal", null);
+            throw new EvaluationException($"'{ConvertValueToString(cv)}' could not be converted to long, double or decimal", (PosInfo)null);
         }
 
         private dynamic ConvertToNumberDateOrTimeSpan(object cv)
@@ -487,7 +488,7 @@ namespace PrivaVia.F2.UIRules.Utility
             {
                 return cv;
             }
-            throw new EvaluationException($"'{ConvertValueToString(cv)}' could not be converted to long, double, decimal, date or timespan", null);
+            throw new EvaluationException($"'{ConvertValueToString(cv)}' could not be converted to long, double, decimal, date or timespan", (PosInfo)null);
         }
 
         private string ConvertToString(object cv)
@@ -496,7 +497,7 @@ namespace PrivaVia.F2.UIRules.Utility
             {
                 return (string)cv;
             }
-            throw new EvaluationException($"'{ConvertValueToString(cv)}' could not be converted to string", null);
+            throw new EvaluationException($"'{ConvertValueToString(cv)}' could not be converted to string", (PosInfo)null);
         }
 
         public object ObjectInitializer(Expr.ObjectInitializer objectInitializer, IReadOnlyList<(string, object)> assignments)
@@ -528,7 +529,7 @@ namespace PrivaVia.F2.UIRules.Utility
             }
             else
             {
-                throw new EvaluationException($"Object initialization not implemented for type '{objectInitializer.Info.Type}'.", null);
+                throw new EvaluationException($"Object initialization not implemented for type '{objectInitializer.Info.Type}'.", (PosInfo)null);
             }
         }
 

@@ -33,7 +33,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 // Missing method and class repositories fall back to the standard ones;
                 // referenceTypes stays null when not given.
                 methods = methods ?? PrivaVia.F2.UIRules.Utility.Methods.StandardMethods.BuildRepository();
-                classes = classes ?? PrivaVia.F2.UIRules.Utility.Methods.StandardClassTypes.BuildRepository();
+                classes = classes ?? PrivaVia.F2.UIRules.Utility.Types.StandardClassTypes.BuildRepository();
                 expr = ExpressionParser.ParseAndConvert(src,
                         settings,
                         identifierDeclarations,

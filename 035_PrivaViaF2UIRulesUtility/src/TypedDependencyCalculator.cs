@@ -58,11 +58,11 @@ namespace PrivaVia.F2.UIRules.Utility
         /// Lambda parameters currently in scope. Lambda pushes them and pops them again, so the
         /// stack stays balanced even when an exception is thrown.
         /// </summary>
-        protected Stack<LambdaParameter> LambdaParameters { get; set; }
+        protected Stack<Expr.Lambda.LambdaParameter> LambdaParameters { get; set; }
 
         public TypedDependencyCalculator()
         {
-            LambdaParameters = new Stack<LambdaParameter>();
+            LambdaParameters = new Stack<Expr.Lambda.LambdaParameter>();
         }
 
         public IEnumerable<TypedIdentifier> Constant(Constant c, State state)
@@ -191,7 +191,7 @@ namespace PrivaVia.F2.UIRules.Utility
         public ExpressionType Type { get; }
         public TypedIdentifier Next { get; }
 
-        public TypedIdentifier(string id, ExpressionType type, TypedIdentifier next) : base(id, next)
+        public TypedIdentifier(string id, ExpressionType type, TypedIdentifier next = null) : base(id, next)
         {
             this.Type = type;
             this.Next = next;

@@ -11,5 +11,11 @@ namespace PrivaVia.Comparison
             => left == null
             ? right == null
             : right != null && left.Equals(right);
+
+        /// <summary>
+        /// For Equals(object) overrides: true when other is a T that equals self.
+        /// </summary>
+        public static bool CastEquals<T, TOther>(this T self, TOther other) where T : IEquatable<T>
+            => other is T t && self.Equals(t);
     }
 }

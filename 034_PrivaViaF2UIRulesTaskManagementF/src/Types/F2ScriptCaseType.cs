@@ -22,7 +22,7 @@ public class F2ScriptCaseType : ExpressionType, ITypeMemberAccess, ITypeMemberAs
     public bool IsImported { get; }
 
     public F2ScriptCaseType(F2ScriptTypeEnvironment typeEnvironment, bool isWritable, bool isImported)
-        : base(TypeId.F2ScriptCaseType)
+        : base(TypeId.ScriptType)
     {
         TypeEnvironment = typeEnvironment;
         IsWritable = isWritable;

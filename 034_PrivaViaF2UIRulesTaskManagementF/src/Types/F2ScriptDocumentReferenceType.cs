@@ -26,7 +26,7 @@ public class F2ScriptDocumentReferenceType : ExpressionType, ITypeMemberAccess
     /// <summary>
     /// Uses the same type id as the case type.
     /// </summary>
-    public F2ScriptDocumentReferenceType() : base(TypeId.F2ScriptCaseType)
+    public F2ScriptDocumentReferenceType() : base(TypeId.ScriptType)
     {
     }
 

@@ -162,7 +162,7 @@ public class F2ScriptDossierType : ExpressionType, ITypeMemberAccess, ITypeMembe
 
   public static StandardInvokableType PostMergeAndPermanentlyLockDocuments => new([], ScriptTypes.Void);
 
-  public F2ScriptDossierType(F2ScriptTypeEnvironment typeEnvironment) : base(ExpressionType.TypeId.DossierType)
+  public F2ScriptDossierType(F2ScriptTypeEnvironment typeEnvironment) : base(ExpressionType.TypeId.ScriptType)
   {
     TypeEnvironment = typeEnvironment;
   }

@@ -14,12 +14,12 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 	{
 		public string Name { get; } = "EnumItem";
 
-		public F2ScriptEnumItemType() : base(TypeId.Object) { }
+		public F2ScriptEnumItemType() : base(TypeId.ScriptType) { }
 
 		private static readonly IReadOnlyDictionary<string, Member> Members = new Dictionary<string, Member>
 		{
-			[nameof(EnumItem.Value)] = Member.Get(StringType),
-			[nameof(EnumItem.Title)] = Member.Get(StringType)
+			["Value"] = Member.Get(StringType),
+			["Title"] = Member.Get(StringType)
 		};
 
 		/// <summary>

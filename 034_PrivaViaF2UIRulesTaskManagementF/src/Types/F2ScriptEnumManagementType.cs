@@ -28,7 +28,7 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 		/// </summary>
 		public static StandardInvokableType Type => new StandardInvokableType(new[] {StringType}, F2ScriptTypes.EnumType);
 
-		public F2ScriptEnumManagementType() : base(TypeId.Object) { }
+		public F2ScriptEnumManagementType() : base(TypeId.ScriptType) { }
 
 		/// <summary>
 		/// Built once per process, so the factory results for Code, Type and EmptyValue are
@@ -36,9 +36,9 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 		/// </summary>
 		private static readonly IReadOnlyDictionary<string, Member> Members = new Dictionary<string, Member>
 		{
-			[nameof(IEnumManager.Code)] = Member.Get(Code),
-			[nameof(IEnumManager.Type)] = Member.Get(Type),
-			[nameof(IEnumManager.EmptyValue)] = Member.Get(ExtendableTypeFactory.Value.Enum())
+			["Code"] = Member.Get(Code),
+			["Type"] = Member.Get(Type),
+			["EmptyValue"] = Member.Get(ExtendableTypeFactory.Value.Enum())
 		};
 
 		public bool MemberAccessible(string member) => Members.ContainsKey(member);

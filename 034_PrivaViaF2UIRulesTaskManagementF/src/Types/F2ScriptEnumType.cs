@@ -10,7 +10,7 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 	{
 		public string Name { get; } = "Enum";
 
-		public F2ScriptEnumType() : base(TypeId.Object) { }
+		public F2ScriptEnumType() : base(TypeId.ScriptType) { }
 
 		/// <summary>
 		/// Returns null for any unknown name, which MemberAccessible relies on to reject it.

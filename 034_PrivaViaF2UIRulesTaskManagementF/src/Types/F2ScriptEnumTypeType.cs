@@ -20,13 +20,13 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 		public static StandardInvokableType Item =>
 			new StandardInvokableType(new[] {StringType}, F2ScriptTypes.EnumItem);
 
-		public F2ScriptEnumTypeType() : base(TypeId.Object) { }
+		public F2ScriptEnumTypeType() : base(TypeId.ScriptType) { }
 
 		private static readonly IReadOnlyDictionary<string, Member> Members = new Dictionary<string, Member>
 		{
-			[nameof(EnumType.Name)] = Member.Get(StringType),
-			[nameof(EnumType.Items)] = Member.Get(F2ScriptTypes.EnumItemList),
-			[nameof(EnumType.Item)] = Member.Get(Item)
+			["Name"] = Member.Get(StringType),
+			["Items"] = Member.Get(F2ScriptTypes.EnumItemList),
+			["Item"] = Member.Get(Item)
 		};
 
 		public bool MemberAccessible(string member) => Members.ContainsKey(member);

@@ -19,7 +19,7 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 		public bool IsImported { get; }
 
 		public F2ScriptFieldDataType(IIdentifierDeclarationLookup identifiers, bool isWritable, bool isImported)
-			: base(TypeId.Object)
+			: base(TypeId.ScriptType)
 		{
 			Identifiers = identifiers;
 			IsWritable = isWritable;

@@ -20,7 +20,7 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 
 		public string Name { get; } = "Log";
 
-		public F2ScriptLogType() : base(TypeId.Object) { }
+		public F2ScriptLogType() : base(TypeId.ScriptType) { }
 
 		/// <summary>
 		/// Returns null for unknown names, which MemberAccessible uses to reject them.

@@ -72,7 +72,7 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 		/// </summary>
 		public static StandardInvokableType Party => new StandardInvokableType(new[] { F2ScriptTypes.Party }, F2ScriptTypes.PartyGroupReference);
 
-		public F2ScriptPartyGroupReferenceFactoryType(F2ScriptTypeEnvironment typeEnvironment) : base(TypeId.Object)
+		public F2ScriptPartyGroupReferenceFactoryType(F2ScriptTypeEnvironment typeEnvironment) : base(TypeId.ScriptType)
 		{
 			TypeEnvironment = typeEnvironment;
 		}
@@ -92,19 +92,19 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 		{
 			switch (memberName)
 			{
-				case nameof(PartyGroupReferenceFactory.Me):
+				case "Me":
 					return Member.Get(F2ScriptTypes.PartyGroupReference);
-				case nameof(PartyGroupReferenceFactory.MyUnit):
+				case "MyUnit":
 					return Member.Get(F2ScriptTypes.PartyGroupReference);
-				case nameof(PartyGroupReferenceFactory.SecurityGroup):
+				case "SecurityGroup":
 					return Member.Get(SecurityGroup);
-				case nameof(PartyGroupReferenceFactory.PartyNumber):
+				case "PartyNumber":
 					return Member.Get(PartyNumber);
-				case nameof(PartyGroupReferenceFactory.User):
+				case "User":
 					return Member.Get(User);
-				case nameof(PartyGroupReferenceFactory.Organization):
+				case "Organization":
 					return Member.Get(Organization);
-				case nameof(PartyGroupReferenceFactory.Party):
+				case "Party":
 					return Member.Get(Party);
 				default:
 					return null;

@@ -10,7 +10,7 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 	{
 		public string Name { get; } = "PartyGroupReference";
 
-		public F2ScriptPartyGroupReferenceType() : base(TypeId.Object) { }
+		public F2ScriptPartyGroupReferenceType() : base(TypeId.ScriptType) { }
 
 		public override bool Equals(object obj) { return obj is F2ScriptPartyGroupReferenceType; }
 

@@ -12,7 +12,7 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 	{
 		public string Name { get; } = "PartyGroup";
 
-		public F2ScriptPartyGroupType() : base(TypeId.Object) { }
+		public F2ScriptPartyGroupType() : base(TypeId.ScriptType) { }
 
 		/// <summary>
 		/// Keys come from IPartyGroup via nameof, so renaming members there changes the names
@@ -20,9 +20,9 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 		/// </summary>
 		private static readonly IReadOnlyDictionary<string, Member> Members = new Dictionary<string, Member>
 		{
-			[nameof(IPartyGroup.Name)] = Member.Get(StringType),
-			[nameof(IPartyGroup.PartyNo)] = Member.Get(IntegerType),
-			[nameof(IPartyGroup.Kind)] = Member.Get(StringType),
+			["Name"] = Member.Get(StringType),
+			["PartyNo"] = Member.Get(IntegerType),
+			["Kind"] = Member.Get(StringType),
 		};
 
 		public bool MemberAccessible(string member) => Members.ContainsKey(member);

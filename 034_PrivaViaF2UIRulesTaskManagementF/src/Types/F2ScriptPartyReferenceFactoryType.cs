@@ -61,7 +61,7 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 		
 		public static StandardInvokableType Party => new StandardInvokableType(new[] { F2ScriptTypes.Party }, F2ScriptTypes.PartyReference);
 
-		public F2ScriptPartyReferenceFactoryType(F2ScriptTypeEnvironment typeEnvironment) : base(TypeId.Object)
+		public F2ScriptPartyReferenceFactoryType(F2ScriptTypeEnvironment typeEnvironment) : base(TypeId.ScriptType)
 		{
 			TypeEnvironment = typeEnvironment;
 		}
@@ -74,23 +74,23 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 		{
 			switch (memberName)
 			{
-				case nameof(PartyReferenceFactory.Me):
+				case "Me":
 					return Member.Get(F2ScriptTypes.PartyReference);
-				case nameof(PartyReferenceFactory.MyUnit):
+				case "MyUnit":
 					return Member.Get(F2ScriptTypes.PartyReference);
-				case nameof(PartyReferenceFactory.PartyNumber):
+				case "PartyNumber":
 					return Member.Get(PartyNumber);
-				case nameof(PartyReferenceFactory.User):
+				case "User":
 					return Member.Get(User);
-				case nameof(PartyReferenceFactory.Organization):
+				case "Organization":
 					return Member.Get(Organization);
-				case nameof(PartyReferenceFactory.DistributionList):
+				case "DistributionList":
 					return Member.Get(DistributionList);
-				 case nameof(PartyReferenceFactory.CPR):
+				 case "CPR":
 					return Member.Get(CPR);
-				 case nameof(PartyReferenceFactory.CVR):
+				 case "CVR":
 					return Member.Get(CVR);
-				case nameof(PartyReferenceFactory.Party):
+				case "Party":
 					return Member.Get(Party);
 				default:
 					return null;

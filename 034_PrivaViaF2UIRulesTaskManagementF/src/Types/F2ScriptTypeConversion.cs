@@ -10,9 +10,9 @@ namespace PrivaVia.F2.UIRules.TaskManagement.F2Script.Types
 	/// Maps rule-engine types to script types. Lists and records are wrapped, and writability is
 	/// carried through to them. Any other type passes through unchanged.
 	/// </summary>
-	public class F2ScriptTypeConversion
+	public static class F2ScriptTypeConversion
 	{
-        public static ExpressionType UIRulesTypeToF2Script(ExpressionType origType, F2ScriptTypeEnvironment typeEnvironment, bool isWritable)
+        public static ExpressionType UIRulesTypeToF2Script(this ExpressionType origType, F2ScriptTypeEnvironment typeEnvironment, bool isWritable = false)
         {
             switch (origType)
             {

@@ -239,7 +239,7 @@ public class F2ScriptConverter {
         // Parameters are declared in a fresh scope. The body can shadow nothing of theirs, and
         // they are not visible after the function. The zip pairs each converted parameter with its
         // source entry to report the right position.
-        foreach (var (p1, p2) in parameters.Zip(function.fParams)) {
+        foreach (var (p1, p2) in parameters.Zip(function.fParams, (p1, p2) => (p1, p2))) {
             DeclareVariableInScope(converter.ConvertEnvironment, p1.Name, p1.Type, $"the function parameter '{p1.Name}' in the function '{function.fName}'", p2.extra);
         }
         var body = converter.Statements(function.fBody, state);

@@ -320,7 +320,7 @@ namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
                 if (invokable == null)
                 {
                     string typeList = "[" + string.Join(", ", paramTypes.Select(a => a.ToString())) + "]";
-                    throw new EvaluationException("The method '" + invokableGroup.Name + "' cannot be invoked with the argument(s) " + typeList, null);
+                    throw new EvaluationException("The method '" + invokableGroup.Name + "' cannot be invoked with the argument(s) " + typeList, (PosInfo)null);
                 }
 
                 return Invokeable(inv, invokable, thisExpr, parameters, inv.extra);
@@ -465,7 +465,7 @@ namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
             }
             else
             {
-                throw new EvaluationException("Object initialization not defined for '" + objectInitializer.typeName + "'.", null);
+                throw new EvaluationException("Object initialization not defined for '" + objectInitializer.typeName + "'.", (PosInfo)null);
             }
         }
 
@@ -522,7 +522,7 @@ namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
             if (u.IsNot) return Expr.Unary.UnaryOperator.Not;
             else if (u.IsUMinus) return Expr.Unary.UnaryOperator.UMinus;
             else if (u.IsUPlus) return Expr.Unary.UnaryOperator.UPlus;
-            else throw new EvaluationException(string.Format("Unknown unary operator " + u.ToString() + " found."), null);
+            else throw new EvaluationException(string.Format("Unknown unary operator " + u.ToString() + " found."), (PosInfo)null);
         }
 
         /// <summary>
@@ -545,7 +545,7 @@ namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
             else if (b.IsDiv) return Expr.Binary.BinaryOperator.Div;
             else if (b.IsNullCoalesce) return Expr.Binary.BinaryOperator.NullCoalesce;
             // Only reached if a new operator is added to the syntax tree without a mapping here.
-            throw new EvaluationException(string.Format($"Unknown binary operator {b} found."), null);
+            throw new EvaluationException(string.Format($"Unknown binary operator {b} found."), (PosInfo)null);
         }
 
         private Expr BindOptionalLambdaParameters(string methodName, Expr expr, List<ExpressionType> parameterTypes)
@@ -553,7 +553,7 @@ namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
             if (expr is Expr.UnboundLambda unboundLambda)
             {
                 if (parameterTypes == null)
-                    throw new EvaluationException("Method '" + methodName + "' received a lambda expression as parameter, when it was not excepted.", null);
+                    throw new EvaluationException("Method '" + methodName + "' received a lambda expression as parameter, when it was not excepted.", (PosInfo)null);
                 return BindLambdaParameters(unboundLambda, parameterTypes);
             }
             return expr;
@@ -574,7 +574,7 @@ namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
             // The lambda must declare exactly as many parameters as the method supplies types for;
             // for example a method giving one element type rejects a two-parameter lambda.
             if (lambda.Item1.Count != parameterTypes.Count)
-                throw new EvaluationException($"The lambda expression is expected to have {parameterTypes.Count} parameter(s), but got {lambda.Item1.Count}", null);
+                throw new EvaluationException($"The lambda expression is expected to have {parameterTypes.Count} parameter(s), but got {lambda.Item1.Count}", (PosInfo)null);
 
             // The converter's resolver is swapped for the duration of binding, so this method is
             // not safe to run concurrently on one converter instance.

@@ -9,13 +9,13 @@ namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
     /// <summary>
     /// Iterates an expression following the Expr DU.
     /// </summary>
-    public class ExpressionIterator
+    public static class ExpressionIterator
     {
         /// <summary>
         /// Reduces bottom-up: children are reduced before their parent's visitor method runs,
         /// except for lambdas.
         /// </summary>
-        public static T Reduce<T>(PosInfoExpr expr, IExpressionReduceAST<T> visitor)
+        public static T Reduce<T>(this PosInfoExpr expr, IExpressionReduceAST<T> visitor)
         {
             // Throws at once on a null visitor instead of failing later inside a case.
             Condition.Requires(visitor, nameof(visitor)).IsNotNull();

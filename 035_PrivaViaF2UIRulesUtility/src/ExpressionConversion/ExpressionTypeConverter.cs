@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using PrivaVia.F2.UIRules.Utility.Types;
 using System.Linq;
 using PrivaVia.Collections.Dictionary;
+using PrivaVia.Linq.Framework;
 using PrivaVia.F2.UIRules.AST;
 using CuttingEdge.Conditions;
 using SetType = PrivaVia.F2.UIRules.Utility.Types.SetType;

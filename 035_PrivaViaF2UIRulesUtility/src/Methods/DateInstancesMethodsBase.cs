@@ -29,7 +29,7 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
         return Invoke((DateTime)self);
       // A null receiver fails here with a NullReferenceException from GetType rather than an
       // EvaluationException.
-      throw new EvaluationException("Method " + Name + "() called on unexpected type: " + self.GetType(), null);
+      throw new EvaluationException("Method " + Name + "() called on unexpected type: " + self.GetType(), (PosInfo)null);
     }
     public override ExpressionType ReturnType(Expr self, IReadOnlyList<Expr> parameters)
     {

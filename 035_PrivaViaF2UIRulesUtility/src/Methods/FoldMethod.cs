@@ -132,7 +132,7 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
             // Any binding failure becomes one type-mismatch error that names the original seed
             // type.
             throw new EvaluationException("Mismatch between parameter types in 'Fold' method. First parameter of type " +
-                                          initialType + " cannot be converted to match type of lambda expression.", null);
+                                          initialType + " cannot be converted to match type of lambda expression.", (PosInfo)null);
           }
         }
         else
@@ -141,7 +141,7 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
           return detectedType;
         }
       }
-      throw new EvaluationException("Unable to determine types of lambda parameters in 'Fold' method.", null);
+      throw new EvaluationException("Unable to determine types of lambda parameters in 'Fold' method.", (PosInfo)null);
     }
 
     #pragma warning disable 693
@@ -196,14 +196,14 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
         object lambda = parameters[1];
         Func<object, object, object> function = lambda as Func<object, object, object>;
         if(function == null)
-          throw new EvaluationException("Method Fold() called with unexpected type: '" + lambda?.GetType() + "'.", null);
+          throw new EvaluationException("Method Fold() called with unexpected type: '" + lambda?.GetType() + "'.", (PosInfo)null);
         // An empty list returns the seed unchanged.
         object result = (from object t in (IEnumerable)self
                          select t).Aggregate(parameters[0], (res, x) => function(res, x));
         return result;
       }
       // A null receiver fails here with a NullReferenceException from GetType.
-      throw new EvaluationException("Method Fold() called on unexpected type: " + self.GetType(), null);
+      throw new EvaluationException("Method Fold() called on unexpected type: " + self.GetType(), (PosInfo)null);
     }
 
     #endregion Overrides of MethodBaseDefinition

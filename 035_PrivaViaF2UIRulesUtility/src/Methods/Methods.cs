@@ -118,7 +118,7 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
             else if (expectedType == input.GetType())
                 return input;
             else
-                throw new EvaluationException($"Expected a parameter of type '{expectedType}', but got '{input.GetType()}'", null);
+                throw new EvaluationException($"Expected a parameter of type '{expectedType}', but got '{input.GetType()}'", (PosInfo)null);
         }
 
         private object DefaultValuesForTypes(Type expectedType)
@@ -130,7 +130,7 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
             else if (expectedType == typeof(string))
                 return "";
             else
-                throw new EvaluationException($"Could not find default value for type '{expectedType}'", null);
+                throw new EvaluationException($"Could not find default value for type '{expectedType}'", (PosInfo)null);
         }
     }
 
@@ -295,7 +295,7 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
                 return InvokeMethod(s, parameters);
             }
             else
-                throw new EvaluationException($"Method {Name} called on unexpected type: {self.GetType()}", null);
+                throw new EvaluationException($"Method {Name} called on unexpected type: {self.GetType()}", (PosInfo)null);
         }
     }
 
@@ -420,7 +420,7 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
             if (self is TimeSpan timeSpan)
                 return (long)timeSpan.Days;
             else
-                throw new EvaluationException($"Method TotalDays() called on unexpected type: {self.GetType()}", null);
+                throw new EvaluationException($"Method TotalDays() called on unexpected type: {self.GetType()}", (PosInfo)null);
         }
         public override ExpressionType ReturnType(Expr self, IReadOnlyList<Expr> parameters) => ExpressionType.IntegerType;
     }

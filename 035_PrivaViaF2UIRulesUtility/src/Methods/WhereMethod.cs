@@ -51,7 +51,7 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
         public override object Invoke(object self, IReadOnlyList<object> parameters)
         {
             if (self is not IEnumerable en)
-                throw new EvaluationException($"Method Where() called on unexpected type: {self.GetType()}", null);
+                throw new EvaluationException($"Method Where() called on unexpected type: {self.GetType()}", (PosInfo)null);
 
             var lambdaExpression = parameters.First();
             var predicate = lambdaExpression as Func<object, object>;
@@ -60,7 +60,7 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
             // A lambda is accepted only if it was compiled to a one-argument or two-argument
             // object delegate. Both predicate forms must return a boxed bool, or the cast throws.
             if (predicate == null && predicateWithIndex == null)
-                throw new EvaluationException($"Method Where() called with unexpected type: '{lambdaExpression?.GetType()}'.", null);
+                throw new EvaluationException($"Method Where() called with unexpected type: '{lambdaExpression?.GetType()}'.", (PosInfo)null);
 
             // The index counter starts at 1, so in (x, i) => ..., the first record sees i = 1, not
             // 0.

@@ -35,7 +35,7 @@ namespace PrivaVia.F2.UIRules.Utility.Types
             else
                 val = null;
 
-            return new Expr.Constant(null, val, new ExpressionType(t));
+            return new Expr.Constant(null, val, new ExpressionType(t), null);
         }
 
         public static object GetValue(ExpressionType type)

@@ -25,7 +25,7 @@ public class F2ScriptActionType : ExpressionType, ITypeMemberAccess, IEquatable<
 
     public static StandardInvokableType Execute => F2ScriptTaskGuideScriptTypes.EmptyVoidMethod;
 
-    public F2ScriptActionType() : base(TypeId.Import)
+    public F2ScriptActionType() : base(TypeId.ScriptType)
     {}
 
     public bool MemberAccessible(string member) => Members.ContainsKey(member);

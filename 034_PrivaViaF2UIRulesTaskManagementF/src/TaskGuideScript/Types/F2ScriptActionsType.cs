@@ -17,13 +17,13 @@ public class F2ScriptActionsType : ExpressionType, ITypeMemberAccess, IEquatable
 
     public string Name => "Actions";
 
-    public F2ScriptActionsType(string taskName, IEnumerable<string> actions) : base(TypeId.Import)
+    public F2ScriptActionsType(string taskName, IEnumerable<string> actions) : base(TypeId.ScriptType)
     {
         this.TaskName = taskName;
         Actions = actions.ToHashSet();
     }
 
-    public F2ScriptActionsType() : base(TypeId.Import)
+    public F2ScriptActionsType() : base(TypeId.ScriptType)
     {
         TaskName = null;
         Actions = null;

@@ -23,7 +23,7 @@ public class F2ScriptTaskType : ExpressionType, ITypeMemberAccess, IEquatable<F2
     public static StandardInvokableType CompleteTask => F2ScriptTaskGuideScriptTypes.EmptyVoidMethod;
     public static StandardInvokableType UncompleteTask => F2ScriptTaskGuideScriptTypes.EmptyVoidMethod;
 
-    public F2ScriptTaskType()  : base(TypeId.Import)
+    public F2ScriptTaskType()  : base(TypeId.ScriptType)
     {}
 
     public virtual bool MemberAccessible(string member) => Members.ContainsKey(member);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Comparison;
+using PrivaVia.Linq.Framework;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Types;
 
@@ -15,14 +16,14 @@ public class F2ScriptTasksType : ExpressionType, ITypeMemberAccess, IEquatable<F
     public string Name => "Tasks";
     IReadOnlyDictionary<string, F2ScriptTaskType> Tasks { get; }
 
-    public F2ScriptTasksType(IEnumerable<(string, F2ScriptTaskType)> tasks)  : base(TypeId.Import)
+    public F2ScriptTasksType(IEnumerable<(string, F2ScriptTaskType)> tasks)  : base(TypeId.ScriptType)
     {
         // A null sequence also leaves the map null, which makes it unrestricted. ToDictionary
         // throws on duplicate task names.
         this.Tasks = tasks?.ToDictionary();
     }
 
-    public F2ScriptTasksType() : base(TypeId.Import)
+    public F2ScriptTasksType() : base(TypeId.ScriptType)
     {
         Tasks = null;
     }

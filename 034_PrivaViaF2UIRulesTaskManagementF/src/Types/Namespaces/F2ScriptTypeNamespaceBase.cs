@@ -19,7 +19,7 @@ public abstract class F2ScriptTypeNamespaceBase : ExpressionType,  ITypeMemberAc
         get;
     }
 
-    public F2ScriptTypeNamespaceBase() : base(ExpressionType.TypeId.Import)
+    public F2ScriptTypeNamespaceBase() : base(ExpressionType.TypeId.ScriptType)
     { }
 
     /// <summary>

@@ -30,7 +30,7 @@ public class F2ScriptRecordType : ExpressionType, ITypeMemberAccess, IEquatable<
     /// <summary>
     /// Only FieldData receives isWritable. Variables and ImportedCases are built without it.
     /// </summary>
-    public F2ScriptRecordType(RecordType recordType, F2ScriptTypeEnvironment typeEnvironment, bool isWritable) : base(TypeId.Import)
+    public F2ScriptRecordType(RecordType recordType, F2ScriptTypeEnvironment typeEnvironment, bool isWritable) : base(TypeId.ScriptType)
     {
         RecordType = recordType;
         FieldData = new F2ScriptRecordFieldDataType(recordType, typeEnvironment, isWritable);

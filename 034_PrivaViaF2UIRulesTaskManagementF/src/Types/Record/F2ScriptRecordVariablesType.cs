@@ -17,7 +17,7 @@ public class F2ScriptRecordVariablesType : ExpressionType, ITypeMemberAccess, IE
 
     public Lazy<IReadOnlyDictionary<string, ExpressionType>> Variables { get; }
 
-    public F2ScriptRecordVariablesType(RecordType record, F2ScriptTypeEnvironment typeEnvironment) : base(TypeId.Import)
+    public F2ScriptRecordVariablesType(RecordType record, F2ScriptTypeEnvironment typeEnvironment) : base(TypeId.ScriptType)
     {
         RecordType = record;
         // Built lazily, so variables are converted on first member lookup, not at construction.

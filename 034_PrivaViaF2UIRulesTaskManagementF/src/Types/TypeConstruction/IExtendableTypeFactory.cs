@@ -17,7 +17,7 @@ public interface IExtendableTypeFactory
     /// isWritable and isImported are passed straight to the case type and decide how scripts may
     /// use it.
     /// </summary>
-    F2ScriptCaseType Case(F2ScriptTypeEnvironment typeEnvironment, bool isWritable, bool isImported);
+    F2ScriptCaseType Case(F2ScriptTypeEnvironment typeEnvironment, bool isWritable = false, bool isImported = false);
     F2ScriptDossierType Dossier(F2ScriptTypeEnvironment typeEnvironment);
     F2ScriptEnumType Enum();
     PrivaVia.F2.UIRules.Utility.Types.ListType EnumList();

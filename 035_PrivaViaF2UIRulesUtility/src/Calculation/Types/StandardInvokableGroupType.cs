@@ -62,7 +62,7 @@ public class StandardInvokableGroupType : ExpressionType, ITypeInvokableGroup
         int fitness = 0;
         // Zip is safe here only because the counts were checked equal above; otherwise extra
         // arguments would be silently ignored.
-        foreach (var (src, target) in args.Zip(invokable.ArgTypes))
+        foreach (var (src, target) in args.Zip(invokable.ArgTypes, (src, target) => (src, target)))
         {
             // An exact type match costs nothing, so it never lowers an overload's rank.
             if (TypeComparer.Equals(src, target)) continue;

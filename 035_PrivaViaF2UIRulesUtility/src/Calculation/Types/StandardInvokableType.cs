@@ -1,4 +1,5 @@
 using PrivaVia.Comparison;
+using PrivaVia.Linq;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Types;
 

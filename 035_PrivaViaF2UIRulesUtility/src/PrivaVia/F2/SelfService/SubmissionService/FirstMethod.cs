@@ -44,12 +44,12 @@ namespace PrivaVia.F2.SelfService.SubmissionService
             else if (parameters.Count == 1)
             {
                 if (!(parameters[0] is Func<object, object> firstParameter))
-                    throw new EvaluationException($"Method {Name} called with unexpected type: '{parameters[0]?.GetType()}'", null);
+                    throw new EvaluationException($"Method {Name} called with unexpected type: '{parameters[0]?.GetType()}'", (PosInfo)null);
                 // The lambda result is cast to bool, so a lambda returning null or a non-bool
                 // throws here; no match gives null.
                 return self.FirstOrDefault(n => (bool)firstParameter(n));
             }
-            else throw new EvaluationException($"Method {Name} called with unexpected number of arguments", null);
+            else throw new EvaluationException($"Method {Name} called with unexpected number of arguments", (PosInfo)null);
         }
 
         // Calculates the resulting value of the method invocation
@@ -66,7 +66,7 @@ namespace PrivaVia.F2.SelfService.SubmissionService
                 default:
                     // A null self does not match either case, so GetType() here throws a
                     // NullReferenceException instead of an EvaluationException.
-                    throw new EvaluationException($"Method {Name} called on unexpected type: '{self.GetType()}'", null);
+                    throw new EvaluationException($"Method {Name} called on unexpected type: '{self.GetType()}'", (PosInfo)null);
             }
         }
 

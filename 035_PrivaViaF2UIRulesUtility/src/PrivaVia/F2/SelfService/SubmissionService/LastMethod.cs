@@ -47,12 +47,12 @@ namespace PrivaVia.F2.SelfService.SubmissionService
             else if (parameters.Count == 1)
             {
                 if (!(parameters[0] is Func<object, object> firstParameter))
-                    throw new EvaluationException($"Method {Name} called with unexpected type: '{parameters[0]?.GetType()}'", null);
+                    throw new EvaluationException($"Method {Name} called with unexpected type: '{parameters[0]?.GetType()}'", (PosInfo)null);
                 // Every item is tested, since the last match is wanted; a non-bool lambda result
                 // throws on the cast.
                 return self.LastOrDefault(n => (bool)firstParameter(n));
             }
-            else throw new EvaluationException($"Method {Name} called with unexpected number of arguments", null);
+            else throw new EvaluationException($"Method {Name} called with unexpected number of arguments", (PosInfo)null);
         }
 
         // Calculates the resulting value of the method invocation
@@ -65,7 +65,7 @@ namespace PrivaVia.F2.SelfService.SubmissionService
             else if (self is IValueIterable)
                 return InvokeHelper<object>(((IValueIterable)self).Values, parameters);
             else
-                throw new EvaluationException($"Method {Name} called on unexpected type: '{self.GetType()}'", null);
+                throw new EvaluationException($"Method {Name} called on unexpected type: '{self.GetType()}'", (PosInfo)null);
         }
 
         // Calculates the resulting type of the method invocation
