@@ -1,0 +1,77 @@
+using PrivaVia.F2.UIRules;
+using PrivaVia.F2.UIRules.Utility;
+using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
+using PrivaVia.F2.UIRules.Utility.Methods;
+using PrivaVia.F2.UIRules.Utility.Types;
+using Xunit;
+
+namespace PrivaVia.Tests.UIRules
+{
+    public class ExpressionTests
+    {
+        internal static IdentifierDeclarations Identifiers()
+        {
+            var ids = new IdentifierDeclarations();
+            ids.DeclareProperty(new Property("amount", ExpressionType.IntegerType));
+            ids.DeclareProperty(new Property("name", ExpressionType.StringType));
+            ids.DeclareProperty(new Property("nick", ExpressionType.StringType));
+            ids.DeclareProperty(new Property("due", ExpressionType.DateType));
+            ids.DeclareProperty(new Property("scores", new ListType("Scores", ExpressionType.IntegerType)));
+            return ids;
+        }
+
+        internal static readonly Dictionary<string, object> Values = new Dictionary<string, object>
+        {
+            ["amount"] = 5L,
+            ["name"] = "Ann",
+            ["nick"] = null,
+            ["due"] = new DateTime(2024, 3, 1),
+            ["scores"] = new List<object> { 1L, 3L, 4L, 2L },
+        };
+
+        private static object Evaluate(string source) =>
+            ExpressionParser.ParseAndConvert(source, ExpressionConverterSettings.Default, Identifiers(), StandardMethods.BuildRepository(), StandardClassTypes.BuildRepository()).Reduce(new PredicateCalculator(Values));
+
+        [Fact]
+        public void An_expression_is_type_checked_and_evaluated_against_the_identifiers()
+        {
+            Assert.Equal(true, Evaluate(
+                "amount * 2 + 1 > 10 AND name + '!' = 'Ann!' AND due.Year() = 2024 " +
+                "&& scores.Where(s => s > 2).Count() = 2 && scores.Fold(0, (acc, s) => acc + s) = 10 && nick ?? 'none' = 'none'"));
+        }
+
+        [Theory]
+        [InlineData("2 + 3 * 4 - 6 / 2", 11L)]
+        [InlineData("-(2 + 3) * 2", -10L)]
+        [InlineData("!false && false || true", true)]
+        [InlineData("amount > 3 ? 'big' : 'small'", "big")]
+        [InlineData("if amount < 3 then 1 else 2", 2L)]
+        [InlineData("nick ?? name", "Ann")]
+        public void Operators_bind_by_precedence(string source, object expected)
+        {
+            Assert.Equal(expected, Evaluate(source));
+        }
+
+        [Fact]
+        public void An_ill_typed_expression_is_reported()
+        {
+            var e = Assert.Throws<EvaluationException>(() => Evaluate("amount + true > 1"));
+            Assert.Contains("'+'", e.Message);
+        }
+
+        [Fact]
+        public void A_syntax_error_names_its_place()
+        {
+            var e = Assert.Throws<FormatException>(() => PrivaVia.F2.UIRules.Parsing.ParseExprWithPosInfo("amount +\n  * 2"));
+            Assert.Contains("line 2, column 3", e.Message);
+        }
+
+        [Fact]
+        public void The_identifiers_an_expression_depends_on_are_computed()
+        {
+            var expr = ExpressionParser.ParseAndConvert("amount > 1 && scores.Count() > name.Length()", ExpressionConverterSettings.Default, Identifiers(), StandardMethods.BuildRepository());
+            var ids = expr.CalculateDependencies(excludeMethods: true).Select(i => i.ToString()).OrderBy(i => i);
+            Assert.Equal(new[] { "amount", "name", "scores" }, ids);
+        }
+    }
+}
