@@ -16,7 +16,7 @@ namespace PrivaVia.Cabinet.Server.Server
     {
       private static LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
-      [Mapping(Field.Key, PrimaryKeyAutoIncrement = true)]
+      [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
       public int Id { get; set; }
       public int DBAppSettingItemId { get; set; }
       public string OldValue { get; set; }
@@ -25,10 +25,10 @@ namespace PrivaVia.Cabinet.Server.Server
       /// <summary>
       /// Filled by the database on read from the StaffId column; never written back.
       /// </summary>
-      [Mapping(Field.ReadonlyField, Sql = "SELECT docTitle FROM [User] WHERE [User].StaffId = DBAppSettingLogEntry.StaffId")]
+      [Mapping(Field.Derived, Sql = "SELECT docTitle FROM [User] WHERE [User].StaffId = DBAppSettingLogEntry.StaffId")]
       public string UserDocTitle { get; set; }
       public int? LoggedOnStaffid { get; set; }
-      [Mapping(Field.ReadonlyField, Sql = "SELECT docTitle FROM [User] WHERE [User].StaffId = LoggedOnStaffId")]
+      [Mapping(Field.Derived, Sql = "SELECT docTitle FROM [User] WHERE [User].StaffId = LoggedOnStaffId")]
       public string LoggedOnUserDocTitle { get; set; }
       public DateTime LogTime { get; set; }
       public string Comment { get; set; }

@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server
         /// <summary>
         /// Read-only column filled by a subquery from OrganizationDetails and never written back.
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "select synchronizationKey from OrganizationDetails where OrganizationDetails.organizationId = OrganizationEnumTypeRequirement.OrganizationId")]
+        [Mapping(Field.Derived, Sql = "select synchronizationKey from OrganizationDetails where OrganizationDetails.organizationId = OrganizationEnumTypeRequirement.OrganizationId")]
         public String OrganizationSyncKey { get; set; }
     }
 }

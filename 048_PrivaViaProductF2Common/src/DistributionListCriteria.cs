@@ -9,7 +9,7 @@ namespace PrivaVia.Product.F2.Common
   public class DistributionListCriteria : GenericBase
   {
     [PrivaVia.Utility.NonUIProperty]
-    [Mapping(AttributeTypes.Field, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
     public int Id { get; set; }
 
     public int DistributionListId { get; set; }

@@ -21,7 +21,7 @@ namespace PrivaVia.Product.F2.Common
     /// <summary>
     /// The key is set by the database when a row is inserted.
     /// </summary>
-    [Mapping(AttributeTypes.Field, PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
     public int Id { get; set; }
 
     public int DocId { get; set; }

@@ -148,7 +148,7 @@ namespace PrivaVia.Product.F2.Common
     }
 
     private string _externalId;
-    [Mapping(AttributeTypes.Ignore)]
+    [Mapping(Field.Ignored)]
     public string ExternalId
     {
       get { return _externalId ?? ""; }
@@ -229,7 +229,7 @@ namespace PrivaVia.Product.F2.Common
     public bool Admin;
     #endregion 
 
-    [Mapping(AttributeTypes.Ignore)]
+    [Mapping(Field.Ignored)]
     public string TitleWithFileExtension {
       // Nothing is inserted between the two parts, because FileExtension normally starts with its
       // own dot: "Report" + ".pdf" becomes "Report.pdf".

@@ -6,7 +6,7 @@ namespace PrivaVia.Product.F2.Common
   [Relation("DocumentContent")]
   public class DocumentContent : GenericBase
   {
-    [Mapping(AttributeTypes.Field, PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
     public int Id { get; set; }
 
     public string Md5 { get; set; }

@@ -15,7 +15,7 @@ namespace PrivaVia.Product.F2.Common
     private static LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
     [NonUIProperty]
-    [Mapping(AttributeTypes.Field, PrimaryKeyAutoIncrement = true, ColumnName = "id")]
+    [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true, ColumnName = "id")]
     public int Id { get; set; }
 
     public long DocumentId { get; set; }

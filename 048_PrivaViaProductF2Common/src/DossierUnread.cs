@@ -15,7 +15,7 @@ namespace PrivaVia.Product.F2.Common
         /// PK, AutoIncrement
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.OnQuery, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
 
         public long DossierId { get; set; }

@@ -59,7 +59,7 @@ namespace PrivaVia.Product.F2.Common
 		/// Gets or sets the ID.
 		/// </summary>
 		/// <value>The ID.</value>
-		[Mapping(Field.OnQuery)]
+		[Mapping(Field.PrimaryKey)]
 		[ProtoMember(1)]
 		public int Id { get; set; }
 
@@ -160,7 +160,7 @@ namespace PrivaVia.Product.F2.Common
         /// Used to flag the deletion of an item.
         /// </summary>
         /// <value>The deleted.</value>
-        [Mapping(Field.OnInsert | Field.OnQuery)]
+        [Mapping(Field.Simple)]
         [ProtoMember(14)]
         public bool Deleted { get; set; }
 
@@ -450,7 +450,7 @@ namespace PrivaVia.Product.F2.Common
 			Id = 0;
 		}
 
-		[Mapping(Field.OnInsert | Field.OnQuery)]
+		[Mapping(Field.Simple)]
 		public string SearchText
 		{
 			get { return Title; }

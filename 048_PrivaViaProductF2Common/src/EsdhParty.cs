@@ -681,7 +681,7 @@ namespace PrivaVia.Product.F2.Common
         public bool IsInternalOrganization => IsOrganization && IsInternal;
 
         [NonUIProperty]
-        [PrivaVia.Database.Generic.Mapping(PrivaVia.Database.Generic.Field.Select)]
+        [PrivaVia.Database.Generic.Mapping(PrivaVia.Database.Generic.Field.Derived)]
         public List<ExtraEmails.ExtraEmailDTO> ExtraEmails { get; set; } = new List<ExtraEmails.ExtraEmailDTO>();
 
         #region Constructors

@@ -8,7 +8,7 @@ namespace PrivaVia.Product.F2.Common
     [Serializable]
     public class ExtensionData
     {
-        [Mapping(Field.PrimaryKeyInt)]
+        [Mapping(Field.PrimaryKey)]
         public long Id { get; set; }
         public int NodeType { get; set; }
         public long NodeId { get; set; }

@@ -9,7 +9,7 @@ namespace PrivaVia.Product.F2.Common
     [Relation("ExtensionDataSearchableElementConstituent")]
     public class ExtensionDataSearchableElementConstituent
     {
-        [Mapping(Field.PrimaryKeyInt, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
         /// <summary>
         /// Refers to the Id of the ExtensionData record that owns this element.

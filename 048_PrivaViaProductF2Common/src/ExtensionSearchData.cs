@@ -16,7 +16,7 @@ namespace PrivaVia.Product.F2.Common
         /// </summary>
         public static readonly int NumberOfSearchDataColumns = 10;
 
-        [Mapping(Field.Id)]
+        [Mapping(Field.PrimaryKey)]
         public long Id { get; set; }
         /// <summary>
         /// Links the row to the case or dossier node whose extra fields it holds.

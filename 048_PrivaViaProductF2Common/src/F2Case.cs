@@ -53,7 +53,7 @@ namespace PrivaVia.Product.F2.Common
         /// Reference object
         /// </summary>
         [NonUIProperty]
-        [Mapping(MappingLoadKind.Reference, Alias = "pc", JoinAttributes = new string[] { "id", "ProgressCodeId" })]
+        [Mapping(Field.ObjectRelation, Alias = "pc", JoinAttributes = new string[] { "id", "ProgressCodeId" })]
         public PrivaVia.Product.F2.Common.ProgressCodes.ProgressCode ProgressCode
         {
             get; set;
@@ -68,7 +68,7 @@ namespace PrivaVia.Product.F2.Common
             get; set;
         }
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true
+        [Mapping(Field.Derived, IgnoreForUpdate = true
             , Sql = @"select Title from enumtypeitems where Id = F2Case.JournalPlanCode")]
         public System.String JournalPlan
         {
@@ -100,7 +100,7 @@ namespace PrivaVia.Product.F2.Common
             get; set;
         }
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = @"select Title from enumtypeitems where Id = F2Case.DisposalCode")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select Title from enumtypeitems where Id = F2Case.DisposalCode")]
         public System.String DisposalCodeName
         {
             get; set;
@@ -116,7 +116,7 @@ namespace PrivaVia.Product.F2.Common
 
         public System.String ExternalId { get; set; }
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = @"responsibleUnitParty.Name")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"responsibleUnitParty.Name")]
         public System.String ResponsibleUnit { get; set; }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace PrivaVia.Product.F2.Common
         /// This is used to combine the two grid columns into one in a portrait folder view.
         /// </summary>
         [NonUIProperty]
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = @"caseWorkerParty.Name")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"caseWorkerParty.Name")]
         public System.String CaseWorker { get; set; }
 
         /// <summary>
@@ -142,158 +142,158 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Calculated property
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "isnull(caseWorkerParty.Name, responsibleUnitParty.Name)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull(caseWorkerParty.Name, responsibleUnitParty.Name)")]
         public String ResponsibleName { get; set; }
 
         #region auto populated from db by generator
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Bool1")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Bool1")]
         public System.Nullable<System.Boolean> ExtensionDataBool1 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Bool2")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Bool2")]
         public System.Nullable<System.Boolean> ExtensionDataBool2 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Bool3")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Bool3")]
         public System.Nullable<System.Boolean> ExtensionDataBool3 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Bool4")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Bool4")]
         public System.Nullable<System.Boolean> ExtensionDataBool4 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Bool5")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Bool5")]
         public System.Nullable<System.Boolean> ExtensionDataBool5 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Int1")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Int1")]
         public System.Nullable<System.Int32> ExtensionDataInt1 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Int2")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Int2")]
         public System.Nullable<System.Int32> ExtensionDataInt2 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Int3")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Int3")]
         public System.Nullable<System.Int32> ExtensionDataInt3 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Int4")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Int4")]
         public System.Nullable<System.Int32> ExtensionDataInt4 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Int5")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Int5")]
         public System.Nullable<System.Int32> ExtensionDataInt5 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text1")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text1")]
         public System.String ExtensionDataText1 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text2")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text2")]
         public System.String ExtensionDataText2 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text3")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text3")]
         public System.String ExtensionDataText3 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text4")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text4")]
         public System.String ExtensionDataText4 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text5")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text5")]
         public System.String ExtensionDataText5 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text6")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text6")]
         public System.String ExtensionDataText6 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text7")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text7")]
         public System.String ExtensionDataText7 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text8")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text8")]
         public System.String ExtensionDataText8 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text9")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text9")]
         public System.String ExtensionDataText9 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.Text10")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.Text10")]
         public System.String ExtensionDataText10 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.DateTime1")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.DateTime1")]
         public System.Nullable<System.DateTime> ExtensionDataDateTime1 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.DateTime2")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.DateTime2")]
         public System.Nullable<System.DateTime> ExtensionDataDateTime2 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.DateTime3")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.DateTime3")]
         public System.Nullable<System.DateTime> ExtensionDataDateTime3 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.DateTime4")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.DateTime4")]
         public System.Nullable<System.DateTime> ExtensionDataDateTime4 { get; set; }
 
         /// <summary>
         /// Auto populated property based on database
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "esd.DateTime5")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "esd.DateTime5")]
         public System.Nullable<System.DateTime> ExtensionDataDateTime5 { get; set; }
         #endregion
 
@@ -305,12 +305,12 @@ namespace PrivaVia.Product.F2.Common
         /// as a column on the entities table, like scenes are described as a column on the scene table.
         /// </para>
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public System.Collections.Generic.List<PrivaVia.Product.F2.Common.SearchTemplates.DTOs.SearchTemplateSearchValue>
             SearchTemplateValues
         { get; set; }
 
-        [Mapping(MappingLoadKind.Load, Sql = "ISNULL((select top 1 Write from dbo.AccessRights(F2Case.NodeId, @Staffid)), 0)")]
+        [Mapping(Field.Derived, Sql = "ISNULL((select top 1 Write from dbo.AccessRights(F2Case.NodeId, @Staffid)), 0)")]
         [NonUIProperty()]
         public bool UserHasWriteAccessRights { get; set; }
 
@@ -319,7 +319,7 @@ namespace PrivaVia.Product.F2.Common
         /// flag and the node-party check. The shared setting DisableCanEditCaseResponsibleCheck can
         /// bypass only the node-party half, never the access-rights half.
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         [NonUIProperty()]
         public bool UserHasWriteAccess
         {
@@ -329,7 +329,7 @@ namespace PrivaVia.Product.F2.Common
             }
         }
 
-        [Mapping(MappingLoadKind.Load, Sql = @"ISNULL(
+        [Mapping(Field.Derived, Sql = @"ISNULL(
 (select top 1 1 hasWriteAccess 
    from membership 
    join trustcode on trustcode.trustcode = membership.trustcode and trustcategory in ('job', 'readwriteaccess', 'teammember')
@@ -355,11 +355,11 @@ select 1 hasWriteAccess
         /// the chat message field of the last seen/unseen note to the user (from F2Chat, if any).
         /// </summary>
         [NonUIProperty()]
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "LastNote.ChatText")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.ChatText")]
         public System.String NoteMessageForMe { get; set; }
 
         [NonUIProperty()]
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "LastNote.ChatSeen")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.ChatSeen")]
         public System.Nullable<bool> LastNoteSeen { get; set; }
 
         /// <summary>
@@ -367,24 +367,24 @@ select 1 hasWriteAccess
         /// new note.
         /// </summary>
         [NonUIProperty()]
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public bool HasNewNoteMessageForMe => LastNoteSeen.HasValue ? !LastNoteSeen.Value : false;
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "LastNote.ChatType")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.ChatType")]
         [NonUIProperty()]
         public System.Nullable<F2Chat.F2ChatTypes> LastNoteType
         {
             get; set;
         }
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "LastNote.TimeStamp")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.TimeStamp")]
         [NonUIProperty()]
         public System.Nullable<System.DateTime> LastNoteEntryDateTime
         {
             get; set;
         }
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = "LastNote.ChatEntryCreator")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.ChatEntryCreator")]
         [NonUIProperty()]
         public System.String LastNoteEntryUserName
         {
@@ -399,14 +399,14 @@ select 1 hasWriteAccess
         /// checked in both directions of RelatedCase. Relations to cases the user cannot read are
         /// hidden.
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = @"select 1 where exists (select * from RelatedCase where (CaseNodeId = F2Case.NodeId and exists (select top 1 Write from dbo.AccessRights(RelatedCaseNodeId, @Staffid) where [Read] = 1)) or (RelatedCaseNodeId = F2Case.NodeId and exists (select top 1 Write from dbo.AccessRights(CaseNodeId, @Staffid) where [Read] = 1)))")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select 1 where exists (select * from RelatedCase where (CaseNodeId = F2Case.NodeId and exists (select top 1 Write from dbo.AccessRights(RelatedCaseNodeId, @Staffid) where [Read] = 1)) or (RelatedCaseNodeId = F2Case.NodeId and exists (select top 1 Write from dbo.AccessRights(CaseNodeId, @Staffid) where [Read] = 1)))")]
         [NonUIProperty()]
         public bool HasCaseRelations { get; set; }
         #endregion
 
         #region Task guidance/node locks
 
-        [Mapping(MappingLoadKind.Load, Sql = @"select LockId from NodeLock where NodeId = F2Case.NodeId")]
+        [Mapping(Field.Derived, Sql = @"select LockId from NodeLock where NodeId = F2Case.NodeId")]
         [NonUIProperty()]
         public int? NodeLockId { get; set; }
 
@@ -414,31 +414,31 @@ select 1 hasWriteAccess
         /// Any NodeLock row for this node makes the case locked, whatever the lock id. The edit,
         /// close and reopen checks all refuse a locked case before looking at anything else.
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public bool NodeIsLocked { get { return NodeLockId != null; } }
 
-        [Mapping(MappingLoadKind.Load, Sql = @"TaskGuide.Title")]
+        [Mapping(Field.Derived, Sql = @"TaskGuide.Title")]
         [NonUIProperty()]
         public string TaskGuideTitle { get; set; }
 
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public string TaskGuideTypeName { get { return TaskGuideTitle; } }
 
         /// <summary>
         /// Null means no task guide was joined in. An empty title still counts as having one.
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public bool HasTaskGuide { get { return TaskGuideTitle != null; } }
 
-        [Mapping(MappingLoadKind.Load, Sql = @"TaskGuide.TaskGuideKey")]
+        [Mapping(Field.Derived, Sql = @"TaskGuide.TaskGuideKey")]
         [NonUIProperty()]
         public string TaskGuideKey { get; set; }
 
-        [Mapping(MappingLoadKind.Load, Sql = @"TaskGuide.Localize")]
+        [Mapping(Field.Derived, Sql = @"TaskGuide.Localize")]
         [NonUIProperty()]
         public bool TaskGuideLocalize { get; set; }
 
-        [Mapping(MappingLoadKind.Load, Sql = @"TaskGuide.TabHeaderText")]
+        [Mapping(Field.Derived, Sql = @"TaskGuide.TabHeaderText")]
         public string TaskGuideTabHeaderText { get; set; }
 
         /// <summary>
@@ -446,7 +446,7 @@ select 1 hasWriteAccess
         /// TaskGuideKey change after the first read, the cached result stays.
         /// </summary>
         private string _localizedTaskGuideTitle = null;
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public string LocalizedTaskGuideTitle
         {
             get
@@ -465,19 +465,19 @@ select 1 hasWriteAccess
 
         #region F2-specific metadata
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = @"select TOP 1 1 from Meeting where F2Case_NodeId = F2Case.NodeId and MeetingType = 0")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select TOP 1 1 from Meeting where F2Case_NodeId = F2Case.NodeId and MeetingType = 0")]
         [NonUIProperty()]
         public bool HasMeeting { get; set; }
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = @"select TOP 1 1 from BOMCase where NodeId = F2Case.NodeId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select TOP 1 1 from BOMCase where NodeId = F2Case.NodeId")]
         [NonUIProperty()]
         public bool HasBOM { get; set; }
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = @"select TOP 1 1 from Meeting where F2Case_NodeId = F2Case.NodeId and MeetingType = 1")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select TOP 1 1 from Meeting where F2Case_NodeId = F2Case.NodeId and MeetingType = 1")]
         [NonUIProperty()]
         public bool HasF2Manager { get; set; }
 
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = @"select TOP 1 1 from PublicDisclosure where Case_NodeId = F2Case.NodeId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select TOP 1 1 from PublicDisclosure where Case_NodeId = F2Case.NodeId")]
         [NonUIProperty()]
         public bool HasPublicDisclosure { get; set; }
         #endregion
@@ -488,7 +488,7 @@ select 1 hasWriteAccess
         /// searching on published cases - no longer relevant, but still used
         /// to mark the case as restricted).
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public bool HasAccessRestriction { get => !AccessInherit; }
 
         /// <summary>
@@ -496,14 +496,14 @@ select 1 hasWriteAccess
         /// </summary>
         [NonUIProperty()]
         public string SupplementaryCaseWorkerNames { get; set; }
-        [Mapping(MappingLoadKind.Load, Sql = "CaseGUID")]
+        [Mapping(Field.Derived, Sql = "CaseGUID")]
         [NonUIProperty()]
         public Guid CaseGUID { get; set; }
 
         /// <summary>
         /// Property for fetching the navigation url that is set in the NodeNavigationItem table for this case
         /// </summary>
-        [Mapping(MappingLoadKind.Load, IgnoreForUpdate = true, Sql = @"SELECT NavigationUrl from NodeNavigationItem WHERE NodeNavigationItem.NodeId = F2Case.NodeId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"SELECT NavigationUrl from NodeNavigationItem WHERE NodeNavigationItem.NodeId = F2Case.NodeId")]
         public string NavigationUrl { get; set; }
 
         public F2Case()
@@ -578,25 +578,25 @@ select 1 hasWriteAccess
         /// <summary>
         /// The case number matching patern.
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public static string CaseNumberRegexPattern { get; }
 
         /// <summary>
         /// The case number matching pattern, but preceded by and followed by a word-boundary-token "\b"
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public static string WordDelimitedCaseNumberRegexPattern { get; }
 
         /// <summary>
         /// The case number matching pattern, but preceded by a "^" and followed by a "$"
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         public static string StringDelimitedCaseNumberRegexPattern { get; }
 
         /// <summary>
         /// The case number matching regular expression
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         static public Regex CaseNumberRegex
         {
             get;
@@ -605,7 +605,7 @@ select 1 hasWriteAccess
         /// <summary>
         /// The case number matching regular expression, but both preceded by and followed by a word-boundary-token "\b"
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         static public Regex WordDelimitedCaseNumberRegex
         {
             get;
@@ -614,7 +614,7 @@ select 1 hasWriteAccess
         /// <summary>
         /// The case number matching regular expression, but both preceded by a "^" and followed by a "$"
         /// </summary>
-        [Mapping(MappingLoadKind.Store)]
+        [Mapping(Field.Simple)]
         static public Regex StringDelimitedCaseNumberRegex
         {
             get;

@@ -113,7 +113,7 @@ namespace PrivaVia.Product.F2.Common
         }
 
         [NonUIProperty]
-        [Mapping(Field.Key, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
         [Protobuf]
         [Version(1, 0)]
         public long Id { get; set; }
@@ -125,7 +125,7 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Only gets a title when the parent node has type 14; for any other parent this is null.
         /// </summary>
-        [Mapping(Field.Loaded, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
 case when parentNode.nodeType = 14 then 
   (select EsdhDossierBase.title from EsdhDossierBase where EsdhDossierBase.nodeId = parentNode.id)
 else
@@ -141,12 +141,12 @@ end")]
         /// The latest entry's text is cut to 1000 characters and compared with a case and accent
         /// insensitive collation, so the stored text may be longer than this.
         /// </summary>
-        [Mapping(Field.Loaded, Sql = "SUBSTRING(LastEntry.Text COLLATE Latin1_General_100_CI_AI_SC,1,1000)")]
+        [Mapping(Field.Derived, Sql = "SUBSTRING(LastEntry.Text COLLATE Latin1_General_100_CI_AI_SC,1,1000)")]
         [Protobuf]
         [Version(1, 0)]
         public string Description { get; set; }
 
-        [Mapping(Field.Loaded, Sql = "LastEntry.Id")]
+        [Mapping(Field.Derived, Sql = "LastEntry.Id")]
         [Version(1, 0)]
         public long LatestEntryId { get; set; }
 
@@ -165,7 +165,7 @@ end")]
         /// Ordering by seen ascending makes any unseen row win. If the user matches several doc ids
         /// and one of them has not seen the chat, the chat counts as unseen.
         /// </summary>
-        [Mapping(Field.Loaded, Sql = "select top 1 seen from chatParticipants where chatId = chat.Id and (userDocId in (SELECT T.C.value('@id', 'Int') id FROM @myDocIdsAsXml.nodes('/List/Value') T(C))) ORDER BY seen")]
+        [Mapping(Field.Derived, Sql = "select top 1 seen from chatParticipants where chatId = chat.Id and (userDocId in (SELECT T.C.value('@id', 'Int') id FROM @myDocIdsAsXml.nodes('/List/Value') T(C))) ORDER BY seen")]
         [Protobuf]
         [Version(1, 0)]
         public bool SeenByCurrentUser { get; set; }
@@ -174,7 +174,7 @@ end")]
         /// True when any of the current user's doc ids is a participant; with no matching row the
         /// value stays false.
         /// </summary>
-        [Mapping(Field.Loaded, Sql = "select top 1 1 from chatParticipants where chatId = chat.Id and (userDocId in (SELECT T.C.value('@id', 'Int') id FROM @myDocIdsAsXml.nodes('/List/Value') T(C)))")]
+        [Mapping(Field.Derived, Sql = "select top 1 1 from chatParticipants where chatId = chat.Id and (userDocId in (SELECT T.C.value('@id', 'Int') id FROM @myDocIdsAsXml.nodes('/List/Value') T(C)))")]
         [Protobuf]
         [Version(1, 0)]
         public bool IsChatParticipant { get; set; }
@@ -183,23 +183,23 @@ end")]
         /// Muted means the mute end lies in the future at query time, so a mute expires without any
         /// write. A null MuteEndDate counts as not muted.
         /// </summary>
-        [Mapping(Field.Loaded, Sql = @"SELECT CASE WHEN MuteEndDate > GETDATE() THEN 1 ELSE 0 END
+        [Mapping(Field.Derived, Sql = @"SELECT CASE WHEN MuteEndDate > GETDATE() THEN 1 ELSE 0 END
                                     FROM (select top 1 MuteEndDate from chatParticipants where chatId = chat.Id and userDocId = @userDocId) as t")]
         [Protobuf]
         [Version(1, 0)]
         public bool Muted { get; set; }
 
-        [Mapping(Field.Loaded, Sql = "LastEntry.TimeStamp")]
+        [Mapping(Field.Derived, Sql = "LastEntry.TimeStamp")]
         [Protobuf]
         [Version(1, 0)]
         public DateTime LastEntriesDateTime { get; set; }
 
-        [Mapping(Field.Loaded, Sql = "LastEntry.ChatEntryCreator")]
+        [Mapping(Field.Derived, Sql = "LastEntry.ChatEntryCreator")]
         [Protobuf]
         [Version(1, 0)]
         public string LastEntriesChatParticipant { get; set; }
 
-        [Mapping(Field.Loaded, Sql = "LastEntry.UserDocId")]
+        [Mapping(Field.Derived, Sql = "LastEntry.UserDocId")]
         public int LastEntriesChatParticipantDocId { get; set; }
 
         /// <summary>
@@ -207,7 +207,7 @@ end")]
         /// by ", ". For example "AB, CD". The stuff call strips the leading ", ". Initials fall
         /// back to ones derived from the name when blank.
         /// </summary>
-        [Mapping(Field.Loaded, Sql = @"SELECT stuff((
+        [Mapping(Field.Derived, Sql = @"SELECT stuff((
 	                                    select TOP 7 ', ' + 
 	                                      CASE
 	                                        WHEN [user].DocTitle is not null
@@ -238,11 +238,11 @@ end")]
         /// doc title is shown instead of initials. Otherwise the initials list is upper-cased. An
         /// empty or null backing field stays null.
         /// </summary>
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Version(2, 0)]
         public string ParticipantsAsTitle => !string.IsNullOrEmpty(ParticipantsAsTitleBackingField) && ParticipantsAsTitleBackingField.Split(',').Length == 1 ? ChatParticipantDocTitles : ParticipantsAsTitleBackingField?.ToUpper();
 
-        [Mapping(Field.Loaded, Sql = "SELECT COUNT(*) FROM ChatParticipants WHERE ChatId = chat.Id")]
+        [Mapping(Field.Derived, Sql = "SELECT COUNT(*) FROM ChatParticipants WHERE ChatId = chat.Id")]
         [Protobuf]
         [Version(1, 0)]
         public int NumberOfChatParticipants { get; set; }
@@ -251,7 +251,7 @@ end")]
         /// Same participant selection and order as ParticipantsAsTitleBackingField, but with full
         /// doc titles. ParticipantsAsTitle relies on both lists matching.
         /// </summary>
-        [Mapping(Field.Loaded, Sql = @"SELECT stuff((
+        [Mapping(Field.Derived, Sql = @"SELECT stuff((
 	                                    select TOP 7 ', ' + 
                                         CASE
 	                                        WHEN [User].docTitle is not null THEN [User].docTitle
@@ -277,7 +277,7 @@ end")]
         /// <summary>
         /// Derived from Type; setting Type is the only way to change it.
         /// </summary>
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Protobuf]
         [Version(1, 0)]
         public bool IsNote => Type == F2ChatTypes.Note;
@@ -286,12 +286,12 @@ end")]
         [Version(1, 0)]
         public F2ChatTypes Type { get; set; }
 
-        [Mapping(Field.Loaded, Sql = "select nodeType from node where id = DossierId")]
+        [Mapping(Field.Derived, Sql = "select nodeType from node where id = DossierId")]
         [Protobuf]
         [Version(1, 0)]
         public NodeTypes ParentNodeType { get; set; }
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Protobuf]
         [Version(1, 0)]
         public bool ParentIsDossier
@@ -302,7 +302,7 @@ end")]
             }
         }
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Protobuf]
         [Version(1, 0)]
         public bool ParentIsCase
@@ -313,7 +313,7 @@ end")]
             }
         }
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Protobuf]
         [Version(1, 0)]
         public F2ChatReadState CurrentReadState
@@ -328,7 +328,7 @@ end")]
         /// For a dossier parent (type 14) the case is the dossier's parent node; otherwise the
         /// parent itself is treated as the case.
         /// </summary>
-        [Mapping(Field.Loaded, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
 (case when parentNode.nodetype = 14 then
   (select ecb.nodeId from EsdhCaseBase ecb where ecb.nodeid = parentNode.Parentid)
 else
@@ -338,7 +338,7 @@ else
         [Version(1, 0)]
         public long? CaseNodeId { get; set; }
 
-        [Mapping(Field.Loaded, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
 (case when parentNode.nodetype = 14 then
   (select F2Case.F2CaseNumber from F2Case where F2Case.nodeId = parentNode.Parentid)
 else
@@ -348,7 +348,7 @@ else
         [Version(1, 0)]
         public string CaseNumber { get; set; }
 
-        [Mapping(Field.Loaded, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
 (case when parentNode.nodetype = 14 then
   (select ecb.title from EsdhCaseBase ecb where ecb.nodeId = parentNode.Parentid)
 else
@@ -359,7 +359,7 @@ else
         public string CaseTitle { get; set; }
 
         [NonUIProperty]
-        [Mapping(Field.Loaded, Sql = "select 1 from NodeLock where NodeId = Chat.DossierId")]
+        [Mapping(Field.Derived, Sql = "select 1 from NodeLock where NodeId = Chat.DossierId")]
         [Protobuf(AsReference = true)]
         [Version(1, 0)]
         public bool NodeIsLocked { get; set; }

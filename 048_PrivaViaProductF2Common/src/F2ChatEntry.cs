@@ -17,7 +17,7 @@ namespace PrivaVia.Product.F2.Common
 
         public int UserDocId { get; set; }
 
-        [Mapping(Field.IgnoreForDoc, Sql = "select top 1 doctitle from [user] where [user].userid = ChatEntry.UserDocId")]
+        [Mapping(Field.Derived, Sql = "select top 1 doctitle from [user] where [user].userid = ChatEntry.UserDocId")]
         public string UserName { get; set; }
 
         /// <summary>
@@ -25,14 +25,14 @@ namespace PrivaVia.Product.F2.Common
         /// </summary>
         public int? WrittenByUserStaffId { get; set; }
 
-        [Mapping(Field.IgnoreForDoc, Sql = "select top 1 doctitle from [user] where [user].StaffId = ChatEntry.WrittenByUserStaffId")]
+        [Mapping(Field.Derived, Sql = "select top 1 doctitle from [user] where [user].StaffId = ChatEntry.WrittenByUserStaffId")]
         public string WrittenByUserName { get; set; }
 
         public string Text { get; set; }
 
         public DateTime TimeStamp { get; set; }
 
-        [Mapping(Field.IgnoreForDoc, IgnoreForUpdate = true, Sql = "SELECT TOP 1 1 FROM PartyPicture WHERE PartyDocId = ChatEntry.UserDocId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SELECT TOP 1 1 FROM PartyPicture WHERE PartyDocId = ChatEntry.UserDocId")]
         public bool UserHasPartyPicture { get; set; }
 
         #endregion

@@ -13,7 +13,7 @@ namespace PrivaVia.Product.F2.Common
     public class F2ChatParticipant : ICollectionViewItemIdentifier
     {
         [NonUIProperty]
-        [Mapping(Field.Key, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
         [Protobuf]
         [Version(1, 0)]
         public long Id { get; set; }
@@ -46,7 +46,7 @@ namespace PrivaVia.Product.F2.Common
         /// A mute end anywhere within the last second of DateTime.MaxValue counts as indefinite, so
         /// a value that lost sub-second precision still matches.
         /// </summary>
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Protobuf]
         [Version(1, 0)]
         public bool MutedIndefinitely => DateTimeMaxEqualsDate(MuteEndDate);
@@ -55,27 +55,27 @@ namespace PrivaVia.Product.F2.Common
         /// Dereferences Party, so it throws when Party has not been set, for example after the
         /// (chatId, userDocId) constructor.
         /// </summary>
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Protobuf]
         [Version(1, 0)]
         public string UserName => this.Party.DisplayTitle;
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Protobuf(AsReference = true)]
         [Version(1, 0)]
         public ChatParty Party { get; set; }
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Protobuf]
         [Version(1, 0)]
         public bool IsActive => this.Party.Active;
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         [Protobuf]
         [Version(2, 2)]
         public bool GiveParticipantDossierWriteAccess { get; set; }
 
-        [Mapping(Field.Loaded, IgnoreForUpdate = true, Sql = "SELECT TOP 1 1 FROM PartyPicture WHERE PartyDocId = UserDocId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SELECT TOP 1 1 FROM PartyPicture WHERE PartyDocId = UserDocId")]
         [Protobuf]
         [Version(2, 21)]
         public bool HasPartyPicture { get; set; }

@@ -310,7 +310,7 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Display display title for sender
         /// </summary>
-        [Mapping(Field.DtoProperty), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public string SenderDisplayTitle
         {
             get
@@ -359,7 +359,7 @@ namespace PrivaVia.Product.F2.Common
         /// Used to indicate that a new version is beeing creatged. This will cause new documents to be added to the new version instead of the current version
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.DtoProperty)]
+        [Mapping(Field.Ignored)]
         public bool IsNewVersionUnderConstruction { get; set; }
 
         /// <summary>
@@ -386,7 +386,7 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// The number of versions the dossier has
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "SELECT count(*) numberOfVersions from F2Dossier dossiers where dossiers.activeNodeId = F2Dossier.activeNodeId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SELECT count(*) numberOfVersions from F2Dossier dossiers where dossiers.activeNodeId = F2Dossier.activeNodeId")]
         [ProtoMember(10)]
         public int NumberOfVersions { get; set; }
 
@@ -401,7 +401,7 @@ namespace PrivaVia.Product.F2.Common
         /// </summary>
         [NonUIProperty]
         [ProtoMember(13)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"
 IsNull((Select top 1 1 from Documents 
   join Node on Node.id=Documents.NodeId 
   where ParentId = F2Dossier.NodeId AND F2DocumentType=1 And Active=1 And FileExtension='.ics'),0)")]
@@ -416,14 +416,14 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Dossier mark for matching it to a specific case set by the user
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "F2Case.F2CaseNumber"), LogProperty]
+        [Mapping(Field.Derived, Sql = "F2Case.F2CaseNumber"), LogProperty]
         [ProtoMember(15)]
         public string F2CaseNumber { get; set; }
 
         /// <summary>
         /// Calculated name of the responsible unit, showed on lists when the access type is unit
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "responsibleUnitParty.Name")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "responsibleUnitParty.Name")]
         [ProtoMember(16)]
         public string ResponsibleUnit { get; set; }
 
@@ -431,21 +431,21 @@ IsNull((Select top 1 1 from Documents
         /// Calculated name of the person that is patit of an involved access type, showed on lists
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "caseWorkerParty.Name")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "caseWorkerParty.Name")]
         [ProtoMember(17)]
         public string CaseWorker { get; set; }
 
         /// <summary>
         /// Calculated name of the unit or person resposible for the dossier, showed on lists. For performance on client
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "isnull( caseWorkerParty.Name, responsibleUnitParty.Name)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull( caseWorkerParty.Name, responsibleUnitParty.Name)")]
         [ProtoMember(18)]
         public string ResponsibleName { get; set; }
 
         /// <summary>
         /// Docid on the unit responsible organization
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "responsibleUnitParty.DocId"), NonUIProperty]
+        [Mapping(Field.Derived, Sql = "responsibleUnitParty.DocId"), NonUIProperty]
         [ProtoMember(19)]
         public int? ResponsibleUnitId { get; set; }
 
@@ -453,7 +453,7 @@ IsNull((Select top 1 1 from Documents
         /// Docid the the person resposible party item
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, Sql = "caseWorkerParty.docId")]
+        [Mapping(Field.Derived, Sql = "caseWorkerParty.docId")]
         [ProtoMember(20)]
         public int? CaseWorkerId { get; set; }
 
@@ -461,7 +461,7 @@ IsNull((Select top 1 1 from Documents
         /// Id of the responsible person or unit
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, Sql = "isnull( caseWorkerParty.docId, responsibleUnitParty.docId)")]
+        [Mapping(Field.Derived, Sql = "isnull( caseWorkerParty.docId, responsibleUnitParty.docId)")]
         [ProtoMember(21)]
         public int? ResponsibleId { get; set; }
 
@@ -470,7 +470,7 @@ IsNull((Select top 1 1 from Documents
         /// True if the the responsible unit have seen the document, if caseWorker is null
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "isnull( caseWorkerParty.dossierRead, responsibleUnitParty.dossierRead)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull( caseWorkerParty.dossierRead, responsibleUnitParty.dossierRead)")]
         [ProtoMember(22)]
         public bool? SeenByResponsible { get; set; }
 
@@ -478,7 +478,7 @@ IsNull((Select top 1 1 from Documents
         /// True if the person responsible have seen the document, if caseWorker is null
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "caseWorkerParty.dossierRead")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "caseWorkerParty.dossierRead")]
         [ProtoMember(23)]
         public bool? SeenByCaseWorker { get; set; }
 
@@ -486,7 +486,7 @@ IsNull((Select top 1 1 from Documents
         /// The sender name, the one with the letter icon
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "senderParty.Name")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "senderParty.Name")]
         [ProtoMember(24)]
         public string SenderName { get; set; }
 
@@ -495,7 +495,7 @@ IsNull((Select top 1 1 from Documents
         /// This name is used for mail templates.
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"select name 
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select name 
                 from nodeParty 
                where PartyType = 11 and nodeParty.nodeId=f2dossier.Nodeid
                  and nodeParty.active = 1")]
@@ -507,7 +507,7 @@ IsNull((Select top 1 1 from Documents
         /// This email is used for mail templates.
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"select eMail 
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select eMail 
                 from nodeParty 
                where PartyType = 11 and nodeParty.nodeId=f2dossier.Nodeid
                  and nodeParty.active = 1")]
@@ -517,7 +517,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Message for current user in the last chat on this dossier
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "SUBSTRING(LastChat.ChatText COLLATE Latin1_General_100_CI_AI_SC,1,1000)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SUBSTRING(LastChat.ChatText COLLATE Latin1_General_100_CI_AI_SC,1,1000)")]
         [NonUIProperty]
         [ProtoMember(28)]
         public string ChatMessageForMe { get; set; }
@@ -526,7 +526,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Have the message for current user in the last chat on this dossier been seen 
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastChat.ChatSeen")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastChat.ChatSeen")]
         [NonUIProperty]
         [ProtoMember(29)]
         public bool? LastChatSeen { get; set; }
@@ -534,7 +534,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Have the message for current user in the last chat on this dossier been unread 
         /// </summary>
-        [Mapping(Field.DtoProperty)]
+        [Mapping(Field.Ignored)]
         [NonUIProperty]
         public bool HasNewChatMessageForMe => LastChatSeen != null && !LastChatSeen.Value;
         
@@ -542,7 +542,7 @@ IsNull((Select top 1 1 from Documents
         /// Id of the last unread chat entry if that is the most important chat on the dossier. 
         /// This lets you jump to the first unread chat entry. 
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastChat.ChatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastChat.ChatId")]
         [NonUIProperty]
         [ProtoMember(30)]
         public long? MostImportantChatMessageChatId { get; set; }
@@ -550,7 +550,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Mail send date of the last reply on this dossier
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"
          select top 1 dosbase.mailsenddate 
            from esdhdossierbase dosbase
            join node on node.id=dosbase.nodeid and deleted is null and binnedby is null
@@ -564,7 +564,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Mail send date of the last forward from this dossier
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"
          select top 1 dosbase.mailsenddate --
            from esdhdossierbase  dosbase
            join node on node.id=dosbase.nodeid and deleted is null and binnedby is null
@@ -578,7 +578,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Are there any unread endorsements on the dossier
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"ISNULL((SELECT top 1 1 FROM Endorsement WHERE NodeId = f2dossier.Nodeid and SeenDate is null), 0 )")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"ISNULL((SELECT top 1 1 FROM Endorsement WHERE NodeId = f2dossier.Nodeid and SeenDate is null), 0 )")]
         [NonUIProperty]
         [ProtoMember(33)]
         public bool HasUnseenEndorsements { get; set; }
@@ -586,7 +586,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Are there any unread 'requisitioner anmodninger' on the dossier
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"
        CASE
        WHEN Requisition.id is not null 
             THEN ISNULL((SELECT top 1 1 FROM Requisition WHERE nodeId = f2dossier.Nodeid AND SeenDate is null AND RetractedDate is null AND ExecutedDate is null AND AnswerSent=0 AND AssessedDate is null), 0 )
@@ -604,7 +604,7 @@ IsNull((Select top 1 1 from Documents
         /// Number of active endorsements on a dossier
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "SELECT COUNT(*) FROM Endorsement WHERE nodeId = node.Id")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SELECT COUNT(*) FROM Endorsement WHERE nodeId = node.Id")]
         [ProtoMember(35)]
         public int EndorsementCount { get; set; }
 
@@ -612,7 +612,7 @@ IsNull((Select top 1 1 from Documents
         /// The type for the nodeInfo entity set for client only scenarios
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "F2NodeInfo.NodeInfoType")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "F2NodeInfo.NodeInfoType")]
         [ProtoMember(37)]
         public NodeInfoTypes? NodeInfoType { get; set; }
 
@@ -620,7 +620,7 @@ IsNull((Select top 1 1 from Documents
         /// The description for the nodeInfo entity set for client only scenarios
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "F2NodeInfo.InfoFrom")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "F2NodeInfo.InfoFrom")]
         [ProtoMember(38)]
         public string NodeInfoFrom { get; set; }
 
@@ -628,14 +628,14 @@ IsNull((Select top 1 1 from Documents
         /// The description for the nodeInfo entity set for client only scenarios
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "F2NodeInfo.Description")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "F2NodeInfo.Description")]
         public string NodeInfoSerializedDescription { get; set; }
 
         /// <summary>
         /// The description in the current dossier version for all its related nodeInfos
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.DtoProperty)]
+        [Mapping(Field.Ignored)]
         [ProtoMember(39)]
         public string NodeInfoDescription { get; set; }
 
@@ -660,7 +660,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Match the dossier after seach terms
         /// </summary>
-        [Mapping(Field.DtoProperty)]
+        [Mapping(Field.Ignored)]
         [NonUIProperty]
         [ProtoMember(49)]
         public bool MatchesSearch { get; set; }
@@ -680,7 +680,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Dossier keywords
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "F2Case.Keywords")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "F2Case.Keywords")]
         [ProtoMember(52)]
         public string CaseKeyWords { get; set; }
 
@@ -694,7 +694,7 @@ IsNull((Select top 1 1 from Documents
         /// RequisitionType
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, Sql = "CASE WHEN Requisition.id is not null THEN 2 WHEN OldRequisition.id is null THEN 0 ELSE 1 END")]
+        [Mapping(Field.Derived, Sql = "CASE WHEN Requisition.id is not null THEN 2 WHEN OldRequisition.id is null THEN 0 ELSE 1 END")]
         [ProtoMember(54)]
         public RequisitionTypes RequisitionType { get; set; }
 
@@ -702,14 +702,14 @@ IsNull((Select top 1 1 from Documents
         /// RequisitionId
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, Sql = "Requisition.id")]
+        [Mapping(Field.Derived, Sql = "Requisition.id")]
         [ProtoMember(55)]
         public long? RequisitionId { get; set; }
 
         /// <summary>
         /// RequisitionStatusTypes
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = @"Case 
+        [Mapping(Field.Derived, Sql = @"Case 
                                       when Requisition.RetractedDate is not null then 3 
                                       when (Requisition.Approved = 1 and Requisition.AssessedDate is not null) then 7
                                       when Requisition.AssessedDate is not null then 6
@@ -727,14 +727,14 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// RequisitionDeadline
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "Requisition.deadLine")]
+        [Mapping(Field.Derived, Sql = "Requisition.deadLine")]
         [ProtoMember(57)]
         public DateTime? RequisitionDeadline { get; set; }
 
         /// <summary>
         /// RequisitionCreatedByOrganizationId
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "select orgId from  membership where id = Requisition.createdByMembershipId")]
+        [Mapping(Field.Derived, Sql = "select orgId from  membership where id = Requisition.createdByMembershipId")]
         [NonUIProperty]
         [ProtoMember(58)]
         public int? RequisitionCreatedByOrganizationId { get; set; }
@@ -742,7 +742,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// RequisitionCreatedByName
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "select doctitle from doc where Id = Requisition.createdByDocId")]
+        [Mapping(Field.Derived, Sql = "select doctitle from doc where Id = Requisition.createdByDocId")]
         [ProtoMember(59)]
         public string RequisitionCreatedByName { get; set; }
 
@@ -756,7 +756,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Gets or sets the letter date. If the dossier date is not available then it will take the first non-null of MailReceivedDate and MailSendDate.
         /// </summary>
-        [Mapping(Field.DtoProperty)]
+        [Mapping(Field.Ignored)]
         public DateTime? LetterDate
         {
             // The letter date falls back to the received date and then the send date. The setter
@@ -770,7 +770,7 @@ IsNull((Select top 1 1 from Documents
         /// Document HasDocumentError
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
 ( isnull(( 
           select top 1 1 
             from node
@@ -786,34 +786,34 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// Check if this is a private dossier, that is not a sent email
         /// </summary>
-        [Mapping(Field.DtoProperty), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool IsPrivate => ArchiveLocation == ArchiveLocationType.Private;
 
 
         /// <summary>
         /// Check if this is in the library, is not sent either
         /// </summary>
-        [Mapping(Field.DtoProperty), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool InLibrary => ArchiveLocation == ArchiveLocationType.Library;
 
 
         /// <summary>
         /// Is the dossier archived
         /// </summary>
-        [Mapping(Field.DtoProperty), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool InArchive => ArchiveLocation == ArchiveLocationType.Normal;
 
 
         /// <summary>
         /// Is the dossier archived and not DOR
         /// </summary>
-        [Mapping(Field.DtoProperty), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool InArchiveAndNotDeleted => InArchive && !IsBinned && !InCurrentUsersBin;
 
         /// <summary>
         /// Is the dossier binned / deleted
         /// </summary>
-        [Mapping(Field.DtoProperty), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool IsBinned => BinnedDate != null;
 
         /// <summary>
@@ -827,7 +827,7 @@ IsNull((Select top 1 1 from Documents
         /// <summary>
         /// indicating that the current users can write to the dossier node, based on nodeAccessLookup
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
 ISNULL(
 (select 
     CASE WHEN sum(Write) = count(*) THEN 1 ELSE 0 END
@@ -862,7 +862,7 @@ ISNULL(
         /// <summary>
         /// indicating that the current users has admin rights on some subnodes
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = @"ISNULL((select top 1 AdminSubnodes from dbo.AccessRights(f2dossier.NodeId, @Staffid)), 0)")]
+        [Mapping(Field.Derived, Sql = @"ISNULL((select top 1 AdminSubnodes from dbo.AccessRights(f2dossier.NodeId, @Staffid)), 0)")]
         [NonUIProperty]
         [ProtoMember(70)]
         public bool HasDocumentWriteAccess { get; set; }
@@ -870,7 +870,7 @@ ISNULL(
         /// <summary>
         /// The help status for a dossier case
         /// </summary>
-        [Mapping(Field = Field.Default, ColumnName = "FormalDossier")]
+        [Mapping(Field = Field.Simple, ColumnName = "FormalDossier")]
         [ProtoMember(72)]
         public bool CaseHelp { get; set; }
 
@@ -886,35 +886,35 @@ ISNULL(
         /// <summary>
         /// Dossier will sort on this date, available for chat datoe, reminder dates etc
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "DossierLocation.SortDate")]
+        [Mapping(Field.Derived, Sql = "DossierLocation.SortDate")]
         [ProtoMember(74)]
         public DateTime? ListDate { get; set; }
 
         /// <summary>
         /// Personal deadline on a dossier
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "personalLocation.Deadline")]
+        [Mapping(Field.Derived, Sql = "personalLocation.Deadline")]
         [ProtoMember(75)]
         public DateTime? MyDeadline { get; set; }
 
         /// <summary>
         /// Unit's deadline on a dossier
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "unitLocation.Deadline")]
+        [Mapping(Field.Derived, Sql = "unitLocation.Deadline")]
         [ProtoMember(76)]
         public DateTime? MyUnitDeadline { get; set; }
 
         /// <summary>
         /// Deadline of the receiver registration
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "isnull(receiverUnitRegParty.deadline, receiverEmployeeRegParty.deadline)")]
+        [Mapping(Field.Derived, Sql = "isnull(receiverUnitRegParty.deadline, receiverEmployeeRegParty.deadline)")]
         [ProtoMember(77)]
         public DateTime? ReceiverRegistrationDeadlineDate { get; set; }
 
         /// <summary>
         /// Name of the receiver registration
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "isnull(receiverUnitRegParty.Name, receiverEmployeeRegParty.Name)")]
+        [Mapping(Field.Derived, Sql = "isnull(receiverUnitRegParty.Name, receiverEmployeeRegParty.Name)")]
         [ProtoMember(78)]
         public string ReceiverRegistrationName { get; set; }
 
@@ -922,28 +922,28 @@ ISNULL(
         /// My personal flag id, null if none
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, Sql = "personalFlag.id")]
+        [Mapping(Field.Derived, Sql = "personalFlag.id")]
         [ProtoMember(135)]
         public int MyFlagId { get; set; }
 
         /// <summary>
         /// My personal flag
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "personalFlag.title")]
+        [Mapping(Field.Derived, Sql = "personalFlag.title")]
         [ProtoMember(79)]
         public string MyFlag { get; set; }
 
         /// <summary>
         /// Color of my personal flag
         /// </summary>
-        [NonUIProperty, Mapping(Field.ReadOnly, Sql = "personalFlag.RelatedColor"), ProtoMember(80)]
+        [NonUIProperty, Mapping(Field.Derived, Sql = "personalFlag.RelatedColor"), ProtoMember(80)]
         public string MyFlagColor { get; set; }
 
         /// <summary>
         /// Priority of the personal flag
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, Sql = "personalFlag.priority")]
+        [Mapping(Field.Derived, Sql = "personalFlag.priority")]
         [ProtoMember(81)]
         public int? MyFlagPriority { get; set; }
 
@@ -951,27 +951,27 @@ ISNULL(
         /// My unit's flag id, null if none
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, Sql = "unitFlag.id")]
+        [Mapping(Field.Derived, Sql = "unitFlag.id")]
         [ProtoMember(82)]
         public int MyUnitFlagId { get; set; }
 
         /// <summary>
         /// My user's unit flag
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "unitFlag.title")]
+        [Mapping(Field.Derived, Sql = "unitFlag.title")]
         [ProtoMember(83)]
         public string MyUnitFlag { get; set; }
 
         /// <summary>
         /// Color of my unit's flag
         /// </summary>
-        [NonUIProperty, Mapping(Field.ReadOnly, Sql = "unitFlag.RelatedColor"), ProtoMember(84)]
+        [NonUIProperty, Mapping(Field.Derived, Sql = "unitFlag.RelatedColor"), ProtoMember(84)]
         public string MyUnitFlagColor { get; set; }
 
         /// <summary>
         /// Priority of my unit's flag
         /// </summary>
-        [NonUIProperty, Mapping(Field.ReadOnly, Sql = "unitFlag.priority")]
+        [NonUIProperty, Mapping(Field.Derived, Sql = "unitFlag.priority")]
         [ProtoMember(85)]
         public int? MyUnitFlagPriority { get; set; }
 
@@ -985,35 +985,35 @@ ISNULL(
         /// <summary>
         /// Get the user that binned the dossier as displaytitle
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "SELECT docTitle from [user] where [user].StaffId = node.BinnedBy")]
+        [Mapping(Field.Derived, Sql = "SELECT docTitle from [user] where [user].StaffId = node.BinnedBy")]
         [ProtoMember(87)]
         public string BinnedByName { get; set; }
 
         /// <summary>
         /// The remind date for current user
         /// </summary>
-        [NonUIProperty, Mapping(Field.ReadOnly, Sql = "SELECT top 1 RemindDate from [F2Reminder] where dossierId=f2dossier.Nodeid and userId=@userDocId and dismissed is null order by remindDate desc")]
+        [NonUIProperty, Mapping(Field.Derived, Sql = "SELECT top 1 RemindDate from [F2Reminder] where dossierId=f2dossier.Nodeid and userId=@userDocId and dismissed is null order by remindDate desc")]
         [ProtoMember(88)]
         public DateTime? Reminder_RemindDate { get; set; }
 
         /// <summary>
         /// The Description in the remindDate for current user
         /// </summary>
-        [NonUIProperty, Mapping(Field.ReadOnly, Sql = "SELECT  top 1 Description from [F2Reminder] where dossierId=f2dossier.Nodeid and userId=@userDocId and dismissed is null  order by remindDate desc")]
+        [NonUIProperty, Mapping(Field.Derived, Sql = "SELECT  top 1 Description from [F2Reminder] where dossierId=f2dossier.Nodeid and userId=@userDocId and dismissed is null  order by remindDate desc")]
         [ProtoMember(89)]
         public string Reminder_Description { get; set; }
 
         /// <summary>
         /// The snoozetime for the current user
         /// </summary>
-        [NonUIProperty, Mapping(Field.ReadOnly, Sql = "SELECT  top 1 SnoozeTime from [F2Reminder] where dossierId=f2dossier.Nodeid and userId=@userDocId and dismissed is null order by remindDate desc")]
+        [NonUIProperty, Mapping(Field.Derived, Sql = "SELECT  top 1 SnoozeTime from [F2Reminder] where dossierId=f2dossier.Nodeid and userId=@userDocId and dismissed is null order by remindDate desc")]
         [ProtoMember(90)]
         public int? Reminder_SnoozeTime { get; set; }
 
         /// <summary>
         /// One char string telling whether dossier in archive, private or library
         /// </summary>
-        [Mapping(Field.DtoProperty)]
+        [Mapping(Field.Ignored)]
         [NonUIProperty]
         public ArchiveLocationType ArchiveLocation
         {
@@ -1040,7 +1040,7 @@ ISNULL(
         /// Optional id to the CaseDossierFolder in which the dossier is placed
         /// </summary>
         [ProtoMember(92)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"select id from casedossierfolder where id = (select casedossierfolder_id from casedossierfolderfile where f2dossier_id = f2dossier.Nodeid)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select id from casedossierfolder where id = (select casedossierfolder_id from casedossierfolderfile where f2dossier_id = f2dossier.Nodeid)")]
         public long CaseFolderId { get; set; }
 
 
@@ -1051,35 +1051,35 @@ ISNULL(
         /// <summary>
         /// Value of extension field Bool1
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Bool1")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Bool1")]
         [ProtoMember(148)]
         public bool? ExtensionDataBool1 { get; set; }
 
         /// <summary>
         /// Value of extension field Bool2
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Bool2")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Bool2")]
         [ProtoMember(149)]
         public bool? ExtensionDataBool2 { get; set; }
 
         /// <summary>
         /// Value of extension field Bool3
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Bool3")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Bool3")]
         [ProtoMember(150)]
         public bool? ExtensionDataBool3 { get; set; }
 
         /// <summary>
         /// Value of extension field Bool4
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Bool4")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Bool4")]
         [ProtoMember(151)]
         public bool? ExtensionDataBool4 { get; set; }
 
         /// <summary>
         /// Value of extension field Bool5
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Bool5")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Bool5")]
         [ProtoMember(152)]
         public bool? ExtensionDataBool5 { get; set; }
 
@@ -1087,35 +1087,35 @@ ISNULL(
         /// <summary>
         /// Value of extension field Int1
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Int1")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Int1")]
         [ProtoMember(153)]
         public int? ExtensionDataInt1 { get; set; }
 
         /// <summary>
         /// Value of extension field Int2
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Int2")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Int2")]
         [ProtoMember(154)]
         public int? ExtensionDataInt2 { get; set; }
 
         /// <summary>
         /// Value of extension field Int3
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Int3")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Int3")]
         [ProtoMember(155)]
         public int? ExtensionDataInt3 { get; set; }
 
         /// <summary>
         /// Value of extension field Int4
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Int4")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Int4")]
         [ProtoMember(156)]
         public int? ExtensionDataInt4 { get; set; }
 
         /// <summary>
         /// Value of extension field Int5
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Int5")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Int5")]
         [ProtoMember(157)]
         public int? ExtensionDataInt5 { get; set; }
 
@@ -1123,70 +1123,70 @@ ISNULL(
         /// <summary>
         /// Value of extension field Text1
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text1")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text1")]
         [ProtoMember(93)]
         public string ExtensionDataText1 { get; set; }
 
         /// <summary>
         /// Value of extension field Text2
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text2")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text2")]
         [ProtoMember(94)]
         public string ExtensionDataText2 { get; set; }
 
         /// <summary>
         /// Value of extension field Text3
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text3")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text3")]
         [ProtoMember(95)]
         public string ExtensionDataText3 { get; set; }
 
         /// <summary>
         /// Value of extension field Text4
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text4")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text4")]
         [ProtoMember(96)]
         public string ExtensionDataText4 { get; set; }
 
         /// <summary>
         /// Value of extension field Text5
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text5")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text5")]
         [ProtoMember(97)]
         public string ExtensionDataText5 { get; set; }
 
         /// <summary>
         /// Value of extension field Text6
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text6")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text6")]
         [ProtoMember(98)]
         public string ExtensionDataText6 { get; set; }
 
         /// <summary>
         /// Value of extension field Text7
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text7")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text7")]
         [ProtoMember(99)]
         public string ExtensionDataText7 { get; set; }
 
         /// <summary>
         /// Value of extension field Text8
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text8")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text8")]
         [ProtoMember(100)]
         public string ExtensionDataText8 { get; set; }
 
         /// <summary>
         /// Value of extension field Text9
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text9")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text9")]
         [ProtoMember(101)]
         public string ExtensionDataText9 { get; set; }
 
         /// <summary>
         /// Value of extension field Text10
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.Text10")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.Text10")]
         [ProtoMember(102)]
         public string ExtensionDataText10 { get; set; }
 
@@ -1194,35 +1194,35 @@ ISNULL(
         /// <summary>
         /// Value of extension field DateTime1
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.DateTime1")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.DateTime1")]
         [ProtoMember(158)]
         public DateTime? ExtensionDataDateTime1 { get; set; }
 
         /// <summary>
         /// Value of extension field DateTime2
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.DateTime2")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.DateTime2")]
         [ProtoMember(159)]
         public DateTime? ExtensionDataDateTime2 { get; set; }
 
         /// <summary>
         /// Value of extension field DateTime3
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.DateTime3")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.DateTime3")]
         [ProtoMember(160)]
         public DateTime? ExtensionDataDateTime3 { get; set; }
 
         /// <summary>
         /// Value of extension field DateTime4
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.DateTime4")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.DateTime4")]
         [ProtoMember(161)]
         public DateTime? ExtensionDataDateTime4 { get; set; }
 
         /// <summary>
         /// Value of extension field DateTime5
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"esd.DateTime5")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"esd.DateTime5")]
         [ProtoMember(162)]
         public DateTime? ExtensionDataDateTime5 { get; set; }
         #endregion
@@ -1232,21 +1232,21 @@ ISNULL(
         /// <summary>
         /// RequisitionReceiverName
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "select doctitle from doc where Id = Requisition.ReceiverDocId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select doctitle from doc where Id = Requisition.ReceiverDocId")]
         [ProtoMember(103)]
         public string RequisitionReceiverName { get; set; }
 
         /// <summary>
         /// RequisitionExecutorName
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "select doctitle from doc where Id = Requisition.ExecutorDocId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select doctitle from doc where Id = Requisition.ExecutorDocId")]
         [ProtoMember(104)]
         public string RequisitionExecutorName { get; set; }
 
         /// <summary>
         /// LastChatType
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastChat.ChatType")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastChat.ChatType")]
         [NonUIProperty]
         [ProtoMember(105)]
         public F2Chat.F2ChatTypes? LastChatType { get; set; }
@@ -1254,7 +1254,7 @@ ISNULL(
         /// <summary>
         /// LastChatEntryDateTime
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastChat.TimeStamp")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastChat.TimeStamp")]
         [NonUIProperty]
         [ProtoMember(106)]
         public DateTime? LastChatEntryDateTime { get; set; }
@@ -1262,7 +1262,7 @@ ISNULL(
         /// <summary>
         /// LastChatEntryUserName
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastChat.ChatEntryCreator")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastChat.ChatEntryCreator")]
         [NonUIProperty]
         [ProtoMember(107)]
         public string LastChatEntryUserName { get; set; }
@@ -1270,7 +1270,7 @@ ISNULL(
         /// <summary>
         /// OldRequisitionDeadline
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "OldRequisition.deadline")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "OldRequisition.deadline")]
         [NonUIProperty]
         [ProtoMember(108)]
         public DateTime? OldRequisitionDeadline { get; set; }
@@ -1278,7 +1278,7 @@ ISNULL(
         /// <summary>
         /// IsOldRequisitionCompleted
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "isnull(OldRequisition.isCompleted, 0)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull(OldRequisition.isCompleted, 0)")]
         [NonUIProperty]
         [ProtoMember(109)]
         public bool IsOldRequisitionCompleted { get; set; }
@@ -1286,27 +1286,27 @@ ISNULL(
         /// <summary>
         ///  HasTaskGuide
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "TaskGuide.Title")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "TaskGuide.Title")]
         [ProtoMember(110)]
         public string TaskGuideTypeName { get; set; }
 
         /// <summary>
         ///  HasTaskGuide
         /// </summary>
-        [Mapping(Field.DoNotMap)]
+        [Mapping(Field.Ignored)]
         public bool HasTaskGuide => TaskGuideTypeName != null;
 
         /// <summary>
         ///  TaskGuideKey
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "TaskGuide.TaskGuideKey")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "TaskGuide.TaskGuideKey")]
         [ProtoMember(198)]
         public string TaskGuideKey { get; set; }
 
         /// <summary>
         ///  TaskGuideLocalize
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "TaskGuide.Localize")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "TaskGuide.Localize")]
         [ProtoMember(199)]
         public bool TaskGuideLocalize { get; set; }
 
@@ -1318,7 +1318,7 @@ ISNULL(
         /// <summary>
         ///  Title for the TaskGuide 
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public string LocalizedTaskGuideTitle
         {
             get
@@ -1337,14 +1337,14 @@ ISNULL(
         /// <summary>
         /// RequisitionDescription
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "Requisition.Description")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Requisition.Description")]
         [ProtoMember(111)]
         public string RequisitionDescription { get; set; }
 
         /// <summary>
         /// EndorsementDescription
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"SELECT top 1 Description 
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"SELECT top 1 Description 
                                       FROM Endorsement
                                      WHERE NodeId = f2dossier.Nodeid
                                      ORDER BY LastUpdated Desc")]
@@ -1355,7 +1355,7 @@ ISNULL(
         /// <summary>
         /// LastModified
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "DossierModified.LastModified")]
+        [Mapping(Field.Derived, Sql = "DossierModified.LastModified")]
         [NonUIProperty]
         [ProtoMember(114)]
         public DateTime LastModified { get; set; }
@@ -1375,7 +1375,7 @@ ISNULL(
         /// <summary>
         /// IsOutputManagerDispatch
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "ISNULL((SELECT TOP 1 1 FROM OutputManagerDispatchItem WHERE DossierNodeId = f2dossier.nodeId), 0)"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "ISNULL((SELECT TOP 1 1 FROM OutputManagerDispatchItem WHERE DossierNodeId = f2dossier.nodeId), 0)"), NonUIProperty]
         [ProtoMember(117)]
         public bool IsOutputManagerDispatch { get; set; }
 
@@ -1413,21 +1413,21 @@ ISNULL(
         /// <summary>
         /// RequisitionTypesDisplayTitles
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "CASE\r\n                                      WHEN Requisition.Id IS NOT NULL\r\n                                      THEN dbo.GetRequisitionTypeListDisplayTitle(Requisition.Id)\r\n                                      ELSE NULL\r\n                                    END")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "CASE\r\n                                      WHEN Requisition.Id IS NOT NULL\r\n                                      THEN dbo.GetRequisitionTypeListDisplayTitle(Requisition.Id)\r\n                                      ELSE NULL\r\n                                    END")]
         [ProtoMember(121)]
         public string RequisitionTypesDisplayTitles { get; set; }
 
         /// <summary>
         /// IsDigitalMailDispatch
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "ISNULL((SELECT TOP 1 1 FROM [DigitalMailDispatchItem] WHERE DossierNodeId = f2dossier.nodeId), 0)"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "ISNULL((SELECT TOP 1 1 FROM [DigitalMailDispatchItem] WHERE DossierNodeId = f2dossier.nodeId), 0)"), NonUIProperty]
         [ProtoMember(122)]
         public bool IsDigitalMailDispatch { get; set; }
 
         /// <summary>
         /// DeliveryType.
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"
 SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and DeliveryType is null THEN 1
                                   WHEN SelectedLayout = 1 THEN 2
                                   WHEN SelectedLayout = 2 THEN 3
@@ -1442,7 +1442,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// DigitalMailDispatchFailed
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"SELECT CASE WHEN ErrorMessage IS NULL THEN 0 ELSE 1 END
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"SELECT CASE WHEN ErrorMessage IS NULL THEN 0 ELSE 1 END
                                       FROM [DigitalMailDispatchItem]
                                      WHERE DossierNodeId = f2dossier.nodeId"), NonUIProperty]
         [ProtoMember(124)]
@@ -1451,7 +1451,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// NoteMessageForMe
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastNote.ChatText")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.ChatText")]
         [NonUIProperty]
         [ProtoMember(126)]
         public string NoteMessageForMe { get; set; }
@@ -1459,7 +1459,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// LastNoteSeen
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastNote.ChatSeen")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.ChatSeen")]
         [NonUIProperty]
         [ProtoMember(127)]
         public bool? LastNoteSeen { get; set; }
@@ -1467,13 +1467,13 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// HasNewNoteMessageForMe
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool HasNewNoteMessageForMe => LastNoteSeen != null && !LastNoteSeen.Value;
 
         /// <summary>
         /// LastNoteType
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastNote.ChatType")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.ChatType")]
         [NonUIProperty]
         [ProtoMember(128)]
         public F2Chat.F2ChatTypes? LastNoteType { get; set; }
@@ -1481,7 +1481,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// LastNoteEntryDateTime
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastNote.TimeStamp")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.TimeStamp")]
         [NonUIProperty]
         [ProtoMember(129)]
         public DateTime? LastNoteEntryDateTime { get; set; }
@@ -1489,7 +1489,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// LastNoteEntryUserName
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastNote.ChatEntryCreator")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.ChatEntryCreator")]
         [NonUIProperty]
         [ProtoMember(130)]
         public string LastNoteEntryUserName { get; set; }
@@ -1497,7 +1497,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// MostImportantNoteMessageChatId
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastNote.ChatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.ChatId")]
         [NonUIProperty]
         [ProtoMember(131)]
         public long? MostImportantNoteMessageChatId { get; set; }
@@ -1505,14 +1505,14 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// NodeLockId
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = "select LockId from NodeLock where NodeId = F2Dossier.NodeId"), NonUIProperty]
+        [Mapping(Field.Derived, Sql = "select LockId from NodeLock where NodeId = F2Dossier.NodeId"), NonUIProperty]
         [ProtoMember(132)]
         public int? NodeLockId { get; set; }
 
         /// <summary>
         /// NodeIsLocked
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool NodeIsLocked => NodeLockId.HasValue;
 
         /// <summary>
@@ -1520,7 +1520,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// </summary>
         [NonUIProperty]
         [ProtoMember(136)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"Select top 1 Documents.DocumentId from Documents 
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"Select top 1 Documents.DocumentId from Documents 
                                                 join Node on Node.id=Documents.NodeId 
                                                   where ParentId = F2Dossier.NodeId AND (F2DocumentType=1 or F2DocumentType=2) And Active=1")]
         public long? DossierDocumentId { get; set; }
@@ -1528,19 +1528,19 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// True when an active dossier document exists, that is document type 1 or 2, according to
         /// the mapped query.
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty] public bool HasDossierDocument => DossierDocumentId != null;
+        [Mapping(Field.Ignored), NonUIProperty] public bool HasDossierDocument => DossierDocumentId != null;
 
         /// <summary>
         /// RequisitionExecutedDate
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "Requisition.ExecutedDate")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Requisition.ExecutedDate")]
         [ProtoMember(137)]
         public DateTime? RequisitionExecutedDate { get; set; }
 
         /// <summary>
         /// RequisitionAnswerDossierSentDate
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "Requisition.AnswerDossierSentDate")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Requisition.AnswerDossierSentDate")]
         [ProtoMember(138)]
         public DateTime? RequisitionAnswerDossierSentDate { get; set; }
 
@@ -1548,67 +1548,67 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// IsInPersonalInbox
         /// </summary>
         [ProtoMember(139)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "isnull((select 1 from DossierLocation where nodeid=f2dossier.nodeid and location=1 and docId= @userDocId),0)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull((select 1 from DossierLocation where nodeid=f2dossier.nodeid and location=1 and docId= @userDocId),0)")]
         public bool IsInPersonalInbox { get; set; }
 
         /// <summary>
         /// IsOnPersonalDesktop
         /// </summary>
         [ProtoMember(140)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "isnull((select 1 from DossierLocation where nodeid=f2dossier.nodeid and location=2 and docId= @userDocId),0)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull((select 1 from DossierLocation where nodeid=f2dossier.nodeid and location=2 and docId= @userDocId),0)")]
         public bool IsOnPersonalDesktop { get; set; }
 
         /// <summary>
         /// IsInUnitInbox
         /// </summary>
         [ProtoMember(141)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "isnull((select 1 from DossierLocation where nodeid=f2dossier.nodeid and location=1 and docId= @orgDocId),0)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull((select 1 from DossierLocation where nodeid=f2dossier.nodeid and location=1 and docId= @orgDocId),0)")]
         public bool IsInUnitInbox { get; set; }
 
         /// <summary>
         /// IsOnUnitDesktop
         /// </summary>
         [ProtoMember(142)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "isnull((select 1 from DossierLocation where nodeid=f2dossier.nodeid and location=2 and docId= @orgDocId),0)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull((select 1 from DossierLocation where nodeid=f2dossier.nodeid and location=2 and docId= @orgDocId),0)")]
         public bool IsOnUnitDesktop { get; set; }
 
         /// <summary>
         /// ApprovalProcess
         /// </summary>
         [ProtoMember(143)]
-        [NonUIProperty, Mapping(Field.DoNotMap)]
+        [NonUIProperty, Mapping(Field.Ignored)]
         public ApprovalProcessSearchDTO ApprovalProcess { get; set; }
 
         /// <summary>
         /// IsOnCase
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool IsOnCase => ParentNodeType == 13;
 
         /// <summary>
         /// CaseNodeId
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public long? CaseNodeId => !IsOnCase ? default(long?) : parentId;
 
         /// <summary>
         /// CaseFolder Title
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"select title from casedossierfolder where id = (select casedossierfolder_id from casedossierfolderfile where f2dossier_id = f2dossier.Nodeid)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select title from casedossierfolder where id = (select casedossierfolder_id from casedossierfolderfile where f2dossier_id = f2dossier.Nodeid)")]
         [ProtoMember(144)]
         public string CaseFolderTitle { get; set; }
 
         /// <summary>
         /// UnitsFlagAndDeadlines
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"select docid, Deadline, EnumTypeItems.Id, EnumTypeItems.Title, EnumTypeItems.RelatedColor, EnumTypeItems.[Priority] from UserDossierLocation left join EnumTypeItems on EnumTypeItems.id = UserDossierLocation.flag where (UserDossierLocation.deadline is not null or UserDossierLocation.flag is not null) and nodeid= F2Dossier.nodeId for xml path")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select docid, Deadline, EnumTypeItems.Id, EnumTypeItems.Title, EnumTypeItems.RelatedColor, EnumTypeItems.[Priority] from UserDossierLocation left join EnumTypeItems on EnumTypeItems.id = UserDossierLocation.flag where (UserDossierLocation.deadline is not null or UserDossierLocation.flag is not null) and nodeid= F2Dossier.nodeId for xml path")]
         [ProtoMember(145)]
         public string UnitsFlagAndDeadlines { get; set; }
 
         /// <summary>
         /// UnreadStatusForUnits
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = @"SELECT DocId, Unread 
+        [Mapping(Field.Derived, Sql = @"SELECT DocId, Unread 
                                       FROM F2DossierUnread 
                                      WHERE DossierId = F2Dossier.NodeId
                                       AND EXISTS (SELECT 1 FROM OrganizationDetails WHERE F2DossierUnread.DocId = OrganizationDetails.OrganizationId) FOR XML PATH")]
@@ -1618,7 +1618,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// LocationsForUnits
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"select docid,max(case when x.location=1 then 1 else 0 end) inInbox,max(case when x.location=2 then 1 else 0 end) onDesktop from 
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"select docid,max(case when x.location=1 then 1 else 0 end) inInbox,max(case when x.location=2 then 1 else 0 end) onDesktop from 
                                     (select * from DossierLocation
                                     where nodeid = F2Dossier.nodeId
                                     and exists (Select 1 From OrganizationDetails where DossierLocation.DocId = OrganizationDetails.OrganizationId) and location in (1,2)
@@ -1629,7 +1629,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// RequisitionInternalDeadline
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "Requisition.internalDeadLine")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Requisition.internalDeadLine")]
         [ProtoMember(163)]
         public DateTime? RequisitionInternalDeadline { get; set; }
 
@@ -1644,14 +1644,14 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// HasCaseCopies
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "select(case when count(nodeid) > 1 then 1 else 0 end) hasCaseCopies from F2Dossier caseCopies where F2Dossier.CaseCopyId=caseCopies.CaseCopyId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select(case when count(nodeid) > 1 then 1 else 0 end) hasCaseCopies from F2Dossier caseCopies where F2Dossier.CaseCopyId=caseCopies.CaseCopyId")]
         [ProtoMember(165)]
         public bool HasCaseCopies { get; set; }
 
         /// <summary>
         /// HasCurrentPublicDisclosurePDF
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "select TOP 1 1 from PublicDisclosure where ActiveDossier_NodeId = F2Dossier.NodeId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select TOP 1 1 from PublicDisclosure where ActiveDossier_NodeId = F2Dossier.NodeId")]
         [ProtoMember(166)]
         public bool HasCurrentPublicDisclosurePDF { get; set; }
 
@@ -1659,7 +1659,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// Used for the external message sender email address on gmail/outlook emails
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "senderParty.EMail"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "senderParty.EMail"), NonUIProperty]
         [ProtoMember(167)]
         public string SenderEmail { get; set; }
 
@@ -1667,7 +1667,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         /// Used for the external message recipient (responsible) email address on gmail/outlook emails
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "isnull( caseWorkerParty.email, responsibleUnitParty.email)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull( caseWorkerParty.email, responsibleUnitParty.email)")]
         [ProtoMember(168)]
         public string ResponsibleEmail { get; set; }
 
@@ -1687,14 +1687,14 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// <summary>
         ///  TaskGuideKey
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "SELECT ProcessStepEnumTypeId from TaskGuide WHERE TaskGuide.Id = (select TaskGuide_Id from TaskGuideInstance where CaseNodeId = F2Case.nodeid) ")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SELECT ProcessStepEnumTypeId from TaskGuide WHERE TaskGuide.Id = (select TaskGuide_Id from TaskGuideInstance where CaseNodeId = F2Case.nodeid) ")]
         [ProtoMember(171)]
         public string TaskGuideProcessStepEnumTypeId { get; set; }
 
         /// <summary>
         ///  NavigationUrl
         /// </summary>
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "SELECT NavigationUrl from NodeNavigationItem WHERE NodeNavigationItem.NodeId = F2Dossier.NodeId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SELECT NavigationUrl from NodeNavigationItem WHERE NodeNavigationItem.NodeId = F2Dossier.NodeId")]
         [ProtoMember(172)]
         public string NavigationUrl { get; set; }
 
@@ -1703,7 +1703,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// blocks editing the case number.
         /// </summary>
         [ProtoMember(173)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "ISNULL((SELECT TOP 1 1 FROM BOMDossier WHERE NodeId = f2dossier.nodeId), 0)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "ISNULL((SELECT TOP 1 1 FROM BOMDossier WHERE NodeId = f2dossier.nodeId), 0)")]
         [NonUIProperty]
         public bool IsBOM { get; set; }
 
@@ -1712,7 +1712,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// True if the dossier is in the DOR of the user.
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"
 SELECT ISNULL((SELECT TOP 1 1
                  FROM [DossierLocation]
                 WHERE nodeId = f2dossier.nodeId
@@ -1725,7 +1725,7 @@ SELECT ISNULL((SELECT TOP 1 1
         /// Title of the last chat shown to the current user, taken from the LastChat join.
         /// </summary>
         [ProtoMember(175)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastChat.ChatTitle"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastChat.ChatTitle"), NonUIProperty]
         public string LastChatTitle { get; set; }
 
 
@@ -1734,14 +1734,14 @@ SELECT ISNULL((SELECT TOP 1 1
         /// Title of the last note, taken from the LastNote join.
         /// </summary>
         [ProtoMember(176)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "LastNote.NoteTitle"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "LastNote.NoteTitle"), NonUIProperty]
         public string LastNoteTitle { get; set; }
 
         /// <summary>
         /// Timestamp of the most recently updated endorsement. It is null when there are none.
         /// </summary>
         [ProtoMember(177)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"SELECT top 1 LastUpdated 
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"SELECT top 1 LastUpdated 
                                     FROM Endorsement
                                     WHERE NodeId = f2dossier.Nodeid
                                     ORDER BY LastUpdated Desc"), NonUIProperty]
@@ -1752,7 +1752,7 @@ SELECT ISNULL((SELECT TOP 1 1
         /// Return true if the dossier has an active document attachhment that are not the file of the active dossier doc and is not an email inline attachment 
         /// </summary>
         [ProtoMember(178)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"(
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"(
     ISNULL((
       select top 1 1 x
         from node 
@@ -1788,7 +1788,7 @@ SELECT ISNULL((SELECT TOP 1 1
         /// missing.
         /// </summary>
         [ProtoMember(179)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"Case 
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"Case 
                                       when Requisition.RetractedDate is not null then 3 
                                       when (Requisition.Approved = 1 and Requisition.AssessedDate is not null) then 7
                                       when Requisition.AssessedDate is not null then 6
@@ -1807,7 +1807,7 @@ SELECT ISNULL((SELECT TOP 1 1
         /// AnswerSent is ignored.
         /// </summary>
         [ProtoMember(180)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = @"Case 
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"Case 
                                       when Requisition.RetractedDate is not null then 3 
                                       when (Requisition.Approved = 1 and Requisition.AssessedDate is not null) then 7
                                       when Requisition.AssessedDate is not null then 6
@@ -1826,7 +1826,7 @@ SELECT ISNULL((SELECT TOP 1 1
         /// ExecuteOnAnswer setting. Any setting other than the two named values falls through to
         /// the approved-only variant.
         /// </summary>
-        [Mapping(Field.DoNotMap)]
+        [Mapping(Field.Ignored)]
         public RequisitionStatusTypes? RequisitionStatus => RequisitionExecuteOnAnswerAction == ExecuteOnAnswerAction.AnswerSentOrApprovalApproved ? RequisitionStatusWhenBothSentAndApprovedIsRelevant : RequisitionExecuteOnAnswerAction == ExecuteOnAnswerAction.AnswerSent ? RequisitionStatusWhenOnlySentIsRelevant : RequisitionStatusWhenOnlyApprovedIsRelevant;
 
         /// <summary>
@@ -1834,46 +1834,46 @@ SELECT ISNULL((SELECT TOP 1 1
         /// SenderDisplayTitle.
         /// </summary>
         [ProtoMember(181)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "senderParty.telefax"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "senderParty.telefax"), NonUIProperty]
         public string SenderTelefax { get; set; }
 
         [ProtoMember(182)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "senderParty.contactperson"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "senderParty.contactperson"), NonUIProperty]
         public string SenderContactPerson { get; set; }
 
         [ProtoMember(183)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "senderParty.web"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "senderParty.web"), NonUIProperty]
         public string SenderWeb { get; set; }
 
         /// <summary>
         /// The ISNULL in the SQL maps a missing sender party to false instead of null.
         /// </summary>
         [ProtoMember(184)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "ISNULL(senderParty.isOrganization,0)"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "ISNULL(senderParty.isOrganization,0)"), NonUIProperty]
         public bool SenderIsOrganization { get; set; }
 
         [ProtoMember(185)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "ISNULL(senderParty.isDistributionList,0)"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "ISNULL(senderParty.isDistributionList,0)"), NonUIProperty]
         public bool SenderIsDistributionList { get; set; }
 
         [ProtoMember(186)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "senderParty.SentByName"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "senderParty.SentByName"), NonUIProperty]
         public string SenderSentByName { get; set; }
 
         [ProtoMember(187)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "senderParty.SentByEmailAdress"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "senderParty.SentByEmailAdress"), NonUIProperty]
         public string SenderSentByEmail { get; set; }
 
         [ProtoMember(188)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "ISNULL(senderParty.registryProtectedAddress,0)"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "ISNULL(senderParty.registryProtectedAddress,0)"), NonUIProperty]
         public bool SenderProtectedAddress { get; set; }
 
         [ProtoMember(189)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "senderParty.registryCPRStatusCode"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "senderParty.registryCPRStatusCode"), NonUIProperty]
         public string SenderCPRStatusCode { get; set; }
 
         [ProtoMember(190)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "ISNULL(senderParty.isExternal,0)"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "ISNULL(senderParty.isExternal,0)"), NonUIProperty]
         public bool SenderIsExternal { get; set; }
 
         /// <summary>
@@ -1881,7 +1881,7 @@ SELECT ISNULL((SELECT TOP 1 1
         /// gives a null column for a non-nullable bool.
         /// </summary>
         [ProtoMember(191)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "senderParty.IsInRegistry"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "senderParty.IsInRegistry"), NonUIProperty]
         public bool SenderIsInRegistry { get; set; }
 
         /// <summary>
@@ -1895,14 +1895,14 @@ SELECT ISNULL((SELECT TOP 1 1
         /// Reflects only the parent's, that is the case's, inheritance flag. HasAccessRestriction
         /// also considers the dossier's own flag.
         /// </summary>
-        [Mapping(Field.DoNotMap)]
+        [Mapping(Field.Ignored)]
         public bool CaseHasAccessRestriction => !ParentAccessInherit;
 
         /// <summary>
         /// DocId of the sender party, from the senderParty join.
         /// </summary>
         [ProtoMember(193)]
-        [Mapping(Field.ReadOnly, Sql = "senderParty.DocId"), NonUIProperty]
+        [Mapping(Field.Derived, Sql = "senderParty.DocId"), NonUIProperty]
         public int? SenderDocId { get; set; }
 
         /// <summary>
@@ -1923,14 +1923,14 @@ SELECT ISNULL((SELECT TOP 1 1
         /// </summary>
         [ProtoMember(196)]
         [UIName("Closed By")]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "isnull((select docTitle from [user] where userId=F2Dossier.ClosedBy), '')")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "isnull((select docTitle from [user] where userId=F2Dossier.ClosedBy), '')")]
         public string ClosedByUserName { get; set; }
 
         /// <summary>
         /// Read from the received NgDP item for this dossier.
         /// </summary>
         [ProtoMember(197)]
-        [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "select CanReply from NgDPReceivedItem where DossierNodeId = node.Id"), NonUIProperty]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select CanReply from NgDPReceivedItem where DossierNodeId = node.Id"), NonUIProperty]
         public bool NgDPCanReply { get; set; }
 
         /// <summary>
@@ -1950,7 +1950,7 @@ SELECT ISNULL((SELECT TOP 1 1
         /// invitation outrank everything, and the approval process icon needs both a process and a
         /// license. Reordering the checks changes icons shown to users.
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public DossierIconTypes DossierIconType
         {
             get
@@ -1989,7 +1989,7 @@ SELECT ISNULL((SELECT TOP 1 1
         /// <summary>
         ///  Indicates that the dossier will be sent through Output Manager.
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool IsOutputManager
         {
             get
@@ -2003,13 +2003,13 @@ SELECT ISNULL((SELECT TOP 1 1
         /// <summary>
         /// Indicates that the dossier will be sent through NgDP.
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool IsNgDP => DeliveryType == DeliveryTypes.NgDP || DossierType == DossierTypes.SendNgDP || DossierType == DossierTypes.ReceivedNgDP;
 
         /// <summary>
         ///  Indicates that the dossier will be sent through Digital Mail.
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool IsDigitalMail
         {
             get
@@ -2023,14 +2023,14 @@ SELECT ISNULL((SELECT TOP 1 1
         /// <summary>
         /// Indicates that the dossier will be sent with email
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool IsEmail => DeliveryType == DeliveryTypes.Email;
 
 
         /// <summary>
         /// Indicates that the dossier will be sent by M4
         /// </summary>
-        [Mapping(Field.DoNotMap), NonUIProperty]
+        [Mapping(Field.Ignored), NonUIProperty]
         public bool IsM4Mail
         {
             get

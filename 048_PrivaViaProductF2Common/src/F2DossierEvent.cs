@@ -23,7 +23,7 @@ namespace PrivaVia.Product.F2.Common
 		}
 
 		[NonUIProperty]
-		[Mapping(Database.Generic.Field.F2, ColumnName = "Id", PrimaryKeyAutoIncrement= true)]
+		[Mapping(Database.Generic.Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement= true)]
 		public int Id { get; set; }
 
 		public long NodeId { get; set; }

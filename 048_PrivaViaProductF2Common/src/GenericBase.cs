@@ -34,7 +34,7 @@ namespace PrivaVia.Product.F2.Common
         }
         /// <summary>
         /// Equal only when both have the same runtime type and every public property matches,
-        /// skipping properties mapped as UpdateOnly.
+        /// skipping properties mapped as Ignored.
         /// </summary>
         public bool Equals(GenericBase gb)
         {
@@ -51,8 +51,8 @@ namespace PrivaVia.Product.F2.Common
                 if (attr.Length > 0)
                 {
                     ma = ((Database.Generic.MappingAttribute)attr[0]);
-                    // UpdateOnly properties are left out, so they never make two records unequal.
-                    if (ma.Field == Database.Generic.Field.UpdateOnly)
+                    // Ignored properties are left out, so they never make two records unequal.
+                    if (ma.Field == Database.Generic.Field.Ignored)
                         continue;
                 }
                 // For some reason the test p.GetIndexParameters().Length == 0 is not available but seem to work

@@ -49,36 +49,36 @@ namespace PrivaVia.Product.F2.Common
     /// <summary>
     /// Read-only columns are loaded by the SQL subselects given here.
     /// </summary>
-    [Mapping(Field.ReadOnly, Sql = "select title from EnumTypeItems where id = keyword.KeywordId")]
+    [Mapping(Field.Derived, Sql = "select title from EnumTypeItems where id = keyword.KeywordId")]
     public string KeyWordTitle { get; set; }
 
     public int ParentId { get; set; }
 
-    [Mapping(Field.ReadOnly, Sql = "select title from EnumTypeItems where id = keyword.ParentId")]
+    [Mapping(Field.Derived, Sql = "select title from EnumTypeItems where id = keyword.ParentId")]
     public string ParentTitle { get; set; }
 
     /// <summary>
     /// The abbreviation is looked up from the parent item, not from the keyword itself.
     /// </summary>
-    [Mapping(Field.ReadOnly, Sql = "select abbreviation from EnumTypeItems where id = keyword.ParentId")]
+    [Mapping(Field.Derived, Sql = "select abbreviation from EnumTypeItems where id = keyword.ParentId")]
     public string Abbreviation { get; set; }
 
-    [Mapping(Field.UpdateOnly)]
+    [Mapping(Field.Ignored)]
     public bool Changed { get; set; }
 
     /// <summary>
     /// Has no setter, so the constructor from a type item cannot set it.
     /// </summary>
-    [Mapping(Field.UpdateOnly)]
+    [Mapping(Field.Ignored)]
     public string ExternalId { get; }
     
     /// <summary>
     /// The format string that should be used to generate the displaytitle string
     /// </summary>
-    [Mapping(Field.UpdateOnly)]
+    [Mapping(Field.Ignored)]
     public static string KeywordDisplayStringFormat { get; set; }
 
-    [Mapping(Field.UpdateOnly)]
+    [Mapping(Field.Ignored)]
     public string DisplayTitle
     {
       get

@@ -143,7 +143,7 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Get the AttachedDossierTitle from the related node via SQL.
         /// </summary>
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "select Title from EsdhDossierBase where EsdhDossierBase.nodeId = AttachedDossier.attachedDossierNodeId")]
+        [Mapping(Field.Derived, Sql = "select Title from EsdhDossierBase where EsdhDossierBase.nodeId = AttachedDossier.attachedDossierNodeId")]
         public string AttachedDossierTitle
         {
             get { return _attachedDossierTitle; }
@@ -153,7 +153,7 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Get the AttachedDossierIdNr from the related node via SQL.
         /// </summary>
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "select DocumentNumber from F2Dossier where F2Dossier.nodeId = AttachedDossier.attachedDossierNodeId")]
+        [Mapping(Field.Derived, Sql = "select DocumentNumber from F2Dossier where F2Dossier.nodeId = AttachedDossier.attachedDossierNodeId")]
         public long AttachedDossierIdNr
         {
             get { return _attachedDossierIdNr; }
@@ -163,25 +163,25 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Get the AttachedDossierDocumentId from the related node via SQL.
         /// </summary>
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "select DocumentId from Documents join node docnode on Documents.NodeId = docnode.Id and docnode.ParentId=node.Id where active=1 and F2DocumentType=5")]
+        [Mapping(Field.Derived, Sql = "select DocumentId from Documents join node docnode on Documents.NodeId = docnode.Id and docnode.ParentId=node.Id where active=1 and F2DocumentType=5")]
         public long AttachedDossierDocumentId { get; set; }
 
         /// <summary>
         /// Get the AttachedDossierDocumentNodeId from the related node via SQL.
         /// </summary>
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "select NodeId from Documents join node docnode on Documents.NodeId = docnode.Id and docnode.ParentId=node.Id where active=1 and F2DocumentType=5")]
+        [Mapping(Field.Derived, Sql = "select NodeId from Documents join node docnode on Documents.NodeId = docnode.Id and docnode.ParentId=node.Id where active=1 and F2DocumentType=5")]
         public long AttachedDossierDocumentNodeId { get; set; }
 
         /// <summary>
         /// Get the AttachedDossierDocumentFileExtension from the related node via SQL.
         /// </summary>
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "select FileExtension from Documents join node docnode on Documents.NodeId = docnode.Id and docnode.ParentId=node.Id where active=1 and F2DocumentType=5")]
+        [Mapping(Field.Derived, Sql = "select FileExtension from Documents join node docnode on Documents.NodeId = docnode.Id and docnode.ParentId=node.Id where active=1 and F2DocumentType=5")]
         public string AttachedDossierDocumentFileExtension { get; set; }
 
 		/// <summary>
 		/// Get the DisplayTitle.
 		/// </summary>	
-		[Mapping(Field.Ignore)]	
+		[Mapping(Field.Ignored)]	
         public string DisplayTitle
 		{
 			get 
@@ -201,7 +201,7 @@ namespace PrivaVia.Product.F2.Common
     	/// <summary>
 		/// The type of the node. Every node type has its own unique number
 		/// </summary>
-		[Mapping(Field.Ignore)]
+		[Mapping(Field.Ignored)]
 		public override NodeTypes NodeType
 		{
 			get
@@ -223,13 +223,13 @@ namespace PrivaVia.Product.F2.Common
         /// These values are read-only, filled by SQL from the active Documents row of the working
         /// document's node, and never written back.
         /// </summary>
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "select top 1 FiledDate from Documents where documentNodeId = Nodeid AND active = 1")]
+        [Mapping(Field.Derived, Sql = "select top 1 FiledDate from Documents where documentNodeId = Nodeid AND active = 1")]
         public DateTime ExistingDocumentLastModified { get; set; }
 
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "select name from Employees where staffid = (select top 1 FiledBy from Documents where documentNodeId = Nodeid AND active = 1)")]
+        [Mapping(Field.Derived, Sql = "select name from Employees where staffid = (select top 1 FiledBy from Documents where documentNodeId = Nodeid AND active = 1)")]
         public string ExistingDocumentLastModifiedBy { get; set; }
 
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "select top 1 FiledBy from Documents where documentNodeId = Nodeid AND active = 1")]
+        [Mapping(Field.Derived, Sql = "select top 1 FiledBy from Documents where documentNodeId = Nodeid AND active = 1")]
         public int ExistingDocumentLastModifiedByStaffId { get; set; }
 
         public CanResult IsDossierOrApprovalDocument()
@@ -375,7 +375,7 @@ namespace PrivaVia.Product.F2.Common
         public int CreatedByUserId { get; set; }  
 
         [UIName("Created By")]
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "isnull((select docTitle from [user] where userId=EsdhCaseBase.CreatedBy), '')")]
+        [Mapping(Field.Derived, Sql = "isnull((select docTitle from [user] where userId=EsdhCaseBase.CreatedBy), '')")]
         [NonUIProperty]
         public string CreatedByUserName { get; set; }
 
@@ -388,7 +388,7 @@ namespace PrivaVia.Product.F2.Common
         public int? ClosedByUserId { get; set; }
 
         [UIName("Closed By")]
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "isnull((select docTitle from [user] where userId=ClosedBy), '')")]
+        [Mapping(Field.Derived, Sql = "isnull((select docTitle from [user] where userId=ClosedBy), '')")]
         public string ClosedByuserName { get; set; }
 
         [UIName("Closed Date")]
@@ -407,13 +407,13 @@ namespace PrivaVia.Product.F2.Common
         public int LastUpdatedByUserId { get; set; }
 
         [UIName("Last Updated By")]
-        [Mapping(Field.IgnoreInInsertUpdate, Sql = "isnull((select docTitle from [user] where userId=EsdhCaseBase.LastUpdatedBy), '')")]
+        [Mapping(Field.Derived, Sql = "isnull((select docTitle from [user] where userId=EsdhCaseBase.LastUpdatedBy), '')")]
         [NonUIProperty]
         public string LastUpdatedByUserName { get; set; }
         /// <summary>
         /// The type of the node. Every node type has its own unique number
         /// </summary>
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         [NonUIProperty]
         public override NodeTypes NodeType { get => NodeTypes.EsdhCase; }
     }

@@ -42,7 +42,7 @@ namespace PrivaVia.Product.F2.Common
     /// <summary>
     /// Read-only and skipped on update, since the value lives in NodeNavigationItem.
     /// </summary>
-    [Mapping(Field.ReadOnly, IgnoreForUpdate = true, Sql = "SELECT NavigationUrl from NodeNavigationItem WHERE NodeNavigationItem.NodeId = F2Case.NodeId")]
+    [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SELECT NavigationUrl from NodeNavigationItem WHERE NodeNavigationItem.NodeId = F2Case.NodeId")]
     public string NavigationUrl { get; set; }
   }
 }

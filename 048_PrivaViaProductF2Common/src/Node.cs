@@ -21,7 +21,7 @@ namespace PrivaVia.Product.F2.Common
 
 
     [NonUIProperty]
-    [Mapping(Field.Id, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
     [ProtoMember(1)]
     public long NodeId { get; set; }
 
@@ -39,7 +39,7 @@ namespace PrivaVia.Product.F2.Common
     /// expected to be this node.
     /// </summary>
     [NonUIProperty]
-    [Mapping(Field.Manual)]
+    [Mapping(Field.Ignored)]
     public SimpleNode[] NodePath
     {
       // An empty array on null lets callers index Length and enumerate without null checks.
@@ -69,23 +69,23 @@ namespace PrivaVia.Product.F2.Common
     /// select.
     /// </summary>
     [NonUIProperty]
-    [Mapping(Field.Select, Sql = "parentNode.Name")]
+    [Mapping(Field.Derived, Sql = "parentNode.Name")]
     [ProtoMember(7)]
     public string ParentNodeName { get; set; }
 
-    [Mapping(Field.Select, Sql = "parentNode.nodetype")]
+    [Mapping(Field.Derived, Sql = "parentNode.nodetype")]
     [NonUIProperty]
     [ProtoMember(8)]
     public int ParentNodeType { get; set; }
 
-    [Mapping(Field.Select, Sql = "Node.Inherit")]
+    [Mapping(Field.Derived, Sql = "Node.Inherit")]
     [NonUIProperty]
     [ProtoMember(9)]
 
     public bool AccessInherit { get; set; }
     
 
-    [Mapping(Field.Select, Sql = "parentNode.Inherit")]
+    [Mapping(Field.Derived, Sql = "parentNode.Inherit")]
     [NonUIProperty]
     [ProtoMember(10)]
 
@@ -96,7 +96,7 @@ namespace PrivaVia.Product.F2.Common
     /// for node 40 shows as truncated.
     /// </summary>
     [NonUIProperty]
-    [Mapping(Field.Manual)]
+    [Mapping(Field.Ignored)]
     public string DisplayPath
     {
       get

@@ -38,7 +38,7 @@ namespace PrivaVia.Product.F2.Common
     /// </summary>
     private static PropertyInfo[] propertyInfo = typeof(OldRequisition).GetProperties();
 
-    [Mapping(Field.Id, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
     public long Id { get; set; }
 
     public long NodeId { get; set; }
@@ -61,12 +61,12 @@ namespace PrivaVia.Product.F2.Common
     /// <summary>
     /// Name columns like this are filled by subselects on load and are not written back.
     /// </summary>
-    [Mapping(Field.Select, Sql = "SELECT docTitle from [user] where userId=createdBy")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from [user] where userId=createdBy")]
     public string CreatedByUserName { get; set; }
 
     public int CreatedByUnit { get; set; }
 
-    [Mapping(Field.Select, Sql = "SELECT docTitle from [organization] where organizationId=createdByUnit")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from [organization] where organizationId=createdByUnit")]
     public string CreatedByUnitName { get; set; }
 
     public bool? IsRequisition { get; set; }
@@ -79,12 +79,12 @@ namespace PrivaVia.Product.F2.Common
 
     public int? SeenBy { get; set; }
 
-    [Mapping(Field.Select, Sql = "SELECT docTitle from [user] where userId=seenBy")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from [user] where userId=seenBy")]
     public string SeenByUserName { get; set; }
 
     public int? ReceiverId { get; set; }
 
-    [Mapping(Field.Select, Sql = "SELECT docTitle from [user] where userId=receiverId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from [user] where userId=receiverId")]
     public string ReceiverUserName { get; set; }
 
     public string Description { get; set; }
@@ -102,20 +102,20 @@ namespace PrivaVia.Product.F2.Common
     /// isnull turns a missing user into an empty string, so this name is never null when loaded
     /// through the mapping.
     /// </summary>
-    [Mapping(Field.Select, Sql = "isnull((select docTitle from [user] where userId=LastUpdatedBy), '')")]
+    [Mapping(Field.Derived, Sql = "isnull((select docTitle from [user] where userId=LastUpdatedBy), '')")]
     public string LastUpdatedByUserName { get; set; }
 
-    [Mapping(Field.Manual)]
+    [Mapping(Field.Ignored)]
 
     public List<EnumTypeItem> OldRequisitionTypes { get; set; }
 
-    [Mapping(Field.Manual)]
+    [Mapping(Field.Ignored)]
     public string OldRequisitionTypesString { get; set; }
 
-    [Mapping(Field.Manual)]
+    [Mapping(Field.Ignored)]
     public bool IsCompletableByCurrentUser { get; set; }
 
-    [Mapping(Field.Manual)]
+    [Mapping(Field.Ignored)]
     public string IsCompletableByCurrentUserReason { get; set; }
 
     /// <summary>
@@ -152,7 +152,7 @@ namespace PrivaVia.Product.F2.Common
     /// Only endorsements have a read state. Any other note always reports Read. A null
     /// IsRequisition counts as a plain note, and a set SeenDate means read.
     /// </summary>
-    [Mapping(Field.Manual)]
+    [Mapping(Field.Ignored)]
     public NoteReadState CurrentReadState
     {
       get

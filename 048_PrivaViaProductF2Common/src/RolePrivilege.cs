@@ -12,7 +12,7 @@ namespace PrivaVia.Product.F2.Common
 	[Serializable]
 	public class RolePrivilege : GenericBase
 	{
-		[Mapping(Field.Primary, PrimaryKeyAutoIncrement = true)]
+		[Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
 		[NonUIProperty]
 		public long Id { get; set; }
 
@@ -23,19 +23,19 @@ namespace PrivaVia.Product.F2.Common
 		/// Read-only lookup columns filled by subqueries against the foreign ids; they are not
 		/// written back.
 		/// </summary>
-		[Mapping(Field.Custom, Sql = "SELECT trustName from TrustCode where Id=RolePrivilege.TrustId")]
+		[Mapping(Field.Derived, Sql = "SELECT trustName from TrustCode where Id=RolePrivilege.TrustId")]
 		public string TrustName { get; set; }
 		/// <summary>
 		/// Decentral unit the privilege applies to
 		/// </summary>
 		public int? OrganizationId { get; set; }
-		[Mapping(Field.Custom, Sql = "SELECT docTitle OrganizationTitle from Organization where OrganizationId=RolePrivilege.OrganizationId")]
+		[Mapping(Field.Derived, Sql = "SELECT docTitle OrganizationTitle from Organization where OrganizationId=RolePrivilege.OrganizationId")]
 		public string OrganizationTitle { get; set; }
 		/// <summary>
 		/// Group the privilege applies to
 		/// </summary>
 		public int? GroupId { get; set; }
-		[Mapping(Field.Custom, Sql = "SELECT groupName from Groups where groupId=RolePrivilege.GroupId")]
+		[Mapping(Field.Derived, Sql = "SELECT groupName from Groups where groupId=RolePrivilege.GroupId")]
 		public string GroupName { get; set; }
 		public bool LockedBySystem { get; set; }
 

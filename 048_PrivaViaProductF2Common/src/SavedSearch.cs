@@ -31,7 +31,7 @@ namespace PrivaVia.Product.F2.Common
         /// corresponds to the datarow-ID in the database
         /// Can be used as a unique identifier
 		/// </summary>
-		[Mapping(Field.Primary, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+		[Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
 		public long Id { get; set; }
 
 		/// <summary>
@@ -69,7 +69,7 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// The saved standard search
         /// </summary>
-        [Mapping(Field = Field.Normal, ColumnName = "StandardSearchType")]
+        [Mapping(Field = Field.Simple, ColumnName = "StandardSearchType")]
         public BuiltinSearch? BuiltinSearchType { get; set; }
 
 		/// <summary>
@@ -84,7 +84,7 @@ namespace PrivaVia.Product.F2.Common
 	    /// SearchCriteria are not seen until a new value is assigned here. Setting this does not
 	    /// update SearchCriteria.
 	    /// </summary>
-	    [Mapping(Field.Ignore)]
+	    [Mapping(Field.Ignored)]
 	    public F2DossierSearchArguments SearchArguments
 	    {
             get 
@@ -103,7 +103,7 @@ namespace PrivaVia.Product.F2.Common
         /// Indicates whether this SavedSearch corresponds to a SearchArguments that is 
         /// built in to F2.
         /// </summary>
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
 	    public bool IsBuiltinSearch
         {
             // Both null and BuiltinSearch.None count as a non-builtin search.
@@ -116,19 +116,19 @@ namespace PrivaVia.Product.F2.Common
         /// These runtime-only values are not persisted. CopyAllFrom copies the refresh intervals
         /// and unread values but not DossierCount.
         /// </summary>
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public int? RefreshIntervalSecondsWhenActiveDossiers { get; set; }
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public int? RefreshIntervalSecondsWhenActiveCases { get; set; }
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public int? RefreshIntervalSecondsWhenActiveDocuments { get; set; }
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public int? RefreshIntervalSecondsWhenActiveRequisitions { get; set; }
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public int? UnReadCount { get; set; }
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public bool UnReadCountLimitExceeded { get; set; }
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public int? DossierCount { get; set; }
 
         #endregion
@@ -209,7 +209,7 @@ namespace PrivaVia.Product.F2.Common
         /// </summary>
         private static XmlSerializer _savedSearchSerializer = null;
 
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public static XmlSerializer SavedSearchSerializer
         {
             get

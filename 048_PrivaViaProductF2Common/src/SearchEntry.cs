@@ -19,7 +19,7 @@ namespace PrivaVia.Product.F2.Common
         public SearchEntry()
         { }
 
-        [Mapping(Field.KeyFieldAutoIncrement, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
         public long Id
         {
             get { return _id; }
@@ -56,7 +56,7 @@ namespace PrivaVia.Product.F2.Common
             set { _searchScopeId = value; }
         }
 
-        [Mapping(Field.MappingRelation)]
+        [Mapping(Field.ObjectRelation)]
         public string searchScopeName
         {
             get
@@ -75,7 +75,7 @@ namespace PrivaVia.Product.F2.Common
         /// </summary>
         static XmlSerializer _searchSerializer = new XmlSerializer(typeof(F2DossierSearchArguments), NamedDate.GetSubclasses());
 
-        [Mapping(Field.MappingRelation)]
+        [Mapping(Field.ObjectRelation)]
         public XmlSerializer SearchSerializer
         {
             get { return _searchSerializer; }

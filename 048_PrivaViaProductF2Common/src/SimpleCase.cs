@@ -28,22 +28,22 @@ namespace PrivaVia.Product.F2.Common
         [NonSerialized]
         public DateTime? SuggestionCorrespondanceLastTimeUsed = null;
         #region Server side query fields
-        [ProtoMember(3), Mapping(Field.Query,Sql= "select [Read] from AccessRights(F2Case.NodeId, @staffid)")]
+        [ProtoMember(3), Mapping(Field.Derived,Sql= "select [Read] from AccessRights(F2Case.NodeId, @staffid)")]
 		public bool AccessToCase { get; set; }
         /// <summary>
         /// "TOP 1 1" gives 1 as soon as one NodeAccess row exists, so the flag means at least one
         /// restriction and not a count.
         /// </summary>
-        [ProtoMember(4), Mapping(Field.Query, Sql = "SELECT TOP 1 1 FROM NodeAccess WHERE NodeAccess.nodeid = F2Case.NodeId")]
+        [ProtoMember(4), Mapping(Field.Derived, Sql = "SELECT TOP 1 1 FROM NodeAccess WHERE NodeAccess.nodeid = F2Case.NodeId")]
 		public bool HasAccessRestriction { get; set; }
         /// <summary>
         /// Computed only on read; IgnoreForUpdate leaves it out of writes back to F2Case.
         /// </summary>
-        [ProtoMember(5), Mapping(Field.Query, Sql = "select TOP 1 1 from PublicDisclosure where Case_NodeId = F2Case.NodeId", IgnoreForUpdate = true)]
+        [ProtoMember(5), Mapping(Field.Derived, Sql = "select TOP 1 1 from PublicDisclosure where Case_NodeId = F2Case.NodeId", IgnoreForUpdate = true)]
 		public bool HasPublicDisclosure { get; set; }
-		[Mapping(Field.Undefined)]
+		[Mapping(Field.Ignored)]
 		public bool Undefined { get; set; }
-        [Mapping(Field.Undefined)]
+        [Mapping(Field.Ignored)]
         public bool Defined { get; set; }
         #endregion
 
@@ -127,7 +127,7 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// The autocompleter searches on the case title.
         /// </summary>
-        [Mapping(Field.Undefined)]
+        [Mapping(Field.Ignored)]
         public string SearchText { get { return F2CaseTitle; } }
         public void CleanInstance()
         {
@@ -149,7 +149,7 @@ namespace PrivaVia.Product.F2.Common
 		public string F2CaseTitle { get; set; }
 
 		[UIName("Closed By"), ProtoMember(2)]
-		[Mapping(Field.Query, Sql = "isnull((select docTitle from [user] where userId=ClosedBy), '')")]
+		[Mapping(Field.Derived, Sql = "isnull((select docTitle from [user] where userId=ClosedBy), '')")]
 		public string ClosedByuserName
 		{
 			get
@@ -178,7 +178,7 @@ namespace PrivaVia.Product.F2.Common
 		string _ClosedByuserName;
 		DateTime? _ClosedDate;
 
-		[Mapping(Field.Undefined)]
+		[Mapping(Field.Ignored)]
 		public override NodeTypes NodeType
 		{
 			get

@@ -16,13 +16,13 @@ namespace PrivaVia.Product.F2.Common
         public int DocId { get; set; }
         public long NodeId { get; set; }
 
-        [Mapping(Field.None, Sql = "SELECT 1 DossierInInbox FROM DossierLocation WHERE nodeId = UserDossierLocation.NodeID and docId = UserDossierLocation.docId and location=1")]
+        [Mapping(Field.Derived, Sql = "SELECT 1 DossierInInbox FROM DossierLocation WHERE nodeId = UserDossierLocation.NodeID and docId = UserDossierLocation.docId and location=1")]
         public bool DossierInInbox { get; set; }
 
-        [Mapping(Field.None, Sql = "SELECT 1 DossierOnDesktop FROM DossierLocation WHERE nodeId = UserDossierLocation.NodeID and docId = UserDossierLocation.docId and location=2")]
+        [Mapping(Field.Derived, Sql = "SELECT 1 DossierOnDesktop FROM DossierLocation WHERE nodeId = UserDossierLocation.NodeID and docId = UserDossierLocation.docId and location=2")]
         public bool DossierOnDesktop { get; set; }
 
-        [Mapping(Field.None, Sql = "SELECT 1 DossierInArchive FROM DossierLocation WHERE nodeId = UserDossierLocation.NodeID and docId = UserDossierLocation.docId and location=3")]
+        [Mapping(Field.Derived, Sql = "SELECT 1 DossierInArchive FROM DossierLocation WHERE nodeId = UserDossierLocation.NodeID and docId = UserDossierLocation.docId and location=3")]
         public bool DossierInArchive { get; set; }
 
         public DateTime? Deadline { get; set; }
@@ -30,7 +30,7 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Read-only; taken from the title of the matching Doc row.
         /// </summary>
-        [Mapping(Field.None, Sql = "SELECT TOP 1 docTitle FROM Doc WHERE Doc.id = UserDossierLocation.docId")]
+        [Mapping(Field.Derived, Sql = "SELECT TOP 1 docTitle FROM Doc WHERE Doc.id = UserDossierLocation.docId")]
         public string Name { get; set; }
 
         public int? Flag { get; set; }

@@ -30,19 +30,19 @@ namespace PrivaVia.Product.F2.Common
 		/// The three dossier columns prefer the directly linked dossier and fall back to the
 		/// attached one.
 		/// </summary>
-		[Mapping(Field.None, Sql = "case when EsdhDossierBase.Title is null then attachedEsdhDossierBase.Title else EsdhDossierBase.Title end")]
+		[Mapping(Field.Derived, Sql = "case when EsdhDossierBase.Title is null then attachedEsdhDossierBase.Title else EsdhDossierBase.Title end")]
 		public string DossierTitle { get; set; }
-		[Mapping(Field.None, Sql = "case when F2Dossier.DocumentNumber is null then attachedF2Dossier.DocumentNumber else F2Dossier.DocumentNumber end")]
+		[Mapping(Field.Derived, Sql = "case when F2Dossier.DocumentNumber is null then attachedF2Dossier.DocumentNumber else F2Dossier.DocumentNumber end")]
 		public long? DossierDocumentNumber { get; set; }
-		[Mapping(Field.None, Sql = "case when F2Dossier.nodeId is null then attachedF2Dossier.nodeId else F2Dossier.nodeId end")]
+		[Mapping(Field.Derived, Sql = "case when F2Dossier.nodeId is null then attachedF2Dossier.nodeId else F2Dossier.nodeId end")]
 		public long? DossierNodeId { get; set; }
 		/// <summary>
 		/// Reads 0 when there is no active document row; other values come from the active
 		/// Documents row.
 		/// </summary>
-		[Mapping(Field.None, Sql = "isnull((select top 1 F2DocumentType from Documents where documentNodeId = Nodeid AND active = 1), 0)")]
+		[Mapping(Field.Derived, Sql = "isnull((select top 1 F2DocumentType from Documents where documentNodeId = Nodeid AND active = 1), 0)")]
 		public F2DocumentType? F2DocumentType { get; set; }
-		[Mapping(Field.NotMapped)]
+		[Mapping(Field.Ignored)]
 		public string Name
 		{
 			get
@@ -55,7 +55,7 @@ namespace PrivaVia.Product.F2.Common
 				return this.FileName.Substring(0, lastDotIndex);
 			}
 		}
-		[Mapping(Field.NotMapped)]
+		[Mapping(Field.Ignored)]
 		public string Extension
 		{
 			get
@@ -72,7 +72,7 @@ namespace PrivaVia.Product.F2.Common
 		/// <summary>
 		/// A null DocumentNodeId marks a document not yet saved to the system.
 		/// </summary>
-		[Mapping(Field.NotMapped)]
+		[Mapping(Field.Ignored)]
 		public bool IsExistingDocument
 		{
 			get

@@ -28,7 +28,7 @@ public sealed class FastRoleUnderAdministratorControl
     /// Computed by subquery from TrustCode and never written back, so changing it has no effect on
     /// the stored row.
     /// </summary>
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT [trustCode] FROM [TrustCode] WHERE [TrustCode].[id] = [TrustCodeId]")]
     public int TrustCode { get; private set; }
 
@@ -38,7 +38,7 @@ public sealed class FastRoleUnderAdministratorControl
     /// Resolved from the template table on read only; IgnoreForUpdate keeps it out of inserts and
     /// updates.
     /// </summary>
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT [Name] FROM [ApprovalProcessTemplate] WHERE [Id] = [ApprovalProcessTemplateId]")]
     public string ApprovalProcessTemplateName { get; private set; }
 

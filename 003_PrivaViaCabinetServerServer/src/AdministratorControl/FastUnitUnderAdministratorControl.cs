@@ -27,7 +27,7 @@ public class FastUnitUnderAdministratorControl
     /// <summary>
     /// Read-only lookup of the template name, excluded from writes.
     /// </summary>
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT [Name] FROM [ApprovalProcessTemplate] WHERE [Id] = [ApprovalProcessTemplateId]")]
     public string ApprovalProcessTemplateName { get; private set; }
 

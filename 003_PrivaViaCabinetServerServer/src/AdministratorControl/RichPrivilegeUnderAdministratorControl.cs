@@ -43,7 +43,7 @@ internal sealed class RichPrivilegeUnderAdministratorControl : IUnderAdministrat
 
     public long ApprovalProcessTemplateId { get; private set; }
 
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT [Name] FROM [ApprovalProcessTemplate] WHERE [Id] = [ApprovalProcessTemplateId]")]
     public string ApprovalTemplateName { get; private set; }
 

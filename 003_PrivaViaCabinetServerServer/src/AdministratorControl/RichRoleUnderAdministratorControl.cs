@@ -32,7 +32,7 @@ internal sealed class RichRoleUnderAdministratorControl : IUnderAdministratorCon
 
     public long ApprovalProcessTemplateId { get; private set; }
 
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT [trustName] FROM [TrustCode] WHERE [TrustCode].[id] = [TrustCodeId]")]
     public string TrustName { get; private set; }
 
@@ -55,14 +55,14 @@ internal sealed class RichRoleUnderAdministratorControl : IUnderAdministratorCon
     /// The FOR XML PATH subquery returns every privilege of the role as one XML fragment, e.g.
     /// &lt;row&gt;&lt;PrivilegeType&gt;3&lt;/PrivilegeType&gt;&lt;/row&gt;&lt;row&gt;&lt;PrivilegeType&gt;7&lt;/PrivilegeType&gt;&lt;/row&gt;.
     /// </summary>
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT (SELECT [PrivilegeType] FROM [RolePrivilege] WHERE [trustId] = TrustCodeId for xml path)")]
     public string PrivilegeIdsAsXml { get; private set; }
 
-    [Mapping(Field.NotInDb)]
+    [Mapping(Field.Ignored)]
     public string PrivilegeIds => FromXmlToString(PrivilegeIdsAsXml);
 
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT [Name] FROM [ApprovalProcessTemplate] WHERE [Id] = [ApprovalProcessTemplateId]")]
     public string ApprovalTemplateName { get; private set; }
 

@@ -26,7 +26,7 @@ internal sealed class RichUnitUnderAdministratorControl : IUnderAdministratorCon
 
     public long ApprovalProcessTemplateId { get; private set; }
 
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT [docTitle] FROM [Doc] WHERE [id] = [UnitDocId]")]
     public string UnitName { get; private set; }
 
@@ -46,17 +46,17 @@ internal sealed class RichUnitUnderAdministratorControl : IUnderAdministratorCon
     }
 
 
-    [Mapping(Field.NotInDb)]
+    [Mapping(Field.Ignored)]
     public string UnitLocation => FromXmlToString(UnitLocationAsXml);
 
     /// <summary>
     /// Order of titles follows what the subquery returns; the SQL sets no ORDER BY.
     /// </summary>
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT docTitle FROM [Organization] WHERE [OrganizationId] IN(SELECT[id] FROM PathToOrganization(UnitDocId)) for xml path")]
     public string UnitLocationAsXml { get; private set; }
 
-    [Mapping(Field.Normal, IgnoreForUpdate = true,
+    [Mapping(Field.Derived, IgnoreForUpdate = true,
         Sql = "SELECT [Name] FROM [ApprovalProcessTemplate] WHERE [Id] = [ApprovalProcessTemplateId]")]
     public string ApprovalTemplateName { get; private set; }
 

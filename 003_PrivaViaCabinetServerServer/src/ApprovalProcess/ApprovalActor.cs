@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// <summary>
         /// These fields are not saved is not saved in the database
         /// </summary>
-        [Mapping(Field.Exclude)]
+        [Mapping(Field.Ignored)]
         public override int? IApproverDocId { get; }
 
         public string Instruction { get; protected set; }
@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         public DateTime LastUpdated { get; protected set; }
         public long? ImpersonatingStaffId { get; protected set; }
 
-        [Mapping(Field.Sql, Sql = "Select Name from Employees where staffId=ImpersonatingStaffId")]
+        [Mapping(Field.Derived, Sql = "Select Name from Employees where staffId=ImpersonatingStaffId")]
         public string ImpersonatingName { get; set; }
 
         public override bool HasApprover() { return false; }

@@ -40,21 +40,21 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// Resolves only while the node party is active and of party type 32; otherwise name and
         /// doc id read as null.
         /// </summary>
-        [Mapping(Field.Sql, Sql = "Select Name from NodeParty where id=RecipientNodePartyId and Active=1 and PartyType=32")]
+        [Mapping(Field.Derived, Sql = "Select Name from NodeParty where id=RecipientNodePartyId and Active=1 and PartyType=32")]
         public string RecipientName { get; set; }
 
-        [Mapping(Field.Sql, Sql = "Select DocId from NodeParty where id=RecipientNodePartyId and Active=1 and PartyType=32")]
+        [Mapping(Field.Derived, Sql = "Select DocId from NodeParty where id=RecipientNodePartyId and Active=1 and PartyType=32")]
         public int? RecipientDocId { get; set; }
 
         /// <summary>
         /// These fields are not saved is not saved in the database
         /// </summary>
-        [Mapping(Field.Exclude)]
+        [Mapping(Field.Ignored)]
         public override int? IApprovalInfoRecipientDocId => RecipientDocId;
 
         public bool Seen { get; protected set; }
 
-        [Mapping(Field.Exclude)]
+        [Mapping(Field.Ignored)]
         public string HasSeen => Seen ? "True" : null;
 
         public string SeenRemark { get; protected set; }
@@ -65,32 +65,32 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
         public long? SecretariatId { get; set; }
 
-        [Mapping(Field.Sql, Sql = "select Deadline from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, Sql = "select Deadline from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public DateTime? SecretariatDeadline { get; set; }
 
-        [Mapping(Field.Sql, Sql = "select Flag from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, Sql = "select Flag from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public int? SecretariatFlagId { get; set; }
 
-        [Mapping(Field.Sql, Sql = "select CurrentLocation from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, Sql = "select CurrentLocation from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public SecretariatLocation CurrentSecretariatLocation { get; set; }
 
-        [Mapping(Field.Sql, Sql = "select FastTrackRelease from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, Sql = "select FastTrackRelease from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public bool FastTrackRelease { get; set; }
 
-        [Mapping(Field.Sql, Sql = "select FastTrackSee from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, Sql = "select FastTrackSee from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public bool FastTrackSee { get; set; }
 
         /// <summary>
         /// Lists trust codes of memberships whose end date is still ahead, as XML for the parser
         /// below.
         /// </summary>
-        [Mapping(Field.Sql, Sql = "select trustcode from membership where endDate > GetDate() and staffid = (select staffid from UserDetails where userId=(Select DocId from NodeParty where id=RecipientNodePartyId and Active=1 and PartyType=32)) for xml path")]
+        [Mapping(Field.Derived, Sql = "select trustcode from membership where endDate > GetDate() and staffid = (select staffid from UserDetails where userId=(Select DocId from NodeParty where id=RecipientNodePartyId and Active=1 and PartyType=32)) for xml path")]
         public string RecipientTrustCodesXml { get; set; }
 
-        [Mapping(Field.Exclude)]
+        [Mapping(Field.Ignored)]
         public List<int> RecipientTrustCodes => ApprovalProcessUtility.GetTrustCodesFromXml(RecipientTrustCodesXml);
 
-        [Mapping(Field.Exclude)]
+        [Mapping(Field.Ignored)]
         public bool HasSecretariat => RecipientTrustCodes
             .Intersect(ApprovalProcessAppSettings.TrustCodesWithApprovalProcessSecretariat).Any();
 
@@ -98,22 +98,22 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// Both flags read from a "top 1 1" subquery, so they are true when at least one matching
         /// report row exists; the second only counts unhandled reports.
         /// </summary>
-        [Mapping(Field.Sql, Sql = "select top 1 1 from ApprovalSecretariatSyncReport where ApprovalSecretariat_Id = SecretariatId")]
+        [Mapping(Field.Derived, Sql = "select top 1 1 from ApprovalSecretariatSyncReport where ApprovalSecretariat_Id = SecretariatId")]
         public bool HasSyncReport { get; set; }
 
-        [Mapping(Field.Sql, Sql = "select top 1 1 from ApprovalSecretariatSyncReport where ApprovalSecretariat_Id = SecretariatId and Handled = 0")]
+        [Mapping(Field.Derived, Sql = "select top 1 1 from ApprovalSecretariatSyncReport where ApprovalSecretariat_Id = SecretariatId and Handled = 0")]
         public bool HasUrgentSyncReport { get; set; }
 
-        [Mapping(Field.Exclude)]
+        [Mapping(Field.Ignored)]
         public bool CanApproveAndReturn => false; // Currently an InfoRecipient cannot approve and return. This may change in the future
 
-        [Mapping(Field.Exclude)]
+        [Mapping(Field.Ignored)]
         public bool CanSetSeen => true;
 
-        [Mapping(Field.Exclude)]
+        [Mapping(Field.Ignored)]
         public int? DocId => RecipientDocId;
 
-        [Mapping(Field.Exclude)]
+        [Mapping(Field.Ignored)]
         public string Name => RecipientName;
 
         public ApprovalInfoRecipient()

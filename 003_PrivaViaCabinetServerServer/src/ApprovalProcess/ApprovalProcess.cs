@@ -14,10 +14,10 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
     {
         private static LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
-        [MappingAttribute(Field.ReadOnly, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+        [MappingAttribute(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
 
-        [MappingAttribute(Field.ReadWrite)]
+        [MappingAttribute(Field.Simple)]
         public override long IApprovalProcessId => Id;
 
         public override long DossierNodeId { get; set; }
@@ -25,9 +25,9 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// Both responsible fields are filled by the mapper from the active NodeParty row of type 2
         /// for the dossier node, not stored on this row.
         /// </summary>
-        [MappingAttribute(Field.Private, Sql = "Select top 1 DocId from NodeParty where nodeId=DossierNodeId and Active=1 and PartyType=2")]
+        [MappingAttribute(Field.Derived, Sql = "Select top 1 DocId from NodeParty where nodeId=DossierNodeId and Active=1 and PartyType=2")]
         public int? ResponsibleDocId { get; set; }
-        [MappingAttribute(Field.Private, Sql = "Select top 1 Name from NodeParty where nodeId=DossierNodeId and Active=1 and PartyType=2")]
+        [MappingAttribute(Field.Derived, Sql = "Select top 1 Name from NodeParty where nodeId=DossierNodeId and Active=1 and PartyType=2")]
         public string ResponsibleName { get; set; }
         public DateTime CreatedDate { get; protected set; }
         public int? ApprovalType { get; protected set; }
@@ -46,15 +46,15 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         public long? Note_ChatId { get; protected set; }
         public bool IsImmutable { get; protected set; }
 
-        [MappingAttribute(Field.ReadWrite)]
+        [MappingAttribute(Field.Simple)]
         public ApprovalResponsible Responsible { get; set; }
-        [MappingAttribute(Field.ReadWrite)]
+        [MappingAttribute(Field.Simple)]
         public override IApprover ApprovalResponsible => Responsible;
 
-        [MappingAttribute(Field.ReadWrite)]
+        [MappingAttribute(Field.Simple)]
         public List<ApprovalStep> Steps { get; set; }
 
-        [MappingAttribute(Field.ReadWrite)]
+        [MappingAttribute(Field.Simple)]
         public override List<IApprovalStep> ApprovalSteps
         {
             get
@@ -67,7 +67,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             }
         }
 
-        [MappingAttribute(Field.ReadWrite)] public override bool Started => StartDate != null;
+        [MappingAttribute(Field.Simple)] public override bool Started => StartDate != null;
 
         public ApprovalProcess() //For MappingHandler
         {

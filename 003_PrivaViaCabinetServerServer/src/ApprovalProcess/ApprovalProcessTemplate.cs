@@ -36,28 +36,28 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// <summary>
         /// Output only: filled from the owner document's title when read and never written back.
         /// </summary>
-        [DBGeneric.Mapping(DBGeneric.Field.OutputOnly, Sql = "select docTitle from doc where doc.Id = Owner_DocId")]
+        [DBGeneric.Mapping(DBGeneric.Field.Derived, Sql = "select docTitle from doc where doc.Id = Owner_DocId")]
         public string TemplateOwner { get; set; }
 
         #endregion TemplateOwner (from doc table)
 
         #region TemplateLocation
 
-        [DBGeneric.Mapping(DBGeneric.Field.Joined)]
+        [DBGeneric.Mapping(DBGeneric.Field.ObjectRelation)]
         public string TemplateLocation { get; set; }
 
         #endregion TemplateLocation
 
         #region ResponsibleTemplate
 
-        [DBGeneric.Mapping(DBGeneric.Field.Joined)]
+        [DBGeneric.Mapping(DBGeneric.Field.ObjectRelation)]
         public ApprovalResponsibleTemplate ResponsibleTemplate { get; set; }
 
         #endregion ResponsibleTemplate
 
         #region StepTemplates
 
-        [DBGeneric.Mapping(DBGeneric.Field.Joined)]
+        [DBGeneric.Mapping(DBGeneric.Field.ObjectRelation)]
         public List<ApprovalStepTemplate> StepTemplates { get; set; }
 
         #endregion StepTemplates

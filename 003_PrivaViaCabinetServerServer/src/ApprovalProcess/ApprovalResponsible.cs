@@ -29,13 +29,13 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// The name, initials and doc id are computed on read from the active party of type 2 on
         /// the process's dossier node and are never written back.
         /// </summary>
-        [Mapping(Field.NotPersisted, Sql = "Select Name from NodeParty where PartyType=2 and Active=1 and nodeId=(select dossiernodeid from ApprovalProcess where ApprovalProcess.Id=ApprovalResponsible.ApprovalProcess_Id)")]
+        [Mapping(Field.Derived, Sql = "Select Name from NodeParty where PartyType=2 and Active=1 and nodeId=(select dossiernodeid from ApprovalProcess where ApprovalProcess.Id=ApprovalResponsible.ApprovalProcess_Id)")]
         public string ApprovalResponsibleName { get; set; }
         
-        [Mapping(Field.NotPersisted, Sql = "Select initials from UserDetails where userId=(select docId from NodeParty where PartyType=2 and Active=1 and nodeId=(select dossiernodeid from ApprovalProcess where ApprovalProcess.Id=ApprovalResponsible.ApprovalProcess_Id))")]
+        [Mapping(Field.Derived, Sql = "Select initials from UserDetails where userId=(select docId from NodeParty where PartyType=2 and Active=1 and nodeId=(select dossiernodeid from ApprovalProcess where ApprovalProcess.Id=ApprovalResponsible.ApprovalProcess_Id))")]
         public string ApprovalResponsibleInitials { get; set; }
         
-        [Mapping(Field.NotPersisted, Sql = "Select docId from NodeParty where PartyType=2 and Active=1 and nodeId=(select dossiernodeid from ApprovalProcess where ApprovalProcess.Id=ApprovalResponsible.ApprovalProcess_Id)")]
+        [Mapping(Field.Derived, Sql = "Select docId from NodeParty where PartyType=2 and Active=1 and nodeId=(select dossiernodeid from ApprovalProcess where ApprovalProcess.Id=ApprovalResponsible.ApprovalProcess_Id)")]
         public int? ApprovalResponsibleDocId { get; set; }
         
         /// <summary>

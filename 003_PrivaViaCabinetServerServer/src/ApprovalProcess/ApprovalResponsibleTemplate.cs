@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
     [Relation("ApprovalResponsibleTemplate")]
     public class ApprovalResponsibleTemplate
     {
-        [Mapping(Field.AutoIncrementingPrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
         
         public long ProcessTemplateId { get; protected set; }

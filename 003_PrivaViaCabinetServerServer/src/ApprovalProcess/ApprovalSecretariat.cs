@@ -331,9 +331,9 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// Title and created date are not stored on this row; they are looked up from the dossier
         /// at read time, so renaming the dossier changes them.
         /// </summary>
-        [Mapping(Field.Extra, Sql = @"select Title from esdhdossierbase where nodeid=SyncReportDossierNodeId")]
+        [Mapping(Field.Derived, Sql = @"select Title from esdhdossierbase where nodeid=SyncReportDossierNodeId")]
         public string SyncReportDossierTitle { get; protected set; }
-        [Mapping(Field.Extra, Sql = @"select CreatedDate from esdhdossierbase where nodeid=SyncReportDossierNodeId")]
+        [Mapping(Field.Derived, Sql = @"select CreatedDate from esdhdossierbase where nodeid=SyncReportDossierNodeId")]
         public DateTime SyncReportDossierCreatedDate { get; protected set; }
         public Boolean Handled { get; protected set; }
 

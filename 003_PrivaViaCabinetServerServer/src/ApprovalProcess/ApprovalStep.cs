@@ -29,14 +29,14 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         public bool CaseAccess { get; set; }
         public SubscribedToApprovalProcessActions SubscribedToActions { get; set; }
 
-        [Mapping(Field.Extra)]
+        [Mapping(Field.Ignored)]
         public List<Approver> Approvers { get; set; }
 
         /// <summary>
         /// Loads approvers on first access and caches them in Approvers; the returned list is a new
         /// copy, so adding to it does not change the step.
         /// </summary>
-        [Mapping(Field.Extra)]
+        [Mapping(Field.Ignored)]
         public override List<IApprover> StepApprovers
         {
             get
@@ -48,10 +48,10 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             }
         }
 
-        [Mapping(Field.Extra)]
+        [Mapping(Field.Ignored)]
         public List<ApprovalInfoRecipient> InfoRecipients { get; set; }
 
-        [Mapping(Field.Extra)]
+        [Mapping(Field.Ignored)]
         public override List<IApprovalInfoRecipient> StepRecipients
         {
             get

@@ -22,9 +22,9 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         public long Id { get; protected set; }
         public long ProcessTemplate_Id { get; protected set; }
         public SubscribedToApprovalProcessActions SubscribedToActions { get; protected set; }
-        [Mapping(Field.Extra)]
+        [Mapping(Field.Ignored)]
         public List<ApproverTemplate> ApproverTemplates { get; set; }
-        [Mapping(Field.Extra)]
+        [Mapping(Field.Ignored)]
         public List<ApprovalInfoRecipientTemplate> RecipientTemplates { get; set; }
         
         public VisibilityProfile VisibilityProfile { get;  set; }

@@ -35,27 +35,27 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// The NodeParty lookups only match an active party of type 26. For any other party these
         /// fields keep their defaults: null name and doc id, and false for IsOrganization.
         /// </summary>
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "Select IsOrganization from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Select IsOrganization from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26")]
         public bool IsOrganization { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "Select Name from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Select Name from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26")]
         public string ApproverName { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "Select DocId from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Select DocId from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26")]
         public int? ApproverDocId { get; set; }
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         public override int? IApproverDocId => ApproverDocId;
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "Select initials from UserDetails where userId=(Select DocId from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Select initials from UserDetails where userId=(Select DocId from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26)")]
         public string UserInitials { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "Select initials from OrganizationDetails where organizationId=(Select DocId from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26)")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Select initials from OrganizationDetails where organizationId=(Select DocId from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26)")]
         public string OrganizationInitials { get; set; }
 
         public DateTime? DecisionDate { get; protected set; }
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         public DateTime? ApprovedDate
         {
             // Filled only for an approved or conditionally approved approver. A return also stamps
@@ -71,60 +71,60 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
         public long? SecretariatId { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select Deadline from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select Deadline from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public DateTime? SecretariatDeadline { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select Flag from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select Flag from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public int? SecretariatFlagId { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select CurrentLocation from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select CurrentLocation from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public SecretariatLocation CurrentSecretariatLocation { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select FastTrackRelease from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select FastTrackRelease from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public bool FastTrackRelease { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select FastTrackApprove from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select FastTrackApprove from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public bool FastTrackApprove { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select FastTrackReturn from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select FastTrackReturn from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public bool FastTrackReturn { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select FastTrackResume from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select FastTrackResume from ApprovalSecretariat where ApprovalSecretariat.Id = SecretariatId")]
         public bool FastTrackResume { get; set; }
 
         /// <summary>
         /// Collects the trust codes of memberships that have not yet ended, as XML, for the staff
         /// member behind the approver's user.
         /// </summary>
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select trustcode from membership where endDate > GetDate() and staffid = (select staffid from UserDetails where userId=(Select DocId from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26)) for xml path")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select trustcode from membership where endDate > GetDate() and staffid = (select staffid from UserDetails where userId=(Select DocId from NodeParty where id=ApproverNodePartyId and Active=1 and PartyType=26)) for xml path")]
         public string ApproverTrustCodesXml { get; set; }
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         public List<int> ApproverTrustCodes => ApprovalProcessUtility.GetTrustCodesFromXml(ApproverTrustCodesXml);
 
         /// <summary>
         /// True when any of the approver's current trust codes is set up in the app settings as
         /// having a secretariat.
         /// </summary>
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         public bool HasSecretariat => ApproverTrustCodes.Intersect(ApprovalProcessAppSettings.TrustCodesWithApprovalProcessSecretariat).Any();
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select top 1 1 from ApprovalSecretariatSyncReport where ApprovalSecretariat_Id = SecretariatId")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select top 1 1 from ApprovalSecretariatSyncReport where ApprovalSecretariat_Id = SecretariatId")]
         public bool HasSyncReport { get; set; }
 
-        [Mapping(Field.OnAccessLoad, IgnoreForUpdate = true, Sql = "select top 1 1 from ApprovalSecretariatSyncReport where ApprovalSecretariat_Id = SecretariatId and Handled = 0")]
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "select top 1 1 from ApprovalSecretariatSyncReport where ApprovalSecretariat_Id = SecretariatId and Handled = 0")]
         public bool HasUrgentSyncReport { get; set; }
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         public bool CanApproveAndReturn => true;
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         public bool CanSetSeen => false;
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         public int? DocId => ApproverDocId;
 
-        [Mapping(Field.Calculated)]
+        [Mapping(Field.Derived)]
         public string Name => ApproverName;
 
         public Approver()

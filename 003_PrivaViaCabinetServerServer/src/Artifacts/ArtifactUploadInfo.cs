@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
         /// Computed by the mapper from the doc table on read, so setting it here is never written
         /// back.
         /// </summary>
-        [Mapping(Field.Sql, Sql = "select docTitle from doc where doc.Id = ActingUserDocId")]
+        [Mapping(Field.Derived, Sql = "select docTitle from doc where doc.Id = ActingUserDocId")]
         public string UserName { get; set; }
 
         /// <summary>

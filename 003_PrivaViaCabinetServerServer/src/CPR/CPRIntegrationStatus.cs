@@ -10,7 +10,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
     [Relation("CPRIntegrationStatus")]
     class CPRIntegrationStatus
     {
-        [Mapping(Field.Indentity, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
         public PasswordStatusType PasswordStatus { get; set; }
         public string Password { get; set; }

@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.CShare
     [Relation("CShareDocumentXml")]
     public class CShareDocument
     {
-        [Mapping(PrimaryKey = Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field = Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
         public long CShareId { get; set; }
 
@@ -27,7 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.CShare
         /// <summary>
         /// Computed only from the stored fields and never mapped to a column.
         /// </summary>
-        [Mapping(IgnoreField = Field.All)]
+        [Mapping(Field = Field.Ignored)]
         public (long DosserNodeId, string DossierTitle) Dossier { get => (DossierNodeId, DossierTitle); }
     }
 

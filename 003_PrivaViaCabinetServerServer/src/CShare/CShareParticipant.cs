@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.CShare
     [Relation("CShareParticipant")]
     public class CShareParticipant
     {
-        [Mapping(PrimaryKey = Field.PrimaryKey, PrimaryKeyAutoIncrement = false)]
+        [Mapping(Field = Field.PrimaryKey, PrimaryKeyAutoIncrement = false)]
         public string Key { get; private set; }
         public long PublicationId { get; private set; }
         public long NodePartyId { get; private set; }

@@ -10,7 +10,7 @@ namespace PrivaVia.Cabinet.Server.Server.CShare
     [Relation(nameof(CSharePublication))]
     public class CSharePublication
     {
-        [Mapping(PrimaryKey = Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field = Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; private set; }
 
         public bool IsUpload { get; private set; }

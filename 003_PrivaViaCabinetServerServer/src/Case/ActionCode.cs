@@ -11,7 +11,7 @@ public class ActionCode
     /// <summary>
     /// Database-generated key; it stays unset until the row is created.
     /// </summary>
-    [Mapping(Field.IDENTITY_FIELD, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
     public long Id { get; set; }
 
     public long NodeId { get; set; }

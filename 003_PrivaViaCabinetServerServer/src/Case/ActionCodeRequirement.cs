@@ -8,7 +8,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case;
 [RelationAttribute("ActionCodeRequirement")]
 public class ActionCodeRequirement
 {
-    [Mapping(Field.IDENTITY_FIELD, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
     public long Id { get; set; }
 
     public int JournalPlanEnumTypeItemId { get; set; }
@@ -18,10 +18,10 @@ public class ActionCodeRequirement
     /// <summary>
     /// Read-only titles filled in by the mapper, used in validation messages.
     /// </summary>
-    [Mapping(Field.MINOR, Sql = "select title from EnumTypeItems where Id = JournalPlanEnumTypeItemId")]
+    [Mapping(Field.Derived, Sql = "select title from EnumTypeItems where Id = JournalPlanEnumTypeItemId")]
     public string JournalPlanTitle { get; set; }
 
-    [Mapping(Field.MINOR, Sql = "select title from EnumTypeItems where Id = ActionCodeEnumTypeItemId")]
+    [Mapping(Field.Derived, Sql = "select title from EnumTypeItems where Id = ActionCodeEnumTypeItemId")]
     public string ActionCodeTitle { get; set; }
 
     public ActionCodeRequirement() { }

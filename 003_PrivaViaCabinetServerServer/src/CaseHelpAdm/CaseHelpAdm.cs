@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
         /// <summary>
         /// Key of the table row in the database.
         /// </summary>
-        [Mapping(Field.PrimaryKeyInt, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         #region General

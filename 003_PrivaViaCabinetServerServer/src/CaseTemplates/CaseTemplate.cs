@@ -19,12 +19,12 @@ public class CaseTemplate
     /// Read-only and worked out by the database from the staff id; setting it has no effect on the
     /// stored row.
     /// </summary>
-    [Mapping(Field.ReadOnly, Sql = "select [User].docTitle from [User] where [User].StaffId = CaseTemplate.CreatedBy")]
+    [Mapping(Field.Derived, Sql = "select [User].docTitle from [User] where [User].StaffId = CaseTemplate.CreatedBy")]
     public string? CreatedByName { get; set; }
     
     public DateTime LastUpdated { get; set; }
 
-    [Mapping(Field.ReadOnly, Sql = "select [User].docTitle from [User] where [User].StaffId = CaseTemplate.LastUpdatedBy")]
+    [Mapping(Field.Derived, Sql = "select [User].docTitle from [User] where [User].StaffId = CaseTemplate.LastUpdatedBy")]
     public string? LastUpdatedByName { get; set; }
     
     public int LastUpdatedBy { get; set; }

@@ -25,7 +25,7 @@ public class CaseTemplateDBItem
     /// Filled lazily and never written back; selected references are kept in
     /// CaseTemplateSelectedItem rows.
     /// </summary>
-    [Mapping(Field.ReadOnlyLazyLoaded)]
+    [Mapping(Field.Derived)]
     public List<string> SelectedItems { get; set; }
 
     public CaseTemplateDBItem() {}

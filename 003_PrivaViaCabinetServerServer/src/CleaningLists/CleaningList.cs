@@ -32,7 +32,7 @@ namespace PrivaVia.Cabinet.Server.Server.CleaningLists
         /// Filled only when the list is loaded through GetRecursive; a plain Get leaves this empty
         /// and ToDTO then yields no criteria.
         /// </summary>
-        [Mapping(Field.Pointer)]
+        [Mapping(Field.ObjectRelation)]
         public List<CleaningListSearchCriteriaItem> SearchCriteriaBaseItems { get; set; } = new List<CleaningListSearchCriteriaItem>();
 
         public CleaningList(string name, CleaningListType listType)

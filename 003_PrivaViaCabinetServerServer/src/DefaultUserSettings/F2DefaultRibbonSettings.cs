@@ -16,7 +16,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
     [Relation("F2DefaultRibbonSettings")]
     public class F2DefaultRibbonSettings
     {
-        [Mapping(Field.Int)]
+        [Mapping(Field.PrimaryKey)]
         public int Id { get; set; }
         public int F2DefaultSettingsId { get; set; }
         public F2RibbonSettingsWindow Window { get; set; }

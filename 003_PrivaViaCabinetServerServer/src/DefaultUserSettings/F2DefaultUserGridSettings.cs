@@ -9,7 +9,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
     [Relation("F2DefaultUserGridSettings")]
     public class F2DefaultUserGridSettings
     {
-        [Mapping(Field.Int, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
         public int DefaultUserSettingsId { get; set; }
         public int DocId { get; set; }

@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// <summary>
         /// The id.
         /// </summary>
-        [Mapping(Field.PrimaryKeyAndForeignKey, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int id
         {
             // Lower-case name, kept as is; the handlers filter on the column "id".
@@ -33,7 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// <summary>
         /// The trust code name.
         /// </summary>
-        [Mapping(Field.IgnoreInInsert, Sql = "SELECT trustName from TrustCode where TrustCode = TrustCodeId")]
+        [Mapping(Field.Derived, Sql = "SELECT trustName from TrustCode where TrustCode = TrustCodeId")]
         public string TrustCodeName
         {
             get;
@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// <summary>
         /// The default setting name.
         /// </summary>
-        [Mapping(Field.IgnoreInInsert, Sql = "SELECT Name from F2UserDefaultSettingsItem where id = DefaultUserSettingId")]
+        [Mapping(Field.Derived, Sql = "SELECT Name from F2UserDefaultSettingsItem where id = DefaultUserSettingId")]
         public string DefaultUserSettingName
         {
             get;

@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// <summary>
         /// The id.
         /// </summary>
-        [Mapping(Field.PrimaryKeyAndForeignKey, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id
         {
             // Assigned by the database; CreateDefaultSettingItem returns it after insert.
@@ -66,7 +66,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// <summary>
         /// The title of the doc.
         /// </summary>
-        [Mapping(Field.IgnoreInInsert, Sql = "SELECT docTitle from Doc where id = UserDocId")]
+        [Mapping(Field.Derived, Sql = "SELECT docTitle from Doc where id = UserDocId")]
         public string UserDocTitle
         {
             get;

@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// <summary>
         /// The id.
         /// </summary>
-        [Mapping(Field.PrimaryKeyAndForeignKey, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id
         {
             get;

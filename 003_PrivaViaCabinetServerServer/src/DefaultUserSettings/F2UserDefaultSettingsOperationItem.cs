@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// <summary>
         /// The id.
         /// </summary>
-        [Mapping(Field.PrimaryKeyAndForeignKey, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id
         {
             // Assigned by the database on insert.

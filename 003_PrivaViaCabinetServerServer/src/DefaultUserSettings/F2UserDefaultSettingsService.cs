@@ -563,7 +563,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
     /// <summary>
     /// Computed by a subquery on read; it is null when the setting has no log entries.
     /// </summary>
-    [Mapping(Field.UnsafeReadIn, Sql = "SELECT MAX(LogTime) FROM [DBAppSettingLogEntry] WHERE DBAppSettingItemId = DBAppSettingItem.Id")]
+    [Mapping(Field.Derived, Sql = "SELECT MAX(LogTime) FROM [DBAppSettingLogEntry] WHERE DBAppSettingItemId = DBAppSettingItem.Id")]
     public DateTime? LatestLogTime { get; set; }
 
     public DBAppSettingDTO ToDBAppSettingDTO(bool canEdit, DBAppSettingsRuntimeInfo runtimeInfo, string customDTOTypeName, string customDTOTypeValue)

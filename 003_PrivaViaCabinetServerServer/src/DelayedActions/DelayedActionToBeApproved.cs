@@ -8,7 +8,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedActions;
 [Relation("DelayedActionToBeApproved")]
 public sealed class DelayedActionToBeApproved
 {
-    [Mapping(Field.IdNotSet, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
     public int Id { get; set; }
 
     public long ApprovalProcessId { get; set; }

@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
     [Relation("DelayedActionForTimer")]
     public sealed class DelayedActionForTimer
     {
-        [Mapping(Field.AutoIncrement, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
         public DelayedTimerActionType DelayedActionType { get; private set; }
         public string SerializedDelayedActionArgs { get; private set; }

@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
   [Relation("DigitalMailDispatchItem")]
   public class DigitalMailDispatchItem
   {
-    [Mapping(Field.Int64, PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
     public long Id { get; protected set; }
 
     /// <summary>

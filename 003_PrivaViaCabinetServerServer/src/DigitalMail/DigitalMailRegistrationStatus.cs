@@ -11,7 +11,7 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
   [Relation("DigitalMailRegistrationStatus")]
   public class DigitalMailRegistrationStatus
   {
-    [Mapping(Field.Int64, PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
     public long Id { get; protected set; }
 
     public string Cxr { get; protected set; }

@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
     [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
     public long Id { get; protected set; }
 
-    [Mapping(Field = Field.ID, ColumnName = "Dossier_NodeId")]
+    [Mapping(Field = Field.Simple, ColumnName = "Dossier_NodeId")]
     public long DossierNodeId { get; protected set; }
 
     public bool CleanupWhenSending { get; protected set; }

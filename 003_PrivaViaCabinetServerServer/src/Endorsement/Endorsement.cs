@@ -21,15 +21,15 @@ namespace PrivaVia.Cabinet.Server.Server.Endorsement
         public DateTime? SeenDate { get; set; }
         public int? SeenBy { get; set; }
 
-        [Mapping(Field.Table, Sql = "SELECT docTitle from [user] where userId=CreatedBy")]
+        [Mapping(Field.Derived, Sql = "SELECT docTitle from [user] where userId=CreatedBy")]
         public string CreatedByUserName { get; set; }
-        [Mapping(Field.Table, Sql = "isnull((select docTitle from [user] where userId=LastUpdatedBy), '')")]
+        [Mapping(Field.Derived, Sql = "isnull((select docTitle from [user] where userId=LastUpdatedBy), '')")]
         public string LastUpdatedByUserName { get; set; }
-        [Mapping(Field.Table, Sql = "SELECT docTitle from [user] where userId=SeenBy")]
+        [Mapping(Field.Derived, Sql = "SELECT docTitle from [user] where userId=SeenBy")]
         public string SeenByUserName { get; set; }
-        [Mapping(Field.NoPersist)]
+        [Mapping(Field.Ignored)]
         public List<EndorsementType> EndorsementTypes { get; set; }
-        [Mapping(Field.NoPersist)]
+        [Mapping(Field.Ignored)]
         public bool IsMarkedAsSeen
         {
             get
@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.Endorsement
             }
         }
 
-        [Mapping(Field.Table, Sql = "select nodeType from node where id = NodeId")]
+        [Mapping(Field.Derived, Sql = "select nodeType from node where id = NodeId")]
         public NodeTypes ParentNodeType { get; set; }
 
         public Endorsement()

@@ -10,14 +10,14 @@ namespace PrivaVia.Cabinet.Server.Server.Endorsement
     [Relation("EndorsementType")]
     public class EndorsementType
     {
-        [Mapping(Field.PK, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
         public long EndorsementId { get; set; }
         public int EnumTypeItemId { get; set; }
         /// <summary>
         /// Read-only column filled by a subquery when loading; it is not written on save.
         /// </summary>
-        [Mapping(Field.ReadField, Sql = "select Title from EnumTypeItems where Id = EndorsementType.EnumTypeItemId")]
+        [Mapping(Field.Derived, Sql = "select Title from EnumTypeItems where Id = EndorsementType.EnumTypeItemId")]
         public string Title { get; set; }
 
         public EndorsementType()

@@ -12,6 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
     using PrivaVia.Cabinet.Server.Server.Case;
     using PrivaVia.Cabinet.Server.Server.NodeLock;
     using PrivaVia.Database;
+    using PrivaVia.Database.Generic;
     using PrivaVia.ErrorHandling;
     using PrivaVia.Functional;
     using PrivaVia.Product.F2.Common;

@@ -54,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
         /// Disregard keeps this out of the column mapping. Each read builds a new object, so
         /// changing it does not change the row.
         /// </summary>
-        [Mapping(Field.Disregard)]
+        [Mapping(Field.Ignored)]
         public ExtensionRecordContent Content
         {
             get { return new ExtensionRecordContent(XmlData, JsonData); }

@@ -17,7 +17,7 @@ public class ExtraEmail
     /// <summary>
     /// The id is assigned by the database on create, so new rows leave it at zero.
     /// </summary>
-    [Mapping(Field.IGNORED, PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
     public int Id { get; set; }
 
     public int DocId { get; set; }

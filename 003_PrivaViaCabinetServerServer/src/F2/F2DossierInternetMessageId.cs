@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 		/// <summary>
 		/// Assigned by the database on insert, so leave it unset when creating a row.
 		/// </summary>
-		[Mapping(Field.PrimaryKeyAutoInc, PrimaryKeyAutoIncrement = true)]
+		[Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
 		public long Id { get; set; }
        
 		public long NodeId { get; set; }

@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     /// <summary>
     /// The id
     /// </summary>
-    [Mapping(Database.Generic.Field.PrimaryAutoIncrement, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Database.Generic.Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
     public long Id { get; set; }
 
     /// <summary>
@@ -56,20 +56,20 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     /// The user name
     /// </summary>
     /// <value>The user name.</value>
-    [Mapping(Field.NoDb, Sql = "select docTitle from [user] where [user].userId = F2IntroductionApprovalStepLog.userId")]
+    [Mapping(Field.Derived, Sql = "select docTitle from [user] where [user].userId = F2IntroductionApprovalStepLog.userId")]
     public string UserName { get; set; }
 
     /// <summary>
     /// The user name from the log on staff id
     /// </summary>
     /// <value>The user name.</value>
-    [Mapping(Field.NoDb, Sql = "select docTitle from [user] where [user].StaffId = LogOnUserStaffId")]
+    [Mapping(Field.Derived, Sql = "select docTitle from [user] where [user].StaffId = LogOnUserStaffId")]
     public string LogOnUserName { get; set; }
 
     /// <summary>
     /// if the latest approval step was for an approval (and not for rejection, or no approval status)
     /// </summary>
-    [Mapping(Field.Ignore)]
+    [Mapping(Field.Ignored)]
     public bool LatestLogEntryWhenConsideredAnApproval { get; set; }
   }
 

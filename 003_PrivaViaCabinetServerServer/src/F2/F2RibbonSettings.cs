@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     /// <summary>
     /// The database identifier for the setting
     /// </summary>
-    [Mapping(Field.PrimaryAutoIncrement)]
+    [Mapping(Field.PrimaryKey)]
     public long Id { get; set; }
 
     /// <summary>

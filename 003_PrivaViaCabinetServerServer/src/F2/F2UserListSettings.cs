@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     /// <summary>
     /// Database identifier
     /// </summary>
-    [Mapping(Field.PrimaryAutoIncrement, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
     public long Id { get; set; }
     /// <summary>
     /// Staff id for the user

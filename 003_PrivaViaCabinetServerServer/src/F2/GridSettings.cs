@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <summary>
         /// The database assigns the id on insert; objects built with id 0 are new rows.
         /// </summary>
-        [Mapping(Field.PrimaryKeyAutoIncrement, ColumnName = "id", PrimaryKeyAutoIncrement = true)] public long Id { get; set; }
+        [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)] public long Id { get; set; }
         public int? DocId { get; set; }
         public string GridName { get; set; }
 
@@ -88,7 +88,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <summary>
         /// Ignored by the mapping so this computed DTO is never treated as a database column.
         /// </summary>
-        [Mapping(Field.IgnoreField)]
+        [Mapping(Field.Ignored)]
         public GridSettingsDTO ToDTO
         {
             get { return new GridSettingsDTO(Id, DocId, GridName, LayoutSettings.Compress(), AutoGrouping, ShowGrouping, AssociatedObjectId, LastUpdated); }

@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
         /// Filled from the Meeting row on read, so it reflects the meeting's current type and is
         /// not set by callers.
         /// </summary>
-        [Mapping(field: Field.JoinedField, Sql = "SELECT MeetingType from Meeting where Id=MeetingId")]
+        [Mapping(field: Field.Derived, Sql = "SELECT MeetingType from Meeting where Id=MeetingId")]
         public MeetingType MeetingType { get; protected set; }
         /// <summary>
         /// Only rows with Active set, Deleted clear and a visible range covering the sync day are

@@ -17,9 +17,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
         /// <summary>
         /// Joined columns are filled on read from the case tables by node id.
         /// </summary>
-        [Mapping(field: Field.JoinedField, Sql = "SELECT Title from esdhCaseBase where nodeid=caseNodeId")]
+        [Mapping(field: Field.Derived, Sql = "SELECT Title from esdhCaseBase where nodeid=caseNodeId")]
         public string CaseTitle { get; protected set; }
-        [Mapping(field: Field.JoinedField, Sql = "SELECT F2CaseNumber from f2case where nodeid=caseNodeId")]
+        [Mapping(field: Field.Derived, Sql = "SELECT F2CaseNumber from f2case where nodeid=caseNodeId")]
         public string F2CaseNumber { get; protected set; }
       
 

@@ -15,7 +15,7 @@ namespace PrivaVia.Cabinet.Server.Server.FavoritesLists
     [Database.Generic.Relation("FavoritesLists")]
     public class FavoritesList
     {
-        [Mapping(Database.Generic.Field.Automatic)]
+        [Mapping(Database.Generic.Field.PrimaryKey)]
         public long Id { get; set; }
         public long UserId { get; set; }
         public string ListId { get; set; }

@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         /// <summary>
         /// Id
         /// </summary>
-        [Mapping(Field.Id, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         /// <summary>
         /// Id
         /// </summary>
-        [Mapping(Field.Id, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
 
         /// <summary>
@@ -34,14 +34,14 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         /// <summary>
         /// The date of the last log entry (e.g. last updated date)
         /// </summary>
-        [Mapping(Field.NonUpdateable, Sql = "SELECT top 1 LogTime FROM GDPRSearchLogEntry WHERE GDPRSearchId = GDPRSearch.Id ORDER BY LogTime DESC")]
+        [Mapping(Field.Derived, Sql = "SELECT top 1 LogTime FROM GDPRSearchLogEntry WHERE GDPRSearchId = GDPRSearch.Id ORDER BY LogTime DESC")]
         public DateTime? LastUpdated { get; private set; }
 
         /// <summary>
         /// The title of the user doc who did the latest update (e.g. user the doc was logged as and not the potential logon user using the logon functionality)
         /// </summary>
 
-        [Mapping(Field.NonUpdateable, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
       SELECT 
         docTitle 
       FROM 
@@ -55,7 +55,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         /// The title of the logon user doc who did the latest update (e.g. the logon user doc and not the user doc the user was logged as)
         /// </summary>
 
-        [Mapping(Field.NonUpdateable, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
       SELECT 
         docTitle 
       FROM 
@@ -68,7 +68,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         /// The number of public disclosures that has been created from the search
         /// </summary>
 
-        [Mapping(Field.NonUpdateable, Sql = "SELECT COUNT(id) FROM GDPRPersonalDataDisclosure WHERE GDPRSearchId = GDPRSearch.Id")]
+        [Mapping(Field.Derived, Sql = "SELECT COUNT(id) FROM GDPRPersonalDataDisclosure WHERE GDPRSearchId = GDPRSearch.Id")]
         public int NumberOfPublicDisclosures { get; private set; }
 
         /// <summary>

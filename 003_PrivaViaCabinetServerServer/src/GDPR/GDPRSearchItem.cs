@@ -20,7 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         /// <summary>
         /// Id
         /// </summary>
-        [Mapping(Field.Id, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         /// <summary>

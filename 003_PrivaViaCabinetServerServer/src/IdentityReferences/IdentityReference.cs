@@ -15,19 +15,19 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         /// <summary>
         /// Assigned by the database on insert and only read back.
         /// </summary>
-        [Mapping(Field.ReadFromDb, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
 
         public string Reference { get; set; }
 
-        [Mapping(Field.WriteToDb)]
+        [Mapping(Field.Simple)]
         public DateTime Created { get; set; }
-        [Mapping(Field.WriteToDb)]
+        [Mapping(Field.Simple)]
         public string CreatedBy { get; set; }
 
-        [Mapping(Field.WriteToDb)]
+        [Mapping(Field.Simple)]
         public DateTime LastUpdated { get; set; }
-        [Mapping(Field.WriteToDb)]
+        [Mapping(Field.Simple)]
         public string LastUpdatedBy { get; set; }
 
         public IdentityReference(){}

@@ -23,11 +23,11 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
         public int OnBehalfOfStaffId { get; set; }
 
         // Current user's account ID
-        [Mapping(Field.Name, Sql = "select userId from [user] where [user].StaffId = Impersonation.StaffId")]
+        [Mapping(Field.Derived, Sql = "select userId from [user] where [user].StaffId = Impersonation.StaffId")]
         public int UserId { get; set; }
 
         // Account ID of avatar impersonating
-        [Mapping(Field.Name, Sql = "select userId from [user] where [user].StaffId = Impersonation.OnBehalfOfStaffId")]
+        [Mapping(Field.Derived, Sql = "select userId from [user] where [user].StaffId = Impersonation.OnBehalfOfStaffId")]
         public int OnBehalfOfUserId { get; set; }
 
         // Account ID of the creator of this object (typically admin)
@@ -46,7 +46,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
         public int? NotificationOrgId { get; set; }
 
         // (Optional) org name for impersonation with notifications. Notificaitons apply to NotificationOrgId or NULL if this value is empty
-        [Mapping(Field.Name, Sql = "select docTitle from [Organization] where id = NotificationOrgId")]
+        [Mapping(Field.Derived, Sql = "select docTitle from [Organization] where id = NotificationOrgId")]
         public string NotificationOrgName { get; set; }
 
         // (Optional) if set, impersonation is active from this time.
@@ -56,18 +56,18 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
         public DateTime? ActiveTo { get; set; }
 
         // Username of admin who created impersonation (StaffId)
-        [Mapping(Field.Name, Sql = "select docTitle from [user] where [user].StaffId = Impersonation.StaffId")]
+        [Mapping(Field.Derived, Sql = "select docTitle from [user] where [user].StaffId = Impersonation.StaffId")]
         public string Username { get; set; }
 
         // Username of avatar impersonating (OnBehalfOfStaffId)
-        [Mapping(Field.Name, Sql = "select docTitle from [user] where [user].StaffId = Impersonation.OnBehalfOfStaffId")]
+        [Mapping(Field.Derived, Sql = "select docTitle from [user] where [user].StaffId = Impersonation.OnBehalfOfStaffId")]
         public string OnBehalfOfUsername { get; set; }
 
         /// <summary>
         /// Joined on userId, because CreatedByDocId holds an account id, unlike the staff-id joins
         /// above.
         /// </summary>
-        [Mapping(Field.Name, Sql = "select docTitle from [user] where userId = CreatedByDocId")]
+        [Mapping(Field.Derived, Sql = "select docTitle from [user] where userId = CreatedByDocId")]
         public string CreateByUsername { get; set; }
 
         /// <summary>

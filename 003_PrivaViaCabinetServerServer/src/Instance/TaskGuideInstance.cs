@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.Instance
     {
         private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
-        [Mapping(Field.Id, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
 
         public long? TaskGuide_Id { get; protected set; }
@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.Instance
         /// This throws MissingResourceException instead of returning null, so callers should check
         /// HasTaskGuide first if a missing guide is expected.
         /// </summary>
-        [Mapping(Field.TaskGuideHeavy)]
+        [Mapping(Field.Ignored)]
         public long TaskGuideId
         {
             get
@@ -54,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.Instance
         /// Some TaskGuideInstances does not have a TaskGuide, and should therefore not fire any fileaction.
         /// Eg. The root node of ClientCase.OriginalTaskGuideInstance should not have any TaskGuide.
         /// </summary>
-        [Mapping(Field.TaskGuideHeavy)]
+        [Mapping(Field.Ignored)]
         public bool HasTaskGuide => TaskGuide_Id.HasValue && TaskGuideKey != null;
 
 

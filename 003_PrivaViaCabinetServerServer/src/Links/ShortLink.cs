@@ -20,7 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server.Links
         public string ShortKey { get; protected set; }
         public string TargetLink { get; protected set; }
         public int CreatedByStaffId { get; protected set; }
-        [Mapping(Field.Name, Sql = "Select Name from Employees where staffId=CreatedByStaffId")]
+        [Mapping(Field.Derived, Sql = "Select Name from Employees where staffId=CreatedByStaffId")]
         public string CreatedByName { get; set; }
 
         public ShortLink() { }

@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
         /// CaseNodeId is not stored in MeetingParty; it is filled by the subquery, which looks up
         /// the case node of the referenced NodeParty row.
         /// </summary>
-        [Mapping(Field.NotMappedParameter, Sql = "Select NodeId from NodeParty where id=NodePartyId")]
+        [Mapping(Field.Derived, Sql = "Select NodeId from NodeParty where id=NodePartyId")]
         public long CaseNodeId { get; set; }
     }
 

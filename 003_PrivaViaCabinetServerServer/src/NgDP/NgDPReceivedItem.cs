@@ -11,7 +11,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
     /// </summary>
     public class NgDPReceivedItem
     {
-        [Mapping(Field.Long, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
         public long DossierNodeId { get; protected set; }
         public Guid MessageUuid { get; protected set; }

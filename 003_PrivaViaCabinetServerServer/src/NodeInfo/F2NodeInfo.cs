@@ -32,7 +32,7 @@ namespace PrivaVia.Cabinet.Server.Server.NodeInfo
     /// The localized Description is not a column of its own. It is stored as XML through
     /// SerializedDescription under the column name "Description".
     /// </summary>
-    [Mapping(Field.Default)]
+    [Mapping(Field.Simple)]
         public LazyLocalizedString Description { get; set; }
 
         [Mapping(ColumnName = "Description")]

@@ -10,7 +10,7 @@ namespace PrivaVia.Cabinet.Server.Server.OfficeMetaDataRemover {
         /// The key is the document id, not a generated value, so there is one status row per
         /// document.
         /// </summary>
-        [Mapping(Field.Key, PrimaryKeyAutoIncrement = false)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = false)]
         public long DocumentId { get; set; }
         public MetaDataRemoverStatus Status { get; set; }
         public string ErrorMessage { get; set; }

@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
     {
         #region Mapped Fields
 
-        [Mapping(Field.ULong, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
         public string DispatchId { get; protected set; }
         public long DossierNodeId { get; protected set; }

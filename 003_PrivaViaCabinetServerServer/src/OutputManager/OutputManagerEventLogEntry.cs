@@ -8,7 +8,7 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
     {
         #region Mapped Fields
 
-        [Mapping(Field.ULong, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
         /// <summary>
         /// Refers to OutputManagerDispatchItem.Id, not to its DispatchId string.

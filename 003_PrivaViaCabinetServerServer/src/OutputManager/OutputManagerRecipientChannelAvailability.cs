@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
     {
         #region Mapped Fields
 
-        [Mapping(Field.ULong, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
         /// <summary>
         /// Together with DispatchTypeId and ContentTypeId this forms the lookup key used by the

@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
         /// <summary>
         /// Primary key; referencing <see cref="F2.Common.NodeParty"/>
         /// </summary>
-        [Mapping(Field.Long, PrimaryKeyAutoIncrement = false)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = false)]
         public long NodeParty_Id { get; protected set; }
 
         /// <summary>

@@ -22,7 +22,7 @@ public class PartyInfoCase : SimpleCaseBase
   /// Read only. If a case has more than one TaskGuideInstance row, this subquery returns several
   /// values.
   /// </summary>
-  [Mapping(Field.ReadOnly, Sql = "select TaskGuideInstance.TaskGuideKey from TaskGuideInstance where CaseNodeId = F2Case.nodeId")]
+  [Mapping(Field.Derived, Sql = "select TaskGuideInstance.TaskGuideKey from TaskGuideInstance where CaseNodeId = F2Case.nodeId")]
   public string TaskGuideKey { get; set; }
 }
 

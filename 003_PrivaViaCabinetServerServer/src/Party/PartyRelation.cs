@@ -6,7 +6,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 	[Relation("PartyRelation")]
 	public class PartyRelation
 	{
-		[Mapping(Field.Id, PrimaryKeyAutoIncrement = true)]
+		[Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
 		public long Id { get; protected set; }
 		public int FromDocId { get; protected set; }
         public int? ToDocId { get; protected set; }

@@ -25,13 +25,13 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         /// <summary>
         /// Null when there is no active dossier or its node has no matching EsdhDossierBase row.
         /// </summary>
-        [Mapping(Field.Column, Sql = "SELECT TOP 1 Title FROM EsdhDossierBase WHERE nodeId = ActiveDossier_NodeId")]
+        [Mapping(Field.Derived, Sql = "SELECT TOP 1 Title FROM EsdhDossierBase WHERE nodeId = ActiveDossier_NodeId")]
         public string ActiveDossier_Title { get;  protected set; }
 
         /// <summary>
         /// True only when a GDPR personal data disclosure points at this case.
         /// </summary>
-        [Mapping(Field.Column, Sql = "SELECT TOP 1 1 FROM GDPRPersonalDataDisclosure WHERE PublicDisclosureCaseNodeId = Case_NodeId")]
+        [Mapping(Field.Derived, Sql = "SELECT TOP 1 1 FROM GDPRPersonalDataDisclosure WHERE PublicDisclosureCaseNodeId = Case_NodeId")]
         public bool IsPersonalDataDisclosure { get; protected set; }
 
         public DateTime? Finished { get; protected set; }
@@ -65,27 +65,27 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         /// Counts only dossier items flagged IsIncluded = 1 across every dossier of this
         /// disclosure.
         /// </summary>
-        [Mapping(Field.Column,
+        [Mapping(Field.Derived,
                Sql = "SELECT COUNT(PublicDisclosureDossierItem.Id) FROM PublicDisclosureDossier JOIN PublicDisclosureDossierItem ON PublicDisclosureDossier_Id = PublicDisclosureDossier.Id  AND PublicDisclosureDossierItem.IsIncluded = 1 AND PublicDisclosure_Id = PublicDisclosure.Id")]
         public int NumberOfDocumentsIncluded { get; protected set; }
 
-        [Mapping(Field.Column,
+        [Mapping(Field.Derived,
                Sql = "SELECT COUNT(PublicDisclosureDossier.Id) FROM PublicDisclosureDossier where PublicDisclosure_Id = PublicDisclosure.Id")]
         public int NumberOfDossiers { get; protected set; }
 
         /// <summary>
         /// Filled by the caller; unmapped, so the generic handler neither reads nor writes it.
         /// </summary>
-        [Mapping(Field.Unmapped)]
+        [Mapping(Field.Ignored)]
         public List<PublicDisclosureDossier> Dossiers { get; set; }
 
-        [Mapping(Field.Unmapped)]
+        [Mapping(Field.Ignored)]
         public List<PublicDisclosureDocument> Documents { get; set; }
 
-        [Mapping(Field.Unmapped)]
+        [Mapping(Field.Ignored)]
         public List<PublicDisclosureRequisition> Requisitions { get; set; }
 
-        [Mapping(Field.Unmapped)]
+        [Mapping(Field.Ignored)]
         public List<PublicDisclosureEndorsement> Endorsements { get; set; }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
     /// status found wins, in the order 2, then 1, then 0. It is null when the document was never
     /// finalized anywhere.
     /// </summary>
-    [Mapping(Field.Temp, Sql=@"
+    [Mapping(Field.Derived, Sql=@"
 IsNull
 (
   (
@@ -58,7 +58,7 @@ IsNull
     /// Not persisted with the row's normal columns. It is set in code, for example to explain why a
     /// duplicate was excluded.
     /// </summary>
-    [Mapping(Field.Normal)]
+    [Mapping(Field.Simple)]
     public string DuplicateComment { get; set; }
 
     /// <summary>

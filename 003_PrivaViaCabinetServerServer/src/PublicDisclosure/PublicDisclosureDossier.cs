@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
     /// <summary>
     /// Computed in SQL: the case number of the dossier's parent node.
     /// </summary>
-    [Mapping(Field.Temp, Sql = "select f2casenumber from f2case join node on node.parentid=f2case.nodeid where node.id = dossier_nodeid")]
+    [Mapping(Field.Derived, Sql = "select f2casenumber from f2case join node on node.parentid=f2case.nodeid where node.id = dossier_nodeid")]
     public string F2CaseNumber { get; set; }
     public DateTime AddedToPublicDisclosure { get; protected set; }
     public int AddedToPublicDisclosureBy_UserId { get; protected set; }
@@ -43,21 +43,21 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
     /// Same rule as the document History: the highest final status among all disclosure rows for
     /// this dossier node (2, then 1, then 0), or null if none was finalized.
     /// </summary>
-    [Mapping(Field.Temp, Sql="\r\nIsNull\r\n(\r\n  (\r\n    select top 1 2 \r\n    from PublicDisclosureDossier d \r\n    where PublicDisclosureDossier.Dossier_NodeId = d.Dossier_NodeId \r\n      and d.FinalInclusionStatus=2\r\n  ),\r\n  IsNull\r\n  (\r\n    (\r\n      select top 1 1 \r\n      from PublicDisclosureDossier d \r\n      where PublicDisclosureDossier.Dossier_NodeId = d.Dossier_NodeId \r\n        and d.FinalInclusionStatus=1\r\n    ),\r\n    IsNull\r\n    (\r\n      (\r\n        select top 1 0 \r\n          from PublicDisclosureDossier d \r\n          where PublicDisclosureDossier.Dossier_NodeId = d.Dossier_NodeId \r\n            and d.FinalInclusionStatus=0\r\n      ),\r\n      null\r\n    )\r\n  )\r\n)")]
+    [Mapping(Field.Derived, Sql="\r\nIsNull\r\n(\r\n  (\r\n    select top 1 2 \r\n    from PublicDisclosureDossier d \r\n    where PublicDisclosureDossier.Dossier_NodeId = d.Dossier_NodeId \r\n      and d.FinalInclusionStatus=2\r\n  ),\r\n  IsNull\r\n  (\r\n    (\r\n      select top 1 1 \r\n      from PublicDisclosureDossier d \r\n      where PublicDisclosureDossier.Dossier_NodeId = d.Dossier_NodeId \r\n        and d.FinalInclusionStatus=1\r\n    ),\r\n    IsNull\r\n    (\r\n      (\r\n        select top 1 0 \r\n          from PublicDisclosureDossier d \r\n          where PublicDisclosureDossier.Dossier_NodeId = d.Dossier_NodeId \r\n            and d.FinalInclusionStatus=0\r\n      ),\r\n      null\r\n    )\r\n  )\r\n)")]
     public InclusionStatusEnum? History { get; protected set; }
-    [Mapping(Field.Normal)]
+    [Mapping(Field.Simple)]
     public List<PublicDisclosureDocument> Documents { get; set; }
-    [Mapping(Field.Normal)]
+    [Mapping(Field.Simple)]
     public List<PublicDisclosureRequisition> Requisitions { get; set; }
-    [Mapping(Field.Normal)]
+    [Mapping(Field.Simple)]
     public List<PublicDisclosureEndorsement> Endorsements { get; set; }
     /// <summary>
     /// Private and not mapped from a column. When set, it takes priority over the XML snapshot.
     /// </summary>
-    [Mapping(Field.Normal)]
+    [Mapping(Field.Simple)]
     private F2Dossier FallbackDossier { get; set; }
     private F2Dossier _dossier;
-    [Mapping(Field.Normal)]
+    [Mapping(Field.Simple)]
     public F2Dossier Dossier
     {
       // Resolved lazily and cached. After the first read, later calls to SetFallbackDossier or

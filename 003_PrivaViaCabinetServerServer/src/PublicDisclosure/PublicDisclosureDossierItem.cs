@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         /// Counts other items that point at this one through DuplicateOf, but only those whose
         /// dossier is included.
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = @"select count(*) from PublicDisclosureDossierItem dupItem join PublicDisclosureDossier pdDossier on dupItem.PublicDisclosureDossier_Id = pdDossier.Id where dupItem.DuplicateOf = PublicDisclosureDossierItem.Id and pdDossier.IsIncluded=1")]
+        [Mapping(Field.Derived, Sql = @"select count(*) from PublicDisclosureDossierItem dupItem join PublicDisclosureDossier pdDossier on dupItem.PublicDisclosureDossier_Id = pdDossier.Id where dupItem.DuplicateOf = PublicDisclosureDossierItem.Id and pdDossier.IsIncluded=1")]
         public int NumberOfDuplicates { get; set; }
 
         public PublicDisclosureDossierItem()

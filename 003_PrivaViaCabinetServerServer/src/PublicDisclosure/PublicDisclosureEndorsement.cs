@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         /// Status across every disclosure of the same original endorsement. Any finalized copy with
         /// status 2 wins, then 1, then 0. It is null if no copy is finalized.
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
 IsNull
 (
   (

@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         /// Status across all copies of the same original requisition. A status of 2 wins, then 1,
         /// then 0. It is null when no copy is finalized.
         /// </summary>
-        [Mapping(Field.ReadOnly, Sql = @"
+        [Mapping(Field.Derived, Sql = @"
 IsNull
 (
   (

@@ -13,7 +13,7 @@ namespace PrivaVia.Cabinet.Server.Server.QualityStamp
         /// The key is the case node id, which the caller supplies and the database does not
         /// generate.
         /// </summary>
-        [Mapping(mappingTypes:Field.PrimaryKey, PrimaryKeyAutoIncrement = false)]
+        [Mapping(field:Field.PrimaryKey, PrimaryKeyAutoIncrement = false)]
         public long CaseNodeId { get; protected set; }
 
         public string Description { get; protected set; }

@@ -15,7 +15,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         /// The database assigns the id on insert; 0 means not yet stored, which is what Save
         /// checks.
         /// </summary>
-        [Mapping(Field.Primarykey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
         public long Requisition_Id { get; protected set; }
         

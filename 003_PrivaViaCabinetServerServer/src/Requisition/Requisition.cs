@@ -67,14 +67,14 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       }
     }
 
-    [Mapping(Field.Auto, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
     public long Id { get; protected set; }
     public long NodeId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "case when exists(select top 1 1 from DistributedRequisition where DistributedRequisition.Requisition_Id = id) then 1 else 0 end")]
+    [Mapping(Field.Derived, Sql = "case when exists(select top 1 1 from DistributedRequisition where DistributedRequisition.Requisition_Id = id) then 1 else 0 end")]
     public bool IsDistributedRequisition { get; protected set; }
     
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public virtual string DisplayTitle => GetRequisitionTitle(this.Id);
 
     public static string GetRequisitionTitle(long requisitionId)
@@ -84,31 +84,31 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public DateTime CreatedDate { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool Created => true;
 
     public int? CreatedByDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=createdByDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=createdByDocId")]
     public string CreatedByUserName { get; protected set; }
 
     public int? CreatedByMembershipId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when createdByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when createdByMembershipId is null 
                                     then (select doctitle from doc where id=createdByDocId) 
                                     else (select organization.docTitle 
                                           from membership join organization on membership.orgId=organization.organizationId
                                           where membership.id=createdByMembershipId) end")]
     public string CreatedByUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when createdByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when createdByMembershipId is null 
                                       then createdByDocId
                                       else (select membership.OrgId 
                                             from membership 
                                             where membership.id=createdByMembershipId) end")]
     public int? CreatedByUnitDocId { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public RequisitionParty? Creator
     {
       get
@@ -121,7 +121,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       }
     }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool HasReceiver
     {
       get
@@ -132,19 +132,19 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public int? ReceiverDocId { get; set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=receiverDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=receiverDocId")]
     public string ReceiverUserName { get; protected set; }
 
     public int? ReceiverMembershipId { get; set; }
 
-    [Mapping(Field.Fake, Sql = @"case when receiverMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when receiverMembershipId is null 
                                     then (select doctitle from doc where id=ReceiverDocId) 
                                     else (select organization.docTitle 
                                           from membership join organization on membership.orgId=organization.organizationId
                                           where membership.id=ReceiverMembershipId) end")]
     public string ReceiverUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when receiverMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when receiverMembershipId is null 
                                       then receiverDocId
                                       else (select membership.OrgId 
                                             from membership 
@@ -153,27 +153,27 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public VisibleForTypes VisibleFor { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool HasReturnTo => ReturnToDocId.HasValue;
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool CurrentUserIsReturnTo => HasReturnTo && ReturnToDocId == CurrentUserDocId;
 
     public int? ReturnToDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=ReturnToDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=ReturnToDocId")]
     public string ReturnToUserName { get; protected set; }
 
     public int? ReturnToMembershipId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when ReturnToMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when ReturnToMembershipId is null 
                                     then (select doctitle from doc where id=ReturnToDocId) 
                                     else (select organization.docTitle 
                                           from membership join organization on membership.orgId=organization.organizationId
                                           where membership.id=ReturnToMembershipId) end")]
     public string ReturnToUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when ReturnToMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when ReturnToMembershipId is null 
                                       then ReturnToDocId
                                       else (select membership.OrgId 
                                             from membership 
@@ -182,24 +182,24 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public DateTime? SentDate { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool Sent => this.SentDate != null;
 
     public int? SentByDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=sentByDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=sentByDocId")]
     public string SentByUserName { get; protected set; }
 
     public int? SentByMembershipId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when sentByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when sentByMembershipId is null 
                                     then (select doctitle from doc where id=sentByDocId) 
                                     else (select organization.docTitle 
                                           from membership join organization on membership.orgId=organization.organizationId
                                           where membership.id=sentByMembershipId) end")]
     public string SentByUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when sentByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when sentByMembershipId is null 
                                       then sentByDocId
                                       else (select membership.OrgId 
                                             from membership 
@@ -210,12 +210,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public DateTime? EditedAfterSentDate { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool EditedAfterSent => EditedAfterSentDate != null;
 
     public int? EditedAfterSentByDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=editedAftersentByDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=editedAftersentByDocId")]
     public string EditedAfterSentByUserName { get; protected set; }
 
     /// <summary>
@@ -230,14 +230,14 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// distributed, it is external, the action is Default, or the action is NoApproval. For an
     /// ordinary requisition under the Approved action, a sent answer alone does not count.
     /// </summary>
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool RelevantAnswerSent => 
       AnswerSent && 
       (!(!IsDistributedRequisition && !IsExternalRequisition && ExecuteOnAnswerAction != ExecuteOnAnswerAction.Default) || ExecuteOnAnswerAction == ExecuteOnAnswerAction.NoApproval);
 
     public bool AnswerCreated { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"
+    [Mapping(Field.Derived, Sql = @"
       SELECT TOP 1 [Approved]
       FROM [ApprovalProcess]
       WHERE Approved = 1
@@ -248,13 +248,13 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// Requires an approved approval process on the answer dossier. Distributed and external
     /// requisitions never count here, whatever the action setting is.
     /// </summary>
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool RelevantApprovalApproved => AnswerApprovalApproved && !IsDistributedRequisition &&
                                             !IsExternalRequisition &&
                                             (ExecuteOnAnswerAction == ExecuteOnAnswerAction.Approved ||
                                              ExecuteOnAnswerAction == ExecuteOnAnswerAction.NoApproval);
 
-    [Mapping(Field.Fake, Sql = @"
+    [Mapping(Field.Derived, Sql = @"
       SELECT TOP 1 [FinishedDate]
       FROM [ApprovalProcess]
       WHERE Approved = 1
@@ -266,7 +266,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// one string. For approvers A and B this gives ",A,B", and stuff() drops the leading comma to
     /// give "A,B". With no approved process the result is null.
     /// </summary>
-    [Mapping(Field.Fake, Sql = @"
+    [Mapping(Field.Derived, Sql = @"
       SELECT stuff
       (
 	      (
@@ -292,7 +292,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// Only the approver with the most recent DecisionDate in the final step is returned. The name
     /// query below uses the same filter and ordering, so it must be changed with this one.
     /// </summary>
-    [Mapping(Field.Fake, Sql = @"
+    [Mapping(Field.Derived, Sql = @"
 	      SELECT top 1 docId
 	      FROM NodeParty np
 	      JOIN Approver a ON a.ApproverNodePartyId = np.id
@@ -310,7 +310,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 	      ")]
     public int? ApprovalLastApproverUserId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"
+    [Mapping(Field.Derived, Sql = @"
 	      SELECT top 1 name
 	      FROM NodeParty np
 	      JOIN Approver a ON a.ApproverNodePartyId = np.id
@@ -330,19 +330,19 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public int? ExecutorDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=executorDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=executorDocId")]
     public string ExecutorUserName { get; protected set; }
 
     public int? ExecutorMembershipId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when executorMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when executorMembershipId is null 
                                     then (select doctitle from doc where id=ExecutorDocId) 
                                     else (select organization.docTitle 
                                           from membership join organization on membership.orgId=organization.organizationId
                                           where membership.id=ExecutorMembershipId) end")]
     public string ExecutorUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when executorMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when executorMembershipId is null 
                                       then executorDocId
                                       else (select membership.OrgId 
                                             from membership 
@@ -351,24 +351,24 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public DateTime? RetractedDate { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool Retracted => RetractedDate != null;
 
     public int? RetractedByDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=retractedByDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=retractedByDocId")]
     public string RetractedByUserName { get; protected set; }
 
     public int? RetractedByMembershipId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when retractedByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when retractedByMembershipId is null 
                                     then (select doctitle from doc where id=retractedByDocId) 
                                     else (select organization.docTitle 
                                           from membership join organization on membership.orgId=organization.organizationId
                                           where membership.id=retractedByMembershipId) end")]
     public string RetractedByUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when retractedByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when retractedByMembershipId is null 
                                       then retractedByDocId
                                       else (select membership.OrgId 
                                             from membership 
@@ -377,24 +377,24 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public DateTime? SeenDate { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool Seen => SeenDate != null;
 
     public int? SeenByDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=seenByDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=seenByDocId")]
     public string SeenByUserName { get; protected set; }
 
     public int? SeenByMembershipId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when seenByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when seenByMembershipId is null 
                                     then (select doctitle from doc where id=seenByDocId) 
                                     else (select organization.docTitle 
                                           from membership join organization on membership.orgId=organization.organizationId
                                           where membership.id=seenByMembershipId) end")]
     public string SeenByUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when seenByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when seenByMembershipId is null 
                                       then seenByDocId
                                       else (select membership.OrgId 
                                             from membership 
@@ -405,24 +405,24 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public DateTime? ExecutedDate { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool Executed => ExecutedDate != null;
 
     public int? ExecutedByDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=executedByDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=executedByDocId")]
     public string ExecutedByUserName { get; protected set; }
 
     public int? ExecutedByMembershipId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when executedByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when executedByMembershipId is null 
                                     then (select doctitle from doc where id=executedByDocId) 
                                     else (select organization.docTitle 
                                           from membership join organization on membership.orgId=organization.organizationId
                                           where membership.id=executedByMembershipId) end")]
     public string ExecutedByUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when executedByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when executedByMembershipId is null 
                                       then executedByDocId
                                       else (select membership.OrgId 
                                             from membership 
@@ -433,24 +433,24 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public DateTime? AssessedDate { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool Assessed => AssessedDate != null;
 
     public int? AssessedByDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=assessedByDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=assessedByDocId")]
     public string AssessedByUserName { get; protected set; }
 
     public int? AssessedByMembershipId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when assessedByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when assessedByMembershipId is null 
                                     then (select doctitle from doc where id=assessedByDocId) 
                                     else (select organization.docTitle 
                                           from membership join organization on membership.orgId=organization.organizationId
                                           where membership.id=assessedByMembershipId) end")]
     public string AssessedByUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"case when assessedByMembershipId is null 
+    [Mapping(Field.Derived, Sql = @"case when assessedByMembershipId is null 
                                       then assessedByDocId
                                       else (select membership.OrgId 
                                             from membership 
@@ -465,16 +465,16 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public DateTime? ReceiverAssessedDate { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool ReceiverAssessed => ReceiverAssessedDate != null;
 
     public int? ReceiverAssessedByDocId { get; protected set; }
     public int? ReceiverAssessedByMembershipId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle FROM doc WHERE id = ReceiverAssessedByDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle FROM doc WHERE id = ReceiverAssessedByDocId")]
     public string ReceiverAssessedByUserName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"CASE WHEN ReceiverAssessedByMembershipId IS NULL 
+    [Mapping(Field.Derived, Sql = @"CASE WHEN ReceiverAssessedByMembershipId IS NULL 
                                     THEN (SELECT docTitle FROM doc WHERE id = ReceiverAssessedByDocId) 
                                     ELSE (SELECT organization.docTitle 
                                           FROM membership JOIN organization ON membership.orgId = organization.organizationId
@@ -482,7 +482,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                                     END")]
     public string ReceiverAssessedByUnitName { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = @"CASE WHEN ReceiverAssessedByMembershipId IS NULL 
+    [Mapping(Field.Derived, Sql = @"CASE WHEN ReceiverAssessedByMembershipId IS NULL 
                                     THEN ReceiverAssessedByDocId
                                     ELSE (select membership.OrgId 
                                             from membership 
@@ -501,10 +501,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     [Mapping(ColumnName = "NotifyOnExecuted")]
     public bool NotifyCreatorOnExecuted { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT top 1 ExternalMessageType FROM F2Dossier WHERE F2Dossier.NodeId = Requisition.NodeId")]
+    [Mapping(Field.Derived, Sql = "SELECT top 1 ExternalMessageType FROM F2Dossier WHERE F2Dossier.NodeId = Requisition.NodeId")]
     public ExternalMessageTypes ExternalMessageType { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT top 1 ExternalRequisitionId FROM F2Dossier WHERE F2Dossier.NodeId = Requisition.NodeId")]
+    [Mapping(Field.Derived, Sql = "SELECT top 1 ExternalRequisitionId FROM F2Dossier WHERE F2Dossier.NodeId = Requisition.NodeId")]
     public long? ExternalRequisitionId { get; protected set; }
 
     /// <summary>
@@ -512,7 +512,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// requisition id must point back to this row. Another requisition on the same dossier is
     /// therefore not external.
     /// </summary>
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool IsExternalRequisition => this.ExternalMessageType == ExternalMessageTypes.Receiver && this.ExternalRequisitionId == this.Id;
 
     public long? SyncRequisitionId { get; protected set; }
@@ -527,23 +527,23 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     public int LastUpdatedByDocId { get; protected set; }
 
-    [Mapping(Field.Fake, Sql = "SELECT docTitle from doc where id=lastUpdatedByDocId")]
+    [Mapping(Field.Derived, Sql = "SELECT docTitle from doc where id=lastUpdatedByDocId")]
     public string LastUpdatedByUserName { get; protected set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public List<RequisitionType> RequisitionTypes { get; set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public string RequisitionTypesString { get; set; }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public List<Contributor> Contributors { get; set; }
 
     /// <summary>
     /// Every read builds a new service and queries by NodeId. PopulateDTO reads it once per export,
     /// so it should not be read inside loops.
     /// </summary>
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public bool SendFailed
     {
       get
@@ -552,7 +552,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       }
     }
 
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public List<RequisitionAdditionalRecipient> AdditionalRecipients { get; set; }
 
     public DateTime? InternalDeadline { get; set; }
@@ -566,7 +566,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// <summary>
     /// Derived from IsLatestDesign on each read; nothing is stored.
     /// </summary>
-    [Mapping(Field.Calculated)]
+    [Mapping(Field.Derived)]
     public string TemplateName => RequisitionHelper.GetTemplateName(this.IsLatestDesign);
 
     public Requisition()

@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         /// <summary>
         /// (PK) Property which identifies the created entry in the database. 
         /// </summary>
-        [Mapping(Field.PrimaryKeyAutoIncrement, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
 
         /// <summary>

@@ -9,7 +9,7 @@ public class Signature
     /// <summary>
     /// The database assigns the id, so it is unset until the row is created.
     /// </summary>
-    [Mapping(Field.PrimaryKeyOnly, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
     public long Id { get; set; }
 
     public long UserId { get; set; }
@@ -21,6 +21,6 @@ public class Signature
     /// Computed by the query as 1 when at least one image row references this signature, otherwise
     /// 0; it cannot be written.
     /// </summary>
-    [Mapping(Field.ReadOnly, Sql = "isnull((select top 1 1 from SignatureImages where Signature_Id=Signatures.Id),0)")]
+    [Mapping(Field.Derived, Sql = "isnull((select top 1 1 from SignatureImages where Signature_Id=Signatures.Id),0)")]
     public bool HasImages { get; set; }
 }

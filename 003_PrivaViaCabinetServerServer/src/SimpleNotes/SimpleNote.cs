@@ -24,7 +24,7 @@ namespace PrivaVia.Cabinet.Server.Server.SimpleNotes
         /// <summary>
         /// Id of the simple note identifying it.
         /// </summary>
-        [Mapping(Field.STRING, PrimaryKeyAutoIncrement = false)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = false)]
         public string Id { get; protected set; }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     /// <summary>
     /// Stored as XML in the mapped field.
     /// </summary>
-    [Mapping(Field.xml)]
+    [Mapping(Field.Ignored)]
     public List<BaseAction> Actions { get; protected set; }
 
     public ActionTaskBase() { }

@@ -248,7 +248,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
         [Relation("TaskGuideAssignedDossier")]
         protected class AssignedDossier
         {
-            [Mapping(Field.Id, PrimaryKeyAutoIncrement = true)]
+            [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
             public long Id { get; set; }
             public long TaskGuideInstance_Id { get; set; }
             public string ItemKey { get; set; }

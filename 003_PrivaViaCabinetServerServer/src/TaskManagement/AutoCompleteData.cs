@@ -16,7 +16,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     [Relation("TaskGuideAutoComplete")]
     public class AutoCompleteData
     {
-        [Mapping(Field.Id, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         public string Key { get; set; }
@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     [Relation("TaskGuideAutoCompleteInput")]
     public class AutoCompleteInputData
     {
-        [Mapping(Field.Id, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         public long AutoComplete_Id { get; set; }
@@ -74,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     [Relation("TaskGuideAutoCompleteOutput")]
     public class AutoCompleteOutputData
     {
-        [Mapping(Field.Id, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         public long AutoComplete_Id { get; set; }

@@ -20,7 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     {
         #region Properties
 
-        [Mapping(Field.ObjectReference)]
+        [Mapping(Field.ObjectRelation)]
         public ICurrentUserService CurrentUserService
         {
             get
@@ -54,16 +54,16 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         public string ReferencedActionName { get; protected set; }
 
-        [Mapping(Field.ObjectReference)]
+        [Mapping(Field.ObjectRelation)]
         public TaskGuideItem TaskGuideItem_Parent { get; protected set; }
 
-        [Mapping(Field.ObjectReference)]
+        [Mapping(Field.ObjectRelation)]
         public TaskGuide TaskGuide_Parent { get; protected set; }
 
-        [Mapping(Field.ObjectReference)]
+        [Mapping(Field.ObjectRelation)]
         public List<ItemAction> ItemActions { get; set; }
 
-        [Mapping(Field.ObjectReference)]
+        [Mapping(Field.ObjectRelation)]
         public List<StateValidation> Validations { get; set; }
 
         #endregion

@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         public long? LayoutXml_Id { get; protected set; }
 
-        [Mapping(Field.ObjectReference)]
+        [Mapping(Field.ObjectRelation)]
         public XamlDetails XamlDetails
         {
             get
@@ -43,7 +43,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             }
         }
 
-        [Mapping(Field.ObjectReference)]
+        [Mapping(Field.ObjectRelation)]
         public XmlDBDetails LayoutXml { get; protected set; }
 
         #endregion

@@ -103,22 +103,22 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// </summary>
         public bool NoSender { get; protected set; }
 
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public List<StateValidation> AssignButtonValidations { get; protected set; }
 
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public List<StateValidation> RemoveAssignedButtonValidations { get; protected set; }
 
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public List<StateValidation> ExecuteOneButtonValidations { get; protected set; }
 
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public List<AssignedDossierDTO> AssignedDossiers { get; protected set; }
 
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public List<MailReceiver> Receivers { get; protected set; }
 
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public DigitalMailV3MailTypeEnum? DigitalMailV3MailTypeConst
         {
             get
@@ -138,7 +138,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             }
         }
 
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public String DigitalMailV3MailTypeExpr
         {
             get

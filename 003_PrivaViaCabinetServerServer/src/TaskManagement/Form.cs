@@ -42,10 +42,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public ItemActivationType Activation { get; protected set; }
         public bool IncludeSearchTemplates { get; protected set; }
 
-        [Mapping(Field.NoDBField)]
+        [Mapping(Field.Ignored)]
         public IHaveTaskGuideId Guide { get; protected set; }
 
-        [Mapping(Field.NoDBField)]
+        [Mapping(Field.Ignored)]
         public List<FormDocument> FormDocuments { get; set; }
 
         public Form(){}

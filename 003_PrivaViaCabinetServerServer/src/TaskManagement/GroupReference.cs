@@ -18,10 +18,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// <summary>
         /// Transient: kept in memory for wiring foreign keys, never stored.
         /// </summary>
-        [Mapping(Field.Transient)]
+        [Mapping(Field.Ignored)]
         public IHaveTaskGuideId Guide { get; protected set; }
 
-        [Mapping(Field.Transient)]
+        [Mapping(Field.Ignored)]
         public TaskGuideItem Parent { get; protected set; }
 
         public GroupReference()

@@ -10,7 +10,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     {
         public string? ContentGroupKeys { get; protected set; }
 
-        [Mapping(Field.Transient)]
+        [Mapping(Field.Ignored)]
         public List<string>? ContentGroups
         {
             get

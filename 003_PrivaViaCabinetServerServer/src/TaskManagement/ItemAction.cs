@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     /// <summary>
     /// Assigned on insert, so it stays 0 until the row has been stored.
     /// </summary>
-    [Mapping(Field.Key, PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
     public long Id { get; set; }
 
     public ActionSourceType SourceType { get; protected set; }
@@ -48,63 +48,63 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     /// Content-mapped values like this one are refilled from ItemActionValues by
     /// GenerateScriptActions. Whatever they held before that call is discarded.
     /// </summary>
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<string> KeywordValues { get; set; }
 
     public UpdateTypeEnum DeadlineAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public int? DeadlineActionValue { get; set; }
 
     public UpdateAction StatusAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string StatusActionValue { get; set; }
 
     public UpdateAction NavigationAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string NavigationActionValue { get; set; }
 
     public UpdateAction ProgressCodeAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string ProgressCodeActionValue { get; set; }
 
     public UpdateAction ResponsibleAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string ResponsiblePartyNoActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string ResponsibleOrganizationNoActionValue { get; set; }
 
     public UpdateAction AccessAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public F2Dossier.AccessTypes Access { get; set; }
     
     public UpdateAction JournalizedAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public bool Journalized { get; set; }
 
     public UpdateAction SecurityGroupAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<string> SecurityGroupValues { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<string> PartiesValues { get; set; }
 
     public UpdateAction SendDossierAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public bool SendDossier { get; set; }
 
     public UpdateAction SendViaAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public SendViaType? SendVia { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string SendViaDigitalMailV3MailType { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public DigitalMailV3MailTypeEvaluationType? SendViaDigitalMailV3MailTypeEvaluationType { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string SendViaDigitalMailV3IsReplyable { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string SendViaDigitalMailV3SendAsMandatory { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public PostalType? SendViaOutputManagerPostalType { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public ChannelSelectionType? SendViaOutputManagerChannel { get; set; }
 
     /// <summary>
@@ -113,46 +113,46 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     /// </summary>
     [Mapping(ColumnName = "ExtensionDataXAction")]
     public UpdateAction ExtensionDataAction { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public Dictionary<string, string> ExtensionDataValues { get; set; }
 
     public UpdateAction CaseAction { get; set; }
 
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseTitleActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public CaseRelationTypeEnum CaseRelationActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseTaskGuideActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<string> CaseFieldsValueActionValues { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<string> CaseFieldsSourceFieldNameActionValues { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<string> CaseFieldsExprActionValues { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseJournalPlanActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseActionCodeActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseDisposalCodeActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<string> CaseKeywordsActionValues { get; set; }    
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseResponsiblePartyNoActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseResponsibleOrganizationNoActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public int? CaseDeadlineActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<string> CaseSecurityGroupsActionValues { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseTaskGuideScriptActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseConnectionCaseFieldActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public string CaseConnectionCreatedCaseFieldActionValue { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<string> CasePartiesActionValues { get; set; }
 
     [Mapping(ColumnName = "Script")]
@@ -163,7 +163,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     public bool ScriptIncludePartyDetails { get; set; }
     [Mapping(ColumnName = "ScriptIncludeIdentityReference")]
     public bool ScriptIncludeIdentityReference { get; set; }
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<ScriptImport> ScriptImports { get; set; }
 
     /// <summary>
@@ -171,7 +171,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     /// give one row per element. Scalar settings give at most one row, and on read the last row of
     /// a type wins.
     /// </summary>
-    [Mapping(Field.Content)]
+    [Mapping(Field.Ignored)]
     public List<ItemActionValue> ItemActionValues { get; set; }
 
     [Mapping(ColumnName = "WebActionKey")]

@@ -20,10 +20,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         public string Url { get; protected set; }
 
-        [Mapping(Field.Transient)]
+        [Mapping(Field.Ignored)]
         public IHaveTaskGuideId Guide {get; protected set; }
 
-        [Mapping(Field.Transient)]
+        [Mapping(Field.Ignored)]
         public TaskGuideItem Parent {get; protected set; }
 
         public Link() {}

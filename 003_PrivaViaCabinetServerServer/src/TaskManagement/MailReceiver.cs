@@ -61,13 +61,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         public bool Required { get; protected set; }
 
-        [Mapping(Field.Transient)]
+        [Mapping(Field.Ignored)]
         public TaskGuideItem Parent { get; protected set; }
 
         /// <summary>
         /// Only case info receivers take their values from filled-in fields.
         /// </summary>
-        [Mapping(Field.Transient)]
+        [Mapping(Field.Ignored)]
         public bool NeedsFields => Type == MailReceiverType.CaseInfo;
 
         #region Constructors

@@ -17,17 +17,17 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         #region Properties
         public string ProcessTitle { get; protected set; }
         public AutoNavigateEnum? AutoNavigate { get; protected set; }
-        [Mapping(Field.OneToManyList)]
+        [Mapping(Field.ObjectRelation)]
         public IEnumerable<Process> ProcessList => Processes;
-        [Mapping(Field.OneToManyList)]
+        [Mapping(Field.ObjectRelation)]
         public IEnumerable<Task> TaskList => Tasks;
         #endregion Properties
 
         #region Privates
 
-        [Mapping(Field.OneToManyList)]
+        [Mapping(Field.ObjectRelation)]
         protected List<Process> Processes { get; set; }
-        [Mapping(Field.OneToManyList)]
+        [Mapping(Field.ObjectRelation)]
         protected List<Task> Tasks { get; set; }
         #endregion Privates
         #region Constructors

@@ -10,7 +10,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     [Relation("TaskGuideScriptImport")]
     public class ScriptImport
     {
-        [Mapping(Field.PrimaryKeyAutoIncrement, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         public long ItemAction_Id { get; set; }

@@ -147,10 +147,10 @@ public class SelfServiceTask : Task
         set => _actorFields = value;
     }
 
-    [Mapping(Field.PropertyReference)]
+    [Mapping(Field.ObjectRelation)]
     public List<TaskDocument> Documents { get; protected set; }
 
-    [Mapping(Field.PropertyReference)]
+    [Mapping(Field.ObjectRelation)]
     public List<SelfServiceTaskProperty> Properties { get; protected set; }
 
     private List<StateValidation> ExecuteButtonValidations { get; set; }

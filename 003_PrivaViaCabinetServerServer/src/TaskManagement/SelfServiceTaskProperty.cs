@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement;
 [Relation("TaskGuideSelfServiceTaskProperty", BaseTypeRelationColumn = nameof(TaskGuideTaskItem_Id))]
 public class SelfServiceTaskProperty
 {
-    [Mapping(Field.Long, PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
     public long Id { get; protected set; }
 
     public long TaskGuideTaskItem_Id { get; protected set; }
@@ -25,10 +25,10 @@ public class SelfServiceTaskProperty
 
     public string Type { get; set; }
 
-    [Mapping(Field.Obj)]
+    [Mapping(Field.ObjectRelation)]
     public TaskGuideItem Parent { get; protected set; }
 
-    [Mapping(Field.Obj)]
+    [Mapping(Field.ObjectRelation)]
     public List<SelfServiceTaskRecordProperty> RecordProperties { get; set; }
 
     public SelfServiceTaskProperty()

@@ -13,7 +13,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     [Relation("TaskGuideSelfServiceTaskRecordProperty", BaseTypeRelationColumn = nameof(ParentProperty_Id))]
     public class SelfServiceTaskRecordProperty
     {
-        [Mapping(Field.Long, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
 
         public long ParentProperty_Id { get; set; }

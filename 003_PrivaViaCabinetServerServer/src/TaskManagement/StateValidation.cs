@@ -13,7 +13,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     [Relation("TaskGuideStateValidation")]
     public class StateValidation
 	{
-		[Mapping(Field.Long, PrimaryKeyAutoIncrement = true)]
+		[Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
 
         public long TaskGuideStateValidator_Id { get; protected set; }
@@ -24,22 +24,22 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         public long? TaskGuideBaseAction_Id { get; protected set; }
 
-        [Mapping(Field.Obj)]
+        [Mapping(Field.ObjectRelation)]
         private string Name { get; set; }
 
-        [Mapping(Field.Obj)]
+        [Mapping(Field.ObjectRelation)]
         private Guid AnonymousValidatorId { get; set; }
 
-        [Mapping(Field.Obj)]
+        [Mapping(Field.ObjectRelation)]
         private bool IsNamedValidator { get; set; }
 
-        [Mapping(Field.Obj)]
+        [Mapping(Field.ObjectRelation)]
         public StateValidator Validator_Reference { get; protected set; }
 
-        [Mapping(Field.Obj)]
+        [Mapping(Field.ObjectRelation)]
         public Task Task_Parent { get; protected set; }
 
-        [Mapping(Field.Obj)]
+        [Mapping(Field.ObjectRelation)]
         public BaseAction BaseAction_Parent { get; protected set; }
 
         public StateValidation() { }

@@ -41,13 +41,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// <summary>
         /// Returns true if data source has a non blank value.
         /// </summary>
-        [Database.Generic.Mapping(Database.Generic.Field.IncludeOnlyWhenSavingData)]
+        [Database.Generic.Mapping(Database.Generic.Field.Simple)]
         public bool HasDataSource => DataSourceValue != null;
 
         /// <summary>
         /// Returns the record type from the data source, or <c>null</c> if no proper data source is defined.
         /// </summary>
-        [Database.Generic.Mapping(Database.Generic.Field.IncludeOnlyWhenSavingData)]
+        [Database.Generic.Mapping(Database.Generic.Field.Simple)]
         public string DataSourceRecordType => DataSource?.RecordType;
 
         /// <summary>
@@ -83,13 +83,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         private VarNamer _varNamer;
         protected VarNamer VarNamer => _varNamer ?? (_varNamer = VarNamer.CreateCachingVarNamer());
 
-        [Database.Generic.Mapping(Database.Generic.Field.IncludeOnlyWhenSavingData)]
+        [Database.Generic.Mapping(Database.Generic.Field.Simple)]
         private List<StateValidation> CompleteTaskValidations { get; set; }
 
-        [Database.Generic.Mapping(Database.Generic.Field.IncludeOnlyWhenSavingData)]
+        [Database.Generic.Mapping(Database.Generic.Field.Simple)]
         private List<StateValidation> UncompleteTaskValidations { get; set; }
 
-        [Database.Generic.Mapping(Database.Generic.Field.IncludeOnlyWhenSavingData)]
+        [Database.Generic.Mapping(Database.Generic.Field.Simple)]
         private List<StateValidation> SaveFieldDataValidations { get; set; }
 
         #endregion

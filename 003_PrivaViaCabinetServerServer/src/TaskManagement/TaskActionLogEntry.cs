@@ -40,21 +40,21 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// Filled by the mapping's SQL subquery on read, not stored in this table; Staff_Id is
         /// matched against [User].StaffId.
         /// </summary>
-        [Mapping(Field.NonTableField, Sql = "select docTitle from [User] where [User].StaffId = Staff_Id")]
+        [Mapping(Field.Derived, Sql = "select docTitle from [User] where [User].StaffId = Staff_Id")]
         public string UserName { get; set; }
 
         /// <summary>
         /// Read-only row position taken from ExtensionRow; stays null when ExtensionRowId is null
         /// or the row is gone.
         /// </summary>
-        [Mapping(Field.NonTableField, Sql = "SELECT [Position] from [ExtensionRow] WHERE [ID] = ExtensionRowId")]
+        [Mapping(Field.Derived, Sql = "SELECT [Position] from [ExtensionRow] WHERE [ID] = ExtensionRowId")]
         public int? Position { get; set; }
 
         /// <summary>
         /// Not persisted from this class; MarkGroups sets it after each read in the handler, so
         /// entries loaded elsewhere keep it false.
         /// </summary>
-        [Mapping(Field.ForeignKey)]
+        [Mapping(Field.ObjectRelation)]
         public bool IsGroup { get; set; }
 
         public TaskActionLogEntry() { }

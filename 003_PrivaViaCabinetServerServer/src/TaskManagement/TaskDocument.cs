@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public string Name { get; protected set; }
         public bool? ShowPDF { get; protected set; }
 
-        [Mapping(Field.ForeignKey)]
+        [Mapping(Field.ObjectRelation)]
         public TaskGuideItem Parent { get; protected set; }
 
 

@@ -21,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public Guid? ExtensionRowId { get; protected set; }
         public string ErrorMessage { get; set; }
 
-        [Mapping(Field.ForeignKey)]
+        [Mapping(Field.ObjectRelation)]
         public Task Parent { get; protected set; }
 
         public TaskDynamicListData() { }

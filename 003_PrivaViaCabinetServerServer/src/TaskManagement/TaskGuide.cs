@@ -61,7 +61,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// Built from DisplayVariants on first read and cached. Changing DisplayVariants later
         /// leaves the cached lookup as it was.
         /// </summary>
-        [Mapping(Field.NotMapped)]
+        [Mapping(Field.Ignored)]
         public ILookup<string, IEnumerable<string>> VisibilityVarNames
         {
             get
@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// <summary>
         /// A new dictionary is built on every read, so changes to it do not reach the entity.
         /// </summary>
-        [Mapping(Field.NotMapped)]
+        [Mapping(Field.Ignored)]
         public Dictionary<XamlType, long?> XamlIds
         {
             get
@@ -97,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// Deserialized from XmlFieldReferences on first read and cached. It stays null while that
         /// XML is null, and later changes to the XML are not seen.
         /// </summary>
-        [Mapping(Field.NotMapped)]
+        [Mapping(Field.Ignored)]
         public DisplayFieldReferences FieldReferences
         {
             get
@@ -119,7 +119,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// Filled by the SQL subquery from the TaskGuideForm rows of this guide, as concatenated
         /// FormKey elements.
         /// </summary>
-        [Mapping(Field.Insert, Sql = "SELECT FormKey FROM TaskGuideForm WHERE TaskGuide_Id=TaskGuide.Id FOR XML PATH('')")]
+        [Mapping(Field.Derived, Sql = "SELECT FormKey FROM TaskGuideForm WHERE TaskGuide_Id=TaskGuide.Id FOR XML PATH('')")]
         public string UsedFormKeysXml { get; set; }
         UsedFormKeyContainer _usedFormKeys {  get; set; }
 
@@ -130,7 +130,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             public List<string> Keys { get; set; }
         }
 
-        [Mapping(Field.NotMapped)]
+        [Mapping(Field.Ignored)]
         public List<string> UsedFormKeys
         {
             get
@@ -245,7 +245,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 .ToLookup(t => t.Item1, t => t.Item2);
         }
 
-        [Mapping(Field.NotMapped)]
+        [Mapping(Field.Ignored)]
         public string LocalizedTitle => TaskGuideUtility.Localize(Title, TaskGuideKey, this.Localize);
     }
 }

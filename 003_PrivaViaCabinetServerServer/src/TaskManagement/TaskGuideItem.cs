@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// <summary>
         /// Resolved from the container each time it is read, not held in a field.
         /// </summary>
-        [Mapping(Field.IgnoreAll)]
+        [Mapping(Field.Ignored)]
         public ICurrentUserService CurrentUserService =>
             ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
 
@@ -34,7 +34,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// <summary>
         /// The database assigns the key on create, and updates never write it.
         /// </summary>
-        [Mapping(field: Field.ReadWrite | Field.IgnoreUpdate, PrimaryKeyAutoIncrement = true)]
+        [Mapping(field: Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public Int64 Id { get; protected set; }
 
         public Int64 TaskGuide_Id { get; protected set; }
@@ -69,26 +69,26 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         
         public string Visible { get; protected set; }
 
-        [Mapping(Field.IgnoreAll)]
+        [Mapping(Field.Ignored)]
         public List<ItemAction> ItemActions { get; set; }
 
-        [Mapping(Field.IgnoreAll)]
+        [Mapping(Field.Ignored)]
         public IEnumerable<Link> LinkList
         {
             get { return Links; }
         }
 
-        [Mapping(Field.IgnoreAll)]
+        [Mapping(Field.Ignored)]
         public IHaveTaskGuideId Guide { get; set; }
 
-        [Mapping(Field.IgnoreAll)]
+        [Mapping(Field.Ignored)]
         public TaskGuideItem Parent { get; set; }
 
         /// <summary>
         /// Combines two stored columns. Each get returns a new object, and setting null clears
         /// both.
         /// </summary>
-        [Mapping(Field.IgnoreAll)]
+        [Mapping(Field.Ignored)]
         public XamlDetails XamlHeaderDetails
         {
             get { return new XamlDetails {Content = XamlHeaderLayout, MD5 = XamlHeaderMD5}; }
@@ -107,10 +107,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             }
         }
 
-        [Mapping(Field.IgnoreAll)]
+        [Mapping(Field.Ignored)]
         public XmlDBDetails HeaderLayoutXml { get; protected set; }
 
-        [Mapping(Field.IgnoreAll)]
+        [Mapping(Field.Ignored)]
         protected List<Link> Links { get; set; }
 
         public TaskGuideItem()

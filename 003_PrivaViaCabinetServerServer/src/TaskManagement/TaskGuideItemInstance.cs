@@ -13,7 +13,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     [Relation("TaskGuideItemInstance")]
     public class TaskGuideItemInstance
     {
-        [Mapping(field: Field.ReadWrite | Field.IgnoreUpdate, PrimaryKeyAutoIncrement = true)]
+        [Mapping(field: Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
 
         public long TaskGuideInstance_Id { get; protected set; }
@@ -33,10 +33,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// Notes and NotesVersion are read-only subqueries on SimpleNote and are never written
         /// through this object.
         /// </summary>
-        [Mapping(field: Field.ReadOnly, Sql = "select Text from SimpleNote n where n.Id = NoteId")]
+        [Mapping(field: Field.Derived, Sql = "select Text from SimpleNote n where n.Id = NoteId")]
         public string Notes { get; protected set; }
 
-        [Mapping(field: Field.ReadOnly, Sql = "select Version from SimpleNote n where n.Id = NoteId")]
+        [Mapping(field: Field.Derived, Sql = "select Version from SimpleNote n where n.Id = NoteId")]
         public int? NotesVersion { get; protected set; }
 
         /// <summary>

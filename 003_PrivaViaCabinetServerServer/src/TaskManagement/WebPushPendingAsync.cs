@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     [Relation("TaskGuideWebPushPendingAsync")]
     public class WebPushPendingAsync
     {
-        [Mapping(Field.PrimaryKeyAutoIncrement, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
         public long TaskGuideInstance_Id { get; protected set; }
         public long TaskGuideBaseAction_Id { get; protected set; }

@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     [Relation("TaskGuideXaml")]
     public class Xaml
     {
-        [Mapping(Field.PrimaryKeyAutoIncrement, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
 
         public string Md5 { get; protected set; }

@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
     [Relation("DocumentTemplatePhraseReference")]
     public class DocumentTemplatePhraseReference
     {
-        [Mapping(Field.Long, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
         public long DocumentTemplateNodeId { get; set; }
         public string PhraseName { get; set; }

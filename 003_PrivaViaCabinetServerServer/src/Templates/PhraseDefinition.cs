@@ -13,7 +13,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
     [Relation("PhraseDefinition")]
     public class PhraseDefinition
     {
-        [Mapping(Field.Normal, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
 
         public string Name { get; set; }
@@ -28,7 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
 
         public int LastUpdatedBy { get; set; }
 
-        [Mapping(Field.Calculated, Sql = @"SELECT DocTitle 
+        [Mapping(Field.Derived, Sql = @"SELECT DocTitle 
                 FROM [user] 
                WHERE UserId = PhraseDefinition.LastUpdatedBy")]
         public string LastUpdatedByUserName { get; set; }
@@ -37,13 +37,13 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
         /// Resolves the active document row for the node, so it follows the current document
         /// version.
         /// </summary>
-        [Mapping(Field.Calculated, Sql = @"SELECT DocumentId 
+        [Mapping(Field.Derived, Sql = @"SELECT DocumentId 
                 FROM Documents 
                WHERE NodeId = PhraseDefinition.PhraseDocumentNodeId 
                  AND Active = 1")]
         public long PhraseDocumentId { get; set; }
 
-        [Mapping(Field.Calculated, Sql = @"SELECT Version
+        [Mapping(Field.Derived, Sql = @"SELECT Version
                 FROM Documents
                WHERE NodeId = PhraseDefinition.PhraseDocumentNodeId 
                  AND Active = 1")]
@@ -53,7 +53,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
         /// Comma-joined group ids in row order, e.g. groups 7 and 12 give "7,12"; STUFF drops the
         /// leading comma and no groups give null.
         /// </summary>
-        [Mapping(Field.Calculated, Sql = @"STUFF(
+        [Mapping(Field.Derived, Sql = @"STUFF(
   (SELECT ',' + CONVERT(VARCHAR(10), EnumTypeItemId)
      FROM PhraseDefinitionGroup
     WHERE PhraseId = PhraseDefinition.Id

@@ -9,7 +9,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
     [Relation("PhraseDefinitionGroup")]
     public class PhraseDefinitionGroup
     {
-        [Mapping(Field.Normal, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
 
         public int PhraseId { get; set; }

@@ -13,7 +13,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
     [Relation("PhraseDefinitionVersion")]
     public class PhraseDefinitionVersion
     {
-        [Mapping(Field.Normal, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
 
         public int PhraseId { get; set; }
@@ -28,7 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
 
         public int LastUpdatedBy { get; set; }
 
-        [Mapping(Field.Calculated, Sql = @"SELECT DocTitle 
+        [Mapping(Field.Derived, Sql = @"SELECT DocTitle 
                 FROM [user] 
                WHERE UserId = PhraseDefinitionVersion.LastUpdatedBy")]
         public string LastUpdatedByUserName { get; set; }
@@ -36,12 +36,12 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
         /// <summary>
         /// Derived back from the stored document id, so it survives later document versions.
         /// </summary>
-        [Mapping(Field.Calculated, Sql = @"SELECT NodeId
+        [Mapping(Field.Derived, Sql = @"SELECT NodeId
                 FROM Documents 
                WHERE DocumentId = PhraseDefinitionVersion.PhraseDocumentId")]
         public long PhraseDocumentNodeId { get; set; }
 
-        [Mapping(Field.Calculated, Sql = @"SELECT Version
+        [Mapping(Field.Derived, Sql = @"SELECT Version
                 FROM Documents
                WHERE DocumentId = PhraseDefinitionVersion.PhraseDocumentId")]
         public short PhraseDocumentVersion { get; set; }
@@ -49,7 +49,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
         /// <summary>
         /// Same comma-joined form as on PhraseDefinition, but keyed by the version id.
         /// </summary>
-        [Mapping(Field.Calculated, Sql = @"STUFF(
+        [Mapping(Field.Derived, Sql = @"STUFF(
   (SELECT ',' + CONVERT(VARCHAR(10), EnumTypeItemId)
      FROM PhraseDefinitionVersionGroup
     WHERE PhraseVersionId = PhraseDefinitionVersion.Id

@@ -9,7 +9,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
     [Relation("PhraseDefinitionVersionGroup")]
     public class PhraseDefinitionVersionGroup
     {
-        [Mapping(Field.Normal, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
 
         public int PhraseVersionId { get; set; }

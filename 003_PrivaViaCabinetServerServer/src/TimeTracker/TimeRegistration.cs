@@ -16,7 +16,7 @@ namespace PrivaVia.Cabinet.Server.Server.TimeTracker
 		/// <summary>
 		/// Assigned by the database on insert; zero until the row is saved.
 		/// </summary>
-		[Mapping(Field.GuidOrLong, PrimaryKeyAutoIncrement = true)]
+		[Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
 		public long Id { get; protected set; }
 
 		public int WorkerUserId { get; protected set; }

@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server.Users
 		/// Read from its own SQL column and so kept out of the user change log, which skips
 		/// properties whose mapping is not the default.
 		/// </summary>
-		[Mapping(Field.Normal, Sql = "DocSearchId")]
+		[Mapping(Field.Derived, Sql = "DocSearchId")]
 		public int DocSearchId { get; set; }
 	}
 	#endregion

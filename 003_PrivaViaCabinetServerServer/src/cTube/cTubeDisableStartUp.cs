@@ -9,7 +9,7 @@ namespace PrivaVia.Cabinet.Server.Server.cTube
     [Relation("cTubeDisableStartUp")]
     public class cTubeDisableStartUp
     {
-        [Mapping(PrimaryKey = Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field = Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; protected set; }
         public int UserId { get; protected set; }
         public string DisabledStartUp { get; protected set; }

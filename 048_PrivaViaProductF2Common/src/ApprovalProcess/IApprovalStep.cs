@@ -19,7 +19,7 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
         /// False for a step with no approvers, or with any null entry or any entry lacking an
         /// approver.
         /// </summary>
-        [Mapping(Field.Bool)]
+        [Mapping(Field.Ignored)]
         public bool AllStepApproversHaveApprover
         {
             get

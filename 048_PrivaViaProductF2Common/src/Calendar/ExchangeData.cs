@@ -10,7 +10,7 @@ public class ExchangeData
   /// The key is not auto-incremented, so callers must set DossierNodeId; this gives one row per
   /// dossier node.
   /// </summary>
-  [Mapping(Field.PK, ColumnName = "DossierNodeId", PrimaryKeyAutoIncrement = false)]
+  [Mapping(Field.PrimaryKey, ColumnName = "DossierNodeId", PrimaryKeyAutoIncrement = false)]
   public long DossierNodeId { get; set; }
   public string? MailEntryId { get; set; }
   public string? MailDocumentType { get; set; }

@@ -32,7 +32,7 @@ namespace PrivaVia.Product.F2.Common.Documents
         public string F2CaseNumber { get; set; }
         public string F2CaseTitle { get; set; }
         public bool NoCaseAccessRestriction { get; set; }
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public bool CaseHasAccessRestriction 
         { 
             get

@@ -20,7 +20,7 @@ namespace PrivaVia.Product.F2.Common.Documents
         /// <summary>
         /// Fixed as Document and never mapped to a column.
         /// </summary>
-        [Mapping(Field.Ignore)]
+        [Mapping(Field.Ignored)]
         public override NodeTypes NodeType
         {
             get { return NodeTypes.Document; }

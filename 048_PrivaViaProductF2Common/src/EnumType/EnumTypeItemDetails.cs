@@ -12,7 +12,7 @@ namespace PrivaVia.Product.F2.Common.EnumType
         /// The key is not auto-incremented, so the caller must set it. Because it is the key, each
         /// item has at most one details row.
         /// </summary>
-        [Mapping(Field.PrimaryKeyIdentity, PrimaryKeyAutoIncrement = false)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = false)]
         public int EnumTypeItemId { get; set; }
         public int? AssociatedTypeItemId { get; set; }
         public string HelpTextTitle { get; set; }

@@ -8,7 +8,7 @@ namespace PrivaVia.Product.F2.Common.EnumType
         /// <summary>
         /// Id is the identity key. EnumTypeItemId is not a key, so one item can have many links.
         /// </summary>
-        [Mapping(Field.PrimaryKeyIdentity)]
+        [Mapping(Field.PrimaryKey)]
         public long Id { get; set; }    
         public int EnumTypeItemId { get; set; }
         public string LinkTitle { get; set; }

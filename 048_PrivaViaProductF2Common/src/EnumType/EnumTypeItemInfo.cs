@@ -15,45 +15,45 @@ namespace PrivaVia.Product.F2.Common.EnumType
         /// <summary>
         /// Are there any children to the current item?
         /// </summary>
-        [Mapping(Field.GetFromOtherTables, Sql = "cast(isnull((select top 1 1 from EnumTypeItems child where child.parentId = enumtypeitems.id), 0) as bit)")]
+        [Mapping(Field.Derived, Sql = "cast(isnull((select top 1 1 from EnumTypeItems child where child.parentId = enumtypeitems.id), 0) as bit)")]
         public bool HasChildren { get; set; }
 
         /// <summary>
         /// EnumTypeItemDetails has at most one row per item, so this subquery yields a single
         /// value, or null when the item has no details row.
         /// </summary>
-        [Mapping(Field.GetFromOtherTables, Sql = "select helpTextTitle from enumTypeItemDetails where enumTypeItemId = EnumTypeItems.Id")]
+        [Mapping(Field.Derived, Sql = "select helpTextTitle from enumTypeItemDetails where enumTypeItemId = EnumTypeItems.Id")]
         public string HelpTextTitle { get; set; }
 
-        [Mapping(Field.GetFromOtherTables, Sql = "select helpText from enumTypeItemDetails where enumTypeItemId = EnumTypeItems.Id")]
+        [Mapping(Field.Derived, Sql = "select helpText from enumTypeItemDetails where enumTypeItemId = EnumTypeItems.Id")]
         public string HelpText { get; set; }
 
         /// <summary>
         /// Keyword indices used for faster searches - not necessary filled out.
         /// </summary>
-        [Mapping(Field.ComputedColumn)]
+        [Mapping(Field.Derived)]
         public List<string> Indices { get; set; }
 
         /// <summary>
         /// The parent path is a "materialized path" which contains all items from root (e.g. journal plan) to the current item. 
         /// First item in list will be the system root, last will be the current item (<see cref="EnumTypeItemsQueryCreator.GetListOfComputedColumnFields"/>)
         /// </summary>
-        [Mapping(Field.ComputedColumn)]
+        [Mapping(Field.Derived)]
         public List<EnumTypeItem> ParentPath { get; set; }
 
         /// <summary>
         /// Null when the item has no details row, like HelpTextTitle and HelpText.
         /// </summary>
-        [Mapping(Field.GetFromOtherTables, Sql = "select associatedTypeItemId from enumTypeItemDetails where enumTypeItemId = EnumTypeItems.Id")]
+        [Mapping(Field.Derived, Sql = "select associatedTypeItemId from enumTypeItemDetails where enumTypeItemId = EnumTypeItems.Id")]
         public int? AssociatedTypeItemId { get; set; }
 
-        [Mapping(Field.ComputedColumn)]
+        [Mapping(Field.Derived)]
         public List<EnumTypeItemExternalLink> ExternalLinks { get; set; }
 
-        [Mapping(Field.GetFromOtherTables, Sql = "select [Type] from EnumTypes where id = EnumTypeItems.typeId")]
+        [Mapping(Field.Derived, Sql = "select [Type] from EnumTypes where id = EnumTypeItems.typeId")]
         public EnumTypes EnumType { get; set; }
 
-        [Mapping(Field.GetFromOtherTables, Sql = "select EnumTypes.[Title] from EnumTypes where id = EnumTypeItems.typeId")]
+        [Mapping(Field.Derived, Sql = "select EnumTypes.[Title] from EnumTypes where id = EnumTypeItems.typeId")]
         public string EnumTypeTitle { get; set; }
         #endregion
 
@@ -62,10 +62,10 @@ namespace PrivaVia.Product.F2.Common.EnumType
         /// top 1 keeps the subquery scalar even when the path function returns several rows for the
         /// item.
         /// </summary>
-        [Mapping(Field.GetFromOtherTables, Sql="select top 1 position from dbo.PathToEnumTypeItem(enumtypeitems.id,1) where enumTypeItemId = enumtypeitems.id")]
+        [Mapping(Field.Derived, Sql="select top 1 position from dbo.PathToEnumTypeItem(enumtypeitems.id,1) where enumTypeItemId = enumtypeitems.id")]
         public int EnumTypeItemLevel { get; set; }
 
-        [Mapping(Field.GetFromOtherTables, Sql = "select EnumTypes.[MaxLevels] from EnumTypes where id = EnumTypeItems.typeId")]
+        [Mapping(Field.Derived, Sql = "select EnumTypes.[MaxLevels] from EnumTypes where id = EnumTypeItems.typeId")]
         public int? EnumTypeItemMaxLevel { get; set; }
         #endregion
 
@@ -73,7 +73,7 @@ namespace PrivaVia.Product.F2.Common.EnumType
         /// When several requirement rows exist for the item, top 1 without an ORDER BY returns any
         /// one of them.
         /// </summary>
-        [Mapping(Field.GetFromOtherTables,
+        [Mapping(Field.Derived,
             Sql = "select top 1 OrganizationId from OrganizationEnumTypeRequirement where OrganizationEnumTypeRequirement.EnumTypeId = enumtypeitems.id"
          )]
         public int? FirstRequirementOrganizationId { get; set; }

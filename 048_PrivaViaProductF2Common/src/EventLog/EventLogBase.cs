@@ -15,7 +15,7 @@ namespace PrivaVia.Product.F2.Common.EventLog
         /// Unique integer primary id for the event.
         /// </summary>
         [NonUIProperty]
-        [Mapping(Field.PrimaryKeyIdentity, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
         public long EventLogId { get; set; }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace PrivaVia.Product.F2.Common.F2UserSettings
     [Relation("F2UserApplicationSettings")]
     public class F2UserApplicationSettings
     {
-        [Mapping(Field.PrimaryKeyWithArguments, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
 
         public int StaffId { get; set; }

@@ -8,7 +8,7 @@ namespace PrivaVia.Product.F2.Common.F2UserSettings
     [Relation("F2UserListExpanded")]
     public class F2UserListExpanded
     {
-        [Mapping(Field.PrimaryKeyWithArguments, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         public long StaffId { get; set; }

@@ -12,7 +12,7 @@ namespace PrivaVia.Product.F2.Common.F2UserSettings
     {
         #region Properties
 
-        [Mapping(Field.PrimaryKeyWithArguments, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, ColumnName = "id", PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         public long StaffId { get; set; }

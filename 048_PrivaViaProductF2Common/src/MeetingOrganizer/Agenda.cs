@@ -26,7 +26,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         /// <summary>
         /// Items are held in memory only and are not read with the agenda row.
         /// </summary>
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public List<AgendaItem> AgendaItems { get; set; }
     }
 }

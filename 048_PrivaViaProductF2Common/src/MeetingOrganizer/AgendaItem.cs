@@ -30,7 +30,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
             this.CopyAllUsingIL(copyFrom);
         }
 
-        [Mapping(Field.PrimaryKeyAutoIncrement, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         [Mapping(ColumnName = "Agenda_Id")]
@@ -42,7 +42,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
 
         public string Description { get; set; }
 
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public string HtmlDescription 
         { 
             get 
@@ -69,7 +69,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
 
         public long DossierNodeId { get; set; }
 
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public F2Dossier ShadowDossier { get; set; }
         
         public AgendaItemConfidentiality ConfidentialityType { get; set; }
@@ -87,7 +87,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         [Mapping(ColumnName = "MeetingDossiersBucket_Id")]
         public long MeetingDossiersBucketId { get; set; }
 
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public MeetingDossiersBucket MeetingDossiersBucket { get; set; }
 
         public int? FinalizedBy { get; set; }

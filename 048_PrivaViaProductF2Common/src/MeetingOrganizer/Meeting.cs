@@ -21,7 +21,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
             MeetingDossiersBucket = new MeetingDossiersBucket { Type = MeetingDossiersBucketType.Meeting };
         }
 
-        [Mapping(Field.PrimaryKeyAutoIncrement, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         public MeetingType MeetingType { get; set; }
@@ -35,7 +35,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         [Mapping(ColumnName = "MeetingDossiersBucket_Id")]
         public long MeetingDossiersBucketId { get; set; }
 
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public MeetingDossiersBucket MeetingDossiersBucket { get; set; }
 
         public string Title { get; set; }
@@ -65,16 +65,16 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
 
         #region Other
 
-        [Mapping(Field.LoadFromPrivaViaDatabase, Sql = "SELECT F2CaseNumber FROM F2Case WHERE nodeid = Meeting.F2Case_NodeId")]
+        [Mapping(Field.Derived, Sql = "SELECT F2CaseNumber FROM F2Case WHERE nodeid = Meeting.F2Case_NodeId")]
         public string CaseNumber { get; set; }
 
-        [Mapping(Field.LoadFromPrivaViaDatabase, Sql = "SELECT title FROM EsdhCaseBase WHERE nodeid = Meeting.F2Case_NodeId")]
+        [Mapping(Field.Derived, Sql = "SELECT title FROM EsdhCaseBase WHERE nodeid = Meeting.F2Case_NodeId")]
         public string CaseTitle { get; set; }
 
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public Agenda Agenda { get; set; }
 
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public Minutes Minutes { get; set; }
 
         #endregion

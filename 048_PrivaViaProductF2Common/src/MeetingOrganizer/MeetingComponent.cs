@@ -34,7 +34,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
 
         public string Comment { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public string HtmlComment
         {
             get 

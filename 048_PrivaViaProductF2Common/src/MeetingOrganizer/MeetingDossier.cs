@@ -20,7 +20,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         /// Computed by the database from the adding membership as the user's title followed by the
         /// organisation title in parentheses. It is not written back.
         /// </summary>
-        [Mapping(Field.DatabaseOnly, Sql = @"SELECT TOP 1 (SELECT docTitle + ' (' + (select docTitle from doc where id=orgId) + ')' 
+        [Mapping(Field.Derived, Sql = @"SELECT TOP 1 (SELECT docTitle + ' (' + (select docTitle from doc where id=orgId) + ')' 
                                                     FROM [User] AS usr
                                                     JOIN Membership AS mbr 
                                                       ON usr.StaffId = mbr.StaffId
@@ -36,20 +36,20 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         [Mapping(ColumnName = "F2Dossier_NodeId")]
         public long DossierId { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public F2Dossier Dossier { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public List<AttachmentDTO> Attachments { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public List<string> UsersDontHaveAccess { get; set; }
 
         /// <summary>
         /// Throws if Attachments has been set to null. Only the top level of attachments is
         /// checked, not those nested in attached dossiers.
         /// </summary>
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public bool HasSelectedDocuments => Attachments.Any(a => a.IsSelected);
         
         /// <summary>

@@ -18,7 +18,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         /// <summary>
         /// Read from the document's Node row at load time. Null when that row has no display index.
         /// </summary>
-        [Mapping(Field.DatabaseOnly, Sql = "Select DisplayIndex from Node where Id = Document_NodeId")]
+        [Mapping(Field.Derived, Sql = "Select DisplayIndex from Node where Id = Document_NodeId")]
         public int? DisplayIndex { get; set; }
 
         public long OriginalDocumentNodeId { get; set; }

@@ -15,16 +15,16 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         
         public MeetingDossiersBucketType Type { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public List<MeetingDossier> MeetingDossiers { get; set; }
 
         /// <summary>
         /// Filled by the application only and never persisted.
         /// </summary>
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public int MissingDossiers { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public int MissingDocuments { get; set; }
 
         public MeetingDossiersBucket()

@@ -20,7 +20,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         [Mapping(ColumnName = "MeetingDossiersBucket_Id")]
         public long MeetingDossiersBucketId { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public MeetingDossiersBucket MeetingDossiersBucket { get; set; }
 
         public DateTime CreatedDate { get; set; }
@@ -34,7 +34,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
 
         public string TemplateDirectory { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public List<EsdhParty> AccessRestrictionParties { get; set; }
 
         public int AuthorityId { get; set; }
@@ -45,19 +45,19 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         /// Computed by the database as 1 when at least one meeting references this forum, and 0
         /// otherwise.
         /// </summary>
-        [Mapping(Field.DatabaseOnly, Sql = "ISNULL((SELECT top 1 1 FROM Meeting WHERE MeetingForum_Id = MeetingForum.Id), 0 )")]
+        [Mapping(Field.Derived, Sql = "ISNULL((SELECT top 1 1 FROM Meeting WHERE MeetingForum_Id = MeetingForum.Id), 0 )")]
         public bool HasChildren { get; set; }
 
         /// <summary>
         /// Same as HasChildren, but counts only meetings that are marked completed.
         /// </summary>
-        [Mapping(Field.DatabaseOnly, Sql = "ISNULL((SELECT top 1 1 FROM Meeting WHERE MeetingForum_Id = MeetingForum.Id AND Meeting.Completed = 1), 0 )")]
+        [Mapping(Field.Derived, Sql = "ISNULL((SELECT top 1 1 FROM Meeting WHERE MeetingForum_Id = MeetingForum.Id AND Meeting.Completed = 1), 0 )")]
         public bool HasClosedChildren { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public List<Meeting> Meetings { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public List<MeetingYear> ClosedMeetings { get; set; }
         
         public MeetingForum()

@@ -21,7 +21,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         /// Computed by the database. A membership gives the user title followed by the organisation
         /// in parentheses; otherwise the organisation title for PartyDocId is used.
         /// </summary>
-        [Mapping(Field.DatabaseOnly, Sql = @"SELECT TOP 1 (CASE WHEN PartyMembership_Id is not Null
+        [Mapping(Field.Derived, Sql = @"SELECT TOP 1 (CASE WHEN PartyMembership_Id is not Null
                                                        THEN (SELECT usr.docTitle + ' (' + organization.docTitle + ')' 
                                                                FROM [User] AS usr
                                                                JOIN Membership AS mbr 

@@ -10,7 +10,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
     [Relation(null)]
     public class Minutes : MeetingComponent
     {
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public List<MinutesItem> MinutesItems { get; set; }
 
         public Minutes()

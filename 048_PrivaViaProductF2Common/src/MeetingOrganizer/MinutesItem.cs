@@ -28,7 +28,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
 
         public string Conclusion { get; set; }
 
-        [Mapping(Field.ApplicationOnly)]
+        [Mapping(Field.Ignored)]
         public string HtmlConclusion 
         { 
             get 

@@ -16,26 +16,26 @@ namespace PrivaVia.Product.F2.Common.Members
     {
         public MembershipObject() { }
 
-        [Mapping(Field.PrimaryKeyAutoIncrement, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int? Id { get; set; }
 
         public int? StaffId { get; set; }
 
-        [Mapping(Field.LoadFromPrivaViaDatabase, Sql = "select userid from userdetails where userdetails.StaffId = membership.StaffId")]
+        [Mapping(Field.Derived, Sql = "select userid from userdetails where userdetails.StaffId = membership.StaffId")]
         public int? UserDocId { get; set; }
         
         public int TrustCode { get; set; }
 
-        [Mapping(Field.LoadFromPrivaViaDatabase, Sql = "TrustName")]
+        [Mapping(Field.Derived, Sql = "TrustName")]
         public string TrustName { get; set; }
 
-        [Mapping(Field.LoadFromPrivaViaDatabase, Sql = "TrustCategory")]
+        [Mapping(Field.Derived, Sql = "TrustCategory")]
         public string TrustCategory { get; set; }
 
-        [Mapping(Field.LoadFromPrivaViaDatabase, Sql = "IsDecentral")]
+        [Mapping(Field.Derived, Sql = "IsDecentral")]
         public bool IsDecentral { get; set; }
 
-        [Mapping(Field.LoadFromPrivaViaDatabase, Sql = "docTitle")]
+        [Mapping(Field.Derived, Sql = "docTitle")]
         public string OrganizationTitle { get; set; }
 
         public DateTime? StartDate { get; set; }
@@ -43,14 +43,14 @@ namespace PrivaVia.Product.F2.Common.Members
         public DateTime? CreatedDate { get; set; }
         public int OrgId { get; set; }
 
-        [Mapping(Field.LoadFromPrivaViaDatabase, Sql = "docSearchId")]
+        [Mapping(Field.Derived, Sql = "docSearchId")]
         public int OrganizationDocSearchId { get; set; }
 
         public long CreatedByStaffId { get; set; }
         public Int64? CreatedByLoggedOnStaffId { get; set; }
 
         [NonUIProperty]
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public bool IsActive
         {
             get
@@ -63,7 +63,7 @@ namespace PrivaVia.Product.F2.Common.Members
         }
 
         [NonUIProperty]
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public bool IsJob
         {
             get
@@ -75,7 +75,7 @@ namespace PrivaVia.Product.F2.Common.Members
         }
 
         [NonUIProperty]
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public bool IsTeamMember
         {
             get

@@ -14,7 +14,7 @@ namespace PrivaVia.Product.F2.Common.Members
             this.Title = title;
         }
 
-        [Mapping(Field.PrimaryKeyAutoIncrement, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
         public string Name { get; set; }
         public string Title { get; set; }

@@ -13,7 +13,7 @@ namespace PrivaVia.Product.F2.Common.Members
         /// </summary>
         public const string SecurityGroupMemberCategory = "SecurityGroupMember";
 
-        [Mapping(Field.PrimaryKeyAutoIncrement, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public int Id { get; set; }
         public int TrustCode { get; set; }
         public string TrustName { get; set; }
@@ -43,7 +43,7 @@ namespace PrivaVia.Product.F2.Common.Members
             return new TrustCodeObjectComparer<TrustCodeObject>();
         }
 
-        [Mapping(Field.DoNotLoadFromPrivaViaDatabase)]
+        [Mapping(Field.Ignored)]
         public bool IsSecurityGroupMemberCategory { get => SecurityGroupMemberCategory.Equals(TrustCategory, StringComparison.InvariantCultureIgnoreCase); }
 
         public class TrustCodeObjectComparer<T> : IComparer<TrustCodeObject>

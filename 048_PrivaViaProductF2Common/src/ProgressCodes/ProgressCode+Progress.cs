@@ -31,7 +31,7 @@ namespace PrivaVia.Product.F2.Common.ProgressCodes
 
 		public string ExternalId { get; set; }
 
-		[Mapping(Field.Ignore)]
+		[Mapping(Field.Ignored)]
 		public bool Undefined => Id.HasValue && Id.Value <= 0;
 
 		#region Overrides

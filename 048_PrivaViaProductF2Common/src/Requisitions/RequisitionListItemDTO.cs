@@ -8,7 +8,7 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 namespace PrivaVia.Product.F2.Common.Requisitions
 {
     /// <summary>
-    /// List-row view of a requisition; properties marked Mapping(Field.NEVER) are computed from
+    /// List-row view of a requisition; properties marked Mapping(Field.Ignored) are computed from
     /// stored fields rather than mapped.
     /// </summary>
     public class RequisitionListItemDTO : IRequisition, PrivaVia.F2.UIRules.CollectionView.ICollectionViewItemIdentifier
@@ -40,7 +40,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         /// Inverse of NoCaseAccessRestriction, so a default (false) stored flag reads as
         /// restricted.
         /// </summary>
-        [Mapping(Field.NEVER)] public bool CaseHasAccessRestriction
+        [Mapping(Field.Ignored)] public bool CaseHasAccessRestriction
         {
             get { return !NoCaseAccessRestriction; }
         }
@@ -52,7 +52,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         /// <summary>
         /// A list item always stands for a saved requisition, so this is fixed at true.
         /// </summary>
-        [Mapping(Field.NEVER)] public bool Created
+        [Mapping(Field.Ignored)] public bool Created
         {
             get { return true; } 
         }
@@ -65,7 +65,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         /// External only when the linked external message is a requisition message and its
         /// requisition id matches this row's Id.
         /// </summary>
-        [Mapping(Field.NEVER)] public bool IsExternalRequisition
+        [Mapping(Field.Ignored)] public bool IsExternalRequisition
         {
             get { return ExternalMessageType == ExternalMessageTypes.Requisition && ExternalRequisitionId == Id; }
         }
@@ -73,7 +73,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         public ExternalMessageTypes ExternalMessageType { get; set; }
         public long? ExternalRequisitionId { get; set; }
 
-        [Mapping(Field.NEVER)] public bool HasReceiver
+        [Mapping(Field.Ignored)] public bool HasReceiver
         {
             get { return ReceiverDocId.HasValue; }
         }
@@ -81,14 +81,14 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         public int? ReceiverMembershipId { get; set; }
         public int? ReceiverUnitDocId { get; set; }
         public string ReceiverUnitName { get; set; }
-        [Mapping(Field.NEVER)] public bool Sent
+        [Mapping(Field.Ignored)] public bool Sent
         {
             get { return RequisitionSentDate.HasValue; }
         }
         public int? SentByUnitDocId { get; set; }
         public bool SendFailed { get; set; }
 
-        [Mapping(Field.NEVER)] public bool HasReturnTo
+        [Mapping(Field.Ignored)] public bool HasReturnTo
         {
             get { return ReturnToDocId.HasValue; }
         }
@@ -103,7 +103,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         /// distributed or external requisitions always; otherwise only when the setting is not
         /// ApprovalApproved.
         /// </summary>
-        [Mapping(Field.NEVER)] public bool RelevantAnswerSent
+        [Mapping(Field.Ignored)] public bool RelevantAnswerSent
         {
             // The setting is resolved from the container on every read, so a settings change shows
             // up without reloading the item.
@@ -117,14 +117,14 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         /// only when the setting accepts approval (ApprovalApproved or
         /// AnswerSentOrApprovalApproved).
         /// </summary>
-        [Mapping(Field.NEVER)] public bool RelevantApprovalApproved
+        [Mapping(Field.Ignored)] public bool RelevantApprovalApproved
         {
             get { return AnswerApprovalApproved && !IsDistributedRequisition && !IsExternalRequisition && (ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().RequisitionExecuteOnAnswerDossier == ExecuteOnAnswerAction.ApprovalApproved || ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().RequisitionExecuteOnAnswerDossier == ExecuteOnAnswerAction.AnswerSentOrApprovalApproved); }
         }
         
         public bool AnswerApprovalApproved { get; set; }
 
-        [Mapping(Field.NEVER)] public bool Retracted
+        [Mapping(Field.Ignored)] public bool Retracted
         {
             get { return RetractedDate.HasValue; }
         }
@@ -133,28 +133,28 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         public bool? Approved { get; set; }
         public DateTime? EditedAfterSentDate { get; set; }
 
-        [Mapping(Field.NEVER)] public bool Seen
+        [Mapping(Field.Ignored)] public bool Seen
         {
             get { return SeenDate.HasValue; }
         }
         public DateTime? SeenDate { get; set; }
         public int? SeenByUnitDocId { get; set; }
 
-        [Mapping(Field.NEVER)] public bool Executed
+        [Mapping(Field.Ignored)] public bool Executed
         {
             get { return ExecutedDate.HasValue; }
         }
         public DateTime? ExecutedDate { get; set; }
         public int? ExecutedByUnitDocId { get; set; }
 
-        [Mapping(Field.NEVER)] public bool Assessed
+        [Mapping(Field.Ignored)] public bool Assessed
         {
             get { return AssessedDate.HasValue; }
         }
         public DateTime? AssessedDate { get; set; }
         public int? AssessedByUnitDocId { get; set; }
 
-        [Mapping(Field.NEVER)] public bool DossierIsLocked
+        [Mapping(Field.Ignored)] public bool DossierIsLocked
         {
             get { return NodeLockId.HasValue; }
         }

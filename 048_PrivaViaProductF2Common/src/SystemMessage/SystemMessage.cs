@@ -9,7 +9,7 @@ namespace PrivaVia.Product.F2.Common.SystemMessage
     [Relation("SystemMessage")]
     public class SystemMessage
     {
-        [Mapping(Field.Key, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         /// <summary>

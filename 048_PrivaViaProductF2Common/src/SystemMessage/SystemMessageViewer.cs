@@ -9,7 +9,7 @@ namespace PrivaVia.Product.F2.Common.SystemMessage
     [Relation("SystemMessageViewer")]
     public class SystemMessageViewer
     {
-        [Mapping(Field.Key, PrimaryKeyAutoIncrement = true)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }
 
         /// <summary>
@@ -31,19 +31,19 @@ namespace PrivaVia.Product.F2.Common.SystemMessage
         /// <summary>
         /// The time when updates of the message may be visible to the sender (as opposed to SystemMessage.ShowFrom, these are shown on the client)
         /// </summary>
-        [Mapping(Field.ReadOnly)]
+        [Mapping(Field.Derived)]
         public DateTime ShowFrom { get; set; }
 
         /// <summary>
         /// The title of the message
         /// </summary>
-        [Mapping(Field.ReadOnly)]
+        [Mapping(Field.Derived)]
         public string Title { get; set; }
 
         /// <summary>
         /// The text of the message
         /// </summary>
-        [Mapping(Field.ReadOnly)]
+        [Mapping(Field.Derived)]
         public string Text { get; set; }
 
         #endregion

@@ -24,31 +24,31 @@ public class AssignedDossierDTO : ICollectionViewItemIdentifier
     /// <summary>
     /// Derived values take the first matching row by NodeId; when no row matches, SQL returns null.
     /// </summary>
-    [Mapping(Field.DerivedField, Sql = @"(select top 1 createdDate from EsdhDossierBase where EsdhDossierBase.nodeId = TaskGuideAssignedDossier.NodeId)")]
+    [Mapping(Field.Derived, Sql = @"(select top 1 createdDate from EsdhDossierBase where EsdhDossierBase.nodeId = TaskGuideAssignedDossier.NodeId)")]
     public DateTime CreatedDate { get; set; }
 
-    [Mapping(Field.DerivedField, Sql = @"(select top 1 lastUpdated from EsdhDossierBase where EsdhDossierBase.nodeId = TaskGuideAssignedDossier.NodeId)")]
+    [Mapping(Field.Derived, Sql = @"(select top 1 lastUpdated from EsdhDossierBase where EsdhDossierBase.nodeId = TaskGuideAssignedDossier.NodeId)")]
     public DateTime LastUpdatedDate { get; set; }
 
     /// <summary>
     /// Name of the last updater, read from Doc through lastUpdatedBy.
     /// </summary>
-    [Mapping(Field.DerivedField, Sql = @"(select top 1 Doc.DocTitle
+    [Mapping(Field.Derived, Sql = @"(select top 1 Doc.DocTitle
               from EsdhDossierBase d
               join Doc on Doc.id = d.lastUpdatedBy
               where d.nodeId = TaskGuideAssignedDossier.NodeId)")]
     public string LastUpdatedByName { get; set; }
 
-    [Mapping(Field.DerivedField, Sql = @"(select top 1 mailSendDate from EsdhDossierBase where EsdhDossierBase.nodeId = TaskGuideAssignedDossier.NodeId)")]
+    [Mapping(Field.Derived, Sql = @"(select top 1 mailSendDate from EsdhDossierBase where EsdhDossierBase.nodeId = TaskGuideAssignedDossier.NodeId)")]
     public DateTime? SentDate { get; set; }
 
-    [Mapping(Field.DerivedField, Sql = @"(select top 1 Archived from F2Dossier where F2Dossier.nodeId = TaskGuideAssignedDossier.NodeId)")]
+    [Mapping(Field.Derived, Sql = @"(select top 1 Archived from F2Dossier where F2Dossier.nodeId = TaskGuideAssignedDossier.NodeId)")]
     public bool IsJournalized { get; set; }
 
-    [Mapping(Field.DerivedField, Sql = @"(select top 1 title from EsdhDossierBase where EsdhDossierBase.nodeId = TaskGuideAssignedDossier.NodeId)")]
+    [Mapping(Field.Derived, Sql = @"(select top 1 title from EsdhDossierBase where EsdhDossierBase.nodeId = TaskGuideAssignedDossier.NodeId)")]
     public string Title { get; set; }
 
-    [Mapping(Field.DerivedField, Sql = @"(select top 1 documentNumber from F2Dossier where F2Dossier.nodeId = TaskGuideAssignedDossier.NodeId)")]
+    [Mapping(Field.Derived, Sql = @"(select top 1 documentNumber from F2Dossier where F2Dossier.nodeId = TaskGuideAssignedDossier.NodeId)")]
     public long DocumentNumber { get; set; }
     
     #region ICollectionViewItemIdentifier

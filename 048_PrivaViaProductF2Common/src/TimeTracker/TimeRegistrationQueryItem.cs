@@ -9,7 +9,7 @@ namespace PrivaVia.Product.F2.Common.TimeTracker
   [Relation("TimeRegistration")]
   public class TimeRegistrationQueryItem : ICollectionViewItemIdentifier
   {
-    [Mapping(IdType.AutoIncrementInteger, PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
     public long Id { get; set; }
 
     public int WorkerUserId { get; set; }
@@ -23,16 +23,16 @@ namespace PrivaVia.Product.F2.Common.TimeTracker
     /// <summary>
     /// Worker name is the title of the Doc row whose id equals WorkerUserId.
     /// </summary>
-    [Mapping(FixedPropertyTypes.RelatedPropertyFetchStrategy, Sql = @"SELECT docTitle WorkerName from Doc where Doc.id = TimeRegistration.WorkerUserId")]
+    [Mapping(Field.Derived, Sql = @"SELECT docTitle WorkerName from Doc where Doc.id = TimeRegistration.WorkerUserId")]
     public string WorkerName { get; set; }
 
     /// <summary>
     /// Case number and title are looked up by caseNodeId in two different tables.
     /// </summary>
-    [Mapping(FixedPropertyTypes.RelatedPropertyFetchStrategy, Sql = @"SELECT F2CaseNumber CaseNumber from F2Case cases where cases.nodeId = TimeRegistration.caseNodeId")]
+    [Mapping(Field.Derived, Sql = @"SELECT F2CaseNumber CaseNumber from F2Case cases where cases.nodeId = TimeRegistration.caseNodeId")]
     public string CaseNumber { get; set; }
 
-    [Mapping(FixedPropertyTypes.RelatedPropertyFetchStrategy, Sql = @"SELECT Title CaseTitle from esdhcasebase cases where cases.nodeId = TimeRegistration.caseNodeId")]
+    [Mapping(Field.Derived, Sql = @"SELECT Title CaseTitle from esdhcasebase cases where cases.nodeId = TimeRegistration.caseNodeId")]
     public string CaseTitle { get; set; }
 
     public Int32? ClassificationId { get; set; }
@@ -45,7 +45,7 @@ namespace PrivaVia.Product.F2.Common.TimeTracker
     /// Yields 1 when at least one ArchiveLog row refers to this registration, so true means history
     /// exists.
     /// </summary>
-    [Mapping(FixedPropertyTypes.RelatedPropertyFetchStrategy, Sql = @"
+    [Mapping(Field.Derived, Sql = @"
       SELECT TOP 1 1 
         FROM ArchiveLog 
        WHERE ArchiveLog.TimeRegistrationId = TimeRegistration.Id")]

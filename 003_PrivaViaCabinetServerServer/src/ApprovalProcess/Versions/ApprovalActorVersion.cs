@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess.Versions
         /// Readonly mapping: the name comes from Employees by ImpersonatingStaffId when the row is
         /// read. It is null when no employee matches.
         /// </summary>
-        [Mapping(Field.Readonly, Sql = "Select Name from Employees where staffId=ImpersonatingStaffId")]
+        [Mapping(Field.Derived, Sql = "Select Name from Employees where staffId=ImpersonatingStaffId")]
         public string ImpersonatingName { get; set; }
 
         public ApprovalActorVersion()

@@ -45,21 +45,21 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess.Versions
         /// OriginalCurrentStepId.
         /// </summary>
         public long? CurrentStepId { get; set; }
-        [Mapping(Field.Custom)]
+        [Mapping(Field.Ignored)]
         public List<ApprovalStepVersion> Steps { get; set; }
-        [Mapping(Field.Custom)]
+        [Mapping(Field.Ignored)]
         public ApprovalResponsibleVersion Responsible { get; set; }
 
-        [Mapping(Field.Custom)]
+        [Mapping(Field.Ignored)]
         public List<ApprovalProcessDocumentVersion> Documents { get; set; }
 
-        [Mapping(Field.Custom)]
+        [Mapping(Field.Ignored)]
         public bool NoAccess { get; set; }
 
         /// <summary>
         /// The parameterless constructor leaves this null. Only the snapshot constructor fills it.
         /// </summary>
-        [Mapping(Field.Custom)]
+        [Mapping(Field.Ignored)]
         public long? OriginalCurrentStepId { get; protected set; }
 
         public ApprovalProcessVersion()

@@ -9,7 +9,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI.Models
 	[Relation("CAIPrompt")]
 	public class CAIPrompt
 	{
-		[Mapping(Field.IDENTITY, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
+		[Mapping(Field.PrimaryKey, ColumnName = "Id", PrimaryKeyAutoIncrement = true)]
 		public long Id { get; set; }
 		public string ExternalId { get; set; }
 		public string Prompt { get; set; }

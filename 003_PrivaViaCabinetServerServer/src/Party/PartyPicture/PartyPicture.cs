@@ -8,7 +8,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture
 		/// <summary>
 		/// Id is assigned by the database on insert.
 		/// </summary>
-		[Mapping(Field.Primarykey, PrimaryKeyAutoIncrement = true)]
+		[Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
 		public int Id { get; set; }
 
 		public int PartyDocId { get; set; }

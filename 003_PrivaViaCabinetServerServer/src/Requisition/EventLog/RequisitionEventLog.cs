@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog {
         public int? ActingUserLogOnUserStaffId { get; set; }
         public string ActingUserDisplayTitle { get; set; }
 
-        [Mapping(Field.TextwoRelation)]
+        [Mapping(Field.ObjectRelation)]
         public string ActingUserName => ActingUserDisplayTitle.Split('(').First();
 
         public DateTime EventTime { get; set; }
@@ -64,7 +64,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog {
             foreach (var row in GetAuxiliaryRows()) yield return row;
         }
 
-        [Mapping(Field.TextwoRelation)]
+        [Mapping(Field.ObjectRelation)]
         protected abstract string MergeStatus { get; }
 
         /// <summary>

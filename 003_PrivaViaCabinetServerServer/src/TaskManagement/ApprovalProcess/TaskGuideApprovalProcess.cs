@@ -34,7 +34,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ApprovalProcess
 
         public string AutoStart { get; set; }
 
-        [Mapping(Field.MapToMany)]
+        [Mapping(Field.ObjectRelation)]
         public List<TaskGuideApprovalProcessStep> Steps { get; set; }
 
         public TaskGuideApprovalProcess()
@@ -78,7 +78,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ApprovalProcess
             return new CorrelationId("Approver", Id);
         }
 
-        [Mapping(Field.MapToMany)]
+        [Mapping(Field.ObjectRelation)]
         public TaskGuidePartyReferenceSet PartySet { get; set; }
 
         public TaskGuideApprovalProcessApprover()
@@ -202,7 +202,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ApprovalProcess
 
         public string Deadline { get; set; }
 
-        [Mapping(Field.MapToMany)]
+        [Mapping(Field.ObjectRelation)]
         public List<TaskGuideApprovalProcessApprover> Approvers { get; set; }
 
         public SECS? SubscribedToAction { get; set; }

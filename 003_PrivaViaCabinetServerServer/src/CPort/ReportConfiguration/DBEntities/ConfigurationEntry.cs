@@ -21,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.DBEntities
         /// Not stored in the node table. A configuration counts as read-only whenever it has a
         /// non-empty ReferenceId.
         /// </summary>
-        [Mapping(Field.NotANodeTableColumn)] public bool IsReadOnly => !string.IsNullOrEmpty(ReferenceId);
-        [Mapping(Field.NotANodeTableColumn)] public override NodeTypes NodeType => NodeTypes.CPortReport; //To not get NodeType from database - always the same
+        [Mapping(Field.Ignored)] public bool IsReadOnly => !string.IsNullOrEmpty(ReferenceId);
+        [Mapping(Field.Ignored)] public override NodeTypes NodeType => NodeTypes.CPortReport; //To not get NodeType from database - always the same
     }
 }

@@ -37,7 +37,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.Logging
 
         public CPortEventLogHandler()
         {
-            Handler = new GenericHandler<CPortEventLogEntry>(notificationReceiver: this);
+            Handler = new GenericHandler<CPortEventLogEntry>(receiver: this);
         }
 
         #region Report Events 

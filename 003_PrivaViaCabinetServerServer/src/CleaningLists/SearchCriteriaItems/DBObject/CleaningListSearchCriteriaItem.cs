@@ -10,7 +10,7 @@ namespace PrivaVia.Cabinet.Server.Server.CleaningLists.SearchCriteriaItems.DBObj
 [Relation(nameof(CleaningListSearchCriteriaItem))]
 public class CleaningListSearchCriteriaItem
 {
-    [Mapping(Field.PrimaryKeyIdentity, ColumnName = nameof(Id), PrimaryKeyAutoIncrement = true)]
+    [Mapping(Field.PrimaryKey, ColumnName = nameof(Id), PrimaryKeyAutoIncrement = true)]
     public long Id { get; protected set; }
 
     public long CleaningListId { get; protected set; }
