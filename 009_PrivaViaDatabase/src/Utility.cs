@@ -12,6 +12,7 @@ using System.Linq;
 using System.Xml;
 using PrivaVia.Linq;
 using StrUtil = PrivaVia.StringUtility.Utility;
+using static PrivaVia.Database.SQLAPI;
 
 namespace PrivaVia.Database
 {

@@ -2014,7 +2014,7 @@ namespace PrivaVia.StringUtility
         /// </summary>
         /// <param name="text">Text to work on.</param>
         /// <returns>Text with first letter to uppercase.</returns>
-		public static string ToUpperFirst(string text)
+		public static string ToUpperFirst(this string text)
 		{
 			if (text.Length < 1)
 				return text;
@@ -2041,7 +2041,7 @@ namespace PrivaVia.StringUtility
 			return text;
 		}
 
-        public static string ToLowerFirst(string text)
+        public static string ToLowerFirst(this string text)
         {
             if (text.Length < 1)
                 return text;
