@@ -62,8 +62,9 @@ namespace PrivaVia.Database.Generic
 					Tables.Add(new TableMap { Table = relation.RelationName, KeyColumn = Tables.Count > 0 ? relation.BaseTypeRelationColumn : null });
 				owner[t] = Tables.LastOrDefault();
 			}
+			// A class without a named Relation is stored in the table of its own name.
 			if (Tables.Count == 0)
-				throw new InvalidOperationException("The type " + type.FullName + " has no Relation attribute.");
+				Tables.Add(new TableMap { Table = type.Name });
 
 			foreach (var t in chain)
 			{
