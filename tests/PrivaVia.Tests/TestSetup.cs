@@ -1,0 +1,23 @@
+using System.Collections.Specialized;
+using System.Runtime.CompilerServices;
+using PrivaVia.Utility;
+using Xunit;
+
+// The settings provider and the localizer are process-wide statics that many classes read in their
+// type initializers: the tests run one at a time, and start with an empty set of settings.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PrivaVia.Tests
+{
+    internal static class TestSetup
+    {
+        [ModuleInitializer]
+        internal static void Init() => AppSettingsProvider.Initialize(new NameValueCollection());
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
