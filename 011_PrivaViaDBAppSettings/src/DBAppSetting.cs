@@ -237,7 +237,7 @@ namespace PrivaVia.DBAppSettings
     {
       if (!DBAppSettingsInfo.DBAppSettingsRuntimeInfo.ContainsKey(mergeKey))
         throw new ValidationException(_("Invalid merge key: {0}", mergeKey));
-      return DBAppSettingsInfo.DBAppSettingsRuntimeInfo[mergeKey].DefaultValue;
+      return ((DBAppSettingsRuntimeInfo)DBAppSettingsInfo.DBAppSettingsRuntimeInfo[mergeKey]).DefaultValue;
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-using PrivaVia.Annotation;
+using JetBrains.Annotations;
 
 namespace PrivaVia.DBAppSettings
 {

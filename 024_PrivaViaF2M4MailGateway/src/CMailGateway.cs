@@ -15,7 +15,7 @@ namespace PrivaVia.F2.M4Mail.Gateway
         /// <summary>
         /// Holds only the base address; request paths are appended to it.
         /// </summary>
-        public static DBAppSetting<string> M4ApiUrl = new DBAppSetting<string>("M4Mail.M4ApiUrl", "Base URL to M4's web API, e.g. 'https://m4.mailservice.example'.", privileges: DBAppSettingPrivileges.CPR_Read | DBAppSettingPrivileges.CPR_Write);
+        public static DBAppSetting<string> M4ApiUrl = new DBAppSetting<string>("M4Mail.M4ApiUrl", null, "Base URL to M4's web API, e.g. 'https://m4.mailservice.example'.", privileges: DBAppSettingPrivileges.PrivaViaSuperSetter, groups: DBAppSettingGroupEnum.M4);
     }
 
     public partial class M4MailGateway : IM4MailGateway

@@ -14,7 +14,7 @@ namespace PrivaVia.F2.M4Mail.Gateway
         public bool SignedUp(string recipientExternalId, string recipientCpr, string recipientEmailAddress)
         {
             var session = RamoneConfiguration.NewSession(new Uri(HostUrl));
-            using (var response = session.Bind("recipients", new { externalId = recipientExternalId, cpr = recipientCpr, email = recipientEmailAddress }).AsJson().Get<Recipient>())
+            using (var response = session.Bind("recipients{?externalId,cpr,email}", new { externalId = recipientExternalId, cpr = recipientCpr, email = recipientEmailAddress }).AsJson().Get<Recipient>())
             {
                 var signedUp = false;
                 HandleHttpResponse(response, () => signedUp = response.Body.SignedUp);

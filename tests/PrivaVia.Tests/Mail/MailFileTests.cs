@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using OpenMcdf;
 using PrivaVia.CMail;
 using PrivaVia.CMail.LimilabsProvider;
 using Xunit;
@@ -42,6 +43,48 @@ namespace PrivaVia.Tests.Mail
                 Assert.Equal("Se bilaget.", mail.PlainTextBody.Trim());
                 Assert.Equal(new[] { "Bo Berg <bo@example.org>" }, mail.GetToList());
                 Assert.Equal("<m1@example.org>", mail.MessageIds[0].MessageId);
+                var attachment = Assert.Single(mail.Attachments);
+                Assert.Equal("bilag.txt", attachment.FileName);
+                Assert.Equal("indhold", Encoding.ASCII.GetString(CMailAttachment.GetData(attachment)));
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void An_outlook_msg_file_is_read_into_the_mail_model()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".msg");
+            using (var root = RootStorage.Create(path))
+            {
+                // Properties as __substg1.0_<id><type> streams: 001F is UTF-16 text, 0102 binary.
+                void Put(Storage storage, string tag, object value)
+                {
+                    using (var stream = storage.CreateStream("__substg1.0_" + tag))
+                    {
+                        var bytes = value as byte[] ?? Encoding.Unicode.GetBytes((string)value);
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+                }
+                Put(root, "001A001F", "IPM.Note");
+                Put(root, "0037001F", "Møde om æbler");
+                Put(root, "1000001F", "Se bilaget.");
+                Put(root, "0C1A001F", "Anne Ager");
+                Put(root, "0C1F001F", "anne@example.org");
+                var recipient = root.CreateStorage("__recip_version1.0_#00000000");
+                Put(recipient, "3001001F", "Bo Berg");
+                Put(recipient, "3003001F", "bo@example.org");
+                var attachment = root.CreateStorage("__attach_version1.0_#00000000");
+                Put(attachment, "3707001F", "bilag.txt");
+                Put(attachment, "37010102", Encoding.ASCII.GetBytes("indhold"));
+            }
+            CMailProviders.RegisterFileProvider(new MSGProvider());
+
+            using (var mail = CMailProviders.LoadFromFile(path))
+            {
+                Assert.Equal("Møde om æbler", mail.Subject);
+                Assert.Equal("Se bilaget.", mail.PlainTextBody.Trim());
+                Assert.Equal("anne@example.org", mail.SentOnBehalfOf.SMTPAddress);
+                Assert.Equal(new[] { "Bo Berg <bo@example.org>" }, mail.GetToList());
                 var attachment = Assert.Single(mail.Attachments);
                 Assert.Equal("bilag.txt", attachment.FileName);
                 Assert.Equal("indhold", Encoding.ASCII.GetString(CMailAttachment.GetData(attachment)));
