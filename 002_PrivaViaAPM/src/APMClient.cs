@@ -16,6 +16,7 @@ using PrivaVia.API;
 using PrivaVia.Castle;
 using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;
+using PrivaVia.F2.Configuration;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Caching;
 

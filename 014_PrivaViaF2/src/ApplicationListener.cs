@@ -1,3 +1,4 @@
+using PrivaVia.F2.Configuration;
 using static PrivaVia.Utility.ApplicationEventBus;
 
 namespace PrivaVia.F2

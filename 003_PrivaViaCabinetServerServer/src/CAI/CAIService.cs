@@ -5,6 +5,7 @@ using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.CAI.Models;
 using PrivaVia.Configuration;
 using PrivaVia.ErrorHandling;
+using PrivaVia.F2.Configuration;
 using PrivaVia.Log;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CAI;

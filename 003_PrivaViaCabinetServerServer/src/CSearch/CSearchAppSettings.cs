@@ -1,3 +1,4 @@
+using PrivaVia.F2.Configuration;
 using PrivaVia.DBAppSettings;
 using PrivaVia.Utility;
 

@@ -5,6 +5,7 @@ using Macaroons;
 using System;
 using System.Collections.Generic;
 using PrivaVia.Product.F2.Common.Documents;
+using PrivaVia.F2.Configuration;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.CSearch;

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
+using PrivaVia.F2.Configuration;
 using PrivaVia.StringUtility;
 
 namespace PrivaVia.Cabinet.Server.Server.ClientFeedback

@@ -4,6 +4,7 @@ using PrivaVia.Product.F2.Common.ClientFeedback;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
 using log4net;
+using PrivaVia.F2.Configuration;
 using PrivaVia.Product.F2.Common;
 using CuttingEdge.Conditions;
 

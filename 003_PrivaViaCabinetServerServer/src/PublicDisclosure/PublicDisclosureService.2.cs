@@ -9,6 +9,7 @@ using PrivaVia.Cabinet.Server.Server.IgnoreFilter;
 using PrivaVia.Cabinet.Server.Server.PublicDisclosure;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
+using PrivaVia.F2.Configuration;
 using PrivaVia.F2.SelfService;
 using PrivaVia.F2.SignalRMessages;
 using PrivaVia.Product.F2.Common;

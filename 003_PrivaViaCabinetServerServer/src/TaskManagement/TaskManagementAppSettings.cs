@@ -3,6 +3,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement;
 using System;
 using System.Collections.Generic;
 using PrivaVia.DBAppSettings;
+using PrivaVia.F2.Configuration;
 using PrivaVia.Utility;
 
 public static class TaskManagementAppSettings

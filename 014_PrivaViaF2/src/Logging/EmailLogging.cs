@@ -5,6 +5,7 @@ using System.Linq;
 using log4net;
 using log4net.Appender;
 using log4net.Core;
+using PrivaVia.Utility;
 
 namespace PrivaVia.F2.Logging
 {

@@ -14,6 +14,7 @@ using log4net.Util;
 using log4net.Util.TypeConverters;
 using PrivaVia.Configuration;
 using PrivaVia.Database;
+using PrivaVia.F2.Configuration;
 using PrivaVia.Log4net;
 using PrivaVia.Utility;
 
@@ -239,7 +240,7 @@ namespace PrivaVia.F2.Logging
 		private static string ResolveApplicationNameForLog4Net(string applicationName)
 		{
 			var loggingAppSettings = LoggingAppSettings.Log4NetApplicationName;
-			var executableName = Path.GetFileNameWithoutExtension(Environment.ProcessPath);
+			var executableName = Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly()?.Location);
 			var names = new string[] { loggingAppSettings, applicationName, executableName };
 			// First() throws if all three are blank, and Configure then catches it.
 			return names.First(n => !string.IsNullOrWhiteSpace(n));

@@ -10,7 +10,7 @@ namespace PrivaVia.F2.SelfService.Common.Localization
         public LocalizationResult Localize(string text, params object[] args)
         {
             var result = FileLocalizer.Default.LocalizedDetailedResult(text, args);
-            return new LocalizationResult(result.Text, result.Found);
+            return new LocalizationResult(result.Result, result.WasLocalized);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using PrivaVia.F2.Configuration;
 using PrivaVia.Log;
 using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;

@@ -4,6 +4,7 @@ using System.Reflection;
 using PrivaVia.APM;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
+using PrivaVia.F2.Configuration;
 using PrivaVia.F2.Logging;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.Log.TimeoutLog;
