@@ -8,6 +8,7 @@ using Xunit;
 
 namespace PrivaVia.Tests.SelfService
 {
+    [Collection("AppSettingsProvider")] // Configure re-initialises AppSettingsProvider
     public class F2StartupTests
     {
         [Fact]

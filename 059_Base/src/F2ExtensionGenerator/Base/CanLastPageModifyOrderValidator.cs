@@ -92,11 +92,11 @@ namespace F2ExtensionGenerator.Base
             return falseExpr.Value;
         }
 
-        public bool ObjectInitializer(PrivaVia.F2.UIRules.Utility.ExpressionConversion.Expr.ObjectInitializer objectInitializer, IReadOnlyList<(string Assignment, bool Visited)> assignments)
+        public bool ObjectInitializer(PrivaVia.F2.UIRules.Utility.ExpressionConversion.Expr.ObjectInitializer objectInitializer, IReadOnlyList<(string, bool)> assignments)
         {
             // Returns true only when every assignment was visited; an empty initializer gives
             // true.
-            return assignments.All(a => a.Visited);
+            return assignments.All(a => a.Item2);
         }
 
         private bool IdentifierValidation(string identifierName)

@@ -370,7 +370,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             return new Result(code, trueExpr.Value.Type);
         }
 
-        public Result ObjectInitializer(ObjectInitializer objectInitializer, IReadOnlyList<(string id, Result value)> assignments)
+        public Result ObjectInitializer(ObjectInitializer objectInitializer, IReadOnlyList<(string, Result)> assignments)
         {
             throw new NotImplementedException("Not supported for self-service yet");
         }

@@ -284,7 +284,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             return $"({condition(new State())}) ? ({trueExpr(new State())}) : ({falseExpr(new State())})";
         }
 
-        public string ObjectInitializer(ObjectInitializer objectInitializer, State input, IReadOnlyList<(string Property, Func<State, string> Bind)> assignments)
+        public string ObjectInitializer(ObjectInitializer objectInitializer, State input, IReadOnlyList<(string, Func<State, string>)> assignments)
         {
             throw new NotImplementedException("Not supported for self-service yet");
         }
