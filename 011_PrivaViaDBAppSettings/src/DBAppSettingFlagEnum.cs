@@ -4,7 +4,7 @@ namespace PrivaVia.DBAppSettings
 {
 	/// <summary>
 	/// The values are powers of two, so flags can be combined. A new flag needs the next free bit,
-	/// which is 32.
+	/// which is 256.
 	/// </summary>
 	[Flags]
 	public enum DBAppSettingFlagEnum
@@ -14,6 +14,9 @@ namespace PrivaVia.DBAppSettings
 		ClientSetting = 2,
 		EnvironmentSetting = 4,
 		Rest = 8,
-		DoNotSupportMergeKeys = 16
+		DoNotSupportMergeKeys = 16,
+		ValueMappedBySystem = 32,
+		DoNotExport = 64,
+		Path = 128
 	}
 }

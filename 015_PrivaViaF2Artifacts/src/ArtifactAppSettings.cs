@@ -15,6 +15,6 @@ public static class ArtifactAppSettings {
             nameof(UploadArtifactEndPointUrls),
             new List<string>(),
             "Determines the URL endpoints that the artifact service will send the uploaded artifacts to.",
-            sortOrder: 33
+            33, DBAppSettingGroupEnum.Artifacts
         );
 }

@@ -7,6 +7,7 @@ using PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition {
+    using DBAppSettings = global::PrivaVia.DBAppSettings;
     
     public static class RequisitionAppSettings {
         /// <summary>
