@@ -93,7 +93,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Anyone,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.DynamicShared,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// Structured meetings default to showing sequence numbers; the ad hoc counterpart below
@@ -106,7 +106,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Anyone,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.DynamicShared,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		public static readonly DBAppSetting<bool> PrependSequenceNumberAdHoc = new DBAppSetting<bool>(
 			"PrependSequenceNumberAdHoc",
@@ -115,7 +115,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Anyone,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.DynamicShared,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// Only the "annotated by" fragment is localized; the format placeholders stay outside it
@@ -130,7 +130,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Secretariat,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.DynamicShared,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// Supplies arg 1 for AnnotationDocumentTitleTemplate. The $$...$$ token is kept as a
@@ -143,7 +143,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Secretariat,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.DynamicShared,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// The enum type is nested in ChatHandler. Its member names are stored as values, so
@@ -181,7 +181,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Secretariat,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.DynamicShared,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		public static readonly DBAppSetting<bool> PersistAnnotationsInFolder = new DBAppSetting<bool>(
 			"PersistAnnotationsInFolder",
@@ -190,7 +190,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Secretariat,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.DynamicShared,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// The {0} and {1} placeholders are part of the translated text. A translation or stored
@@ -205,7 +205,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				DBAppSettingPrivileges.Secretariat,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
 				DBAppSettingFlagEnum.DynamicShared,
-				trimmed: TrimSetting.NoTrim);
+				trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// Same two-placeholder rule as the error dossier title. This variant differs only by the
@@ -219,7 +219,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				DBAppSettingPrivileges.Secretariat,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
 				DBAppSettingFlagEnum.DynamicShared,
-				trimmed: TrimSetting.NoTrim);
+				trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// The default text equals the error dossier title template. The two settings are kept
@@ -233,7 +233,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				DBAppSettingPrivileges.Secretariat,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
 				DBAppSettingFlagEnum.DynamicShared,
-				trimmed: TrimSetting.NoTrim);
+				trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// Same two-placeholder rule. Matches the seen-error dossier title default.
@@ -246,7 +246,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				DBAppSettingPrivileges.Secretariat,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
 				DBAppSettingFlagEnum.DynamicShared,
-				trimmed: TrimSetting.NoTrim);
+				trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// The value is a free string, not an enum. Only 'None', 'LastModifiedAscending' and
@@ -260,7 +260,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Secretariat,
 			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerMeetingGroup },
 			DBAppSettingFlagEnum.Global,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// The time is kept as an "hh:mm" string and is not parsed here. The defaults 00:00 and
@@ -311,7 +311,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Anyone,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.Global,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// The stored key is "PublicationDossierTitlePrefix" even though the field is named for
@@ -325,7 +325,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Anyone,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.Global,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// The description's True and False texts define the checkbox's initial state only; users
@@ -338,7 +338,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Anyone,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.Global,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// This is the file name only; no extension is part of the default.
@@ -350,7 +350,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSettingPrivileges.Anyone,
 			DBAppSettingGroupEnum.F2ManagerGroup,
 			DBAppSettingFlagEnum.Global,
-			trimmed: TrimSetting.NoTrim);
+			trim: TrimSetting.NoTrim);
 
 		/// <summary>
 		/// Marked Secret with Canton privilege, unlike the neighbouring publication settings, which

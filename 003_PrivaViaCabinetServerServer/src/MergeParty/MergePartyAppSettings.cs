@@ -31,9 +31,9 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
 			groups: DBAppSettingGroupEnum.Merge,
 			flags: DBAppSettingFlagEnum.ApplicationRestart,
-			parseFainledHandler: null,
-			makeEmptyStringNull: false,
-			createdInCorePrivavia: true
+			onParseFailed: null,
+			emptyIsDefault: false,
+			logErrorIfNoItemInDataBase: true
 		);
 
 		/// <summary>
@@ -46,9 +46,9 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
 			groups: DBAppSettingGroupEnum.Merge,
 			flags: DBAppSettingFlagEnum.ApplicationRestart,
-			parseFainledHandler: null,
-			makeEmptyStringNull: false,
-			createdInCorePrivavia: true
+			onParseFailed: null,
+			emptyIsDefault: false,
+			logErrorIfNoItemInDataBase: true
 		);
 
 		/// <summary>
@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			description: "ExternalId for the keyword to be automatically added to dossier when it is removed from a case by merge to case parties.",
 			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
 			groups: DBAppSettingGroupEnum.Merge,
-			createdInCorePrivavia: true
+			logErrorIfNoItemInDataBase: true
 		);
 
 		/// <summary>
@@ -72,7 +72,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			description: "If true, will always assign the keyword configured by 'DossierMergedToCasePartiesKeyword' to dossiers when using merge to case parties.",
 			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
 			groups: DBAppSettingGroupEnum.Merge,
-			createdInCorePrivavia: true
+			logErrorIfNoItemInDataBase: true
 		);
 
 	}
