@@ -1,5 +1,8 @@
 using System.Collections.Specialized;
 using System.Runtime.CompilerServices;
+using Castle.MicroKernel.Registration;
+using PrivaVia.Castle;
+using PrivaVia.DBAppSettings;
 using PrivaVia.Utility;
 using Xunit;
 
@@ -12,7 +15,12 @@ namespace PrivaVia.Tests
     internal static class TestSetup
     {
         [ModuleInitializer]
-        internal static void Init() => AppSettingsProvider.Initialize(new NameValueCollection());
+        internal static void Init()
+        {
+            AppSettingsProvider.Initialize(new NameValueCollection());
+            // A database setting that finds no cache at its first read never looks for one again.
+            ObjectContainer.Instance.Register(Component.For<IDBAppSettingCache>().ImplementedBy<DBAppSettingsCache>());
+        }
     }
 }
 

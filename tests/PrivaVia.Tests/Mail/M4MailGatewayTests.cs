@@ -36,7 +36,7 @@ namespace PrivaVia.Tests.Mail
             {
                 var settings = new SettingsTable();
                 settings.Values["M4Mail.M4ApiUrl"] = server.BaseUrl + "m4";
-                ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().Instance(settings));
+                ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().Instance(settings).IsDefault());
                 var gateway = new M4MailGateway();
 
                 Assert.True(gateway.SignedUp("x1", "0101701234", "bo@example.org"));

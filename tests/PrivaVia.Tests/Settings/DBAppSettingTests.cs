@@ -12,14 +12,13 @@ using Xunit;
 namespace PrivaVia.Tests.Settings
 {
     // Settings stored in the database, read here as a program without a server reads them: from the
-    // config file (App.config) through AppSettingToDBAppSettingWrapper, cached by DBAppSettingsCache.
+    // config file (App.config) through AppSettingToDBAppSettingWrapper, cached by DBAppSettingsCache
+    // (TestSetup registers it).
     public class DBAppSettingTests
     {
-        static DBAppSettingTests()
-        {
-            ObjectContainer.Instance.Register(Component.For<IDBAppSettingCache>().ImplementedBy<DBAppSettingsCache>());
-            ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().ImplementedBy<AppSettingToDBAppSettingWrapper>());
-        }
+        // Other tests register their own settings table: the last default registered is resolved.
+        public DBAppSettingTests() => ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
+            .Instance(new AppSettingToDBAppSettingWrapper()).Named(Guid.NewGuid().ToString()).IsDefault());
 
         [Fact]
         public void A_setting_is_read_typed_from_the_config_file_or_falls_back_to_its_default()
