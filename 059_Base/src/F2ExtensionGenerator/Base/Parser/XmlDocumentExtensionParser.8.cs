@@ -11,6 +11,7 @@ using PrivaVia.Utility.XmlExtensions;
 using F2ExtensionGenerator.Base.Specification;
 using F2ExtensionGenerator.Base.Specification.Actions;
 using F2ExtensionGenerator.Base.Specification.ExternalValidators;
+using PrivaVia.F2.SelfService.Common.ExternalValidators;
 using F2ExtensionGenerator.Base.Specification.Products;
 using F2ExtensionGenerator.Base.Specification.Properties;
 using F2ExtensionGenerator.Base.Specification.Types;
@@ -546,8 +547,8 @@ namespace F2ExtensionGenerator.Base.Parser
                 }
                 else
                 {
-                    // In Clear mode the receiver stays null.
-                    authMode = PrivaVia.F2.SelfService.Common.ExternalValidators.ExternalValidator.AuthorizationModeType.Clear;
+                    // In plain-text mode the receiver stays null.
+                    authMode = PrivaVia.F2.SelfService.Common.ExternalValidators.ExternalValidator.AuthorizationModeType.PlainText;
                     sharedSecret = oldAuthorization;
                 }
 

@@ -31,7 +31,6 @@ using F2ExtensionGenerator.Base.Specification.Resources;
 using F2ExtensionGenerator.Base.Specification.Types;
 using F2ExtensionGenerator.Base.Specification.Variables;
 
-using FileUpload = F2ExtensionGenerator.Base.Specification.Properties.FileUpload;
 using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
 using ExpressionType = PrivaVia.F2.UIRules.Utility.Types.ExpressionType;
 using F2ExtensionGenerator.Base.Specification.Actions;
