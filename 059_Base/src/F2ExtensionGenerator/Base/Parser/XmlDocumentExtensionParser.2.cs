@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 using PrivaVia.F2.UIRules.Utility;
 using F2ExtensionGenerator.Base.Specification.Actions;
-using F2ExtensionGenerator.Base.Specification.Expressions;
 using F2ExtensionGenerator.Base.Specification.Layouts;
 using F2ExtensionGenerator.Base.Specification.Properties;
 using F2ExtensionGenerator.Base.Specification.Resources;

@@ -13,7 +13,6 @@ using F2ExtensionGenerator.Base.Specification.Actions;
 using F2ExtensionGenerator.Base.Specification.DisplayTypes;
 using F2ExtensionGenerator.Base.Specification.Properties;
 using F2ExtensionGenerator.Base.Specification.Types;
-using F2ExtensionGenerator.Base.Specification.Records;
 using F2ExtensionGenerator.Base.Specification.Validations;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.SelfService.Common;

@@ -12,7 +12,6 @@ using PrivaVia.F2.UIRules.Utility.Types;
 using F2ExtensionGenerator.Base.Specification.Actions;
 using F2ExtensionGenerator.Base.Specification.Layouts;
 using F2ExtensionGenerator.Base.Specification.Properties;
-using F2ExtensionGenerator.Base.Specification.State;
 using F2ExtensionGenerator.Base.Specification.Types;
 using EnumerationType = F2ExtensionGenerator.Base.Specification.Types.EnumerationType;
 using SetType = F2ExtensionGenerator.Base.Specification.Types.SetType;

@@ -11,7 +11,7 @@ using PrivaVia.Utility.XmlExtensions;
 using F2ExtensionGenerator.Base.Specification;
 using F2ExtensionGenerator.Base.Specification.Actions;
 using F2ExtensionGenerator.Base.Specification.ExternalValidators;
-using PrivaVia.F2.SelfService.Common.ExternalValidators;
+using ExternalValidator = PrivaVia.F2.SelfService.Common.ExternalValidators.ExternalValidator;
 using F2ExtensionGenerator.Base.Specification.Products;
 using F2ExtensionGenerator.Base.Specification.Properties;
 using F2ExtensionGenerator.Base.Specification.Types;

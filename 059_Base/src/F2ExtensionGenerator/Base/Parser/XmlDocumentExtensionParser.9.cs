@@ -16,18 +16,11 @@ using PrivaVia.Parsing;
 using PrivaVia.Utility.XmlExtensions;
 using F2ExtensionGenerator.Base.Specification;
 using F2ExtensionGenerator.Base.Specification.Products;
-using F2ExtensionGenerator.Base.Specification.OrderOverviews;
 using F2ExtensionGenerator.Base.Specification.Actions;
-using F2ExtensionGenerator.Base.Specification.Authorizations;
-using F2ExtensionGenerator.Base.Specification.Authorizations.Tables;
 using F2ExtensionGenerator.Base.Specification.InternalValidators;
 using F2ExtensionGenerator.Base.Specification.Properties;
-using F2ExtensionGenerator.Base.Specification.Services;
-using F2ExtensionGenerator.Base.Specification.DataView;
 using F2ExtensionGenerator.Base.Specification.Types;
 using F2ExtensionGenerator.Base.Specification.Variables;
-using F2ExtensionGenerator.Base.Specification.Tags;
-using F2ExtensionGenerator.Base.Specification.Services.Lorrero;
 
 namespace F2ExtensionGenerator.Base.Parser
 {

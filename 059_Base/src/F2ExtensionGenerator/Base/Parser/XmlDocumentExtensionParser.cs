@@ -21,7 +21,6 @@ using PrivaVia.F2.UIRules.Utility;
 using CuttingEdge.Conditions;
 using F2ExtensionGenerator.Base.Specification;
 
-using F2ExtensionGenerator.Base.Specification.ConditionalExpressions;
 using F2ExtensionGenerator.Base.Specification.DisplayTypes;
 using F2ExtensionGenerator.Base.Specification.InternalValidators;
 using F2ExtensionGenerator.Base.Specification.Layouts;
@@ -34,13 +33,11 @@ using F2ExtensionGenerator.Base.Specification.Variables;
 using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
 using ExpressionType = PrivaVia.F2.UIRules.Utility.Types.ExpressionType;
 using F2ExtensionGenerator.Base.Specification.Actions;
-using F2ExtensionGenerator.Base.Specification.Minders;
 using F2ExtensionGenerator.Base.Specification.Validations;
 
 using Validators = F2ExtensionGenerator.Base.Specification.Validations;
 
 using log4net;
-using DelegateExtensions = PrivaVia.Utility.DelegateExtensions.DelegateExtensions;
 
 using System.Xml.XPath;
 
