@@ -14,6 +14,8 @@ namespace PrivaVia.Rebus
 
     public partial class CBus : ICBus
     {
+        private IBus Bus { get; }
+
         /// <summary>
         /// Wraps the bus so every outgoing operation can be suppressed by the Rebus.DisableSending
         /// setting; the Bus property is declared in another part of this partial class.
@@ -75,6 +77,8 @@ namespace PrivaVia.Rebus
 
     public partial class CSyncBus : ICSyncBus
     {
+        private ISyncBus Bus { get; }
+
         /// <summary>
         /// Synchronous counterpart of CBus with the same rule: each call checks DisableSending
         /// first and returns without sending when it is true.

@@ -7,6 +7,8 @@ namespace PrivaVia.Rebus
 {
     public partial class DummyAdvancedApi : IAdvancedApi
     {
+        private readonly ISyncBus _syncBus;
+
         /// <summary>
         /// Only SyncBus is usable; every other member throws NotImplementedException, so tests must
         /// not touch them.

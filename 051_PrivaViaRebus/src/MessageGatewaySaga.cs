@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 using PrivaVia.Utility;
 
+using Rebus.Bus;
 using Rebus.Handlers;
 using Rebus.Messages;
 using Rebus.Sagas;
@@ -90,6 +91,11 @@ namespace PrivaVia.Rebus
         , IAmInitiatedBy<TMessage>
         where TMessage : GatewayMessage<TId>
     {
+        /// <summary>
+        /// Set by the container when the saga is activated.
+        /// </summary>
+        public IBus Bus { get; set; }
+
         public MessageGatewaySagaBase()
         {
             Logger = PrivaVia.Log.LogManager.GetLogger(GetType());

@@ -25,11 +25,9 @@ using global::Rebus.Subscriptions;
 using global::Rebus.Sagas;
 using global::Rebus.Threading;
 using global::Rebus.Transport;
-using global::Rebus.UnitOfWork;
 using global::Rebus.Time;
 using System.Diagnostics;
 using System.Globalization;
-using Microsoft.AspNetCore.Http;
 
 namespace PrivaVia.Rebus
 {

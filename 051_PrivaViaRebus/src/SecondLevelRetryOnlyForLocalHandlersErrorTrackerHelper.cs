@@ -3,10 +3,12 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Rebus.Handlers;
 using Rebus.Logging;
 using Rebus.Messages;
 using Rebus.Pipeline;
+using Rebus.Pipeline.Receive;
 using Rebus.Retry;
 using Rebus.Retry.ErrorTracking;
 using Rebus.Retry.Simple;
@@ -27,61 +29,61 @@ namespace PrivaVia.Rebus
 		private readonly ConcurrentDictionary<HandlerTypeMessageTypePair, bool> hasNoRetryAttributeCache = new ConcurrentDictionary<HandlerTypeMessageTypePair, bool>();
 		private readonly ConcurrentDictionary<string, bool> failedHasNoRetryAttributeMessages = new ConcurrentDictionary<string, bool>();
 
-		public SecondLevelRetryOnlyForLocalHandlersErrorTrackerHelper(SimpleRetryStrategySettings simpleRetryStrategySettings,
-			IRebusLoggerFactory rebusLoggerFactory, IAsyncTaskFactory asyncTaskFactory,
-			ITransport transport, IRebusTime rebusTime)
+		public SecondLevelRetryOnlyForLocalHandlersErrorTrackerHelper(RetryStrategySettings retryStrategySettings,
+			IAsyncTaskFactory asyncTaskFactory, IRebusTime rebusTime,
+			IExceptionLogger exceptionLogger, IExceptionInfoFactory exceptionInfoFactory)
 		{
-			realErrorTracker = new InMemErrorTracker(simpleRetryStrategySettings, rebusLoggerFactory, asyncTaskFactory,
-				transport, rebusTime);
+			realErrorTracker = new InMemErrorTracker(retryStrategySettings, asyncTaskFactory, rebusTime,
+				exceptionLogger, exceptionInfoFactory);
 		}
 
-		public void CleanUp(string messageId)
+		public async Task CleanUp(string messageId)
 		{
-			realErrorTracker.CleanUp(messageId);
+			await realErrorTracker.CleanUp(messageId);
 			bool result;
 			// Drops the no-retry mark together with the inner tracker's state, so the id starts
 			// fresh if it is seen again.
 			failedHasNoRetryAttributeMessages.TryRemove(messageId, out result);
 		}
 
-		public IEnumerable<Exception> GetExceptions(string messageId)
+		public Task<IReadOnlyList<ExceptionInfo>> GetExceptions(string messageId)
 		{
 			return realErrorTracker.GetExceptions(messageId);
 		}
 
-		public string GetFullErrorDescription(string messageId)
+		public Task<string> GetFullErrorDescription(string messageId)
 		{
 			return realErrorTracker.GetFullErrorDescription(messageId);
 		}
 
-		public string GetShortErrorDescription(string messageId)
+		public async Task<string> GetShortErrorDescription(string messageId)
 		{
-			return realErrorTracker.GetShortErrorDescription(messageId);
+			return $"{(await realErrorTracker.GetExceptions(messageId)).Count} unhandled exceptions";
 		}
 
-		private bool HasFailedTooManyTimesCore(string messageId)
+		private async Task<bool> HasFailedTooManyTimesCore(string messageId)
 		{
 			bool hasNoRetry;
 			// A no-retry mark wins over the inner tracker's failure count.
 			if (failedHasNoRetryAttributeMessages.TryGetValue(messageId, out hasNoRetry))
 				return true;
 
-			return realErrorTracker.HasFailedTooManyTimes(messageId);
+			return await realErrorTracker.HasFailedTooManyTimes(messageId);
 		}
 
-		public bool HasFailedTooManyTimes(string messageId)
+		public async Task<bool> HasFailedTooManyTimes(string messageId)
 		{
 			if (!messageId.EndsWith("-2nd-level"))
-				return HasFailedTooManyTimesCore(messageId);
+				return await HasFailedTooManyTimesCore(messageId);
 
 			var currentMessageContext = MessageContext.Current;
 			var currentTransportMessage = currentMessageContext.TransportMessage;
 			if (currentTransportMessage == null)
-				return HasFailedTooManyTimesCore(messageId);
+				return await HasFailedTooManyTimesCore(messageId);
 
 			string messageTypeName;
 			if (!currentTransportMessage.Headers.TryGetValue(Headers.Type, out messageTypeName))
-				return HasFailedTooManyTimesCore(messageId);
+				return await HasFailedTooManyTimesCore(messageId);
 
 			var messageType = Type.GetType(messageTypeName);
 			// Second-level retry is kept only for types listed as handled locally; any other type
@@ -89,19 +91,19 @@ namespace PrivaVia.Rebus
 			if (!BusDriver.locallyHandledFailures.Contains(messageType))
 				return true;
 
-			return HasFailedTooManyTimesCore(messageId);
+			return await HasFailedTooManyTimesCore(messageId);
 		}
 
-		public void MarkAsFinal(string messageId)
+		public Task MarkAsFinal(string messageId)
 		{
-			realErrorTracker.MarkAsFinal(messageId);
+			return realErrorTracker.MarkAsFinal(messageId);
 		}
 
-		public void RegisterError(string messageId, Exception exception)
+		public async Task RegisterError(string messageId, Exception exception)
 		{
 			// The error is registered with the inner tracker first, so it is counted even when the
 			// no-retry lookup returns early.
-			realErrorTracker.RegisterError(messageId, exception);
+			await realErrorTracker.RegisterError(messageId, exception);
 
 			var handlerInvokers = MessageContext.Current.IncomingStepContext?.Load<HandlerInvokers>();
 			if (handlerInvokers == null)

@@ -27,6 +27,6 @@ namespace PushService.Messages
             }
         }
 
-        public override PushServiceEventType Type => PushServiceEventType.ApprovalSecretariatChange;
+        public override PushServiceEventType Type => PushServiceEventType.SecretariatChange;
     }
 }

@@ -17,7 +17,7 @@ namespace PushService.Messages
 
         public bool IsUnitLocation { get; set; }
 
-        public override PushServiceEventType Type => PushServiceEventType.DossierLocation;
+        public override PushServiceEventType Type => PushServiceEventType.UserDossierLocation;
 
         public override Dictionary<string, object> LogProperties
         {

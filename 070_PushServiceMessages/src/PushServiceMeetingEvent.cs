@@ -1,5 +1,6 @@
 using PrivaVia.Product.F2.Common;
 using PushService.Common;
+using MeetingOrganizer = PrivaVia.Product.F2.Common.MeetingOrganizer;
 using System.Collections.Generic;
 
 namespace PushService.Messages

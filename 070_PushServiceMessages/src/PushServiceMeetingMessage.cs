@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using JetBrains.Annotations;
 using PushService.Common;
+using MeetingOrganizer = PrivaVia.Product.F2.Common.MeetingOrganizer;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PushService.Common;
+using SystemMessage = PrivaVia.Product.F2.Common.SystemMessage;
 using PrivaVia.HtmlAgilityPack;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
@@ -40,6 +41,6 @@ namespace PushService.Messages
             { "SystemMessageType", (int) SystemMessageType },
         };
 
-        public override PushNotificationMessageType Type => PushNotificationMessageType.SystemMessage;
+        public override PushNotificationMessageType Type => PushNotificationMessageType.System;
     }
 }
