@@ -101,7 +101,7 @@ namespace PrivaVia.Rebus
                     c.Get<IAsyncTaskFactory>(), c.Get<IRebusTime>(), c.Get<IExceptionLogger>(), c.Get<IExceptionInfoFactory>())))
                 .Options(o =>
                 {
-                    o.RetryStrategy(errorQueueName: prefix + config.errorQueue, secondLevelRetriesEnabled: true);
+                    o.RetryStrategy(errorQueueName: prefix + config.errorQueue, secondLevelRetriesEnabled: locallyHandledFailures.Count > 0);
                     if (RebusAppSettings.RebusBackOffTimes.Value != null)
                         o.SetBackoffTimes(RebusAppSettings.RebusBackOffTimes.Value);
                     o.Decorate<IPipeline>(c => new PipelineStepInjector(c.Get<IPipeline>())
