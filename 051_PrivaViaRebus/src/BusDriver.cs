@@ -84,6 +84,7 @@ namespace PrivaVia.Rebus
                     if (RebusAppSettings.EnableContextLogging.Value)
                         t.Decorate(c => new RebusMessageLogger(c.Get<ITransport>()));
                 })
+                .Serialization(s => s.Register(c => new JsonNetSerializer()))
                 .Sagas(s => s.StoreInMemory())
                 .Timeouts(t => t.StoreInMemory())
                 .Routing(r =>
