@@ -39,6 +39,7 @@ using PrivaVia.Product.F2.Common.Extensions;
 using PrivaVia.Product.F2.Common.FolderTrees.CaseDossiers;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
+using PrivaVia.Product.F2.Common.TaskManagement.UIRulesExtensions;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using PrivaVia.Utility;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PrivaVia.Product.F2.Common.TaskManagement.UIRulesExtensions;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.Product.F2.Common;

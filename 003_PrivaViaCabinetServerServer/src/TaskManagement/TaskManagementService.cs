@@ -19,6 +19,7 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Extensions;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
+using PrivaVia.Product.F2.Common.TaskManagement.UIRulesExtensions;
 using static PrivaVia.Product.F2.Common.Variants.VarInstance;
 using PrivaVia.Cabinet.Server.Server;
 using PrivaVia.Cabinet.Server.Server.Case;

@@ -11,8 +11,8 @@ public class CompleteTaskResult : TaskResultBase
 
     public override TaskGuideLogEntryWriterArgs GetTaskGuideLogEntryWriterArgs(bool suppressAlert)
     {
-        // IsComplete false is logged as CancelTask.
-        var writer = TaskGuideLogEntryWriterArgs(IsComplete ? TaskGuideLogType.CompleteTask : TaskGuideLogType.CancelTask, suppressAlert);
+        // IsComplete false is logged as UnComplete.
+        var writer = TaskGuideLogEntryWriterArgs(IsComplete ? TaskGuideLogType.Complete : TaskGuideLogType.UnComplete, suppressAlert);
         // ItemKey takes priority over TaskId; with neither, the entry has no task.
         if (ItemKey is not null)
             writer = writer.WithTask(ItemKey);

@@ -16,9 +16,11 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
     }
 
     /// <summary>
-    /// Adds nothing to the base result, so its logging comes entirely from TaskResultBase.
+    /// Adds nothing to the base result; it is logged as a save.
     /// </summary>
     public class SaveTaskResult : TaskResultBase
     {
+        public override TaskGuideLogEntryWriterArgs GetTaskGuideLogEntryWriterArgs(bool suppressAlert)
+            => TaskGuideLogEntryWriterArgs(TaskGuideLogType.Save, suppressAlert);
     }
 }

@@ -9,6 +9,7 @@ using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using static PrivaVia.Product.F2.Common.TaskManagement.FieldsDataDTO;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
+using PrivaVia.Product.F2.Common.TaskManagement.UIRulesExtensions;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -100,7 +101,7 @@ namespace PrivaVia.Product.F2.Common.Variants
           var name = property.Name;
           // Reference-type properties with known members take those members in place of any field
           // data.
-          if (property.Type.BaseType == ExpressionType.TypeId.ReferenceType && referenceTypes.TryGetReferenceMembers(name, out var members))
+          if (property.Type.BaseType == ExpressionType.TypeId.Reference && referenceTypes.TryGetReferenceMembers(name, out var members))
           {
             env[name] = members;
             continue;

@@ -19,6 +19,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
+using PrivaVia.Product.F2.Common.TaskManagement.UIRulesExtensions;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using PrivaVia.Utility;
 using log4net;

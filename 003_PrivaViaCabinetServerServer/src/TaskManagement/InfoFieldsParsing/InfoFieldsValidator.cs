@@ -15,6 +15,7 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
+using PrivaVia.Product.F2.Common.TaskManagement.UIRulesExtensions;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing;
 public class InfoFieldsValidator

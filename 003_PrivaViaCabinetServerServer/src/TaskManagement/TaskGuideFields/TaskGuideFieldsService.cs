@@ -18,6 +18,7 @@ using PrivaVia.Product.F2.Common.Extensions;
 using PrivaVia.Product.F2.Common.SearchTemplates.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
+using PrivaVia.Product.F2.Common.TaskManagement.UIRulesExtensions;
 using PrivaVia.Product.F2.Common.Variants;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.Extensions;

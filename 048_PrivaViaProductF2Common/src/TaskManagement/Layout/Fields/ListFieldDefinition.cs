@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using Tuple = System.Tuple;
-using Errors = PrivaVia.ErrorHandling.Errors;
 using PrivaVia.Utility;
 
 using PrivaVia.Product.F2.Common.TaskManagement.Layout.DataFieldExtensions;
