@@ -10,7 +10,7 @@ using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.NodeChanged;
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.StringUtility;
-using Utility = PrivaVia.Utility.Utility;
+using Utility = PrivaVia.StringUtility.Utility;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Product.F2.Common

@@ -6,7 +6,7 @@ namespace PrivaVia.Product.F2.Common
   /// Arguments for creating a new case file: mail recipients and body, delivery, which existing
   /// files to attach and the access type. Nullable fields left null are not set by the caller.
   /// </summary>
-  public class NewEmptyDossierArgs : DossierOperations.Args.CreateNewDossierArgs
+  public class NewEmptyDossierArgs : CreateNewDossierArgs
   {
     public bool IsOutgoingMail = false;
     public bool IsIncomingMail = false;

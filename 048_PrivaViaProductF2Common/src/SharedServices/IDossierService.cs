@@ -3,7 +3,7 @@ using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.Dossiers;
 using PrivaVia.Product.F2.Common.Mail;
 using PrivaVia.Product.F2.Common.UserInteraction;
-using F2Dossier = PrivaVia.Database.F2Dossier.F2Dossier;
+using F2Dossier = PrivaVia.Product.F2.Common.F2Dossier;
 
 namespace PrivaVia.Product.F2.Common.SharedServices
 {

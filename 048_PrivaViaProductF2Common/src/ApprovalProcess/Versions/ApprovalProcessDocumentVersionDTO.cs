@@ -30,7 +30,7 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess.Versions
 
 		public bool IsDeleted { get; set; }
 
-		public Document Document { get; set; }
+		public Common.Document Document { get; set; }
 	}
 
 	/// <summary>

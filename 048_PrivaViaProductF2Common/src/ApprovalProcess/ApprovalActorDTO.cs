@@ -1,0 +1,34 @@
+using System;
+using ProtoBuf;
+
+namespace PrivaVia.Product.F2.Common.ApprovalProcess
+{
+    /// <summary>
+    /// A live actor of an approval process: the party behind it and its name when no party is
+    /// attached.
+    /// </summary>
+    [Serializable]
+    [ProtoContract]
+    public abstract class ApprovalActorDTO : ApprovalActorBaseDTO
+    {
+        [ProtoMember(1)]
+        public EsdhParty Actor { get; set; }
+
+        [ProtoMember(2)]
+        public string ActorName { get; set; }
+
+        [ProtoMember(3)]
+        public int? ActorDocId { get; set; }
+
+        public string Name => Actor == null ? ActorName : Actor.Name;
+
+        public override int? IApproverDocId => ActorDocId;
+
+        public override bool CanEffectuate => false;
+
+        public override bool HasInactiveApprover()
+        {
+            return Actor != null && !Actor.PartyActive;
+        }
+    }
+}
