@@ -20,7 +20,7 @@ namespace PrivaVia.Product.F2.Common
     /// </summary>
     [Serializable()]
     [PrivaVia.Database.Generic.Relation("F2Case", BaseTypeRelationColumn = "nodeId")]
-    public class F2Case : CaseBase, PrivaVia.Product.ASPService.ICaseType
+    public class F2Case : CaseBase, ICaseType
     {
         private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
         /// <summary>

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Utility;
 using System.Xml;
-using DataDictionary2 = PrivaVia.Product.F2.Common.DataDictionary.DataDictionary2;
-using FKStructureInfo = PrivaVia.Product.F2.Common.DataDictionary.FKStructureInfo;
 using System.Web;
 using System.IO;
 

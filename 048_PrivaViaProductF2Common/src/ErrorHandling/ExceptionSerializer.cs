@@ -63,7 +63,7 @@ namespace PrivaVia.Product.F2.Common.ErrorHandling
                 //If deserialization succeed, throw the exception, otherwise fall through and let the other deserialization standard kick in
                 if (deserializedException is Exception exception)
                 {
-                    exception.TrySetStackTrace(exception.StackTrace);
+                    ExceptionUtility.TrySetStackTrace(exception, exception.StackTrace);
 
                     if (showStackTrace) {                    
                         Logger.DebugFormat("Deserialized exception Type = {0}; message ='{1}'\r\n  StackTrace=\r\n  {2}", exception.GetType().ToString(), exception.Message, exception.StackTrace);

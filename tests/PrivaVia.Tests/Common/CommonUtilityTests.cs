@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using PrivaVia.Product.F2.Common.Dossiers.Utility;
+using PrivaVia.Product.F2.Common.ErrorHandling;
+using PrivaVia.Product.F2.Common.PublicDocuments;
+using Xunit;
+
+namespace PrivaVia.Tests.Common
+{
+    public class CommonUtilityTests
+    {
+        [Fact]
+        public void Case_numbers_sort_by_year_then_number_with_unknown_first()
+        {
+            var numbers = new List<string> { "2021-2", "2020-10", "unknown", "2020-9", "" };
+
+            numbers.Sort(new F2CaseNumberComparer());
+
+            Assert.Equal(new[] { "", "unknown" }, numbers.Take(2).OrderBy(n => n));
+            Assert.Equal(new[] { "2020-9", "2020-10", "2021-2" }, numbers.Skip(2));
+        }
+
+        [Fact]
+        public void An_exception_is_serialised_to_json_and_thrown_back_as_the_same_type()
+        {
+            var json = ExceptionSerializer.SerializeException(new ArgumentOutOfRangeException("count", "too many"));
+
+            var thrown = Assert.Throws<ArgumentOutOfRangeException>(() => ExceptionSerializer.TryDeserializeExceptionAndThrow(json, false));
+            Assert.Equal("count", thrown.ParamName);
+            Assert.StartsWith("too many", thrown.Message);
+        }
+
+        [Fact]
+        public void A_json_type_outside_the_allowed_set_is_not_built()
+        {
+            var json = ExceptionSerializer.SerializeException(new InvalidOperationException("x"))
+                .Replace("System.InvalidOperationException, mscorlib", "System.IO.FileInfo, mscorlib");
+
+            ExceptionSerializer.TryDeserializeExceptionAndThrow(json, false);
+        }
+
+        [Fact]
+        public void A_public_document_token_is_read_back_and_a_tampered_one_refused()
+        {
+            const string key = "0123456789abcdef0123456789abcdef";
+            var header = new PublicDocumentHeader(7, 3, 100, 200, "a.pdf", "upload-1");
+
+            var token = PublicDocumentToken.GenerateToken(header, "anna", TimeSpan.FromMinutes(5), key);
+            var read = PublicDocumentToken.ReadToken(token, key);
+            var errors = new List<string>();
+            PublicDocumentToken.VerifyToken(read, errors.Add);
+
+            Assert.Equal(200, read.DocumentId);
+            Assert.Equal("a.pdf", read.DocumentFileName);
+            Assert.Empty(errors);
+
+            var parts = token.Split('.');
+            var claims = Encoding.UTF8.GetString(Jose.Base64Url.Decode(parts[1]));
+            var forged = claims.Replace("\"DocumentId\":200", "\"DocumentId\":201");
+            Assert.NotEqual(claims, forged);
+            var tampered = parts[0] + "." + Jose.Base64Url.Encode(Encoding.UTF8.GetBytes(forged)) + "." + parts[2];
+            Assert.ThrowsAny<Exception>(() => PublicDocumentToken.ReadToken(tampered, key));
+        }
+    }
+}
