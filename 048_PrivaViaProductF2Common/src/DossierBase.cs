@@ -13,6 +13,21 @@ namespace PrivaVia.Product.F2.Common
     [Relation("EsdhDossierBase", BaseTypeRelationColumn = "nodeId")]
     public abstract class DossierBase : NodeBase
     {
+        public string Title { get; set; }
+        public string Resume { get; set; }
+        public string Comments { get; set; }
+        public DateTime? DeadLine { get; set; }
+        public DateTime? MailReceivedDate { get; set; }
+        public DateTime? MailSendDate { get; set; }
+        public DossierTypes DossierType { get; set; }
+        public bool DocumentsLocked { get; set; }
+        public UnreadStatus Unread { get; set; }
+        public long? ReplyToDossier { get; set; }
+        public long? ForwardOfDossier { get; set; }
+        public string ExchangeEntryId { get; set; }
+        public bool MailIsDigitallySigned { get; set; }
+        public string OriginalTitle { get; set; }
+
         [NonUIProperty]
         public DateTime LastUpdated { get; set; }
 

@@ -722,7 +722,7 @@ select * from " + this.ContentFieldsSearchFunction + "( @ContainsExpr, @UserDocI
         where += " and F2DossierNumber is null";
       else if (this.DossierNumber != null)
         where += " and F2DossierNumber = @F2DossierNumber";
-      if (this.Archived != ArchiveStatus.DontCare)
+      if (this.Archived != YesNoDontCareType.DontCare)
         where += " and f2dossier.Archived = @archived";
 
       // An undefined Receiver means no active receiver-registration party on the dossier.
@@ -1030,7 +1030,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
                     (
                       SELECT TOP 1 sortDate 
                       FROM DossierLocation 
-                      WHERE location={((int)DossierLocationType.Inbox)} 
+                      WHERE location={((int)DossierLocation.Locations.Inbox)} 
                         AND docId = @userDocId 
                         AND nodeId = F2Dossier.nodeId
                       ORDER BY sortDate DESC
@@ -1181,7 +1181,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
                               UNION
                               SELECT nodeid 
                                 FROM [DossierLocation]
-                               WHERE location = {(int)DossierLocationType.Binned}
+                               WHERE location = {(int)DossierLocation.Locations.Bin}
                                  AND docId = @userDocId)
               ";
           break;
@@ -1427,7 +1427,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
       // Only dossiers in the user's archive location.
       if (SearchOnlyMyArchive)
       {
-        where += @" AND exists(select top 1 1 from DossierLocation where docid=@userId and location=" + ((int)DossierLocationType.Archive).ToString() + " and nodeid = f2dossier.nodeid)\n";
+        where += @" AND exists(select top 1 1 from DossierLocation where docid=@userId and location=" + ((int)DossierLocation.Locations.Archive).ToString() + " and nodeid = f2dossier.nodeid)\n";
       }
       where += this.SecondaryFieldsWhereExpression(cmd, uinf, currentUserId);
 
