@@ -4,8 +4,6 @@ using System.Drawing;
 
 namespace PrivaVia.Pdf.Common
 {
-    public delegate IEnumerable<(string, PdfOverlayParameters)> GetOverlaysForPageFunc(int pageNumber);
-
     /// <summary>
     /// Serializable because results are handed between processes.
     /// </summary>

@@ -6,7 +6,8 @@ namespace PrivaVia.Pdf.Common
     public enum PdfTempResourceLocation
     {
         User,
-        Document
+        Document,
+        TempFile
     }
 
     // Descriptor for a temporary resource after preconversion.

@@ -16,7 +16,6 @@ using PrivaVia.Pdf.Common;
 using PrivaVia.Pdf.Common.Configuration;
 using PrivaVia.Pdf.Common.Multiprocessing;
 using PrivaVia.Pdf.Common.Multiprocessing.Diagnostics;
-using PrivaVia.Pdf.Slave;
 using PrivaVia.Windows.FileHandling;
 using PrivaVia.Windows.ProcessUtility;
 using System.IO.Pipes;
@@ -65,7 +64,7 @@ namespace PrivaVia.Pdf.Conversion {
 				// messages from one slave are processed one at a time and in order. A read failure
 				// gives up on this slave and asks for the pool to be recreated.
 				BeginReadFromSlave(slave);
-			}, e => slave.Pool.SlaveError(slave, e, recreateProcess: false, recreatePool: true, allowRecreate: true), string.Format("Read from slave {0}", slave.SlaveId));
+			}, e => slave.Pool.SlaveError(slave, e, handleIfExited: false), string.Format("Read from slave {0}", slave.SlaveId));
 		}
 
 		private static void HandleSlaveData(SlaveInfo slave, object o) {
@@ -95,7 +94,7 @@ namespace PrivaVia.Pdf.Conversion {
 				try {
 					slave.Pool.OnTaskCompleted(slave, (TaskCompletedInfo) o);
 				} catch (Exception e) {
-					slave.Pool.SlaveError(slave, e, recreateProcess: false, recreatePool: true, allowRecreate: true);
+					slave.Pool.SlaveError(slave, e, handleIfExited: false);
 				}
 			} else if (o is SlaveReadyNotify) {
 				slave.Pool.OnSlaveReady(slave);
@@ -182,7 +181,7 @@ namespace PrivaVia.Pdf.Conversion {
 		}
 
 		public static ISlaveProcessPool GetPoolForTask(PdfConversionTask task) {
-			return GetPoolForEngine(task.Engine.GetReflectionOnlyType());
+			return GetPoolForEngine(CommonUtils.GetReflectionOnlyType(task.Engine));
 		}
 
 		/// <summary>
@@ -309,7 +308,7 @@ namespace PrivaVia.Pdf.Conversion {
 
 			// A result of zero or less means the state transition was refused, so the slave must
 			// not be set up any further.
-			if (slaveInfo.TransitionState(SlaveState.Determined) <= 0) return false;
+			if (slaveInfo.TransitionState(SlaveState.Initializing) <= 0) return false;
 
 			if (Debugger.IsAttached && PdfConfiguration.AttachDebuggerToSlaves) {
 				// we should do it after the process was started, because if it is not responsive, we kill it in 30 sec (pool creation timeout),
@@ -321,29 +320,35 @@ namespace PrivaVia.Pdf.Conversion {
 			try {
 				var pipeName = "PrivaVia.Pdf." + slaveInfo.SlaveId.ToString("N");
 
-				var security = new PipeSecurity();
+				// Pipe security and handing a handle to another process are Windows only; elsewhere
+				// the slave opens the pipe by its name, which it makes from its slave id.
+				var windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+				var security = windows ? new PipeSecurity() : null;
 				// Only the current user's account gets access to the pipe, and it allows a single
 				// instance, so one slave connects through one duplicated handle.
-				security.SetAccessRule(new PipeAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
-				slaveInfo.IpcStream = NamedPipeServerStreamAcl.Create(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, security, System.IO.HandleInheritability.None, 0);
-				IntPtr hDupPipe;
+				security?.SetAccessRule(new PipeAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+				slaveInfo.IpcStream = windows
+					? new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, security, System.IO.HandleInheritability.None)
+					: new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+				IntPtr hDupPipe = IntPtr.Zero;
 				// The wait for a connection has to be pending before this side opens the client
 				// end of the pipe, or EndWaitForConnection would not see it. The client handle is
 				// then duplicated into the slave, and its value goes over stdin because the slave
 				// holds no name for the pipe.
 				var connectResult = slaveInfo.IpcStream.BeginWaitForConnection(ar => { }, null);
-				using (var hPipe = Utils.OpenNamedPipeHandle(pipeName)) {
+				if (windows) using (var hPipe = Utils.OpenNamedPipeHandle(pipeName)) {
 					slaveInfo.IpcStream.EndWaitForConnection(connectResult);
 					hDupPipe = Utils.DuplicateHandle(hPipe, slaveInfo.SlaveProcess.Handle);
 				}
 
 				slaveInfo.SlaveProcess.StandardInput.WriteLine(((long)hDupPipe).ToString(CultureInfo.InvariantCulture));
+				if (!windows) slaveInfo.IpcStream.EndWaitForConnection(connectResult);
 				BeginReadFromSlave(slaveInfo);
 
 				var appDomainConfiguration = new SlaveConfigurationUpdateCommand {
 					// send app config.
 					AppSettings = ConfigurationManager.AppSettings.AllKeys.Select(k => Tuple.Create(k, ConfigurationManager.AppSettings[k])).ToList(),
-					TempFilePath = WinFileUtils.GetConfiguredTmpDir(createIfNotExist: false),
+					TempFilePath = WinFileUtils.GetConfiguredTmpDir(),
 					TempResourcesPath = PdfConfiguration.TempResourcesPath
 				};
 				SendCommandToSlave(slaveInfo, appDomainConfiguration);
@@ -380,7 +385,7 @@ namespace PrivaVia.Pdf.Conversion {
 		}
 
 		private static string PathToSlave(bool poolIs64Bit) {
-			var path = Path.GetDirectoryName(typeof(PdfSlaveProgram).Assembly.Location);
+			var path = Path.GetDirectoryName(typeof(MultiProcessing).Assembly.Location);
 			// A 32-bit pool runs the x86 slave build, found in the same folder as the slave
 			// assembly.
 			var slaveFile = !poolIs64Bit ? "PrivaVia.Pdf.Slave-x86.exe" : "PrivaVia.Pdf.Slave.exe";

@@ -130,7 +130,11 @@ namespace PrivaVia.Pdf.Conversion
             this.Pool = pool;
             // The mapping is named after SlaveId so a worker can open the same 4-byte region by
             // name; CreateNew throws if that name already exists.
-            this.TickCountFile = MemoryMappedFile.CreateNew(SlaveId.ToString(), sizeof(uint));
+            // Elsewhere than on Windows a named mapping is not shared between processes, so the
+            // region is a file in the temp folder named after SlaveId.
+            this.TickCountFile = Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? MemoryMappedFile.CreateNew(SlaveId.ToString(), sizeof(uint))
+                : MemoryMappedFile.CreateFromFile(Path.Combine(Path.GetTempPath(), SlaveId.ToString()), FileMode.CreateNew, null, sizeof(uint));
             this.MemoryMappedViewHandle = TickCountFile.CreateViewAccessor().SafeMemoryMappedViewHandle;
             LastActivityUtc = DateTime.UtcNow;
         }

@@ -272,7 +272,7 @@ namespace PrivaVia.Pdf.Conversion
             // A result of zero or less is taken to mean the slave was not coming back from a task.
             // In that case, a pending cleanup entry is what decides whether it finished a job and
             // needs bookkeeping and a health check before it is reused.
-            if (slave.TransitionState(SlaveState.Ready) <= 0)
+            if (slave.TransitionState(SlaveState.Running) <= 0)
             {
                 // Without a cleanup entry there is no finished task to account for, and the slave
                 // is not pushed onto the ready stack here.
@@ -358,7 +358,7 @@ namespace PrivaVia.Pdf.Conversion
             if (!IsRunning)
                 throw new InvalidOperationException("The pool isn't running or is shutting down");
 
-            if (PdfConfiguration.WorkerProcessStrategy == PdfConfiguration.WorkerProcessStrategyType.Dynamic)
+            if (PdfConfiguration.WorkerProcessStrategy == PdfConfiguration.WorkerProcessStrategyType.OnDemand)
                 StartNewSlaveMaybe(taskQueue.Count > 0);
 
             taskQueue.Enqueue(task);
@@ -378,7 +378,7 @@ namespace PrivaVia.Pdf.Conversion
 
             bool enqueued = taskQueue.EnqueueIfEmpty(task);
 
-            if (PdfConfiguration.WorkerProcessStrategy == PdfConfiguration.WorkerProcessStrategyType.Dynamic)
+            if (PdfConfiguration.WorkerProcessStrategy == PdfConfiguration.WorkerProcessStrategyType.OnDemand)
                 StartNewSlaveMaybe(!enqueued);
 
             if (!enqueued)
@@ -461,7 +461,7 @@ namespace PrivaVia.Pdf.Conversion
                 // is not running.
                 IsRunning = true;
 
-                if (PdfConfiguration.WorkerProcessStrategy == PdfConfiguration.WorkerProcessStrategyType.Static)
+                if (PdfConfiguration.WorkerProcessStrategy == PdfConfiguration.WorkerProcessStrategyType.AlwaysRunning)
                 {
                     for (int i = 0; i < ProcessCount; i++)
                     {
@@ -606,7 +606,7 @@ namespace PrivaVia.Pdf.Conversion
                 SlaveInfo readySlave = null;
                 // Slaves that began shutting down after they were pushed are skipped and dropped
                 // from the stack.
-                while (readySlave is null || readySlave.State >= SlaveState.ShuttingDown)
+                while (readySlave is null || readySlave.State >= SlaveState.ShutdownRequested)
                 {
                     if (!readyStack.TryPop(out readySlave))
                     {
@@ -643,7 +643,7 @@ namespace PrivaVia.Pdf.Conversion
 
                 if (readySlave is null)
                 {
-                    if (!readyStack.TryPop(out readySlave) || readySlave.State >= SlaveState.ShuttingDown)
+                    if (!readyStack.TryPop(out readySlave) || readySlave.State >= SlaveState.ShutdownRequested)
                     {
                         slaveReadyWait = ThreadPool.UnsafeRegisterWaitForSingleObject(
                             slaveReadyNotify,
@@ -779,7 +779,7 @@ namespace PrivaVia.Pdf.Conversion
                 // logged and passed on.
                 try
                 {
-                    throw new PdfFactoryException(PdfFactoryException.Reasons.TaskTimedOut,
+                    throw new PdfFactoryException(PdfFactoryException.Reasons.TimeOut,
                         $"Timed out while converting {task.Task.TaskId} (slave {slave.SlaveId} with pid {slave.TryGetPid()}) with {task.Task.Engine}");
                 }
                 catch (PdfFactoryException thrown)
@@ -823,7 +823,7 @@ namespace PrivaVia.Pdf.Conversion
             // TransitionState returns a value that encodes the previous state. Zero or less means
             // the exit was already handled. Two or more means the slave was in a state where an
             // exit is reported as an error.
-            var prevState = si.TransitionState(SlaveState.Exited);
+            var prevState = si.TransitionState(SlaveState.Killed);
             if (prevState <= 0)
             {
                 //already handled
@@ -882,7 +882,7 @@ namespace PrivaVia.Pdf.Conversion
             }
 
             // Errors from a slave that is shutting down on purpose are expected and ignored.
-            if (!handleIfExited && slave.State == SlaveState.ShuttingDown)
+            if (!handleIfExited && slave.State == SlaveState.ShutdownRequested)
                 return;
 
             if (useCommErrorMessage)
@@ -912,7 +912,7 @@ namespace PrivaVia.Pdf.Conversion
 
         internal void SlaveException(SlaveInfo slave, Exception e)
         {
-            if (slave.State >= SlaveState.ShuttingDown)
+            if (slave.State >= SlaveState.ShutdownRequested)
                 return;
 
             if (!(e is SlaveNeedsRestartException))
@@ -956,7 +956,7 @@ namespace PrivaVia.Pdf.Conversion
         {
             try
             {
-                slave.TransitionState(SlaveState.ShuttingDown);
+                slave.TransitionState(SlaveState.ShutdownRequested);
                 slave.SlaveProcess.Kill();
             }
             catch (Exception ex)
@@ -989,7 +989,7 @@ namespace PrivaVia.Pdf.Conversion
 
                 // The state is marked before sending, so errors caused by the shutdown are ignored
                 // by SlaveError.
-                slave.TransitionState(SlaveState.ShuttingDown);
+                slave.TransitionState(SlaveState.ShutdownRequested);
                 lock (slave.IpcStream)
                 {
                     MultiProcessing.SendCommandToSlave(slave, new ShutdownCommand());

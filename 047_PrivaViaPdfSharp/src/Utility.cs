@@ -441,7 +441,7 @@ namespace PrivaVia.PdfSharp
                 var letterCountThatFit = ConvertAndRound((pageNumberTitleWidth + remainingWidth) / titleLetterWidth);
                 // Throws if the fitting count is below the buffer of 5, for very narrow space or a
                 // very wide title.
-                lineTitle = lineTitle[..(letterCountThatFit - LongBookmarkTitleBuffer)];
+                lineTitle = lineTitle.Substring(0, letterCountThatFit - LongBookmarkTitleBuffer);
                 pageNumberTitleWidth = gfx.MeasureString(lineTitle + (tocItem.PageNumber + 1), font).Width;
                 remainingWidth = BookmarkWidth - (pageNumberTitleWidth + levelIndentWidth);
             }

@@ -23,14 +23,12 @@ using PrivaVia.Pdf.Common;
 using PrivaVia.Pdf.Common.Multiprocessing;
 using PrivaVia.Pdf.Common.Configuration;
 using System.IO;
-using PrivaVia.Pdf.Common.Logging;
 using System.Threading;
 using System.Configuration;
 using System.Collections.Concurrent;
 using System.Runtime.Serialization;
 using PrivaVia.Log4net;
 using System.IO.MemoryMappedFiles;
-using System.Runtime.Loader;
 
 namespace PrivaVia.Pdf.Slave
 {
@@ -101,6 +99,12 @@ namespace PrivaVia.Pdf.Slave
             try {
                 string pipeHandleText = StringUtility.Utility.StripByteOrderMarks(Console.ReadLine());
                 IntPtr pipeHandle = (IntPtr)long.Parse(pipeHandleText, System.Globalization.CultureInfo.InvariantCulture);
+                if (pipeHandle == IntPtr.Zero) {
+                    // No handle could be handed over (not on Windows): the pipe is opened by name.
+                    ipcStream = new NamedPipeClientStream(".", "PrivaVia.Pdf." + SelfInfo.Instance.SlaveId.ToString("N"), PipeDirection.InOut, PipeOptions.Asynchronous);
+                    ipcStream.Connect(30000);
+                    return;
+                }
                 SafePipeHandle safePipeHandle = new SafePipeHandle(pipeHandle, true);
                 ipcStream = new NamedPipeClientStream(PipeDirection.InOut, true, true, safePipeHandle);
             }
@@ -153,11 +157,11 @@ namespace PrivaVia.Pdf.Slave
 
             // Assemblies that the default context cannot find are loaded from the application base
             // directory by file name.
-            AssemblyLoadContext.Default.Resolving += (context, assemblyName) => {
-                var assemblyGivenName = assemblyName.Name + ".dll";
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, resolveArgs) => {
+                var assemblyGivenName = new System.Reflection.AssemblyName(resolveArgs.Name).Name + ".dll";
                 var absolutePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyGivenName);
 
-                return context.LoadFromAssemblyPath(absolutePath);
+                return File.Exists(absolutePath) ? System.Reflection.Assembly.LoadFrom(absolutePath) : null;
             };
 
             ApplicationEventBus.Invoke<ApplicationEventBus.IListener>(
@@ -292,7 +296,7 @@ namespace PrivaVia.Pdf.Slave
                 object converterObj = Activator.CreateInstance(Type.GetType(currentTask.Engine, true));
                 switch (currentTask.Kind)
                 {
-                    case PdfConversionTaskKind.PreProcessing: {
+                    case PdfConversionTaskKind.PreConversion: {
                             var preCompletedBase = new Func<object, bool>(
                                 (r) => { 
                                     var completed = completedBase(r);

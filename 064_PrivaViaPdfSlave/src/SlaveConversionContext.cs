@@ -11,9 +11,7 @@ using PrivaVia.Windows.FileHandling;
 using PrivaVia.Pdf.Common;
 using PrivaVia.Pdf.Common.Configuration;
 using PrivaVia.Pdf.Common.Multiprocessing;
-using PrivaVia.Pdf.Common.ProgressTracking;
 using PrivaVia.Utility;
-using PrivaVia.Pdf.Common.Logging;
 using System.Diagnostics;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -38,7 +36,10 @@ namespace PrivaVia.Pdf.Slave
 
             // The controller creates a memory-mapped file named after the slave id; it must exist
             // before this process starts.
-            var mmFile = MemoryMappedFile.OpenExisting(SelfInfo.Instance.SlaveId.ToString());
+            // Elsewhere than on Windows the controller's region is a file in the temp folder.
+            var mmFile = Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? MemoryMappedFile.OpenExisting(SelfInfo.Instance.SlaveId.ToString())
+                : MemoryMappedFile.CreateFromFile(Path.Combine(Path.GetTempPath(), SelfInfo.Instance.SlaveId.ToString()), FileMode.Open, null, sizeof(int));
             mmHandle = mmFile.CreateViewAccessor().SafeMemoryMappedViewHandle;
             // The first int of the view is the heartbeat slot that StepCompleted writes to.
             tickCount = (int*)mmHandle.DangerousGetHandle();

@@ -8,6 +8,7 @@ using System.Data.SqlClient;
 using PrivaVia.Utility;
 using PrivaVia.PdfGenerator.Common.Domain;
 using PrivaVia.StringUtility;
+using PrivaVia.Utility.StringExtensions;
 using Transformation = PrivaVia.PdfGenerator.Common.Domain.Transform;
 using Microsoft.SqlServer.Server;
 using PrivaVia.Log;
@@ -265,7 +266,7 @@ order by
                                          ret = (byte[]) row["Content"];
                                          extRet = ((string) row["ConverterSource"]).Split(':')[1];
                                        }
-                                     }, isolationLevel: IsolationLevel.ReadCommitted);
+                                     }, false, IsolationLevel.ReadCommitted);
       extension = extRet;
       return ret;
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
@@ -12,6 +13,14 @@ namespace PrivaVia.Windows.WinApi
     {
         public CProcessWaitHandle(CSafeProcessHandle processHandle) : base()
         {
+            // Elsewhere than on Windows the runtime waits on its own process handle as it is; the
+            // caller's process object keeps it open.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                SafeWaitHandle = new SafeWaitHandle(processHandle.DangerousGetHandle(), false);
+                return;
+            }
+
             var ok = false;
 
             SafeWaitHandle dupHandle;

@@ -1,0 +1,54 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using PrivaVia.Pdf.Common;
+
+namespace PrivaVia.WebKitHtmlToPdf
+{
+    /// <summary>
+    /// The default HTML to PDF engine that a PDF slave runs. It hands the conversion on to
+    /// LibreOffice (soffice --headless --convert-to pdf), which also converts other documents.
+    /// </summary>
+    public class WebKitHtmlToPdfConverter : IPdfConverter
+    {
+        public string ConvertToPdf(string filePath, string destFilePath, PdfConverterArguments arguments)
+        {
+            var outDir = Path.Combine(arguments?.TempPath ?? Path.GetTempPath(), "lo-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(outDir);
+            try
+            {
+                // A profile of its own, so that conversions in parallel slaves do not share one.
+                var profile = new Uri(Path.Combine(outDir, "profile")).AbsoluteUri;
+                var startInfo = new ProcessStartInfo("soffice",
+                    $"-env:UserInstallation={profile} --headless --norestore --convert-to pdf --outdir \"{outDir}\" \"{filePath}\"")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true
+                };
+                using (var process = Process.Start(startInfo))
+                {
+                    var error = process.StandardError.ReadToEndAsync();
+                    process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    PdfConversionContext.StepCompleted();
+                    var pdf = Path.Combine(outDir, Path.GetFileNameWithoutExtension(filePath) + ".pdf");
+                    if (process.ExitCode != 0 || !File.Exists(pdf))
+                        throw new PdfFactoryException(PdfFactoryException.Reasons.ApplicationError,
+                            $"Converting \"{filePath}\" to PDF failed (exit code {process.ExitCode}): {error.Result}");
+                    File.Copy(pdf, destFilePath, true);
+                }
+                return destFilePath;
+            }
+            finally
+            {
+                try { Directory.Delete(outDir, true); } catch { }
+            }
+        }
+
+        public bool ReleaseResources()
+        {
+            return false;
+        }
+    }
+}
