@@ -385,7 +385,7 @@ namespace PrivaVia.Pdf.Conversion {
 		}
 
 		private static string PathToSlave(bool poolIs64Bit) {
-			var path = Path.GetDirectoryName(typeof(MultiProcessing).Assembly.Location);
+			var path = Path.GetDirectoryName(new Uri(typeof(MultiProcessing).Assembly.CodeBase).LocalPath);
 			// A 32-bit pool runs the x86 slave build, found in the same folder as the slave
 			// assembly.
 			var slaveFile = !poolIs64Bit ? "PrivaVia.Pdf.Slave-x86.exe" : "PrivaVia.Pdf.Slave.exe";

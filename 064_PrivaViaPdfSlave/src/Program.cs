@@ -17,8 +17,11 @@ namespace PrivaVia.Pdf.Slave
         {
             // SetErrorMode only sets and returns the old mode, so it is called twice to add the
             // flag without dropping the bits already set.
-            var previousErrorMode = SetErrorMode(SEM_NOGPFAULTERRORBOX);
-            SetErrorMode(previousErrorMode | SEM_NOGPFAULTERRORBOX);
+            // Windows only: error boxes (kernel32).
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+                var previousErrorMode = SetErrorMode(SEM_NOGPFAULTERRORBOX);
+                SetErrorMode(previousErrorMode | SEM_NOGPFAULTERRORBOX);
+            }
 
             // Process only some of the well-known command line switches as far as needed to implement certain debugging functions.
             bool waitForDebuggerAttach = false;

@@ -98,7 +98,12 @@ namespace PrivaVia.Pdf.Common.Configuration
                 // needed to hold them.
                 writer.WriteStartElement("pool");
                 this.PreSerialize(writer);
-                this.SerializeElement(writer, false);
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    this.SerializeElement(writer, false);
+                else // Mono serializes elements only while saving a configuration file: the attributes are written here.
+                    foreach (ConfigurationProperty property in this.Properties)
+                        if (!(this[property] is ConfigurationElement))
+                            writer.WriteAttributeString(property.Name, property.Converter.ConvertToInvariantString(this[property]));
                 writer.WriteEndElement();
             }
             // The whole element travels as one XML string under the key "xml", which the

@@ -689,6 +689,19 @@ namespace PrivaVia.Windows.FileHandling
 
             // The parent directory is created and must not exist yet; an existing directory counts
             // as a name collision and returns false.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // Elsewhere there is no NT native API: the same steps with the managed calls.
+                fileHandle = null;
+                if (Directory.Exists(Path.GetDirectoryName(fileName)))
+                    return false;
+                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                var stream = new FileStream(fileName, FileMode.CreateNew, fileAccess, shareAccess, 4096, options);
+                GC.SuppressFinalize(stream); // the handle outlives the stream
+                fileHandle = new SafeFileHandle(stream.SafeFileHandle.DangerousGetHandle(), true);
+                return true;
+            }
+
             string dirName = GetNtPath(Path.GetDirectoryName(fileName));
 
             bool inheritHandle = (shareAccess & FileShare.Inheritable) == FileShare.Inheritable;
