@@ -6,6 +6,8 @@ using System.Globalization;
 using PrivaVia.StringUtility;
 using F2ExtensionGenerator.Base.Specification.Types;
 
+using RecordType = F2ExtensionGenerator.Base.Specification.Types.RecordType;
+
 namespace F2ExtensionGenerator.Base
 {
     public static class CSharpGenerator

@@ -2,7 +2,6 @@ using F2ExtensionGenerator.Base.Specification;
 using F2ExtensionGenerator.Base.Specification.Actions;
 using F2ExtensionGenerator.Base.Specification.InternalValidators;
 using F2ExtensionGenerator.Base.Specification.Layouts;
-using F2ExtensionGenerator.Base.Specification.Methods;
 using F2ExtensionGenerator.Base.Specification.Properties;
 using PrivaVia.F2.UIRules;
 using PrivaVia.F2.UIRules.Utility;

@@ -15,8 +15,17 @@ using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Utility.StringExtensions;
 
 
+using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
+
+using Variable = F2ExtensionGenerator.Base.Specification.Variables.Variable;
+
+using ListType = F2ExtensionGenerator.Base.Specification.Types.ListType;
+
 namespace F2ExtensionGenerator.Base.Parser
 {
+    // Inside the namespace, so the alias wins over the OpenXml namespace of the same name.
+    using DocumentFormat = F2ExtensionGenerator.Base.Specification.Resources.DocumentFormat;
+
     public partial class XmlDocumentExtensionParser : ExtensionParser, IExtensionParser
     {
         #region PageParsing

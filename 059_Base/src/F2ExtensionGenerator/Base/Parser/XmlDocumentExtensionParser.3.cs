@@ -18,6 +18,8 @@ using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.SelfService.Common;
 using Action = F2ExtensionGenerator.Base.Specification.Actions.Action;
 
+using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
+
 namespace F2ExtensionGenerator.Base.Parser
 {
     public partial class XmlDocumentExtensionParser: ExtensionParser, IExtensionParser

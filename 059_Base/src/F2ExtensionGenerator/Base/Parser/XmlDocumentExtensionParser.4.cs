@@ -12,6 +12,8 @@ using F2ExtensionGenerator.Base.Specification.InternalValidators;
 using F2ExtensionGenerator.Base.Specification.Layouts;
 using F2ExtensionGenerator.Base.Specification.Properties;
 
+using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
+
 namespace F2ExtensionGenerator.Base.Parser
 {
     public partial class XmlDocumentExtensionParser

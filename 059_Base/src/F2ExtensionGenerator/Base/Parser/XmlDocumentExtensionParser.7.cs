@@ -17,6 +17,8 @@ using EnumerationType = F2ExtensionGenerator.Base.Specification.Types.Enumeratio
 using SetType = F2ExtensionGenerator.Base.Specification.Types.SetType;
 using RecordType = F2ExtensionGenerator.Base.Specification.Types.RecordType;
 
+using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
+
 namespace F2ExtensionGenerator.Base.Parser {
   public partial class XmlDocumentExtensionParser : ExtensionParser, IExtensionParser {
     private DataField ParseDataField(XmlElement dataFieldElement, SubmissionExtension ext, Property parentProperty = null, string parentReadOnlyExpr = null) {

@@ -22,6 +22,10 @@ using F2ExtensionGenerator.Base.Specification.Properties;
 using F2ExtensionGenerator.Base.Specification.Types;
 using F2ExtensionGenerator.Base.Specification.Variables;
 
+using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
+
+using RecordType = F2ExtensionGenerator.Base.Specification.Types.RecordType;
+
 namespace F2ExtensionGenerator.Base.Parser
 {
     public partial class XmlDocumentExtensionParser : ExtensionParser, IExtensionParser

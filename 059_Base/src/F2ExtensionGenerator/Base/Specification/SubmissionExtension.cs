@@ -21,6 +21,10 @@ using PrivaVia.F2.UIRules;
 using PrivaVia.F2.SelfService.Common;
 using PrivaVia.F2.SelfService.Common.DataTypes;
 
+using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
+
+using Variable = F2ExtensionGenerator.Base.Specification.Variables.Variable;
+
 namespace F2ExtensionGenerator.Base.Specification
 {
   public class SubmissionExtension : Extension

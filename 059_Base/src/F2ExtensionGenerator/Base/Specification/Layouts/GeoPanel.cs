@@ -44,7 +44,7 @@ $@"new GeoPanel
 {BuildIndent(indent)}  Positions = context.Positions,
 {BuildIndent(indent)}  StartPosition = context.StartPosition,{(this.CssClass == null ? "" : $@"
 {BuildIndent(indent)}  CssClass = {EscapeForCSharpString(this.CssClass)},")}
-{BuildIndent(indent)}  IsVisible = {this.BuildIsVisible(visibilityExpr, visibilityExprExpr, ext)}
+{BuildIndent(indent)}  IsVisible = {BuildIsVisible(visibilityExpr, visibilityExprExpr, ext)}
 {BuildIndent(indent)}}}";
         }
 

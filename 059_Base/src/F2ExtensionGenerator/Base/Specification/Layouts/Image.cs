@@ -79,7 +79,7 @@ $@"new Image
 {BuildIndent(indent)}  IsInRecord = {(this.IsInRecord ? "true" : "false")},
 {BuildIndent(indent)}  Tooltip = {EscapeForCSharpString(this.Tooltip)},{(this.CssClass == null ? "" : $@"
 {BuildIndent(indent)}  CssClass = {EscapeForCSharpString(this.CssClass)},")}
-{BuildIndent(indent)}  IsVisible = {this.BuildIsVisible(visibilityExpr, visibilityExprExpr, ext)}
+{BuildIndent(indent)}  IsVisible = {BuildIsVisible(visibilityExpr, visibilityExprExpr, ext)}
 {BuildIndent(indent)}}}";
         }
 

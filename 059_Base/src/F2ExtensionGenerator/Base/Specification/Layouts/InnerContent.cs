@@ -16,6 +16,18 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
         public abstract void CalculateLayoutInformation(LayoutInformation info, LayoutInformationContext context);
 
         /// <summary>
+        /// The generated IsVisible value: null (always visible) without an expression, else a
+        /// function of the model and the record the element sits in.
+        /// </summary>
+        public static string BuildIsVisible(PrivaVia.F2.UIRules.Utility.ExpressionConversion.Expr expression, string expr, Extension ext)
+        {
+            if (expression == null)
+                return "null";
+            var generator = new Actions.CSharpLayoutExpressionGenerator(ext, null, "model.", "record.");
+            return "(model, record) => " + generator.GenerateCode(expression);
+        }
+
+        /// <summary>
         /// GetFirstElement and GetNextElement match the exact runtime type;
         /// GetNextElementWithInheritance also matches subclasses and interfaces.
         /// </summary>

@@ -4,6 +4,8 @@ using System.Linq;
 using PrivaVia.F2.UIRules.Utility;
 using F2ExtensionGenerator.Base.Specification.Properties;
 
+using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
+
 namespace F2ExtensionGenerator.Base.Specification.Validations
 {
     /// <summary>
