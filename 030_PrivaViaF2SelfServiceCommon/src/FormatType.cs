@@ -7,6 +7,9 @@ namespace PrivaVia.F2.SelfService.Common
         /// </summary>
         MultipartFormData,
         FormUrlEncoded,
-        JSON
+        JSON,
+        XML,
+        File,
+        Plain
     }
 }

@@ -6,6 +6,7 @@ namespace PrivaVia.F2.SelfService.Common
         /// Whether a page action runs on page load or on submit.
         /// </summary>
         PageLoad,
-        Submit
+        Submit,
+        None
     }
 }

@@ -1769,7 +1769,7 @@ namespace PrivaVia.StringUtility
             return str;
         }
 
-        public static string EscapeForJavaScriptString(object text)
+        public static string EscapeForJavaScriptString(this object text)
 		{
 			if (text == null)
 				return "";
@@ -1796,7 +1796,7 @@ namespace PrivaVia.StringUtility
 			return CSharpStringRegex.Replace(s, @"\$0").Replace("\n", @"\n").Replace("\r", @"\r").Replace("\t", @"\t");
 		}
 
-		public static string EscapeForCSharpStringWithQuotes(string s)
+		public static string EscapeForCSharpStringWithQuotes(this string s)
 		{
 			if (s == null)
 				return "null";

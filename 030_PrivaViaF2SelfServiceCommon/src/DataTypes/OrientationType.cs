@@ -6,6 +6,7 @@ namespace PrivaVia.F2.SelfService.Common.DataTypes
     public enum OrientationType
     {
         Vertical,
-        Horizontal
+        Horizontal,
+        Both
     }
 }

@@ -22,6 +22,10 @@ using F2ExtensionGenerator.Base.Specification.InternalValidators;
 using Parser = PrivaVia.F2.UIRules.Utility.ExpressionParser;
 using Dependency = F2ExtensionGenerator.Base.JavaScriptGenerator.Dependency;
 
+using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
+using Variable = F2ExtensionGenerator.Base.Specification.Variables.Variable;
+using RecordType = F2ExtensionGenerator.Base.Specification.Types.RecordType;
+using ListType = F2ExtensionGenerator.Base.Specification.Types.ListType;
 namespace F2ExtensionGenerator.Base
 {
     public static class ExtensionValidator
@@ -442,7 +446,7 @@ namespace F2ExtensionGenerator.Base
             {
                 // A page web action that runs on submit may write list outputs that are not shown
                 // on its own page.
-                var PageWebActionOnSubmit = webaction.IsPageWebAction && webaction.PageWebActionExecuteOn == PageWebActionExecuteOnEnum.executeOnSubmit;
+                var PageWebActionOnSubmit = webaction.IsPageWebAction && webaction.PageWebActionExecuteOn == PageWebActionExecuteOnEnum.Submit;
                 foreach (Output output in webaction.Outputs.DefaultEmpty())
                 {
                     if (!ext.IdentifierScope.IsProperty(output.FieldName))

@@ -21,6 +21,8 @@ using System.Xml.Serialization;
 using PrivaVia.F2.SelfService.Common;
 using F2ExtensionGenerator.Base.Specification.ExternalValidators;
 
+using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
+using ExternalValidation = F2ExtensionGenerator.Base.Specification.ExternalValidators.ExternalValidation;
 namespace F2ExtensionGenerator.Base.Parser
 {
     public class XmlDefinitionExtensionParser : ExtensionParser, IExtensionParser

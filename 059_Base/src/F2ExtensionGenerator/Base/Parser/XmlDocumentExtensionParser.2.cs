@@ -21,6 +21,8 @@ using Variable = F2ExtensionGenerator.Base.Specification.Variables.Variable;
 
 using ListType = F2ExtensionGenerator.Base.Specification.Types.ListType;
 
+using RecordType = F2ExtensionGenerator.Base.Specification.Types.RecordType;
+using EnumerationType = F2ExtensionGenerator.Base.Specification.Types.EnumerationType;
 namespace F2ExtensionGenerator.Base.Parser
 {
     // Inside the namespace, so the alias wins over the OpenXml namespace of the same name.

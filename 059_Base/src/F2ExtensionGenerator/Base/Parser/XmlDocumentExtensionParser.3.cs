@@ -20,6 +20,8 @@ using Action = F2ExtensionGenerator.Base.Specification.Actions.Action;
 
 using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
 
+using EnumerationType = F2ExtensionGenerator.Base.Specification.Types.EnumerationType;
+using SetType = F2ExtensionGenerator.Base.Specification.Types.SetType;
 namespace F2ExtensionGenerator.Base.Parser
 {
     public partial class XmlDocumentExtensionParser: ExtensionParser, IExtensionParser

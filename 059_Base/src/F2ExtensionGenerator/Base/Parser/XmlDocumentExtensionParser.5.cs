@@ -64,15 +64,15 @@ namespace F2ExtensionGenerator.Base.Parser
             // The method name is compared case-insensitively, so "post" and "Post" both give POST.
             // A missing Method attribute means GET.
             if (method == null || method.ToUpper() == "GET")
-                httpMethod = HttpMethodType.GET;
+                httpMethod = HttpMethodType.Get;
             else if (method.ToUpper() == "POST")
-                httpMethod = HttpMethodType.POST;
+                httpMethod = HttpMethodType.Post;
             else
             {
                 ErrorHandler.handleException(new ParserException($"Unsupported HTTP method '{method}' for web action '{title}'."));
                 // Assigning GET after the error report keeps httpMethod definitely assigned, so
                 // parsing can continue when the error handler does not throw.
-                httpMethod = HttpMethodType.GET;
+                httpMethod = HttpMethodType.Get;
             }
 
             var inputElements = webActionElement.SelectNodes("x:Inputs/x:Input", NSMgr).OfType<XmlElement>();
@@ -116,7 +116,7 @@ namespace F2ExtensionGenerator.Base.Parser
         {
             // Without a RetryLogic element, retry is Disabled for every case.
             if (retryLogicElement == null)
-                return new PageWebActionRetryLogic(PageWebActionRetryLogicEnum.Disabled);
+                return new PageWebActionRetryLogic(PageWebActionRetryLogicEnum.DoNothing);
 
             var innerText = retryLogicElement.InnerText;
             var onReload = GetOptionalAttributeValue(retryLogicElement, "OnReload");
@@ -176,15 +176,15 @@ namespace F2ExtensionGenerator.Base.Parser
             HttpMethodType httpMethod;
 
             if (method == null || method.ToUpper() == "GET")
-                httpMethod = HttpMethodType.GET;
+                httpMethod = HttpMethodType.Get;
             else if (method.ToUpper() == "POST")
-                httpMethod = HttpMethodType.POST;
+                httpMethod = HttpMethodType.Post;
             else
             {
                 // The error is reported and the method falls back to GET, the same way as for web
                 // actions, so the autocomplete is still built.
                 ErrorHandler.handleException(new ParserException($"Unsupported HTTP method '{method}' for AutoComplete in DataField element for '{propertyName}'."));
-                httpMethod = HttpMethodType.GET;
+                httpMethod = HttpMethodType.Get;
             }
 
             var inputElements = autoCompleteElement.SelectNodes("x:Inputs/x:Input", NSMgr).OfType<XmlElement>();
