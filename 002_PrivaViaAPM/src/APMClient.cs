@@ -42,7 +42,7 @@ namespace PrivaVia.APM
         /// Supplies the agent's configuration from app settings and fixed values instead of the
         /// agent's own sources.
         /// </summary>
-        public class ConfigurationReader : IConfigurationReader, IConfigurationDescription, IConfigurationLookup
+        public class ConfigurationReader : IConfigurationReader
         {
             public ConfigurationReader(string serviceName, string serviceVersion, string environment)
             {
@@ -116,6 +116,9 @@ namespace PrivaVia.APM
             public IReadOnlyList<WildcardMatcher> TransactionIgnoreUrls => null;
             public string Description => "";
 
+#if ELASTIC_APM_CONFIGURATION_OPTION
+            // Elastic.Apm 1.20.0, the version served here, reads every option through IConfigurationReader
+            // alone; ConfigurationOption, IConfigurationDescription and IConfigurationLookup came later.
             public string OptionValue(ConfigurationOption option)
             {
                 switch (option)
@@ -228,6 +231,7 @@ namespace PrivaVia.APM
             {
                 return new ConfigurationKeyValue(option, ConfigurationType.Application, OptionValue(option), "");
             }
+#endif
         }
 
         private class APMLogger : IApmLogger

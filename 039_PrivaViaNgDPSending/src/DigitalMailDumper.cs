@@ -10,13 +10,13 @@ namespace PrivaVia.NgDP.Sending
 	{
 		private static ILog Logger { get; } = LogManager.GetLogger(typeof(DigitalMailDumper));
 
-		public Task<Receipt> Send(DigitalMail.DigitalMail digitalMail, ISendDigitalMailConfiguration digitalMailAppSettings)
+		public Task<Receipt> Send(DigitalMail digitalMail, ISendDigitalMailConfiguration digitalMailAppSettings)
 		{
 			Logger.Info("Dumping memo to desktop.");
 			string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
 			string filePath = Path.Combine(desktopPath, "NgDP memo dump.txt");
 
-			string memoSerialized = digitalMail.SerializeToString(withClassfication: false);
+			string memoSerialized = digitalMail.SerializeToString();
 			// The file name is fixed, so each dump overwrites the previous one.
 			File.WriteAllText(filePath, memoSerialized);
 

@@ -4,7 +4,7 @@ using Tavis.UriTemplates;
 
 namespace PrivaVia.NgDP.Sending
 {
-	public class DigitalMailPoster : PosterWithResponseBase<DigitalMail.DigitalMail, Receipt>
+	public class DigitalMailPoster : PosterWithResponseBase<DigitalMail, Receipt>
 	{
 		protected override UriTemplate ResourceUrl => new UriTemplate("apis/v1/memos/");
 		/// <summary>
@@ -13,9 +13,9 @@ namespace PrivaVia.NgDP.Sending
 		/// </summary>
 		protected override IDictionary<string, string> QueryParameters => new Dictionary<string, string> { {"memo-message-uuid", Body.MessageHeader.messageUUID } };
 
-		public DigitalMailPoster(DigitalMail.DigitalMail digitalMail, ISendConfiguration config) : base(digitalMail, config) { }
+		public DigitalMailPoster(DigitalMail digitalMail, ISendConfiguration config) : base(digitalMail, config) { }
 
-		protected override string GetSerializedBody() => Body.SerializeToString(withClassfication: false);
+		protected override string GetSerializedBody() => Body.SerializeToString();
 
 		/// <summary>
 		/// This changes Body itself, so it must run only after the real body has been serialized.

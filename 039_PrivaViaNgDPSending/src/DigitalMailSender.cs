@@ -5,7 +5,7 @@ namespace PrivaVia.NgDP.Sending
 {
 	public class DigitalMailSender : IDigitalMailSender
 	{
-		public Task<Receipt> Send(DigitalMail.DigitalMail digitalMail, ISendDigitalMailConfiguration digitalMailAppSettings)
+		public Task<Receipt> Send(DigitalMail digitalMail, ISendDigitalMailConfiguration digitalMailAppSettings)
 		{
 			// Sends the mail through a new DigitalMailPoster for each call.
 			var poster = new DigitalMailPoster(digitalMail, digitalMailAppSettings);

@@ -8,6 +8,6 @@ namespace PrivaVia.NgDP.Sending
 	/// </summary>
 	public interface IDigitalMailSender
 	{
-		Task<Receipt> Send(DigitalMail.DigitalMail digitalMail, ISendDigitalMailConfiguration digitalMailAppSettings);
+		Task<Receipt> Send(DigitalMail digitalMail, ISendDigitalMailConfiguration digitalMailAppSettings);
 	}
 }

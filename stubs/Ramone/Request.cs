@@ -19,7 +19,7 @@ namespace Ramone
         private string method;
 
         public ISession Session { get; }
-        public Uri Url { get; }
+        public Uri Url { get; private set; }
 
         public Request(ISession session, Uri url)
         {
@@ -52,6 +52,16 @@ namespace Ramone
         public Request AsXml() => ContentType(MediaType.ApplicationXml);
         public Request AsFormUrlEncoded() => ContentType(MediaType.ApplicationFormUrlEncoded);
         public Request AsMultipartFormData() => ContentType(MediaType.MultipartFormData);
+
+        /// <summary>Adds the pairs to the address's query string, escaped; the request itself changes.</summary>
+        public Request AddQueryParameters(IDictionary<string, string> parameters)
+        {
+            var query = string.Join("&", parameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? "")));
+            var builder = new UriBuilder(Url);
+            builder.Query = string.IsNullOrEmpty(builder.Query) ? query : builder.Query.TrimStart('?') + "&" + query;
+            Url = builder.Uri;
+            return this;
+        }
 
         public Request Header(string name, string value)
         {

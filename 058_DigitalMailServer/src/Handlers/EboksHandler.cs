@@ -135,7 +135,7 @@ namespace DigitalMail.Server.Handlers
         /// </summary>
         private DispatchRecipient GetDispatchRecipient(DetailedParty recipient)
         {
-            string cpr = CPRUtil.StripCPRHyphen(recipient.CVRCPR);
+            string cpr = CPRUtility.StripCPRHyphen(recipient.CVRCPR);
 
             return new DispatchRecipient()
             {

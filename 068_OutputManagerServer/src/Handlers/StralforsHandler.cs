@@ -126,6 +126,37 @@ namespace OutputManager.Server.Handlers
     }
 
     /// <summary>
+    /// Sends the payload of one dispatch. An earlier delivery of the same dispatch (409 with
+    /// StatusKode 1212) reads as success; any other error is thrown.
+    /// </summary>
+    public HttpStatusCode SendDispatch(string dispatchId, string payload)
+    {
+      ISession session = RamoneConfiguration.NewSession(UriFactory.New(StralforsHandler.HostUrl, "output manager host URL"));
+      session.RequestInterceptors.Add((IRequestInterceptor) new RamoneCertificateInjector());
+      Request request = session.Bind(string.Format("/fjernprint/1.0.0/{0}/forsendelse/{1}", (object) StralforsHandler.SystemId, (object) dispatchId));
+      if (StralforsHandler.LogAllPayloads)
+        StralforsHandler.Logger.Debug((object) payload);
+      using (Response<string> response = StralforsHandler.HandleError(p => request.AsXml().AcceptXml().Post<string>(p), payload, session, dispatchId))
+        return response.StatusCode;
+    }
+
+    /// <summary>
+    /// Reads the events that the service has logged for one dispatch.
+    /// </summary>
+    public List<ForsendelseHaendelseType> GetDispatchLog(string dispatchId)
+    {
+      ISession session = RamoneConfiguration.NewSession(UriFactory.New(StralforsHandler.HostUrl, "output manager host URL"));
+      session.RequestInterceptors.Add((IRequestInterceptor) new RamoneCertificateInjector());
+      Request request = session.Bind(string.Format("/fjernprint/1.0.0/{0}/forsendelse/{1}/haendelse", (object) StralforsHandler.SystemId, (object) dispatchId));
+      using (Response<string> response = request.AcceptXml().Get<string>())
+      {
+        if (StralforsHandler.LogAllPayloads)
+          StralforsHandler.Logger.Debug((object) response.Body);
+        return ForsendelseHaendelseSamlingType.Deserialize(response.Body).ForsendelseHaendelse;
+      }
+    }
+
+    /// <summary>
     /// Asks the service which channel the recipient identified by cxr can receive on.
     /// </summary>
     public KanalValgKodeType GetChannelChoice(string cxr)
