@@ -1,0 +1,48 @@
+using System.Xml.Linq;
+using Castle.MicroKernel.Registration;
+using OutputManager.Server.DataObjects;
+using OutputManager.Server.Handlers;
+using OutputManager.Server.Interface;
+using PrivaVia.Castle;
+using PrivaVia.DBAppSettings;
+using Xunit;
+
+namespace PrivaVia.Tests.OutputManager
+{
+    public class RemotePrintPayloadTests
+    {
+        private static readonly XNamespace Fjernprint = "urn:oio:fjernprint:1.0.0";
+
+        public RemotePrintPayloadTests() => ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
+            .Instance(new AppSettingToDBAppSettingWrapper()).Named(Guid.NewGuid().ToString()).IsDefault());
+
+        private static XElement Payload(ChannelSelectionType channel)
+        {
+            var receiver = new ForsendelseModtagerType { Item = "0101801234", ItemElementName = ItemChoiceType.CPRnummerIdentifikator };
+            var appendix = new BilagType { BilagNavn = "Bilag 1", FilformatNavn = "PDF", Item = new byte[] { 9 }, ItemElementName = ItemsChoiceType1.VedhaeftningIndholdData };
+            string xml = new StralforsHandler().CreateStralforsDispatchPayload("7:1234-2", "Afgørelse", receiver, "Sagsbehandler", "Byggeri",
+                new byte[] { 1, 2 }, new List<BilagType> { appendix }, PostKategoriKodeType.Economique, channel);
+            return XElement.Parse(xml);
+        }
+
+        [Fact]
+        public void A_remote_print_payload_carries_the_dispatch_and_the_parameters_of_the_chosen_channel()
+        {
+            var postal = Payload(ChannelSelectionType.PostalMail);
+            Assert.Equal("ForsendelseI", postal.Name.LocalName);
+            Assert.Equal("7:1234-2", (string)postal.Element(Fjernprint + "AfsendelseIdentifikator"));
+            Assert.Equal("268", (string)postal.Element(Fjernprint + "ForsendelseTypeIdentifikator"));
+            Assert.Equal("0101801234", postal.Element(Fjernprint + "ForsendelseModtager").Elements().Single().Value);
+            Assert.Equal("Afgørelse", (string)postal.Element(Fjernprint + "DokumentParametre").Element(Fjernprint + "TitelTekst"));
+            Assert.Equal("Fysisk Post", (string)postal.Descendants(Fjernprint + "KanalKode").Single());
+            Assert.NotNull(postal.Element(Fjernprint + "PostParametre"));
+            Assert.Null(postal.Element(Fjernprint + "DigitalPostParametre"));
+            Assert.Equal("CQ==", postal.Element(Fjernprint + "BilagSamling").Elements().Single().Elements().Last().Value);
+
+            // Automatic leaves the channel to the service: no channel code, the postal parameters kept.
+            var automatic = Payload(ChannelSelectionType.Automatic);
+            Assert.Empty(automatic.Descendants(Fjernprint + "KanalKode"));
+            Assert.NotNull(automatic.Element(Fjernprint + "PostParametre"));
+        }
+    }
+}
