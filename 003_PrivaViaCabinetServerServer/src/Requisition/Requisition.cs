@@ -1331,14 +1331,14 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// The parties, answer dossier, contributors, recipients and log messages are passed in rather
     /// than loaded, so any argument left null stays null in the dto.
     /// </summary>
-    public virtual RequisitionDTO ToDTO(EsdhParty receiver = null, EsdhParty returnTo = null, EsdhParty executor = null, List<EsdhParty> contributors = null, F2Dossier answerDossier = null, List<EsdhParty> additionalRecipients = null, List<RequisitionLogMessageBaseDTO> logMessages = null, RequisitionStatuses newStatus = RequisitionStatuses.Unknown)
+    public virtual RequisitionDTO ToDTO(EsdhParty receiver = null, EsdhParty returnTo = null, EsdhParty executor = null, List<EsdhParty> contributors = null, F2Dossier answerDossier = null, List<EsdhParty> additionalRecipients = null, List<RequisitionLogMessageBaseDTO> logMessages = null, RequisitionStatuses newStatus = RequisitionStatuses.None)
     {
       RequisitionDTO dto = new RequisitionDTO(this.NodeId);
       this.PopulateDTO(dto, receiver, returnTo, executor, contributors, answerDossier, additionalRecipients, logMessages, newStatus);
       return dto;
     }
 
-    protected void PopulateDTO(RequisitionDTO dto, EsdhParty receiver = null, EsdhParty returnTo = null, EsdhParty executor = null, List<EsdhParty> contributors = null, F2Dossier answerDossier = null, List<EsdhParty> additionalRecipients = null, List<RequisitionLogMessageBaseDTO> logMessages = null, RequisitionStatuses newStatus = RequisitionStatuses.Unknown)
+    protected void PopulateDTO(RequisitionDTO dto, EsdhParty receiver = null, EsdhParty returnTo = null, EsdhParty executor = null, List<EsdhParty> contributors = null, F2Dossier answerDossier = null, List<EsdhParty> additionalRecipients = null, List<RequisitionLogMessageBaseDTO> logMessages = null, RequisitionStatuses newStatus = RequisitionStatuses.None)
     {
       dto.Id = this.Id;
       dto.NodeId = this.NodeId;

@@ -11,7 +11,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
     /// List-row view of a requisition; properties marked Mapping(Field.Ignored) are computed from
     /// stored fields rather than mapped.
     /// </summary>
-    public class RequisitionListItemDTO : IRequisition, PrivaVia.F2.UIRules.CollectionView.ICollectionViewItemIdentifier
+    public class RequisitionListItemDTO : IRequisition, ICollectionViewItemIdentifier
     {
         public long Id { get; set; }
         public DateTime? DeadLine { get; set; }
@@ -181,7 +181,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
 
             return false;
         }
-        public bool AreEqual(PrivaVia.F2.UIRules.CollectionView.ICollectionViewItemIdentifier obj)
+        public bool AreEqual(ICollectionViewItemIdentifier obj)
         {
             return Equals(obj);
         }
