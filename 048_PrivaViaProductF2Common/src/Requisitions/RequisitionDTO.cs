@@ -72,7 +72,6 @@ namespace PrivaVia.Product.F2.Common.Requisitions
 		/// </summary>
 		public bool IsExternalRequisition { get; set; }
 		public bool IsDistributedRequisition { get; set; }
-		public RequisitionStatuses NewStatus { get; set; }
 		/// <summary>
 		/// Id på dokumentet som refererar till användaren som skall granska och verkställa dossiert.
 		/// </summary>
