@@ -33,7 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server.Links
 
             // Each enabled type adds at most five results, so four enabled types yield up to
             // twenty suggestions, grouped in this fixed order.
-            if (args.Types.HasFlag(F2LinkTypes.Organization))
+            if (args.Types.HasFlag(F2LinkTypes.Party))
             {
                 using (APMGlobal.ExecuteInAPMSpan("LinkSuggestions: party search", "links", (nameof(args.Prompt), args.Prompt)))
                 {
@@ -110,7 +110,7 @@ namespace PrivaVia.Cabinet.Server.Server.Links
             if (TrySetType(_("dossierPrefix#Links"), F2LinkTypes.Dossier)) return;
             if (TrySetType(_("casePrefix#Links"), F2LinkTypes.Case)) return;
             if (TrySetType(_("documentPrefix#Links"), F2LinkTypes.Document)) return;
-            if (TrySetType(_("partyPrefix#Links"), F2LinkTypes.Organization)) return;
+            if (TrySetType(_("partyPrefix#Links"), F2LinkTypes.Party)) return;
         }
 
         private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;

@@ -10,7 +10,7 @@ namespace PrivaVia.Product.F2.Common.NodeNavigation
         /// Splits a URL of the form "a/b/c?x=1&amp;y=2" into its path segments and query name/value
         /// captures. All three groups stay null when the URL is null, empty or does not match.
         /// </summary>
-        private static void GetGroups(string url, out Group pathGroup, out Group varGroup, out Group valueGroup)
+        private static void GetGroups(string url, out System.Text.RegularExpressions.Group pathGroup, out System.Text.RegularExpressions.Group varGroup, out System.Text.RegularExpressions.Group valueGroup)
         {
             varGroup = pathGroup = valueGroup = null;
 
@@ -42,7 +42,7 @@ namespace PrivaVia.Product.F2.Common.NodeNavigation
 
             NodeNavigationArgs args = null;
 
-            Group pathGroup, varGroup, valueGroup;
+            System.Text.RegularExpressions.Group pathGroup, varGroup, valueGroup;
             GetGroups(url, out pathGroup, out varGroup, out valueGroup);
 
             if (pathGroup?.Captures?.Count > 0)

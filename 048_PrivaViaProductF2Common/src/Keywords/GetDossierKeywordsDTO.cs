@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace PrivaVia.Product.F2.Common.Keywords
+{
+    public class GetDossierKeywordsDTO
+    {
+        public List<KeyWord> Keywords { get; set; }
+    }
+}

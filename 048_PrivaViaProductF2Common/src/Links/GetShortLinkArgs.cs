@@ -1,0 +1,7 @@
+namespace PrivaVia.Product.F2.Common.Links
+{
+    public class GetShortLinkArgs
+    {
+        public string Key { get; set; }
+    }
+}
