@@ -414,6 +414,45 @@ IsNull((Select top 1 1 from Documents
         public DateTime? RemindDate { get; set; }
 
         /// <summary>
+        /// The dossier's approval process, read from its ApprovalProcess row; ApprovalProcessIconType
+        /// is worked out from these.
+        /// </summary>
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "IsNull((Select top 1 1 from ApprovalProcess where ApprovalProcess.DossierNodeId = F2Dossier.NodeId),0)")]
+        [ProtoMember(202)]
+        public bool HasApprovalProcess { get; set; }
+
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "Select top 1 Deadline from ApprovalProcess where ApprovalProcess.DossierNodeId = F2Dossier.NodeId")]
+        [ProtoMember(203)]
+        public DateTime? ApprovalProcessDeadline { get; set; }
+
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "IsNull((Select top 1 InReturn from ApprovalProcess where ApprovalProcess.DossierNodeId = F2Dossier.NodeId),0)")]
+        [ProtoMember(204)]
+        public bool ApprovalProcessInReturn { get; set; }
+
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "IsNull((Select top 1 1 from ApprovalProcess where ApprovalProcess.DossierNodeId = F2Dossier.NodeId and StartDate is not null),0)")]
+        [ProtoMember(205)]
+        public bool ApprovalProcessStarted { get; set; }
+
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "IsNull((Select top 1 1 from ApprovalProcess where ApprovalProcess.DossierNodeId = F2Dossier.NodeId and CancelledDate is not null),0)")]
+        [ProtoMember(206)]
+        public bool ApprovalProcessCancelled { get; set; }
+
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "IsNull((Select top 1 Approved from ApprovalProcess where ApprovalProcess.DossierNodeId = F2Dossier.NodeId),0)")]
+        [ProtoMember(207)]
+        public bool ApprovalProcessApproved { get; set; }
+
+        /// <summary>
+        /// The furthest secretariat location of the approvers on the process's current step; null
+        /// when no secretariat applies there.
+        /// </summary>
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = @"
+(Select max(nullif(Approver.CurrentSecretariatLocation,0)) from Approver
+  join ApprovalProcess on Approver.ApprovalStepId = ApprovalProcess.CurrentStepId
+  where ApprovalProcess.DossierNodeId = F2Dossier.NodeId)")]
+        [ProtoMember(208)]
+        public SecretariatLocation? MaxCurrentApproverSecretariatLocation { get; set; }
+
+        /// <summary>
         /// Dossier mark for matching it to a specific case set by the user
         /// </summary>
         [Mapping(Field.Derived, Sql = "F2Case.F2CaseNumber"), LogProperty]
