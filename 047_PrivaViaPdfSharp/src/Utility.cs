@@ -2,6 +2,7 @@ using PrivaVia.Pdf.Common;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
+using PdfSharp.Fonts;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -22,6 +23,13 @@ namespace PrivaVia.PdfSharp
 
         public static int UnsupportedPDFPageCount = -42000;
         private static readonly int LongBookmarkTitleBuffer = 5;
+
+        static Utility()
+        {
+            // Off Windows PDFsharp has no fonts of its own to draw headers, page numbers and the TOC with.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT && GlobalFontSettings.FontResolver == null)
+                GlobalFontSettings.FontResolver = new FontconfigFontResolver();
+        }
 
         public static int GetNumberOfPagesWithErrorHandling(byte[] content)
         {

@@ -126,7 +126,7 @@ namespace PrivaVia.Pdf.Slave
             if (!initThread.Join(30000)) return 2;
 
             // Initialize application settings access and logging system as early as possible for this process.
-            AppSettingsProvider.Initialize(ConfigurationManager.AppSettings);
+            AppSettingsProvider.Initialize(new System.Collections.Specialized.NameValueCollection(ConfigurationManager.AppSettings));
             Log4netInitializer.Initialize();
 
             // The converter loop runs on this thread, so ShutdownCommand interrupts this thread to
@@ -382,7 +382,7 @@ namespace PrivaVia.Pdf.Slave
                 SlaveConfigurationUpdateCommand update = (SlaveConfigurationUpdateCommand)o;
                 foreach (Tuple<string, string> setting in update.AppSettings)
                 {
-                    ConfigurationManager.AppSettings[setting.Item1] = setting.Item2;
+                    AppSettingsProvider.Set(setting.Item1, setting.Item2);
                 }
                 // The temp file location is replaced with the one the controller sends.
                 TemporaryFileManager.Init(true, update.TempFilePath);

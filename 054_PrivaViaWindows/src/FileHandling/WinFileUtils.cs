@@ -231,7 +231,11 @@ namespace PrivaVia.Windows.FileHandling
             // unique only until the system restarts; otherwise a GUID without dashes is used.
             if (useTemporaryFileManager || TemporaryFileManager.ExplicitlyInitialized)
             {
-                WinFileUtils.AllocateLocallyUniqueId(out long id);
+                long id;
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    WinFileUtils.AllocateLocallyUniqueId(out id);
+                else // Advapi32 is Windows only: elsewhere a random 63-bit number stands for the locally unique id.
+                    id = BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0) & long.MaxValue;
                 filename = $"PrivaVia{PrivaVia.Utility.FileUtils.ToBase59(id)}";
             }
             else
