@@ -29,8 +29,8 @@ public static class DigitalMailAppSettings
       "DigitalMail.LogAllPayloads",
       false,
       "If true, logs the entire payload we send to/receive from digital mail provider. WARNING: This can be a lot of data, so use only when debugging.",
-      PrivilegeList.SIMPLE_ADMIN,
-      GroupList.INTEGRATION);
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<string> HostUrl = new DBAppSetting<string>(
       "DigitalMail.HostUrl",
@@ -40,8 +40,8 @@ public static class DigitalMailAppSettings
       Danish: 'https://demo-rest.e-boks.dk' for test and 'https://rest.e-boks.dk' for prod.
       English: 'https://demo-api.e-boks.com' for test and 'https://api.e-boks.com' for prod
       """,
-      PrivilegeList.SIMPLE_ADMIN,
-      GroupList.INTEGRATION);
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<Dictionary<int, int>> SystemIds = new DBAppSetting<Dictionary<int, int>>(
       "DigitalMail.SystemIds",
@@ -58,8 +58,8 @@ public static class DigitalMailAppSettings
 
       Here, if the sender is logged in to the unit with party number 3 when sending a digital mail, then the client id used will be 2345. 0 can be used to set a global client id, i.e. if we can't find the organization party number, then we use this instead.
       """,
-      PrivilegeList.SIMPLE_ADMIN,
-      GroupList.INTEGRATION);
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<Dictionary<int, string>> ContentTypeIds = new DBAppSetting<Dictionary<int, string>>(
       "DigitalMail.ContentTypeIds",
@@ -71,8 +71,8 @@ public static class DigitalMailAppSettings
 
       Here, when sending with system 1067, content type id 153612 will be used.
       """,
-      PrivilegeList.SIMPLE_ADMIN,
-      GroupList.INTEGRATION);
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<Dictionary<int, string>> CertificateThumbprints = new DBAppSetting<Dictionary<int, string>>(
       "DigitalMail.CertificateThumbprints",
@@ -87,16 +87,15 @@ public static class DigitalMailAppSettings
 
       Here, when sending with system 1067, thumbprint 7187c6c9648a1b9ee7fc1ef171f5830fb5d52951 will be used.
       """,
-      PrivilegeList.SIMPLE_ADMIN,
-      GroupList.INTEGRATION);
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<bool> AllowSelfSignedCertificate = new DBAppSetting<bool>(
       "DigitalMail.AllowSelfSignedCertificate",
       false,
       "Allows the usage of self signed certificates, by disabling certificate verification. Should only be used for test!",
-      PrivilegeList.ADMIN,
-      GroupList.INTEGRATION,
-      new FlagList(DBAppSettingFlagEnum.NO_CACHE, DBAppSettingFlagEnum.USE_COMMON_DATABASE));
+      DBAppSettingPrivileges.PrivaViaSuperSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<Dictionary<int, string>> DispatchIdPrefixes = new DBAppSetting<Dictionary<int, string>>(
       "DigitalMail.DispatchIdPrefixes",
@@ -108,8 +107,8 @@ public static class DigitalMailAppSettings
 
       Here, when sending with system 1067, the prefix 'p' will be used.
       """,
-      PrivilegeList.SIMPLE_ADMIN,
-      GroupList.INTEGRATION);
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<TimeSpan[]> DispatchWaitPeriodsSeconds = new DBAppSetting<TimeSpan[]>(
       "DigitalMail.DispatchWaitPeriodsSeconds",
@@ -117,15 +116,15 @@ public static class DigitalMailAppSettings
       """      
       Number of retry attempts and waiting period (in seconds) between retry attempts when construction of payload and dispatch to Eboks fails. Specified as comma separated list, e.g. "5,10,60" specifies up to 3 retry attempts, waiting for 5 seconds, 10 seconds, and 1 minute before each retry attempt.
       """,
-      PrivilegeList.SIMPLE_ADMIN,
-      GroupList.INTEGRATION);
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<bool> UseEnglishAPI = new DBAppSetting<bool>(
       "DigitalMail.UseEnglishAPI",
       false,
       "Ensures we use the english E-boks API, instead of the danish 'Digital Post' API, the URL and payload will be altered.",
-      PrivilegeList.SIMPLE_ADMIN,
-      GroupList.INTEGRATION);
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     /// <summary>
     /// Maps units (from their party number) to e-Boks client ids, we use the organization the sender is logged in with
@@ -146,44 +145,34 @@ public static class DigitalMailAppSettings
 
       The ClientIds are only needed when we go through a proxy.
       """,
-      PrivilegeList.SIMPLE_ADMIN,
-      GroupList.INTEGRATION);
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<bool> SkipIsRegisteredCheckWhenSending = new DBAppSetting<bool>(
       "DigitalMail.SkipIsRegisteredCheckWhenSending",
       false,
       "Can be used to ensure we don't check whether the end user actually have a registered e-boks, when sending to the user."
       ,
-      new List<PrivilegeList>
+      new PrivilegeList
       {
-        PrivilegeList.SIMPLE_ADMIN
+        DBAppSettingPrivileges.PrivaViaSetter
       },
       new List<DBAppSettingGroupEnum>
       {
-        DBAppSettingGroupEnum.INTEGRATION
-      },
-      new List<DBAppSettingFlagEnum>
-      {
-        DBAppSettingFlagEnum.NO_CACHE,
-        DBAppSettingFlagEnum.IS_SYSTEMWIDE_ONLY
+        DBAppSettingGroupEnum.DigitalMail
       });
 
     public static readonly DBAppSetting<string> URLToFetchDispatchInfoFromProxy = new DBAppSetting<string>(
       "DigitalMail.URLToFetchDispatchInfoFromProxy",
       null,
       "When set, a button will be added to the dossier which can retrieve the dispatch information from the proxy.",
-      new List<PrivilegeList>
+      new PrivilegeList
         {
-          PrivilegeList.SIMPLE_ADMIN
+          DBAppSettingPrivileges.PrivaViaSetter
         },
       new List<DBAppSettingGroupEnum>
         {
-          DBAppSettingGroupEnum.INTEGRATION
-        },
-      new List<DBAppSettingFlagEnum>
-        {
-          DBAppSettingFlagEnum.NO_CACHE,
-          DBAppSettingFlagEnum.IS_SYSTEMWIDE_ONLY
+          DBAppSettingGroupEnum.DigitalMail
         });
 
     /// <summary>
@@ -192,15 +181,17 @@ public static class DigitalMailAppSettings
     public static readonly DBAppSetting<int> ReceiverOrganizationId =
       new DBAppSetting<int>(
         nameof(ReceiverOrganizationId),
+        0,
         "DocSearchId of the organization to receive a digital mail if the mail is not a reply to a digital mail sent from F2",
-        PrivilegeList.SIMPLE_ADMIN,
-        GroupList.INTEGRATION,
-        DBAppSettingFlagEnum.IGNORE_INSERT_VALUE);
+        DBAppSettingPrivileges.PrivaViaSetter,
+        DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<string> DefaultSenderName = new DBAppSetting<string>(
       nameof(DefaultSenderName),
       "Digital Post-afsender",
-      "The name given to the sender of received digital mails when the party cannot be found in party registry or by CPR lookup.");
+      "The name given to the sender of received digital mails when the party cannot be found in party registry or by CPR lookup.",
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     /// <summary>
     /// Maps <see href="https://hjaelp.e-boks.dk/customerhelp/CPDFolderScreenRight.aspx?Artikelnr=1352">digital mail postal boxes</see> to F2 parties.
@@ -215,13 +206,17 @@ public static class DigitalMailAppSettings
       "Maps digital mail postal boxes to F2 parties." +
       "\r\n\r\nExample of usage: 1#6, 2#28" +
       "\r\n\r\nHere digital mail sent to postal box 1 will be delivered to party with participant number (da: partsnummer) 6 and likewise with postal box 2 and party with participant number 28." +
-      $"\r\n\r\nIf NULL, all digital mail will be delivered to the unit configured with {ReceiverOrganizationId.AppSettingKey}.");
+      $"\r\n\r\nIf NULL, all digital mail will be delivered to the unit configured with {ReceiverOrganizationId.AppSettingKey}.",
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     public static readonly DBAppSetting<bool> RepliesAlwaysToDefaultUnit = new DBAppSetting<bool>(
       nameof(RepliesAlwaysToDefaultUnit),
       false,
       "When TRUE, all replies will be delivered to the unit configured with " + ReceiverOrganizationId.AppSettingKey + "." +
-      "\r\nIf FALSE, the reply will be delivered to the sender of the digital mail that the reply is a reply to.");
+      "\r\nIf FALSE, the reply will be delivered to the sender of the digital mail that the reply is a reply to.",
+      DBAppSettingPrivileges.PrivaViaSetter,
+      DBAppSettingGroupEnum.DigitalMail);
 
     /// <summary>
     /// Can be used to enable CPR lookups when receiving mail.
@@ -230,8 +225,8 @@ public static class DigitalMailAppSettings
       "DigitalMail.CprIntegration.Enabled",
       false,
       "Enables CPR-look ups for sender when receiving digital mail. Enabled if true, disabled if false.",
-      new[] { PrivilegeList.SIMPLE_ADMIN },
-      new DBAppSettingGroupEnum[] { DBAppSettingGroupEnum.INTEGRATION, 0 });
+      (int)DBAppSettingPrivileges.PrivaViaSetter,
+      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.DigitalMail, 0 });
 
     /// <summary>
     /// Determines whether look up of sender should be perform even if party already exists in our party registry.
@@ -240,8 +235,8 @@ public static class DigitalMailAppSettings
       "DigitalMail.CprIntegration.LookupExistingParties",
       false,
       "If true, look up is performed even if sender already exists in party registry. If false, look up is performed only if sender does not exist in party registry.",
-      new[] { PrivilegeList.SIMPLE_ADMIN },
-      new DBAppSettingGroupEnum[] { DBAppSettingGroupEnum.INTEGRATION, 0 });
+      (int)DBAppSettingPrivileges.PrivaViaSetter,
+      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.DigitalMail, 0 });
 
     /// <summary>
     /// SearchId of location where parties should be created by CPR-service.
@@ -250,8 +245,8 @@ public static class DigitalMailAppSettings
       "DigitalMail.CprIntegration.NewPartiesLocationId",
       null,
       "SearchId of location where parties should be created by CPR-Service.",
-      new[] { PrivilegeList.SIMPLE_ADMIN },
-      new DBAppSettingGroupEnum[] { DBAppSettingGroupEnum.INTEGRATION, 0 });
+      (int)DBAppSettingPrivileges.PrivaViaSetter,
+      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.DigitalMail, 0 });
 
     #endregion
 

@@ -958,10 +958,10 @@ namespace PrivaVia.F2.BOMConnector.BOMAPI.SagsbehandlingService {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:oio:kombit:bygogmiljoe:serviceMaalStatistikker:1.0.0")]
     public class ServiceMaalStatistikkerType {
         
-        private ServiceMaalStatistikType1[] serviceMaalStatistikField;
+        private ServiceMaalStatistikType[] serviceMaalStatistikField;
         
         [System.Xml.Serialization.XmlElementAttribute("ServiceMaalStatistik", Order=0)]
-        public ServiceMaalStatistikType1[] ServiceMaalStatistik {
+        public ServiceMaalStatistikType[] ServiceMaalStatistik {
             get {
                 return this.serviceMaalStatistikField;
             }

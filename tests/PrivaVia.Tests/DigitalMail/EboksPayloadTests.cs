@@ -1,0 +1,35 @@
+using System.Xml.Linq;
+using Castle.MicroKernel.Registration;
+using DigitalMail.Server;
+using DigitalMail.Server.Handlers;
+using DigitalMail.Server.Interface;
+using PrivaVia.Castle;
+using PrivaVia.DBAppSettings;
+using Xunit;
+
+namespace PrivaVia.Tests.DigitalMail
+{
+    public class EboksPayloadTests
+    {
+        private static readonly XNamespace Dkal = "urn:oio:dkal:1.0.0";
+
+        public EboksPayloadTests() => ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
+            .Instance(new AppSettingToDBAppSettingWrapper()).Named(Guid.NewGuid().ToString()).IsDefault());
+
+        [Fact]
+        public void An_eboks_dispatch_carries_the_recipient_the_document_id_and_the_content_type_of_the_sending_system()
+        {
+            var recipient = new SlutbrugerIdentitet { Item = "0101801234", ItemElementName = ItemChoiceType.CPRnummerIdentifikator };
+            string xml = new EboksHandler().CreateDispatchPayload(recipient, "1234", "Afgørelse", 1067, "thread-1", new byte[] { 1, 2 }, "pdf", new List<Vedhaeftning>());
+
+            var payload = XElement.Parse(xml);
+            Assert.Equal(Dkal + "Afsendelse", payload.Name);
+            Assert.Equal("0101801234", payload.Element(Dkal + "AfsendelseModtager").Elements().Single().Value);
+            Assert.Equal("00001067-0000-0000-0000-000000001234", payload.Element(Dkal + "MeddelelseFESDmetadata").Elements().Single().Value);
+            Assert.Equal("153612", (string)payload.Element(Dkal + "MeddelelseIndholdstypeIdentifikator"));
+            Assert.Equal("AQI=", (string)payload.Element(Dkal + "MeddelelseIndholdData"));
+
+            Assert.Equal("001067-7-1234", EboksHandler.CreateDanishDispatchId(new DigitalMailConfiguration(1067), 7, 1234));
+        }
+    }
+}
