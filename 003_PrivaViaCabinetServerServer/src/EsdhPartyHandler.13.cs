@@ -397,7 +397,7 @@ namespace PrivaVia.Cabinet.Server.Server
             }
             // A hyphen is added to CPR numbers for display. Parties come back from ReadParties
             // already patched, so they should not be patched again.
-            party.CVRCPR = CPRUtil.Conditional_AddCPRHyphen(party.CVRCPR);
+            party.CVRCPR = CPRUtility.AddCPRHyphen(party.CVRCPR);
             return party;
         }
 
@@ -416,7 +416,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 }
             }
             if (party.Table.Columns.Contains("CVRCPR"))
-                party["CVRCPR"] = CPRUtil.Conditional_AddCPRHyphen(party["CVRCPR"] as string);
+                party["CVRCPR"] = CPRUtility.AddCPRHyphen(party["CVRCPR"] as string);
             return party;
         }
 

@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             if (!CPRCVRUtility.IsValidCprNumber(party.CVRCPR)) throw new ValidationException(party + ": " + _("Invalid CPR/CVR format\nValid formats\n{0}", CPRCVRUtility.CprCvrFormatTitle));
 
-            party.CVRCPR = CPRUtil.StripCPRHyphen(party.CVRCPR);   // fjern evt bindesreg
+            party.CVRCPR = CPRUtility.StripCPRHyphen(party.CVRCPR);   // fjern evt bindesreg
             if (EnforceNodeLock(party.Type))
                 lockService.AssertNotLocked(dossier.NodeId);
 

@@ -212,7 +212,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
             // The number is stored without a hyphen, so lookups and comparisons against
             // nodeParty.CVRCPR must also use the stripped form.
-            party.CVRCPR = CPRUtil.StripCPRHyphen(party.CVRCPR);
+            party.CVRCPR = CPRUtility.StripCPRHyphen(party.CVRCPR);
 
             // The lock check comes after validation, so a malformed number is reported even on a
             // locked node. The check raises before any row is written.
@@ -516,7 +516,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
             // The stripped form is stored here too, keeping inserts and updates consistent for
             // later equality checks.
-            party.CVRCPR = CPRUtil.StripCPRHyphen(party.CVRCPR);
+            party.CVRCPR = CPRUtility.StripCPRHyphen(party.CVRCPR);
 
             // The lock is checked before the stored party is read, so a locked node fails fast
             // without touching nodeParty.

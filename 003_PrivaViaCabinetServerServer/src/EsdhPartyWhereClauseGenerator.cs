@@ -666,7 +666,7 @@ union
             {
                 this.userWhere.Append(" and userCPR = @CVR");
                 this.organizationWhere.Append(" and org.organizationCVRNumber = @CVR");
-                var cpr = CPRUtil.StripCPRHyphen(this.searchArgs.CVR);
+                var cpr = CPRUtility.StripCPRHyphen(this.searchArgs.CVR);
                 this.parameters["@CVR"] = cpr;
             }
         }

@@ -519,7 +519,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
 
 			// The CPR is stored without hyphens.
-			user.UserCPR = CPRUtil.StripCPRHyphen(userAsParty.CVRCPR);
+			user.UserCPR = CPRUtility.StripCPRHyphen(userAsParty.CVRCPR);
 
 			user.UserAddress1 = userAsParty.Address1;
 			user.UserAddress2 = userAsParty.Address2;

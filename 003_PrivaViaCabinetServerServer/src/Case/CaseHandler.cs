@@ -142,7 +142,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
       if( caseToRead != null )
       {
-        caseToRead.CprCvrNumber = CPRUtil.Conditional_AddCPRHyphen( caseToRead.CprCvrNumber );
+        caseToRead.CprCvrNumber = CPRUtility.AddCPRHyphen( caseToRead.CprCvrNumber );
       }
 
       return caseToRead;
@@ -183,7 +183,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
       foreach( F2Case f2Case in cases )
       {
-        f2Case.CprCvrNumber = CPRUtil.Conditional_AddCPRHyphen( f2Case.CprCvrNumber );
+        f2Case.CprCvrNumber = CPRUtility.AddCPRHyphen( f2Case.CprCvrNumber );
       }
       return cases;
     }
@@ -451,7 +451,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         {
             // Fix CPR number if relevant
             if (dataRow["CprCvrNumber"] is string)
-                dataRow["CprCvrNumber"] = CPRUtil.Conditional_AddCPRHyphen((string)dataRow["CprCvrNumber"]);
+                dataRow["CprCvrNumber"] = CPRUtility.AddCPRHyphen((string)dataRow["CprCvrNumber"]);
         }
       }
 
@@ -482,7 +482,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
       // Zero matches and more than one match both return null.
       if( caseList.Count == 1 )
       {
-        caseList[ 0 ].CprCvrNumber = CPRUtil.Conditional_AddCPRHyphen( caseList[ 0 ].CprCvrNumber );
+        caseList[ 0 ].CprCvrNumber = CPRUtility.AddCPRHyphen( caseList[ 0 ].CprCvrNumber );
         return caseList[ 0 ];
       }
 

@@ -495,7 +495,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 // the hyphen.
                 if (party != null && !string.IsNullOrEmpty(party.CVRCPR) && CPRCVRUtility.IsValidCprNumber(party.CVRCPR))
                 {
-                    ret.Add(CPRUtil.StripCPRHyphen(party.CVRCPR));
+                    ret.Add(CPRUtility.StripCPRHyphen(party.CVRCPR));
                 }
             }
             return ret;

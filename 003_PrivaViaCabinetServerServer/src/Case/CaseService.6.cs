@@ -278,7 +278,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				throw new ValidationException(_("Invalid CPR/CVR format\nValid formats\n{0}", CPRCVRUtility.CprCvrFormatTitle));
 			// The hyphen is removed only after the format check, so the stored value always has
 			// the stripped form.
-			return CPRUtil.StripCPRHyphen(cprCvrNumber);
+			return CPRUtility.StripCPRHyphen(cprCvrNumber);
 		}
 
 		private void ValidateStringLength(string stringUnderTest, string stringName, int maxLength)

@@ -173,7 +173,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 											  _("Invalid CPR/CVR format\nValid formats\n{0}", CPRCVRUtility.CprCvrFormatTitle));
 			// The number is validated before the hyphen is removed, so the check accepts the
 			// hyphenated form. Only the stripped form is stored.
-			dossier.CprNumber = CPRUtil.StripCPRHyphen(dossier.CprNumber);
+			dossier.CprNumber = CPRUtility.StripCPRHyphen(dossier.CprNumber);
 		
 			List<EsdhParty> parties = new List<EsdhParty>();
 		

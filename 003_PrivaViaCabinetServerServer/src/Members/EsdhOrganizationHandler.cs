@@ -346,7 +346,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
 
             // The hyphen is stripped only after validation, so both hyphenated and plain input are
             // accepted and stored plain.
-            esdhparty.CVRCPR = CPRUtil.StripCPRHyphen(esdhparty.CVRCPR);
+            esdhparty.CVRCPR = CPRUtility.StripCPRHyphen(esdhparty.CVRCPR);
             esdhparty.TrimAndValidateEmailAndAccounts();
             // The e-mail domain is derived before the uniqueness checks below, which compare
             // EMailDomain.
@@ -609,7 +609,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             if (!CPRCVRUtility.IsValidCprNumber(esdhparty.CVRCPR))
                 throw new ValidationException(_("Invalid CPR/CVR format\nValid formats\n{0}", CPRCVRUtility.CprCvrFormatTitle));
 
-            esdhparty.CVRCPR = CPRUtil.StripCPRHyphen(esdhparty.CVRCPR);
+            esdhparty.CVRCPR = CPRUtility.StripCPRHyphen(esdhparty.CVRCPR);
 
             Hashtable hash = esdhparty.GetOrganizationHashtable();
             if(extraColumns != null)

@@ -410,7 +410,7 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
 
         private ChannelAvailabilityType GetChannelChoiceAsStandalone(string cxr)
         {
-            var kanal = RunStandaloneRequester(RequesterOperationType.GetChannelAvailability, cxr);
+            var kanal = RunStandaloneRequester(RequesterOperationType.GetChannelChoice, cxr);
             // Parsed as the interface enum type and then cast, so the helper must print a name
             // defined in KanalValgKodeType.
             return (ChannelAvailabilityType)Enum.Parse(typeof(OutputManagerChannelAvailabilityType), kanal);

@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 		{
 			// Personal numbers are stored without the hyphen so lookups by number compare the same
 			// form.
-			var relation = new PartyRelation(args.FromDocId, args.ToDocId, CPRUtil.StripCPRHyphen(args.ToPersonalNumber), args.Relation, args.DisplayTitle);
+			var relation = new PartyRelation(args.FromDocId, args.ToDocId, CPRUtility.StripCPRHyphen(args.ToPersonalNumber), args.Relation, args.DisplayTitle);
 			RelationHandler.Save(relation);
 		}
 
@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 		{
 			// Links each unmatched relation for this personal number to the given document;
 			// relations already linked are left unchanged.
-			var relations = RelationHandler.GetUnmatchedFromToPersonalNumber(CPRUtil.StripCPRHyphen(args.PersonalNumber));
+			var relations = RelationHandler.GetUnmatchedFromToPersonalNumber(CPRUtility.StripCPRHyphen(args.PersonalNumber));
 			foreach (var relation in relations)
 			{
 				relation.SetToDocId(args.DocId);
