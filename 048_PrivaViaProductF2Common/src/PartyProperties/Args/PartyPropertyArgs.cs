@@ -97,6 +97,10 @@ namespace PrivaVia.Product.F2.Common.PartyProperties.Args
     {
         public bool Value { get; set; }
     }
+    public abstract class PartyPropertyTextFieldArg : PartyPropertyArgBase
+    {
+        public string Value { get; set; }
+    }
 
     public class PartyPropertyCheckEmailArg : PartyPropertyBoolFieldArg
     {

@@ -1,0 +1,6 @@
+namespace PrivaVia.Product.F2.Common.IdentityReferences;
+
+public class ExportIdentityReferencesResult
+{
+    public byte[] Content { get; set; }
+}

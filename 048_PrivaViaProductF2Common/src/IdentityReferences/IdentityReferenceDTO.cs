@@ -1,0 +1,13 @@
+using System;
+
+namespace PrivaVia.Product.F2.Common.IdentityReferences;
+
+public class IdentityReferenceDTO
+{
+    public int Id { get; set; }
+    public string Reference { get; set; }
+    public DateTime Created { get; set; }
+    public string CreatedBy { get; set; }
+    public DateTime LastUpdated { get; set; }
+    public string LastUpdatedBy { get; set; }
+}

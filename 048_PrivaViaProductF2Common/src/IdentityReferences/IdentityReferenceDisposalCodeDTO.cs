@@ -1,0 +1,5 @@
+namespace PrivaVia.Product.F2.Common.IdentityReferences;
+
+public class IdentityReferenceDisposalCodeDTO : IdentityReferenceExternalIdDTO
+{
+}

@@ -1,0 +1,6 @@
+namespace PrivaVia.Product.F2.Common.IdentityReferences;
+
+public class IdentityReferenceUserDTO : IdentityReferencePartyDTO
+{
+    public int? ParentPartyNumber { get; set; }
+}
