@@ -18,7 +18,7 @@ public class DateAddMethodBaseGenerator : IMethodGenerator
 
         switch (thisType.BaseType)
         {
-            case ExpressionType.TypeId.DateTime:
+            case ExpressionType.TypeId.Date:
                 // Only DateTime receivers get C# code; for example addType "AddDays" yields
                 // DateTimeSpan.AddDays(code, n).
                 return "DateTimeSpan." + AddType + "(" + code + ", " + parameters[0] + ")";

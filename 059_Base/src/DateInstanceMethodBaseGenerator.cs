@@ -13,7 +13,7 @@ public class DateInstanceMethodBaseGenerator : IMethodGenerator
 
     public string GetCSharpModelCode(string code, ExpressionType thisType, IReadOnlyList<string> parameters, bool IsInRecord)
     {
-        if(thisType.BaseType == ExpressionType.TypeId.DateTime)
+        if(thisType.BaseType == ExpressionType.TypeId.Date)
         {
             // instanceType must name a DateTime property, for example "Day", "Month" or
             // "DayOfYear".

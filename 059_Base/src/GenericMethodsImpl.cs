@@ -31,7 +31,7 @@ public static class FirstLastHelper
         // Builds a comma-separated list of quoted property base types in the original property
         // order: reversing first and then prepending each item restores the order. For properties
         // typed A, B, the result is "'A', 'B', " with a trailing comma and space.
-        string recordTypes = recordType.Properties.Reverse().Aggregate("", (acc, p) => "'" + p.Type.BaseType + "', " + acc);
+        string recordTypes = recordType.Properties.AsEnumerable().Reverse().Aggregate("", (acc, p) => "'" + p.Type.BaseType + "', " + acc);
         // The trailing ", " left by the aggregate ends up inside the brackets, giving e.g. "['A',
         // 'B', ]".
         string typeArguments = "[" + recordTypes + "]";
@@ -593,15 +593,11 @@ public class EmptyMethodGenerator : IMethodGenerator
         {
             case ExpressionType.TypeId.String:
             case ExpressionType.TypeId.Text:
-            case ExpressionType.TypeId.Int:
+            case ExpressionType.TypeId.Integer:
             case ExpressionType.TypeId.Decimal:
-            case ExpressionType.TypeId.Boolean:
-            case ExpressionType.TypeId.Enum:
-            case ExpressionType.TypeId.Object:
-            case ExpressionType.TypeId.Datetime:
-            // In C#, Bookmark is tested like a scalar field. The JavaScript side handles it
-            // separately with IsEmptyEnumeration.
-            case ExpressionType.TypeId.Bookmark:
+            case ExpressionType.TypeId.Bool:
+            case ExpressionType.TypeId.Enumeration:
+            case ExpressionType.TypeId.Date:
                 return utilityClassName + "IsNullOrEmptyField" + "(" + code + ")";
             // Lists are tested by their Count property, not through the utility class.
             case ExpressionType.TypeId.List: return code + ".Count == 0";
@@ -619,12 +615,11 @@ public class EmptyMethodGenerator : IMethodGenerator
         {
             case ExpressionType.TypeId.String:
             case ExpressionType.TypeId.Text:
-            case ExpressionType.TypeId.Int:
+            case ExpressionType.TypeId.Integer:
             case ExpressionType.TypeId.Decimal:
-            case ExpressionType.TypeId.Boolean:
-            case ExpressionType.TypeId.Enum:
-            case ExpressionType.TypeId.Object:
-            case ExpressionType.TypeId.Datetime:
+            case ExpressionType.TypeId.Bool:
+            case ExpressionType.TypeId.Enumeration:
+            case ExpressionType.TypeId.Date:
                 // Every scalar type, not only strings, goes through IsEmptyString on the
                 // JavaScript side.
                 return "Actions.IsEmptyString(" + code + (isInRecord ? ", recordArgs" : string.Empty) + ")";
@@ -635,8 +630,6 @@ public class EmptyMethodGenerator : IMethodGenerator
                 return "Actions.ListEmpty(" + code + ")";
             case ExpressionType.TypeId.Set:
                 return "Actions.IsEmptySet(" + code + (isInRecord ? ", recordArgs" : string.Empty) + ")";
-            case ExpressionType.TypeId.Bookmark:
-                return "Actions.IsEmptyEnumeration(" + code + (isInRecord ? ", recordArgs" : string.Empty) + ")";
         }
 
         // Reached for any base type not listed above.

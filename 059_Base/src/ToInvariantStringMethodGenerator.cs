@@ -7,10 +7,10 @@ public class ToInvariantStringMethodGenerator : IMethodGenerator
 {
     public string GetCSharpModelCode(string code, ExpressionType thisType, IReadOnlyList<string> parameters, bool IsInRecord)
     {
-        if (thisType.BaseType == ExpressionType.TypeId.DateTime)
+        if (thisType.BaseType == ExpressionType.TypeId.Date)
             return $@"({code}).ToString(""o"", CultureInfo.InvariantCulture)";
 
-        else if (thisType.BaseType == ExpressionType.TypeId.Decimal || thisType.BaseType == ExpressionType.TypeId.Long)
+        else if (thisType.BaseType == ExpressionType.TypeId.Decimal || thisType.BaseType == ExpressionType.TypeId.Integer)
         {
             return $@"({code}).ToString(CultureInfo.InvariantCulture)";
         }
@@ -20,7 +20,7 @@ public class ToInvariantStringMethodGenerator : IMethodGenerator
 
     public string GetJavaScriptCode(string code, ExpressionType thisType, IReadOnlyList<string> parameters, bool IsInRecord)
     {
-        if (thisType.BaseType == ExpressionType.TypeId.DateTime)
+        if (thisType.BaseType == ExpressionType.TypeId.Date)
         {
             // Shifting to offset 0 first makes the script output a UTC time in the same
             // seven-digit-fraction shape as "o".

@@ -7,7 +7,7 @@ public class WeekOfYearMethodGenerator : IMethodGenerator
 {
     public string GetCSharpModelCode(string code, ExpressionType thisType, IReadOnlyList<string> parameters, bool IsInRecord)
     {
-        if (thisType.BaseType == ExpressionType.TypeId.DateTime)
+        if (thisType.BaseType == ExpressionType.TypeId.Date)
         {
             // A new CultureInfo expression is emitted three times; the week rule and first day
             // both come from the configured culture.

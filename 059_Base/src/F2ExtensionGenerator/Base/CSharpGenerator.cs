@@ -103,7 +103,7 @@ public bool {0}_IsRequired {{ get {{ return {1}; }} }}
                         {
                             // Without a parent the range is left open: MinValue for a minimum,
                             // MaxValue for a maximum.
-                            string emptyVal = dateRangeAct.Type == Specification.Actions.SetDateRangeAction.DateRangeType.Min ? "DateTime.MinValue" : "DateTime.MaxValue";
+                            string emptyVal = dateRangeAct.Type == Specification.Actions.SetDateRangeAction.MinOrMax.Min ? "DateTime.MinValue" : "DateTime.MaxValue";
                             csExpr = string.Format("(Parent != null ? (" + csExpr + ") : (" + emptyVal + "))");
                         }
 

@@ -79,7 +79,7 @@ namespace F2ExtensionGenerator.Base
         public bool UnboundLambda(PrivaVia.F2.UIRules.Utility.ExpressionConversion.Expr.UnboundLambda l, IReadOnlyList<string> parameters, PrivaVia.F2.UIRules.AST.Expr<PrivaVia.F2.UIRules.PosInfo> expr)
         {
             // An unbound lambda cannot be walked, so the check fails instead of guessing.
-            throw new PrivaVia.F2.UIRules.Utility.EvaluationException($"Cannot evaluate unbound lambda expression '{expr}'.", null);
+            throw new PrivaVia.F2.UIRules.Utility.EvaluationException($"Cannot evaluate unbound lambda expression '{expr}'.");
         }
 
         public bool IfThenElse(PrivaVia.F2.UIRules.Utility.ExpressionConversion.Expr.IfThenElse ifElse, bool condition, PrivaVia.F2.UIRules.Utility.Types.BranchResult<bool> trueExpr, PrivaVia.F2.UIRules.Utility.Types.BranchResult<bool> falseExpr)

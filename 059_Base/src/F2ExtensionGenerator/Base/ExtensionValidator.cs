@@ -359,8 +359,8 @@ namespace F2ExtensionGenerator.Base
             {
                 if (!String.IsNullOrEmpty(page.VisibleExpr))
                 {
-                    Expr result = Parser.ParseAndConvert(page.VisibleExpr, SelfServiceExpressionConversion.SelfServiceExpressionConverterSettings, ext.IdentifierScope, StandardMethods.BuildRepository(), StandardClassTypes.BuildRepository());
-                    var listOfUsedFields = result.CalculateDependencies().Select(d => d.CompleteId).ToList();
+                    Expr result = ExpressionParser.ParseAndConvert(page.VisibleExpr, SelfServiceExpressionConversion.SelfServiceExpressionConverterSettings, ext.IdentifierScope, StandardMethods.BuildRepository(), StandardClassTypes.BuildRepository());
+                    var listOfUsedFields = result.CalculateDependencies(true).Select(d => d.CompleteId).ToList();
                     foreach (string propName in listOfUsedFields.Where(r => ext.IdentifierScope.IsProperty(r)))
                     {
                         // Finds the first page whose data or list fields use the property; no page
@@ -424,6 +424,16 @@ namespace F2ExtensionGenerator.Base
                                                     + "': '" + string.Join("', '", notAllDatafieldsUsedForAllListfields) + "'. All ListField Layouts for a List must contain the same Record Properties.");
             });
         }
+        public static void ValidateSenderContactProperties(SubmissionExtension ext)
+        {
+            var contact = ext.ContactProperties;
+            if (contact == null)
+                return;
+
+            var fields = new[] { contact.NameField, contact.EMailField, contact.FollowCaseOnlineField }.Concat(contact.AdditionalFields);
+            foreach (string field in fields.Where(f => !string.IsNullOrEmpty(f) && !ext.IdentifierScope.IsProperty(f)))
+                ext.ErrorHandler.handleError("The ContactProperties field '" + field + "' is not a property of the extension.");
+        }
         public static void ValidateReplies(SubmissionExtension ext)
         {
             if(ext.Layout == null)
@@ -454,16 +464,16 @@ namespace F2ExtensionGenerator.Base
                         continue;
                     }
 
-                    Property prop = ext.IdentifierScope.GetProperty(output.FieldName);
+                    Property prop = (Property)ext.IdentifierScope.GetProperty(output.FieldName);
                     // Only list-typed property outputs are checked; outputs to other fields or to
                     // non-properties are skipped.
-                    if (prop.Type.BaseType != ExpressionType.TypeId.ListType)
+                    if (prop.Type.BaseType != ExpressionType.TypeId.List)
                     {
                         continue;
                     }
 
                     List<PageInfo> lpi;
-                    ext.PropertyName2PageMapping.TryGetValue(new Layout.PropertyToPageMappingKey(output.FieldName), out lpi);
+                    ext.PropertyName2PageMapping.TryGetValue(new Layout.PropertyToPageMappingKey(output.FieldName, null), out lpi);
                     // A missing mapping entry leaves lpi null, and the default-empty call treats
                     // that as no pages, so the error is raised.
                     if (!lpi.DefaultEmpty().Any(page => page.PageNumber == webaction.PageNumber))
@@ -547,7 +557,7 @@ namespace F2ExtensionGenerator.Base
                     SelfServiceExpressionConversion.SelfServiceExpressionConverterSettings,
                     ext.IdentifierScope,
                     PrivaVia.F2.UIRules.Utility.Methods.StandardMethods.BuildRepository(),
-                    PrivaVia.F2.UIRules.Utility.Methods.StandardClassTypes.BuildRepository()),
+                    PrivaVia.F2.UIRules.Utility.Types.StandardClassTypes.BuildRepository()),
                 new JavaScriptExpressionGenerator(ext, false),
                 new JavaScriptExpressionGenerator.State());
 

@@ -435,7 +435,7 @@ namespace F2ExtensionGenerator.Base {
 				else
 					pages = validatorResult.ParentProperty.MyRecordType.InlineValidationPages
 										   .Where (p => p.InlineValidators.Any (iv => iv.ListName == ((IdentifierDefinition)validatorResult.ParentProperty).Name && iv.ValidatorName == validator.ValidatorName))
-										   .Select (p => p.PageNo);
+										   .Select (p => p.PageNumber);
 
 				// Pages 1 and 3 give "[1,3]". No matching page gives "[]".
 				string pagesAsString = "[" + string.Join (",", pages.Select (p => p.ToString ())) + "]";

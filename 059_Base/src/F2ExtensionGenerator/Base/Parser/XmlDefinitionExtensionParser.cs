@@ -162,12 +162,12 @@ namespace F2ExtensionGenerator.Base.Parser
                 }
                 else
                 {
-                    authMode = PrivaVia.F2.SelfService.Common.ExternalValidators.ExternalValidator.AuthorizationModeType.Secret;
+                    authMode = PrivaVia.F2.SelfService.Common.ExternalValidators.ExternalValidator.AuthorizationModeType.PlainText;
                     secret = v.Authorization?.SimpleSecret;
                 }
                 
 
-                extvs.Add(new Specification.ExternalValidators.ExternalValidator
+                extvs.Add(new PrivaVia.F2.SelfService.Common.ExternalValidators.ExternalValidator
                 {
                     Name = v.Name,
                     Format = v.Format,

@@ -305,7 +305,7 @@ namespace F2ExtensionGenerator.Base.Parser
                                     MaxValue = (double?)max,
                                 };
                                 break;
-                            case ExpressionType.TypeId.Real:
+                            case ExpressionType.TypeId.Double:
                                 rangeValidation = new DoubleRangeValidation()
                                 {
                                     MinValue = (double?)min,
@@ -506,7 +506,7 @@ namespace F2ExtensionGenerator.Base.Parser
         }
 
         private SetVisibleAction CreateSetVisibleActionFromVisibleAttribute(string propertyName,
-            XmlElement propertyElement, SubmissionExtension ext, Property parentProperty, bool isModifyingAction)
+            XmlElement propertyElement, SubmissionExtension ext, Property parentProperty, bool isModifyingAction = false)
         {
             string visExpr = GetOptionalAttributeValue(propertyElement, "Visible");
 

@@ -133,7 +133,7 @@ namespace F2ExtensionGenerator.Base.Parser
                 ExtensionValidator.VerifyExpressionType(ExpressionType.BoolType, page.VisibleExpr, ext,
                                                         "The visibility expression for page number " +
                                                         page.PageNumber.ToString() +
-                                                        (page.Title != null ? " with title '" + page.Title + "'" : ""));
+                                                        (page.Title != null ? " with title '" + page.Title + "'" : ""), null);
 
             ExtensionValidator.ValidatePageMinimaps(page, ext);
             return page;

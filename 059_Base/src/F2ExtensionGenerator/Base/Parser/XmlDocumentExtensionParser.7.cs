@@ -48,7 +48,7 @@ namespace F2ExtensionGenerator.Base.Parser {
 
       if (ext.IdentifierScope.IsProperty(name))
       {
-        Property property = ext.IdentifierScope.GetProperty(name);
+        Property property = (Property)ext.IdentifierScope.GetProperty(name);
         if (property is ListProperty)
           ErrorHandler.handleError("Attempted to define DataField for property with a List type: '" + name + "'. List type properties can only be used for the ListField element.)");
 
@@ -66,7 +66,7 @@ namespace F2ExtensionGenerator.Base.Parser {
       }
       else if (ext.IdentifierScope.IsVariable(name))
       {
-        if (ext.IdentifierScope.GetVariable(name).Type.BaseType == ExpressionType.TypeId.Blob || ext.IdentifierScope.GetVariable(name).Type.BaseType == ExpressionType.TypeId.Record)
+        if (ext.IdentifierScope.GetVariable(name).Type.BaseType == ExpressionType.TypeId.Document || ext.IdentifierScope.GetVariable(name).Type.BaseType == ExpressionType.TypeId.Record)
           ErrorHandler.handleError(String.Format("Cannot use variable '{0}'{1} of type '{2}' in a DataField.", name, isInTypeTemplate ? " in ListField '" + listParentProperty.Name : "", ext.IdentifierScope.GetVariable(name).Type.BaseType));
 
         // Variables are always rendered read-only, and any ReadOnly attribute on them is ignored.

@@ -111,7 +111,7 @@ namespace F2ExtensionGenerator.Base.Parser
                         NavigationsAllowed =
                             (NavigationsAllowedType)(navigationsAllowed != null
                                                          ? (int)(NavigationsAllowedType)Enum.Parse(typeof(NavigationsAllowedType), navigationsAllowed)
-                                                         : (int)NavigationsAllowedType.NotAllowed)
+                                                         : (int)NavigationsAllowedType.OnlyToPreviousPages)
                     };
                 return navigationPanel;
             }

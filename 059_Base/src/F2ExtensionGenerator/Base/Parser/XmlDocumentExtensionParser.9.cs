@@ -461,7 +461,7 @@ namespace F2ExtensionGenerator.Base.Parser
                     // action name reuses it.
                     if (!ext.IdentifierScope.IsVariable(name))
                     {
-                        var variable = new F2ExtensionGenerator.Base.Specification.Variables.Variable(name, "Auto", ExpressionType.BoolType, "bool", null, optional: true)
+                        var variable = new F2ExtensionGenerator.Base.Specification.Variables.Variable(name, "Auto", ExpressionType.BoolType, "bool", null)
                         {
                             Action = action
                         };

@@ -408,7 +408,7 @@ namespace F2ExtensionGenerator.Base.Parser
                 inlineValidator.AddAction(new RunInlineValidationAction(ext,
                                                                         inlineValidator.ValidatorName,
                                                                         inlineValidator.Expr,
-                                                                        inlineValidator.ForProperty));
+                                                                        inlineValidator.ForProperty, inlineValidator.ListName));
             }
 
             foreach(RecordType rt in ext.IdentifierScope.Records.Values.Cast<RecordType>())

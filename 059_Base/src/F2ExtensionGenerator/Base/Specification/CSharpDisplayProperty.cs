@@ -32,16 +32,14 @@ namespace F2ExtensionGenerator.Base.Specification
             {
                 // Booleans show a localized yes or an empty string, with no null check because the
                 // field is emitted as non-nullable.
-                case ExpressionType.TypeId.Boolean: return Name + " ? _( \"yes#display-field\") : \"\";";
+                case ExpressionType.TypeId.Bool: return Name + " ? _( \"yes#display-field\") : \"\";";
                 // If the translation key returns itself untranslated, the fixed "M/d/yyyy" format
                 // is used.
-                case ExpressionType.TypeId.DateTime: return WrapDisplayGetterExpressionInNullCheck(Name + ".Value.ToString(_(\"DefaultDateFormatCSharp\") == \"DefaultDateFormatCSharp\" ? \"M/d/yyyy\" : _(\"DefaultDateFormatCSharp\"))");
-                case ExpressionType.TypeId.LargeText:
-                case ExpressionType.TypeId.MediumText:
-                case ExpressionType.TypeId.SmallText:
+                case ExpressionType.TypeId.Date: return WrapDisplayGetterExpressionInNullCheck(Name + ".Value.ToString(_(\"DefaultDateFormatCSharp\") == \"DefaultDateFormatCSharp\" ? \"M/d/yyyy\" : _(\"DefaultDateFormatCSharp\"))");
+                case ExpressionType.TypeId.Text:
                 case ExpressionType.TypeId.String:
                     return WrapDisplayGetterExpressionInNullCheck(Name + ".ToString()");
-                case ExpressionType.TypeId.Int: return WrapDisplayGetterExpressionInNullCheck(Name + ".Value.ToString(UIDataFormats.IntFormat.FormatString)");
+                case ExpressionType.TypeId.Integer: return WrapDisplayGetterExpressionInNullCheck(Name + ".Value.ToString(UIDataFormats.IntFormat.FormatString)");
                 case ExpressionType.TypeId.Decimal: return WrapDisplayGetterExpressionInNullCheck(Name + ".Value.ToString(UIDataFormats.DecimalFormat.FormatString)");
                 case ExpressionType.TypeId.Double: return WrapDisplayGetterExpressionInNullCheck(Name + ".Value.ToString(UIDataFormats.DoubleFormat.FormatString)");
                 case ExpressionType.TypeId.Set:
@@ -57,10 +55,6 @@ namespace F2ExtensionGenerator.Base.Specification
                     // throws.
                     return WrapDisplayGetterExpressionInNullCheck("ModelLocalizationUtility.LocalizedEnumDisplayName(" + Name + ".GetType().GetMember(" + Name + ".ToString())[0].GetCustomAttribute<DescriptionAttribute>().Description, \"" + extensionName + "\", \"" + enumTypeName + "\", " + Name + ".GetType().GetMember(" + Name + ".ToString())[0].Name)");
                 // These types have no display form and always render empty.
-                case ExpressionType.TypeId.DateInterval: return "string.Empty";
-                case ExpressionType.TypeId.Capacity: return "string.Empty";
-                case ExpressionType.TypeId.Lookup: return "string.Empty";
-                case ExpressionType.TypeId.Object: return "string.Empty";
                 default: throw new ParserException(string.Format("{0} cannot generate code for: {1} = {2}", "CreateDisplayGetterExpression", "Type", Type));
             }
         }

@@ -20,7 +20,7 @@ namespace F2ExtensionGenerator.Base.Specification
 		{
 			get
 			{
-				return Name.BlanketIdProperty();
+				return PrivaVia.F2.SelfService.Common.MinimapUtil.BlanketIdProperty(Name);
 			}
 		}
 

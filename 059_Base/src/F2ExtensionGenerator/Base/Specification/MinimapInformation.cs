@@ -11,7 +11,7 @@ namespace F2ExtensionGenerator.Base.Specification
 	{
 		public string Name { get; }
 
-		public string NameProperty { get => Name.BlanketIdProperty(); }
+		public string NameProperty { get => PrivaVia.F2.SelfService.Common.MinimapUtil.BlanketIdProperty(Name); }
 
 		public string MinimapId { get; }
 

@@ -153,7 +153,7 @@ namespace F2ExtensionGenerator.Base.Specification
       // Reference sets and parts lists are never reported as settable, even when a setvalue
       // action, map, web action or dropdown targets them.
       HashSet<ExpressionType.TypeId> unsupportedSetValueTypes =
-          new HashSet<ExpressionType.TypeId>() { ExpressionType.TypeId.ReferenceSetType, ExpressionType.TypeId.PartsListType };
+          new HashSet<ExpressionType.TypeId>() { ExpressionType.TypeId.Reference, ExpressionType.TypeId.List };
 
       // Only top-level properties are considered; record properties and variables never appear in
       // the settable list.
@@ -324,7 +324,7 @@ namespace F2ExtensionGenerator.Base.Specification
         DefaultValuesBuilder = defaultValuesBuilder,
         WebActionInitialization = webActions,
         AutoCompleteInitialization = autoCompletes,
-        LastPageCanModifyProductExpression = LastPageCanModifyProductExpression.TrueToString(),
+        LastPageCanModifyProductExpression = LastPageCanModifyProductExpression ? "true" : "false",
         ListOnLoadHandlers = listOnLoadHandlers,
       };
 

@@ -54,7 +54,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             var prefix = useRecordIdentifier ? RecordIdentifierPrefix : IdentifierPrefix;
 
             var idName = GetPropertyName(id);
-            if (type.BaseType == ExpressionType.TypeId.DocumentType)
+            if (type.BaseType == ExpressionType.TypeId.Document)
             {
                 // Document lookups always read the Documents collection through IdentifierPrefix,
                 // even for record-local names; only the record Guid uses the record prefix, so one

@@ -119,7 +119,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             {
                 return new Result(id.Item, new ExpressionType(id.Info.Type.BaseType));
             }
-            else if (id.Info.Type.BaseType == BaseType.EnumDefinitionType)
+            else if (id.Info.Type.BaseType == BaseType.EnumerationType)
             {
                 // Enum type names are qualified with the model class when one is given, e.g.
                 // "Order" + "Status" gives "Order.Status".
@@ -135,10 +135,6 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             {
                 var name = GetCSharpName(id.Item, id.Info.Type);
                 return new Result(name, id.Info.Type);
-            }
-            else if (id.Info.Type.BaseType == BaseType.MacroIdType)
-            {
-                return new Result(id.Item, id.Info.Type);
             }
             else if (id.Info.Identifier is PrivaVia.F2.UIRules.Utility.IdentifierType)
             {
@@ -173,7 +169,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             {
                 // Enum to string or macro name is converted through a helper, and a null result
                 // becomes the empty string.
-                if ((resultType.BaseType == BaseType.StringType || resultType.BaseType == BaseType.MacroNameType) && operand.Type.BaseType == BaseType.EnumType)
+                if (resultType.BaseType == BaseType.String && operand.Type.BaseType == BaseType.Enumeration)
                 {
                     code = $"(CSharpExpressionsUtility.ToString({code}) ?? \"\")";
                 }
@@ -185,20 +181,20 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
                 {
                     switch (c.Info.Type.BaseType)
                     {
-                        case BaseType.PhoneNumberType:
+                        case BaseType.PhoneNumber:
                             code = "new PhoneNumber(" + code + ", CommonAppSettings.DefaultPhoneCountryCode)";
                             break;
-                        case BaseType.EmailType:
+                        case BaseType.EMail:
                             code = "new EMail(" + code + ")";
                             break;
-                        case BaseType.EnumType:
+                        case BaseType.Enumeration:
                             // The operand is evaluated at generation time with empty variables, so
                             // this branch works only when the operand is a constant; the value
                             // becomes an @-escaped enum member name.
                             var enumName = ((object)c.Item1.Evaluate(new Dictionary<string, object>(), new MethodRepository(), new ClassTypeRepository()));
                             code = $"@{(c.Info.Type as EnumerationType).Name}.@{enumName}";
                             break;
-                        case BaseType.PropertySetType:
+                        case BaseType.Set:
                             var enumValue = ((object)c.Item1.Evaluate(new Dictionary<string, object>(), new MethodRepository(), new ClassTypeRepository()));
                             // A comma list such as "A, B" becomes "new XSet() { A = true, B = true
                             // }"; each part is trimmed and used as a member name.
@@ -223,9 +219,9 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             string operatorString;
             if (u.Item1 == UnaryOperator.Not)
                 operatorString = "!";
-            else if (u.Item1 == UnaryOperator.Plus)
+            else if (u.Item1 == UnaryOperator.UPlus)
                 operatorString = "+";
-            else if (u.Item1 == UnaryOperator.Minus)
+            else if (u.Item1 == UnaryOperator.UMinus)
                 operatorString = "-";
             else
                 throw new InvalidOperationException(string.Format("Unexpected unary operator ({0})", u.Item1));
@@ -240,29 +236,29 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             var op2 = GetDefaultValueCode(right.Code, right.Type);
 
             string operatorString;
-            if (b.Item2 == BinaryOperator.BoolAnd)
+            if (b.Item2 == BinaryOperator.And)
                 operatorString = "&&";
-            else if (b.Item2 == BinaryOperator.BoolOr)
+            else if (b.Item2 == BinaryOperator.Or)
                 operatorString = "||";
-            else if (b.Item2 == BinaryOperator.Equals)
+            else if (b.Item2 == BinaryOperator.Equal)
                 operatorString = "==";
-            else if (b.Item2 == BinaryOperator.NotEquals)
+            else if (b.Item2 == BinaryOperator.NotEqual)
                 operatorString = "!=";
-            else if (b.Item2 == BinaryOperator.GreaterThan)
+            else if (b.Item2 == BinaryOperator.Greater)
                 operatorString = ">";
-            else if (b.Item2 == BinaryOperator.GreaterThanOrEqual)
+            else if (b.Item2 == BinaryOperator.GreaterOrEqual)
                 operatorString = ">=";
-            else if (b.Item2 == BinaryOperator.LessThan)
+            else if (b.Item2 == BinaryOperator.Less)
                 operatorString = "<";
-            else if (b.Item2 == BinaryOperator.LessThanOrEqual)
+            else if (b.Item2 == BinaryOperator.LessOrEqual)
                 operatorString = "<=";
             else if (b.Item2 == BinaryOperator.Plus)
                 operatorString = "+";
             else if (b.Item2 == BinaryOperator.Minus)
                 operatorString = "-";
-            else if (b.Item2 == BinaryOperator.Multiplication)
+            else if (b.Item2 == BinaryOperator.Mult)
                 operatorString = "*";
-            else if (b.Item2 == BinaryOperator.Divide)
+            else if (b.Item2 == BinaryOperator.Div)
                 operatorString = "/";
             else
                 throw new InvalidOperationException(string.Format("Unexpected binary operator '{0}'", b.Item2));
@@ -387,7 +383,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
         /// </summary>
         protected virtual string GetCSharpName(string id, ExpressionType type, bool applyDefaultValue = true)
         {
-            if (type.BaseType == ExpressionType.TypeId.DocumentType)
+            if (type.BaseType == ExpressionType.TypeId.Document)
             {
                 if (IsInRecord)
                     return "CSharpExpressionsUtility.GetDocumentMeta(__Model.Documents, \"" + id + "\", Record__Guid)";
@@ -418,17 +414,17 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
         {
             switch (expressionType.BaseType)
             {
-                case ExpressionType.TypeId.IntegerType:
+                case ExpressionType.TypeId.Integer:
                     return "DefaultValues.CoerceInt(" + code + ")";
-                case ExpressionType.TypeId.DoubleType:
+                case ExpressionType.TypeId.Double:
                     return "DefaultValues.CoerceDouble(" + code + ")";
-                case ExpressionType.TypeId.DecimalType:
+                case ExpressionType.TypeId.Decimal:
                     return "DefaultValues.CoerceDecimal(" + code + ")";
-                case ExpressionType.TypeId.DateType:
+                case ExpressionType.TypeId.Date:
                     return "DefaultValues.CoerceDateTime(" + code + ")";
-                case ExpressionType.TypeId.TimeSpanType:
+                case ExpressionType.TypeId.TimeSpan:
                     return "DefaultValues.CoerceTimeSpan(" + code + ")";
-                case ExpressionType.TypeId.StringType:
+                case ExpressionType.TypeId.String:
                     return "DefaultValues.CoerceString(" + code + ")";
                 default:
                     return code;

@@ -97,7 +97,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             // The base type name is passed to the runtime helper as a string so it can pick a
             // default or convert the value.
             var def = id.Info.Type.BaseType.ToString();
-            if (id.Info.Type.BaseType == ExpressionType.TypeId.Enumeration || id.Info.Type.BaseType == ExpressionType.TypeId.Source) return $"'{id.Item}'"; // for enumerations and sources, the identifier is simply the name of the item
+            if (id.Info.Type.BaseType == ExpressionType.TypeId.Enumeration || id.Info.Type.BaseType == ExpressionType.TypeId.EnumerationType) return $"'{id.Item}'"; // for enumerations and sources, the identifier is simply the name of the item
             var getValueArgs = $"'{id.Item}', '{def}'" + (PropertyIsInList ? ", recordArgs" : string.Empty);
             // Example: field "Age" of type Integer outside a list becomes
             // Actions.GetValueOrDefaultOf('Age', 'Integer').
@@ -118,9 +118,9 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             string op;
             if (u.Item1 == Expr.Unary.UnaryOperator.Not)
                 op = "!";
-            else if (u.Item1 == Expr.Unary.UnaryOperator.Positive)
+            else if (u.Item1 == Expr.Unary.UnaryOperator.UPlus)
                 op = "+";
-            else if (u.Item1 == Expr.Unary.UnaryOperator.Negative)
+            else if (u.Item1 == Expr.Unary.UnaryOperator.UMinus)
                 op = "-";
             else
                 throw new InvalidOperationException($"Unexpected unary operator ({u.Item1})");
@@ -149,16 +149,16 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
                 op = ">";
             else if (b.Item2 == Expr.Binary.BinaryOperator.GreaterOrEqual)
                 op = ">=";
-            else if (b.Item2 == Expr.Binary.BinaryOperator.Lesser)
+            else if (b.Item2 == Expr.Binary.BinaryOperator.Less)
                 op = "<";
-            else if (b.Item2 == Expr.Binary.BinaryOperator.LesserOrEqual)
+            else if (b.Item2 == Expr.Binary.BinaryOperator.LessOrEqual)
                 op = "<=";
             else if (b.Item2 == Expr.Binary.BinaryOperator.Plus)
             {
                 op = "+";
                 // Unless the result is a string, both sides are forced through Number() so that
                 // '+' adds rather than concatenates values that arrive as strings.
-                if (b.Info.Type.BaseType != ExpressionType.TypeId.String && b.Info.Type.BaseType != ExpressionType.TypeId.StringX)
+                if (b.Info.Type.BaseType != ExpressionType.TypeId.String && b.Info.Type.BaseType != ExpressionType.TypeId.Text)
                 {
                     l = "Number(" + l + ")";
                     r = "Number(" + r + ")";
@@ -166,9 +166,9 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             }
             else if (b.Item2 == Expr.Binary.BinaryOperator.Minus)
                 op = "-";
-            else if (b.Item2 == Expr.Binary.BinaryOperator.Multiply)
+            else if (b.Item2 == Expr.Binary.BinaryOperator.Mult)
                 op = "*";
-            else if (b.Item2 == Expr.Binary.BinaryOperator.Divide)
+            else if (b.Item2 == Expr.Binary.BinaryOperator.Div)
             {
                 op = "/";
                 // Integer divided by integer is truncated to keep integer semantics, e.g. 7 / 2
@@ -262,7 +262,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             // Builds a list of the record's property type names in declaration order, e.g. a
             // record of String, String, Date gives "'String', 'String', 'Date', " inside the
             // brackets.
-            var q = recordType.Properties.Reverse().Aggregate("", (acc, p) => $"'{p.Type.BaseType.ToString()}', {acc}");
+            var q = recordType.Properties.AsEnumerable().Reverse().Aggregate("", (acc, p) => $"'{p.Type.BaseType.ToString()}', {acc}");
             var q2 = $"[{q}]";
             // Only the first index argument is used.
             return $"Actions.ListIndex({identifierString}, {q2}, {parameters.First()(input)})";

@@ -39,7 +39,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
         {
             if (Expression is UnboundLambda lambda)
             {
-                var srcParser = new ExpressionConverter(IdentifierInfo.IdentifierScope, StandardMethods.BuildRepository(), StandardClassTypes.BuildRepository(), settings: SelfServiceExpressionConversion.SelfServiceExpressionConverterSettings);
+                var srcParser = new ExpressionConverter(IdentifierInfo.IdentifierScope, StandardMethods.BuildRepository(), StandardClassTypes.BuildRepository(), null, settings: SelfServiceExpressionConversion.SelfServiceExpressionConverterSettings);
                 var resolvedExpressions = srcParser.BindLambdaParameters(lambda, new List<ExpressionType>
                     {
                         // first parameter is the value in the record

@@ -180,7 +180,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
 
             //Add property visibility expression
             if (PropertyHasVisibilityExpression)
-                base_list.Add(new Identifier(PropertyName));
+                base_list.Add(new Identifier(PropertyName, null));
 
             return base_list;
         }

@@ -17,6 +17,8 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
     /// </summary>
     public class SetItemsCombinedVisibleAction : Action
     {
+        private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(SetItemsCombinedVisibleAction));
+
         public override string ElementName
         {
             get { return "ItemVisible"; }

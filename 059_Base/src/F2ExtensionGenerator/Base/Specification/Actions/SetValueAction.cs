@@ -214,7 +214,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             // throws here.
             if (ModifierFormat == "{expr}")
             {
-                valueArg = type.BaseType == ExpressionType.TypeId.Int64 ? "ValueExpr.FormatInt(tmp)" :
+                valueArg = type.BaseType == ExpressionType.TypeId.Integer ? "ValueExpr.FormatInt(tmp)" :
                     type.BaseType == ExpressionType.TypeId.Decimal ? "ValueExpr.FormatDecimal(tmp)" :
                     type.BaseType == ExpressionType.TypeId.Double ? "ValueExpr.FormatDouble(tmp)" :  
                     "tmp";

@@ -180,7 +180,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
                     PrivaVia.F2.SelfService.Common.SelfServiceExpressionConversion.SelfServiceExpressionConverterSettings,
                     IdentifierInfo.IdentifierScope,
                     PrivaVia.F2.UIRules.Utility.Methods.StandardMethods.BuildRepository(),
-                    PrivaVia.F2.UIRules.Utility.Methods.StandardClassTypes.BuildRepository(),
+                    PrivaVia.F2.UIRules.Utility.Types.StandardClassTypes.BuildRepository(),
                     null);
 
                 ExtensionValidator.VerifyExpressionType(ExpressionType.BoolType, expr, errorContext, IdentifierInfo.IdentifierScope);

@@ -88,7 +88,7 @@ namespace F2ExtensionGenerator.Base.Specification.Properties
         {
             switch (type.BaseType)
             {
-                case ExpressionType.TypeId.Boolean: return "false";
+                case ExpressionType.TypeId.Bool: return "false";
                 case ExpressionType.TypeId.TimeSpan: return "TimeSpan.Zero";
                 default: return "null";
             }

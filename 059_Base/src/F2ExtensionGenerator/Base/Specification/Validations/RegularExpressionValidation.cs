@@ -34,6 +34,6 @@ namespace F2ExtensionGenerator.Base.Specification.Validations
         /// Only plain strings and user-name strings take a pattern.
         /// </summary>
         public static bool AllowedForBaseType(PrivaVia.F2.UIRules.Utility.Types.ExpressionType type) =>
-    (type.BaseType == PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.String || type.BaseType == PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.UserNameString);
+    (type.BaseType == PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.String || type.BaseType == PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Text);
     }
 }

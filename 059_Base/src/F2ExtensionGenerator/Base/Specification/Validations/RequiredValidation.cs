@@ -60,6 +60,6 @@ namespace F2ExtensionGenerator.Base.Specification.Validations
         /// Booleans and sets cannot be required.
         /// </summary>
         public static bool AllowedForBaseType(ExpressionType type) =>
-          type.BaseType != ExpressionType.TypeId.Boolean && type.BaseType != ExpressionType.TypeId.Set;
+          type.BaseType != ExpressionType.TypeId.Bool && type.BaseType != ExpressionType.TypeId.Set;
     }
 }

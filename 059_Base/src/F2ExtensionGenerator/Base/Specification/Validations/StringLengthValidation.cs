@@ -33,6 +33,6 @@ namespace F2ExtensionGenerator.Base.Specification.Validations
         }
 
         public static bool AllowedForBaseType(ExpressionType type) =>
-                  (type.BaseType == ExpressionType.TypeId.String || type.BaseType == ExpressionType.TypeId.UserNameString);
+                  (type.BaseType == ExpressionType.TypeId.String || type.BaseType == ExpressionType.TypeId.Text);
     }
 }
