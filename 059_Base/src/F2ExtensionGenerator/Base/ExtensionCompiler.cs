@@ -116,11 +116,7 @@ namespace F2ExtensionGenerator.Base
                 "System.Core.dll", 
                 "System.Xml.dll", 
                 "netstandard.dll", 
-                Configuration.LibrariesDirectory + "\\F2ExtensionGenerator.Base.dll", 
-                Configuration.LibrariesDirectory + "\\PrivaVia.F2.SelfService.Common.dll",
                 Configuration.LibrariesDirectory + "\\PrivaVia.dll",
-                Configuration.LibrariesDirectory + "\\PrivaVia.F2.UIRules.dll",
-                Configuration.LibrariesDirectory + "\\PrivaVia.F2.UIRules.Utility.dll",
                 Configuration.LibrariesDirectory + "\\Newtonsoft.Json.dll"
             }; 
 

@@ -34,7 +34,7 @@ namespace PrivaVia.F2.SelfService.SelfServiceValidator
             {
                 BaseDirectory = baseDir,
                 CollectAllErrors = true,
-                XsdFilepath = FileUtils.MapPathToBaseDir(ConfigurationManager.AppSettings["SchemaFile"])
+                XsdFilepath = FileUtils.MapPathToBaseDir(AppSettingsProvider.Get("SchemaFile"))
             };
 
             // Reader settings are built once from the schema and shared by every file parsed.

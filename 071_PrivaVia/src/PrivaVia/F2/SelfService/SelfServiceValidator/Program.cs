@@ -41,6 +41,8 @@ namespace PrivaVia.F2.SelfService.SelfServiceValidator
             AppSettingsProvider.Initialize(ConfigurationManager.AppSettings);
             Log4netInitializer.Initialize();
             Log4NetConfiguration.Configure(null);
+            // A copy, because Mono's app settings are read-only and the arguments overwrite them.
+            AppSettingsProvider.Initialize(new System.Collections.Specialized.NameValueCollection(ConfigurationManager.AppSettings));
 
             // The first argument is a settings file whose appSettings entries overwrite the loaded
             // ones; later arguments then override specific keys.
@@ -55,22 +57,22 @@ namespace PrivaVia.F2.SelfService.SelfServiceValidator
                     string key = app.Attribute("key").Value;
                     string value = app.Attribute("value").Value;
 
-                    ConfigurationManager.AppSettings[key] = value;
+                    AppSettingsProvider.Set(key, value);
                 }   
             }
             if (args.Length >= 2)
-                ConfigurationManager.AppSettings["ExtensionDir"] = args[1];
+                AppSettingsProvider.Set("ExtensionDir", args[1]);
             if (args.Length >= 3)
-                ConfigurationManager.AppSettings["LocalizeFileDir"] = args[2];
+                AppSettingsProvider.Set("LocalizeFileDir", args[2]);
             if (args.Length >= 4)
-                ConfigurationManager.AppSettings["SchemaFile"] = args[3];
+                AppSettingsProvider.Set("SchemaFile", args[3]);
 
             // The default language is set only when the setting is missing or empty.
-            if (string.IsNullOrEmpty(ConfigurationManager.AppSettings["LocalizeDefaultLanguageId"]))
-                ConfigurationManager.AppSettings["LocalizeDefaultLanguageId"] = "da-DK";
+            if (string.IsNullOrEmpty(AppSettingsProvider.Get("LocalizeDefaultLanguageId")))
+                AppSettingsProvider.Set("LocalizeDefaultLanguageId", "da-DK");
 
             FileLocalizer.Default =
-                new FileLocalizer(FileUtils.MapPathToBaseDir(ConfigurationManager.AppSettings["LocalizeFileDir"]));
+                new FileLocalizer(FileUtils.MapPathToBaseDir(AppSettingsProvider.Get("LocalizeFileDir")));
 
             // The logger is created last, after the log4net configuration is in place.
             Logger = LogManager.GetLogger(typeof(Program));
