@@ -151,7 +151,7 @@ namespace F2ExtensionGenerator.Base.Parser
             var filepath = Path.Combine(Configuration.BaseDirectory, filename);
             // The extension name is taken from the file's spelling on disk, because it must be a
             // valid identifier and becomes a class name.
-            var extName = GetFilenameAsItIsOnDisc(Configuration.BaseDirectory + "\\" + filename);
+            var extName = GetFilenameAsItIsOnDisc(filepath);
             return Parse(settings => XmlReader.Create(filepath, settings), extName, xmlReaderSettings);
         }
 

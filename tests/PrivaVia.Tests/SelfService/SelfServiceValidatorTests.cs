@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using PrivaVia.F2.SelfService.SelfServiceValidator;
+using PrivaVia.Utility;
+using Xunit;
+
+namespace PrivaVia.Tests.SelfService
+{
+    [Collection("AppSettingsProvider")]
+    public class SelfServiceValidatorTests
+    {
+        [Fact]
+        public void Validator_reports_the_valid_and_the_invalid_extension_of_a_folder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ssvalidator-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "Order.config"),
+                "<F2Extension xmlns=\"http://privavia.com/f2extension-generator/schema/\"><Title>Order</Title><Web><PageTitle>Order</PageTitle></Web>" +
+                "<Properties><Property Name=\"Quantity\" Type=\"Int\" Title=\"Quantity\" /></Properties>" +
+                "<Layout><Page Title=\"First\"><DataField Name=\"Quantity\" /></Page></Layout></F2Extension>");
+            // An expression that names a property the form does not have.
+            File.WriteAllText(Path.Combine(dir, "Broken.config"),
+                "<F2Extension xmlns=\"http://privavia.com/f2extension-generator/schema/\"><Title>Broken</Title><Web><PageTitle>Broken</PageTitle></Web>" +
+                "<Properties><Property Name=\"Quantity\" Type=\"Int\" Title=\"Quantity\" /></Properties>" +
+                "<Layout><Page Title=\"First\" Visible=\"Missing &gt; 2\"><DataField Name=\"Quantity\" /></Page></Layout></F2Extension>");
+            File.WriteAllText(Path.Combine(dir, "web.config"), "<configuration />");
+            AppSettingsProvider.Initialize(new NameValueCollection { ["ExtensionDir"] = dir, ["SchemaFile"] = "Schema/F2ExtensionGenerator.xsd" });
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                new ParsingUtility().CheckParsing();
+            }
+            finally
+            {
+                Console.SetOut(console);
+                Directory.Delete(dir, true);
+            }
+
+            string report = output.ToString().Replace("\r\n", "\n");
+            Assert.Contains("<File Name=\"Order.config\">\n      <Errors />", report);
+            Assert.Contains("<File Name=\"Broken.config\">\n      <Errors>\n        <Error>", report);
+            Assert.Contains("The identifier 'Missing' was not a known identifier.", report);
+            Assert.DoesNotContain("web.config", report);
+        }
+    }
+}
