@@ -13,5 +13,5 @@ public class GetDataFromCPRArgs
     /// <summary>
     /// Filter for loading party.
     /// </summary>
-    public ActiveFilterType ActiveFilter { get; set; }
+    public EsdhPartySearchArguments.ActiveFilterType ActiveFilter { get; set; }
 }

@@ -258,4 +258,60 @@ namespace PrivaVia.Product.F2.Common.PartyProperties.Args
         public override string GetFieldName() => "synchronizationkey";
         public override void SetPropertyOn(EsdhParty party) => party.SynchronizationKey = Value;
     }
+    public class PartyPropertyPhoneArg : PartyPropertyTextFieldArg
+    {
+        public override string GetFieldName() => "phone";
+        public override void SetPropertyOn(EsdhParty party) => party.Phone = Value;
+    }
+    public class PartyPropertyPrivatePhoneArg : PartyPropertyTextFieldArg
+    {
+        public override string GetFieldName() => "privatephone";
+        public override void SetPropertyOn(EsdhParty party) => party.PrivatePhone = Value;
+    }
+    public class PartyPropertyPostageGroupArg : PartyPropertyTextFieldArg
+    {
+        public override string GetFieldName() => "postagegroup";
+        public override void SetPropertyOn(EsdhParty party) => party.PostageGroup = Value;
+    }
+    public class PartyPropertyPostalCodeArg : PartyPropertyTextFieldArg
+    {
+        public override string GetFieldName() => "postalcode";
+        public override void SetPropertyOn(EsdhParty party) => party.PostalCode = Value;
+    }
+    /// <summary>
+    /// The doc id of the party that replaces this one; null clears it.
+    /// </summary>
+    public class PartyPropertyReplacedByArg : PartyPropertyArgBase
+    {
+        public int? Value { get; set; }
+        public override string GetFieldName() => "replacedby";
+        public override void SetPropertyOn(EsdhParty party) => party.DocReplacedByDocId = Value;
+    }
+    public class PartyPropertyTelefaxArg : PartyPropertyTextFieldArg
+    {
+        public override string GetFieldName() => "telefax";
+        public override void SetPropertyOn(EsdhParty party) => party.Telefax = Value;
+    }
+    /// <summary>
+    /// A user's cpr number is kept in the party's CVRCPR, like the cvrcpr field.
+    /// </summary>
+    public class PartyPropertyUserCprArg : PartyPropertyTextFieldArg
+    {
+        public override string GetFieldName() => "cvrcpr";
+        public override void SetPropertyOn(EsdhParty party) => party.CVRCPR = Value;
+    }
+    /// <summary>
+    /// The username is the employee's login, saved by the service apart from the party, so applying
+    /// it to a party throws NotSupportedException.
+    /// </summary>
+    public class PartyPropertyUsernameArg : PartyPropertyTextFieldArg
+    {
+        public override string GetFieldName() => "username";
+        public override void SetPropertyOn(EsdhParty party) { throw new NotSupportedException(); }
+    }
+    public class PartyPropertyWebArg : PartyPropertyTextFieldArg
+    {
+        public override string GetFieldName() => "web";
+        public override void SetPropertyOn(EsdhParty party) => party.Web = Value;
+    }
 }

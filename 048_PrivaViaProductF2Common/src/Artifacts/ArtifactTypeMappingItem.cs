@@ -1,0 +1,6 @@
+namespace PrivaVia.Product.F2.Common.Artifacts
+{
+    public class ArtifactTypeMappingItem
+    {
+    }
+}
