@@ -66,6 +66,10 @@ namespace PrivaVia.Tests.Bus
                 array.SetValue(Sample(type.GetElementType(), depth + 1), 0);
                 return array;
             }
+            // A typed id (such as MeetingId) has only a constructor taking its value.
+            var valueConstructor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == 1);
+            if (depth <= 3 && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) == null && valueConstructor != null)
+                return valueConstructor.Invoke(new[] { Sample(valueConstructor.GetParameters()[0].ParameterType, depth + 1) });
             if (depth > 3 || type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null) return type.IsValueType ? Activator.CreateInstance(type) : null;
 
             var instance = Activator.CreateInstance(type);
