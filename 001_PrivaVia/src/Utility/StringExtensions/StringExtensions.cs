@@ -39,9 +39,7 @@ namespace PrivaVia.Utility.StringExtensions
         }
 
         public static bool Contains(this string source, string toCheck, StringComparison comparison)
-        {
-            return source != null && toCheck != null && source.IndexOf(toCheck, comparison) >= 0;
-        }
+            => PrivaVia.StringUtility.Utility.Contains(source, toCheck, comparison);
 
         public static string Join<T>(this IEnumerable<T> values, string separator) => string.Join(separator, values);
 
