@@ -700,7 +700,17 @@ namespace PrivaVia.Windows.FileHandling
                 if (Directory.Exists(Path.GetDirectoryName(fileName)))
                     return false;
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
-                var stream = new FileStream(fileName, FileMode.CreateNew, fileAccess, shareAccess, 4096, options);
+                FileStream stream;
+                try
+                {
+                    stream = new FileStream(fileName, FileMode.CreateNew, fileAccess, shareAccess, 4096, options);
+                }
+                catch (DirectoryNotFoundException)
+                {
+                    // Directory and file are two steps here: another process's cleanup may take the
+                    // new, still empty directory in between, which counts as a name collision too.
+                    return false;
+                }
                 GC.SuppressFinalize(stream); // the handle outlives the stream
                 fileHandle = new SafeFileHandle(stream.SafeFileHandle.DangerousGetHandle(), true);
                 return true;
