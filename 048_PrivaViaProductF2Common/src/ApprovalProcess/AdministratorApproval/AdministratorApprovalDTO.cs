@@ -76,6 +76,13 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval
         }
 
         /// <summary>
+        /// The template of the role under control, set by the server when it finds the role controlled.
+        /// </summary>
+        public long ApprovalProcessTemplateId { get; set; }
+
+        public override long GetApprovalProcessTemplateId() => ApprovalProcessTemplateId;
+
+        /// <summary>
         /// Format {1} appears twice; arguments are current user, role name, user name and unit
         /// title in that order.
         /// </summary>
@@ -104,6 +111,13 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval
         public ControlledUnitMembership(MembershipObject membership) : base(membership)
         {
         }
+
+        /// <summary>
+        /// The template of the unit under control, set by the server when it finds the unit controlled.
+        /// </summary>
+        public long ApprovalProcessTemplateId { get; set; }
+
+        public override long GetApprovalProcessTemplateId() => ApprovalProcessTemplateId;
 
         /// <summary>
         /// Unlike the role text, {3} (the unit title) is not quoted in its first use.
