@@ -94,6 +94,6 @@ namespace F2ExtensionGenerator.Base.Specification.Properties
             }
         }
 
-        protected static string EscapeForCSharpString(string s) => PrivaVia.StringUtility.Utility.EscapeForCSharpString(s);
+        protected static string EscapeForCSharpString(string s) => Layouts.Base.EscapeForCSharpString(s);
     }
 }

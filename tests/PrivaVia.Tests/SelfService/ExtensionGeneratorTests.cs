@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using F2ExtensionGenerator.Base;
+using F2ExtensionGenerator.Base.Parser;
+using F2ExtensionGenerator.Base.Specification;
+using Xunit;
+
+namespace PrivaVia.Tests.SelfService
+{
+    [Collection("AppSettingsProvider")]
+    public class ExtensionGeneratorTests
+    {
+        [Fact]
+        public void A_form_definition_is_generated_to_CSharp_and_JavaScript_and_its_compiled_model_validates_with_the_common_attributes()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ssgenerator-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var cfg = new GeneratorConfiguration { BaseDirectory = dir, CollectAllErrors = true, XsdFilepath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "F2ExtensionGenerator.xsd") };
+                string file = Path.Combine(dir, "Order.config");
+                File.WriteAllText(file,
+                    "<F2Extension xmlns=\"http://privavia.com/f2extension-generator/schema/\"><Title>Order \"A\"</Title><Web><PageTitle>Order</PageTitle></Web>" +
+                    "<Properties><Property Name=\"Quantity\" Type=\"Int\" Title=\"Quantity\"><Required Expr=\"true\" /></Property>" +
+                    "<Property Name=\"Note\" Type=\"String\" Title=\"Note\"><Required Expr=\"Quantity &gt; 2\" /></Property></Properties>" +
+                    "<Layout><Page Title=\"First\"><StackPanel><DataField Name=\"Quantity\" /><DataField Name=\"Note\" /></StackPanel></Page></Layout></F2Extension>");
+                var parser = new XmlDocumentExtensionParser(cfg);
+                var extension = (SubmissionExtension)parser.Parse(file, ExtensionParser.GetReaderSettings(cfg));
+                Assert.Empty(parser.GetErrors());
+
+                extension.CreateBasicModel();
+                extension.CreateBasicExtensionModel();
+                Assert.Contains("Actions.SetRequired('Note'", JavaScriptGenerator.GetActionJavaScript(extension));
+                // The web side is compiled against the self-service front end, which is not part of this product's code.
+                foreach (string generated in new[] { extension.CreateMvcModel(), extension.CreateMvcProcessInformation() })
+                    Assert.DoesNotContain("[line ", File.ReadAllText(generated));
+
+                foreach (var library in new[] { typeof(PrivaVia.F2.SelfService.Common.ModelBase), typeof(Newtonsoft.Json.JsonConvert) })
+                    File.Copy(library.Assembly.Location, Path.Combine(cfg.LibrariesDirectory, Path.GetFileName(library.Assembly.Location)));
+                // The compiler finds the bare "netstandard.dll" reference in the framework directory on
+                // Windows; Mono keeps it among its facades, so it is handed over in the working directory.
+                string facade = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "Facades", "netstandard.dll");
+                if (File.Exists(facade))
+                    File.Copy(facade, Path.Combine(dir, "netstandard.dll"));
+                string workingDirectory = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = dir;
+                System.CodeDom.Compiler.CompilerResults result;
+                try
+                {
+                    result = new ExtensionCompiler(cfg).CompileCommonCode(new Dictionary<long, List<string>> { [1] = new List<string> { extension.ExtensionName } }).Single();
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = workingDirectory;
+                }
+                Assert.Empty(result.Errors.Cast<System.CodeDom.Compiler.CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
+
+                var assembly = Assembly.LoadFrom(Path.Combine(cfg.CommonBinaryDirectory, "F2Extensions.Common.1.dll"));
+                dynamic model = Activator.CreateInstance(assembly.GetType("F2Extensions.Common." + extension.ExtensionName + "Model"));
+                Assert.Equal(new[] { "Quantity", "Note" }, (string[])model.AllProperties);
+                Assert.Equal("Order \"A\"", assembly.GetType("F2Extensions.Common." + extension.ExtensionName + "ExtensionModel").GetField("Title").GetValue(null));
+
+                Assert.Equal(new[] { "Quantity" }, Invalid(model));
+                model.Quantity = 5;
+                Assert.Equal(new[] { "Note" }, Invalid(model));
+                model.Quantity = 2;
+                Assert.Empty(Invalid(model));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private static string[] Invalid(object model)
+        {
+            var results = new List<ValidationResult>();
+            Validator.TryValidateObject(model, new ValidationContext(model), results, true);
+            return results.SelectMany(r => r.MemberNames).ToArray();
+        }
+    }
+}
