@@ -1050,7 +1050,7 @@ namespace PrivaVia.Database
             return sql;
         }
 
-        public static object ReadDataRowValue(DataRow row, string columnName)
+        public static object ReadDataRowValue(this DataRow row, string columnName)
         {
             if (row[columnName] == DBNull.Value) return null;
 

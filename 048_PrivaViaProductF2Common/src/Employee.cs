@@ -2,6 +2,7 @@ using PrivaVia.Database;
 
 namespace PrivaVia.Product.F2.Common
 {
+    using Utility = PrivaVia.Database.Utility;
 
     /// <summary>
     /// Summary description for Employee.

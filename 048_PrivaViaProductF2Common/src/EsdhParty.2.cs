@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 
 namespace PrivaVia.Product.F2.Common
 {
+    using Utility = PrivaVia.StringUtility.Utility;
     /// <summary>
     /// Extension helpers over EsdhParty that classify a party and derive display values from its
     /// fields.

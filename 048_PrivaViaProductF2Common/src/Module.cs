@@ -236,7 +236,7 @@ namespace PrivaVia.Product.F2.Common
         {
             // Succeeds only when both node ids are set and the type is a dossier or approval
             // process document.
-            if (DossierNodeId.HasValue && DocumentNodeId.HasValue && (this.F2DocumentType == F2DocumentType.DossierDocument || this.F2DocumentType == F2DocumentType.ApprovalProcessDocument))
+            if (DossierNodeId.HasValue && DocumentNodeId.HasValue && (this.F2DocumentType == Common.F2DocumentType.DossierDocument || this.F2DocumentType == Common.F2DocumentType.ApprovalProcessDocument))
                 return CanResult.Success;
 
             // The failure text lists the id, type and both node ids so the rejected record can be
@@ -581,12 +581,9 @@ namespace PrivaVia.Product.F2.Common
         {
             ClientCaseHelpEvent retval = null;
 
-            // Templates use a separate event type: DossierDocumentType is compared to
-            // NotRelevantType, so an instance built with the parameterless constructor keeps the
-            // enum's default value in this field, and which event it picks depends on what that
-            // default is.
+            // Dossiers and templates share the DossierSave event: EventType has no template save event.
             if (caseHelpConfig != null)
-                retval = caseHelpConfig.GetCombinedCaseHelpEvent(DossierDocumentType == F2Dossier.DocumentTypes.NotRelevantType ? ClientCaseHelpEvent.EventType.DossierSave : ClientCaseHelpEvent.EventType.TemplateDossierSave, caseHelpEnabled, null);
+                retval = caseHelpConfig.GetCombinedCaseHelpEvent(ClientCaseHelpEvent.EventType.DossierSave, caseHelpEnabled, null);
 
             return retval ?? ClientCaseHelpConfig.GetDefaultNoneEvent();
         }

@@ -464,7 +464,7 @@ namespace PrivaVia.Product.F2.Common
                     if (!addresses.Remove(this))
                         return;
 					email = value;
-					var addr = CMailAddress.GetNameAddress(this, nameAddressFormat, asHtml: false);
+					var addr = CMailAddress.GetNameAddress(this, nameAddressFormat);
 					addresses.addressList.Add(addr);
 				}
 			}
@@ -477,7 +477,7 @@ namespace PrivaVia.Product.F2.Common
                     if (!addresses.Remove(this))
                         return;
 					name = value;
-					var addr = CMailAddress.GetNameAddress(this, nameAddressFormat, asHtml: false);
+					var addr = CMailAddress.GetNameAddress(this, nameAddressFormat);
 					addresses.addressList.Add(addr);
 				}
 			}
@@ -499,7 +499,7 @@ namespace PrivaVia.Product.F2.Common
 			public ICMAddress Add(string smtpAddress, string name = null)
 			{
 				var addr = new AddressClass(this, name: name, email: smtpAddress);
-				this.addressList.Add(CMailAddress.GetNameAddress(addr, nameAddressFormat, asHtml: false));
+				this.addressList.Add(CMailAddress.GetNameAddress(addr, nameAddressFormat));
 				return addr;
 			}
 
@@ -507,7 +507,7 @@ namespace PrivaVia.Product.F2.Common
 			{
 				// Tries the "address (name)" form first, then the bare address for entries stored
 				// without a name.
-				return this.addressList.Remove(CMailAddress.GetNameAddress(address, nameAddressFormat, asHtml: false)) ||
+				return this.addressList.Remove(CMailAddress.GetNameAddress(address, nameAddressFormat)) ||
 					this.addressList.Remove(address.SMTPAddress);
 			}
 

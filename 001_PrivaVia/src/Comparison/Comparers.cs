@@ -11,7 +11,7 @@ namespace PrivaVia.Comparison
     {
         public static IComparer<A> FromFunc<A>(Func<A, A, int> func) => Comparer<A>.Create(new Comparison<A>(func));
 
-        public static IComparer<K> ByDictLookup<K, V>(IReadOnlyDictionary<K, V> dict) where V : IComparable<V>
+        public static IComparer<K> ByDictLookup<K, V>(this IReadOnlyDictionary<K, V> dict) where V : IComparable<V>
         {
             return Comparer<K>.Create((K v1, K v2) =>
             {

@@ -106,7 +106,7 @@ namespace PrivaVia.StringUtility
 		/// Replaces each invalid character with "_" rather than removing it, so length is kept; a
 		/// result that is empty or only whitespace becomes a localized placeholder name.
 		/// </summary>
-		public static string FixPath(string input)
+		public static string FixPath(this string input)
 		{
 			StringBuilder result = new StringBuilder(input.Length);
 			string invalidCharReplacement = "_";
@@ -672,7 +672,7 @@ namespace PrivaVia.StringUtility
       }
       static Regex _mergeTextRegex = null;
 
-		public static string MergeText(string txt, object values)
+		public static string MergeText(this string txt, object values)
 		{
 			return MergeText(txt, values, false, false);
 		}
@@ -1156,7 +1156,7 @@ namespace PrivaVia.StringUtility
 		/// </summary>
 		/// <param name="text">the string to strip of control characters</param>
 		/// <returns>the string without control characters</returns>
-		public static string StripControlCharacters(string text)
+		public static string StripControlCharacters(this string text)
 		{
 			if (string.IsNullOrEmpty(text))
 				return text;
@@ -1454,7 +1454,7 @@ namespace PrivaVia.StringUtility
         public static bool ContainsIgnoreCase(string source, string toCheck)
             => StringExtensions.Contains(source, toCheck, StringComparison.OrdinalIgnoreCase);
 
-        public static bool IsValidEMail(string email, ref string errorMessage, bool emptyStringResultsInError = false)
+        public static bool IsValidEMail(this string email, ref string errorMessage, bool emptyStringResultsInError = false)
         {
             // Empty counts as valid unless emptyStringResultsInError is set.
             if (string.IsNullOrEmpty(email))
@@ -1600,7 +1600,7 @@ namespace PrivaVia.StringUtility
             return errorMsg == null;
         }
 
-        public static bool IsValidEMail(string s)
+        public static bool IsValidEMail(this string s)
         {
             string errorMessage = null;
             return IsValidEMail(s, ref errorMessage);

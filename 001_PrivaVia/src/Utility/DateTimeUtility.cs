@@ -40,5 +40,16 @@ namespace PrivaVia.Utility
         /// The local time of a count of seconds since 1970-01-01 UTC.
         /// </summary>
         public static DateTime ToLocalTime(this long unixTime) => DateTimeOffset.FromUnixTimeSeconds(unixTime).LocalDateTime;
+
+        /// <summary>
+        /// date plus span, held at DateTime.MaxValue or MinValue where the sum would overflow; null stays null.
+        /// </summary>
+        public static DateTime? SafeAdd(this DateTime? date, TimeSpan span)
+        {
+            if (date == null) return null;
+            if (span > TimeSpan.Zero && DateTime.MaxValue - date.Value < span) return DateTime.MaxValue;
+            if (span < TimeSpan.Zero && date.Value - DateTime.MinValue < span.Negate()) return DateTime.MinValue;
+            return date.Value + span;
+        }
     }
 }

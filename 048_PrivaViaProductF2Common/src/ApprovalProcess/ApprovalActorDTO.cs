@@ -20,6 +20,9 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
         [ProtoMember(3)]
         public int? ActorDocId { get; set; }
 
+        [ProtoMember(4)]
+        public DateTime LastUpdated { get; set; }
+
         public string Name => Actor == null ? ActorName : Actor.Name;
 
         public override int? IApproverDocId => ActorDocId;

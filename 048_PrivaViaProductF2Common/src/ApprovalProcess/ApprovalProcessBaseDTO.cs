@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PrivaVia.Utility;
 using ProtoBuf;
 
 namespace PrivaVia.Product.F2.Common.ApprovalProcess
@@ -16,6 +17,13 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
         /// Cache of StatusDetails, filled on its first read.
         /// </summary>
         protected string _statusDetails;
+
+        /// <summary>
+        /// Cache of StatusDescription, filled on its first read.
+        /// </summary>
+        protected string _statusDescription;
+
+        protected static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
         [ProtoMember(1)]
         public long ApprovalProcessId { get; set; }

@@ -160,9 +160,9 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
             // NullReferenceException; an empty list throws InvalidOperationException from Max.
             var maxSecretariatLocation = currentStep.Approvers.Max(a => (a as ApproverDTO).CurrentSecretariatLocation);
             string approversString = null;
-            // At InitialStart no secretariat routing applies, so the default text falls back to
+            // At None no secretariat routing applies, so the default text falls back to
             // all undecided approvers instead.
-            if (maxSecretariatLocation != SecretariatLocation.InitialStart)
+            if (maxSecretariatLocation != SecretariatLocation.None)
             {
                 var approversName = currentStep.Approvers.Where(a => (a as ApproverDTO).CurrentSecretariatLocation == maxSecretariatLocation);
                 var activeApproversOnSihphonedManager = approversName.Cast<ApprovalActorDTO>()

@@ -125,7 +125,7 @@ public class OverruleProcessArgs
         if (step != null)
         {
             OverruleApproverArgs approverArgs = new OverruleApproverArgs(step.Approvers.Count, party,
-                ApprovalStatus.Pending, null, false, IsStarted,
+                ApprovalStatus.None, null, false, IsStarted,
                 step.OnCurrentStep, step.AfterCurrentStep, step.Approvers.Count > 0, 0);
             step.Approvers.Add(approverArgs);
             // Once a second approver exists, every approver on the step is flagged, not just the
@@ -189,7 +189,7 @@ public class OverruleProcessArgs
                             a.ApprovalStatus == ApprovalStatus.Approved ||
                             a.ApprovalStatus == ApprovalStatus.ConditionallyApproved), 0);
                 OverruleApproverArgs approverArgs = new OverruleApproverArgs(newStepArgs.Approvers.Count, approverParty,
-                    ApprovalStatus.Pending, null, false, IsStarted,
+                    ApprovalStatus.None, null, false, IsStarted,
                     afterThisStep.OnCurrentStep, afterThisStep.AfterCurrentStep, false, 0);
                 newStepArgs.Approvers.Add(approverArgs);
                 Steps.Insert(index + 1, newStepArgs);
@@ -207,7 +207,7 @@ public class OverruleProcessArgs
                         a.ApprovalStatus == ApprovalStatus.Approved ||
                         a.ApprovalStatus == ApprovalStatus.ConditionallyApproved) ?? false, 0);
             OverruleApproverArgs approverArgs = new OverruleApproverArgs(stepArgs.Approvers.Count, approverParty,
-                ApprovalStatus.Pending, null, false, IsStarted, false, true, false, 0);
+                ApprovalStatus.None, null, false, IsStarted, false, true, false, 0);
             stepArgs.Approvers.Add(approverArgs);
             Steps.Insert(0, stepArgs);
         }
@@ -239,9 +239,9 @@ public class OverruleProcessArgs
         // Without a PendingReview or ConditionallyApproved approver there is nothing to return to,
         // and the process is left unchanged and not marked for reopening.
         if (returnApprover == null) return;
-        // The returning approver's progress is set to None before the steps are touched, so
+        // The returning approver's progress is cleared before the steps are touched, so
         // CanReopen is false again for this approver.
-        returnApprover.ReturnProgress = ReturnProgressEnum.None;
+        returnApprover.ReturnProgress = null;
         // Walks the steps in order with a flag: suspension starts after the current step (or at
         // the first step when there is no current step) and stops at the step holding the
         // returning approver. For steps 1..4 with current step 1 and the returner on step 3, only
@@ -836,7 +836,7 @@ public class OverruleProcessArgs
         /// review that is not their own return.
         /// </summary>
         public bool CanRemove => ProcessStarted && OnOrAfterCurrentStep && Approvers.All(a =>
-            a.ApprovalStatus == ApprovalStatus.Pending || a.ApprovalStatus == ApprovalStatus.ApprovalSuspended ||
+            a.ApprovalStatus == ApprovalStatus.None || a.ApprovalStatus == ApprovalStatus.ApprovalSuspended ||
             (a.ApprovalStatus == ApprovalStatus.PendingReview &&
              !a.IsReturner)) && MoreThanOneStepOnProcess;
 

@@ -30,7 +30,7 @@ namespace PrivaVia.Product.F2.Common.Members
         /// </summary>
         public TrustCodeObject(TrustCodeObject copyFrom)
         {
-            this.CopyAllUsingIL(copyFrom);
+            CopyAllUsingIL(this, copyFrom);
         }
 
         public override string ToString()

@@ -29,7 +29,7 @@ namespace PrivaVia.Product.F2.Common.Party
 		}
 
 		/// <summary>
-		/// The base always gets false, an empty string and isADGroup false for fields chat does not
+		/// The base always gets false and an empty string for fields chat does not
 		/// carry.
 		/// </summary>
 		public ChatParty(int?      DocId, long? Id, int? MembershipId, string DisplayTitle, bool isDistributionList,
@@ -37,7 +37,7 @@ namespace PrivaVia.Product.F2.Common.Party
 		                 bool      outOfOfficeEnabled, string    outOfOfficeMessage, DateTime? outOfOfficeStartDate, DateTime? outOfOfficeEndDate, bool active, bool online = false) :
 			base(DocId, Id, MembershipId, DisplayTitle, name,
 			     initials, email, isDistributionList, false, "", outOfOfficeEnabled,
-			     outOfOfficeMessage, outOfOfficeStartDate, outOfOfficeEndDate, active, online, isADGroup: false)
+			     outOfOfficeMessage, outOfOfficeStartDate, outOfOfficeEndDate, active, online)
 		{
 			Role               = role;
 			OrganizationTitle  = organizationTitle;

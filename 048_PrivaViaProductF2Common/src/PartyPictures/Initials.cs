@@ -41,7 +41,7 @@ public class Initials : IEquatable<Initials>
 
     private static string TruncateInitials(string initials, int initialsMaxLength)
     {
-        return initials.Length > initialsMaxLength ? initials[..initialsMaxLength] : initials;
+        return initials.Length > initialsMaxLength ? initials.Substring(0, initialsMaxLength) : initials;
     }
 
     private static List<string> GetNameComponents(string name)

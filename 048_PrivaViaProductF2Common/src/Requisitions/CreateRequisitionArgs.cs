@@ -48,7 +48,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
 		/// <summary>
 		/// Kravet om at rekvisitionen skal være sendt via SR-eboks, FOCUSnet, Digital Post eller Intern Post
 		/// </summary>
-		public VisibleForTypes VisibleFor { get; set; } = VisibleForTypes.NotSet;
+		public VisibleForTypes VisibleFor { get; set; } = VisibleForTypes.Unknown;
 
 		/// <summary>
 		/// Hvornår skal svaret på denne rekvisition være retuneret.

@@ -13,6 +13,8 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         [System.ComponentModel.Description("ReceiversUnit#VisibleFor")]
         ReceiversUnit,
         [System.ComponentModel.Description("AllWithAccess#VisibleFor")]
-        AllWithAccess
+        AllWithAccess,
+        [System.ComponentModel.Description("Unknown#VisibleFor")]
+        Unknown
     }
 }

@@ -26,9 +26,9 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
             if (!declarations.IsListType("Builtin_F2UserRoleListType"))
             {
                 var properties = new List<Property>() {
-                    new Property("Code", declarations.ParseTypeName("int")),
-                    new Property("Name", declarations.ParseTypeName("string")),
-                    new Property("OrganizationNo", declarations.ParseTypeName("int"))
+                    new Property("Code", declarations.ParseTypeName("int", "property 'Code' in 'Builtin_F2UserRoleRecordType'")),
+                    new Property("Name", declarations.ParseTypeName("string", "property 'Name' in 'Builtin_F2UserRoleRecordType'")),
+                    new Property("OrganizationNo", declarations.ParseTypeName("int", "property 'OrganizationNo' in 'Builtin_F2UserRoleRecordType'"))
                 };
                 var typeF2UserRoleRecordType = new RecordType("Builtin_F2UserRoleRecordType", properties);
                 declarations.DeclareRecordType(typeF2UserRoleRecordType);

@@ -47,7 +47,7 @@ public static class TaskGuideUtility
 
     public static string Localize(string text, string guideKey, bool localize)
     {
-        return Localize(text, guideKey, localize, out _);
+        return Localize(text, guideKey, localize, out bool _);
     }
 
     private static string Localize(string text, string guideKey, bool localize,
@@ -68,8 +68,8 @@ public static class TaskGuideUtility
         }
 
         var result = FileLocalizer.Default.LocalizedDetailedResult(fullKey);
-        localizationFailed = !result.Found;
-        return result.Text;
+        localizationFailed = !result.WasLocalized;
+        return result.Result;
     }
 
     /// <summary>

@@ -254,6 +254,10 @@ namespace PrivaVia.Product.F2.Common.Variants
         Identifiers = identifiers;
         TopLevelLambdaParameters = topLevelLambdaParameters;
       }
+      /// <summary>
+      /// A variable declared with a lambda type has its top-level lambda parameters bound to the declared parameter types.
+      /// </summary>
+      public ParserContext(string expression, IIdentifierDeclarations identifiers, ExpressionType expectedType) : this(expression, identifiers, (expectedType as LambdaType)?.ParameterTypes) { }
       public ParserContext(string expression, IIdentifierDeclarations identifiers, string expectedType, string context) : this(expression, identifiers, identifiers.ParseTypeName(expectedType, context)) { }
     }
 

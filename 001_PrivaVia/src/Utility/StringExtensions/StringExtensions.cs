@@ -16,6 +16,8 @@ namespace PrivaVia.Utility.StringExtensions
 
         public static bool IsNullOrWhiteSpace(this string s) => string.IsNullOrWhiteSpace(s);
 
+        public static bool HasValue(this string s) => !string.IsNullOrWhiteSpace(s);
+
         /// <summary>
         /// Cuts s to at most maxLength characters, the last of which are suffix when anything is
         /// cut: "abcdef".Truncate(5) gives "ab...". Pass "" to cut without a mark. Null stays null.

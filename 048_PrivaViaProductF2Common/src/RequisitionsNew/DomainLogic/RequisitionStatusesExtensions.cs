@@ -5,7 +5,7 @@ namespace PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic
 	public static class RequisitionStatusesExtensions
 	{
 		/// <summary>
-		/// Finished and both retracted states count as before acceptance. Any status not listed
+		/// Ended and retracted count as before acceptance. Any status not listed
 		/// throws, so a new enum member must be added to one group.
 		/// </summary>
 		public static bool IsBeforeReceiverAcceptance(this RequisitionStatuses status)
@@ -13,16 +13,15 @@ namespace PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic
 			switch (status)
 			{
 				case RequisitionStatuses.Created:
-				case RequisitionStatuses.AwaitingReceiver:
-				case RequisitionStatuses.Finished:
-				case RequisitionStatuses.RetractedByPending:
-				case RequisitionStatuses.RetractedByAccepted:
+				case RequisitionStatuses.Sent:
+				case RequisitionStatuses.Ended:
+				case RequisitionStatuses.Retracted:
 					return true;
 				case RequisitionStatuses.Forwarded:
 				case RequisitionStatuses.Accepted:
 				case RequisitionStatuses.Rejected:
-				case RequisitionStatuses.Answered:
-				case RequisitionStatuses.Approved:
+				case RequisitionStatuses.ReplyDossierCreated:
+				case RequisitionStatuses.AcceptedWithComment:
 				case RequisitionStatuses.Completed:
 					return false;
 				default:

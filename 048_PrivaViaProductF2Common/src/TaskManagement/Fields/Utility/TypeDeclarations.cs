@@ -129,7 +129,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields.Utility
         /// </summary>
         public static bool IsBuiltinType(string typeName)
         {
-            return GetBuiltinType(typeName).BaseType != ExpressionType.TypeId.UnknownType;
+            return GetBuiltinType(typeName).BaseType != ExpressionType.TypeId.Unknown;
         }
 
         /// <summary>

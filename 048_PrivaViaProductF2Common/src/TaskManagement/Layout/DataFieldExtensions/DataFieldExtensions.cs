@@ -11,6 +11,7 @@ using System.Linq;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement.Layout.DataFieldExtensions
 {
+    using ErrorHandling = PrivaVia.ErrorHandling;
   /// <summary>
   /// Display-only field shown as a string; it has nothing to check and never belongs to a record.
   /// </summary>

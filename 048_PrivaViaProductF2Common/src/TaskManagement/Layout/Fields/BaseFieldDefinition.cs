@@ -414,7 +414,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Layout.Fields
             {
                 // Guide variables outside any list live in the scope keyed by the empty string;
                 // guideVar stays null if none matches.
-                var scope = args.GuideVars?.Scopes?.GetValueOrDefault("");
+                var scope = args.GuideVars?.Scopes != null && args.GuideVars.Scopes.TryGetValue("", out var emptyScope) ? emptyScope : null;
                 scope?.GuideVars?.TryGetValue(Name, out guideVar);
                 return (caseField, null, null, null, null, guideVar);
             }

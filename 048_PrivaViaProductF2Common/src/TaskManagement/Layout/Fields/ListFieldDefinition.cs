@@ -11,6 +11,7 @@ using PrivaVia.Product.F2.Common.TaskManagement.Layout.DataFieldExtensions;
 
 namespace PrivaVia.Product.F2.Common.TaskManagement.Layout.Fields
 {
+    using ErrorHandling = PrivaVia.ErrorHandling;
 
   /// <summary>
   /// Layout definition of a list field: its records are laid out either through a child Layout or a
