@@ -176,6 +176,8 @@ namespace PrivaVia.Product.F2.Common
 		/// </summary>
 		public bool undefined = false;
 
+		public bool IsUndefined => undefined;
+
 		/// <summary>
 		/// Initializes a new instance of the <see cref="EnumTypeItem"/> class.
 		/// </summary>

@@ -106,7 +106,7 @@ namespace PrivaVia.StringUtility
 		/// Replaces each invalid character with "_" rather than removing it, so length is kept; a
 		/// result that is empty or only whitespace becomes a localized placeholder name.
 		/// </summary>
-		public static string FixPath(this string input)
+		public static string FixPath(string input)
 		{
 			StringBuilder result = new StringBuilder(input.Length);
 			string invalidCharReplacement = "_";

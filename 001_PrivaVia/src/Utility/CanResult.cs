@@ -18,8 +18,6 @@ namespace PrivaVia.Utility
         public static CanResult Success => new CanResult { Can = true };
         public static CanResult Fail => new CanResult { Can = false };
 
-        public static implicit operator CanResult(bool can) => new CanResult { Can = can };
-
         /// <summary>
         /// reason is the ExternalId of an ErrorReason; null leaves Reason unset.
         /// </summary>

@@ -17,10 +17,5 @@ namespace PrivaVia.Utility
                 throw new MalformedUrlException($"The url '{url}' for the {description} is not a valid absolute url.");
             return uri;
         }
-
-        /// <summary>
-        /// Scheme, host and a port other than the scheme's default, as in "https://host:8443".
-        /// </summary>
-        public static string GetSchemeAndHost(this Uri uri) => uri.GetComponents(UriComponents.SchemeAndServer, UriFormat.UriEscaped);
     }
 }

@@ -498,12 +498,11 @@ public class OverruleProcessArgs
         public string? PrimaryCannotOverruleReason => CannotOverruleReasons.FirstOrDefault();
 
         /// <summary>
-        /// Relies on an implicit conversion from bool to CanResult; on failure only the first
-        /// reason is passed on.
+        /// On failure only the first reason is passed on.
         /// </summary>
         public CanResult CanOverruleWithResult(bool reopen = false)
         {
-            return CanOverrule(reopen) ? true : CanResult.Failure(PrimaryCannotOverruleReason);
+            return CanOverrule(reopen) ? CanResult.Success : CanResult.Failure(PrimaryCannotOverruleReason);
         }
     }
 
