@@ -239,8 +239,7 @@ public class OverruleProcessArgs
         // Without a PendingReview or ConditionallyApproved approver there is nothing to return to,
         // and the process is left unchanged and not marked for reopening.
         if (returnApprover == null) return;
-        // The returning approver's progress is cleared before the steps are touched, so
-        // CanReopen is false again for this approver.
+        // The returning approver's progress is cleared before the steps are touched.
         returnApprover.ReturnProgress = null;
         // Walks the steps in order with a flag: suspension starts after the current step (or at
         // the first step when there is no current step) and stops at the step holding the
