@@ -386,7 +386,7 @@ namespace PrivaVia.Cabinet.Server.Server
     }
 
     public static EsdhParty GetFromOrganizationByNameAndTypeAsEsdhParty(string organizationName
-        , Party.OrganizationTypeArgs orgTypeArgs
+        , Product.F2.Common.Party.OrganizationTypeArgs orgTypeArgs
         , EsdhUserInfo userInfo
         , bool fromAuthority = false
         , bool activeOnly = false
@@ -566,7 +566,7 @@ WHERE mbr.id = @id";
 
     public static OrganizationDTO GetOrganization(int organizationId)
     {
-      var gh = new GenericHandler<Party.OrganizationDTO>();
+      var gh = new GenericHandler<Product.F2.Common.Party.OrganizationDTO>();
 
       var query = $@"
         select null as ParentId, 
@@ -588,9 +588,9 @@ WHERE mbr.id = @id";
     }
     public static List<OrganizationDTO> GetOrganizationTree(int organizationId, bool includeInactive)
     {
-      List<Party.OrganizationDTO> tree = new List<Party.OrganizationDTO>();
+      List<Product.F2.Common.Party.OrganizationDTO> tree = new List<Product.F2.Common.Party.OrganizationDTO>();
 
-      var gh = new GenericHandler<Party.OrganizationDTO>();
+      var gh = new GenericHandler<Product.F2.Common.Party.OrganizationDTO>();
 
       var query = $@"
                       select 
@@ -615,11 +615,11 @@ WHERE mbr.id = @id";
 
     }
 
-    public static List<Party.OrganizationDTO> GetOrganizationTreeExcludeSubTree(int organizationId, bool includeInactive, int excludeOrganizationId)
+    public static List<Product.F2.Common.Party.OrganizationDTO> GetOrganizationTreeExcludeSubTree(int organizationId, bool includeInactive, int excludeOrganizationId)
     {
-      List<Party.OrganizationDTO> tree = new List<Party.OrganizationDTO>();
+      List<Product.F2.Common.Party.OrganizationDTO> tree = new List<Product.F2.Common.Party.OrganizationDTO>();
 
-      var gh = new GenericHandler<Party.OrganizationDTO>();
+      var gh = new GenericHandler<Product.F2.Common.Party.OrganizationDTO>();
 
       // The excluded subtree includes excludeOrganizationId itself and is built with the same
       // active filter. Moving an organization under any of these would create a cycle, so they are

@@ -550,7 +550,7 @@ where id =
     }
 
 
-    public static List<EsdhParty> GetParties(List<int> partyDocIds, EsdhUserInfo uinf, EsdhPartySearchArguments.ResultObjectType searchResult = EsdhPartySearchArguments.ResultObjectType.Default, EsdhPartySearchArguments.ActiveFilterType activeFilter = EsdhPartySearchArguments.ActiveFilterType.All)
+    public static List<EsdhParty> GetParties(List<int> partyDocIds, EsdhUserInfo uinf, EsdhPartySearchArguments.ResultObjectType searchResult = EsdhPartySearchArguments.ResultObjectType.AllButTeams, EsdhPartySearchArguments.ActiveFilterType activeFilter = EsdhPartySearchArguments.ActiveFilterType.All)
     {
       // An empty id list returns an empty result without running a search.
       if (partyDocIds.Count == 0)

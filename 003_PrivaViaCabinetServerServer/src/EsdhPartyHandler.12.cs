@@ -4,8 +4,6 @@ using System.Linq;
 using System.Data;
 using PrivaVia.Database;
 using System.Data.SqlClient;
-using Detached = PrivaVia.EntityTypes.Detached;
-using DataTable = PrivaVia.EntityTypes.DataTable;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Members;
@@ -23,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server
 {
     public static partial class EsdhPartyHandler
     {
-        public static IEnumerable<EsdhParty> GetDistinctParties(IEnumerable<int> partyDocIds, EsdhUserInfo uinf, EsdhPartySearchArguments.ResultObjectType searchResult = EsdhPartySearchArguments.ResultObjectType.AnyParty, System.Collections.Generic.IEqualityComparer<EsdhParty> comparer = null)
+        public static IEnumerable<EsdhParty> GetDistinctParties(IEnumerable<int> partyDocIds, EsdhUserInfo uinf, EsdhPartySearchArguments.ResultObjectType searchResult = EsdhPartySearchArguments.ResultObjectType.All, System.Collections.Generic.IEqualityComparer<EsdhParty> comparer = null)
         {
             // An empty id list would leave PartyDocIds empty and the search would fall back to
             // auth_id, so return early.
@@ -42,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             EsdhPartySearchArguments ca = new EsdhPartySearchArguments
             {
-                ResultTypes = EsdhPartySearchArguments.ResultObjectType.AnyParty,
+                ResultTypes = EsdhPartySearchArguments.ResultObjectType.All,
                 ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.AllParties,
                 SynchronizationKey = syncKey
             };

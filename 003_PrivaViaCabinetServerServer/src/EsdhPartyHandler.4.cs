@@ -15,7 +15,6 @@ using PrivaVia.Cabinet.Server.Server.NodeInfo;
 namespace PrivaVia.Cabinet.Server.Server
 {
     using NgDP;
-    using Sending = PrivaVia.F2.NodeTypes.Sending;
 
 
     public static partial class EsdhPartyHandler

@@ -17,7 +17,6 @@ using PrivaVia.Product.F2.Common.SuggestionService;
 
 namespace PrivaVia.Cabinet.Server.Server
 {
-    using PropertyDictionary = Dictionary<string, ContainerPropertyDescriptor>;
 
     public static partial class EsdhPartyHandler
     {
@@ -476,7 +475,7 @@ OPTION (RECOMPILE)";
             docIds.Add(docId);
 
             // A user can return one row per membership, so several parties may share this docId.
-            List<EsdhParty> parties = GetPartiesFromRegistry(docIds, uinf, onlyIfActive, EsdhPartySearchArguments.UserMembershipSelectionType.ANY, null, skipAccessCheck, includeDeactivatedMemberships);
+            List<EsdhParty> parties = GetPartiesFromRegistry(docIds, uinf, onlyIfActive, EsdhPartySearchArguments.UserMembershipSelectionType.All, null, skipAccessCheck, includeDeactivatedMemberships);
             var allParties = parties.ToList();
             // With a membershipId, only that membership's row is kept. If none matches and the
             // fallback is allowed, the user's default job-role membership is tried next, then the
@@ -499,7 +498,7 @@ OPTION (RECOMPILE)";
             return allParties.Count > 0 ? allParties[0] : null;
         }
 
-        public static List<EsdhParty> GetPartiesFromRegistry(List<int> docIds, EsdhUserInfo uinf, bool onlyIfActive = true, EsdhPartySearchArguments.UserMembershipSelectionType membershipSelectionMode = EsdhPartySearchArguments.UserMembershipSelectionType.ANY, int? limitToAuthority = null, bool skipAccessCheck = false, bool includeDeactivatedMemberships = false)
+        public static List<EsdhParty> GetPartiesFromRegistry(List<int> docIds, EsdhUserInfo uinf, bool onlyIfActive = true, EsdhPartySearchArguments.UserMembershipSelectionType membershipSelectionMode = EsdhPartySearchArguments.UserMembershipSelectionType.All, int? limitToAuthority = null, bool skipAccessCheck = false, bool includeDeactivatedMemberships = false)
         {
             // An empty docIds list yields whatever Search returns for no ids. onlyIfActive maps to
             // the ONLY_ACTIVE filter.

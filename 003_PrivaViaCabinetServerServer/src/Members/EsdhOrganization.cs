@@ -16,7 +16,6 @@ using PrivaVia.Product.F2.Common.PartyProperties.Args;
 using PrivaVia.Utility;
 
 using Party = PrivaVia.Product.F2.Common.Party;
-using ESDHConsts = PrivaVia.Database.ESDHConsts;
 
 
 namespace PrivaVia.Cabinet.Server.Server.Members
@@ -84,12 +83,12 @@ namespace PrivaVia.Cabinet.Server.Server.Members
         /// <summary>
         /// maxSubParties defaults to 1 and is passed on unchanged to the handler.
         /// </summary>
-        public static Party.DeleteOrDeactivateOrganizationResult DeleteOrDeactivate(EsdhParty p, EsdhUserInfo uinf, bool deactivateOnly = false, bool skipCanUserEditPartyCheck = false, int maxSubParties = 1)
+        public static Product.F2.Common.Party.DeleteOrDeactivateOrganizationResult DeleteOrDeactivate(EsdhParty p, EsdhUserInfo uinf, bool deactivateOnly = false, bool skipCanUserEditPartyCheck = false, int maxSubParties = 1)
         {
             return EsdhOrganizationHandler.DeleteOrDeactivate(p, uinf, deactivateOnly, skipCanUserEditPartyCheck, maxSubParties);
         }
 
-        public static PartyPropertiesDTO ExternalPartyReplacedBy(Party.ExternalPartyReplacedByArgs args, EsdhUserInfo uinf)
+        public static PartyPropertiesDTO ExternalPartyReplacedBy(Product.F2.Common.Party.ExternalPartyReplacedByArgs args, EsdhUserInfo uinf)
         {
             // The replacement must be done first, so the properties read next already show the
             // replaced party.
@@ -183,7 +182,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             EsdhOrganizationHandler.MoveOrganization(childDocId, newParentDocId, uinf);
         }
 
-        public static Party.UndeleteOrReactivateOrganizationDTO UnDeleteOrReactivate(EsdhParty p, bool clearReplacedBy , EsdhUserInfo uinf)
+        public static Product.F2.Common.Party.UndeleteOrReactivateOrganizationDTO UnDeleteOrReactivate(EsdhParty p, bool clearReplacedBy , EsdhUserInfo uinf)
         {
             return EsdhOrganizationHandler.UnDeleteOrReactivate(p, clearReplacedBy, uinf);
         }

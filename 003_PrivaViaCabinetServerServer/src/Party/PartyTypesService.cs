@@ -27,7 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 				? EsdhPartyHandler.GetParties(
 					args.PartyDocIds,
 					ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo,
-					EsdhPartySearchArguments.ResultObjectType.Default,
+					EsdhPartySearchArguments.ResultObjectType.AllButTeams,
 					EsdhPartySearchArguments.ActiveFilterType.ShowAll)
 				: null;
 

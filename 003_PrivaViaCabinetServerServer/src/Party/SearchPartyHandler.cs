@@ -48,9 +48,9 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 		                                                         bool includeDistibutionList, bool includeUsers, bool includeExternal, EsdhUserInfo uinf)
 		{
 			var searchPartiesArg = new EsdhPartySearchArguments();
-			searchPartiesArg.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Default;
+			searchPartiesArg.ResultTypes = EsdhPartySearchArguments.ResultObjectType.AllButTeams;
 
-			// XOR clears the flag only when Default contains it; if Default lacked it, this would
+			// XOR clears the flag only when AllButTeams contains it; if it lacked it, this would
 			// add it instead. External is cleared with AND NOT, which works either way.
 			if (!includeDistibutionList)
 				searchPartiesArg.ResultTypes ^= EsdhPartySearchArguments.ResultObjectType.Distributionlist;
@@ -117,7 +117,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 		public static List<SearchParty> GetSearchParties(IEnumerable<int> docIds, EsdhUserInfo uinf)
 		{
 			var args = new EsdhPartySearchArguments();
-			args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Default;
+			args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.AllButTeams;
 			args.PartyDocIds = docIds.ToList();
 			args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.ShowAll;
 			var result = Search(args, null, uinf);

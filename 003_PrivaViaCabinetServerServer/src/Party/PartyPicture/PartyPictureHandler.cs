@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
 
         private Product.F2.Common.EsdhUserInfo CurrentUserInfo;
 
-        private GenericHandler<Product.F2.Common.PartyPictures.PartyPicture> Handler;
+        private GenericHandler<PartyPicture> Handler;
 
         static PartyPictureHandler() {
             _ = FileLocalizer.Default.Localize;
@@ -29,7 +29,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
             Logger = LogManager.GetLogger(typeof(PartyPictureHandler));
             CurrentUserInfo = uinf;
 
-            Handler = new GenericHandler<Product.F2.Common.PartyPictures.PartyPicture>();
+            Handler = new GenericHandler<PartyPicture>();
         }
 
         public long? GetExistingDocumentNodeId(int partyDocId, int? size) {
@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
         public void SavePartyPicture(int partyDocId, long documentNodeid, int? size) {
             var existingPartyPictures = ReadDocumentNodeId(partyDocId, size);
             if(existingPartyPictures.Count == 0) {
-                Handler.Create(new Product.F2.Common.PartyPictures.PartyPicture {
+                Handler.Create(new PartyPicture {
                     PartyDocId = partyDocId,
                     DocumentNodeId = documentNodeid,
                     Size = size
@@ -76,8 +76,8 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
             Handler.Delete("PartyDocId = @param1", partyDocId);
         }
 
-        private List<Product.F2.Common.PartyPictures.PartyPicture> ReadDocumentNodeId(int partyDocId, int? size) {
-            var partyPictures = new List<Product.F2.Common.PartyPictures.PartyPicture>();
+        private List<PartyPicture> ReadDocumentNodeId(int partyDocId, int? size) {
+            var partyPictures = new List<PartyPicture>();
             // SQL "Size = null" never matches, so the original picture (null size) needs its own
             // "is null" query.
             if(size.HasValue)
@@ -87,7 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
             return partyPictures;
         }
 
-        public List<Product.F2.Common.PartyPictures.PartyPicture> ReadAllDocumentNodeIds(int partyDocId) {
+        public List<PartyPicture> ReadAllDocumentNodeIds(int partyDocId) {
             return Handler.Read("PartyDocId = @param1", partyDocId);
         }
 
