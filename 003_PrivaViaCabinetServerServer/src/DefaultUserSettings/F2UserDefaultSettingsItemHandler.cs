@@ -17,6 +17,7 @@ using System.Linq;
 using log4net;
 using System.Transactions;
 using PrivaVia.Product.F2.Common.GridSettings;
+using PrivaVia.Product.F2.Common.DefaultUserSettings;
 using static PrivaVia.Cabinet.Server.Server.F2.GridSettings;
 
 namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings

@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.Organization.DomainEvents;
 using PrivaVia.Product.F2.Common.DistributionList;

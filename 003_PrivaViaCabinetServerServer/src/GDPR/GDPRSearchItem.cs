@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             return new GDPRSavedSearchItemDTO()
             {
                 Identifier = Identifier,
-                Type = Type,
+                ResultType = Type,
                 IsIncluded = IsIncluded,
                 IsHandled = IsHandled
             };

@@ -341,7 +341,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
 
             caseDTO = new GDPRCaseItemDTO()
             {
-                ResultType = GDPRSearchResultType.Case,
+                ResultType = GDPRSearchResultType.F2Case,
                 Title = dossier.CaseTitle,
                 CaseNodeId = dossier.CaseNodeId,
                 IsIncluded = isIncluded,
@@ -394,7 +394,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 {
                     caseDTO = new GDPRCaseItemDTO()
                     {
-                        ResultType = GDPRSearchResultType.Case,
+                        ResultType = GDPRSearchResultType.F2Case,
                         Title = f2Case.Title,
                         CaseNodeId = f2Case.NodeId,
                         IsPartyMatch = true,
@@ -499,7 +499,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
 
         private void AddExistingHandledCasesIfMissing(int gdprSearchId, HashSet<long?> foundCaseNodeIds, List<GDPRCaseItemDTO> caseItems)
         {
-            var handledSavedSearchCases = GDPRSearchItemHandler.GetSearchItems(gdprSearchId).Where(s => s.Type == GDPRSearchResultType.Case && s.IsHandled);
+            var handledSavedSearchCases = GDPRSearchItemHandler.GetSearchItems(gdprSearchId).Where(s => s.Type == GDPRSearchResultType.F2Case && s.IsHandled);
             foreach (var handledSavedSearchCase in handledSavedSearchCases)
             {
                 if (!foundCaseNodeIds.Contains(handledSavedSearchCase.Identifier)) AddCaseItem(handledSavedSearchCase, caseItems);
@@ -528,7 +528,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 {
                     caseItems.Add(new GDPRCaseItemDTO()
                     {
-                        ResultType = GDPRSearchResultType.Case,
+                        ResultType = GDPRSearchResultType.F2Case,
                         Title = case_.Title,
                         CaseNodeId = case_.NodeId,
                         IsIncluded = true,
@@ -718,7 +718,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                         CaseNodeId = case_.NodeId,
                         Title = case_.Title,
                         IsContentMatch = true,
-                        ResultType = GDPRSearchResultType.Case
+                        ResultType = GDPRSearchResultType.F2Case
                     };
                     ExtractTitleOrContent(case_, caseDTO, searchText, @_("Search text '{0}' found in case metadata", searchText));
                     cases.Add(caseDTO);
@@ -965,7 +965,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 {
                     CaseNodeId = item.ParentId,
                     Title = model.CaseTitle,
-                    ResultType = GDPRSearchResultType.Case,
+                    ResultType = GDPRSearchResultType.F2Case,
                     ContentContext = new List<GDPRSearchItemDTO>() { item },
                     IsContentMatch = true
                 });
@@ -1360,19 +1360,19 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                     searchTexts.Add(item.Content);
                     parties.AddRange(EsdhPartyHandler.Search(party, null, CurrentUserInfo));
                 }
-                else if (item.Type == GDPRSearchArgumentType.CVR_CPR)
+                else if (item.Type == GDPRSearchArgumentType.CPR)
                 {
                     party.CVR = item.Content;
                     searchTexts.Add(CPRUtility.StripCPRHyphen(item.Content));
                     searchTexts.Add(CPRUtility.AddCPRHyphen(item.Content));
                     parties.AddRange(EsdhPartyHandler.Search(party, null, CurrentUserInfo));
                 }
-                else if (item.Type == GDPRSearchArgumentType.PartyId)
+                else if (item.Type == GDPRSearchArgumentType.Party)
                 {
                     int id = int.Parse(item.Content);
                     parties.Add(EsdhPartyService.GetPartyFromPartyRegistry(id, null, false, CurrentUserInfo, false));
                 }
-                else if (item.Type == GDPRSearchArgumentType.NameText)
+                else if (item.Type == GDPRSearchArgumentType.Text)
                 {
                     searchTexts.Add(item.Content);
                 }
@@ -1479,7 +1479,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             dossiersToInclude.UnionWith(documentDossierIdsFromDocuments);
             var includedSaveDocumentItemsIds = new HashSet<long>(includedSaveDocumentItems.Select(i => i.Identifier.Value));
 
-            var includedSaveCaseItemsIds = args.SaveSearchItems.Where(i => i.ResultType == GDPRSearchResultType.Case && i.IsIncluded).Select(i => i.Identifier);
+            var includedSaveCaseItemsIds = args.SaveSearchItems.Where(i => i.ResultType == GDPRSearchResultType.F2Case && i.IsIncluded).Select(i => i.Identifier);
             var additionalDossiersFromCases = new List<long>();
             foreach (var includedSaveCaseItemId in includedSaveCaseItemsIds)
             {
@@ -1549,7 +1549,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             var partyRelations = new List<PrivaVia.Cabinet.Server.Server.PublicDisclosure.PublicDisclosurePartyRelation>();
 
             // Party ids that do not parse as long are skipped without error.
-            var initialSearchParties = args.SearchArguments.Where(a => a.Type == GDPRSearchArgumentType.PartyId);
+            var initialSearchParties = args.SearchArguments.Where(a => a.Type == GDPRSearchArgumentType.Party);
             foreach (var initialParty in initialSearchParties)
             {
                 if (long.TryParse(initialParty.Content, out long value))
@@ -1563,7 +1563,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 }
             }
 
-            var persistedTypedPartySearchItems = args.SaveSearchItems.Where(i => i.ResultType == GDPRSearchResultType.Party && i.IsIncluded);
+            var persistedTypedPartySearchItems = args.SaveSearchItems.Where(i => i.ResultType == GDPRSearchResultType.NodeParty && i.IsIncluded);
             partyRelations.AddRange(persistedTypedPartySearchItems.Select(d => new PrivaVia.Cabinet.Server.Server.PublicDisclosure.PublicDisclosurePartyRelation()
             {
                 PublicDisclosureCaseNodeId = dto.CaseNodeId,
@@ -1619,7 +1619,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
 
         private long? CreateDossierWithSelectedParties(SaveGDPRSearchArgs args, out long? docNodeId)
         {
-            var partyNodeIdTexts = args.SearchArguments.Where(i => i.Type == GDPRSearchArgumentType.PartyId).Select(i => i.Content).ToList();
+            var partyNodeIdTexts = args.SearchArguments.Where(i => i.Type == GDPRSearchArgumentType.Party).Select(i => i.Content).ToList();
             var partyNodeIds = new List<int>();
             int id;
             foreach (var partyNodeIdText in partyNodeIdTexts)

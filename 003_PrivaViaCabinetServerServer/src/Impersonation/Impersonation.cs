@@ -148,7 +148,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
         };
     }
 
-    internal class ImpersonationEventLogHandler : PrivaVia.Product.F2.Common.EventLog.EventLogBaseHandler
+    internal class ImpersonationEventLogHandler : EventLogBaseHandler
     {
         private readonly GenericHandler<ImpersonationEventLog> handler;
 

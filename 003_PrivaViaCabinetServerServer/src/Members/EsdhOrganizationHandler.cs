@@ -17,6 +17,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ApprovalProcess.AdministratorApproval;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Product.F2.Common.Members;
+using PrivaVia.Product.F2.Common.Organization;
 using PrivaVia.Product.F2.Common.Party;
 using PrivaVia.Product.F2.Common.SecurityGroups;
 using PrivaVia.StringUtility;
@@ -1199,7 +1200,7 @@ where organizationFolderNode = @param1",
         /// </summary>
         public string GetAuthorityTitle(int authorityId) => GetAuthorityTitles(authorityId.AsSingleton()).FirstOrDefault().Item2;
 
-        public IEnumerable<(int authorityId, string authorityTitle)> GetAuthorityTitles(IEnumerable<int> authorityIds)
+        public IEnumerable<(int AuthorityId, string Title)> GetAuthorityTitles(IEnumerable<int> authorityIds)
         {
             DataTable authorities = new OrganizationAPI().Get(authorityIds);
             if (authorities.Rows.Count == 0)

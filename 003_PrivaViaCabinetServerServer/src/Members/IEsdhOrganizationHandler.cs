@@ -3,6 +3,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Data;
 using System.Net.Mail;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.Organization;
 using PrivaVia.Product.F2.Common.Party;
 using PrivaVia.Product.F2.Common.Members;
 

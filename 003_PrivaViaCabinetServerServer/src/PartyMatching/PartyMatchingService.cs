@@ -3,6 +3,7 @@ using System.Linq;
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Product.F2.Common.PartyMatching;
 using PrivaVia.Cabinet.Server.Server.Members;
 using PrivaVia.Cabinet.Server.Server.Party;
 
