@@ -813,7 +813,7 @@ SELECT Organization.accessGroupId
       DBHandler dbHandler = new DBHandler();
       SqlCommand command = dbHandler.BuildCommand(query);
       command.Parameters.AddWithValue("@staffId", staffId);
-      command.Parameters.AddWithValue("@trustCode", TrustCodes.AdminUser);
+      command.Parameters.AddWithValue("@trustCode", TrustCodes.ADMINISTRATOR);
       DataSet dataSet = dbHandler.SqlQuery(command);
       DataTable dataTable = dataSet.Tables[0];
       var groupIds = new HashSet<int>();

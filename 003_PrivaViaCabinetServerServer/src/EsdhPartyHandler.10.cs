@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server
       {
         EsdhPartySearchArguments args = new EsdhPartySearchArguments();
         args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.ExternalUser;
-        args.ActiveFilter = onlyActive ? EsdhPartySearchArguments.ActiveFilterType.OnlyActiveObjects : EsdhPartySearchArguments.ActiveFilterType.AllObjects;
+        args.ActiveFilter = onlyActive ? EsdhPartySearchArguments.ActiveFilterType.Active : EsdhPartySearchArguments.ActiveFilterType.All;
         args.CVR = cvrcpr;
         args.CVR_P = cvrp;
         partiesFromDb = EsdhPartyHandler.Search(args, null, orderBy, uinf, false, false);
@@ -198,12 +198,12 @@ namespace PrivaVia.Cabinet.Server.Server
     public static List<EsdhParty> GetUsersInOrganization(int organizationId, EsdhUserInfo userInfo)
     {
       EsdhPartySearchArguments args = new EsdhPartySearchArguments();
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.User;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users;
       args.SubTreeReferenceOrgId = organizationId;
       // Only users whose subtree top parent is this organization are returned, not users of its
       // descendant units.
       args.SubTreeSelectionType = EsdhPartySearchArguments.SubTreeReferenceType.ObjectSubTreeTopParentOnly;
-      args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.OnlyActiveObjects;
+      args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active;
 
       return Search(args, null, userInfo);
     }
@@ -273,7 +273,7 @@ namespace PrivaVia.Cabinet.Server.Server
     {
       EsdhPartySearchArguments args = new EsdhPartySearchArguments();
       args.ReturnOnlySecurityGroupsUserAreMemberOff = returnOnlySecurityGroupsUserAreMemberOff;
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Organization | EsdhPartySearchArguments.ResultObjectType.FunctionalRole;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations | EsdhPartySearchArguments.ResultObjectType.FunctionalRole;
       args.PartyDocIds = new List<int>() { organizationDocId };
 
       List<EsdhParty> ret = Search(args, null, userInfo);
@@ -285,7 +285,7 @@ namespace PrivaVia.Cabinet.Server.Server
     public static EsdhParty GetTeamAsEsdhParty(int teamDocId, EsdhUserInfo userInfo)
     {
       EsdhPartySearchArguments args = new EsdhPartySearchArguments();
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Team;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Teams;
       args.PartyDocIds = new List<int>() { teamDocId };
 
       List<EsdhParty> ret = Search(args, null, userInfo);
@@ -296,7 +296,7 @@ namespace PrivaVia.Cabinet.Server.Server
     {
       EsdhPartySearchArguments searchArgs = new EsdhPartySearchArguments()
       {
-        ResultTypes = EsdhPartySearchArguments.ResultObjectType.SecurityGroup,
+        ResultTypes = EsdhPartySearchArguments.ResultObjectType.AccessGroups,
         PartyDocIds = [securityGroupDocId],
         ReturnOnlySecurityGroupsUserAreMemberOff = false
       };
@@ -307,7 +307,7 @@ namespace PrivaVia.Cabinet.Server.Server
     {
       EsdhPartySearchArguments searchArgs = new EsdhPartySearchArguments()
       {
-        ResultTypes = EsdhPartySearchArguments.ResultObjectType.SecurityGroup,
+        ResultTypes = EsdhPartySearchArguments.ResultObjectType.AccessGroups,
         DocSearchId = securityGroupDocSearchId,
         ReturnOnlySecurityGroupsUserAreMemberOff = false
       };

@@ -276,20 +276,20 @@ where id =
 
     public static EsdhParty GetDepartementBoss(EsdhUserInfo userInfo)
     {
-      return GetUserByTrustCode((int)TrustCodes.Departementschef, userInfo, userInfo.AuthorityId, true);
+      return GetUserByTrustCode((int)TrustCodes.DEPARTEMENTHEAD, userInfo, userInfo.AuthorityId, true);
     }
     public static EsdhParty GetMinister(EsdhUserInfo userInfo)
     {
-      return GetUserByTrustCode((int)TrustCodes.Minister, userInfo, userInfo.AuthorityId, true);
+      return GetUserByTrustCode((int)TrustCodes.MINISTER, userInfo, userInfo.AuthorityId, true);
     }
 
     public static List<EsdhParty> GetDepartementBosses(EsdhUserInfo userInfo)
     {
-      return GetUsersByTrustCode((int)TrustCodes.Departementschef, userInfo, userInfo.AuthorityId, true);
+      return GetUsersByTrustCode((int)TrustCodes.DEPARTEMENTHEAD, userInfo, userInfo.AuthorityId, true);
     }
     public static List<EsdhParty> GetMinisters(EsdhUserInfo userInfo)
     {
-      return GetUsersByTrustCode((int)TrustCodes.Minister, userInfo, userInfo.AuthorityId, true);
+      return GetUsersByTrustCode((int)TrustCodes.MINISTER, userInfo, userInfo.AuthorityId, true);
     }
 
     public static List<int> GetSubsetOfTeamMembersWithoutJobRole(List<int> userDocIds)
@@ -338,7 +338,7 @@ where id =
       // the security groups the user belongs to. skipAccessCheck leaves args exactly as given.
       // This changes the caller's args object, so the narrowing stays in effect if the same args
       // is reused.
-      if (!skipAccessCheck && args.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Organization))
+      if (!skipAccessCheck && args.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations))
         if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.RegisterHandlingGetAccessToOrganizationForAllUsers))
           args.ReturnOnlySecurityGroupsUserAreMemberOff = true;
 
@@ -404,7 +404,7 @@ where id =
       
       // Users are added only when the User flag is set and the search is not limited to parties
       // with restricted access. Otherwise the result holds organisations only.
-      if (args.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.User) && !args.ReturnOnlyPartiesWithLimittedAccess)
+      if (args.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Users) && !args.ReturnOnlyPartiesWithLimittedAccess)
       {
         string joinTopRow = "";
         
@@ -414,7 +414,7 @@ where id =
         // BestMatch keeps one membership per user. The membership chosen as the user's default job
         // role in F2UserSettings sorts first. Without BestMatch a user comes back once for each
         // matching membership.
-        if (args.MembershipSelection == EsdhPartySearchArguments.UserMembershipSelectionType.BestMatch)
+        if (args.MembershipSelection == EsdhPartySearchArguments.UserMembershipSelectionType.PickOne)
         {
           joinTopRow = "top 1";
           membershipOrderBy = "order by IsDefaultJobRole desc";
@@ -451,7 +451,7 @@ where id =
       DBHandler handler = new DBHandler();
       SqlCommand p = handler.BuildCommand(SQL);
       p.Parameters.AddWithValue("@staffId", uinf.StaffId);
-      p.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.Adressebogsindehaver);
+      p.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
 
       foreach (var currentParam in whereClauses.Parameters)
       {

@@ -41,7 +41,7 @@ namespace PrivaVia.Cabinet.Server.Server
             EsdhPartySearchArguments ca = new EsdhPartySearchArguments
             {
                 ResultTypes = EsdhPartySearchArguments.ResultObjectType.All,
-                ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.AllParties,
+                ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All,
                 SynchronizationKey = syncKey
             };
 
@@ -81,7 +81,7 @@ namespace PrivaVia.Cabinet.Server.Server
             DBHandler db = new DBHandler();
             SqlCommand cmd = db.BuildCommand(cmdText);
             cmd.Parameters.AddWithValue("@staffId", uinf.StaffId);
-            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.AddressListOwner);
+            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
 
             System.Data.DataSet ds = db.SqlQuery(cmd);
             System.Data.DataTable dt = ds.Tables[0];

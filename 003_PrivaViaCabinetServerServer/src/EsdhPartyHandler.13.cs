@@ -290,9 +290,9 @@ namespace PrivaVia.Cabinet.Server.Server
             bool editParty = uinf.IsSystemUser ||
                 (Party.PartyAppSettings.EveryoneHasWriteAccessToExternalParties && EsdhPartyHandler.IsNonPrivateExternalParty(partyOrganizationId)) ||
                 EsdhPartyHandler.EveryoneHasWriteAccessToExternalParty(partyOrganizationId) ||
-                privilegeHandler.HasUserPrivilegeAtSuperiorOrgLevel(partyOrganizationId, PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.createorgrole) ||
+                privilegeHandler.HasUserPrivilegeAtSuperiorOrgLevel(partyOrganizationId, PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.OrganizationAdministrator) ||
                 privilegeHandler.HasUserTrustCodeAtSuperiorOrgLevel(partyOrganizationId, PrivaVia.Product.F2.Common.Members.TrustCodes.createorgrole) ||
-                isTeam && (privilegeHandler.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.createteampermission) || new Teams.TeamHandler().CurrentUserIsTeamAdmin(partyOrganizationId));
+                isTeam && (privilegeHandler.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.TeamCreator) || new Teams.TeamHandler().CurrentUserIsTeamAdmin(partyOrganizationId));
             return editParty;
         }
 
@@ -312,7 +312,7 @@ namespace PrivaVia.Cabinet.Server.Server
             else if (!CanEdit)
             {
                 if (par.IsDistributionList)
-                    CanEdit = uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.managedistributionlist);
+                    CanEdit = uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.DistributionListEditor);
                 if (!CanEdit)
                 {
                     
@@ -343,7 +343,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     {
                         CanEdit = true;
                     }
-                    if (par.IsExternal && uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.modifykontakt))
+                    if (par.IsExternal && uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.PartyEditor))
                     {
                         CanEdit = true;
                     }
@@ -452,7 +452,7 @@ ORDER BY p.position DESC";
         public static PrivaVia.Product.F2.Common.EsdhParty GetPartyFromPartyRegistry(int docId, PrivaVia.Product.F2.Common.EsdhUserInfo uinf)
         {
             var args = new PrivaVia.Product.F2.Common.EsdhPartySearchArguments();
-            args.ResultTypes = PrivaVia.Product.F2.Common.EsdhPartySearchArguments.ResultObjectType.all;
+            args.ResultTypes = PrivaVia.Product.F2.Common.EsdhPartySearchArguments.ResultObjectType.All;
             args.PartyDocIds = new List<int>() { docId };
 
             // Returns only what Search lets this user see, so null means either that the party is

@@ -57,7 +57,7 @@ SELECT CAST(1 AS bit)
     /// A party is matched by its Type. Only the Person, CC and Hidden types pass.
     /// </summary>
     internal static bool IsPersonCcOrHidden(EsdhParty p) {
-      return p.Type == PartyType.Person || p.Type == PartyType.CC || p.Type == PartyType.Hidden;
+      return p.Type == PartyType.Person || p.Type == PartyType.CopyTo || p.Type == PartyType.Hidden;
     }
     public enum UpdateDossierNodeAccesAction { UpdateDossierNodeAccess, UpdateDossierNodeAccessHandledByMe }
   }

@@ -100,14 +100,14 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // Receivers are returned in stored sequence order. The WithId variants below return
             // helper order without sorting.
-            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.Recipient, userInfo, excludeFromDistributionList);
+            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.Receiver, userInfo, excludeFromDistributionList);
             SortParties(parties);
             return parties;
         }
 
         public static List<EsdhPartyWithId> GetReceiversWithId(long dossierNodeId, bool excludeFromDistributionList)
         {
-            return GetNodePartiesWithIdHelper(dossierNodeId, PartyType.Recipient, excludeFromDistributionList);
+            return GetNodePartiesWithIdHelper(dossierNodeId, PartyType.Receiver, excludeFromDistributionList);
         }
 
         public static List<EsdhParty> GetReceivers(long dossierNodeId, UserInfo userInfo)
@@ -124,7 +124,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // Sender, recipients, CC and BCC are combined in one list and sorted together, so the
             // sender's place follows the same ordering rules as the others.
-            return GetPartiesOfType(args.DossierNodeId, userInfo, e => e.Type == PartyType.Sender || e.Type == PartyType.Recipient || e.Type == PartyType.BccList || e.Type == PartyType.CCList, true, args.ExcludePartiesFromDistributionList);
+            return GetPartiesOfType(args.DossierNodeId, userInfo, e => e.Type == PartyType.Sender || e.Type == PartyType.Receiver || e.Type == PartyType.BCCReceiver || e.Type == PartyType.CopyTo, true, args.ExcludePartiesFromDistributionList);
         }
 
         public static List<EsdhParty> GetAllReceivers(long dossierNodeId, UserInfo userInfo, bool sortParties = true)
@@ -133,7 +133,7 @@ namespace PrivaVia.Cabinet.Server.Server
             // but leaves out CC; sorting can be switched off by the caller.
             return GetPartiesOfType(dossierNodeId, userInfo,
                                     e =>
-                                    e.Type == PartyType.Recipient || e.Type == PartyType.SpecificRecipient || e.Type == PartyType.BccList ||
+                                    e.Type == PartyType.Receiver || e.Type == PartyType.SpecificReceiver || e.Type == PartyType.BCCReceiver ||
                                     e.Type == PartyType.CoverNoteRecipient, sortParties);
 
         }
@@ -147,26 +147,26 @@ namespace PrivaVia.Cabinet.Server.Server
 
         public static List<EsdhParty> GetCCList(long dossierNodeId, UserInfo userInfo, bool excludeFromDistributionList = false)
         {
-            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.CCList, userInfo, excludeFromDistributionList);
+            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.CopyTo, userInfo, excludeFromDistributionList);
             SortParties(parties);
             return parties;
         }
 
         public static List<EsdhParty> GetCCList(long dossierNodeId, UserInfo userInfo)
         {
-            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.CCList, userInfo, false);
+            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.CopyTo, userInfo, false);
             SortParties(parties);
             return parties;
         }
 
         public static List<EsdhPartyWithId> GetCCListWithId(long dossierNodeId)
         {
-            return GetNodePartiesWithIdHelper(dossierNodeId, PartyType.CCList, false);
+            return GetNodePartiesWithIdHelper(dossierNodeId, PartyType.CopyTo, false);
         }
 
         public static List<EsdhParty> GetReceiverRegistrations(long dossierNodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(dossierNodeId, PartyType.ReceiverRegistrations, userInfo, false);
+            return GetNodePartiesHelper(dossierNodeId, PartyType.ReceiverRegistration, userInfo, false);
         }
 
         public static EsdhParty GetSpecificSender(long dossierNodeId, UserInfo userInfo)
@@ -178,12 +178,12 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // Specific receivers, additional case workers and involved parties always exclude
             // parties marked as left out of the distribution list.
-            return GetNodePartiesHelper(dossierNodeId, PartyType.SpecificRecipient, userInfo, true);
+            return GetNodePartiesHelper(dossierNodeId, PartyType.SpecificReceiver, userInfo, true);
         }
 
         public static List<EsdhParty> GetAdditionalCaseWorkers(long dossierNodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(dossierNodeId, PartyType.AdditionalCaseWorkers, userInfo, true);
+            return GetNodePartiesHelper(dossierNodeId, PartyType.AdditionalCaseWorker, userInfo, true);
         }
 
         public static List<EsdhParty> GetInvolvedParties(long dossierNodeId, UserInfo userInfo)
@@ -208,31 +208,31 @@ namespace PrivaVia.Cabinet.Server.Server
 
         public static List<EsdhParty> GetBccList(long dossierNodeId, UserInfo userInfo, bool excludeFromDistributionList)
         {
-            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.BccList, userInfo, excludeFromDistributionList);
+            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.BCCReceiver, userInfo, excludeFromDistributionList);
             SortParties(parties);
             return parties;
         }
 
         public static List<EsdhParty> GetBccList(long dossierNodeId, UserInfo userInfo)
         {
-            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.BccList, userInfo, false);
+            List<EsdhParty> parties = GetNodePartiesHelper(dossierNodeId, PartyType.BCCReceiver, userInfo, false);
             SortParties(parties);
             return parties;
         }
 
         public static List<EsdhPartyWithId> GetBccListWithId(long dossierNodeId)
         {
-            return GetNodePartiesWithIdHelper(dossierNodeId, PartyType.BccList, false);
+            return GetNodePartiesWithIdHelper(dossierNodeId, PartyType.BCCReceiver, false);
         }
 
         public static List<EsdhParty> GetChatParticipants(long dossierNodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(dossierNodeId, PartyType.ChatParticipants, userInfo, false);
+            return GetNodePartiesHelper(dossierNodeId, PartyType.ChatParticipant, userInfo, false);
         }
 
         public static List<EsdhPartyWithId> GetChatParticipantsWithId(long dossierNodeId)
         {
-            return GetNodePartiesWithIdHelper(dossierNodeId, PartyType.ChatParticipants, false);
+            return GetNodePartiesWithIdHelper(dossierNodeId, PartyType.ChatParticipant, false);
         }
 
         public static EsdhParty GetDossierAccessTypeRepresentation(long dossierNodeId, UserInfo userInfo)
@@ -241,17 +241,17 @@ namespace PrivaVia.Cabinet.Server.Server
         }
         public static List<EsdhParty> GetRequisitioners(long dossierNodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(dossierNodeId, PartyType.RequisitionParty, userInfo, false);
+            return GetNodePartiesHelper(dossierNodeId, PartyType.Requisitioner, userInfo, false);
         }
 
         public static List<EsdhParty> GetExecutors(long dossierNodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(dossierNodeId, PartyType.ExecutorParty, userInfo, false);
+            return GetNodePartiesHelper(dossierNodeId, PartyType.Executor, userInfo, false);
         }
 
         public static List<EsdhParty> GetApprovers(long dossierNodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(dossierNodeId, PartyType.ApproverParty, userInfo, false);
+            return GetNodePartiesHelper(dossierNodeId, PartyType.Approver, userInfo, false);
         }
 
         public static List<EsdhParty> GetApprovalInfoRecipients(long dossierNodeId, UserInfo userInfo)
@@ -264,14 +264,14 @@ namespace PrivaVia.Cabinet.Server.Server
             parameters["@docId"] = partyDocId;
             // Observers can be several per node, so the lookup is narrowed to the single observer
             // row with the given party document id.
-            return GetNodePartyHelper(dossierNodeId, PartyType.ObserverParty, "nodeParty.docId = @docId", parameters, userInfo);
+            return GetNodePartyHelper(dossierNodeId, PartyType.Observer, "nodeParty.docId = @docId", parameters, userInfo);
         }
 
         public static EsdhPartyWithId GetObserverPartyWithId(long dossierNodeId, long partyDocId)
         {
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters["@docId"] = partyDocId;
-            return GetNodePartyWithIdHelper(dossierNodeId, PartyType.ObserverParty, "nodeParty.docId = @docId", parameters);
+            return GetNodePartyWithIdHelper(dossierNodeId, PartyType.Observer, "nodeParty.docId = @docId", parameters);
         }
         #endregion
 

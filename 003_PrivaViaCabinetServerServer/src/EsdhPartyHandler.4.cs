@@ -128,7 +128,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
             // Mail recipients are also saved through the NgDP data service together with the
             // current sender. This runs after the ids have been assigned above.
-            if (type == PartyType.MailRecipient)
+            if (type == PartyType.Receiver)
             {
                 EsdhParty partyFromMail = GetSender(dossier.NodeId, userInfo);
                 new NgDP.NgDPDossierDataService().SaveDefault(partyFromMail, dossier.NodeId, parties, false);
@@ -311,7 +311,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 sender.ReadAccessToNode = (dossier.MailSendDate != null);
 
             // senderChanged comes from SetPartyHelper and is passed straight to the caller.
-            return SetPartyHelper(dossier, sender, GetSender, PartyType.DossierSender,
+            return SetPartyHelper(dossier, sender, GetSender, PartyType.Sender,
                 updateDossierNodeAccesAction, userInfo, false, out senderChanged, skipCreateLocation);
         }
 
@@ -335,7 +335,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     receiver.IsReceiver = true;
                 }
             }
-            bool changedMailRecipients = SetPartiesForDossier(dossier, receivers, GetReceivers, PartyType.MailRecipient, updateDossierNodeAccesAction, userInfo, false);
+            bool changedMailRecipients = SetPartiesForDossier(dossier, receivers, GetReceivers, PartyType.Receiver, updateDossierNodeAccesAction, userInfo, false);
             // The order must be kept after saving, because the ids assigned by
             // SetPartiesForDossier are what it stores the order against.
             maintainNodePartyOrder(receivers);
@@ -361,7 +361,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 }
             }
 
-            bool changedMailRecipients = SetPartiesForDossier(dossier, ccList, GetCCList, PartyType.CC, updateDossierNodeAccesAction, userInfo, false);
+            bool changedMailRecipients = SetPartiesForDossier(dossier, ccList, GetCCList, PartyType.CopyTo, updateDossierNodeAccesAction, userInfo, false);
             // As with receivers, the ordering step needs a non-null list in which every entry has
             // an Id.
             maintainNodePartyOrder(ccList);
@@ -548,7 +548,7 @@ namespace PrivaVia.Cabinet.Server.Server
             bool notUsed;
             // Creator changes may alter write access, so true is passed for allowing access
             // changes.
-            return SetPartyHelper(dossier, creator, GetCreator, PartyType.DossierCreator,
+            return SetPartyHelper(dossier, creator, GetCreator, PartyType.Creator,
                 updateDossierNodeAccesAction, userInfo, true, out notUsed, skipCreateLocation);
         }
 
@@ -570,7 +570,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 }
             }
 
-            bool changedMailRecipients = SetPartiesForDossier(dossier, bccList, GetBccList, PartyType.BCC, updateDossierNodeAccesAction, userInfo, false);
+            bool changedMailRecipients = SetPartiesForDossier(dossier, bccList, GetBccList, PartyType.BCCReceiver, updateDossierNodeAccesAction, userInfo, false);
             // The BCC list is ordered like receivers and CC, so it must not be null and every
             // entry must have an Id.
             maintainNodePartyOrder(bccList);

@@ -377,7 +377,7 @@ namespace PrivaVia.Cabinet.Server.Server {
                 if (party.DocId != null) {
                     if (party.IsInternalToAuthority(uinf.AuthorityId)) {
                         if (party.AlwaysUseMailBox == false || (party.AlwaysUseMailBox == true && (party.EMail == null || (party.EMail != null && party.EMail.Length == 0)))) {
-                            if (party.Type == PartyType.To || party.Type == PartyType.Cc || party.Type == PartyType.Bcc) {
+                            if (party.Type == PartyType.Receiver || party.Type == PartyType.CopyTo || party.Type == PartyType.BCCReceiver) {
                                 // The push key is namespace, class and method name, for example
                                 // "PrivaVia.Cabinet.Server.Server.EsdhPartyHandler.CreateDossierLocationsForParties".
                                 string pushKey = typeof(EsdhPartyHandler).Namespace + "." + typeof(EsdhPartyHandler).Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;

@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server
 		                                                       bool skipCurrentUser, EsdhUserInfo userInfo)
 		{
 			int count = 0;
-			count += CreateReceiversForDistributionLists( dossier, PartyType.Recipient,
+			count += CreateReceiversForDistributionLists( dossier, PartyType.Receiver,
 			                                             UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, skipCurrentUser, userInfo );
 			count += CreateReceiversForDistributionLists( dossier, PartyType.RecipientCopy,
 			                                             UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, skipCurrentUser, userInfo );
@@ -449,7 +449,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
 			// Nulstil eksisterende matches (men partyType for sendere og modtagere, skal kunne skelnes fra deres pendants hvor matches permitteres ($fk_org_nodeParty_matchesNodeParty).)
 			statement = @" UPDATE NodeParty SET MatchesNodeParty = NULL, 
-                            PartyType = CASE WHEN PartyType = " + (int)PartyType.RecipientExternal + @" THEN " + (int)PartyType.Recipient + @"
+                            PartyType = CASE WHEN PartyType = " + (int)PartyType.RecipientExternal + @" THEN " + (int)PartyType.Receiver + @"
                                              WHEN PartyType = " + (int)PartyType.ExternalOnly + @"   THEN " + (int)PartyType.Sender + @"
                                              ELSE PartyType END
                             WHERE nodeId = @nodeId
@@ -460,7 +460,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
 			var dict = new Dictionary<string, object>( 2 );
 			dict[ "@sender" ] = PartyType.Sender;
-			dict[ "@receiver" ] = PartyType.Recipient;
+			dict[ "@receiver" ] = PartyType.Receiver;
 			List<EsdhParty> partiesOnDossier = GetNodeParties( dossier.NodeId, true, "nodeParty.PartyType IN (@sender, @receiver)",
 				dict, userinfo );
 			// For each sender or recipient whose e-mail domain belongs to an active organization,
@@ -493,7 +493,7 @@ namespace PrivaVia.Cabinet.Server.Server
 							// Party gøres til kun ekstern, hvis den matcher
 							if ( party.Type == PartyType.Sender )
 								party.Type = PartyType.ExternalOnly;
-							else if ( party.Type == PartyType.Recipient )
+							else if ( party.Type == PartyType.Receiver )
 								party.Type = PartyType.RecipientExternal;
 
 							// Saves the sender's own data before the match is created. This keeps

@@ -273,35 +273,35 @@ and exists
 
         public static EsdhParty SetResponsibleCaseWorkerForCase(long nodeId, EsdhParty party, EsdhUserInfo userInfo, out Boolean partyChanged, bool updateCase = true)
         {
-            return SetCasePartyHelper(nodeId, party, GetResponsible, PartyType.Sagsbehandler, userInfo, out partyChanged, updateCase);
+            return SetCasePartyHelper(nodeId, party, GetResponsible, PartyType.CaseWorker, userInfo, out partyChanged, updateCase);
         }
 
         public static EsdhParty SetResponsibleUnitForCase(long nodeId, EsdhParty party, EsdhUserInfo userInfo, out Boolean partyChanged, bool updateCase = true)
         {
-            return SetCasePartyHelper(nodeId, party, GetResponsibleUnit, PartyType.AktivAnsvarligEnhed, userInfo, out partyChanged, updateCase);
+            return SetCasePartyHelper(nodeId, party, GetResponsibleUnit, PartyType.ResponsibleUnit, userInfo, out partyChanged, updateCase);
         }
         
         public static bool SetSupplementaryCaseWorkersForCase(long caseNodeId, List<EsdhParty> supplementaryCaseWorkers, EsdhUserInfo userInfo, bool updateCase = true)
         {
-            return SetPartiesForCase(caseNodeId, supplementaryCaseWorkers, GetAdditionalCaseWorkers, PartyType.AndenSagsbehandler, userInfo, updateCase: updateCase);
+            return SetPartiesForCase(caseNodeId, supplementaryCaseWorkers, GetAdditionalCaseWorkers, PartyType.AdditionalCaseWorker, userInfo, updateCase: updateCase);
         }
 
         public static bool SetSupplementaryUnitsForCase(long caseNodeId, List<EsdhParty> supplementaryUnits, EsdhUserInfo userInfo, bool updateCase = true)
         {
-            return SetPartiesForCase(caseNodeId, supplementaryUnits, GetAdditionalUnits, PartyType.AndenAnsvarligEnhed, userInfo, updateCase: updateCase);
+            return SetPartiesForCase(caseNodeId, supplementaryUnits, GetAdditionalUnits, PartyType.AdditionalUnit, userInfo, updateCase: updateCase);
         }
 
         #region Involved Parties
         public static bool SetInvolvedPartiesForCase(long caseNodeId, List<EsdhParty> involvedParties, EsdhUserInfo userInfo, bool updateCase = true)
         {
-            return SetPartiesForCase(caseNodeId, involvedParties, GetInvolvedParties, PartyType.BerorteParter, userInfo, updateCase: updateCase);
+            return SetPartiesForCase(caseNodeId, involvedParties, GetInvolvedParties, PartyType.InvolvedParty, userInfo, updateCase: updateCase);
         }
 
         public static bool SetMeetingParticipantsForCase(long caseNodeId, List<EsdhParty> involvedParties, UpdateDossierNodeAccesAction updateDossierNodeAccesAction, EsdhUserInfo userInfo)
         {
             // Access for all dossiers on the case is updated only when parties actually changed
             // and the caller asked for it.
-            bool result = SetPartiesForCase(caseNodeId, involvedParties, GetMeetingParticipantsForCase, PartyType.MødeSagDeltagere, userInfo);
+            bool result = SetPartiesForCase(caseNodeId, involvedParties, GetMeetingParticipantsForCase, PartyType.MeetingParticipant, userInfo);
             if (result && updateDossierNodeAccesAction == UpdateDossierNodeAccesAction.UpdateDossierNodeAccess)
                 AccessHandler.UpdateDossierNodeAccessForAllDossiersOnCase(caseNodeId);
             return result;
@@ -309,20 +309,20 @@ and exists
 
         public static List<EsdhParty> GetMeetingParticipantsForCase(long nodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(nodeId, PartyType.MødeSagDeltagere, userInfo);
+            return GetNodePartiesHelper(nodeId, PartyType.MeetingParticipant, userInfo);
         }
         #endregion
 
         #region MeetingAbsentees
         public static bool SetMeetingAbsenteesForCase(long caseNodeId, List<EsdhParty> involvedParties, EsdhUserInfo userInfo)
         {
-            bool result = SetPartiesForCase(caseNodeId, involvedParties, GetMeetingAbsenteesForCase, PartyType.MødeSagAfbud, userInfo);
+            bool result = SetPartiesForCase(caseNodeId, involvedParties, GetMeetingAbsenteesForCase, PartyType.MeetingAbsentee, userInfo);
             return result;
         }
 
         public static List<EsdhParty> GetMeetingAbsenteesForCase(long nodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(nodeId, PartyType.MødeSagAfbud, userInfo);
+            return GetNodePartiesHelper(nodeId, PartyType.MeetingAbsentee, userInfo);
         }
         #endregion
 
@@ -330,12 +330,12 @@ and exists
         /// Combines participants, stakeholders, external stakeholders and absentees into one list.
         /// </summary>
         public static List<EsdhParty> GetAllMeetingAttendeesForCase(long nodeId, UserInfo userInfo) => GetNodePartiesHelper(nodeId, new HashSet<PartyType> {
-            PartyType.MødeSagDeltagere, PartyType.MødeSagInteressenter, PartyType.MødeSagEksterneInteressenter, PartyType.MødeSagAfbud}, userInfo, false);
+            PartyType.MeetingParticipant, PartyType.MeetingStakeholder, PartyType.MeetingExternalStakeholder, PartyType.MeetingAbsentee}, userInfo, false);
 
         #region MeetingStakeholders
         public static bool SetMeetingStakeholdersForCase(long caseNodeId, List<EsdhParty> involvedParties, UpdateDossierNodeAccesAction updateDossierNodeAccesAction, EsdhUserInfo userInfo)
         {
-            bool result = SetPartiesForCase(caseNodeId, involvedParties, GetMeetingStakeholdersForCase, PartyType.MødeSagInteressenter, userInfo);
+            bool result = SetPartiesForCase(caseNodeId, involvedParties, GetMeetingStakeholdersForCase, PartyType.MeetingStakeholder, userInfo);
             if (result && updateDossierNodeAccesAction == UpdateDossierNodeAccesAction.UpdateDossierNodeAccess)
                 AccessHandler.UpdateDossierNodeAccessForAllDossiersOnCase(caseNodeId);
             return result;
@@ -343,7 +343,7 @@ and exists
 
         public static List<EsdhParty> GetMeetingStakeholdersForCase(long nodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(nodeId, PartyType.MødeSagInteressenter, userInfo);
+            return GetNodePartiesHelper(nodeId, PartyType.MeetingStakeholder, userInfo);
         }
 
         #endregion
@@ -351,7 +351,7 @@ and exists
         #region MeetingExternalStakeholders
         public static List<EsdhParty> GetMeetingExternalStakeholdersForCase(long nodeId, UserInfo userInfo)
         {
-            return GetNodePartiesHelper(nodeId, PartyType.MødeSagEksterneInteressenter, userInfo);
+            return GetNodePartiesHelper(nodeId, PartyType.MeetingExternalStakeholder, userInfo);
         }
         #endregion
 
@@ -363,7 +363,7 @@ and exists
             if (existingParty == null)
             {
                 // The type is forced to observer whatever type the caller set.
-                party.Type = PartyType.Observationspart;
+                party.Type = PartyType.Observer;
                 return CreateDossierParty(dossier, party, UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, userInfo, false);
             }
 
@@ -457,7 +457,7 @@ select docId, cnt, activefrom
 from 
 (
 select (select COUNT(receiverParty.docId) cnt from NodeParty receiverParty where 
-  receiverParty.PartyType={(int)PartyType.BerorteParter} and
+  receiverParty.PartyType={(int)PartyType.InvolvedParty} and
   receiverParty.Active=1 and
   receiverParty.docId = NodeParty.docId and
   exists (
@@ -465,7 +465,7 @@ select (select COUNT(receiverParty.docId) cnt from NodeParty receiverParty where
 	from NodeParty senderParty 
 	where 
 	  senderParty.nodeId=receiverParty.nodeId and 
-	  senderParty.PartyType={(int)PartyType.Sagsbehandler} and 
+	  senderParty.PartyType={(int)PartyType.CaseWorker} and 
 	  senderParty.Active=1 and
 	  senderParty.docId=@docId
 	)
@@ -473,10 +473,10 @@ select (select COUNT(receiverParty.docId) cnt from NodeParty receiverParty where
 docId, name, activefrom, ROW_NUMBER() OVER (PARTITION BY docid order by Activefrom desc)  rown 
 from NodeParty 
 where 
-NodeParty.PartyType={(int)PartyType.BerorteParter} and Active=1 and
+NodeParty.PartyType={(int)PartyType.InvolvedParty} and Active=1 and
 docId is not null and
 nodeId in (
-select nodeId from NodeParty where PartyType={(int)PartyType.Sagsbehandler} and Active=1 and docId=@docId
+select nodeId from NodeParty where PartyType={(int)PartyType.CaseWorker} and Active=1 and docId=@docId
 ) and FromDistributionlistId is null
 ) x
  where rown=1 and docId is not null

@@ -131,10 +131,10 @@ OPTION (RECOMPILE)";
             if (selectionType != GetAllPartiesSelectionType.None && currentAuthorityId == null)
                 throw new ArgumentException(_("No value specified for 'currentAuthorityId'"));
 
-            if (selectionType == GetAllPartiesSelectionType.InCurrentAuthority)
+            if (selectionType == GetAllPartiesSelectionType.InternalToCurrentAuthority)
                 sql += " and authorityId = @currentAuthorityId";
 
-            if (selectionType == GetAllPartiesSelectionType.NotInCurrentAuthority)
+            if (selectionType == GetAllPartiesSelectionType.ExternalToCurrentAuthority)
                 sql += " and (authorityId is null or authorityId <> @currentAuthorityId)";
 
             if (!string.IsNullOrEmpty(like))
@@ -210,13 +210,13 @@ OPTION (RECOMPILE)";
             var dBHandler = new DBHandler();
             SqlCommand cmd = dBHandler.BuildCommand(query);
             cmd = dBHandler.BuildCommand(query);
-            if (selectionType == GetAllPartiesSelectionType.InCurrentAuthority ||
-                selectionType == GetAllPartiesSelectionType.NotInCurrentAuthority)
+            if (selectionType == GetAllPartiesSelectionType.InternalToCurrentAuthority ||
+                selectionType == GetAllPartiesSelectionType.ExternalToCurrentAuthority)
                 cmd.Parameters.AddWithValue("@currentAuthorityId", currentAuthorityId.Value);
             // These parameters are always added because the private-address-list subquery and the
             // unit access check are always part of the query.
             cmd.Parameters.AddWithValue("@staffId", uinf.StaffId);
-            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.AddressListOwner);
+            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
             cmd.Parameters.AddWithValue("@CurrentUserOrgId", uinf.OrganizationId);
 
             if (!string.IsNullOrEmpty(like))
@@ -504,10 +504,10 @@ OPTION (RECOMPILE)";
             // the ONLY_ACTIVE filter.
             var partySearchArgument = new EsdhPartySearchArguments
             {
-                ActiveFilter = onlyIfActive ? EsdhPartySearchArguments.ActiveFilterType.ONLY_ACTIVE : EsdhPartySearchArguments.ActiveFilterType.NO_FILTER,
+                ActiveFilter = onlyIfActive ? EsdhPartySearchArguments.ActiveFilterType.Active : EsdhPartySearchArguments.ActiveFilterType.All,
                 MembershipSelection = membershipSelectionMode,
                 PartyDocIds = docIds,
-                ResultTypes = EsdhPartySearchArguments.ResultObjectType.ANY,
+                ResultTypes = EsdhPartySearchArguments.ResultObjectType.All,
                 ReturnOnlySecurityGroupsUserAreMemberOff = false,
                 SubTreeReferenceOrgId = limitToAuthority
             };

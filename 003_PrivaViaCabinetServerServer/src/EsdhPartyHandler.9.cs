@@ -34,7 +34,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 EsdhPartySearchArguments args = new EsdhPartySearchArguments()
                 {
                     ResultTypes = EsdhPartySearchArguments.ResultObjectType.UsersContacts | EsdhPartySearchArguments.ResultObjectType.RecipientsExpected | EsdhPartySearchArguments.ResultObjectType.ExtraEmails,
-                    ActiveFilter = onlyActive ? EsdhPartySearchArguments.ActiveFilterType.OnlyActiveUsersOrUnits : EsdhPartySearchArguments.ActiveFilterType.None,
+                    ActiveFilter = onlyActive ? EsdhPartySearchArguments.ActiveFilterType.OnlyActiveUsersOrUnits : EsdhPartySearchArguments.ActiveFilterType.All,
                     Email = email,
                     EmailSearchExplicit = true,
                     RelatedOrganizationDocSearchId = organizationNo
@@ -254,11 +254,11 @@ namespace PrivaVia.Cabinet.Server.Server
             foreach (var replyTo in simpelmail.ReplyTo)
                 PopulateParties(res, replyTo, PartyType.ReplyTo, matchCurrentUser, uinf, false);
             foreach (var to in simpelmail.To)
-                PopulateParties(res, to, PartyType.To, matchCurrentUser, uinf);
+                PopulateParties(res, to, PartyType.Receiver, matchCurrentUser, uinf);
             foreach (var cc in simpelmail.Cc)
-                PopulateParties(res, cc, PartyType.Cc, matchCurrentUser, uinf);
+                PopulateParties(res, cc, PartyType.CopyTo, matchCurrentUser, uinf);
             foreach (var bcc in simpelmail.Bcc)
-                PopulateParties(res, bcc, PartyType.Bcc, matchCurrentUser, uinf);
+                PopulateParties(res, bcc, PartyType.BCCReceiver, matchCurrentUser, uinf);
 
             return res;
         }
@@ -426,7 +426,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 DocSearchId = searchId,
                 RelatedOrganizationDocSearchId = relatedOrganizationSearchId,
                 ResultTypes = EsdhPartySearchArguments.ResultObjectType.UsersContactsAndAccessGroups,
-                ActiveFilter = includeOnlyActive ? EsdhPartySearchArguments.ActiveFilterType.OnlyActiveUsersOrUnits : EsdhPartySearchArguments.ActiveFilterType.None
+                ActiveFilter = includeOnlyActive ? EsdhPartySearchArguments.ActiveFilterType.OnlyActiveUsersOrUnits : EsdhPartySearchArguments.ActiveFilterType.All
             };
 
             // Two rows are enough to tell "unique" from "ambiguous".

@@ -416,7 +416,7 @@ namespace PrivaVia.Cabinet.Server.Server
                         // sender gets the dossier on their desktop (View).
                         locationToBeCreated = dossier.IsImportedFromMail ? PrivaVia.Product.F2.Common.DossierLocation.Locations.Inbox : PrivaVia.Product.F2.Common.DossierLocation.Locations.View;
                         break;
-                    case PartyType.Recipient:
+                    case PartyType.Receiver:
                         if (party.MembershipId != null)
                         {
                             // The recipient is an org

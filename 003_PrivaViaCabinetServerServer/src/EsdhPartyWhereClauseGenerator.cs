@@ -210,15 +210,15 @@ union
         private void BuildWhereClauseForResultTypes()
         {
             organizationWhere.Append(" and (1=0");
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.User) ||
-                searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.TeamMember))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Users) ||
+                searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.TeamMembersWithoutJobRole))
             {
                 userMembershipWhere.Append(" and ((1=0)");
-                if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.User))
+                if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Users))
                 {
                     userMembershipWhere.Append(" or trustCategory='job'");
                 }
-                if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.TeamMember))
+                if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.TeamMembersWithoutJobRole))
                 {
                     // A team member is listed only when that staff member has no current job
                     // membership. This avoids listing the same person twice.
@@ -231,29 +231,29 @@ union
                 }
                 userMembershipWhere.Append(")");
             }
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Organization))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations))
                 organizationWhere.Append(" or orgType.isTopOrganizationType = 1");
             if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.SpecialWorker))
                 organizationWhere.Append(" or orgType.isAuthority = 1");
             if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Public))
                 organizationWhere.Append(" or orgType.isRestricted = 0");
             // Here @staffId is not added by this class. It must come from the caller's parameters.
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.AccessGroup))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.AccessGroups))
                 if (searchArgs.ReturnOnlySecurityGroupsUserAreMemberOff)
                     organizationWhere.Append(" or (orgType.isAccessGroup = 1 and exists (select 1 from employeegroup where staffId=@staffId and GroupId=org.AccessGroupId))");
                 else
                     organizationWhere.Append(" or orgType.isAccessGroup = 1");
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.External))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.ExternalParties))
                 organizationWhere.Append(" or (orgType.isExternal = 1 and topOrgType.isPrivate = 0)");
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.PrivateParty))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.PrivateParties))
                 organizationWhere.Append(" or topOrgType.isPrivate = 1");
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.PrivatePartyContactGroup))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.PrivateDistributionLists))
                 organizationWhere.Append(" or topOrgType.isPrivate = 1 and orgType.isContactGroup = 1");
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.ContactGroup))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.DistributionLists))
                 organizationWhere.Append(" or orgType.isContactGroup = 1");
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.PrivateTopOrganization))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.TopNodeForPrivateExternalParties))
                 organizationWhere.Append(" or orgType.isPrivate = 1");
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Team))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Teams))
                 organizationWhere.Append(" or orgType.isteam = 1");
             organizationWhere.Append(")");
 
@@ -297,7 +297,7 @@ union
 
             // Teams are excluded unless they were asked for explicitly, even when another flag
             // such as ContactGroup would match them.
-            if (!searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Team))
+            if (!searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Teams))
                 organizationWhere.Append(" and orgType.isteam = 0");
 
         }
@@ -313,7 +313,7 @@ union
                         // When External parties are wanted, the clause walks each org's path up to
                         // the reference org instead of using the child-org table, which is built
                         // with fixed options.
-                        if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.External))
+                        if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.ExternalParties))
                         {
                             organizationWhere.Append(" and ( exists (select id from  dbo.PathToOrganization([org].organizationid) where id=@referenceOrgId))");
                             tmpTableForChildOrgs = false;
@@ -362,7 +362,7 @@ union
                 switch (searchArgs.SubTreeSelectionType)
                 {
                     case EsdhPartySearchArguments.SubTreeReferenceType.IncludeSubTree:
-                        if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.External))
+                        if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.ExternalParties))
                         {
                             userWhere.Append(" and ( exists (select id from dbo.PathToOrganization([org].organizationid) where id=@referenceOrgId))");
                             tmpTableForChildOrgs = false;
@@ -400,12 +400,12 @@ union
         private void BuildWhereClauseForActiveFilter()
         {
             // NoFilter adds no condition on users or organisations themselves.
-            if (this.searchArgs.ActiveFilter == EsdhPartySearchArguments.ActiveFilterType.ActiveOnly)
+            if (this.searchArgs.ActiveFilter == EsdhPartySearchArguments.ActiveFilterType.Active)
             {
                 userWhere.Append(" and " + EsdhPartyHandler.ActiveCondition("[user]"));
                 organizationWhere.Append(" and " + EsdhPartyHandler.ActiveCondition("org"));
             }
-            else if (this.searchArgs.ActiveFilter == EsdhPartySearchArguments.ActiveFilterType.InactiveOnly)
+            else if (this.searchArgs.ActiveFilter == EsdhPartySearchArguments.ActiveFilterType.Inactive)
             {
                 // An inactive person is one whose user record is inactive or whose membership is
                 // not current. The membership check uses strict bounds, so it is the exact
@@ -418,8 +418,8 @@ union
 
             // Memberships are limited to current ones for ActiveOnly, and for NoFilter unless
             // deactivated memberships were requested. InactiveOnly never limits them.
-            if ((!this.includeDeactivatedMemberships && this.searchArgs.ActiveFilter == EsdhPartySearchArguments.ActiveFilterType.NoFilter) ||
-                 this.searchArgs.ActiveFilter == EsdhPartySearchArguments.ActiveFilterType.ActiveOnly)
+            if ((!this.includeDeactivatedMemberships && this.searchArgs.ActiveFilter == EsdhPartySearchArguments.ActiveFilterType.All) ||
+                 this.searchArgs.ActiveFilter == EsdhPartySearchArguments.ActiveFilterType.Active)
             {
                 userMembershipWhere.Append(" and mbr.startDate < getDate() and getDate() < mbr.endDate ");
             }

@@ -60,14 +60,14 @@ public class RolePrivilegeHandler : NotificationReceiver
     {
         base.BeforeCreate(obj);
         var rp = (RolePrivilege)obj;
-        if (rp.PrivilegeType == RolePrivilege.PrivilegeTypeType.Documentarchive)
+        if (rp.PrivilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess)
             ValidateAccessRolePrivilige(rp);
     }
     public override void BeforeUpdate(object obj, object original)
     {
         base.BeforeUpdate(obj, original);
         var rp = (RolePrivilege)obj;
-        if (rp.PrivilegeType == RolePrivilege.PrivilegeTypeType.Documentarchive)
+        if (rp.PrivilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess)
             ValidateAccessRolePrivilige(rp);
     }
     /// <summary>
@@ -78,14 +78,14 @@ public class RolePrivilegeHandler : NotificationReceiver
     {
         base.AfterCreate(obj);
         var rp = (RolePrivilege)obj;
-        if (rp.PrivilegeType == RolePrivilege.PrivilegeTypeType.Documentarchive)
+        if (rp.PrivilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess)
             ValidateArchiveAccess(rp.TrustId);
     }
     public override void AfterUpdate(object obj, object original)
     {
         base.AfterUpdate(obj, original);
         var rp = (RolePrivilege)obj;
-        if (rp.PrivilegeType == RolePrivilege.PrivilegeTypeType.Documentarchive)
+        if (rp.PrivilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess)
             ValidateArchiveAccess(rp.TrustId);
     }
     public static void ClearCache()
@@ -205,7 +205,7 @@ where PrivilegeType=0
         TrustCodeObject trustCode = null;
         if (!skipValidation)
         {
-            userInfo.AssertHasPrivilege(RolePrivilege.PrivilegeTypeType.Roletypesmaintenance, $"{_("You do not have the rights to add a privilege to a role type")}");
+            userInfo.AssertHasPrivilege(RolePrivilege.PrivilegeTypeType.MembershipsAdministrator, $"{_("You do not have the rights to add a privilege to a role type")}");
             trustCode = ValidatePrivilegeChangeForTrustCode(rolePrivilege.TrustId);
         }
         ValidatePrivilegeControlled(rolePrivilege, controlledPrivilege, isDelayedSecurityGroup, isForSecurityGroup, trustCode, trustName);
@@ -213,7 +213,7 @@ where PrivilegeType=0
         // rolls it back if the caller's transaction covers it.
         long Id = (long)handler.Create(rolePrivilege);
 
-        if (rolePrivilege.PrivilegeType == RolePrivilege.PrivilegeTypeType.Documentarchive)
+        if (rolePrivilege.PrivilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess)
         {
             // An archive privilege without a group returns null instead of the Id, and skips the
             // licence checks, logging and cache clear.
@@ -393,7 +393,7 @@ AND EXISTS
     public void Delete(RolePrivilege rolePrivilege)
     {
         userInfo.AssertHasPrivilege(
-            RolePrivilege.PrivilegeTypeType.Roletypesmaintenance, $"{_("You do not have the rights to remove a privilege from a role type")}");
+            RolePrivilege.PrivilegeTypeType.MembershipsAdministrator, $"{_("You do not have the rights to remove a privilege from a role type")}");
         Condition.Requires(rolePrivilege, "rolePrivilege").IsNotNull();
 
         // Reloads with a lock so LockedBySystem, TrustId and GroupId come from the stored row, not
@@ -408,7 +408,7 @@ AND EXISTS
         handler.Delete(rolePrivilege);
 
         // PRIVAVIA-07210: Remove if neccessary the employee from the securitygroup
-        if (rolePrivilege.PrivilegeType == RolePrivilege.PrivilegeTypeType.Documentarchive)
+        if (rolePrivilege.PrivilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess)
         {
             List<int> staffIds = GetEmployeesWithPrivilege(rolePrivilege);
             foreach (int staffId in staffIds)
@@ -597,10 +597,10 @@ AND EXISTS
     {
         // Archive access depends on location, so a yes/no answer without an organization is
         // refused.
-        if (privilegeType == RolePrivilege.PrivilegeTypeType.Documentarchive)
+        if (privilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess)
             throw new ArgumentException(
                 $"The privilege 'Archive access' is dependent on an additional dimension (the location), which is not known in this context. Its use here is therefore meaningless.",
-                nameof(RolePrivilege.PrivilegeTypeType.Documentarchive));
+                nameof(RolePrivilege.PrivilegeTypeType.ArchiveAccess));
 
         var key = $"UserHasPrivilege:{privilegeType},{userInfo.StaffId}";
         return RolePrivilegeCache.Get<bool>(key, CacheTimeout, () =>

@@ -33,7 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server
         /// <summary>
         /// Roles a single user may hold at most once.
         /// </summary>
-        static List<TrustCodes> TrustCodesLimitedToOnePerUser = new List<TrustCodes> { TrustCodes.Minister, TrustCodes.Departementchef };
+        static List<TrustCodes> TrustCodesLimitedToOnePerUser = new List<TrustCodes> { TrustCodes.MINISTER, TrustCodes.DEPARTEMENTHEAD };
 		/// <summary>
 		/// Group every active employee belongs to. It is removed on deactivation and restored on
 		/// reactivation.

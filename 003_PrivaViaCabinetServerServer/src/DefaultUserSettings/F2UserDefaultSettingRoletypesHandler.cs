@@ -38,9 +38,9 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         {
             // Only the DefaultUserSettingsUpdate privilege passes; the customer administrator
             // trust code alone is not enough here.
-            if (!this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.DefaultUserSettingsUpdate))
+            if (!this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.SettingsAdministrator))
             {
-                throw new MissingPrivilegeException(PrivilegeTypeType.DefaultUserSettingsUpdate);
+                throw new MissingPrivilegeException(PrivilegeTypeType.SettingsAdministrator);
             }
         }
 

@@ -49,9 +49,9 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// </summary>
         private void AdministratorCheck()
         {
-            if (!this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.DefaultUserSettingsUpdate))
+            if (!this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.SettingsAdministrator))
             {
-                throw new MissingPrivilegeException(PrivilegeTypeType.DefaultUserSettingsUpdate);
+                throw new MissingPrivilegeException(PrivilegeTypeType.SettingsAdministrator);
             }
         }
 

@@ -67,8 +67,8 @@ namespace PrivaVia.Cabinet.Server.Server.DistributionList
                         .Distinct()
                      .ToList()
                      , this.CurrentUser
-                     , ResultObjectType.Contact | ResultObjectType.Organization
-                     , args.IncludeDeactivatedParties ? ActiveFilterType.All : ActiveFilterType.ActiveOnly);
+                     , ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations
+                     , args.IncludeDeactivatedParties ? ActiveFilterType.All : ActiveFilterType.Active);
 
                 var everyPartyOnEveryDistributionListGroupedByDocId = everyPartyOnEveryDistrubtionList.GroupBy(party => party.DocId.Value)
                                                                                 .ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
@@ -244,8 +244,8 @@ namespace PrivaVia.Cabinet.Server.Server.DistributionList
             var (action, distributionListDocId) = this.ValidateNameOnCreate(args.Name, null, args.IsPrivate, args.AffirmationString, args.CreateDespiteInactiveDLWithSameName);
             if (args.Criterias != null) this.ValidateCriteriaDocIds(null, args.Criterias.Select(c => c.CriteriaDocId).ToList(), args.IsPrivate);
 
-            if (!args.IsPrivate && !this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.CreateSharedDistributionList))
-                throw new MissingPrivilegeException(_("You do not have rights to create non private distribution lists."), PrivilegeTypeType.CreateSharedDistributionList);
+            if (!args.IsPrivate && !this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.DistributionListEditor))
+                throw new MissingPrivilegeException(_("You do not have rights to create non private distribution lists."), PrivilegeTypeType.DistributionListEditor);
 
             return new CreateDistributionListValidationResult(action, distributionListDocId);
         }
@@ -333,7 +333,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
             if (criterias.Any())
             {
                 var partyDocIds = criterias.Select(c => c.CriteriaDocId).ToList();
-                foreach (var p in EsdhPartyHandler.GetParties(partyDocIds, this.CurrentUser, ResultObjectType.Contact | ResultObjectType.Organization, args.IncludeDeactivatedParties ? ActiveFilterType.All : ActiveFilterType.ActiveOnly))
+                foreach (var p in EsdhPartyHandler.GetParties(partyDocIds, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations, args.IncludeDeactivatedParties ? ActiveFilterType.All : ActiveFilterType.Active))
                     parties[p.DocId.Value] = p;
             }
 
@@ -470,7 +470,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
 
             bool userHasDeletePrivileges = skipPrivilegeCheck
                 || !organization.IsPrivate
-                && CurrentUser.HasUserPrivilege(PrivilegeTypeType.CreateSharedDistributionList);
+                && CurrentUser.HasUserPrivilege(PrivilegeTypeType.DistributionListEditor);
 
             var result = organization.DeleteOrDeactivate(CurrentUser, args.DeactivateOnly, doEsdhLog: userHasDeletePrivileges).ResultCode;
             switch (result)
@@ -806,7 +806,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
             var dblist = docIdList.GroupBy(i => i).Where(l => l.Count() > 1).Select(l => l.First()).ToList();
             if (dblist.Count > 0)
             {
-                partiesFromRequest = EsdhPartyHandler.GetParties(dblist, this.CurrentUser, ResultObjectType.Contact | ResultObjectType.Organization, ActiveFilterType.All);
+                partiesFromRequest = EsdhPartyHandler.GetParties(dblist, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations, ActiveFilterType.All);
                 var message = _("The Distributionlist may not contain the same party more than once.");
                 foreach (var p in partiesFromRequest)
                     message += "\n" + _("The party '{0}' apperes more than once in the list. Please remove dublicates.", p.Name);
@@ -815,7 +815,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
             }
 
             // First validate that all users that are associated with ids actually exist
-            partiesFromRequest = EsdhPartyHandler.GetParties(docIdList, this.CurrentUser, ResultObjectType.Contact | ResultObjectType.Organization, ActiveFilterType.All);
+            partiesFromRequest = EsdhPartyHandler.GetParties(docIdList, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations, ActiveFilterType.All);
             if (!distributionListIsPrivate)
             {
                 // Not allowed with private external parties in non private DLs
@@ -865,7 +865,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
 
         private EsdhParty ValidateDistributionListDocId(int docId, bool distributionListIsPrivate = false)
         {
-            var party = EsdhPartyHandler.GetParties(new List<int> { docId }, this.CurrentUser, ResultObjectType.Contact | ResultObjectType.Organization | ResultObjectType.IncludePrivateParties, ActiveFilterType.All).FirstOrDefault();
+            var party = EsdhPartyHandler.GetParties(new List<int> { docId }, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations | ResultObjectType.PrivateParties, ActiveFilterType.All).FirstOrDefault();
 
             if (party == null)
             {

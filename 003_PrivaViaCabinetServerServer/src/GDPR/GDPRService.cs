@@ -299,19 +299,19 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 {
                     context.AddRange(sendersReceivers.ToReceivers
                         .Where(r => r.DocId == party.DocId)
-                        .Select(p => new GDPRPartyMatch() { Title = p.Name, PartyType = PartyType.To, NodePartyId = p.Id.Value }));
+                        .Select(p => new GDPRPartyMatch() { Title = p.Name, PartyType = PartyType.Receiver, NodePartyId = p.Id.Value }));
                 }
                 if (sendersReceivers.CcReceivers.Any(r => r.DocId == party.DocId))
                 {
                     context.AddRange(sendersReceivers.CcReceivers
                         .Where(r => r.DocId == party.DocId)
-                        .Select(p => new GDPRPartyMatch() { Title = p.Name, PartyType = PartyType.Cc, NodePartyId = p.Id.Value }));
+                        .Select(p => new GDPRPartyMatch() { Title = p.Name, PartyType = PartyType.CopyTo, NodePartyId = p.Id.Value }));
                 }
                 if (sendersReceivers.BccReceivers.Any(r => r.DocId == party.DocId))
                 {
                     context.AddRange(sendersReceivers.BccReceivers
                         .Where(r => r.DocId == party.DocId)
-                        .Select(p => new GDPRPartyMatch() { Title = p.Name, PartyType = PartyType.Bcc, NodePartyId = p.Id.Value }));
+                        .Select(p => new GDPRPartyMatch() { Title = p.Name, PartyType = PartyType.BCCReceiver, NodePartyId = p.Id.Value }));
                 }
 
                 dossierDTO.PartyContext = context;

@@ -46,7 +46,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
             var impersonation = (Impersonation) obj;
             
             // Only Approval scope touches approver groups; OnBehalfOf entries are only logged.
-            if (impersonation.Scope == ImpersonationScope.Approval)
+            if (impersonation.Scope == ImpersonationScope.Approvals)
             {
                 int userToImpersonateStaffId = impersonation.StaffId;
                 int onBehalfOfUserId = impersonation.OnBehalfOfStaffId;
@@ -66,13 +66,13 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
             base.AfterDelete(obj);
             var impersonation = (Impersonation) obj;
 
-            if (impersonation.Scope == ImpersonationScope.Approval)
+            if (impersonation.Scope == ImpersonationScope.Approvals)
             {
                 int userToImpersonateStaffId = impersonation.StaffId;
                 int onBehalfOfUserId = impersonation.OnBehalfOfStaffId;
                 // Another active Approval entry for the same pair still needs the group
                 // membership, so it is removed only when none is left.
-                Impersonation imp = GetImpersonation(userToImpersonateStaffId, onBehalfOfUserId, ImpersonationScope.Approval);
+                Impersonation imp = GetImpersonation(userToImpersonateStaffId, onBehalfOfUserId, ImpersonationScope.Approvals);
                 if (imp == null)
                 {
                     int? groupId = UserHandler.GetOnBehalfOfApproverGroupId(UserIdentification.FromStaffId(onBehalfOfUserId), CurrentUserInformation.CurrentUserInfo);
@@ -222,7 +222,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
 
             var logOnContext = GetContexts(logOnUserStaffId, logOnUserName);
             var impersonationsContext = new List<UserMembershipContext>();
-            foreach (Impersonation imp in impersonations.Where(i => i.Scope == ImpersonationScope.OnBehalfOf))
+            foreach (Impersonation imp in impersonations.Where(i => i.Scope == ImpersonationScope.Approvals))
             {
                 impersonationsContext.AddRange(GetContexts(imp.OnBehalfOfStaffId, imp.OnBehalfOfUsername));
             }

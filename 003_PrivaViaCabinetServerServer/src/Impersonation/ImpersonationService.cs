@@ -181,7 +181,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
         /// </summary>
         public List<int> GetImpersonationDocIdsForUser(int staffId)
         {
-            var impersonations = Handler.GetImpersonationsForUser(staffId, ImpersonationScope.OnBehalfOf);
+            var impersonations = Handler.GetImpersonationsForUser(staffId, ImpersonationScope.Approvals);
             Logger.DebugFormat("Returning list of impersonations - found {0}", impersonations.Count);
             return (from i in impersonations
                     select i.OnBehalfOfUserId).ToList();
@@ -189,7 +189,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
 
         public List<Impersonation> GetApprovalImpersonationsForUser(int staffId)
         {
-            var impersonations = Handler.GetImpersonationsForUser(staffId, ImpersonationScope.Approval);
+            var impersonations = Handler.GetImpersonationsForUser(staffId, ImpersonationScope.Approvals);
             Logger.DebugFormat("Returning list of approval impersonations - found {0}", impersonations.Count);
             return impersonations;
         }
@@ -206,7 +206,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
             // While acting for someone in OnBehalfOf scope, the check uses the logged-on user's
             // real identity, so acting for A never grants acting for B.
             if (CurrentUserInformation.CurrentUserInfo.IsImpersonating &&
-                args.Scope == ImpersonationScope.OnBehalfOf)
+                args.Scope == ImpersonationScope.Approvals)
             {
                 // .Value throws if IsImpersonating is true while LogOnUserStaffId is null.
                 userId = CurrentUserInformation.CurrentUserInfo.LogOnUserStaffId.Value;
@@ -222,7 +222,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
             Logger.DebugFormat("Checking if {0} can impersonate user with staffId {1} in scope {2}", userName, args.OnBehalfOfStaffId, args.Scope.ToString());
 
             // when using on behalf of everyone can run impersonation
-            if (args.Scope == ImpersonationScope.OnBehalfOf && userId == args.OnBehalfOfStaffId)
+            if (args.Scope == ImpersonationScope.Approvals && userId == args.OnBehalfOfStaffId)
                 return true;
 
             // Find an active impersonation
@@ -231,7 +231,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
 
         public List<UserMembershipContext> GetUserMembershipContexts()
         {
-            var impersonations = Handler.GetImpersonationsForLogonUser(ImpersonationScope.OnBehalfOf);
+            var impersonations = Handler.GetImpersonationsForLogonUser(ImpersonationScope.Approvals);
             return Handler.GetUserMembershipContexts(impersonations);
         }
 

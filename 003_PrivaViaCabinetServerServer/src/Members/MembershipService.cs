@@ -104,7 +104,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
                 // On access denial, a user with AdministrateContact may still save, but only after
                 // unit admin rights are confirmed for every added membership and for the removed
                 // one.
-                if (CurrentUser.HasUserPrivilege(PrivilegeTypeType.AdministrateContact))
+                if (CurrentUser.HasUserPrivilege(PrivilegeTypeType.PartyEditor))
                 {
                     // Reads the stored memberships again because existingMemberships was already
                     // altered and no longer holds the membership being removed.

@@ -135,8 +135,8 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             // holds AdministrateContact at a superior level without AdministrateDecentralUnits. A
             // parentDocId of 0 or less skips the filter.
             var filter = parentDocId > 0 && !EsdhPartyHandler.CanEdit(parentDocId, uinf, checkForPotentialParent:false) 
-                && new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(parentDocId, PrivilegeTypeType.AdministrateContact)
-                && !new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(parentDocId, PrivilegeTypeType.AdministrateDecentralUnits)
+                && new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(parentDocId, PrivilegeTypeType.PartyEditor)
+                && !new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(parentDocId, PrivilegeTypeType.UnitAdministrator)
                 ? " and isDecentral = 1" : "";
 
             // Only authorities may sit under a top organisation type.
@@ -161,8 +161,8 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             bool disableTrustCodeCheck = false)
         {
 
-            if (!disableTrustCodeCheck && !uinf.HasUserPrivilege(PrivilegeTypeType.AdministerOrgTrust))
-                throw new MissingPrivilegeException(PrivilegeTypeType.AdministerOrgTrust);
+            if (!disableTrustCodeCheck && !uinf.HasUserPrivilege(PrivilegeTypeType.MembershipsAdministrator))
+                throw new MissingPrivilegeException(PrivilegeTypeType.MembershipsAdministrator);
 
             var typeHandler = GetHandler();
 
@@ -184,8 +184,8 @@ namespace PrivaVia.Cabinet.Server.Server.Members
 
         public static bool DeleteOrganizationType(OrganizationTypeObject type, EsdhUserInfo uinf)
         {
-            if (!uinf.HasUserPrivilege(PrivilegeTypeType.AdministerOrgTrust))
-                throw new MissingPrivilegeException(PrivilegeTypeType.AdministerOrgTrust);
+            if (!uinf.HasUserPrivilege(PrivilegeTypeType.MembershipsAdministrator))
+                throw new MissingPrivilegeException(PrivilegeTypeType.MembershipsAdministrator);
 
             var typeHandler = GetHandler();
 

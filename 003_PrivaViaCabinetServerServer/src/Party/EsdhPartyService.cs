@@ -150,17 +150,17 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 		{
 			switch (type)
 			{
-				case EsdhPartySearchArguments.ResultObjectType.User:
+				case EsdhPartySearchArguments.ResultObjectType.Users:
 					return party.IsUser;
-				case EsdhPartySearchArguments.ResultObjectType.External:
+				case EsdhPartySearchArguments.ResultObjectType.ExternalParties:
 					return party.IsExternal && !party.IsPrivate;
-				case EsdhPartySearchArguments.ResultObjectType.Team:
+				case EsdhPartySearchArguments.ResultObjectType.Teams:
 					return party.IsTeam;
-				case EsdhPartySearchArguments.ResultObjectType.Organization:
+				case EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations:
 					return party.IsOrganization && !party.IsExternal;
 				case EsdhPartySearchArguments.ResultObjectType.DistributionList:
 					return party.IsDistributionList;
-				case EsdhPartySearchArguments.ResultObjectType.AccessGroup:
+				case EsdhPartySearchArguments.ResultObjectType.AccessGroups:
 					return party.IsAccessGroup;
 				default:
 					return false;

@@ -36,10 +36,10 @@ namespace PrivaVia.Cabinet.Server.Server.Party
             // Party types are inserted as integers from the enum, not as parameters; only values
             // from code reach the SQL.
             string extraWhere = string.Format("nodeParty.PartyType in ({0}, {1}, {2}, {3}, {4})",
-                            (int)PartyType.FromSender,
-                            (int)PartyType.ToReceiver,
-                            (int)PartyType.CCReceiver,
-                            (int)PartyType.ReplyToReceiver,
+                            (int)PartyType.Sender,
+                            (int)PartyType.Receiver,
+                            (int)PartyType.CopyTo,
+                            (int)PartyType.ReplyTo,
                             (int)PartyType.BCCReceiver);
             // Feeds @userStaffId for the isPrivateForMe column.
             var parameters = new Dictionary<string, object>
@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
         public DBListNodeParty[] GetToListNodeParty(long dossierId, int staffId)
         {
             string extraWhere = string.Format("nodeParty.PartyType = {0}",
-                            (int)PartyType.ToReceiver);
+                            (int)PartyType.Receiver);
             var parameters = new Dictionary<string, object>
             {
                 { "@userStaffId", staffId }
@@ -74,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
         public DBListNodeParty[] GetCCListNodeParty(long dossierId, int staffId)
         {
             string extraWhere = string.Format("nodeParty.PartyType = {0}",
-                            (int)PartyType.CCReceiver);
+                            (int)PartyType.CopyTo);
             var parameters = new Dictionary<string, object>
             {
                 { "@userStaffId", staffId }
@@ -112,23 +112,23 @@ ROW_NUMBER() OVER(PARTITION BY nodeParty.partytype order by nodeparty.id ) rowNu
                   CAST(0 as bit)
                 END isDistributionList,
                 CASE 
-                  WHEN nodeParty.PartyType = " + (int)PartyType.FromSender + @"
+                  WHEN nodeParty.PartyType = " + (int)PartyType.Sender + @"
                   THEN SpecificSender.id
-                  WHEN nodeParty.PartyType = " + (int)PartyType.ToReceiver + @"
+                  WHEN nodeParty.PartyType = " + (int)PartyType.Receiver + @"
                   THEN SpecificReceiver.id
                   ELSE NULL
                 END AS SpecificPartyId,
                 CASE 
-                  WHEN nodeParty.PartyType = " + (int)PartyType.FromSender + @"
+                  WHEN nodeParty.PartyType = " + (int)PartyType.Sender + @"
                   THEN SpecificSender.name
-                  WHEN nodeParty.PartyType = " + (int)PartyType.ToReceiver + @"
+                  WHEN nodeParty.PartyType = " + (int)PartyType.Receiver + @"
                   THEN SpecificReceiver.name
                   ELSE NULL
                 END AS SpecificPartyName,
                 CASE 
-                  WHEN nodeParty.PartyType = " + (int)PartyType.FromSender + @"
+                  WHEN nodeParty.PartyType = " + (int)PartyType.Sender + @"
                   THEN SpecificSender.email
-                  WHEN nodeParty.PartyType = " + (int)PartyType.ToReceiver + @"
+                  WHEN nodeParty.PartyType = " + (int)PartyType.Receiver + @"
                   THEN SpecificReceiver.email
                   ELSE NULL
                 END AS SpecificPartyEmail,
@@ -190,7 +190,7 @@ ROW_NUMBER() OVER(PARTITION BY nodeParty.partytype order by nodeparty.id ) rowNu
             // One row is expected because the id is a primary key.
             sqlCommand.Parameters.AddWithValue("@count", 1);
             sqlCommand.Parameters.AddWithValue("@userStaffId", CurrentUserInformation.CurrentUserInfo.StaffId);
-            sqlCommand.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.AddressListOwner);
+            sqlCommand.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
 
             var ds = DBHandler.SqlQuery(sqlCommand);
             var dt = ds.Tables[0];
@@ -222,7 +222,7 @@ ROW_NUMBER() OVER(PARTITION BY nodeParty.partytype order by nodeparty.id ) rowNu
             SqlCommand sqlCommand = DBHandler.BuildCommand(sql);
             sqlCommand.Parameters.AddWithValue("@nodeId", nodeId);
             sqlCommand.Parameters.AddWithValue("@count", count);
-            sqlCommand.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.AddressListOwner);
+            sqlCommand.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
 
             // Extra parameters are added after the fixed ones; a duplicate name such as @nodeId
             // would make the command fail.

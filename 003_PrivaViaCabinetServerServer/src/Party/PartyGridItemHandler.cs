@@ -104,7 +104,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
       // A search template must see all user memberships, so this overrides any membership
       // selection the caller passed in.
       if (hasTemplate)
-        args.MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.AllUsers;
+        args.MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.All;
       return ReadParties(EsdhPartyService.SearchForPartiesInPartyRegistry(args, maxResults, orderBy, UserSelectList,
         OrganizationSelectList));
     }

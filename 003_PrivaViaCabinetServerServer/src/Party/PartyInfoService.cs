@@ -335,7 +335,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
                 case PartyType.CaseWorker:
                 case PartyType.Responsible:
                     return ("Responsible");
-                case PartyType.AdditionalCaseWorkers:
+                case PartyType.AdditionalCaseWorker:
                     return "AdditionalCaseWorkers";
                 case PartyType.InvolvedParties:
                     return "InvolvedParties";
@@ -351,7 +351,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
                 case "Responsible":
                     return (PartyType.Responsible);
                 case "AdditionalCaseWorkers":
-                    return PartyType.AdditionalCaseWorkers;
+                    return PartyType.AdditionalCaseWorker;
                 case "InvolvedParties":
                     return PartyType.InvolvedParties;
                 default:

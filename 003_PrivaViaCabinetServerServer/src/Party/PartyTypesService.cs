@@ -28,7 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 					args.PartyDocIds,
 					ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo,
 					EsdhPartySearchArguments.ResultObjectType.AllButTeams,
-					EsdhPartySearchArguments.ActiveFilterType.ShowAll)
+					EsdhPartySearchArguments.ActiveFilterType.All)
 				: null;
 
 			// Every party type is returned, whatever party doc ids were passed.

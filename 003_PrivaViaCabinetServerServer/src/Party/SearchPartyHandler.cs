@@ -53,11 +53,11 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 			// XOR clears the flag only when AllButTeams contains it; if it lacked it, this would
 			// add it instead. External is cleared with AND NOT, which works either way.
 			if (!includeDistibutionList)
-				searchPartiesArg.ResultTypes ^= EsdhPartySearchArguments.ResultObjectType.Distributionlist;
+				searchPartiesArg.ResultTypes ^= EsdhPartySearchArguments.ResultObjectType.DistributionLists;
 			if (!includeUsers)
-				searchPartiesArg.ResultTypes ^= EsdhPartySearchArguments.ResultObjectType.User;
+				searchPartiesArg.ResultTypes ^= EsdhPartySearchArguments.ResultObjectType.Users;
 			if (!includeExternal)
-				searchPartiesArg.ResultTypes &= ~EsdhPartySearchArguments.ResultObjectType.External;
+				searchPartiesArg.ResultTypes &= ~EsdhPartySearchArguments.ResultObjectType.ExternalParties;
 
 			searchPartiesArg.ToFromField = like;
 
@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 				searchPartiesArg.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Position;
 			}
 
-			searchPartiesArg.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.ActiveOnly;
+			searchPartiesArg.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active;
 			// Names and emails are matched from the start of words, and only active parties are
 			// returned.
 			searchPartiesArg.FullTextWildcardMode = EsdhPartySearchArguments.FullTextWildcardType.FromBeginning;
@@ -119,7 +119,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 			var args = new EsdhPartySearchArguments();
 			args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.AllButTeams;
 			args.PartyDocIds = docIds.ToList();
-			args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.ShowAll;
+			args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All;
 			var result = Search(args, null, uinf);
 
 			return result;

@@ -21,7 +21,7 @@ internal sealed class SecurityGroupTrustCodesFinder
 {
   private Lazy<ILookup<int?, int>> TrustIdsOfArchiveAccessRolePrivilegesByGroupId { get; } =
     new(() => new RolePrivilegeHandler()
-                  .ReadByPrivilegeType(RolePrivilege.PrivilegeTypeType.AccessToArchive).ToLookup(rp => rp.GroupId, rp => rp.TrustId));
+                  .ReadByPrivilegeType(RolePrivilege.PrivilegeTypeType.ArchiveAccess).ToLookup(rp => rp.GroupId, rp => rp.TrustId));
 
   private Lazy<List<TrustCodeObject>> AllActiveNonSecurityGroupMemberTrustCodes { get; } =
     new(() => new MembershipEsdhApi()

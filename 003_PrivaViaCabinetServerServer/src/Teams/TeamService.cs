@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.Teams
             this.CurrentUserInformation = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context;
             // The create-teams privilege is read once here, so a change to the user's privileges
             // takes effect only for a new TeamService instance.
-            this.CurrentUserHasTeamCreatorPrivilege = CurrentUserInformation.HasPrivilege(PrivilegeTypeType.CreateTeams);
+            this.CurrentUserHasTeamCreatorPrivilege = CurrentUserInformation.HasPrivilege(PrivilegeTypeType.TeamCreator);
             teamHandler = new TeamHandler();
             dlHandler = new DistributionListHandler(CurrentUserInformation.CurrentUserInfo);
         }
@@ -120,7 +120,7 @@ namespace PrivaVia.Cabinet.Server.Server.Teams
                     Description = team.Description,
                     Title = team.Title,
                     SyncKey = team.SyncKey,
-                    IsUserAdmin = CurrentUserInformation.HasPrivilege(PrivilegeTypeType.UserAdmin)
+                    IsUserAdmin = CurrentUserInformation.HasPrivilege(PrivilegeTypeType.UserAdministrator)
                 };
             }
             else
@@ -136,7 +136,7 @@ namespace PrivaVia.Cabinet.Server.Server.Teams
                     IsActive = true, //only an active team can be created
                     Description = "",
                     Title = "",
-                    IsUserAdmin = CurrentUserInformation.HasPrivilege(PrivilegeTypeType.UserAdmin)
+                    IsUserAdmin = CurrentUserInformation.HasPrivilege(PrivilegeTypeType.UserAdministrator)
                 };
             }
             return teamDTO;
@@ -210,8 +210,8 @@ namespace PrivaVia.Cabinet.Server.Server.Teams
             {
                 int teamDocId = args.TeamDocId.Value;
                 var team = teamHandler.GetTeam(teamDocId);
-                this.UpdateParties(teamDocId, memberUserDocIds, TrustCodes.TeamMemberTrustCode);
-                this.UpdateParties(teamDocId, administratorUserDocIds, TrustCodes.TeamAdministratorTrustCode);
+                this.UpdateParties(teamDocId, memberUserDocIds, TrustCodes.TEAM_MEMBER);
+                this.UpdateParties(teamDocId, administratorUserDocIds, TrustCodes.TEAM_ADMIN);
 
                 this.UpdateTeamDescription(args, team);
 

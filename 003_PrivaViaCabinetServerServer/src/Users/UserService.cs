@@ -113,7 +113,7 @@ namespace PrivaVia.Cabinet.Server.Server.Users
 						checkAll: true, privilegesToCheck: new List<PrivilegeTypeType>
 						{
 							PrivilegeTypeType.AlwaysVisualResourcePermission,
-							PrivilegeTypeType.ManageUsersPrivilege
+							PrivilegeTypeType.UserAdministrator
 						});
 				}
 			}

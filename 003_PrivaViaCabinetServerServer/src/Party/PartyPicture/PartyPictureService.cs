@@ -168,8 +168,8 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
                         throw new AccessDeniedException(_("You need to be Team administrator for the team in order to change it"));
                 }
                 else if(party.IsAccessGroup) {
-                    if(!CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.AccessGroupAdministrator))
-                        throw new MissingPrivilegeException(_("You need the Security group administrator privilege in order to change security groups"), privilege: RolePrivilege.PrivilegeTypeType.AccessGroupAdministrator);
+                    if(!CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator))
+                        throw new MissingPrivilegeException(_("You need the Security group administrator privilege in order to change security groups"), privilege: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
                 }
                 else {
                     if(!CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.OrganizationAdministrator))
@@ -198,7 +198,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
                         return;
                 }
                 throw new MissingPrivilegesException(_("You do not have sufficient privileges to alter the user properties."),
-                    requiredPrivilegeTypes: new List<RolePrivilege.PrivilegeTypeType> { RolePrivilege.PrivilegeTypeType.PartyAdministrator, RolePrivilege.PrivilegeTypeType.UserAdministrator }
+                    requiredPrivilegeTypes: new List<RolePrivilege.PrivilegeTypeType> { RolePrivilege.PrivilegeTypeType.PartyEditor, RolePrivilege.PrivilegeTypeType.UserAdministrator }
                 );
             }
             else

@@ -194,7 +194,7 @@ Updated trust codes:
     private List<EsdhParty> GetAllSecurityGroups()
     {
         var searchArgs = new EsdhPartySearchArguments();
-        searchArgs.ResultTypes = EsdhPartySearchArguments.ResultObjectType.SecurityGroup;
+        searchArgs.ResultTypes = EsdhPartySearchArguments.ResultObjectType.AccessGroups;
         // The search covers all groups, not only those the current user belongs to, so the listing
         // is complete.
         searchArgs.ReturnOnlySecurityGroupsUserAreMemberOff = false;
