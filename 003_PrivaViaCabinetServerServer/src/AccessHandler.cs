@@ -194,14 +194,14 @@ namespace PrivaVia.Cabinet.Server.Server
       // rather than granting access.
       NodeTypes nodeType = NodeHandler.ReadNodeType(nodeId);
 
-      if (nodeType == NodeTypes.CaseType)
+      if (nodeType == NodeTypes.EsdhCase)
       {
         CaseService caseService = new CaseService();
         // this function will fail if the node does not exist
         // No access is also tested inside this function
         caseService.VerifyAccessToCase(nodeId, CaseService.AccessTypeEnum.Read, useLock, true);
       }
-      else if (nodeType == NodeTypes.DossierType)
+      else if (nodeType == NodeTypes.EsdhDossier)
       {
         DossierService dossierService = new DossierService();
         // this function will fail if the node does not exist or there is no access
@@ -220,7 +220,7 @@ namespace PrivaVia.Cabinet.Server.Server
       // Write verification locks the case by default, while read verification does not.
       NodeTypes nodeType = NodeHandler.ReadNodeType(nodeId);
 
-      if (nodeType == NodeTypes.CaseType)
+      if (nodeType == NodeTypes.EsdhCase)
       {
         CaseService caseService = new CaseService();
         // Even with write access, a case whose metadata cannot be edited is rejected with the
@@ -232,7 +232,7 @@ namespace PrivaVia.Cabinet.Server.Server
           throw new ValidationException(canResult.Message);
         }
       }
-      else if (nodeType == NodeTypes.DossierType)
+      else if (nodeType == NodeTypes.EsdhDossier)
       {
         DossierService dossierService = new DossierService();
         // this function will fail if the node does not exist or there is no access

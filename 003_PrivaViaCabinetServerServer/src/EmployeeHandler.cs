@@ -402,10 +402,10 @@ namespace PrivaVia.Cabinet.Server.Server
 
       // The node is named "Name (Login)", for example "Ann Lee (alee)", under the personal top
       // folder.
-      employee.NodeId = NodeHandler.CreateNode(PersonalTopFolder(), employee.Name + " (" + employee.Login + ")", NodeTypes.Employee);
+      employee.NodeId = NodeHandler.CreateNode(PersonalTopFolder(), employee.Name + " (" + employee.Login + ")", NodeTypes.PersonalFolder);
 
-      NodeHandler.CreateNode(employee.NodeId.Value, "Drafts", NodeTypes.Drafts);
-      NodeHandler.CreateNode(employee.NodeId.Value, "Templates", NodeTypes.Templates);
+      NodeHandler.CreateNode(employee.NodeId.Value, "Drafts", NodeTypes.EsdhDraftFolder);
+      NodeHandler.CreateNode(employee.NodeId.Value, "Templates", NodeTypes.EsdhTemplateFolder);
 
 			SqlCommand cmd = dbHandler.BuildCommand(sql);
 			cmd.Parameters.AddWithValue("@Staffid", employee.Staffid);

@@ -517,7 +517,7 @@ cross apply (select * from GetOrganizationTypeForOrganization(org.organizationTo
 WHERE orgType.isExternal = 1 AND orgType.isPrivate = 0 AND org.organizationId = @param1";
             // COUNT(*) cast to BIT is 1 when any matching row exists. A null result counts as
             // false.
-            bool? res = handler.ExecuteScalar<bool>(sql, docId);
+            bool? res = handler.ExecuteScalarWithTypeCheck<bool>(sql, docId);
 
             return res.HasValue && res.Value;
         }

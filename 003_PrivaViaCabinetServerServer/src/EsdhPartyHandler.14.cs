@@ -37,7 +37,7 @@ SELECT CAST(1 AS bit)
 
       // The id fills @param1, which the query matches against [UserDetails].userId. If no row
       // comes back the scalar is null, and that is read as false.
-      bool? result = dbHandler.ExecuteScalar<bool>(sql, docId);
+      bool? result = dbHandler.ExecuteScalarWithTypeCheck<bool>(sql, docId);
       return result != null && result.Value;
     }
 

@@ -47,13 +47,13 @@ namespace PrivaVia.Cabinet.Server.Server
       {
         case PartyEventType.GetParty:
         case PartyEventType.GetPartyInfo:
-          eventLogType = EventLogDTO.EventLogTypes.F2GetParty;
+          eventLogType = EventLogDTO.EventLogTypes.PartyGet;
           break;
         case PartyEventType.FetchPartyFromCPR:
           eventLogType = EventLogDTO.EventLogTypes.F2FetchPartyFromCPR;
           break;
         case PartyEventType.ShowFamilyRelations:
-          eventLogType = EventLogDTO.EventLogTypes.F2ShowFamilyRelations;
+          eventLogType = EventLogDTO.EventLogTypes.ShowFamilyRelations;
           break;
         default:
           throw new NotImplementedException($"Eventlog of party event {eventType} not supported");

@@ -97,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
                     return "Folder";
                 case ListSettingsType.MeetingForum:
                     return "MeetingForum";
-                case ListSettingsType.MeetingItem:
+                case ListSettingsType.Meeting:
                     return "MeetingItem";
                 default:
                     return "";
@@ -118,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
                 case "meetingforum":
                     return ListSettingsType.MeetingForum;
                 case "meetingitem":
-                    return ListSettingsType.MeetingItem;
+                    return ListSettingsType.Meeting;
                 default:
                     return ListSettingsType.Unknown;
             }

@@ -151,7 +151,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
                 Name = this.Name,
                 UserDocId = this.UserDocId,
                 Active = this.Active,
-                SettingsType = SettingsTypes.DefaultRibbonUserSettings,
+                SettingsType = SettingsTypes.RibbonSettings,
                 UserDocTitle = this.UserDocTitle,
                 LastUpdated = this.LastUpdated,
                 RibbonSettings = ribbonSettings

@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
         {
             // Results are sorted by SequenceNumber; ids without an ordering row are simply
             // missing.
-            return Handler.ReadFromIds(nodePartyIds, nameof(NodePartyOrdering.NodeParty_Id), sortBy: nameof(NodePartyOrdering.SequenceNumber));
+            return Handler.ReadFromIds(nodePartyIds, nameof(NodePartyOrdering.NodeParty_Id), orderBy: nameof(NodePartyOrdering.SequenceNumber));
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 		{
 			// A Child relation is hidden when the child's age, taken from its personal number,
 			// reaches the configured legal age.
-			return relation.Relation == PartyRelationType.Child
+			return relation.Relation == PartyRelationType.CHILD
 			       && CPRUtility.GetAge(relation.ToPersonalNumber) >= PartyAppSettings.CPRLegalAgeRelationFilter;
 		}
 

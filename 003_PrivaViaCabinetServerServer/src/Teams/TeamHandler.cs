@@ -302,7 +302,7 @@ namespace PrivaVia.Cabinet.Server.Server.Teams
         /// <param name="teamId"></param>
         /// <param name="activeUsersOnly"></param>
         /// <returns></returns>
-        public List<TeamParty> GetParties(int teamId, int trustCode, bool activeUsersOnly)
+        public List<TeamParty> GetParties(int teamId, int trustCode, bool activeUsersOnly = false)
         {
             var currentUserInfo = CurrentUserInformation.CurrentUserInfo;
             var activeSearchCriteria = "";
@@ -341,12 +341,12 @@ namespace PrivaVia.Cabinet.Server.Server.Teams
         }
 
 
-        public List<TeamParty> GetMembers(int teamId, bool activeUsersOnly)
+        public List<TeamParty> GetMembers(int teamId, bool activeUsersOnly = false)
         {
             return GetParties(teamId, TeamMemberTrustCode, activeUsersOnly);
         }
 
-        public List<TeamParty> GetAdministrators(int teamId, bool activeUsersOnly)
+        public List<TeamParty> GetAdministrators(int teamId, bool activeUsersOnly = false)
         {
             return GetParties(teamId, TeamAdminTrustCode, activeUsersOnly);
         }

@@ -32,7 +32,7 @@ namespace PrivaVia.Cabinet.Server.Server.Users
 
         public void LogUserCreated(int staffId)
         {
-            handler.Create(new UserEventLog(EventLogDTO.EventLogTypes.Brugeroprettet, staffId));
+            handler.Create(new UserEventLog(EventLogDTO.EventLogTypes.UserCreated, staffId));
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace PrivaVia.Cabinet.Server.Server.Users
             if (changes.Any())
             {
                 // The id returned by Create is cast to long to link the change rows.
-                var logId = (long)handler.Create(new UserEventLog(EventLogDTO.EventLogTypes.Brugeropdateret, staffId));
+                var logId = (long)handler.Create(new UserEventLog(EventLogDTO.EventLogTypes.UserUpdated, staffId));
                 propertiesHandler.CreateLogEntries(logId, changes);
             }
         }
@@ -74,12 +74,12 @@ namespace PrivaVia.Cabinet.Server.Server.Users
 
         public void LogUserDeactivated(int staffId)
         {
-            handler.Create(new UserEventLog(EventLogDTO.EventLogTypes.Brugerdeaktiveret, staffId));
+            handler.Create(new UserEventLog(EventLogDTO.EventLogTypes.UserDeactivated, staffId));
         }
 
         public void LogUserReactivated(int staffId)
         {
-            handler.Create(new UserEventLog(EventLogDTO.EventLogTypes.Brugerreaktiveret, staffId));
+            handler.Create(new UserEventLog(EventLogDTO.EventLogTypes.UserReactivated, staffId));
         }
 
         /// <summary>

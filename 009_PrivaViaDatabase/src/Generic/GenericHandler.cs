@@ -558,7 +558,7 @@ namespace PrivaVia.Database.Generic
 			return obj;
 		}
 
-		public T Get<U>(U id, bool useLock, int? version = null)
+		public T Get<U>(U id, bool useLock = false, int? version = null)
 		{
 			var obj = ReadById(id, useLock, version);
 			if (obj == null)
@@ -566,7 +566,7 @@ namespace PrivaVia.Database.Generic
 			return obj;
 		}
 
-		public T GetNullable<U>(U id, bool useLock, int? version = null)
+		public T GetNullable<U>(U id, bool useLock = false, int? version = null)
 		{
 			return ReadById(id, useLock, version);
 		}
@@ -650,7 +650,7 @@ namespace PrivaVia.Database.Generic
 		/// The ids go in as one XML parameter that the preselect opens; idColumnName is matched
 		/// against them.
 		/// </summary>
-		public List<T> ReadFromIds(List<long> idList, string idColumnName, int defaultTopValue, string orderBy = null, string extraWhere = null)
+		public List<T> ReadFromIds(List<long> idList, string idColumnName, int defaultTopValue = 0, string orderBy = null, string extraWhere = null)
 		{
 			if (idList == null || idList.Count == 0)
 				return new List<T>();

@@ -103,7 +103,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
            AND ParentId IS NULL 
            AND [Name] = 'PartyPictures'";
             var dbHandler = new DBHandler();
-            var parentId = dbHandler.ExecuteScalar<long>(query, (int)Product.F2.Common.BackendConstants.NodeType.Folder);
+            var parentId = dbHandler.ExecuteScalarWithTypeCheck<long>(query, (int)Product.F2.Common.NodeTypes.Folder);
             if(!parentId.HasValue)
                 throw new ApplicationException("Unable to find Node for PartyPictures");
 
