@@ -86,8 +86,8 @@ namespace PrivaVia.Cabinet.Server.Server
     {
       // Both the party and its DocId must be present, because the user doc id is what resolves to
       // a staff id.
-      p.IsNotNull(nameof(p));
-      p.DocId.IsNotNull(nameof(p.DocId));
+      Condition.Requires(p, nameof(p)).IsNotNull();
+      Condition.Requires(p.DocId, nameof(p.DocId)).IsNotNull();
       try {
         int staffId = UserHandler.GetStaffId(p.DocId.Value);
         EsdhUserInfo uinf = GetUserInfo(staffId);
@@ -241,9 +241,9 @@ namespace PrivaVia.Cabinet.Server.Server
 			DataRow row = dataSet.Tables[0].Rows[0];
 
 			return new UserInfoBasic(
-				staffId: (int)row["staffid"],
-				login: (string)row["login"],
-				name: (string)row["name"]);
+				id: (int)row["staffid"],
+				initials: (string)row["login"],
+				username: (string)row["name"]);
 		}
 
 		/// <summary>

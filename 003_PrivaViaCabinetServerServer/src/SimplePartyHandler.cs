@@ -118,9 +118,9 @@ namespace PrivaVia.Cabinet.Server.Server
         // A missing Active value counts as active; both select lists always produce a value here.
         bool active = row["Active"] == DBNull.Value || (bool)row["Active"];
         bool online = row["Online"] != DBNull.Value && (bool)row["Online"];
-        var party = new SimpleParty(docId: docId, orgId: orgId, membershipId: membershipId, isOrganization: isOrganization, name: name, organizationTitle: organizationTitle, role: role, email: email, organizationType: organizationType, parentOrganizationName: parentOrganizationName, isExternal: isExternal, isDistributionList: isDistributionList, authorityId: authorityId,
-                                  mailServerAccountId: mailServerAccountId, specificPartyName: specificPartyName, specificPartyEmail: specificPartyEmail, sentByEmailAdress: sentByEmailAdress, sentByName: sentByName, membershipOrganizationTitle: membershipOrganizationTitle,
-                                  isInOutOfOffice: outOfOfficeEnabled, outOfOfficeMessage: outOfOfficeMessage, outOfOfficeStartDate: outOfOfficeStartDate, outOfOfficeEndDate: outOfOfficeEndDate, active: active, online: online);
+        var party = new SimpleParty(docId, orgId, membershipId, isOrganization, name, organizationTitle, role, email, organizationType, parentOrganizationName, isExternal, isDistributionList, authorityId,
+                                  mailServerAccountId, specificPartyName, specificPartyEmail, sentByEmailAdress, sentByName, membershipOrganizationTitle,
+                                  outOfOfficeEnabled, outOfOfficeMessage, outOfOfficeStartDate, outOfOfficeEndDate, active, online);
         retVal.Add(party);
       }
       return retVal;

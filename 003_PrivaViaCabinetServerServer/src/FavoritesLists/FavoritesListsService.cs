@@ -56,7 +56,7 @@ namespace PrivaVia.Cabinet.Server.Server.FavoritesLists
             // A missing row and a row owned by another user raise the same exception, so a caller
             // cannot tell which case it hit.
             if (item == null || item.UserId != CurrentUserInformation.CurrentUserId)
-                throw new MissingResourceException(Localizer("The list does not exist in the favorites of the current user."), null);
+                throw new MissingResourceException(Localizer("The list does not exist in the favorites of the current user."));
 
             return item;
         }

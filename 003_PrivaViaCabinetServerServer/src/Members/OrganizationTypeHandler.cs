@@ -134,7 +134,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             // Restricts the result to decentral types when the user cannot edit the parent but
             // holds AdministrateContact at a superior level without AdministrateDecentralUnits. A
             // parentDocId of 0 or less skips the filter.
-            var filter = parentDocId > 0 && !EsdhPartyHandler.CanEdit(parentDocId, uinf, checkForPotentialParent:false) 
+            var filter = parentDocId > 0 && !EsdhPartyHandler.CanEdit(parentDocId, uinf) 
                 && new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(parentDocId, PrivilegeTypeType.PartyEditor)
                 && !new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(parentDocId, PrivilegeTypeType.UnitAdministrator)
                 ? " and isDecentral = 1" : "";

@@ -70,7 +70,7 @@ namespace PrivaVia.Cabinet.Server.Server.OutOfOffice
 			// The access check runs before the unit settings object is built or anything is
 			// written.
 			if (!HasAccessToChangeOOOSettingsForUnit(args.DocId))
-				throw new AccessDeniedException("You do not have access to change out of office settings for this unit.", isWarning: true);
+				throw new AccessDeniedException("You do not have access to change out of office settings for this unit.", localizeMsg: true, showMessageOnClient: true);
 
 			var settings = new OutOfOfficeSettingsForUnit(args);
 			SaveSettingsForUnit(settings);

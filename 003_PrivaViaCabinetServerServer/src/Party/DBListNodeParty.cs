@@ -68,6 +68,6 @@ namespace PrivaVia.Cabinet.Server.Server.Party
         private string GetDisplayTitle() =>
             EsdhParty.CreateDisplayTitle(IsDistributionList, IsPrivate, Name, IsOrganization, MembershipOrganizationTitle, EMail,
                 _(TrustName + "#Role{noext}"),
-                SpecificPartyName, SpecificPartyEmail, SentByEmailAdress, SentByName, ProtectedAddress, CPRStatusCode, TeleFax, Web, ContactPerson, dmi: null);
+                SpecificPartyName, SpecificPartyEmail, SentByEmailAdress, SentByName, ProtectedAddress, CPRStatusCode, TeleFax, Web, ContactPerson);
     }
 }

@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
             membershipOrganizationTitle: PartyHandlerUtility.GetIf<string>("membershipOrganizationTitle", dt),
             specificPartyName: PartyHandlerUtility.GetIf<string>("specificPartyName", dt),
             specificPartyEmail: PartyHandlerUtility.GetIf<string>("specificPartyEmail", dt),
-            sentByEmailAddress: PartyHandlerUtility.GetIf<string>("sentByEmailAdress", dt),
+            sentByEmailAdress: PartyHandlerUtility.GetIf<string>("sentByEmailAdress", dt),
             sentByName: PartyHandlerUtility.GetIf<string>("sentByName", dt),
             protectedAddress: PartyHandlerUtility.GetIf<bool>("ProtectedAddress", dt),
             cprStatusCode: PartyHandlerUtility.GetIf<string>("CPRStatusCode", dt),

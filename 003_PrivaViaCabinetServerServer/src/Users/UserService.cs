@@ -109,8 +109,8 @@ namespace PrivaVia.Cabinet.Server.Server.Users
 					// A null evaluation result counts as not editable, because GetValueOrDefault
 					// yields false.
 					throw new MissingPrivilegesException(
-						_("You do not have sufficient privileges to alter the user properties."), checkAny: false,
-						checkAll: true, privilegesToCheck: new List<PrivilegeTypeType>
+						_("You do not have sufficient privileges to alter the user properties."), false,
+						true, new List<PrivilegeTypeType>
 						{
 							PrivilegeTypeType.AlwaysVisualResourcePermission,
 							PrivilegeTypeType.UserAdministrator

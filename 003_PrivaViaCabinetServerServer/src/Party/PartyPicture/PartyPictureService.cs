@@ -153,7 +153,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
                     // skipCanUserEditPartyCheck only waives the distribution list privilege; every
                     // other branch checks as usual.
                     if(!skipCanUserEditPartyCheck && !CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.DistributionListEditor))
-                        throw new MissingPrivilegeException(_("You need the DistributionListEditor privilege in order to change a distribution list"), privilege: RolePrivilege.PrivilegeTypeType.DistributionListEditor);
+                        throw new MissingPrivilegeException(_("You need the DistributionListEditor privilege in order to change a distribution list"), missingPrivilege: RolePrivilege.PrivilegeTypeType.DistributionListEditor);
                 }
                 else if(party.IsExternal) {
                     if(!EsdhPartyHandler.CanUserEditParty(partyDocId, CurrentUser))
@@ -169,11 +169,11 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
                 }
                 else if(party.IsAccessGroup) {
                     if(!CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator))
-                        throw new MissingPrivilegeException(_("You need the Security group administrator privilege in order to change security groups"), privilege: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
+                        throw new MissingPrivilegeException(_("You need the Security group administrator privilege in order to change security groups"), missingPrivilege: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
                 }
                 else {
                     if(!CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.OrganizationAdministrator))
-                        throw new MissingPrivilegeException(_("You need the Organization administrator privilege in order to change an organization"), privilege: RolePrivilege.PrivilegeTypeType.OrganizationAdministrator);
+                        throw new MissingPrivilegeException(_("You need the Organization administrator privilege in order to change an organization"), missingPrivilege: RolePrivilege.PrivilegeTypeType.OrganizationAdministrator);
                 }
             }
             else if(party.MembershipId != null) {
@@ -198,7 +198,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
                         return;
                 }
                 throw new MissingPrivilegesException(_("You do not have sufficient privileges to alter the user properties."),
-                    requiredPrivilegeTypes: new List<RolePrivilege.PrivilegeTypeType> { RolePrivilege.PrivilegeTypeType.PartyEditor, RolePrivilege.PrivilegeTypeType.UserAdministrator }
+                    false, true, new List<RolePrivilege.PrivilegeTypeType> { RolePrivilege.PrivilegeTypeType.PartyEditor, RolePrivilege.PrivilegeTypeType.UserAdministrator }
                 );
             }
             else
