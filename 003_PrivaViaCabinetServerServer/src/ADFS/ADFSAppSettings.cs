@@ -22,14 +22,7 @@ namespace PrivaVia.Cabinet.Server.Server.ADFS
 		{
 			return new DBAppSetting<T>(
 				appSettingKey, defaultValue, description,
-				33,
-				DBAppSettingGroupEnum.ADFS, new List<DBAppSettingFlagEnum>
-				{
-					DBAppSettingFlagEnum.EnableSetAll,
-					DBAppSettingFlagEnum.LocallyCached,
-					DBAppSettingFlagEnum.SendToClientOnConnect
-				},
-				false);
+				DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.ADFS, DBAppSettingFlagEnum.ClientSetting);
 		}
 
 		/// <summary>

@@ -17,8 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "OutputAllCPRNumbers",
             false,
             "Determines whether all CPR numbers in the system should be written to a file",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// If <c>true</c>, parties on case closed beyond period independent variable will not be written to CPR subscription out file
@@ -29,8 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "Include all or only recently active parties in the output file.\n\n" +
             "True: Only parties on active cases or cases that have been recently closed are extracted to CPR subscription out file. The setting 'HowLongCasesShouldBeClosedBeforeNotSubscribingToParties' specifies how long a case must have been closed, before the party is excluded.\n" +
             "False: Parties on all cases (active and closed) are extracted to the CPR subscription out file.",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// If the case is closed, how long should the setting to ignore closed cases not be active. Used to find out if parties should be added to the subscriptions or not.
@@ -43,8 +41,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             + "\n\nDefault is 90 days.\n" +
             "Please note that 35 days must be written as '35.00:00:00'.\n" +
             "Write '0' if involved parties on closed cases should not be extracted to the CPR subscription out file - no matter how long the case has been closed for.",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// The text that all CPR numbers should start with, when <see cref="OutputAllCPRNumbers"/> is true,
@@ -54,8 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "AllCPRActionText",
             "AL",
             "The CPR prefix to use when OutputAllCPRNumbers is true.",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// The text that all CPR numbers to be created should start with
@@ -64,8 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
           "CreateAction",
           "OP",
           "The code used for subscribing a person",
-          DBAppSettingGroupEnum.CPRServerOutPutGeneral
-          );
+          DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// The customer number to the CPR subscription service
@@ -74,8 +69,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "CustomerNumber",
             "9999",
             "Customer number to the CPR subscription service",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// The text that all CPR numbers to be deleted in CPR should start with
@@ -84,8 +78,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
           "DeleteAction",
           "SL",
           "The code used for unsubscribing a party",
-          DBAppSettingGroupEnum.CPRServerOutPutGeneral
-          );
+          DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// CPR numbers are subscribed if this file exists
@@ -94,9 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "FileWithCPRNumbersToBeCreated",
             @"C:\tmp\CPRNumbersToBeCreated.txt",
             "If this file exists, the CPR numbers will be added to the list containing the parties who we now wish to subscribe to.",
-            AppSettingDisplayOptions.Folder,
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// CPR numbers are unsubscribed if this file exists
@@ -105,9 +96,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "FileWithCPRNumbersToBeDeleted",
             @"C:\tmp\CPRNumbersToBeDeleted.txt",
             "If this file exists, the CPR numbers will be added to the list containing the parties for whom subscription is unwanted.",
-            AppSettingDisplayOptions.Folder,
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// 06 is the first version (definition) of CPR integration
@@ -116,8 +105,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "IncomingDataType",
             "06",
             "The code specifying the format used in the CPR subscription file",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// i503301 is the fixed customerjournal
@@ -126,8 +114,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "OutputFilenamePostfix",
             "i503301",
             "The postfix used after the filename of the CPR subscription file",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// The output folder
@@ -136,9 +123,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "OutputFolder",
             @"C:\tmp\Export",
             "The location of the folder to contain the output file",
-            AppSettingDisplayOptions.Folder,
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// Optional text after CPR number
@@ -147,8 +132,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "PostfixText",
             string.Empty,
             "Optional postfix text written after a CPR number",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
 
         /// <summary>
         /// The two numbers in the middle of a CPR subscription file line
@@ -157,7 +141,6 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "TwoNumbers",
             "00",
             "This setting specifies the two numbers in the middle.",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
-        );
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.CPRSubscriptionOut);
     }
 }

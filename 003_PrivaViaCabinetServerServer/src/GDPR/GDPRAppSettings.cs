@@ -21,163 +21,133 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         /// </summary>
         public static readonly DBAppSetting<bool> GDPRForceShowNewPublicDisclosureDialog =
             new DBAppSetting<bool>(
-                name: "GDPRForceShowNewPublicDisclosureDialog",
+                appSettingKey: "GDPRForceShowNewPublicDisclosureDialog",
                 defaultValue: false,
-                comment: "Determines whether the 'new public disclosure' dialog is shown by 'force' when creating a public disclosure from GDPR search. We will attempt to fill out the relevant meta data without showing the dialog if set to false.",
-                groupingID: DBAppSettingGroupEnum.GDPR,
-                groupingOrderId: 35,
-                flags: DBAppSettingFlagEnum.NoChangeTracking);
+                description: "Determines whether the 'new public disclosure' dialog is shown by 'force' when creating a public disclosure from GDPR search. We will attempt to fill out the relevant meta data without showing the dialog if set to false.",
+                privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// The abbreviation of the keyword to be used when forcing the creation/emulating the creation of a new public disclosure
         /// </summary>
         public static readonly DBAppSetting<string> GDPRMandatoryKeywordAbbreviation =
             new DBAppSetting<string>(
-            name: "GDPRMandatoryKeywordAbbreviation",
+            appSettingKey: "GDPRMandatoryKeywordAbbreviation",
             defaultValue: null,
-            comment: "Attempts to set the keyword on the public disclosure, can be used to avoid showing the 'new public disclosure' dialog when being created from the GDPR search window. The abbreviation must match the 'external id' set on the keyword.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 35,
-            flags: DBAppSettingFlagEnum.NoChangeTracking);
+            description: "Attempts to set the keyword on the public disclosure, can be used to avoid showing the 'new public disclosure' dialog when being created from the GDPR search window. The abbreviation must match the 'external id' set on the keyword.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// The abbreviation of the journal plan to be used when forcing the creation/emulating the creation of a new public disclosure
         /// </summary>
         public static readonly DBAppSetting<string> GDPRMandatoryJournalPlanAbbreviation =
             new DBAppSetting<string>(
-            name: "GDPRMandatoryJournalPlanAbbreviation",
+            appSettingKey: "GDPRMandatoryJournalPlanAbbreviation",
             defaultValue: null,
-            comment: "Attempts to set the JournalPlan on the public disclosure, can be used to avoid showing the 'new public disclosure' dialog when being created from the GDPR search window. The abbreviation must match the 'external id' set on the JournalPlan.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 35,
-            flags: DBAppSettingFlagEnum.NoChangeTracking);
+            description: "Attempts to set the JournalPlan on the public disclosure, can be used to avoid showing the 'new public disclosure' dialog when being created from the GDPR search window. The abbreviation must match the 'external id' set on the JournalPlan.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// The abbreviation of the action code to be used when forcing the creation/emulating the creation of a new public disclosure
         /// </summary>
         public static readonly DBAppSetting<string> GDPRMandatoryActionCodeAbbreviation =
             new DBAppSetting<string>(
-            name: "GDPRMandatoryActionCodeAbbreviation",
+            appSettingKey: "GDPRMandatoryActionCodeAbbreviation",
             defaultValue: null,
-            comment: "Attempts to set the ActionCode on the public disclosure, can be used to avoid showing the 'new public disclosure' dialog when being created from the GDPR search window. The abbreviation must match the 'external id' set on the ActionCode.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 35,
-            flags: DBAppSettingFlagEnum.NoChangeTracking);
+            description: "Attempts to set the ActionCode on the public disclosure, can be used to avoid showing the 'new public disclosure' dialog when being created from the GDPR search window. The abbreviation must match the 'external id' set on the ActionCode.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// The abbreviation of the disposal code to be used when forcing the creation/emulating the creation of a new public disclosure
         /// </summary>
         public static readonly DBAppSetting<string> GDPRMandatoryDisposalCodeAbbreviation =
             new DBAppSetting<string>(
-            name: "GDPRMandatoryDisposalCodeAbbreviation",
+            appSettingKey: "GDPRMandatoryDisposalCodeAbbreviation",
             defaultValue: null,
-            comment: "Attempts to set the DisposalCode on the public disclosure, can be used to avoid showing the 'new public disclosure' dialog when being created from the GDPR search window. The abbreviation must match the 'external id' set on the DisposalCode. The disposal code can in some cases be found automatically from the JournalPlan and ActionCode values.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 35,
-            flags: DBAppSettingFlagEnum.NoChangeTracking);
+            description: "Attempts to set the DisposalCode on the public disclosure, can be used to avoid showing the 'new public disclosure' dialog when being created from the GDPR search window. The abbreviation must match the 'external id' set on the DisposalCode. The disposal code can in some cases be found automatically from the JournalPlan and ActionCode values.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// The format of the title for public disclosures created from GDPR searches
         /// </summary>
         public static readonly DBAppSetting<string> GDPRPublicDisclosureTitleMask =
             new DBAppSetting<string>(
-            name: "GDPRPublicDisclosureTitleMask",
+            appSettingKey: "GDPRPublicDisclosureTitleMask",
             defaultValue: $"Persondatasøgning: '{{0}}'",
-            comment: $"Determines the title for the public disclosure generated from the GDPR search, we will attempt to fill '{{0}}' with information about the person involved. E.g. his or hers name, personal number etc.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 35,
-            flags: DBAppSettingFlagEnum.NoChangeTracking);
+            description: $"Determines the title for the public disclosure generated from the GDPR search, we will attempt to fill '{{0}}' with information about the person involved. E.g. his or hers name, personal number etc.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// Determines which initial field when opening a new search window
         /// </summary>
         public static readonly DBAppSetting<GDPRInitialSearchArgumentType> GDPRInitialSearchFieldType =
             new DBAppSetting<GDPRInitialSearchArgumentType>(
-            name: "GDPRInitialSearchFieldType",
-            defaultValue: GDPRInitialSearchArgumentType.PersonalNumber,
-            comment: $"Determines which field, based on the defined type, will be initially shown when opening a new GDPR search.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 35,
-            flags: DBAppSettingFlagEnum.NoChangeTracking,
-            isSingleFlagValue: true);
+            appSettingKey: "GDPRInitialSearchFieldType",
+            defaultValue: GDPRInitialSearchArgumentType.CPR,
+            description: $"Determines which field, based on the defined type, will be initially shown when opening a new GDPR search.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// Determines the allowed initial arguments for the GDPR search, with all values as default, all arguments type added to the argument list would be valid
         /// </summary>
         public static readonly DBAppSetting<GDPRInitialSearchArgumentType> GDPRAllowedInitialTypes =
             new DBAppSetting<GDPRInitialSearchArgumentType>(
-            name: "GDPRAllowedInitialTypes",
-            defaultValue: GDPRInitialSearchArgumentType.All,
-            comment: $"Determines what type of arguments can be added to the initial arguments for the GDPR search (does not affect the GDPRInitialSearchFieldType).",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 35,
-            flags: DBAppSettingFlagEnum.NoChangeTracking);
+            appSettingKey: "GDPRAllowedInitialTypes",
+            defaultValue: GDPRInitialSearchArgumentType.Party | GDPRInitialSearchArgumentType.CPR | GDPRInitialSearchArgumentType.Email,
+            description: $"Determines what type of arguments can be added to the initial arguments for the GDPR search (does not affect the GDPRInitialSearchFieldType).",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// Determines whether we show a highlight of the text matched by the ITextSearchService
         /// </summary>
         public static readonly DBAppSetting<bool> GDPRShowHighlightOnTextSearchResult =
             new DBAppSetting<bool>(
-            name: "GDPRShowHighlightOnTextSearchResult",
+            appSettingKey: "GDPRShowHighlightOnTextSearchResult",
             defaultValue: true,
-            comment: $"Determines if the result found by the ITextSearchService will highlight the content that matched the search string.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 34,
-            flags: DBAppSettingFlagEnum.NoFlags);
+            description: $"Determines if the result found by the ITextSearchService will highlight the content that matched the search string.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// Determines whether private dossiers is fetched/found by the search query
         /// </summary>
         public static readonly DBAppSetting<bool> GDPRSearchInPrivateDossiers =
             new DBAppSetting<bool>(
-            name: "GDPRSearchInPrivateDossiers",
+            appSettingKey: "GDPRSearchInPrivateDossiers",
             defaultValue: true,
-            comment: $"Determines if the search allows for finding private dossiers. This concerns both the exact and the text search - also notice previews of everything will be shown regardless of the users access.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 33,
-            flags: DBAppSettingFlagEnum.OnlyInsert);
+            description: $"Determines if the search allows for finding private dossiers. This concerns both the exact and the text search - also notice previews of everything will be shown regardless of the users access.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// Exclude any dossier, document, endorsement etc. that has one of the listed access groups (accessGroupIds)
         /// </summary>
         public static readonly DBAppSetting<int[]> GDPRAccessGroupsToBeRespected =
             new DBAppSetting<int[]>(
-            name: nameof(GDPRAccessGroupsToBeRespected),
+            appSettingKey: nameof(GDPRAccessGroupsToBeRespected),
             defaultValue: null,
-            comment: $"A list of access groups (accessGroupIds) to be respected when performing GDPR searches, dossiers and cases that have one of these access groups will not be shown in GDPR searches.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 33,
-            flags: DBAppSettingFlagEnum.NoFlags);
+            description: $"A list of access groups (accessGroupIds) to be respected when performing GDPR searches, dossiers and cases that have one of these access groups will not be shown in GDPR searches.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// A comment for items (dossiers, documents, endorsements, etc.) that isn't included, should read e.g. 'This (dossier/document etc.) isn't included in the personal data request'
         /// </summary>
         public static readonly DBAppSetting<string> GDPRCommentForNotIncludedItemsInPublicDisclosure =
             new DBAppSetting<string>(
-            name: "GDPRCommentForNotIncludedItemsInPublicDisclosure",
+            appSettingKey: "GDPRCommentForNotIncludedItemsInPublicDisclosure",
             defaultValue: null,
-            comment: $"Determines the comment for items (dossiers, documents, endorsements etc.) that isn't included when going from personal data searches to personal data disclosures, if set to null or empty no comment will be added.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 35,
-            flags: DBAppSettingFlagEnum.NoFlags);
+            description: $"Determines the comment for items (dossiers, documents, endorsements etc.) that isn't included when going from personal data searches to personal data disclosures, if set to null or empty no comment will be added.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
         /// <summary>
         /// Unlike the settings above, this one has no summary comment. Its default is false, so a
         /// disclosure lists only the dossiers the user included in the search. A case that was
         /// included without any of its dossiers then gets a single dossier, the first one found.
-        /// When set to true, every dossier on each included case is fetched. Its groupingOrderId of
-        /// 34 places it with the highlight setting rather than with the order-35 disclosure
-        /// settings. Its NoFlags value, unlike the NoChangeTracking settings, leaves change
-        /// tracking in place.
+        /// When set to true, every dossier on each included case is fetched.
         /// </summary>
         public static readonly DBAppSetting<bool> GDPRFetchAllDossiersOnEachCaseWhenCreatingPersonalDataDisclosure =
             new DBAppSetting<bool>(
-            name: "GDPRFetchAllDossiersOnEachCaseWhenCreatingPersonalDataDisclosure",
+            appSettingKey: "GDPRFetchAllDossiersOnEachCaseWhenCreatingPersonalDataDisclosure",
             defaultValue: false,
-            comment: $"Determines whether we fetch and show all dossiers on each case that is included on personal data disclosures. If set to false we only show the dossiers the users has included in the personal data search, we show a single dossier (the first we find) for cases where the user has included the case but hasn't included any underlying dossiers.",
-            groupingID: DBAppSettingGroupEnum.GDPR,
-            groupingOrderId: 34,
-            flags: DBAppSettingFlagEnum.NoFlags);
+            description: $"Determines whether we fetch and show all dossiers on each case that is included on personal data disclosures. If set to false we only show the dossiers the users has included in the personal data search, we show a single dossier (the first we find) for cases where the user has included the case but hasn't included any underlying dossiers.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.GDPR);
 
     }
 }

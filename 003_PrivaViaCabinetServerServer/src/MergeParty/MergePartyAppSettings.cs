@@ -28,13 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"AllowUnlinkCaseFromDossier",
 			defaultValue: false,
 			description: "Enables removing the original (merging) dossier from the case when using merge to case parties.",
-			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
-			groups: DBAppSettingGroupEnum.Merge,
-			flags: DBAppSettingFlagEnum.ApplicationRestart,
-			onParseFailed: null,
-			emptyIsDefault: false,
-			logErrorIfNoItemInDataBase: true
-		);
+			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.Parties, onParseFailed: null, emptyIsDefault: false, logErrorIfNoItemInDataBase: true);
 
 		/// <summary>
 		/// Enables check box, allowing users to send dossiers after being merged by 'merge to case parties'.
@@ -43,13 +37,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"SendToRecipientsAfterMergingIsEnabled",
 			defaultValue: false,
 			description: "Enable check box, allowing users to send dossiers after being merged by 'merge to case parties'.",
-			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
-			groups: DBAppSettingGroupEnum.Merge,
-			flags: DBAppSettingFlagEnum.ApplicationRestart,
-			onParseFailed: null,
-			emptyIsDefault: false,
-			logErrorIfNoItemInDataBase: true
-		);
+			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.Parties, onParseFailed: null, emptyIsDefault: false, logErrorIfNoItemInDataBase: true);
 
 		/// <summary>
 		/// ExternalId for the keyword to be automatically added to dossier when it is removed from a case by merge to case parties.   
@@ -58,10 +46,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"DossierMergedToCasePartiesKeyword",
 			defaultValue: null,
 			description: "ExternalId for the keyword to be automatically added to dossier when it is removed from a case by merge to case parties.",
-			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
-			groups: DBAppSettingGroupEnum.Merge,
-			logErrorIfNoItemInDataBase: true
-		);
+			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.Parties, logErrorIfNoItemInDataBase: true);
 
 		/// <summary>
 		/// If true, will always assign the keyword configured by 'DossierMergedToCasePartiesKeyword' to dossiers when using merge to case parties.   
@@ -70,10 +55,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"AlwaysAssignKeywordToDossierIfMergedToCaseParties",
 			defaultValue: false,
 			description: "If true, will always assign the keyword configured by 'DossierMergedToCasePartiesKeyword' to dossiers when using merge to case parties.",
-			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
-			groups: DBAppSettingGroupEnum.Merge,
-			logErrorIfNoItemInDataBase: true
-		);
+			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.Parties, logErrorIfNoItemInDataBase: true);
 
 	}
 

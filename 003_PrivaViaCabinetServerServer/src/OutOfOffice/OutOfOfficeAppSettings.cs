@@ -11,8 +11,6 @@ namespace PrivaVia.Cabinet.Server.Server.OutOfOffice
         public static readonly DBAppSetting<bool> UsersCanChangeOutOfOfficeForUnitsTheyHaveARoleIn = new DBAppSetting<bool>("UsersCanChangeOutOfOfficeForUnitsTheyHaveARoleIn",
                                                                                                                             true,
                                                                                                                             "Determines whether a users can change out of office settings for units they have a role in.",
-                                                                                                                            35,
-                                                                                                                            DBAppSettingGroupEnum.SelfServiceVisible,
-                                                                                                                            DBAppSettingFlagEnum.CanBePlacedInSelfServiceLogin);
+                                                                                                                            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.OutOfOffice);
     }
 }

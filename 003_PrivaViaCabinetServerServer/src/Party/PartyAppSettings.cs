@@ -43,11 +43,11 @@ public static class PartyAppSettings
 
     public static readonly DBAppSetting<bool> RemoveAllPartyNodeInSearchWindows = new DBAppSetting<bool>(
         "RemoveAllPartyNodeInSearchWindows", false,
-        "This setting removes the node 'All parties' from all search windows (not the main window)", 35);
+        "This setting removes the node 'All parties' from all search windows (not the main window)", DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Parties);
 
     public static readonly DBAppSetting<bool> EveryoneHasWriteAccessToExternalParties = new DBAppSetting<bool>(
         "EveryoneHasWriteAccessToExternalParties", false,
-        "If true, everyone can create and edit external parties. If false, only administrators and users with the party editor privilege for external parties can create and edit external parties. Also see ExternalPartiesWhereEveryoneCanEdit.", 35);
+        "If true, everyone can create and edit external parties. If false, only administrators and users with the party editor privilege for external parties can create and edit external parties. Also see ExternalPartiesWhereEveryoneCanEdit.", DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Parties);
 
     /// <summary>
     /// A null default means no location grants write access to everyone. Entries are party numbers,
@@ -55,16 +55,15 @@ public static class PartyAppSettings
     /// </summary>
     public static readonly DBAppSetting<int[]> ExternalPartiesWhereEveryoneCanEdit = new DBAppSetting<int[]>(
         "ExternalPartiesWhereEveryoneCanEdit", null,
-        "A list of locations in the party registry where all users are allowed to create/edit/delete external parties. The locations are specified as a list of party-numbers. Also see EveryoneHasWriteAccessToExternalParties.", 35);
+        "A list of locations in the party registry where all users are allowed to create/edit/delete external parties. The locations are specified as a list of party-numbers. Also see EveryoneHasWriteAccessToExternalParties.", DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Parties);
 
     public static readonly DBAppSetting<int[]> SupportedPartyPictureSizes = new DBAppSetting<int[]>("SupportedPartyPictureSizes", new[] { 32, 48, 60, 100, 120, 150, 288 },
-        "Determines which party picture sizes we support in the system.", 34);
+        "Determines which party picture sizes we support in the system.", DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Parties);
 
     public static readonly DBAppSetting<bool> EnablePartyPicturesEverywhere = new DBAppSetting<bool>(
         "EnablePartyPicturesEverywhere", true,
         "Determines whether party pictures are shown everywhere in the client, e.g. in the chat and the top right corner. If set to true the users might experience som blinking when opening chats.",
-        35,
-        flags: DBAppSettingFlagEnum.ClientOnly);
+        DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Parties, DBAppSettingFlagEnum.ClientSetting);
 
     /// <summary>
     /// Counts levels away from the party. -1 means unlimited, so the check must not treat a
@@ -73,7 +72,7 @@ public static class PartyAppSettings
     public static readonly DBAppSetting<int> RelationLevelsToShow = new DBAppSetting<int>(
         "RelationLevelsToShow", 2,
         "This setting determines how many levels of relations to show in party relations dialogs opened from the case window.\n\n'-1' shows all relations\n'0' shows only the party (no relations)\n'1' shows one level of relations (the party's direct relations - mother, father, children, spouse, ...)\n'2' shows the parties relations and their direct relations\netc.",
-        35);
+        DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Parties);
 
     /// <summary>
     /// This uses the full constructor, unlike the other settings, because it passes every optional
@@ -82,15 +81,15 @@ public static class PartyAppSettings
     public static readonly DBAppSetting<bool> ShowRolesTabOnUsers = new DBAppSetting<bool>(
         "ShowRolesTabOnUsers", false,
         "This setting determines whether the 'roles' tab are shown when showing the user properties/details outside of the 'Units and users' administrator dialog.",
-        34, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientOnly, false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
+        DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientSetting);
 
     public static readonly DBAppSetting<bool> ShowSuggestionDetailsOnMouseOver = new DBAppSetting<bool>(
         "ShowSuggestionDetailsOnMouseOver", false,
         "This setting determines whether details about suggestions should be visible on mouse over",
-        35, DBAppSettingGroupEnum.Search, flags: DBAppSettingFlagEnum.ClientOnly);
+        DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Search, DBAppSettingFlagEnum.ClientSetting);
 
     public static readonly DBAppSetting<bool> ExpandExternalPartyNodeIsDisabled = new DBAppSetting<bool>(
         "ExpandExternalPartyNodeIsDisabled", false,
         "This setting determines whether users can expand the External parties node, if set to 'true', users won't be able to expand the external party node. "
-        + "Helpful when the node has too many children and can't be expanded due to perfomance issues.", 35, flags: DBAppSettingFlagEnum.ClientOnly);
+        + "Helpful when the node has too many children and can't be expanded due to perfomance issues.", DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Parties, DBAppSettingFlagEnum.ClientSetting);
 }

@@ -16,32 +16,29 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
         public static readonly DBAppSetting<ImportSecurityGroupsFromFileArgs.DeactivateSecurityGroupsAction> DeactivateGroups =
             new DBAppSetting<ImportSecurityGroupsFromFileArgs.DeactivateSecurityGroupsAction>(
                 "SecurityGroupImport.DeactivateGroups",
-                defaultValue: ImportSecurityGroupsFromFileArgs.DeactivateSecurityGroupsAction.DeactivateGroupsNotSpecifiedInFile,
-                help:
+                defaultValue: ImportSecurityGroupsFromFileArgs.DeactivateSecurityGroupsAction.GroupsWithSyncKey,
+                description:
                 "Choose which of the existing groups in the authority should be deactivated when importing security groups from a file. This only applies to groups that are not specified in the import file.",
-                groups: DBAppSettingGroupEnum.OrganizationManagement,
-                privileges: DBAppSettingPrivileges.ManageSecurityGroups);
+                privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.SecurityGroups);
 
         /// <summary>
         /// When true, groups are hidden from menus and trees and the security group window is
         /// deactivated. The groups themselves are not changed.
         /// </summary>
         public static readonly DBAppSetting<bool> DeactivateSecurityGroupsForAdministration = new DBAppSetting<bool>(
-            key: "DeactivateSecurityGroupsForAdministration",
+            appSettingKey: "DeactivateSecurityGroupsForAdministration",
             defaultValue: false,
-            help: "If true security groups will not be shown in dropdown menus and navigation trees, and the security group window will get deactivated.",
-            groups: DBAppSettingGroupEnum.OrganizationManagement,
-            privileges: DBAppSettingPrivileges.ManageSecurityGroups);
+            description: "If true security groups will not be shown in dropdown menus and navigation trees, and the security group window will get deactivated.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.SecurityGroups);
 
         /// <summary>
         /// Hides only roletypes that were created automatically. Roletypes created manually are
         /// still shown.
         /// </summary>
         public static readonly DBAppSetting<bool> HideAutomaticallyCreatedRoletypes = new DBAppSetting<bool>(
-            key: "HideAutomaticallyCreatedRoletypes",
+            appSettingKey: "HideAutomaticallyCreatedRoletypes",
             defaultValue: false,
-            help: "If true roletypes that have been created automatically will not be shown in dropdown menus and navigation trees.",
-            groups: DBAppSettingGroupEnum.OrganizationManagement,
-            privileges: DBAppSettingPrivileges.ManageSecurityGroups);
+            description: "If true roletypes that have been created automatically will not be shown in dropdown menus and navigation trees.",
+            privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.SecurityGroups);
     }
 }

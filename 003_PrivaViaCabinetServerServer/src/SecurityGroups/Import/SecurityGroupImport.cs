@@ -322,10 +322,10 @@ class SecurityGroupImport
     {
         switch (deactivateAction)
         {
-            case DeactivateSecurityGroupsAction.OnlyDeactivateExtraGroupsInInputForAuthority:
+            case DeactivateSecurityGroupsAction.GroupsWithSyncKey:
                 DeactivateExtraGroupsInAuthority(authority, createdOrUpdatedGroupIds);
                 break;
-            case DeactivateSecurityGroupsAction.LeaveOtherGroupsUntouched:
+            case DeactivateSecurityGroupsAction.None:
                 logger.Debug(
                     "Existing groups not mentioned in the import file will not be deactivated");
                 break;
