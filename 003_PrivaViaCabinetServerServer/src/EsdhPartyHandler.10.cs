@@ -273,7 +273,7 @@ namespace PrivaVia.Cabinet.Server.Server
     {
       EsdhPartySearchArguments args = new EsdhPartySearchArguments();
       args.ReturnOnlySecurityGroupsUserAreMemberOff = returnOnlySecurityGroupsUserAreMemberOff;
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations | EsdhPartySearchArguments.ResultObjectType.FunctionalRole;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.FunctionalRole;
       args.PartyDocIds = new List<int>() { organizationDocId };
 
       List<EsdhParty> ret = Search(args, null, userInfo);

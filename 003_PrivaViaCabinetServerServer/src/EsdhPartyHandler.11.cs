@@ -338,7 +338,7 @@ where id =
       // the security groups the user belongs to. skipAccessCheck leaves args exactly as given.
       // This changes the caller's args object, so the narrowing stays in effect if the same args
       // is reused.
-      if (!skipAccessCheck && args.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations))
+      if (!skipAccessCheck && args.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.TopOrganization))
         if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.RegisterHandlingGetAccessToOrganizationForAllUsers))
           args.ReturnOnlySecurityGroupsUserAreMemberOff = true;
 

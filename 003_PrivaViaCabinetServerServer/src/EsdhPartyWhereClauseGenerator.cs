@@ -231,11 +231,11 @@ union
                 }
                 userMembershipWhere.Append(")");
             }
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.TopOrganization))
                 organizationWhere.Append(" or orgType.isTopOrganizationType = 1");
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.SpecialWorker))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Authorities))
                 organizationWhere.Append(" or orgType.isAuthority = 1");
-            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Public))
+            if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations))
                 organizationWhere.Append(" or orgType.isRestricted = 0");
             // Here @staffId is not added by this class. It must come from the caller's parameters.
             if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.AccessGroups))
@@ -268,7 +268,7 @@ union
                     organizationWhere.Append(" and (0=1)");
                 else
                 {
-                    if (currentUserService.Context.CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanBypassLimitedAccess) ||
+                    if (currentUserService.Context.CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanSeePartiesWithLimittedAccess) ||
                        currentUserService.Context.CurrentUserInfo.IsSystemUser)
                         organizationWhere.Append(" and (org.AccessRestrictedToUnitId is not null)");
                     else
@@ -285,7 +285,7 @@ union
                     organizationWhere.Append(" and (org.AccessRestrictedToUnitId is null)");
                 else
                 {
-                    if (!currentUserService.Context.CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanBypassLimitedAccess) && !currentUserService.Context.CurrentUserInfo.IsSystemUser)
+                    if (!currentUserService.Context.CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanSeePartiesWithLimittedAccess) && !currentUserService.Context.CurrentUserInfo.IsSystemUser)
                         organizationWhere.Append(" and (org.AccessRestrictedToUnitId is null or org.AccessRestrictedToUnitId = @CurrentUserOrgId)");
                 }
             }
@@ -309,7 +309,7 @@ union
                 // Organization part
                 switch (searchArgs.SubTreeSelectionType)
                 {
-                    case EsdhPartySearchArguments.SubTreeReferenceType.IncludeSubTree:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.ReferenceAndAllDescendants:
                         // When External parties are wanted, the clause walks each org's path up to
                         // the reference org instead of using the child-org table, which is built
                         // with fixed options.
@@ -327,12 +327,12 @@ union
                             tmpTableForChildOrgs = true;
                         }
                         break;
-                    case EsdhPartySearchArguments.SubTreeReferenceType.MasterOrgs:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.AllDescendants:
                         // Excludes the reference org itself, so only its descendants match.
                         organizationWhere.Append("and [org].organizationid <> @referenceOrgId and exists (select id from  dbo.PathToOrganization([org].organizationid) where id=@referenceOrgId)");
                         tmpTableForChildOrgs = false;
                         break;
-                    case EsdhPartySearchArguments.SubTreeReferenceType.MasterOrg:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.Children:
                         // Direct children of the reference org only, unlike MasterOrgs, which
                         // covers every descendant.
                         organizationWhere.Append(@" and exists (select 1
@@ -341,18 +341,18 @@ union
                                                        and parentOrg.organizationId = @referenceOrgId
                                                        and childOrg.organizationParentOrgId = parentOrg.organizationId)");
                         break;
-                    case EsdhPartySearchArguments.SubTreeReferenceType.Neighbours:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.OutsideReferenceSubTree:
                         organizationWhere.Append(" and org.organizationId not in (select id from @referenceChildOrgs)");
                         tmpTableForChildOrgs = true;
                         break;
-                    case EsdhPartySearchArguments.SubTreeReferenceType.IncludeSubtreeWithPrivatePartyMembers:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.ReferenceAndPrivatePartiesAndAllDescendants:
                         organizationWhere.Append(" and org.organizationId in (select id from @referenceChildOrgs)");
                         tmpTableForChildOrgsAndPrivateParties = true;
                         break;
 
                     // This mode filters organisations only. Users get no subtree condition from
                     // it.
-                    case EsdhPartySearchArguments.SubTreeReferenceType.FilterOnlyExternal:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.AllSharedExternalParties:
                         organizationWhere.Append(" and exists (select 1 from GetOrganizationTypeForOrganization(org.OrganizationTopOrgId) where isExternal=1 and isPrivate=0)");
                         break;
 
@@ -361,7 +361,7 @@ union
                 //Person part
                 switch (searchArgs.SubTreeSelectionType)
                 {
-                    case EsdhPartySearchArguments.SubTreeReferenceType.IncludeSubTree:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.ReferenceAndAllDescendants:
                         if (searchArgs.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.ExternalParties))
                         {
                             userWhere.Append(" and ( exists (select id from dbo.PathToOrganization([org].organizationid) where id=@referenceOrgId))");
@@ -373,20 +373,20 @@ union
                             tmpTableForChildOrgs = true;
                         }
                         break;
-                    case EsdhPartySearchArguments.SubTreeReferenceType.MasterOrgs:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.AllDescendants:
                         userWhere.Append(" and [org].organizationid <> @referenceOrgId and exists (select id from  dbo.PathToOrganization([org].organizationid) where id=@referenceOrgId)");
                         tmpTableForChildOrgs = false;
                         break;
-                    case EsdhPartySearchArguments.SubTreeReferenceType.MasterOrg:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.Children:
                         // For persons, "MasterOrg" means membership directly in the reference org,
                         // not in its children.
                         userWhere.Append(" and org.organizationId = @referenceOrgId");
                         break;
-                    case EsdhPartySearchArguments.SubTreeReferenceType.Neighbours:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.OutsideReferenceSubTree:
                         userWhere.Append(" and org.organizationId not in (select id from @referenceChildOrgs)");
                         tmpTableForChildOrgs = true;
                         break;
-                    case EsdhPartySearchArguments.SubTreeReferenceType.IncludeSubtreeWithPrivatePartyMembers:
+                    case EsdhPartySearchArguments.SubTreeReferenceType.ReferenceAndPrivatePartiesAndAllDescendants:
                         userWhere.Append(" and org.organizationId in (select id from  @referenceChildOrgs)");
                         tmpTableForChildOrgsAndPrivateParties = true;
                         break;
@@ -507,7 +507,7 @@ union
 
                         // For example, "123456-7890" becomes "1234567890%" when the hyphen is
                         // removed. This overwrites any @CVR set by the CVR builder.
-                        var cvrStriped = CPRUtil.StripCPRPrefixHyphen(this.searchArgs.AutoCompleterSearchString).Trim() + "%";
+                        var cvrStriped = CPRUtility.StripCPRPrefixHyphen(this.searchArgs.AutoCompleterSearchString).Trim() + "%";
                         this.parameters["@CVR"] = cvrStriped;
 
                         long cvrNumber;
@@ -533,7 +533,7 @@ union
                         this.organizationWhere.Append(" and (org.organizationemail like @AutoCompleterSearchStringAsEMail or org.organizationCVRNumber = @CVR)");
 
                         this.parameters["@AutoCompleterSearchStringAsEMail"] = this.searchArgs.AutoCompleterSearchString.Trim() + "%";
-                        var cvrStriped = CPRUtil.StripCPRPrefixHyphen(this.searchArgs.AutoCompleterSearchString).Trim() + "%";
+                        var cvrStriped = CPRUtility.StripCPRPrefixHyphen(this.searchArgs.AutoCompleterSearchString).Trim() + "%";
                         this.parameters["@CVR"] = cvrStriped;
                     }
                 }
@@ -832,7 +832,7 @@ union
             try
             {
                 // Wildcards are passed through only when the arguments allow them.
-                var hasWildCards = this.searchArgs.FullTextWildcardMode == EsdhPartySearchArguments.FullTextWildcardType.WildcardsAllowed;
+                var hasWildCards = this.searchArgs.FullTextWildcardMode == EsdhPartySearchArguments.FullTextWildcardType.AutoWildcardIfSimpleQuery;
                 return FullTextSearch.FixSearchStringForFullTextQuery(expression, hasWildCards);
             }
             catch (FormatException)

@@ -132,7 +132,7 @@ namespace PrivaVia.Cabinet.Server.Server
     public static SimpleParty GetPartyFromPartyRegistry(int docId, EsdhUserInfo uinf)
     {
       var args = new EsdhPartySearchArguments();
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations | EsdhPartySearchArguments.ResultObjectType.Membership;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.Membership;
       args.PartyDocIds = new List<int> { docId };
       var result = SimplePartyHandler.Search(args, null, uinf);
       return (result.Count > 0) ? result[0] : null;
@@ -146,7 +146,7 @@ namespace PrivaVia.Cabinet.Server.Server
     public static List<SimpleParty> GetSimplePartys(IEnumerable<int> docIds, EsdhUserInfo uinf)
     {
       var args = new EsdhPartySearchArguments();
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations | EsdhPartySearchArguments.ResultObjectType.Membership;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.Membership;
       args.PartyDocIds = docIds.ToList();
       args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All;
       var result = SimplePartyHandler.Search(args, null, uinf);

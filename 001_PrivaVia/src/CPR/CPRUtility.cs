@@ -176,6 +176,20 @@ namespace PrivaVia.CPR
         }
 
         /// <summary>
+        /// Removes the hyphen after the six date digits of a whole or partial CPR number, e.g.
+        /// "010183-23" gives "01018323"; anything else is returned trimmed, and null as null.
+        /// </summary>
+        public static string StripCPRPrefixHyphen(string cpr)
+        {
+            if (cpr == null)
+                return null;
+            cpr = cpr.Trim();
+            if (cpr.Length > 6 && cpr[6] == '-' && cpr.Substring(0, 6).All(char.IsDigit))
+                return cpr.Remove(6, 1);
+            return cpr;
+        }
+
+        /// <summary>
         /// Adds the hyphen '-' into a CPR.
         /// </summary>
         /// <param name="cpr"></param>

@@ -67,7 +67,7 @@ namespace PrivaVia.Cabinet.Server.Server.DistributionList
                         .Distinct()
                      .ToList()
                      , this.CurrentUser
-                     , ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations
+                     , ResultObjectType.ExternalParties | ResultObjectType.TopOrganization
                      , args.IncludeDeactivatedParties ? ActiveFilterType.All : ActiveFilterType.Active);
 
                 var everyPartyOnEveryDistributionListGroupedByDocId = everyPartyOnEveryDistrubtionList.GroupBy(party => party.DocId.Value)
@@ -333,7 +333,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
             if (criterias.Any())
             {
                 var partyDocIds = criterias.Select(c => c.CriteriaDocId).ToList();
-                foreach (var p in EsdhPartyHandler.GetParties(partyDocIds, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations, args.IncludeDeactivatedParties ? ActiveFilterType.All : ActiveFilterType.Active))
+                foreach (var p in EsdhPartyHandler.GetParties(partyDocIds, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.TopOrganization, args.IncludeDeactivatedParties ? ActiveFilterType.All : ActiveFilterType.Active))
                     parties[p.DocId.Value] = p;
             }
 
@@ -806,7 +806,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
             var dblist = docIdList.GroupBy(i => i).Where(l => l.Count() > 1).Select(l => l.First()).ToList();
             if (dblist.Count > 0)
             {
-                partiesFromRequest = EsdhPartyHandler.GetParties(dblist, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations, ActiveFilterType.All);
+                partiesFromRequest = EsdhPartyHandler.GetParties(dblist, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.TopOrganization, ActiveFilterType.All);
                 var message = _("The Distributionlist may not contain the same party more than once.");
                 foreach (var p in partiesFromRequest)
                     message += "\n" + _("The party '{0}' apperes more than once in the list. Please remove dublicates.", p.Name);
@@ -815,7 +815,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
             }
 
             // First validate that all users that are associated with ids actually exist
-            partiesFromRequest = EsdhPartyHandler.GetParties(docIdList, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations, ActiveFilterType.All);
+            partiesFromRequest = EsdhPartyHandler.GetParties(docIdList, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.TopOrganization, ActiveFilterType.All);
             if (!distributionListIsPrivate)
             {
                 // Not allowed with private external parties in non private DLs
@@ -865,7 +865,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
 
         private EsdhParty ValidateDistributionListDocId(int docId, bool distributionListIsPrivate = false)
         {
-            var party = EsdhPartyHandler.GetParties(new List<int> { docId }, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.NonSystemOrganizations | ResultObjectType.PrivateParties, ActiveFilterType.All).FirstOrDefault();
+            var party = EsdhPartyHandler.GetParties(new List<int> { docId }, this.CurrentUser, ResultObjectType.ExternalParties | ResultObjectType.TopOrganization | ResultObjectType.PrivateParties, ActiveFilterType.All).FirstOrDefault();
 
             if (party == null)
             {

@@ -156,7 +156,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 					return party.IsExternal && !party.IsPrivate;
 				case EsdhPartySearchArguments.ResultObjectType.Teams:
 					return party.IsTeam;
-				case EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations:
+				case EsdhPartySearchArguments.ResultObjectType.TopOrganization:
 					return party.IsOrganization && !party.IsExternal;
 				case EsdhPartySearchArguments.ResultObjectType.DistributionList:
 					return party.IsDistributionList;
