@@ -551,7 +551,7 @@ OPTION (RECOMPILE)";
             // FormatException on input it cannot parse. DisplayName is empty when no name is
             // given.
             var mailAdress = new System.Net.Mail.MailAddress(email);
-            if (!mailAdress.Address.IsValidEMail())
+            if (!PrivaVia.StringUtility.Utility.IsValidEMail(mailAdress.Address))
                 return null;
 
             // The lookup is active-only and may return a new object when the address is not yet in

@@ -77,7 +77,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             {
                 // Hyphens are stripped again so the output has one form even if stored values
                 // vary. Two parties with the same CPR number produce only one entry in the set.
-                cprNumbers.Add(cprSubscriber.CPRNumber.StripCPRHyphen());
+                cprNumbers.Add(CPRUtility.StripCPRHyphen(cprSubscriber.CPRNumber));
             }
             return cprNumbers;
         }
