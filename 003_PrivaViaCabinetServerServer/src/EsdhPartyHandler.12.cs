@@ -4,8 +4,6 @@ using System.Linq;
 using System.Data;
 using PrivaVia.Database;
 using System.Data.SqlClient;
-using Detached = PrivaVia.EntityTypes.Detached;
-using DataTable = PrivaVia.EntityTypes.DataTable;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Members;
@@ -23,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server
 {
     public static partial class EsdhPartyHandler
     {
-        public static IEnumerable<EsdhParty> GetDistinctParties(IEnumerable<int> partyDocIds, EsdhUserInfo uinf, EsdhPartySearchArguments.ResultObjectType searchResult = EsdhPartySearchArguments.ResultObjectType.AnyParty, System.Collections.Generic.IEqualityComparer<EsdhParty> comparer = null)
+        public static IEnumerable<EsdhParty> GetDistinctParties(IEnumerable<int> partyDocIds, EsdhUserInfo uinf, EsdhPartySearchArguments.ResultObjectType searchResult = EsdhPartySearchArguments.ResultObjectType.All, System.Collections.Generic.IEqualityComparer<EsdhParty> comparer = null)
         {
             // An empty id list would leave PartyDocIds empty and the search would fall back to
             // auth_id, so return early.
@@ -42,8 +40,8 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             EsdhPartySearchArguments ca = new EsdhPartySearchArguments
             {
-                ResultTypes = EsdhPartySearchArguments.ResultObjectType.AnyParty,
-                ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.AllParties,
+                ResultTypes = EsdhPartySearchArguments.ResultObjectType.All,
+                ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All,
                 SynchronizationKey = syncKey
             };
 
@@ -83,7 +81,7 @@ namespace PrivaVia.Cabinet.Server.Server
             DBHandler db = new DBHandler();
             SqlCommand cmd = db.BuildCommand(cmdText);
             cmd.Parameters.AddWithValue("@staffId", uinf.StaffId);
-            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.AddressListOwner);
+            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
 
             System.Data.DataSet ds = db.SqlQuery(cmd);
             System.Data.DataTable dt = ds.Tables[0];

@@ -37,7 +37,7 @@ SELECT CAST(1 AS bit)
 
       // The id fills @param1, which the query matches against [UserDetails].userId. If no row
       // comes back the scalar is null, and that is read as false.
-      bool? result = dbHandler.ExecuteScalar<bool>(sql, docId);
+      bool? result = dbHandler.ExecuteScalarWithTypeCheck<bool>(sql, docId);
       return result != null && result.Value;
     }
 
@@ -57,7 +57,7 @@ SELECT CAST(1 AS bit)
     /// A party is matched by its Type. Only the Person, CC and Hidden types pass.
     /// </summary>
     internal static bool IsPersonCcOrHidden(EsdhParty p) {
-      return p.Type == PartyType.Person || p.Type == PartyType.CC || p.Type == PartyType.Hidden;
+      return p.Type == PartyType.Person || p.Type == PartyType.CopyTo || p.Type == PartyType.Hidden;
     }
     public enum UpdateDossierNodeAccesAction { UpdateDossierNodeAccess, UpdateDossierNodeAccessHandledByMe }
   }

@@ -17,7 +17,6 @@ using PrivaVia.Product.F2.Common.SuggestionService;
 
 namespace PrivaVia.Cabinet.Server.Server
 {
-    using PropertyDictionary = Dictionary<string, ContainerPropertyDescriptor>;
 
     public static partial class EsdhPartyHandler
     {
@@ -132,10 +131,10 @@ OPTION (RECOMPILE)";
             if (selectionType != GetAllPartiesSelectionType.None && currentAuthorityId == null)
                 throw new ArgumentException(_("No value specified for 'currentAuthorityId'"));
 
-            if (selectionType == GetAllPartiesSelectionType.InCurrentAuthority)
+            if (selectionType == GetAllPartiesSelectionType.InternalToCurrentAuthority)
                 sql += " and authorityId = @currentAuthorityId";
 
-            if (selectionType == GetAllPartiesSelectionType.NotInCurrentAuthority)
+            if (selectionType == GetAllPartiesSelectionType.ExternalToCurrentAuthority)
                 sql += " and (authorityId is null or authorityId <> @currentAuthorityId)";
 
             if (!string.IsNullOrEmpty(like))
@@ -211,13 +210,13 @@ OPTION (RECOMPILE)";
             var dBHandler = new DBHandler();
             SqlCommand cmd = dBHandler.BuildCommand(query);
             cmd = dBHandler.BuildCommand(query);
-            if (selectionType == GetAllPartiesSelectionType.InCurrentAuthority ||
-                selectionType == GetAllPartiesSelectionType.NotInCurrentAuthority)
+            if (selectionType == GetAllPartiesSelectionType.InternalToCurrentAuthority ||
+                selectionType == GetAllPartiesSelectionType.ExternalToCurrentAuthority)
                 cmd.Parameters.AddWithValue("@currentAuthorityId", currentAuthorityId.Value);
             // These parameters are always added because the private-address-list subquery and the
             // unit access check are always part of the query.
             cmd.Parameters.AddWithValue("@staffId", uinf.StaffId);
-            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.AddressListOwner);
+            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
             cmd.Parameters.AddWithValue("@CurrentUserOrgId", uinf.OrganizationId);
 
             if (!string.IsNullOrEmpty(like))
@@ -476,7 +475,7 @@ OPTION (RECOMPILE)";
             docIds.Add(docId);
 
             // A user can return one row per membership, so several parties may share this docId.
-            List<EsdhParty> parties = GetPartiesFromRegistry(docIds, uinf, onlyIfActive, EsdhPartySearchArguments.UserMembershipSelectionType.ANY, null, skipAccessCheck, includeDeactivatedMemberships);
+            List<EsdhParty> parties = GetPartiesFromRegistry(docIds, uinf, onlyIfActive, EsdhPartySearchArguments.UserMembershipSelectionType.All, null, skipAccessCheck, includeDeactivatedMemberships);
             var allParties = parties.ToList();
             // With a membershipId, only that membership's row is kept. If none matches and the
             // fallback is allowed, the user's default job-role membership is tried next, then the
@@ -499,16 +498,16 @@ OPTION (RECOMPILE)";
             return allParties.Count > 0 ? allParties[0] : null;
         }
 
-        public static List<EsdhParty> GetPartiesFromRegistry(List<int> docIds, EsdhUserInfo uinf, bool onlyIfActive = true, EsdhPartySearchArguments.UserMembershipSelectionType membershipSelectionMode = EsdhPartySearchArguments.UserMembershipSelectionType.ANY, int? limitToAuthority = null, bool skipAccessCheck = false, bool includeDeactivatedMemberships = false)
+        public static List<EsdhParty> GetPartiesFromRegistry(List<int> docIds, EsdhUserInfo uinf, bool onlyIfActive = true, EsdhPartySearchArguments.UserMembershipSelectionType membershipSelectionMode = EsdhPartySearchArguments.UserMembershipSelectionType.All, int? limitToAuthority = null, bool skipAccessCheck = false, bool includeDeactivatedMemberships = false)
         {
             // An empty docIds list yields whatever Search returns for no ids. onlyIfActive maps to
             // the ONLY_ACTIVE filter.
             var partySearchArgument = new EsdhPartySearchArguments
             {
-                ActiveFilter = onlyIfActive ? EsdhPartySearchArguments.ActiveFilterType.ONLY_ACTIVE : EsdhPartySearchArguments.ActiveFilterType.NO_FILTER,
+                ActiveFilter = onlyIfActive ? EsdhPartySearchArguments.ActiveFilterType.Active : EsdhPartySearchArguments.ActiveFilterType.All,
                 MembershipSelection = membershipSelectionMode,
                 PartyDocIds = docIds,
-                ResultTypes = EsdhPartySearchArguments.ResultObjectType.ANY,
+                ResultTypes = EsdhPartySearchArguments.ResultObjectType.All,
                 ReturnOnlySecurityGroupsUserAreMemberOff = false,
                 SubTreeReferenceOrgId = limitToAuthority
             };
@@ -552,7 +551,7 @@ OPTION (RECOMPILE)";
             // FormatException on input it cannot parse. DisplayName is empty when no name is
             // given.
             var mailAdress = new System.Net.Mail.MailAddress(email);
-            if (!mailAdress.Address.IsValidEMail())
+            if (!PrivaVia.StringUtility.Utility.IsValidEMail(mailAdress.Address))
                 return null;
 
             // The lookup is active-only and may return a new object when the address is not yet in

@@ -118,9 +118,9 @@ namespace PrivaVia.Cabinet.Server.Server
         // A missing Active value counts as active; both select lists always produce a value here.
         bool active = row["Active"] == DBNull.Value || (bool)row["Active"];
         bool online = row["Online"] != DBNull.Value && (bool)row["Online"];
-        var party = new SimpleParty(docId: docId, orgId: orgId, membershipId: membershipId, isOrganization: isOrganization, name: name, organizationTitle: organizationTitle, role: role, email: email, organizationType: organizationType, parentOrganizationName: parentOrganizationName, isExternal: isExternal, isDistributionList: isDistributionList, authorityId: authorityId,
-                                  mailServerAccountId: mailServerAccountId, specificPartyName: specificPartyName, specificPartyEmail: specificPartyEmail, sentByEmailAdress: sentByEmailAdress, sentByName: sentByName, membershipOrganizationTitle: membershipOrganizationTitle,
-                                  isInOutOfOffice: outOfOfficeEnabled, outOfOfficeMessage: outOfOfficeMessage, outOfOfficeStartDate: outOfOfficeStartDate, outOfOfficeEndDate: outOfOfficeEndDate, active: active, online: online);
+        var party = new SimpleParty(docId, orgId, membershipId, isOrganization, name, organizationTitle, role, email, organizationType, parentOrganizationName, isExternal, isDistributionList, authorityId,
+                                  mailServerAccountId, specificPartyName, specificPartyEmail, sentByEmailAdress, sentByName, membershipOrganizationTitle,
+                                  outOfOfficeEnabled, outOfOfficeMessage, outOfOfficeStartDate, outOfOfficeEndDate, active, online);
         retVal.Add(party);
       }
       return retVal;
@@ -132,7 +132,7 @@ namespace PrivaVia.Cabinet.Server.Server
     public static SimpleParty GetPartyFromPartyRegistry(int docId, EsdhUserInfo uinf)
     {
       var args = new EsdhPartySearchArguments();
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.User | EsdhPartySearchArguments.ResultObjectType.Organization | EsdhPartySearchArguments.ResultObjectType.Membership;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.Membership;
       args.PartyDocIds = new List<int> { docId };
       var result = SimplePartyHandler.Search(args, null, uinf);
       return (result.Count > 0) ? result[0] : null;
@@ -146,9 +146,9 @@ namespace PrivaVia.Cabinet.Server.Server
     public static List<SimpleParty> GetSimplePartys(IEnumerable<int> docIds, EsdhUserInfo uinf)
     {
       var args = new EsdhPartySearchArguments();
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.User | EsdhPartySearchArguments.ResultObjectType.Organization | EsdhPartySearchArguments.ResultObjectType.Membership;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.Membership;
       args.PartyDocIds = docIds.ToList();
-      args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.None;
+      args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All;
       var result = SimplePartyHandler.Search(args, null, uinf);
       return result;
     }

@@ -17,6 +17,7 @@ using System.Linq;
 using log4net;
 using System.Transactions;
 using PrivaVia.Product.F2.Common.GridSettings;
+using PrivaVia.Product.F2.Common.DefaultUserSettings;
 using static PrivaVia.Cabinet.Server.Server.F2.GridSettings;
 
 namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
@@ -48,9 +49,9 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// </summary>
         private void AdministratorCheck()
         {
-            if (!this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.DefaultUserSettingsUpdate))
+            if (!this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.SettingsAdministrator))
             {
-                throw new MissingPrivilegeException(PrivilegeTypeType.DefaultUserSettingsUpdate);
+                throw new MissingPrivilegeException(PrivilegeTypeType.SettingsAdministrator);
             }
         }
 

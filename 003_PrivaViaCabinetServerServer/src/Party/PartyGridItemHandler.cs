@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
             membershipOrganizationTitle: PartyHandlerUtility.GetIf<string>("membershipOrganizationTitle", dt),
             specificPartyName: PartyHandlerUtility.GetIf<string>("specificPartyName", dt),
             specificPartyEmail: PartyHandlerUtility.GetIf<string>("specificPartyEmail", dt),
-            sentByEmailAddress: PartyHandlerUtility.GetIf<string>("sentByEmailAdress", dt),
+            sentByEmailAdress: PartyHandlerUtility.GetIf<string>("sentByEmailAdress", dt),
             sentByName: PartyHandlerUtility.GetIf<string>("sentByName", dt),
             protectedAddress: PartyHandlerUtility.GetIf<bool>("ProtectedAddress", dt),
             cprStatusCode: PartyHandlerUtility.GetIf<string>("CPRStatusCode", dt),
@@ -104,7 +104,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
       // A search template must see all user memberships, so this overrides any membership
       // selection the caller passed in.
       if (hasTemplate)
-        args.MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.AllUsers;
+        args.MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.All;
       return ReadParties(EsdhPartyService.SearchForPartiesInPartyRegistry(args, maxResults, orderBy, UserSelectList,
         OrganizationSelectList));
     }

@@ -27,8 +27,8 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 				? EsdhPartyHandler.GetParties(
 					args.PartyDocIds,
 					ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo,
-					EsdhPartySearchArguments.ResultObjectType.Default,
-					EsdhPartySearchArguments.ActiveFilterType.ShowAll)
+					EsdhPartySearchArguments.ResultObjectType.AllButTeams,
+					EsdhPartySearchArguments.ActiveFilterType.All)
 				: null;
 
 			// Every party type is returned, whatever party doc ids were passed.
