@@ -40,28 +40,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 {
   public partial class F2DossierHandler : EsdhDossierBaseHandler
   {
-    private static readonly ILog logger = LogManager.GetLogger(typeof(F2DossierHandler));
-
-    private static readonly IPerformanceLog performanceLogger = PerformanceLogManager.GetLogger();
-    private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
-    private GenericHandler<F2Dossier> dossierHandler;
-
     /// <summary>
     /// Static, so the value is shared by every handler instance in the process.
     /// </summary>
     private static string _receiveSecureEmailAddress = null;
-
-    /// <summary>
-    /// Each access constructs a new handler, so no state is kept between calls.
-    /// </summary>
-    private ExtensionDataHandler ExtensionDataHandler => new ExtensionDataHandler();
-
-    /// <summary>
-    /// Also constructed anew on every access, as is DeliveryOptionsService below.
-    /// </summary>
-    protected PrivaVia.Cabinet.Server.Server.DistributionList.DistributionListService DistributionListService => new PrivaVia.Cabinet.Server.Server.DistributionList.DistributionListService();
-
-    protected PrivaVia.Cabinet.Server.Server.Dossier.DeliveryOptionsService DeliveryOptionsService => new PrivaVia.Cabinet.Server.Server.Dossier.DeliveryOptionsService();
 
     /// <summary>
     /// Return a list of all parties of dossier.

@@ -23,47 +23,8 @@ using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
-    public class F2DossierHandler:EsdhDossierBaseHandler
+    public partial class F2DossierHandler:EsdhDossierBaseHandler
     {
-
-        #region Fields ...............................................................................
-
-        private bool NewVersionAlreadyCreate;
-
-        private bool doUpdateDossierAccessControlInAfterUpdate;
-
-        private static readonly ILog logger = PrivaVia.Log.LogManager.GetLogger(MethodReflector.GetCurrentClassName());
-
-        #endregion
-
-        #region Properties ...........................................................................
-
-        private ExtensionDataHandler ExtensionDataHandler { get { return new ExtensionDataHandler(); } }
-
-        /// <summary>
-        /// A new service graph is built on every access, bound to the current user's id.
-        /// </summary>
-        protected DistributionListService DistributionListService
-        {
-            get
-            {
-                var DLHandler = new PrivaVia.Cabinet.Server.Server.DistributionList.DistributionListService(
-                    new PrivaVia.Cabinet.Server.Server.DistributionList.DistributionListHandler(),
-                    new DistributionListMetadataHandler(),
-                    new DistributionListAccessHandler(),
-                    new OrganizationService(new PrivaVia.Cabinet.Server.Server.Organization.OrganizationHandler(), new PrivaVia.Cabinet.Server.Server.Organization.OrganizationMetadataHandler()),
-                    new StaffService(new StaffHandler(), new StaffMetadataHandler(),CurrentUserInfo.UserInformation.CurrentUserId),
-                    new OrganizationTypeHandler()
-                    );
-                return DLHandler;
-            }
-        }
-
-
-        #endregion
-
-        static readonly PrivaVia.Utility.LocalizeFormatDelegate _ = PrivaVia.Product.F2.Common.Utility.LocalizationHandler.Localize;
-
         #region Public Methods .......................................................................
 
         public SaveDossierResult Update(
