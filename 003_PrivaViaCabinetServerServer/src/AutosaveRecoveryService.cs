@@ -21,7 +21,7 @@ public class AutosaveRecoveryService
     /// user.
     /// </summary>
     private EsdhUserInfo CurrentUserInfo => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo;
-    private static readonly Log.ILog Logger = Log.LogManager.GetLogger(typeof(AutosaveRecoveryService));
+    private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(AutosaveRecoveryService));
 
     public AutosaveRecoveryWorkingDocumentsDTO GetDossierDocumentsDTO()
     {

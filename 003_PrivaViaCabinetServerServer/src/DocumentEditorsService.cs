@@ -137,7 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
 		#region TryBeginLocalEditFromNodeId
 
-		public bool TryBeginLocalEditFromNodeId(Documents.TryBeginLocalEditFromNodeIdArgs args, string sessionId)
+		public bool TryBeginLocalEditFromNodeId(Product.F2.Common.Documents.TryBeginLocalEditFromNodeIdArgs args, string sessionId)
 		{
 			var allEditors = DocumentEditorsHandler.GetAllDocumentEditors(NodeBase.DocumentLockKey(args.DocumentNodeId), CurrentUser);
 

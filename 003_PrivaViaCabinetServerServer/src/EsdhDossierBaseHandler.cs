@@ -7,7 +7,6 @@ using PrivaVia.Cabinet.Server.Server.Users;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.F2;
-using Client = PrivaVia.Product.F2.Common.Client;
 using System.Data.SqlClient;
 using PrivaVia.Utility;
 

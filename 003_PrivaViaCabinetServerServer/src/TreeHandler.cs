@@ -7,7 +7,6 @@ using System.Transactions;
 using PrivaVia.Utility;
 
 using PrivaVia.Product.F2.Common;
-using isr = PrivaVia.F2.Interface.StorageRoot;
 using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Node.DomainEvents;
@@ -197,7 +196,7 @@ order by position asc";
 
             // For document nodes the Documents row is restored as well. Other node types restore
             // their children instead of a document.
-            if (node.NodeType == isr.DocumentNodeType)
+            if (node.NodeType == NodeTypes.Document)
             {
                 string cmd = @"update Documents set Deleted=null where NodeId=@NodeId";
 
@@ -334,17 +333,17 @@ order by position asc";
             switch (nodetype)
             {
                 //element and doc which do not havo any children
-                case isr.DocumentNodeType:
+                case NodeTypes.Document:
                     result.Add((nodeId, nodetype, (dbHandler.ExecuteNonQuery(cmd_tbl_node) != 0), parentNodeId));
                     break;
 
-                case isr.ElementNodeType:
-                case isr.ContainerNodeType:
-                case isr.BoxNodeType:
-                case isr.SymbolicLinkNodeType:
-                case isr.FileArchiveNodeType:
-                case isr.ExecXsltRemoteType:
-                case isr.ElementSerializerNodeType:
+                case NodeTypes.Folder:
+                case NodeTypes.EsdhDossier:
+                case NodeTypes.EsdhCase:
+                case NodeTypes.DocumentLink:
+                case NodeTypes.AttachedDossier:
+                case NodeTypes.StandardFolder:
+                case NodeTypes.PersonalFolder:
                     // Children are visited before the node itself, so the list comes out leaves
                     // first, in the same order SoftDeleteTreeRecursive deletes them. With seeAll
                     // false, children the user cannot read are neither listed nor visited.
@@ -393,7 +392,7 @@ order by position asc";
 
             switch (nodetype)
             {
-                case isr.DocumentNodeType:
+                case NodeTypes.Document:
                     //set the document at first. 
                     string cmd_doc = @"update Documents WITH (UPDLOCK, HOLDLOCK) 
                               set Deleted=getdate() 
@@ -433,13 +432,13 @@ order by position asc";
                   
                     return true;
 
-                case isr.ElementNodeType:
-                case isr.ContainerNodeType:
-                case isr.BoxNodeType:
-                case isr.SymbolicLinkNodeType:
-                case isr.FileArchiveNodeType:
-                case isr.ExecXsltRemoteType:
-                case isr.ElementSerializerNodeType:
+                case NodeTypes.Folder:
+                case NodeTypes.EsdhDossier:
+                case NodeTypes.EsdhCase:
+                case NodeTypes.DocumentLink:
+                case NodeTypes.AttachedDossier:
+                case NodeTypes.StandardFolder:
+                case NodeTypes.PersonalFolder:
                     // Children are deleted before the parent, because the parent update only
                     // succeeds when no child is left undeleted. A child that is locked or not
                     // writable keeps its parent, and every ancestor above it, undeleted.

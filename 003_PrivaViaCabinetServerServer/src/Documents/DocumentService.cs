@@ -309,7 +309,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
         /// order: read access to the dossier, no active editors, build the merged content, check
         /// that the document belongs to the dossier, check edit rights, then save.
         /// </summary>
-        private void MergeExistingDocument(long documentNodeId, long dossierNodeId, Func<Document, DocumentItem> documentCreator)
+        private void MergeExistingDocument(long documentNodeId, long dossierNodeId, Func<Document, DocHandler.DocumentWithContent> documentCreator)
         {
             if (!AccessHandler.AccessRightRead(dossierNodeId, CurrentUser.StaffId))
                 throw new AccessDeniedException("No access to the document's dossier");

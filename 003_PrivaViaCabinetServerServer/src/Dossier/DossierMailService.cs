@@ -351,7 +351,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 throw new AccessDeniedException(result.Message);
         }
 
-        public bool SendEmailToExternalRecipients(F2Dossier dossier, List<EsdhParty> receivers, List<EsdhParty> ccList, List<EsdhParty> bccList, DocumentAttachmentFormat defaultAttachmentFormat = DocumentAttachmentFormat.PDF)
+        public bool SendEmailToExternalRecipients(F2Dossier dossier, List<EsdhParty> receivers, List<EsdhParty> ccList, List<EsdhParty> bccList, DocumentAttachmentFormat defaultAttachmentFormat = DocumentAttachmentFormat.Pdf)
         {
             // Uses the mail server type from the mail queue settings; the attachment format
             // defaults to PDF.

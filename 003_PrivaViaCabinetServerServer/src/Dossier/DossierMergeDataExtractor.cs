@@ -1,5 +1,5 @@
 using PrivaVia.Product.F2.Common;
-using Mail;
+using PrivaVia.Product.F2.Common.Mail;
 using System;
 using System.Collections;
 using System.Collections.Generic;

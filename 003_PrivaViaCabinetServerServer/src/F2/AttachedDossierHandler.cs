@@ -11,7 +11,6 @@ using PrivaVia.Database.Generic.LoggingProvider;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
-using DBDateTypesEnum = PrivaVia.Database.DBDateTypesEnum;
 using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Cabinet.Server.Server.AttachedDossiers.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier;

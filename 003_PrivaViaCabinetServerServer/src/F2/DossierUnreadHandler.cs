@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Utility;
 using static PrivaVia.Castle.ObjectContainer;
 using static PrivaVia.Product.F2.Common.DossierLocation;
 
@@ -11,7 +13,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 {
     /// <summary>
     /// The read and unread state of a dossier per user or unit (F2DossierUnread rows). Marking a
-    /// dossier can also mark its inbox, desktop and archive locations as modified.
+    /// dossier raises DossierMarkedAsRead/UnreadDomainEvent and can also mark its inbox, desktop
+    /// and archive locations as modified.
     /// </summary>
     public class DossierUnreadHandler : NotificationReceiver
     {
@@ -40,6 +43,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 row.SetUnread(status);
                 handler.Update(row);
             }
+            var user = CurrentUserInformation.CurrentUserInfo;
+            if (status == UnreadStatus.Read)
+                DomainEvents.Raise(new DossierMarkedAsReadDomainEvent(user, dossierNodeId));
+            else
+                DomainEvents.Raise(new DossierMarkedAsUnreadDomainEvent(user, dossierNodeId));
         }
 
         /// <summary> Marks the dossier unread for each user or unit, leaving the modified state of their locations as it is. </summary>

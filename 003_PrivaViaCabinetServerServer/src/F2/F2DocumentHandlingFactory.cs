@@ -217,7 +217,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 		    
             // Runs in preview, so no content, md5 or write is needed. parentNode may be null here,
             // and then only file validation runs.
-            return CreateDocument(fileName, fileExtension, size, null, null, parentNode, clientIPs, true, false, false, false, true, OutputManagerTemplateType.HTML, NodeHandler.DocumentInsertPosition.Top,
+            return CreateDocument(fileName, fileExtension, size, null, null, parentNode, clientIPs, true, false, false, false, true, OutputManagerTemplateType.None, NodeHandler.DocumentInsertPosition.Top,
                  null, null, null);
         }
 
@@ -228,7 +228,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// </summary>
         public CreateDocumentResult CreateDocument(string fileName, string fileExtension, long size, byte[] content, string md5, long? parentNode, string clientIPs, bool preview = false,
             bool createNewDossierVersion = false, bool newVersionWarningConfirmed = false, bool fileValidationWarningConfirmed = false, bool stripExtensionFromFilename = true,
-            OutputManagerTemplateType outputManagerTemplateType = OutputManagerTemplateType.HTML, NodeHandler.DocumentInsertPosition documentInsertPosition = NodeHandler.DocumentInsertPosition.Top,
+            OutputManagerTemplateType outputManagerTemplateType = OutputManagerTemplateType.None, NodeHandler.DocumentInsertPosition documentInsertPosition = NodeHandler.DocumentInsertPosition.Top,
             string contentDisposition = null,
             string contentId = null,
             string documentDescription = null)

@@ -19,54 +19,20 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using TemplateModel = OutputManager.Messages.ClientServer.Templates.Template;
 using System.Net.Mail;
 using System.Net.Sockets;
 using PrivaVia.Cabinet.Server.Server.Node;
 using PrivaVia.Cabinet.Server.Server.ExtraEmails;
-using SignatureLocationPreferences = PrivaVia.Product.F2.Common.UserSettings.SignatureSettingsSection.SignatureLocationPreferences;
 using Newtonsoft.Json.Linq;
 using System.Dynamic;
 using Newtonsoft.Json;
 using PrivaVia.Windows;
-using F2ModuleReference = PrivaVia.Cabinet.Server.Modularity.F2ModuleReference;
-using static PrivaVia.Product.F2.Common.F2UserSettings;
+using PrivaVia.Product.F2.Common.F2UserSettings;
 using Newtonsoft.Json.Serialization;
 using Rebus.Handlers;
-using SignatureControlSettings = PrivaVia.F2.UIRules.DocumentCenter.SigningChoice.SignatureControlSettings;
-using NotificationOptions = PrivaVia.F2.AuditLog.DataAccess.Options.NotificationOptions;
-using ApproveMethod = PrivaVia.F2.AuditLog.DataAccess.Options.ApproveMethod;
-using CompleteActivityAndCasesResultOutput = PrivaVia.F2.DTO.Calendar.CompleteActivityAndCasesResponse;
-using CalendarActivityExtensions = PrivaVia.F2.DomainEvent.Server.Calendar.Extensions.CalendarActivityExtensions;
-using CaseSentCloneableFlag = PrivaVia.F2.CaseSentCloneableFlag.Server.Shared.CaseSentCloneableFlag;
 
 
-using CaseUserAccessDataObject = PrivaVia.Cabinet.Server.Server.Auditlog.CaseUserAccessDataObject;
-using MarkerType = PrivaVia.Product.F2.Common.F2DossierBaseState.MarkerType;
 using CaseStatus = PrivaVia.Product.F2.Common.CaseBase.CaseStatus;
-using ChangeCaseMethod = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.ChangeCaseMethod;
-using CaseRoleOn = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.CaseRoleOn;
-using Generic = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.Generic;
-using CaseStatusOn = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.CaseStatusOn;
-using VoteOnCaseMethod = PrivaVia.F2.AuditLog.DataAccess.Options.F2CaseOptions.VoteOnCaseMethod;
-using AddGrpAccessToCase = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddGrpAccessToCase;
-using ChgGrpAccessToCase = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgGrpAccessToCase;
-using CancelDossier = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.CancelDossier;
-using AddUsrAccessToCase = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddUsrAccessToCase;
-using ChgUsrAccessToCase = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgUsrAccessToCase;
-using AddGrpAccessToDocument = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddGrpAccessToDocument;
-using ChgGrpAccessToDocument = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgGrpAccessToDocument;
-using DeleteGrpAccessToDossier = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.DeleteGrpAccessToDossier;
-using ChgUsrAccessToDocument = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgUsrAccessToDocument;
-using AddUserToSecurityGroup = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddUserToSecurityGroup;
-using AddUsrAccessToDossier = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.AddUsrAccessToDossier;
-using ChgUsrAccessToDossier = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.ChgUsrAccessToDossier;
-using SharePartyInvite = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.SharePartyInvite;
-using LockedOn = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.LockedOn;
-using MissingAccessRightsFilledIn = PrivaVia.F2.AuditLog.DataAccess.Options.F2SharingOptions.MissingAccessRightsFilledIn;
-using LoginMethod = PrivaVia.F2.AuditLog.DataAccess.Options.CurrentUserOptions.LoginMethod;
-using CaseSentQuota = PrivaVia.Product.F2.Common.QuotaCalculator.CaseSentQuota;
-using FileDeleteOn2Quota = PrivaVia.Product.F2.Common.QuotaCalculator.FileDeleteOn2Quota;
 
 namespace PrivaVia.Cabinet.Server.Server.F2
 {

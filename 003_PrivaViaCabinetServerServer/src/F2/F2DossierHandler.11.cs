@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         ///   This method adds all mails with attachments for external recipients.
         /// </summary>
         /// <returns>False if no mails should be performed.</returns>
-        public bool SendToExternalReceivers(F2Dossier dossier, List<EsdhParty> receivers, List<EsdhParty> ccList, List<EsdhParty> bccList, MailServerTypes mailServerType, DocumentAttachmentFormat defaultAttachmentFormat = DocumentAttachmentFormat.PDF)
+        public bool SendToExternalReceivers(F2Dossier dossier, List<EsdhParty> receivers, List<EsdhParty> ccList, List<EsdhParty> bccList, MailServerTypes mailServerType, DocumentAttachmentFormat defaultAttachmentFormat = DocumentAttachmentFormat.Pdf)
         {
             // This encoding applies to attachment file names, not their content. Content is always
             // Base64; see CreateAttachment.
@@ -323,7 +323,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             }
 
                             //Convert to PDF, if necessary
-                            if ((o.DocumentAttachmentFormat == DocumentAttachmentFormat.PDF || o.DocumentAttachmentFormat == DocumentAttachmentFormat.PDFSigned) && doc.FileExtension != ".pdf")
+                            if ((o.DocumentAttachmentFormat == DocumentAttachmentFormat.Pdf || o.DocumentAttachmentFormat == DocumentAttachmentFormat.PDFSigned) && doc.FileExtension != ".pdf")
                             {
                                 DocHandler.GetTransformedDoc(out documentContent, out fileExtension, doc.DocumentId, Transform.pdf, CurrentUserInfo, false);
 

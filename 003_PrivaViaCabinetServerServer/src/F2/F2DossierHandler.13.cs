@@ -420,10 +420,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 location = Locations.Archive;
             if (standardSearch == StandardSearch.PersonalInbox
                 || standardSearch == StandardSearch.UnitInbox)
-                location = Locations.PersonalInreg;
+                location = Locations.Inbox;
             if (standardSearch == StandardSearch.MyAccess
                 || standardSearch == StandardSearch.UnitAccess)
-                location = Locations.Mailbox;
+                location = Locations.Inbox;
             if (!userId.HasValue || !location.HasValue)
                 return dln;
             dln.UpdatedTime = new DossierLocationHandler().GetDossierLocationsUpdated(userId.Value, location.Value);

@@ -18,6 +18,7 @@ using ExternalMessage = PrivaVia.Product.F2.Common.ExternalMessage;
 using FileInfo = System.IO.FileInfo;
 using Path = System.IO.Path;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     public partial class F2DossierHandler : EsdhDossierBaseHandler

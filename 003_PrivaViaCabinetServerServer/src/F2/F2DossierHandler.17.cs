@@ -19,26 +19,21 @@ using Rebus.Bus;
 using PrivaVia.Product.F2.Common.Dossiers;
 using PrivaVia.StringUtility;
 using DocumentFormat.OpenXml.Spreadsheet;
-using ServiceHandler = PrivaVia.Cabinet.Server.Server.ServiceHandler;
 using PrivaVia.Cabinet.Server.Server.CPort;
-using AccountHandler = PrivaVia.Cabinet.Server.Server.AccountHandler;
 using PrivaVia.Cabinet.Server.Server.MergeParty;
 using PrivaVia.Cabinet.Server.Server.F2;
 using AngleSharp.Dom;
-using ConcurrentEditorInfo = PrivaVia.Product.F2.Common.ConcurrentEditorInfo;
 using DocHandler = PrivaVia.Cabinet.Server.Server.DocHandler;
 using PrivaVia.Cabinet.Server.Server.MailImport;
 using PrivaVia.CMail;
-using Ramone.HAL;
 using System.Security;
 using AngleSharp.Common;
 using System.Xml.Serialization;
 using Antlr4.StringTemplate;
-using PrivaVia.Logic.Scheduling;
 using System.Runtime.Caching;
 using PrivaVia.Cabinet.Server.Server.Case;
-using HRUserInfo = PrivaVia.HRSystem.Logic.HRUserInfo;
 
+using Document = PrivaVia.Product.F2.Common.Document;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     public partial class F2DossierHandler : EsdhDossierBaseHandler

@@ -15,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     /// <summary>

@@ -29,17 +29,18 @@ using static PrivaVia.Product.F2.Common.ExtensionData;
 using PrivaVia.Product.F2.Common.Requisitions;
 using CuttingEdge.Conditions;
 using Rebus.Bus;
-using Appointment = PrivaVia.Cabinet.Server.Server.Calendar.Appointment;
 using PrivaVia.F2.Messages;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.OutputManager;
-using EsdhDAL = PrivaVia.DBAccess.Products.Esdh;
-using EsdhDc = PrivaVia.Product.F2.Common.EsdhDc;
 
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
   public partial class F2DossierHandler : EsdhDossierBaseHandler
   {
+    private static readonly ILog logger = LogManager.GetLogger(typeof(F2DossierHandler));
+
+    private static readonly IPerformanceLog performanceLogger = PerformanceLogManager.GetLogger();
+    private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
     /// <summary>
     /// Static, so the value is shared by every handler instance in the process.
     /// </summary>

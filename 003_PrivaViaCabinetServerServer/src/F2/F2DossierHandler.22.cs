@@ -8,6 +8,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Utility;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2;
 
 public partial class F2DossierHandler : EsdhDossierBaseHandler

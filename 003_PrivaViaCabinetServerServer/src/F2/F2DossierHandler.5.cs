@@ -1,3 +1,4 @@
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
@@ -23,10 +24,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     using PrivaVia.Product.F2.Common.Members;
     using PrivaVia.Product.F2.Common.Signatures;
     using PrivaVia.Utility;
-    using EsdhPartyHandler = PrivaVia.Cabinet.Server.Server.Addresses.EsdhPartyHandler;
+    using EsdhPartyHandler = PrivaVia.Cabinet.Server.Server.EsdhPartyHandler;
     using PrivaVia.Utility.StringExtensions;
     using CsvHelper;
-    using Ramone.Utility;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -47,7 +47,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <param name="language"> The language for special documents.</param>
         /// <param name="ignoreCaseHelp">Ignores the case help setting for this dossier.</param>
         /// <returns>The dossier.</returns>
-        public F2Dossier CreateAndReadNewDossier(String dossierName, long? caseNode, bool isPrivate = false, List<long> dossiersToAttach = null, AttachType attachType = AttachType.NoAttachments, string receiverEmails = null, string language = null, bool ignoreCaseHelp = false, bool doCreateMessageIds = true)
+        public F2Dossier CreateAndReadNewDossier(String dossierName, long? caseNode, bool isPrivate = false, List<long> dossiersToAttach = null, AttachType attachType = AttachType.Dossier, string receiverEmails = null, string language = null, bool ignoreCaseHelp = false, bool doCreateMessageIds = true)
         {
             // Delegates creation and then reads the stored dossier back, so the caller sees the
             // persisted state rather than the creation arguments.
@@ -163,7 +163,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             F2Dossier.AccessTypes? accessTypeArg = null,
             bool createSpecialDocument = true,
             List<long> dossiersToAttach = null,
-            AttachType attachType = AttachType.NoAttachments,
+            AttachType attachType = AttachType.Dossier,
             string receiverEmails = null,
             string ccEmails = null,
             string bccEmails = null,
@@ -177,9 +177,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             bool newEmptyApproval = false,
             DateTime? approvalProcessDeadline = null,
             bool respectApprovalDeadline = false,
-            DossierOperations.DeliveryTypes deliveryType = DossierOperations.DeliveryTypes.NONE,
+            DossierOperations.DeliveryTypes deliveryType = DossierOperations.DeliveryTypes.None,
             bool copyFormatOptionsToAttachedDossiersDocuments = false,
-            EsdhPartyHandler.UpdateDossierNodeAccesAction updateDossierNodeAccesAction = PrivaVia.Cabinet.Server.Server.Addresses.EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess,
+            EsdhPartyHandler.UpdateDossierNodeAccesAction updateDossierNodeAccesAction = EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess,
             bool doCreateMessageIds = true
             )
         {
@@ -259,7 +259,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             F2Dossier.AccessTypes? accessTypeArg = null,
             bool createSpecialDocument = true,
             List<long> dossiersToAttach = null,
-            AttachType attachType = AttachType.NoAttachments,
+            AttachType attachType = AttachType.Dossier,
             string mailBody = null,
             bool mailBodyIsHtml = false,
             string language = null,
@@ -270,7 +270,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             bool newEmptyApproval = false,
             DateTime? approvalProcessDeadline = null,
             bool respectApprovalDeadline = false,
-            DossierOperations.DeliveryTypes deliveryType = DossierOperations.DeliveryTypes.NONE,
+            DossierOperations.DeliveryTypes deliveryType = DossierOperations.DeliveryTypes.None,
             bool copyFormatOptionsToAttachedDossiersDocuments = false,
             EsdhPartyHandler.UpdateDossierNodeAccesAction updateDossierNodeAccesAction = EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess,
             bool doCreateMessageIds = true
@@ -358,11 +358,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Every other dossier uses the current user as creator.
             if (isIncommingMail && !useUserAsCreator)
             {
-                creator = PrivaVia.Cabinet.Server.Server.Addresses.EsdhPartyHandler.GetOrganizationAsEsdhParty((int)CurrentUserInfo.OrganizationId, CurrentUserInfo, true);
+                creator = EsdhPartyHandler.GetOrganizationAsEsdhParty((int)CurrentUserInfo.OrganizationId, CurrentUserInfo, true);
             }
             else
             {
-                creator = PrivaVia.Cabinet.Server.Server.Addresses.EsdhPartyHandler.GetUserAsEsdhParty(CurrentUserInfo.OrganizationId, CurrentUserInformation.CurrentUserId, CurrentUserInfo, addCorrespondentDepartment: false, addParentOrganization: false);
+                creator = EsdhPartyHandler.GetUserAsEsdhParty(CurrentUserInfo.OrganizationId, CurrentUserInformation.CurrentUserId, CurrentUserInfo, addCorrespondentDepartment: false, addParentOrganization: false);
             }
 
             EsdhPartyHandler.SetCreator(newDossier, creator, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, this.CurrentUserInfo, skipCreateLocation);

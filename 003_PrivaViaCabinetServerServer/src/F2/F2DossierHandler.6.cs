@@ -32,7 +32,6 @@ using Antlr4.StringTemplate.Misc;
 using PrivaVia.Cabinet.Server;
 using PrivaVia.Cabinet.Server.Server.Search;
 using PrivaVia.F2.SignalRMessages;
-using PrivaVia.LogCorrelation.Client;
 using PrivaVia.Pdf.Common;
 using PrivaVia.Product.F2.Server;
 using PrivaVia.Utility;
@@ -51,14 +50,13 @@ using System.Resources;
 using System.ServiceModel.Channels;
 using System.Runtime.CompilerServices;
 using Document = PrivaVia.Product.F2.Common.Document;
-using BigInteger = PrivaVia.IntIdMap.Common.BigInteger;
 using Newtonsoft.Json.Serialization;
 using Antlr4.StringTemplate.Misc;
 using Antlr4.StringTemplate.Compiler;
 using Path = System.IO.Path;
-using System.Threading.Channels;
 using System.Text.Json;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     public partial class F2DossierHandler
@@ -182,7 +180,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <param name="receivers"></param>
         /// <param name="isPrivate"></param>
         /// <returns></returns>
-        public long CreateBasicDossier(UserInfo uinf, string title, string content, bool doHtmlize = true, long? caseNodeId = null, List<EsdhParty> receivers = null, DossierOperations.DeliveryTypes deliveryType = DossierOperations.DeliveryTypes.NONE, bool isPrivate = false)
+        public long CreateBasicDossier(UserInfo uinf, string title, string content, bool doHtmlize = true, long? caseNodeId = null, List<EsdhParty> receivers = null, DossierOperations.DeliveryTypes deliveryType = DossierOperations.DeliveryTypes.None, bool isPrivate = false)
         {
             // Content must not be null because Htmlize and the encoding step work on it directly.
             // An empty string is allowed.

@@ -25,15 +25,14 @@ using PrivaVia.Product.F2.Common.Mail;
 using PrivaVia.Product.F2.Common.Signatures;
 using PrivaVia.Rebus;
 using PrivaVia.StringUtility;
-using DocumentFormat.OpenXml.Office2019.Word.Sdt.DataBinding;
 using PrivaVia.Cabinet.Server.Server.F2UserSettingsService;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.Node;
-using Simstyring = PrivaVia.F2.Database.Nodes.Store.Simstyring;
 using System.Linq.Expressions;
 using PrivaVia.PdfGenerator;
 using Antlr4.StringTemplate;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     public partial class F2DossierHandler : EsdhDossierBaseHandler

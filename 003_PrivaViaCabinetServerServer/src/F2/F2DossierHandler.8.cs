@@ -530,7 +530,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             logger.DebugFormat("milliseconds used after converting the table {0}", w.ElapsedMilliseconds);
 
-            F2DossierSearchResult results = new F2DossierSearchResult(list, null, F2DossierSearchResultStatusCode.Success, false);
+            F2DossierSearchResult results = new F2DossierSearchResult(list, null, F2DossierSearchResultStatusCode.Ok, false);
 
             logger.DebugFormat("milliseconds used after zipping the result {0}", w.ElapsedMilliseconds);
 

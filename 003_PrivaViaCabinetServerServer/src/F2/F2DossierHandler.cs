@@ -10,7 +10,7 @@ using System.Linq;
 using System.Net.Mail;
 using PrivaVia.Cabinet.Server.Server.Documents;
 using PrivaVia.Database.Generic;
-using Mail;
+using PrivaVia.Product.F2.Common.Mail;
 using PrivaVia.Cabinet.Server.LoggingProvider;
 using PrivaVia.Cabinet.Server.Log.PerformanceLog;
 using PrivaVia.Cabinet.Server.Log;
@@ -20,7 +20,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using Drawing = DocumentFormat.OpenXml.Drawing;
 using Pml = DocumentFormat.OpenXml.Presentation;
-using F2HtmlTemplateHandler = PrivaVia.Cabinet.Server.Server.F2.Farm.F2HtmlTemplateHandler;
+using F2HtmlTemplateHandler = PrivaVia.Cabinet.Server.Server.F2.F2HtmlTemplateHandler;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using Dapper;
 using PrivaVia.F2.BOMConnector.BOMAPI;
@@ -45,9 +45,6 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 		#region Constants and Fields
 
 		private const string f2DossierWhere = "node.deleted is null\n";
-		private static readonly ILog logger = LogProvider.GetLogger(typeof(F2DossierHandler));
-        private static readonly IPerformanceLog performanceLogger = PerformanceLogProvider.GetLogger(typeof(F2DossierHandler));
-        private static readonly LocalizeFormatDelegate _ = Localize.GetLocalizeFormatDelegate(typeof(F2DossierHandler));
         
 		private GenericHandler<F2Dossier> dossierHandler;
 		private NodeNavigationHandler nodeNavigationHandler;

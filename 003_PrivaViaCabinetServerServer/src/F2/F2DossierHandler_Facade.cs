@@ -27,11 +27,8 @@ using static PrivaVia.Database.QueryBuilder;
 using PrivaVia.F2.UIRules.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia;
-using Entity = PrivaVia.Entity.AdvancedForm.Generated.BrainEntities.Models.Entity;
 using PrivaVia.Product.F2.Common.Extensions;
 using PrivaVia.Windows;
-using ListExtensions = PrivaVia.DBAppSettings.CBAppSettings.ListExtensions;
-using Directory = PrivaVia.Product.F2.Common.Directory;
 using PrivaVia.Cabinet.Server.Server.OutputManager;
 using OutputManager.Server;
 using PrivaVia.F2.UIRules;
@@ -48,6 +45,8 @@ using Castle.Core.Internal;
 using PrivaVia.Castle;
 using System.Diagnostics.CodeAnalysis;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
+using Dossiers = PrivaVia.Product.F2.Common.Dossiers;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     public partial class F2DossierHandler : EsdhDossierBaseHandler
@@ -443,7 +442,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <param name="originalDossierNodeId"></param>
         /// <param name="includeAttachments"></param>
         /// <param name="ignoreCaseHelp"></param>
-        public F2Dossier ExternalRequisitionDossier(long originalDossierNodeId, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.OutMail)
+        public F2Dossier ExternalRequisitionDossier(long originalDossierNodeId, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.NewDossier)
         {
             var originalDossier = Read(originalDossierNodeId, false);
             var newDossierTitle = Cabinet.Server.Server.Requisition.RequisitionService.GenerateExternalRequisitionDossierTitle(originalDossier.Title);
@@ -452,14 +451,14 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             return ReplyOrForwardF2Dossier(originalDossier, newDossierTitle, false, false, null, includeAttachments, false, ignoreCaseHelp, signatureTypes, true);
         }
 
-        public F2Dossier ForwardF2Dossier(long originalDossierNodeId, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.OutMail)
+        public F2Dossier ForwardF2Dossier(long originalDossierNodeId, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.NewDossier)
         {
             var originalDossier = Read(originalDossierNodeId, false);
             var newDossierTitle = StringUtility.Utility.GenerateForwardMailSubject(originalDossier.Title);
             return ReplyOrForwardF2Dossier(originalDossier, newDossierTitle, false, false, null, includeAttachments, false, ignoreCaseHelp, signatureTypes);
         }
 
-        public F2Dossier ReplyF2Dossier(long originalDossierNodeId, bool replyAll, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.OutMail)
+        public F2Dossier ReplyF2Dossier(long originalDossierNodeId, bool replyAll, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.NewDossier)
         {
             var originalDossier = Read(originalDossierNodeId, false);
             var newDossierTitle = StringUtility.Utility.GenerateReplyMailSubject(originalDossier.Title);
@@ -468,7 +467,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             return ReplyOrForwardF2Dossier(originalDossier, newDossierTitle, replyAll, false, null, includeAttachments, isReply: true, ignoreCaseHelp, signatureTypes);
         }
 
-        public F2Dossier ReplyOrForwardF2Dossier(long originalDossierNodeId, string newDossierName, bool replyAll, bool overrideReplyContent, string replyContent, bool includeAttachments, bool isReply, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.OutMail)
+        public F2Dossier ReplyOrForwardF2Dossier(long originalDossierNodeId, string newDossierName, bool replyAll, bool overrideReplyContent, string replyContent, bool includeAttachments, bool isReply, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.NewDossier)
         {
             var originalDossier = Read(originalDossierNodeId, false);
             return ReplyOrForwardF2Dossier(originalDossier, newDossierName, replyAll, overrideReplyContent, replyContent, includeAttachments, isReply, ignoreCaseHelp, signatureTypes);

@@ -15,6 +15,7 @@ using PrivaVia.Product.F2.Common.DossierOperations;
 using CuttingEdge.Conditions;
 using static PrivaVia.Product.F2.Common.F2Dossier;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     /// <summary>
@@ -255,7 +256,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             DateTime? letterDate = null,
             DateTime? sentDate = null,
             long? caseNodeId = null,
-            AccessTypes accessType = AccessTypes.Journal,
+            AccessTypes accessType = AccessTypes.Involved,
             string bodyText = null,
             bool archived = false,
             PartyReference sender = null,
@@ -290,7 +291,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 mailCreator: mailCreator,
                 responsibleCondition: responsibleCondition,
                 logstatementCondition: logstatementCondition,
-                deliveryType: source == DossierSource.Email ? DeliveryTypes.Normal : DeliveryTypes.Bom);
+                deliveryType: source == DossierSource.Email ? DeliveryTypes.None : DeliveryTypes.Bom);
 
             DossierTypes dossierType;
             switch (source)
@@ -379,7 +380,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             DateTime? letterDate = null,
             DateTime? sentDate = null,
             long? caseNodeId = null,
-            AccessTypes accessType = AccessTypes.Journal,
+            AccessTypes accessType = AccessTypes.Involved,
             string bodyText = null,
             bool archived = false,
             PartyReference sender = null,
@@ -392,7 +393,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             long? replyToDossierNodeId = null,
             ResponsibleCondition responsibleCondition = ResponsibleCondition.ResponsibleRequired,
             LogstatementCondition logstatementCondition = LogstatementCondition.LogstatementRequired,
-            DeliveryTypes deliveryType = DeliveryTypes.Normal,
+            DeliveryTypes deliveryType = DeliveryTypes.None,
             bool omitAddReceversToInboxes = false,
             List<KeyWord> keywords = null,
             bool skipCreateLocationForCaseWorkers = false,
@@ -496,7 +497,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             DateTime? letterDate = null,
             DateTime? sentDate = null,
             DateTime? remindDate = null,
-            AccessTypes accessType = AccessTypes.Journal,
+            AccessTypes accessType = AccessTypes.Involved,
             string bodyText = null,
             bool archived = false,
             PartyReference sender = null,
@@ -514,7 +515,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // When no delivery type is given it follows the source: Email maps to Normal and BOM
             // maps to Bom. An explicit delivery type always wins, even if it disagrees with the
             // source.
-            var dossier = CreateDossier(title, responsible, logStatement, caseNodeId, bodyText, deliveryType: deliveryType ?? (source == DossierSource.Email ? DeliveryTypes.Normal : DeliveryTypes.Bom), skipCreateLocation: skipCreateLocation);
+            var dossier = CreateDossier(title, responsible, logStatement, caseNodeId, bodyText, deliveryType: deliveryType ?? (source == DossierSource.Email ? DeliveryTypes.None : DeliveryTypes.Bom), skipCreateLocation: skipCreateLocation);
 
             switch (source)
             {

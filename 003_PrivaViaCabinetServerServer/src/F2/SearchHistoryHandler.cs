@@ -1,6 +1,6 @@
 using PrivaVia.Cabinet.Server.LoggingProvider;
 using PrivaVia.Cabinet.Server.Server.Users;
-using PrivaVia.LogMessages;
+using PrivaVia.Cabinet.Server.LoggingProvider;
 using PrivaVia.Product.F2.Common;
 using log4net;
 using System;

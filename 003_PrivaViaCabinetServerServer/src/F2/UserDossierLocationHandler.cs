@@ -5,7 +5,7 @@ using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Database.Generic.LoggingProvider;
 using PrivaVia.ErrorHandling;
-using PrivaVia.LogMessages;
+using PrivaVia.Cabinet.Server.LoggingProvider;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using log4net;

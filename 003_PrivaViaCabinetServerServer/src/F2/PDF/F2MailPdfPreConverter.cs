@@ -19,6 +19,7 @@ using AngleSharp.Html;
 using AngleSharp.Dom;
 using AngleSharp.Html.Dom;
 
+using Document = PrivaVia.Product.F2.Common.Document;
 namespace PrivaVia.Cabinet.Server.Server.F2.PDF
 {
 	/// <summary>

@@ -19,6 +19,7 @@ using JetBrains.Annotations;
 using PushService.Messages;
 using static PrivaVia.Cabinet.Server.Server.EsdhPartyHandler;
 
+using static PrivaVia.Product.F2.Common.DossierLocation;
 namespace PrivaVia.Cabinet.Server.Server.F2.Services
 {
     /// <summary>
@@ -213,7 +214,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
         public bool IsDossierInMyOutbox(long dossierNodeId)
         {
             // inherit: false checks only the current user's own outbox row.
-            return DossierLocationHandler.LocationExists(dossierNodeId, CurrentUserInformation.CurrentUserId, Locations.Outbox, inherit: false);
+            return DossierLocationHandler.LocationExists(dossierNodeId, CurrentUserInformation.CurrentUserId, Locations.Outbox);
         }
 
         public void AddDossierToMyBin(long dossierNodeId)

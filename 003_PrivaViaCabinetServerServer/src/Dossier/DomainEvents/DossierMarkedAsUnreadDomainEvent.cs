@@ -1,0 +1,13 @@
+using PrivaVia.Cabinet.Server.DomainEvents;
+using PrivaVia.Product.F2.Common;
+
+namespace PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents
+{
+    /// <summary> Raised when a dossier is marked as unread; Data is the dossier's node id. </summary>
+    public class DossierMarkedAsUnreadDomainEvent : F2ObjectDomainEventBase<long>
+    {
+        public DossierMarkedAsUnreadDomainEvent(EsdhUserInfo uinf, long dossierNodeId) : base(uinf, dossierNodeId)
+        {
+        }
+    }
+}
