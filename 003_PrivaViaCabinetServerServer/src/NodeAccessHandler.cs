@@ -22,6 +22,7 @@ using PrivaVia.Product.F2.Common.SecurityGroups;
 using CuttingEdge.Conditions;
 using log4net;
 
+using NodeAccessInfo = PrivaVia.Product.F2.Common.NodeAccessInfo;
 namespace PrivaVia.Cabinet.Server.Server {
    public static class NodeAccessHandler {
       static readonly ILog logger = LogManager.GetLogger(typeof(NodeAccessHandler));

@@ -34,7 +34,6 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         private DossierMailOptionsHandler DossierMailOptionsHandler;
         private DocumentFormatOptionsHandler DocumentFormatOptionsHandler;
         protected DocumentService DocumentService;
-        private PersonalSettingsService PersonalSettingsService;
         protected IF2UserSettingsHandler f2UserSettingsHandler;
 
         static DossierMailService()
@@ -68,7 +67,6 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             DossierMailOptionsHandler = new DossierMailOptionsHandler();
             DocumentFormatOptionsHandler = new DocumentFormatOptionsHandler();
             DocumentService = new DocumentService();
-            PersonalSettingsService = new PersonalSettingsService();
             // Uses ObjectContainer.Instance here, while the current user service comes from
             // ObjectContainer.PrivaViaInstance.
             f2UserSettingsHandler = ObjectContainer.Instance.Resolve<IF2UserSettingsHandler>();

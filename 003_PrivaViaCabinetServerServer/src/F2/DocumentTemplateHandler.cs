@@ -342,7 +342,7 @@ WHERE nodetype = 22 AND parentid = (
         private static long? GetNodeIdForCommonTemplates()
         {
             const string sql = "select id from Node where Nodetype = @param1 and ParentId is null and [Name] = 'CommonTemplates'";
-            var id = new DBHandler().ExecuteScalar<long>(sql, (int)NodeTypes.TemplateFolder);
+            var id = new DBHandler().ExecuteScalar<long>(sql, (int)NodeTypes.EsdhTemplateFolder);
             return id;
         }
 
@@ -408,7 +408,7 @@ WHERE nodetype = 22 AND parentid = (
 SELECT nodeid id from 
 Documents doc
 JOIN node n on id=nodeid
-WHERE Active = 1 AND ExternalId = @id AND n.deleted IS NULL AND (SELECT nodeType FROM node WHERE id=n.parentid) = " + (int)NodeTypes.TemplateFolder;
+WHERE Active = 1 AND ExternalId = @id AND n.deleted IS NULL AND (SELECT nodeType FROM node WHERE id=n.parentid) = " + (int)NodeTypes.EsdhTemplateFolder;
 
             // Only active, undeleted documents that sit directly inside a template folder count.
             List<long> ids = connection.Command(sql)
@@ -487,7 +487,7 @@ WHERE Active = 1 AND ExternalId = @id AND n.deleted IS NULL AND (SELECT nodeType
         public static long? GetTemplateFolderId(string name, long parentId)
         {
             const string query = "SELECT id FROM Node WHERE name = @param1 and parentid = @param2 AND deleted is null AND nodetype = @param3";
-            var folderId = new DBHandler().ExecuteScalar<long>(query, name, parentId, (int)NodeTypes.TemplateFolder);
+            var folderId = new DBHandler().ExecuteScalar<long>(query, name, parentId, (int)NodeTypes.EsdhTemplateFolder);
             return folderId;
         }
 
@@ -592,7 +592,7 @@ WHERE nodetype = 22 AND parentid = (
             TemplateLocation base_ = ConvertToTemplateLocation(node, uinf);
 
             // A parentless template folder is the standard root, so no ancestor lookup is needed.
-            if (node.NodeType == NodeTypes.TemplateFolder && !node.ParentId.HasValue)
+            if (node.NodeType == NodeTypes.EsdhTemplateFolder && !node.ParentId.HasValue)
             {
                 base_.Type = TemplateLocation.LocationType.StandardTemplate;
                 base_.OrganizationTitle = _("Standard templates");
@@ -624,12 +624,12 @@ ORDER BY position DESC";
             // Results are ordered from nearest ancestor outward, so the first non-template-folder
             // ancestor is the owner (staff or organisation). Any template-folder ancestor makes
             // this a subfolder.
-            base_.IsSubFolder = nodes.Any(n => n.NodeType == NodeTypes.TemplateFolder);
-            var ancestorOfRelevantType = nodes.FirstOrDefault(n => n.NodeType != NodeTypes.TemplateFolder);
+            base_.IsSubFolder = nodes.Any(n => n.NodeType == NodeTypes.EsdhTemplateFolder);
+            var ancestorOfRelevantType = nodes.FirstOrDefault(n => n.NodeType != NodeTypes.EsdhTemplateFolder);
 
             // If ancestorOfRelevantType is null, the later branches dereference it. Reaching them
             // needs one of these conditions to hold. Node objects built above never set ParentId.
-            if (ancestorOfRelevantType == null && nodes[0].NodeType == NodeTypes.TemplateFolder && !nodes[0].ParentId.HasValue)
+            if (ancestorOfRelevantType == null && nodes[0].NodeType == NodeTypes.EsdhTemplateFolder && !nodes[0].ParentId.HasValue)
             {
                 base_.Type = TemplateLocation.LocationType.StandardTemplate;
                 return base_;
@@ -798,7 +798,7 @@ WHERE organizationFolderNode = @nodeId";
                 cmd.Parameters.AddWithValue("@personalTemplatesTitle", _("Personal templates"));
             }
             // Passes the enum as an int here; the other queries pass the enum value directly.
-            cmd.Parameters.AddWithValue("@nodeType", (int)NodeTypes.TemplateFolder);
+            cmd.Parameters.AddWithValue("@nodeType", (int)NodeTypes.EsdhTemplateFolder);
 
             DataTable dt = dbHandler.SqlQuery(cmd).Tables[0];
            
@@ -866,7 +866,7 @@ WHERE organizationFolderNode = @nodeId";
             var dbHandler = new DBHandler();
             SqlCommand cmd = dbHandler.BuildCommand(sql);
             cmd.Parameters.AddWithValue("@staffId", uinf.StaffId);
-            cmd.Parameters.AddWithValue("@nodeType", NodeTypes.TemplateFolder);
+            cmd.Parameters.AddWithValue("@nodeType", NodeTypes.EsdhTemplateFolder);
             cmd.Parameters.AddWithValue("@organizationId", organizationId);
 
             DataTable dt = dbHandler.SqlQuery(cmd).Tables[0];
@@ -926,7 +926,7 @@ WHERE organizationFolderNode = @nodeId";
             var dbHandler = new DBHandler();
             SqlCommand cmd = dbHandler.BuildCommand(sql);
             cmd.Parameters.AddWithValue("@staffId", uinf.StaffId);
-            cmd.Parameters.AddWithValue("@nodeType", NodeTypes.TemplateFolder);
+            cmd.Parameters.AddWithValue("@nodeType", NodeTypes.EsdhTemplateFolder);
             cmd.Parameters.AddWithValue("@orgId", organizationId);
             cmd.Parameters.AddWithValue("@standardTemplatesTitle", _("Standard templates"));
             cmd.Parameters.AddWithValue("@personalTemplatesTitle", _("Personal templates"));

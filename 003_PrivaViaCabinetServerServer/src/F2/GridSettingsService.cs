@@ -24,7 +24,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// args and args.GridSettings must not be null. ForAllUsers is only honoured when the user
         /// holds BasicSettingsModifier.
         /// </summary>
-        public void UpdateGridSettings(DefaultUserSettings.UpdateGridSettingsArgs args)
+        public void UpdateGridSettings(Product.F2.Common.DefaultUserSettings.UpdateGridSettingsArgs args)
         {
             //Parameter check
             Condition.Requires(args, nameof(args)).IsNotNull();

@@ -4,6 +4,7 @@ using PrivaVia.Product.F2.Common.RelatedSearch;
 using PrivaVia.Product.F2.Common.WebTabs;
 using PrivaVia.Cabinet.Server.Server.WebTabs;
 using log4net;
+using GridSettings = PrivaVia.Product.F2.Common.GridSettings;
 
 namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
 {

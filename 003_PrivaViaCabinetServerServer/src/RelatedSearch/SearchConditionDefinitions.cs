@@ -17,25 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
         }
     }
 
-    /// <summary>
-    /// All parties search
-    /// </summary>
-    public class AllPartySearchDefinition : PartySearchBaseDefinition
-    {
-        public override void setTypesSearch(F2DossierSearchArguments args, BaseDocumentTypesSearch typesSearch)
-        {
-            // Only PartyScopeBaseDefinition calls setTypesSearch; as a PartySearchBaseDefinition
-            // this override is not reached from AddCondition.
-            args.AllPartiesTypeSearch = typesSearch;
-        }
-
-        public override List<F2DossierSearchArguments.PersonOrUnit> searchConditionList(F2DossierSearchArguments args)
-        {
-            return args.AllParties;
-        }
-    }
-
-    /// <summary>
+/// <summary>
     /// Responsible search
     /// </summary>
     public class ResponsibleSearchDefinition : PartyScopeBaseDefinition
@@ -57,24 +39,6 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
             // Set from Scope after any filter is added, through
             // PartyScopeBaseDefinition.AddCondition.
             args.ResponsibleTypeSearch = typesSearch;
-        }
-    }
-
-    /// <summary>
-    /// Involved search
-    /// </summary>
-    public class InvolvedPartySearchDefinition : PartySearchBaseDefinition
-    {
-        public override void setTypesSearch(F2DossierSearchArguments args, BaseDocumentTypesSearch typesSearch)
-        {
-            // Not called from AddCondition, since this class does not derive from
-            // PartyScopeBaseDefinition.
-            args.InvolvedTypeSearch = typesSearch;
-        }
-
-        public override List<F2DossierSearchArguments.PersonOrUnit> searchConditionList(F2DossierSearchArguments args)
-        {
-            return args.Involved;
         }
     }
 }

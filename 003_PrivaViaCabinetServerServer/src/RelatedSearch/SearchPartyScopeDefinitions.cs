@@ -58,39 +58,4 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
             return false;
         }
     }
-    
-    /// <summary>
-    /// All parties scopes
-    /// </summary>
-    public class AllPartiesScopeDefinition : PartyScopeBaseDefinition
-    {
-        public override void setTypesSearch(F2DossierSearchArguments args, BaseDocumentTypesSearch typesSearch)
-        {
-            // Shares the field with AllPartySearchDefinition; when both appear, the later
-            // condition's scope wins.
-            args.AllPartiesTypeSearch = typesSearch;
-        }
-
-        public override List<F2DossierSearchArguments.PersonOrUnit> searchConditionList(F2DossierSearchArguments args)
-        {
-            return args.AllParties;
-        }
-    }
-
-    /// <summary>
-    /// Involved parties scopes
-    /// </summary>
-    public class InvolvedPartiesScopeDefinition : PartyScopeBaseDefinition
-    {
-        public override void setTypesSearch(F2DossierSearchArguments args, BaseDocumentTypesSearch typesSearch)
-        {
-            // Shares the field with InvolvedPartySearchDefinition; the later one wins.
-            args.InvolvedTypeSearch = typesSearch;
-        }
-
-        public override List<F2DossierSearchArguments.PersonOrUnit> searchConditionList(F2DossierSearchArguments args)
-        {
-            return args.Involved;
-        }
-    }
 }

@@ -15,6 +15,7 @@ using PrivaVia.Product.F2.Common.Calendar;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 namespace PrivaVia.Cabinet.Server.Server.F2.Calendar
 {
 	/// <summary>
