@@ -221,6 +221,19 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     }
 
     /// <summary>
+    /// What Copy works on: the active dossier, its new version and the result of copying its
+    /// parties to it.
+    /// </summary>
+    private struct CopyArgs
+    {
+      public F2Dossier activeDossier;
+      public long activeDossierNodeId;
+      public F2Dossier dossierCopy;
+      public EsdhPartyHandler.CopyDossierNodePartiesResult copyPartiesResult;
+      public bool skipValidation;
+    }
+
+    /// <summary>
     /// Copies the active dossier's settings into its new version and then advances the active
     /// dossier's version number. The steps run in sequence with no rollback of earlier ones.
     /// </summary>

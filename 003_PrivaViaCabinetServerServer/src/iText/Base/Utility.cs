@@ -28,7 +28,7 @@ namespace PrivaVia.iText.Base
             }
         }
 
-        static PdfReader Open(System.Func<PdfReader> open)
+        internal static PdfReader Open(System.Func<PdfReader> open)
         {
             PdfReader reader;
             try
