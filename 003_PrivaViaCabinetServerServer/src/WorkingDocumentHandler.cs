@@ -340,8 +340,7 @@ namespace PrivaVia.Cabinet.Server.Server
             {
                 // The access exception is suppressed; a null result would fail at the next line.
                 Document oldDoc = DocHandler.GetDocumentInfo((long)workingDocument.DocumentNodeId, (short)workingDocument.DocumentVersion, _userInfo, 
-                    throwAccessException: false, noAccessMessage: "You do not have access to this document",
-                    downloading: false);
+                    false, "You do not have access to this document", false);
 
                 Logger.Debug($"Found existing document to promote - nodeid: {oldDoc.NodeId} - existing MD5: {oldDoc.Md5} - working MD5: {workingDocument.Md5}");
                

@@ -114,7 +114,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
       AND [Documents].[Active] = 1
       AND [Documents].[FileExtension] = @fileExtension
 )", new[] { new SqlParameter("@dossierNodeId", dossierNodeId), new SqlParameter("@fileExtension", fileExtension) },
-                loadContent: true, useDeclarationTitle: false, sendEvents: CurrentUser);
+                true, false, CurrentUser);
             return documents;
         }
 
@@ -137,8 +137,8 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
                     $"The user with staffId: '{CurrentUser.StaffId}' does not have write access to the document with nodeId: '{args.DocumentNodeId}'.",
                     "You do not have write access to the document.");
 
-            var doc = DocHandler.GetDocumentInfo(args.DocumentNodeId, doNotLogClientAccess: false, sendEvents: CurrentUser,
-                msgIfNoAccess: "You do not have access to this document");
+            var doc = DocHandler.GetDocumentInfo(args.DocumentNodeId, -1, CurrentUser, false,
+                "You do not have access to this document");
             var dossier = new F2DossierHandler().Read(doc.parentId, false);
             // A dossier whose documents are locked blocks editing, even when the user has write
             // access to the document itself.
@@ -183,8 +183,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
 
                 // The caller's already loaded document is reused when given, to avoid a second
                 // read and access log entry.
-                var doc = document ?? DocHandler.GetDocumentInfo(documentNodeId, doNotLogClientAccess: false,
-                             sendEvents: CurrentUser, msgIfNoAccess: "You do not have access to this document");
+                var doc = document ?? DocHandler.GetDocumentInfo(documentNodeId, -1, CurrentUser, false, "You do not have access to this document");
                 var content = DocHandler.GetDocumentContent(doc.DocumentId, new DBHandler());
 
                 workingDocument = WorkingDocumentHandler.Create(doc.TitleWithFileExtension, null, doc.Md5,
@@ -206,8 +205,8 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
                 result.ErrorMessage = accessResult.Message;
                 return result;
             }
-            var doc = DocHandler.GetDocumentInfo(args.DocumentNodeId, doNotLogClientAccess: false, sendEvents: CurrentUser,
-                msgIfNoAccess: "You do not have access to this document");
+            var doc = DocHandler.GetDocumentInfo(args.DocumentNodeId, -1, CurrentUser, false,
+                "You do not have access to this document");
             var dossier = new F2DossierHandler().Read(doc.parentId, false);
             // A missing dossier, or a document whose parent is another dossier, is also reported
             // through the result, so a link is never built for a document outside the given
@@ -234,8 +233,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
         {
             Condition.Requires(args, "args").IsNotNull();
 
-            // The handler result is unwrapped with Value before it is placed in the result object.
-            var result = new GetDocumentVersionInfosResult(DocHandler.GetGetDocumentVersionInfos(args.DocumentNodeId).Value);
+            var result = new GetDocumentVersionInfosResult(DocHandler.GetGetDocumentVersionInfos(args.DocumentNodeId));
             return result;
         }
 
@@ -247,7 +245,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
             // sees the state after the change.
             DocHandler.RetainDocument(args.DocumentNodeId, args.Version, args.Comment);
 
-            var result = new GetDocumentVersionInfosResult(DocHandler.GetGetDocumentVersionInfos(args.DocumentNodeId).Value);
+            var result = new GetDocumentVersionInfosResult(DocHandler.GetGetDocumentVersionInfos(args.DocumentNodeId));
             return result;
         }
         public GetDocumentVersionInfosResult ReleaseDocumentVersion(ReleaseDocumentVersionArgs args)
@@ -258,7 +256,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
             // after the change.
             DocHandler.ReleaseDocument(args.DocumentNodeId, args.Version);
 
-            var result = new GetDocumentVersionInfosResult(DocHandler.GetGetDocumentVersionInfos(args.DocumentNodeId).Value);
+            var result = new GetDocumentVersionInfosResult(DocHandler.GetGetDocumentVersionInfos(args.DocumentNodeId));
             return result;
         }
 
@@ -295,13 +293,13 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
             if (document == null)
                 throw new MissingResourceException();
 
-            document = DocHandler.GetDocumentInfo(document.NodeId, doNotLogClientAccess: false, sendEvents: CurrentUser,
-                msgIfNoAccess: "You do not have access to this document");
+            document = DocHandler.GetDocumentInfo(document.NodeId, -1, CurrentUser, false,
+                "You do not have access to this document");
             if (document == null)
                 throw new MissingResourceException();
 
             document.ShowInCompatibilityMode = args.ShowInCompatibilityMode;
-            DocHandler.UpdateDocument(document, sendEvents: CurrentUser);
+            DocHandler.UpdateDocument(document, false, CurrentUser);
         }
         
         /// <summary>
@@ -319,8 +317,8 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
             if (new DocumentEditorsService().GetAllDocumentEditors(documentNodeId).Any())
                 throw new ValidationException("The document is currently being edited");
 
-            var document = DocHandler.GetDocumentInfo(documentNodeId, doNotLogClientAccess: false, sendEvents: CurrentUser,
-                msgIfNoAccess: "You do not have access to this document");
+            var document = DocHandler.GetDocumentInfo(documentNodeId, -1, CurrentUser, false,
+                "You do not have access to this document");
 
             // The creator returns the merged document and its content. Only its filing data, MD5
             // and content are carried over, and the title and node stay those of the existing
@@ -346,7 +344,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
             document.Md5 = documentWithContent.Document.Md5;
             // The content and MD5 come from the merged result, while the metadata comes from the
             // existing document.
-            DocHandler.CreateDocumentVersion(document, documentWithContent.Content, documentWithContent.Md5, CurrentUser, useDeclarationTitle: false);
+            DocHandler.CreateDocumentVersion(document, documentWithContent.Content, documentWithContent.Md5, CurrentUser);
         }
 
         public void MergeSignaturesInExistingDocument(long documentNodeId, long dossierNodeId)
@@ -361,9 +359,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
 
             MergeExistingDocument(documentNodeId, dossierNodeId,
                 existingDocument => DocHandler.CreateDocumentFromTemplateWithoutDossierConnection(existingDocument.Title,
-                    existingDocument.NodeId, CurrentUser, null,
-                    mergeTaggedRecords: true, refreshData: false, filing: false,
-                    sanitizedUsersLogins: new List<string> {CurrentUser.Login}));
+                    existingDocument.NodeId, CurrentUser, null));
         }
 
         public void PostMergeAllExistingDocumentsOnDossier(long dossierNodeId)
@@ -422,7 +418,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
 
             MergeExistingDocument(documentNodeId, dossierNodeId,
                 existingDocument => DocHandler.CreateDocumentFromTemplate(dossierNodeId, existingDocument.Title, existingDocument.NodeId,
-                    CurrentUser, mergeInfo, refreshData: false, tagPrefix: MergeFieldAppSettings.PostMergePrefix.Value,
+                    CurrentUser, preMergeFunctionNoThrow: mergeInfo, refreshData: false, tagPrefix: MergeFieldAppSettings.PostMergePrefix.Value,
                     errorHandling: DocHandler.TemplateMergeErrorHandlingType.Ignore));
         }
 
@@ -432,8 +428,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
             // misconfigured system fails without logging client access to the document.
             ValidateOfficeUse(args.Client, action);
 
-            var doc = DocHandler.GetDocumentInfo(args.DocumentNodeId, args.Version, doNotLogClientAccess: false,
-                sendEvents: CurrentUser, msgIfNoAccess: "You do not have access to this document");
+            var doc = DocHandler.GetDocumentInfo(args.DocumentNodeId, args.Version, CurrentUser, false, "You do not have access to this document");
 
             ValidateOfficeSupportedExtensions(doc.FileExtension, action);
 

@@ -1363,9 +1363,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     pdfBytes,
                     Document.ContentMd5(pdfBytes),
                     reportDossierNodeId.Value,
-                    CurrentUserInfo,
-                    checkDistributionLists: false
-                );
+                    CurrentUserInfo);
 
                 Logger.Debug("Report document for cleaning lists created");
 

@@ -25,7 +25,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     {
         private XElement FindExternalRequisitionDataFile(long dossierNodeId)
         {
-            var documents = DocHandler.GetChildrenDocuments(dossierNodeId, includeDeleted: false, includeArchived: false, userInfo: CurrentUserInfo);
+            var documents = DocHandler.GetChildrenDocuments(dossierNodeId, false, false, CurrentUserInfo);
             var xmlDocuments = documents.Where(d => d.FileExtension == ".xml");
             foreach (var xmlDocument in xmlDocuments)
             {

@@ -425,7 +425,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <param name="copyFormatOptionsToAttachedDossiersDocuments">Also copies format options to the dossier's attached dossiers' documents</param>
         private void CopyDossierDocuments(long fromDossierNodeId, long toDossierNodeId, bool copySpecialDocument, bool copyAttachedDocuments, bool excludeExternalRequisitionXml, bool copyMultibleDossiers, bool copyFormatOptionsToAttachedDossiersDocuments = false)
         {
-            Document[] docs = this.DocHandler.GetChildrenDocuments(fromDossierNodeId, false, false, CurrentUserInfo);
+            Document[] docs = DocHandler.GetChildrenDocuments(fromDossierNodeId, false, false, CurrentUserInfo);
             string[] exceptFileNames = RequisitionAppSettings.ExcludeXMLFileNamePrefix.Value;
 
             Dictionary<long, long> documentIdMapping = new Dictionary<long, long>();
@@ -450,8 +450,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // and always to the bottom.
                 if (doc.IsLinkedMailDocument)
                 {
-                    doc.Name = this.DocHandler.GetCleanedName(doc.Name);
-                    this.DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
+                    doc.Name = DocHandler.GetCleanedName(doc.Name);
+                    DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
                     // Dictionary.Add throws on a duplicate key, so each source document id must be
                     // mapped at most once. A document that is both a linked mail document and
                     // DossierDokument or Main reaches both Add calls.
@@ -464,11 +464,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                         //exclude the generated xml from external requisitions
                         if (!(excludeExternalRequisitionXml == true && doc.FileExtension == ".xml") || !exceptFileNames.Any(p => doc.Name.Trim().StartsWith(p.Trim())))
                         {
-                            doc.Name = this.DocHandler.GetCleanedName(doc.Name);
+                            doc.Name = DocHandler.GetCleanedName(doc.Name);
                             // When several dossiers are created at once, attachments go to the
                             // bottom, so each new dossier keeps the existing attachment order
                             // instead of pushing the newest to the top.
-                            this.DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: copyMultibleDossiers ? NodeHandler.DocumentInsertPosition.Bottom : NodeHandler.DocumentInsertPosition.Top, logDocCopied: true);
+                            DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: copyMultibleDossiers ? NodeHandler.DocumentInsertPosition.Bottom : NodeHandler.DocumentInsertPosition.Top, logDocCopied: true);
                             documentIdMapping.Add(originalDocumentId, doc.DocumentId);
                         }
                     }
@@ -497,18 +497,18 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             //Create a new doc to copy to
                             Document newDoc = new Document(CurrentUserInfo.Login, CurrentUserInfo.StaffId);
                             newDoc.FileExtension = ".html";
-                            newDoc.Name = this.DocHandler.GetCleanedName(doc.Name);
+                            newDoc.Name = DocHandler.GetCleanedName(doc.Name);
                             newDoc.SetContentFromFile(localPath: fileName);
                             newDoc.F2DocumentType = doc.F2DocumentType;
 
-                            this.DocHandler.CreateDocument(newDoc, data, md5, toDossierNodeId, CurrentUserInfo, false, 0, true, false, NodeHandler.DocumentInsertPosition.Bottom);
+                            DocHandler.CreateDocument(newDoc, data, md5, toDossierNodeId, CurrentUserInfo, false, 0, true, false, NodeHandler.DocumentInsertPosition.Bottom);
                             File.Delete(fileName);
                         }
                     }
                     else
                     {
-                        doc.Name = this.DocHandler.GetCleanedName(doc.Name);
-                        this.DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
+                        doc.Name = DocHandler.GetCleanedName(doc.Name);
+                        DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
                         documentIdMapping.Add(originalDocumentId, doc.DocumentId);
                     }
                 }
@@ -566,15 +566,15 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (replyToDos == null)
                 return;
 
-            var documents = this.DocHandler.GetChildrenDocuments(replyToDos.NodeId, false, false, CurrentUserInfo);
+            var documents = DocHandler.GetChildrenDocuments(replyToDos.NodeId, false, false, CurrentUserInfo);
             foreach (var doc in documents)
             {
                 // Only Original documents that are not linked mail documents are copied, and they
                 // go to the bottom.
                 if (!doc.IsLinkedMailDocument && doc.F2DocumentType == F2DocumentType.Original)
                 {
-                    doc.Name = this.DocHandler.GetCleanedName(doc.Name);
-                    this.DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: dos.NodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
+                    doc.Name = DocHandler.GetCleanedName(doc.Name);
+                    DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: dos.NodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
                 }
             }
 
@@ -610,7 +610,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // The second argument is true here but false in CopyDossierDocuments, so this list can
             // differ from the one used there. Entries may be null, which is why the lookups below
             // guard with "?." and "!= null".
-            Document[] docs = this.DocHandler.GetChildrenDocuments(sourceDossierNodeId, true, false, CurrentUserInfo);
+            Document[] docs = DocHandler.GetChildrenDocuments(sourceDossierNodeId, true, false, CurrentUserInfo);
 
             Document sourceDossierDocumentForFiledByUpdating = docs.FirstOrDefault(d => d?.F2DocumentType == F2DocumentType.DossierDokument);
             Document sourceApprovalDocumentForFiledByUpdating = docs.FirstOrDefault(d => d?.F2DocumentType == F2DocumentType.ApprovalProcessDocument);
@@ -642,7 +642,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     continue;
                 }
 
-                this.DocHandler.CopyDocumentToNodeInternal(document: docs[i], parentNodeId: targetDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Top, logDocCopied: logDocCopied);
+                DocHandler.CopyDocumentToNodeInternal(document: docs[i], parentNodeId: targetDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Top, logDocCopied: logDocCopied);
 
             }
 
