@@ -82,7 +82,7 @@ namespace PrivaVia.Cabinet.Server.Server {
     private class EsdhOrganizationFolder : NodeBase {
       public override NodeTypes NodeType {
         get {
-          return NodeTypes.OrganizationFolder;
+          return NodeTypes.EsdhOrganizationFolder;
         }
       }
     }

@@ -276,7 +276,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
 
         public Document GetDossierDocument(long dossierNodeId)
         {
-            return GetDocumentByType(dossierNodeId, F2DocumentType.Document);
+            return GetDocumentByType(dossierNodeId, F2DocumentType.DossierDocument);
         }
 
         public Document GetDocumentByType(long dossierNodeId, F2DocumentType documentType)

@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
 	WHERE dossier.Activeversion = 1
 		AND dossierNode.BinnedBy IS NULL
 		AND doc.Active = 1
-		AND doc.F2DocumentType = {(int)F2DocumentType.System_Document}
+		AND doc.F2DocumentType = {(int)F2DocumentType.None}
 		AND docnode.Deleted IS NULL
 		AND (doc.ContentDisposition NOT LIKE '%inline;%' OR doc.ContentDisposition IS NULL)
 		AND contains(doc.Title, @SearchText)
@@ -72,7 +72,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
 	WHERE dossier.Activeversion = 1
 		AND dossierNode.BinnedBy IS NULL
 		AND doc.Active = 1
-		AND doc.F2DocumentType = {(int)F2DocumentType.System_Document}
+		AND doc.F2DocumentType = {(int)F2DocumentType.None}
 		AND docnode.Deleted IS NULL
 		AND (doc.ContentDisposition NOT LIKE '%inline;%' OR doc.ContentDisposition IS NULL)
 		AND contains(doc.Title, @SearchText)";

@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         public void UpdateDeliveryOptions(DeliveryOptionsDTO deliveryOptions)
         {
             if (deliveryOptions.DeliveryType == DeliveryTypes.Email && DossierHandler.GetAllReceivers(deliveryOptions.DossierNodeId).Any())
-                deliveryOptions.DeliveryType = DeliveryTypes.Default;
+                deliveryOptions.DeliveryType = DeliveryTypes.None;
 
             DeliveryOptionsHandler.Save(deliveryOptions.DossierNodeId, deliveryOptions.CleanupWhenSending, deliveryOptions.ConfirmCleanupWhenSending, deliveryOptions.DeliveryType);
         }
@@ -116,12 +116,12 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             switch (deliveryType)
             {
-                case DeliveryTypes.DigitalPost:
+                case DeliveryTypes.DigitalMail:
                     EnsureRecipientIsntADistributionList(lazyReceivers.Value, _("A digital mail dispatch cannot be sent to a distribution list."));
                     EnsureAtMostOneRecipient(lazyReceivers.Value, _("A digital mail dispatch can have at most one recipient."));
                     updatedData = new NgDPDossierDataService().SaveDefaultNgDPDataForUnsentDossier(dossierNodeId, lazyReceivers.Value);
                     break;
-                case DeliveryTypes.EBoks:
+                case DeliveryTypes.DigitalMail:
                     EnsureRecipientIsntADistributionList(lazyReceivers.Value, _("An e-Boks dispatch cannot be sent to a distribution list."));
                     EnsureAtMostOneRecipient(lazyReceivers.Value, _("An e-Boks dispatch must have a recipient."));
                     break;
@@ -141,10 +141,10 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                         dossier = DossierHandler.Read(dossier.NodeId, false);
                     }
                     break;
-                case DeliveryTypes.Default: break;
+                case DeliveryTypes.None: break;
             }
 
-            if (currentDeliveryType?.DeliveryType == DeliveryTypes.DigitalPost)
+            if (currentDeliveryType?.DeliveryType == DeliveryTypes.DigitalMail)
                 new NgDPDossierDataService().DeleteInternal(dossier.NodeId);
 
             if (currentDeliveryType == null)

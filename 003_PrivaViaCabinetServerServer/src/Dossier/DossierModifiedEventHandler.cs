@@ -3,6 +3,7 @@ using PrivaVia.Cabinet.Server.Server.AttachedDossiers.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Chat.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Documents.DomainEvents;
+using PrivaVia.Cabinet.Server.Server.DossierUnread;
 using PrivaVia.Cabinet.Server.Server.Endorsement.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.NodeInfo;
 using PrivaVia.Cabinet.Server.Server.OldRequisitions;
@@ -69,7 +70,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         {
             long? nodeId = null;
             var parentType = NodeHandler.ReadNodeType(e.Data.parentId);
-            if (parentType == NodeTypes.Dossier)
+            if (parentType == NodeTypes.EsdhDossier)
                 nodeId = e.Data.parentId;
             else if (parentType == NodeTypes.CaseFile)
                 nodeId = NodeHandler.ReadNodeParentId(e.Data.parentId);
@@ -96,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         {
             // Endorsements count only when they sit directly on a dossier node; endorsements on
             // other node types are ignored.
-            if (NodeHandler.ReadNodeType(e.Data.NodeId) == NodeTypes.Dossier)
+            if (NodeHandler.ReadNodeType(e.Data.NodeId) == NodeTypes.EsdhDossier)
                 LastModifiedHandler.SetLastModified(e.UserInfo, e.Data.NodeId);
         }
 
@@ -145,7 +146,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         {
             // Node info changes count only when the node itself is a dossier. A deleted event
             // carries just the node id as its data, so both paths pass a bare id here.
-            if (NodeHandler.ReadNodeType(nodeId) == NodeTypes.Dossier)
+            if (NodeHandler.ReadNodeType(nodeId) == NodeTypes.EsdhDossier)
                 LastModifiedHandler.SetLastModified(esdhUserInfo, nodeId);
         }
         

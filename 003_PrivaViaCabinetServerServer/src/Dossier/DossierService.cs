@@ -11,6 +11,8 @@ using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.DigitalMail;
 using PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
+using PrivaVia.Cabinet.Server.Server.Dossier.EventLog;
+using PrivaVia.Cabinet.Server.Server.DossierUnread;
 using PrivaVia.Cabinet.Server.Server.EnumType;
 using PrivaVia.Cabinet.Server.Server.ExtraEmails;
 using PrivaVia.Cabinet.Server.Server.F2;
@@ -277,7 +279,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     return new NgDPDispatchArgs(dossier.NodeId, closeDossier: true);
                 case DeliveryTypes.DistributionService:
                     return new DigitalMailDispatchArgs(dossier.NodeId, closeDossier: true);
-                case DeliveryTypes.OutputManagerService:
+                case DeliveryTypes.OutputManager:
                     // An output manager send uses the app setting defaults for channel and postal
                     // type, not a per-dossier choice.
                     return new DispatchArgs(
@@ -288,7 +290,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 case DeliveryTypes.M4MailService:
                     return new M4MailDispatchArgs(dossier.NodeId, closeDossier: true);
 
-                case DeliveryTypes.Mail:
+                case DeliveryTypes.Email:
                 default:
                     return new SendWithCheckArgs(dossier.NodeId);
             }
@@ -1435,7 +1437,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 // sender and receiver lists are re-read.
                 if (!metadataHaveBeenRemoved)
                 {
-                    if (dossier.DeliveryType == DeliveryTypes.NotSelected)
+                    if (dossier.DeliveryType == DeliveryTypes.None)
                         throw new ValidationException(
                             "The dossier cannot be sent because delivery type was not been set."
                         );
@@ -1584,7 +1586,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                         break;
                     case DeliveryTypes.Export:
                         throw new NotImplementedException();
-                    case DeliveryTypes.OutputManagerService:
+                    case DeliveryTypes.OutputManager:
                         service =
                             new OutputManagerService();
                         break;
@@ -1594,7 +1596,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     case DeliveryTypes.NgDP:
                         service = new SendNgDPService();
                         break;
-                    case DeliveryTypes.Mail:
+                    case DeliveryTypes.Email:
                         service =
                             DossierMailService;
                         break;
@@ -1903,7 +1905,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             AssertDossierDocumentExist(dossier);
 
-            if (dossier.DeliveryType == DeliveryTypes.NotSelected)
+            if (dossier.DeliveryType == DeliveryTypes.None)
                 throw new ValidationException(
                     "The dossier cannot be sent because delivery type was not been set."
                 );
@@ -2208,7 +2210,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         {
             Condition.Requires(content, nameof(content)).IsNotEmpty();
             Condition.Requires(deliveryChannel, nameof(deliveryChannel))
-                .Evaluate(d => d == DeliveryTypes.Mail || d == DeliveryTypes.M4MailService);
+                .Evaluate(d => d == DeliveryTypes.Email || d == DeliveryTypes.M4MailService);
             Condition.Requires(mailBox, nameof(mailBox)).IsNotNull();
 
             var mail = GenerateIMail(content);
@@ -2737,7 +2739,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             tree
                                 .Where(t =>
                                     t.NodeType ==
-                                    NodeTypes.DocumentNode &&
+                                    NodeTypes.Document &&
                                     t.ParentNodeId ==
                                     dossier.NodeId)
                                 .Select(t =>
@@ -2765,7 +2767,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             attachedDossier.DeletedAttachedDocuments =
                                 tree.Where(t =>
                                         t.NodeType ==
-                                        NodeTypes.DocumentNode &&
+                                        NodeTypes.Document &&
                                         t.ParentNodeId ==
                                         attachedDossier.NodeId)
                                     .Select(t =>
@@ -2855,7 +2857,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             .DeletedAttachedDocuments =
                             tree.Where(t =>
                                     t.NodeType ==
-                                    NodeTypes.DocumentNode &&
+                                    NodeTypes.Document &&
                                     t.ParentNodeId ==
                                     dossier.NodeId)
                                 .Select(t =>
@@ -2885,7 +2887,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             attachedDossier.DeletedAttachedDocuments =
                                 tree.Where(t =>
                                         t.NodeType ==
-                                        NodeTypes.DocumentNode &&
+                                        NodeTypes.Document &&
                                         t.ParentNodeId ==
                                         attachedDossier
                                             .NodeId)
@@ -2974,7 +2976,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             dossierDTO.DeletedAttachedDocuments =
                                 tree.Where(t =>
                                         t.NodeType ==
-                                        NodeTypes.DocumentNode &&
+                                        NodeTypes.Document &&
                                         t.ParentNodeId ==
                                         dossier.NodeId)
                                     .Select(t =>
@@ -3005,7 +3007,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                         .DeletedAttachedDocuments =
                                     tree.Where(t =>
                                             t.NodeType ==
-                                            NodeTypes.DocumentNode &&
+                                            NodeTypes.Document &&
                                             t.ParentNodeId ==
                                             deletedAttachedDossier.NodeId)
                                         .Select(t =>
@@ -3074,7 +3076,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     dossierDTO.DeletedAttachedDocuments =
                         tree.Where(t =>
                                 t.NodeType ==
-                                NodeTypes.DocumentNode &&
+                                NodeTypes.Document &&
                                 t.ParentNodeId ==
                                 dossier.NodeId)
                             .Select(t =>
@@ -3099,7 +3101,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                         deletedAttached.DeletedAttachedDocuments =
                             tree.Where(t =>
                                     t.NodeType ==
-                                    NodeTypes.DocumentNode &&
+                                    NodeTypes.Document &&
                                     t.ParentNodeId ==
                                     deletedAttached.NodeId)
                                 .Select(t =>
@@ -3723,7 +3725,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     EsdhOrganization
                         .GetRegistrationOrganizationFolderNodeId(CurrentUserInfo
                             .OrganizationId.Value),
-                    NodeTypes.BinFolder
+                    NodeTypes.BinnedFolder
                 );
 
             var archive = NodeHandler.ReadNodeType(currentOrganizationBinFolder);

@@ -100,7 +100,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     Title = Localizer("Dossier attachement, id nb {0}: {1}", sourceDossier.DocumentNumber, FileUtils.StripInvalidFileNameCharacters(sourceDossier.Title)),
                 };
                 document.Name = document.Title;
-                document.F2DocumentType = F2DocumentType.AttachedDossier;
+                document.F2DocumentType = F2DocumentType.AttachedDossierDocument;
 
                 var content = File.ReadAllBytes(dossierPdfHandle.FullName);
 
@@ -152,7 +152,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     Name = title,
                     Title = title,
-                    F2DocumentType = F2DocumentType.AttachedDossier
+                    F2DocumentType = F2DocumentType.AttachedDossierDocument
                 };
                 var content = File.ReadAllBytes(tmpFilePath);
                 var contentMd5 = Document.ContentMd5(content);
@@ -330,7 +330,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         public Document GetAttachedDossierDocument(long attachedDossierNodeId)
         {
-            return DocHandler.GetChildDocumentByF2DocumentType(attachedDossierNodeId, F2DocumentType.AttachedDossierMetadata, CurrentUserInfo);
+            return DocHandler.GetChildDocumentByF2DocumentType(attachedDossierNodeId, F2DocumentType.DossierMetadataDescription, CurrentUserInfo);
         }
     }
 }

@@ -449,7 +449,7 @@ WHERE Active = 1 AND ExternalId = @id AND n.deleted IS NULL AND (SELECT nodeType
         public static long? GetRootOrganizationFolderId(string orgName)
         {
             const string query = "SELECT id FROM Node WHERE name = @param1 AND parentid is NULL AND deleted is null AND nodetype = @param2";
-            var folderId = new DBHandler().ExecuteScalar<long>(query, orgName, (int)NodeTypes.OrganizationFolder);
+            var folderId = new DBHandler().ExecuteScalar<long>(query, orgName, (int)NodeTypes.EsdhOrganizationFolder);
             return folderId;
         }
 
@@ -480,7 +480,7 @@ WHERE Active = 1 AND ExternalId = @id AND n.deleted IS NULL AND (SELECT nodeType
         public static long? GetOrganizationFolderId(string name, long parentId)
         {
             const string query = "SELECT id FROM Node WHERE name = @param1 and parentid = @param2 AND deleted is null AND nodetype = @param3";
-            var folderId = new DBHandler().ExecuteScalar<long>(query, name, parentId, (int)NodeTypes.OrganizationFolder);
+            var folderId = new DBHandler().ExecuteScalar<long>(query, name, parentId, (int)NodeTypes.EsdhOrganizationFolder);
             return folderId;
         }
 
@@ -643,7 +643,7 @@ ORDER BY position DESC";
                 base_.Type = TemplateLocation.LocationType.Personal;
                 return base_;
             }
-            else if (ancestorOfRelevantType.NodeType != NodeTypes.OrganizationFolder && ancestorOfRelevantType.NodeType != NodeTypes.Staff)
+            else if (ancestorOfRelevantType.NodeType != NodeTypes.EsdhOrganizationFolder && ancestorOfRelevantType.NodeType != NodeTypes.Staff)
                 return null;
 
             string orgSql = @"

@@ -66,7 +66,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var isHtmlBody = false;
             //Get dossier content (if any) and use that as the mail body
             var mailBodyString = "";
-            var bodyDoc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.Content, CurrentUserInfo);
+            var bodyDoc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, CurrentUserInfo);
             if (bodyDoc != null)
             {
                 isHtmlBody = true;
@@ -149,7 +149,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                                 new DocumentFormatOptions(mailOptions.Id, doc.DocumentId, DocumentAttachmentFormat.Original,
                                     DocumentAttachmentFormat.Original));
                         else
-                            if (doc.F2DocumentType != F2DocumentType.Content)
+                            if (doc.F2DocumentType != F2DocumentType.DossierDocument)
                         {
                             //Create default option for all other documents
                             var option = new DocumentFormatOptions(mailOptions.Id, doc.DocumentId, defaultAttachmentFormat, defaultAttachmentFormat);
@@ -325,7 +325,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             //Convert to PDF, if necessary
                             if ((o.DocumentAttachmentFormat == DocumentAttachmentFormat.Pdf || o.DocumentAttachmentFormat == DocumentAttachmentFormat.PDFSigned) && doc.FileExtension != ".pdf")
                             {
-                                DocHandler.GetTransformedDoc(out documentContent, out fileExtension, doc.DocumentId, Transform.pdf, CurrentUserInfo, false);
+                                DocHandler.GetTransformedDoc(out documentContent, out fileExtension, doc.DocumentId, Transform.AutoPdf, CurrentUserInfo, false);
 
                                 //If we could not convert, then we revert to the original attachment format
                                 if (documentContent != null)

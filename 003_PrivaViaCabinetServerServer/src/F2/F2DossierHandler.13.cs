@@ -430,7 +430,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Only MyAccess also reports when mail was last imported for the user.
             if (standardSearch == StandardSearch.MyAccess)
             {
-                dln.LastSyncronizedWithMailServer = MailHandler.GetLastImportedMailsTime(userId.Value);
+                dln.LastSyncronizedWithMailServer = new MailHandler().GetLastImportedMailsTime(userId.Value);
             }
             return dln;
         }

@@ -72,7 +72,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Main documents are listed first: ordering by "type is not Main" sorts false before
             // true, and the LINQ orderby is stable, so the other documents keep their original
             // relative order.
-            foreach (Document document in from dk in documentList orderby dk.F2DocumentType != F2DocumentType.Main select dk)
+            foreach (Document document in from dk in documentList orderby dk.F2DocumentType != F2DocumentType.DossierDocument select dk)
             {
                 byte[] readBytesInternal = null;
                 string contentType = null;

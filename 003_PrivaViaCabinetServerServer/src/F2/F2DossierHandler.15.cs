@@ -7,6 +7,7 @@ using PrivaVia.Cabinet.Server.Server.Chat;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.DigitalMail;
 using PrivaVia.Cabinet.Server.Server.Dossier;
+using PrivaVia.Cabinet.Server.Server.DossierUnread;
 using PrivaVia.Cabinet.Server.Server.Endorsement;
 using PrivaVia.Cabinet.Server.Server.ExtraEmails;
 using PrivaVia.Cabinet.Server.Server.F2.Services;

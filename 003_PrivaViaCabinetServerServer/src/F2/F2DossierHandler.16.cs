@@ -134,7 +134,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             if (nodeType == NodeTypes.AttachedDossier)
                 return NodeHandler.ReadNodeParentId(parId);
-            if (nodeType == NodeTypes.Dossier)
+            if (nodeType == NodeTypes.EsdhDossier)
                 return parId;
             // Returns null when the parent is neither a dossier nor an attached dossier, for
             // example for a document filed elsewhere.
@@ -150,7 +150,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             IPartyCreatingAndMatchingService partyMatchingService = null;
             switch (args.DeliveryType)
             {
-                case DossierOperations.DeliveryTypes.Eboks:
+                case DossierOperations.DeliveryTypes.DigitalMail:
                     partyMatchingService = new M4MailPartiesCreatingAndMatchingService();
                     break;
                 case DossierOperations.DeliveryTypes.Email:
@@ -180,7 +180,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // create new empty dossier.
             var nodeId = CreateNewEmptyDossier(title, null, true, false, args.FromPersonalMailbox, false, defaultAccess,
                 false,
-                null, AttachType.Undefined, null, null, null, null, false, null, false,
+                null, AttachType.Dossier, null, null, null, null, false, null, false,
                 true, false, null, false, null, false, args.DeliveryType,
                 false, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, false);
 
@@ -189,9 +189,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (args.DeliveryType == DossierOperations.DeliveryTypes.Email)
                 LogDB.WriteCreateDossierFromMail(CurrentUserInfo, dossier.NodeId,
                     _("Imported from {0}", args.FromFolderName));
-            else if (args.DeliveryType == DossierOperations.DeliveryTypes.Eboks)
+            else if (args.DeliveryType == DossierOperations.DeliveryTypes.DigitalMail)
                 LogDB.WriteCreateDossierFromMail(CurrentUserInfo, dossier.NodeId,
-                    _("Imported from {0}", DossierOperations.DeliveryTypes.Eboks));
+                    _("Imported from {0}", DossierOperations.DeliveryTypes.DigitalMail));
 
 
 
@@ -208,7 +208,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 MailHandler.SaveSimpleEmailAsXML(mailDoc.DocumentId, simpleEmail);
             }
 
-            if (args.DeliveryType == DossierOperations.DeliveryTypes.Eboks)
+            if (args.DeliveryType == DossierOperations.DeliveryTypes.DigitalMail)
                 dossier.DossierType = DossierTypes.Eboks;
             AccessHandler.UpdateDossierNodeAccess(dossier.NodeId);
             AccessHandler.SetNodeAccessLookup(dossier.NodeId, NodeAccess.AccessDimensions.None, true);
@@ -387,7 +387,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             doc.Title = string.IsNullOrEmpty(name) ? _("DossierDocument") : name;
 
             if (isIncommingMail)
-                doc.F2DocumentType = secureEmail ? PrivaVia.Product.F2.Common.F2DocumentType.SecureMail : PrivaVia.Product.F2.Common.F2DocumentType.Mail;
+                doc.F2DocumentType = secureEmail ? PrivaVia.Product.F2.Common.F2DocumentType.SecureEmailWrapper : PrivaVia.Product.F2.Common.F2DocumentType.Mail;
 
             var documentNodeid = DocHandler.CreateDocument(doc, content, Document.ContentMd5(content), parentNodeId,
                 CurrentUserInfo, false, doSetNodeAccesslookup: doSetNodeAccesslookup);

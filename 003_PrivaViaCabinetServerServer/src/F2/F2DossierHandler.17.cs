@@ -314,7 +314,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                         attDoc.FileExtension = Path.GetExtension(fileName);
                         if (secureEmailInfo != null && fileName == "ekontakt.html")
                         {
-                            attDoc.F2DocumentType = F2DocumentType.SecureMessage;
+                            attDoc.F2DocumentType = F2DocumentType.SecureEmailWrapper;
                             attDoc.Name = !(string.IsNullOrEmpty(secureEmailInfo.OriginalSubject)) ? secureEmailInfo.OriginalSubject : _("No subject");
                         }
                         else

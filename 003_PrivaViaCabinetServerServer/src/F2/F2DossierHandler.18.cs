@@ -290,7 +290,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             //run through nodes and check access to each dossier on the path
             foreach (SimpleNode node in nodes)
             {
-                if (node.NodeType == NodeTypes.Dossier)
+                if (node.NodeType == NodeTypes.EsdhDossier)
                 {
                     try
                     {

@@ -173,7 +173,7 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
                     dossierDoc.FileExtension != ".pdf")
                 {
                     DocHandler.GetTransformedDoc(out content, out errorMsgKey, dossierDoc.DocumentId,
-                        Transform.OpenXmlPdf, senderUserInfo, false);
+                        Transform.AutoPdf, senderUserInfo, false);
                     if (content != null)
                     {
                         // This mutates the shared dossierDoc, but this is the last use of it for

@@ -284,10 +284,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     }
 
                     if (dossierDocumentLanguage != null)
-                        DocHandler.SetLanguageForDocument(dossier.NodeId, dossierDocumentLanguage, PrivaVia.Product.F2.Common.F2DocumentType.Main, CurrentUserInfo);
+                        DocHandler.SetLanguageForDocument(dossier.NodeId, dossierDocumentLanguage, PrivaVia.Product.F2.Common.F2DocumentType.DossierDocument, CurrentUserInfo);
 
                     if (approvalProcessDocumentLanguage != null)
-                        DocHandler.SetLanguageForDocument(dossier.NodeId, approvalProcessDocumentLanguage, PrivaVia.Product.F2.Common.F2DocumentType.AppendixApprovalProcess, CurrentUserInfo);
+                        DocHandler.SetLanguageForDocument(dossier.NodeId, approvalProcessDocumentLanguage, PrivaVia.Product.F2.Common.F2DocumentType.ApprovalProcessDocument, CurrentUserInfo);
 
                     var MultipleCaseWorkers = new List<EsdhParty>();
 
@@ -437,7 +437,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                     var kindOfCaseParent = NodeHandler.ReadNodeType(dossier.parentId);
 
-                    if (kindOfCaseParent == NodeTypes.Case)
+                    if (kindOfCaseParent == NodeTypes.EsdhCase)
                         sagsnodeId = dossier.parentId;
 
 

@@ -390,7 +390,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // NgDP defaults use only the To receivers, which may be null here, and not the Cc or
             // Bcc lists.
-            if(deliveryType ==  DeliveryTypes.NGDP)
+            if(deliveryType ==  DeliveryTypes.NgDP)
             {
                 var sender = GetDefaultSender();
                 NgDPDossierDataService.SaveDefault(sender, newDossier.NodeId, receivers);
@@ -535,7 +535,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <param name="newDossier"> The dossier that the other dossiers should be attached to.</param>
         private void AttachDossiers(AttachType attachType, List<long> dossiersToAttach, F2Dossier newDossier, bool copyFormatOptionsToAttachedDossiersDocuments)
         {
-            if (attachType == AttachType.Copy)
+            if (attachType == AttachType.CopyAttachments)
             {
                 foreach (var dossierToCopy in dossiersToAttach)
                 {
@@ -550,7 +550,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // AttachedDossierHandler.Create fills this map from source document id to new
                 // document id. The format-option copy below depends on it.
                 Dictionary<long, long> documentIdMapping = new Dictionary<long, long>();
-                new AttachedDossierHandler().Create(dossiersToAttach, newDossier.NodeId, attachType == AttachType.Reference, NodeHandler.DocumentInsertPosition.Bottom, copyFormatOptionsToAttachedDossiersDocuments, documentIdMapping);
+                new AttachedDossierHandler().Create(dossiersToAttach, newDossier.NodeId, attachType == AttachType.Dossier, NodeHandler.DocumentInsertPosition.Bottom, copyFormatOptionsToAttachedDossiersDocuments, documentIdMapping);
 
                 // Format options are copied only for reference or other non-copy attachments. In
                 // the Copy branch, the flag is passed on to CopyDossierDocuments instead.

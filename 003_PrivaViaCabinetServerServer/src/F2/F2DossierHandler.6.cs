@@ -228,7 +228,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             {
                 Name = _("DossierDocument"),
                 FileExtension = ".html",
-                F2DocumentType = F2DocumentType.DossierDokument
+                F2DocumentType = F2DocumentType.DossierDocument
             };
 
             DocHandler.CreateDocument(doc,
@@ -282,7 +282,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 throw new ValidationException(Product.F2.Common.Dossiers.DossierErrorReason.DocumentNoWriteAccess, _("The dossier document can't be edited."));
             }
 
-            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDokument, this.CurrentUserInfo);
+            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, this.CurrentUserInfo);
             if (doc == null)
             {
                 throw new ValidationException(Product.F2.Common.Dossiers.DossierErrorReason.DocumentNotFound, _("Dossier document does not exist."));
@@ -304,7 +304,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             DocHandler.CreateDocumentVersion(document: doc, data: bytes, md5: md5, userInfo: this.CurrentUserInfo, cSave: false, applyPostProcessingRule: false);
             // The document is re-read after versioning, so callers receive the stored state rather
             // than the in-memory object that was passed in.
-            doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDokument, this.CurrentUserInfo);
+            doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, this.CurrentUserInfo);
             if (doc == null)
             {
                 throw new ArgumentException("Dossier document not found. NodeId: {0}");
@@ -347,7 +347,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // If the dossier has no dossier document, the text is silently dropped unless
             // throwOnMissingDocument is set. The title update above has already been saved either
             // way.
-            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDokument, uinf);
+            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, uinf);
             if (doc != null)
             {
                 doc.Version += 1;
@@ -384,7 +384,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (result.Cannot)
                 return false;
 
-            var dossierDocument = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDokument, CurrentUserInfo);
+            var dossierDocument = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, CurrentUserInfo);
             if (dossierDocument == null)
                 return false;
 
@@ -480,7 +480,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     continue;
                 }
 
-                if (doc.F2DocumentType == F2DocumentType.DossierDokument || doc.F2DocumentType == F2DocumentType.Main)
+                if (doc.F2DocumentType == F2DocumentType.DossierDocument || doc.F2DocumentType == F2DocumentType.DossierDocument)
                 {
                     //If the doc is an email we need to extract the email to a html file and create a new doc 
                     if (doc.FileExtension == ".msg" || doc.FileExtension == ".eml")
@@ -612,7 +612,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // guard with "?." and "!= null".
             Document[] docs = DocHandler.GetChildrenDocuments(sourceDossierNodeId, true, false, CurrentUserInfo);
 
-            Document sourceDossierDocumentForFiledByUpdating = docs.FirstOrDefault(d => d?.F2DocumentType == F2DocumentType.DossierDokument);
+            Document sourceDossierDocumentForFiledByUpdating = docs.FirstOrDefault(d => d?.F2DocumentType == F2DocumentType.DossierDocument);
             Document sourceApprovalDocumentForFiledByUpdating = docs.FirstOrDefault(d => d?.F2DocumentType == F2DocumentType.ApprovalProcessDocument);
 
             // Take the snapshot before the copy loop. The copy call writes the new document's id
@@ -650,7 +650,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // copied objects alone do not identify them by type, and only the first match of each
             // type is used.
             var targetDocs = DocHandler.GetChildrenDocuments(targetDossierNodeId, true, false, this.CurrentUserInfo);
-            Document targetDossierDocument = targetDocs.FirstOrDefault(d => d != null && d.F2DocumentType == F2DocumentType.DossierDokument);
+            Document targetDossierDocument = targetDocs.FirstOrDefault(d => d != null && d.F2DocumentType == F2DocumentType.DossierDocument);
             Document targetApprovalProcessDocument = targetDocs.FirstOrDefault(d => d != null && d.F2DocumentType == F2DocumentType.ApprovalProcessDocument);
 
             Document dossierDocumentToUpdate;

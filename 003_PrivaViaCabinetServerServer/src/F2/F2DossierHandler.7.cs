@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             List<EsdhParty> originalReceivers = EsdhPartyHandler.GetReceivers(originalDossier.NodeId, CurrentUserInfo, loadPersonOrgUnitGlobalAdrListRefs: true);
             EsdhParty esdhParty = SetSender(newDossier, originalReceivers);
 
-            Document originalContentDocument = DocHandler.GetChildDocumentByF2DocumentType(originalDossier.NodeId, F2DocumentType.DocContent, CurrentUserInfo);
+            Document originalContentDocument = DocHandler.GetChildDocumentByF2DocumentType(originalDossier.NodeId, F2DocumentType.DossierDocument, CurrentUserInfo);
 
             if (isReply)
             {
@@ -174,7 +174,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             containerDoc.Name = originalContentDocument?.Name ?? newDossier.Title;
             containerDoc.Title = originalContentDocument?.Title;
             containerDoc.FileExtension = isBOMDossier ? ".txt" : ".html";
-            containerDoc.F2DocumentType = F2DocumentType.DocContent;
+            containerDoc.F2DocumentType = F2DocumentType.DossierDocument;
             containerDoc.Language = originalContentDocument?.Language;
             containerDoc.ShowInCompatibilityMode = originalContentDocument != null && originalContentDocument.ShowInCompatibilityMode;
 
@@ -386,7 +386,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             long? parentIdForReplyForwardDossier = originalDossier.parentId;
             // The reply stays in the case only if the original's parent is a case that is neither
             // closed nor locked. In every other situation it is created outside any case.
-            if (NodeHandler.ReadNodeType(originalDossier.parentId) == NodeTypes.Case)
+            if (NodeHandler.ReadNodeType(originalDossier.parentId) == NodeTypes.EsdhCase)
             {
                 if (BlockOperationBecauseCaseIsClosed(originalDossier) || NodeLockService.IsLocked(originalDossier.parentId))
                 {

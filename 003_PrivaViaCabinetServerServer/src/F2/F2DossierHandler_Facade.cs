@@ -284,8 +284,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             args["@activeversion"] = 1;
             // Only active versions are returned. Copies in private or library folders, or in the
             // bin, are left out.
-            args["@private"] = NodeTypes.FolderPrivate;
-            args["@library"] = NodeTypes.FolderLibrary;
+            args["@private"] = NodeTypes.PersonalFolder;
+            args["@library"] = NodeTypes.LibraryFolder;
 
             string where = "CaseCopyId = @caseCopyId AND Activeversion = @activeversion AND parentNode.nodetype NOT IN (@private, @library) AND node.BinnedDate IS null";
 
@@ -398,7 +398,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 return new Dossiers.DeleteDossierDocumentResult(CanResult.Failure(_("Either the document does not exist or you do not have access to it")));
 
             // The record's own document cannot be removed through this method.
-            if (document.F2DocumentType == F2DocumentType.Dossier)
+            if (document.F2DocumentType == F2DocumentType.DossierDocument)
                 return new Dossiers.DeleteDossierDocumentResult(CanResult.Failure(_("Dossier documents cannot be deleted")));
 
             var businessLogic = new PrivaVia.Cabinet.Server.Server.Dossier.ServerDossierBusinessLogic(dossier, new PrivaVia.Cabinet.Server.Server.CurrentUser.ServerContextInformation(CurrentUserInfo));

@@ -291,7 +291,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 mailCreator: mailCreator,
                 responsibleCondition: responsibleCondition,
                 logstatementCondition: logstatementCondition,
-                deliveryType: source == DossierSource.Email ? DeliveryTypes.None : DeliveryTypes.Bom);
+                deliveryType: source == DossierSource.Email ? DeliveryTypes.None : DeliveryTypes.BOM);
 
             DossierTypes dossierType;
             switch (source)
@@ -515,7 +515,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // When no delivery type is given it follows the source: Email maps to Normal and BOM
             // maps to Bom. An explicit delivery type always wins, even if it disagrees with the
             // source.
-            var dossier = CreateDossier(title, responsible, logStatement, caseNodeId, bodyText, deliveryType: deliveryType ?? (source == DossierSource.Email ? DeliveryTypes.None : DeliveryTypes.Bom), skipCreateLocation: skipCreateLocation);
+            var dossier = CreateDossier(title, responsible, logStatement, caseNodeId, bodyText, deliveryType: deliveryType ?? (source == DossierSource.Email ? DeliveryTypes.None : DeliveryTypes.BOM), skipCreateLocation: skipCreateLocation);
 
             switch (source)
             {

@@ -162,7 +162,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             }
         }
 
-        public static PdfOverlayParameters HeaderParameters { get; set; } = new PdfOverlayParameters(color: Color.Black, backgroundColor: Color.White);
+        public static PdfOverlayParameters HeaderParameters { get; set; } = new PdfOverlayParameters(PdfFont.TimesRoman, textColor: Color.Black, backgroundColor: Color.White);
 
         public F2HtmlTemplateHandler(F2DossierHandler dossierHandler)
         {
@@ -772,7 +772,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     throw new MalformedPdfException(_("The document '{0}' is malformed. Please remove the document or upload a new version of the document.", pdfDoc.Document.Title), ex);
                 }
 
-                if (ex is iText.Base.PasswordProtectedPDFException)
+                if (ex is PrivaVia.ErrorHandling.PasswordProtectedPDFException)
                 {
                     logger.Warn(ex);
 
@@ -941,7 +941,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             {
                 throw new MalformedPdfException(_("The document '{0}' is malformed. Please remove the document or upload a new version of the document.", pdfDoc.Document.Title));
             }
-            catch (iText.Base.PasswordProtectedPDFException ex)
+            catch (PrivaVia.ErrorHandling.PasswordProtectedPDFException ex)
             {
                 logger.Warn(ex);
 

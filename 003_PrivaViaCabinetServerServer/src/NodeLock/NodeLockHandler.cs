@@ -119,8 +119,8 @@ namespace PrivaVia.Cabinet.Server.Server.NodeLock
             switch(NodeHandler.ReadNodeType(nodeId))
             {
                 case NodeTypes.Document: return __("The document is locked.");
-                case NodeTypes.Dossier: return __("The dossier is locked.");
-                case NodeTypes.Case: return __("The case is locked.");
+                case NodeTypes.EsdhDossier: return __("The dossier is locked.");
+                case NodeTypes.EsdhCase: return __("The case is locked.");
                 default: return __("The object is locked.");
             }
         }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
+using PrivaVia.Cabinet.Server.Server.Dossier.EventLog;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.F2.Services;
 using PrivaVia.Cabinet.Server.Server.License;

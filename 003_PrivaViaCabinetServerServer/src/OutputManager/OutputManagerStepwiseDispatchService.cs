@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
+using PrivaVia.Cabinet.Server.Server.Dossier.EventLog;
 using PrivaVia.Cabinet.Server.Server.F2.Services;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;

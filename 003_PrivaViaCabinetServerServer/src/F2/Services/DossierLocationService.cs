@@ -4,6 +4,7 @@ using System.Linq;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.DelayedTimerActions;
+using PrivaVia.Cabinet.Server.Server.DossierUnread;
 using PrivaVia.Cabinet.Server.Server.PushNotifications;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;

@@ -1,7 +1,7 @@
 using PrivaVia.Cabinet.Server.DomainEvents;
 using PrivaVia.Product.F2.Common;
 
-namespace PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents
+namespace PrivaVia.Cabinet.Server.Server.DossierUnread
 {
     /// <summary> Raised when a dossier is marked as read; Data is the dossier's node id. </summary>
     public class DossierMarkedAsReadDomainEvent : F2ObjectDomainEventBase<long>

@@ -1,6 +1,6 @@
 using PrivaVia.Product.F2.Common.EventLog;
 
-namespace PrivaVia.Cabinet.Server.Server.Dossier
+namespace PrivaVia.Cabinet.Server.Server.Dossier.EventLog
 {
     /// <summary>
     /// Event log entry written when a dossier is sent.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents;
+using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
@@ -9,7 +9,7 @@ using PrivaVia.Utility;
 using static PrivaVia.Castle.ObjectContainer;
 using static PrivaVia.Product.F2.Common.DossierLocation;
 
-namespace PrivaVia.Cabinet.Server.Server.F2
+namespace PrivaVia.Cabinet.Server.Server.DossierUnread
 {
     /// <summary>
     /// The read and unread state of a dossier per user or unit (F2DossierUnread rows). Marking a
@@ -20,13 +20,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     {
         private static readonly Locations[] ListLocations = { Locations.Inbox, Locations.Desktop, Locations.Archive };
 
-        private readonly GenericHandler<DossierUnread> handler;
+        private readonly GenericHandler<Product.F2.Common.DossierUnread> handler;
 
         private ICurrentUserInformation CurrentUserInformation => PrivaViaInstance.Resolve<ICurrentUserService>().Context;
 
         public DossierUnreadHandler()
         {
-            handler = new GenericHandler<DossierUnread>(this);
+            handler = new GenericHandler<Product.F2.Common.DossierUnread>(this);
         }
 
         private void Mark(long dossierNodeId, int docId, UnreadStatus status)
@@ -34,7 +34,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var row = handler.ReadSingleNullable("DossierId = @dossierId and DocId = @docId", new { dossierId = dossierNodeId, docId });
             if (row == null)
             {
-                row = new DossierUnread { DossierId = dossierNodeId, DocId = docId };
+                row = new Product.F2.Common.DossierUnread { DossierId = dossierNodeId, DocId = docId };
                 row.SetUnread(status);
                 handler.Create(row);
             }
