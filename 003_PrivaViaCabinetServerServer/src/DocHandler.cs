@@ -354,14 +354,15 @@ order by d.Version desc");
         /// <summary>
         /// Creates the document node under parentNodeId with its first version and content, and
         /// queues it for PDF generation with pdfPriority. The node stays checked out by the user
-        /// when autoCheckIn is false.
+        /// when autoCheckIn is false. The flags after insertPosition up to doSetNodeAccesslookup
+        /// keep the callers' argument order; the document needs nothing from them.
         /// </summary>
         public static long CreateDocument(Document document, byte[] content, string md5, long parentNodeId, EsdhUserInfo userInfo,
             bool skipAccessCheck = false, int pdfPriority = 0, bool autoCheckIn = true, bool IndexForCurrentNode = false,
             NodeHandler.DocumentInsertPosition? insertPosition = null, bool updateMailMessageIndexStatus = false, bool importmail = false,
             bool doSetNodeAccesslookup = true, bool CreateNewNodeVersion = false, bool suppressPdfCreation = false, bool suppressOcrHandlingOnDocumentCreation = false)
         {
-            if (!skipAccessCheck && !AccessHandler.AccessRightAdminSubnodes(parentNodeId, userInfo) && !AccessHandler.AccessRightWrite(parentNodeId, userInfo))
+            if (!skipAccessCheck && !AccessHandler.AccessRightAdminSubnodes(parentNodeId, userInfo))
                 throw new AccessDeniedException(FileLocalizer.Default.Localize("No permission to Create at {0}, staffid: {1}", parentNodeId, userInfo.StaffId));
             document.Name = GetCleanedName(string.IsNullOrWhiteSpace(document.Name) ? document.Title : document.Name);
             if (string.IsNullOrWhiteSpace(document.Title))

@@ -115,7 +115,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 		/// Read dossier in folder structure.
 		/// </summary>
 		/// <param name="dossierNodeId"></param>
-		public F2Dossier Read(long dossierNodeId, bool useLock)
+		public F2Dossier Read(long dossierNodeId, bool useLock = false)
 		{
 			F2Dossier dossier = new F2Dossier();
 			dossier.NodeId = dossierNodeId;
