@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Web;
 using log4net;
 using PrivaVia.Cabinet.Server.Server.Documents.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier;
@@ -378,7 +379,7 @@ order by d.Version desc");
             InsertVersion(document, content, md5, userInfo);
             if (!suppressPdfCreation && content != null)
                 PdfQueueHandler.QueueDocument(document.DocumentId, pdfPriority);
-            DomainEvents.Raise(new DocumentCreatedDomainEvent(userInfo, document, suppressOcrHandlingOnDocumentCreation));
+            PrivaVia.Utility.DomainEvents.Raise(new DocumentCreatedDomainEvent(userInfo, document, suppressOcrHandlingOnDocumentCreation));
             return document.NodeId;
         }
 
@@ -449,7 +450,7 @@ select cast(SCOPE_IDENTITY() as bigint)");
             document.CheckedOutBy = null;
             InsertVersion(document, data, md5, userInfo);
             PdfQueueHandler.QueueDocument(document.DocumentId, null, true);
-            DomainEvents.Raise(new DocumentUpdatedDomainEvent(userInfo, document));
+            PrivaVia.Utility.DomainEvents.Raise(new DocumentUpdatedDomainEvent(userInfo, document));
             return true;
         }
 
@@ -477,7 +478,7 @@ where NodeId = @NodeId and Active = 1");
                 NodeHandler.UpdateNode(document.NodeId, GetCleanedName(document.Name), userInfo);
             // A template is no dossier document, so its change is no dossier change.
             if (!isTemplate)
-                DomainEvents.Raise(new DocumentUpdatedDomainEvent(userInfo, document));
+                PrivaVia.Utility.DomainEvents.Raise(new DocumentUpdatedDomainEvent(userInfo, document));
         }
 
         public static void UpdateFiledBy(Document document, EsdhUserInfo userInfo, bool skipValidation)
@@ -528,7 +529,7 @@ where NodeId = @nodeId and Version = @version");
             if (document == null || !TreeHandler.SoftDeleteTree(nodeId, true, userInfo))
                 return false;
             PdfQueueHandler.RemoveDocFromQueue(document.DocumentId);
-            DomainEvents.Raise(new DocumentDeletedDomainEvent(userInfo, document));
+            PrivaVia.Utility.DomainEvents.Raise(new DocumentDeletedDomainEvent(userInfo, document));
             return true;
         }
 

@@ -45,9 +45,9 @@ namespace PrivaVia.Cabinet.Server.Server.DossierUnread
             }
             var user = CurrentUserInformation.CurrentUserInfo;
             if (status == UnreadStatus.Read)
-                DomainEvents.Raise(new DossierMarkedAsReadDomainEvent(user, dossierNodeId));
+                PrivaVia.Utility.DomainEvents.Raise(new DossierMarkedAsReadDomainEvent(user, dossierNodeId));
             else
-                DomainEvents.Raise(new DossierMarkedAsUnreadDomainEvent(user, dossierNodeId));
+                PrivaVia.Utility.DomainEvents.Raise(new DossierMarkedAsUnreadDomainEvent(user, dossierNodeId));
         }
 
         /// <summary> Marks the dossier unread for each user or unit, leaving the modified state of their locations as it is. </summary>
