@@ -11,7 +11,6 @@ using PrivaVia.Database.Generic.LoggingProvider;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
-using DBDateTypesEnum = PrivaVia.Database.DBDateTypesEnum;
 using static PrivaVia.Product.F2.Common.NodeAccess;
 using PrivaVia.Cabinet.Server.Server.AttachedDossiers.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier;
@@ -101,7 +100,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     Title = Localizer("Dossier attachement, id nb {0}: {1}", sourceDossier.DocumentNumber, FileUtils.StripInvalidFileNameCharacters(sourceDossier.Title)),
                 };
                 document.Name = document.Title;
-                document.F2DocumentType = F2DocumentType.AttachedDossier;
+                document.F2DocumentType = F2DocumentType.AttachedDossierDocument;
 
                 var content = File.ReadAllBytes(dossierPdfHandle.FullName);
 
@@ -153,7 +152,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     Name = title,
                     Title = title,
-                    F2DocumentType = F2DocumentType.AttachedDossier
+                    F2DocumentType = F2DocumentType.AttachedDossierDocument
                 };
                 var content = File.ReadAllBytes(tmpFilePath);
                 var contentMd5 = Document.ContentMd5(content);
@@ -331,7 +330,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         public Document GetAttachedDossierDocument(long attachedDossierNodeId)
         {
-            return DocHandler.GetChildDocumentByF2DocumentType(attachedDossierNodeId, F2DocumentType.AttachedDossierMetadata, CurrentUserInfo);
+            return DocHandler.GetChildDocumentByF2DocumentType(attachedDossierNodeId, F2DocumentType.DossierMetadataDescription, CurrentUserInfo);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         ///   This method adds all mails with attachments for external recipients.
         /// </summary>
         /// <returns>False if no mails should be performed.</returns>
-        public bool SendToExternalReceivers(F2Dossier dossier, List<EsdhParty> receivers, List<EsdhParty> ccList, List<EsdhParty> bccList, MailServerTypes mailServerType, DocumentAttachmentFormat defaultAttachmentFormat = DocumentAttachmentFormat.PDF)
+        public bool SendToExternalReceivers(F2Dossier dossier, List<EsdhParty> receivers, List<EsdhParty> ccList, List<EsdhParty> bccList, MailServerTypes mailServerType, DocumentAttachmentFormat defaultAttachmentFormat = DocumentAttachmentFormat.Pdf)
         {
             // This encoding applies to attachment file names, not their content. Content is always
             // Base64; see CreateAttachment.
@@ -66,7 +66,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var isHtmlBody = false;
             //Get dossier content (if any) and use that as the mail body
             var mailBodyString = "";
-            var bodyDoc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.Content, CurrentUserInfo);
+            var bodyDoc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, CurrentUserInfo);
             if (bodyDoc != null)
             {
                 isHtmlBody = true;
@@ -149,7 +149,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                                 new DocumentFormatOptions(mailOptions.Id, doc.DocumentId, DocumentAttachmentFormat.Original,
                                     DocumentAttachmentFormat.Original));
                         else
-                            if (doc.F2DocumentType != F2DocumentType.Content)
+                            if (doc.F2DocumentType != F2DocumentType.DossierDocument)
                         {
                             //Create default option for all other documents
                             var option = new DocumentFormatOptions(mailOptions.Id, doc.DocumentId, defaultAttachmentFormat, defaultAttachmentFormat);
@@ -323,9 +323,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             }
 
                             //Convert to PDF, if necessary
-                            if ((o.DocumentAttachmentFormat == DocumentAttachmentFormat.PDF || o.DocumentAttachmentFormat == DocumentAttachmentFormat.PDFSigned) && doc.FileExtension != ".pdf")
+                            if ((o.DocumentAttachmentFormat == DocumentAttachmentFormat.Pdf || o.DocumentAttachmentFormat == DocumentAttachmentFormat.PDFSigned) && doc.FileExtension != ".pdf")
                             {
-                                DocHandler.GetTransformedDoc(out documentContent, out fileExtension, doc.DocumentId, Transform.pdf, CurrentUserInfo, false);
+                                DocHandler.GetTransformedDoc(out documentContent, out fileExtension, doc.DocumentId, Transform.AutoPdf, CurrentUserInfo, false);
 
                                 //If we could not convert, then we revert to the original attachment format
                                 if (documentContent != null)

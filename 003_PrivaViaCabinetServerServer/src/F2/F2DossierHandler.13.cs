@@ -420,17 +420,17 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 location = Locations.Archive;
             if (standardSearch == StandardSearch.PersonalInbox
                 || standardSearch == StandardSearch.UnitInbox)
-                location = Locations.PersonalInreg;
+                location = Locations.Inbox;
             if (standardSearch == StandardSearch.MyAccess
                 || standardSearch == StandardSearch.UnitAccess)
-                location = Locations.Mailbox;
+                location = Locations.Inbox;
             if (!userId.HasValue || !location.HasValue)
                 return dln;
             dln.UpdatedTime = new DossierLocationHandler().GetDossierLocationsUpdated(userId.Value, location.Value);
             // Only MyAccess also reports when mail was last imported for the user.
             if (standardSearch == StandardSearch.MyAccess)
             {
-                dln.LastSyncronizedWithMailServer = MailHandler.GetLastImportedMailsTime(userId.Value);
+                dln.LastSyncronizedWithMailServer = new MailHandler().GetLastImportedMailsTime(userId.Value);
             }
             return dln;
         }

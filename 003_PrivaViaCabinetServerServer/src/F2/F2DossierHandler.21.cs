@@ -29,12 +29,9 @@ using static PrivaVia.Product.F2.Common.ExtensionData;
 using PrivaVia.Product.F2.Common.Requisitions;
 using CuttingEdge.Conditions;
 using Rebus.Bus;
-using Appointment = PrivaVia.Cabinet.Server.Server.Calendar.Appointment;
 using PrivaVia.F2.Messages;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.OutputManager;
-using EsdhDAL = PrivaVia.DBAccess.Products.Esdh;
-using EsdhDc = PrivaVia.Product.F2.Common.EsdhDc;
 
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
@@ -44,24 +41,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
     private static readonly IPerformanceLog performanceLogger = PerformanceLogManager.GetLogger();
     private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
-    private GenericHandler<F2Dossier> dossierHandler;
-
     /// <summary>
     /// Static, so the value is shared by every handler instance in the process.
     /// </summary>
     private static string _receiveSecureEmailAddress = null;
-
-    /// <summary>
-    /// Each access constructs a new handler, so no state is kept between calls.
-    /// </summary>
-    private ExtensionDataHandler ExtensionDataHandler => new ExtensionDataHandler();
-
-    /// <summary>
-    /// Also constructed anew on every access, as is DeliveryOptionsService below.
-    /// </summary>
-    protected PrivaVia.Cabinet.Server.Server.DistributionList.DistributionListService DistributionListService => new PrivaVia.Cabinet.Server.Server.DistributionList.DistributionListService();
-
-    protected PrivaVia.Cabinet.Server.Server.Dossier.DeliveryOptionsService DeliveryOptionsService => new PrivaVia.Cabinet.Server.Server.Dossier.DeliveryOptionsService();
 
     /// <summary>
     /// Return a list of all parties of dossier.
@@ -235,6 +218,19 @@ namespace PrivaVia.Cabinet.Server.Server.F2
       }
 
       return finalReceivers;
+    }
+
+    /// <summary>
+    /// What Copy works on: the active dossier, its new version and the result of copying its
+    /// parties to it.
+    /// </summary>
+    private struct CopyArgs
+    {
+      public F2Dossier activeDossier;
+      public long activeDossierNodeId;
+      public F2Dossier dossierCopy;
+      public EsdhPartyHandler.CopyDossierNodePartiesResult copyPartiesResult;
+      public bool skipValidation;
     }
 
     /// <summary>

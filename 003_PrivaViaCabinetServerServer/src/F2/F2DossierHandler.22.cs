@@ -8,6 +8,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Utility;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2;
 
 public partial class F2DossierHandler : EsdhDossierBaseHandler
@@ -172,7 +173,7 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
                     dossierDoc.FileExtension != ".pdf")
                 {
                     DocHandler.GetTransformedDoc(out content, out errorMsgKey, dossierDoc.DocumentId,
-                        Transform.OpenXmlPdf, senderUserInfo, false);
+                        Transform.AutoPdf, senderUserInfo, false);
                     if (content != null)
                     {
                         // This mutates the shared dossierDoc, but this is the last use of it for

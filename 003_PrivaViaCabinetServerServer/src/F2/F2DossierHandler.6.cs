@@ -32,7 +32,6 @@ using Antlr4.StringTemplate.Misc;
 using PrivaVia.Cabinet.Server;
 using PrivaVia.Cabinet.Server.Server.Search;
 using PrivaVia.F2.SignalRMessages;
-using PrivaVia.LogCorrelation.Client;
 using PrivaVia.Pdf.Common;
 using PrivaVia.Product.F2.Server;
 using PrivaVia.Utility;
@@ -51,14 +50,13 @@ using System.Resources;
 using System.ServiceModel.Channels;
 using System.Runtime.CompilerServices;
 using Document = PrivaVia.Product.F2.Common.Document;
-using BigInteger = PrivaVia.IntIdMap.Common.BigInteger;
 using Newtonsoft.Json.Serialization;
 using Antlr4.StringTemplate.Misc;
 using Antlr4.StringTemplate.Compiler;
 using Path = System.IO.Path;
-using System.Threading.Channels;
 using System.Text.Json;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     public partial class F2DossierHandler
@@ -182,7 +180,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <param name="receivers"></param>
         /// <param name="isPrivate"></param>
         /// <returns></returns>
-        public long CreateBasicDossier(UserInfo uinf, string title, string content, bool doHtmlize = true, long? caseNodeId = null, List<EsdhParty> receivers = null, DossierOperations.DeliveryTypes deliveryType = DossierOperations.DeliveryTypes.NONE, bool isPrivate = false)
+        public long CreateBasicDossier(UserInfo uinf, string title, string content, bool doHtmlize = true, long? caseNodeId = null, List<EsdhParty> receivers = null, DossierOperations.DeliveryTypes deliveryType = DossierOperations.DeliveryTypes.None, bool isPrivate = false)
         {
             // Content must not be null because Htmlize and the encoding step work on it directly.
             // An empty string is allowed.
@@ -230,7 +228,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             {
                 Name = _("DossierDocument"),
                 FileExtension = ".html",
-                F2DocumentType = F2DocumentType.DossierDokument
+                F2DocumentType = F2DocumentType.DossierDocument
             };
 
             DocHandler.CreateDocument(doc,
@@ -284,7 +282,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 throw new ValidationException(Product.F2.Common.Dossiers.DossierErrorReason.DocumentNoWriteAccess, _("The dossier document can't be edited."));
             }
 
-            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDokument, this.CurrentUserInfo);
+            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, this.CurrentUserInfo);
             if (doc == null)
             {
                 throw new ValidationException(Product.F2.Common.Dossiers.DossierErrorReason.DocumentNotFound, _("Dossier document does not exist."));
@@ -306,7 +304,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             DocHandler.CreateDocumentVersion(document: doc, data: bytes, md5: md5, userInfo: this.CurrentUserInfo, cSave: false, applyPostProcessingRule: false);
             // The document is re-read after versioning, so callers receive the stored state rather
             // than the in-memory object that was passed in.
-            doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDokument, this.CurrentUserInfo);
+            doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, this.CurrentUserInfo);
             if (doc == null)
             {
                 throw new ArgumentException("Dossier document not found. NodeId: {0}");
@@ -349,7 +347,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // If the dossier has no dossier document, the text is silently dropped unless
             // throwOnMissingDocument is set. The title update above has already been saved either
             // way.
-            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDokument, uinf);
+            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, uinf);
             if (doc != null)
             {
                 doc.Version += 1;
@@ -386,7 +384,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (result.Cannot)
                 return false;
 
-            var dossierDocument = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDokument, CurrentUserInfo);
+            var dossierDocument = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, CurrentUserInfo);
             if (dossierDocument == null)
                 return false;
 
@@ -427,7 +425,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <param name="copyFormatOptionsToAttachedDossiersDocuments">Also copies format options to the dossier's attached dossiers' documents</param>
         private void CopyDossierDocuments(long fromDossierNodeId, long toDossierNodeId, bool copySpecialDocument, bool copyAttachedDocuments, bool excludeExternalRequisitionXml, bool copyMultibleDossiers, bool copyFormatOptionsToAttachedDossiersDocuments = false)
         {
-            Document[] docs = this.DocHandler.GetChildrenDocuments(fromDossierNodeId, false, false, CurrentUserInfo);
+            Document[] docs = DocHandler.GetChildrenDocuments(fromDossierNodeId, false, false, CurrentUserInfo);
             string[] exceptFileNames = RequisitionAppSettings.ExcludeXMLFileNamePrefix.Value;
 
             Dictionary<long, long> documentIdMapping = new Dictionary<long, long>();
@@ -452,8 +450,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // and always to the bottom.
                 if (doc.IsLinkedMailDocument)
                 {
-                    doc.Name = this.DocHandler.GetCleanedName(doc.Name);
-                    this.DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
+                    doc.Name = DocHandler.GetCleanedName(doc.Name);
+                    DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
                     // Dictionary.Add throws on a duplicate key, so each source document id must be
                     // mapped at most once. A document that is both a linked mail document and
                     // DossierDokument or Main reaches both Add calls.
@@ -466,11 +464,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                         //exclude the generated xml from external requisitions
                         if (!(excludeExternalRequisitionXml == true && doc.FileExtension == ".xml") || !exceptFileNames.Any(p => doc.Name.Trim().StartsWith(p.Trim())))
                         {
-                            doc.Name = this.DocHandler.GetCleanedName(doc.Name);
+                            doc.Name = DocHandler.GetCleanedName(doc.Name);
                             // When several dossiers are created at once, attachments go to the
                             // bottom, so each new dossier keeps the existing attachment order
                             // instead of pushing the newest to the top.
-                            this.DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: copyMultibleDossiers ? NodeHandler.DocumentInsertPosition.Bottom : NodeHandler.DocumentInsertPosition.Top, logDocCopied: true);
+                            DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: copyMultibleDossiers ? NodeHandler.DocumentInsertPosition.Bottom : NodeHandler.DocumentInsertPosition.Top, logDocCopied: true);
                             documentIdMapping.Add(originalDocumentId, doc.DocumentId);
                         }
                     }
@@ -482,7 +480,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     continue;
                 }
 
-                if (doc.F2DocumentType == F2DocumentType.DossierDokument || doc.F2DocumentType == F2DocumentType.Main)
+                if (doc.F2DocumentType == F2DocumentType.DossierDocument || doc.F2DocumentType == F2DocumentType.DossierDocument)
                 {
                     //If the doc is an email we need to extract the email to a html file and create a new doc 
                     if (doc.FileExtension == ".msg" || doc.FileExtension == ".eml")
@@ -499,18 +497,18 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             //Create a new doc to copy to
                             Document newDoc = new Document(CurrentUserInfo.Login, CurrentUserInfo.StaffId);
                             newDoc.FileExtension = ".html";
-                            newDoc.Name = this.DocHandler.GetCleanedName(doc.Name);
+                            newDoc.Name = DocHandler.GetCleanedName(doc.Name);
                             newDoc.SetContentFromFile(localPath: fileName);
                             newDoc.F2DocumentType = doc.F2DocumentType;
 
-                            this.DocHandler.CreateDocument(newDoc, data, md5, toDossierNodeId, CurrentUserInfo, false, 0, true, false, NodeHandler.DocumentInsertPosition.Bottom);
+                            DocHandler.CreateDocument(newDoc, data, md5, toDossierNodeId, CurrentUserInfo, false, 0, true, false, NodeHandler.DocumentInsertPosition.Bottom);
                             File.Delete(fileName);
                         }
                     }
                     else
                     {
-                        doc.Name = this.DocHandler.GetCleanedName(doc.Name);
-                        this.DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
+                        doc.Name = DocHandler.GetCleanedName(doc.Name);
+                        DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: toDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
                         documentIdMapping.Add(originalDocumentId, doc.DocumentId);
                     }
                 }
@@ -568,15 +566,15 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (replyToDos == null)
                 return;
 
-            var documents = this.DocHandler.GetChildrenDocuments(replyToDos.NodeId, false, false, CurrentUserInfo);
+            var documents = DocHandler.GetChildrenDocuments(replyToDos.NodeId, false, false, CurrentUserInfo);
             foreach (var doc in documents)
             {
                 // Only Original documents that are not linked mail documents are copied, and they
                 // go to the bottom.
                 if (!doc.IsLinkedMailDocument && doc.F2DocumentType == F2DocumentType.Original)
                 {
-                    doc.Name = this.DocHandler.GetCleanedName(doc.Name);
-                    this.DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: dos.NodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
+                    doc.Name = DocHandler.GetCleanedName(doc.Name);
+                    DocHandler.CopyDocumentToNodeInternal(document: doc, parentNodeId: dos.NodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Bottom, logDocCopied: true);
                 }
             }
 
@@ -612,9 +610,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // The second argument is true here but false in CopyDossierDocuments, so this list can
             // differ from the one used there. Entries may be null, which is why the lookups below
             // guard with "?." and "!= null".
-            Document[] docs = this.DocHandler.GetChildrenDocuments(sourceDossierNodeId, true, false, CurrentUserInfo);
+            Document[] docs = DocHandler.GetChildrenDocuments(sourceDossierNodeId, true, false, CurrentUserInfo);
 
-            Document sourceDossierDocumentForFiledByUpdating = docs.FirstOrDefault(d => d?.F2DocumentType == F2DocumentType.DossierDokument);
+            Document sourceDossierDocumentForFiledByUpdating = docs.FirstOrDefault(d => d?.F2DocumentType == F2DocumentType.DossierDocument);
             Document sourceApprovalDocumentForFiledByUpdating = docs.FirstOrDefault(d => d?.F2DocumentType == F2DocumentType.ApprovalProcessDocument);
 
             // Take the snapshot before the copy loop. The copy call writes the new document's id
@@ -644,7 +642,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     continue;
                 }
 
-                this.DocHandler.CopyDocumentToNodeInternal(document: docs[i], parentNodeId: targetDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Top, logDocCopied: logDocCopied);
+                DocHandler.CopyDocumentToNodeInternal(document: docs[i], parentNodeId: targetDossierNodeId, skipWriteAccessCheck: true, suppressException: false, ignoreUpdateFromDispatch: true, userInfo: CurrentUserInfo, position: NodeHandler.DocumentInsertPosition.Top, logDocCopied: logDocCopied);
 
             }
 
@@ -652,7 +650,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // copied objects alone do not identify them by type, and only the first match of each
             // type is used.
             var targetDocs = DocHandler.GetChildrenDocuments(targetDossierNodeId, true, false, this.CurrentUserInfo);
-            Document targetDossierDocument = targetDocs.FirstOrDefault(d => d != null && d.F2DocumentType == F2DocumentType.DossierDokument);
+            Document targetDossierDocument = targetDocs.FirstOrDefault(d => d != null && d.F2DocumentType == F2DocumentType.DossierDocument);
             Document targetApprovalProcessDocument = targetDocs.FirstOrDefault(d => d != null && d.F2DocumentType == F2DocumentType.ApprovalProcessDocument);
 
             Document dossierDocumentToUpdate;

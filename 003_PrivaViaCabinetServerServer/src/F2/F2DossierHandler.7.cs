@@ -25,15 +25,14 @@ using PrivaVia.Product.F2.Common.Mail;
 using PrivaVia.Product.F2.Common.Signatures;
 using PrivaVia.Rebus;
 using PrivaVia.StringUtility;
-using DocumentFormat.OpenXml.Office2019.Word.Sdt.DataBinding;
 using PrivaVia.Cabinet.Server.Server.F2UserSettingsService;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.Node;
-using Simstyring = PrivaVia.F2.Database.Nodes.Store.Simstyring;
 using System.Linq.Expressions;
 using PrivaVia.PdfGenerator;
 using Antlr4.StringTemplate;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     public partial class F2DossierHandler : EsdhDossierBaseHandler
@@ -58,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             List<EsdhParty> originalReceivers = EsdhPartyHandler.GetReceivers(originalDossier.NodeId, CurrentUserInfo, loadPersonOrgUnitGlobalAdrListRefs: true);
             EsdhParty esdhParty = SetSender(newDossier, originalReceivers);
 
-            Document originalContentDocument = DocHandler.GetChildDocumentByF2DocumentType(originalDossier.NodeId, F2DocumentType.DocContent, CurrentUserInfo);
+            Document originalContentDocument = DocHandler.GetChildDocumentByF2DocumentType(originalDossier.NodeId, F2DocumentType.DossierDocument, CurrentUserInfo);
 
             if (isReply)
             {
@@ -175,7 +174,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             containerDoc.Name = originalContentDocument?.Name ?? newDossier.Title;
             containerDoc.Title = originalContentDocument?.Title;
             containerDoc.FileExtension = isBOMDossier ? ".txt" : ".html";
-            containerDoc.F2DocumentType = F2DocumentType.DocContent;
+            containerDoc.F2DocumentType = F2DocumentType.DossierDocument;
             containerDoc.Language = originalContentDocument?.Language;
             containerDoc.ShowInCompatibilityMode = originalContentDocument != null && originalContentDocument.ShowInCompatibilityMode;
 
@@ -387,7 +386,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             long? parentIdForReplyForwardDossier = originalDossier.parentId;
             // The reply stays in the case only if the original's parent is a case that is neither
             // closed nor locked. In every other situation it is created outside any case.
-            if (NodeHandler.ReadNodeType(originalDossier.parentId) == NodeTypes.Case)
+            if (NodeHandler.ReadNodeType(originalDossier.parentId) == NodeTypes.EsdhCase)
             {
                 if (BlockOperationBecauseCaseIsClosed(originalDossier) || NodeLockService.IsLocked(originalDossier.parentId))
                 {

@@ -4,6 +4,7 @@ using System.Linq;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.DelayedTimerActions;
+using PrivaVia.Cabinet.Server.Server.DossierUnread;
 using PrivaVia.Cabinet.Server.Server.PushNotifications;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
@@ -19,6 +20,7 @@ using JetBrains.Annotations;
 using PushService.Messages;
 using static PrivaVia.Cabinet.Server.Server.EsdhPartyHandler;
 
+using static PrivaVia.Product.F2.Common.DossierLocation;
 namespace PrivaVia.Cabinet.Server.Server.F2.Services
 {
     /// <summary>
@@ -213,7 +215,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
         public bool IsDossierInMyOutbox(long dossierNodeId)
         {
             // inherit: false checks only the current user's own outbox row.
-            return DossierLocationHandler.LocationExists(dossierNodeId, CurrentUserInformation.CurrentUserId, Locations.Outbox, inherit: false);
+            return DossierLocationHandler.LocationExists(dossierNodeId, CurrentUserInformation.CurrentUserId, Locations.Outbox);
         }
 
         public void AddDossierToMyBin(long dossierNodeId)
