@@ -417,7 +417,7 @@ namespace PrivaVia.Product.F2.Common
       var sb = new System.Text.StringBuilder(tmpDir.TrimEnd('\\'));
       sb.Append("\\").Append(doc.DocumentId).Append("\\");
 
-      string name = doc.Name.FixPath();
+      string name = PrivaVia.StringUtility.Utility.FixPath(doc.Name);
       if (docExtension == null) throw new Exception("Internal error: Nodetype document without extension");
       // Strict less-than, so a path of exactly maxPathLength takes the truncating branch.
       if ((sb.Length + name.Length + docExtension.Length) < maxPathLength)

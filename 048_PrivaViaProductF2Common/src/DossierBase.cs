@@ -21,6 +21,7 @@ namespace PrivaVia.Product.F2.Common
         public DateTime? MailSendDate { get; set; }
         public DossierTypes DossierType { get; set; }
         public bool DocumentsLocked { get; set; }
+        public bool DocumentsPermanentlyLocked { get; set; }
         public UnreadStatus Unread { get; set; }
         public long? ReplyToDossier { get; set; }
         public long? ForwardOfDossier { get; set; }
@@ -28,8 +29,20 @@ namespace PrivaVia.Product.F2.Common
         public bool MailIsDigitallySigned { get; set; }
         public string OriginalTitle { get; set; }
 
+        [Mapping(ColumnName = "CreatedBy")]
+        [NonUIProperty]
+        public int CreatedByUserId { get; set; }
+
+        [Mapping(Field.Derived, Sql = "isnull((select docTitle from [user] where userId=EsdhDossierBase.CreatedBy), '')")]
+        [NonUIProperty]
+        public string CreatedByUserName { get; set; }
+
         [NonUIProperty]
         public DateTime LastUpdated { get; set; }
+
+        [Mapping(ColumnName = "LastUpdatedBy")]
+        [NonUIProperty]
+        public int LastUpdatedByUserId { get; set; }
 
         [Mapping(Field.Ignored)]
         [NonUIProperty]

@@ -178,7 +178,7 @@ namespace PrivaVia.Product.F2.Common
         private XmlSerializableDictionaryWrapper<EnumTypeItem> GeneralTypeItemsSerializableDict(string typeId)
         {
             Dictionary<string, EnumTypeItem> dic = new Dictionary<string, EnumTypeItem>();
-            foreach (var item in Impl.GeneralTypeItems(typeId))
+            foreach (var item in DynamicEnums.Impl.GeneralTypeItems(typeId))
             {
                 // Keys become strings for the XML wrapper; two items whose keys give the same text
                 // would make Add throw.

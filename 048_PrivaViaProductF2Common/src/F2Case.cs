@@ -764,7 +764,7 @@ select 1 hasWriteAccess
             {
                 ISharedSettingsService ss = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>();
                 // When the closed semantics setting is None, a closed case stays editable.
-                can = Status == CaseStatusOptions.Open || ss.F2CaseClosedSemantics == CaseStatusSemantics.None;
+                can = Status == CaseStatus.Open || ss.F2CaseClosedSemantics == CaseStatusSemantics.None;
                 msg = can ? null : _("The case {0} cannot be changed because it is closed.", F2CaseNumber);
             }
 

@@ -185,7 +185,7 @@ namespace PrivaVia.Product.F2.Common
 
                     // The secretariat icons are used only when at least one approver has a real
                     // secretariat location.
-                    if (approvers?.Any(a => a.CurrentSecretariatLocation != SecretariatLocation.NotApplicable) == true)
+                    if (approvers?.Any(a => a.CurrentSecretariatLocation != SecretariatLocation.None) == true)
                     {
                         // Max relies on the enum's numeric order to pick the furthest position
                         // among the approvers. An unlisted value hits no case and leaves the icon
@@ -458,6 +458,24 @@ IsNull((Select top 1 1 from Documents
         [Mapping(Field.Derived, Sql = "F2Case.F2CaseNumber"), LogProperty]
         [ProtoMember(15)]
         public string F2CaseNumber { get; set; }
+
+        /// <summary>
+        /// Title of the case the dossier lies in
+        /// </summary>
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "EsdhCaseBase.Title")]
+        [ProtoMember(209)]
+        public string CaseTitle { get; set; }
+
+        /// <summary>
+        /// Document numbers of the dossiers that ReplyToDossier and ForwardOfDossier point at
+        /// </summary>
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SELECT replyTo.DocumentNumber from F2Dossier replyTo where replyTo.NodeId = EsdhDossierBase.ReplyToDossier")]
+        [ProtoMember(210)]
+        public long? ReplyToDossierNumber { get; set; }
+
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "SELECT forwardOf.DocumentNumber from F2Dossier forwardOf where forwardOf.NodeId = EsdhDossierBase.ForwardOfDossier")]
+        [ProtoMember(211)]
+        public long? ForwardOfDossierNumber { get; set; }
 
         /// <summary>
         /// Calculated name of the responsible unit, showed on lists when the access type is unit

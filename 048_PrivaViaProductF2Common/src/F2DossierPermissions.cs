@@ -695,9 +695,8 @@ namespace PrivaVia.Product.F2.Common
         /// </summary>
         public CanResult CanUndelete()
         {
-            // Relies on an implicit conversion from bool to CanResult. A dossier that is not
-            // binned always passes.
-            if (!BinnedBy.HasValue) return true;
+            // A dossier that is not binned always passes.
+            if (!BinnedBy.HasValue) return CanResult.Success;
 
             // Undeleting a binned dossier needs edit rights.
             return CanEditWithResult();

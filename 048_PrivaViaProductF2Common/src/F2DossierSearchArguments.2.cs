@@ -32,6 +32,7 @@ namespace PrivaVia.Product.F2.Common
       // append another copy of the same declarations to PreSelect.
       this.AllFieldsDocumentNumber = null;
       this.PreSelect = null; 
+      _bindValues.Clear();
       
       // AclFilter collects conditions on the ApprovalProcess table. It starts as "1=1" so every
       // later piece can be appended with AND. At the end it is compared with "1=1" to tell whether
@@ -183,7 +184,7 @@ select * from " + this.ContentFieldsSearchFunction + "( @ContainsExpr, @UserDocI
       where = this.AppendDeadlineSQL(where);
       // Closed date of a dossier: ClosedDate if set, otherwise the lastupdated value of its active
       // version whose status is Completed.
-      string closedDatePropertyName = "ISNULL(ClosedDate,(select lastupdated from EsdhDossierBase where EsdhDossierBase.nodeId=F2Dossier.nodeId and Activeversion=1 AND Status=" + (int)PrivaVia.Product.F2.Common.F2Document.DokumentStatusType.Completed + "))";
+      string closedDatePropertyName = "ISNULL(ClosedDate,(select lastupdated from EsdhDossierBase where EsdhDossierBase.nodeId=F2Dossier.nodeId and Activeversion=1 AND Status=" + (int)DossierStatusTypes.Closed + "))";
       // Closed date of the parent case (node type 13) of the dossier, read from EsdhCaseBase.
       string caseClosedDatePropertyName =
   @"(select EsdhCaseBase.closedDate
@@ -936,7 +937,7 @@ select * from " + this.ContentFieldsSearchFunction + "( @ContainsExpr, @UserDocI
       if (this.ApprovalProcessType.HasValue && this.ApprovalProcessType.Value != 0)
         AclFilter += " AND ApprovalType = @approvalProcessType";
 
-      if (this.ApprovalState != ApprovalStateType.Undefined)
+      if (this.ApprovalState != ApprovalStateType.DontCare)
       {
         // Conditionally approved and returned both look at actors in revising status, either as
         // step approvers or as responsibles. They differ only in the return-progress values.
@@ -976,7 +977,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
         {
           // Undefined or id-less entries are sent as 0. The check above ensures at least one real
           // id is present.
-          List<long> allApprovalProcessApproverDocIds = ApprovalProcessApprover.Select(p => p.DocId.HasValue ? p.DocId.Value : 0).ToList();
+          List<long> allApprovalProcessApproverDocIds = ApprovalProcessApprover.Select(p => p.DocId.HasValue ? p.DocId.Value : 0L).ToList();
           string selectQueryForInputXml;
           string whereStringForInputXml;
           // The ids are passed as an XML parameter. PreSelect gets the code that turns it into
@@ -991,7 +992,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
 
       if (this.ApprovalProcessInfoRecipients != null && this.ApprovalProcessInfoRecipients.Any(p => !p.IsUndefined && p.DocId.HasValue))
       {
-        List<long> allApprovalProcessInfoRecipientDocIds = ApprovalProcessInfoRecipients.Select(p => p.DocId.HasValue ? p.DocId.Value : 0).ToList();
+        List<long> allApprovalProcessInfoRecipientDocIds = ApprovalProcessInfoRecipients.Select(p => p.DocId.HasValue ? p.DocId.Value : 0L).ToList();
         string selectQueryForInputXml;
         string whereStringForInputXml;
         this.GenerateIdListAsXML(allApprovalProcessInfoRecipientDocIds, "ApprovalProcessInfoRecipientsIdList", "@ApprovalProcessInfoRecipientsIdXMLHandle", "@ApprovalProcessInfoRecipientsIdsAsXml", out selectQueryForInputXml, out whereStringForInputXml, out _approvalProcessInfoRecipientsIdsAsXml);
@@ -1043,7 +1044,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
       {
         if (this.ApprovalProcessApproverCurrentStep.Any(p => !p.IsUndefined && p.DocId.HasValue))
         {
-          List<long> allApprovalProcessApproverDocIds = ApprovalProcessApproverCurrentStep.Select(p => p.DocId.HasValue ? p.DocId.Value : 0).ToList();
+          List<long> allApprovalProcessApproverDocIds = ApprovalProcessApproverCurrentStep.Select(p => p.DocId.HasValue ? p.DocId.Value : 0L).ToList();
           string selectQueryForInputXml;
           string whereStringForInputXml;
           this.GenerateIdListAsXML(allApprovalProcessApproverDocIds, "ApprovalProcessApproverCurrentStepIdList", "@ApprovalProcessApproverCurrentStepIdXMLHandle", "@ApprovalProcessApproverCurrentStepIdsAsXml", out selectQueryForInputXml, out whereStringForInputXml, out _approvalProcessApproverCurrentStepIdsAsXml);
@@ -1087,7 +1088,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
       {
         if (this.ApprovalProcessApproverCurrentStepOrAfter.Any(p => !p.IsUndefined && p.DocId.HasValue))
         {
-          where += GetAprovalProcessesWhereUserIsApproverOnCurrentOrLaterStep(ApprovalProcessApproverCurrentStepOrAfter.Select( p => p.DocId.Value).ToList(), false);
+          where += GetAprovalProcessesWhereUserIsApproverOnCurrentOrLaterStep(ApprovalProcessApproverCurrentStepOrAfter.Select( p => (long)p.DocId.Value).ToList(), false);
         }
       }
 
@@ -1169,7 +1170,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
       switch (this.SearchType)
       {
         case SearchTypes.Normal:
-          where += $" AND parentNode.nodeType NOT IN ({(int)NodeType.BAFolder}, {(int)NodeType.Library}, {(int)NodeType.Private}) AND node.binnedDate IS NULL";
+          where += $" AND parentNode.nodeType NOT IN ({(int)NodeTypes.AttachedDossier}, {(int)NodeTypes.LibraryFolder}, {(int)NodeTypes.PersonalFolder}) AND node.binnedDate IS NULL";
           break;
         case SearchTypes.Binned:
           where += $@"
@@ -1177,7 +1178,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
                                 FROM [Node]
                                WHERE node.binnedBy = @standardSearch_staffId
                                  AND deleted IS NULL
-                                 AND nodetype = {(int)NodeType.Dossier}
+                                 AND nodetype = {(int)NodeTypes.EsdhDossier}
                               UNION
                               SELECT nodeid 
                                 FROM [DossierLocation]
@@ -1186,10 +1187,10 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
               ";
           break;
         case SearchTypes.Library:
-          where += $" AND parentNode.nodeType = {(int)NodeType.Library} AND node.binnedDate IS NULL";
+          where += $" AND parentNode.nodeType = {(int)NodeTypes.LibraryFolder} AND node.binnedDate IS NULL";
           break;
         case SearchTypes.Private:
-          where += $" AND parentNode.nodeType = {(int)NodeType.Private} AND node.binnedDate IS NULL";
+          where += $" AND parentNode.nodeType = {(int)NodeTypes.PersonalFolder} AND node.binnedDate IS NULL";
           break;
         case SearchTypes.Any:
           break;
@@ -1203,7 +1204,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
 
       // AccessDimension 0 is the restriction being searched. Undefined means no such entry on the
       // dossier, or for the Dossiers scope on an inheriting dossier's case.
-      if (AccessRestriction != null && AccessRestriction.IsUndefined)
+      if (AccessRestriction != null && AccessRestriction.undefined)
       {
         switch (this.AccessRestrictionSearchType)
         {
@@ -1231,7 +1232,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
             break;
         }
       }
-      else if (AccessRestriction != null && !AccessRestriction.IsUndefined)
+      else if (AccessRestriction != null && !AccessRestriction.undefined)
       {
         // The chosen restriction id is checked both as an organization access group and as a
         // user's staff id, so either kind of party matches.
@@ -1438,6 +1439,511 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
       // run before it.
       return where;
     }
+    #endregion
+
+    #region Search SQL pieces
+    static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
+
+    /// <summary>
+    /// Name of the table-valued SQL function that the content search reads ids from; it takes the
+    /// contains expression and the user's doc id.
+    /// </summary>
+    public string ContentFieldsSearchFunction { get; set; } = "dbo.F2ContentFieldsSearch";
+
+    const string ResponsibleUnitsParamName = "@ResponsibleUnits";
+
+    /// <summary>
+    /// The values of the parameters the WHERE pieces written below name; WhereExpression fills
+    /// it and SetBindVariables binds it. The XML id lists go in here too.
+    /// </summary>
+    [NonSerialized, XmlIgnore]
+    private Dictionary<string, object> _bindValues = new Dictionary<string, object>();
+    private string _approvalProcessApproverIdsAsXml;
+    private string _approvalProcessInfoRecipientsIdsAsXml;
+    private string _approvalProcessApproverCurrentStepIdsAsXml;
+
+    private string Bind(string name, object value)
+    {
+      _bindValues[name] = value;
+      return name;
+    }
+
+    /// <summary>
+    /// "@prefix0, @prefix1, ..." with one bound value per item.
+    /// </summary>
+    private string BindList<T>(string prefix, IEnumerable<T> values) =>
+      string.Join(", ", values.Select((v, i) => Bind(prefix + i, v)));
+
+    private static string ContainsArgument(string text) =>
+      ExtendedSearchExpression.FormatSearchString(new ExtendedSearchExpression(text).SearchString);
+
+    /// <summary>
+    /// The condition on the dossier itself, on its parent case, or on either.
+    /// </summary>
+    private static string DossierOrCaseSql(BaseDocumentTypesSearch typeSearch, string dossierNodeIds, string caseNodeIds)
+    {
+      switch (typeSearch)
+      {
+        case BaseDocumentTypesSearch.Dossiers:
+          return " and F2Dossier.nodeId in (" + dossierNodeIds + ")";
+        case BaseDocumentTypesSearch.Cases:
+          return " and node.parentId in (" + caseNodeIds + ")";
+        default:
+          return " and (F2Dossier.nodeId in (" + dossierNodeIds + ") or node.parentId in (" + caseNodeIds + "))";
+      }
+    }
+
+    private string PartyNodeIds(string partyTypes, string docIds) =>
+      "select nodeId from nodeParty where active = 1 and partyType in (" + partyTypes + ") and docId in (" + docIds + ")";
+
+    private string LocationSql(DossierLocation.Locations location, string docIdParam) =>
+      " and F2Dossier.nodeId in (select nodeId from DossierLocation where location = " + Bind("@standardSearchLocation", (int)location) + " and docId = " + docIdParam + ")";
+
+    private string InProgressSql(PartyType partyType, string docIdParam) =>
+      " and F2Dossier.Status = " + Bind("@standardSearchInProgress", (int)DossierStatusTypes.InProgress) +
+      " and F2Dossier.nodeId in (" + PartyNodeIds(Bind("@standardSearchPartyType", (int)partyType), docIdParam) + ")";
+
+    private string DeadlineTomorrowSql(PartyType partyType, string docIdParam) =>
+      InProgressSql(partyType, docIdParam) + " and EsdhDossierBase.DeadLine < " + Bind("@standardSearchDeadline", DateTime.Today.AddDays(2));
+
+    private string NoCaseWorkerSql() =>
+      " and F2Dossier.nodeId not in (select nodeId from nodeParty where active = 1 and partyType = @caseWorkerPartyType)";
+
+    // The standard searches: "me" is @userId and "my unit" is @organizationId, both bound by the
+    // server with the search.
+    string InboxForMeSql() => LocationSql(DossierLocation.Locations.Inbox, "@userId");
+    string InboxForMyUnitSql() => LocationSql(DossierLocation.Locations.Inbox, "@organizationId");
+    string InProgressForMeSql() => InProgressSql(PartyType.CaseWorker, "@userId");
+    string InProgressForMyUnitSql() => InProgressSql(PartyType.ResponsibleUnit, "@organizationId");
+    string DeadlineTomorrowForMeSql() => DeadlineTomorrowSql(PartyType.CaseWorker, "@userId");
+    string DeadlineTomorrowForMyUnitSql() => DeadlineTomorrowSql(PartyType.ResponsibleUnit, "@organizationId");
+    string RequisitionFromMyUnitSql() => " and F2Dossier.nodeId in (" + PartyNodeIds(Bind("@standardSearchPartyType", (int)PartyType.Requisitioner), "@organizationId") + ")";
+    string RequisitionToMyUnitSql() => " and F2Dossier.nodeId in (" + PartyNodeIds(Bind("@standardSearchPartyType", (int)PartyType.Executor), "@organizationId") + ")";
+    string NoResponsibleUnitSql() => " and F2Dossier.nodeId not in (select nodeId from nodeParty where active = 1 and partyType = @responsibleUnitPartyType)";
+    string NoResponsibleInUnitSql() => " and F2Dossier.nodeId in (" + PartyNodeIds("@responsibleUnitPartyType", "@organizationId") + ")" + NoCaseWorkerSql();
+    string F2MailFolderUnitSql() => " and EsdhDossierBase.MailReceivedDate is not null and F2Dossier.nodeId in (" + PartyNodeIds("@receiverPartyType", "@organizationId") + ")";
+    string F2MailFolderForMeSql() => " and EsdhDossierBase.MailReceivedDate is not null and F2Dossier.nodeId in (" + PartyNodeIds("@receiverPartyType", "@userId") + ")";
+    string DesktopForMeSql() => LocationSql(DossierLocation.Locations.Desktop, "@userId");
+    string ArchiveForMeSql() => LocationSql(DossierLocation.Locations.Archive, "@userId");
+    string DesktopForMyUnitSql() => LocationSql(DossierLocation.Locations.Desktop, "@organizationId");
+    string ArchiveForMyUnitSql() => LocationSql(DossierLocation.Locations.Archive, "@organizationId");
+    string DossiersForMyUnitToBePlacedSql() => InboxForMyUnitSql() + NoCaseWorkerSql();
+    string SendDossiersByMeSql() => " and EsdhDossierBase.MailSendDate is not null and F2Dossier.nodeId in (" + PartyNodeIds("@senderPartyType", "@userId") + ")";
+    string F2RequisitionFromMyUnitSql() => " and F2Dossier.nodeId in (select NodeId from Requisition where CreatedByDocId = @organizationId or CreatedByMembershipId in " + EmployeesInOrg("@organizationId") + ")";
+    string F2RequisitionToMyUnitSql() => " and F2Dossier.nodeId in (select NodeId from Requisition where ReceiverDocId = @organizationId)";
+    string OutboxForMeSql() => LocationSql(DossierLocation.Locations.Outbox, "@userId");
+    string DossiersChattedByMeSql() => " and F2Dossier.nodeId in (select Chat.DossierId from Chat join ChatEntry on ChatEntry.ChatId = Chat.Id where ChatEntry.UserDocId = @userId)";
+
+    /// <summary>
+    /// The memberships of the units in the list, e.g. "(@From0, @From1)".
+    /// </summary>
+    static string EmployeesInOrgList(string orgList) => "(select membership.id from membership where membership.orgId in " + orgList + ")";
+
+    static string EmployeesInOrg(string orgParam) => "(select membership.id from membership where membership.orgId = " + orgParam + ")";
+
+    string GetUnitsParamList(List<ResponsibleUnitOrMyUnit> units, string paramName) => BindList(paramName, units.Select(u => u.DocId));
+
+    /// <summary>
+    /// Free text over the indexed dossier columns; a number also matches the document number.
+    /// </summary>
+    string GenerateAllFieldsExpression()
+    {
+      var sql = " and (F2Dossier.nodeId in (select x0.[key] from containstable([EsdhDossierBase], *, " + Bind("@allFields", ContainsArgument(AllFields)) + ") x0)";
+      if (long.TryParse(AllFields.Trim(), out var documentNumber))
+      {
+        AllFieldsDocumentNumber = AllFields.Trim();
+        sql += " or F2Dossier.DocumentNumber = " + Bind("@allFieldsDocumentNumber", documentNumber);
+      }
+      return sql + ")";
+    }
+
+    string AppendDeadlineSQL(string where)
+    {
+      string deadline;
+      switch (DeadlineType)
+      {
+        case DeadlineTypes.CasesDeadline:
+          deadline = "(select Deadline from F2Case where F2Case.NodeId = node.parentId)";
+          break;
+        case DeadlineTypes.DossierAndCasesDeadline:
+          deadline = "isnull(EsdhDossierBase.DeadLine, (select Deadline from F2Case where F2Case.NodeId = node.parentId))";
+          break;
+        default:
+          deadline = "EsdhDossierBase.DeadLine";
+          break;
+      }
+      var cond = PrivaVia.Database.Utility.CreateDateRangeCheck("deadLineFrom", DeadLineFrom, "deadLineTo", DeadLineTo, deadline);
+      return cond.Length > 0 ? where + " and " + cond : where;
+    }
+
+    /// <summary>
+    /// Narrows the receiver registration rows of AddReceiverSeenCriteria's caller by whether
+    /// the receiver has seen the dossier.
+    /// </summary>
+    string AddReceiverSeenCriteria(string where)
+    {
+      if (ReceiverSeen == YesNoAllSomeType.Yes)
+        return where + " and nodeParty.dossierRead = 1 ";
+      if (ReceiverSeen == YesNoAllSomeType.No)
+        return where + " and (nodeParty.dossierRead = 0 or nodeParty.dossierRead is null) ";
+      return where;
+    }
+
+    private string NoteDossierOrCaseSql(BaseDocumentTypesSearch typeSearch, string chatCondition)
+    {
+      var notes = "select Chat.DossierId from Chat where Chat.[Type] = " + Bind("@noteChatType", (int)F2Chat.F2ChatTypes.Note) + " and " + chatCondition;
+      return DossierOrCaseSql(typeSearch, notes, notes);
+    }
+
+    string GetNoteParticipantSearchSQL() =>
+      NoteDossierOrCaseSql(BaseDocumentTypesSearch.DossiersAndCases, "Chat.id in (select chatId from chatParticipants where userDocId = " + Bind("@noteParticipantDocId", NoteParticipant.DocId) + ")");
+
+    string GetNoteTitleSearchSQL(BaseDocumentTypesSearch typeSearch) =>
+      NoteDossierOrCaseSql(typeSearch, "contains(Chat.title, " + Bind("@noteTitle", ContainsArgument(NoteTitle)) + ")");
+
+    /// <summary>
+    /// Uses the standalone form: the ids of notes with entries by every listed participant.
+    /// </summary>
+    string GetNoteEntryParticipantSearchSQL(BaseDocumentTypesSearch typeSearch, string intersect, string standalone)
+    {
+      for (int i = 0; i < NoteEntryParticipants.Count; i++)
+        Bind("@noteEntryParticipant" + i, NoteEntryParticipants[i].DocId);
+      return NoteDossierOrCaseSql(typeSearch, "Chat.id in (" + standalone + ")");
+    }
+
+    string GetNoteTextSearchSQL(BaseDocumentTypesSearch typeSearch) =>
+      NoteDossierOrCaseSql(typeSearch, "Chat.id in (select ChatEntry.chatId from ChatEntry where contains(*, " + Bind("@noteText", ContainsArgument(NoteText)) + "))");
+
+    /// <summary>
+    /// Passes the ids as one XML parameter: preSelect opens it, select reads the ids.
+    /// </summary>
+    void GenerateIdListAsXML(List<long> ids, string listTableName, string xmlHandleName, string parameterName, out string preSelect, out string select, out string idsAsXml)
+    {
+      PrivaVia.Database.Utility.GenerateIdListAsXML(ids, listTableName, xmlHandleName, parameterName, 100, out preSelect, out select, out idsAsXml);
+      Bind(parameterName, idsAsXml);
+    }
+
+    /// <summary>
+    /// Processes, neither finished nor cancelled, where one of the parties approves on the
+    /// current step or a later one; with secretariat, only approvers that a secretariat handles.
+    /// </summary>
+    string GetAprovalProcessesWhereUserIsApproverOnCurrentOrLaterStep(List<long> docIds, bool secretariat)
+    {
+      var prefix = secretariat ? "SecretariatOnTheWay" : "ApproverCurrentOrLaterStep";
+      GenerateIdListAsXML(docIds, prefix + "IdList", "@" + prefix + "IdXMLHandle", "@" + prefix + "IdsAsXml", out var preSelect, out var select, out var idsAsXml);
+      PreSelect += preSelect;
+      return @" AND F2Dossier.nodeid in (select ApprovalProcess.DossierNodeId from ApprovalProcess
+                                  join ApprovalStep currentStep on currentStep.Id = ApprovalProcess.CurrentStepId
+                                  join ApprovalStep on ApprovalStep.ApprovalProcessId = ApprovalProcess.Id and ApprovalStep.SequenceNumber >= currentStep.SequenceNumber
+                                  join Approver on Approver.ApprovalStepId = ApprovalStep.Id
+                                  join NodeParty on NodeParty.id = Approver.ApproverNodePartyId
+                                  where ApprovalProcess.FinishedDate is null and ApprovalProcess.CancelledDate is null
+                                    and NodeParty.docId in (" + select + ")" + (secretariat ? " and Approver.SecretariatId is not null" : "") + ")";
+    }
+
+    private string ExtensionSearchSql(string where, object value, string column, string parameterName, string nodeColumn)
+    {
+      if (value == null || value is string text && text.Length == 0)
+        return where;
+      var cond = value is string ? column + " like '%' + " + Bind(parameterName, value) + " + '%'" : column + " = " + Bind(parameterName, value);
+      return where + " and " + nodeColumn + " in (select NodeId from ExtensionSearchData where " + cond + ")";
+    }
+
+    string AddDossierExtensionSearchSql(string where, object value, string column, string parameterName) =>
+      ExtensionSearchSql(where, value, column, parameterName, "F2Dossier.nodeId");
+
+    string AddCaseExtensionSearchSql(string where, object value, string column, string parameterName) =>
+      ExtensionSearchSql(where, value, column, parameterName, "node.parentId");
+
+    /// <summary>
+    /// The constituents grouped by Index: one dictionary of key and value per searched element.
+    /// </summary>
+    private IEnumerable<Dictionary<string, string>> ExtensionDataConstituentDictionaries =>
+      (ExtensionDataConstituent ?? new List<ExtensionDataSearchableElementConstituent>()).GroupBy(c => c.Index).Select(g => g.ToDictionary(c => c.Key, c => c.Value));
+
+    /// <summary>
+    /// Each element matches extension data of the dossier or its case holding all of the
+    /// element's key/value pairs at one index.
+    /// </summary>
+    string AddExtensionDataConstituentSearchStrings(string where, IEnumerable<Dictionary<string, string>> elements)
+    {
+      int e = 0;
+      foreach (var element in elements)
+      {
+        var joins = element.Select((kv, k) =>
+          $" join ExtensionDataSearchableElementConstituent c{k} on c{k}.ExtensionData_id = ed.Id" + (k > 0 ? $" and c{k}.[Index] = c0.[Index]" : "") +
+          $" and c{k}.[Key] = " + Bind($"@constituent{e}Key{k}", kv.Key) + $" and c{k}.Value = " + Bind($"@constituent{e}Value{k}", kv.Value));
+        where += " and exists (select 1 from ExtensionData ed" + string.Concat(joins) + " where ed.NodeId in (node.id, node.parentId))";
+        e++;
+      }
+      return where;
+    }
+
+    /// <summary>
+    /// The criteria that WhereExpression does not write itself.
+    /// </summary>
+    string SecondaryFieldsWhereExpression(SqlCommand cmd, UserInfoBasic uinf, int? currentUserId)
+    {
+      var where = "";
+      if (KeywordIds != null && KeywordIds.Count > 0)
+      {
+        if (KeywordsJunctionOperator != null && KeywordsJunctionOperator.UsingAND)
+          for (int i = 0; i < KeywordIds.Count; i++)
+            where += DossierOrCaseSql(KeyWordTypeSearch, "select NodeId from KeyWord where KeyWordId = " + Bind("@KeywordIds" + i, KeywordIds[i]), "select NodeId from KeyWord where KeyWordId = @KeywordIds" + i);
+        else
+        {
+          var keywords = "select NodeId from KeyWord where KeyWordId in (" + BindList("@KeywordIds", KeywordIds) + ")";
+          where += DossierOrCaseSql(KeyWordTypeSearch, keywords, keywords);
+        }
+      }
+      if (AdvancedCaseKeywordIds != null && AdvancedCaseKeywordIds.Count > 0)
+        where += " and node.parentId in (select NodeId from KeyWord where KeyWordId in (" + BindList("@AdvancedCaseKeywordIds", AdvancedCaseKeywordIds) + "))";
+      if (ActionCodeIds != null && ActionCodeIds.Count > 0)
+        where += " and node.parentId in (select NodeId from ActionCode where EnumTypeItemId in (" + BindList("@ActionCodeIds", ActionCodeIds) + "))";
+      if (DisposalCodeIds != null && DisposalCodeIds.Count > 0)
+        where += " and node.parentId in (select NodeId from F2Case where DisposalCode in (" + BindList("@DisposalCodeIds", DisposalCodeIds) + "))";
+      if (DossierNodeIds != null && DossierNodeIds.Count > 0)
+      {
+        GenerateIdListAsXML(DossierNodeIds, "DossierNodeIdList", "@DossierNodeIdXMLHandle", "@DossierNodeIdsAsXml", out var preSelect, out var select, out var idsAsXml);
+        PreSelect += preSelect;
+        where += " and F2Dossier.nodeId in (" + select + ")";
+      }
+      if (!string.IsNullOrEmpty(CprNumber))
+        where += DossierOrCaseSql(CprNumberTypeSearch, "select NodeId from F2Dossier where CprNumber = " + Bind("@cprNumber", CprNumber), "select NodeId from F2Case where CprNumber = @cprNumber");
+      if (!string.IsNullOrEmpty(PreviousCaseNumber))
+        where += DossierOrCaseSql(PreviousCaseNumberTypeSearch, "select NodeId from F2Dossier where PreviousCaseNumber = " + Bind("@previousCaseNumber", PreviousCaseNumber), "select NodeId from F2Case where PreviousCaseNumber = @previousCaseNumber");
+      if (CaseFolderId.HasValue)
+        where += " and F2Dossier.CaseFolderId = " + Bind("@CaseFolderId", CaseFolderId);
+      where = AppendDateRange(where, "remindDate", RemindDateFrom, RemindDateTo, "F2Dossier.RemindDate");
+      where = AppendDateRange(where, "receivedDate", ReceivedDateFrom, ReceivedDateTo, "EsdhDossierBase.MailReceivedDate");
+      where = AppendDateRange(where, "createdDate", CreatedDate, CreatedDateTo,
+        CreatedSearchType == BaseDocumentTypesSearch.Cases ? "(select CreatedDate from EsdhCaseBase where EsdhCaseBase.NodeId = node.parentId)" : "EsdhDossierBase.CreatedDate");
+      if (CreatedBy != null && CreatedBy.Count > 0)
+        where += DossierOrCaseSql(CreatedBySearchType, "select NodeId from EsdhDossierBase where CreatedBy in (" + BindList("@CreatedBy", CreatedBy.Select(c => c.DocId)) + ")",
+          "select NodeId from EsdhCaseBase where CreatedBy in (" + string.Join(", ", CreatedBy.Select((c, i) => "@CreatedBy" + i)) + ")");
+      if (HasApprovalProcess)
+        where += " and F2Dossier.nodeId in (select DossierNodeId from ApprovalProcess)";
+      if (IsRequisition.HasValue)
+        where += " and F2Dossier.nodeId " + (IsRequisition.Value ? "" : "not ") + "in (select NodeId from Requisition)";
+      if (IsRequisitionCompleted.HasValue)
+        where += " and F2Dossier.nodeId " + (IsRequisitionCompleted.Value ? "" : "not ") + "in (select NodeId from Requisition where ExecutedDate is not null)";
+      if (Flags != null && Flags.Count > 0 || Flag.HasValue)
+        where += " and F2Dossier.nodeId in (select nodeId from UserDossierLocation where docId = " + (FlagLocation == FlagLocations.Unit ? "@organizationId" : "@userId") +
+                 " and flag in (" + BindList("@Flags", Flags != null && Flags.Count > 0 ? Flags : new List<int> { Flag.Value }) + "))";
+      where += PartiesSql("@InvolvedParties", InvolvedParties, InvolvedPartiesType, InvolvedPartiesLogicAnd != null && InvolvedPartiesLogicAnd.UsingAND, (int)PartyType.InvolvedParty);
+      where += PartiesSql("@AllInvolvedParties", AllInvolvedParties, AllInvolvedPartiesType, false);
+      where += PartiesSql("@SupplementaryUnits", SupplementaryUnits, SupplementaryUnitsTypeSearch, false, (int)PartyType.AdditionalUnit);
+      where += PartiesSql("@SupplementaryCaseWorkers", SupplementaryCaseWorkers, SupplementaryCaseWorkersTypeSearch, false, (int)PartyType.AdditionalCaseWorker);
+      where += PartiesSql("@CcReceivers", CcReceivers, BaseDocumentTypesSearch.Dossiers, false, (int)PartyType.CopyTo);
+      where += PartiesSql("@BccReceivers", BccReceivers, BaseDocumentTypesSearch.Dossiers, false, (int)PartyType.BCCReceiver);
+      return where;
+    }
+
+    private string AppendDateRange(string where, string name, NamedOrRegularDate from, NamedOrRegularDate to, string column)
+    {
+      var cond = PrivaVia.Database.Utility.CreateDateRangeCheck(name + "From", from, name + "To", to, column);
+      if (cond.Length == 0)
+        return where;
+      if (from?.DisplayValue != null) Bind("@" + name + "From", from.DisplayValue);
+      if (to?.DisplayValue != null) Bind("@" + name + "To", to.DisplayValue);
+      return where + " and " + cond;
+    }
+
+    /// <summary>
+    /// Parties of the given types (any type when none is given) on the dossier or its case; with
+    /// all, every listed party must be there.
+    /// </summary>
+    private string PartiesSql(string prefix, List<PersonOrUnit> parties, BaseDocumentTypesSearch typeSearch, bool all, params int[] partyTypes)
+    {
+      var defined = parties?.Where(p => !p.IsUndefined && p.DocId.HasValue).ToList();
+      if (defined == null || defined.Count == 0)
+        return "";
+      var types = partyTypes.Length == 0 ? "" : " and partyType in (" + BindList(prefix + "Type", partyTypes) + ")";
+      if (!all)
+      {
+        var nodeIds = "select nodeId from nodeParty where active = 1" + types + " and docId in (" + BindList(prefix, defined.Select(p => p.DocId)) + ")";
+        return DossierOrCaseSql(typeSearch, nodeIds, nodeIds);
+      }
+      return string.Concat(defined.Select((p, i) =>
+      {
+        var nodeIds = "select nodeId from nodeParty where active = 1" + types + " and docId = " + Bind(prefix + i, p.DocId);
+        return DossierOrCaseSql(typeSearch, nodeIds, nodeIds);
+      }));
+    }
+
+    /// <summary>
+    /// The filter row over a dossier list.
+    /// </summary>
+    string AddFilterWhereExpression(SqlCommand cmd, UserInfoBasic uinf, int? currentUserId)
+    {
+      var where = "";
+      if (!string.IsNullOrEmpty(DossierFilterTitle))
+        where += " and EsdhDossierBase.Title like " + Like("@filterTitle", DossierFilterTitle);
+      if (!string.IsNullOrEmpty(DossierFilterResponsible))
+        where += " and F2Dossier.nodeId in (select nodeId from nodeParty where active = 1 and partyType in (@caseWorkerPartyType, @responsibleUnitPartyType) and Name like " + Like("@filterResponsible", DossierFilterResponsible) + ")";
+      if (!string.IsNullOrEmpty(DossierFilterTo))
+        where += " and F2Dossier.nodeId in (select nodeId from nodeParty where active = 1 and partyType in (@receiverPartyType, @specificReceiverType) and Name like " + Like("@filterTo", DossierFilterTo) + ")";
+      if (!string.IsNullOrEmpty(DossierFilterFrom))
+        where += " and F2Dossier.nodeId in (select nodeId from nodeParty where active = 1 and partyType in (@senderPartyType, @specificSenderType) and Name like " + Like("@filterFrom", DossierFilterFrom) + ")";
+      if (DossierFilterDocumentNumber.HasValue)
+        where += " and F2Dossier.DocumentNumber = " + Bind("@filterDocumentNumber", DossierFilterDocumentNumber);
+      if (!string.IsNullOrEmpty(DossierFilterCreatedBy))
+        where += " and (select docTitle from doc where Id = EsdhDossierBase.CreatedBy) like " + Like("@filterCreatedBy", DossierFilterCreatedBy);
+      var created = PrivaVia.Database.Utility.CreateDateRangeCheck("filterCreatedDateFrom", DossierFilterCreatedDateFrom, "filterCreatedDateTo", DossierFilterCreatedDateTo, "EsdhDossierBase.CreatedDate");
+      if (created.Length > 0)
+      {
+        Bind("@filterCreatedDateFrom", DossierFilterCreatedDateFrom);
+        Bind("@filterCreatedDateTo", DossierFilterCreatedDateTo);
+        where += " and " + created;
+      }
+      if (DossierFilterArchived.HasValue)
+        where += " and F2Dossier.Archived = " + Bind("@filterArchived", DossierFilterArchived);
+      if (DossierFilterFlagId.HasValue)
+        where += " and F2Dossier.nodeId in (select nodeId from UserDossierLocation where docId = @userId and flag = " + Bind("@filterFlagId", DossierFilterFlagId) + ")";
+      if (DossierFilterIsUnread.HasValue)
+        where += " and " + (DossierFilterIsUnread.Value ? "" : "not ") + "exists (select 1 from F2DossierUnread where dossierId = node.id and docId = @userDocId and unread = 1)";
+      if (DossierFilterHasChatsNotes.HasValue)
+        where += " and " + (DossierFilterHasChatsNotes.Value ? "" : "not ") + "exists (select 1 from Chat where Chat.DossierId = F2Dossier.nodeId)";
+      if (DossierFilterHasDocuments.HasValue)
+        where += " and " + (DossierFilterHasDocuments.Value ? "" : "not ") + "exists (select 1 from Documents join Node docNode on docNode.id = Documents.NodeId where docNode.ParentId = F2Dossier.nodeId and Documents.Active = 1)";
+      if (!string.IsNullOrEmpty(DossierFilterCase))
+        where += " and node.parentId in (select F2Case.NodeId from F2Case join EsdhCaseBase on EsdhCaseBase.NodeId = F2Case.NodeId where F2Case.F2CaseNumber like " + Like("@filterCase", DossierFilterCase) + " or EsdhCaseBase.Title like @filterCase)";
+      if (!string.IsNullOrEmpty(DossierFilterAllFields))
+        where += " and (EsdhDossierBase.Title like " + Like("@filterAllFields", DossierFilterAllFields) +
+                 " or F2Dossier.nodeId in (select nodeId from nodeParty where active = 1 and Name like @filterAllFields))";
+      return where;
+    }
+
+    private string Like(string name, string text) => Bind(name, "%" + ExtendedSearchExpression.FixSentenceForLikeOperator(text) + "%");
+
+    /// <summary>
+    /// Binds the values of the parameters that the last WhereExpression named. A parameter the
+    /// command holds already, such as one the server bound, gets the value instead of a second
+    /// entry.
+    /// </summary>
+    public override void SetBindVariables(SqlCommand cmd, UserInfoBasic uinf, int? currentUserId)
+    {
+      base.SetBindVariables(cmd, uinf, currentUserId);
+      void Set(string name, object value)
+      {
+        if (cmd.Parameters.Contains(name))
+          cmd.Parameters[name].Value = value ?? DBNull.Value;
+        else
+          cmd.Parameters.AddWithValue(name, value ?? DBNull.Value);
+      }
+
+      Set("@responsibleUnitPartyType", (int)PartyType.ResponsibleUnit);
+      Set("@caseWorkerPartyType", (int)PartyType.CaseWorker);
+      Set("@senderPartyType", (int)PartyType.Sender);
+      Set("@specificSenderType", (int)PartyType.SpecificSender);
+      Set("@receiverPartyType", (int)PartyType.Receiver);
+      Set("@specificReceiverType", (int)PartyType.SpecificReceiver);
+      Set("@ccReceiverPartyType", (int)PartyType.CopyTo);
+      Set("@receiverRegistrationPartyType", (int)PartyType.ReceiverRegistration);
+      Set("@approverPartyType", (int)PartyType.Approver);
+      Set("@infoRecipientPartyType", (int)PartyType.ApprovalInfoRecipient);
+      Set("@chatParticipantType", (int)PartyType.ChatParticipant);
+      Set("@userDocId", currentUserId);
+      Set("@dossierUnreadDocId", currentUserId);
+
+      if (!string.IsNullOrEmpty(Content) && new ExtendedSearchExpression(Content).SearchString.Length > 0)
+        Set("@ContainsExpr", ContainsArgument(Content));
+      if (!string.IsNullOrEmpty(Title) && !Title.Trim().Equals(_("Undefined")) && new ExtendedSearchExpression(Title).SearchString.Length > 0)
+        Set("@title", ContainsArgument(Title));
+      foreach (var range in new[] { ("letterDate", LetterDateFrom, LetterDateTo), ("closedDate", ClosedDateFrom, ClosedDateTo),
+        ("approvalDeadLine", ApprovalProcessDeadLineFrom, ApprovalProcessDeadLineTo), ("approvalFinishedDate", ApprovalProcessFinishedDateFrom, ApprovalProcessFinishedDateTo),
+        ("approvalStepDeadline", ApprovalProcessStepDeadLineFrom, ApprovalProcessStepDeadLineTo), ("approvalStartDate", ApprovalProcessStartDateFrom, ApprovalProcessStartDateTo),
+        ("deadLine", DeadLineFrom, DeadLineTo) })
+      {
+        if (range.Item2?.DisplayValue != null) Set("@" + range.Item1 + "From", range.Item2.DisplayValue);
+        if (range.Item3?.DisplayValue != null) Set("@" + range.Item1 + "To", range.Item3.DisplayValue);
+      }
+      if (Status != StatusTypesSearch.DontCare)
+        Set("@status", (int)Status);
+      Set("@DocumentAccess", DocumentAccessType);
+
+      var responsibles = ApprovalProcessResponsible != null && ApprovalProcessResponsible.Count > 0 ? ApprovalProcessResponsible : Responsibles;
+      for (int i = 0; i < (responsibles?.Count ?? 0); i++)
+        if (!responsibles[i].IsUndefined)
+          Set("@Responsibles" + i, responsibles[i].DocId);
+      if (DocumentType != DocumentTypesSearch.DontCare && DocumentType != DocumentTypesSearch.Undefined)
+        Set("@documentType", (int)DocumentType);
+      if (AccessType != AccessTypesSearch.DontCare && AccessType != AccessTypesSearch.Undefined)
+        Set("@accessType", (int)AccessType);
+      for (int i = 0; i < From.Count; i++) Set("@From" + i, From[i].DocId);
+      for (int i = 0; i < FromEmails.Count; i++) Set("@FromEmails" + i, FromEmails[i]);
+      for (int i = 0; i < To.Count; i++) Set("@To" + i, To[i].DocId);
+      for (int i = 0; i < ToEmails.Count; i++) Set("@ToEmails" + i, ToEmails[i]);
+      if (!string.IsNullOrEmpty(CaseNumber))
+        Set("@F2CaseNumber", CaseNumber.Trim());
+      if (DocumentNumber.HasValue)
+        Set("@documentNumber", DocumentNumber);
+      if (DossierNumber != null && !DossierNumber.Undefined)
+        Set("@F2DossierNumber", DossierNumber.Id);
+      if (Archived != YesNoDontCareType.DontCare)
+        Set("@archived", Archived == YesNoDontCareType.Yes);
+      if (Receiver != null)
+        Set("@receiverDocId", Receiver.DocId);
+      if (HasEndorsement && !string.IsNullOrEmpty(EndorsementText) && new ExtendedSearchExpression(EndorsementText).SearchString.Length > 0)
+        Set("@endorsementText", ContainsArgument(EndorsementText));
+      if (HasChat)
+      {
+        if (ChatParticipant != null)
+          Set("@chatParticipantDocId", ChatParticipant.DocId);
+        if (!string.IsNullOrEmpty(ChatTitle) && new ExtendedSearchExpression(ChatTitle).SearchString.Length > 0)
+          Set("@chatTitle", ContainsArgument(ChatTitle));
+        if (!string.IsNullOrEmpty(ChatText) && new ExtendedSearchExpression(ChatText).SearchString.Length > 0)
+          Set("@chatText", ContainsArgument(ChatText));
+        for (int i = 0; i < (ChatEntryParticipants?.Count ?? 0); i++)
+          Set("@ChatEntryParticipant" + i, ChatEntryParticipants[i].DocId);
+      }
+      if (ApprovalProcessType.HasValue)
+        Set("@approvalProcessType", ApprovalProcessType);
+      Set("@revisingApprovalStatus", (byte)ApprovalStatus.Revising);
+      Set("@nextReturnProgress", (byte)ReturnProgressEnum.Next);
+      Set("@allReturnProgress", (byte)ReturnProgressEnum.All);
+      Set("@meReturnProgress", (byte)ReturnProgressEnum.Me);
+      Set("@approvalinforecipientUserId", ApprovalProcessInfoRecipientDocId ?? currentUserId);
+      if (ApprovalProcessSearchFromDate.HasValue && ApprovalProcessSearchStaffId.HasValue)
+      {
+        Set("@ApprovalProcessSearchFromDate", ApprovalProcessSearchFromDate);
+        Set("@ApprovalProcessSearchStaffId", ApprovalProcessSearchStaffId);
+      }
+      if (ExchangeEntryId != null)
+        Set("@exchangeEntryId", ExchangeEntryId);
+      if (!string.IsNullOrWhiteSpace(TaskGuideKey))
+        Set("@TaskGuideKey", TaskGuideKey);
+      if (ProgressCode?.Id != null)
+        Set("@ProgressCodeId", ProgressCode.Id);
+      if (ActiveNodeId.HasValue)
+        Set("@ActiveNodeId", ActiveNodeId);
+      if (AccessRestriction != null)
+        Set("@AccessRestrictionDocId", AccessRestriction.Id);
+      if (FolderNodeId.HasValue)
+        Set("@FolderNodeId", FolderNodeId);
+      if (LinkCreated.HasValue)
+        Set("@LinkCreated", LinkCreated);
+      if (LastUpdated.HasValue)
+        Set("@DossierLastUpdated", LastUpdated);
+      if (BucketId.HasValue)
+        Set("@BucketId", BucketId);
+      if (SecretariatDocId.HasValue)
+      {
+        Set("@SecretariatDocId", SecretariatDocId);
+        Set("@SecretariatLocation", (int)SecretariatSearchType);
+      }
+      foreach (var value in _bindValues)
+        Set(value.Key, value.Value);
+    }
+
+    public static F2DossierSearchArguments Empty() => new F2DossierSearchArguments();
+
+    public static F2DossierSearchArguments ConstructEmpty(StandardSearch standardSearch) => new F2DossierSearchArguments { StandardSearch = standardSearch };
+
+    /// <summary>
+    /// Puts SQL ahead of what PreSelect holds, for statements the outer query must run first.
+    /// </summary>
+    public void PrependToPreSelect(string sql) => PreSelect = sql + PreSelect;
     #endregion
   }
 }

@@ -283,6 +283,9 @@ namespace PrivaVia.Product.F2.Common
         public string DossierFilterCase { get; set; }
         public long? SecretariatDocId { get; set; }
         public SecretariatSearchEnum SecretariatSearchType { get; set; }
+        public SecretariatActorTypeSearchEnum SecretariatActorType { get; set; }
+        public string ExchangeEntryId { get; set; }
+        public bool SearchOnlyMyArchive { get; set; }
 
         public ISearchArguments Copy() => new F2DossierSearchArguments(this);
 

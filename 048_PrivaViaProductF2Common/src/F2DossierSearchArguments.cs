@@ -385,6 +385,9 @@ namespace PrivaVia.Product.F2.Common
 
             SecretariatDocId = e.SecretariatDocId;
             SecretariatSearchType = e.SecretariatSearchType;
+            SecretariatActorType = e.SecretariatActorType;
+            ExchangeEntryId = e.ExchangeEntryId;
+            SearchOnlyMyArchive = e.SearchOnlyMyArchive;
         }
     }
 }

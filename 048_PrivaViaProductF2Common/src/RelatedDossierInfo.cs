@@ -99,7 +99,7 @@ namespace PrivaVia.Product.F2.Common
 		/// </summary>
 		public static RelatedDossierInfo BuildFromDossier(F2Dossier dossier)
 		{
-			return new RelatedDossierInfo(RelatedDossierType.None,
+			return new RelatedDossierInfo(RelatedDossierType.GivenDossier,
 										RelatedDossierLineType.Dossier,
 										dossier.NodeId,
 										dossier.DossierDocumentId,

@@ -73,10 +73,10 @@ public class DigitalMailDispatchArgs : SendWithCheckArgs
     }
 
     /// <summary>
-    /// Returns true for Document, AttachedDossierDocument and DossierMetadataDescription types.
+    /// Returns true for DossierDocument, AttachedDossierDocument and DossierMetadataDescription types.
     /// </summary>
     public static bool IsLegalDigitalMailAttachmentType(Document d)
     {
-        return !(d.F2DocumentType != F2DocumentType.Document && d.F2DocumentType != F2DocumentType.AttachedDossierDocument) || d.F2DocumentType == F2DocumentType.DossierMetadataDescription;
+        return !(d.F2DocumentType != F2DocumentType.DossierDocument && d.F2DocumentType != F2DocumentType.AttachedDossierDocument) || d.F2DocumentType == F2DocumentType.DossierMetadataDescription;
     }
 }

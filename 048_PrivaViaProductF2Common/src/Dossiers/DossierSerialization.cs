@@ -12,7 +12,7 @@ namespace PrivaVia.Product.F2.Common.Dossiers
         /// </summary>
         public static RuntimeTypeModel GetSerializer()
         {
-            var serializer = RuntimeTypeModel.Create(nameof(GetSerializer));
+            var serializer = RuntimeTypeModel.Create();
 
             serializer.Add(typeof(GenericBase), true);
             serializer.Add(typeof(NodeBase), true);

@@ -42,7 +42,7 @@ namespace PrivaVia.Product.F2.Common.Dossiers
         public string SentOnBehalfOfEmailAddress { get; private set; }
 
         /// <summary>
-        /// Lazily yields "Title + FileExtension" for Standard and DossierMetadataDescription
+        /// Lazily yields "Title + FileExtension" for None (plain) and DossierMetadataDescription
         /// documents only, and yields nothing when no document list was given.
         /// </summary>
         public IEnumerable<string> Attachments
@@ -53,7 +53,7 @@ namespace PrivaVia.Product.F2.Common.Dossiers
                 {
                     foreach (var document in _documents)
                     {
-                        if (document.F2DocumentType == F2DocumentType.Standard ||
+                        if (document.F2DocumentType == F2DocumentType.None ||
                             document.F2DocumentType == F2DocumentType.DossierMetadataDescription)
                         {
                             yield return document.Title + document.FileExtension;

@@ -25,7 +25,7 @@ namespace PrivaVia.Product.F2.Common.F2Subscriptions
             var dto = new ApprovalProcessSubscriberNotificationItemDTO()
             {
                 SubscriptionId = Id,
-                DocId = (long)Subscriber.DocId,
+                DocId = (int)Subscriber.DocId,
                 DisplayTitle = Subscriber.DisplayTitle,
                 NotificationTypes = SubscriptionType,
 

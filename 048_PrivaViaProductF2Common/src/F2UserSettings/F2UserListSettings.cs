@@ -36,8 +36,8 @@ namespace PrivaVia.Product.F2.Common.F2UserSettings
         {
             ResultType = SearchResultType.Dossiers;
             PreviewVisible = true;
-            PreviewOrientation = PrivaViaOrientation.Above;
-            CaseGridOrientation = PrivaViaOrientation.Beside;
+            PreviewOrientation = PrivaViaOrientation.Horizontal;
+            CaseGridOrientation = PrivaViaOrientation.Vertical;
             ShowSearchFields = false;
             LastUpdated = DateTime.MinValue;
         }

@@ -285,7 +285,7 @@ namespace PrivaVia.Product.F2.Common.F2UserSettings
 		/// <summary>
 		/// Localization shorthand that is shared by every instance of the class.
 		/// </summary>
-		protected static LocalizeFormatDelegate _ = F2Constants.T.T;
+		protected static LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
 		/// <summary>
 		/// This method implements the default values of the properties. This method is normally called from the 

@@ -21,7 +21,7 @@ namespace PrivaVia.Product.F2.Common.F2UserSettings
         public NoResultTypePreviewSettings()
         {
             PreviewVisible = true;
-            PreviewOrientation = PrivaViaOrientation.Bottom;
+            PreviewOrientation = PrivaViaOrientation.Horizontal;
             PreviewWidth = F2UserSettingsDefaultSizes.PreviewWidth;
             PreviewHeight = F2UserSettingsDefaultSizes.PreviewHeight;
         }

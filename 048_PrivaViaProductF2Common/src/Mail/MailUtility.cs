@@ -50,7 +50,7 @@ namespace PrivaVia.Product.F2.Common.Mail
       {
          // Only the listed dossier types allow reply or forward. Any other type gives a failure
          // result with this message.
-         if (receivedDossier.DossierType != DossierTypes.Normal 
+         if (receivedDossier.DossierType != DossierTypes.DraftDossier 
              && receivedDossier.DossierType != DossierTypes.ReceivedMail 
              && receivedDossier.DossierType != DossierTypes.SendMail 
              && receivedDossier.DossierType != DossierTypes.LockedDossier

@@ -27,7 +27,7 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         /// </summary>
         public AgendaItem(AgendaItem copyFrom)
         {
-            this.CopyAllUsingIL(copyFrom);
+            CopyAllUsingIL(this, copyFrom);
         }
 
         [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]

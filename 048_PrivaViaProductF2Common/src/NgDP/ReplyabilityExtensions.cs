@@ -15,6 +15,6 @@ namespace PrivaVia.Product.F2.Common.NgDP
         public static Replyability ToReplyability(this bool canReply)
             => canReply
                 ? Replyability.IsReplyable
-                : Replyability.NotReplyable;
+                : Replyability.IsNotReplyable;
     }
 }

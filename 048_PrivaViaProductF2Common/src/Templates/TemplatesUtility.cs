@@ -19,6 +19,6 @@ public class TemplatesUtility
     /// </summary>
     public static bool DocumentTemplateSearchMatch(string title, string externalId, string fileExtension, string toCheck)
     {
-        return Utility.ContainsIgnoreCase(title, toCheck) || Utility.ContainsIgnoreCase(externalId, toCheck) || Utility.ContainsIgnoreCase(fileExtension, toCheck);
+        return StringUtility.Utility.ContainsIgnoreCase(title, toCheck) || StringUtility.Utility.ContainsIgnoreCase(externalId, toCheck) || StringUtility.Utility.ContainsIgnoreCase(fileExtension, toCheck);
     }
 }
