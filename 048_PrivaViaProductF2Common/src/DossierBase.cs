@@ -38,11 +38,18 @@ namespace PrivaVia.Product.F2.Common
         public string CreatedByUserName { get; set; }
 
         [NonUIProperty]
+        public DateTime CreatedDate { get; set; }
+
+        [NonUIProperty]
         public DateTime LastUpdated { get; set; }
 
         [Mapping(ColumnName = "LastUpdatedBy")]
         [NonUIProperty]
         public int LastUpdatedByUserId { get; set; }
+
+        [Mapping(Field.Derived, Sql = "isnull((select docTitle from [user] where userId=EsdhDossierBase.LastUpdatedBy), '')")]
+        [NonUIProperty]
+        public string LastUpdatedByUserName { get; set; }
 
         [Mapping(Field.Ignored)]
         [NonUIProperty]
