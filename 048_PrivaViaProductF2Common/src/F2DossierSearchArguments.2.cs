@@ -1448,7 +1448,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
     /// Name of the table-valued SQL function that the content search reads ids from; it takes the
     /// contains expression and the user's doc id.
     /// </summary>
-    public string ContentFieldsSearchFunction { get; set; } = "dbo.F2ContentFieldsSearch";
+    string ContentFieldsSearchFunction => "dbo.F2ContentFieldsSearch";
 
     const string ResponsibleUnitsParamName = "@ResponsibleUnits";
 
@@ -1456,7 +1456,6 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
     /// The values of the parameters the WHERE pieces written below name; WhereExpression fills
     /// it and SetBindVariables binds it. The XML id lists go in here too.
     /// </summary>
-    [NonSerialized, XmlIgnore]
     private Dictionary<string, object> _bindValues = new Dictionary<string, object>();
     private string _approvalProcessApproverIdsAsXml;
     private string _approvalProcessInfoRecipientsIdsAsXml;
@@ -1723,8 +1722,10 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
           "select NodeId from EsdhCaseBase where CreatedBy in (" + string.Join(", ", CreatedBy.Select((c, i) => "@CreatedBy" + i)) + ")");
       if (HasApprovalProcess)
         where += " and F2Dossier.nodeId in (select DossierNodeId from ApprovalProcess)";
-      if (IsRequisition.HasValue)
-        where += " and F2Dossier.nodeId " + (IsRequisition.Value ? "" : "not ") + "in (select NodeId from Requisition)";
+      // Requisitions only when true; false leaves requisition dossiers in, as the requisition
+      // list that joins Requisition itself sets it.
+      if (IsRequisition == true)
+        where += " and F2Dossier.nodeId in (select NodeId from Requisition)";
       if (IsRequisitionCompleted.HasValue)
         where += " and F2Dossier.nodeId " + (IsRequisitionCompleted.Value ? "" : "not ") + "in (select NodeId from Requisition where ExecutedDate is not null)";
       if (Flags != null && Flags.Count > 0 || Flag.HasValue)
@@ -1934,6 +1935,77 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
       }
       foreach (var value in _bindValues)
         Set(value.Key, value.Value);
+    }
+
+    /// <summary>
+    /// The requisition criteria, on the Requisition row that the caller's query reads; the values
+    /// are bound on cmd.
+    /// </summary>
+    public string F2RequisitonWhereSql(SqlCommand cmd, int currentUserId, UserInfoBasic uinf)
+    {
+      var sql = "1=1";
+      void Party(PersonOrUnit party, string column, string name)
+      {
+        if (party == null || party.IsUndefined || !party.DocId.HasValue)
+          return;
+        sql += $" and (Requisition.{column}DocId = {name} or Requisition.{column}MembershipId in {EmployeesInOrg(name)})";
+        cmd.Parameters.AddWithValue(name, party.DocId.Value);
+      }
+      void Units(List<ResponsibleUnitOrMyUnit> units, string column, string name)
+      {
+        var docIds = units?.Where(u => u.DocId.HasValue).Select(u => u.DocId.Value).ToList();
+        if (docIds == null || docIds.Count == 0)
+          return;
+        var list = "(" + string.Join(", ", docIds.Select((d, i) => name + i)) + ")";
+        sql += $" and (Requisition.{column}DocId in {list} or Requisition.{column}MembershipId in {EmployeesInOrgList(list)})";
+        for (int i = 0; i < docIds.Count; i++)
+          cmd.Parameters.AddWithValue(name + i, docIds[i]);
+      }
+      void Dates(NamedOrRegularDate from, NamedOrRegularDate to, string column, string name)
+      {
+        var cond = PrivaVia.Database.Utility.CreateDateRangeCheck(name + "From", from, name + "To", to, "Requisition." + column);
+        if (cond.Length == 0)
+          return;
+        sql += " and " + cond;
+        if (from?.DisplayValue != null) cmd.Parameters.AddWithValue("@" + name + "From", from.DisplayValue);
+        if (to?.DisplayValue != null) cmd.Parameters.AddWithValue("@" + name + "To", to.DisplayValue);
+      }
+
+      Party(RequisitionCreator, "CreatedBy", "@requisitionCreator");
+      Party(RequisitionCreatedByUnit, "CreatedBy", "@requisitionCreatedByUnit");
+      Party(RequisitionReceiver, "Receiver", "@requisitionReceiver");
+      Party(RequisitionExecutor, "Executor", "@requisitionExecutor");
+      Party(RequisitionPerformer, "ExecutedBy", "@requisitionPerformer");
+      Party(RequisitionReturnTo, "ReturnTo", "@requisitionReturnTo");
+      Units(RequisitionCreatorUnits, "CreatedBy", "@requisitionCreatorUnits");
+      Units(RequisitionReceiverUnits, "Receiver", "@requisitionReceiverUnits");
+      Dates(RequisitionFromDeadLine, RequisitionToDeadLine, "Deadline", "requisitionDeadline");
+      Dates(RequisitionFromInternalDeadline, RequisitionToInternalDeadline, "InternalDeadline", "requisitionInternalDeadline");
+      if (!string.IsNullOrEmpty(RequisitionText))
+      {
+        sql += " and Requisition.Description like @requisitionText";
+        cmd.Parameters.AddWithValue("@requisitionText", "%" + ExtendedSearchExpression.FixSentenceForLikeOperator(RequisitionText) + "%");
+      }
+      if (long.TryParse(RequisitionNumber?.Trim(), out var requisitionId))
+      {
+        sql += " and Requisition.Id = @requisitionNumber";
+        cmd.Parameters.AddWithValue("@requisitionNumber", requisitionId);
+      }
+      if (IsRequisitionPerformed.HasValue)
+        sql += " and Requisition.ExecutedDate is " + (IsRequisitionPerformed.Value ? "not " : "") + "null";
+      switch (RequisitionStatus)
+      {
+        case Requisitions.RequisitionStatusTypes.Created: sql += " and Requisition.SentDate is null"; break;
+        case Requisitions.RequisitionStatusTypes.Sent: sql += " and Requisition.SentDate is not null"; break;
+        case Requisitions.RequisitionStatusTypes.EditedAfterSent: sql += " and Requisition.EditedAfterSentDate is not null"; break;
+        case Requisitions.RequisitionStatusTypes.Retracted: sql += " and Requisition.RetractedDate is not null"; break;
+        case Requisitions.RequisitionStatusTypes.Accepted: sql += " and Requisition.SeenDate is not null"; break;
+        case Requisitions.RequisitionStatusTypes.Executed: sql += " and Requisition.ExecutedDate is not null"; break;
+        case Requisitions.RequisitionStatusTypes.Assessed: sql += " and Requisition.AssessedDate is not null"; break;
+        case Requisitions.RequisitionStatusTypes.Approved: sql += " and Requisition.Approved = 1"; break;
+        case Requisitions.RequisitionStatusTypes.Rejected: sql += " and Requisition.RejectedDate is not null"; break;
+      }
+      return sql;
     }
 
     public static F2DossierSearchArguments Empty() => new F2DossierSearchArguments();
