@@ -15,6 +15,8 @@ using PrivaVia.Castle;
 using Castle.MicroKernel.Registration;
 using PrivaVia.F2.UIRules;
 using PrivaVia.Product.F2.Common.ApprovalProcess.Versions;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
 
 namespace PrivaVia.Product.F2.Common
 {
@@ -2006,6 +2008,48 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
         case Requisitions.RequisitionStatusTypes.Rejected: sql += " and Requisition.RejectedDate is not null"; break;
       }
       return sql;
+    }
+
+    /// <summary>
+    /// Names the search in the performance log.
+    /// </summary>
+    public string DisplayName => StandardSearch.ToString();
+
+    /// <summary>
+    /// The full-text service can answer the search alone when free text is its only criterion
+    /// besides the standard search, which is all that is carried over to the SQL search.
+    /// </summary>
+    public bool IsValidCSearchArgument() =>
+      !string.IsNullOrWhiteSpace(AllFields) && !new F2DossierSearchArguments(this) { AllFields = null, StandardSearch = Empty().StandardSearch }.HasActiveFilter();
+
+    public string ToCSearchSearchString() => AllFields.Trim();
+
+    /// <summary>
+    /// "Name: value" for every criterion that differs from a new, empty search, one a line; the
+    /// extension fields are named by the title of the column mapped to them.
+    /// </summary>
+    public string LogDescription(ClientExtensionSearchDataMapping mapping)
+    {
+      var empty = Empty();
+      var lines = new List<string>();
+      foreach (var property in GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
+      {
+        var value = JsonConvert.SerializeObject(property.GetValue(this));
+        if (value != JsonConvert.SerializeObject(property.GetValue(empty)))
+          lines.Add(ExtensionFieldTitle(mapping, property.Name) + ": " + value);
+      }
+      return string.Join(Environment.NewLine, lines);
+    }
+
+    private static string ExtensionFieldTitle(ClientExtensionSearchDataMapping mapping, string propertyName)
+    {
+      var match = Regex.Match(propertyName, @"^(Case)?(Text|Bool)(\d\d)$");
+      if (!match.Success || mapping == null)
+        return propertyName;
+      var columns = match.Groups[1].Success ? mapping.CaseMappings : mapping.DossierMappings;
+      var type = match.Groups[2].Value == "Text" ? ExtensionSearchFieldReference.FieldTypeEnum.String : ExtensionSearchFieldReference.FieldTypeEnum.Bool;
+      var number = int.Parse(match.Groups[3].Value);
+      return columns?.FirstOrDefault(c => c.FieldReference != null && c.FieldReference.FieldType == type && c.FieldReference.FieldNumber == number)?.Title ?? propertyName;
     }
 
     public static F2DossierSearchArguments Empty() => new F2DossierSearchArguments();
