@@ -72,7 +72,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 }
 
                 var esdhUserInfo = GetActiveEsdhUserInfoOrThrow(userInfo.UserName);
-                DomainEvents.Raise(new UserLoggedInDomainEvent(esdhUserInfo));
+                PrivaVia.Utility.DomainEvents.Raise(new UserLoggedInDomainEvent(esdhUserInfo));
 
                 return esdhUserInfo;
             }
@@ -209,7 +209,7 @@ namespace PrivaVia.Cabinet.Server.Server
             logger.DebugFormat("Accepting password login for {0} without checking...", userinfo.Login);
             logger.Debug("!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
 
-            DomainEvents.Raise(new UserLoggedInDomainEvent(userinfo));
+            PrivaVia.Utility.DomainEvents.Raise(new UserLoggedInDomainEvent(userinfo));
 
             return userinfo;
         }

@@ -334,7 +334,7 @@ values(
 
             // The event is raised even when the insert was skipped because the row already
             // existed.
-            DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent { DocumentKey = documentKey });
+            PrivaVia.Utility.DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent { DocumentKey = documentKey });
         }
 
         public static void DocumentEditEnd(string documentKey, UserInfo userinfo)
@@ -367,7 +367,7 @@ values(
 
             db.ExecuteNonQuery(sqlCommand);
 
-            DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent { DocumentKey = documentKey });
+            PrivaVia.Utility.DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent { DocumentKey = documentKey });
         }
 
         /// <summary>
@@ -383,7 +383,7 @@ values(
             sqlCommand.Parameters.Add("@nodeId", System.Data.SqlDbType.BigInt).Value = nodeId;
             dbl.ExecuteNonQuery(sqlCommand);
 
-            DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent { NodeId = nodeId});
+            PrivaVia.Utility.DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent { NodeId = nodeId});
         }
 
         public static void ClearEditKeysWithSpecialization(string documentKey, EditorSpecializationEnum specialization)
@@ -400,7 +400,7 @@ values(
             sqlCommand.Parameters.Add("@editorSpecialization", System.Data.SqlDbType.Int, 4).Value = specialization;
             db.ExecuteNonQuery(sqlCommand);
 
-            DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent {DocumentKey = documentKey});
+            PrivaVia.Utility.DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent {DocumentKey = documentKey});
         }
 
 
@@ -419,7 +419,7 @@ values(
             sqlCommand.Parameters.Add("@documentKey", System.Data.SqlDbType.VarChar, 50).Value = documentKey;
             db.ExecuteNonQuery(sqlCommand);
 
-            DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent { DocumentKey = documentKey });
+            PrivaVia.Utility.DomainEvents.Raise(new DocumentEditorsUpdatedDomainEvent { DocumentKey = documentKey });
         }
 
         public static bool VerifyDocumentKeyIsOwnedByUser(string documentKey, UserInfo uinf)

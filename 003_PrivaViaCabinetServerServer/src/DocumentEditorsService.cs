@@ -79,7 +79,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			var affectedStaffIds = GetAllDocumentEditors(nodeId).Select(editor => editor.UserId).ToList();
 			// The event is raised before the records are removed, so handlers still see the
 			// editors as present.
-			DomainEvents.Raise(new DocumentEditorsTerminatedDomainEvent
+			PrivaVia.Utility.DomainEvents.Raise(new DocumentEditorsTerminatedDomainEvent
 			{
 				NodeId = nodeId,
 				AffectedStaffIds = affectedStaffIds
@@ -97,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			// Same order as ClearDocumentEditors, but the log entry takes only the node id, so no
 			// document lookup is done.
 			var affectedStaffIds = GetAllDocumentEditors(nodeId).Select(editor => editor.UserId).ToList();
-			DomainEvents.Raise(new DocumentEditorsTerminatedDomainEvent
+			PrivaVia.Utility.DomainEvents.Raise(new DocumentEditorsTerminatedDomainEvent
 			{
 				NodeId = nodeId,
 				AffectedStaffIds = affectedStaffIds

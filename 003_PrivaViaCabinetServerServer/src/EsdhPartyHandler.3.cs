@@ -320,7 +320,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 partyChanged = true;
                 // The change event is raised before the new party row is created, with updateCase
                 // passed through so the receiver can decide whether to touch the case.
-                DomainEvents.Raise(new CasePartyChangedDomainEvent(userInfo, caseNodeId, updateCase));
+                PrivaVia.Utility.DomainEvents.Raise(new CasePartyChangedDomainEvent(userInfo, caseNodeId, updateCase));
                 return CreateCaseParty(caseNodeId, party, userInfo);
             }
 
@@ -342,7 +342,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 }
                 // This event is raised for both the replace and the in-place update, but
                 // partyChanged is set true only on replacement.
-                DomainEvents.Raise(new CasePartyChangedDomainEvent(userInfo, caseNodeId, updateCase));
+                PrivaVia.Utility.DomainEvents.Raise(new CasePartyChangedDomainEvent(userInfo, caseNodeId, updateCase));
             }
             // An equal party returns the caller's object unchanged; no write and no event happen.
             return party;
@@ -469,7 +469,7 @@ namespace PrivaVia.Cabinet.Server.Server
             // One event covers the whole batch rather than one event per party.
             if (obsoleteParties.Any() || partiesToBeSet.Any())
             {
-                DomainEvents.Raise(new CasePartyChangedDomainEvent(userInfo, caseNodeId, updateCase));
+                PrivaVia.Utility.DomainEvents.Raise(new CasePartyChangedDomainEvent(userInfo, caseNodeId, updateCase));
             }
 
             return true;

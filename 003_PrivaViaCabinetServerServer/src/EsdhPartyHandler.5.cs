@@ -93,7 +93,7 @@ namespace PrivaVia.Cabinet.Server.Server {
                 }
             }
 
-            DomainEvents.Raise(new Dossier.DomainEvents.DossierModifiedDomainEvent(uinf, dossier.NodeId));
+            PrivaVia.Utility.DomainEvents.Raise(new Dossier.DomainEvents.DossierModifiedDomainEvent(uinf, dossier.NodeId));
         }
         /// <summary>
         /// Looks up a user's chat-participant party on a node. It returns null when there is none.
@@ -298,7 +298,7 @@ namespace PrivaVia.Cabinet.Server.Server {
                 } else {
                     InternalUpdateNodeParty(dossier, receiverRegistration, uinf);
                 }
-                DomainEvents.Raise(new ReceiverRegistrationUpdatedDomainEvent(uinf, receiverRegistration));
+                PrivaVia.Utility.DomainEvents.Raise(new ReceiverRegistrationUpdatedDomainEvent(uinf, receiverRegistration));
             }
         }
         /// <summary>
@@ -317,7 +317,7 @@ namespace PrivaVia.Cabinet.Server.Server {
 
                 InternalUpdateNodeParty(dossier, receiverRegistration, uinf);
 
-                DomainEvents.Raise(new ReceiverRegistrationUpdatedDomainEvent(uinf, receiverRegistration));
+                PrivaVia.Utility.DomainEvents.Raise(new ReceiverRegistrationUpdatedDomainEvent(uinf, receiverRegistration));
             }
         }
         /// <summary>

@@ -320,7 +320,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			{
 				nodeParty.DossierRead = true;
 				InternalUpdateNodeParty( dossier, nodeParty, uinf );
-				DomainEvents.Raise( new DossierModifiedDomainEvent( uinf, dossier.NodeId ) );
+				PrivaVia.Utility.DomainEvents.Raise( new DossierModifiedDomainEvent( uinf, dossier.NodeId ) );
 				return true;
 			}
 
@@ -355,7 +355,7 @@ namespace PrivaVia.Cabinet.Server.Server
 				nodeParty.DossierRead = false;
 				nodeParty.DossierReadDate = null;
 				InternalUpdateNodeParty( dossier, nodeParty, uinf );
-				DomainEvents.Raise( new DossierModifiedDomainEvent( uinf, dossier.NodeId ) );
+				PrivaVia.Utility.DomainEvents.Raise( new DossierModifiedDomainEvent( uinf, dossier.NodeId ) );
 			}
 		}
 

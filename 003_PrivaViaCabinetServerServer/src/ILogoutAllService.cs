@@ -1,3 +1,4 @@
+using PrivaVia.Product.F2.Common.LogoutAll;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

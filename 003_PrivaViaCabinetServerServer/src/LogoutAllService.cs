@@ -1,5 +1,6 @@
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.LogoutAll;
 using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Castle;

@@ -262,7 +262,7 @@ namespace PrivaVia.Cabinet.Server.Server {
 
             // The domain event and the party cache reset only happen on the change path, never
             // when nothing changed.
-            DomainEvents.Raise(new NodeAccessChangedDomainEvent(userInfo, nodeId));
+            PrivaVia.Utility.DomainEvents.Raise(new NodeAccessChangedDomainEvent(userInfo, nodeId));
 
             EsdhPartyHandler.NodeAccessChangedSoClearCache(nodeId);
          }

@@ -389,7 +389,7 @@ SELECT SessionGuid FROM Sessions WHERE LogOnUserStaffId = @staffId";
 
       var newSessionGuid = AddUser(newUserInfo, DefaultSessionLifetime, extendSessionLifetimeOnAccess: true);
 
-      DomainEvents.Raise(new MembershipSwithchedContextInSessionDomainEvent(uinf, newUserInfo, newSessionGuid));
+      PrivaVia.Utility.DomainEvents.Raise(new MembershipSwithchedContextInSessionDomainEvent(uinf, newUserInfo, newSessionGuid));
 
       return new SwitchMembershipResult(newSessionGuid, newUserInfo);
     }

@@ -309,7 +309,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
             userAsParty.DocId = user.Id;
 
-			DomainEvents.Raise(new UserCreatedDomainEvent(uinf, userAsParty));
+			PrivaVia.Utility.DomainEvents.Raise(new UserCreatedDomainEvent(uinf, userAsParty));
 
 			return userAsParty;
 		}
@@ -433,7 +433,7 @@ namespace PrivaVia.Cabinet.Server.Server
 				}
                 ,false, incrementalSave:true, throwExceptionIfMembershipsNotValid : memberships.Count > 0 || !skipMembershipValidationIfEmpty, controlledMembership: membershipApproved);
 
-				DomainEvents.Raise(new UserModifiedDomainEvent(uinf, userAsParty));
+				PrivaVia.Utility.DomainEvents.Raise(new UserModifiedDomainEvent(uinf, userAsParty));
 				
 			}
 			catch (AccessDeniedException)
@@ -585,7 +585,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			userAsParty.PartyActive = false;
 
 			// Create event and raise its creation
-			DomainEvents.Raise(new UserDeactivatedDomainEvent(uinf, userAsParty.DocId.Value));
+			PrivaVia.Utility.DomainEvents.Raise(new UserDeactivatedDomainEvent(uinf, userAsParty.DocId.Value));
 
 			EmployeeHandler.DeleteEmployeeFromGroup(staffId, AllEmployeeAccessGroup);
 
@@ -610,7 +610,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			DBHandler dBHandler = new DBHandler();
 			dBHandler.ExecuteNonQuery(_query, DateTime.MaxValue, docId);
 
-			DomainEvents.Raise(new UserReactivatedDomainEvent(uinf, docId));
+			PrivaVia.Utility.DomainEvents.Raise(new UserReactivatedDomainEvent(uinf, docId));
 
 			EmployeeHandler.CreateEmployeeGroup(staffId, AllEmployeeAccessGroup);
 

@@ -386,7 +386,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     UpdateDocumentFromWorkingDocument(workingDocument, oldDoc, skipOwnerCheck, allowInactiveVersionPromotion);
                     new HistoryHandler(_userInfo).AddEntry((long)workingDocument.DocumentNodeId, HistoryEvent.DocumentVersionUpdated);
                     
-                    DomainEvents.Raise(new WorkingDocumentPromotedEvent(workingDocument));
+                    PrivaVia.Utility.DomainEvents.Raise(new WorkingDocumentPromotedEvent(workingDocument));
                     return null;
                 }
             }

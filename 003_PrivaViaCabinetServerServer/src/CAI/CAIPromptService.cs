@@ -93,7 +93,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
             // reach them.
             if (model.Visibility.IsVisible())
             {
-                DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
+                PrivaVia.Utility.DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
             }
 
             return GetAdminPrompts();
@@ -122,7 +122,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
 
             if (anyPromptVisible)
             {
-                DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
+                PrivaVia.Utility.DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
             }
 
             return GetAdminPrompts();
@@ -223,7 +223,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
             }
 
             // Raised only when every external id was found.
-            DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
         }
 
         public AIPromptsDTO ImportPrompts(CAIImportPromptsArgs args)
@@ -241,7 +241,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
             }
 
             // Raised after standard imports even if no custom prompts were imported.
-            DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
 
             return GetAdminPrompts();
         }
@@ -340,7 +340,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
 
             if (notify)
             {
-                DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
+                PrivaVia.Utility.DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
             }
         }
 
@@ -350,7 +350,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
         public void DeleteStandardPrompts(List<CAIParsedPrompt> prompts)
         {
             Handler.Delete(prompts.Select(p => p.ExternalId).ToList());
-            DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new CAIPromptsUpdatedDomainEvent());
         }
     }
 }

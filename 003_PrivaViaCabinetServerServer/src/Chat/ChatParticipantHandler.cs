@@ -99,7 +99,7 @@ namespace PrivaVia.Cabinet.Server.Server.Chat
 
       // The event carries the participant set read after the delete, so the removed user is not in
       // it.
-      DomainEvents.Raise(new DomainEvents.ChatParticipantDeletedDomainEvent(CurrentUserInfo, (F2ChatParticipant)obj, chat, chatParticipants));
+      PrivaVia.Utility.DomainEvents.Raise(new DomainEvents.ChatParticipantDeletedDomainEvent(CurrentUserInfo, (F2ChatParticipant)obj, chat, chatParticipants));
 
       // Dossier rights are removed only when the user has no other chat under the same dossier.
       // Otherwise leaving one chat would cut access that another chat still needs.
@@ -151,7 +151,7 @@ namespace PrivaVia.Cabinet.Server.Server.Chat
       // When domain events are disabled, the participant set is not queried and an empty set is
       // passed instead.
       var chatParticipants = DisableCreationOfDomainEvents ? new HashSet<int>() : GetChatParticipantDocIds(chat.Id);
-      DomainEvents.Raise(new DomainEvents.ChatParticipantCreatedDomainEvent(CurrentUserInfo, (F2ChatParticipant)obj, chat, chatParticipants, DisableCreationOfDomainEvents));
+      PrivaVia.Utility.DomainEvents.Raise(new DomainEvents.ChatParticipantCreatedDomainEvent(CurrentUserInfo, (F2ChatParticipant)obj, chat, chatParticipants, DisableCreationOfDomainEvents));
     }
     #endregion
 
@@ -816,7 +816,7 @@ WHERE ChatId = @chatId
         // The chat is re-read for each changed row so that the event and push carry current data.
         chat = new ChatHandler().GetChat(args.ChatId, false);
         var chatParticipantDocIds = GetChatParticipantDocIds(args.ChatId);
-        DomainEvents.Raise(new DomainEvents.ChatParticipantUpdatedDomainEvent(CurrentUserInfo, chatParticipant, chat, chatParticipantDocIds));
+        PrivaVia.Utility.DomainEvents.Raise(new DomainEvents.ChatParticipantUpdatedDomainEvent(CurrentUserInfo, chatParticipant, chat, chatParticipantDocIds));
 
         if (args.Seen)
         {

@@ -335,7 +335,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
 				foreach ( var updatedDBAppSetting in args.UpdateArgs )
 					try
 					{
-						DomainEvents.Raise( new DBAppSettingChangedDomainEvent( updatedDBAppSetting.Name, updatedDBAppSetting.TargetKey ) );
+						PrivaVia.Utility.DomainEvents.Raise( new DBAppSettingChangedDomainEvent( updatedDBAppSetting.Name, updatedDBAppSetting.TargetKey ) );
 					}
 					catch ( UserConfirmationException confEx )
 					{

@@ -1720,7 +1720,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                         : F2Dossier.DocumentTypes.Memo;
 
                 if (dossier.ReplyToDossier.HasValue)
-                    DomainEvents.Raise(
+                    PrivaVia.Utility.DomainEvents.Raise(
                         new DossierModifiedDomainEvent(
                             CurrentUserInfo,
                             dossier.ReplyToDossier.Value
@@ -1728,14 +1728,14 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     );
 
                 if (dossier.ForwardOfDossier.HasValue)
-                    DomainEvents.Raise(
+                    PrivaVia.Utility.DomainEvents.Raise(
                         new DossierModifiedDomainEvent(
                             CurrentUserInfo,
                             dossier.ForwardOfDossier.Value
                         )
                     );
 
-                DomainEvents.Raise(
+                PrivaVia.Utility.DomainEvents.Raise(
                     new DossierSentDomainEvent(CurrentUserInfo,
                         dossier.NodeId)
                 );
@@ -2037,7 +2037,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             dossier.MarkAsSent(service.DossierType, args.CloseDossier, hasExternalReceiver);
 
             if (dossier.ReplyToDossier.HasValue)
-                DomainEvents.Raise(
+                PrivaVia.Utility.DomainEvents.Raise(
                     new DossierModifiedDomainEvent(
                         CurrentUserInfo,
                         dossier.ReplyToDossier.Value
@@ -2045,7 +2045,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 );
 
             if (dossier.ForwardOfDossier.HasValue)
-                DomainEvents.Raise(
+                PrivaVia.Utility.DomainEvents.Raise(
                     new DossierModifiedDomainEvent(
                         CurrentUserInfo,
                         dossier.ForwardOfDossier.Value
@@ -2196,7 +2196,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 CurrentUserInfo
             );
 
-            DomainEvents.Raise(
+            PrivaVia.Utility.DomainEvents.Raise(
                 new DossierUpdatedDomainEvent(CurrentUserInfo,
                     dossier));
         }
@@ -3588,7 +3588,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             LogDB.WriteDossierDeleted(CurrentUserInfo, dossier.NodeId);
 
             if (shouldBeBinned)
-                DomainEvents.Raise(
+                PrivaVia.Utility.DomainEvents.Raise(
                     new DossierPutInBinDomainEvent(CurrentUserInfo,
                         dossier));
 

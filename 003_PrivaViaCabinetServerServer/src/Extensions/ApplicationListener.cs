@@ -36,7 +36,7 @@ public class ApplicationListener : IListener
 
         // This assembly's handlers are registered before any extension runs, so extensions can
         // raise events they handle.
-        DomainEvents.RegisterAllEventHandlers(new[] { typeof(ApplicationListener).Assembly });
+        PrivaVia.Utility.DomainEvents.RegisterAllEventHandlers(new[] { typeof(ApplicationListener).Assembly });
         LoadExtensionAssemblies();
     }
 
@@ -57,7 +57,7 @@ public class ApplicationListener : IListener
                 {
                     var assemblyObject = Assembly.Load(assembly.Name);
 
-                    DomainEvents.RegisterAllEventHandlers(new[] { assemblyObject });
+                    PrivaVia.Utility.DomainEvents.RegisterAllEventHandlers(new[] { assemblyObject });
 
                     ApplicationEventBus.Invoke<IListener>(assemblyObject, ObjectContainer.PrivaViaInstance, nameof(ApplicationInit));
                     Logger.DebugFormat("Done loading '{0}'.", assembly.Name);

@@ -432,7 +432,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 
             CopyExtensionData(eventData, (ExtensionData)obj);           
             
-            DomainEvents.Raise(new ExtensionDataCreatedDomainEvent(eventData));
+            PrivaVia.Utility.DomainEvents.Raise(new ExtensionDataCreatedDomainEvent(eventData));
         }
 
         public override void BeforeUpdate(object obj, object original)
@@ -463,7 +463,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 
             CopyExtensionData(eventData, (ExtensionData)obj);
 
-            DomainEvents.Raise(new ExtensionDataUpdatedDomainEvent(eventData));
+            PrivaVia.Utility.DomainEvents.Raise(new ExtensionDataUpdatedDomainEvent(eventData));
         }        
 
         public static void CopyExtensionData(ExtensibilityExtensionData dst, ExtensionData src)

@@ -136,7 +136,7 @@ public class ExtraEmailHandler
         }
 
         // Tells listeners the unit's organisation data changed, so they see the new address list.
-        DomainEvents.Raise(new OrganizationModifiedDomainEvent(CurrentUser,
+        PrivaVia.Utility.DomainEvents.Raise(new OrganizationModifiedDomainEvent(CurrentUser,
             new EsdhParty() { DocId = args.DocId, IsOperational = true }));
     }
 
@@ -149,7 +149,7 @@ public class ExtraEmailHandler
         if (existing != null && existing.DocId != docId)
             AdministratorCheck(existing.DocId);
         Handler.DeleteById(id);
-        DomainEvents.Raise(new OrganizationModifiedDomainEvent(CurrentUser,
+        PrivaVia.Utility.DomainEvents.Raise(new OrganizationModifiedDomainEvent(CurrentUser,
             new EsdhParty() { DocId = docId, IsOperational = true }));
     }
 
@@ -160,7 +160,7 @@ public class ExtraEmailHandler
     {
         AdministratorCheck(docId);
         Handler.Delete("DocId = @param1", docId);
-        DomainEvents.Raise(new OrganizationModifiedDomainEvent(CurrentUser,
+        PrivaVia.Utility.DomainEvents.Raise(new OrganizationModifiedDomainEvent(CurrentUser,
             new EsdhParty() { DocId = docId, IsOperational = true }));
     }
 

@@ -165,7 +165,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                 // we raise an event here so the F2UI can set the "Information" node to read-only right away.
                 attachedDossier = ReadAttachedDossier(result);
-                DomainEvents.Raise(new AttachedDossierCreatedDomainEvent(CurrentUserInfo, attachedDossier));
+                PrivaVia.Utility.DomainEvents.Raise(new AttachedDossierCreatedDomainEvent(CurrentUserInfo, attachedDossier));
             }
 
             return result;
@@ -274,7 +274,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     result = TreeHandler.SoftDeleteTree(nodeId, true, CurrentUserInfo);
 
                     if (result)
-                        DomainEvents.Raise(new AttachedDossierDeletedDomainEvent(CurrentUserInfo, attachedDossier));
+                        PrivaVia.Utility.DomainEvents.Raise(new AttachedDossierDeletedDomainEvent(CurrentUserInfo, attachedDossier));
                     return result;
                 }
             }

@@ -420,7 +420,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // The event is raised only after the copy and the update of the active dossier have
             // both completed.
-            DomainEvents.Raise(new DossierVersionCreatedDomainEvent(CurrentUserInfo, activeDossier));
+            PrivaVia.Utility.DomainEvents.Raise(new DossierVersionCreatedDomainEvent(CurrentUserInfo, activeDossier));
 
             return activeDossier;
         }

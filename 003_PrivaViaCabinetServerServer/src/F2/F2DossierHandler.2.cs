@@ -238,7 +238,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
       base.AfterCreate(obj);
       var dossier = (F2Dossier)obj;
       if (!dossier.IsNewVersionUnderConstruction)
-        DomainEvents.Raise(new DossierCreatedDomainEvent(CurrentUserInfo, dossier));
+        PrivaVia.Utility.DomainEvents.Raise(new DossierCreatedDomainEvent(CurrentUserInfo, dossier));
     }
 
     public override void BeforeUpdate(object obj, object original) {
@@ -355,7 +355,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
       if (dossier.parentId != dossierOrig.parentId)
         AccessHandler.SetNodeAccessLookup(dossier.NodeId, 0, true);
 
-      DomainEvents.Raise(new DossierUpdatedDomainEvent(CurrentUserInfo, dossier));
+      PrivaVia.Utility.DomainEvents.Raise(new DossierUpdatedDomainEvent(CurrentUserInfo, dossier));
     }
 
     private byte[] GetDossierDocumentContent(long dossierNodeId) {

@@ -139,7 +139,7 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
 
             // The sent event is raised only inside the requisition branch, so a plain internal
             // copy raises none.
-            DomainEvents.Raise(new DossierSentDomainEvent(esdhUserInfo, dossierCopy.NodeId));
+            PrivaVia.Utility.DomainEvents.Raise(new DossierSentDomainEvent(esdhUserInfo, dossierCopy.NodeId));
         }
 
         // Each format option copies at most one attachment. Options whose document id is missing

@@ -587,7 +587,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
           if (result > 0)
           {
               Cabinet.Server.Log.LogDB.WriteResendDossier(userInfo, dossierNodeId);
-              DomainEvents.Raise(new DossierModifiedDomainEvent(userInfo, dossierNodeId));
+              PrivaVia.Utility.DomainEvents.Raise(new DossierModifiedDomainEvent(userInfo, dossierNodeId));
           }
 
           return result > 0;

@@ -222,7 +222,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 userDossierLocation.Deadline = deadline;
                 handler.Update(userDossierLocation);
             }
-            DomainEvents.Raise(new Dossier.DomainEvents.DossierModifiedDomainEvent(this.CurrentUserInfo, nodeId));
+            PrivaVia.Utility.DomainEvents.Raise(new Dossier.DomainEvents.DossierModifiedDomainEvent(this.CurrentUserInfo, nodeId));
             // OldDeadline is null both when no row existed and when the previous deadline was
             // null.
             return new UpdateDeadlineResult() { NewUserDossierLocation = userDossierLocation, OldDeadline = oldDeadline };
@@ -253,7 +253,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 userDossierLocation.Flag = flag;
                 handler.Update(userDossierLocation);
             }
-            DomainEvents.Raise(new Dossier.DomainEvents.DossierModifiedDomainEvent(CurrentUserInfo, nodeId));
+            PrivaVia.Utility.DomainEvents.Raise(new Dossier.DomainEvents.DossierModifiedDomainEvent(CurrentUserInfo, nodeId));
             // OldFlag is null both when no row existed and when the previous flag was null.
             return new UpdateFlagResult() { NewUserDossierLocation = userDossierLocation, OldFlag = oldFlag };
         }

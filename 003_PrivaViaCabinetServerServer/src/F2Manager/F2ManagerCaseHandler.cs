@@ -45,7 +45,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
         public long Create(F2ManagerCase f2mc)
         {
             long id = Handler.Create(f2mc);
-            DomainEvents.Raise(new F2ManagerCaseChangedDomainEvent(CurrentUser, f2mc));
+            PrivaVia.Utility.DomainEvents.Raise(new F2ManagerCaseChangedDomainEvent(CurrentUser, f2mc));
             return id;
         }
 
@@ -65,7 +65,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
                 return Create(f2mc);
             }
             Handler.Update(f2mc);
-            DomainEvents.Raise(new F2ManagerCaseChangedDomainEvent(CurrentUser, f2mc));
+            PrivaVia.Utility.DomainEvents.Raise(new F2ManagerCaseChangedDomainEvent(CurrentUser, f2mc));
             return f2mc.Id;
         }
 
@@ -88,7 +88,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
             current.VisibleStartDate = f2mc.VisibleStartDate;
             current.VisibleEndDate = f2mc.VisibleEndDate;
             Handler.Update(current);
-            DomainEvents.Raise(new F2ManagerCaseChangedDomainEvent(CurrentUser, current));
+            PrivaVia.Utility.DomainEvents.Raise(new F2ManagerCaseChangedDomainEvent(CurrentUser, current));
             return f2mc.Id;
         }
 

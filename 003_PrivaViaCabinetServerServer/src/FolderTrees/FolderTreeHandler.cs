@@ -287,7 +287,7 @@ namespace PrivaVia.Cabinet.Server.Server.FolderTrees
             cmd.ExecuteNonQuery();
 
             CaseDossiersFolderChangedDomainEvent dEvent = new CaseDossiersFolderChangedDomainEvent(caseId);
-            DomainEvents.Raise(dEvent);
+            PrivaVia.Utility.DomainEvents.Raise(dEvent);
             
             LogDB.WriteCaseFolderCaseCreated(CurrentUserInfo, caseId, folder.Name);
             
@@ -355,7 +355,7 @@ namespace PrivaVia.Cabinet.Server.Server.FolderTrees
                 LogDB.WriteDeleteCaseFolder(CurrentUserInfo, caseId, folder.Title);
 
             CaseDossiersFolderChangedDomainEvent dEvent = new CaseDossiersFolderChangedDomainEvent(caseId);
-            DomainEvents.Raise(dEvent);
+            PrivaVia.Utility.DomainEvents.Raise(dEvent);
         }
 
         private List<long> GetSubFolderIds(long caseId, int left, int right)
@@ -402,7 +402,7 @@ namespace PrivaVia.Cabinet.Server.Server.FolderTrees
             LogDB.WriteRenameCaseFolder(CurrentUserInfo, caseId, folderValue.Title, title);
             
             CaseDossiersFolderChangedDomainEvent dEvent = new CaseDossiersFolderChangedDomainEvent(caseId);
-            DomainEvents.Raise(dEvent);
+            PrivaVia.Utility.DomainEvents.Raise(dEvent);
         }
 
         public void MoveCaseDossierFolder(long caseId, long folderId, long newParentId, DateTime lastUpdated)
@@ -465,7 +465,7 @@ namespace PrivaVia.Cabinet.Server.Server.FolderTrees
             LogDB.WriteCaseFolderMoved(CurrentUserInfo, caseId, folderValue.Title, oldParentValue.Title, newParentValue.Title);
             
             CaseDossiersFolderChangedDomainEvent dEvent = new CaseDossiersFolderChangedDomainEvent(caseId);
-            DomainEvents.Raise(dEvent);
+            PrivaVia.Utility.DomainEvents.Raise(dEvent);
         }
 
         public long AddFileToFolder(long caseId, long id, long? parentId, long dossierNodeId, DateTime lastUpdated, bool checkLastUpdated = true)
@@ -510,7 +510,7 @@ namespace PrivaVia.Cabinet.Server.Server.FolderTrees
             if (checkLastUpdated)
             {
                 CaseDossiersFolderChangedDomainEvent dEvent = new CaseDossiersFolderChangedDomainEvent(caseId);
-                DomainEvents.Raise(dEvent);
+                PrivaVia.Utility.DomainEvents.Raise(dEvent);
             }
             
             //We have to get the file id
@@ -559,7 +559,7 @@ namespace PrivaVia.Cabinet.Server.Server.FolderTrees
 
             
             CaseDossiersFolderChangedDomainEvent dEvent = new CaseDossiersFolderChangedDomainEvent(caseId);
-            DomainEvents.Raise(dEvent);
+            PrivaVia.Utility.DomainEvents.Raise(dEvent);
             
             return added;
         }
@@ -578,7 +578,7 @@ namespace PrivaVia.Cabinet.Server.Server.FolderTrees
             cmd.ExecuteNonQuery();
             
             CaseDossiersFolderChangedDomainEvent dEvent = new CaseDossiersFolderChangedDomainEvent(caseId);
-            DomainEvents.Raise(dEvent);
+            PrivaVia.Utility.DomainEvents.Raise(dEvent);
         }
 
         private long GetFileId(long folderId, long dossierId)

@@ -1,3 +1,4 @@
+using PrivaVia.Cabinet.Server.Localization;
 using PrivaVia.Localization;
 using PrivaVia.Product.F2.Common.Localization;
 using PrivaVia.DBAppSettings;

@@ -1,4 +1,5 @@
 using System;
+using PrivaVia.Cabinet.Server.Localization;
 using PrivaVia.Localization;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.Localization;
@@ -8,7 +9,6 @@ using PrivaVia.Database;
 using PrivaVia.DBAppSettings;
 using PrivaVia.Utility;
 using System.Threading;
-using NotificationEventArgs = PrivaVia.Database.Generic.NotificationEventArgs;
 
 namespace PrivaVia.Cabinet.Server.Server.Localization
 {

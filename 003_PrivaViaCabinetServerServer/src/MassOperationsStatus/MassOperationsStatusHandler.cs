@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 		/// </summary>
 		private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
-		private GenericHandler<Product.F2.Common.MassOperationsStatus> Handler;
+		private GenericHandler<MassOperationsStatus> Handler;
 
 		public MassOperationsStatusHandler()
 			: this(null)
@@ -28,7 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 
 		public MassOperationsStatusHandler(DBHandler dbHandler)
 		{
-			this.Handler = new GenericHandler<Product.F2.Common.MassOperationsStatus>(
+			this.Handler = new GenericHandler<MassOperationsStatus>(
 				null, null, dbHandler);
 		}
 
@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 			var statusParameters = args.StatusParameters == null ? [] : args.StatusParameters.Select(statusParam => statusParam.DoLocalize ? _(statusParam.Value) : statusParam.Value).ToArray();
 			var titleParameters = args.TitleParameters == null ? [] : args.TitleParameters.Select(titleParam => titleParam.DoLocalize ? _(titleParam.Value) : titleParam.Value).ToArray();
 
-			var mo = new Product.F2.Common.MassOperationsStatus
+			var mo = new MassOperationsStatus
 			{
 				StartTime = DateTime.Now,
 				ItemNumber = 0,
@@ -74,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 		/// The server updates the massoperations from the actual thread. 
 		/// The client only monitors the status.
 		/// </summary>
-		public void Update(Product.F2.Common.MassOperationsStatus status)
+		public void Update(MassOperationsStatus status)
 		{
 			this.Handler.Update(status);
 		}
@@ -83,7 +83,7 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 		/// Modify the massoperation with meta information - used to display progress.
 		/// from the server code that is performing the actions.
 		/// </summary>
-		public Product.F2.Common.MassOperationsStatus IncrementItemNumberOnMassOperation(long id)
+		public MassOperationsStatus IncrementItemNumberOnMassOperation(long id)
 		{
 			// Read, increment and write are separate steps, so two threads incrementing the same
 			// id at once can both write the same number and lose one step.
@@ -137,7 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 			this.Handler.Update(mo);
 		}
 
-		public Product.F2.Common.MassOperationsStatus Get(long id)
+		public MassOperationsStatus Get(long id)
 		{
 			return this.Handler.Get(id);
 		}
@@ -146,7 +146,7 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 		/// Reads with readuncommitted, so a monitor can see progress written inside a transaction
 		/// that has not committed yet and may still roll back.
 		/// </summary>
-		public Product.F2.Common.MassOperationsStatus GetUncomittedStatus(long id)
+		public MassOperationsStatus GetUncomittedStatus(long id)
 		{
 			var dbHandler = new DBHandler();
 			DataSet dataSet =
@@ -161,14 +161,14 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 			// than returning null.
 			DataRow row = dataSet.Tables[0].Rows[0];
 
-			var status = new Product.F2.Common.MassOperationsStatus();
-			GenericHandler<Product.F2.Common.MassOperationsStatus>.AddValuesToObject(status, row);
+			var status = new MassOperationsStatus();
+			GenericHandler<MassOperationsStatus>.AddValuesToObject(status, row);
 
 			return status;
 		}
 
 		[SuppressMessage("Microsoft.Security", "CA2100:Review SQL queries for security vulnerabilities", Justification = "No inputs are used.")]
-		public List<Product.F2.Common.MassOperationsStatus> GetMassOperationsStatusByUser(long staffId)
+		public List<MassOperationsStatus> GetMassOperationsStatusByUser(long staffId)
 		{
 			var parameters = new Dictionary<string, object> { { "@param1", staffId } };
 			// Returns at most 20 finished operations, newest id first, where the user is either

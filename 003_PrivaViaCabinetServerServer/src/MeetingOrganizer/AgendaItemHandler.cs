@@ -347,7 +347,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             _minutesItemHandler.Delete(agendaItemId);
 
             // The event is raised only after the item row and its minutes item are deleted.
-            DomainEvents.Raise(new AgendaItemDeletedDomainEvent(CurrentUserInfo, item));
+            PrivaVia.Utility.DomainEvents.Raise(new AgendaItemDeletedDomainEvent(CurrentUserInfo, item));
             // Closes the gap left by the deleted number by shifting every later item down by one.
             // For example, deleting item 3 of 5 turns 4 and 5 into 3 and 4.
             RenumberAgendaItems(agenda.Id, -1, item.Number + 1);

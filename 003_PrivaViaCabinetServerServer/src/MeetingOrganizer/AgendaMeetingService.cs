@@ -1010,7 +1010,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             if (result)
             {
                 // Raised only when the handler reports a change.
-                DomainEvents.Raise(new F2ManagerCaseParticipantsChangedDomainEvent(CurrentUserInfo, caseNodeId, meetingId, existingDocIDs));
+                PrivaVia.Utility.DomainEvents.Raise(new F2ManagerCaseParticipantsChangedDomainEvent(CurrentUserInfo, caseNodeId, meetingId, existingDocIDs));
             }
 
             return result;

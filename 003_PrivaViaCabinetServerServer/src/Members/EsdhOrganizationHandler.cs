@@ -445,7 +445,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             // its new DocId is returned and used for the event.
             var updated = esdhpartyNew ?? esdhparty;
 
-            DomainEvents.Raise(new OrganizationCreatedDomainEvent(uinf, updated));
+            PrivaVia.Utility.DomainEvents.Raise(new OrganizationCreatedDomainEvent(uinf, updated));
 
             return updated;
         }
@@ -631,7 +631,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             // unlike the uniqueness check above.
             if (esdhparty.Name != originalParty.Name)
                 GroupHandler.UpdateGroupNameForOrganizationAccessGroup(esdhparty.DocId.Value, esdhparty.Name);
-            DomainEvents.Raise(new OrganizationModifiedDomainEvent(uinf, esdhparty));
+            PrivaVia.Utility.DomainEvents.Raise(new OrganizationModifiedDomainEvent(uinf, esdhparty));
         }
 
         private bool EmailAccountOrServerSettingsChanged(EsdhParty originalParty, EsdhParty esdhParty) => originalParty.MailServerAddress != esdhParty.MailServerAddress || originalParty.MailServerAccountId != esdhParty.MailServerAccountId || originalParty.EMail != esdhParty.EMail;
@@ -876,7 +876,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
 
                 new OrganizationAPI().Delete(docId);
 
-                DomainEvents.Raise(new OrganizationDeletedDomainEvent(uinf, existingParty));
+                PrivaVia.Utility.DomainEvents.Raise(new OrganizationDeletedDomainEvent(uinf, existingParty));
                 result.ResultCode = DeleteOrDeactivateResultEnum.Deleted;
             }
             else if(existingParty.IsTeam || !hasActive)
@@ -890,7 +890,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
                 // The unit and all active units below it are deactivated together.
                 DeactivateOrganization(orgId);
 
-                DomainEvents.Raise(new OrganizationDeactivatedDomainEvent(uinf, existingParty));
+                PrivaVia.Utility.DomainEvents.Raise(new OrganizationDeactivatedDomainEvent(uinf, existingParty));
 
                 result.ResultCode = DeleteOrDeactivateResultEnum.Deactivated;
             }
@@ -972,7 +972,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             if (organizationFolderNodeId > 0)
                 UnDeleteOrganizationFolder(uinf, organizationFolderNodeId);
 
-            DomainEvents.Raise(new OrganizationReactivatedDomainEvent(uinf, p));
+            PrivaVia.Utility.DomainEvents.Raise(new OrganizationReactivatedDomainEvent(uinf, p));
 
             var party = p.IsAccessGroup ? EsdhPartyHandler.GetSecurityGroupAsEsdhParty(docId, uinf) : EsdhPartyHandler.GetOrganizationAsEsdhParty(docId, uinf);
 

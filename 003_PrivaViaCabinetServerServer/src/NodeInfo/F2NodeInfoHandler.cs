@@ -164,7 +164,7 @@ namespace PrivaVia.Cabinet.Server.Server.NodeInfo
       bool res = db.ExecuteNonQuery(command) > 0;
       // The event is raised only when at least one row was deleted.
       if (res)
-        DomainEvents.Raise(new NodeInfoDeletedDomainEvent(this.userInfo, nodeId));
+        PrivaVia.Utility.DomainEvents.Raise(new NodeInfoDeletedDomainEvent(this.userInfo, nodeId));
 
       return res;
     }
@@ -208,7 +208,7 @@ namespace PrivaVia.Cabinet.Server.Server.NodeInfo
 
         if (modifications > 0)
         {
-          DomainEvents.Raise(new NodeInfoDeletedDomainEvent(this.userInfo, party.NodeId.Value));
+          PrivaVia.Utility.DomainEvents.Raise(new NodeInfoDeletedDomainEvent(this.userInfo, party.NodeId.Value));
           return true;
         }
         else
@@ -327,7 +327,7 @@ namespace PrivaVia.Cabinet.Server.Server.NodeInfo
 
       // Raised only after the transaction has committed, because an exception inside it is
       // rethrown before this line runs.
-      DomainEvents.Raise(new NodeInfoCreatedDomainEvent(this.userInfo, nodeInfo));
+      PrivaVia.Utility.DomainEvents.Raise(new NodeInfoCreatedDomainEvent(this.userInfo, nodeInfo));
 
       return nodeInfo.Id;
     }

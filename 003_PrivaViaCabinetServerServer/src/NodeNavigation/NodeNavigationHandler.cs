@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.NodeNavigation
 
       // Raised after either the insert or the update path, so listeners see every successful Put,
       // including one that changed nothing.
-      DomainEvents.Raise(new DossierUpdatedDomainEvent(CurrentUserInfo, nodeId));
+      PrivaVia.Utility.DomainEvents.Raise(new DossierUpdatedDomainEvent(CurrentUserInfo, nodeId));
     }
 
     /// <summary>

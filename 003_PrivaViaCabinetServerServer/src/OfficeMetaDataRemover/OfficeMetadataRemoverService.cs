@@ -9,7 +9,7 @@ namespace PrivaVia.Cabinet.Server.Server.OfficeMetaDataRemover {
     using PrivaVia.Product.F2.Common.License;
     using PrivaVia.Cabinet.Server.Server.Dossier;
     using PrivaVia.Cabinet.Server.Server.F2;
-    using Castle.Core;
+    using global::Castle.Core;
 
     /// <summary>
     /// Service for removing office metadata from attachments.

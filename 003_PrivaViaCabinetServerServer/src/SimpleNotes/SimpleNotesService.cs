@@ -75,13 +75,13 @@ public class SimpleNotesService
     {
         // The pre-save event is raised on both create and update, always before the note is built
         // or changed.
-        DomainEvents.Raise(new BeforeSimpleNoteSavedDomainEvent(id, customParameters));
+        PrivaVia.Utility.DomainEvents.Raise(new BeforeSimpleNoteSavedDomainEvent(id, customParameters));
         return new SimpleNote(id, passKey, text);
     }
 
     private void UpdateSimpleNote(SimpleNote note, string passKey, string text, List<string> customParameters)
     {
-        DomainEvents.Raise(new BeforeSimpleNoteSavedDomainEvent(note.Id, customParameters));
+        PrivaVia.Utility.DomainEvents.Raise(new BeforeSimpleNoteSavedDomainEvent(note.Id, customParameters));
         note.UpdateText(text, passKey);
     }
 }

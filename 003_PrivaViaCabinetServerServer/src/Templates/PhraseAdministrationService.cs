@@ -116,7 +116,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             byte[] cleanedContent = cleaner.CleanPhraseDefinitionBeforeSaving(args.Content);
             UpdatePhraseDocument(phrase.PhraseDocumentNodeId, cleanedContent);
 
-            DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
 
             return GetDTO(args.Id);
         }
@@ -133,7 +133,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             // stale data can be rejected by the handler.
             definitionHandler.UpdateMetadata(phrase.Id, args.Description, args.GroupEnumIds, args.PreviousVersionLastUpdated);
 
-            DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
 
             return GetDTO(args.Id);
         }
@@ -156,7 +156,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             long phraseDocumentNodeId = CopyPhraseDocument(phrase.PhraseDocumentNodeId);
 
             var newPhrase = definitionHandler.Create(name, args.Description, args.GroupEnumIds, phraseDocumentNodeId);
-            DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
             return GetDTO(newPhrase.Id);
         }
 
@@ -176,7 +176,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
 
             definitionHandler.DeletePhrase(phrase.Id, args.PreviousVersionLastUpdated);
 
-            DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
         }
 
         public PhraseDefinitionWithVersionInfoDTO RestorePreviousVersion(RestorePreviousVersionArgs args)
@@ -219,7 +219,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             // Store metadata of version
             definitionHandler.UpdateMetadata(phrase.Id, phraseVersion.Description, groupEnumIds, phrase.LastUpdated);
 
-            DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
 
             return GetDTOWithVersionInfo(phrase.Id);
         }
@@ -299,7 +299,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             logger.Info("Content of phrase document for the phrase " + phrase.Name + " was changed. Updating phrase.");
             // Save new content
             definitionHandler.SaveVersion(phrase, phrase.LastUpdated, true);
-            DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
         }
 
         #region Private methods
@@ -563,7 +563,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
                 groupEnumIds,
                 phraseDocumentNodeId);
 
-            DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
+            PrivaVia.Utility.DomainEvents.Raise(new PhraseDefinitionsChangedEvent());
 
             return GetDTO(phrase.Id);
         }

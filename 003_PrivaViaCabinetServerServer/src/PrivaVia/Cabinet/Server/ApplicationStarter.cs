@@ -231,7 +231,7 @@ namespace PrivaVia.Cabinet.Server
             // Must be assigned before registering handlers so they resolve through the same
             // container.
             DependencyContainer.Container = ObjectContainer.PrivaViaInstance;
-            DomainEvents.RegisterAllEventHandlers(AssemblyConfigurationRepository.GetAssemblyInstances("DomainEvents"));
+            PrivaVia.Utility.DomainEvents.RegisterAllEventHandlers(AssemblyConfigurationRepository.GetAssemblyInstances("DomainEvents"));
         }
 
         public virtual void StartDependencyConfiguration()

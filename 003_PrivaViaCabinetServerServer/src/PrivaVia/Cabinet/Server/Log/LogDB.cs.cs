@@ -391,7 +391,7 @@ namespace PrivaVia.Cabinet.Server.Log
         /// When returnToStep has a value, returnToApproverNodeId must have one too, because it is
         /// read with .Value. A null returnToStep is shown as "Responsible".
         /// </summary>
-        public static long? WriteApprovalProcessReturned(UserInfo userinfo, long dossierNodeId, long approvalId, int returnerStep, int? returnToStep, long? returnToApproverNodeId, ApprovalProcess.ReturnProgressEnum? returnProgress)
+        public static long? WriteApprovalProcessReturned(UserInfo userinfo, long dossierNodeId, long approvalId, int returnerStep, int? returnToStep, long? returnToApproverNodeId, Product.F2.Common.ApprovalProcess.ReturnProgressEnum? returnProgress)
         {
             return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ApprovalProcessReturned,
                               userinfo, dossierNodeId, null, dossierNodeId, description: _("Returned from step: {0} - returned to {1} - with action '{2}'", returnerStep, returnToStep.HasValue ? _("{0} at step {1}", EsdhPartyHandler.GetNodeParty(returnToApproverNodeId.Value, userinfo).DisplayTitle, returnToStep.Value.ToString()) : _("Responsible"), _(returnProgress.ToString())));
@@ -400,7 +400,7 @@ namespace PrivaVia.Cabinet.Server.Log
         /// <summary>
         /// resumeStep null reads as "Responsible", and nextStep null reads as "Finished".
         /// </summary>
-        public static long? WriteApprovalProcessResumed(UserInfo userinfo, long dossierNodeId, long approvalId, int? resumeStep, int? nextStep, ApprovalProcess.ReturnProgressEnum? returnProgress)
+        public static long? WriteApprovalProcessResumed(UserInfo userinfo, long dossierNodeId, long approvalId, int? resumeStep, int? nextStep, Product.F2.Common.ApprovalProcess.ReturnProgressEnum? returnProgress)
         {
             return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ApprovalProcessResumed,
                               userinfo, dossierNodeId, null, dossierNodeId, description: _("Resumed from {0} with action: '{1}' - next step: {2}", resumeStep.HasValue ? _("step {0}", resumeStep.Value.ToString()) : _("Responsible"), _(returnProgress.ToString()), nextStep.HasValue ? nextStep.Value.ToString() : _("Finished")));

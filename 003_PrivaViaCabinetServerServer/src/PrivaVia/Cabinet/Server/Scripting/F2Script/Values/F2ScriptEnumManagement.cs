@@ -8,6 +8,7 @@ using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Types;
+using F2ScriptEnumType = PrivaVia.Cabinet.Server.Scripting.F2Script.Values.Enum.F2ScriptEnumType;
 
 namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values
 {

@@ -5,6 +5,7 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement;
 using PrivaVia.F2.Scripting.Interface;
 using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types;
 using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types.TypeConstruction;
+using PrivaVia.F2.UIRules.Utility.Calculation.Types;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Types;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types;
+using PrivaVia.F2.UIRules.Utility.Calculation.Types;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Types;

@@ -6,6 +6,7 @@ using PrivaVia.F2.Scripting.Interface.Lists;
 using PrivaVia.F2.Scripting.Interface.Lists.Actions;
 using PrivaVia.F2.UIRules.TaskManagement.F2Script;
 using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types.Record;
+using PrivaVia.F2.UIRules.Utility.Calculation.Types;
 using PrivaVia.F2.UIRules.Utility.Calculation.Types.Interfaces;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values;
 using PrivaVia.F2.UIRules.Utility.Calculation.Values.Interfaces;

@@ -2,15 +2,16 @@ using System;
 using System.Collections.Generic;
 using PrivaVia.Utility;
 
-namespace PrivaVia.Product.F2.Common.TaskManagement;
+namespace PrivaVia.F2.Configuration;
 
 /// <summary>
 /// A mergeable app setting that reads as its value wherever it is merged into a text.
 /// </summary>
 public class F2MergeableAppSetting<T> : MergeableAppSetting<T>
 {
-    public F2MergeableAppSetting(string appSettingKey, Func<string, T> transform, T defaultValue = default)
-        : base(appSettingKey, transform, defaultValue)
+    public F2MergeableAppSetting(string appSettingKey, Func<string, T> transform, T defaultValue = default,
+        AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim)
+        : base(appSettingKey, transform, defaultValue, trim: trim)
     {
     }
 
@@ -25,8 +26,8 @@ public class F2MergeableAppSetting<T> : MergeableAppSetting<T>
 
 public class F2MergeableAppSetting : F2MergeableAppSetting<string>
 {
-    public F2MergeableAppSetting(string appSettingKey, string defaultValue = null)
-        : base(appSettingKey, x => x, defaultValue)
+    public F2MergeableAppSetting(string key, string defaultValue = null, AppSetting.TrimSetting trim = AppSetting.TrimSetting.EnableTrim)
+        : base(key, x => x, defaultValue, trim)
     {
     }
 }

@@ -1,0 +1,23 @@
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Utility;
+
+namespace PrivaVia.Cabinet.Server.DomainEvents
+{
+    /// <summary>
+    /// Base of the server's domain events: carries the info of the user whose action raised the
+    /// event, where there is one, for the handlers.
+    /// </summary>
+    public abstract class EsdhDomainEvent : IDomainEvent
+    {
+        public EsdhUserInfo UserInfo { get; protected set; }
+
+        protected EsdhDomainEvent()
+        {
+        }
+
+        protected EsdhDomainEvent(EsdhUserInfo uinf)
+        {
+            UserInfo = uinf;
+        }
+    }
+}
