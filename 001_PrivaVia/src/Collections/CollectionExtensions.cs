@@ -30,5 +30,10 @@ namespace PrivaVia.Collections
         /// Returns src itself when it already implements IReadOnlyCollection; no copy is made.
         /// </summary>
         public static IReadOnlyCollection<T> AsReadOnly<T>(this ICollection<T> src) => src as IReadOnlyCollection<T> ?? (IReadOnlyCollection<T>)new ReadOnlyCollectionWrapper<T>(src);
+
+        /// <summary>
+        /// A read-only copy of src with map applied to each value.
+        /// </summary>
+        public static IReadOnlyCollection<TOut> ValueTransform<TIn, TOut>(this IReadOnlyCollection<TIn> src, Func<TIn, TOut> map) => System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(src, map));
     }
 }
