@@ -19,8 +19,8 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // The privilege is checked against the calling user and not against the user being
             // logged out.
-            if (!CurrentUserService.Context.HasPrivilege(PrivilegeTypeType.AllowLogoutForUser))
-                throw new MissingPrivilegeException("You do not have access to log out users.".Localize(), true, false, PrivilegeTypeType.AllowLogoutForUser);
+            if (!CurrentUserService.Context.HasPrivilege(PrivilegeTypeType.UserAdministrator))
+                throw new MissingPrivilegeException("You do not have access to log out users.".Localize(), true, false, PrivilegeTypeType.UserAdministrator);
 
             var userInfo = EmployeeHandler.GetCompleteUserInfoFromParty(new EsdhParty { DocId = args.UserDocId });
 

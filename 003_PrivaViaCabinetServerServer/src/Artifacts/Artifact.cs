@@ -36,7 +36,7 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
                 Title = this.ArtifactName,
                 Type = typeName,
                 Comment = artifactUploadInfo.Comment,
-                IsActive = (ArtifactAction?)artifactUploadInfo.Action != ArtifactAction.Inactivate,
+                IsActive = (ArtifactAction?)artifactUploadInfo.Action != ArtifactAction.Deactivation,
                 LastUploadedByUserName = artifactUploadInfo.UserName,
                 UploadTime = artifactUploadInfo.UploadTime,
                 Version = artifactUploadInfo.Version,

@@ -45,7 +45,7 @@ public class ArtifactsService : IArtifactsService
 		get
 		{
 			_ArtifactTypeToName ??= ArtifactsAppSettings.UploadArtifactTypeMapping?.Value
-					.GroupBy(v => v.Name).ToDictionary(v => v.Key, v => v.First().ExternalName)
+					.GroupBy(v => v.id).ToDictionary(v => v.Key, v => v.First().name)
 					?? new Dictionary<string, string>();
 			return _ArtifactTypeToName;
 		}
@@ -110,10 +110,10 @@ public class ArtifactsService : IArtifactsService
 			return false;
 		}
 
-		var hasUserPrivilege = this.EsdhUserInfo.HasUserPrivilege(PrivilegeTypeType.DossierTypeManagement_Upload);
+		var hasUserPrivilege = this.EsdhUserInfo.HasUserPrivilege(PrivilegeTypeType.CanAccessArtifactUpload);
 		if (!hasUserPrivilege)
 		{
-			Logger.Error("User is missing privilege: '" + _(PrivilegeTypeType.DossierTypeManagement_Upload.GetEnumDescription()) + "'");
+			Logger.Error("User is missing privilege: '" + _(PrivilegeTypeType.CanAccessArtifactUpload.GetEnumDescription()) + "'");
 			return false;
 		}
 
@@ -145,7 +145,7 @@ public class ArtifactsService : IArtifactsService
 		var artifactFile = ArtifactFileHandler.Create(Path.GetExtension(file.FileName), file.Content);
 
 		int version;
-		if (message.Action == ArtifactAction.SetActive)
+		if (message.Action == ArtifactAction.SetActiveVersion)
 		{
 			var info = (ArtifactStateChangeMessage)message;
 			var id = info.ArtifactUploadInfoId;
@@ -232,10 +232,10 @@ public class ArtifactsService : IArtifactsService
 	{
 		return action switch
 		{
-			ArtifactAction.Activate => "File action: Activation",
+			ArtifactAction.Activation => "File action: Activation",
 			ArtifactAction.Upload => "File action: Upload",
-			ArtifactAction.Deactivate => "File action: Deactivation",
-			ArtifactAction.SetActive => "File action: Set Active Version",
+			ArtifactAction.Deactivation => "File action: Deactivation",
+			ArtifactAction.SetActiveVersion => "File action: Set Active Version",
 			_ => ArtifactsAppSettings.DevelMode ? throw new NotImplementedException("missing enum types for 'ArtifactAction' in function FileActionToString") : "",
 		};
 	}
@@ -246,7 +246,7 @@ public class ArtifactsService : IArtifactsService
 
 		Artifact artifact;
 		ArtifactUploadInfo artifactUploadInfo;
-		if (args.Action == ArtifactAction.SetActive)
+		if (args.Action == ArtifactAction.SetActiveVersion)
 		{
 			artifactUploadInfo = ArtifactUploadInfoHandler.Get(args.Id);
 			artifact = ArtifactHandler.GetArtifact(artifactUploadInfo.Artifact_Id, true);
@@ -377,10 +377,10 @@ public class ArtifactsService : IArtifactsService
 		return action switch
 		{
 			ArtifactAction.Upload or
-			ArtifactAction.SetActive or
-			ArtifactAction.Activate => true,
+			ArtifactAction.SetActiveVersion or
+			ArtifactAction.Activation => true,
 
-			ArtifactAction.Deactivate => false,
+			ArtifactAction.Deactivation => false,
 			_ => throw new NotImplementedException(),
 		};
 	}

@@ -6,6 +6,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ClientFeedback;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
+using PrivaVia.Utility.StringExtensions;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.Localization
 		{
 			if (!F2GeneralServerAppSettings
 				.EnabledUserIndependentBetaFlags()
-				.HasFlag(BetaMode.GeneralBetaFlags.LocalizationExtraction)) return;
+				.HasFlag(Product.F2.Common.BetaMode.GeneralBetaFlags.ElaborateServerExtract)) return;
 			var entry = CreateEntry(e);
 			ThreadPool.QueueUserWorkItem(NewServerExtractEntry, entry);
 		}

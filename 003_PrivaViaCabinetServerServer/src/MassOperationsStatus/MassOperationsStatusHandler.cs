@@ -9,6 +9,7 @@ using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
+using PrivaVia.Utility.StringExtensions;
 
 namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 {

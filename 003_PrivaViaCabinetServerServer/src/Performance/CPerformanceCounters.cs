@@ -97,14 +97,14 @@ namespace PrivaVia.Cabinet.Server.Server.Performance {
 		}
 		public bool CheckAppSettingAndCurrentTestName()
         {
-            return PerformanceAppSettings.PerformanceCountersEnabled && CurrentTestName != null;
+            return PrivaVia.Windows.Performance.PerformanceAppSettings.PerformanceCountersEnabled && CurrentTestName != null;
         }
 
         public void CreateAllIfNotExists()
         {
             // This is gated on CurrentTestType, while Increment, IncrementBy and SetValue are
             // gated on CurrentTestName. The category is only touched when a test type is set.
-            if (!PerformanceAppSettings.PerformanceCountersEnabled || CurrentTestType == TestType.None)
+            if (!PrivaVia.Windows.Performance.PerformanceAppSettings.PerformanceCountersEnabled || CurrentTestType == TestType.None)
                 return;
 
             if (PerformanceCounterCategory.Exists(PerformanceCounterCategoryName))
@@ -132,7 +132,7 @@ namespace PrivaVia.Cabinet.Server.Server.Performance {
         /// </summary>
         public void ReCreate()
         {
-            if (!PerformanceAppSettings.PerformanceCountersEnabled || CurrentTestType == TestType.None)
+            if (!PrivaVia.Windows.Performance.PerformanceAppSettings.PerformanceCountersEnabled || CurrentTestType == TestType.None)
                 return;
             // PerformanceCounterCategory.Create throws if the category already exists, so it has
             // to be deleted first.
@@ -158,7 +158,7 @@ namespace PrivaVia.Cabinet.Server.Server.Performance {
         public IDictionary<string, long> GetAllCurrentCounterValues()
         {
             Dictionary<string, long> resultSet = new Dictionary<string, long>();
-            if (PerformanceAppSettings.PerformanceCountersEnabled && CurrentTestType != TestType.None)
+            if (PrivaVia.Windows.Performance.PerformanceAppSettings.PerformanceCountersEnabled && CurrentTestType != TestType.None)
             {
                 foreach (var kvp in PerformanceCounters)
                 {
@@ -258,7 +258,7 @@ namespace PrivaVia.Cabinet.Server.Server.Performance {
         /// </summary>
         public void ResetIfCategoryExists()
         {
-            if (!PerformanceAppSettings.PerformanceCountersEnabled)
+            if (!PrivaVia.Windows.Performance.PerformanceAppSettings.PerformanceCountersEnabled)
                 return;
 
             if (PerformanceCounterCategory.Exists(PerformanceCounterCategoryName))

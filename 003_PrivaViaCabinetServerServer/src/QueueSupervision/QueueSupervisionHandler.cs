@@ -32,7 +32,7 @@ namespace PrivaVia.Cabinet.Server.Server.QueueSupervision
         {
             var queuesStatus = new List<QueueSupervisionStatus>();
 
-            GetQueuesStatus("exec RebusQueues @tableSuffix='input'", queuesStatus, QueueSupervisionType.Input);
+            GetQueuesStatus("exec RebusQueues @tableSuffix='input'", queuesStatus, QueueSupervisionType.Queued);
             GetQueuesStatus("exec RebusQueues @tableSuffix='error'", queuesStatus, QueueSupervisionType.Error);
 
             return queuesStatus;
@@ -55,8 +55,8 @@ namespace PrivaVia.Cabinet.Server.Server.QueueSupervision
                 int count = (int)row["entryCount"];
                 // The DateTimeOffset is turned into its DateTime part and its offset is dropped; a
                 // null time stays null.
-                DateTime? firstOccurence = Database.Utility.ReadDataRowValue<DateTimeOffset?>(row, "minTime")?.DateTime;
-                DateTime? latestOccurence = Database.Utility.ReadDataRowValue<DateTimeOffset?>(row, "maxTime")?.DateTime;
+                DateTime? firstOccurence = ((DateTimeOffset?)Database.Utility.ReadDataRowValue(row, "minTime"))?.DateTime;
+                DateTime? latestOccurence = ((DateTimeOffset?)Database.Utility.ReadDataRowValue(row, "maxTime"))?.DateTime;
                 queues.Add(new QueueSupervisionStatus(title, description, count, type, firstOccurence, latestOccurence));
             }
         }

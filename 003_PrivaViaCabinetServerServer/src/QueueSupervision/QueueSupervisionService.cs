@@ -63,7 +63,7 @@ namespace PrivaVia.Cabinet.Server.Server.QueueSupervision
         {
             if (!QueueSupervisionAppSettings.QueueSupervisionIsEnabled
                     || !CurrentUserInformation
-                            .HasPrivilege(PrivilegeTypeType.AllowQueueSupervension)
+                            .HasPrivilege(PrivilegeTypeType.CanAccessQueueSupervision)
                )
             throw new ValidationException(
                 _("Queue supervision is not enabled in F2 settings, or you do not have the privilege to access it.")

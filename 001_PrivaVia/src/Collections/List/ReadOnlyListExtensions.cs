@@ -9,5 +9,10 @@ namespace PrivaVia.Collections.List
         /// A reversed copy, kept as a list.
         /// </summary>
         public static IReadOnlyList<T> Reverse<T>(this IReadOnlyList<T> src) => Enumerable.Reverse(src).ToList();
+
+        /// <summary>
+        /// The items of src from index start on.
+        /// </summary>
+        public static IReadOnlyList<T> Slice<T>(this IReadOnlyList<T> src, int start) => src.Skip(start).ToList();
     }
 }

@@ -102,7 +102,7 @@ namespace PrivaVia.Cabinet.Server
                      // Copies the task management culture into the UI rules once; a later change
                      // to that setting is not picked up here.
                      UIRulesSettings.WeekNumberCulture = TaskManagementServer.AppSettings.ValidationAppSettings.WeekNumberCulture;
-                     if (F2GeneralServerAppSettings.EnabledUserIndependentBetaFlags().HasFlag(BetaMode.GeneralBetaFlags.EnableServerExtractChecker))
+                     if (F2GeneralServerAppSettings.EnabledUserIndependentBetaFlags().HasFlag(Product.F2.Common.BetaMode.GeneralBetaFlags.ElaborateServerExtract))
                          FileLocalizer.Default.StartServerExtractChecker(new Server.Localization.LocalizationHandler(ApplicationName).GenerateNewExtractEntry);
                      // Lets the extract checker follow later changes to the beta flags without a
                      // restart.
@@ -127,7 +127,7 @@ namespace PrivaVia.Cabinet.Server
             // Only the beta flag setting matters here; other setting changes are ignored.
             if (e.Name == F2GeneralServerAppSettings.UserIndependentBetaFlags.AppSettingKey)
             {
-                if (F2GeneralServerAppSettings.EnabledUserIndependentBetaFlags().HasFlag(BetaMode.GeneralBetaFlags.EnableServerExtractChecker))
+                if (F2GeneralServerAppSettings.EnabledUserIndependentBetaFlags().HasFlag(Product.F2.Common.BetaMode.GeneralBetaFlags.ElaborateServerExtract))
                     FileLocalizer.Default.StartServerExtractChecker(new Server.Localization.LocalizationHandler(ApplicationName).GenerateNewExtractEntry);
                 else
                     FileLocalizer.Default.StopServerExtractChecker();

@@ -47,14 +47,14 @@ namespace PrivaVia.Cabinet.Server.ClientServerResourceSynchronization
 		public string AppDirectory => AppDomain.CurrentDomain.BaseDirectory;
 
 		/// <summary>
-		/// The HeavyResourcesCaching beta flag picks the cached path. Without it, every file is
+		/// The QuickResourceCheck beta flag picks the cached path. Without it, every file is
 		/// hashed from disk on each request.
 		/// </summary>
 		public ResourceSynchronizationResult GetResourceFileList(List<ResourceFile> clientFiles)
 		{
 			if (PrivaVia.Cabinet.Server.Server.F2GeneralServerAppSettings
 				.EnabledUserIndependentBetaFlags()
-				.HasFlag(Product.F2.Common.BetaMode.GeneralBetaFlags.HeavyResourcesCaching))
+				.HasFlag(Product.F2.Common.BetaMode.GeneralBetaFlags.QuickResourceCheck))
 				return GetResourceFileListBeta(clientFiles);
 			else
 				return GetResourceFileListInternal(clientFiles);

@@ -1,5 +1,6 @@
 using System;
 using PrivaVia.API;
+using PrivaVia.Castle;
 using PrivaVia.F2;
 using PrivaVia.JWT;
 using log4net;
@@ -22,15 +23,15 @@ namespace PrivaVia.Cabinet.Server.Log.PerformanceLog
 		/// </summary>
 		private ISharedSettingsService SharedSettingsService => ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>();
 
-		private bool _commandsLoggingEnabled => SharedSettingsService.HasBetaFlagEnabled(BetaFlags.CommandsLogging);
+		private bool _commandsLoggingEnabled => SharedSettingsService.HasBetaFlagEnabled(BetaFlags.ClientLogCommands);
 
 		/// <summary>
-		/// This must be set before a command entry arrives while CommandsLogging is enabled,
+		/// This must be set before a command entry arrives while ClientLogCommands is enabled,
 		/// because it is used without a null check.
 		/// </summary>
 		public static IAPMClient APMClient { get; set; }
 
-		private bool _webServiceLoggingEnabled => SharedSettingsService.HasBetaFlagEnabled(BetaFlags.WebServicesLogging);
+		private bool _webServiceLoggingEnabled => SharedSettingsService.HasBetaFlagEnabled(BetaFlags.ClientLogWebService);
 
 		private JwtUtility.NewtonsoftMapper jsonParser = new JwtUtility.NewtonsoftMapper();
 		private static readonly Type ThisDeclaringType = typeof (PerformanceClientLogImpl);

@@ -49,9 +49,8 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script
                     return ScriptValue.Dirty(Case.ProcessInstructions.New.SingleOrDefaultIfMultipleOrEmpty());
                 }
 
-                // Still wrapped as dirty, but with isContentConfirmed false, so the unchanged
-                // original is not treated as a confirmed edit.
-                return ScriptValue.Dirty((F2ScriptEnum)Case.ProcessInstructions.Orig.SingleOrDefaultIfMultipleOrEmpty(), isContentConfirmed: false);
+                // Not dirty: the unchanged original is handed on, but not as an edit to write back.
+                return ScriptValue.Dirty((F2ScriptEnum)Case.ProcessInstructions.Orig.SingleOrDefaultIfMultipleOrEmpty(), isDirty: false);
             }
         }
 

@@ -244,7 +244,7 @@ public class F2ScriptExecutionService : IScriptExecutionService
         var variables = (F2ScriptVariablesType)ids[0].Type;
         var fieldName = ids[1].Id;
 
-        yield return new IdentifierReference(fieldName, variables.IsImported ? InfoFieldDefinition.ReferenceType.Imported : InfoFieldDefinition.ReferenceType.Task);
+        yield return new IdentifierReference(fieldName, variables.IsImported ? InfoFieldDefinition.ReferenceType.Indirect : InfoFieldDefinition.ReferenceType.Direct);
     }
 
     /// <summary>
@@ -263,7 +263,7 @@ public class F2ScriptExecutionService : IScriptExecutionService
         var fieldDataType = (F2ScriptFieldDataType)ids[0].Type;
         var fieldName = ids[1].Id;
 
-        yield return new IdentifierReference(fieldName, fieldDataType.IsImported ? InfoFieldDefinition.ReferenceType.Imported : InfoFieldDefinition.ReferenceType.Task);
+        yield return new IdentifierReference(fieldName, fieldDataType.IsImported ? InfoFieldDefinition.ReferenceType.Indirect : InfoFieldDefinition.ReferenceType.Direct);
     }
     #endregion
 }

@@ -20,19 +20,19 @@ public class F2ScriptBasePartyReference : IBasePartyReferenceResult
 
     public ReferenceKind Kind { get; protected set; }
 
-    public int? PartyNo { get => Kind != ReferenceKind.Party ? null : _PartyNo; protected set => this._PartyNo = value; }
+    public int? PartyNo { get => Kind != ReferenceKind.PartyNumber ? null : _PartyNo; protected set => this._PartyNo = value; }
     /// <summary>
     /// OrganizationNo is the one field shared by several kinds: it is exposed for Party, User and
     /// Security references.
     /// </summary>
-    public int? OrganizationNo { get => Kind != ReferenceKind.Party && Kind != ReferenceKind.User && Kind != ReferenceKind.Security ? null : _OrganizationNo; protected set => this._OrganizationNo = value; }
+    public int? OrganizationNo { get => Kind != ReferenceKind.PartyNumber && Kind != ReferenceKind.User && Kind != ReferenceKind.SecurityGroup ? null : _OrganizationNo; protected set => this._OrganizationNo = value; }
     public string? UserName { get => Kind != ReferenceKind.User ? null : _UserName; protected set => this._UserName = value; }
     public string? OrganizationName { get => Kind != ReferenceKind.Organization ? null : _OrganizationName; protected set => this._OrganizationName = value; }
     public string? DistributionListName { get => Kind != ReferenceKind.DistributionList ? null : _DistributionListName; protected set => this._DistributionListName = value; }
-    public string? CPR { get => Kind != ReferenceKind.CprOrCvr ? null : _CPR; protected set => this._CPR = value; }
-    public string? CVRP { get => Kind != ReferenceKind.CprOrCvr ? null : _CVRP; protected set => this._CVRP = value; }
-    public string? SecurityGroupName { get => Kind != ReferenceKind.Security ? null : _SecurityGroupName; protected set => this._SecurityGroupName = value; }
-    public F2ScriptParty? Party { get => Kind != ReferenceKind.Script ? null : _Party; protected set => this._Party = value; }
+    public string? CPR { get => Kind != ReferenceKind.CPR ? null : _CPR; protected set => this._CPR = value; }
+    public string? CVRP { get => Kind != ReferenceKind.CPR ? null : _CVRP; protected set => this._CVRP = value; }
+    public string? SecurityGroupName { get => Kind != ReferenceKind.SecurityGroup ? null : _SecurityGroupName; protected set => this._SecurityGroupName = value; }
+    public F2ScriptParty? Party { get => Kind != ReferenceKind.Party ? null : _Party; protected set => this._Party = value; }
 
     /// <summary>
     /// Dereferences Party with the null-forgiving operator, so this throws unless Kind is Script

@@ -21,22 +21,22 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values
         /// Me and MyUnit return a new instance on each access, not a shared one.
         /// </summary>
         public static F2ScriptPartyGroupReference Me => new F2ScriptPartyGroupReference {Kind = ReferenceKind.Me};
-        public static F2ScriptPartyGroupReference MyUnit => new F2ScriptPartyGroupReference { Kind = ReferenceKind.MyOwnUnit };
+        public static F2ScriptPartyGroupReference MyUnit => new F2ScriptPartyGroupReference { Kind = ReferenceKind.MyUnit };
 
         public static F2ScriptPartyGroupReference OfSecurityGroupName(string name)
-            => new F2ScriptPartyGroupReference { Kind = ReferenceKind.SecurityGroups, SecurityGroupName = name };
+            => new F2ScriptPartyGroupReference { Kind = ReferenceKind.SecurityGroup, SecurityGroupName = name };
 
         public static F2ScriptPartyGroupReference OfSecurityGroupNameAndOrganizationNumber(string name, int organizationNo)
-            => new F2ScriptPartyGroupReference { Kind = ReferenceKind.SecurityGroups, SecurityGroupName = name, OrganizationNo = organizationNo };
+            => new F2ScriptPartyGroupReference { Kind = ReferenceKind.SecurityGroup, SecurityGroupName = name, OrganizationNo = organizationNo };
 
         /// <summary>
-        /// A party number maps to the SwoCase kind.
+        /// A party number maps to the PartyNumber kind.
         /// </summary>
         public static F2ScriptPartyGroupReference OfPartyNumber(int partyNo)
-            => new F2ScriptPartyGroupReference { Kind = ReferenceKind.SwoCase, PartyNo = partyNo };
+            => new F2ScriptPartyGroupReference { Kind = ReferenceKind.PartyNumber, PartyNo = partyNo };
 
         public static F2ScriptPartyGroupReference OfPartyNumberAndOrganizationNumber(int partyNo, int organizationNo)
-            => new F2ScriptPartyGroupReference { Kind = ReferenceKind.SwoCase, PartyNo = partyNo, OrganizationNo = organizationNo };
+            => new F2ScriptPartyGroupReference { Kind = ReferenceKind.PartyNumber, PartyNo = partyNo, OrganizationNo = organizationNo };
 
         public static F2ScriptPartyGroupReference OfUserName(string user)
             => new F2ScriptPartyGroupReference { Kind = ReferenceKind.User, UserName = user };
@@ -52,6 +52,6 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values
         /// <summary>
         /// Wraps an F2ScriptParty that is already loaded. The party is not checked for null.
         /// </summary>
-        public static F2ScriptPartyGroupReference OfParty(F2ScriptParty party) => new F2ScriptPartyGroupReference { Kind = ReferenceKind.InstanceReference, Party = party };
+        public static F2ScriptPartyGroupReference OfParty(F2ScriptParty party) => new F2ScriptPartyGroupReference { Kind = ReferenceKind.Party, Party = party };
     }
 }

@@ -199,7 +199,7 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values.Record
 			F2ScriptEnv = f2ScriptEnv;
 			Type = new F2ScriptRecordImportedCasesType(recordType, f2ScriptEnv.TypeEnvironment);
 			// ToDictionary throws if two imported-case definitions share a ScriptName.
-			this.ImportedCases = f2ScriptEnv.ImportedCases.ImportedCasesForRecord(recordId).ToDictionary(t => t.definition.ScriptName, t => t.@case);
+			this.ImportedCases = f2ScriptEnv.ImportedCases.ImportedCasesForRecord(recordId).ToDictionary(t => t.importDefinition.ScriptName, t => t.importedCase);
 		}
 
 		public object? AccessMember(string member)
