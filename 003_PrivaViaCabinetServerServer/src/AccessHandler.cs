@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Caching;

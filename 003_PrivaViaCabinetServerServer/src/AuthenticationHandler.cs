@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using log4net;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.JWT;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Caching;
@@ -103,7 +104,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             ///1 determine how to get the user from the token. This is controlled by AppSettings.TokenType (SelfsignedJWT vs HttpCall/SOAP).
             string NetworkUsername = null;
-            if (CommonAuthenticationAppSettings.TokenType == CommonAuthenticationAppSettings.AuthenticationTokenType.SOAP)
+            if (CommonAuthenticationAppSettings.TokenType == CommonAuthenticationAppSettings.AuthenticationTokenType.Guid)
             {
                 var authClient = new AuthenticateClient(AuthenticationServerUrl);
                 try
@@ -116,13 +117,13 @@ namespace PrivaVia.Cabinet.Server.Server
                     throw new AccessDeniedException();
                 }
             }
-            else if (CommonAuthenticationAppSettings.TokenType == CommonAuthenticationAppSettings.AuthenticationTokenType.SelfSignedJWT)
+            else if (CommonAuthenticationAppSettings.TokenType == CommonAuthenticationAppSettings.AuthenticationTokenType.JWT)
             {
                 try
                 {
                     var identityProvider = IdentityProviderService.GetDefaultIdentityProvider();
 
-                    using (var key = JwtCryptoKeyLoader.LoadKey(SSOToken, identityProvider, throwIfKeyIsUnavailable: false))
+                    using (var key = JwtCryptoKeyLoader.LoadKey(SSOToken, identityProvider, requirePrivateKeys: false))
                     {
                         var decodedPayload = JwtUtility.ReadToken<IDToken>(SSOToken, key);
 

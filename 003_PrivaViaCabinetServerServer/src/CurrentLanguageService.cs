@@ -33,7 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // A null language falls back to the general culture setting; if that is also null, the
             // thread culture is left unchanged.
-            culture = culture ?? (string)F2GeneralAppSettings.Culture;
+            culture = culture ?? (string)F2GeneralServerAppSettings.Culture;
             if (culture == null)
             {
                 return;

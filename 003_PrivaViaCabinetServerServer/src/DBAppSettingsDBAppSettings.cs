@@ -41,7 +41,7 @@ namespace PrivaVia.Cabinet.Server.Server {
            "OutputManager.Server",
            "PrivaVia.Office.Common"
          }
-        , "A list of assemblies to look for DBAppSettings in", 33, DBAppSettingGroupEnum.Server, DBAppSettingFlagEnum.CheckProtected, false, null, Utility.AppSetting.TrimSetting.EnableTrim, false, false, true);
+        , "A list of assemblies to look for DBAppSettings in", 33, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.HighRisk, false, null, Utility.AppSetting.TrimSetting.EnableTrim, false, false, true);
       /// <summary>
       /// Default value: 10 
       ///    
@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server {
         = new DBAppSetting<int>(
         "ReplaceAllWarningThreshold",
          10
-        , "The number of settings at which to show a warning dialogue to the user when using the Replace All functionality.", 35, DBAppSettingGroupEnum.Server, DBAppSettingFlagEnum.CustomType, false, null, Utility.AppSetting.TrimSetting.EnableTrim, false, false, true);
+        , "The number of settings at which to show a warning dialogue to the user when using the Replace All functionality.", 35, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.CustomType, false, null, Utility.AppSetting.TrimSetting.EnableTrim, false, false, true);
       /// <summary>
       /// Default value: 
       /// false
@@ -62,7 +62,7 @@ namespace PrivaVia.Cabinet.Server.Server {
         = new DBAppSetting<bool>(
         "RecycleAppPoolEverytime",
          false
-        , "Ensures recycling of the application pool occurs every time DBAppSettings are updated.", 33, DBAppSettingGroupEnum.Server, DBAppSettingFlagEnum.CheckProtected, false, null, Utility.AppSetting.TrimSetting.EnableTrim, false, false, true);
+        , "Ensures recycling of the application pool occurs every time DBAppSettings are updated.", 33, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.HighRisk, false, null, Utility.AppSetting.TrimSetting.EnableTrim, false, false, true);
     }
   }
 

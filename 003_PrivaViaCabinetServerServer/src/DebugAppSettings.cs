@@ -28,7 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server
             "   at System.Windows.Threading.ExceptionWrapper.InternalRealCall(Delegate callback, Object args, Int32 numArgs) \r\n" +
             "   at System.Windows.Threading.ExceptionWrapper.TryCatchWhen(Object source, Delegate callback, Object args, Int32 numArgs, Delegate catchHandler)\r\n\r\n" +
             "Enabling this may have unforseen consequences. If so, disable it again.",
-            AdministratorsLocal | EditGlobal, UserInterface, Debug);
+            new PrivilegeList { PrivaViaSetter, F2Setter }, General, Empty);
 
         /// <summary>
         /// Administrators can set this globally, and it is also grouped as user editable. It only
@@ -37,8 +37,8 @@ namespace PrivaVia.Cabinet.Server.Server
         public static readonly DBAppSetting<bool> ShowMessageBoxOnSQLiteExceptionDeletingDB = new DBAppSetting<bool>(
             nameof(ShowMessageBoxOnSQLiteExceptionDeletingDB), false,
             "Determines whether to show a message box to the user when encountering a SQLite exception with an error code that deletes the database",
-            AdministratorsGlobal | EditGlobal,
-            new GroupList() { PrivaVia_Common, UserEditable }, Debug);
+            new PrivilegeList { PrivaViaSuperSetter, F2Setter },
+            new GroupList() { General, Debug });
 
         /// <summary>
         /// Companion to the previous setting, for SQLite errors whose code leaves the database in
@@ -47,7 +47,7 @@ namespace PrivaVia.Cabinet.Server.Server
         public static readonly DBAppSetting<bool> ShowMessageBoxOnSQLiteExceptionNotDeletingDB = new DBAppSetting<bool>(
             nameof(ShowMessageBoxOnSQLiteExceptionNotDeletingDB), false,
             "Determines whether to show a message box to the user when encountering a SQLite exception with an error code that does not delete the database",
-            AdministratorsGlobal | EditGlobal,
-            new GroupList() { PrivaVia_Common, UserEditable }, Debug);
+            new PrivilegeList { PrivaViaSuperSetter, F2Setter },
+            new GroupList() { General, Debug });
     }
 }

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Xml;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Cabinet.Server.Server.Caching;

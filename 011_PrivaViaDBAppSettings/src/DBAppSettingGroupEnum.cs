@@ -73,6 +73,9 @@ namespace PrivaVia.DBAppSettings
         CAI,
         DocumentSharing,
         WorkHours,
-        OfficeMetadataRemoverService
+        OfficeMetadataRemoverService,
+        CleaningLists,
+        DelayedActions,
+        Localization
 	}
 }

@@ -6,6 +6,7 @@ namespace PrivaVia.Product.F2.Common
         /// Stretch is the zero default.
         /// </summary>
         Stretch,
-        Bottom
+        Bottom,
+        Top
     }
 }

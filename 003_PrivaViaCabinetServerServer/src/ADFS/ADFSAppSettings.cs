@@ -26,8 +26,8 @@ namespace PrivaVia.Cabinet.Server.Server.ADFS
 				DBAppSettingGroupEnum.ADFS, new List<DBAppSettingFlagEnum>
 				{
 					DBAppSettingFlagEnum.EnableSetAll,
-					DBAppSettingFlagEnum.LocallyCached,
-					DBAppSettingFlagEnum.SendToClientOnConnect
+					DBAppSettingFlagEnum.ClientSetting,
+					DBAppSettingFlagEnum.ClientSetting
 				},
 				false);
 		}

@@ -16,7 +16,7 @@ namespace PrivaVia.Cabinet.Server.Server.AccessHelp
 			false,
 			"If true, access help for units is enabled, meaning users and automated services must consider what should happen when a unit is added to a dossier or a dossier is sent to a unit that isn't part of the access restriction. If false, the access help will not consider units.",
 			34,
-			DBAppSettingGroupEnum.GeneralSecurity,
+			DBAppSettingGroupEnum.SecurityGroups,
 			DBAppSettingFlagEnum.EnableSetAll);
 	}
 }

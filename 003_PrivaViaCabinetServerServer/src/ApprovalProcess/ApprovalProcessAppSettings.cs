@@ -28,7 +28,7 @@ public static class ApprovalProcessAppSettings
             description: "Maximum length of initials shown on an approval process.",
             site: DBAppSettingSiteEnum.Both,
             groups: DBAppSettingGroupEnum.ApprovalProcess,
-            flags: DBAppSettingFlagEnum.ValueCached
+            flags: DBAppSettingFlagEnum.Cached
         );
 
     public static readonly DBAppSetting<bool> InitialsToUppercase = new
@@ -38,7 +38,7 @@ public static class ApprovalProcessAppSettings
             description: "Convert initials shown on an approval process to uppercase.",
             site: DBAppSettingSiteEnum.Both,
             groups: DBAppSettingGroupEnum.ApprovalProcess,
-            flags: DBAppSettingFlagEnum.ValueCached
+            flags: DBAppSettingFlagEnum.Cached
         );
 
     /// <summary>
@@ -63,8 +63,8 @@ public static class ApprovalProcessAppSettings
            defaultValue: 30,
            description: "Number of days info that recipients have approval processes synchronized to F2 Manager after the approval process has reached their step.",
            site: DBAppSettingSiteEnum.Both,
-           groups: new() { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.ManagerBackground },
-           flags: DBAppSettingFlagEnum.None
+           groups: new() { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager },
+           flags: DBAppSettingFlagEnum.Empty
        );
 
     /// <summary>
@@ -77,7 +77,7 @@ public static class ApprovalProcessAppSettings
             description: "Directory for Approval process document templates. Can be an absolute- or a relative path.",
             site: DBAppSettingSiteEnum.Both,
             groups: DBAppSettingGroupEnum.ApprovalProcess,
-            flags: DBAppSettingFlagEnum.DoNotSetInControlCenter
+            flags: DBAppSettingFlagEnum.Hidden
         );
 
     public static readonly DBAppSetting<bool> StepDeadlineDisabled = new
@@ -107,7 +107,7 @@ public static class ApprovalProcessAppSettings
            description: "Indicates whether write access to the dossier for approvers should be revoked when one is no longer an active approver.",
            site: DBAppSettingSiteEnum.Both,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
-            flags: DBAppSettingFlagEnum.None
+            flags: DBAppSettingFlagEnum.Empty
         );
 
     /// <summary>
@@ -122,7 +122,7 @@ public static class ApprovalProcessAppSettings
            description: "When set, approvers and approval info recipients will only have limited action feed visibility even if they have gained access to the dossier (except for being the responsible party).",
            site: DBAppSettingSiteEnum.Both,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
-            flags: DBAppSettingFlagEnum.None
+            flags: DBAppSettingFlagEnum.Empty
         );
 
     /// <summary>
@@ -228,7 +228,7 @@ public static class ApprovalProcessAppSettings
           description: "This setting disables the 'automatic' signature merging functionality on final approvals.",
           site: DBAppSettingSiteEnum.Both,
           groups: DBAppSettingGroupEnum.ApprovalProcess,
-           flags: DBAppSettingFlagEnum.None
+           flags: DBAppSettingFlagEnum.Empty
        );
 
     /// <summary>
@@ -257,7 +257,7 @@ public static class ApprovalProcessAppSettings
           "When this is set to 'true', the setting 'EnableApprovalProcessActionAndComment' has no effect.",
           site: DBAppSettingSiteEnum.Both,
           groups: DBAppSettingGroupEnum.ApprovalProcess,
-          flags: DBAppSettingFlagEnum.None
+          flags: DBAppSettingFlagEnum.Empty
        );
 
     public static readonly DBAppSetting<bool> VisibleApproverCommentToEveryone = new
@@ -287,7 +287,7 @@ public static class ApprovalProcessAppSettings
            description: "If you try to edit a dossier with an ongoing approval process, and you are not at the current approval step, you will be given a warning popup.",
            site: DBAppSettingSiteEnum.Both,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
-            flags: DBAppSettingFlagEnum.None
+            flags: DBAppSettingFlagEnum.Empty
         );
 
     public static readonly DBAppSetting<bool> ShowWarningIfTryingToSendDossierWithUnfinishedApprovalProcess = new
@@ -297,7 +297,7 @@ public static class ApprovalProcessAppSettings
            description: "If you try to send a dossier with an unfinished approval process, you will be given a warning.",
            site: DBAppSettingSiteEnum.Both,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
-            flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.DoNotSetInControlCenter
+            flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
         );
 
     public static readonly DBAppSetting<bool> UseChatOrientationWindowToSyncToManager = new
@@ -306,8 +306,8 @@ public static class ApprovalProcessAppSettings
           defaultValue: false,
           description: "Determines if we are using a time window from when an approval was placed in the users inbox to qualify the dossier for sync to F2Manager. The number of days the window lasts can be set with ChatOrientedSyncWindowSize (default 30 days). If this is not set, all started, non-finished approvals with a chat will be synced",
           site: DBAppSettingSiteEnum.Both,
-          groups: new() { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.ManagerBackground },
-          flags: DBAppSettingFlagEnum.None
+          groups: new() { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager },
+          flags: DBAppSettingFlagEnum.Empty
        );
 
     /// <summary>
@@ -320,8 +320,8 @@ public static class ApprovalProcessAppSettings
           defaultValue: 7,
           description: "Max number of days a started approval will we synced to F2Manager after it has been placed in the users inbox. This only takes effect if UseChatOrientationWindowToSyncToManager is set.",
           site: DBAppSettingSiteEnum.Both,
-          groups: new() { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.ManagerBackground },
-          flags: DBAppSettingFlagEnum.None
+          groups: new() { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager },
+          flags: DBAppSettingFlagEnum.Empty
         );
 
     /// <summary>
@@ -339,8 +339,8 @@ public static class ApprovalProcessAppSettings
                 {Environment.NewLine}abc#{ApprovalProcessAppSettingsHelper.UserLabelHideSteps}#minister{Environment.NewLine}{Environment.NewLine}{ApprovalProcessAppSettingsHelper.UserLabelHideStepsMergeField}{Environment.NewLine}{ApprovalProcessAppSettingsHelper.GetUserLabelMaskMergeField("minister")}
                 """,
         site: DBAppSettingSiteEnum.Manager,
-        groups: [DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.ManagerBackground,
-            DBAppSettingGroupEnum.DocumentEdit]
+        groups: [DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager,
+            DBAppSettingGroupEnum.Editor]
     );
 
     /// <summary>
@@ -354,7 +354,7 @@ public static class ApprovalProcessAppSettings
             "These trust codes are found in the F2 Database. " +
             "Users with the trust code 'SecretariatApprover' always has a secreatariat handling approval processing and needs not be inserted here.",
          site: DBAppSettingSiteEnum.Manager,
-         groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ManagerBackground, DBAppSettingGroupEnum.ApprovalProcess }
+         groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess }
      );
 
     /// <summary>
@@ -387,8 +387,8 @@ public static class ApprovalProcessAppSettings
          defaultValue: false,
          description: "Enables that the explicit comment will be inserted into the approval comment for users with secretariat.",
          site: DBAppSettingSiteEnum.Manager,
-         groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ManagerBackground, DBAppSettingGroupEnum.ApprovalProcess },
-         flags: DBAppSettingFlagEnum.ValueCached
+         groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+         flags: DBAppSettingFlagEnum.Cached
      );
 
     public static readonly DBAppSetting<bool> ArchiveProcessedApprovalsEnabled = new
@@ -398,7 +398,7 @@ public static class ApprovalProcessAppSettings
           description: "Whether acting on an approval on manager should archive the approval.",
           site: DBAppSettingSiteEnum.Manager,
           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ApprovalProcess },
-          flags: DBAppSettingFlagEnum.None
+          flags: DBAppSettingFlagEnum.Empty
       );
 
     /// <summary>
@@ -411,7 +411,7 @@ public static class ApprovalProcessAppSettings
           description: "Comma seperated list of users e.g. caa, gqh, gpe. Set to NULL to enable for everyone. Requires ArchiveProcessedApprovalsEnabled to be true",
           site: DBAppSettingSiteEnum.Manager,
           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ApprovalProcess },
-          flags: DBAppSettingFlagEnum.None
+          flags: DBAppSettingFlagEnum.Empty
       );
 
     /// <summary>
@@ -425,8 +425,8 @@ public static class ApprovalProcessAppSettings
            defaultValue: false,
            description: "Determines whether approvers on the last step of an ApprovalProcess are allowed to override.",
            site: DBAppSettingSiteEnum.Manager,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ManagerBackground, DBAppSettingGroupEnum.ApprovalProcess },
-           flags: DBAppSettingFlagEnum.None
+           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           flags: DBAppSettingFlagEnum.Empty
        );
 
     public static readonly DBAppSetting<bool> ApprovalProcessDisableOverrideSecratariat = new
@@ -435,8 +435,8 @@ public static class ApprovalProcessAppSettings
            defaultValue: false,
            description: "This setting overrides secretariat and disables it globally.",
            site: DBAppSettingSiteEnum.Manager,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ManagerBackground, DBAppSettingGroupEnum.ApprovalProcess },
-           flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.DoNotSetInControlCenter
+           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
        );
 
     /// <summary>
@@ -455,8 +455,8 @@ public static class ApprovalProcessAppSettings
                + "and \'has returned the approval process at {0:F} with return progress set to all\'. "
                + "If setting 'EnableApprovalProcessSecretariatExplicitComment' is not set, this setting has no effect.",
            site: DBAppSettingSiteEnum.Both,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ManagerBackground, DBAppSettingGroupEnum.ApprovalProcess },
-           flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.DoNotSetInControlCenter
+           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
        );
 
 
@@ -471,8 +471,8 @@ public static class ApprovalProcessAppSettings
            defaultValue: true,
            description: "Determines whether or not processing with a secretariat should result in the approval being placed in the unit inbox.",
            site: DBAppSettingSiteEnum.Both,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ManagerBackground, DBAppSettingGroupEnum.ApprovalProcess },
-           flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.DoNotSetInControlCenter
+           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
        );
 
     public static readonly DBAppSetting<bool> NotifySecretariatBySendingChatToOnBehalfOfStaff = new
@@ -482,8 +482,8 @@ public static class ApprovalProcessAppSettings
            defaultValue: false,
            description: "Determines whether or not processing with a secretariat should result in the on-behalf-of staff being notified via chat.",
            site: DBAppSettingSiteEnum.Both,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ManagerBackground, DBAppSettingGroupEnum.ApprovalProcess },
-           flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.DoNotSetInControlCenter
+           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
        );
 
     public static readonly DBAppSetting<bool> EnableApprovalProcessSecretariatOnDesktop = new
@@ -493,7 +493,7 @@ public static class ApprovalProcessAppSettings
            description: "Determines whether approval process actions on F2 Desktop for users with secretariat are handled as secretariat actions.",
            site: DBAppSettingSiteEnum.Desktop,
            groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ApprovalProcess },
-           flags: DBAppSettingFlagEnum.ClientCreateOnly
+           flags: DBAppSettingFlagEnum.ClientSetting
        );
 
     /// <summary>
@@ -509,7 +509,7 @@ public static class ApprovalProcessAppSettings
                + "If \"true\" approvals for secretariat are sorted by secretariat flag, then by secretariat deadline, then by final approval deadline and finally by title. "
                + "If \"false\" approvals for secretariat are sorted by secretariat flag, then by secretariat deadline, and finally by title.",
            site: DBAppSettingSiteEnum.Both,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.ManagerBackground },
-           flags: DBAppSettingFlagEnum.ValueCached
+           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager },
+           flags: DBAppSettingFlagEnum.Cached
        );
 }

@@ -316,7 +316,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             nameof(DisableDesktopPushOfApprovalSecretariatEvents), false,
             "Disables dispatch of SignalR push-events for approval secretariat actions to the F2 Desktop client",
             34,
-            new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.SignalR, DBAppSettingGroupEnum.ClosedTickets });
+            new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.SignalR, DBAppSettingGroupEnum.Case });
     }
 
     [Relation("ApprovalSecretariatSyncReport")]

@@ -8,6 +8,7 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 using log4net;
 using CuttingEdge.Conditions;
 using PrivaVia.Utility;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Product.F2.Common.F2Subscriptions.ApprovalProcess;
 
 namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess

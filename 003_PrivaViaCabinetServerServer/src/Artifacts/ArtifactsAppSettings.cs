@@ -39,27 +39,24 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
         /// The empty default leaves this URL blank until it is configured.
         /// </summary>
         public static readonly DBAppSetting<string> ExternalWebserviceURL = new(
-        name: "ExternalWebserviceURL",
+        appSettingKey: "ExternalWebserviceURL",
         defaultValue: "",
         description: "Url to ExternalWebservice",
-        applicationIdentifier: 33,
-        group: DBAppSettingGroupEnum.VisualDevOpsApplicationServer | DBAppSettingGroupEnum.OpusApplicationServer,
-        isMultiValue: false,
-        trim: AppSetting.TrimSetting.EnableTrim,
-        isUserSetting: true);
+        privilege: 33,
+        group: DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+        trim: AppSetting.TrimSetting.EnableTrim);
         /// <summary>
         /// The default is an empty list, so uploaded artifacts are sent to no endpoint until one is
         /// configured.
         /// </summary>
         public static readonly DBAppSetting<List<string>> UploadArtifactEndPointUrls = new(
-                name: "UploadArtifactEndPointUrls",
+                appSettingKey: "UploadArtifactEndPointUrls",
                 defaultValue: new List<string>(),
                 description: "Determines the URL endpoints that the artifact service will send the uploaded artifacts to.",
-                applicationIdentifier: 33,
-                group: DBAppSettingGroupEnum.VisualDevOpsApplicationServer | DBAppSettingGroupEnum.OpusApplicationServer,
-                DBAppSettingFlagEnum.None,
-                trim: AppSetting.TrimSetting.EnableTrim,
-                isUserSetting: true);
+                privilege: 33,
+                group: DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingFlagEnum.Empty,
+                trim: AppSetting.TrimSetting.EnableTrim);
         /// <summary>
         /// Each tuple gives id, display name, file filter, file count and description, in that
         /// order. The count is a string because it may be a positive number or '*', where '*' means
@@ -71,7 +68,7 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
         /// it.
         /// </summary>
         public static readonly DBAppSetting<List<(string id, string name, string validFileTypes, string numberOfFiles, string description)>> UploadArtifactTypeMapping = new(
-                name: "UploadArtifactTypeMapping",
+                appSettingKey: "UploadArtifactTypeMapping",
                 defaultValue: new List<(string id, string name, string validFileTypes, string numberOfFiles, string description)>
                 {
                     ("TGGenerator", "TaskguideGenerator#UploadArtifact", "Excel files|*.xls;*.xlsx;*.xlsm", "1", "Task guide generator excel files can be used to create task guides, management cabinets and self service solutions."),
@@ -82,9 +79,8 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
                              "  ({File type id}, {artifact name}, {valid file types}, {number of allowed files}, {artifact description})\r\n\r\n" +
                              "Number of allowed files can be a positive number or '*', '*' means there is no limit on the number of files that can be selected.\r\n\r\n" +
                              "Valid file types are defined using the property definition found here: https://docs.microsoft.com/en-us/dotnet/api/microsoft.win32.filedialog.filter. ';' and ',' needs to be escaped, you must use ';;' and ',,' instead.",
-                applicationIdentifier: 33,
-                group: DBAppSettingGroupEnum.VisualDevOpsApplicationServer | DBAppSettingGroupEnum.OpusApplicationServer,
-                trim: AppSetting.TrimSetting.EnableTrim,
-                isUserSetting: true);
+                privilege: 33,
+                group: DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                trim: AppSetting.TrimSetting.EnableTrim);
     }
 }

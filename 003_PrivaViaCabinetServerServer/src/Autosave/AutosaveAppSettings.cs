@@ -16,8 +16,8 @@ namespace PrivaVia.Cabinet.Server.Server.Autosave
             name: /*  key  */ "AutosaveIntervalInSecondsFastConnection",
             defaultValue: 5,
             comment: "The interval in seconds with which to perform an autosave on a fast connection. No autosave is performed when there is nothing new to save. Changing this value will only affect the option value in settings and not change the setting to short save intervals. The user needs to ensure that they have choosen the short save interval for this to have an effect. This is the default option in settings",
-            groupId: DBAppSettingGroupEnum.NGDP,
-            flags: DBAppSettingFlagEnum.Local
+            groupId: DBAppSettingGroupEnum.NgDP,
+            flags: DBAppSettingFlagEnum.ClientSetting
             );
 
         /// <summary>
@@ -27,8 +27,8 @@ namespace PrivaVia.Cabinet.Server.Server.Autosave
             name: /*  key  */ "AutosaveIntervalInSecondsSlowConnection",
             defaultValue: 120,
             comment: "The interval in seconds with which to perform an autosave on a slow connection. No autosave is performed when there is nothing new to save. Changing this value will only affect the option value in settings and not change the setting to slow save intervals. The user needs to ensure that they have choosen the slow save interval for this to have an effect. The fast option is the default in settings",
-            groupId: DBAppSettingGroupEnum.NGDP,
-            flags: DBAppSettingFlagEnum.Local
+            groupId: DBAppSettingGroupEnum.NgDP,
+            flags: DBAppSettingFlagEnum.ClientSetting
             );
 	}
 }

@@ -23,8 +23,8 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "ShowCPRIntegrationWindow",
             true,
             "Determines if typing a CPR number in an autocompleter field, should show the CPR integration window, if otherwise allowed by the field",
-            DBAppSettingPrivileges.ClientAndServer,
-            DBAppSettingGroupEnum.None,
-            DBAppSettingFlagEnum.Client);
+            DBAppSettingPrivileges.PrivaViaSetter,
+            DBAppSettingGroupEnum.General,
+            DBAppSettingFlagEnum.ClientSetting);
     }
 }

@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "OutputAllCPRNumbers",
             false,
             "Determines whether all CPR numbers in the system should be written to a file",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "Include all or only recently active parties in the output file.\n\n" +
             "True: Only parties on active cases or cases that have been recently closed are extracted to CPR subscription out file. The setting 'HowLongCasesShouldBeClosedBeforeNotSubscribingToParties' specifies how long a case must have been closed, before the party is excluded.\n" +
             "False: Parties on all cases (active and closed) are extracted to the CPR subscription out file.",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             + "\n\nDefault is 90 days.\n" +
             "Please note that 35 days must be written as '35.00:00:00'.\n" +
             "Write '0' if involved parties on closed cases should not be extracted to the CPR subscription out file - no matter how long the case has been closed for.",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "AllCPRActionText",
             "AL",
             "The CPR prefix to use when OutputAllCPRNumbers is true.",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
           "CreateAction",
           "OP",
           "The code used for subscribing a person",
-          DBAppSettingGroupEnum.CPRServerOutPutGeneral
+          DBAppSettingGroupEnum.CPR
           );
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "CustomerNumber",
             "9999",
             "Customer number to the CPR subscription service",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
           "DeleteAction",
           "SL",
           "The code used for unsubscribing a party",
-          DBAppSettingGroupEnum.CPRServerOutPutGeneral
+          DBAppSettingGroupEnum.CPR
           );
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             @"C:\tmp\CPRNumbersToBeCreated.txt",
             "If this file exists, the CPR numbers will be added to the list containing the parties who we now wish to subscribe to.",
             AppSettingDisplayOptions.Folder,
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             @"C:\tmp\CPRNumbersToBeDeleted.txt",
             "If this file exists, the CPR numbers will be added to the list containing the parties for whom subscription is unwanted.",
             AppSettingDisplayOptions.Folder,
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "IncomingDataType",
             "06",
             "The code specifying the format used in the CPR subscription file",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "OutputFilenamePostfix",
             "i503301",
             "The postfix used after the filename of the CPR subscription file",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             @"C:\tmp\Export",
             "The location of the folder to contain the output file",
             AppSettingDisplayOptions.Folder,
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "PostfixText",
             string.Empty,
             "Optional postfix text written after a CPR number",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPR
             "TwoNumbers",
             "00",
             "This setting specifies the two numbers in the middle.",
-            DBAppSettingGroupEnum.CPRServerOutPutGeneral
+            DBAppSettingGroupEnum.CPR
         );
     }
 }

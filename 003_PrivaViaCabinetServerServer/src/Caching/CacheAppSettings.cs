@@ -74,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.Caching
 			"DisableDesktopPushOfDossierLocationEvents",
 			false,
 			"Disables dispatch of SignalR push-events for dossier location actions to the F2 Desktop client",
-			(int) DBAppSettingOwner.PushMessage, DBAppSettingGroupEnum.ClientAndServerControl);
+			(int) DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.General);
 
 		/// <summary>
 		/// Used to control to which F2 Desktop clients SignalR push-events for dossier last modified actions are dispatched.
@@ -83,7 +83,7 @@ namespace PrivaVia.Cabinet.Server.Server.Caching
 			"DisableDesktopPushOfDossierLastModifiedEvents",
 			true,
 			"Disables dispatch of SignalR push-events for dossier last modified actions to the F2 Desktop client",
-			(int) DBAppSettingOwner.PushMessage, DBAppSettingGroupEnum.ClientAndServerControl);
+			(int) DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.General);
 
 		/// <summary>
 		/// Used to control to which F2 Desktop clients SignalR push-events for dossier last modified actions are dispatched.
@@ -92,7 +92,7 @@ namespace PrivaVia.Cabinet.Server.Server.Caching
 			"OnlyPushOfDossierLastModifiedEventsForUsersWithReadAccess",
 			true,
 			"Dispatch of SignalR push-events for dossier last modified actions to the F2 Desktop client only pushes to users with read access",
-			(int) DBAppSettingOwner.PushMessage, DBAppSettingGroupEnum.ClientAndServerControl);
+			(int) DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.General);
 
 		/// <summary>
 		/// Used to control push delay for on-behalf-of inboxes - given in seconds.
@@ -101,8 +101,8 @@ namespace PrivaVia.Cabinet.Server.Server.Caching
 			"OnBehalfOfInboxesPushDelayInterval",
 			10,
 			"Determines with which interval - in seconds - push messages for on-behalf-of inboxes should be delayed (and accumulated) before unread count is fetched - 0 means no delay",
-			(int) DBAppSettingOwner.PushMessage,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ClientAndServerControl, DBAppSettingGroupEnum.Inbox },
+			(int) DBAppSettingPrivileges.PrivaViaSetter,
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.Dossier },
 			DBAppSettingFlagEnum.Advanced);
 	}
 }

@@ -17,8 +17,8 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<bool> OutlookCalendarIntegrationEnabled = DBAppSettingFactory.New("OutlookCalendarIntegrationEnabled")
             .AndDefaultValue(false)
             .WithDescription(@"This setting can enable Outlook calendar integration.")
-            .RestrictedAs(DBAppSettingPrivileges.WebAccess, DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Other)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
 
@@ -29,8 +29,8 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> OthersCalendarUrl = DBAppSettingFactory.New("OthersCalendarUrl")
             .AndDefaultValue("{0}/{1}/calendar")
             .WithDescription(@"The format of the URL for fetching the calendar of another user - only used in OWA 2003.")
-            .RestrictedAs(DBAppSettingPrivileges.WebAccess, DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Other)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
 
@@ -40,8 +40,8 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> WeeklyCalendarUrl = DBAppSettingFactory.New("WeeklyCalendarUrl")
             .AndDefaultValue("")
             .WithDescription("How to show the calendar in OWA with view = week. Different syntax in OWA 2003 compared to 2007/2010.\r\n\r\nExample: https://mailtest.example/owa/auth/logon.aspx?replaceCurrent=1&url=https%3a%2f%2fmailtest.example%2fowa%2f%23path=%2fcalendar")
-            .RestrictedAs(DBAppSettingPrivileges.WebAccess, DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Other)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
 
@@ -51,8 +51,8 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> DailyCalendarUrl = DBAppSettingFactory.New("DailyCalendarUrl")
             .AndDefaultValue("")
             .WithDescription("How to show the calendar in OWA with view = week. Different syntax in OWA 2003 compared to 2007/2010.\r\n\r\nExample: https://servername/owa/{0:yy-MM-dd hh:mm:ss}{1:y}{2:M}{3:d}")
-            .RestrictedAs(DBAppSettingPrivileges.WebAccess, DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Other)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
 
@@ -60,8 +60,8 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> AppointmentCalendarUrl = DBAppSettingFactory.New("AppointmentCalendarUrl")
             .AndDefaultValue("")
             .WithDescription("Used in OWA 2007 and 2010 to show an appointment directly in OWA.\r\n\r\nExample: https://servername/owa/?ae=Folder&amp;t=IPF.Appointment")
-            .RestrictedAs(DBAppSettingPrivileges.WebAccess, DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Other)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
 
@@ -72,16 +72,16 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> OwaVersion = DBAppSettingFactory.New("OwaVersion")
             .AndDefaultValue("Outlook")
             .WithDescription(@"Specifies the version of OWA that the customer uses. Allowed values are 2003, 2007, 2010 and Outlook (use Outlook instead of OWA).")
-            .RestrictedAs(DBAppSettingPrivileges.WebAccess, DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Other)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
 
         public static readonly DBAppSetting<string> WebAccessUrl = DBAppSettingFactory.New("WebAccessUrl")
             .AndDefaultValue("")
             .WithDescription("URL to exchange calendar - only used in OWA 2003.\r\n\r\nExample: http://servername/exchange")
-            .RestrictedAs(DBAppSettingPrivileges.WebAccess, DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Other)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
 
@@ -93,8 +93,8 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
             .New(nameof(UseWebViewAsOutlookWebCalendar))
             .AndDefaultValue(true)
             .WithDescription("When turned on it will use the chromium based version of Microsoft Edge to display Calendar")
-            .RestrictedAs(DBAppSettingPrivileges.Unrestricted, DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Other)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.ReadOnly, DBAppSettingFlagEnum.Hidden)
             .OverridedByAppSettingsJson();
 
@@ -107,8 +107,8 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
             .AndDefaultValue(new List<string>())
             .WithDescription("Url prefixes on auth urls to the calendar service used to let them be " +
                              "displayed in the local browser and not get redirected to an external browser")
-            .RestrictedAs(DBAppSettingPrivileges.Unrestricted, DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Other)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.ReadOnly, DBAppSettingFlagEnum.Hidden)
             .OverridedByAppSettingsJson();
     }

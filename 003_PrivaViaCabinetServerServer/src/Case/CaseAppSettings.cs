@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "CaseExtensionDataEnabled",
             false,
             "Visibility of case extension fields\n\nTrue: Case extension data is enabled.\nFalse: Case extension data is disabled.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "CaseKeywordMandatory",
             false,
             "Require keyword on cases.\n\nTrue: A case must have a keyword.\nFalse: A case is not required to have a keyword.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "AllowMultipleActionCodes",
             false,
             "Number of action codes for cases\n\nTrue: A case can have multiple action codes.\nFalse: A case can have at most one action code.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "CopyKeywordToCase",
             false,
             "Copying of keywords from dossier to case\n\nTrue: A new case gets keywords from the dossier copied over.\nFalse: A new case does not get keywords from the dossier copied over.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "DisableCanEditCaseResponsibleCheck",
             false,
             "Limiting case editing to responsible unit\n\nTrue: Case editing is not limited to members of the responsible unit.\nFalse: Case editing is limited to members of the responsible unit.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "EnableCaseReadAccessRestriction",
             false,
             "Enables the possibility to set read (not write) access on case access restriction\n\nTrue: Parties in case access restriction can be marked as readonly. Giving them only read access to the case and those of its' dossiers that inherit the case access unless otherwise given write access in the case's- or dossier's access restrictions.\nFalse: Parties in case access restrictions cannot be specified as read-only.",
-            34, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            34, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "EnforceActionCodeRequirements",
             true,
             "Restriction of action codes\n\nTrue: For a particular journal plan, only action codes from certain categories can be chosen.\nFalse: For a particular journal plan, any action code can be chosen.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.None,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "HideActionCode",
             false,
             "Visibility of the action code field\n\nTrue: The action code field for cases is hidden.\nFalse: The action code field for cases is shown.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "HideDisposalCode",
             false,
             "Visibility of the disposal code field\n\nTrue: The disposal code field for cases is hidden.\nFalse: The disposal code field for cases is shown.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "MaxOneKeywordOnCase",
             true,
             "Number of keywords on cases\n\nTrue: A case can have at most one keyword.\n\nFalse: A case can have multiple keywords.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "CaseStatusSemantics",
             PrivaVia.Product.F2.Common.F2Case.CaseStatusSemantics.None,
             "Use case semantics rules on cases.\n\nFull: A number of rules for the handling of cases are enforced based on the status field of a case.\nNone: The case status field is simply nominal.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "SearchForCaseNumbersOnlyInCaseNumberColumn",
             true,
             "When searching for cases in the case autocompleter, case numbers are only looked up in the case number column of the relevant DB table (rather than also being looked up in the title column).",
-            33, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.RequireRestart,
+            33, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.RequiresRestart,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "UseJournalPlan",
             UseJournalPlanEnum.True,
             "Use journal plan on cases.\n\nTrue: The journal plan, action code, and disposal code fields on cases are shown.\nFalse: The journal plan, action code, and disposal code fields on cases are hidden.\nMandatory: The journal plan, action code, and disposal code fields on cases must be filled in on all cases. If the action or disposal code fields are hidden, they are no longer mandatory.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "AllowGenerateReportOnCaseDeleted",
             true,
             "Determines if the system supports creating a report on the items deleted for the delete case operation.",
-            33, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.None,
+            33, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "AuthorityLimitationOnJournalPlans",
             false,
             "Determines if journal plans are limited to chosen authorities.",
-            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "ShowParentPathInActionCodeToolTip",
             false,
             "Set this to true to show the 'parent-path' of the actioncode in the autocompleter - tooltip.",
-            DBAppSettingPrivileges.Administrator, DBAppSettingGroupEnum.JournalPlan, DBAppSettingFlagEnum.Default,
+            DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "ShowParentPathInJournalPlanToolTip",
             false,
             "Set this to true to show the 'parent-path' of the journalplan in the autocompleter-tooltip.",
-            DBAppSettingPrivileges.Administrator, DBAppSettingGroupEnum.JournalPlan, DBAppSettingFlagEnum.Default,
+            DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             "CopyCaseVisible",
             false,
             "Set this to true to show the option 'Create new case with same metadata' in the right click menu of cases in the main window.",
-            DBAppSettingPrivileges.Administrator, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Default,
+            DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty,
             false, null, AppSetting.TrimSetting.EnableTrim, false, false, true);
     }
 }

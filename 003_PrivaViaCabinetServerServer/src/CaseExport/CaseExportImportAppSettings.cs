@@ -11,9 +11,9 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
         public static readonly DBAppSetting<string> CaseExportTransportFolder = new DBAppSetting<string>(
             name: "CaseExportTransportFolder",
             description: "Path to a folder on the integration-server where the case-export files (zip) are stored by the case export, and read by the case import.",
-            DBAppSettingPrivileges.CaseExportImport,
+            DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport,
-            DBAppSettingFlagEnum.FolderPath);
+            DBAppSettingFlagEnum.Path);
 
         /// <summary>
         /// This caps the number of cases in one export, 100 by default. Dossier and document totals
@@ -23,14 +23,14 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
             name: "MaximumNumberOfCasesInExport",
             defaultValue: 100,
             description: "This setting sets a limit on how many cases the case export allows.",
-            DBAppSettingPrivileges.CaseExportImport,
+            DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         public static readonly DBAppSetting<int> MaximumNumberOfDossiersInExport = new DBAppSetting<int>(
             name: "MaximumNumberOfDossiersInExport",
             defaultValue: 5000,
             description: "This setting sets a limit on the total number of dossiers the case export allows.",
-            DBAppSettingPrivileges.CaseExportImport,
+            DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         /// <summary>
@@ -41,14 +41,14 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
             name: "MaximumNumberOfDocumentsInExport",
             defaultValue: 10000,
             description: "This setting sets a limit on the total number of documents the case export allows.",
-            DBAppSettingPrivileges.CaseExportImport,
+            DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         public static readonly DBAppSetting<int> MaximumExportSizeInMB = new DBAppSetting<int>(
             name: "MaximumExportSizeInMB",
             defaultValue: 300,
             description: "This setting sets a limit on the total size of the export (in megabytes).",
-            DBAppSettingPrivileges.CaseExportImport,
+            DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         /// <summary>
@@ -59,14 +59,14 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
             name: "MaximumDocumentSizeInMB",
             defaultValue: 50,
             description: "This setting sets a limit (in megabytes) on documents included when exporting a case. Larger documents will be skipped when exporting.",
-            DBAppSettingPrivileges.CaseExportImport,
+            DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         public static readonly DBAppSetting<bool> CaseExportRequiresReadAccessToAllDossiers = new DBAppSetting<bool>(
             name: "CaseExportRequiresReadAccessToAllDossiers",
             defaultValue: true,
             description: "Setting CaseExportRequiresReadAccessToAllDossiers to true means that a user will not be able to export a case if the case contains a dossier that the user doesn't have read-access to.",
-            DBAppSettingPrivileges.CaseExportImport,
+            DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
             defaultValue: false,
             description:
                 "By default a case cannot be imported more than once. Setting AllowImportExistingCase to true means a case can be imported even though it already exists.",
-            DBAppSettingPrivileges.CaseExportImport,
+            DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
             defaultValue: null,
             description:
             "List of users or units that should be notified when a case is imported, and when the case import is finished. Use the \"PartyNumber\" (DocSearchId) to specify the users or units. (The user importing the case(s) is always notified.)",
-            DBAppSettingPrivileges.CaseExportImport,
+            DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
     }
 }

@@ -10,12 +10,12 @@ public class CaseTemplatesAppSettings
     /// </summary>
     public static readonly DBAppSetting<string> Dir = 
         new DBAppSetting<string>("CaseTemplatesDir", "CaseTemplates", "Directory to place case template .config files.",
-            33, DBAppSettingGroupEnum.Case_templates, DBAppSettingFlagEnum.RestartRequired, false, null,
+            33, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.RequiresRestart, false, null,
             AppSetting.TrimSetting.EnableTrim, false, false, true);
     
     public static readonly DBAppSetting<string> SchemaDir = 
         new DBAppSetting<string>("CaseTemplatesSchemaDir", null, "Directory to place case templates schema definition.",
-            33, DBAppSettingGroupEnum.Case_templates, DBAppSettingFlagEnum.RestartRequired, false, null,
+            33, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.RequiresRestart, false, null,
             AppSetting.TrimSetting.EnableTrim, false, false, true);
 
     /// <summary>
@@ -27,6 +27,6 @@ public class CaseTemplatesAppSettings
             "Determines whether certain case templates are visible to the user.\n\n" +
             "True: Case templates that contain security groups in the access restriction which the user does not have access to, will not be shown.\n" +
             "False: Case templates are shown as long as the user has access to one of the access retrictions.",
-            35, DBAppSettingGroupEnum.Case_templates, DBAppSettingFlagEnum.None, false, null,
+            35, DBAppSettingGroupEnum.Case, DBAppSettingFlagEnum.Empty, false, null,
             AppSetting.TrimSetting.EnableTrim, false, false, true);
 }

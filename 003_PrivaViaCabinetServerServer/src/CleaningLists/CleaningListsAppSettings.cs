@@ -13,7 +13,7 @@ namespace PrivaVia.Cabinet.Server.Server.CleaningLists
         /// </summary>
         public static readonly DBAppSetting<bool> SearchInPrivateDossiers = new DBAppSetting<bool>("CleaningListsSearchInPrivateDossiers", true,
             "Determines if the search allows for finding private dossiers.",
-            DBAppSettingPrivileges.CompanyAdministrator, DBAppSettingGroupEnum.CleaningLists, DBAppSettingFlagEnum.DefaultsToOptOut);
+            DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingGroupEnum.CleaningLists, DBAppSettingFlagEnum.DefaultsToOptOut);
 
         /// <summary>
         /// Null by default, meaning no access group hides dossiers or cases; any listed id excludes
@@ -21,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server.CleaningLists
         /// </summary>
         public static readonly DBAppSetting<int[]> AccessGroupsToBeRespected = new DBAppSetting<int[]>("CleaningListsAccessGroupsToBeRespected", null,
             "A list of access groups (accessGroupIds) to be respected when performing cleaning list searches, dossiers and cases that have one of these access groups will not be shown in cleaning lists.",
-            DBAppSettingPrivileges.CompanyAdministrator, DBAppSettingGroupEnum.CleaningLists, DBAppSettingFlagEnum.DefaultsToOptIn);
+            DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingGroupEnum.CleaningLists, DBAppSettingFlagEnum.DefaultsToOptIn);
 
     }
 }

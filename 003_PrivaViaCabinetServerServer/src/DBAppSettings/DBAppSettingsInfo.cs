@@ -182,7 +182,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
                                         dbAppSettingRuntimeInfo.Groups = (databaseGroups.Count > 0 ? databaseGroups : null) ?? (groups != null ? groups.Select(g => g.ToString()).ToList() : null);
                                         // None is dropped so the client only sees meaningful
                                         // flags.
-                                        dbAppSettingRuntimeInfo.Flags = (databaseFlags.Count > 0 ? databaseFlags : null) ?? (flags != null ? flags.Where(g => g != DBAppSettingFlagEnum.None).Select(g => g.ToString()).ToList() : null);
+                                        dbAppSettingRuntimeInfo.Flags = (databaseFlags.Count > 0 ? databaseFlags : null) ?? (flags != null ? flags.Where(g => g != DBAppSettingFlagEnum.Empty).Select(g => g.ToString()).ToList() : null);
                                         dbAppSettingRuntimeInfo.HideFromUnderprivilegedUsers = dbAppSetting.HideFromUnderprivilegedUsers;
                                         dbAppSettingRuntimeInfo.PossibleValues = new List<string>();
 

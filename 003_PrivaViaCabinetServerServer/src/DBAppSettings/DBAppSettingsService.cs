@@ -315,7 +315,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
 				}
 
 				// Validate that merge keys are allowed
-				var mergeKeyWrongUse = !updateArg.ToBeDeleted && (runtimeInfo!=null) && ( runtimeInfo.Flags.Contains( DBAppSettingFlagEnum.NO_MERGE_KEYS.ToString() ) ) &&
+				var mergeKeyWrongUse = !updateArg.ToBeDeleted && (runtimeInfo!=null) && ( runtimeInfo.Flags.Contains( DBAppSettingFlagEnum.DoNotSupportMergeKeys.ToString() ) ) &&
 					(DBAppSettingsUtility.FindMergeKeys( updateArg.Value, anyKey: false ).Any());
 				if ( mergeKeyWrongUse )
 					throw new ValidationException(_("The DBAppSetting {0} do not support merge keys", updateArg));

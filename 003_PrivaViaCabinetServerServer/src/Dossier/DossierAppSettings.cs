@@ -44,9 +44,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
     public static readonly DBAppSetting<bool> SendSecureDisabled = new DBAppSetting<bool>(
       "SendSecureDisabled",
       false,
-      privileges: DBAppSettingPrivileges.InstallerandMaintainer,
-      groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.BrugertilKonfiguration, DBAppSettingGroupEnum.ArbejdsgangeAdministration, DBAppSettingGroupEnum.SikkerMail },
-      flags: DBAppSettingFlagEnum.AllServers,
+      privileges: DBAppSettingPrivileges.PrivaViaInstaller,
+      groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.TaskManagement, DBAppSettingGroupEnum.SendSecure },
+      flags: DBAppSettingFlagEnum.EnvironmentSetting,
       description: "Determines whether send secure is disabled for the entire installation - to disable 'send secure' set this setting to 'true'"
     );
 
@@ -70,9 +70,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "ReadAccessAllDossiersOnlyOnArchive",
       true,
       "'Read access on all dossiers' is by default only active when doing archive search and 'Search everywhere'. Setting this to false will use this option for all searches and could cause performance problems.",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration,
-      DBAppSettingFlagEnum.AllServers
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General,
+      DBAppSettingFlagEnum.EnvironmentSetting
     );
 
     /// <summary>
@@ -85,9 +85,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "UseAccessFomOriginalDossierInReplyForward",
       false,
       "When replying to/forwarding a dossier, the access is set to the same default as when creating a new dossier (configuration: DefaultDossierAccessType).\nThe access on the original dossier is used instead if this is set to true.\nThis was the default behavior before version 5.3",
-      privileges: DBAppSettingPrivileges.InstallerandMaintainer,
-      groups: DBAppSettingGroupEnum.BrugertilKonfiguration,
-      flags: DBAppSettingFlagEnum.None
+      privileges: DBAppSettingPrivileges.PrivaViaInstaller,
+      groups: DBAppSettingGroupEnum.General,
+      flags: DBAppSettingFlagEnum.Empty
     );
 
     /// <summary>
@@ -127,8 +127,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "CreateDossierDocumentIsVisible",
       true,
       "Determines whether the create dossier document option is visible per default when creating an approval from the main window.\n\nSee also CreateDossierDocumentIsChecked and CreateDossierDocumentAfterDossierIsCreatedIsVisible",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -139,8 +139,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "CreateDossierDocumentIsChecked",
       true,
       "Determines whether dossier documents are created when creating an approval from the main window. If CreateDossierDocumentIsVisible is enabled, then this setting determines the default value of the option.\n\nSee also CreateDossierDocumentAfterDossierIsCreatedIsVisible",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -151,8 +151,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "CreateDossierDocumentAfterDossierIsCreatedIsVisible",
       true,
       "Determines whether the create dossier document button on created dossiers is visible. This is relevant for approvals created without a dossier document.\n\nSee also CreateDossierDocumentIsChecked and CreateDossierDocumentIsVisible",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -162,8 +162,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "CreateDossierKeywordsIsVisible",
       false,
       "Determines whether the keywords autocompleter is visible per default when creating a dossier from the main window.",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -174,9 +174,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "CreateDossierLinkUrl",
       "",
       "URL for the link on new dossier window. If no URL is provided, the link will not appear on the window. If a F2 URL is used the window will close when the link is clicked.",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration,
-      flags: DBAppSettingFlagEnum.None
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General,
+      flags: DBAppSettingFlagEnum.Empty
     );
 
     /// <summary>
@@ -186,9 +186,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "CreateDossierLinkTitle",
       "",
       "The text shown as the link on the new dossier window.",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration,
-      flags: DBAppSettingFlagEnum.None
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General,
+      flags: DBAppSettingFlagEnum.Empty
     );
 
     /// <summary>
@@ -198,8 +198,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "DefaultSender",
       DefaultSenderEnum.CurrentUser,
       "Determines whether new dossiers have current user or current unit as sender",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -210,8 +210,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "SharedDossiersDeletedForMeOnlyEnabled",
       true,
       "If enabled, shared dossiers are just removed from the users archive when deleted. If disabled, the dossier is (soft) deleted for everyone when deleted, even if shared.",
-      DBAppSettingPrivileges.Administrator,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaSuperSetter,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -222,8 +222,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "CanDeleteDossiersWithActiveApprovals",
       true,
       "Determines whether a dossier can be deleted while having an active approval attached.",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -234,8 +234,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "OverwriteUserDefaultSender",
       false,
       "Determines whether the default sender on new dossiers are determined by the setting set by the user or the system, if true the default sender set by the system is used.",
-      DBAppSettingPrivileges.Administrator,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaSuperSetter,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -254,8 +254,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         },
         "This setting set the page size when fetching dossiers for lists of dossiers. The format is a username paired with a size (number of dossiers). The usernames are case insensitive.\r\n\r\nIn order to set a value for all users set the value of the username to *. The value of the accompanying size will be applied for all the users.\r\nIf the setting is enabled for all users via *, you can still set a different size a specific user via another key-value pair.\r\nIn order to disable paging for certain users, set their value to -1. In order to disable paging for all users, set the value for * to -1.",
         new List<int> { 34, },
-        new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.BrugertilKonfiguration, },
-        new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.AllServers, }
+        new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.General, },
+        new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.EnvironmentSetting, }
       );
 
     /// <summary>
@@ -266,9 +266,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "DossierSuggestionServiceEnabled",
       true,
       "Determines whether the service for dossier suggestions is enabled).",
-      DBAppSettingPrivileges.Configurator,
-      new GroupList(DBAppSettingGroupEnum.BrugertilKonfiguration, DBAppSettingGroupEnum.TilFaellesKomponenter),
-      DBAppSettingFlagEnum.AllServers,
+      DBAppSettingPrivileges.PrivaViaSetter,
+      new GroupList(DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.General),
+      DBAppSettingFlagEnum.EnvironmentSetting,
       false,
       null,
       AppSetting.TrimSetting.EnableTrim,
@@ -285,9 +285,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "SQLiteErrorCodesToAvoidDeleteDB",
       new List<int>(),
       "This list of SQLite error-codes will not delete the SQLite database when thrown in SQLiteException all others will",
-      DBAppSettingPrivileges.Configurator,
-      new GroupList(DBAppSettingGroupEnum.TilFaellesKomponenter, DBAppSettingGroupEnum.BrugertilKonfiguration),
-      flags: DBAppSettingFlagEnum.AllServers,
+      DBAppSettingPrivileges.PrivaViaSetter,
+      new GroupList(DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.General),
+      flags: DBAppSettingFlagEnum.EnvironmentSetting,
       trim: AppSetting.TrimSetting.EnableTrim
     );
 
@@ -299,8 +299,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "DossierPreviewCachingIsEnabled",
       true,
       "Determines whether caching is used to show dossier previews, which should decrease the time it takes to show these previews and avoid unnecessary calls to the server.",
-      DBAppSettingPrivileges.Administrator,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaSuperSetter,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -322,10 +322,10 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       new List<int> { 35, },
       new List<DBAppSettingGroupEnum>
       {
-        DBAppSettingGroupEnum.BrugertilKonfiguration, DBAppSettingGroupEnum.AppSettingBekraevetFejlbeskeder,
-        DBAppSettingGroupEnum.ArbejdsgangeAdministration,
+        DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.General,
+        DBAppSettingGroupEnum.TaskManagement,
       },
-      new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.AllServers, DBAppSettingFlagEnum.LonelyServerOnly, },
+      new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.EnvironmentSetting, DBAppSettingFlagEnum.EnvironmentSetting, },
       typeof(CaseHelpAdmDTO)
     );
 
@@ -336,8 +336,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "ReceiverRegistrationDossierSeenColumnEnabled",
       false,
       "Determines whether the column for receiver registration dossier seen is available in the related parties grids for dossiers.",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General
     );
 
     /// <summary>
@@ -348,9 +348,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "DontAlwaysAssignCreatorAsResponsible",
       false,
       "If true, dossiers are created without a responsible except for introductions and unit access level.",
-      DBAppSettingPrivileges.InstallerandMaintainer,
-      DBAppSettingGroupEnum.BrugertilKonfiguration,
-      DBAppSettingFlagEnum.AllServers
+      DBAppSettingPrivileges.PrivaViaInstaller,
+      DBAppSettingGroupEnum.General,
+      DBAppSettingFlagEnum.EnvironmentSetting
     );
 
     /// <summary>
@@ -361,9 +361,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "UseOldNewDossierDialogDesign",
       false,
       "If true, the old \"New Dossier\" dialog will be used, instead of the new design.",
-      DBAppSettingPrivileges.Administrator,
-      DBAppSettingGroupEnum.BrugertilKonfiguration,
-      DBAppSettingFlagEnum.AllServers
+      DBAppSettingPrivileges.PrivaViaSuperSetter,
+      DBAppSettingGroupEnum.General,
+      DBAppSettingFlagEnum.EnvironmentSetting
     );
 
     #region Functions

@@ -24,9 +24,9 @@ public class DossierDispatchAppSettings
 
     Example of usage: 12345678,123456-7890,0987654321
     """,
-    DBAppSettingPrivileges.InstallerandMaintainer,
-    new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.DigitalPost, DBAppSettingGroupEnum.Fjernprint },
-    flags: DBAppSettingFlagEnum.AllServers,
+    DBAppSettingPrivileges.PrivaViaInstaller,
+    new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.DigitalMail, DBAppSettingGroupEnum.OutputManager },
+    flags: DBAppSettingFlagEnum.EnvironmentSetting,
     trim: AppSetting.TrimSetting.EnableTrim);
 
   /// <summary>
@@ -37,7 +37,7 @@ public class DossierDispatchAppSettings
     "SendDossierRetryWaitPeriod",
     TimeSpan.Zero,
     "Defines how long we wait between retries when sending a dossier. The input format is: hh:mm[:ss[.fffffff]], where '[]' is optional.",
-    DBAppSettingPrivileges.Administrator,
+    DBAppSettingPrivileges.PrivaViaSuperSetter,
     DBAppSettingGroupEnum.OutputManager,
     trim: AppSetting.TrimSetting.EnableTrim
   );
@@ -68,9 +68,9 @@ public class DossierDispatchAppSettings
       "Number of and waiting period (in seconds) between checks for whether PDF version of documents exists. Specified as comma separated list, "
       + "e.g. \"5,10,60\" specifies up to 4 checks (first is automatic), "
       + "waiting for 5 seconds, 10 seconds, and 1 minute before each additional check.",
-      privileges: DBAppSettingPrivileges.InstallerandMaintainer,
+      privileges: DBAppSettingPrivileges.PrivaViaInstaller,
       groups: DBAppSettingGroupEnum.OutputManager,
-      flags: DBAppSettingFlagEnum.LonelyServerOnly);
+      flags: DBAppSettingFlagEnum.EnvironmentSetting);
 
   /// <summary>
   /// Uses the same doubling schedule as CheckForPdfVersionsSchedule, but polls for the cleaned
@@ -97,7 +97,7 @@ public class DossierDispatchAppSettings
       "Number of and waiting period (in seconds) between checks for whether cleaned version of documents exists. Specified as comma separated list, "
       + "e.g. \"5,10,60\" specifies up to 4 checks (first is automatic), "
       + "waiting for 5 seconds, 10 seconds, and 1 minute before each additional check.",
-      privileges: DBAppSettingPrivileges.InstallerandMaintainer,
+      privileges: DBAppSettingPrivileges.PrivaViaInstaller,
       groups: DBAppSettingGroupEnum.OutputManager,
-      flags: DBAppSettingFlagEnum.LonelyServerOnly);
+      flags: DBAppSettingFlagEnum.EnvironmentSetting);
 }

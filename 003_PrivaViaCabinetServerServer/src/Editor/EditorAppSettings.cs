@@ -16,7 +16,7 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 				String.Empty,
 				"String to determine the mininmum version of the chromium version of Microsoft Edge Runtime must be installed to run. An empty string means all versions allowed, keyword: 'disable' will turn off the functionality",
 				33,
-				DBAppSettingGroupEnum.Management | DBAppSettingGroupEnum.Development,
+				DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug,
 				new FlagList { DBAppSettingFlagEnum.ClientSetting },
 				false,
 				null);
@@ -27,7 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 			"List of users for whom this settings is turned on. When activated WebView will prioritize the newest installed edge app as it's primary displayer. Use this to test newer builds on f.ex. Canary.\n\r" +
 			"Users are to entered as a comma-separated list e.g. 'USER_A, USER_B, USER_C'. If the list only contains the entry '*' it is enabled for all users.",
 			33,
-			DBAppSettingGroupEnum.Management | DBAppSettingGroupEnum.Development,
+			DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug,
 			new FlagList { DBAppSettingFlagEnum.RequiresRestart, DBAppSettingFlagEnum.ClientSetting });
 
 		public static readonly DBAppSetting<string[]> UsersForUseFixedWebViewVersion = new DBAppSetting<string[]>(
@@ -62,7 +62,7 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 				"List of spelling languages as tuples of the type 'title'#'languageCode') - see default value for example. OBS: the titles will not be translated by the dict." +
 				"Consult http://www.lingoes.net/en/translator/langcode.htm for more language codes.",
 				new List<int> { 33 },
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Management | DBAppSettingGroupEnum.Development },
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug },
 				new FlagList { DBAppSettingFlagEnum.ClientSetting });
 
 
@@ -71,7 +71,7 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 			new() { ("*", 1) },
 			"A list of tuples that define how many prepooled webviews are created when the client starts. This might help reduce the occurence of 'blackscreen' instances when (un)docking laptops to external screens. A catch-all for languages is available with the name of '*'. Example: <*;1>,<da-DK;5>,<en-UK;3>",
 			new List<int> { 33 },
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Management | DBAppSettingGroupEnum.Development },
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug },
 			new FlagList { DBAppSettingFlagEnum.ClientSetting, DBAppSettingFlagEnum.RequiresRestart });
 
 
@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 			new[] { 8, 10, 12, 14, 18, 24, 36 },
 			"List of font sizes available in the editor - see default value for example.",
 			new List<int> { 33 },
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Management | DBAppSettingGroupEnum.Development },
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug },
 			new FlagList { DBAppSettingFlagEnum.ClientSetting });
 
 		public static readonly DBAppSetting<bool> AddToSpellCheckDictionaryEnabledInEditor = new DBAppSetting<bool>(
@@ -95,16 +95,16 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 			false,
 			"This setting determines whether clients should clear their webview preferences files on startup - the clearing is done to avoid making spell check malfunction.",
 			35,
-			DBAppSettingGroupEnum.Management | DBAppSettingGroupEnum.Development,
-			DBAppSettingFlagEnum.None);
+			DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug,
+			DBAppSettingFlagEnum.Empty);
 
 		public static readonly DBAppSetting<bool> Handling_ERR_CACHE_READ_FAILURE_WithWebViewReload = new DBAppSetting<bool>(
 		  nameof(Handling_ERR_CACHE_READ_FAILURE_WithWebViewReload),
 		  false,
 		  "This setting enables handling of specific Network.loadingFailure error 'ERR_CACHE_READ_FAILURE' in web view identifying this with DevTools and responding with Reload of WebView.",
 			34,
-			DBAppSettingGroupEnum.Management | DBAppSettingGroupEnum.Development,
-			DBAppSettingFlagEnum.None,
+			DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug,
+			DBAppSettingFlagEnum.Empty,
 			false,
 			null,
 			AppSetting.TrimSetting.EnableTrim,

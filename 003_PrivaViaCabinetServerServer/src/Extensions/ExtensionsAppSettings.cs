@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 		public static readonly DBAppSetting<bool> StoreTimezoneOffsetWithDates =
 			new DBAppSetting<bool>("Extensions." + nameof(StoreTimezoneOffsetWithDates), true,
 				"Enable/disable storing of time zone offset together with task guide date values.",
-				34, DBAppSettingGroupEnum.DBAppSettingGroupDevelopment, DBAppSettingFlagEnum.None, false, null,
+				34, DBAppSettingGroupEnum.Debug, DBAppSettingFlagEnum.Empty, false, null,
 				AppSetting.TrimSetting.EnableTrim, false, false, true);
 
 		/// <summary>
@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 		public static readonly DBAppSetting<bool> RemoveTimezoneOffsetWhenLoadingDates =
 			new DBAppSetting<bool>("Extensions." + nameof(RemoveTimezoneOffsetWhenLoadingDates), true,
 				"Remove time zone offset for guide date values when they are loaded from database",
-				34, DBAppSettingGroupEnum.DBAppSettingGroupDevelopment, DBAppSettingFlagEnum.None, false, null,
+				34, DBAppSettingGroupEnum.Debug, DBAppSettingFlagEnum.Empty, false, null,
 				AppSetting.TrimSetting.EnableTrim, false, false, true);
 	}
 }

@@ -11,8 +11,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             "UseWebViewForCPort",
             true,
             "When turned on it will use the chromium based version of Microsoft Edge to display cPort",
-            DBAppSettingPrivileges.RD | DBAppSettingPrivileges.Client | DBAppSettingPrivileges.Server,
-            DBAppSettingGroupEnum.Communication,
+            DBAppSettingPrivileges.PrivaViaInstaller | DBAppSettingPrivileges.PrivaViaSetter | DBAppSettingPrivileges.PrivaViaInstaller,
+            DBAppSettingGroupEnum.General,
             DBAppSettingFlagEnum.ReadOnly);
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             "UseDeprecatedCPortModule",
             false,
             "Enables the use of the deprecated cPort module. Cannot be enabled automatically - needs F2 R&D database support to be able to enable",
-            DBAppSettingPrivileges.RD | DBAppSettingPrivileges.Client | DBAppSettingPrivileges.Server,
-            DBAppSettingGroupEnum.Communication);
+            DBAppSettingPrivileges.PrivaViaInstaller | DBAppSettingPrivileges.PrivaViaSetter | DBAppSettingPrivileges.PrivaViaInstaller,
+            DBAppSettingGroupEnum.General);
     }
 }

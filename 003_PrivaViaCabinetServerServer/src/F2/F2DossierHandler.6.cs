@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using AngleSharp;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.Requisition;
 using PrivaVia.ErrorHandling;

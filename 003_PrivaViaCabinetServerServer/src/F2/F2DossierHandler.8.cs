@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Linq.Expressions;
 using System.ServiceModel;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Cabinet.Server.Log.PerformanceLog;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.Node;

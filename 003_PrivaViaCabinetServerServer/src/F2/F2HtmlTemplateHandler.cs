@@ -10,6 +10,7 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.EncodingTools;

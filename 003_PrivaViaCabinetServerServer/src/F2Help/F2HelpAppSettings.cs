@@ -15,12 +15,12 @@ namespace PrivaVia.Cabinet.Server.Server.F2Help
         /// path segments in that order.
         /// </summary>
         public static readonly DBAppSetting<string> F2HelpMainPageUrl = new DBAppSetting<string>(
-            name: "F2HelpMainPageUrl",
+            appSettingKey: "F2HelpMainPageUrl",
             defaultValue: @"https://help.docs.example/{0}/help/{1}/",
             description: "Url to the page to be shown when opening the F2 Help window using the button on the F2Help tab. '{0}' and '{1}' are merge fields for language and version respectively.",
-            privileges: DBAppSettingPrivileges.EditF2Config | DBAppSettingPrivileges.ViewF2Config,
-            group: DBAppSettingGroupEnum.Help,
-            flags: DBAppSettingFlagEnum.CacheInvalidateOnSet,
+            privileges: DBAppSettingPrivileges.F2Setter | DBAppSettingPrivileges.F2Setter,
+            groups: DBAppSettingGroupEnum.F2Help,
+            flags: DBAppSettingFlagEnum.Cached,
             trim: AppSetting.TrimSetting.EnableTrim);
     }
 }

@@ -26,9 +26,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"ApprovedString",
 			_("Approved"),
 			"Text to show for the 'approved' action in the F2 Manager iPad app when handling approvals.",
-			DBAppSettingPrivileges.Anyone,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-			DBAppSettingFlagEnum.DynamicShared);
+			DBAppSettingPrivileges.F2Setter,
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// This label is only used when ApprovalProcessHideReturnOptions replaces the return
@@ -38,9 +38,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"ConditionallyApprovedString",
 			_("Conditionally approved"),
 			"Text to show for the 'conditionally approved' action in the F2 Manager iPad app when handling approvals.",
-			DBAppSettingPrivileges.Anyone,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-			DBAppSettingFlagEnum.DynamicShared);
+			DBAppSettingPrivileges.F2Setter,
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// The field and key say "Returned", but the default label shown to users is "Rejected".
@@ -49,9 +49,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"ReturnedString",
 			_("Rejected"),
 			"Text to show for the 'rejected' action in the F2 Manager iPad app when handling approvals.",
-			DBAppSettingPrivileges.Anyone,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-			DBAppSettingFlagEnum.DynamicShared);
+			DBAppSettingPrivileges.F2Setter,
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// This only applies to users without a secretariat.
@@ -60,18 +60,18 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"SortUsingListDate",
 			false,
 			"True if approval processes should be sorted after listDate for people without a secretariat.",
-			DBAppSettingPrivileges.Anyone,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.DynamicShared);
+			DBAppSettingPrivileges.F2Setter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<bool> ApprovalProcessDeltaSynchronizationEnabled = new
 			DBAppSetting<bool>(
 				"ApprovalProcessDeltaSynchronizationEnabled",
 				true,
 				"Determines whether or not delta synchronization for approval processes should be enabled.",
-				DBAppSettingPrivileges.Secretariat,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-				DBAppSettingFlagEnum.DynamicShared);
+				DBAppSettingPrivileges.PrivaViaSetter,
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// This only affects apps with a secretariat activated. Turning it on swaps the return
@@ -82,17 +82,17 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessHideReturnOptions",
 				false,
 				"Determines whether or not the return options should be hidden for approval processes on the F2 Manager app with secretariat activated. When hidden another option: \"Conditionally approve\" will be shown instead.",
-				DBAppSettingPrivileges.Secretariat,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-				DBAppSettingFlagEnum.DynamicShared);
+				DBAppSettingPrivileges.PrivaViaSetter,
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<bool> AppendDocumentIdToDocumentTitle = new DBAppSetting<bool>(
 			"AppendDocumentIdToDocumentTitle",
 			false,
 			"Determines whether or not document IDs should be shown appended to the document titles on F2 Manager.",
-			DBAppSettingPrivileges.Anyone,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.DynamicShared,
+			DBAppSettingPrivileges.F2Setter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -103,18 +103,18 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"PrependSequenceNumberStructured",
 			true,
 			"Determines whether or not agenda item titles for structured meetings should be shown prepended with their sequence number on F2 Manager.",
-			DBAppSettingPrivileges.Anyone,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.DynamicShared,
+			DBAppSettingPrivileges.F2Setter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		public static readonly DBAppSetting<bool> PrependSequenceNumberAdHoc = new DBAppSetting<bool>(
 			"PrependSequenceNumberAdHoc",
 			false,
 			"Determines whether or not agenda item titles for ad hoc meetings should be shown prepended with their sequence number on F2 Manager.",
-			DBAppSettingPrivileges.Anyone,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.DynamicShared,
+			DBAppSettingPrivileges.F2Setter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -127,9 +127,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"AnnotationDocumentTitleTemplate",
 			"{0} (" + _("annotated by") + " {1})",
 			"Determines the annotation document naming template in F2 Manager. Use a string format template with arg 0 being original document title and arg 1 is the annotating user. (Use setting 'AnnotationDocumentByTemplate' for templating arg 1)",
-			DBAppSettingPrivileges.Secretariat,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.DynamicShared,
+			DBAppSettingPrivileges.PrivaViaSetter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -140,9 +140,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"AnnotationDocumentByTemplate",
 			"$$constructedinitials$$",
 			"The template string for the annotating user. (This is used as 'arg 1' in the setting 'AnnotationDocumentTitleTemplate')",
-			DBAppSettingPrivileges.Secretariat,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.DynamicShared,
+			DBAppSettingPrivileges.PrivaViaSetter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -154,9 +154,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"DossierNoteMode",
 				ChatHandler.DossierNoteMode.excludeDossierNotes,
 				"Determines whether or not dossier notes should be excluded or included-if-participating or always included on F2 Manager.",
-				DBAppSettingPrivileges.Secretariat,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-				DBAppSettingFlagEnum.DynamicShared);
+				DBAppSettingPrivileges.PrivaViaSetter,
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// Held as a double, so fractional days are accepted; for example, 0.5 means 12 hours. The
@@ -166,9 +166,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"ApprovalProcessHistoryDays",
 			5,
 			"Determines the length of the approval process history (in days).",
-			DBAppSettingPrivileges.Secretariat,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-			DBAppSettingFlagEnum.Global);
+			DBAppSettingPrivileges.PrivaViaSetter,
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// The default doubles the font size (200%). Because the setting is NotTrimmed, surrounding
@@ -178,18 +178,18 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"AgendaItemDescriptionCSS",
 			"body { font-size:200%; font-family:Arial,Helvetica,sans-serif; }",
 			"This setting overrides the default CSS definition for on-the-fly generated agenda item descriptions for structured meetings in F2 Manager. Syntax is that of a normal style sheet.",
-			DBAppSettingPrivileges.Secretariat,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.DynamicShared,
+			DBAppSettingPrivileges.PrivaViaSetter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		public static readonly DBAppSetting<bool> PersistAnnotationsInFolder = new DBAppSetting<bool>(
 			"PersistAnnotationsInFolder",
 			false,
 			"If true, annotations are forced to be persisted in the personal annotations folder. If false, it is only done for users without an authority.",
-			DBAppSettingPrivileges.Secretariat,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.DynamicShared,
+			DBAppSettingPrivileges.PrivaViaSetter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -202,9 +202,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessErrorDossierTitleTemplate",
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval"),
 				"This setting overrides the default value of how the dossier created on approval processing failure dossiers are entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
-				DBAppSettingPrivileges.Secretariat,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-				DBAppSettingFlagEnum.DynamicShared,
+				DBAppSettingPrivileges.PrivaViaSetter,
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -216,9 +216,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessSeenErrorDossierTitleTemplate",
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval seen remark"),
 				"This setting overrides the default value for how the dossier created on approval seen processing failure dossiers is entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
-				DBAppSettingPrivileges.Secretariat,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-				DBAppSettingFlagEnum.DynamicShared,
+				DBAppSettingPrivileges.PrivaViaSetter,
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -230,9 +230,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessErrorDossierNoteTemplate",
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval"),
 				"This setting overrides the default value for how the dossier note entry on approval processing failure dossiers is entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
-				DBAppSettingPrivileges.Secretariat,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-				DBAppSettingFlagEnum.DynamicShared,
+				DBAppSettingPrivileges.PrivaViaSetter,
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -243,9 +243,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessSeenErrorDossierNoteTemplate",
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval seen remark"),
 				"This setting overrides the default value for how the dossier note entry on approval seen processing failure dossiers is entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
-				DBAppSettingPrivileges.Secretariat,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-				DBAppSettingFlagEnum.DynamicShared,
+				DBAppSettingPrivileges.PrivaViaSetter,
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -257,9 +257,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"DefaultAdHocMeetingDossierOrdering",
 			"LastModifiedDescending",
 			"This setting overrides the default value for how ad hoc meeting dossiers are ordered on the iPad, when they are not included in the manual ordering made on the F2 Manager tab. Possible values are 'None', 'LastModifiedAscending', 'LastModifiedDescending'. 'None' will leave the dossiers ordered as they are, which will typically be by creation date ascending.",
-			DBAppSettingPrivileges.Secretariat,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerMeetingGroup },
-			DBAppSettingFlagEnum.Global,
+			DBAppSettingPrivileges.PrivaViaSetter,
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -270,17 +270,17 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"DefaultAdhocMeetingStartTime",
 			"00:00",
 			"Determines the time-of-day for starting adhoc meetings. Format is hh:mm.",
-			DBAppSettingPrivileges.Anyone,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerMeetingGroup },
-			DBAppSettingFlagEnum.Shared);
+			DBAppSettingPrivileges.F2Setter,
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<string> DefaultAdhocMeetingEndTime = new DBAppSetting<string>(
 			"DefaultAdhocMeetingEndTime",
 			"23:59",
 			"Determines the time-of-day for ending adhoc meetings. Format is hh:mm.",
-			DBAppSettingPrivileges.Anyone,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerMeetingGroup },
-			DBAppSettingFlagEnum.Shared);
+			DBAppSettingPrivileges.F2Setter,
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// Same "hh:mm" string format and whole-day default as the ad hoc meeting times, but
@@ -291,26 +291,26 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"DefaultStructuredMeetingStartTime",
 				"00:00",
 				"Determines the time-of-day for starting structured meetings. Format is hh:mm.",
-				DBAppSettingPrivileges.Anyone,
+				DBAppSettingPrivileges.F2Setter,
 				new List<DBAppSettingGroupEnum>
-				{ DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerStructuredMeetingGroup },
-				DBAppSettingFlagEnum.Shared);
+				{ DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.StructuredMeeting },
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<string> DefaultStructuredMeetingEndTime = new DBAppSetting<string>(
 			"DefaultStructuredMeetingEndTime",
 			"23:59",
 			"Determines the time-of-day for ending structured meetings. Format is hh:mm.",
-			DBAppSettingPrivileges.Anyone,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerStructuredMeetingGroup },
-			DBAppSettingFlagEnum.Shared);
+			DBAppSettingPrivileges.F2Setter,
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.StructuredMeeting },
+			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<string> ShadowDossierTitlePrefix = new DBAppSetting<string>(
 			"ShadowDossierTitlePrefix",
 			"Web meeting material:",
 			"The prefix to use when suggesting a title for the publication dossier in F2 Manager meetings",
-			DBAppSettingPrivileges.Anyone,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.Global,
+			DBAppSettingPrivileges.F2Setter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -322,9 +322,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"PublicationDossierTitlePrefix",
 			"Web meeting link to",
 			"The prefix to use when suggesting a title for the publication e-mails in F2 Manager meetings",
-			DBAppSettingPrivileges.Anyone,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.Global,
+			DBAppSettingPrivileges.F2Setter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -335,9 +335,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"SendPublicationDossiersDefault",
 			true,
 			"Whether to have the checkbox for not automatically sending the publication dossiers checked by default\n\nTrue: The checkbox will be set to sending the publication dossiers.\n\nFalse: The checkbox will be set to not sending the publication dossiers.",
-			DBAppSettingPrivileges.Anyone,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.Global,
+			DBAppSettingPrivileges.F2Setter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -347,9 +347,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"CShareMetaDataFileName",
 			"CShareMetadata",
 			"The name of the file containing the cShare XML representation of the publication dossier",
-			DBAppSettingPrivileges.Anyone,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.Global,
+			DBAppSettingPrivileges.F2Setter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
 		/// <summary>
@@ -360,9 +360,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"CShareURL",
 			"http://cshare/",
 			"The URL for the cShare site",
-			DBAppSettingPrivileges.Canton,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.Secret);
+			DBAppSettingPrivileges.PrivaViaSetter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.HighRisk);
 
 		/// <summary>
 		/// Also flagged Secret. The value is a directory path, resolved elsewhere.
@@ -371,9 +371,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"CShareTemplatesDir",
 			"CShareTemplates",
 			"The path to the cShare publication e-mail template",
-			DBAppSettingPrivileges.Anyone,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.Secret);
+			DBAppSettingPrivileges.F2Setter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.HighRisk);
 
 		/// <summary>
 		/// The plain AppSetting values below carry only a key and a default, with no description,
@@ -409,9 +409,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"IncludeApprovalProcessDocumentSeperately",
 				false,
 				"Whether the approval process document should be shown as a seperate document on F2Manager",
-				DBAppSettingPrivileges.Anyone,
-				DBAppSettingGroupEnum.F2ManagerGroup,
-				DBAppSettingFlagEnum.Global);
+				DBAppSettingPrivileges.F2Setter,
+				DBAppSettingGroupEnum.F2Manager,
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 
 		/// <summary>
@@ -421,9 +421,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 		public static readonly DBAppSetting<bool> EnableADFSLogin =
 			new DBAppSetting<bool>("F2ManagerEnableADFSLogin", false,
 				"If true allows the F2Manager (vanilla) to try to login with ADFS through MSAL. F2Manager Intune is not affected by this setting.",
-				DBAppSettingPrivileges.Anyone, new GroupList { DBAppSettingGroupEnum.F2ManagerGroup,
-					DBAppSettingGroupEnum.F2ManagerAuthentication },
-				DBAppSettingFlagEnum.DynamicShared);
+				DBAppSettingPrivileges.F2Setter, new GroupList { DBAppSettingGroupEnum.F2Manager,
+					DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 
 		/// <summary>
@@ -435,9 +435,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 		public static readonly DBAppSetting<string> F2ManagerClientId =
 			new DBAppSetting<string>("F2ManagerClientId", @$"${ADFSAppSettings.DesktopClientID.AppSettingKey}$",
 				$"The OAuth2 client identifier for F2Manager, e.g. f2-desktop-client{Environment.NewLine}{Environment.NewLine}Must match the configured client ID for the F2 Manager client in AD FS.",
-				DBAppSettingPrivileges.Canton, new GroupList { DBAppSettingGroupEnum.F2ManagerGroup,
-					DBAppSettingGroupEnum.F2ManagerAuthentication },
-				DBAppSettingFlagEnum.DynamicShared);
+				DBAppSettingPrivileges.PrivaViaSetter, new GroupList { DBAppSettingGroupEnum.F2Manager,
+					DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// Array.Empty gives an empty default, so unless configured, no extra scopes are requested
@@ -446,9 +446,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 		public static readonly DBAppSetting<string[]> Scopes = new DBAppSetting<string[]>("Scopes",
 			Array.Empty<string>(),
 			"Add scopes to be requested when logging in with ADFS",
-			DBAppSettingPrivileges.Canton, new GroupList { DBAppSettingGroupEnum.F2ManagerGroup,
-				DBAppSettingGroupEnum.F2ManagerAuthentication },
-			DBAppSettingFlagEnum.DynamicShared
+			DBAppSettingPrivileges.PrivaViaSetter, new GroupList { DBAppSettingGroupEnum.F2Manager,
+				DBAppSettingGroupEnum.F2Manager },
+			DBAppSettingFlagEnum.EnvironmentSetting
 		);
 
 
@@ -461,25 +461,25 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			DBAppSetting<string>("F2ManagerIdentityProviderUrl",
 				@$"${ADFSAppSettings.Authority.AppSettingKey}$",
 				$"The Indentity provider url to use for F2Manager, e.g. https://login.microsoftonline.com/{{tenant id}}",
-				DBAppSettingPrivileges.Canton,
-				new GroupList { DBAppSettingGroupEnum.F2ManagerGroup, DBAppSettingGroupEnum.F2ManagerAuthentication },
-				DBAppSettingFlagEnum.DynamicShared);
+				DBAppSettingPrivileges.PrivaViaSetter,
+				new GroupList { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<bool> FlattenApprovalPdfs =
 			new DBAppSetting<bool>("F2ManagerFlattenApprovalPdfs", false,
 				"Whether the PDF-version of attachments on approval processes should be flattened on F2 Manager. Digitial signatures will not show on F2 Manager if the PDF is not flattened.",
-				DBAppSettingPrivileges.Secretariat, new GroupList { DBAppSettingGroupEnum.F2ManagerGroup,
-					DBAppSettingGroupEnum.F2ManagerApprovalGroup },
-				DBAppSettingFlagEnum.DynamicShared);
+				DBAppSettingPrivileges.PrivaViaSetter, new GroupList { DBAppSettingGroupEnum.F2Manager,
+					DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<NotificationsBatchCounters> NotificationsBatchCounter =
 			new DBAppSetting<NotificationsBatchCounters>(
 				"F2ManagerNotificationsBatchCounter",
 				NotificationsBatchCounters.IncludeAll,
 				"Set the types of documents that are included in the notification batch counter.",
-				DBAppSettingPrivileges.Anyone,
-				DBAppSettingGroupEnum.F2ManagerGroup,
-				DBAppSettingFlagEnum.DynamicShared);
+				DBAppSettingPrivileges.F2Setter,
+				DBAppSettingGroupEnum.F2Manager,
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// Uses positional trailing arguments where other settings pass trimmed: by name.
@@ -491,18 +491,18 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"F2ManagerHistoricalApprovalsItemsIsSyncRead",
 				true,
 				"When true historical approvels is set read when synced.",
-				DBAppSettingPrivileges.Anyone,
-				DBAppSettingGroupEnum.F2ManagerGroup,
-				DBAppSettingFlagEnum.DynamicShared, false, null, TrimSetting.NoTrim, false, false, false);
+				DBAppSettingPrivileges.F2Setter,
+				DBAppSettingGroupEnum.F2Manager,
+				DBAppSettingFlagEnum.EnvironmentSetting, false, null, TrimSetting.NoTrim, false, false, false);
 
 		public static readonly DBAppSetting<bool> DisableWalkthrough =
 			new DBAppSetting<bool>(
 				"F2ManagerDisableWalkthrough",
 				false,
 				"When true F2 Manager will not show the Walkthrough after new install.",
-				DBAppSettingPrivileges.Global,
-				DBAppSettingGroupEnum.F2ManagerGroup,
-				DBAppSettingFlagEnum.DynamicShared);
+				DBAppSettingPrivileges.PrivaViaSetter,
+				DBAppSettingGroupEnum.F2Manager,
+				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// Defaults to true, so a newly created user archive case for annotations is restricted to
@@ -512,8 +512,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			new
 				DBAppSetting<bool>("AddPersonalAccessRestrictionToF2ManagerUserArchiveCaseOnCreation", true,
 					"When true, current user is set in the access restriction of the user archive case for F2 Manager annotations. When false, the user archive case is not access restricted",
-					DBAppSettingPrivileges.Global, DBAppSettingGroupEnum.F2ManagerGroup,
-					DBAppSettingFlagEnum.DynamicShared);
+					DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.F2Manager,
+					DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// The Shared flag here differs from the DynamicShared flag used by most settings in this
@@ -523,16 +523,16 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"F2ManagerRestrictDepartmentHeadParticipation",
 			false,
 			"Restricts department head from being added to F2 Manager meetings by others than herself or on-behalf-of.",
-			DBAppSettingPrivileges.Secretariat,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.Shared);
+			DBAppSettingPrivileges.PrivaViaSetter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<bool> RestrictMinisterParticipation = new DBAppSetting<bool>(
 			"F2ManagerRestrictMinisterParticipation",
 			false,
 			"Restricts minister from being added to F2 Manager meetings by others than herself or on-behalf-of.",
-			DBAppSettingPrivileges.Secretariat,
-			DBAppSettingGroupEnum.F2ManagerGroup,
-			DBAppSettingFlagEnum.Shared);
+			DBAppSettingPrivileges.PrivaViaSetter,
+			DBAppSettingGroupEnum.F2Manager,
+			DBAppSettingFlagEnum.EnvironmentSetting);
 	}
 }

@@ -6,6 +6,7 @@ using PrivaVia.F2.Messages.F2CShare;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.F2Subscriptions;
 using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.F2;
 

@@ -10,7 +10,7 @@ public static class F2RestAppSettings
 {
     // This fairly broad setting has been chosen because basic auth may turn out to be needed for other local/dev systems.
     public static readonly DBAppSetting<bool> EnableBasicAuthentication = new DBAppSetting<bool>(
-        name: "EnableBasicAuthentication", defaultValue: false,
+        appSettingKey: "EnableBasicAuthentication", defaultValue: false,
         description: "Enable/disable use of HTTP basic authentication in F2-REST. This should not be enabled in production systems!",
-        group: DBAppSettingGroupEnum.F2_Rest, privileges: DBAppSettingPrivileges.EditSystemConfig, flags: DBAppSettingFlagEnum.CacheInvalidateOnSet);
+        groups: DBAppSettingGroupEnum.F2REST, privileges: DBAppSettingPrivileges.PrivaViaSuperSetter, flags: DBAppSettingFlagEnum.Cached);
 }

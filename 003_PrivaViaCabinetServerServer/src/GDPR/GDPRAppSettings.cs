@@ -123,7 +123,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             comment: $"Determines if the result found by the ITextSearchService will highlight the content that matched the search string.",
             groupingID: DBAppSettingGroupEnum.GDPR,
             groupingOrderId: 34,
-            flags: DBAppSettingFlagEnum.NoFlags);
+            flags: DBAppSettingFlagEnum.Empty);
 
         /// <summary>
         /// Determines whether private dossiers is fetched/found by the search query
@@ -147,7 +147,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             comment: $"A list of access groups (accessGroupIds) to be respected when performing GDPR searches, dossiers and cases that have one of these access groups will not be shown in GDPR searches.",
             groupingID: DBAppSettingGroupEnum.GDPR,
             groupingOrderId: 33,
-            flags: DBAppSettingFlagEnum.NoFlags);
+            flags: DBAppSettingFlagEnum.Empty);
 
         /// <summary>
         /// A comment for items (dossiers, documents, endorsements, etc.) that isn't included, should read e.g. 'This (dossier/document etc.) isn't included in the personal data request'
@@ -159,7 +159,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             comment: $"Determines the comment for items (dossiers, documents, endorsements etc.) that isn't included when going from personal data searches to personal data disclosures, if set to null or empty no comment will be added.",
             groupingID: DBAppSettingGroupEnum.GDPR,
             groupingOrderId: 35,
-            flags: DBAppSettingFlagEnum.NoFlags);
+            flags: DBAppSettingFlagEnum.Empty);
 
         /// <summary>
         /// Unlike the settings above, this one has no summary comment. Its default is false, so a
@@ -177,7 +177,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             comment: $"Determines whether we fetch and show all dossiers on each case that is included on personal data disclosures. If set to false we only show the dossiers the users has included in the personal data search, we show a single dossier (the first we find) for cases where the user has included the case but hasn't included any underlying dossiers.",
             groupingID: DBAppSettingGroupEnum.GDPR,
             groupingOrderId: 34,
-            flags: DBAppSettingFlagEnum.NoFlags);
+            flags: DBAppSettingFlagEnum.Empty);
 
     }
 }

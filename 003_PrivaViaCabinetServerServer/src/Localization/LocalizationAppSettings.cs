@@ -30,9 +30,9 @@ Choose between:
 ",
 			//END TRANSLATION
 			defaultValue: UnlocalizedTextBehaviourType.None,
-			name: "UnlocalizedTextBehaviour",
-			settingGroup: DBAppSettingGroupEnum.Localization,
-			orderNumber: 35,
-			dbAppSettingFlag: DBAppSettingFlagEnum.ForEverybody);
+			appSettingKey: "UnlocalizedTextBehaviour",
+			group: DBAppSettingGroupEnum.Localization,
+			privilege: 35,
+			flag: DBAppSettingFlagEnum.EnvironmentSetting);
 	}
 }

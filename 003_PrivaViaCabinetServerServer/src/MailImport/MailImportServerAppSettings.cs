@@ -23,9 +23,9 @@ namespace PrivaVia.Cabinet.Server.Server.MailImport
 			settingGroups: new List<DBAppSettingGroupEnum>()
 			{
 				DBAppSettingGroupEnum.Mail,
-				DBAppSettingGroupEnum.Units,
+				DBAppSettingGroupEnum.Parties,
 			},
-			dBAppSettingFlags: DBAppSettingFlagEnum.NoFlags,
+			dBAppSettingFlags: DBAppSettingFlagEnum.Empty,
 			orderNumber: 35);
 
 		/// <summary>

@@ -14,11 +14,11 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
         /// window as well as on reply/forward.
         /// </summary>
         public static readonly DBAppSetting<bool> DisableCaseHelpOnMainWindowActions = new DBAppSetting<bool>(
-            appSetting: "DisableCaseHelpOnMainWindowActions",
+            appSettingKey: "DisableCaseHelpOnMainWindowActions",
             defaultValue: false,
             description: "When set, case help suggestions on right-click operations from the main window as well as reply/forward are disabled",
-            privileges: DBAppSettingPrivileges.EsdhAdmin,
-            groups: DBAppSettingGroupEnum.AdhocActivities
+            privileges: DBAppSettingPrivileges.PrivaViaSuperSetter,
+            groups: DBAppSettingGroupEnum.TaskManagement
         );
 
         /// <summary>
@@ -26,15 +26,15 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
         /// false.
         /// </summary>
         public static readonly DBAppSetting<bool> DecideOnceForAllEnabled = new DBAppSetting<bool>(
-            appSetting: "DecideOnceForAllEnabled",
+            appSettingKey: "DecideOnceForAllEnabled",
             defaultValue: true,
             description: "When replaying a mass operation, which failed because the user must respond to suggestions from casehelp, " + 
                 "this settings enables the user to answer 'Do this for all following dossiers with the same suggestions'." +
                 System.Environment.NewLine + System.Environment.NewLine +
                 "Requires DisableCaseHelpOnMainWindowActions = false",
-            privileges: DBAppSettingPrivileges.EsdhAdmin,
-            groups: DBAppSettingGroupEnum.AdhocActivities,
-            flags: DBAppSettingFlagEnum.BackendSetting
+            privileges: DBAppSettingPrivileges.PrivaViaSuperSetter,
+            groups: DBAppSettingGroupEnum.TaskManagement,
+            flags: DBAppSettingFlagEnum.EnvironmentSetting
         );
     }
 }

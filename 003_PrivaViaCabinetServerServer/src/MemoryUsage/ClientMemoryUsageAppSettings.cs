@@ -20,15 +20,15 @@ namespace PrivaVia.Cabinet.Server.Server.MemoryUsage
 
         public static readonly DBAppSetting<int> ClientDebugHighMemoryThresholdMB =
             new DBAppSetting<int>("ClientDebugHighMemoryThresholdMB", defaultValue: 500,
-        help: @"Memory threshold for the users in ClientDebugMemoryLogins",
-            group: new List<DBAppSettingGroupEnum>() { DBAppSettingGroupEnum.ClientMemoryTool },
-        flags: DBAppSettingFlagEnum.Guide);
+        description: @"Memory threshold for the users in ClientDebugMemoryLogins",
+            privilege: (int)DBAppSettingPrivileges.PrivaViaSetter, groups: new List<DBAppSettingGroupEnum>() { DBAppSettingGroupEnum.Performance },
+        flag: DBAppSettingFlagEnum.Guide);
 
         public static readonly DBAppSetting<string[]> ClientDebugMemoryLogins =
             new DBAppSetting<string[]>("ClientDebugMemoryLogins", defaultValue: null,
-            help: @"Comma-separated list of user logins, e.g. jdo, mse",
-            group: new List<DBAppSettingGroupEnum>() { DBAppSettingGroupEnum.ClientMemoryTool },
-            flags: DBAppSettingFlagEnum.Guide);
+            description: @"Comma-separated list of user logins, e.g. jdo, mse",
+            privilege: (int)DBAppSettingPrivileges.PrivaViaSetter, groups: new List<DBAppSettingGroupEnum>() { DBAppSettingGroupEnum.Performance },
+            flag: DBAppSettingFlagEnum.Guide);
 
 
         #endregion

@@ -28,9 +28,9 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"AllowUnlinkCaseFromDossier",
 			defaultValue: false,
 			description: "Enables removing the original (merging) dossier from the case when using merge to case parties.",
-			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
-			groups: DBAppSettingGroupEnum.Merge,
-			flags: DBAppSettingFlagEnum.ApplicationRestart,
+			privileges: DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaSetter,
+			groups: DBAppSettingGroupEnum.MergeFields,
+			flags: DBAppSettingFlagEnum.RequiresRestart,
 			onParseFailed: null,
 			emptyIsDefault: false,
 			logErrorIfNoItemInDataBase: true
@@ -43,9 +43,9 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"SendToRecipientsAfterMergingIsEnabled",
 			defaultValue: false,
 			description: "Enable check box, allowing users to send dossiers after being merged by 'merge to case parties'.",
-			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
-			groups: DBAppSettingGroupEnum.Merge,
-			flags: DBAppSettingFlagEnum.ApplicationRestart,
+			privileges: DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaSetter,
+			groups: DBAppSettingGroupEnum.MergeFields,
+			flags: DBAppSettingFlagEnum.RequiresRestart,
 			onParseFailed: null,
 			emptyIsDefault: false,
 			logErrorIfNoItemInDataBase: true
@@ -58,8 +58,8 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"DossierMergedToCasePartiesKeyword",
 			defaultValue: null,
 			description: "ExternalId for the keyword to be automatically added to dossier when it is removed from a case by merge to case parties.",
-			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
-			groups: DBAppSettingGroupEnum.Merge,
+			privileges: DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaSetter,
+			groups: DBAppSettingGroupEnum.MergeFields,
 			logErrorIfNoItemInDataBase: true
 		);
 
@@ -70,8 +70,8 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"AlwaysAssignKeywordToDossierIfMergedToCaseParties",
 			defaultValue: false,
 			description: "If true, will always assign the keyword configured by 'DossierMergedToCasePartiesKeyword' to dossiers when using merge to case parties.",
-			privileges: DBAppSettingPrivileges.VisibleForSysAdmin | DBAppSettingPrivileges.EditableForSysAdmin | DBAppSettingPrivileges.AllowImportExport,
-			groups: DBAppSettingGroupEnum.Merge,
+			privileges: DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaSetter,
+			groups: DBAppSettingGroupEnum.MergeFields,
 			logErrorIfNoItemInDataBase: true
 		);
 

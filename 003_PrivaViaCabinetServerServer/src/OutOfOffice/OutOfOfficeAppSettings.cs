@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.OutOfOffice
                                                                                                                             true,
                                                                                                                             "Determines whether a users can change out of office settings for units they have a role in.",
                                                                                                                             35,
-                                                                                                                            DBAppSettingGroupEnum.SelfServiceVisible,
+                                                                                                                            DBAppSettingGroupEnum.PublicF2Service,
                                                                                                                             DBAppSettingFlagEnum.CanBePlacedInSelfServiceLogin);
     }
 }

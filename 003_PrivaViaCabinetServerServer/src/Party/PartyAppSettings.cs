@@ -64,7 +64,7 @@ public static class PartyAppSettings
         "EnablePartyPicturesEverywhere", true,
         "Determines whether party pictures are shown everywhere in the client, e.g. in the chat and the top right corner. If set to true the users might experience som blinking when opening chats.",
         35,
-        flags: DBAppSettingFlagEnum.ClientOnly);
+        flags: DBAppSettingFlagEnum.ClientSetting);
 
     /// <summary>
     /// Counts levels away from the party. -1 means unlimited, so the check must not treat a
@@ -82,15 +82,15 @@ public static class PartyAppSettings
     public static readonly DBAppSetting<bool> ShowRolesTabOnUsers = new DBAppSetting<bool>(
         "ShowRolesTabOnUsers", false,
         "This setting determines whether the 'roles' tab are shown when showing the user properties/details outside of the 'Units and users' administrator dialog.",
-        34, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientOnly, false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
+        34, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientSetting, false, null, AppSetting.TrimSetting.EnableTrim, false, false, false);
 
     public static readonly DBAppSetting<bool> ShowSuggestionDetailsOnMouseOver = new DBAppSetting<bool>(
         "ShowSuggestionDetailsOnMouseOver", false,
         "This setting determines whether details about suggestions should be visible on mouse over",
-        35, DBAppSettingGroupEnum.Search, flags: DBAppSettingFlagEnum.ClientOnly);
+        35, DBAppSettingGroupEnum.Search, flags: DBAppSettingFlagEnum.ClientSetting);
 
     public static readonly DBAppSetting<bool> ExpandExternalPartyNodeIsDisabled = new DBAppSetting<bool>(
         "ExpandExternalPartyNodeIsDisabled", false,
         "This setting determines whether users can expand the External parties node, if set to 'true', users won't be able to expand the external party node. "
-        + "Helpful when the node has too many children and can't be expanded due to perfomance issues.", 35, flags: DBAppSettingFlagEnum.ClientOnly);
+        + "Helpful when the node has too many children and can't be expanded due to perfomance issues.", 35, flags: DBAppSettingFlagEnum.ClientSetting);
 }

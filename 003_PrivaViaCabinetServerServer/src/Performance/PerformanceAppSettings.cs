@@ -21,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server.Performance
    "Lists the usernames of users who will run F2 with hardware acceleration disabled. The usernames are case insensitive. This setting can be used to avoid many rendering issues caused by external issues."
    + Environment.NewLine + Environment.NewLine
    + "In order to enable for all users set the value to *",
-   (int)AppSettingCategory.Slanger, DBAppSettingGroupEnum.Server, DBAppSettingFlagEnum.CachedOnClient);
+   (int)DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientSetting);
 
       /// <summary>
       /// Maps username to seconds between resource-usage logs; keys compare ordinal ignore case, so
@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.Performance
    DBAppSettingHelper.CreateOrdinalIgnoreCaseStringDictionaryDBAppSetting<int>("ExtendedResourceDebugging",
    new OrdinalIgnoreCaseStringDictionary<int>(),
    $"This setting enables logging of process resource usage and available memory. The format is a username paired with a time interval in seconds to wait between logging. The usernames are case insensitive.{Environment.NewLine}{Environment.NewLine}In order to enable for all users set the value of the username to *. The value of the accompanying time interval will be applied for all the users.{Environment.NewLine}If the setting is enabled for all users via *, you can still set a different time interval for a specific user via another key-value pair.",
-   new List<int> { (int)AppSettingCategory.Slanger }, new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Server }, new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.CachedOnClient });
+   new List<int> { (int)DBAppSettingPrivileges.PrivaViaSetter }, new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.General }, new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.ClientSetting });
 
       /// <summary>
       /// Maps username to seconds between open-window logs, with the same "*" fallback handled in
@@ -41,7 +41,7 @@ namespace PrivaVia.Cabinet.Server.Server.Performance
    DBAppSettingHelper.CreateOrdinalIgnoreCaseStringDictionaryDBAppSetting<int>("CurrentWindowsLogging",
    new OrdinalIgnoreCaseStringDictionary<int>(),
    $"This setting enables logging of number of open windows as well as their names. The format is a username paired with a time interval in seconds to wait between logging. The usernames are case insensitive.{Environment.NewLine}{Environment.NewLine}In order to enable for all users set the value of the username to *. The value of the accompanying time interval will be applied for all the users.{Environment.NewLine}If the setting is enabled for all users via *, you can still set a different time interval for a specific user via another key-value pair.",
-   new List<int> { (int)AppSettingCategory.Slanger }, new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Server }, new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.CachedOnClient });
+   new List<int> { (int)DBAppSettingPrivileges.PrivaViaSetter }, new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.General }, new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.ClientSetting });
 
       /// <summary>
       /// Off by default; read as a plain flag with no per-user variant.
@@ -49,6 +49,6 @@ namespace PrivaVia.Cabinet.Server.Server.Performance
       public static readonly DBAppSetting<bool> EnableClientCommandLogging =
 new DBAppSetting<bool>("EnableClientCommandLogging", false,
 "This setting enables logging of commands on the client",
-(int)AppSettingCategory.Slanger, DBAppSettingGroupEnum.Server, DBAppSettingFlagEnum.CachedOnClient);
+(int)DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientSetting);
    }
 }

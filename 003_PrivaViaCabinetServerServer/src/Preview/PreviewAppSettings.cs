@@ -19,8 +19,8 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 new string[] { ".doc", ".docx", ".docm", ".dot", ".dotm", ".xlsm", ".xlsx", ".ppt", ".pot", ".potx", ".pptx", ".pptm", ".pps", ".odt", ".ods", ".odp" },
                 "The list of file types supported by the Office365 WOPI server.",
                 (int)ProductEnum.Esdh,
-                DBAppSettingGroupEnum.Server | DBAppSettingGroupEnum.DCabinet,
-                new FlagList { DBAppSettingFlagEnum.ShouldNotLogValue, DBAppSettingFlagEnum.ParseAsArray });
+                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                new FlagList { DBAppSettingFlagEnum.HighRisk, DBAppSettingFlagEnum.ParseAsArray });
 
 
         /// <summary>
@@ -33,8 +33,8 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 string.Empty,
                 "The key used to encrypt JWT used in WOPI messages using HS256",
                 (int)ProductEnum.Esdh,
-                DBAppSettingGroupEnum.Server | DBAppSettingGroupEnum.DCabinet,
-                DBAppSettingFlagEnum.ShouldNotLogValue);
+                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingFlagEnum.HighRisk);
 
         public static readonly DBAppSetting<int> WopiCommunicationTokenLifetimeMinutes =
             new DBAppSetting<int>(
@@ -42,8 +42,8 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 120,
                 "Lifttime in minutes of the token used to encrypt JWT used in WOPI messages",
                 (int)ProductEnum.Esdh,
-                DBAppSettingGroupEnum.Server | DBAppSettingGroupEnum.DCabinet,
-                DBAppSettingFlagEnum.ShouldNotLogValue);
+                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingFlagEnum.HighRisk);
 
         public static readonly DBAppSetting<string> WopiDiscoveryUrl =
             new DBAppSetting<string>(
@@ -51,8 +51,8 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 string.Empty,
                 "The URL of the WOPI discovery document",
                 (int)ProductEnum.Esdh,
-                DBAppSettingGroupEnum.Server | DBAppSettingGroupEnum.DCabinet,
-                DBAppSettingFlagEnum.ShouldNotLogValue);
+                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingFlagEnum.HighRisk);
 
         public static readonly DBAppSetting<string> WopiHostBaseUrl =
             new DBAppSetting<string>(
@@ -60,8 +60,8 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 string.Empty,
                 "The base URL of the WOPI host",
                 (int)ProductEnum.Esdh,
-                DBAppSettingGroupEnum.Server | DBAppSettingGroupEnum.DCabinet,
-                DBAppSettingFlagEnum.ShouldNotLogValue);
+                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingFlagEnum.HighRisk);
 
         public static string WopiHostBaseUrlFixTrailingSlash
         {

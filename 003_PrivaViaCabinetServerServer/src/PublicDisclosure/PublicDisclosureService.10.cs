@@ -1,6 +1,7 @@
 using System.Collections;
 using Newtonsoft.Json;
 
+    using PrivaVia.Authenticate.Client;
 namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure {
     using System.Collections.Concurrent;
     using System.Net.Mail;

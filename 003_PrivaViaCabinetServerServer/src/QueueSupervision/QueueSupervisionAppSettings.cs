@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.QueueSupervision
             "Determines whether users with the right privilege can access the queue supervision dialog.",
             34,
             DBAppSettingGroupEnum.Mail,
-            DBAppSettingFlagEnum.RefreshAll
+            DBAppSettingFlagEnum.Cached
         );
         #endregion
     }

@@ -12,8 +12,8 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
             category: WebDBAppSettingCategory.QuickMail,
             flags: DBAppSettingFlagEnum.UxCompatible);
 
-        public static readonly DBAppSetting<bool> SimpleMailEnableCaseHelpAfterSaveOrSend = new DBAppSetting<bool>("SimpleMailEnableCaseHelpAfterSaveOrSend", true, "Determines whether we set the check mark in case help on saved or sent dossiers, it is only activated when that is the default behavior in the system, when creating dossiers.", category: WebDBAppSettingCategory.QuickMail, flags: DBAppSettingFlagEnum.None);
-        public static readonly DBAppSetting<bool> SimpleMailSetStatusClosedAfterSend = new DBAppSetting<bool>("SimpleMailSetStatusClosedAfterSend", true, "Determines whether we set status: closed on sent dossiers", category: WebDBAppSettingCategory.QuickMail, flags: DBAppSettingFlagEnum.None);
+        public static readonly DBAppSetting<bool> SimpleMailEnableCaseHelpAfterSaveOrSend = new DBAppSetting<bool>("SimpleMailEnableCaseHelpAfterSaveOrSend", true, "Determines whether we set the check mark in case help on saved or sent dossiers, it is only activated when that is the default behavior in the system, when creating dossiers.", category: WebDBAppSettingCategory.QuickMail, flags: DBAppSettingFlagEnum.Empty);
+        public static readonly DBAppSetting<bool> SimpleMailSetStatusClosedAfterSend = new DBAppSetting<bool>("SimpleMailSetStatusClosedAfterSend", true, "Determines whether we set status: closed on sent dossiers", category: WebDBAppSettingCategory.QuickMail, flags: DBAppSettingFlagEnum.Empty);
         /// <summary>
         /// An empty value hides the feedback button. The setting is listed under both the top-menu
         /// and quick-mail categories.

@@ -1,3 +1,4 @@
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 using PrivaVia.Cabinet.Server.Server.EventLog;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PrivaVia;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;

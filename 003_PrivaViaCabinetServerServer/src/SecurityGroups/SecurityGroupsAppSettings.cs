@@ -19,8 +19,8 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
                 defaultValue: ImportSecurityGroupsFromFileArgs.DeactivateSecurityGroupsAction.DeactivateGroupsNotSpecifiedInFile,
                 help:
                 "Choose which of the existing groups in the authority should be deactivated when importing security groups from a file. This only applies to groups that are not specified in the import file.",
-                groups: DBAppSettingGroupEnum.OrganizationManagement,
-                privileges: DBAppSettingPrivileges.ManageSecurityGroups);
+                groups: DBAppSettingGroupEnum.Parties,
+                privileges: DBAppSettingPrivileges.PrivaViaSetter);
 
         /// <summary>
         /// When true, groups are hidden from menus and trees and the security group window is
@@ -30,8 +30,8 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
             key: "DeactivateSecurityGroupsForAdministration",
             defaultValue: false,
             help: "If true security groups will not be shown in dropdown menus and navigation trees, and the security group window will get deactivated.",
-            groups: DBAppSettingGroupEnum.OrganizationManagement,
-            privileges: DBAppSettingPrivileges.ManageSecurityGroups);
+            groups: DBAppSettingGroupEnum.Parties,
+            privileges: DBAppSettingPrivileges.PrivaViaSetter);
 
         /// <summary>
         /// Hides only roletypes that were created automatically. Roletypes created manually are
@@ -41,7 +41,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
             key: "HideAutomaticallyCreatedRoletypes",
             defaultValue: false,
             help: "If true roletypes that have been created automatically will not be shown in dropdown menus and navigation trees.",
-            groups: DBAppSettingGroupEnum.OrganizationManagement,
-            privileges: DBAppSettingPrivileges.ManageSecurityGroups);
+            groups: DBAppSettingGroupEnum.Parties,
+            privileges: DBAppSettingPrivileges.PrivaViaSetter);
     }
 }

@@ -19,6 +19,6 @@ public static class SignatureAppSettings
             defaultValue: false,
             description:
             "This setting disables the 'manual' signature insertion functionality (context-menu-action on documents on the dossier).",
-            group: DBAppSettingGroupEnum.WebClient,
-            flag: DBAppSettingFlagEnum.Client);
+            group: DBAppSettingGroupEnum.General,
+            flag: DBAppSettingFlagEnum.ClientSetting);
 }

@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.SuggestionService
                 " - 'Global' indicates suggestions directly from server, \n" +
                 " - 'LocalCacheUpdateOnEveryClientStartup' indicates suggestions from local cache (local cache is updated from global suggestions on each client startup), \n" +
                 " - 'LocalCacheOnlyUpdatedOnFirstClientStartup' indicates suggestions from local cache (local cache is populated only on first client startup - hereafter only updated by local selections in receiver autocompleter on the dossier window)",
-                group: DBAppSettingGroupEnum.Misc, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.ReloadClientOnChange);
+                group: DBAppSettingGroupEnum.General, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.RequiresRestart);
         /// <summary>
         /// Suggestion mode for party data in autocompleters.
         /// *No caching
@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.SuggestionService
                 " - 'Global' indicates suggestions directly from server, \n" +
                 " - 'LocalCacheUpdateOnEveryClientStartup' indicates suggestions from local cache (local cache is updated from global suggestions on each client startup), \n" +
                 " - 'LocalCacheOnlyUpdatedOnFirstClientStartup' indicates suggestions from local cache (local cache is populated only on first client startup - hereafter only updated by local selections in autocompleters)",
-                 group: DBAppSettingGroupEnum.Misc, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.ReloadClientOnChange);
+                 group: DBAppSettingGroupEnum.General, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.RequiresRestart);
         /// <summary>
         /// Suggestion mode for case data in autocompleters.
         /// *No caching
@@ -53,7 +53,7 @@ namespace PrivaVia.Cabinet.Server.Server.SuggestionService
                 " - 'Global' indicates suggestions directly from server, \n" +
                 " - 'LocalCacheUpdateOnEveryClientStartup' indicates suggestions from local cache (local cache is updated from global suggestions on each client startup), \n" +
                 " - 'LocalCacheOnlyUpdatedOnFirstClientStartup' indicates suggestions from local cache (local cache is populated only on first client startup - hereafter only updated by local selections in autocompleters)",
-                 group: DBAppSettingGroupEnum.Misc, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.ReloadClientOnChange);
+                 group: DBAppSettingGroupEnum.General, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.RequiresRestart);
         /// <summary>
         /// Suggestion mode for chat participant data in autocompleters.
         /// *No caching
@@ -68,14 +68,14 @@ namespace PrivaVia.Cabinet.Server.Server.SuggestionService
                 " - 'Global' indicates suggestions directly from server, \n" +
                 " - 'LocalCacheUpdateOnEveryClientStartup' indicates suggestions from local cache (local cache is updated from global suggestions on each client startup), \n" +
                 " - 'LocalCacheOnlyUpdatedOnFirstClientStartup' indicates suggestions from local cache (local cache is populated only on first client startup - hereafter only updated by local selections in autocompleters)",
-                 group: DBAppSettingGroupEnum.Misc, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.ReloadClientOnChange);
+                 group: DBAppSettingGroupEnum.General, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.RequiresRestart);
         /// <summary>
         /// Global suggestions only use the latest n log rows to determine what has been used most.
         /// </summary>
         public static readonly DBAppSetting<int> SuggestionDataSetSizeToUseFromDB = new DBAppSetting<int>
             ("SuggestionDataSetSizeToUseFromDB", 1000,
                 "Determines how many rows the suggestion service will base it's 'most used' results on.",
-                 group: DBAppSettingGroupEnum.Misc, flags: DBAppSettingFlagEnum.DisplayAppSetting);
+                 group: DBAppSettingGroupEnum.General, flags: DBAppSettingFlagEnum.DisplayAppSetting);
         /// <summary>
         /// Delay in seconds after client startup before the party and case caches are first filled;
         /// 0 fills them at once.
@@ -83,20 +83,20 @@ namespace PrivaVia.Cabinet.Server.Server.SuggestionService
         public static readonly DBAppSetting<int> DelayForInitialCachePopulatingInSec = new DBAppSetting<int>
             ("DelayForInitialCachePopulatingInSec", 0,
                 "Determines how long after client startup the initial caches for parties and cases should be populated",
-                 group: DBAppSettingGroupEnum.Misc, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.ReloadClientOnChange);
+                 group: DBAppSettingGroupEnum.General, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.RequiresRestart);
         /// <summary>
         /// Determines the 'widening factor' in which there is a balance between weights of longer and shorter log entries 
         /// </summary>
         public static readonly DBAppSetting<int> RankingAlgorithmFactor = new DBAppSetting<int>
             ("RankingAlgorithmFactor", 14, "Factor to be used in ranking algorithm for autocompleter suggestions",
-                 group: DBAppSettingGroupEnum.Misc, flags: DBAppSettingFlagEnum.DisplayAppSetting);
+                 group: DBAppSettingGroupEnum.General, flags: DBAppSettingFlagEnum.DisplayAppSetting);
         /// <summary>
         /// Determines the start date which logs should be taken into account
         /// </summary>
         public static readonly DBAppSetting<DateTime> RankingAlgorithmStartDate = new DBAppSetting<DateTime>
             ("RankingAlgorithmStartDate", new DateTime(2018, 1, 1),
                 "Start date to be used in ranking algorithm for autocompleter suggestions",
-                 group: DBAppSettingGroupEnum.Misc, flags: DBAppSettingFlagEnum.DisplayAppSetting);
+                 group: DBAppSettingGroupEnum.General, flags: DBAppSettingFlagEnum.DisplayAppSetting);
         /// <summary>
         /// Setting to describe how cases should be used for determining suggested cases
         /// cases can either be determined by cases that have been used personally, cases that have been corresponded and a mix of these two
@@ -107,7 +107,7 @@ namespace PrivaVia.Cabinet.Server.Server.SuggestionService
                 " - 'Mixed' indicates that both cases used and cases corresponded on will be taken into account, \n" +
                 " - 'Usage' indicates that only cases 'used' (i.e. cases created and cases where dossiers have been put on) , \n" +
                 " - 'Correspondance' indicates that only cases on used in correspondances (e-mail or chat) will be taken into account",
-                 group: DBAppSettingGroupEnum.Misc, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.ReloadClientOnChange);
+                 group: DBAppSettingGroupEnum.General, flags: DBAppSettingFlagEnum.DisplayAppSetting | DBAppSettingFlagEnum.RequiresRestart);
                  
     }
 }

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using log4net;
 
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Caching;
 using PrivaVia.Castle;
 using PrivaVia.F2;

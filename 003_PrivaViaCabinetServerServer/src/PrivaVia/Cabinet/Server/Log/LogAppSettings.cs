@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Log
 			description: $"Recipient of the 'Client Error' and 'Support request' emails.{Environment.NewLine}{Environment.NewLine}" +
 			             $"If the F2 client (or F2 Manager) encounters an error, an email with the ClientLog is sent. This setting determines who receives these emails.{Environment.NewLine}{Environment.NewLine}" +
 			             $"Multiple receivers can be specified - use comma as a separator.",
-			groupEnum: DBAppSettingGroupEnum.ADM_Management);
+			privilege: (int)DBAppSettingPrivileges.PrivaViaSetter, group: DBAppSettingGroupEnum.General);
 		
 		public static readonly DBAppSetting<string> SupportMailSender = new DBAppSetting<string>(
 			"SupportMailSender",
@@ -25,7 +25,7 @@ namespace PrivaVia.Cabinet.Server.Log
 			description: $"Sender for the 'Client Error' and 'Support request' emails sent by the F2 client or F2 Manager. " +
 						 $"{Environment.NewLine}{Environment.NewLine}" +
 						 $"If the F2 client (or F2 Manager) hits an error, an email with the ClientLog is sent. Normally the sender of this email is the end users email address. If the user doesn't have an email address, the email sender will be set to the address defined in this setting.",
-			groupEnum: DBAppSettingGroupEnum.ADM_Management);
+			privilege: (int)DBAppSettingPrivileges.PrivaViaSetter, group: DBAppSettingGroupEnum.General);
 
 		/// <summary>
 		/// The default is an empty array, not null, so ClientAPMLogLevel can read Length without a
@@ -35,8 +35,8 @@ namespace PrivaVia.Cabinet.Server.Log
 			"ClientAPMUsers",
 			Array.Empty<(string userName, int loglevel)>(),
 			description: $"A list of tuples containing a username and a log level. The specified user will have their client start logging additional data based on the level specified after restarting their clients. Available loglevels are: 'Error = 1, Warn = 2, Info = 3, Debug = 4, Trace = 5'.{Environment.NewLine}Example: <XYZ; 3>, <QW; 1> will log all events of type Error, Warn and Info for the user XYZ but only Error for QW.",
-			groupEnum: DBAppSettingGroupEnum.ADM_Management,
-			flags: DBAppSettingFlagEnum.SystemController);
+			privilege: (int)DBAppSettingPrivileges.PrivaViaSetter, group: DBAppSettingGroupEnum.General,
+			flag: DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
 		/// Returns the client log level for the user, from 1 (Error) to 5 (Trace); 0 means no extra

@@ -11,6 +11,6 @@ namespace PrivaVia.F2.SignalR.Server
         //Express in seconds
         public static readonly DBAppSetting<int> ValidationInterval =
             new DBAppSetting<int>("SignalRValidationInterval", 600,
-                "Number in seconds, for how often we validate the sessions mapping connections to sessions.") { Order = 33, Group = DBAppSettingGroupEnum.ServerAppSettingsGroup };
+                "Number in seconds, for how often we validate the sessions mapping connections to sessions.", 33, DBAppSettingGroupEnum.General);
     }
 }

@@ -11,7 +11,7 @@ namespace PrivaVia.Cabinet.Server.F2MobileApps.Common
 		/// Global application setting that determines if MSAL is required on the desktops.
 		/// Managed by Innovation administrator rights.
 		/// </summary>
-		public static readonly DBAppSetting<bool> F2MobileAppsRequireMSALLogin = DBAppSettingsService.Create<bool>() // The third flag must be false for all settings set to be overridden by having an Innovation Admin "Save and Apply" a value to the setting
-		  .Bind(setName: "F2MobileAppsCommon", name: "RequireMSALLogin", defaultValue: false, flagsAsInt: 0);
+		public static readonly DBAppSetting<bool> F2MobileAppsRequireMSALLogin = new DBAppSetting<bool>("F2MobileAppsCommon.RequireMSALLogin", false,
+			"Determines if MSAL login is required on the desktops.", (int)DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingGroupEnum.F2MobileApps);
 	}
 }

@@ -41,7 +41,7 @@ namespace PrivaVia.Cabinet.Server.Scripting.IronRuby
             RubyExecutionMethodEnum.AppDomain,
             "Determines how ruby scripts are executed. If Ruby performs incorrect calculations, either install IronRuby, or change this setting to 'Thread'.",
             34,
-            DBAppSettingGroupEnum.Scripts,
-            DBAppSettingFlagEnum.None);
+            DBAppSettingGroupEnum.TaskManagement,
+            DBAppSettingFlagEnum.Empty);
     }
 }
