@@ -41,6 +41,7 @@ using PrivaVia.Cabinet.Server.Server.CPort.Server.ReportConfiguration;
 using PrivaVia.Cabinet.Server.Server.DBAppSettings;
 using PrivaVia.Cabinet.Server.Server.F2.Calendar;
 using PrivaVia.Cabinet.Server.LoggingProvider;
+using PrivaVia.Cabinet.Server.LoggingProvider.Impl;
 using PrivaVia.Cabinet.Server.Server.License;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideDBValidator;
 using PrivaVia.CMail.LimilabsProvider;
@@ -53,6 +54,7 @@ using PrivaVia.F2;
 using PrivaVia.Product.F2.Common.Artifacts;
 using Castle.Facilities.TypedFactory;
 using Castle.MicroKernel.Registration;
+using PrivaVia.Windows.Caching;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

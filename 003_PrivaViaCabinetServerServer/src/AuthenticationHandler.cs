@@ -14,6 +14,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Server.DomainEvents;
 using PrivaVia.Security;
 using PrivaVia.Utility;
+using PrivaVia.Windows.Caching;
 using PrivaVia.Database;
 using PrivaVia.OpenID;
 using PrivaVia.F2.Authentication.Server;

@@ -10,6 +10,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
+using PrivaVia.Windows.ErrorHandling;
 using CuttingEdge.Conditions;
 using log4net;
 using Rebus.Bus;

@@ -3,6 +3,7 @@ using PrivaVia.DBAppSettings.Args;
 using PrivaVia.DBAppSettings.DTOs;
 using PrivaVia.Database;
 using PrivaVia.Rebus;
+using PrivaVia.Windows.ErrorHandling;
 using log4net;
 using System;
 

@@ -12,6 +12,7 @@ using PrivaVia.Locking;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Documents;
 using PrivaVia.Rebus;
+using PrivaVia.Windows.ErrorHandling;
 using PrivaVia.Utility;
 
 
