@@ -25,7 +25,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 {
                     // A seen entry is logged only for documents whose parent node is a case.
                     // Documents under any other node type are returned without logging.
-                    if (NodeHandler.ReadNodeType(tmpResult.parentId) == NodeTypes.Case)
+                    if (NodeHandler.ReadNodeType(tmpResult.parentId) == NodeTypes.EsdhCase)
                         LogDB.WriteDocumentSeen(userinfo, tmpResult);
                 }
                 return tmpResult;

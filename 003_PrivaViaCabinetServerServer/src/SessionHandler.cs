@@ -369,10 +369,10 @@ SELECT SessionGuid FROM Sessions WHERE LogOnUserStaffId = @staffId";
       using (new CurrentUserImpersonator(uinf))
       {
         var canImpersonate =
-          new ImpersonationService().CanImpersonate(new CanImpersonateArgs(staffId, ImpersonationScope.Full));
+          new ImpersonationService().CanImpersonate(new CanImpersonateArgs(staffId, ImpersonationScope.SwitchToUser));
 
         if (!canImpersonate)
-          throw new AccessDeniedException(_("You are not allowed to run on behalf of user {0}.", user.Name), stacktrace: false);
+          throw new AccessDeniedException(_("You are not allowed to run on behalf of user {0}.", user.Name), localizeMsg: false, showMessageOnClient: true);
       }
 
       var newUserInfo = GetUserInfo(

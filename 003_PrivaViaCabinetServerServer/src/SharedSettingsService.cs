@@ -71,7 +71,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // The configured check runs first, so user settings are only loaded when the flag is
             // granted at all.
-            return EnabledBetaFlags.HasFlag(betaFlag) && !new F2UserSettingsService().GetSettingsForUser(new GetF2UserSettingsArgs() { UserDocId = CurrentUserInformation.CurrentUserId }).BetaSettingDisabled(betaFlag);
+            return EnabledBetaFlags.HasFlag(betaFlag) && !new F2UserSettingsService.F2UserSettingsService().GetSettingsForUser(new GetF2UserSettingsArgs() { UserDocId = CurrentUserInformation.CurrentUserId }).BetaSettingDisabled(betaFlag);
         }
         
         public string PublicDisclosureExcelMask => PublicDisclosureAppSettings.ExcelMask;

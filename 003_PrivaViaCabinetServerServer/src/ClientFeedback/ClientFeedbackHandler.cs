@@ -68,7 +68,7 @@ namespace PrivaVia.Cabinet.Server.Server.ClientFeedback
         {
             var subjectText = (string)ClientFeedbackAppSettings.ClientErrorLogSubjectText;
             if (string.IsNullOrEmpty(subjectText))
-                subjectText = feedbackData.Type == UserFeedbackData.RequestType.Support
+                subjectText = feedbackData.Type == UserFeedbackData.RequestType.SupportRequest
                     ? "Support request "
                     : "Client error ";
             string customerName = !string.IsNullOrEmpty(ServerMetaUtils.CustomerName)

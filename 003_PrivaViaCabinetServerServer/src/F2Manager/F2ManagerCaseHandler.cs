@@ -44,7 +44,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 
         public long Create(F2ManagerCase f2mc)
         {
-            long id = Handler.Create(f2mc);
+            long id = (long)Handler.Create(f2mc);
             PrivaVia.Utility.DomainEvents.Raise(new F2ManagerCaseChangedDomainEvent(CurrentUser, f2mc));
             return id;
         }

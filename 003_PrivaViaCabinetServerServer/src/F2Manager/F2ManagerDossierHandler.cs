@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 
         public long Create(F2ManagerDossier f2md)
         {
-           return Handler.Create(f2md);
+           return (long)Handler.Create(f2md);
         }
 
         public void DeleteById(long id)

@@ -86,7 +86,7 @@ namespace PrivaVia.Cabinet.Server.Server.Locking
 		public void ClearOfficeEditKeys(long documentNodeId)
 		{
 			var docKey = NodeBase.DocumentLockKey(documentNodeId);
-			ClearEditKeysWithSpecialization(docKey, EditorSpecializationEnum.Office);
+			ClearEditKeysWithSpecialization(docKey, EditorSpecializationEnum.OfficeEditor);
 		}
 
 		/// <summary>
@@ -125,7 +125,7 @@ namespace PrivaVia.Cabinet.Server.Server.Locking
 		/// <returns></returns>
 		public bool OfficeDocumentEditorExists(long documentNodeId, int staffId)
 		{
-			return new DocumentEditorsService().DocumentEditorExists(key: NodeBase.DocumentLockKey(documentNodeId), staffId: staffId, specializationFilter: EditorSpecializationEnum.Office);
+			return new DocumentEditorsService().DocumentEditorExists(key: NodeBase.DocumentLockKey(documentNodeId), staffId: staffId, specializationFilter: EditorSpecializationEnum.OfficeEditor);
 		}
 
 		public List<F2ConcurrentEditorInfo> GetDocumentEditorsKeyWithoutDoRequest(string documentKey)

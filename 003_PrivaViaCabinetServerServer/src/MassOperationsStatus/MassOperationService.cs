@@ -136,7 +136,7 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
             if (massoperationItemsStatus != null)
             {
                 massoperationItemsStatus.OperationStatus = MassOperationHelper.ItemStatusOk;
-                massoperationItemsStatus.ItemStatus = MassOperationItemStatusDTO.ItemState.Commited;
+                massoperationItemsStatus.ItemStatus = MassOperationItemStatusDTO.ItemState.Success;
                 // Clearing the replay arguments makes the item no longer replayable.
                 massoperationItemsStatus.ReplayArgsTypeInfo = null;
                 massoperationItemsStatus.ReplayArgsXml = null;

@@ -25,7 +25,7 @@ namespace PrivaVia.Cabinet.Server.Server.OneTimeOperations
 			lifetimeFunc ??= () => null;
 
 			this.PeriodicAction = PeriodicTask.Start(
-				action: () =>
+				periodicAction: () =>
 					{
 						// Each run opens a fresh database handler instead of sharing one across
 						// timer ticks.
