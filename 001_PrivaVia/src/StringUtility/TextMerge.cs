@@ -112,11 +112,12 @@ public class TextMergeSettings
 public class TextMerge
 {
     /// <summary>
-    /// Convenience overload; NullValuesAsEmptyString is always false here.
+    /// Convenience overload; what is not given is off (no escaping, no error messages, no date
+    /// format), and NullValuesAsEmptyString is always false here.
     /// </summary>
     public static string Merge(string text, object values,
-           bool doHtmlEscapeValues,
-           bool doHtmlUnescapeCode, bool embedErrorMessages, string defaultDateFormat,
+           bool doHtmlEscapeValues = false,
+           bool doHtmlUnescapeCode = false, bool embedErrorMessages = false, string defaultDateFormat = null,
            IReadOnlyDictionary<string, Func<ITextMergeParameterProvider, object>> extraFunctions = null,
            bool doUrlEscapeValues = false
            )
