@@ -97,6 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server
             
             ObjectContainer.Instance.Register(Component.For<ITaskGuideDBValidator>().ImplementedBy<TaskGuideDBValidator>());
             ObjectContainer.Instance.Register(Component.For<ILogoutAllService>().ImplementedBy<LogoutAllService>());
+            ObjectContainer.Instance.Register(Component.For<PrivaVia.Cabinet.Server.Scripting.IScriptExecutionService>().ImplementedBy<PrivaVia.Cabinet.Server.Scripting.IronRuby.IronRubyScriptExecutionService>().Named("IronRuby"));
 
             ObjectContainer.Instance.Register(Component.For<IArtifactsService>().ImplementedBy<ArtifactsService>());
             ObjectContainer.Instance.Register(Component.For<IExcelExporter>().ImplementedBy<PrivaVia.OpenXml.Excel.OpenXmlExcelExporter>());
