@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.CommonRequests;
 using PrivaVia.Product.F2.Common.FavoritesLists;
 using PrivaVia.Cabinet.Server.Server.ManagementCabinet;
 using PrivaVia.Cabinet.Server.Server.MeetingOrganizer;
@@ -314,13 +315,13 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 		/// <summary>
 		/// A null type counts as a folder, so nodes with no type set are accepted.
 		/// </summary>
-		internal static bool IsFolderType(FolderTypes? folderType)
+		internal static bool IsFolderType(Folder.FolderTypes? folderType)
 		{
 			return folderType == null ||
- 											folderType == FolderTypes.StandardFolder || 
- 											folderType == FolderTypes.Main || 
- 											folderType == FolderTypes.QuarantineFolder || 
- 											folderType == FolderTypes.Receipt;
+ 											folderType == Folder.FolderTypes.Normal || 
+ 											folderType == Folder.FolderTypes.PersonalFolder || 
+ 											folderType == Folder.FolderTypes.SharedFolder || 
+ 											folderType == Folder.FolderTypes.Portfolio;
 		}
 
 		public ChooseGridSettingsDTO GetChooseGridSettingsDTO(GetChooseGridSettingsDTOArgs args)
