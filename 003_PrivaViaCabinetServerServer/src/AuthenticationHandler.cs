@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using log4net;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.JWT;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Caching;
@@ -13,6 +14,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Server.DomainEvents;
 using PrivaVia.Security;
 using PrivaVia.Utility;
+using PrivaVia.Windows.Caching;
 using PrivaVia.Database;
 using PrivaVia.OpenID;
 using PrivaVia.F2.Authentication.Server;
@@ -72,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 }
 
                 var esdhUserInfo = GetActiveEsdhUserInfoOrThrow(userInfo.UserName);
-                DomainEvents.Raise(new UserLoggedInDomainEvent(esdhUserInfo));
+                PrivaVia.Utility.DomainEvents.Raise(new UserLoggedInDomainEvent(esdhUserInfo));
 
                 return esdhUserInfo;
             }
@@ -103,7 +105,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             ///1 determine how to get the user from the token. This is controlled by AppSettings.TokenType (SelfsignedJWT vs HttpCall/SOAP).
             string NetworkUsername = null;
-            if (CommonAuthenticationAppSettings.TokenType == CommonAuthenticationAppSettings.AuthenticationTokenType.SOAP)
+            if (CommonAuthenticationAppSettings.TokenType == CommonAuthenticationAppSettings.AuthenticationTokenType.Guid)
             {
                 var authClient = new AuthenticateClient(AuthenticationServerUrl);
                 try
@@ -116,13 +118,13 @@ namespace PrivaVia.Cabinet.Server.Server
                     throw new AccessDeniedException();
                 }
             }
-            else if (CommonAuthenticationAppSettings.TokenType == CommonAuthenticationAppSettings.AuthenticationTokenType.SelfSignedJWT)
+            else if (CommonAuthenticationAppSettings.TokenType == CommonAuthenticationAppSettings.AuthenticationTokenType.JWT)
             {
                 try
                 {
                     var identityProvider = IdentityProviderService.GetDefaultIdentityProvider();
 
-                    using (var key = JwtCryptoKeyLoader.LoadKey(SSOToken, identityProvider, throwIfKeyIsUnavailable: false))
+                    using (var key = JwtCryptoKeyLoader.LoadKey(SSOToken, identityProvider, requirePrivateKeys: false))
                     {
                         var decodedPayload = JwtUtility.ReadToken<IDToken>(SSOToken, key);
 
@@ -209,7 +211,7 @@ namespace PrivaVia.Cabinet.Server.Server
             logger.DebugFormat("Accepting password login for {0} without checking...", userinfo.Login);
             logger.Debug("!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
 
-            DomainEvents.Raise(new UserLoggedInDomainEvent(userinfo));
+            PrivaVia.Utility.DomainEvents.Raise(new UserLoggedInDomainEvent(userinfo));
 
             return userinfo;
         }

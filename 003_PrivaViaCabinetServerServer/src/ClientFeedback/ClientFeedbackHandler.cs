@@ -6,6 +6,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ClientFeedback;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
+using PrivaVia.Utility.StringExtensions;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -67,7 +68,7 @@ namespace PrivaVia.Cabinet.Server.Server.ClientFeedback
         {
             var subjectText = (string)ClientFeedbackAppSettings.ClientErrorLogSubjectText;
             if (string.IsNullOrEmpty(subjectText))
-                subjectText = feedbackData.Type == UserFeedbackData.RequestType.Support
+                subjectText = feedbackData.Type == UserFeedbackData.RequestType.SupportRequest
                     ? "Support request "
                     : "Client error ";
             string customerName = !string.IsNullOrEmpty(ServerMetaUtils.CustomerName)

@@ -10,6 +10,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
+using PrivaVia.Windows.ErrorHandling;
 using CuttingEdge.Conditions;
 using log4net;
 using Rebus.Bus;
@@ -315,7 +316,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
 				}
 
 				// Validate that merge keys are allowed
-				var mergeKeyWrongUse = !updateArg.ToBeDeleted && (runtimeInfo!=null) && ( runtimeInfo.Flags.Contains( DBAppSettingFlagEnum.NO_MERGE_KEYS.ToString() ) ) &&
+				var mergeKeyWrongUse = !updateArg.ToBeDeleted && (runtimeInfo!=null) && ( runtimeInfo.Flags.Contains( DBAppSettingFlagEnum.DoNotSupportMergeKeys.ToString() ) ) &&
 					(DBAppSettingsUtility.FindMergeKeys( updateArg.Value, anyKey: false ).Any());
 				if ( mergeKeyWrongUse )
 					throw new ValidationException(_("The DBAppSetting {0} do not support merge keys", updateArg));
@@ -335,7 +336,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
 				foreach ( var updatedDBAppSetting in args.UpdateArgs )
 					try
 					{
-						DomainEvents.Raise( new DBAppSettingChangedDomainEvent( updatedDBAppSetting.Name, updatedDBAppSetting.TargetKey ) );
+						PrivaVia.Utility.DomainEvents.Raise( new DBAppSettingChangedDomainEvent( updatedDBAppSetting.Name, updatedDBAppSetting.TargetKey ) );
 					}
 					catch ( UserConfirmationException confEx )
 					{

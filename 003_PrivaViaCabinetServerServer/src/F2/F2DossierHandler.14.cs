@@ -4,6 +4,7 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Text;
+using PrivaVia.Authenticate.Client;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.Dossier;
@@ -420,7 +421,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // The event is raised only after the copy and the update of the active dossier have
             // both completed.
-            DomainEvents.Raise(new DossierVersionCreatedDomainEvent(CurrentUserInfo, activeDossier));
+            PrivaVia.Utility.DomainEvents.Raise(new DossierVersionCreatedDomainEvent(CurrentUserInfo, activeDossier));
 
             return activeDossier;
         }
