@@ -1,6 +1,7 @@
 using Castle.Windsor;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
+using PrivaVia.Cabinet.Server.Server.ApprovalProcess.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog;
 using PrivaVia.Cabinet.Server.Server.DelayedActions;
 using PrivaVia.Cabinet.Server.Server.F2;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PrivaVia.Cabinet.Server.Server.ApprovalProcess.DomainEvents;
 using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;

@@ -8,6 +8,7 @@ using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Product.F2.Common.F2Subscriptions.ApprovalProcess;
 using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Utility;
+using PrivaVia.Cabinet.Server.Server.ApprovalProcess.v2;
 
 
 namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess

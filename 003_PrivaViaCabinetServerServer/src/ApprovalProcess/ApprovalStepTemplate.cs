@@ -7,6 +7,7 @@ using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.F2Subscriptions.ApprovalProcess;
 using log4net;
+using PrivaVia.Cabinet.Server.Server.ApprovalProcess.v2;
 
 namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 {

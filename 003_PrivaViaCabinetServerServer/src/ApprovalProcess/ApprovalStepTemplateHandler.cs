@@ -5,6 +5,7 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PrivaVia.Cabinet.Server.Server.ApprovalProcess.v2;
 
 namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 {

@@ -72,7 +72,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
         #region Update case
 
-        public F2Manager.MeetingParticipantsWithMissingAccess UpdateCase(DateTime previousVersionLastUpdated, UpdateCaseArgs args, bool readAccessRestrictionPossible)
+        public Product.F2.Common.F2Manager.MeetingParticipantsWithMissingAccess UpdateCase(DateTime previousVersionLastUpdated, UpdateCaseArgs args, bool readAccessRestrictionPossible)
         {
             Condition.Requires(args, nameof(args)).IsNotNull();
 
@@ -160,7 +160,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // otherwise an empty result is returned.
             var meetingParticipantsWithMissingAccess = accessRestrictionsChanged
                 ? AgendaMeetingService.GetParticipantsWithoutReadAccessToCase(EsdhPartyHandler.GetMeetingParticipantsForCase(args.CaseNodeId, CurrentUserInfo), args.CaseNodeId)
-                : new F2Manager.MeetingParticipantsWithMissingAccess();
+                : new Product.F2.Common.F2Manager.MeetingParticipantsWithMissingAccess();
 
             return meetingParticipantsWithMissingAccess;
         }

@@ -18,13 +18,11 @@ using PrivaVia.StringUtility;
 using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Cabinet.Server.Server.AttachedDossiers;
 using PrivaVia.Cabinet.Server.Server.Node.DomainEvents;
-using ListNode = PrivaVia.Cabinet.Server.Server.Node.ListNode;
 using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;
 using CuttingEdge.Conditions;
 using static PrivaVia.Cabinet.Server.Server.Case.CaseService;
 using EsdhParty = PrivaVia.Product.F2.Common.EsdhParty;
-using CaseDTO = PrivaVia.Product.F2.Common.CaseDTO;
 
 namespace PrivaVia.Cabinet.Server.Server.Case
 {

@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using static PrivaVia.Product.F2.Common.DossierLocation;
 
 namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
 {

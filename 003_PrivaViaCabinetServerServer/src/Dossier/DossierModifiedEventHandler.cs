@@ -1,4 +1,5 @@
 using PrivaVia.Cabinet.Server.DomainEvents;
+using PrivaVia.Cabinet.Server.Server.ApprovalProcess.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.AttachedDossiers.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Chat.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents;

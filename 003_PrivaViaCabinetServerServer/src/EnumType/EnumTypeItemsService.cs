@@ -65,9 +65,9 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 		/// Filled on first use from every item of every type and never refreshed by this class.
 		/// Items inserted later by the same instance are missing from it.
 		/// </summary>
-		private Dictionary<int, F2.Common.EnumTypeItem> _itemsFromId;
+		private Dictionary<int, Product.F2.Common.EnumTypeItem> _itemsFromId;
 
-		private Dictionary<int, F2.Common.EnumTypeItem> ItemsFromId
+		private Dictionary<int, Product.F2.Common.EnumTypeItem> ItemsFromId
 		{
 			get
 			{
@@ -217,7 +217,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 			return id;
 		}
 
-		public F2.Common.EnumType.EnumTypeItemInfo Rename(EnumTypeRenameArgs args)
+		public Product.F2.Common.EnumType.EnumTypeItemInfo Rename(EnumTypeRenameArgs args)
 		{
 			Logger.DebugFormat("Renaming enumtype item with id {0}. New title: {1}", args.Id, args.Title);
 
@@ -225,7 +225,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 			return InfoHandler.GetItemById(args.Id);
 		}
 
-		public F2.Common.EnumType.EnumTypeItemInfo Deactivate(EnumTypeDeactivateArgs args)
+		public Product.F2.Common.EnumType.EnumTypeItemInfo Deactivate(EnumTypeDeactivateArgs args)
 		{
 			Logger.DebugFormat("Deactivating enumtype item with id {0} and its subitems", args.Id);
 
@@ -233,7 +233,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 			return InfoHandler.GetItemById(args.Id);
 		}
 
-		public F2.Common.EnumType.EnumTypeItemInfo Activate(EnumTypeActivateArgs args)
+		public Product.F2.Common.EnumType.EnumTypeItemInfo Activate(EnumTypeActivateArgs args)
 		{
 			Logger.DebugFormat("Activating enumtype item with id {0}", args.Id);
 
@@ -509,7 +509,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 		{
 			Logger.DebugFormat("Creating new enumtype-item. TypeId = {0}, Title = {1}", args.TypeId, args.Title);
 
-			var item = new F2.Common.EnumTypeItem();
+			var item = new Product.F2.Common.EnumTypeItem();
 			item.Active = true;
 			item.Title = args.Title;
 			item.ParentId = args.ParentId;

@@ -6,6 +6,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Castle;
 using PrivaVia.Utility;
+using static PrivaVia.Cabinet.Server.Server.AccessHandler;
 
 namespace PrivaVia.Cabinet.Server.Server.Extensions
 {

@@ -14,7 +14,6 @@ using PrivaVia.Product.F2.Common.Extensions;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 using log4net;
-using Mail;
 using PushService.Messages;
 using Rebus.Messages;
 using System;

@@ -5,7 +5,6 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.IdentityReferences;
 using static PrivaVia.Product.F2.Common.EsdhPartySearchArguments;
 using Newtonsoft.Json;
-using RebusTransport.Server;
 
 namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
 {

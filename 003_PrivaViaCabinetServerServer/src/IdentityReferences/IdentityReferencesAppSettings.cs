@@ -1,5 +1,4 @@
 using PrivaVia.DBAppSettings;
-using static PrivaVia.DBAppSettings.DBAppSetting;
 using static PrivaVia.DBAppSettings.DBAppSettingGroupEnum;
 using static PrivaVia.DBAppSettings.DBAppSettingFlagEnum;
 using static PrivaVia.Utility.AppSetting;
@@ -15,10 +14,10 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         /// <summary>
         /// Directory to place identity references .config files
         /// </summary>
-        public static readonly DBAppSetting<string> Dir = new DBAppSetting<string>("IdentityReferencesDir", "IdentityReferences", "Directory to place identity references .config files.", (int)(PrivaVia.F2.Common.F2AppSettingGroupEnum.IdentityReferences), Group_1 | NotUsedByAllProducts, Customization, false, null, TrimSetting.EnableTrim, false, false, true);
+        public static readonly DBAppSetting<string> Dir = new DBAppSetting<string>("IdentityReferencesDir", "IdentityReferences", "Directory to place identity references .config files.", (int)DBAppSettingPrivileges.PrivaViaSetter, Identities, DBAppSettingFlagEnum.Path, false, null, TrimSetting.EnableTrim, false, false, true);
         /// <summary>
         /// Directory to place identity references schema definition
         /// </summary>
-        public static readonly DBAppSetting<string> SchemaDir = new DBAppSetting<string>("IdentityReferencesSchemaDir", null, "Directory to place identity references schema definition.", (int)(PrivaVia.F2.Common.F2AppSettingGroupEnum.IdentityReferences), Group_1 | NotUsedByAllProducts, Customization, false, null, TrimSetting.EnableTrim, false, false, true);
+        public static readonly DBAppSetting<string> SchemaDir = new DBAppSetting<string>("IdentityReferencesSchemaDir", null, "Directory to place identity references schema definition.", (int)DBAppSettingPrivileges.PrivaViaSetter, Identities, DBAppSettingFlagEnum.Path, false, null, TrimSetting.EnableTrim, false, false, true);
     }
 }

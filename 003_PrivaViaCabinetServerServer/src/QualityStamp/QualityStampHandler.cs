@@ -18,11 +18,11 @@ namespace PrivaVia.Cabinet.Server.Server.QualityStamp
         private EsdhUserInfo currentUser;
         private readonly ILog logger;
 
-        private GenericHandler<Cabinet.Server.QualityStamp> handler { get; set; }
+        private GenericHandler<QualityStamp> handler { get; set; }
 
         public QualityStampHandler()
         {
-            this.handler = new GenericHandler<Cabinet.Server.QualityStamp>();
+            this.handler = new GenericHandler<QualityStamp>();
             // The current user is captured once at construction, so one instance must not be
             // shared across requests from different users.
             this.currentUser = ObjectContainer.Instance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
@@ -33,11 +33,11 @@ namespace PrivaVia.Cabinet.Server.Server.QualityStamp
         /// Acts as an upsert: a case holds at most one stamp, so a second save only replaces the
         /// description and keeps the original creator and date.
         /// </summary>
-        private void Create(Cabinet.Server.QualityStamp stamp)
+        private void Create(QualityStamp stamp)
         {
             // The case node id is used as the stamp's key, so this lookup finds the existing stamp
             // for the case, if any.
-            Cabinet.Server.QualityStamp existing = this.handler.GetNullable(stamp.CaseNodeId);
+            QualityStamp existing = this.handler.GetNullable(stamp.CaseNodeId);
             if (existing == null)
             {
                 this.handler.Create(stamp);
@@ -59,18 +59,18 @@ namespace PrivaVia.Cabinet.Server.Server.QualityStamp
         {
             // The stamp is built with the current user's name as creator, which only takes effect
             // when no stamp exists yet.
-            Save(new Cabinet.Server.QualityStamp(caseNodeId, description, this.currentUser.Username));
+            Save(new QualityStamp(caseNodeId, description, this.currentUser.Username));
         }
 
-        private void Save(Cabinet.Server.QualityStamp stamp)
+        private void Save(QualityStamp stamp)
         {
             Create(stamp);
         }
 
-        public Cabinet.Server.QualityStamp Get(long caseNodeId)
+        public QualityStamp Get(long caseNodeId)
         {
             // Returns null when the case has no stamp.
-            Cabinet.Server.QualityStamp qs = this.handler.GetNullable(caseNodeId);
+            QualityStamp qs = this.handler.GetNullable(caseNodeId);
             return qs;
         }
 

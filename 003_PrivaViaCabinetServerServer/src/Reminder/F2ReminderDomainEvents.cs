@@ -1,5 +1,6 @@
 using PrivaVia.Cabinet.Server.DomainEvents;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.Reminder;
 
 
 namespace PrivaVia.Cabinet.Server.Server.Reminder

@@ -5,7 +5,6 @@ using CuttingEdge.Conditions;
 using PrivaVia.Castle;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
-using PrivaVia.LogUtility;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
 using PrivaVia.Product.F2.Common.ExternalMessage;
@@ -32,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
     protected EsdhUserInfo CurrentUser => CurrentUserInformation.CurrentUserInfo;
 
-    private F2.License.LicenseInformation LicenseInformation =>
+    private PrivaVia.F2.License.LicenseInformation LicenseInformation =>
       ((IDependencyResolver) ObjectContainer.PrivaViaInstance).Resolve<ILicenseService>().LicenseInformation;
 
     private DefaultReturnToType DefaultReturnToType

@@ -20,7 +20,6 @@ using CuttingEdge.Conditions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Node = PrivaVia.F2.Node;
 
 #endregion
 

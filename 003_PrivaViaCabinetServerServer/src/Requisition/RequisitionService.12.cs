@@ -24,7 +24,6 @@ using PrivaVia.Localization;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using CuttingEdge.Conditions;
 using Macaroons;
-using Feature = PrivaVia.SharedMetaData.Licensing.License.Feature;
 using static PrivaVia.Product.F2.Common.NodeAccess;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition

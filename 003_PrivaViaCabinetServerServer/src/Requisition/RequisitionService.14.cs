@@ -27,7 +27,6 @@ using PrivaVia.F2.Messages.DistributedRequisitions;
 using PrivaVia.F2.UIRules;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.DossierOperations.ErrorHandling;
-using F2Operations = PrivaVia.Cabinet.Server.Server.F2.Operations;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {

@@ -31,11 +31,7 @@ using Castle.Windsor;
 using PrivaVia.Product.F2.Common.RequisitionsNew;
 using PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic;
 using PrivaVia.Cabinet.Server.Server.Party;
-using StructExtensions = PrivaVia.Utility.StringExtensions.StructExtensions;
 using Newtonsoft.Json.Linq;
-using HttpRequest = Ramone.HttpRequest;
-using Domain = org.manowar.p2p.domain.message.shared.Domain;
-using EsdhPartyWithId = PrivaVia.Product.F2.Common.EsdhPartyWithId;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition;

@@ -20,9 +20,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Mail;
-using ListDictionary = System.Collections.Specialized.ListDictionary;
-using IDatatag = CPort.Domain.IDatatag;
-using EventLogSearchArgs = PrivaVia.Product.F2.Common.Search.EventLogSearchArgs;
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {

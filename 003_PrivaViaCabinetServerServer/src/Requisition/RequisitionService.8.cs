@@ -26,6 +26,7 @@ using PrivaVia.Cabinet.Server.Server.EnumType;
 using PrivaVia.Cabinet.Server.Server.SecurityGroups.Utility;
 using static PrivaVia.Product.F2.Common.F2Dossier;
 using PrivaVia.F2.Messages;
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {

@@ -20,12 +20,10 @@ using PrivaVia.F2.Messages;
 using PrivaVia.Localization;
 using PrivaVia.Windows;
 using PrivaVia.DBAppSettings;
-using PrivaVia.Log.Extensions;
 using PrivaVia.Product.F2.Common.Documents;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.Cabinet.Server.Server.Users;
 using PrivaVia.Cabinet.Server.Server.F2.Services;
-using PrivaVia.StringUtility.Utility.Xml;
 using System.IO;
 using PrivaVia.Cabinet.Server.Server.NodeInfo;
 using PrivaVia.Cabinet.Server.Server.PushNotifications;
@@ -44,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		/// warning when the actor is missing; register lookup failures go to result.Errors, and
 		/// throw unless ignoreErrors is set.
 		/// </summary>
-		private void ConvertOldReqiusitionToNewRequisition(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
+		private void ConvertOldReqiusitionToNewRequisition(Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
 		{
 			ConvertOldReqiusitionCreatedEvent(requisition, result, ignoreErrors);
 			// Executors are fetched once, here, and used only to resolve the receiver for the sent
@@ -80,7 +78,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			RequisitionHandler.Save(requisition);
 		}
 
-		private void ConvertOldReqiusitionCreatedEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
+		private void ConvertOldReqiusitionCreatedEvent(Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
 		{
 			if (requisition.CreatedByDocId == null)
 			{
@@ -92,7 +90,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			LogCreatedEvent(requisition.Id, party.DocId, party.MembershipId, party.DisplayTitle, requisition.CreatedDate);
 		}
 
-		private void ConvertOldReqiusitionSentEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, List<EsdhParty> executors, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
+		private void ConvertOldReqiusitionSentEvent(Requisition requisition, List<EsdhParty> executors, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
 		{
 			// The receiver is resolved before the actor check, so a register lookup failure for
 			// the receiver is recorded even when the sent event is then skipped.
@@ -109,7 +107,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			LogSentEvent(nodePartyForLog.NodePartyId, requisition.Id, nodePartyForLog.DisplayTitle, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.SentDate);
 		}
 
-		private void ConvertOldReqiusitionEditedAfterSendEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
+		private void ConvertOldReqiusitionEditedAfterSendEvent(Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
 		{
 			if (requisition.EditedAfterSentByDocId == null)
 			{
@@ -123,7 +121,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			LogEditedAfterSendEvent(requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.EditedAfterSentDate);
 		}
 
-		private void ConvertOldReqiusitionRetractedEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
+		private void ConvertOldReqiusitionRetractedEvent(Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
 		{
 			// no node party in retracted version
 			if (requisition.RetractedByDocId == null)
@@ -137,7 +135,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			LogRetractedEvent(null, requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.RetractedDate);
 		}
 
-		private void ConvertOldReqiusitionAcceptedEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
+		private void ConvertOldReqiusitionAcceptedEvent(Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
 		{
 			if (requisition.SeenByDocId == null)
 			{
@@ -149,7 +147,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			LogAcceptedWithoutCommentEvent(requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.SeenDate);
 		}
 
-		private void ConvertOldRequisitionReceiverAssessedEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
+		private void ConvertOldRequisitionReceiverAssessedEvent(Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
 		{
 			if (requisition.ReceiverAssessedByDocId == null)
 			{
@@ -161,7 +159,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			LogReceiverAssessedEvent(requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.ReceiverAssessedDate);
 		}
 
-		private void ConvertOldReqiusitionExecutedEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
+		private void ConvertOldReqiusitionExecutedEvent(Requisition requisition, ConvertOldRequisitionLogsResult result, bool ignoreErrors)
 		{
 			if (requisition.ExecutedByDocId == null)
 			{
@@ -173,7 +171,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			LogExecutedEvent(requisition.ExecutedComment, requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.ExecutedDate);
 		}
 
-		private void ConvertOldReqiusitionAnswerDossierEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result)
+		private void ConvertOldReqiusitionAnswerDossierEvent(Requisition requisition, ConvertOldRequisitionLogsResult result)
 		{
 			var dossier = requisition.AnswerDossierNodeId.Value.ToDossier();
 			// The creator comes from the answer dossier itself, not from the requisition, and the
@@ -181,7 +179,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			LogCreatedReplyDossierEvent(dossier.NodeId, requisition.Id, dossier.CreatedByUserId, null, dossier.CreatedByUserName, dossier.CreatedDate);
 		}
 
-		private void ConvertOldReqiusitionAnswerDossierSentEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result)
+		private void ConvertOldReqiusitionAnswerDossierSentEvent(Requisition requisition, ConvertOldRequisitionLogsResult result)
 		{
 			var dossier = requisition.AnswerDossierNodeId.Value.ToDossier();
 			if (dossier.SenderDocId == null)
@@ -200,7 +198,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			LogReplyDossierSentEvent(dossier.NodeId, requisition.Id, dossier.SenderDocId.Value, null, dossier.SenderDisplayTitle, dossier.MailSendDate.Value);
 		}
 
-		private void ConvertOldReqiusitionAnswerDossierApprovedEvent(PrivaVia.CmsDatabase.Entities.Requisition requisition, ConvertOldRequisitionLogsResult result)
+		private void ConvertOldReqiusitionAnswerDossierApprovedEvent(Requisition requisition, ConvertOldRequisitionLogsResult result)
 		{
 			if (requisition.ApprovalLastApproverUserId == null)
 			{

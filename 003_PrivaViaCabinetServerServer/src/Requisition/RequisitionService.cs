@@ -19,7 +19,7 @@ using PrivaVia.Log;
 using PrivaVia.Product.F2.Common.NgDP;
 using PrivaVia.Utility;
 using Dapper;
-using AccessHandler = PrivaVia.Cabinet.Server.Server.NodeAccess.AccessHandler;
+using AccessHandler = PrivaVia.Cabinet.Server.Server.AccessHandler;
 using F2DossierHandler = PrivaVia.Cabinet.Server.Server.F2.F2DossierHandler;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;

@@ -10,7 +10,6 @@ using PrivaVia.Utility;
 using log4net;
 using PrivaVia.Product.F2.Common.RequisitionsNew;
 using System.ServiceModel;
-using EblEventType = PrivaVia.F2.Messages.Requisitions.EblEventType;
 using PrivaVia.Cabinet.Server.Server.EventLog;
 using PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic;
 using PrivaVia.Cabinet.Server.Server.Requisition.EventLog;

@@ -29,11 +29,11 @@ public class TimeRegistrationService
     protected static readonly TimeSpan AllowedRegistrationSpacing = TimeSpan.FromSeconds(TimeTrackerAppSettings.AllowedRegistrationSpacing);
     private static LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
-    public CurrentUser.ICurrentUserService CurrentUserService => ObjectContainer
+    public Product.F2.Common.CurrentUser.ICurrentUserService CurrentUserService => ObjectContainer
 	.PrivaViaInstance
-	.Resolve<CurrentUser.ICurrentUserService>();
+	.Resolve<Product.F2.Common.CurrentUser.ICurrentUserService>();
 
-    protected CurrentUser.ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
+    protected Product.F2.Common.CurrentUser.ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
     protected EsdhUserInfo CurrentUserInfo => CurrentUserInformation.CurrentUserInfo;
         
         

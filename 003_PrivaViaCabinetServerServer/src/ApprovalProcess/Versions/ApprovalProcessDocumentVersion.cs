@@ -1,5 +1,6 @@
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Database.Generic;
+using PrivaVia.Product.F2.Common.ApprovalProcess.Versions;
 
 namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess.Versions
 {

@@ -8,7 +8,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 /// Stored in its own table, joined to the commented base row through
 /// RequisitionCommentedEventLogId.
 /// </summary>
-[Relation("RequisitionAcceptedEventLog", BaseTypeRelationColumn = nameof(RequisitionCommentedEventLogId))]
+[Relation("RequisitionAcceptedEventLog", BaseTypeRelationColumn = "RequisitionCommentedEventLogId")]
 public class RequisitionAcceptedEventLog : RequisitionCommentedEventLog
 {
     /// <summary>

@@ -8,7 +8,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 /// <summary>
 /// Joined directly to the base event log row; there is no comment column.
 /// </summary>
-[Relation("RequisitionAcceptedWithoutCommentEventLog", BaseTypeRelationColumn = nameof(RequisitionEventLogId))]
+[Relation("RequisitionAcceptedWithoutCommentEventLog", BaseTypeRelationColumn = "RequisitionEventLogId")]
 public class RequisitionAcceptedWithoutCommentEventLog : RequisitionEventLog
 {
     /// <summary>

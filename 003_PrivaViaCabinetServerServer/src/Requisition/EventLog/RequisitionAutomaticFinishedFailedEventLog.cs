@@ -6,7 +6,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 /// <summary>
 /// A commented entry, so the comment can carry the reason the automatic finish failed.
 /// </summary>
-[Relation("RequisitionAutomaticFinishedFailedEventLog", BaseTypeRelationColumn = nameof(RequisitionCommentedEventLogId))]
+[Relation("RequisitionAutomaticFinishedFailedEventLog", BaseTypeRelationColumn = "RequisitionCommentedEventLogId")]
 public class RequisitionAutomaticFinishedFailedEventLog : RequisitionCommentedEventLog
 {
     /// <summary>

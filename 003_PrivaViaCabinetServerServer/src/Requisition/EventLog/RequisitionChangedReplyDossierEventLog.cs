@@ -6,7 +6,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 /// <summary>
 /// A dossier entry, so the log links to the changed reply dossier.
 /// </summary>
-[Relation("RequisitionChangedReplyDossierEventLog", BaseTypeRelationColumn = nameof(RequisitionDossierEventLogId))]
+[Relation("RequisitionChangedReplyDossierEventLog", BaseTypeRelationColumn = "RequisitionDossierEventLogId")]
 public class RequisitionChangedReplyDossierEventLog : RequisitionDossierEventLog
 {
     /// <summary>

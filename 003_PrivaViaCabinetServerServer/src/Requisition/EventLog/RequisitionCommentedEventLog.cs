@@ -9,7 +9,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 /// Abstract base for entries carrying a comment; subclasses join through
 /// RequisitionCommentedEventLogId.
 /// </summary>
-[Relation("RequisitionCommentedEventLog", BaseTypeRelationColumn = nameof(RequisitionEventLogId))]
+[Relation("RequisitionCommentedEventLog", BaseTypeRelationColumn = "RequisitionEventLogId")]
 public abstract class RequisitionCommentedEventLog : RequisitionEventLog
 {
     public string Comment { get; set; }

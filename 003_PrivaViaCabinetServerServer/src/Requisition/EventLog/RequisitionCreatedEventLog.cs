@@ -6,7 +6,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 /// <summary>
 /// Joined directly to the base event log row.
 /// </summary>
-[Relation("RequisitionCreatedEventLog", BaseTypeRelationColumn = nameof(RequisitionEventLogId))]
+[Relation("RequisitionCreatedEventLog", BaseTypeRelationColumn = "RequisitionEventLogId")]
 public class RequisitionCreatedEventLog : RequisitionEventLog
 {
     /// <summary>

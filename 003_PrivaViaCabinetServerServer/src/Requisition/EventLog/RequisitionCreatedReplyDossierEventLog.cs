@@ -6,7 +6,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 /// <summary>
 /// A dossier entry linking to the newly created reply dossier.
 /// </summary>
-[Relation("RequisitionCreatedReplyDossierEventLog", BaseTypeRelationColumn = nameof(RequisitionDossierEventLogId))]
+[Relation("RequisitionCreatedReplyDossierEventLog", BaseTypeRelationColumn = "RequisitionDossierEventLogId")]
 public class RequisitionCreatedReplyDossierEventLog : RequisitionDossierEventLog
 {
     /// <summary>

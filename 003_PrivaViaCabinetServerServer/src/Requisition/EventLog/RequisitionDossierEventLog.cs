@@ -7,7 +7,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 /// <summary>
 /// Abstract base for entries that point at a dossier node.
 /// </summary>
-[Relation("RequisitionDossierEventLog", BaseTypeRelationColumn = nameof(RequisitionEventLogId))]
+[Relation("RequisitionDossierEventLog", BaseTypeRelationColumn = "RequisitionEventLogId")]
 public abstract class RequisitionDossierEventLog : RequisitionEventLog
 {
     public long? DossierNodeId { get; set; }

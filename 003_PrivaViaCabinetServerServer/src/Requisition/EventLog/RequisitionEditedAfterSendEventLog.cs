@@ -6,7 +6,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 /// <summary>
 /// Joined directly to the base event log row.
 /// </summary>
-[Relation("RequisitionEditedAfterSendEventLog", BaseTypeRelationColumn = nameof(RequisitionEventLogId))]
+[Relation("RequisitionEditedAfterSendEventLog", BaseTypeRelationColumn = "RequisitionEventLogId")]
 public class RequisitionEditedAfterSendEventLog : RequisitionEventLog
 {
     /// <summary>

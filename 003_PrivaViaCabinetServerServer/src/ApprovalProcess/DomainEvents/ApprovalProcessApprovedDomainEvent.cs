@@ -1,0 +1,18 @@
+using PrivaVia.Cabinet.Server.DomainEvents;
+using PrivaVia.Product.F2.Common;
+
+namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess.DomainEvents
+{
+    /// <summary>
+    /// Raised when an approval process is final and approved. The data is the node id of the approval's dossier.
+    /// </summary>
+    public class ApprovalProcessApprovedDomainEvent : F2ObjectDomainEventBase<long>
+    {
+        public long ApprovalId { get; }
+
+        public ApprovalProcessApprovedDomainEvent(EsdhUserInfo uinf, long approvalId, long dossierNodeId) : base(uinf, dossierNodeId)
+        {
+            ApprovalId = approvalId;
+        }
+    }
+}
