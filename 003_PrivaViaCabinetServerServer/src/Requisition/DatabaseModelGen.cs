@@ -456,7 +456,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
             mergeData.Remove("requisition_mysecret");
             // Foreign requisitions show their own type titles. They show their requisition number
             // in place of the id when one is set.
-            if (req.DistributedRequisitionType == PrivaVia.Product.F2.Common.Requisitions.DistributedRequisitionType.Foreign) {
+            if (req.DistributedRequisitionType == PrivaVia.Product.F2.Common.Requisitions.DistributedRequisitionType.Incoming) {
                 mergeData["requisition_requisitiontypesstring"] = string.Join(", ", req.ForeignRequisitionTypes.Select(t => t.Title));
                 if (req.RequisitionNumber.HasValue) {
                     mergeData["requisition_id"] = req.RequisitionNumber.Value.ToString();
