@@ -203,6 +203,14 @@ namespace PrivaVia.APM
 		}
 
 		/// <summary>
+		/// A span named after the calling member, with no type and no labels.
+		/// </summary>
+		public static IDisposable ExecuteInAPMSpan([System.Runtime.CompilerServices.CallerMemberName] string name = null)
+		{
+			return ExecuteInAPMSpan( name, null );
+		}
+
+		/// <summary>
 		/// Transactions get no labels here; use UpdateCurrentTransaction inside the scope to add
 		/// them.
 		/// </summary>

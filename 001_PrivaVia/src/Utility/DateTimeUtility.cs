@@ -40,5 +40,11 @@ namespace PrivaVia.Utility
         /// The local time of a count of seconds since 1970-01-01 UTC.
         /// </summary>
         public static DateTime ToLocalTime(this long unixTime) => DateTimeOffset.FromUnixTimeSeconds(unixTime).LocalDateTime;
+
+        /// <summary>
+        /// The time without the part below whole seconds, for comparing a stored time with one that
+        /// went through a client; the kind is kept.
+        /// </summary>
+        public static DateTime TruncateMilliseconds(this DateTime date) => new DateTime(date.Ticks - date.Ticks % TimeSpan.TicksPerSecond, date.Kind);
     }
 }

@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         public void Handle(NodeAccessChangedDomainEvent e)
         {
             var nodeType = NodeHandler.ReadNodeType(e.NodeId);
-            if (nodeType == NodeTypes.Case)
+            if (nodeType == NodeTypes.EsdhCase)
             {
                 var handler = new CaseHandler();
                 // Only a readable case is updated; if Read returns null, the access change is

@@ -239,7 +239,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
       if( extensionData != null )
       {
         // Extension data is written after the case update.
-        ExtensionDataHandler.CreateOrUpdate( (int)NodeTypes.F2Case, f2case.NodeId, "CaseExtensionData", extensionData, isHtml: false, isTabular: false );
+        ExtensionDataHandler.CreateOrUpdate( (int)NodeTypes.EsdhCase, f2case.NodeId, "CaseExtensionData", extensionData, isHtml: false, isTabular: false );
       }
 
       PrivaVia.Utility.DomainEvents.Raise( new CaseUpdatedDomainEvent(CurrentUserInfo, f2case));
@@ -595,7 +595,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
         // The parent of the dossier only counts as the case when its node type is a case;
         // otherwise null is returned.
-        if( NodeHandler.ReadNodeType( caseNodeId ) == NodeTypes.F2Case )
+        if( NodeHandler.ReadNodeType( caseNodeId ) == NodeTypes.EsdhCase )
         {
           retId = caseNodeId;
         }
@@ -649,7 +649,7 @@ WHERE [nodeId] IN ( " + StringUtility.Utility.Join(",", nodeIds) + " )";
 select top {SuggestionServiceAppSettings.SuggestionDataSetSizeToUseFromDB} EsdhCaseBase.nodeid caseNodeId
   from EsdhCaseBase 
     join Node as DosiserNode on EsdhCaseBase.nodeId = DosiserNode.Parentid
-  where DosiserNode.deleted is null AND DosiserNode.nodetype = {(int)NodeTypes.F2Dossier} 
+  where DosiserNode.deleted is null AND DosiserNode.nodetype = {(int)NodeTypes.EsdhDossier} 
         AND exists (select top 1 * from nodeparty where nodeid=DosiserNode.Id and  docId = @docId AND PartyType = {(int)PartyType.CaseWorker} and active=1)
   order by lastUpdated desc
 ";
@@ -674,7 +674,7 @@ select top {SuggestionServiceAppSettings.SuggestionDataSetSizeToUseFromDB} EsdhC
     {
       string correspondanceDossierSql = $@"
 select distinct(dossiernode.id) dossierNodeId, casenode.id caseNodeId from Node dossiernode 
-  join Node casenode on dossiernode.parentid=casenode.id and casenode.nodetype={(int)NodeTypes.F2Case}
+  join Node casenode on dossiernode.parentid=casenode.id and casenode.nodetype={(int)NodeTypes.EsdhCase}
   where exists
     (
     select top 1 1 
@@ -714,8 +714,8 @@ select * from
 (
 select Casenode.id nodeid, count(*)cnt, max (activeFrom) maxActiveFrom
 from nodeparty 
-  left loop join node dossiernode on dossiernode.id=nodeid and dossiernode.nodetype={(int)NodeTypes.F2Dossier}
-  join node casenode on casenode.id=dossiernode.parentid and casenode.nodetype={(int)NodeTypes.F2Case}
+  left loop join node dossiernode on dossiernode.id=nodeid and dossiernode.nodetype={(int)NodeTypes.EsdhDossier}
+  join node casenode on casenode.id=dossiernode.parentid and casenode.nodetype={(int)NodeTypes.EsdhCase}
 where
   docId=@docId and
   PartyType in ({(int)PartyType.Sender},{(int)PartyType.MainAddressee},{(int)PartyType.CarbonCopyRecipient},{(int)PartyType.BlindCarbonCopy})
@@ -757,8 +757,8 @@ select * from
 (
 select Casenode.id nodeid, count(*)cnt, max (activeFrom) maxActiveFrom
 from nodeparty 
-  left loop join node dossiernode on dossiernode.id=nodeid and dossiernode.nodetype={(int)NodeTypes.F2Dossier}
-  join node casenode on casenode.id=dossiernode.parentid and casenode.nodetype={(int)NodeTypes.F2Case}
+  left loop join node dossiernode on dossiernode.id=nodeid and dossiernode.nodetype={(int)NodeTypes.EsdhDossier}
+  join node casenode on casenode.id=dossiernode.parentid and casenode.nodetype={(int)NodeTypes.EsdhCase}
 where
   docId=@docId and
   PartyType = {(int)PartyType.CaseWorker}

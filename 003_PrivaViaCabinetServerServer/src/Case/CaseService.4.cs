@@ -144,7 +144,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 // This removes the case tree while only extracting merge data, so calling this
                 // method deletes nodes as well.
                 var recursiveDeleteResults = TreeHandler.RecursiveTree(f2Case.NodeId, EmployeeHandler.GetSystemUser());
-                var caseDeleteResult = recursiveDeleteResults.FirstOrDefault(i => i.type == NodeTypes.F2Case);
+                var caseDeleteResult = recursiveDeleteResults.FirstOrDefault(i => i.type == NodeTypes.EsdhCase);
 
                 deleteResults.CaseDeleted = caseDeleteResult.success;
             }
@@ -284,7 +284,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 {
                     // Runs once for each dossier that is deleted, so every dossier is logged
                     // against the case's deletion operation.
-                    this.LogCaseItemDeleted(dossier.NodeId, NodeTypes.F2Dossier, args.CaseNodeId);
+                    this.LogCaseItemDeleted(dossier.NodeId, NodeTypes.EsdhDossier, args.CaseNodeId);
                 },               
                 (dossier) =>
                 {
@@ -312,14 +312,14 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 {
                     // The case is logged before RecursiveTree removes it, because the case number
                     // is read from the F2Case row.
-                    this.LogCaseItemDeleted(c.NodeId, NodeTypes.F2Case, args.CaseNodeId);
+                    this.LogCaseItemDeleted(c.NodeId, NodeTypes.EsdhCase, args.CaseNodeId);
 
                     ((ProxyUserHandler) ProxyUserHandler.GetInstance(dto.ActingUser)).DeleteProxyUsersForLoggedInEmployee();
 
                     // Deletion runs as the system user, so nodes under the case are removed
                     // whatever the acting user's node rights.
                     var recursiveDeleteResults = TreeHandler.RecursiveTree(c.NodeId, EmployeeHandler.GetSystemUser());
-                    var caseDeleteResult = recursiveDeleteResults.FirstOrDefault(i => i.type == NodeTypes.F2Case);
+                    var caseDeleteResult = recursiveDeleteResults.FirstOrDefault(i => i.type == NodeTypes.EsdhCase);
 
                     dto.CaseDeleted = caseDeleteResult.success;
                 },  (exception, dto) =>
@@ -426,7 +426,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // no log entry is written and no error is raised.
             switch (nodeType)
             {
-                case NodeTypes.F2Case:
+                case NodeTypes.EsdhCase:
 
                     var objCaseNr = dbHandler.ExecuteScalar($"SELECT F2CaseNumber" +
                                                             $" FROM F2Case" +
@@ -441,7 +441,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                     break;
                 
 
-                case NodeTypes.F2Dossier:
+                case NodeTypes.EsdhDossier:
 
                     var objDosDocNr = dbHandler.ExecuteScalar( $"SELECT documentNumber" +
                                                                $" FROM F2dossier" +

@@ -501,9 +501,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // in the total but never listed.
             List<F2ConcurrentEditorInfo> editorsUserCanSee = allDocumentEditors.Where(ed => ed.NodeId.HasValue && AccessHandler.AccessRightRead(ed.NodeId.Value, CurrentUserInfo.StaffId)).ToList();
 
-            if (editorsUserCanSee.Any(ed=>ed.NodeType.GetValueOrDefault()==NodeTypes.F2Dossier))
+            if (editorsUserCanSee.Any(ed=>ed.NodeType.GetValueOrDefault()==NodeTypes.EsdhDossier))
                 sb.AppendLine().AppendLine(_("Dossiers:"));
-            foreach (F2ConcurrentEditorInfo cedi in editorsUserCanSee.Where(ed=>ed.NodeType.GetValueOrDefault()==NodeTypes.F2Dossier))
+            foreach (F2ConcurrentEditorInfo cedi in editorsUserCanSee.Where(ed=>ed.NodeType.GetValueOrDefault()==NodeTypes.EsdhDossier))
             {
                 F2Dossier dossier = DossierHandler.Read(cedi.NodeId.Value);
                 var odi = new OpenDossierInfo(dossier);

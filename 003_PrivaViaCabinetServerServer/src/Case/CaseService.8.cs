@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				dossierExtractor = new global::PrivaVia.Cabinet.Server.Server.Dossier.DossierMergeDataExtractor();
 				// These are the node ids of dossiers logged as deleted. They are used to set the
 				// per-dossier "dossierDeleted" flag.
-				deletedDossierIds = global::System.Linq.Enumerable.ToList<long>(global::System.Linq.Enumerable.Select<CaseDeletedEventLog, long>(global::System.Linq.Enumerable.Where<CaseDeletedEventLog>((global::System.Collections.Generic.IEnumerable<CaseDeletedEventLog>)logs, (global::System.Func<CaseDeletedEventLog, bool>)((CaseDeletedEventLog l) => l.DeletedItemType == global::PrivaVia.Product.F2.Common.NodeTypes.Dossier)), (global::System.Func<CaseDeletedEventLog, long>)((CaseDeletedEventLog d) => d.DeletedNodeId)));
+				deletedDossierIds = global::System.Linq.Enumerable.ToList<long>(global::System.Linq.Enumerable.Select<CaseDeletedEventLog, long>(global::System.Linq.Enumerable.Where<CaseDeletedEventLog>((global::System.Collections.Generic.IEnumerable<CaseDeletedEventLog>)logs, (global::System.Func<CaseDeletedEventLog, bool>)((CaseDeletedEventLog l) => l.DeletedItemType == global::PrivaVia.Product.F2.Common.NodeTypes.EsdhDossier)), (global::System.Func<CaseDeletedEventLog, long>)((CaseDeletedEventLog d) => d.DeletedNodeId)));
 				// Every dossier of the case is listed, deleted or not. The flag below tells the
 				// two apart.
 				using (global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.F2Dossier>.Enumerator enumerator = caseDossiers.GetEnumerator()) {

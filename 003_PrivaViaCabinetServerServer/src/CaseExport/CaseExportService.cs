@@ -147,7 +147,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
             command.Parameters.Add("@CaseNodeId", SqlDbType.BigInt, 8).Value = caseNodeId;
             // The setting is in MB, where 1 MB is 1,000,000 bytes. For example, 100 MB becomes
             // 100,000,000 bytes.
-            command.Parameters.Add("@MaximumDocumentSize", SqlDbType.BigInt, 8).Value = CaseExportImportAppSettings.MaximumDocumentSizeInMB.Value() * 1000000;
+            command.Parameters.Add("@MaximumDocumentSize", SqlDbType.BigInt, 8).Value = CaseExportImportAppSettings.MaximumDocumentSizeInMB.Value * 1000000;
 
             var dataSet = dbHandler.SqlQuery(command);
             var result = new CaseExportStat();
@@ -185,17 +185,17 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
         /// </summary>
         public static bool DocumentTooLarge(long documentSize)
         {
-            return CaseExportImportAppSettings.MaximumDocumentSizeInMB.Value() > 0 &&
-                documentSize / 1000000.0 > CaseExportImportAppSettings.MaximumDocumentSizeInMB.Value();
+            return CaseExportImportAppSettings.MaximumDocumentSizeInMB.Value > 0 &&
+                documentSize / 1000000.0 > CaseExportImportAppSettings.MaximumDocumentSizeInMB.Value;
         }
 
         private static void ValidateNumberOfCases(List<long> caseNodeIds)
         {
             // A limit of zero or less turns this check off. The same rule applies to the other
             // limits below.
-            if (CaseExportImportAppSettings.MaximumNumberOfCasesInExport.Value() <= 0) return;
+            if (CaseExportImportAppSettings.MaximumNumberOfCasesInExport.Value <= 0) return;
 
-            if (caseNodeIds.Count > CaseExportImportAppSettings.MaximumNumberOfCasesInExport.Value())
+            if (caseNodeIds.Count > CaseExportImportAppSettings.MaximumNumberOfCasesInExport.Value)
             {
                 throw new ValidationException(
                     _("You have selected {0} cases - the case export is limited to {1} cases. Please select fewer cases and try again.", caseNodeIds.Count,
@@ -205,11 +205,11 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
 
         private static void ValidateNumberOfDossiers(List<CaseExportStat> caseExportStats)
         {
-            if (CaseExportImportAppSettings.MaximumNumberOfDossiersInExport.Value() <= 0) return;
+            if (CaseExportImportAppSettings.MaximumNumberOfDossiersInExport.Value <= 0) return;
 
             // The dossier counts are summed over all selected cases before comparing against the
             // limit.
-            if (caseExportStats.Sum(s => s.DossierCount) > CaseExportImportAppSettings.MaximumNumberOfDossiersInExport.Value())
+            if (caseExportStats.Sum(s => s.DossierCount) > CaseExportImportAppSettings.MaximumNumberOfDossiersInExport.Value)
             {
                 throw new ValidationException(
                     _("The cases you have selected includes over {0} dossiers - the case export is limited to {0} dossiers. Please select fewer cases and try again.",
@@ -219,9 +219,9 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
 
         private static void ValidateNumberOfDocuments(List<CaseExportStat> caseExportStats)
         {
-            if (CaseExportImportAppSettings.MaximumNumberOfDocumentsInExport.Value() <= 0) return;
+            if (CaseExportImportAppSettings.MaximumNumberOfDocumentsInExport.Value <= 0) return;
 
-            if (caseExportStats.Sum(s => s.DocumentCount) > CaseExportImportAppSettings.MaximumNumberOfDocumentsInExport.Value())
+            if (caseExportStats.Sum(s => s.DocumentCount) > CaseExportImportAppSettings.MaximumNumberOfDocumentsInExport.Value)
             {
                 throw new ValidationException(
                     _("The cases you have selected includes over {0} documents - the case export is limited to {0} documents. Please select fewer cases and try again.",
@@ -231,10 +231,10 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
 
         private static void ValidateTotalDocumentSize(List<CaseExportStat> caseExportStats)
         {
-            if (CaseExportImportAppSettings.MaximumExportSizeInMB.Value() <= 0) return;
+            if (CaseExportImportAppSettings.MaximumExportSizeInMB.Value <= 0) return;
 
             // The byte total is divided by 1,000,000, so 250,000,000 bytes counts as 250 MB.
-            if (caseExportStats.Sum(s => s.DocumentsContentSize) / 1000000.0 > CaseExportImportAppSettings.MaximumExportSizeInMB.Value())
+            if (caseExportStats.Sum(s => s.DocumentsContentSize) / 1000000.0 > CaseExportImportAppSettings.MaximumExportSizeInMB.Value)
             {
                 throw new ValidationException(
                     _("The cases you have selected includes documents with a total size larger than {0} MB - the case export is limited to {0} MB. Please select fewer cases and try again.",
@@ -244,7 +244,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
 
         private void ValidateConfigSettings()
         {
-            logger.Debug("Transferfolder: " + CaseExportImportAppSettings.CaseExportTransportFolder.Value());
+            logger.Debug("Transferfolder: " + CaseExportImportAppSettings.CaseExportTransportFolder.Value);
         }
     }
 }

@@ -161,7 +161,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
                 var SearchContext = SearchArguments.ContainsTextContext;
                 // Journal plan numbers are matched by a title prefix instead of full text, and
                 // only when journal plans are in use and the type is the journal plan type.
-                if (CaseHandler.UseJournalPlan != UseJournalPlanEnum.None
+                if (CaseHandler.UseJournalPlan != UseJournalPlanEnum.False
                     && SearchArguments.TypeId == EnumTypeConstants.JournalPlanEnumTypeId
                     && IsSearchTextJournalPlanPrefix(SearchText))
                 {

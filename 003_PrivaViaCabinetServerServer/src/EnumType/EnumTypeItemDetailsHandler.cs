@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
             Handler = new GenericHandler<EnumTypeItemDetails>(null, null, null);
         }
 
-        public EnumTypeItemDetails Get(int enumTypeItemId, bool useLock)
+        public EnumTypeItemDetails Get(int enumTypeItemId, bool useLock = false)
         {
             var details = new EnumTypeItemDetails { EnumTypeItemId = enumTypeItemId };
             return Handler.Read(details, useLock, true);

@@ -102,7 +102,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
         {
 
 			item.ParentPath = EnumTypeItemsHandler.GetParentsLocalized(item.Id, false).ToList();
-            if (CaseHandler.UseJournalPlan != UseJournalPlanEnum.None)
+            if (CaseHandler.UseJournalPlan != UseJournalPlanEnum.False)
             {
                 List<KeywordIndex> indexes = KeywordIndexHandler.GetByKeywordId(item.Id, true);
                 item.Indices = indexes.Select(i => i.Title).ToList();

@@ -88,7 +88,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
             return handler.Read(item, useLock, true);
 		}
 
-		public EnumTypeItem GetItemByIdLocalized(int id, bool useLock)
+		public EnumTypeItem GetItemByIdLocalized(int id, bool useLock = false)
 		{
 		    var item = GetItemByIdUnlocalized(id, useLock);
 			

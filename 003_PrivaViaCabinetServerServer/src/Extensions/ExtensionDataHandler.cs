@@ -510,11 +510,11 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
                 {
                     string columnName = columnSpec.Name;
                     ExtensionSearchFieldReference searchMapping = null;
-                    if (entry.NodeType == (int)NodeTypes.Case)
+                    if (entry.NodeType == (int)NodeTypes.EsdhCase)
                         searchMapping =
                             ExtensionSearchDataHandler.SearchDataMapping.GetFieldNumberForCase(
                                 entry.ProcessName, columnName);
-                    else if (entry.NodeType == (int)NodeTypes.Dossier)
+                    else if (entry.NodeType == (int)NodeTypes.EsdhDossier)
                         searchMapping =
                             ExtensionSearchDataHandler.SearchDataMapping.GetFieldNumberForDossier(
                                 entry.ProcessName, columnName);
@@ -627,7 +627,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 
         private void PrepareUpdateNode(int nodeType, long nodeId)
         {
-            if(nodeType == (int)NodeTypes.Dossier)
+            if(nodeType == (int)NodeTypes.EsdhDossier)
             {
                 F2DossierHandler dossierHandler = new F2DossierHandler();
                 // A null result is treated as the user having no read access to the dossier.
@@ -655,7 +655,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
                 }
             }
 
-            if(nodeType == (int)NodeTypes.Case)
+            if(nodeType == (int)NodeTypes.EsdhCase)
             {
                 var caseService = new CaseService();
                 // A null result is treated as the user having no read access to the case.
@@ -686,7 +686,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 
         private void CompleteUpdateNode(int nodeType)
         {            
-            if (nodeType == (int)NodeTypes.Dossier)
+            if (nodeType == (int)NodeTypes.EsdhDossier)
             {
                 // This touches the node's LastUpdated so that changes to its extension data also
                 // show up as a change to the dossier or case.
@@ -695,7 +695,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
                 dossierHandler.Update(this.OriginalDossier, null, null, null, false);
             }
 
-            if (nodeType == (int)NodeTypes.Case)
+            if (nodeType == (int)NodeTypes.EsdhCase)
             {
                 this.OriginalCase.LastUpdated = DateTime.Now;
                 CaseHandler caseHandler = new CaseHandler();
@@ -706,7 +706,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
         public static string NodeTypeToStandardProcessName(int nodeType)
         {
             // Every node type other than Dossier maps to the case process name.
-            return nodeType == (int)NodeTypes.Dossier ? DossierExtensionData_ProcessName : CaseExtensionData_ProcessName;
+            return nodeType == (int)NodeTypes.EsdhDossier ? DossierExtensionData_ProcessName : CaseExtensionData_ProcessName;
         }
 
         public static void ThrowExtensionProcessSpecificationException(string msg, Exception ex)

@@ -34,12 +34,12 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
         /// </summary>
         public ExtensionData SaveExtensionData(int nodeType, long nodeId, string processName, string data)
         {
-            if (nodeType == (int)NodeTypes.Case)
+            if (nodeType == (int)NodeTypes.EsdhCase)
             {
                 if (!CaseService.Read(nodeId).UserHasWriteAccess)
                     throw new AccessDeniedException();
             }
-            else if (nodeType == (int)NodeTypes.Dossier)
+            else if (nodeType == (int)NodeTypes.EsdhDossier)
             {
                 if (!AccessHandler.AccessRightWrite(nodeId, CurrentUserInformation.CurrentUserInfo))
                     throw new AccessDeniedException();

@@ -39,9 +39,9 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
             ProcessName = processName;
 
             if (processType == "Dossier")
-                ProcessType = NodeTypes.Dossier;
+                ProcessType = NodeTypes.EsdhDossier;
             else if (processType == "Case")
-                ProcessType = NodeTypes.Case;
+                ProcessType = NodeTypes.EsdhCase;
             else if (processType == "None")
                 ProcessType = null;
             else

@@ -687,9 +687,9 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
                         }
                         // Only dossiers and cases get detail lines; other node types get the
                         // header entry only.
-                        if (nodeType == NodeTypes.Dossier)
+                        if (nodeType == NodeTypes.EsdhDossier)
                             LogDB.ArchiveLogDetails(extensionLogId, "F2Dossier", prefix + field.Name, oldValue, newValue);
-                        else if (nodeType == NodeTypes.Case)
+                        else if (nodeType == NodeTypes.EsdhCase)
                             LogDB.ArchiveLogDetails(extensionLogId, "F2Case", prefix + field.Name, oldValue, newValue);
                     }
                 }
@@ -711,9 +711,9 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
                                 if (!extensionLogId.HasValue)
                                     return; // Not possible to log this
                             }
-                            if (nodeType == NodeTypes.Dossier)
+                            if (nodeType == NodeTypes.EsdhDossier)
                                 LogDB.ArchiveLogDetails(extensionLogId, "F2Dossier", prefix + field.Name, oldValue, newValue);
-                            else if (nodeType == NodeTypes.Case)
+                            else if (nodeType == NodeTypes.EsdhCase)
                                 LogDB.ArchiveLogDetails(extensionLogId, "F2Case", prefix + field.Name, oldValue, newValue);
                         }
                     }
@@ -739,9 +739,9 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
                     string newValue = null;
                     if (oldValue != newValue)
                     {
-                        if (nodeType == NodeTypes.Dossier)
+                        if (nodeType == NodeTypes.EsdhDossier)
                             LogDB.ArchiveLogDetails(extensionLogId, "F2Dossier", field.Name, oldValue, newValue);
-                        else if (nodeType == NodeTypes.Case)
+                        else if (nodeType == NodeTypes.EsdhCase)
                             LogDB.ArchiveLogDetails(extensionLogId, "F2Case", field.Name, oldValue, newValue);
                     }
                 }

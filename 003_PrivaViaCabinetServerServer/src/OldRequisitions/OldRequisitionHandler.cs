@@ -291,11 +291,11 @@ namespace PrivaVia.Cabinet.Server.Server.OldRequisitions {
         /// </summary>
         void ThrowIfOnClosedCase(long nodeId) {
             var nodeType = this.NodeHandler.ReadNodeType(nodeId);
-            if (nodeType == NodeTypes.Case) {
+            if (nodeType == NodeTypes.EsdhCase) {
                 var oldCase =  GetCaseOrThrow(nodeId);
                 if (Case.CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Case && oldCase.Status == CaseBase.CaseStatus.Closed)
                     throw new PrivaVia.ErrorHandling.ValidationException(_("An endorsement cannot be created on the case {0}, because it is closed.", oldCase.F2CaseNumber));
-            } else if (nodeType == NodeTypes.Dossier) {
+            } else if (nodeType == NodeTypes.EsdhDossier) {
                 var dossier = GetDossierOrThrow(nodeId);
                 if (dossier.F2CaseNumber != null) {
                     // The dossier's parent is taken to be its case here.
@@ -349,16 +349,16 @@ namespace PrivaVia.Cabinet.Server.Server.OldRequisitions {
         } 
 
         public OldRequisitionVersionCheck UpdateOldRequisition(OldRequisition oldRequisition, DateTime lastUpdated) {
-            OldRequisitionVersionCheck ovc = OldRequisitionVersionCheck.ItemOK;
+            OldRequisitionVersionCheck ovc = OldRequisitionVersionCheck.OK;
             OldRequisition nonUpdatedOldRequisition = new OldRequisition();
             handler.Read(nonUpdatedOldRequisition, oldRequisition.Id, true, true);
             if (nonUpdatedOldRequisition == null) {
-                ovc = OldRequisitionVersionCheck.ItemNotFound;
+                ovc = OldRequisitionVersionCheck.Deleted;
             } else {
                 // Optimistic check: the update goes ahead only when the client's lastUpdated is
                 // not older than the stored one. Equal values pass.
                 if (lastUpdated < nonUpdatedOldRequisition.LastUpdated) {
-                    ovc = OldRequisitionVersionCheck.VersionError;
+                    ovc = OldRequisitionVersionCheck.NewerDossierExists;
                 } else {
                     handler.Update(oldRequisition);
                     Database.DBHandler dbHandler = new PrivaVia.Database.DBHandler();
@@ -381,22 +381,22 @@ namespace PrivaVia.Cabinet.Server.Server.OldRequisitions {
         }
 
         public OldRequisitionVersionCheck UpdateOldRequisitionDeadline(OldRequisition oldRequisition, DateTime lastUpdated) {
-            OldRequisitionVersionCheck ovc = OldRequisitionVersionCheck.ItemOK;
+            OldRequisitionVersionCheck ovc = OldRequisitionVersionCheck.OK;
             OldRequisition nonUpdatedOldRequisition = new OldRequisition();
             handler.Read(nonUpdatedOldRequisition, oldRequisition.Id, true, true);
             if (nonUpdatedOldRequisition == null) {
-                ovc = OldRequisitionVersionCheck.ItemNotFound;
+                ovc = OldRequisitionVersionCheck.Deleted;
             }
             else {
                 if (lastUpdated < nonUpdatedOldRequisition.LastUpdated) {
-                    ovc = OldRequisitionVersionCheck.VersionError;
+                    ovc = OldRequisitionVersionCheck.NewerDossierExists;
                 }
                 else {
                     // Completion and unit checks are done only after the version check passes.
                     // Only the deadline is copied onto the stored row.
                     int currentUserId = CurrentUserInformation.CurrentUserId;
                     if (nonUpdatedOldRequisition.IsCompleted.GetValueOrDefault())
-                        return OldRequisitionVersionCheck.RequisitionIsCompleted;
+                        return OldRequisitionVersionCheck.AlreadyCompleted;
                     if (!CurrentUserIsSameUnitAsCreator(nonUpdatedOldRequisition))
                         return OldRequisitionVersionCheck.NoAccess;
                     nonUpdatedOldRequisition.DeadLine = oldRequisition.DeadLine;
@@ -407,14 +407,14 @@ namespace PrivaVia.Cabinet.Server.Server.OldRequisitions {
         }
 
         public OldRequisitionVersionCheck UpdateRequisition(OldRequisition oldRequisition, DateTime lastUpdated) {
-            OldRequisitionVersionCheck ovc = OldRequisitionVersionCheck.ItemOK;
+            OldRequisitionVersionCheck ovc = OldRequisitionVersionCheck.OK;
             OldRequisition nonUpdatedOldRequisition = new OldRequisition();
             handler.Read(nonUpdatedOldRequisition, oldRequisition.Id, true, true);
             if (nonUpdatedOldRequisition == null) {
-                ovc = OldRequisitionVersionCheck.ItemNotFound;
+                ovc = OldRequisitionVersionCheck.Deleted;
             } else {
                 if (lastUpdated < nonUpdatedOldRequisition.LastUpdated) {
-                    ovc = OldRequisitionVersionCheck.VersionError;
+                    ovc = OldRequisitionVersionCheck.NewerDossierExists;
                 } else {
                     handler.Update(oldRequisition);
                 }
@@ -423,7 +423,7 @@ namespace PrivaVia.Cabinet.Server.Server.OldRequisitions {
         }
 
         public OldRequisitionVersionCheck SetSeen(long oldRequisitionId, bool isCompleted, DateTime lastUpdated) {
-            OldRequisitionVersionCheck ovc = OldRequisitionVersionCheck.ItemOK;
+            OldRequisitionVersionCheck ovc = OldRequisitionVersionCheck.OK;
             OldRequisition nonUpdatedOldRequisition = new OldRequisition();
             nonUpdatedOldRequisition.Id = oldRequisitionId;
             nonUpdatedOldRequisition = handler.Read(nonUpdatedOldRequisition, true, true);
@@ -438,12 +438,12 @@ namespace PrivaVia.Cabinet.Server.Server.OldRequisitions {
                 // Fields are changed before the version check, but they are written only when the
                 // check passes.
                 if (lastUpdated < nonUpdatedOldRequisition.LastUpdated) {
-                    ovc = OldRequisitionVersionCheck.VersionError;
+                    ovc = OldRequisitionVersionCheck.NewerDossierExists;
                 } else {
                     handler.Update(nonUpdatedOldRequisition);
                 }
             } else {
-                ovc = OldRequisitionVersionCheck.ItemNotFound;
+                ovc = OldRequisitionVersionCheck.Deleted;
             }
             return ovc;
         }

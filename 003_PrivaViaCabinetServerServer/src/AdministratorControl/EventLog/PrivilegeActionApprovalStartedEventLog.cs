@@ -36,7 +36,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog
 		/// Start, so this log only ever records the start of an approval process.
 		/// </summary>
 		public PrivilegeActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes eventLogType, PrivilegeTypeType privilege, int? trustId, string trustName, int? groupId, string groupName, int executingUserDocId, string executingUserUserName, long startedApprovalProcessId, long dossierNodeId, string dossierTitle, long startedApprovalProcessTemplateId, string startedApprovalProcessTemplateName)
-			: base(null, null, eventLogType, executingUserDocId, executingUserUserName, startedApprovalProcessId, dossierNodeId, dossierTitle, startedApprovalProcessTemplateId, startedApprovalProcessTemplateName, ApprovalProcessAction.Start)
+			: base(null, null, eventLogType, executingUserDocId, executingUserUserName, startedApprovalProcessId, dossierNodeId, dossierTitle, startedApprovalProcessTemplateId, startedApprovalProcessTemplateName, ApprovalProcessAction.Started)
 		{
 			Privilege = privilege;
 			TrustId = trustId;

@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog
 		/// always records a started process.
 		/// </summary>
 		public TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes eventLogType, long? templateId, string templateName, int executingUserDocId, string executingUserUserName, long startedApprovalProcessId, long dossierNodeId, string dossierTitle, long startedApprovalProcessTemplateId, string startedApprovalProcessTemplateName)
-			: base(null, null, eventLogType, executingUserDocId, executingUserUserName, startedApprovalProcessId, dossierNodeId, dossierTitle, startedApprovalProcessTemplateId, startedApprovalProcessTemplateName, ApprovalProcessAction.Start)
+			: base(null, null, eventLogType, executingUserDocId, executingUserUserName, startedApprovalProcessId, dossierNodeId, dossierTitle, startedApprovalProcessTemplateId, startedApprovalProcessTemplateName, ApprovalProcessAction.Started)
 		{
 			TemplateId = templateId;
 			TemplateName = templateName;

@@ -36,7 +36,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog
 		/// Action is fixed to Start, and the transaction id and description are always null.
 		/// </summary>
 		public UserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes eventLogType, int? userDocId, string userName, int trustCode, string trustName, int orgId, string orgName, int executingUserDocId, string executingUserUserName, long startedApprovalProcessId, long dossierNodeId, string dossierTitle, long startedApprovalProcessTemplateId, string startedApprovalProcessTemplateName)
-			: base(null, null, eventLogType, executingUserDocId, executingUserUserName, startedApprovalProcessId, dossierNodeId, dossierTitle, startedApprovalProcessTemplateId, startedApprovalProcessTemplateName, ApprovalProcessAction.Start)
+			: base(null, null, eventLogType, executingUserDocId, executingUserUserName, startedApprovalProcessId, dossierNodeId, dossierTitle, startedApprovalProcessTemplateId, startedApprovalProcessTemplateName, ApprovalProcessAction.Started)
 		{
 			UserDocId = userDocId;
 			UserName = userName;

@@ -36,7 +36,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog
 		/// or description.
 		/// </summary>
 		public UserToUserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes eventLogType, int? fromUserDocId, string fromUserName, int? toUserDocId, string toUserName, int executingUserDocId, string executingUserUserName, long startedApprovalProcessId, long dossierNodeId, string dossierTitle, long startedApprovalProcessTemplateId, string startedApprovalProcessTemplateName)
-			: base(null, null, eventLogType, executingUserDocId, executingUserUserName, startedApprovalProcessId, dossierNodeId, dossierTitle, startedApprovalProcessTemplateId, startedApprovalProcessTemplateName, ApprovalProcessAction.Start)
+			: base(null, null, eventLogType, executingUserDocId, executingUserUserName, startedApprovalProcessId, dossierNodeId, dossierTitle, startedApprovalProcessTemplateId, startedApprovalProcessTemplateName, ApprovalProcessAction.Started)
 		{
 			FromUserDocId = fromUserDocId;
 			FromUserName = fromUserName;

@@ -245,14 +245,14 @@ public class CaseTemplatesParser : FileWatchParser<string, CaseTemplatesCollecti
         switch(item.Key)
         {
             case DataTemplateItem.JournalPlan:
-                if (CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.DeselectedByDefault) Logger.Warn($"UseJournalPlan is set to false, case templates of type '{item.Key}' can not be shown when this is the case.");
+                if (CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.False) Logger.Warn($"UseJournalPlan is set to false, case templates of type '{item.Key}' can not be shown when this is the case.");
                 break;
             case DataTemplateItem.ActionCode:
-                if (CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.DeselectedByDefault) Logger.Warn($"UseJournalPlan is set to false, case templates of type '{item.Key}' can not be shown when this is the case.");
+                if (CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.False) Logger.Warn($"UseJournalPlan is set to false, case templates of type '{item.Key}' can not be shown when this is the case.");
                 if (CaseAppSettings.HideActionCode) Logger.Warn($"HideActionCode is set to true, case templates of type '{item.Key}' can not be shown when this is the case.");
                 break;
             case DataTemplateItem.DisposalCode:
-                if (CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.DeselectedByDefault) Logger.Warn($"UseJournalPlan is set to false, case templates of type '{item.Key}' can not be shown when this is the case.");
+                if (CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.False) Logger.Warn($"UseJournalPlan is set to false, case templates of type '{item.Key}' can not be shown when this is the case.");
                 if (CaseAppSettings.HideDisposalCode) Logger.Warn($"HideDisposalCode is set to true, case templates of type '{item.Key}' can not be shown when this is the case.");
                 break;
         }
