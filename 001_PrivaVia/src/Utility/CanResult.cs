@@ -25,5 +25,14 @@ namespace PrivaVia.Utility
         {
             return new CanResult { Can = false, Message = message, Reason = reason == null ? null : new ErrorReason(reason) };
         }
+
+        /// <summary>
+        /// Throws a ValidationException with the message and reason when the result is a failure.
+        /// </summary>
+        public void ThrowIfCannot()
+        {
+            if (Cannot)
+                throw new ValidationException(Reason, Message);
+        }
     }
 }

@@ -46,5 +46,15 @@ namespace PrivaVia.Utility
         /// went through a client; the kind is kept.
         /// </summary>
         public static DateTime TruncateMilliseconds(this DateTime date) => new DateTime(date.Ticks - date.Ticks % TimeSpan.TicksPerSecond, date.Kind);
+
+        /// <summary>
+        /// The date in the default date format of the current language.
+        /// </summary>
+        public static string ToDefaultDate(this DateTime date) => DateTimeHumanizer.ToDefaultDate(date);
+
+        /// <summary>
+        /// The date and time in the default formats of the current language.
+        /// </summary>
+        public static string ToDefaultDateTimeString(this DateTime date) => new DateTimeHumanizer().ToDefaultDateAndTime(date);
     }
 }

@@ -1,4 +1,4 @@
-using Castle.Core.Internal;
+using PrivaVia.Utility;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess.v2;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess;

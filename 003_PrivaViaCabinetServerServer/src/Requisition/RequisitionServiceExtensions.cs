@@ -23,6 +23,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         /// </summary>
         public static bool IsUnit(this int? membershipId) => membershipId.IsVoid();
 
+        /// <summary>
+        /// True when no id is given.
+        /// </summary>
+        public static bool IsVoid(this int? id) => !id.HasValue;
+
         public static F2Dossier ToDossier(this long dossierNodeId)
         {
             return new F2DossierHandler().Read(dossierNodeId, false);

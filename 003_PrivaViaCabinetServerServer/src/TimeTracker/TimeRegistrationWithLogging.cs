@@ -7,6 +7,7 @@ using PrivaVia.Cabinet.Server.Server.EnumType;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.StringUtility;
+using PrivaVia.Utility.StringExtensions;
 
 namespace PrivaVia.Cabinet.Server.Server.TimeTracker
 {
