@@ -112,11 +112,12 @@ public class TextMergeSettings
 public class TextMerge
 {
     /// <summary>
-    /// Convenience overload; NullValuesAsEmptyString is always false here.
+    /// Convenience overload; NullValuesAsEmptyString is always false here, and without a default
+    /// date format dates keep their own string form.
     /// </summary>
     public static string Merge(string text, object values,
-           bool doHtmlEscapeValues,
-           bool doHtmlUnescapeCode, bool embedErrorMessages, string defaultDateFormat,
+           bool doHtmlEscapeValues = false,
+           bool doHtmlUnescapeCode = false, bool embedErrorMessages = false, string defaultDateFormat = null,
            IReadOnlyDictionary<string, Func<ITextMergeParameterProvider, object>> extraFunctions = null,
            bool doUrlEscapeValues = false
            )

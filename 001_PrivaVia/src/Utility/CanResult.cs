@@ -15,6 +15,15 @@ namespace PrivaVia.Utility
         public string Message { get; set; }
         public ErrorReason Reason { get; set; }
 
+        /// <summary>
+        /// Throws a ValidationException with the message and reason when the result is a failure.
+        /// </summary>
+        public void ThrowIfCannot()
+        {
+            if (Cannot)
+                throw new ValidationException(Reason, Message);
+        }
+
         public static CanResult Success => new CanResult { Can = true };
         public static CanResult Fail => new CanResult { Can = false };
 
@@ -24,15 +33,6 @@ namespace PrivaVia.Utility
         public static CanResult Failure(string message, string reason = null)
         {
             return new CanResult { Can = false, Message = message, Reason = reason == null ? null : new ErrorReason(reason) };
-        }
-
-        /// <summary>
-        /// Throws a ValidationException with the message and reason when the result is a failure.
-        /// </summary>
-        public void ThrowIfCannot()
-        {
-            if (Cannot)
-                throw new ValidationException(Reason, Message);
         }
     }
 }

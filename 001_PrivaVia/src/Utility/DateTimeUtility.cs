@@ -10,6 +10,22 @@ namespace PrivaVia.Utility
         public static DateTime GetPrivaViaNow() => DateTime.Now;
 
         /// <summary>
+        /// The time without the part below whole seconds, for comparing a stored time with one that
+        /// went through a client; the kind is kept.
+        /// </summary>
+        public static DateTime TruncateMilliseconds(this DateTime date) => new DateTime(date.Ticks - date.Ticks % TimeSpan.TicksPerSecond, date.Kind);
+
+        /// <summary>
+        /// The date in the default date format of the current language.
+        /// </summary>
+        public static string ToDefaultDate(this DateTime date) => DateTimeHumanizer.ToDefaultDate(date);
+
+        /// <summary>
+        /// The date and time in the default formats of the current language.
+        /// </summary>
+        public static string ToDefaultDateTimeString(this DateTime date) => new DateTimeHumanizer().ToDefaultDateAndTime(date);
+
+        /// <summary>
         /// Whole years from birthDate to date; the year of age is reached on the birthday itself
         /// (29 February counts as reached on 1 March in other years).
         /// </summary>
@@ -40,21 +56,5 @@ namespace PrivaVia.Utility
         /// The local time of a count of seconds since 1970-01-01 UTC.
         /// </summary>
         public static DateTime ToLocalTime(this long unixTime) => DateTimeOffset.FromUnixTimeSeconds(unixTime).LocalDateTime;
-
-        /// <summary>
-        /// The time without the part below whole seconds, for comparing a stored time with one that
-        /// went through a client; the kind is kept.
-        /// </summary>
-        public static DateTime TruncateMilliseconds(this DateTime date) => new DateTime(date.Ticks - date.Ticks % TimeSpan.TicksPerSecond, date.Kind);
-
-        /// <summary>
-        /// The date in the default date format of the current language.
-        /// </summary>
-        public static string ToDefaultDate(this DateTime date) => DateTimeHumanizer.ToDefaultDate(date);
-
-        /// <summary>
-        /// The date and time in the default formats of the current language.
-        /// </summary>
-        public static string ToDefaultDateTimeString(this DateTime date) => new DateTimeHumanizer().ToDefaultDateAndTime(date);
     }
 }

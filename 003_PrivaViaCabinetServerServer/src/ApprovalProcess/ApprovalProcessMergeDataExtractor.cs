@@ -223,7 +223,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         {
             ApprovalProcessMergeData.Process processData = new ApprovalProcessMergeData.Process() { ProcessObj = process };
 
-            processData.MergeData = HashtableUtil.ConvertObjectToHashtable(process, true, false, true, prefix, htmlEscapeMergefields: htmlEscapeMergefields);
+            processData.MergeData = HashtableUtil.ConvertObjectToHashtable(process, true, false, true, prefix, "", false, htmlEscapeMergefields: htmlEscapeMergefields);
 
             // The process is with the responsible when it has started, has not finished, and no
             // step is current.
@@ -267,7 +267,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         {
             ApprovalProcessMergeData.Responsible responsibleData = new ApprovalProcessMergeData.Responsible() { ResponsibleObj = responsible, DossierNodeId = dossierNodeId};
 
-            responsibleData.MergeData = HashtableUtil.ConvertObjectToHashtable(responsible, true, false, true, "responsible_", htmlEscapeMergefields: htmlEscapeMergefields);
+            responsibleData.MergeData = HashtableUtil.ConvertObjectToHashtable(responsible, true, false, true, "responsible_", "", false, htmlEscapeMergefields: htmlEscapeMergefields);
 
             // A responsible who is currently approving shows a placeholder instead of comment and
             // instruction to users without write access to the dossier.
@@ -304,7 +304,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             {
                 ApprovalProcessMergeData.Step stepData = new ApprovalProcessMergeData.Step() { StepObj = step };
 
-                stepData.MergeData = HashtableUtil.ConvertObjectToHashtable(step, true, false, true, prefix, htmlEscapeMergefields: htmlEscapeMergefields);
+                stepData.MergeData = HashtableUtil.ConvertObjectToHashtable(step, true, false, true, prefix, "", false, htmlEscapeMergefields: htmlEscapeMergefields);
 
                 // True only when a current step is set and its id matches this step.
                 stepData.MergeData[$"{prefix}currentstep"] = currentStepId != null && step.Id == currentStepId;
@@ -340,7 +340,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             {
                 ApprovalProcessMergeData.Approver approverData = new ApprovalProcessMergeData.Approver() { ApproverObj = approver };
 
-                approverData.MergeData = HashtableUtil.ConvertObjectToHashtable(approver, true, false, true, "approver_", htmlEscapeMergefields: htmlEscapeMergefields);
+                approverData.MergeData = HashtableUtil.ConvertObjectToHashtable(approver, true, false, true, "approver_", "", false, htmlEscapeMergefields: htmlEscapeMergefields);
 
 
 
@@ -389,7 +389,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             foreach (var recipient in recipients)
             {
                 ApprovalProcessMergeData.InfoRecipient recipientData = new ApprovalProcessMergeData.InfoRecipient() { RecipientObj = recipient };
-                recipientData.MergeData = HashtableUtil.ConvertObjectToHashtable(recipient, true, false, true, prefix, htmlEscapeMergefields: htmlEscapeMergefields);
+                recipientData.MergeData = HashtableUtil.ConvertObjectToHashtable(recipient, true, false, true, prefix, "", false, htmlEscapeMergefields: htmlEscapeMergefields);
 
 
 

@@ -20,7 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
         /// <summary>
         /// Gets the userinformation from the 'UserDocId' set in the serialized args
         /// </summary>
-        public EsdhUserInfo GetExecutingUserInfo() => Members.UserHelper.GetCompleteUserInfo(UserDocId);
+        public EsdhUserInfo GetExecutingUserInfo() => Members.UserHelper.GetCompleteUserInfo(UserDocId, null);
 
     }
 }

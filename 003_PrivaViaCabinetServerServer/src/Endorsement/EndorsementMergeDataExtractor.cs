@@ -8,7 +8,7 @@ namespace PrivaVia.Cabinet.Server.Server.Endorsement
     {
         public Hashtable ExtractMergeData(Endorsement endorsement, bool htmlEscapeMergefields = false)
         {
-            var table = HashtableUtil.ConvertObjectToHashtable(endorsement, true, false, true, remapPrefix: "remark_", htmlEscapeMergefields: htmlEscapeMergefields);
+            var table = HashtableUtil.ConvertObjectToHashtable(endorsement, true, false, true, "remark_", "", false, htmlEscapeMergefields: htmlEscapeMergefields);
             return table;
         }
     }
