@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl
                 AdministratorControlApprovalProcess approvalProcess = obj as AdministratorControlApprovalProcess;
                 // The control area is logged as its integer value, with the template id as the
                 // entity id.
-                new AdministratorControlChangedEventLog(AdministratorControlEventType.Create, (int)approvalProcess.ControlArea, AdministratorControlEntityType.ApprovalProcessTemplate, approvalProcess.ApprovalProcessTemplateId).CreateInDatabase();
+                new AdministratorControlChangedEventLog(AdministratorControlEventType.Added, (int)approvalProcess.ControlArea, AdministratorControlEntityType.ControlArea, approvalProcess.ApprovalProcessTemplateId).CreateInDatabase();
             }
         }
 
@@ -55,7 +55,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl
             {
                 AdministratorControlApprovalProcess approvalProcess = obj as AdministratorControlApprovalProcess;
                 // Logged from the deleted object's values, so the entry matches what was removed.
-                new AdministratorControlChangedEventLog(AdministratorControlEventType.Delete, (int)approvalProcess.ControlArea, AdministratorControlEntityType.ApprovalProcessTemplate, approvalProcess.ApprovalProcessTemplateId).CreateInDatabase();
+                new AdministratorControlChangedEventLog(AdministratorControlEventType.Removed, (int)approvalProcess.ControlArea, AdministratorControlEntityType.ControlArea, approvalProcess.ApprovalProcessTemplateId).CreateInDatabase();
             }
         }
 

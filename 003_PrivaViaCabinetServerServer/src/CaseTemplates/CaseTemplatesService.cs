@@ -784,19 +784,19 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
                     break;
 
                 case DataTemplateItem.ActionCode:
-                    dto = CreateAbbreviationItem(item, IdentityReferenceItemType.ActionCode, cache);
+                    dto = CreateAbbreviationItem(item, IdentityReferenceItemType.ActionCodes, cache);
                     break;
 
                 case DataTemplateItem.Keyword:
-                    dto = CreateAbbreviationItem(item, IdentityReferenceItemType.Keyword, cache);
+                    dto = CreateAbbreviationItem(item, IdentityReferenceItemType.Keywords, cache);
                     break;
 
                 case DataTemplateItem.JournalPlan:
-                    dto = CreateAbbreviationItem(item, IdentityReferenceItemType.JournalPlan, cache);
+                    dto = CreateAbbreviationItem(item, IdentityReferenceItemType.JournalPlans, cache);
                     break;
 
                 case DataTemplateItem.DisposalCode:
-                    dto = CreateDisposalCodeItem(item, IdentityReferenceItemType.DisposalCode, cache);
+                    dto = CreateDisposalCodeItem(item, IdentityReferenceItemType.DisposalCodes, cache);
                     break;
 
                 case DataTemplateItem.ProgressCode:
@@ -1142,13 +1142,13 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
                 // example "12.01/A" gives plan "12.01" and action "A"; a value without a slash
                 // sets only the plan.
                 String[] searchStrings = taskGuide.AttachedKeyword.Split('/');
-                dto.AttachedJournalPlan = FetchAttachedItem(taskGuide.Key, searchStrings[0], IdentityReferenceItemType.JournalPlan);
+                dto.AttachedJournalPlan = FetchAttachedItem(taskGuide.Key, searchStrings[0], IdentityReferenceItemType.JournalPlans);
                 if (searchStrings.Count() > 1)
-                    dto.AttachedActionCode = FetchAttachedItem(taskGuide.Key, searchStrings[1], IdentityReferenceItemType.ActionCode);
+                    dto.AttachedActionCode = FetchAttachedItem(taskGuide.Key, searchStrings[1], IdentityReferenceItemType.ActionCodes);
             }
             else
             {
-                dto.AttachedKeyword = FetchAttachedItem(taskGuide.Key, taskGuide.AttachedKeyword, IdentityReferenceItemType.Keyword);
+                dto.AttachedKeyword = FetchAttachedItem(taskGuide.Key, taskGuide.AttachedKeyword, IdentityReferenceItemType.Keywords);
             }
         }
 
@@ -1175,11 +1175,11 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
         {
             switch (type)
             {
-                case IdentityReferenceItemType.ActionCode:
+                case IdentityReferenceItemType.ActionCodes:
                     return "ActionCode";
-                case IdentityReferenceItemType.JournalPlan:
+                case IdentityReferenceItemType.JournalPlans:
                     return "JournalPlan";
-                case IdentityReferenceItemType.Keyword:
+                case IdentityReferenceItemType.Keywords:
                     return "Keyword";
             }
 

@@ -21,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         {
             // Set in the constructor, so every instance reports the deadline item type without the
             // caller having to set it.
-            Type = IdentityReferenceItemType.IdentityReferenceDeadline;
+            Type = IdentityReferenceItemType.Deadline;
         }
     }
 }

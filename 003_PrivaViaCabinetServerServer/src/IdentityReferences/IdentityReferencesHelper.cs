@@ -54,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             // when it was given.
             if (party == null)
             {
-                var errorMsg = $"Could not retrieve the reference of type {IdentityReferenceItemType.IdentityReferenceUser} with party number: {reference.PartyNumber}";
+                var errorMsg = $"Could not retrieve the reference of type {IdentityReferenceItemType.User} with party number: {reference.PartyNumber}";
                 if (reference.ParentPartyNumber.HasValue)
                 {
                     errorMsg += $" and parent party number: " +
@@ -132,21 +132,21 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             if (reference is IdentityReferenceMe) return IdentityReferenceItemType.Me;
             else if (reference is IdentityReferenceMyUnit) return IdentityReferenceItemType.MyUnit;
             else if (reference is IdentityReferenceDossierSender sender) return IdentityReferenceItemType.DossierSender;
-            else if (reference is IdentityReferenceUser) return IdentityReferenceItemType.IdentityReferenceUser;
-            else if (reference is IdentityReferenceUnit) return IdentityReferenceItemType.IdentityReferenceUnit;
-            else if (reference is IdentityReferenceTeam) return IdentityReferenceItemType.IdentityReferenceTeam;
-            else if (reference is IdentityReferenceDistributionList) return IdentityReferenceItemType.IdentityReferenceDistributionList;
-            else if (reference is IdentityReferenceExternalParty) return IdentityReferenceItemType.IdentityReferenceExternalParty;
-            else if (reference is IdentityReferenceAccessGroup) return IdentityReferenceItemType.IdentityReferenceAccessGroup;
-            else if (reference is IdentityReferenceKeyword) return IdentityReferenceItemType.IdentityReferenceKeyword;
-            else if (reference is IdentityReferenceJournalPlan) return IdentityReferenceItemType.IdentityReferenceJournalPlan;
-            else if (reference is IdentityReferenceActionCode) return IdentityReferenceItemType.IdentityReferenceActionCode;
-            else if (reference is IdentityReferenceDisposalCode) return IdentityReferenceItemType.IdentityReferenceDisposalCode;
-            else if (reference is IdentityReferenceProgressCode) return IdentityReferenceItemType.IdentityReferenceProgressCode;
-            else if (reference is IdentityReferenceDeadline) return IdentityReferenceItemType.IdentityReferenceDeadline;
-            else if (reference is IdentityReferenceTaskGuide) return IdentityReferenceItemType.IdentityReferenceTaskGuide;
-            else if (reference is IdentityReferenceTitle) return IdentityReferenceItemType.IdentityReferenceTitle;
-            else return IdentityReferenceItemType.None;
+            else if (reference is IdentityReferenceUser) return IdentityReferenceItemType.User;
+            else if (reference is IdentityReferenceUnit) return IdentityReferenceItemType.Unit;
+            else if (reference is IdentityReferenceTeam) return IdentityReferenceItemType.Team;
+            else if (reference is IdentityReferenceDistributionList) return IdentityReferenceItemType.DistributionList;
+            else if (reference is IdentityReferenceExternalParty) return IdentityReferenceItemType.ExternalParty;
+            else if (reference is IdentityReferenceAccessGroup) return IdentityReferenceItemType.AccessGroup;
+            else if (reference is IdentityReferenceKeyword) return IdentityReferenceItemType.Keywords;
+            else if (reference is IdentityReferenceJournalPlan) return IdentityReferenceItemType.JournalPlans;
+            else if (reference is IdentityReferenceActionCode) return IdentityReferenceItemType.ActionCodes;
+            else if (reference is IdentityReferenceDisposalCode) return IdentityReferenceItemType.DisposalCodes;
+            else if (reference is IdentityReferenceProgressCode) return IdentityReferenceItemType.ProgressCode;
+            else if (reference is IdentityReferenceDeadline) return IdentityReferenceItemType.Deadline;
+            else if (reference is IdentityReferenceTaskGuide) return IdentityReferenceItemType.TaskGuide;
+            else if (reference is IdentityReferenceTitle) return IdentityReferenceItemType.Title;
+            else return IdentityReferenceItemType.Unknown;
         }
     }
 }

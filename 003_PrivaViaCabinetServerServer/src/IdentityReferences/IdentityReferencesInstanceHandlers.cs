@@ -33,13 +33,13 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             InstanceHandlers.Add(IdentityReferenceItemType.Me, new IdentityReferenceHandler<IdentityReferenceMe>());
             InstanceHandlers.Add(IdentityReferenceItemType.MyUnit, new IdentityReferenceHandler<IdentityReferenceMyUnit>());
             InstanceHandlers.Add(IdentityReferenceItemType.DossierSender, new IdentityReferenceHandler<IdentityReferenceDossierSender>());
-            InstanceHandlers.Add(IdentityReferenceItemType.ActionCode, new IdentityReferenceHandler<IdentityReferenceActionCode>());
-            InstanceHandlers.Add(IdentityReferenceItemType.DisposalCode, new IdentityReferenceHandler<IdentityReferenceDisposalCode>());
-            InstanceHandlers.Add(IdentityReferenceItemType.JournalPlan, new IdentityReferenceHandler<IdentityReferenceJournalPlan>());
-            InstanceHandlers.Add(IdentityReferenceItemType.Keyword, new IdentityReferenceHandler<IdentityReferenceKeyword>());
+            InstanceHandlers.Add(IdentityReferenceItemType.ActionCodes, new IdentityReferenceHandler<IdentityReferenceActionCode>());
+            InstanceHandlers.Add(IdentityReferenceItemType.DisposalCodes, new IdentityReferenceHandler<IdentityReferenceDisposalCode>());
+            InstanceHandlers.Add(IdentityReferenceItemType.JournalPlans, new IdentityReferenceHandler<IdentityReferenceJournalPlan>());
+            InstanceHandlers.Add(IdentityReferenceItemType.Keywords, new IdentityReferenceHandler<IdentityReferenceKeyword>());
             InstanceHandlers.Add(IdentityReferenceItemType.AccessGroup, new IdentityReferenceHandler<IdentityReferenceAccessGroup>());
             InstanceHandlers.Add(IdentityReferenceItemType.DistributionList, new IdentityReferenceHandler<IdentityReferenceDistributionList>());
-            InstanceHandlers.Add(IdentityReferenceItemType.ExternalParties, new IdentityReferenceHandler<IdentityReferenceExternalParty>());
+            InstanceHandlers.Add(IdentityReferenceItemType.ExternalParty, new IdentityReferenceHandler<IdentityReferenceExternalParty>());
             InstanceHandlers.Add(IdentityReferenceItemType.Team, new IdentityReferenceHandler<IdentityReferenceTeam>());
             InstanceHandlers.Add(IdentityReferenceItemType.Unit, new IdentityReferenceHandler<IdentityReferenceUnit>());
             InstanceHandlers.Add(IdentityReferenceItemType.User, new IdentityReferenceHandler<IdentityReferenceUser>());

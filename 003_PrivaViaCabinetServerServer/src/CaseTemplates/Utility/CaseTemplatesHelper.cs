@@ -29,16 +29,16 @@ public class CaseTemplatesHelper
     {
         switch(type)
         {
-            case IdentityReferenceItemType.ActionCode:
+            case IdentityReferenceItemType.ActionCodes:
                 return EnumTypeConstants.ActionCodeEnumTypeId;
 
-            case IdentityReferenceItemType.DisposalCode:
+            case IdentityReferenceItemType.DisposalCodes:
                 return EnumTypeConstants.DisposalCodeEnumTypeId;
 
-            case IdentityReferenceItemType.JournalPlan:
+            case IdentityReferenceItemType.JournalPlans:
                 return EnumTypeConstants.JournalPlanEnumTypeId;
 
-            case IdentityReferenceItemType.Keyword:
+            case IdentityReferenceItemType.Keywords:
                 return EnumTypeConstants.KeywordEnumTypeId;
             default:
                 return null;

@@ -163,10 +163,10 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences.IdentityReferencesPa
             ParsePartyItems(references.DistributionListReferences, referencesToBeSaved, IdentityReferenceItemType.DistributionList);
             ParsePartyItems(references.ExternalParties, referencesToBeSaved, IdentityReferenceItemType.ExternalParty);
             ParsePartyItems(references.SecurityGroups, referencesToBeSaved, IdentityReferenceItemType.SecurityGroup);
-            ParseExternalIdItems(references.Keywords, referencesToBeSaved ,IdentityReferenceItemType.Keyword);
-            ParseExternalIdItems(references.JournalPlans, referencesToBeSaved, IdentityReferenceItemType.JournalPlan);
-            ParseExternalIdItems(references.ActionCodes, referencesToBeSaved, IdentityReferenceItemType.ActionCode);
-            ParseExternalIdItems(references.DisposalCodes, referencesToBeSaved, IdentityReferenceItemType.DisposalCode);
+            ParseExternalIdItems(references.Keywords, referencesToBeSaved ,IdentityReferenceItemType.Keywords);
+            ParseExternalIdItems(references.JournalPlans, referencesToBeSaved, IdentityReferenceItemType.JournalPlans);
+            ParseExternalIdItems(references.ActionCodes, referencesToBeSaved, IdentityReferenceItemType.ActionCodes);
+            ParseExternalIdItems(references.DisposalCodes, referencesToBeSaved, IdentityReferenceItemType.DisposalCodes);
             ParseProgressCodes(references.ProgressCodes, referencesToBeSaved);
             ParseDateTimes(references.DateTimes, referencesToBeSaved);
             ParseTaskGuides(references.TaskGuides, referencesToBeSaved);
