@@ -134,7 +134,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// </summary>
         public long Create(bool currentStep)
         {
-            return Handler.Create(new ApprovalSecretariat(currentStep));
+            return (long)Handler.Create(new ApprovalSecretariat(currentStep));
         }
 
         /// <summary>

@@ -175,7 +175,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         public long CreateNewStep(ApprovalStep step)
         {
             Logger.DebugFormat("Creating new step for approvalprocess with id={0} (sequence number={1})", step.ApprovalProcessId, step.SequenceNumber);
-            return Handler.Create(step);
+            return (long)Handler.Create(step);
         }
 
         public ApprovalStep Read(long id, bool useLock = false)

@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
         private long Create(ApprovalStepTemplate step)
         {
-            return Handler.Create(step);
+            return (long)Handler.Create(step);
         }
 
         private void Update(ApprovalStepTemplate step)

@@ -11,7 +11,7 @@ public class DelayedActionToBeApprovedHandler
     private GenericHandler<DelayedActionToBeApproved> Handler { get; } = new GenericHandler<DelayedActionToBeApproved>();
     public int Create(DelayedActionToBeApproved delayedActionToBeApproved)
     {
-        return Handler.Create(delayedActionToBeApproved);
+        return (int)Handler.Create(delayedActionToBeApproved);
     }
 
     /// <summary>

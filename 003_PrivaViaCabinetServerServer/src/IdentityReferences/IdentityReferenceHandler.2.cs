@@ -45,7 +45,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         public int CreateReference(IdentityReference idRef)
         {
             // The cast throws InvalidCastException if idRef is not of this handler's T.
-            return new GenericHandler<T>().Create((T)idRef);
+            return (int)new GenericHandler<T>().Create((T)idRef);
         }
 
         public List<IdentityReference> Search(string searchText, int numbersToFetch)

@@ -99,7 +99,7 @@ where Requisition_Id = @id";
 
         private long Create(DistributedRequisition req)
         {
-            long id = this.Handler.Create(req);
+            long id = (long)this.Handler.Create(req);
             PrivaVia.Utility.DomainEvents.Raise(new RequisitionCreatedDomainEvent(this.CurrentUser, req));
             return id;
         }

@@ -76,7 +76,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         private long Create(ForeignRequisitionEnumTypeItem enumType)
         {
-            return this.Handler.Create(enumType);
+            return (long)this.Handler.Create(enumType);
         }
 
         private void Update(ForeignRequisitionEnumTypeItem enumType)

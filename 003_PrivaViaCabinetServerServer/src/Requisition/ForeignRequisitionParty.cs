@@ -64,7 +64,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         }
         private long Create(ForeignRequisitionParty p)
         {
-            return this.Handler.Create(p);
+            return (long)this.Handler.Create(p);
         }
 
         private void Update(ForeignRequisitionParty p)

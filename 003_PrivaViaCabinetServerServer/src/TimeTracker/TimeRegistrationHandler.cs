@@ -53,7 +53,7 @@ public class TimeRegistrationHandler : NotificationReceiver
     /// <returns>The id of the created object</returns>
     public long Create(TimeRegistration registration)
     {
-        return Handler.Create(registration);
+        return (long)Handler.Create(registration);
     }
 
     /// <summary>

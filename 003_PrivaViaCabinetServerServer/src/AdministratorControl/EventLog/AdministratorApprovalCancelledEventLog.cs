@@ -48,7 +48,7 @@ internal class AdministratorApprovalCancelledEventLogHandler : EventLogBaseHandl
 
     public long Create(AdministratorApprovalCancelledEventLog eventLog)
     {
-        var id = Handler.Create(eventLog);
+        var id = (long)Handler.Create(eventLog);
 
         return id;
     }

@@ -47,7 +47,7 @@ internal class AdministratorApprovalDeletedEventLogHandler : EventLogBaseHandler
 
     public long Create(AdministratorApprovalDeletedEventLog eventLog)
     {
-        var id = Handler.Create(eventLog);
+        var id = (long)Handler.Create(eventLog);
 
         return id;
     }
