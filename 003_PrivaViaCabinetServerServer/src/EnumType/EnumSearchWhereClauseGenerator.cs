@@ -203,12 +203,12 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
                                 sql.Add(
                                 @"SELECT EnumTypeItems.id, 4 rank FROM EnumTypeItems WHERE id in (select [key] from containstable(EnumTypeItems, *, @searchExpressionWithWildcard))");
                         }
-                        if (SearchContext.HasFlag(EnumSearchArguments.ContainsContextType.Description))
+                        if (SearchContext.HasFlag(EnumSearchArguments.ContainsContextType.HelpText))
                         {
                             sql.Add(
                                 @"SELECT EnumTypeItems.id, 2 rank FROM EnumTypeItems WHERE id in (select [key] from containstable(EnumTypeItemDetails, *, @searchExpressionWithoutWildcard))");
                         }
-                        if (SearchContext.HasFlag(EnumSearchArguments.ContainsContextType.KeyWord))
+                        if (SearchContext.HasFlag(EnumSearchArguments.ContainsContextType.KeywordIndexText))
                         {
                             sql.Add(
                                 @"SELECT EnumTypeItems.id, 1 rank FROM EnumTypeItems WHERE id in (select keywordId from keywordIndex where id in (select [key] from containstable(KeywordIndex, *, @searchExpressionWithoutWildcard)))");
@@ -330,9 +330,9 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
             // An unknown sort order throws, so a new SortOrderType value needs a case here.
             switch(SearchArguments.OrderBy)
             {
-                case global::PrivaVia.Product.F2.Common.EnumType.EnumSearchArguments.SortOrderType.KeywordSort:
+                case global::PrivaVia.Product.F2.Common.EnumType.EnumSearchArguments.SortOrderType.Priority:
                     return "Priority";
-                case global::PrivaVia.Product.F2.Common.EnumType.EnumSearchArguments.SortOrderType.RankThenDefaultOrder:
+                case global::PrivaVia.Product.F2.Common.EnumType.EnumSearchArguments.SortOrderType.RankThenSortKeyThenTitle:
                     return "Rank desc, SortKey, Title";
                 case global::PrivaVia.Product.F2.Common.EnumType.EnumSearchArguments.SortOrderType.RankThenTitle:
                     return "Rank desc, Title";

@@ -528,7 +528,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 		public List<EnumTypeItem> SearchOrderByRankThenTitle(EnumSearchArguments searchArguments, int maxResults)
 		{
 			// Overwrites the caller's ordering on the passed arguments object.
-			searchArguments.OrderBy = EnumSearchArguments.SortOrderType.Rank_and_Title;
+			searchArguments.OrderBy = EnumSearchArguments.SortOrderType.RankThenTitle;
 			return this.Search(searchArguments, maxResults);
 		}
 

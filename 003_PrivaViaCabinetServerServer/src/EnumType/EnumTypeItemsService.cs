@@ -399,8 +399,8 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 				EnumSearchArguments arguments = new EnumSearchArguments()
 				{
 					TypeId = typeId,
-					Active = EnumSearchArguments.ActiveType.AllEntries,
-					OrderBy = EnumSearchArguments.SortOrderType.Default
+					Active = EnumSearchArguments.ActiveType.All,
+					OrderBy = EnumSearchArguments.SortOrderType.Priority
 				};
 
 				// All entries, both active and inactive, are fetched with no row limit.
@@ -461,7 +461,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 			EnumSearchArguments searchArgs = new EnumSearchArguments();
 			searchArgs.TypeId = args.TypeId;
 			searchArgs.FirstLevel = null;
-			searchArgs.Active = EnumSearchArguments.ActiveType.ActiveEntries;
+			searchArgs.Active = EnumSearchArguments.ActiveType.ActiveOnly;
 
 			var items = ItemsHandler.Search(searchArgs, int.MaxValue);
 

@@ -290,17 +290,17 @@ namespace PrivaVia.Cabinet.Server.Server.OldRequisitions {
         /// case-status semantics are in effect. Any other node type passes.
         /// </summary>
         void ThrowIfOnClosedCase(long nodeId) {
-            var nodeType = this.NodeHandler.ReadNodeType(nodeId);
+            var nodeType = NodeHandler.ReadNodeType(nodeId);
             if (nodeType == NodeTypes.EsdhCase) {
                 var oldCase =  GetCaseOrThrow(nodeId);
-                if (Case.CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Case && oldCase.Status == CaseBase.CaseStatus.Closed)
+                if (Case.CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full && oldCase.Status == CaseBase.CaseStatus.Closed)
                     throw new PrivaVia.ErrorHandling.ValidationException(_("An endorsement cannot be created on the case {0}, because it is closed.", oldCase.F2CaseNumber));
             } else if (nodeType == NodeTypes.EsdhDossier) {
                 var dossier = GetDossierOrThrow(nodeId);
                 if (dossier.F2CaseNumber != null) {
                     // The dossier's parent is taken to be its case here.
                     var oldCase = this.CaseHandler.Read(dossier.parentId, false);
-                    if (Case.CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Case && oldCase.Status == CaseBase.CaseStatus.Closed)
+                    if (Case.CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full && oldCase.Status == CaseBase.CaseStatus.Closed)
                         throw new PrivaVia.ErrorHandling.ValidationException(_("A dossiernote cannot be created on the dossier '{0}', because it belongs to the case {1} which is closed.", dossier.Title,  oldCase.F2CaseNumber));
                 }
             }
