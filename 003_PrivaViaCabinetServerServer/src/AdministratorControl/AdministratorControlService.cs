@@ -1177,6 +1177,23 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
         }
 
         /// <summary>
+        /// Uses the template of the controlled role or unit, which the server set on the membership
+        /// when it found the role or unit under control. The dossier title names titleUserName and
+        /// the approval text names textUserName.
+        /// </summary>
+        private (long templateId, string templateName, long approvalProcessId, long dossierNodeId, string documentText) ValidateAndStartApprovalForControlledMembership(string titleUserName, string textUserName, ControlledMembership controlledMembership, bool startApprovalWithInactiveConfirmed)
+        {
+            var templateId = controlledMembership.GetApprovalProcessTemplateId();
+            var apt = ValidateApprovalProcessTemplateThrows(templateId);
+
+            var mainDocument = controlledMembership.ApprovalDossierTitle(titleUserName);
+            var approvalDocument = controlledMembership.ApprovalDossierText(textUserName, CurrentUserInfo.Username);
+            var (approvalProcessId, dossierId) = StartApprovalProcessFromTemplate(templateId, mainDocument, approvalDocument, startApprovalWithInactiveConfirmed);
+
+            return (templateId, apt.Name, approvalProcessId, dossierId, mainDocument);
+        }
+
+        /// <summary>
         /// Validates the current 'Template for changes' and starts an approval under it. A missing
         /// or unnamed new template gives the removal text; otherwise the switch text.
         /// </summary>
