@@ -15,6 +15,15 @@ namespace PrivaVia.Utility
         public string Message { get; set; }
         public ErrorReason Reason { get; set; }
 
+        /// <summary>
+        /// Throws a ValidationException with the message and reason when the result is a failure.
+        /// </summary>
+        public void ThrowIfCannot()
+        {
+            if (Cannot)
+                throw new ValidationException(Reason, Message);
+        }
+
         public static CanResult Success => new CanResult { Can = true };
         public static CanResult Fail => new CanResult { Can = false };
 

@@ -1,6 +1,7 @@
 using Castle.Windsor;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
+using PrivaVia.Cabinet.Server.Server.ApprovalProcess.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.AdministratorControl.EventLog;
 using PrivaVia.Cabinet.Server.Server.DelayedActions;
 using PrivaVia.Cabinet.Server.Server.F2;
@@ -1173,6 +1174,23 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
             var (approvalProcessId, dossierId) = StartApprovalProcessFromTemplate(validateControlAreaId.Value, mainDocument, approvalDocument, startApprovalWithInactiveConfirmed);
 
             return (validateControlAreaId.Value, apt.Name, approvalProcessId, dossierId, mainDocument);
+        }
+
+        /// <summary>
+        /// Uses the template of the controlled role or unit, which the server set on the membership
+        /// when it found the role or unit under control. The dossier title names titleUserName and
+        /// the approval text names textUserName.
+        /// </summary>
+        private (long templateId, string templateName, long approvalProcessId, long dossierNodeId, string documentText) ValidateAndStartApprovalForControlledMembership(string titleUserName, string textUserName, ControlledMembership controlledMembership, bool startApprovalWithInactiveConfirmed)
+        {
+            var templateId = controlledMembership.GetApprovalProcessTemplateId();
+            var apt = ValidateApprovalProcessTemplateThrows(templateId);
+
+            var mainDocument = controlledMembership.ApprovalDossierTitle(titleUserName);
+            var approvalDocument = controlledMembership.ApprovalDossierText(textUserName, CurrentUserInfo.Username);
+            var (approvalProcessId, dossierId) = StartApprovalProcessFromTemplate(templateId, mainDocument, approvalDocument, startApprovalWithInactiveConfirmed);
+
+            return (templateId, apt.Name, approvalProcessId, dossierId, mainDocument);
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PrivaVia.Cabinet.Server.Server.ApprovalProcess.v2;
 
 namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 {
@@ -50,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
         private long Create(ApprovalStepTemplate step)
         {
-            return Handler.Create(step);
+            return (long)Handler.Create(step);
         }
 
         private void Update(ApprovalStepTemplate step)

@@ -88,7 +88,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
             return handler.Read(item, useLock, true);
 		}
 
-		public EnumTypeItem GetItemByIdLocalized(int id, bool useLock)
+		public EnumTypeItem GetItemByIdLocalized(int id, bool useLock = false)
 		{
 		    var item = GetItemByIdUnlocalized(id, useLock);
 			
@@ -528,7 +528,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 		public List<EnumTypeItem> SearchOrderByRankThenTitle(EnumSearchArguments searchArguments, int maxResults)
 		{
 			// Overwrites the caller's ordering on the passed arguments object.
-			searchArguments.OrderBy = EnumSearchArguments.SortOrderType.Rank_and_Title;
+			searchArguments.OrderBy = EnumSearchArguments.SortOrderType.RankThenTitle;
 			return this.Search(searchArguments, maxResults);
 		}
 

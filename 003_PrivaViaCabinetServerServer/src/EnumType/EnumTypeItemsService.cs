@@ -65,9 +65,9 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 		/// Filled on first use from every item of every type and never refreshed by this class.
 		/// Items inserted later by the same instance are missing from it.
 		/// </summary>
-		private Dictionary<int, F2.Common.EnumTypeItem> _itemsFromId;
+		private Dictionary<int, Product.F2.Common.EnumTypeItem> _itemsFromId;
 
-		private Dictionary<int, F2.Common.EnumTypeItem> ItemsFromId
+		private Dictionary<int, Product.F2.Common.EnumTypeItem> ItemsFromId
 		{
 			get
 			{
@@ -217,7 +217,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 			return id;
 		}
 
-		public F2.Common.EnumType.EnumTypeItemInfo Rename(EnumTypeRenameArgs args)
+		public Product.F2.Common.EnumType.EnumTypeItemInfo Rename(EnumTypeRenameArgs args)
 		{
 			Logger.DebugFormat("Renaming enumtype item with id {0}. New title: {1}", args.Id, args.Title);
 
@@ -225,7 +225,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 			return InfoHandler.GetItemById(args.Id);
 		}
 
-		public F2.Common.EnumType.EnumTypeItemInfo Deactivate(EnumTypeDeactivateArgs args)
+		public Product.F2.Common.EnumType.EnumTypeItemInfo Deactivate(EnumTypeDeactivateArgs args)
 		{
 			Logger.DebugFormat("Deactivating enumtype item with id {0} and its subitems", args.Id);
 
@@ -233,7 +233,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 			return InfoHandler.GetItemById(args.Id);
 		}
 
-		public F2.Common.EnumType.EnumTypeItemInfo Activate(EnumTypeActivateArgs args)
+		public Product.F2.Common.EnumType.EnumTypeItemInfo Activate(EnumTypeActivateArgs args)
 		{
 			Logger.DebugFormat("Activating enumtype item with id {0}", args.Id);
 
@@ -399,8 +399,8 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 				EnumSearchArguments arguments = new EnumSearchArguments()
 				{
 					TypeId = typeId,
-					Active = EnumSearchArguments.ActiveType.AllEntries,
-					OrderBy = EnumSearchArguments.SortOrderType.Default
+					Active = EnumSearchArguments.ActiveType.All,
+					OrderBy = EnumSearchArguments.SortOrderType.Priority
 				};
 
 				// All entries, both active and inactive, are fetched with no row limit.
@@ -461,7 +461,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 			EnumSearchArguments searchArgs = new EnumSearchArguments();
 			searchArgs.TypeId = args.TypeId;
 			searchArgs.FirstLevel = null;
-			searchArgs.Active = EnumSearchArguments.ActiveType.ActiveEntries;
+			searchArgs.Active = EnumSearchArguments.ActiveType.ActiveOnly;
 
 			var items = ItemsHandler.Search(searchArgs, int.MaxValue);
 
@@ -509,7 +509,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 		{
 			Logger.DebugFormat("Creating new enumtype-item. TypeId = {0}, Title = {1}", args.TypeId, args.Title);
 
-			var item = new F2.Common.EnumTypeItem();
+			var item = new Product.F2.Common.EnumTypeItem();
 			item.Active = true;
 			item.Title = args.Title;
 			item.ParentId = args.ParentId;
