@@ -75,11 +75,11 @@ namespace PrivaVia.Cabinet.Server.Server.IgnoreFilter
 
         public bool AreRequisitionsIgnored()
         {
-            return AttachedItems.Contains("endorsements");
+            return AttachedItems.Contains("requisitions");
         }
         public bool AreEndorsementsIgnored()
         {
-            return AttachedItems.Contains("requisitions");
+            return AttachedItems.Contains("endorsements");
         }
         /// <summary>
         /// Dossier titles, file names and extensions go out in their lower-cased form, and attached

@@ -9,6 +9,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
+using PrivaVia.Cabinet.Server.Server.Instance;
+using PrivaVia.Product.F2.Common;
 
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement

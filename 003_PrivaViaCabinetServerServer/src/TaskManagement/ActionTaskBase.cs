@@ -5,6 +5,8 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PrivaVia.Cabinet.Server.Server.Instance;
+using PrivaVia.Product.F2.Common;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -7,10 +7,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
   /// </summary>
   public class AlertAndLogArgs
   {
-    public TaskGuideScriptCallerInfo Caller { get; set; }
+    public string Caller { get; set; }
     public bool SuppressAlerts { get; set; }
 
-    public AlertAndLogArgs(TaskGuideScriptCallerInfo caller, bool suppressAlerts)
+    public AlertAndLogArgs(string caller, bool suppressAlerts)
     {
       Caller = caller;
       SuppressAlerts = suppressAlerts;

@@ -16,6 +16,7 @@ using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

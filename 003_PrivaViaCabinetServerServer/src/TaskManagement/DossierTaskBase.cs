@@ -10,28 +10,20 @@ using PrivaVia.Database.Generic;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 using PrivaVia.F2.UIRules.TaskManagement;
-using Part = PrivaVia.Cabinet.Server.Server.OpenXml.XmlPart;
-using XmlPart = PrivaVia.Cabinet.Server.Server.OpenXml.XmlPart;
-using F2Util = PrivaVia.F2.Utility.Util;
 using PrivaVia.OpenXml;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
-using ProductNames = PrivaVia.Product.F2.Common.ProductNames;
-using WayOfExportEnum = PrivaVia.Product.F2.Common.WayOfExportEnum;
 using System.Security;
-using OutputManagerProductOptions = PrivaVia.Product.F2.Common.OutputManager.OutputManagerProductOptions;
-using DigitalPostv6CreateShipmentResponse = PrivaVia.Cabinet.Server.Server.OutputManager.Interfaces.CreateShipment.DigitalPostv6CreateShipmentResponse;
-using TASK_RESULT_DETAILS = OutputManager.Utilities.CommonData.TaskResultDetails;
 using PrivaVia.Product.F2.Common.OutputManager;
 using PrivaVia.F2.Messages;
 using System.Threading.Tasks;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Utility;
 using Antlr.Runtime;
-using TaskRequest = PrivaVia.Acadre.Sak6.Model.TaskRequest;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.Dossiers;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.Dossier;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

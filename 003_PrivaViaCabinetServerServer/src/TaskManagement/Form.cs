@@ -20,6 +20,7 @@ using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -9,7 +9,6 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using CuttingEdge.Conditions;
-using log4net;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -1,5 +1,6 @@
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
+    using PrivaVia.Cabinet.Server.Server.Instance;
     using System.Collections.Generic;
     using PrivaVia.Product.F2.Common.TaskManagement;
 
@@ -24,12 +25,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             // start.
             if (this.TaskGuide.InitializationTaskGuideScriptName is not null)
             {
-                // The script is bound to the instance's case node and logged as an
-                // after-initialization run.
+                // The script is bound to the instance's case node and has no issuing
+                // task.
                 pendingTaskGuideScripts.Add(new PendingTaskGuideScript(
                     this.TaskGuideInstance.CaseNodeId,
                     this.TaskGuide.InitializationTaskGuideScriptName,
-                    TaskGuideScriptCallerInfo.External(TaskGuideLogType.AfterInitialization),
+                    null,
                     false));
             }
 

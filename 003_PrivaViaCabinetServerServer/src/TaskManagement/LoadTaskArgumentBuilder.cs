@@ -5,6 +5,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.ApprovalProcess;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

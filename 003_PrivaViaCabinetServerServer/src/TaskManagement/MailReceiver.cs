@@ -10,6 +10,7 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 using PrivaVia.Castle;
 using PrivaVia.Utility;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -47,6 +47,7 @@ using Rebus;
 using PrivaVia.Windows;
 using log4net;
 using Newtonsoft.Json;
+using PrivaVia.Cabinet.Server.Server.Instance;
 #endregion
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement

@@ -7,6 +7,7 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 
 using log4net;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

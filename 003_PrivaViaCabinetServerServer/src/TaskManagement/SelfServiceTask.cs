@@ -31,6 +31,7 @@ using PrivaVia.StringUtility;
 using PrivaVia.Utility;
 using Newtonsoft.Json;
 using Rebus.Bus;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 #pragma warning disable CS8618
 

@@ -16,9 +16,11 @@ using CuttingEdge.Conditions;
 using log4net;
 using PrivaVia.Cabinet.Server.Server.Party;
 using System.Xml.Linq;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
+    using Types = PrivaVia.F2.UIRules.Utility.Types;
     /// <summary>
     /// Represents one node in the <see cref="PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuide"/> tree.
     /// </summary>

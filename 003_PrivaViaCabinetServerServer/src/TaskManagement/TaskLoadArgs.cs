@@ -5,6 +5,7 @@ using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

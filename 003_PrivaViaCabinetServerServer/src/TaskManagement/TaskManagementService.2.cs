@@ -1,5 +1,6 @@
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
+    using PrivaVia.Cabinet.Server.Server.Instance;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -26,7 +26,6 @@ using CuttingEdge.Conditions;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using QueryBuilder = PrivaVia.DynamicWhereClause.QueryBuilder;
 using ValidatorExtensions = CuttingEdge.Conditions.ValidatorExtensions;
 
 #endregion

@@ -13,7 +13,6 @@ using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using Rebus.Topics;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
@@ -25,6 +24,7 @@ using static PrivaVia.APM.APMGlobal;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.F2.NgDP.Sending;
 using PrivaVia.Product.F2.Common.Extensions;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

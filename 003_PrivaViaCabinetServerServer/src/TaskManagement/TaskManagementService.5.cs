@@ -21,10 +21,8 @@ using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 using log4net;
 using Macaroons;
-using Taskbar = PrivaVia.Product.F2.Common.Taskbar;
-using TaskbarHandler = PrivaVia.Cabinet.Server.Server.Security.TaskbarHandler;
-using DateTimeOffsetRange = PrivaVia.F2.Messages.DateTimeOffsetRange;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -22,7 +22,6 @@ using PrivaVia.Product.F2.Common.Variants;
 using CPort.Domain;
 using CuttingEdge.Conditions;
 using static PrivaVia.Cabinet.Server.Server.Extensions.ExtensionRecordService;
-using FieldsDefinition = CPort.Domain.ExtensionList.FieldsDefinition;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 	public partial class TaskManagementService {
@@ -121,7 +120,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 				TransactionalTaskExecution    = taskGuide.TransactionalTaskExecution,
 				NgDPMainDocumentType          = taskGuideInstance.DefaultNgDPMainDocument
 			};
-			var alertAndLogArgs = new AlertAndLogArgs(new TaskGuideScriptCallerInfo(task.ItemKey), args.SuppressAlerts);
+			var alertAndLogArgs = new AlertAndLogArgs(task.ItemKey, args.SuppressAlerts);
 			// Related actions run before the completion status changes, so their errors can decide
 			// below whether the task is completed at all.
 			var result = ExecuteRelatedActionsOnTaskDossier(taskGuideInstance, task.Id, null, null, !args.DisallowEditingCase, ExecuteOnActions.TaskComplete, guideArgs, alertAndLogArgs);
@@ -184,7 +183,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 				TransactionalTaskExecution    = taskGuide.TransactionalTaskExecution,
 				NgDPMainDocumentType          = taskGuideInstance.DefaultNgDPMainDocument
 			};
-			var alertAndLogArgs = new AlertAndLogArgs(new TaskGuideScriptCallerInfo(task.ItemKey), args.SuppressAlerts);
+			var alertAndLogArgs = new AlertAndLogArgs(task.ItemKey, args.SuppressAlerts);
 			var result = ExecuteRelatedActionsOnTaskDossier(taskGuideInstance, task.Id, null, null, !args.DisallowEditingCase, ExecuteOnActions.TaskUncomplete, guideArgs, alertAndLogArgs);
 
 			// Same rule as in CompleteTask: the task is reopened only on an error-free run or when
@@ -243,7 +242,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 			// non-null result to read.
 			if (result.Status == ExecuteTaskResult.StatusType.NewExecution) {
 				var guideArgs  = new GuideArgs { RubyScriptsExpectFieldValuesAsStrings = taskGuide.RubyScriptsExpectFieldValuesAsStrings, Version = taskGuide.EngineVersion, TransactionalTaskExecution = taskGuide.TransactionalTaskExecution, NgDPMainDocumentType = taskGuideInstance.DefaultNgDPMainDocument };
-				var alertAndLogArgs = new AlertAndLogArgs(new TaskGuideScriptCallerInfo(task.ItemKey), args.SuppressAlerts);
+				var alertAndLogArgs = new AlertAndLogArgs(task.ItemKey, args.SuppressAlerts);
 				result.RelatedItemActionsResult = ExecuteRelatedActionsOnTaskDossier(taskGuideInstance, task.Id, null, null, !args.DisallowEditingCase, ExecuteOnActions.FormCreation, guideArgs, alertAndLogArgs);
 			}
 			else result.RelatedItemActionsResult = ItemActionsResult.Empty(taskGuide.TransactionalTaskExecution);

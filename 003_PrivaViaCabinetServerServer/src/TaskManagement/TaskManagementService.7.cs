@@ -11,7 +11,6 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Utility;
 using log4net;
 using Ramone;
-using Task = PrivaVia.Product.F2.Common.TaskManagement.Task;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using PrivaVia.Cabinet.Server.Server.Case;
 using static PrivaVia.Product.F2.Common.Document;
@@ -65,7 +64,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             }
 
             // Alerts raised during the action are attributed to this task through its item key.
-            var alertAndLogArgs = new AlertAndLogArgs(new TaskGuideScriptCallerInfo(task.ItemKey), args.SuppressAlerts);
+            var alertAndLogArgs = new AlertAndLogArgs(task.ItemKey, args.SuppressAlerts);
 
             TaskActionResult taskActionResult = actionTask.DoAction(taskGuideInstance, taskGuide, action, alertAndLogArgs, TaskActionLogEntryHandler, this);
 

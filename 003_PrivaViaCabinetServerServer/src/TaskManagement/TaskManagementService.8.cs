@@ -20,7 +20,6 @@ using PrivaVia.Utility;
 using PrivaVia.DBAppSettings;
 using Castle.Core.Logging;
 using log4net;
-using Html = PrivaVia.HTML;
 using Microsoft.Extensions.DependencyInjection;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common;
@@ -30,6 +29,7 @@ using PrivaVia.Product.F2.Common.TaskManagement.Fields.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
 using Process = PrivaVia.Cabinet.Server.Server.TaskManagement.Process;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

@@ -20,6 +20,7 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Utility;
 using log4net;
 using Type=System.Type;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement

@@ -18,6 +18,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using TaskGuideFieldsService = PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields.TaskGuideFieldsService;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

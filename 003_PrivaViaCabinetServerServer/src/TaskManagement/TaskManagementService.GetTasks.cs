@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using PrivaVia.Cabinet.Server.Server.Extensions;
 using System;
 using System.Security;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
@@ -95,7 +96,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         NgDPMainDocumentType = taskGuideInstance.DefaultNgDPMainDocument
       };
 
-      var callerInfo = new TaskGuideScriptCallerInfo(task.ItemKey);
+      var callerInfo = task.ItemKey;
       var alertAndLogArgs = new AlertAndLogArgs(callerInfo, false);
       var actionResult = ExecuteRelatedActionsOnTaskDossier(taskGuideInstance, task.Id, null, null,
         args.AllowEditingCase, ExecuteOnActions.Save, guideArgs, alertAndLogArgs);
@@ -178,7 +179,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
       return SaveSetupInternal(arg, true);
     }
 
-    private PrivaVia.Product.F2.Common.TaskManagement.SetupDTO SaveSetupInternal(PrivaVia.Product.F2.Common.TaskManagement.SaveSetupArgs arg, bool checkCaseAccess, PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideInstance taskGuideInstance = null)
+    private PrivaVia.Product.F2.Common.TaskManagement.SetupDTO SaveSetupInternal(PrivaVia.Product.F2.Common.TaskManagement.SaveSetupArgs arg, bool checkCaseAccess, TaskGuideInstance taskGuideInstance = null)
     {
       var caseNodeId = arg.CaseNodeId;
 
@@ -385,7 +386,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
       }
       else if (action is ActionTaskAction actionTaskAction)
       {
-        result = actionTaskAction.DoAction(taskGuideInstance, taskGuide, task, new AlertAndLogArgs(new TaskGuideScriptCallerInfo(task?.ItemKey), false), this.TaskActionLogEntryHandler, this, args.RecordGuid, noRowNumberInLog);
+        result = actionTaskAction.DoAction(taskGuideInstance, taskGuide, task, new AlertAndLogArgs(task?.ItemKey, false), this.TaskActionLogEntryHandler, this, args.RecordGuid, noRowNumberInLog);
       }
       else
       {

@@ -34,8 +34,9 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScripts;
-using TaskFlowInformalCaseUtility = PrivaVia.Product.F2.Common.TaskManagement.TaskFlowInformalCaseUtility;
 using TaskGuideUtility = PrivaVia.Product.F2.Common.TaskManagement.TaskGuideUtility;
+using PrivaVia.Cabinet.Server.Server.Instance;
+using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 
 
 
@@ -336,7 +337,7 @@ public partial class TaskManagementService
                 itemAction.GenerateImportDefinitions().ToList()
             );
 
-            AlertAndLogArgs alertAndLogArgs = new AlertAndLogArgs(new TaskGuideScriptCallerInfo(taskGuideItem.ItemKey), false);
+            AlertAndLogArgs alertAndLogArgs = new AlertAndLogArgs(taskGuideItem.ItemKey, false);
 
             var results = ExecuteItemActions(
                 new List<ItemAction> { itemAction },

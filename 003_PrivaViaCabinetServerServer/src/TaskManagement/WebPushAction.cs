@@ -1,5 +1,6 @@
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
+    using PrivaVia.Cabinet.Server.Server.Instance;
     using PrivaVia.Cabinet.Server.Server.Extensions;
     using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
     using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
@@ -280,7 +281,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     true,
                     ExecuteOnActions.WebPushAction,
                     new GuideArgs(),
-                    new AlertAndLogArgs(new TaskGuideScriptCallerInfo(itemKey), suppressAlerts),
+                    new AlertAndLogArgs(itemKey, suppressAlerts),
                     Key);
 
                 if (relatedItemActionsResult.Errors.Any())
@@ -794,7 +795,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 var relatedTaskId = (isSharedActionDeclaration ? null : task?.Id);
                 var relatedActionId = isSharedActionDeclaration ? (long?)Id : null;
                 var alertAndLogArgs = new AlertAndLogArgs(
-                    new TaskGuideScriptCallerInfo(itemKey),
+                    itemKey,
                     suppressAlerts);
                 var guideArgs = new GuideArgs { Version = guide.EngineVersion, RubyScriptsExpectFieldValuesAsStrings = guide.RubyScriptsExpectFieldValuesAsStrings, TransactionalTaskExecution = guide.TransactionalTaskExecution, NgDPMainDocumentType = taskGuideInstance.DefaultNgDPMainDocument };
 

@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.Variants
                 Create(variant);
         }
 
-        public List<Variant> GetFromTaskGuideId(long taskGuideId, bool onlyGlobal)
+        public List<Variant> GetFromTaskGuideId(long taskGuideId, bool onlyGlobal = false)
         {
             // Only variants of global origin are read.
             var sql = "TaskGuide_Id = @taskGuideId AND Origin = @origin";

@@ -9,6 +9,7 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.WebTabs;
 using PrivaVia.Utility;
 using log4net;
+using PrivaVia.Product.F2.Common;
 
 namespace PrivaVia.Cabinet.Server.Server.WebTabs
 {

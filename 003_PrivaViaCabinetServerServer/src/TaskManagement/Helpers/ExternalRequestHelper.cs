@@ -17,6 +17,8 @@ using log4net;
 using Macaroons;
 using Ramone;
 using PrivaVia.Utility;
+using PrivaVia.Cabinet.Server.Server.Instance;
+using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers
 {

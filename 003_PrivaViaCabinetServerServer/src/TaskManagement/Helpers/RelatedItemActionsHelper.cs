@@ -25,6 +25,7 @@ using PrivaVia.Utility;
 using log4net;
 using System.Diagnostics;
 using static PrivaVia.F2.UIRules.Utility.DotDependencyCalculator;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 

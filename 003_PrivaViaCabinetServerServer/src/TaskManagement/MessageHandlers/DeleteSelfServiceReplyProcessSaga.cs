@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Asks the self-service site to remove the reply hearing identified by the command's reply
     /// key. The saga result carries no value.

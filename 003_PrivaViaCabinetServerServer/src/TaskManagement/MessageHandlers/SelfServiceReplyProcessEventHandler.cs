@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Turns the start and delete events for self-service replies into gateway commands that are
     /// sent on the bus. The sagas do the HTTP work, not this handler.

@@ -16,6 +16,7 @@ using Ramone;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Posts a message to the self-service web api to set up a reply.
     /// </summary>

@@ -10,7 +10,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Messages
     /// rolls back as one unit. CaseNodeId and TaskId are zero when the call did not start from a
     /// case or task, because they are not nullable.
     /// </summary>
-    [Transaction(Rebus.TransactionMode.Scope)]
+    [Transaction(Rebus.TransactionMode.Default)]
     public class HandleWebPushAsyncResponseCommand
     {
         /// <summary>

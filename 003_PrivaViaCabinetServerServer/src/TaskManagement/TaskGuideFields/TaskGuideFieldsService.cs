@@ -29,6 +29,7 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions
 using CuttingEdge.Conditions;
 using log4net;
 using FilteredPartyInfoDTO = PrivaVia.Product.F2.Common.Party.FilteredPartyInfoDTO;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
 {

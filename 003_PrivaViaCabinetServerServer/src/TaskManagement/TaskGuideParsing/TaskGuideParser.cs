@@ -27,10 +27,9 @@ using System.Xml.Serialization;
 using PrivaVia.Comparison;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing;
 using PrivaVia.Utility;
-using Type = PrivaVia.Product.F2.Common.TaskManagement.Fields.Type;
 using System.Security.Cryptography;
 using Utility = PrivaVia.Product.F2.Common.TaskManagement.Fields.Utility;
-using Expression = PrivaVia.Product.F2.Common.TaskManagement.Fields.Expression;
+using SHA1 = System.Security.Cryptography.SHA1;
 using PrivaVia.StringUtility;
 using System.Collections;
 

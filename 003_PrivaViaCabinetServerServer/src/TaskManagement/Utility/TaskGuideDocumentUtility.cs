@@ -20,33 +20,13 @@ using log4net.Core;
 using Newtonsoft.Json.Linq;
 using System.Collections;
 using PrivaVia.Product.F2.Common.CurrentUser;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.con;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.OOParameterMetdataModel.base1;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.OOParameterMetdataModel;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.con.request;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.con.response;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.OdataModel;
-using Extension = PrivaVia.Product.F2.Common.Extensions.Extension;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.con.request.task;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.con.request.parameterMeta;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.con.request.@base;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.con.response.task;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.con.response.attachment;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.con.response.@base;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.OOParameterMetdataModel.Info;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.Exceptions;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.OOException;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.TaskError;
 using System.Data;
 using DocumentFormat.OpenXml.Office.CoverPageProps;
-using PrivaVia.Product.F2.Common.OData.ClientControllerModel.@class.OOParameterMetdataModel.@struct;
 using PrivaVia.PdfSharp;
-using PrivaVia.Product.F2.Server.@interface;
-using PrivaVia.Product.F2.Server.@interface.Common;
 using PrivaVia.F2.SelfService.Interface;
 using PrivaVia.CMail;
 using PrivaVia.Product.F2.Common.Interfaces;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
 {

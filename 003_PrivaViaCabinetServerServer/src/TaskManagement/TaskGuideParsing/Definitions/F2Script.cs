@@ -9,6 +9,7 @@ using PrivaVia.F2.UIRules.TaskManagement;
 using PrivaVia.F2.UIRules.TaskManagement.F2Script;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
+using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Cabinet.Server.Scripting.F2Script;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using PrivaVia.Product.F2.Common.TaskManagement;

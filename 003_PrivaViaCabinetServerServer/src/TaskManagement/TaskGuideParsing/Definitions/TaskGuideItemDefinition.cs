@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using PrivaVia.F2.UIRules.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
-using Action = PrivaVia.Product.F2.Common.TaskManagement.Layout.Action;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions
 {
