@@ -53,8 +53,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
 			args.VarUtil.CheckTaskManagementDisplayVar(this.Visible,
 													   StandardVarNamer,
-													   allowReferenceTo: false,
-													   nullIfMissing: true,
+													   igonoreHiddenVariables: false,
+													   isWritableContext: true,
 													   "bool",
 													   "'" + this.Title + "'",
 													   args.DistinctNamedVars,
