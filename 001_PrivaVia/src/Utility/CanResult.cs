@@ -25,5 +25,9 @@ namespace PrivaVia.Utility
         {
             return new CanResult { Can = false, Message = message, Reason = reason == null ? null : new ErrorReason(reason) };
         }
+
+        public static implicit operator bool(CanResult result) => result.Can;
+
+        public static implicit operator CanResult(bool can) => new CanResult { Can = can };
     }
 }

@@ -97,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.FieldData
 
         public FieldData Get(long id)
         {
-            return this.Handler.Get(id);
+            return this.Handler.Get(id, false);
         }
 
         public List<FieldData> GetFromCorrelationId(string correlationId)

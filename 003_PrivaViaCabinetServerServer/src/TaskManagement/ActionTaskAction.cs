@@ -161,7 +161,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             bool show = !taskGuideScriptErrors.IssuingContextSuppressesAlerts && (taskGuideScriptErrors.CaseNodeId != caseNodeId || taskGuideScriptErrors.TaskGuideScriptAborted);
             logs.Add(new TaskActionLogEntry(
                 taskGuideInstanceId: taskGuideInstanceId,
-                itemKey: taskGuideScriptErrors.Caller.TaskItemKey,
+                itemKey: taskGuideScriptErrors.IssuingTaskItemKey,
                 when: when,
                 finalMessage: false,
                 logMessage: taskGuideScriptErrors.ErrorMessage(taskGuideScriptErrors.CaseNodeId != caseNodeId),

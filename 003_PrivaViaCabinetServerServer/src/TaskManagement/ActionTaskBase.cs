@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
       // Script source is only gathered when Ruby debugging is enabled for this case, since it
       // requires reloading each action's item actions.
-      if (TaskManagementAppSettings.RubyDebugEnabled(Caller: null, args.GuideInstance.CaseNodeId))
+      if (TaskManagementAppSettings.RubyDebugEnabled(f2CaseNumber: null, args.GuideInstance.CaseNodeId))
         foreach (var action in Actions)
           if (action is ActionTaskAction ata)
           {

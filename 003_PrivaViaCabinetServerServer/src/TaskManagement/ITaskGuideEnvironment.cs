@@ -25,7 +25,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// <summary>
         /// Case references within the given record scope.
         /// </summary>
-        BinaryStackHashSet<string> GetCaseReferences(string recordScope);
+        BinaryStackHashSet<string> GetCaseReferences(string recordScope = null);
 
         /// <summary>
         /// Identifiers actually used, as against all declared ones.

@@ -335,7 +335,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     {
       var itemActionValues = new List<ItemActionValue>();
 
-      if (this.KeywordAction != UpdateAction.Undefined)
+      if (this.KeywordAction != UpdateAction.None)
       {
         foreach (string kv in this.KeywordValues)
         {
@@ -343,29 +343,29 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         }
       }
 
-      if (this.DeadlineAction != UpdateTypeEnum.Undefined)
+      if (this.DeadlineAction != UpdateTypeEnum.None)
       {
         // A row is still added when the deadline value is null, and on read that row restores
         // null. Removing the row would make the two cases look the same.
         itemActionValues.Add(new ItemActionValue(ItemActionValueType.Deadline, this.DeadlineActionValue.HasValue ? this.DeadlineActionValue.Value.ToString() : null));
       }
 
-      if (this.StatusAction != UpdateAction.Undefined)
+      if (this.StatusAction != UpdateAction.None)
       {
         itemActionValues.Add(new ItemActionValue(ItemActionValueType.Status, this.StatusActionValue));
       }
 
-      if (this.NavigationAction != UpdateAction.Undefined)
+      if (this.NavigationAction != UpdateAction.None)
       {
         itemActionValues.Add(new ItemActionValue(ItemActionValueType.Navigation, this.NavigationActionValue));
       }
 
-      if (this.ProgressCodeAction != UpdateAction.Undefined)
+      if (this.ProgressCodeAction != UpdateAction.None)
       {
         itemActionValues.Add(new ItemActionValue(ItemActionValueType.ProgressCode, this.ProgressCodeActionValue));
       }
 
-      if (this.ResponsibleAction != UpdateAction.Undefined)
+      if (this.ResponsibleAction != UpdateAction.None)
       {
         itemActionValues.Add(new ItemActionValue(ItemActionValueType.ResponsiblePartyNo, this.ResponsiblePartyNoActionValue));
         // Both rows are always added together, even if one of them is null, so the read side can
@@ -373,21 +373,21 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         itemActionValues.Add(new ItemActionValue(ItemActionValueType.ResponsibleOrganizationNo, this.ResponsibleOrganizationNoActionValue));
       }
 
-      if (this.AccessAction != UpdateAction.Undefined)
+      if (this.AccessAction != UpdateAction.None)
       {
         // Access is stored by enum name. The reader matches only "All", "Unit" and "Involved", so
         // renaming those members changes how stored rows are read.
         itemActionValues.Add(new ItemActionValue(ItemActionValueType.Access, this.Access.ToString()));
       }
 
-      if (this.JournalizedAction != UpdateAction.Undefined)
+      if (this.JournalizedAction != UpdateAction.None)
       {
         // Written with bool.ToString ("True"/"False"), which bool.TryParse reads back without
         // regard to case.
         itemActionValues.Add(new ItemActionValue(ItemActionValueType.Journalized, this.Journalized.ToString()));
       }
 
-      if (this.SecurityGroupAction != UpdateAction.Undefined)
+      if (this.SecurityGroupAction != UpdateAction.None)
       {
         foreach (string sgv in this.SecurityGroupValues)
         {
@@ -395,7 +395,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         }
       }
 
-      if (this.ExtensionDataAction != UpdateAction.Undefined)
+      if (this.ExtensionDataAction != UpdateAction.None)
       {
         foreach (var edv in this.ExtensionDataValues)
         {
@@ -411,12 +411,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         }
       }
 
-      if (this.SendDossierAction != UpdateAction.Undefined)
+      if (this.SendDossierAction != UpdateAction.None)
       {
         itemActionValues.Add(new ItemActionValue(ItemActionValueType.SendDossier, this.SendDossier.ToString()));
       }
 
-      if (this.SendViaAction != UpdateAction.Undefined)
+      if (this.SendViaAction != UpdateAction.None)
       {
         // SendVia is stored as its integer value, not its name. Renumbering SendViaType therefore
         // changes the meaning of stored rows.
@@ -433,7 +433,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         if (this.SendViaOutputManagerChannel != null) itemActionValues.Add(new ItemActionValue(ItemActionValueType.OutputManagerChannel, ((int)this.SendViaOutputManagerChannel.Value).ToString()));
       }
 
-      if (this.CaseAction != UpdateAction.Undefined)
+      if (this.CaseAction != UpdateAction.None)
       {
         // Case rows are written only for non-null values. The relation is skipped when it is None,
         // because the reader treats a missing row and None the same way.
@@ -669,37 +669,37 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
       // From here on, whether a definition is emitted depends on the action flags from the
       // columns, not on whether rows exist. A set flag with no rows gives an empty list.
-      if (KeywordAction != UpdateAction.Undefined)
+      if (KeywordAction != UpdateAction.None)
         scriptActions.Add(new KeywordsDefinition { Action = KeywordAction, Keywords = this.KeywordValues.Select(k => new KeywordDefinition { Value = k }).ToList() });
 
-      if (this.ExtensionDataAction != UpdateAction.Undefined)
+      if (this.ExtensionDataAction != UpdateAction.None)
         scriptActions.Add(new ExtensionDataListDefinition { Action = this.ExtensionDataAction, ExtensionDataList = this.ExtensionDataValues.Select(edv => new ExtensionDataDefinition { Name = edv.Key, Value = edv.Value }).ToList() });
 
       // A deadline action with no value is dropped completely.
-      if (DeadlineAction != UpdateTypeEnum.Undefined && this.DeadlineActionValue.HasValue)
+      if (DeadlineAction != UpdateTypeEnum.None && this.DeadlineActionValue.HasValue)
         scriptActions.Add(new DeadlineDefinition { UpdateType = DeadlineAction, Value = this.DeadlineActionValue.Value });
 
       // Status, navigation and progress code pass only the value. The UpdateAction kind itself is
       // not carried into these definitions.
-      if (StatusAction != UpdateAction.Undefined)
+      if (StatusAction != UpdateAction.None)
         scriptActions.Add(new StatusDefinition { Value = this.StatusActionValue });
 
-      if (NavigationAction != UpdateAction.Undefined)
+      if (NavigationAction != UpdateAction.None)
         scriptActions.Add(new NavigationDefinition { ItemKey = this.NavigationActionValue });
 
-      if (ProgressCodeAction != UpdateAction.Undefined)
+      if (ProgressCodeAction != UpdateAction.None)
         scriptActions.Add(new ProgressCodeDefinition { Value = this.ProgressCodeActionValue });
 
-      if (ResponsibleAction != UpdateAction.Undefined)
+      if (ResponsibleAction != UpdateAction.None)
         scriptActions.Add(new ResponsibleScriptAction { PartyNoEncoding = this.ResponsiblePartyNoActionValue, OrganizationNoEncoding = this.ResponsibleOrganizationNoActionValue });
 
-      if (this.AccessAction != UpdateAction.Undefined)
+      if (this.AccessAction != UpdateAction.None)
         scriptActions.Add(new AccessDefinition { Access = this.Access });
 
-      if (this.JournalizedAction != UpdateAction.Undefined)
+      if (this.JournalizedAction != UpdateAction.None)
         scriptActions.Add(new JournalizedDefinition { Journalized = this.Journalized });
 
-      if (this.SecurityGroupAction != UpdateAction.Undefined)
+      if (this.SecurityGroupAction != UpdateAction.None)
         scriptActions.Add(new SecurityGroupsDefinition { Action = this.SecurityGroupAction, SecurityGroups = this.SecurityGroupValues.Select(sg => new SecurityGroupDefinition { Value = sg }).ToList() });
 
       // Emitted whenever at least one party row exists, with no action flag involved. The same
@@ -708,10 +708,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         scriptActions.Add(new CasePartiesActionDefinition { PartyTypes = this.PartiesValues.Select(t => new CasePartiesActionCopyDefinition { PartyType = t }).ToList() });
 
       // Only the flag matters here. The stored SendDossier boolean is not passed on.
-      if (this.SendDossierAction != UpdateAction.Undefined)
+      if (this.SendDossierAction != UpdateAction.None)
         scriptActions.Add(new SendDossierDefinition());
       
-      if (this.SendViaAction != UpdateAction.Undefined)
+      if (this.SendViaAction != UpdateAction.None)
       {
         PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions.SendViaRelatedItemActionDefintion @SendViaRelatedItemActionDefinition = new SendViaRelatedItemActionDefintion();
         // When SendVia is null or has no matching case, an empty definition is still added because
@@ -775,7 +775,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
       // always added (UpdateAction.Add), and the deadline always counts from now. The responsible
       // part depends only on the party number, so an organization number on its own is dropped.
       // The task guide script is only used when a task guide is set.
-      if (this.CaseAction != UpdateAction.Undefined)
+      if (this.CaseAction != UpdateAction.None)
         scriptActions.Add(new CaseDefinition
         {
           Title = this.CaseTitleActionValue,

@@ -1,5 +1,6 @@
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
+	using UIRVariable = PrivaVia.F2.UIRules.Utility.Variable;
 	using PrivaVia.Collections;
 	using PrivaVia.Comparison;
 	using PrivaVia.F2.UIRules.Utility;
@@ -28,8 +29,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 		/// Variables are compared by name alone, so two variables with the same name count as
 		/// duplicates whatever their types.
 		/// </summary>
-		private static Func<Variable, string> UIRVariableNameSelector => r => r.Name;
-		private static IEqualityComparer<Variable> UIRVariableNameComparer => EqualityComparers.FromValueSelector(UIRVariableNameSelector);
+		private static Func<UIRVariable, string> UIRVariableNameSelector => r => r.Name;
+		private static IEqualityComparer<UIRVariable> UIRVariableNameComparer => EqualityComparers.FromValueSelector(UIRVariableNameSelector);
 
 		/// <summary>
 		/// Main task guide file
@@ -282,11 +283,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 					recordType.DeclareProperties(properties);
 
 					// Because variables could end up causing cyclic backreferences (variable A belongs to variable B and variable B belongs to variable A) we have to delay the declaration of properties until recordtypes have been declared
-					HashSet<Variable> vars = new HashSet<Variable>(UIRVariableNameComparer);
+					HashSet<UIRVariable> vars = new HashSet<UIRVariable>(UIRVariableNameComparer);
 					foreach (MemberVariableDefinition varDef in recordTypeDef.Variables)
 					{
 						ExpressionType varType = identifierTypes.ParseTypeName(varDef.Type, $"variable '{varDef.Name}' in '{recordTypeDef.Name}'");
-						Variable var = new Variable(varDef.Name, varType, false);
+						UIRVariable var = new UIRVariable(varDef.Name, varType, false);
 						vars.Add(var);
 					}
 					if (env != null)
@@ -310,12 +311,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 		}
 		private void InitializeEnvironment(IIdentifierDeclarations identifierTypes) => InitializeEnvironment(AllInfoFields, identifierTypes, this);
 
-		private static IEnumerable<Variable> CreateVarsFromRecordExtensions(RecordDefinition record, IIdentifierDeclarations identifierTypes)
+		private static IEnumerable<UIRVariable> CreateVarsFromRecordExtensions(RecordDefinition record, IIdentifierDeclarations identifierTypes)
 		{
-			var helpItems = Enumerable.Empty<Variable>();
+			var helpItems = Enumerable.Empty<UIRVariable>();
 			// Each variant item becomes a bool variable. A null record or null item list
 			// contributes nothing.
-			IEnumerable<Variable> helpInfo = record?.VariantItems?.Select(v => new Variable(v.Name, ExpressionType.BoolType, false));
+			IEnumerable<UIRVariable> helpInfo = record?.VariantItems?.Select(v => new UIRVariable(v.Name, ExpressionType.BoolType, false));
 
 			var variantItems = helpItems.ConcatDefaultEmpty(helpInfo);
 
@@ -325,7 +326,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 				// If type could not be parsed assign unknown type
 				if (!identifierTypes.TryParseTypeName(v.Type, out var type))
 					type = ExpressionType.UnknownType;
-				return new Variable(v.Name, type, false);
+				return new UIRVariable(v.Name, type, false);
 			});
 
 			return variantItems.ConcatDefaultEmpty(namedVariables);
@@ -380,7 +381,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			// Only an identifier matched to a named guide variable becomes a variable. Fields,
 			// dynamic identifiers and unknown names are declared as properties.
 			if (variableDefinition != null)
-				identifierTypes.DeclareVariable(new Variable(identifier, identifierType, false));
+				identifierTypes.DeclareVariable(new UIRVariable(identifier, identifierType, false));
 			else
 				identifierTypes.DeclareProperty(new Property(identifier, identifierType));
 		}

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using PrivaVia.DBAppSettings;
 using PrivaVia.F2.Configuration;
 using PrivaVia.Utility;
+using PrivaVia.Product.F2.Common.TaskManagement;
 
 public static class TaskManagementAppSettings
 {

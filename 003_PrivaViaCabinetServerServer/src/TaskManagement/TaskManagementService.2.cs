@@ -136,7 +136,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         private TaskGuideVarDTO[] GetTaskGuideVarDTOs(TaskGuide guide)
         {
             List<PrivaVia.Cabinet.Server.Server.Variants.Variant> variants = this.VariantDataHandler.GetFromTaskGuideId(guide.Id);
-            List<global::domain.Variable> variables = this.VariableHandler.GetFromTaskGuideId(guide.Id);
+            List<Variable> variables = this.VariableHandler.GetFromTaskGuideId(guide.Id);
             // Variants are listed before variables; variants are always typed as boolean with
             // their condition as value and no title.
             TaskGuideVarDTO[] taskGuideVars =
@@ -183,7 +183,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public IReadOnlyList<VarDTO> GetVarDTOs(long taskGuideId)
         {
             List<PrivaVia.Cabinet.Server.Server.Variants.Variant> variants = this.VariantDataHandler.GetFromTaskGuideId(taskGuideId);
-            List<global::domain.Variable> variables = this.VariableHandler.GetFromTaskGuideId(taskGuideId);
+            List<Variable> variables = this.VariableHandler.GetFromTaskGuideId(taskGuideId);
             List<VarDTO> allVars = variants.Select(v => new VarDTO
             {
                 IsVariant = true,

@@ -92,7 +92,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 {
                     if (!taskGuideScriptResultDTO.Errors.IsNullOrEmpty())
                     {
-                        var itemKey = taskGuideScriptResultDTO.Caller.TaskItemKey;
+                        var itemKey = taskGuideScriptResultDTO.IssuingTaskItemKey;
                         // An alert is shown for errors from another case or from an aborted
                         // script, unless the issuing context suppresses alerts.
                         var showAlert = !taskGuideScriptResultDTO.IssuingContextSuppressesAlerts && (taskGuideScriptResultDTO.CaseNodeId != caseNodeId || taskGuideScriptResultDTO.TaskGuideScriptAborted);

@@ -58,7 +58,7 @@ public partial class TaskManagementService
         Queue<PendingTaskGuideScript> scriptsPending =
             new Queue<PendingTaskGuideScript>(args.ScriptArgs.Select(a =>
                 new PendingTaskGuideScript(a.CaseNodeId,
-                    a.Name, a.Caller, a.IssuingContextSuppressesAlerts)));
+                    a.Name, a.IssuingTaskItemKey, a.IssuingContextSuppressesAlerts)));
         // Each given script may produce at most MaxNumberOfExtraTaskGuideScriptRequests extra
         // scripts. Example: 3 scripts with a setting of 4 give a limit of 3 * 5 = 15 scripts in
         // total. A very large setting can overflow this int product.
@@ -81,7 +81,7 @@ public partial class TaskManagementService
                 // The dropped script is reported as a failed result rather than thrown, so the
                 // caller still receives the results of every script that did run.
                 scriptsRecursive.Add(
-                    new ExecuteTaskGuideScriptRecursiveResult(scriptPending.CaseNodeId, scriptPending.ScriptName, scriptPending.Caller,
+                    new ExecuteTaskGuideScriptRecursiveResult(scriptPending.CaseNodeId, scriptPending.ScriptName, scriptPending.IssuingTaskItemKey,
                         scriptPending.IssuingContextSuppressesAlerts,
                         new ExecuteTaskGuideScriptResult()
                         {
@@ -109,7 +109,7 @@ public partial class TaskManagementService
                     {
                         CaseNodeId = scriptPending.CaseNodeId,
                         Name = scriptPending.ScriptName,
-                        Caller = scriptPending.Caller,
+                        IssuingTaskItemKey = scriptPending.IssuingTaskItemKey,
                         IssuingContextSuppressesAlerts = scriptPending.IssuingContextSuppressesAlerts,
                         StartRebusTransaction = args.StartRebusTransaction
                     });
@@ -129,7 +129,7 @@ public partial class TaskManagementService
                 };
             }
             scriptsRecursive.Add(new ExecuteTaskGuideScriptRecursiveResult(scriptPending.CaseNodeId,
-                scriptPending.ScriptName, scriptPending.Caller, scriptPending.IssuingContextSuppressesAlerts,
+                scriptPending.ScriptName, scriptPending.IssuingTaskItemKey, scriptPending.IssuingContextSuppressesAlerts,
                 result));
             // implicitly invoked recursive scripts (commonly from 'raiseAlert')
             List<PendingTaskGuideScript> scriptsChild = result.GetPendingTaskGuideScripts();
@@ -138,7 +138,7 @@ public partial class TaskManagementService
             foreach (PendingTaskGuideScript scriptChild in scriptsChild)
             {
                 scriptsPending.Enqueue(new PendingTaskGuideScript(scriptChild.CaseNodeId,
-                    scriptChild.ScriptName, scriptChild.Caller, scriptChild.IssuingContextSuppressesAlerts));
+                    scriptChild.ScriptName, scriptChild.IssuingTaskItemKey, scriptChild.IssuingContextSuppressesAlerts));
             }
             // The counter moves only after a script has run, so it counts executed scripts, both
             // successful and failed.

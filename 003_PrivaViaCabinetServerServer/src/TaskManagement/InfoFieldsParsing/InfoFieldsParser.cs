@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing
 
         protected override void Parse()
         {
-            ParseAndReturnErrors(true, out _);
+            ParseAndReturnErrors(true, out var _);
         }
 
         public InfoFieldsDefinition ParseAndReturnErrors(bool throwOnException, out List<InfoFieldsValidator.Error> errors)
@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing
                     }
                     catch (ParserException e)
                     {
-                        this.logger.Error(e);
+                        logger.Error(e);
                         errors.Add(new InfoFieldsValidator.Error(e.Message, filepath));
                         // Rethrows only when both the constructor flag and the call argument ask
                         // for it; otherwise the file is skipped and its error kept.

@@ -18,6 +18,7 @@ using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.UIRulesExtensions;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing;
+using Variable = PrivaVia.F2.UIRules.Utility.Variable;
 public class InfoFieldsValidator
 {
     private static ILog Logger = LogManager.GetLogger(typeof(InfoFieldsValidator));
@@ -701,7 +702,7 @@ public class InfoFieldsValidator
                     var convertedExpression = ExpressionParser.ParseAndConvert(field.Writable.GetExpression(), TaskGuideExpressionConversion.TaskGuideExpressionConverterSettings, identifiers, Methods, Classes, ReferenceTypes);
                     // A writable expression must evaluate to bool. For example, a field name of
                     // type int would be rejected.
-                    if (convertedExpression.Info.Type.BaseType != ExpressionTypeEnum.Bool)
+                    if (convertedExpression.Info.Type.BaseType != ExpressionType.TypeId.Bool)
                     {
                         Errors.Add(new Error($"The Field '{field.Name}' has a writable expression that does not evaluate to a bool type (got {convertedExpression.Info.Type}).", field.FileName));
                         // A null parent is passed because only top-level fields are checked here.

@@ -204,7 +204,7 @@ public class TaskGuideParser : SelfActivatingFileWatchParser<string, TaskGuideDe
                         var formKeys = forms.GetKeys().ToList();
                         var moduleErrors = new List<CheckError>();
                         moduleManager = new ModulesParser(false).GetModuleDefinitions();
-                        moduleManager.Validate(allInfoFields, formKeys, moduleErrors);
+                        moduleManager.Validate(allInfoFields, formKeys, moduleErrors, false);
                         moduleErrors.DoForEach(error => Logger.Error(error.Message));
                     }
                     catch (ParserException e)

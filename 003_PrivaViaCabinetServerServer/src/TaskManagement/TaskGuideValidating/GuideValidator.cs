@@ -29,6 +29,7 @@ using PrivaVia.GraphAlgorithms;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
 {
+    using Variable = PrivaVia.F2.UIRules.Utility.Variable;
     public class GuideValidator : BaseValidator
     {
         private static ILog Logger = LogManager.GetLogger(typeof(GuideValidator));
@@ -50,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
         public GuideValidator(string taskGuideDir)
         {
             TaskGuideDir = taskGuideDir;
-            ExternalTextPath = System.IO.Path.Combine(TaskGuideDir, TaskManagementAppSettings.ExternalTextDir.AppSetting());
+            ExternalTextPath = System.IO.Path.Combine(TaskGuideDir, TaskManagementAppSettings.ExternalTextDir.Value);
 
             SearchTemplatesService = new SearchTemplatesService();
         }
@@ -189,7 +190,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
                 ValidationException validationException = new ValidationException("Validation error");
                 foreach (CheckError error in errors)
                 {
-                    validationException.Errors.Add(new Error(FormatedString.FromLocalized(error.Message)));
+                    validationException.Errors.Add(new ErrorHandling.Error(FormatedString.FromLocalized(error.Message)));
                 }
 
                 if (throwOnException)
@@ -609,7 +610,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
             }
 
             if (variable != null)
-                identifierTypes.DeclareVariable(new Variable(identifier, type));
+                identifierTypes.DeclareVariable(new Variable(identifier, type, false));
             else
                 identifierTypes.DeclareProperty(new Property(identifier, type));
 
@@ -866,7 +867,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
         {
             // The app setting switches off all naming rules at once, including the Value checks
             // for global variables.
-            if (!ValidationAppSettings.DisableIdentifierValidationAppSetting.AppSetting())
+            if (!ValidationAppSettings.DisableIdentifierValidationAppSetting.Value)
             {
                 env.Guide.Variants?.VariantItems?.DoForEach(v => ValidateIdentifier(v.Name, "The variant {0} does not have a valid name.", errors));
                 env.Guide.Types.Records.DoForEach(r => r?.VariantItems?.DoForEach(v => ValidateIdentifier(v.Name, "The variant {0} defined in the record " + r.Extends + " does not have a valid name.", errors)));

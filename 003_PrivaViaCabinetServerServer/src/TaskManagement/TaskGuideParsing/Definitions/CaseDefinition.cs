@@ -619,7 +619,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 						createdCasesInfo = new List<CreatedCaseDTO>();
 						var newCaseInfo = new CreatedCaseDTO {
 							CaseNodeId = newCaseNodeId,
-							Caller = environment.AlertAndLogArgs.Caller,
+							IssuingTaskItemKey = environment.AlertAndLogArgs.Caller,
 							IssuingContextSuppressesAlerts = environment.AlertAndLogArgs.SuppressAlerts,
 							PendingScripts = pendingCaseTaskGuideScripts.Select(ps => ps.ScriptName).ToList()
 						};

@@ -19,6 +19,7 @@ using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;
 using PrivaVia.Utility.Types;
 using PrivaVia.Values;
+using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions
 {

@@ -142,7 +142,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 {
                     var xpr = ExpressionParser.ParseAndConvert(FindDossierWhere, TaskGuideExpressionConversion.TaskGuideExpressionConverterSettings);
                     var reducer = new CheckIdentifierNamesForFindDossierWhereReducer(args.Errors, "FindDossierWhere expression in " + hereItIs, args.FieldAndVariableNames);
-                    ExpressionIterator.Reduce(xpr, reducer);
+                    xpr.Reduce(reducer);
                 }
                 catch (Exception ex)
                 {

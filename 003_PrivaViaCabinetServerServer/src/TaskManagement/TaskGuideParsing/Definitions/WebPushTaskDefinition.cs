@@ -74,7 +74,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             {
                 Sync,
                 Async,
-                AsyncPolling
+                AsyncPolling,
+                /// <summary>
+                /// A web push action that works on a dossier rather than on the task; its log
+                /// entries are web push action entries.
+                /// </summary>
+                DossierMode
             }
         }
         public override void Check(CheckArgs args)
