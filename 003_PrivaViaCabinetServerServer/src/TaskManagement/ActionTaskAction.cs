@@ -73,7 +73,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
           taskActionTitle: Title,
           extensionRowId: recordGuid,
           showRowNumber: !noRowNumberInLog,
-          logType: TaskGuideLogType.Log,
+          logType: TaskGuideLogType.Action,
           showInAlert: !alertAndLogArgs.SuppressAlerts))));
         ret = new ItemActionsResult
         {
@@ -109,7 +109,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         ActionTitle = Title,
         ExtensionRowId = recordGuid,
         ShowRowNumber = !noRowNumberInLog,
-        LogType = TaskGuideLogType.Log,
+        LogType = TaskGuideLogType.Action,
         TransactionalTaskExecution = guide.TransactionalTaskExecution
       };
 
@@ -132,7 +132,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
       result.ActionTitle = Title;
       result.ExtensionRowId = recordGuid;
       result.ShowRowNumber = !noRowNumberInLog;
-      result.LogType = TaskGuideLogType.Log;
+      result.LogType = TaskGuideLogType.Action;
       result.TransactionalTaskExecution = preResult.TransactionalTaskExecution;
 
       // No need to hold the reference to the preResult anymore, so it may be GC'd sooner
@@ -169,7 +169,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 taskActionTitle: Title,
                 extensionRowId: recordGuid,
                 showRowNumber: !noRowNumberInLog,
-                logType: TaskGuideLogType.Log,
+                logType: TaskGuideLogType.Action,
                 showInAlert: show));
           }
           else
@@ -186,7 +186,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                   taskActionTitle: Title,
                   extensionRowId: recordGuid,
                   showRowNumber: !noRowNumberInLog,
-                  logType: TaskGuideLogType.Log,
+                  logType: TaskGuideLogType.Action,
                   showInAlert: false);
               logs.Add(entry);
             }
@@ -217,7 +217,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             taskActionTitle: Title,
             extensionRowId: recordGuid,
             showRowNumber: !noRowNumberInLog,
-            logType: TaskGuideLogType.Log,
+            logType: TaskGuideLogType.Action,
             showInAlert: false)
         };
       }

@@ -83,7 +83,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			UpdateOneButtonUnfiredText = casePartyTaskDefinition.List?.UpdateOneButton?.UnfiredText;
 			UpdateOneButtonFiredText = casePartyTaskDefinition.List?.UpdateOneButton?.FiredText;
 			UpdateOneButtonValidations = (casePartyTaskDefinition.List?.UpdateOneButton?.Validations ?? new List<ValidationBaseDefinition>())
-				.Select(v => v.CreateStateValidation(StateValidationContextEnum.Button)).ToList();
+				.Select(v => v.CreateStateValidation(StateValidationContextEnum.ExecuteOneButton)).ToList();
 			UpdateOneButtonValidations.ForEach(a => a.RegisterExternals(this));
 			ReplaceParty = casePartyTaskDefinition.ReplaceParty;
 		}
@@ -104,7 +104,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			// The party type is resolved once per load and may be null when the type is inactive,
 			// undefined or ambiguous; the code below then compares against a null type id.
 			PartyTypeEnum = args.GetOrLookupPartyType(PartyType, GetPartyTypeEnum);
-			UpdateOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.Button).ToList();
+			UpdateOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteOneButton).ToList();
 		}
 
 		public override TaskDTO CreateDTO()
@@ -236,7 +236,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 								executeWarnings.AddRange(result.ExecuteWarnings);
 							// Stop at the first row that needs user input; later rows are handled
 							// on a following call that passes this row's id as ContinueAfter.
-							if (result.Status == ExecuteTaskResult.StatusType.NeedMoreInfo)
+							if (result.Status == ExecuteTaskResult.StatusType.RequireMoreInfo)
 							{
 								break;
 							}
@@ -268,7 +268,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 				if (result.Status == ExecuteTaskResult.StatusType.Ok && AssignedPartiesData.Any(apd => !apd.CasePartyDocId.HasValue || apd.ErrorMessage != null))
 					result.Status = ExecuteTaskResult.StatusType.Cancel;
 
-				if (result.Status != ExecuteTaskResult.StatusType.NeedMoreInfo)
+				if (result.Status != ExecuteTaskResult.StatusType.RequireMoreInfo)
 				{
 					result.AssignedParties = AssignedPartiesData.Select(p => CreateCasePartyDynamicListDataDTO(p, taskGuideInstance.CaseNodeId)).ToList();
 					result.PartyInfo = new PartyInfoService().GetFilteredPartyInfoForCase(taskGuide.FieldReferences.NodePartyTypes, taskGuide.FieldReferences.PartyProperties, taskGuide.FieldReferences.PartyTypes, args.CaseNodeId, taskGuide.FieldReferences.IncludeAllParties);
@@ -363,7 +363,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 					assignedPartyData.SetErrorMessageWithConstraints(errorMsg);
 					return new ExecuteCasePartyTaskResult
 					{
-						Status = ExecuteTaskResult.StatusType.NeedMoreInfo,
+						Status = ExecuteTaskResult.StatusType.RequireMoreInfo,
 						AdditionalInfo = errorMsg,
 						RequireMoreInfoForRecordGuid = recordId,
 						TaskGuideInstanceId = taskGuideInstance.Id,
@@ -385,7 +385,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 						assignedPartyData.SetErrorMessageWithConstraints(errorMsg);
 						return new ExecuteCasePartyTaskResult
 						{
-							Status = ExecuteTaskResult.StatusType.NeedMoreInfo,
+							Status = ExecuteTaskResult.StatusType.RequireMoreInfo,
 							AdditionalInfo = errorMsg,
 							RequireMoreInfoForRecordGuid = recordId,
 							TaskGuideInstanceId = taskGuideInstance.Id,
@@ -402,7 +402,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 					assignedPartyData.SetErrorMessageWithConstraints(errorMsg);
 					return new ExecuteCasePartyTaskResult
 					{
-						Status = ExecuteTaskResult.StatusType.NeedMoreInfo,
+						Status = ExecuteTaskResult.StatusType.RequireMoreInfo,
 						AdditionalInfo = errorMsg,
 						RequireMoreInfoForRecordGuid = recordId,
 						TaskGuideInstanceId = taskGuideInstance.Id,
@@ -428,7 +428,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 						Logger.DebugFormat("Execute CasePartyTask (ItemKey='{0}'), cannot get party details from CPR, reason: '{1}'", ItemKey, errorMsg ?? "<missing>");
 						return new ExecuteCasePartyTaskResult
 						{
-							Status = ExecuteTaskResult.StatusType.NeedMoreInfo,
+							Status = ExecuteTaskResult.StatusType.RequireMoreInfo,
 							AdditionalInfo = errorMsg,
 							RequireMoreInfoForRecordGuid = recordId,
 							TaskGuideInstanceId = taskGuideInstance.Id,

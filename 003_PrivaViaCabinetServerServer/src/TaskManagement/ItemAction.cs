@@ -761,7 +761,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
           scriptActions.Add(new ScriptScriptDefinition { Source = Script, IncludePartyDetails = ScriptIncludePartyDetails, Imports = this.GenerateRubyImportDefinitions(), IncludeIdentityReferences = ScriptIncludeIdentityReference });
         }
-        else if (this.Language == ScriptLanguageType.F2Script)
+        else if (this.Language == ScriptLanguageType.F2)
         {
           scriptActions.Add(new ScriptF2ScriptDefinition { Source = new F2ScriptSourceDefinition { Source = Script }, IncludePartyDetails = ScriptIncludePartyDetails, Imports = this.GenerateF2ImportDefinitions() });
         }

@@ -110,12 +110,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             // Without an assign button definition, assigning defaults to AssignAsData.
             AssignButtonAssignAs = def.AssignButton?.AssignAs ?? AssignAsEnum.AssignAsData;
             AssignedDossiersHeaderText = def.AssignedDossiersHeaderText?.Text;
-            AssignButtonValidations = (def.AssignButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.AssignButton)).ToList();
+            AssignButtonValidations = (def.AssignButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.AssignDossierButton)).ToList();
             AssignButtonValidations.ForEach(a => a.RegisterExternals(this));
 
             // Only matter task has the removeassignedbutton
             RemoveAssignedButtonText = def.RemoveAssignedButton?.Text;
-            RemoveAssignedButtonValidations = (def.RemoveAssignedButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.RemoveAssignedButton)).ToList();
+            RemoveAssignedButtonValidations = (def.RemoveAssignedButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.RemoveAssignedDossierButton)).ToList();
             RemoveAssignedButtonValidations.ForEach(a => a.RegisterExternals(this));
 
             // Only matter task has the executeonebutton
@@ -246,8 +246,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             Receivers = args.MailReceivers;
             ApprovalProcess = args.ApprovalProcess;
             ExecuteButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteButton).ToList();
-            AssignButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.AssignButton).ToList();
-            RemoveAssignedButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.RemoveAssignedButton).ToList();
+            AssignButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.AssignDossierButton).ToList();
+            RemoveAssignedButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.RemoveAssignedDossierButton).ToList();
             ExecuteOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteOneButton).ToList();
             Form form;
             // Form is set only when DocumentKey names a loaded form. A FormKey alone leaves it
@@ -410,7 +410,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 				result = ExecuteTaskForOneRecord(taskGuideInstance, matterData, activation, record, globalCalculationEnvironment, caseMergeData, taskGuideHandler, dossierService, transactionalTaskExecution);
 				// A single-record run that finished with Default status is reported as Success.
 				if (result?.Status == ExecuteTaskResult.StatusType.Default)
-					result.Status = ExecuteTaskResult.StatusType.Success;
+					result.Status = ExecuteTaskResult.StatusType.Ok;
 			}
 			else
 			{
@@ -425,7 +425,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 						warnings.AddRange(result.ExecuteWarnings);
 					// The first failing row throws and stops the loop. Rows handled before it are
 					// not rolled back here, and SaveDynamicData is skipped.
-					if (result.Status == ExecuteTaskResult.StatusType.Failure)
+					if (result.Status == ExecuteTaskResult.StatusType.Failed)
 					{
 						throw new ValidationException(result.AdditionalInfo);
 					}

@@ -216,20 +216,20 @@ public class SelfServiceTask : Task
 
         ExecuteButtonUnfiredText = selfServiceTaskDefinition.ExecuteButton?.UnfiredText;
         ExecuteButtonFiredText = selfServiceTaskDefinition.ExecuteButton?.FiredText;
-        ExecuteButtonValidations = (selfServiceTaskDefinition.ExecuteButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.Execute)).ToList();
+        ExecuteButtonValidations = (selfServiceTaskDefinition.ExecuteButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.ExecuteButton)).ToList();
         ExecuteButtonValidations.ForEach(a => a.RegisterExternals(this));
 
         DeleteButtonText = selfServiceTaskDefinition.DeleteButton?.Text;
-        DeleteButtonValidations = (selfServiceTaskDefinition.DeleteButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.Remove)).ToList();
+        DeleteButtonValidations = (selfServiceTaskDefinition.DeleteButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.DeleteSelfServiceButton)).ToList();
         DeleteButtonValidations.ForEach(a => a.RegisterExternals(this));
 
         ExecuteOneButtonUnfiredText = selfServiceTaskDefinition.List?.ExecuteOneButton?.UnfiredText;
         ExecuteOneButtonFiredText = selfServiceTaskDefinition.List?.ExecuteOneButton?.FiredText;
-        ExecuteOneButtonValidations = (selfServiceTaskDefinition.List?.ExecuteOneButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.ExecuteOne)).ToList();
+        ExecuteOneButtonValidations = (selfServiceTaskDefinition.List?.ExecuteOneButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.ExecuteOneButton)).ToList();
         ExecuteOneButtonValidations.ForEach(a => a.RegisterExternals(this));
 
         DeleteOneButtonText = selfServiceTaskDefinition.List?.DeleteOneButton?.Text;
-        DeleteOneButtonValidations = (selfServiceTaskDefinition.List?.DeleteOneButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.RemoveOne)).ToList();
+        DeleteOneButtonValidations = (selfServiceTaskDefinition.List?.DeleteOneButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.DeleteOneSelfServiceButton)).ToList();
         DeleteOneButtonValidations.ForEach(a => a.RegisterExternals(this));
 
         RandomKeyLength = selfServiceTaskDefinition.RandomKeyLength;
@@ -331,10 +331,10 @@ public class SelfServiceTask : Task
         Properties = args.SelfServiceProperties;
         Properties.ForEach(f => f.RegisterExternals(this));
 
-        ExecuteButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.Execute).ToList();
-        DeleteButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.Remove).ToList();
-        ExecuteOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteOne).ToList();
-        DeleteOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.RemoveOne).ToList();
+        ExecuteButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteButton).ToList();
+        DeleteButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.DeleteSelfServiceButton).ToList();
+        ExecuteOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteOneButton).ToList();
+        DeleteOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.DeleteOneSelfServiceButton).ToList();
     }
 
     public override TaskDTO CreateDTO()
@@ -469,7 +469,7 @@ public class SelfServiceTask : Task
         {
             taskResult = new ExecuteSelfServiceTaskResult()
             {
-                Status = ExecuteTaskResult.StatusType.Success,
+                Status = ExecuteTaskResult.StatusType.Ok,
                 SelfServiceData = new List<SelfServiceDynamicListDataDTO>(),
                 TaskGuideInstanceId = taskGuideInstance.Id,
                 ItemKey = ItemKey,
@@ -499,8 +499,8 @@ public class SelfServiceTask : Task
                 var selfServiceData = SelfServiceData.FirstOrDefault(md => md.ExtensionRowId == selfServiceTaskArgs.RecordGuid);
 
                 taskResult = ExecuteTaskForOneRecord(taskGuideInstance, selfServiceData, caseNumber, builtinUrlFieldName, saveVariables, record, caseMergeData, lazyVarCalculationEnvironment, lazyIdentifierDeclarations);
-                if ((taskResult?.Status ?? ExecuteTaskResult.StatusType.Invalid) == ExecuteTaskResult.StatusType.Success)
-                    taskResult.Status = ExecuteTaskResult.StatusType.OnlyPartialSucceeded;
+                if ((taskResult?.Status ?? ExecuteTaskResult.StatusType.Invalid) == ExecuteTaskResult.StatusType.Ok)
+                    taskResult.Status = ExecuteTaskResult.StatusType.PartialOk;
             }
             else
             {
@@ -537,7 +537,7 @@ public class SelfServiceTask : Task
             if (taskResult == null)
                 taskResult = new ExecuteSelfServiceTaskResult()
                 {
-                    Status = ExecuteTaskResult.StatusType.Success,
+                    Status = ExecuteTaskResult.StatusType.Ok,
                     TaskGuideInstanceId = taskGuideInstance.Id,
                     ItemKey = ItemKey,
                     TransactionalTaskExecution = true
@@ -686,7 +686,7 @@ public class SelfServiceTask : Task
 
         return new ExecuteSelfServiceTaskResult
         {
-            Status = ExecuteTaskResult.StatusType.Success,
+            Status = ExecuteTaskResult.StatusType.Ok,
             TaskGuideInstanceId = taskGuideInstance.Id,
             ItemKey = ItemKey,
             TransactionalTaskExecution = true,

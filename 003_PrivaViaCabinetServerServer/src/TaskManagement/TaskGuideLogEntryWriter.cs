@@ -6,6 +6,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
+using PrivaVia.Cabinet.Server.Server.Instance;
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
     /// <summary>

@@ -30,7 +30,7 @@ public static class TaskManagementAppSettings
 		name: "EmbeddedDocumentFormats",
 		defaultValue: new[]{".pdf", ".jpg", ".jpeg", ".gif", ".bmp", ".png", ".docx", ".docm", ".dotx", ".dotm", ".doc", ".dot", ".ppt", ".pptx", ".pptm", ".pps", ".ppsx", ".ppsm", ".potx"},
 		description: "List of filename extensions for documents that should be embedded in the F2 self-service web-theme when shown in reply processes",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer,
+		group: DBAppSettingGroupEnum.TaskManagement,
 		privileges: DBAppSettingPrivileges.SuperUser,
 		flags: DBAppSettingFlagEnum.Empty
 		);
@@ -45,7 +45,7 @@ public static class TaskManagementAppSettings
 		dTransformer: (s =>  new HashSet<string>(s)),
 		defaultValue: new[] {".docx", ".docm", ".dotx", ".dotm", ".doc", ".dot", ".ppt", ".pptx", ".pptm", ".pps", ".ppsx", ".ppsm", ".potx", ".html", ".txt"},
 		description: "List of filename extensions for documents that should be displayed as PDF documents in the F2 self-service reply processes",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer,
+		group: DBAppSettingGroupEnum.TaskManagement,
 		privileges: DBAppSettingPrivileges.SuperUser
 		);
 
@@ -85,14 +85,14 @@ public static class TaskManagementAppSettings
 		name: "SelfServiceReplyKeyRandomSizeWithLogin",
 		defaultValue: 3,
 		description: "Determines the size of the random string that makes up part of the reply key used in the self service reply link. Used for self service reply links that require login.",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer,
+		group: DBAppSettingGroupEnum.TaskManagement,
 		privileges: DBAppSettingPrivileges.SuperUser
 		);
 	public static readonly DBAppSetting<int> SelfServiceReplyKeyRandomSizeWithNoLogin = new(
 		name: "SelfServiceReplyKeyRandomSizeWithNoLogin",
 		defaultValue: 12,
 		description: "Determines the size of the random string that makes up part of the reply key used in the self service reply link. Used for self service reply links that require no login.",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer,
+		group: DBAppSettingGroupEnum.TaskManagement,
 		privileges: DBAppSettingPrivileges.SuperUser
 		);
 
@@ -104,7 +104,7 @@ public static class TaskManagementAppSettings
 		name: "SelfServiceBaseUrl",
 		description: "F2 Self-service base URL for preparing replies via it's web API (with or without trailing slash).",
 		privileges: DBAppSettingPrivileges.SuperUser,
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer
+		group: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	/// <summary>
@@ -114,7 +114,7 @@ public static class TaskManagementAppSettings
 		name: "SelfServiceAuthorizationSecret",
 		description: "Authorization secret for preparing replies in F2 Self-service via it's web API.",
 		privileges: DBAppSettingPrivileges.SuperUser,
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer
+		group: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	public static readonly AppSetting<bool> RubyDebugAllowed = new("RubyDebugAllowed");
@@ -131,7 +131,7 @@ public static class TaskManagementAppSettings
 			"Note that the parts of the script that are not executed are not checked.\n" +
 			"In case of errors the Ruby script execution will fail.\n" +
 			"It is recommended to activate this setting in test systems.",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer
+		group: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	/// <summary>
@@ -143,7 +143,7 @@ public static class TaskManagementAppSettings
 		defaultValue: true,
 		description: "Determines if the dossier field 'process step' can be altered from the dossier manually. If false, process step can only be set from the task management module (e.g. from Ruby scripts)",
 		privileges: DBAppSettingPrivileges.SelfConfigureable,
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer,
+		group: DBAppSettingGroupEnum.TaskManagement,
 		flags: DBAppSettingFlagEnum.DefaultClientVisible
 	);
 
@@ -151,7 +151,7 @@ public static class TaskManagementAppSettings
 		name: "SwitchTaskOnComplete",
 		defaultValue: false,
 		description: "This setting decides if completing/uncompleting a task in a case-guide switches the active tab to that task",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer,
+		group: DBAppSettingGroupEnum.TaskManagement,
 		privileges: DBAppSettingPrivileges.SuperUser,
 		flags: DBAppSettingFlagEnum.DefaultClientVisible
 	);
@@ -165,7 +165,7 @@ public static class TaskManagementAppSettings
 		defaultValue: 5,
 		description: "When a task guide script is executed it may create new cases with task guides and task guide scripts to be executed. To safeguard against infinite recursion and thereby filling up the database there is a limit on the number of task guide scripts to run recursively.\n" +
 		"This setting defines the maximum number of extra task guide script requests allowed by running a single script.",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer
+		group: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	/// <summary>
@@ -176,14 +176,14 @@ public static class TaskManagementAppSettings
 		name: "WebPushPollInterval",
 		defaultValue: 30.0, // 30 seconds
 		description: "The interval in seconds, of which web push actions with mode 'AsyncPolling' should poll the external service for an answer.",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer
+		group: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	public static readonly DBAppSetting<bool> UseSendDossierV8 = new(
 		name: "UseSendDossierV8",
 		defaultValue: true,
 		description: "Activates use of faster dossier sending which respect user's send-format settings.",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer
+		group: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	/// <summary>
@@ -195,14 +195,14 @@ public static class TaskManagementAppSettings
 		defaultValue: TimeSpan.FromSeconds(15), // 15 seconds
 		description: "Retry delay when updating case values from async webpush actions. Used to delay pending updates when someone is actively editing the case.",
 		privileges: DBAppSettingPrivileges.System,
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer
+		group: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	public static readonly DBAppSetting<int> MaxNumberOfSearchTemplateRows = new(
 		name: "MaxNumberOfSearchTemplateRows",
 		defaultValue: 100,
 		description: "Max number of result rows in search template lists used in task guides",
-		group: DBAppSettingGroupEnum.TaskManagementCabinetServer
+		group: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	public static readonly AppSetting<bool> UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility = new(name: "TaskManagement.UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility");

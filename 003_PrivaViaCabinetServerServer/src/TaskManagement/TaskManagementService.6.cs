@@ -151,7 +151,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 
 			if (result.Errors?.Any() == true) {
 				TaskGuideLogEntryWriter.WriteMany(result.Errors.SelectMany(error => error.Messages), false,
-					new TaskGuideLogEntryWriterArgs(TaskGuideLogType.CompleteTask, args.SuppressAlerts)
+					new TaskGuideLogEntryWriterArgs(TaskGuideLogType.Complete, args.SuppressAlerts)
 						.FromTaskGuideInstanceId(taskGuideInstance.Id)
 						.WithTask(task.ItemKey));
 			}
@@ -200,7 +200,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 
 			if (result.Errors?.Any() == true) {
 				TaskGuideLogEntryWriter.WriteMany(result.Errors.SelectMany(error => error.Messages), false,
-					new TaskGuideLogEntryWriterArgs(TaskGuideLogType.UnCompleteTask, args.SuppressAlerts)
+					new TaskGuideLogEntryWriterArgs(TaskGuideLogType.UnComplete, args.SuppressAlerts)
 						.FromTaskGuideInstanceId(taskGuideInstance.Id)
 						.WithTask(task.ItemKey));
 			}
@@ -254,7 +254,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 
 			if (result.RelatedItemActionsResult.Errors?.Any() == true) {
 				TaskGuideLogEntryWriter.WriteMany(result.RelatedItemActionsResult.Errors.SelectMany(error => error.Messages), false,
-					new TaskGuideLogEntryWriterArgs(TaskGuideLogType.ExecuteTask, args.SuppressAlerts)
+					new TaskGuideLogEntryWriterArgs(TaskGuideLogType.Execute, args.SuppressAlerts)
 						.FromTaskGuideInstanceId(taskGuideInstance.Id)
 						.WithTask(task.ItemKey));
 			}

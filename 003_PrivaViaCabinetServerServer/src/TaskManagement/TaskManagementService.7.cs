@@ -20,6 +20,7 @@ using PrivaVia.F2.ExternalAutoCompleter;
 using PrivaVia.Cabinet.Server.Log;
 using Newtonsoft.Json.Linq;
 using PrivaVia.Database;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {

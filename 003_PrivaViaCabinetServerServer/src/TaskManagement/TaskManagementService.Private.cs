@@ -37,6 +37,7 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScripts;
 using TaskGuideUtility = PrivaVia.Product.F2.Common.TaskManagement.TaskGuideUtility;
 using PrivaVia.Cabinet.Server.Server.Instance;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
+using PrivaVia.Database;
 
 
 

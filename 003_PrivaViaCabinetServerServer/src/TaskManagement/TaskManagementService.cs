@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 		/// One logger per declaring type, shared by all instances.
 		/// </summary>
 		protected static readonly ILog Logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-		private static LocalizeFormatDelegate _ = Localizer.L;
+		private static LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
 		/// <summary>
 		/// The handler properties below are created on first use and then reused for this service

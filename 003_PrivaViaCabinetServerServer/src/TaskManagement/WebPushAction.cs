@@ -289,7 +289,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     TaskGuideLogEntryWriter.WriteMany(
                     relatedItemActionsResult.Errors.SelectMany(error => error.Messages),
                     false,
-                    new TaskGuideLogEntryWriterArgs(TaskGuideLogType.TaskWebPush, suppressAlerts)
+                    new TaskGuideLogEntryWriterArgs(TaskGuideLogType.Webpush, suppressAlerts)
                     .FromTaskGuideInstanceId(taskGuideInstance.Id)
                     .WithTask(itemKey)
                     .WithAction(Id));
@@ -297,7 +297,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
                 var testActionInfoLogs = SaveAndRetreiveResultLogs(taskGuideInstance.Id, itemKey, logEntryHandler, new[]
                 {
-                    new TaskActionLogEntry(taskGuideInstance.Id, itemKey, DateTime.Now, true, message, CurrentUserInfo, Title, recordGuid, !noRowNumberInLog, TaskGuideLogType.TaskWebPush, false)
+                    new TaskActionLogEntry(taskGuideInstance.Id, itemKey, DateTime.Now, true, message, CurrentUserInfo, Title, recordGuid, !noRowNumberInLog, TaskGuideLogType.Webpush, false)
                 }, guide);
 
                 var testAlertLogs = logEntryHandler.GetAllAlertLogsForTaskGuide(taskGuideInstance.Id)
@@ -317,7 +317,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     ActionTitle = Title,
                     ExtensionRowId = recordGuid,
                     ShowRowNumber = !noRowNumberInLog,
-                    LogType = TaskGuideLogType.TaskWebPush,
+                    LogType = TaskGuideLogType.Webpush,
                     TransactionalTaskExecution = guide.TransactionalTaskExecution,
                     DirtyTasks = new DirtyTasksResult(taskGuideInstance.CaseNodeId, relatedItemActionsResult.DirtyTasks)
                 };
@@ -510,7 +510,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             var actionInfoLogs = SaveAndRetreiveResultLogs(taskGuideInstanceId, itemKey, logEntryHandler, logEntries.Append(
                 new TaskActionLogEntry(taskGuideInstanceId, itemKey, DateTime.Now, false,
-                errorMessage, CurrentUserInfo, Title, recordGuid, !noRowNumberInLog, Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.TaskWebPush, !suppressAlerts)
+                errorMessage, CurrentUserInfo, Title, recordGuid, !noRowNumberInLog, Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.Webpush, !suppressAlerts)
             ), guide);
 
             var alertLogs = logEntryHandler.GetAllAlertLogsForTaskGuide(taskGuideInstanceId)
@@ -532,7 +532,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 ActionTitle = Title,
                 ExtensionRowId = recordGuid,
                 ShowRowNumber = !noRowNumberInLog,
-                LogType = Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.TaskWebPush,
+                LogType = Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.Webpush,
                 TransactionalTaskExecution = guide.TransactionalTaskExecution
             };
         }
@@ -629,7 +629,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         Title,
                         recordGuid,
                         !noRowNumberInLog,
-                        Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.TaskWebPush,
+                        Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.Webpush,
                         !logEntry.Success && !suppressAlerts));
                 }
 
@@ -647,7 +647,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         Title,
                         recordGuid,
                         !noRowNumberInLog,
-                        Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.TaskWebPush,
+                        Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.Webpush,
                         !success && !suppressAlerts
                         ));
 
@@ -816,7 +816,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     TaskGuideLogEntryWriter.WriteMany(
                     relatedItemActionsResult.Errors.SelectMany(error => error.Messages),
                     false,
-                    new TaskGuideLogEntryWriterArgs(Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.TaskWebPush, suppressAlerts)
+                    new TaskGuideLogEntryWriterArgs(Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.Webpush, suppressAlerts)
                     .FromTaskGuideInstanceId(taskGuideInstance.Id)
                     .WithTask(itemKey)
                     .WithAction(Id));
@@ -849,7 +849,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 ActionTitle = Title,
                 ExtensionRowId = recordGuid,
                 ShowRowNumber = !noRowNumberInLog,
-                LogType = Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.TaskWebPush,
+                LogType = Mode == WebPushTaskDefinition.Action.WebPushMode.DossierMode ? TaskGuideLogType.WebPushAction : TaskGuideLogType.Webpush,
                 TransactionalTaskExecution = guide.TransactionalTaskExecution,
                 DirtyTasks = new DirtyTasksResult(caseNodeId, relatedItemActionsResult.DirtyTasks)
             };

@@ -56,7 +56,12 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
         {
             Ok,
             RequireMoreInfo,
-            PartialOk
+            PartialOk,
+            Cancel,
+            Failed,
+            Invalid,
+            NewExecution,
+            Default
         }
     }
 }

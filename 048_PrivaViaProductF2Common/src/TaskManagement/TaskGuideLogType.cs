@@ -8,6 +8,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
         /// <summary>
         /// Kinds of task guide log entries.
         /// </summary>
-        Action, Complete, UnComplete, Execute, Save, Webpush, AsyncWebpush, DeleteReplyKey
+        Action, Complete, UnComplete, Execute, Save, Webpush, AsyncWebpush, DeleteReplyKey,
+        WebPushAction, Error, SpecialTransition, BusinessProcess
     }
 }

@@ -20,7 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
                             LayoutVersionEnum.Newest,
                             "This setting determines which layout version newly instantiated task guides should have, if this is specificed in the guide definition.",
                             DBAppSettingPrivileges.Administrators | DBAppSettingPrivileges.SystemUsers,
-                            DBAppSettingGroupEnum.TaskGuides);
+                            DBAppSettingGroupEnum.TaskManagement);
 
         /// <summary>
         /// An AppSetting (tbl_AppSettings) for determining whether to throw a missing localization exception during task guide parsing if a text is missing a localization.
@@ -32,7 +32,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
             false,
             "This setting determines if the task guide should fail parsing, if a text will be localized, but no localization exists.",
             DBAppSettingPrivileges.Administrators | DBAppSettingPrivileges.SystemUsers,
-            DBAppSettingGroupEnum.TaskGuides);
+            DBAppSettingGroupEnum.TaskManagement);
 
         /// <summary>
         /// An AppSetting (tbl_AppSettings) for determining whether to use transactional task execution (Execute/ExecuteAction/Complete).
@@ -46,7 +46,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
             "Value 'false' corresponds to original behavior to commit as many changes as possible.\r\n"+
             "Value 'true' corresponds to new feature where the operation is committed in case of no errors, or otherwise the entire operation is rolled back and nothing is committed.",
             DBAppSettingPrivileges.Administrators | DBAppSettingPrivileges.SystemUsers,
-            DBAppSettingGroupEnum.TaskGuides);
+            DBAppSettingGroupEnum.TaskManagement);
 
         /// <summary>
         /// An AppSetting (tbl_AppSettings) for determining which text renderering engine is used to render texts in task guides.
@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
             "Value 'BasicText' means plain text is shown.\r\n" +
             "Value 'MarkDown' means text is rendered as markdown." ,
              DBAppSettingPrivileges.Administrators | DBAppSettingPrivileges.SystemUsers,
-             DBAppSettingGroupEnum.TaskGuides);
+             DBAppSettingGroupEnum.TaskManagement);
     }
 
     /// <summary>
@@ -81,7 +81,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
                             "This option should only be used in case of incompatibility with older task guides." + Environment.NewLine +
                             "If validation is disabled errors may first be encountered during the usage of the task guides, rather than during parsing.",
                             35,
-                            DBAppSettingGroupEnum.TaskGuides);
+                            DBAppSettingGroupEnum.TaskManagement);
 
         /// <summary>
         /// An AppSetting (tbl_AppSettings) for determining set culture for the method 'WeekOfYear'
@@ -94,6 +94,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
                             "da-DK",
                             "Determines the culture used in Task Guides for the method 'WeekOfYear()'. This is independet of the language of the user",
                             35,
-                            DBAppSettingGroupEnum.TaskGuides);
+                            DBAppSettingGroupEnum.TaskManagement);
     }
 }

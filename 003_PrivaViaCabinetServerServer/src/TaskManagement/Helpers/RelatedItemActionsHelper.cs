@@ -110,22 +110,22 @@ public class RelatedItemActionsHelper
         bool hasOtherExecuteOnsThanNoneAndWebPushAction = false;
         // FormCreation is accepted only when the definition supports execute. Save is accepted
         // only when the task has an editable layout.
-        bool hasInvalidExecuteOnForFormCreation = !supportsExecute && ExecuteOnActions.Contains(Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions.ExecuteOnActions.FormCreation);
-        bool hasInvalidExecuteOnForSave = !hasEditableLayout && ExecuteOnActions.Contains(Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions.ExecuteOnActions.Save);
+        bool hasInvalidExecuteOnForFormCreation = !supportsExecute && ExecuteOnActions.Contains(Cabinet.Server.Server.TaskManagement.ExecuteOnActions.FormCreation);
+        bool hasInvalidExecuteOnForSave = !hasEditableLayout && ExecuteOnActions.Contains(Cabinet.Server.Server.TaskManagement.ExecuteOnActions.Save);
 
         switch (definition)
         {
             case ActionTaskWebPushDefinition:
             case WebPushTaskDefinition.Action:
                 // web push task item actions may not have an ExecuteOn. Should default to WebPushActions
-                hasOtherExecuteOnsThanNoneAndWebPushAction = ExecuteOnActions.Any(eon => eon != Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions.ExecuteOnActions.None && eon != Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions.ExecuteOnActions.WebPushAction);
+                hasOtherExecuteOnsThanNoneAndWebPushAction = ExecuteOnActions.Any(eon => eon != Cabinet.Server.Server.TaskManagement.ExecuteOnActions.None && eon != Cabinet.Server.Server.TaskManagement.ExecuteOnActions.WebPushAction);
                 // Web push definitions are exempt from the FormCreation rule. Only the
                 // None/WebPushAction rule applies to them.
                 hasInvalidExecuteOnForFormCreation = false;
                 break;
             case TaskDefinition:
                 // ExecuteOn always needs to be specified
-                hasNoneExecuteOn = ExecuteOnActions.Contains(Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions.ExecuteOnActions.None);
+                hasNoneExecuteOn = ExecuteOnActions.Contains(Cabinet.Server.Server.TaskManagement.ExecuteOnActions.None);
                 break;
             default:
                 throw new NotImplementedException($"Unimplemented check of ExecuteOn for type {definition.GetType()}");

@@ -27,6 +27,7 @@ using PrivaVia.F2.SelfService.Interface;
 using PrivaVia.CMail;
 using PrivaVia.Product.F2.Common.Interfaces;
 using PrivaVia.Cabinet.Server.Server.Instance;
+using PrivaVia.Castle;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
 {

@@ -15,7 +15,7 @@ public static class ActionLogUtility
     private static LocalizeFormatDelegate @_ =
         new LocalizeFormatDelegate(FileLocalizer.Default.Localize);
 
-    public static string TaskGuideLogTypeToString(TaskGuideLogType logType)
+    public static string TaskGuideLogTypeToString(this TaskGuideLogType logType)
     {
         switch (logType)
         {

@@ -51,23 +51,23 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 			{
 				// NoExtraNotifications wins over every other flag, even if they are set too.
 				if (SubscribedToActions.NoExtraNotifications != null)
-					return SubscribedToApprovalProcessActions.None;
+					return SubscribedToApprovalProcessActions.NoExtraNotifications;
 
-				var actions = SubscribedToApprovalProcessActions.None;
+				var actions = SubscribedToApprovalProcessActions.NoExtraNotifications;
 
 				// This plain assignment starts the flag set. The later checks OR further flags
 				// into it.
 				if (SubscribedToActions.WhenCommentIsAdded != null)
-					actions = SubscribedToApprovalProcessActions.OnComment;
+					actions = SubscribedToApprovalProcessActions.WhenStepChangesFromStepWithComment;
 
 				if (SubscribedToActions.WhenFinallyApproved != null)
-					actions |= SubscribedToApprovalProcessActions.OnApproved;
+					actions |= SubscribedToApprovalProcessActions.WhenFinallyApproved;
 
 				if (SubscribedToActions.WhenRevisitingAfterReturning != null)
-					actions |= SubscribedToApprovalProcessActions.OnReturned;
+					actions |= SubscribedToApprovalProcessActions.WhenRevisitingAfterReturning;
 
 				if (SubscribedToActions.WhenStepChanges != null)
-					actions |= SubscribedToApprovalProcessActions.OnStepChange;
+					actions |= SubscribedToApprovalProcessActions.WhenStepChanges;
 
 
 				return actions;
@@ -79,13 +79,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 					switch (SubscribedToAction)
 					{
 						case TaskGuideSubscribedToApprovalProcessActionsEnum.Never:
-							return SubscribedToApprovalProcessActions.None;
+							return SubscribedToApprovalProcessActions.NoExtraNotifications;
 
 						case TaskGuideSubscribedToApprovalProcessActionsEnum.WhenReturning:
-							return SubscribedToApprovalProcessActions.OnReturned;
+							return SubscribedToApprovalProcessActions.WhenRevisitingAfterReturning;
 
 						case TaskGuideSubscribedToApprovalProcessActionsEnum.Always:
-							return SubscribedToApprovalProcessActions.OnStepChange;
+							return SubscribedToApprovalProcessActions.WhenStepChanges;
 
 						default:
 							throw new NotImplementedException();

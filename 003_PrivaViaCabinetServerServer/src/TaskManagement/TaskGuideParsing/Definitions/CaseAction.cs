@@ -228,7 +228,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         /// relying on the language.
         /// </summary>
         [XmlIgnore]
-        public ScriptLanguageType ScriptLanguage => F2Script != null ? ScriptLanguageType.CSharp : Script != null ? ScriptLanguageType.JScript : ScriptLanguageType.CSharp;
+        public ScriptLanguageType ScriptLanguage => F2Script != null ? ScriptLanguageType.F2 : Script != null ? ScriptLanguageType.Ruby : ScriptLanguageType.F2;
 
         [XmlIgnore]
         public bool ScriptIncludePartyDetails => F2Script?.IncludePartyDetails ?? Script?.IncludePartyDetails ?? false;

@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
       
         public override TaskGuideLogType GetLogType()
         {
-            return TaskGuideLogType.ExecuteTask;
+            return TaskGuideLogType.Execute;
         }
 
         public override ICheckTransactionalComplete DoAction(long? taskId, string itemKey, ExecuteStepResult stepResult, ITaskExecutor executor)
@@ -39,7 +39,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
     {
         public override TaskGuideLogType GetLogType()
         {
-            return TaskGuideLogType.CompleteTask;
+            return TaskGuideLogType.Complete;
         }
 
         public override ICheckTransactionalComplete DoAction(long? taskId, string itemKey, ExecuteStepResult stepResult, ITaskExecutor executor)
@@ -53,7 +53,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         
         public override TaskGuideLogType GetLogType()
         {
-            return TaskGuideLogType.UnCompleteTask;
+            return TaskGuideLogType.UnComplete;
         }
 
         public override ICheckTransactionalComplete DoAction(long? taskId, string itemKey, ExecuteStepResult stepResult, ITaskExecutor executor)
@@ -69,7 +69,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
         public override TaskGuideLogType GetLogType()
         {
-            return TaskGuideLogType.ExecuteAction;
+            return TaskGuideLogType.Action;
         }
 
         public override ICheckTransactionalComplete DoAction(long? taskId, string itemKey, ExecuteStepResult stepResult, ITaskExecutor executor)
@@ -82,7 +82,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
     {
         public override TaskGuideLogType GetLogType()
         {
-            return TaskGuideLogType.DeleteReplyLink;
+            return TaskGuideLogType.DeleteReplyKey;
         }
 
         public override ICheckTransactionalComplete DoAction(long? taskId, string itemKey, ExecuteStepResult stepResult, ITaskExecutor executor)

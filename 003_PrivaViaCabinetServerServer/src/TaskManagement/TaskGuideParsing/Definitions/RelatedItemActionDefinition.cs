@@ -76,8 +76,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         [XmlIgnore()]
         public ScriptType ScriptLanguage
         {
-            // With neither script present the language still reads as F2Script.
-            get { return F2Script != null ? ScriptType.F2Script : Script != null ? ScriptType.Javascript : ScriptType.F2Script; }
+            // With neither script present the language still reads as F2.
+            get { return F2Script != null ? ScriptType.F2 : Script != null ? ScriptType.Ruby : ScriptType.F2; }
         }
 
 

@@ -56,9 +56,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             get
             {
                 if (!string.IsNullOrEmpty(F2ScriptSource))
-                    return ScriptLanguageType.F2Script;
+                    return ScriptLanguageType.F2;
                 else if (!string.IsNullOrEmpty(SourceFilename) || !string.IsNullOrEmpty(Source))
-                    return ScriptLanguageType.Javascript;
+                    return ScriptLanguageType.Ruby;
 
                 // Null means no source at all, so the script has nothing to run.
                 return null;

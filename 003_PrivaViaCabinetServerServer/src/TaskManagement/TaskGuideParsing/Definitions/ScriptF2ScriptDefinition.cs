@@ -54,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 dossierEnvironment.RubySource = SourceCode;
                 // Marked as a server script so the environment does not treat the source as Ruby,
                 // although it uses the same source field.
-                dossierEnvironment.Language = ScriptLanguageType.Server;
+                dossierEnvironment.Language = ScriptLanguageType.F2;
                 dossierEnvironment.RubyIncludePartyDetails = IncludePartyDetails;
                 // Identity references are never included for this script type.
                 dossierEnvironment.RubyIncludeIdentityReferences = false;
@@ -66,7 +66,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 if (caseEnvironment != null)
                 {
                     caseEnvironment.RubySource = SourceCode;
-                    caseEnvironment.Language = ScriptLanguageType.Server;
+                    caseEnvironment.Language = ScriptLanguageType.F2;
                     caseEnvironment.RubyIncludePartyDetails = IncludePartyDetails;
                     caseEnvironment.RubyIncludeIdentityReferences = false;
                     caseEnvironment.Imports = Imports;
