@@ -376,7 +376,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 						 (RegisterPartyMissingAction == RegisterPartyMissingActionEnum.RegisterMissingPartyAndGetCpr && searchStatus == PartyBaseTask.SearchStatusEnum.NotFound))
 				{
 					errorMsg = null;
-					bool readFromCpr = DetailsAction == DetailsActionEnum.GetPartyDetailsFromCPR;
+					bool readFromCpr = DetailsAction == DetailsActionEnum.GetFromCPR;
 					party = CreatePartyInRegistry(fields, readFromCpr, ref errorMsg, caseNodeId);
 
 					if (party == null)
@@ -413,7 +413,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			}
 			else
 			{
-				if (DetailsAction == DetailsActionEnum.GetPartyDetailsFromCPR)
+				if (DetailsAction == DetailsActionEnum.GetFromCPR)
 				{
 					string errorMsg = null;
 					var warnings = new List<string>();

@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public Dictionary<Guid, TaskDynamicListData> LoadDynamicListData<T>(long taskguideInstanceId, string itemKey) where T : TaskDynamicListData
         {
             var result = GetObjectsInHierarchy(taskguideInstanceId, "ItemKey = @itemKey",
-                new Dictionary<string, object>() { { "itemKey", itemKey } }, derivativeType: typeof(T));
+                new Dictionary<string, object>() { { "itemKey", itemKey } }, type: typeof(T));
             // Non-list data (null ExtensionRowId) is keyed as Guid.Empty. Two rows with the same
             // row id, or two null ones, make ToDictionary throw.
             var dict = result.ToDictionary(dd => dd.ExtensionRowId ?? Guid.Empty);

@@ -55,7 +55,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public TextRenderingEngine TextRenderingEngine { get; set; }
         public bool TransactionalTaskExecution { get; set; }
         public bool AddWritableToReadOnly { get; set; }
-        public AutoNavigateEnum AutoNavigate { get; set; } = AutoNavigateEnum.Disabled;
+        public AutoNavigateEnum AutoNavigate { get; set; } = AutoNavigateEnum.None;
 
         /// <summary>
         /// Built from DisplayVariants on first read and cached. Changing DisplayVariants later

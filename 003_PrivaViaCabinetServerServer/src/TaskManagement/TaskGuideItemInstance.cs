@@ -53,7 +53,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 Ignored = false,
                 NoteId = null,
                 NotePassKey = null,
-                ForceVisibility = ForceVisibility.Unchanged,
+                ForceVisibility = ForceVisibility.Default,
                 IsComplete = false
             };
 
@@ -80,12 +80,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// </summary>
         public void ToggleForceVisibilityHide()
         {
-            ForceVisibility = ForceVisibility == ForceVisibility.Hide ? ForceVisibility.Unchanged : ForceVisibility.Hide;
+            ForceVisibility = ForceVisibility == ForceVisibility.Hide ? ForceVisibility.Default : ForceVisibility.Hide;
         }
 
         public void ToggleForceVisibilityShow()
         {
-            ForceVisibility = ForceVisibility == ForceVisibility.Show ? ForceVisibility.Unchanged : ForceVisibility.Show;
+            ForceVisibility = ForceVisibility == ForceVisibility.Show ? ForceVisibility.Default : ForceVisibility.Show;
         }
         
         public void CompleteTask()

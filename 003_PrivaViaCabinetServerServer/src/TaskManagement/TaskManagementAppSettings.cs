@@ -205,7 +205,7 @@ public static class TaskManagementAppSettings
 		group: DBAppSettingGroupEnum.TaskManagement
 	);
 
-	public static readonly AppSetting<bool> UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility = new(name: "TaskManagement.UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility");
+	public static readonly AppSetting<bool> UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility = new("TaskManagement.UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility");
 
-	public static readonly AppSetting<bool> UseProgressCodeExternalIdAsDefault = new(name: "UseProgressCodeExternalIdAsDefault");
+	public static readonly AppSetting<bool> UseProgressCodeExternalIdAsDefault = new("UseProgressCodeExternalIdAsDefault");
 }

@@ -176,7 +176,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
             // The extractor exists only when Ruby debugging is enabled for this case node;
             // otherwise null is passed on and no layout XML is parsed for action references.
-            Func<string, List<RubyDebugActionReference>> actionReferenceExtractor = TaskManagementAppSettings.RubyDebugEnabled(nodeId: nodeId)
+            Func<string, List<RubyDebugActionReference>> actionReferenceExtractor = TaskManagementAppSettings.RubyDebugEnabled(null, nodeId)
                 ? xml => GetReferencedLayoutActions(xml, layoutActions, infoFields)
                 : (Func<string, List<RubyDebugActionReference>>)null;
 

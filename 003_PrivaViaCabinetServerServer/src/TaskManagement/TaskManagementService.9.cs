@@ -149,7 +149,7 @@ where TaskGuideTaskItem_Id in
         #endregion
 
         #region Checked query execution
-        public F2Case CheckCaseAccess(long? caseNodeId, PrivaVia.Cabinet.Server.Server.Case.CaseService.AccessTypeEnum access, bool useLock)
+        public F2Case CheckCaseAccess(long? caseNodeId, PrivaVia.Cabinet.Server.Server.Case.CaseService.AccessTypeEnum access, bool useLock = false)
         {
             // A missing case id is denied outright and never reaches the case service.
             if(!caseNodeId.HasValue)

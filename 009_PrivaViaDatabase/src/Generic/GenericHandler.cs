@@ -558,7 +558,7 @@ namespace PrivaVia.Database.Generic
 			return obj;
 		}
 
-		public T Get<U>(U id, bool useLock, int? version = null)
+		public T Get<U>(U id, bool useLock = false, int? version = null)
 		{
 			var obj = ReadById(id, useLock, version);
 			if (obj == null)
@@ -566,7 +566,7 @@ namespace PrivaVia.Database.Generic
 			return obj;
 		}
 
-		public T GetNullable<U>(U id, bool useLock, int? version = null)
+		public T GetNullable<U>(U id, bool useLock = false, int? version = null)
 		{
 			return ReadById(id, useLock, version);
 		}

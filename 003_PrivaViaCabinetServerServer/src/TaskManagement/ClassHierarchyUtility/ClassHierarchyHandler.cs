@@ -92,14 +92,14 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ClassHierarchyUtility
         /// runs. The Create result is unboxed to long, so it must return a boxed long; any other
         /// type throws InvalidCastException.
         /// </summary>
-        public object Save(B derived, object completeSaveArgs)
+        public object Save(B derived, object completeSaveArgs = null)
         {
             long id = (long)InvokeMethod<object>(Types[derived.GetType()], "Create", new[] { derived }, new[] {derived.GetType()});
             derived.CompleteSave(completeSaveArgs);
             return id;
         }
 
-        public void Update(B derived, object completeSaveArgs)
+        public void Update(B derived, object completeSaveArgs = null)
         {
             InvokeMethod<object>(Types[derived.GetType()], "Update", new[] { derived }, new[] { derived.GetType() });
             derived.CompleteSave(completeSaveArgs);
@@ -111,12 +111,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ClassHierarchyUtility
             derived.CompleteDelete();
         }
 
-        protected List<B> GetObjectsInHierarchy(long foreignKey, object completeLoadArgs, Type type)
+        protected List<B> GetObjectsInHierarchy(long foreignKey, object completeLoadArgs, Type type = null)
         {
             return GetObjectsInHierarchy(foreignKey, null, null, completeLoadArgs, type);
         }
 
-        protected List<B> GetObjectsInHierarchyMultiple(string extraWhere, Dictionary<string, object> extraParams, object completeLoadArgs, Type type)
+        protected List<B> GetObjectsInHierarchyMultiple(string extraWhere, Dictionary<string, object> extraParams, object completeLoadArgs, Type type = null)
         {
             var resultList = GetObjectsInHierarchyHelperMultiple(ForeignKey, extraWhere, extraParams, type);
             return CompleteLoadOfDerivedObjects(resultList, completeLoadArgs);
@@ -126,8 +126,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ClassHierarchyUtility
             long foreignKey,
             string extraWhere,
             Dictionary<string, object> extraParams,
-            object completeLoadArgs,
-            Type type)
+            object completeLoadArgs = null,
+            Type type = null)
         {
             var resultList = GetObjectsInHierarchyHelper(ForeignKey, foreignKey, extraWhere, extraParams, type);
             return CompleteLoadOfDerivedObjects(resultList, completeLoadArgs);
@@ -150,8 +150,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ClassHierarchyUtility
             long foreignKey,
             string extraWhere,
             Dictionary<string, object> extraParams,
-            object completeLoadArgs,
-            Type type)
+            object completeLoadArgs = null,
+            Type type = null)
         {
             var resultList = GetObjectsInHierarchyHelper(ForeignKey, foreignKey, extraWhere, extraParams, type);
             if (resultList.Count() == 1)
@@ -180,7 +180,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ClassHierarchyUtility
         /// Looks up by the primary key column. Like GetObjectInHierarchy, it yields null unless
         /// exactly one object matches.
         /// </summary>
-        public B Get(long id, object completeLoadArgs, Type type)
+        public B Get(long id, object completeLoadArgs = null, Type type = null)
         {
             var resultList = GetObjectsInHierarchyHelper(PrimaryKey, id, null, null, type);
             if (resultList.Count() == 1)
