@@ -261,14 +261,14 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         /// </summary>
         public void Check(CheckArgs args, string taskTitle, string hereItIs)
         {
-            ProgressCode?.Check(args, taskTitle, hereItIs);
-            Status?.Check(args, taskTitle, hereItIs);
-            Deadline?.Check(args, taskTitle, hereItIs);
-            Keywords?.Check(args, taskTitle, hereItIs);
+            ProgressCode?.Check(args, taskTitle, hereItIs, false);
+            Status?.Check(args, taskTitle, hereItIs, false);
+            Deadline?.Check(args, taskTitle, hereItIs, false);
+            Keywords?.Check(args, taskTitle, hereItIs, false);
             Responsible?.Check(args, $"Responsible in {hereItIs}", false, true);
             Script?.Check(args, taskTitle, hereItIs);
-            F2Script?.Check(args, taskTitle, hereItIs);
-            TaskGuideScript?.Check(args, taskTitle, hereItIs);
+            F2Script?.Check(args, taskTitle, hereItIs, false);
+            TaskGuideScript?.Check(args, taskTitle, hereItIs, false);
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ public class DataSourceDefinition
         }
 
         // mustExist is false, so RecordType may end up null even after a list type was found.
-        var recordType = args.FieldDefinitions.GetRecordTypeFromListType(listType, mustExist: false);
+        var recordType = args.FieldDefinitions.GetRecordTypeFromListType(listType, throwOnMissingType: false);
         
         this.ListType   = listType;
         // ListType and RecordType are only assigned once the checks above pass, so an early return
@@ -105,14 +105,14 @@ public class DataSourceDefinition
         }
 
         var field    = args.FieldDefinitions.FieldLookup[value];
-        var listType = args.FieldDefinitions.GetListTypeFromListFieldName(value, mustExist: false);
+        var listType = args.FieldDefinitions.GetListTypeFromListFieldName(value, throwOnMissingType: false);
 
         // Reports the error but carries on, so ListType and RecordType are both set to null in
         // that case.
         if (listType == null)
             args.Errors.Add(new CheckError($"DataSource value '{this.Value}' with type '{field.Type}' is not a list field."));
 
-        var recordType = listType != null ? args.FieldDefinitions.GetRecordTypeFromListType(listType, mustExist: false) : null;
+        var recordType = listType != null ? args.FieldDefinitions.GetRecordTypeFromListType(listType, throwOnMissingType: false) : null;
 
         this.ListType   = listType!;
         this.RecordType = recordType!;
@@ -125,11 +125,11 @@ public class DataSourceDefinition
         if (this.Value      != null
          && env.AllInfoFields?.FieldLookup?.ContainsKey(this.Value) == true)
         {
-            var listType = env.AllInfoFields.GetListTypeFromListFieldName(this.Value, mustExist: false);
+            var listType = env.AllInfoFields.GetListTypeFromListFieldName(this.Value, throwOnMissingType: false);
 
             if (listType != null)
             {
-                var recordType = listType != null ? env.AllInfoFields.GetRecordTypeFromListType(listType, mustExist: false) : null;
+                var recordType = listType != null ? env.AllInfoFields.GetRecordTypeFromListType(listType, throwOnMissingType: false) : null;
 
                 // When the field exists but has no list or record type, the else branch is skipped
                 // and an empty set is returned.
@@ -153,11 +153,11 @@ public class DataSourceDefinition
         if (this.Value      != null
          && env.AllInfoFields?.FieldLookup?.ContainsKey(this.Value) == true)
         {
-            var listType = env.AllInfoFields.GetListTypeFromListFieldName(this.Value, mustExist: false);
+            var listType = env.AllInfoFields.GetListTypeFromListFieldName(this.Value, throwOnMissingType: false);
 
             if (listType != null)
             {
-                var recordType = listType != null ? env.AllInfoFields.GetRecordTypeFromListType(listType, mustExist: false) : null;
+                var recordType = listType != null ? env.AllInfoFields.GetRecordTypeFromListType(listType, throwOnMissingType: false) : null;
 
                 if (recordType != null)
                     return recordType.Variables.Select(v => v.Name).ToHashSet();

@@ -150,9 +150,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             return expectedType is EnumerationTypeDefinition
                 ? new ExpressionType(ExpressionType.TypeId.EnumerationType)
                 : expectedType is RecordTypeDefinition
-                    ? new ExpressionType(ExpressionType.TypeId.RecordType)
+                    ? new ExpressionType(ExpressionType.TypeId.Record)
                     : expectedType is ListTypeDefinition
-                        ? new ExpressionType(ExpressionType.TypeId.ListType)
+                        ? new ExpressionType(ExpressionType.TypeId.List)
                         : null;
         }
 

@@ -19,22 +19,20 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
     {
         /// <summary>
         /// Base types for which Expr is checked; any other type is reported as invalid. Because
-        /// UnknownType is in the list, a Type that the builtin lookup does not recognise still goes
+        /// Unknown is in the list, a Type that the builtin lookup does not recognise still goes
         /// on to the expression check.
         /// </summary>
         [XmlIgnore]
         private static readonly ExpressionType.TypeId[] validTypes = new[]
             {
-                ExpressionType.TypeId.UnknownType,
-                ExpressionType.TypeId.Object,
-                ExpressionType.TypeId.BoolType,
-                ExpressionType.TypeId.StringType,
-                ExpressionType.TypeId.ByteArrayType,
-                ExpressionType.TypeId.SetType,
+                ExpressionType.TypeId.Unknown,
+                ExpressionType.TypeId.Bool,
+                ExpressionType.TypeId.String,
+                ExpressionType.TypeId.Set,
                 ExpressionType.TypeId.EnumerationType,
-                ExpressionType.TypeId.IntType,
-                ExpressionType.TypeId.DateTimeType,
-                ExpressionType.TypeId.CurrencyType
+                ExpressionType.TypeId.Integer,
+                ExpressionType.TypeId.Date,
+                ExpressionType.TypeId.Decimal
             };
 
         [XmlAttribute("PropertyName")]
@@ -66,7 +64,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             // builtin lookup, so it is recast as SetType here.
             if (type == ExpressionType.UnknownType && args.FieldDefinitions.GetSetType(Type) != null)
             {
-                type = new ExpressionType(ExpressionType.TypeId.SetType);
+                type = new ExpressionType(ExpressionType.TypeId.Set);
             }
             // An enumeration type is accepted even when its base type is not in validTypes.
             var enumeration = args.FieldDefinitions.GetEnumerationType(Type);
