@@ -842,14 +842,15 @@ public class SelfServiceTask : Task
                 CaseNodeId = caseNodeId, Title = _("Self-service shadow dossier")
             });
 
-            foreach (var documentResult in TaskGuideDocumentUtility.CreateDocumentsAndAddToDossier(recordGuid, taskGuideInstance, lazyPromotedCalculationEnvironment, shadowDossier.NodeId, this.Documents, out var documentSetResults))
+            List<Hashtable> documentSetResults;
+            foreach (var documentResult in TaskGuideDocumentUtility.CreateDocumentsAndAddToDossier(recordGuid, taskGuideInstance, lazyPromotedCalculationEnvironment, shadowDossier.NodeId, this.Documents, out documentSetResults))
             {
                 documentSets.Add(new SelfServiceReplyProcessStartedEvent.DocumentSet
                 {
                     Title = documentResult.title,
-                    Name = documentResult.documentResultSet.Name,
-                    ListLength = documentResult.documentResultSet.ListLength,
-                    Documents = documentResult.documentResultSet.Documents.Select(d => new SelfServiceReplyProcessStartedEvent.Document {Title = d.Title, NodeId = d.NodeId, ShowPDF = d.ShowPDF, ListIndex = d.ListIndex}).ToList()
+                    Name = documentResult.DocumentResult.Name,
+                    ListLength = documentResult.DocumentResult.ListLength,
+                    Documents = documentResult.DocumentResult.Documents.Select(d => new SelfServiceReplyProcessStartedEvent.Document {Title = d.Title, NodeId = d.NodeId, ShowPDF = d.ShowPDF, ListIndex = d.ListIndex}).ToList()
                 });
             }
 

@@ -87,7 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var groupDeclarations = GroupDeclarationHandler.GetGroupsForTaskGuide(taskGuideId);
             var values = GroupInstanceHandler.GetFromTaskGuideInstance(taskGuideInstanceId);
             return groupDeclarations
-                .GroupBy(gd => new ec<string,string>(gd.ExclusiveKey, gd.ExclusiveTitle))
+                .GroupBy(gd => (Key: gd.ExclusiveKey, Title: gd.ExclusiveTitle))
                 .Select(gd => gd.Key.Title == null
                     ? gd.Select(g => new Group(g, values.TryGetValue(g.Key, out var instance) ? instance.Active : g.DefaultActive))
                     : BuildExclusiveGroup(gd.Key.Title, gd.ToList(), values))
