@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public List<FormDocument> GetFromFormId(long formId)
         {
             // Ordered by Id so documents come back in creation order.
-            return this.Handler.Read("Form_Id = @param1", new Dictionary<string, object> { { "@param1", formId } }, orderBy: "Id asc");
+            return this.Handler.Read("Form_Id = @param1", new Dictionary<string, object> { { "@param1", formId } }, 0, orderBy: "Id asc");
         }
     }
 }

@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             // Ordered by Id so groups keep their declaration order.
             var result =
-                this.Handler.Read("TaskGuide_Id = @guideId", new { guideId }, orderBy: "Id");
+                this.Handler.Read("TaskGuide_Id = @guideId", new { guideId }, 0, orderBy: "Id");
 
             return result;
         }

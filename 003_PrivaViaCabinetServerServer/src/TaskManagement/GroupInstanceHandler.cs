@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         public IReadOnlyDictionary<string, GroupInstance> GetFromTaskGuideInstance(long taskGuideInstanceId)
         {
-            var result = this.Handler.Read("TaskGuideInstance_Id = @taskGuideInstanceId", new { taskGuideInstanceId }, orderBy: "Id");
+            var result = this.Handler.Read("TaskGuideInstance_Id = @taskGuideInstanceId", new { taskGuideInstanceId }, 0, orderBy: "Id");
             // Keys must be unique per guide instance; a duplicate key makes ToDictionary throw.
             return result.ToDictionary(groupInstance => groupInstance.Key);
         }

@@ -29,7 +29,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             // Ordered by Id so references come back in insertion order.
             var result =
-                this.Handler.Read("TaskGuide_Id = @guideId", new { guideId }, orderBy: "Id");
+                this.Handler.Read("TaskGuide_Id = @guideId", new { guideId }, 0, orderBy: "Id");
 
             return result;
         }

@@ -847,7 +847,7 @@ public class SelfServiceTask : Task
             {
                 documentSets.Add(new SelfServiceReplyProcessStartedEvent.DocumentSet
                 {
-                    Title = documentResult.title,
+                    Title = documentResult.Title,
                     Name = documentResult.DocumentResult.Name,
                     ListLength = documentResult.DocumentResult.ListLength,
                     Documents = documentResult.DocumentResult.Documents.Select(d => new SelfServiceReplyProcessStartedEvent.Document {Title = d.Title, NodeId = d.NodeId, ShowPDF = d.ShowPDF, ListIndex = d.ListIndex}).ToList()

@@ -213,7 +213,7 @@ where
         public List<TaskActionLogEntry> FindAndRemoveLogAlerts(long logId)
         {
             List<TaskActionLogEntry> result = null;
-            var foundLogs = Handler.Read("Id = @logId or ParentId = @logId", new { logId }, forUpdate: true);
+            var foundLogs = Handler.Read("Id = @logId or ParentId = @logId", new { logId }, 0, null, useLock: true);
 
             if (foundLogs != null)
             {

@@ -95,7 +95,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public IEnumerable<T> Get<T>(long taskguideInstanceId,string itemKey) where T : TaskDynamicListData
         {
             return GetObjectsInHierarchy(taskguideInstanceId, "ItemKey = @itemKey",
-                new Dictionary<string, object>() { { "itemKey", itemKey } }, derivativeType: typeof(T)).Cast<T>();
+                new Dictionary<string, object>() { { "itemKey", itemKey } }, type: typeof(T)).Cast<T>();
         }
         
         public IEnumerable<TaskDynamicListData> Get(long taskguideInstanceId, Guid extensionRowId)

@@ -41,7 +41,7 @@ public class VarNamer
     }
 
     public string GetVarNameFromString(string varString,
-        Func<string, bool> varStringIsNamedVar)
+        Func<string, bool> varStringIsNamedVar = null)
     {
         // Null is rejected here; callers must supply a default value first.
         if (varString == null)
