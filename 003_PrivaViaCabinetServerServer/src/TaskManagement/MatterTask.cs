@@ -466,7 +466,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
             // StringSplitOptions.None keeps empty segments. For example, "A//B" gives three names,
             // the middle one empty.
-            var caseFolderPathArray = caseFolderPath.Split('/', StringSplitOptions.None);
+            var caseFolderPathArray = caseFolderPath.Split(new[] { '/' }, StringSplitOptions.None);
 
             var folderTreeHandler = new FolderTreeHandler();
 

@@ -1045,7 +1045,7 @@ public class SelfServiceTask : Task
         return propertyValue;
     }
 
-    private SelfServiceReplyProcessStartedEvent.Property TransformRecordVariable(Variable recordVariable, IReadOnlyDictionary<string, object> record)
+    private SelfServiceReplyProcessStartedEvent.Property TransformRecordVariable(PrivaVia.F2.UIRules.Utility.Variable recordVariable, IReadOnlyDictionary<string, object> record)
     {
         object scalarValue = record[recordVariable.Name];
         if (scalarValue == null)

@@ -92,7 +92,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.ClassHierarchyUtility
         /// runs. The Create result is unboxed to long, so it must return a boxed long; any other
         /// type throws InvalidCastException.
         /// </summary>
-        public object Save(B derived, object completeSaveArgs = null)
+        public long Save(B derived, object completeSaveArgs = null)
         {
             long id = (long)InvokeMethod<object>(Types[derived.GetType()], "Create", new[] { derived }, new[] {derived.GetType()});
             derived.CompleteSave(completeSaveArgs);

@@ -226,7 +226,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
                         if (propDef.Type is ListType)
                             errors.Add(new CheckError($"The property '{propDef.Name}' is of list type. This is not supported display fields."));
                     }
-                    else if (env != null && env.AllIdentifierDeclarations.VariableMap.TryGetValue(field.Name, out Variable varDef))
+                    else if (env != null && env.AllIdentifierDeclarations.VariableMap.TryGetValue(field.Name, out var varDef))
                     {
                         if (varDef.Type is ListType)
                             errors.Add(new CheckError($"The variable '{varDef.Name}' is of list type. This is not supported display fields."));

@@ -1087,7 +1087,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
 
         public InfoFieldsDefinition GetInfoFieldsFromId(long? infoFieldsXmlId)
         {
-            (var infoFieldsDef, _) = GetInfoFieldsWithXmlFromId(infoFieldsXmlId);
+            (var infoFieldsDef, var _) = GetInfoFieldsWithXmlFromId(infoFieldsXmlId);
             return infoFieldsDef;
         }
 
