@@ -22,7 +22,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         public List<Task> GetTasksForTaskGuide(long guideId)
         {
-            return this.GetObjectsInHierarchy(guideId);
+            return this.GetObjectsInHierarchy(guideId, null);
         }
 
         /// <summary>

@@ -110,7 +110,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 		{
 			var taskGuideId = GetTaskGuideFromCaseNodeId(caseNodeId).Id;
 			// A case whose guide has no id gives null, and no item lookup is made.
-			if (taskGuideId != null) return GetTaskIdFromTaskGuideId(taskGuideId.Value, itemKey);
+			if (taskGuideId != null) return GetTaskIdFromTaskGuideId(taskGuideId, itemKey);
 			return null;
 		}
 
