@@ -699,7 +699,7 @@ DELETE FROM TaskGuideScriptImport WHERE
         private void RemoveVariants(DBHandler dbHandler, long taskGuideId)
         {
             var query = $"DELETE FROM [Variants] WHERE TaskGuide_Id = @param1 AND Origin = @param2";
-            dbHandler.ExecuteNonQuery(query, taskGuideId, VariantOriginEnum.TaskGuide);
+            dbHandler.ExecuteNonQuery(query, taskGuideId, VariantOriginEnum.TaskGuideOrigin);
         }
 
         private void RemoveTaskGuideConfig(DBHandler dBHandler, long taskguideId)

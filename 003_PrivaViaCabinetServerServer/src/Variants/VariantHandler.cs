@@ -50,11 +50,11 @@ namespace PrivaVia.Cabinet.Server.Server.Variants
 
         public List<Variant> GetFromTaskGuideId(long taskGuideId, bool onlyGlobal = false)
         {
-            // Only variants of global origin are read.
+            // Only variants of task guide origin are read.
             var sql = "TaskGuide_Id = @taskGuideId AND Origin = @origin";
             // With onlyGlobal set, variants tied to a record type are also left out.
             if (onlyGlobal) sql += " AND RecordType IS NULL";
-            return Handler.Read(sql, new { taskGuideId, origin = Product.F2.Common.Variants.VariantOriginEnum.Global });
+            return Handler.Read(sql, new { taskGuideId, origin = Product.F2.Common.Variants.VariantOriginEnum.TaskGuideOrigin });
         }
     }
 }

@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         /// <summary>
         /// Origin of defined variant that refers to place it was defined: in guide XML or in fields XML
         /// </summary>
-        public VariantOriginEnum Origin => VariantOriginEnum.Origin_variants_xml;
+        public VariantOriginEnum Origin => VariantOriginEnum.TaskGuideOrigin;
 
         public override string GetExpressionString()
         {
