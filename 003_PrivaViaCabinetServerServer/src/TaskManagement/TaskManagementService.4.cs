@@ -70,11 +70,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
             // Two variants are equal only when both the name and the normalized condition match,
             // so differently formatted but equivalent conditions count as the same variant.
-            IEqualityComparer<Variant> variantComparer = new[]
+            IEqualityComparer<Variant> variantComparer = EqualityComparers.All(new[]
             {
                 EqualityComparers.FromValueSelector<Variant>(v => v.Name),
                 NormalizedExpressionComparer<Variant>(v => v.Condition, TaskGuideExpressionConverterSettings)
-            }.And();
+            });
 
             var directVariants = taskGuideDef.Variants?.VariantItems?.Select(v => new Variant(v.Name, v.Condition, v.Origin));
 
@@ -90,11 +90,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var variants = Enumerable.Empty<Variant>().ConcatDefaultEmpty(directVariants).ConcatDefaultEmpty(recordVariants).ToList();
 
             // Variables compare the same way, on the name plus the normalized value expression.
-            IEqualityComparer<Variable> variableComparer = new[]
+            IEqualityComparer<Variable> variableComparer = EqualityComparers.All(new[]
             {
                 EqualityComparers.FromValueSelector<Variable>(v => v.Name),
                 NormalizedExpressionComparer<Variable>(v => v.Value, TaskGuideExpressionConverterSettings)
-            }.And();
+            });
 
             var directNamedVars = taskGuideDef.NamedVariables?.Select(v => new Variable(v.Name, v.Type, v.Value, v.Title, false, v.Saved));
             // Anonymous variables are de-duplicated; named ones are not, so a duplicated named
