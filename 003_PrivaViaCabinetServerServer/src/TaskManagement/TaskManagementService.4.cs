@@ -290,7 +290,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var pendingTaskGuideScripts = new List<PendingTaskGuideScript>();
             var errors = new List<RelatedItemActionErrorsForNodeDTO>();
             var dirtyTasks = new List<string>();
-            if (actions != null) errors = ExecuteItemActions(actions, recordGuid, taskGuideInstance, createdCases, pendingTaskGuideScripts, allowEditingCase, guideArgs: guideArgs, alertAndLogArgs: alertAndLogArgs, dirtyTasksGuid: dirtyTasks);
+            if (actions != null) errors = ExecuteItemActions(actions, recordGuid, taskGuideInstance, createdCases, pendingTaskGuideScripts, allowEditingCase, rubyArgs: null, guideArgs: guideArgs, alertAndLogArgs: alertAndLogArgs, affectedTasks: dirtyTasks);
 
             var relatedItemActions = new ItemActionsResult
             {
