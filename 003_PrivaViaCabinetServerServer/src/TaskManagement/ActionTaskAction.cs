@@ -9,6 +9,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
+using PrivaVia.Cabinet.Server.Server.Instance;
+using PrivaVia.Product.F2.Common;
 
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
@@ -71,7 +73,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
           taskActionTitle: Title,
           extensionRowId: recordGuid,
           showRowNumber: !noRowNumberInLog,
-          logType: TaskGuideLogType.Log,
+          logType: TaskGuideLogType.Action,
           showInAlert: !alertAndLogArgs.SuppressAlerts))));
         ret = new ItemActionsResult
         {
@@ -107,7 +109,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         ActionTitle = Title,
         ExtensionRowId = recordGuid,
         ShowRowNumber = !noRowNumberInLog,
-        LogType = TaskGuideLogType.Log,
+        LogType = TaskGuideLogType.Action,
         TransactionalTaskExecution = guide.TransactionalTaskExecution
       };
 
@@ -130,7 +132,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
       result.ActionTitle = Title;
       result.ExtensionRowId = recordGuid;
       result.ShowRowNumber = !noRowNumberInLog;
-      result.LogType = TaskGuideLogType.Log;
+      result.LogType = TaskGuideLogType.Action;
       result.TransactionalTaskExecution = preResult.TransactionalTaskExecution;
 
       // No need to hold the reference to the preResult anymore, so it may be GC'd sooner
@@ -159,7 +161,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             bool show = !taskGuideScriptErrors.IssuingContextSuppressesAlerts && (taskGuideScriptErrors.CaseNodeId != caseNodeId || taskGuideScriptErrors.TaskGuideScriptAborted);
             logs.Add(new TaskActionLogEntry(
                 taskGuideInstanceId: taskGuideInstanceId,
-                itemKey: taskGuideScriptErrors.Caller.TaskItemKey,
+                itemKey: taskGuideScriptErrors.IssuingTaskItemKey,
                 when: when,
                 finalMessage: false,
                 logMessage: taskGuideScriptErrors.ErrorMessage(taskGuideScriptErrors.CaseNodeId != caseNodeId),
@@ -167,7 +169,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 taskActionTitle: Title,
                 extensionRowId: recordGuid,
                 showRowNumber: !noRowNumberInLog,
-                logType: TaskGuideLogType.Log,
+                logType: TaskGuideLogType.Action,
                 showInAlert: show));
           }
           else
@@ -184,7 +186,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                   taskActionTitle: Title,
                   extensionRowId: recordGuid,
                   showRowNumber: !noRowNumberInLog,
-                  logType: TaskGuideLogType.Log,
+                  logType: TaskGuideLogType.Action,
                   showInAlert: false);
               logs.Add(entry);
             }
@@ -215,7 +217,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             taskActionTitle: Title,
             extensionRowId: recordGuid,
             showRowNumber: !noRowNumberInLog,
-            logType: TaskGuideLogType.Log,
+            logType: TaskGuideLogType.Action,
             showInAlert: false)
         };
       }

@@ -16,6 +16,7 @@ using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
@@ -82,7 +83,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			UpdateOneButtonUnfiredText = casePartyTaskDefinition.List?.UpdateOneButton?.UnfiredText;
 			UpdateOneButtonFiredText = casePartyTaskDefinition.List?.UpdateOneButton?.FiredText;
 			UpdateOneButtonValidations = (casePartyTaskDefinition.List?.UpdateOneButton?.Validations ?? new List<ValidationBaseDefinition>())
-				.Select(v => v.CreateStateValidation(StateValidationContextEnum.Button)).ToList();
+				.Select(v => v.CreateStateValidation(StateValidationContextEnum.ExecuteOneButton)).ToList();
 			UpdateOneButtonValidations.ForEach(a => a.RegisterExternals(this));
 			ReplaceParty = casePartyTaskDefinition.ReplaceParty;
 		}
@@ -103,7 +104,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			// The party type is resolved once per load and may be null when the type is inactive,
 			// undefined or ambiguous; the code below then compares against a null type id.
 			PartyTypeEnum = args.GetOrLookupPartyType(PartyType, GetPartyTypeEnum);
-			UpdateOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.Button).ToList();
+			UpdateOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteOneButton).ToList();
 		}
 
 		public override TaskDTO CreateDTO()
@@ -235,7 +236,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 								executeWarnings.AddRange(result.ExecuteWarnings);
 							// Stop at the first row that needs user input; later rows are handled
 							// on a following call that passes this row's id as ContinueAfter.
-							if (result.Status == ExecuteTaskResult.StatusType.NeedMoreInfo)
+							if (result.Status == ExecuteTaskResult.StatusType.RequireMoreInfo)
 							{
 								break;
 							}
@@ -267,7 +268,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 				if (result.Status == ExecuteTaskResult.StatusType.Ok && AssignedPartiesData.Any(apd => !apd.CasePartyDocId.HasValue || apd.ErrorMessage != null))
 					result.Status = ExecuteTaskResult.StatusType.Cancel;
 
-				if (result.Status != ExecuteTaskResult.StatusType.NeedMoreInfo)
+				if (result.Status != ExecuteTaskResult.StatusType.RequireMoreInfo)
 				{
 					result.AssignedParties = AssignedPartiesData.Select(p => CreateCasePartyDynamicListDataDTO(p, taskGuideInstance.CaseNodeId)).ToList();
 					result.PartyInfo = new PartyInfoService().GetFilteredPartyInfoForCase(taskGuide.FieldReferences.NodePartyTypes, taskGuide.FieldReferences.PartyProperties, taskGuide.FieldReferences.PartyTypes, args.CaseNodeId, taskGuide.FieldReferences.IncludeAllParties);
@@ -362,7 +363,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 					assignedPartyData.SetErrorMessageWithConstraints(errorMsg);
 					return new ExecuteCasePartyTaskResult
 					{
-						Status = ExecuteTaskResult.StatusType.NeedMoreInfo,
+						Status = ExecuteTaskResult.StatusType.RequireMoreInfo,
 						AdditionalInfo = errorMsg,
 						RequireMoreInfoForRecordGuid = recordId,
 						TaskGuideInstanceId = taskGuideInstance.Id,
@@ -375,7 +376,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 						 (RegisterPartyMissingAction == RegisterPartyMissingActionEnum.RegisterMissingPartyAndGetCpr && searchStatus == PartyBaseTask.SearchStatusEnum.NotFound))
 				{
 					errorMsg = null;
-					bool readFromCpr = DetailsAction == DetailsActionEnum.GetPartyDetailsFromCPR;
+					bool readFromCpr = DetailsAction == DetailsActionEnum.GetFromCPR;
 					party = CreatePartyInRegistry(fields, readFromCpr, ref errorMsg, caseNodeId);
 
 					if (party == null)
@@ -384,7 +385,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 						assignedPartyData.SetErrorMessageWithConstraints(errorMsg);
 						return new ExecuteCasePartyTaskResult
 						{
-							Status = ExecuteTaskResult.StatusType.NeedMoreInfo,
+							Status = ExecuteTaskResult.StatusType.RequireMoreInfo,
 							AdditionalInfo = errorMsg,
 							RequireMoreInfoForRecordGuid = recordId,
 							TaskGuideInstanceId = taskGuideInstance.Id,
@@ -401,7 +402,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 					assignedPartyData.SetErrorMessageWithConstraints(errorMsg);
 					return new ExecuteCasePartyTaskResult
 					{
-						Status = ExecuteTaskResult.StatusType.NeedMoreInfo,
+						Status = ExecuteTaskResult.StatusType.RequireMoreInfo,
 						AdditionalInfo = errorMsg,
 						RequireMoreInfoForRecordGuid = recordId,
 						TaskGuideInstanceId = taskGuideInstance.Id,
@@ -412,7 +413,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			}
 			else
 			{
-				if (DetailsAction == DetailsActionEnum.GetPartyDetailsFromCPR)
+				if (DetailsAction == DetailsActionEnum.GetFromCPR)
 				{
 					string errorMsg = null;
 					var warnings = new List<string>();
@@ -427,7 +428,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 						Logger.DebugFormat("Execute CasePartyTask (ItemKey='{0}'), cannot get party details from CPR, reason: '{1}'", ItemKey, errorMsg ?? "<missing>");
 						return new ExecuteCasePartyTaskResult
 						{
-							Status = ExecuteTaskResult.StatusType.NeedMoreInfo,
+							Status = ExecuteTaskResult.StatusType.RequireMoreInfo,
 							AdditionalInfo = errorMsg,
 							RequireMoreInfoForRecordGuid = recordId,
 							TaskGuideInstanceId = taskGuideInstance.Id,

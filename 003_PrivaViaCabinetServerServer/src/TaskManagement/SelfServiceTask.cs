@@ -31,6 +31,7 @@ using PrivaVia.StringUtility;
 using PrivaVia.Utility;
 using Newtonsoft.Json;
 using Rebus.Bus;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 #pragma warning disable CS8618
 
@@ -215,20 +216,20 @@ public class SelfServiceTask : Task
 
         ExecuteButtonUnfiredText = selfServiceTaskDefinition.ExecuteButton?.UnfiredText;
         ExecuteButtonFiredText = selfServiceTaskDefinition.ExecuteButton?.FiredText;
-        ExecuteButtonValidations = (selfServiceTaskDefinition.ExecuteButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.Execute)).ToList();
+        ExecuteButtonValidations = (selfServiceTaskDefinition.ExecuteButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.ExecuteButton)).ToList();
         ExecuteButtonValidations.ForEach(a => a.RegisterExternals(this));
 
         DeleteButtonText = selfServiceTaskDefinition.DeleteButton?.Text;
-        DeleteButtonValidations = (selfServiceTaskDefinition.DeleteButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.Remove)).ToList();
+        DeleteButtonValidations = (selfServiceTaskDefinition.DeleteButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.DeleteSelfServiceButton)).ToList();
         DeleteButtonValidations.ForEach(a => a.RegisterExternals(this));
 
         ExecuteOneButtonUnfiredText = selfServiceTaskDefinition.List?.ExecuteOneButton?.UnfiredText;
         ExecuteOneButtonFiredText = selfServiceTaskDefinition.List?.ExecuteOneButton?.FiredText;
-        ExecuteOneButtonValidations = (selfServiceTaskDefinition.List?.ExecuteOneButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.ExecuteOne)).ToList();
+        ExecuteOneButtonValidations = (selfServiceTaskDefinition.List?.ExecuteOneButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.ExecuteOneButton)).ToList();
         ExecuteOneButtonValidations.ForEach(a => a.RegisterExternals(this));
 
         DeleteOneButtonText = selfServiceTaskDefinition.List?.DeleteOneButton?.Text;
-        DeleteOneButtonValidations = (selfServiceTaskDefinition.List?.DeleteOneButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.RemoveOne)).ToList();
+        DeleteOneButtonValidations = (selfServiceTaskDefinition.List?.DeleteOneButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.DeleteOneSelfServiceButton)).ToList();
         DeleteOneButtonValidations.ForEach(a => a.RegisterExternals(this));
 
         RandomKeyLength = selfServiceTaskDefinition.RandomKeyLength;
@@ -330,10 +331,10 @@ public class SelfServiceTask : Task
         Properties = args.SelfServiceProperties;
         Properties.ForEach(f => f.RegisterExternals(this));
 
-        ExecuteButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.Execute).ToList();
-        DeleteButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.Remove).ToList();
-        ExecuteOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteOne).ToList();
-        DeleteOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.RemoveOne).ToList();
+        ExecuteButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteButton).ToList();
+        DeleteButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.DeleteSelfServiceButton).ToList();
+        ExecuteOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.ExecuteOneButton).ToList();
+        DeleteOneButtonValidations = args.StateValidations.Where(sv => sv.Context == StateValidationContextEnum.DeleteOneSelfServiceButton).ToList();
     }
 
     public override TaskDTO CreateDTO()
@@ -468,7 +469,7 @@ public class SelfServiceTask : Task
         {
             taskResult = new ExecuteSelfServiceTaskResult()
             {
-                Status = ExecuteTaskResult.StatusType.Success,
+                Status = ExecuteTaskResult.StatusType.Ok,
                 SelfServiceData = new List<SelfServiceDynamicListDataDTO>(),
                 TaskGuideInstanceId = taskGuideInstance.Id,
                 ItemKey = ItemKey,
@@ -498,8 +499,8 @@ public class SelfServiceTask : Task
                 var selfServiceData = SelfServiceData.FirstOrDefault(md => md.ExtensionRowId == selfServiceTaskArgs.RecordGuid);
 
                 taskResult = ExecuteTaskForOneRecord(taskGuideInstance, selfServiceData, caseNumber, builtinUrlFieldName, saveVariables, record, caseMergeData, lazyVarCalculationEnvironment, lazyIdentifierDeclarations);
-                if ((taskResult?.Status ?? ExecuteTaskResult.StatusType.Invalid) == ExecuteTaskResult.StatusType.Success)
-                    taskResult.Status = ExecuteTaskResult.StatusType.OnlyPartialSucceeded;
+                if ((taskResult?.Status ?? ExecuteTaskResult.StatusType.Invalid) == ExecuteTaskResult.StatusType.Ok)
+                    taskResult.Status = ExecuteTaskResult.StatusType.PartialOk;
             }
             else
             {
@@ -536,7 +537,7 @@ public class SelfServiceTask : Task
             if (taskResult == null)
                 taskResult = new ExecuteSelfServiceTaskResult()
                 {
-                    Status = ExecuteTaskResult.StatusType.Success,
+                    Status = ExecuteTaskResult.StatusType.Ok,
                     TaskGuideInstanceId = taskGuideInstance.Id,
                     ItemKey = ItemKey,
                     TransactionalTaskExecution = true
@@ -685,7 +686,7 @@ public class SelfServiceTask : Task
 
         return new ExecuteSelfServiceTaskResult
         {
-            Status = ExecuteTaskResult.StatusType.Success,
+            Status = ExecuteTaskResult.StatusType.Ok,
             TaskGuideInstanceId = taskGuideInstance.Id,
             ItemKey = ItemKey,
             TransactionalTaskExecution = true,
@@ -841,14 +842,15 @@ public class SelfServiceTask : Task
                 CaseNodeId = caseNodeId, Title = _("Self-service shadow dossier")
             });
 
-            foreach (var documentResult in TaskGuideDocumentUtility.CreateDocumentsAndAddToDossier(recordGuid, taskGuideInstance, lazyPromotedCalculationEnvironment, shadowDossier.NodeId, this.Documents, out var documentSetResults))
+            List<Hashtable> documentSetResults;
+            foreach (var documentResult in TaskGuideDocumentUtility.CreateDocumentsAndAddToDossier(recordGuid, taskGuideInstance, lazyPromotedCalculationEnvironment, shadowDossier.NodeId, this.Documents, out documentSetResults))
             {
                 documentSets.Add(new SelfServiceReplyProcessStartedEvent.DocumentSet
                 {
-                    Title = documentResult.title,
-                    Name = documentResult.documentResultSet.Name,
-                    ListLength = documentResult.documentResultSet.ListLength,
-                    Documents = documentResult.documentResultSet.Documents.Select(d => new SelfServiceReplyProcessStartedEvent.Document {Title = d.Title, NodeId = d.NodeId, ShowPDF = d.ShowPDF, ListIndex = d.ListIndex}).ToList()
+                    Title = documentResult.Title,
+                    Name = documentResult.DocumentResult.Name,
+                    ListLength = documentResult.DocumentResult.ListLength,
+                    Documents = documentResult.DocumentResult.Documents.Select(d => new SelfServiceReplyProcessStartedEvent.Document {Title = d.Title, NodeId = d.NodeId, ShowPDF = d.ShowPDF, ListIndex = d.ListIndex}).ToList()
                 });
             }
 
@@ -1043,7 +1045,7 @@ public class SelfServiceTask : Task
         return propertyValue;
     }
 
-    private SelfServiceReplyProcessStartedEvent.Property TransformRecordVariable(Variable recordVariable, IReadOnlyDictionary<string, object> record)
+    private SelfServiceReplyProcessStartedEvent.Property TransformRecordVariable(PrivaVia.F2.UIRules.Utility.Variable recordVariable, IReadOnlyDictionary<string, object> record)
     {
         object scalarValue = record[recordVariable.Name];
         if (scalarValue == null)

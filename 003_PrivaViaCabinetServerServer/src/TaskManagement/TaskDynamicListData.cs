@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public Dictionary<Guid, TaskDynamicListData> LoadDynamicListData<T>(long taskguideInstanceId, string itemKey) where T : TaskDynamicListData
         {
             var result = GetObjectsInHierarchy(taskguideInstanceId, "ItemKey = @itemKey",
-                new Dictionary<string, object>() { { "itemKey", itemKey } }, derivativeType: typeof(T));
+                new Dictionary<string, object>() { { "itemKey", itemKey } }, type: typeof(T));
             // Non-list data (null ExtensionRowId) is keyed as Guid.Empty. Two rows with the same
             // row id, or two null ones, make ToDictionary throw.
             var dict = result.ToDictionary(dd => dd.ExtensionRowId ?? Guid.Empty);
@@ -95,7 +95,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public IEnumerable<T> Get<T>(long taskguideInstanceId,string itemKey) where T : TaskDynamicListData
         {
             return GetObjectsInHierarchy(taskguideInstanceId, "ItemKey = @itemKey",
-                new Dictionary<string, object>() { { "itemKey", itemKey } }, derivativeType: typeof(T)).Cast<T>();
+                new Dictionary<string, object>() { { "itemKey", itemKey } }, type: typeof(T)).Cast<T>();
         }
         
         public IEnumerable<TaskDynamicListData> Get(long taskguideInstanceId, Guid extensionRowId)

@@ -13,7 +13,6 @@ using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.Linq;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.TaskManagement;
-using Rebus.Topics;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
@@ -25,6 +24,7 @@ using static PrivaVia.APM.APMGlobal;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.F2.NgDP.Sending;
 using PrivaVia.Product.F2.Common.Extensions;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
@@ -70,11 +70,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
             // Two variants are equal only when both the name and the normalized condition match,
             // so differently formatted but equivalent conditions count as the same variant.
-            IEqualityComparer<Variant> variantComparer = new[]
+            IEqualityComparer<Variant> variantComparer = EqualityComparers.All(new[]
             {
                 EqualityComparers.FromValueSelector<Variant>(v => v.Name),
                 NormalizedExpressionComparer<Variant>(v => v.Condition, TaskGuideExpressionConverterSettings)
-            }.And();
+            });
 
             var directVariants = taskGuideDef.Variants?.VariantItems?.Select(v => new Variant(v.Name, v.Condition, v.Origin));
 
@@ -90,11 +90,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var variants = Enumerable.Empty<Variant>().ConcatDefaultEmpty(directVariants).ConcatDefaultEmpty(recordVariants).ToList();
 
             // Variables compare the same way, on the name plus the normalized value expression.
-            IEqualityComparer<Variable> variableComparer = new[]
+            IEqualityComparer<Variable> variableComparer = EqualityComparers.All(new[]
             {
                 EqualityComparers.FromValueSelector<Variable>(v => v.Name),
                 NormalizedExpressionComparer<Variable>(v => v.Value, TaskGuideExpressionConverterSettings)
-            }.And();
+            });
 
             var directNamedVars = taskGuideDef.NamedVariables?.Select(v => new Variable(v.Name, v.Type, v.Value, v.Title, false, v.Saved));
             // Anonymous variables are de-duplicated; named ones are not, so a duplicated named
@@ -144,7 +144,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var guide = new TaskGuideWithAdditionalInfo
             (
                 title: taskGuideDef.Title,
-                key: taskGuideDef.Key,
+                taskGuideKey: taskGuideDef.Key,
                 process: process,
                 forms: forms,
                 autoCompletes: autoCompleteItems,
@@ -152,23 +152,23 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 variables: variables,
                 stateValidators: stateValidators,
                 actions: actions,
-                displayVars: taskGuideDef.GetDisplayVarReferences(env),
-                layoutVersion: TaskGuideVersion.CurrentVersion,
+                visibleReferences: taskGuideDef.GetDisplayVarReferences(env),
+                engineVersion: TaskGuideVersion.CurrentVersion,
                 headerLayoutXml: taskGuideDef.HeaderLayoutXml,
                 bodyLayoutXml: taskGuideDef.BodyLayoutXml,
                 sideBarXml: taskGuideDef.SideBarXml,
                 infoFieldsXml: taskGuideDef.InfoFieldsXml,
                 scriptsXml: taskGuideDef.ScriptsXml,
                 searchTemplatesXml: taskGuideDef.SearchTemplatesXml,
-                displayFieldReferences: displayFieldReferences,
+                fieldReferences: displayFieldReferences,
                 rubyScriptsExpectFieldValuesAsStrings: taskGuideDef.RubyScriptsExpectFieldValuesAsStrings,
                 processStepEnumTypeId: taskGuideDef.ProcessStepEnumTypeId,
                 versionNumber: taskGuideDef.VersionNumber,
                 dataVersion: taskGuideDef.DataVersion,
                 lastModified: taskGuideDef.LastModified,
                 checksum: taskGuideDef.Checksum,
-                initializationScriptId: taskGuideDef.Initialization?.TaskGuideScript?.Name,
-                openScriptId: taskGuideDef.OnTaskGuideOpened?.TaskGuideScript?.Name,
+                initializationTaskGuideScriptName: taskGuideDef.Initialization?.TaskGuideScript?.Name,
+                onTaskGuideOpenedTaskGuideScriptName: taskGuideDef.OnTaskGuideOpened?.TaskGuideScript?.Name,
                 taskGuideDef.LayoutVersion,
                 localize: taskGuideDef.Localize,
                 hideTaskCompletion: taskGuideDef.HideTaskCompletion,
@@ -176,7 +176,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 tabHeaderText: taskGuideDef.TabHeaderText,
                 theme: taskGuideDef.Theme,
                 transactionalTaskExecution: taskGuideDef.TransactionalTaskExecution,
-                addwritabletoreadonly: taskGuideDef.AddWritableToReadOnly,
+                addWritableToReadonly: taskGuideDef.AddWritableToReadOnly,
                 textRenderingEngine: taskGuideDef.TextRenderingEngine,
                 autoNavigate: taskGuideDef.AutoNavigate
             );
@@ -290,7 +290,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var pendingTaskGuideScripts = new List<PendingTaskGuideScript>();
             var errors = new List<RelatedItemActionErrorsForNodeDTO>();
             var dirtyTasks = new List<string>();
-            if (actions != null) errors = ExecuteItemActions(actions, recordGuid, taskGuideInstance, createdCases, pendingTaskGuideScripts, allowEditingCase, guideArgs: guideArgs, alertAndLogArgs: alertAndLogArgs, dirtyTasksGuid: dirtyTasks);
+            if (actions != null) errors = ExecuteItemActions(actions, recordGuid, taskGuideInstance, createdCases, pendingTaskGuideScripts, allowEditingCase, rubyArgs: null, guideArgs: guideArgs, alertAndLogArgs: alertAndLogArgs, affectedTasks: dirtyTasks);
 
             var relatedItemActions = new ItemActionsResult
             {

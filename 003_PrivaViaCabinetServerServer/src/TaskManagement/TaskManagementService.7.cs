@@ -11,7 +11,6 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Utility;
 using log4net;
 using Ramone;
-using Task = PrivaVia.Product.F2.Common.TaskManagement.Task;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using PrivaVia.Cabinet.Server.Server.Case;
 using static PrivaVia.Product.F2.Common.Document;
@@ -21,6 +20,7 @@ using PrivaVia.F2.ExternalAutoCompleter;
 using PrivaVia.Cabinet.Server.Log;
 using Newtonsoft.Json.Linq;
 using PrivaVia.Database;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
@@ -65,7 +65,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             }
 
             // Alerts raised during the action are attributed to this task through its item key.
-            var alertAndLogArgs = new AlertAndLogArgs(new TaskGuideScriptCallerInfo(task.ItemKey), args.SuppressAlerts);
+            var alertAndLogArgs = new AlertAndLogArgs(task.ItemKey, args.SuppressAlerts);
 
             TaskActionResult taskActionResult = actionTask.DoAction(taskGuideInstance, taskGuide, action, alertAndLogArgs, TaskActionLogEntryHandler, this);
 
@@ -93,7 +93,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 {
                     if (!taskGuideScriptResultDTO.Errors.IsNullOrEmpty())
                     {
-                        var itemKey = taskGuideScriptResultDTO.Caller.TaskItemKey;
+                        var itemKey = taskGuideScriptResultDTO.IssuingTaskItemKey;
                         // An alert is shown for errors from another case or from an aborted
                         // script, unless the issuing context suppresses alerts.
                         var showAlert = !taskGuideScriptResultDTO.IssuingContextSuppressesAlerts && (taskGuideScriptResultDTO.CaseNodeId != caseNodeId || taskGuideScriptResultDTO.TaskGuideScriptAborted);

@@ -20,7 +20,6 @@ using PrivaVia.Utility;
 using PrivaVia.DBAppSettings;
 using Castle.Core.Logging;
 using log4net;
-using Html = PrivaVia.HTML;
 using Microsoft.Extensions.DependencyInjection;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common;
@@ -30,6 +29,7 @@ using PrivaVia.Product.F2.Common.TaskManagement.Fields.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Layout;
 using Process = PrivaVia.Cabinet.Server.Server.TaskManagement.Process;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 {
@@ -176,7 +176,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
             // The extractor exists only when Ruby debugging is enabled for this case node;
             // otherwise null is passed on and no layout XML is parsed for action references.
-            Func<string, List<RubyDebugActionReference>> actionReferenceExtractor = TaskManagementAppSettings.RubyDebugEnabled(nodeId: nodeId)
+            Func<string, List<RubyDebugActionReference>> actionReferenceExtractor = TaskManagementAppSettings.RubyDebugEnabled(null, nodeId)
                 ? xml => GetReferencedLayoutActions(xml, layoutActions, infoFields)
                 : (Func<string, List<RubyDebugActionReference>>)null;
 

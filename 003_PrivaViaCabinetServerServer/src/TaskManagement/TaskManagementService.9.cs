@@ -20,6 +20,7 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Utility;
 using log4net;
 using Type=System.Type;
+using PrivaVia.Cabinet.Server.Server.Instance;
 
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
@@ -86,7 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var groupDeclarations = GroupDeclarationHandler.GetGroupsForTaskGuide(taskGuideId);
             var values = GroupInstanceHandler.GetFromTaskGuideInstance(taskGuideInstanceId);
             return groupDeclarations
-                .GroupBy(gd => new ec<string,string>(gd.ExclusiveKey, gd.ExclusiveTitle))
+                .GroupBy(gd => (Key: gd.ExclusiveKey, Title: gd.ExclusiveTitle))
                 .Select(gd => gd.Key.Title == null
                     ? gd.Select(g => new Group(g, values.TryGetValue(g.Key, out var instance) ? instance.Active : g.DefaultActive))
                     : BuildExclusiveGroup(gd.Key.Title, gd.ToList(), values))
@@ -148,7 +149,7 @@ where TaskGuideTaskItem_Id in
         #endregion
 
         #region Checked query execution
-        public F2Case CheckCaseAccess(long? caseNodeId, PrivaVia.Cabinet.Server.Server.Case.CaseService.AccessTypeEnum access, bool useLock)
+        public F2Case CheckCaseAccess(long? caseNodeId, PrivaVia.Cabinet.Server.Server.Case.CaseService.AccessTypeEnum access, bool useLock = false)
         {
             // A missing case id is denied outright and never reaches the case service.
             if(!caseNodeId.HasValue)

@@ -9,6 +9,7 @@ using PrivaVia.F2.UIRules.TaskManagement;
 using PrivaVia.F2.UIRules.TaskManagement.F2Script;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
+using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Cabinet.Server.Scripting.F2Script;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using PrivaVia.Product.F2.Common.TaskManagement;
@@ -18,6 +19,7 @@ using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;
 using PrivaVia.Utility.Types;
 using PrivaVia.Values;
+using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions
 {
@@ -148,9 +150,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             return expectedType is EnumerationTypeDefinition
                 ? new ExpressionType(ExpressionType.TypeId.EnumerationType)
                 : expectedType is RecordTypeDefinition
-                    ? new ExpressionType(ExpressionType.TypeId.RecordType)
+                    ? new ExpressionType(ExpressionType.TypeId.Record)
                     : expectedType is ListTypeDefinition
-                        ? new ExpressionType(ExpressionType.TypeId.ListType)
+                        ? new ExpressionType(ExpressionType.TypeId.List)
                         : null;
         }
 
