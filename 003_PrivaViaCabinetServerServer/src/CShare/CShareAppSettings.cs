@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.CShare
         /// <summary>
         /// Determines the default notify type, when creating new download link for external parties.
         /// </summary>
-        public static readonly DBAppSetting<SendDownloadLinkNotifyType> SendDownloadLinkNotifyTypeDefaultType = new DBAppSetting<SendDownloadLinkNotifyType>(nameof(SendDownloadLinkNotifyTypeDefaultType), SendDownloadLinkNotifyType.ToSenderAndReceiver, "Determines the default notify type, when creating new download link for external parties.", DBAppSettingPrivileges.ClientData, DBAppSettingGroupEnum.CShare, DBAppSettingFlagEnum.UseWebCache);
+        public static readonly DBAppSetting<SendDownloadLinkNotifyType> SendDownloadLinkNotifyTypeDefaultType = new DBAppSetting<SendDownloadLinkNotifyType>(nameof(SendDownloadLinkNotifyTypeDefaultType), SendDownloadLinkNotifyType.WhenDocumentIsDownloadedOrTimeIsUp, "Determines the default notify type, when creating new download link for external parties.", DBAppSettingPrivileges.ClientData, DBAppSettingGroupEnum.CShare, DBAppSettingFlagEnum.UseWebCache);
 
         /// <summary>
         /// Determines the number of days from today the default from date should be set to, when creating new upload link for external parties.
@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.CShare
         /// <summary>
         /// Determines the default notify type, when creating new upload link for external parties.
         /// </summary>
-        public static readonly DBAppSetting<SendUploadLinkNotifyType> SendUploadLinkNotifyTypeDefaultType = new DBAppSetting<SendUploadLinkNotifyType>(nameof(SendUploadLinkNotifyTypeDefaultType), SendUploadLinkNotifyType.ToSenderAndReceiver, "Determines the default notify type, when creating new upload link for external parties.", DBAppSettingPrivileges.ClientData, DBAppSettingGroupEnum.CShare, DBAppSettingFlagEnum.UseWebCache);
+        public static readonly DBAppSetting<SendUploadLinkNotifyType> SendUploadLinkNotifyTypeDefaultType = new DBAppSetting<SendUploadLinkNotifyType>(nameof(SendUploadLinkNotifyTypeDefaultType), SendUploadLinkNotifyType.WhenDocumentIsUploadedOrTimeIsUp, "Determines the default notify type, when creating new upload link for external parties.", DBAppSettingPrivileges.ClientData, DBAppSettingGroupEnum.CShare, DBAppSettingFlagEnum.UseWebCache);
 
         /// <summary>
         /// The mask to use when suggesting a title for the publication when sharing a download link with external parties. {0} is replaced by the dossier title.

@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.CShare
             DateTime? activeFrom,
             DateTime? activeTo,
             long? xmlStructureDocumentNodeId = null,
-            byte notifyType = (byte)SendDownloadLinkNotifyType.ToSenderAndReceiver,
+            byte notifyType = (byte)SendDownloadLinkNotifyType.WhenDocumentIsDownloadedOrTimeIsUp,
             bool isUpload = false)
         {
             DossierNodeId = dossierNodeId;

@@ -2,6 +2,7 @@ using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.DocumentSharing;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
 using System.Collections.Generic;
@@ -58,6 +59,6 @@ and exists (
   /// and whose activeTo has passed by the database clock.
   /// </summary>
   public List<CSharePublication> GetExpiredAndUnnotified() => Handler.Read(
-   $"(NotifyType = {(byte)NotifyPublisherEnum.NotifyOnExpire} OR NotifyType = {(byte)NotifyPublisherEnum.NotifyOnExpireOnPublisher}) AND ExpirationNotificationSent = 0 AND activeTo < GETDATE()",
+   $"(NotifyType = {(byte)SendDownloadLinkNotifyType.WhenTimeIsUp} OR NotifyType = {(byte)SendDownloadLinkNotifyType.WhenDocumentIsDownloadedOrTimeIsUp}) AND ExpirationNotificationSent = 0 AND activeTo < GETDATE()",
     new Dictionary<string, object>(), -1, null, null, null, true);
 }

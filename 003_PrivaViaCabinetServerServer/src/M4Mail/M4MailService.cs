@@ -5,6 +5,7 @@ using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 using PrivaVia.Cabinet.Server.Server.License;
 using PrivaVia.F2.M4Mail.Gateway;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.Dossiers;
 using PrivaVia.Product.F2.Common.MailQueue;
 using PrivaVia.ErrorHandling;
@@ -53,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.M4Mail
 
 		public DossierTypes DossierType { get { return DossierTypes.M4MailDossier; } }
 
-		public SendDossierResult UpdateAndSend(DossierOperations.SendWithCheckArgs args, F2Dossier dossier, DossierOperations.SenderAndReceivers senderAndReceivers)
+		public SendDossierResult UpdateAndSend(SendWithCheckArgs args, F2Dossier dossier, SenderAndReceivers senderAndReceivers)
 		{
 			// Uses the attachment format from user settings fetched with id 0 and null, not the
 			// current user's settings.

@@ -13,6 +13,7 @@ using PrivaVia.Product.F2.Common.Interfaces;
 using static PrivaVia.Product.F2.Common.NodeAccess;
 
 using CPort.Domain.Configuration.Interfaces;
+using CPort.Domain.Interfaces;
 using CPort.Domain.Report;
 
 using PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers;

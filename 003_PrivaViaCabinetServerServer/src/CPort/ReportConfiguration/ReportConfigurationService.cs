@@ -10,7 +10,7 @@ using global::CPort.Domain.Interfaces;
 using global::CPort.Domain.Report;
 using DBEntities;
 using Linq;
-using Log;
+using global::PrivaVia.Log;
 using Mappers;
 using Newtonsoft.Json;
 using Product.F2.Common.CurrentUser;

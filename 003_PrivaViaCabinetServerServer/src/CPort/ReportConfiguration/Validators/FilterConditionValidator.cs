@@ -2,7 +2,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.Validators;
 using global::CPort.Domain.Foundation;
 using global::CPort.Domain.Report.Conditions;
 using Linq;
-using Log;
+using global::PrivaVia.Log;
 using Utility;
 
 /// <summary>

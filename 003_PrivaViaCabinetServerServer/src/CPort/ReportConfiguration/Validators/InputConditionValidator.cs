@@ -4,7 +4,7 @@ using global::CPort.Domain.Exceptions;
 using global::CPort.Domain.Foundation;
 using global::CPort.Domain.Report.Conditions;
 using Linq;
-using Log;
+using global::PrivaVia.Log;
 using Utility;
 
 /// <summary>
