@@ -10,6 +10,7 @@ using Rebus.Handlers;
 using PrivaVia.Cabinet.Server.Server.F2.Services;
 using PushService.Messages;
 using PrivaVia.Utility;
+using PrivaVia.Product.F2.Common;
 
 namespace PrivaVia.Cabinet.Server.Server.DigitalMail
 {

@@ -11,7 +11,6 @@ using PrivaVia.Product.F2.Common.MeetingOrganizer;
 using System.Data.SqlClient;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
-using DbUtils = PrivaVia.Cabinet.Server.Utilities.DbUtils;
 
 namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 {

@@ -295,7 +295,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                 throw new ArgumentNullException("args");
             // Only Normal meetings are returned; other meeting types are excluded from this
             // listing.
-            return MeetingHandler.GetMeetings(args.MeetingForumId, args.IncludeArgs, MeetingType.Normal);
+            return MeetingHandler.GetMeetings(args.MeetingForumId, args.IncludeArgs, MeetingType.Structured);
         }
 
         public Meeting LoadAdditionalMeetingData(LoadAdditionalMeetingDataArgs args)
@@ -1115,7 +1115,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
             // Case2:
             var errorMsg2 = string.Empty;
-            if (meetingType == MeetingType.AdHoc && meetingPartyType != PartyType.ExternalStakeholder)
+            if (meetingType == MeetingType.Adhoc && meetingPartyType != PartyType.ExternalStakeholder)
             {
                 // Uses the non-short-circuit &; both sides are plain flags, so the result is the
                 // same as with &&.

@@ -280,7 +280,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             return mHandler.Get(meetingForumId) != null;
         }
 
-        public List<Meeting> GetMeetings(long meetingForumId, MeetingIncludeArguments includeArgs, MeetingType meetingType= MeetingType.Meeting)
+        public List<Meeting> GetMeetings(long meetingForumId, MeetingIncludeArguments includeArgs, MeetingType meetingType= MeetingType.Structured)
         {
             List<Meeting> meetings = new List<Meeting>() { };
 

@@ -13,8 +13,8 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
     using PrivaVia.Product.F2.Common.NgDP;
     using PrivaVia.Utility;
     using CuttingEdge.Conditions;
-    using Rebus.Bus;
-    using Rebus.Bus.Advanced;
+    using global::Rebus.Bus;
+    using global::Rebus.Bus.Advanced;
     using static PrivaVia.F2.NgDP.Sending.NgDPAppSettings;
     using System;
     using System.Linq;
