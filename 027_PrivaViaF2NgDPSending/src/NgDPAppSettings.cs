@@ -98,6 +98,40 @@ public static class NgDPAppSettings
         return SendDigitalMailAsMandatory.Value.TryGetValue(Guid.Empty, out var fallBackSystemValue) ? fallBackSystemValue : (bool?)null;
     }
 
+    /// <summary>
+    /// The sender system of a unit: the unit's own entry in UnitSystemIds, else the entry for 0.
+    /// </summary>
+    private static Guid? GetUnitSystemId(int? unitDocId)
+    {
+        if (!UnitSystemIds.HasValue)
+            return null;
+        if (unitDocId.HasValue && UnitSystemIds.Value!.TryGetValue(unitDocId.Value, out var system))
+            return Guid.Parse(system);
+        return UnitSystemIds.Value!.TryGetValue(0, out var fallback) ? Guid.Parse(fallback) : null;
+    }
+
+    /// <summary>
+    /// Mail sent by the unit is replyable when its sender system is one of RecipientsCanReply.
+    /// </summary>
+    public static Product.F2.Common.NgDP.Replyability DefaultReplyability(int? unitDocId) =>
+        GetUnitSystemId(unitDocId) is Guid system && CanRecipientReply(system)
+            ? Product.F2.Common.NgDP.Replyability.IsReplyable
+            : Product.F2.Common.NgDP.Replyability.IsNotReplyable;
+
+    /// <summary>
+    /// Whether the unit's sender system may send mandatory mail, and whether that is preselected.
+    /// </summary>
+    public static (bool canSendAs, bool forceSendAs) DefaultSendAsMandatory(int? unitDocId)
+    {
+        var mandatory = GetUnitSystemId(unitDocId) is Guid system ? GetSendDigitalMailAsMandatory(system) : null;
+        return (mandatory.HasValue, mandatory == true);
+    }
+
+    /// <summary>
+    /// A receiver with a CVR number gets company mail.
+    /// </summary>
+    public static Product.F2.Common.NgDP.PostType GetDefaultPostTypeForCVRReceiver() => Product.F2.Common.NgDP.PostType.CompanyMail;
+
     #endregion
 
     #region "Config manager settings"
@@ -143,6 +177,13 @@ public static class NgDPAppSettings
     /// These values are CVR numbers. A Guid.Empty key acts as the fallback for systems that have no
     /// entry.
     /// </summary>
+    /// <summary>
+    /// Maps unit doc ids to the sender system that sends their mail; unit 0 stands for every unit
+    /// without an entry.
+    /// </summary>
+    public static readonly DBAppSetting<Dictionary<int, string>> UnitSystemIds = new("UnitSystemIds", new(),
+        $"Maps units (doc ids) to the sender system that sends their digital mail. Unit 0 applies to all units without an entry.{Environment.NewLine}{Environment.NewLine}Example of usage:{Environment.NewLine}0#619a684f-668d-4c7a-9d2d-486051282483,1234#3ab90bad-adc8-4de8-aee3-694fa8fba35c", 35, DBAppSettingGroupEnum.NgDP);
+
     public static readonly DBAppSetting<Dictionary<Guid, string>> SystemSenderIds = new("SystemSenderIds", new(),
         $"Maps sender system ids to sender ids (CVR numbers).{DefaultSystemValueDescription}{Environment.NewLine}{Environment.NewLine}Example of usage:{Environment.NewLine}619a684f-668d-4c7a-9d2d-486051282483#12345678, 3ab90bad-adc8-4de8-aee3-694fa8fba35c#87654321", 35, DBAppSettingGroupEnum.NgDP, DBAppSettingFlagEnum.ValueMappedBySystem);
 

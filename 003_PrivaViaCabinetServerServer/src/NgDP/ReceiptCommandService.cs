@@ -49,7 +49,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
 
         private void HandleReceiptCompleted(NgDPReceiptCommand receipt, DateTime timeStampLocal)
         {
-            DispatchItemService.Update(new AcceptedByNgDPUpdateArgs(new Guid(receipt.MessageUUID), new Guid(receipt.TransmissionId), timeStampLocal));
+            DispatchItemService.Update(new ReceivedByNgDPUpdateArgs(new Guid(receipt.MessageUUID), new Guid(receipt.TransmissionId), timeStampLocal));
         }
 
         private void HandleReceiptNotCompleted(NgDPReceiptCommand receipt, DateTime timeStampLocal)
