@@ -16,6 +16,7 @@ using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.Cabinet.Server.Server.OldRequisitions;
 using PrivaVia.F2.UIRules.TaskManagement;
 using PrivaVia.F2.UIRules;
+using PrivaVia.PdfSharp.Wrapping;
 
 namespace PrivaVia.Cabinet.Server.Server.F2
 {

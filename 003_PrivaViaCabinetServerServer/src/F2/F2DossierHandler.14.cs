@@ -18,6 +18,7 @@ using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Logging;
 using PrivaVia.PdfGenerator.Common.Domain;
+using PrivaVia.PdfSharp.Wrapping;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.ApprovalProcess;
 using PrivaVia.Product.F2.Common.Dossiers;

@@ -11,7 +11,6 @@ using PrivaVia.Product.F2.Common.PublicDisclosure;
 using PrivaVia.Utility;
 using Castle.Windsor;
 using CPort.Domain;
-using DocumentFormat.OpenXml.Oxml;
 using DocumentFormat.OpenXml.Packaging;
 using Newtonsoft.Json;
 using PdfSharp.Drawing;

@@ -12,12 +12,10 @@ using DocumentFormat.OpenXml;
 using log4net;
 using PrivaVia.F2.UIRules;
 using PdfSharp.Pdf.IO;
-using SelfServiceInterface = PrivaVia.F2.SelfService.Interface.SelfService;
 using CuttingEdge.Conditions;
 using MergeFieldConstants=PrivaVia.Product.F2.Common.MergeFields.MergeFieldConstants;
 using System.Security.Cryptography;
 using PrivaVia.Product.F2.Common.PublicDisclosure;
-using PublicDisclosureEndorsementHandler = PrivaVia.Cabinet.Server.Server.F2.PublicDisclosureEndorsementHandler;
 
 namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 {

@@ -1,3 +1,4 @@
+using PrivaVia.PdfSharp.Wrapping;
 using PrivaVia.StringUtility;
 using PrivaVia.Tasks;
 using PrivaVia.Utility;

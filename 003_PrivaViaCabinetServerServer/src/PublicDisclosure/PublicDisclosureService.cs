@@ -30,6 +30,7 @@ using Antlr4.StringTemplate.Misc;
 using PrivaVia.PdfGenerator.Common;
 using PrivaVia.Pdf.Common;
 using PrivaVia.PdfSharp;
+using PrivaVia.PdfSharp.Wrapping;
 using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
