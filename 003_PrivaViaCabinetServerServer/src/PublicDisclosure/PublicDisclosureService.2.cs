@@ -19,6 +19,7 @@ using Castle.Windsor;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
+using Document = PrivaVia.Product.F2.Common.Document;
 
 namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure;
 
