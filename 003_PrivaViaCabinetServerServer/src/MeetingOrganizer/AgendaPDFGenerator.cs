@@ -410,6 +410,18 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
         #region Generate Pdf from Html and Download
 
+        /// <summary>
+        /// Writes the agenda or the minutes of the meeting, with the given items, to a temporary
+        /// PDF file and returns its path.
+        /// </summary>
+        public string CreateMeetingPDF(Meeting meeting, IEnumerable<AgendaItem> agendaItems, Product.F2.Common.F2Manager.PdfType pdfType)
+        {
+            var minutes = pdfType == Product.F2.Common.F2Manager.PdfType.minutesPdf;
+            var html = minutes ? GetHtmlForMinutesPdf(meeting, agendaItems) : GetHtmlForAgendaPdf(meeting, agendaItems);
+            var templateDirectory = new AgendaHandler().GetTemplateDirectoryFor(minutes ? (MeetingComponent)meeting.Minutes : meeting.Agenda);
+            return ConvertHTMLToPdf(html, templateDirectory);
+        }
+
         public string CreatePartialMinutesPDF(AgendaItem item)
         {
             StringBuilder html = new StringBuilder();

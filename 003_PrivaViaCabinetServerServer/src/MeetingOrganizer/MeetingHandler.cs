@@ -7,6 +7,7 @@ using log4net;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common.MeetingOrganizer;
+using PrivaVia.Product.F2.Common.F2Manager;
 using Rebus.Bus;
 using System.Data.SqlClient;
 using System.Configuration;
@@ -241,6 +242,43 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             if (meeting.Count == 1)
                 return meeting.First()?.Title;
             return null;
+        }
+
+        /// <summary>
+        /// Creates a dossier on the meeting's case holding the agenda PDF with all agenda items, and
+        /// one holding the agenda PDF with only the open items.
+        /// </summary>
+        public DossierForAgendaPdfDTO CreateDossierForAgendaPdf(Meeting meeting, bool addAnnexes, bool addMailInfo)
+        {
+            var result = new DossierForAgendaPdfDTO { DocsWithoutPdfMsg = new List<string>() };
+            result.DossierNodeId_AllAgendaItems = CreateDossierForMeetingPdf(meeting, PdfType.agendaPdf, false, addAnnexes, addMailInfo, _("Agenda for {0}", meeting.Title), null, result.DocsWithoutPdfMsg, out result.DocumentNodeId_AllAgendaItems, out var noMeetingDossierId);
+            result.DossierNodeId_OnlyOpenAgendaItems = CreateDossierForMeetingPdf(meeting, PdfType.agendaPdf, true, addAnnexes, addMailInfo, _("Agenda for {0} (open agenda items)", meeting.Title), null, result.DocsWithoutPdfMsg, out result.DocumentNodeId_OnlyOpenAgendaItems, out var noMeetingDossier);
+            return result;
+        }
+
+        /// <summary>
+        /// As CreateDossierForAgendaPdf, for the minutes. The dossier with all agenda items is put
+        /// in the bucket when one is given; the one with only the open items is skipped with
+        /// generateOnlyPdfWithAllAgendaItems.
+        /// </summary>
+        public DossierForMinutesPdfDTO CreateDossierForMinutesPdf(Meeting meeting, bool addAnnexes, bool addMailInfo, long? bucketToAddDossierTo, bool generateOnlyPdfWithAllAgendaItems)
+        {
+            var result = new DossierForMinutesPdfDTO { DocsWithoutPdfMsg = new List<string>() };
+            result.DossierNodeId_AllAgendaItems = CreateDossierForMeetingPdf(meeting, PdfType.minutesPdf, false, addAnnexes, addMailInfo, _("Minutes for {0}", meeting.Title), bucketToAddDossierTo, result.DocsWithoutPdfMsg, out result.DocumentNodeId_AllAgendaItems, out result.MeetingDossierId);
+            if (!generateOnlyPdfWithAllAgendaItems)
+                result.DossierNodeId_OnlyOpenAgendaItems = CreateDossierForMeetingPdf(meeting, PdfType.minutesPdf, true, addAnnexes, addMailInfo, _("Minutes for {0} (open agenda items)", meeting.Title), null, result.DocsWithoutPdfMsg, out result.DocumentNodeId_OnlyOpenAgendaItems, out var noMeetingDossier);
+            return result;
+        }
+
+        private long CreateDossierForMeetingPdf(Meeting meeting, PdfType pdfType, bool onlyOpenAgendaItems, bool addAnnexes, bool addMailInfo, string title, long? bucketToAddDossierTo,
+            List<string> documentsWithoutPdf, out long documentNodeId, out long? meetingDossierId)
+        {
+            var pdf = new AgendaPDFHelper().GetPdfContent(meeting, addAnnexes, out var missing, pdfType, onlyOpenAgendaItems, null);
+            documentsWithoutPdf.AddRange(missing.Except(documentsWithoutPdf).ToList());
+            var dossierNodeId = new AgendaDossierHelper().CreateDossierWithAttachment(new List<byte[]> { pdf }, meeting.CaseNodeId, title, new List<string> { title + ".pdf" }, addMailInfo,
+                out var documentNodeIds, out meetingDossierId, bucketToAddDossierTo);
+            documentNodeId = documentNodeIds.First();
+            return dossierNodeId;
         }
 
         public List<Meeting> GetMeetingsByCase(long caseNodeId)
