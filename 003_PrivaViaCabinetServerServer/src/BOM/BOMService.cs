@@ -222,12 +222,12 @@ namespace PrivaVia.Cabinet.Server.Server.BOM
 
             // Indicate that dossier is registered in Byg og Miljø and any previous Byg og Miljø error should be ignored
             NodeInfo.F2NodeInfoHandler infoHandler = new NodeInfo.F2NodeInfoHandler();
-            infoHandler.DeleteNodeInfoForNode(d.NodeId, null, NodeInfoTypes.BomError);
+            infoHandler.DeleteNodeInfoForNode(d.NodeId, null, NodeInfoTypes.SendToBOM);
             
             // Locking the documents and setting the dossier type marks the dossier as sent;
             // VerifySend then rejects a second send because the status becomes Sent below.
             d.MailSendDate = DateTime.Now;
-            d.DossierType = DossierTypes.Byg;
+            d.DossierType = DossierTypes.BOM;
             d.DocumentsLocked = true;
             DossierHandler.Update(d);
             // The case record is written with the values being sent so the event can report
@@ -235,7 +235,7 @@ namespace PrivaVia.Cabinet.Server.Server.BOM
             var newCase = BOMCaseHandler.CreateOrUpdate(d.parentId, args.Status, args.Phase, args.Initiative, args.Deadline, args.CaseWorkerName, args.CaseWorkerEMail, args.CaseWorkerPhoneNumber);
             bd = BOMDossierHandler.CreateOrUpdate(d.NodeId, DossierBOMStatus.Sent, null);
 
-            DeliveryOptionsDTO deliveryOptions = new DeliveryOptionsDTO(d.NodeId, true, true, DeliveryTypes.Byg);
+            DeliveryOptionsDTO deliveryOptions = new DeliveryOptionsDTO(d.NodeId, true, true, DeliveryTypes.BOM);
             DeliveryOptionsService.UpdateDeliveryType(deliveryOptions);
 
             IBus bus = ObjectContainer.PrivaViaInstance.Resolve<IBus>();

@@ -8,6 +8,7 @@ using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Product.F2.Common3_5;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.Chat
@@ -64,7 +65,7 @@ OUTER APPLY (SELECT TOP 1 ce.Id, ce.Text, ce.TimeStamp, ce.UserDocId, u.DocTitle
       if (checkExpire)
         chat.Expires = chat.Type == F2Chat.F2ChatTypes.Chat && ChatService.SetNewChatsToExpireAutomatically;
       Handler.Create(chat);
-      DomainEvents.Raise(new ChatCreatedDomainEvent(CurrentUserInfo, chat));
+      PrivaVia.Utility.DomainEvents.Raise(new ChatCreatedDomainEvent(CurrentUserInfo, chat));
     }
 
     /// <summary>
@@ -95,7 +96,7 @@ OUTER APPLY (SELECT TOP 1 ce.Id, ce.Text, ce.TimeStamp, ce.UserDocId, u.DocTitle
     public void UpdateChat(F2Chat chat)
     {
       Handler.Update(chat);
-      DomainEvents.Raise(new ChatUpdatedDomainEvent(CurrentUserInfo, chat));
+      PrivaVia.Utility.DomainEvents.Raise(new ChatUpdatedDomainEvent(CurrentUserInfo, chat));
     }
 
     /// <summary>
@@ -109,7 +110,7 @@ OUTER APPLY (SELECT TOP 1 ce.Id, ce.Text, ce.TimeStamp, ce.UserDocId, u.DocTitle
       Handler.Delete(chat);
       if (chat.Type == F2Chat.F2ChatTypes.Note)
         LogDB.WriteNoteDeleted(CurrentUserInfo, chat, firstEntry);
-      DomainEvents.Raise(new ChatDeletedDomainEvent(CurrentUserInfo, chat));
+      PrivaVia.Utility.DomainEvents.Raise(new ChatDeletedDomainEvent(CurrentUserInfo, chat));
     }
 
     public void Delete(long chatId)

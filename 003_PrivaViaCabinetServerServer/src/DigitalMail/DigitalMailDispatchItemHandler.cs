@@ -15,22 +15,22 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
     /// the dossier.
     /// </summary>
     public DigitalMailDispatchItem GetFromDossier(long dossierNodeId) => Handler.ReadSingle(
-      transactioned: false,
-      condition: "DossierNodeId = @param1",
+      useLock: false,
+      whereClause: "DossierNodeId = @param1",
       parameters: dossierNodeId);
 
     public DigitalMailDispatchItem GetFromDossierNullable(long dossierNodeId) => Handler.ReadSingleNullable(
-      condition: "DossierNodeId = @param1",
+      whereClause: "DossierNodeId = @param1",
       parameters: dossierNodeId);
 
     public DigitalMailDispatchItem GetFromDispatchIdNullable(string dispatchId) => Handler.ReadSingleNullable(
-      condition: "DispatchId = @param1",
+      whereClause: "DispatchId = @param1",
       parameters: dispatchId);
 
     /// <summary>
     /// Returns the new auto-increment Id.
     /// </summary>
-    public long Create(DigitalMailDispatchItem item) => Handler.Create(item);
+    public long Create(DigitalMailDispatchItem item) => (long)Handler.Create(item);
     public void Update(DigitalMailDispatchItem item) => Handler.Update(item);
   }
 }

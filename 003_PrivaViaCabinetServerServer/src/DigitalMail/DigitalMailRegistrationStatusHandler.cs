@@ -12,7 +12,7 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
       Handler = new GenericHandler<DigitalMailRegistrationStatus>();
     }
 
-    private long Create(DigitalMailRegistrationStatus registrationStatus) => Handler.Create(registrationStatus);
+    private long Create(DigitalMailRegistrationStatus registrationStatus) => (long)Handler.Create(registrationStatus);
 
     public DigitalMailRegistrationStatus ReadNullable(string cxr, int systemId, string contentTypeId)
     {
@@ -20,10 +20,10 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
       // find the row.
       return contentTypeId == null
         ? Handler.ReadSingleNullable(
-            condition: "Cxr = @param1 AND SystemId = @param2 AND ContentTypeId IS NULL",
+            whereClause: "Cxr = @param1 AND SystemId = @param2 AND ContentTypeId IS NULL",
             parameters: new object[] { cxr, systemId })
         : Handler.ReadSingleNullable(
-          condition: "Cxr = @param1 AND SystemId = @param2 AND ContentTypeId = @param3",
+          whereClause: "Cxr = @param1 AND SystemId = @param2 AND ContentTypeId = @param3",
           parameters: new object[] { cxr, systemId, contentTypeId });
     }
 

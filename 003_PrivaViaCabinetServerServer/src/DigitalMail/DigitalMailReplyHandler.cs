@@ -61,10 +61,10 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
 
       using (var impersonator =
         new CurrentUserImpersonator(
-          userInformation: EmployeeHandler.GetCompleteUserInfo(
-            userName: userName,
-            log: null,
-            currentEmployeeID: null)))
+          otherUser: EmployeeHandler.GetCompleteUserInfo(
+            login: userName,
+            lg: null,
+            organizationId: null)))
       {
         var userInfo = impersonator.ImpersonatingUserInformation.CurrentUserInfo;
 
@@ -118,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
         blamedPartyDocId: senderDocId,
         errorMessage: errorMessage,
         blamedPartyRoleName: "e-Boks",
-        nodeInfoType: NodeInfoTypes.DispatchFailed,
+        nodeInfoType: NodeInfoTypes.DigitalMail,
         postListInclusionType: F2NodeInfoService.PostListInclusionType.IgnorePostList,
         pushNotificationOrigin: PushNotificationOrigin.Unknown);
     }

@@ -33,7 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
             Condition.Requires(sendWithCheckArgs, "sendWithCheckArgs")
                .IsNotNull()
                .IsOfType(typeof(DigitalMailDispatchArgs));
-            dossier.DossierType = DossierTypes.Dossier_Beredskab;
+            dossier.DossierType = DossierTypes.SendDigitalMail;
 
             // The system id must resolve; a failure is raised as ArgumentException carrying its
             // message, so no dispatch item is created.

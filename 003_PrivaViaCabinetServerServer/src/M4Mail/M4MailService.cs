@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.M4Mail
 
 		#region ISendDossierService
 
-		public DossierTypes DossierType { get { return DossierTypes.M4MailDossier; } }
+		public DossierTypes DossierType { get { return DossierTypes.SendM4Mail; } }
 
 		public SendDossierResult UpdateAndSend(SendWithCheckArgs args, F2Dossier dossier, SenderAndReceivers senderAndReceivers)
 		{

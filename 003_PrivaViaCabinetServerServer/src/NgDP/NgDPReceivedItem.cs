@@ -36,7 +36,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
     {
         protected GenericHandler<NgDPReceivedItem> Handler { get; } = new GenericHandler<NgDPReceivedItem>();
 
-        public long Create(NgDPReceivedItem receivedItem) => Handler.Create(receivedItem);
+        public long Create(NgDPReceivedItem receivedItem) => (long)Handler.Create(receivedItem);
 
         /// <summary>
         /// Returns null when the dossier has no received item. The query reads a single row, so one

@@ -56,7 +56,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
             }
         }
 
-        public DossierTypes DossierType => DossierTypes.NgDP;
+        public DossierTypes DossierType => DossierTypes.SendNgDP;
 
         public void UpdateBeforeSend(SendWithCheckArgs dispatchArgs, F2Dossier dossier)
         {

@@ -87,7 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
                 var f2NodeInfoService = new F2NodeInfoService();
                 // Puts the error message in the sender's inbox as an incoming-dossier notice,
                 // bypassing the post list.
-                f2NodeInfoService.CreateNodeInfoAndAddToInbox(ngDPDispatchItem.DossierNodeId, senderDocId.Value, errorMessage, "NgDP", NodeInfoTypes.IncomingDossier, F2NodeInfoService.PostListInclusionType.IgnorePostList, default(PushNotificationOrigin));
+                f2NodeInfoService.CreateNodeInfoAndAddToInbox(ngDPDispatchItem.DossierNodeId, senderDocId.Value, errorMessage, "NgDP", NodeInfoTypes.NgDP, F2NodeInfoService.PostListInclusionType.IgnorePostList, default(PushNotificationOrigin));
             }
         }
 

@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
 
         private ISenderSystemFinder SenderSystemFinder => new SenderSystemFinder(); 
 
-        public DossierTypes DossierType => DossierTypes.NgDP;
+        public DossierTypes DossierType => DossierTypes.SendNgDP;
 
         public SendDossierResult UpdateAndSend(SendWithCheckArgs args, F2Dossier dossier, SenderAndReceivers senderAndReceivers)
         {

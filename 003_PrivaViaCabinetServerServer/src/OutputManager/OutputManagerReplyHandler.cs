@@ -59,8 +59,8 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
                     var senderId = sender.DocId.Value;
                     var msg = ExtractBetterMessage(reply.Message);
                     var nis = new F2NodeInfoService();
-                    var context = EnumUtil.StringValue(reply.Context);
-                    nis.CreateNodeInfoAndAddToInbox(dossier, senderId, msg, context, NodeInfoTypes.InternalError, F2NodeInfoService.PostListInclusionType.IgnorePostList);
+                    var context = EnumLocalizer.GetEnumDescription(reply.Context);
+                    nis.CreateNodeInfoAndAddToInbox(dossier, senderId, msg, context, NodeInfoTypes.OutputManagerDispatch, F2NodeInfoService.PostListInclusionType.IgnorePostList);
                     var handler = new OutputManagerDispatchItemHandler();
                     // GetFromDispatchId returns null for an unknown DispatchId, which would fail
                     // on the next line.
@@ -97,10 +97,10 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
 
         private static void ResetDispatchStatus(F2Dossier dossier)
         {
-            if (dossier.DispatchStatus == DispatchStatus.Pending)
+            if (dossier.DispatchStatus == DispatchStatus.None)
                 return;
 
-            dossier.DispatchStatus = DispatchStatus.Pending;
+            dossier.DispatchStatus = DispatchStatus.None;
         }
 
         /// <summary>
@@ -127,8 +127,8 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
                     {
                         switch (errorCode)
                         {
-                            case StralforsErrorCode.InvalidCpr:
-                                // InvalidCpr only gets the specific text when the error text
+                            case StralforsErrorCode.SkemafejlIAfsendtBesked:
+                                // A schema error only gets the specific text when the error text
                                 // mentions CPR or CVR; otherwise it falls through to the generic
                                 // message.
                                 if (errorTekst != null && (errorTekst.Contains("CPR") || errorTekst.Contains("CVR")))

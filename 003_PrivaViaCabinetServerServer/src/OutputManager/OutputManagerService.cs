@@ -88,7 +88,7 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
 
         private IEventLogHandler<DossierRecalledEventLog> DossierRecalledEventLogHandler => _dossierRecalledEventLogHandler ?? (_dossierRecalledEventLogHandler = new EventLogHandler<DossierRecalledEventLog>());
 
-        public DossierTypes DossierType => DossierTypes.OutputManagerDossier;
+        public DossierTypes DossierType => DossierTypes.SendOutputManager;
 
         public void ValidateForSend(ValidateForSendArgs validateForSendArgs)
         {
@@ -125,10 +125,10 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
             if (dispatchItem == null) // we just do this for backward compatibility reasons
                 dispatchItem = CreateDispatchItem(dossier, outputManagerDispatchArgs.SelectedPostalType, outputManagerDispatchArgs.SelectedChannel);
 
-            dossier.DossierType = DossierTypes.OutputManagerDossier;
-            // SendingDelayed is the only status RecallDispatch accepts, so a dossier sent without
+            dossier.DossierType = DossierTypes.SendOutputManager;
+            // Delayed is the only status RecallDispatch accepts, so a dossier sent without
             // a configured delay can never be recalled.
-            dossier.DispatchStatus = OutputManagerAppSettings.DelayConfigured ? DispatchStatus.SendingDelayed : DispatchStatus.Sending;
+            dossier.DispatchStatus = OutputManagerAppSettings.DelayConfigured ? DispatchStatus.Delayed : DispatchStatus.None;
 
             // A fresh token per send goes both on the dossier and in the message, which lets the
             // receiving side tell whether this send has since been recalled.
@@ -260,14 +260,14 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
             // have been processed.
             switch (dossier.DispatchStatus)
             {
-                case DispatchStatus.SendingDelayed:
+                case DispatchStatus.Delayed:
                     break;
                 case null:
-                case DispatchStatus.Sending:
+                case DispatchStatus.None:
                     throw new ValidationException(_("The dossier has already been delivered or an error occured."));
                 case DispatchStatus.Recalled:
                     throw new ValidationException(_("The dossier has already been recalled."));
-                case DispatchStatus.Recalling:
+                case DispatchStatus.ReadyToSend:
                     throw new ValidationException(_("The dossier is being sent and can therefore not be recalled."));
             }
 

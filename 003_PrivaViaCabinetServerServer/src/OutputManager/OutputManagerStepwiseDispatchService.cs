@@ -40,10 +40,10 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
             if (dispatchItem == null) // we just do this for backward compatibility reasons
                 dispatchItem = CreateDispatchItem(dossier, outputManagerDispatchArgs.SelectedPostalType, outputManagerDispatchArgs.SelectedChannel);
 
-            dossier.DossierType = DossierTypes.OutputManagerDossier;
+            dossier.DossierType = DossierTypes.SendOutputManager;
             // The token is set here but not published; Send later reads it from the dossier, so
             // the dossier must be saved between the two calls.
-            dossier.DispatchStatus = OutputManagerAppSettings.DelayConfigured ? DispatchStatus.SendingDelayed : DispatchStatus.Sending;
+            dossier.DispatchStatus = OutputManagerAppSettings.DelayConfigured ? DispatchStatus.Delayed : DispatchStatus.None;
             dossier.DispatchRecallToken = Guid.NewGuid();
             OutputManagerEventLogHandler.Create(new OutputManagerEventLogEntry(dispatchItem.Id, DateTime.Now, "Put in dispatch queue"));
         }

@@ -344,7 +344,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                         MailBody = mailBody,
                         MailBodyIsHtml = true,
                         IgnoreCaseHelp = true,
-                        DeliveryType = DeliveryTypes.EMail,
+                        DeliveryType = DeliveryTypes.Email,
                         Language = language,
                         IsPrivate = isPrivate,
                     }

@@ -281,7 +281,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                     MailBody = feedbackMsgHtml,
                     MailBodyIsHtml = false,
                     IgnoreCaseHelp = true,
-                    DeliveryType = DeliveryTypes.EMail,
+                    DeliveryType = DeliveryTypes.Email,
                 }
             );
 
