@@ -62,7 +62,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
         public bool HasAssistantLicense => LicenseService.LicenseInformation.F2AIAssistantLicensed;
         public bool HasAdminEditLicense => LicenseService.LicenseInformation.F2AIAssistantAdminCanEditPromptsLicensed;
 
-        private bool IsAssistantUser => CurrentUserInformation.HasPrivilege(PrivilegeTypeType.CAIUser);
-        private bool IsAssistantAdmin => CurrentUserInformation.HasPrivilege(PrivilegeTypeType.CAIAdmin);
+        private bool IsAssistantUser => CurrentUserInformation.HasPrivilege(PrivilegeTypeType.F2AIAssistantUser);
+        private bool IsAssistantAdmin => CurrentUserInformation.HasPrivilege(PrivilegeTypeType.F2AIAssistantAdmin);
     }
 }

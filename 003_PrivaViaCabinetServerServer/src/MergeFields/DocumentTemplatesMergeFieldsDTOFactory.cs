@@ -23,7 +23,6 @@ namespace PrivaVia.Cabinet.Server.Server.MergeFields
 		protected override void CreateBlacklistedTypes()
 		{
 			base.CreateBlacklistedTypes();
-			BlacklistedTypes.Add(MergeFieldType.NoAccess);
 		}
 
 	}

@@ -58,11 +58,6 @@ namespace PrivaVia.Cabinet.Server.Server.MergeFields
 
 		protected virtual void CreateWhitelistedTypes()
 		{
-			WhitelistedTypes.AddRange(new MergeFieldType[]
-			{
-				MergeFieldType.AttributeDateBased,
-				MergeFieldType.AttributeNonDateBased
-			});
 		}
 
 		protected virtual void CreateBlacklistedTypes()

@@ -39,15 +39,15 @@ namespace PrivaVia.Cabinet.Server.Server.MergeFields
         /// </summary>
         private MergeFieldType GetMergeFieldType()
         {
-            if (Key == "#PhraseVariantKeys") return MergeFieldType.PhraseVariant;
-            if (Key.StartsWith(MergeFieldConstants.CaseVarData) || IsTaskGuideRecordVar) return MergeFieldType.CaseVarData;
-            if (Key.StartsWith(MergeFieldConstants.CaseFieldData) || IsTaskGuideRecordField) return MergeFieldType.CaseFieldData;
-            if (MergeFieldConstants.DossierParties.HasDossierPartyPrefix(Key)) return MergeFieldType.DossierPartyAttribute;
-            if (Key.StartsWith(MergeFieldConstants.Dossier)) return MergeFieldType.CaseAttribute;
-            if (Key.StartsWith(MergeFieldConstants.Document)) return MergeFieldType.DocumentAttribute;
-            if (MergeFieldConstants.CaseParties.HasCasePartyPrefix(Key)) return MergeFieldType.CollectingCasePartyAttribute;
-            if (Key.StartsWith(MergeFieldConstants.Case)) return MergeFieldType.CollectingCaseAttribute;
-            return MergeFieldType.NoGroup;
+            if (Key == "#PhraseVariantKeys") return MergeFieldType.PhraseVariantKeys;
+            if (Key.StartsWith(MergeFieldConstants.CaseVarData) || IsTaskGuideRecordVar) return MergeFieldType.TaskGuideVar;
+            if (Key.StartsWith(MergeFieldConstants.CaseFieldData) || IsTaskGuideRecordField) return MergeFieldType.TaskGuideField;
+            if (MergeFieldConstants.DossierParties.HasDossierPartyPrefix(Key)) return MergeFieldType.DossierParty;
+            if (Key.StartsWith(MergeFieldConstants.Dossier)) return MergeFieldType.Dossier;
+            if (Key.StartsWith(MergeFieldConstants.Document)) return MergeFieldType.Document;
+            if (MergeFieldConstants.CaseParties.HasCasePartyPrefix(Key)) return MergeFieldType.CaseParty;
+            if (Key.StartsWith(MergeFieldConstants.Case)) return MergeFieldType.Case;
+            return MergeFieldType.Unknown;
         }
 
         /// <summary>

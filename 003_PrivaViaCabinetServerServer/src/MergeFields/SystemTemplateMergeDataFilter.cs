@@ -3,14 +3,14 @@ using PrivaVia.Product.F2.Common.MergeFields;
 namespace PrivaVia.Cabinet.Server.Server.MergeFields
 {
     /// <summary>
-    /// Adds PhraseVariant to the base whitelist so phrase variant keys reach system templates.
+    /// Adds PhraseVariantKeys to the whitelist so phrase variant keys reach system templates.
     /// </summary>
     public class SystemTemplateMergeDataFilter : MergeDataFilterBase
     {
         protected override void CreateWhitelistedTypes()
         {
             base.CreateWhitelistedTypes();
-            WhitelistedTypes.Add(MergeFieldType.PhraseVariant);
+            WhitelistedTypes.Add(MergeFieldType.PhraseVariantKeys);
         }
     }
 }

@@ -135,7 +135,7 @@ WHERE sm.IsDeleted = 0");
         {
             // Selects pop-ups inside their show window that have not yet been pushed; the
             // SentToSignalR flag keeps each one from being pushed twice.
-            return systemMessageHandler.Read("\r\n    ShowFrom <= GETDATE() AND GETDATE() < ShowTo\r\n AND Type = " + (int)SystemMessageType.POP_UP + "\r\n AND IsDeleted = 0\r\n AND SentToSignalR = 0");
+            return systemMessageHandler.Read("\r\n    ShowFrom <= GETDATE() AND GETDATE() < ShowTo\r\n AND Type = " + (int)SystemMessageType.SystemMessageTypePush + "\r\n AND IsDeleted = 0\r\n AND SentToSignalR = 0");
         }
 
         /// <summary>
@@ -146,10 +146,10 @@ WHERE sm.IsDeleted = 0");
         public string GetTypeString(SystemMessageType type)
         {
             var types = new List<long>();
-            if (type.HasFlag(SystemMessageType.POP_UP))
-                types.Add((int)SystemMessageType.POP_UP);
-            if (type.HasFlag(SystemMessageType.LOGIN_POP_UP))
-                types.Add((int)SystemMessageType.LOGIN_POP_UP);
+            if (type.HasFlag(SystemMessageType.SystemMessageTypePush))
+                types.Add((int)SystemMessageType.SystemMessageTypePush);
+            if (type.HasFlag(SystemMessageType.SystemMessageTypeStartup))
+                types.Add((int)SystemMessageType.SystemMessageTypeStartup);
 
             var typeCommaSeperated = PrivaVia.StringUtility.Utility.Join(", ", types);
             return typeCommaSeperated;

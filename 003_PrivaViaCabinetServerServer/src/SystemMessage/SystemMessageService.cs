@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.SystemMessage
             var created = Handler.CreateSystemMessage(message);
             // Only a plain pop-up raises the event on create; a combined flag value does not match
             // this equality.
-            if (created != null && created.Type == SystemMessageType.POP_UP)
+            if (created != null && created.Type == SystemMessageType.SystemMessageTypePush)
             {
                 SendSystemMessageRaisedDomainEvent(created, nameof(CreateSystemMessage));
             }
@@ -73,7 +73,7 @@ namespace PrivaVia.Cabinet.Server.Server.SystemMessage
             var updated = Handler.Get(message.Id);
             // On update the event is raised only for an unsent pop-up inside its show window, so
             // messages already pushed are not raised again.
-            if (updated.SentToSignalR == false && updated.Type == SystemMessageType.POP_UP && updated.ShowFrom <= DateTime.Now && updated.ShowTo >= DateTime.Now)
+            if (updated.SentToSignalR == false && updated.Type == SystemMessageType.SystemMessageTypePush && updated.ShowFrom <= DateTime.Now && updated.ShowTo >= DateTime.Now)
             {
                 SendSystemMessageRaisedDomainEvent(updated, nameof(UpdateSystemMessage));
             }
@@ -94,7 +94,7 @@ namespace PrivaVia.Cabinet.Server.Server.SystemMessage
         private void EnsureIsAdmin()
         {
             // Either the admin privilege or the administrator flag on the user is enough.
-            var isAdmin = CurrentUser.HasUserPrivilege(PrivilegeTypeType.ADMIN)
+            var isAdmin = CurrentUser.HasUserPrivilege(PrivilegeTypeType.SystemMessageAdministrator)
                           || ((UserInfo)CurrentUser).IsAdministrator;
             if (!isAdmin)
             {
@@ -105,7 +105,7 @@ namespace PrivaVia.Cabinet.Server.Server.SystemMessage
 
         private static void Validate(SystemMessage message)
         {
-            if (message.Type == SystemMessageType.NONE)
+            if (message.Type == 0)
             {
                 throw new ValidationException(_("You must select a type."));
             }

@@ -263,7 +263,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             {
                 permitted = false;
             }
-            else if (this.CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.AccessToChangeRegistryTreeTemplates))
+            else if (this.CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.TemplateAdministrator))
             {
                 permitted = true;
             }

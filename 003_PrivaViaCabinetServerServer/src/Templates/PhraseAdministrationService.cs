@@ -351,7 +351,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             // The value 9 is bound to @param1 as the node type. The parent node is a root node (no
             // parent) named 'PhraseDefinitionDocuments'; without it no phrase document can be
             // created.
-            long? nodeId = dbUtil.ExecuteScalar<long>(sql, 9);
+            long? nodeId = dbUtil.ExecuteScalarWithTypeCheck<long>(sql, 9);
             if (nodeId.HasValue == false)
                 throw new ApplicationException("Unable to find Node for PhraseDefinitionDocuments");
             return nodeId.Value;
@@ -474,7 +474,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
 
         private void CheckUserHasPrivilege()
         {
-            var requiredPrivilege = PrivilegeTypeType.F2_ADVANCED_DOCUMENT_PRODUCTION_PHRASE_ADMIN_EDIT;
+            var requiredPrivilege = PrivilegeTypeType.PhraseAdministrator;
             bool hasPrivilege = privilegeHandler.HasUserPrivilege(requiredPrivilege);
             if (!hasPrivilege)
             {

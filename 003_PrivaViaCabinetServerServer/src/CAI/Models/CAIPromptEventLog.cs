@@ -22,7 +22,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI.Models
 		{ }
 
 		public CAIPromptEventLog(CAIPromptEventLogBaseArgs args) : 
-			base(null, EventLogDTO.EventLogTypes.CaiPrompt, args.Description)
+			base(null, EventLogDTO.EventLogTypes.CAPromptChanged, args.Description)
 		{
 			ExternalId = args.ExternalId;
 			ContextType = args.ContextType;

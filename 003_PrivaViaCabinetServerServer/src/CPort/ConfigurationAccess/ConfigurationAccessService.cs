@@ -40,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
 
         private ReportAccessHandler handler { get; set; } = new ReportAccessHandler();
 
-        private bool IsCPortAdmin => CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.CPortAdmin);
+        private bool IsCPortAdmin => CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.AccessToCPort);
 
         public List<AccessParty> GetAccessParties(string searchText)
         {

@@ -37,7 +37,7 @@ public class ReportConfigurationService : IReportConfigurationService
     private IConfigurationHandlerFactory ConfigurationHandlerFactory { get; }
 
     private bool HasExtendedUserLicense => LicenseService.LicenseInformation.F2AnalyticsExtendedUserAccessLicensed;
-    private bool IsCPortAdmin => CurrentUserService.Context.HasPrivilege(PrivilegeTypeType.CPortAdmin);
+    private bool IsCPortAdmin => CurrentUserService.Context.HasPrivilege(PrivilegeTypeType.AccessToCPort);
 
     public ReportConfigurationService(
         ILicenseService licenseService,

@@ -258,7 +258,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportData
                     return ReportColumnDataType.DateTime;
 
                 case Type boolType when boolType == typeof(bool):
-                    return ReportColumnDataType.Boolean;
+                    return ReportColumnDataType.Bool;
 
                 default:
                     return ReportColumnDataType.Text;

@@ -20,7 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(ReportAccessHandler));
         private readonly ICurrentUserService CurrentUserService = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
-        private bool IsCPortAdmin => CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.CheckAccessUsers);
+        private bool IsCPortAdmin => CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.AccessToCPort);
         public Dictionary<long, List<AccessParty>> GetAccessParteisForNodes(IEnumerable<INodeId> nodes)
         {
             var result = nodes.ToDictionary(node => node.NodeId, node => new List<AccessParty>());

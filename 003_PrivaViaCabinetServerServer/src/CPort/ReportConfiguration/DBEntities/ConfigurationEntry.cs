@@ -22,6 +22,6 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.DBEntities
         /// non-empty ReferenceId.
         /// </summary>
         [Mapping(Field.Ignored)] public bool IsReadOnly => !string.IsNullOrEmpty(ReferenceId);
-        [Mapping(Field.Ignored)] public override NodeTypes NodeType => NodeTypes.CPortReport; //To not get NodeType from database - always the same
+        [Mapping(Field.Ignored)] public override NodeTypes NodeType => NodeTypes.CPortReportConfiguration; //To not get NodeType from database - always the same
     }
 }

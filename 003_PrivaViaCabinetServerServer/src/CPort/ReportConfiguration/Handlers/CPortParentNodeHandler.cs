@@ -23,10 +23,9 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.Handlers
             var database = new DBHandler();
 
             // The query takes the CPortReports child of the lowest-id root node of type 15.
-            cPortParentNodeId = database.ExecuteScalar<long>(selectSQL, new object[] { (int)NodeTypes.CPortReports });
+            cPortParentNodeId = database.ExecuteScalarWithTypeCheck<long>(selectSQL, new object[] { (int)NodeTypes.CPortTopNode });
 
-            // ExecuteScalar<long> returns a non-nullable long, so HasValue is always true after
-            // this assignment and the exception below cannot be reached from this path.
+            // No such node gives null, and the exception below.
             if (cPortParentNodeId.HasValue)
                 return cPortParentNodeId.Value;
             else

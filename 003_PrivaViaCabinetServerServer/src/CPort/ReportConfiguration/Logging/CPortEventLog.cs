@@ -21,9 +21,9 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.Logging
 
         /// <summary>
         /// Every entry is registered under the "CPortFetchData" name, including create, update and
-        /// delete events, and has no access-right token.
+        /// delete events, and has no transaction id.
         /// </summary>
-        public CPortEventLogEntry() : base(accessRightToken: null, EventLogTypes.ModuleRelated, "CPortFetchData")
+        public CPortEventLogEntry() : base(null, EventLogDTO.EventLogTypes.CPortFetchData, "CPortFetchData")
         {
         }
     }

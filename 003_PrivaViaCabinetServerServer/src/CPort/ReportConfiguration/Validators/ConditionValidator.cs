@@ -73,13 +73,13 @@ internal abstract class ConditionValidator
 
         switch (conditionOperator.ArgumentNumber)
         {
-            case RequiredArguments.Zero:
+            case RequiredArguments.None:
                 return numberOfInputs.Equals(0);
             case RequiredArguments.One:
                 return numberOfInputs.Equals(1);
             case RequiredArguments.Two:
                 return numberOfInputs.Equals(2);
-            case RequiredArguments.Variable:
+            case RequiredArguments.Any:
                 return numberOfInputs > 0;
             default:
                 throw new NotImplementedException($"The {nameof(RequiredArguments)} type '{conditionOperator.ArgumentNumber}' " +
@@ -106,12 +106,12 @@ internal abstract class ConditionValidator
     {
         switch (columnType)
         {
-            case ReportColumnDataType.Int:
-                return int.TryParse(value, out _);
-            case ReportColumnDataType.Boolean:
+            case ReportColumnDataType.Number:
+                return int.TryParse(value, out var _);
+            case ReportColumnDataType.Bool:
                 var success = int.TryParse(value, out var parsedValue);
                 return success && (parsedValue.Equals(0) || parsedValue.Equals(1));
-            case ReportColumnDataType.String:
+            case ReportColumnDataType.Text:
             default:
                 return true;
         }
@@ -123,13 +123,13 @@ internal abstract class ConditionValidator
            
         switch (type)
         {
-            case ReportColumnDataType.Int:
+            case ReportColumnDataType.Number:
                 return _("Integer#type");
-            case ReportColumnDataType.Boolean:
+            case ReportColumnDataType.Bool:
                 return _("Boolean#type");
             case ReportColumnDataType.DateTime:
                 return _("Datetime#type");
-            case ReportColumnDataType.String:
+            case ReportColumnDataType.Text:
             default:
                 return _("String#type");
         }
@@ -145,13 +145,13 @@ internal abstract class ConditionValidator
 
         switch (inputType)
         {
-            case RequiredArguments.Zero:
+            case RequiredArguments.None:
                 return !condition.ColumnArguments.Any();
             case RequiredArguments.One:
                 return condition.ColumnArguments.One();
             case RequiredArguments.Two:
                 return condition.ColumnArguments.Count == 2;
-            case RequiredArguments.Variable:
+            case RequiredArguments.Any:
                 return condition.ColumnArguments.Any();
             default:
                 return false;

@@ -87,5 +87,5 @@ internal class InputConditionValidator : ConditionValidator
     }
 
     private bool ConditionHasNoOperatorArguments(ReportColumnConditionDTO condition) => 
-        GetConditionOperator(condition).ArgumentNumber == global::CPort.Domain.Enums.RequiredArguments.Zero;
+        GetConditionOperator(condition).ArgumentNumber == global::CPort.Domain.Enums.RequiredArguments.None;
 }

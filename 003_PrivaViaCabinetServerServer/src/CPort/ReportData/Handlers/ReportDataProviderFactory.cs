@@ -14,8 +14,8 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportData.Handlers
             var reportDataSourceType = args.Foundation.DataSourceType;
             switch (reportDataSourceType)
             {
-                case DataSourceType.NgsqlDatabase:
-                case DataSourceType.PrivaViaDatabase:
+                case DataSourceType.SqlTable:
+                case DataSourceType.SqlView:
                      return new SqlReportDataProvider(args);
                 default:
                     throw new ArgumentException("No such data source type defined.", nameof(reportDataSourceType));

@@ -173,49 +173,49 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportData.Handlers
 
         private String GetConditionSql(ReportColumnCondition columnCondition)
         {
-            String column = this.GetColumnSql(columnCondition.Column, false);
+            String column = GetColumnSql(columnCondition.Column, false);
 
             switch (columnCondition.Operator.Type)
             {
-                case ColumnOperatorType.EqualTo:
+                case ColumnOperatorType.Equals:
                     String arg = columnCondition.ColumnArguments.First();
                     // For string columns, a "*" in the argument is treated as a wildcard and
                     // turned into LIKE with "%"; for example "ab*" becomes LIKE 'ab%'.
-                    if (columnCondition.Column.ColumnType.Equals(ReportColumnDataType.String) && arg.Contains("*"))
+                    if (columnCondition.Column.ColumnType.Equals(ReportColumnDataType.Text) && arg.Contains("*"))
                         return column + " LIKE " + AddParameter(arg.Replace("*", "%"));
                     return column + " = " + AddParameter(arg);
                     
-                case ColumnOperatorType.NotEqualTo:
+                case ColumnOperatorType.NotEquals:
                     return column + " <> " + AddParameter(columnCondition.ColumnArguments.First());
 
                 case ColumnOperatorType.GreaterThan:
                     return column + " > " + AddParameter(columnCondition.ColumnArguments.First());
 
-                case ColumnOperatorType.GreaterThanOrEqualTo:
+                case ColumnOperatorType.GreaterThanOrEqual:
                     return column + " >= " + AddParameter(columnCondition.ColumnArguments.First());
 
                 case ColumnOperatorType.LessThan:
                     return column + " < " + AddParameter(columnCondition.ColumnArguments.First());
 
-                case ColumnOperatorType.LessThanOrEqualTo:
+                case ColumnOperatorType.LessThanOrEqual:
                     return column + " <= " + AddParameter(columnCondition.ColumnArguments.First());
 
-                case ColumnOperatorType.Contains:                    
+                case ColumnOperatorType.StartsWith:                    
                     // Only a trailing "%" is added, so this matches values that start with the
                     // argument.
                     return column + " LIKE " + AddParameter(columnCondition.ColumnArguments.First() + "%");
 
-                case ColumnOperatorType.NotContains:                    
+                case ColumnOperatorType.NotStartWith:                    
                     return column + " NOT LIKE " + AddParameter(columnCondition.ColumnArguments.First() + "%");
 
                 case ColumnOperatorType.Between:
                     // Needs at least two arguments; Skip(1).First() throws otherwise.
                     return $"{column} BETWEEN {AddParameter(columnCondition.ColumnArguments.First())} AND {AddParameter(columnCondition.ColumnArguments.Skip(1).First())}";
 
-                case ColumnOperatorType.IsNotNull:
+                case ColumnOperatorType.HasValue:
                     return column + " IS NOT NULL";
 
-                case ColumnOperatorType.IsNull:
+                case ColumnOperatorType.IsEmpty:
                     return column + " IS NULL";
 
                 case ColumnOperatorType.In:
@@ -249,7 +249,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportData.Handlers
                     var p2Two = AddParameter(columnCondition.ColumnArguments.Skip(1).First());
                     return String.Format(customOperator.Definition, left, p1Two, p2Two);
 
-                case RequiredArguments.Multiple:
+                case RequiredArguments.Any:
                     return String.Format(customOperator.Definition, left, AddParameters(columnCondition.ColumnArguments));
 
                 default:

@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportData.Validators
 
         public bool UserIsCPortAdmin()
         {
-            return CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(Product.F2.Common.RolePrivilege.PrivilegeTypeType.CPortAdmin);
+            return CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(Product.F2.Common.RolePrivilege.PrivilegeTypeType.AccessToCPort);
         }
     }
 }
