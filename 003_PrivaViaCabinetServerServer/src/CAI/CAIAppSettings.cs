@@ -18,22 +18,22 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
         public static readonly DBAppSetting<string> CAIServiceUrl = DBAppSettingFactory.New("CAIServiceUrl")
             .AndDefaultValue("https://localhost:7273")
             .WithDescription("The base url of the CAI service, onto which requests can be made")
-            .RestrictedAs(DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Cai)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.CAI)
             .SetClientSide();
 
         public static readonly DBAppSetting<AIProviderType> CAIProvider = DBAppSettingFactory.New(nameof(CAIProvider))
-            .AndDefaultValue(AIProviderType.ChatGpt)
+            .AndDefaultValue(AIProviderType.GPT)
             .WithDescription("The provider (ChatGPT, Llama etc.) which should be used by the CAIService")
-            .RestrictedAs(DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Cai)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.CAI)
             .SetClientSide();
 
         public static readonly DBAppSetting<string> CAIPromptsFolder = DBAppSettingFactory.New(nameof(CAIPromptsFolder))
             .AndDefaultValue("CAIPrompts")
             .WithDescription("Directory to place cai standard prompt .json files")
-            .RestrictedAs(DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Cai)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.CAI)
             .SetClientSide();
 
         /// <summary>
@@ -43,8 +43,8 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
         public static readonly DBAppSetting<int> CAIMaxPromptLength = DBAppSettingFactory.New(nameof(CAIMaxPromptLength))
             .AndDefaultValue(128000)
             .WithDescription("Max length (in characters) of the prompt to send to CAIService. This should be adjusted based on which LLM is used. Different models support different context lengths. Please note that the context length of a LLM is usually defined in terms of tokens. To approximate the number of characters, multiply this value by 4. For example if the LLM has context length of 4096, the value for CAIMaxPromptLength can be set to 4 x 4096 = 16384.")
-            .RestrictedAs(DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Cai)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.CAI)
             .SetClientSide();
 
         /// <summary>
@@ -53,8 +53,8 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
         public static readonly DBAppSetting<TimeSpan> CAIServiceTimeout = DBAppSettingFactory.New(nameof(CAIServiceTimeout))
             .AndDefaultValue(TimeSpan.FromMinutes(2))
             .WithDescription("Timespan to wait before requests to CAIService times out.")
-            .RestrictedAs(DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Cai)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.CAI)
             .SetClientSide();
 
         /// <summary>
@@ -64,8 +64,8 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
         public static readonly DBAppSetting<TimeSpan> CAIPollingInterval = DBAppSettingFactory.New(nameof(CAIPollingInterval))
             .AndDefaultValue(TimeSpan.FromSeconds(0.25))
             .WithDescription("Timespan to wait between polling for an active answer from the CAI service.")
-            .RestrictedAs(DBAppSettingPrivileges.ConfigurationAdmin)
-            .Grouped(DBAppSettingGroupEnum.Cai)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
+            .Grouped(DBAppSettingGroupEnum.CAI)
             .SetClientSide();
     }
 }

@@ -51,8 +51,8 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
         {
             CAIAuthenticationService.ValidateAdminAccessToCAI();
 
-            // NotSet as the limit returns prompts of every visibility to administrators.
-            var models = Handler.GetAll(AIVisibilityType.NotSet, !CAIAuthenticationService.CanAdminUserEditPrompts);
+            // Hidden, the highest level, returns prompts of every visibility to administrators.
+            var models = Handler.GetAll(AIVisibilityType.Hidden, !CAIAuthenticationService.CanAdminUserEditPrompts);
 
             return new AIPromptsDTO
             {

@@ -64,7 +64,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeFields
             var fallback = GetPartyPropertyText() ?? Key;
             var keyToTranslate = fallback + "#MergeField{noext}";
             var locRes = FileLocalizer.Default.LocalizedDetailedResult(keyToTranslate);
-            return locRes.Found ? locRes.Text : null;
+            return locRes.WasLocalized ? locRes.Result : null;
         }
 
         private string GetPartyPropertyText()
