@@ -20,7 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			"TruncateDateMergeFields",
 			false,
 			"Determines whether or not date merge fields are truncated, i.e. whether the time is cut off or not, this setting will not affect merge fields used when merging documents.",
-			35, DBAppSettingGroupEnum.Miscellaneous);
+			35, DBAppSettingGroupEnum.MergeFields);
 
 		#endregion
 
@@ -33,7 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			"MergeFieldFilePath",
 			null,
 			"If a file path is added, the stg html merge dump the datafile to the data path",
-			35, DBAppSettingGroupEnum.Miscellaneous);
+			35, DBAppSettingGroupEnum.MergeFields);
 
 		/// <summary>
 		/// Prefix of merge fields that are not merged on initial merging, but only
@@ -43,7 +43,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			"PostMergePrefix",
 			"postmerge_",
 			"Prefix of merge fields that are not merged on initial merging, but only on dedicated post-merging actions (e.g. from task guides)",
-			35, DBAppSettingGroupEnum.Miscellaneous);
+			35, DBAppSettingGroupEnum.MergeFields);
 
 		#endregion
 	}

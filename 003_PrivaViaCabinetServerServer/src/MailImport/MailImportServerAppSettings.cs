@@ -12,21 +12,21 @@ namespace PrivaVia.Cabinet.Server.Server.MailImport
 	public class MailImportServerAppSettings
 	{
 		/// <summary>
-		/// Stored as a database app setting, listed under both the Mail and Units groups, and off
+		/// Stored as a database app setting, listed under both the Mail and Parties groups, and off
 		/// by default.
 		/// </summary>
 		public static readonly DBAppSetting<bool> AttachReplyToCaseWhenUnitNotInCaseAccessRestriction = new DBAppSetting<bool>(
 			//BEGIN TRANSLATION
 			description: "Attach a reply to a unit mailbox to its case when the case does not have the given unit in its access restriction and add the unit to the dossier access restriction.", defaultValue: false,
 			//END TRANSLATION
-			name: "AttachReplyToCaseWhenUnitNotInCaseAccessRestriction",
-			settingGroups: new List<DBAppSettingGroupEnum>()
+			appSettingKey: "AttachReplyToCaseWhenUnitNotInCaseAccessRestriction",
+			groups: new List<DBAppSettingGroupEnum>()
 			{
 				DBAppSettingGroupEnum.Mail,
-				DBAppSettingGroupEnum.Units,
+				DBAppSettingGroupEnum.Parties,
 			},
-			dBAppSettingFlags: DBAppSettingFlagEnum.NoFlags,
-			orderNumber: 35);
+			flag: DBAppSettingFlagEnum.Empty,
+			privilege: 35);
 
 		/// <summary>
 		/// Keys are compared ordinal ignoring case, so "Example.COM" and "example.com" hit the same
@@ -34,33 +34,30 @@ namespace PrivaVia.Cabinet.Server.Server.MailImport
 		/// configured.
 		/// </summary>
 		public static readonly DBAppSetting<Dictionary<string, string>, OrdinalIgnoreCaseStringDictionary<string>> DefaultImportDomainToMailBox = DBAppSettingHelper.CreateOrdinalIgnoreCaseStringDictionaryDBAppSetting<string>(
-			name: "DefaultImportDomainToMailBox",
+			appSettingKey: "DefaultImportDomainToMailBox",
 			//BEGIN NOTRANSLATE
 			defaultValue: new OrdinalIgnoreCaseStringDictionary<string>(),
-			defaultSampleValue: "", orderNumbers: new List<int> { 34 },
+			description: "", privileges: new List<int> { 34 },
 			//END NOTRANSLATE
-			settingGroups: new List<DBAppSettingGroupEnum>
+			groups: new List<DBAppSettingGroupEnum>
 			{
 				DBAppSettingGroupEnum.Mail,
 			},
-			dBAppSettingFlags: new List<DBAppSettingFlagEnum>
-			{
-				DBAppSettingFlagEnum.MultiLine,
-			});
+			flags: new List<DBAppSettingFlagEnum>());
 
 		/// <summary>
 		/// Parsed from a human readable size such as the default "200 MB", and the parsed long is
 		/// what callers read. Per the description, 0 means no limit.
 		/// </summary>
 		public static readonly DBAppSettingCached<long, string> MaxMessageSize = new DBAppSettingCached<long, string>(
-			name: "MaxMessageSize",
+			appSettingKey: "MaxMessageSize",
 			parseMethod: HumanReadableByteSizeConverter.ConvertFromString,
 			//BEGIN NOTRANSLATE
 			defaultValue: "200 MB",
 			description: "The maximal size of mails to import into F2. Set to 0 for unlimited.",
 			//END NOTRANSLATE
-			orderNumber: 35,
-			settingGroup: DBAppSettingGroupEnum.Mail);
+			privilege: 35,
+			group: DBAppSettingGroupEnum.Mail);
 
 		/// <summary>
 		/// The default is a placeholder token rather than an address. Per the description, an empty
@@ -72,10 +69,10 @@ namespace PrivaVia.Cabinet.Server.Server.MailImport
 			//END TRANSLATION
 			//BEGIN NOTRANSLATE
 			defaultValue: "$SupportMailSender$",
-			name: "MailIssuesNotificationSender",
+			appSettingKey: "MailIssuesNotificationSender",
 			//END NOTRANSLATE
-			settingGroup: DBAppSettingGroupEnum.Mail,
-			orderNumber: 35);
+			group: DBAppSettingGroupEnum.Mail,
+			privilege: 35);
 
 		/// <summary>
 		/// Get the default mailbox for a given domain

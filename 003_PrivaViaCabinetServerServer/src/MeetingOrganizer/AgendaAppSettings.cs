@@ -26,6 +26,6 @@ public static class AgendaAppSettings
     /// </summary>
     public static readonly DBAppSetting<string> AgendaItemCopyInfoTemplate_To = new DBAppSetting<string>("AgendaItemCopyInfoTemplate_To",
         "(Copied to the meeting '{0}')", "This description is tagged onto a minutes item when its associated agenda item is copied to another meeting. If you change the default value, you must create a new entry with a translation in your dictionary file.",
-        35, DBAppSettingGroupEnum.MarginalNotes, DBAppSettingFlagEnum.IsTranslated);
+        35, DBAppSettingGroupEnum.StructuredMeeting);
 
 }

@@ -13,6 +13,6 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
         /// Reconnect interval in seconds, default 60; the numeric arguments that follow are passed
         /// as they stand.
         /// </summary>
-        public static DBAppSetting<int> SignalRClientReconnectInterval = new DBAppSetting<int>("SignalRClientReconnectInterval", 60, "Determines, in seconds, how often the client will try to reconenct to the server, when it loses its connection", 33, DBAppSettingGroupEnum.F2SelfService, DBAppSettingFlagEnum.Default, false, null, AppSetting.TrimSetting.EnableTrim, false, false, true); 
+        public static DBAppSetting<int> SignalRClientReconnectInterval = new DBAppSetting<int>("SignalRClientReconnectInterval", 60, "Determines, in seconds, how often the client will try to reconenct to the server, when it loses its connection", 33, DBAppSettingGroupEnum.SignalR, DBAppSettingFlagEnum.Empty, false, null, AppSetting.TrimSetting.EnableTrim, false, false, true); 
     }
 }

@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                                                                                                    "FIREBASE_PRIVATE_KEY_FILE.json",
                                                                                                    "Private key file for Firebase, used for push notifications via Firebase Cloud Messaging (FCM). Filename only; file should be placed in PushService\\Resources directory.",
                                                                                                    new List<int> { 35 },
-                                                                                                   new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2SelfService, DBAppSettingGroupEnum.F2Chat });
+                                                                                                   new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Push, DBAppSettingGroupEnum.Chat });
 
         /// <summary>
         /// Uses the sender text as the title, falling back to the type when no sender text is
@@ -29,7 +29,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                                                                                                       "$$[ if len(fromText) = 0 ]$$$$Type$$$$[ else ]$$$$fromText$$$$[ end ]$$",
                                                                                                       "Template for push messages: Title of notification for new dossier. See TextMerge manual for syntax help. Note that $ is escaped as $$ for DBAppSettings.",
                                                                                                       new List<int> { 35 },
-                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2SelfService, DBAppSettingGroupEnum.F2Chat });
+                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Push, DBAppSettingGroupEnum.Chat });
 		/// <summary>
 		/// Appends the reason in parentheses after the dossier title.
 		/// </summary>
@@ -37,7 +37,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                                                                                                       "$$DossierTitle$$$$ (:Reason:)$$",
                                                                                                       "Template for push messages: Text of notification for new dossier. See TextMerge manual for syntax help. Note that $ is escaped as $$ for DBAppSettings.",
                                                                                                       new List<int> { 35 },
-                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2SelfService, DBAppSettingGroupEnum.F2Chat });
+                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Push, DBAppSettingGroupEnum.Chat });
 		/// <summary>
 		/// Title combines chat title and dossier title, separated by a bullet.
 		/// </summary>
@@ -45,7 +45,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                                                                                                       "$$ChatTitle: • $$$$DossierTitle$$",
                                                                                                       "Template for push messages: Title of notification for new chat. See TextMerge manual for syntax help. Note that $ is escaped as $$ for DBAppSettings.",
                                                                                                       new List<int> { 35 },
-                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2SelfService, DBAppSettingGroupEnum.F2Chat });
+                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Push, DBAppSettingGroupEnum.Chat });
 		/// <summary>
 		/// Shows the sender followed by the newest chat entry.
 		/// </summary>
@@ -53,7 +53,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                                                                                                       "$$fromText$$: $$ChatEntry$$",
                                                                                                       "Template for push messages: Text of notification for new chat. See TextMerge manual for syntax help. Note that $ is escaped as $$ for DBAppSettings.",
                                                                                                       new List<int> { 35 },
-                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2SelfService, DBAppSettingGroupEnum.F2Chat });
+                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Push, DBAppSettingGroupEnum.Chat });
         /// <summary>
         /// System message title prefixed with its type.
         /// </summary>
@@ -61,7 +61,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                                                                                                       "$$Type$$: $$Title$$",
                                                                                                       "Template for push messages: Title of notification for system message. See TextMerge manual for syntax help. Note that $ is escaped as $$ for DBAppSettings.",
                                                                                                       new List<int> { 35 },
-                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2SelfService, DBAppSettingGroupEnum.F2Chat });
+                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Push, DBAppSettingGroupEnum.Chat });
         /// <summary>
         /// The body is the plain text produced from the system message HTML, already limited to
         /// about 1200 characters.
@@ -70,7 +70,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                                                                                                       "$$body$$",
                                                                                                       "Template for push messages: Text of notification for system message. See TextMerge manual for syntax help. Note that $ is escaped as $$ for DBAppSettings.",
                                                                                                       new List<int> { 35 },
-                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2SelfService, DBAppSettingGroupEnum.F2Chat });
+                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Push, DBAppSettingGroupEnum.Chat });
         /// <summary>
         /// Meeting templates belong only to the F2Chat group, unlike the other templates, which are
         /// also in F2SelfService.
@@ -79,7 +79,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                                                                                                       "$$title$$",
                                                                                                       "Template for push messages: Title of notification for new or changed meeting (F2 Manager). See TextMerge manual for syntax help. Note that $ is escaped as $$ for DBAppSettings.",
                                                                                                       new List<int> { 35 },
-                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Chat });
+                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Chat });
         /// <summary>
         /// Shows the meeting type and time, separated by a bullet.
         /// </summary>
@@ -87,6 +87,6 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                                                                                                       "$$type$$ • $$time$$",
                                                                                                       "Template for push messages: Text of notification for new or changed meeting (F2 Manager). See TextMerge manual for syntax help. Note that $ is escaped as $$ for DBAppSettings.",
                                                                                                       new List<int> { 35 },
-                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Chat });
+                                                                                                      new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.Chat });
     }
 }

@@ -19,6 +19,7 @@ public static class SignatureAppSettings
             defaultValue: false,
             description:
             "This setting disables the 'manual' signature insertion functionality (context-menu-action on documents on the dossier).",
-            group: DBAppSettingGroupEnum.WebClient,
-            flag: DBAppSettingFlagEnum.Client);
+            privilege: (int)DBAppSettingPrivileges.F2Setter,
+            group: DBAppSettingGroupEnum.Documents,
+            flag: DBAppSettingFlagEnum.ClientSetting);
 }
