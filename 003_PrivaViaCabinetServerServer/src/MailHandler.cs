@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server
 		/// Read on every save, so a change to the PdfSharp operations setting applies to the next
 		/// transformed document without a restart.
 		/// </summary>
-		bool UsePdfSharpToGetPageCount => Documents.DocumentsAppSettings.PdfSharpOperations.Value.HasFlag(PdfSharpOperationsEnum.PageCountOnArchived);
+		bool UsePdfSharpToGetPageCount => Documents.DocumentsAppSettings.PdfSharpOperations.Value.HasFlag(PdfSharpOperationsEnum.GetPageCount);
 
 		[Obsolete("Get instance through DI/Resolve")]
 		public MailHandler()
@@ -65,7 +65,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			if (document != null)
 			{
 				// Check if we have a converion or need to extract from corresponding document
-				if (DocHandler.GetTransformedDoc(out byte[] bytes, out Encoding encoding, out mimetype, document.DocumentId, Transform.XML, userinfo, false))
+				if (DocHandler.GetTransformedDoc(out byte[] bytes, out Encoding encoding, out mimetype, document.DocumentId, Transform.SimpleEMailStreamed, userinfo, false))
 				{
 					simpleMail = DeserializeSimpleEmail(bytes, encoding);
 				}
@@ -102,7 +102,7 @@ namespace PrivaVia.Cabinet.Server.Server
 		/// <returns></returns>
 		public SimpleEmail GetSimpleEmailForDocument(long documentId, UserInfo userinfo)
 		{
-			if (DocHandler.GetTransformedDoc(out byte[] bytes, out Encoding encoding, out string mimetype, documentId, Transform.XML, userinfo, false))
+			if (DocHandler.GetTransformedDoc(out byte[] bytes, out Encoding encoding, out string mimetype, documentId, Transform.SimpleEMailStreamed, userinfo, false))
 				return DeserializeSimpleEmail(bytes, encoding);
 			return null;
 		}
@@ -156,7 +156,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
 			// Always serialize using UTF8 to support unicode characters
 			byte[] simpleMailStream = Encoding.UTF8.GetBytes(stringWriter.ToString());
-			PdfQueueHandler.InsertTransformedDoc(DocumentId, simpleMailStream, Transform.XML, Encoding.UTF8, UsePdfSharpToGetPageCount);
+			PdfQueueHandler.InsertTransformedDoc(DocumentId, simpleMailStream, Transform.SimpleEMailStreamed, Encoding.UTF8, UsePdfSharpToGetPageCount);
 		}
 
 		public List<MailInfo> GetMailBoxesForFolderSetup(string mailServerAddress, bool getPersonalMailboxes)
@@ -516,8 +516,8 @@ namespace PrivaVia.Cabinet.Server.Server
 		public bool GetMailBoxAddedToQueue(int userId)
 		{
 			// A mail box has been added to the queue if the most recent event is EventType ADDED
-			DocEvent lastAdd = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxLastUpdateRequested);
-			DocEvent lastImportedChecked = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxImportsChecked);
+			DocEvent lastAdd = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxAddedToQueue);
+			DocEvent lastImportedChecked = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxRemovedFromQueue);
 			if (lastAdd == null && lastImportedChecked == null)
 				return false;
 			if (lastAdd != null && lastImportedChecked == null)
@@ -531,7 +531,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
 		public DateTime? GetMailBoxAddedToQueueTime(int userId)
 		{
-			DocEvent lastAdd = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxLastUpdateRequested);
+			DocEvent lastAdd = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxAddedToQueue);
 			if (lastAdd == null)
 				return null;
 			return lastAdd.EventTime;
@@ -541,33 +541,33 @@ namespace PrivaVia.Cabinet.Server.Server
 		{
 			// Written in a separate transaction so the start is recorded even if the caller's
 			// transaction is rolled back.
-			DBHandler.ExecuteInSeperateTransaction(db => new DocEventHandler(db).EventOccurred(userId, DocEvent.EventTypeType.MailBoxLastCheckStarted));
+			DBHandler.ExecuteInSeperateTransaction(db => new DocEventHandler(db).EventOccurred(userId, DocEvent.EventTypeType.MailBoxCheckStarted));
 		}
 
 		public DateTime? GetLastMailBoxCheckStarted(int userId)
 		{
-			DocEvent lastEvent = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxLastCheckStarted);
+			DocEvent lastEvent = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxCheckStarted);
 			return lastEvent?.EventTime;
 		}
 
 		public void UpdateMailBoxLastChecked(int userId)
 		{
-			new DocEventHandler().EventOccurred(userId, DocEvent.EventTypeType.MailBoxLastChecked);
+			new DocEventHandler().EventOccurred(userId, DocEvent.EventTypeType.MailBoxLastCheckedByMailImport);
 		}
 
 		public void MailBoxAddedToImportQueue(int userId)
 		{
-			new DocEventHandler().EventOccurred(userId, DocEvent.EventTypeType.MailBoxLastUpdateRequested);
+			new DocEventHandler().EventOccurred(userId, DocEvent.EventTypeType.MailBoxAddedToQueue);
 		}
 
 		public void MailBoxRemovedFromQueue(int userId)
 		{
-			new DocEventHandler().EventOccurred(userId, DocEvent.EventTypeType.MailBoxImportsChecked);
+			new DocEventHandler().EventOccurred(userId, DocEvent.EventTypeType.MailBoxRemovedFromQueue);
 		}
 		#endregion
 		public DateTime? GetLastImportedMailsTime(int userId)
 		{
-			DocEvent lastEvent = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxLastChecked);
+			DocEvent lastEvent = new DocEventHandler().Read(userId, DocEvent.EventTypeType.MailBoxLastCheckedByMailImport);
 			return lastEvent?.EventTime;
 		}
 	}

@@ -320,7 +320,7 @@ public class CAICommunicationService : ICAICommunicationService
         // TextLength records the full text length before the cut, so the log shows how much was
         // dropped.
         var truncated = textLength > maxLengthPerDocument;
-        if (truncated) documentText = documentText[..maxLengthPerDocument];
+        if (truncated) documentText = documentText.Substring(0, maxLengthPerDocument);
 
         return new CAIDocumentParameterInfo(document, documentText, truncated, textLength);
     }

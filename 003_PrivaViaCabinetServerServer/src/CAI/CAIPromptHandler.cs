@@ -42,7 +42,7 @@ internal class CAIPromptHandler
 
     public long Create(CAIPrompt prompt)
     {
-        return Handler.Create(prompt);
+        return (long)Handler.Create(prompt);
     }
 
     public void Update(CAIPrompt prompt)

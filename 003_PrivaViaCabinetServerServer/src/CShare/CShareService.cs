@@ -116,7 +116,7 @@ public class CShareService
         {
             // Resolved once per publication, since all of its participants share the same sharer.
             var sharedBy = publication.SharedByStaffId.HasValue ? EmployeeHandler.GetUserInfoBasic(publication.SharedByStaffId.Value).Username : null;
-            var type = publication.IsUpload ? LinkTypeEnum.Upload : LinkTypeEnum.Download;
+            var type = publication.IsUpload ? LinkTypeEnum.UploadLink : LinkTypeEnum.DownloadLink;
 
             var participants = CShareParticipantHandler.GetByPublicationId(publication.Id);
 
@@ -224,7 +224,7 @@ public class CShareService
     {
         // Before a download link is sent, the dossier's documents are locked for good, unless they
         // are already locked or the dossier was already mailed.
-        if (args.LinkType == LinkTypeEnum.Download &&
+        if (args.LinkType == LinkTypeEnum.DownloadLink &&
             !dossier.DocumentsPermanentlyLocked && dossier.MailSendDate == null)
         {
 
@@ -241,7 +241,7 @@ public class CShareService
         bus.Advanced.SyncBus.Publish(new CSharePublishCommand(
            CurrentUserInformation.CurrentUserId, CurrentUserInformation.CurrentOrganizationId,
            CurrentUserInfo.UrgentSetDateTime,
-           DateTime.Now, Guid.NewGuid(), dossier.NodeId, publicationId, massOperationId, args.SendingMail, LinkTypeEnum.Upload == args.LinkType)
+           DateTime.Now, Guid.NewGuid(), dossier.NodeId, publicationId, massOperationId, args.SendingMail, LinkTypeEnum.UploadLink == args.LinkType)
        );
 
         return massOperationId;

@@ -88,7 +88,7 @@ public class ChatService
 			throw new AccessDeniedException
 			(
 				_("Either the dossier does not exist or you do not have access to it"),
-				validating: true
+				localizeMsg: false, showMessageOnClient: true
 			);
 
 		ValidateCreateOnOldVersion(args.Chat, parentIsDossier);
@@ -180,7 +180,7 @@ public class ChatService
 			throw new AccessDeniedException
 			(
 				_("Either the chat does not exist or you do not have access to it"),
-				validating: true
+				localizeMsg: false, showMessageOnClient: true
 			);
 
 		return chat;
@@ -198,7 +198,7 @@ public class ChatService
 			throw new AccessDeniedException
 			(
 				_("Either the chat does not exist or you do not have access to it"),
-				validating: true
+				localizeMsg: false, showMessageOnClient: true
 			);
 
 		return ChatHandler.GetChatEntries(chatId);
@@ -256,7 +256,7 @@ public class ChatService
 				throw new AccessDeniedException
 				(
 					_("Either the dossier does not exist or you do not have access to it"),
-					validating: true
+					localizeMsg: false, showMessageOnClient: true
 				);
 
 			AssertNodeNotLocked(chat);
@@ -453,7 +453,7 @@ public class ChatService
 				throw new AccessDeniedException
 				(
 					_("Either the dossier does not exist or you do not have access to it"),
-					validating: true
+					localizeMsg: false, showMessageOnClient: true
 				);
 			return new List<F2Chat>();
 		}
@@ -474,7 +474,7 @@ public class ChatService
 				throw new AccessDeniedException
 				(
 					_("Either the notes do not exist or you do not have access to them"),
-					validating: true
+					localizeMsg: false, showMessageOnClient: true
 				);
 
 			return ChatHandler.GetNotesForCase(nodeId);
@@ -510,7 +510,7 @@ public class ChatService
 			throw new AccessDeniedException
 			(
 				_("Either the chat does not exist or you do not have access to it"),
-				validating: true
+				localizeMsg: false, showMessageOnClient: true
 			);
 
 		if (args.MarkAsRead)
@@ -568,7 +568,7 @@ public class ChatService
 			throw new AccessDeniedException
 			(
 				_("Either the notes do not exist or you do not have access to them"),
-				validating: true
+				localizeMsg: false, showMessageOnClient: true
 			);
 
 		var result = ChatHandler.GetNotes(nodeId);
@@ -585,7 +585,7 @@ public class ChatService
 			throw new AccessDeniedException
 			(
 				_("Either the notes do not exist or you do not have access to them"),
-				validating: true
+				localizeMsg: false, showMessageOnClient: true
 			);
 
 		if (note.Type != F2Chat.F2ChatTypes.Note)
@@ -707,7 +707,7 @@ public class ChatService
 			throw new AccessDeniedException
 			(
 				_("Either the chat does not exist or you do not have access to it"),
-				validating: true
+				localizeMsg: false, showMessageOnClient: true
 			);
 
 		return ChatParticipantHandler.GetChatParticipants(chatId);
@@ -788,7 +788,7 @@ public class ChatService
 			throw new AccessDeniedException
 			(
 				_("Either the chat does not exist or you do not have access to it"),
-				validating: true
+				localizeMsg: false, showMessageOnClient: true
 			);
 
 		return chat;

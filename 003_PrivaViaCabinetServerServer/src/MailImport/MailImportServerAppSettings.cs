@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.MailImport
 		/// </summary>
 		public static readonly DBAppSettingCached<long, string> MaxMessageSize = new DBAppSettingCached<long, string>(
 			appSettingKey: "MaxMessageSize",
-			parseMethod: HumanReadableByteSizeConverter.ConvertFromString,
+			transformer: HumanReadableByteSizeConverter.ConvertFromString,
 			//BEGIN NOTRANSLATE
 			defaultValue: "200 MB",
 			description: "The maximal size of mails to import into F2. Set to 0 for unlimited.",

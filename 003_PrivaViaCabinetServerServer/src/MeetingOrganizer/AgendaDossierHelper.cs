@@ -51,7 +51,7 @@ public class AgendaDossierHelper
 
         // A case that inherits access gets no explicit owner; otherwise the current user is added
         // as the owner party.
-        var caseOwner = agendaCaseHandler.ReadWithoutNodeAccessChecks(caseNodeId).AccessInherit
+        var caseOwner = agendaCaseHandler.ReadWithoutNodeAccessChecks(caseNodeId, false).AccessInherit
             ? new List<EsdhParty>()
             : new List<EsdhParty>
             {

@@ -193,13 +193,13 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             _meetingDossierDocumentHandler.CopyMeetingDossierDocuments(src.Id, dstMeetingDossier.Id, dstShadowDossierNodeId);
         }
         /// <summary>
-        /// Only CopyMode.Create gets a prefix. Any other mode, or a null template, returns an empty
+        /// Only CopyMode.copy gets a prefix. Any other mode, or a null template, returns an empty
         /// string, so the comment is copied unchanged.
         /// </summary>
         private static string BuildAddingCommentPrefix(PrivaVia.Product.F2.Common.MeetingOrganizer.CopyAgendaItemToMeetingArgs.CopyMode copyMode)
         {
             string addingCommentPrefix = "";
-            if (copyMode == CopyAgendaItemToMeetingArgs.CopyMode.Create)
+            if (copyMode == CopyAgendaItemToMeetingArgs.CopyMode.copy)
             {
                 string copyInfo = AgendaAppSettings.MeetingDossierCopyInfoTemplate;
                 if (copyInfo != null)
@@ -267,7 +267,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             long? caseNodeId = dossier.ParentNodeType == F2NodeTypes.CaseNode ? dossier.parentId : default(long?);
             // Hidden documents are never shown. Document-list documents are also left out once the
             // dossier's approval process is cancelled.
-            var docs = children.Where(d => !d.IsHiddenDocument && !(d.F2DocumentType == F2DocumentType.DocumentListDocument && dossier.ApprovalProcessCancelled));
+            var docs = children.Where(d => !d.IsHiddenDocument && !(d.F2DocumentType == F2DocumentType.ApprovalProcessDocument && dossier.ApprovalProcessCancelled));
             foreach (Document doc in docs)
             {
                 var documentDTO = ConstructDocumentDTO(meetingDossierId, caseNodeId, doc);

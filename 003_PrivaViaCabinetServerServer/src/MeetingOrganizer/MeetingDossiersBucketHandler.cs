@@ -208,7 +208,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             // item, an active forum, or a meeting not completed. ISNULL turns a missing row into
             // 0.
             string checkSql = null;
-            if (type == MeetingDossiersBucketType.Agenda)
+            if (type == MeetingDossiersBucketType.AgendaItem)
                 checkSql = "SELECT ISNULL((SELECT TOP 1 CAST(1 AS BIT) FROM AgendaItem WHERE MeetingDossiersBucket_Id = @bucketId), CAST(0 AS BIT))";
             else if (type == MeetingDossiersBucketType.Forum)
                 checkSql = "SELECT ISNULL((SELECT TOP 1 CAST(1 AS BIT) FROM MeetingForum WHERE MeetingDossiersBucket_Id = @bucketId AND Active = 1), CAST(0 AS BIT))";

@@ -40,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             Handler = new GenericHandler<MeetingParty>();
         }
 
-        public MeetingParty Get(long id) => Handler.Get(id);
+        public MeetingParty Get(long id) => Handler.Get(id, false);
 
         public List<MeetingParty> GetFromMeetingId(long meetingId)
         {

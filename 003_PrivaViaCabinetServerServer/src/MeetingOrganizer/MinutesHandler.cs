@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
         {
             // Only the first minutes component for the meeting is used; a meeting without one is a
             // no-op.
-            MeetingComponent minutesComponent = _meetingComponentHandler.Read("Meeting_Id = @param1 AND ComponentType=@param2", meetingId, MeetingComponentType.MinutesTemplate).FirstOrDefault();
+            MeetingComponent minutesComponent = _meetingComponentHandler.Read("Meeting_Id = @param1 AND ComponentType=@param2", meetingId, MeetingComponentType.Minutes).FirstOrDefault();
             if (minutesComponent == null) return;
             // Items are deleted before their parent component, so no item is left pointing at a
             // deleted minutes row.
@@ -79,7 +79,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
         /// </summary>
         public Minutes GetMinutesForMeeting(long meetingId)
         {
-            MeetingComponent component = _meetingComponentHandler.Read("Meeting_Id = @param1 AND ComponentType=@param2", meetingId, MeetingComponentType.MinutesTemplate).FirstOrDefault();
+            MeetingComponent component = _meetingComponentHandler.Read("Meeting_Id = @param1 AND ComponentType=@param2", meetingId, MeetingComponentType.Minutes).FirstOrDefault();
             Minutes minutes = null;
             if (component != null)
             {

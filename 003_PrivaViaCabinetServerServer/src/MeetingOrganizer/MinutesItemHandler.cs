@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
         {
             // Reads by primary key using a template object holding only the Id.
             MinutesItem minutesItem = new MinutesItem { Id = minutesItemId };
-            return _minutesItemHandler.Read(minutesItem);
+            return _minutesItemHandler.Read(minutesItem, false);
         }
 
         public MinutesItem Create(MinutesItem item)

@@ -290,7 +290,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
             return new PushServiceMeetingEvent
             {
                 MeetingId = meetingId,
-                OriginType = PushNotificationOrigin.MEETING,
+                OriginType = PushNotificationOrigin.Meeting,
                 Origin = origin
             };
         }

@@ -52,7 +52,7 @@ public class SignatureHandler
         // The created key is cast to long, then the row is read back so database-set fields such
         // as HasImages are filled.
         var newKey = (long)Handler.Create(s);
-        return Handler.Get(newKey);
+        return Handler.Get(newKey, false);
     }
 
     public void UpdateSignature(Signature s)

@@ -451,7 +451,7 @@ namespace PrivaVia.Cabinet.Server.Server.Signatures
             SignatureDTO signature = null;
             try
             {
-                signature = _signatureService.GetSignature(new GetSignatureArgument(SignatureTypes.New));    
+                signature = _signatureService.GetSignature(new GetSignatureArgument(SignatureTypes.NewDossier));    
             }
             catch (NonCriticalServerException)
             {

@@ -269,11 +269,11 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             }
             else
             {
-                if (location.Type == TemplateLocation.LocationType.Global)
+                if (location.Type == TemplateLocation.LocationType.Standard)
                 {
                     permitted = true;
                 }
-                else if (location.Type == TemplateLocation.LocationType.User)
+                else if (location.Type == TemplateLocation.LocationType.Personal)
                 {
                     permitted = false;
                 }
@@ -292,7 +292,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             {
                 string message = @_("User with staffId {0} is not allowed to create a new template in the template location {1}, TemplateLocationNodeId={2}", CurrentUser.StaffId, location, location.NodeId);
                 string userMessage = @_("You are not allowed to create a new template in the location {0}", location.ToString());
-                throw new AccessDeniedException(message, userMessage);
+                throw new AccessDeniedException(message, userMessage, false);
             }
         }
 
@@ -302,7 +302,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             {
                 string message = @_("User with staffId {0} is not allowed to delete the template '{1}' from template location '{2}', TemplateNodeId={3}, TemplateLocationNodeId={4}", CurrentUser.StaffId, template.Title, location.ToString(), template.NodeId, location.NodeId);
                 string userMessage = @_("You are not allowed to delete the template '{0}'", template.Title);
-                throw new AccessDeniedException(message, userMessage);
+                throw new AccessDeniedException(message, userMessage, false);
             }
         }
 
@@ -312,7 +312,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             {
                 string message = @_("User with staffId {0} is not allowed to change the template '{1}' from template location '{2}', TemplateNodeId={3}, TemplateLocationNodeId={4}", CurrentUser.StaffId, template.Title, location.ToString(), template.NodeId, location.NodeId);
                 string userMessage = @_("You are not allowed to change the template '{0}'", template.Title);
-                throw new AccessDeniedException(message, userMessage);
+                throw new AccessDeniedException(message, userMessage, false);
             }
         }
 

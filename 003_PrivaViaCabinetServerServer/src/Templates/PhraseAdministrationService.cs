@@ -479,14 +479,14 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             if (!hasPrivilege)
             {
                 string message = TC("The user {0} is not allowed to create or edit phrases. Editing phrases requires the privilege '{1}'.", currentUser.Username, requiredPrivilege);
-                throw new AccessDeniedException(message, logMessageOnly: false, isLoginError: true);
+                throw new AccessDeniedException(message, localizeMsg: false, showMessageOnClient: true);
             }
         }
 
         private void CheckLicense()
         {
             if (licenseService.LicenseInformation.AdvancedDocumentProductionLicensed == false)
-                throw new AccessDeniedException(TC("No license for advanced document production"), logMessageOnly: false, isLoginError: true);
+                throw new AccessDeniedException(TC("No license for advanced document production"), localizeMsg: false, showMessageOnClient: true);
         }
 
         private void CheckUserOwnsLock()

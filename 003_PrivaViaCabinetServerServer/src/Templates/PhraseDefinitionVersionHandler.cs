@@ -74,12 +74,12 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             return handler.Read("PhraseId = @phraseId", new Dictionary<string, object>
             {
                 ["phraseId"] = phraseId
-            }, orderBy: "Version desc");
+            }, maxResults: 0, orderBy: "Version desc");
         }
 
         public PhraseDefinitionVersion GetVersion(int phraseVersionId)
         {
-            return handler.GetNullable<int>(phraseVersionId);
+            return handler.GetNullable<int>(phraseVersionId, false);
         }
 
         public void DeleteVersion(PhraseDefinitionVersion version)

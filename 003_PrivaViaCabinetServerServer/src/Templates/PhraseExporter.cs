@@ -44,7 +44,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
                 var phraseEngine = new MultiPhraseFileEngine(this);
                 // KeepStyle is set so merged content keeps the formatting defined in each phrase
                 // document.
-                phraseEngine.StyleBehaviour = MultiPhraseFileEngine.StyleBehaviourType.KeepStyle;
+                phraseEngine.StyleBehaviour = MultiPhraseFileEngine.StyleBehaviourType.KeepStyleIds;
 
                 // generate new template with each phrase being in the template
                 WriteTemplateForExport(intermediateFile.FilePath, phraseIds, phraseEngine);

@@ -77,13 +77,13 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
 
             // Tries "name", then "name(1)", "name(2)" and so on; after "name(99)" the loop gives
             // up and the last title is used even if it still clashes.
-            while (NodeHandler.HasSubNodesOfTypeWithTitle(parentId, NodeTypes.Organization, newTitle) && count < 100)
+            while (NodeHandler.HasSubNodesOfTypeWithTitle(parentId, NodeTypes.EsdhTemplateFolder, newTitle) && count < 100)
             {
                 newTitle = string.Format("{0}({1})", name, count++);
             }
 
             // The folder is an Organization node placed at the top of its parent.
-            long nodeId = NodeHandler.CreateNode(parentId, newTitle, NodeTypes.Organization, null, NodeHandler.DocumentInsertPosition.Top);
+            long nodeId = NodeHandler.CreateNode(parentId, newTitle, NodeTypes.EsdhTemplateFolder, null, NodeHandler.DocumentInsertPosition.Top);
 
             var newTL = new TemplateLocation();
             newTL.Type = type;
@@ -119,11 +119,11 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             {
                 // Subfolders are reported before documents, so a folder holding both gets the
                 // subfolder message.
-                if(NodeHandler.HasSubNodesOfType(templateLocation.NodeId, NodeTypes.Organization))
+                if(NodeHandler.HasSubNodesOfType(templateLocation.NodeId, NodeTypes.EsdhTemplateFolder))
                 {
                     return CanResult.Failure(_("The folder '{0}' cannot be deleted because it has one ore more subfolders.", templateLocation.OrganizationTitle));
                 }
-                if (NodeHandler.HasSubNodesOfType(templateLocation.NodeId, NodeTypes.Position))
+                if (NodeHandler.HasSubNodesOfType(templateLocation.NodeId, NodeTypes.Document))
                 {
                     return CanResult.Failure(_("The folder '{0}' cannot be deleted because it is not empty.", templateLocation.OrganizationTitle));
                 }
@@ -169,14 +169,14 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
 
             // Both ends of the move must be folder nodes; any other node type is treated as not
             // found.
-            if (NodeHandler.ReadNodeType(args.SourceNodeId.Value) != NodeTypes.Organization)
+            if (NodeHandler.ReadNodeType(args.SourceNodeId.Value) != NodeTypes.EsdhTemplateFolder)
                 throw new Exception("Unable to find node: " + args.SourceNodeId.Value);
 
-            if (NodeHandler.ReadNodeType(args.TargetNodeId.Value) != NodeTypes.Organization)
+            if (NodeHandler.ReadNodeType(args.TargetNodeId.Value) != NodeTypes.EsdhTemplateFolder)
                 throw new Exception("Unable to find node: " + args.TargetNodeId.Value);
 
             // Check if there are any siblings with the new name 
-            if (NodeHandler.HasSubNodesOfTypeWithTitle(args.TargetNodeId.Value, NodeTypes.Organization, args.Name))
+            if (NodeHandler.HasSubNodesOfTypeWithTitle(args.TargetNodeId.Value, NodeTypes.EsdhTemplateFolder, args.Name))
             {
                 // Throw exception if siblings exists
                 throw new ValidationException(_("The folder '{0}' cannot be moved, a folder with the name '{0}' already exist!", args.Name));
@@ -258,9 +258,9 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
         {
             switch (parentLocation.Type)
             {
-                case TemplateLocation.LocationType.LocalOrganization:
-                case TemplateLocation.LocationType.LocalRootOrganization:
-                    return TemplateLocation.LocationType.Local;
+                case TemplateLocation.LocationType.Organization:
+                case TemplateLocation.LocationType.Authority:
+                    return TemplateLocation.LocationType.Organization;
                 default:
                     return parentLocation.Type;
             }

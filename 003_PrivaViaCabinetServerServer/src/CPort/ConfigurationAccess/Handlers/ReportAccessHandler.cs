@@ -156,7 +156,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
             AccessHandler.AddEmployeeNodeAccess(
                 nodeAccess.NodeId.Value,
                 nodeAccess.StaffId.Value,
-                NodeAccess.AccessDimensions.Default,
+                NodeAccess.AccessDimensions.DMSAccess,
                 nodeAccess.Read.GetValueOrDefault(true),
                 nodeAccess.Write.GetValueOrDefault(true),
                 nodeAccess.Admin.GetValueOrDefault(),
@@ -171,7 +171,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
             AccessHandler.AddGroupNodeAccess(
                 nodeAccess.NodeId.Value,
                 nodeAccess.GroupId.Value,
-                NodeAccess.AccessDimensions.Default,
+                NodeAccess.AccessDimensions.DMSAccess,
                 nodeAccess.Read.GetValueOrDefault(true),
                 nodeAccess.Write.GetValueOrDefault(true),
                 nodeAccess.Admin.GetValueOrDefault(),
@@ -185,7 +185,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
             AccessHandler.RemoveGroupNodeAccess(
                 nodeAccess.NodeId.Value,
                 nodeAccess.GroupId.Value,
-                NodeAccess.AccessDimensions.Default,
+                NodeAccess.AccessDimensions.DMSAccess,
                 nodeAccess.Read.Value,
                 nodeAccess.Write.Value,
                 nodeAccess.Admin.Value,
@@ -199,7 +199,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
             AccessHandler.RemoveEmployeeNodeAccess(
                 nodeAccess.NodeId.Value,
                 nodeAccess.StaffId.Value,
-                NodeAccess.AccessDimensions.Default,
+                NodeAccess.AccessDimensions.DMSAccess,
                 nodeAccess.Read.Value,
                 nodeAccess.Write.Value,
                 nodeAccess.Admin.Value,

@@ -49,7 +49,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.Server.ReportConfiguration.Handle
             try
             {
                 Logger.Info($"Fetching all configuration with NodeId: {nodeId} from the database");
-                return this.Handler.Get(id: nodeId);
+                return this.Handler.Get(id: nodeId, useLock: false);
             }
             catch (ErrorHandling.MissingResourceException ex)
             {
@@ -95,7 +95,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.Server.ReportConfiguration.Handle
             Logger.Info("Saving a Configuration to the database");
             // The NodeId from the database is written back onto the DTO before logging, so the
             // event records the new id.
-            configuration.NodeId = this.Handler.Create(entry);
+            configuration.NodeId = (long)this.Handler.Create(entry);
 
             this.EventLogHandler.LogCreateConfigurationEvent(configuration);
 
@@ -147,7 +147,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.Server.ReportConfiguration.Handle
             // Success is judged by the entry no longer being readable, which depends on the
             // BinnedBy filter in GetCustomReadSql; with IgnoreBinStatus the entry is still found
             // and the delete is logged as failed.
-            Boolean deleteSuccessful = this.Handler.GetNullable(configurationDTO.NodeId) == null;
+            Boolean deleteSuccessful = this.Handler.GetNullable(configurationDTO.NodeId, false) == null;
             if (deleteSuccessful) this.EventLogHandler.LogDeleteConfigurationEvent(configurationDTO);
             else this.EventLogHandler.LogFailedDeleteConfigurationEvent(configurationDTO);
         }
