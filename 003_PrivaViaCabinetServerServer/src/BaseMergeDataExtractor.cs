@@ -55,7 +55,7 @@ public class BaseMergeDataExtractor
             }
 
             // Parents with no localized enum item are skipped, so they produce no merge field.
-            var ndk = enumHandler.GetItemByIdLocalized(keyWord.ParentId);
+            var ndk = enumHandler.GetItemByIdLocalized(keyWord.ParentId, false);
             if (ndk == null)
             {
                 continue;

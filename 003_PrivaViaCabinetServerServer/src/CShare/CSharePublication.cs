@@ -33,6 +33,16 @@ namespace PrivaVia.Cabinet.Server.Server.CShare
 
         public CSharePublication() { }
 
+        public CSharePublication(SendDownloadLinkArgs args)
+            : this(args.DossierNodeId, args.FromDate, args.ToDate, notifyType: (byte)args.SelectedNotifyType)
+        {
+        }
+
+        public CSharePublication(SendUploadLinkArgs args)
+            : this(args.DossierNodeId, args.FromDate, args.ToDate, notifyType: (byte)args.SelectedNotifyType, isUpload: true)
+        {
+        }
+
         public CSharePublication(
             long dossierNodeId,
             DateTime? activeFrom,

@@ -186,7 +186,7 @@ public class CShareService
                 EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo, true);
 
             // Each participant gets its own random key, which forms the end of its link.
-            var participant = new CShareParticipant(CShareUtility.GenerateCShareKey(), cSharePublication.Id, nodePartyId!.Value);
+            var participant = new CShareParticipant(CShareUtility.GenerateCShareKey(), cSharePublication.Id, nodePartyId!.Value, cSharePublication.ActiveTo);
             CShareParticipantHandler.Create(participant);
         }
 
@@ -225,7 +225,7 @@ public class CShareService
         // Before a download link is sent, the dossier's documents are locked for good, unless they
         // are already locked or the dossier was already mailed.
         if (args.LinkType == LinkTypeEnum.DownloadLink &&
-            !dossier.DocumentsPermanentlyLocked && dossier.MailSendDate == null)
+            !dossier.DocumentsLocked && dossier.MailSendDate == null)
         {
 
             new DossierService().PermanentlyLockDocumentsOnDossier(dossier.NodeId);

@@ -11,9 +11,10 @@ public class CShareUtility
     const int cShareKeyLengthInBytes = 20;
     public static string GenerateCShareKey()
     {
-        byte[] randomNumber;
+        byte[] randomNumber = new byte[cShareKeyLengthInBytes];
 
-        randomNumber = RandomNumberGenerator.GetBytes(cShareKeyLengthInBytes);
+        using (var generator = RandomNumberGenerator.Create())
+            generator.GetBytes(randomNumber);
         // BitConverter gives "AB-CD-..."; dropping the dashes and lowering the case gives a plain
         // hex string usable in a URL.
         return BitConverter.ToString(randomNumber).ToLower().Replace("-", "");

@@ -62,7 +62,7 @@ namespace PrivaVia.Cabinet.Server.Server.MailImport
 			{
 				// Any exception is taken to mean no user has this account, including a null result
 				// from the lookup.
-				MailInfo info = MailHandler.GetMailInfo(accountName);
+				MailInfo info = MailHandler.GetMailInfo(accountName, false);
 				return info.DocId;
 			}
 			catch (Exception)

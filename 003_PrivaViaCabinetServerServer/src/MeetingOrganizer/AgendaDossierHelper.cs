@@ -86,7 +86,7 @@ public class AgendaDossierHelper
             {
                 // A validation failure is swallowed, so the dossier still exists in inbox and
                 // archive while meetingDossierId stays null.
-                meetingDossierId = meetingDossierBucketHandler.AddMeetingDossiersToBucket(new List<MeetingDossier> { meetingDossier }, bucketToAddDossierTo.Value)
+                meetingDossierId = meetingDossierBucketHandler.AddMeetingDossiersToBucket(new List<MeetingDossier> { meetingDossier }, bucketToAddDossierTo.Value, false, false)
                     .FirstOrDefault();
             }
             catch (ErrorHandling.ValidationException) { }

@@ -118,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                 {
                     // Only journalized dossiers are checked for a closed case; others are added
                     // without that check.
-                    if(md.Dossier.IsJournalized)
+                    if(md.Dossier.IsOnCase)
                     {
                         var dossierHandler = new F2DossierHandler();
                         if (dossierHandler.BlockOperationBecauseCaseIsClosed(md.Dossier))

@@ -279,7 +279,12 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
             return new PushServiceUpdateDossierLocationMessage
             {
                 DocId = userDocId,
-                DossierLocation = dossierLocation,
+                DossierLocation = dossierLocation switch
+                {
+                    Product.F2.Common.DossierLocation.Locations.Outbox => PushDossierLocation.Outbox,
+                    Product.F2.Common.DossierLocation.Locations.Bin => PushDossierLocation.MyBin,
+                    _ => (PushDossierLocation)dossierLocation
+                },
                 Origin = nameOfCallingMethod,
                 OriginatingClientHash = originatingClientHash
             };

@@ -137,7 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
                 );
 
             // Get first paragraph-properties from the phrase definition and add them to the paragraph
-            var definition = phraseEngine.GetPhraseDefinition(phrase.Name).PhraseDefinition;
+            var definition = phraseEngine.GetPhraseDefinition(phrase.Name, Enumerable.Empty<string>()).PhraseDefinition;
             // Copying the phrase's own first paragraph properties makes the reference paragraph
             // keep the formatting the phrase starts with; a null definition or properties leaves
             // the paragraph unformatted.
