@@ -1,0 +1,39 @@
+using CPort.Domain.Configuration;
+using CPort.Domain.Exceptions;
+using CPort.Domain.Foundation;
+using CPort.Domain.Report;
+using PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.Validators;
+using Xunit;
+
+namespace PrivaVia.Tests.Communication
+{
+    public class ReportConfigurationValidatorTests
+    {
+        private static FoundationDTO Foundation() => new FoundationDTO
+        {
+            Id = "cases",
+            Columns = new List<ReportFoundationColumn> { new ReportFoundationColumn { Id = "title" }, new ReportFoundationColumn { Id = "created" } },
+            CustomOperators = new List<CustomReportOperator>(),
+            MaxRows = 100
+        };
+
+        [Fact]
+        public void A_configuration_within_its_foundation_passes()
+        {
+            var configuration = new ConfigurationDTO { Title = "Open cases", FoundationId = "cases", OutputColumnIds = new List<string> { "title", "created" }, MaxRows = 50 };
+
+            new ReportConfigurationValidator(configuration, Foundation()).Validate();
+        }
+
+        [Fact]
+        public void Every_fault_of_a_configuration_is_reported_at_once()
+        {
+            var configuration = new ConfigurationDTO { Title = "", FoundationId = "cases", OutputColumnIds = new List<string> { "title", "owner" }, MaxRows = 500 };
+
+            var exception = Assert.Throws<ConfigurationValidationException>(() => new ReportConfigurationValidator(configuration, Foundation()).Validate());
+
+            Assert.Equal(3, exception.Errors.Count);
+            Assert.Contains(exception.Errors, e => e.Contains("owner"));
+        }
+    }
+}
