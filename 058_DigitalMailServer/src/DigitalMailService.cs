@@ -9,6 +9,7 @@ using PrivaVia.Cabinet.Server.Server.NgDP;
 using PrivaVia.Castle;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Functional;
+using Error = PrivaVia.Functional.Error;
 using PrivaVia.Localization;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;

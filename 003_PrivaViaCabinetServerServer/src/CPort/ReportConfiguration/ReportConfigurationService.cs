@@ -129,7 +129,7 @@ public class ReportConfigurationService : IReportConfigurationService
         {
             try
             {
-                convertedEntries.Add(entry.ToMetaDataDTO());
+                convertedEntries.Add(ConfigurationConverter.ToMetaDataDTO(entry));
             }
             catch (JsonException)
             {

@@ -214,7 +214,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportData
             var pivotFieldName = result.Columns[lastIndex - 1].Id;
             var dataFieldName = result.Columns[lastIndex].Id;
 
-            result.DataRows = result.DataRows.PivotTransformation(pivotFieldName, dataFieldName);
+            result.DataRows = DataTableUtility.PivotTransformation(result.DataRows, pivotFieldName, dataFieldName, null);
 
             // The pivot and data columns are removed from the column list. The new category
             // columns produced by the pivot are then appended in DataTable order.

@@ -94,7 +94,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportFoundation
             var translationId = translatableObject.TranslationKey.IsNullOrEmpty() 
                 ? translatableObject.Id : translatableObject.TranslationKey;
 
-            if (translatableObject.TranslationContext.HasValue())
+            if (!translatableObject.TranslationContext.IsNullOrEmpty())
                 translationId += translatableObject.TranslationContext;
 
             return _(translationId);

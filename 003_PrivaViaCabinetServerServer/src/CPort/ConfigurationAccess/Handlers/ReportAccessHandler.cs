@@ -161,8 +161,8 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
                 nodeAccess.Write.GetValueOrDefault(true),
                 nodeAccess.Admin.GetValueOrDefault(),
                 nodeAccess.Automatic.GetValueOrDefault(false),
-                currentUser: CurrentUserService.Context.CurrentUserInfo,
-                managePermissionToCurrentNode: IsCPortAdmin);
+                userinfo: CurrentUserService.Context.CurrentUserInfo,
+                skipAccessCheck: IsCPortAdmin);
         }
 
         public void GiveGroupAccess(NodeAccess nodeAccess)
@@ -175,8 +175,8 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
                 nodeAccess.Read.GetValueOrDefault(true),
                 nodeAccess.Write.GetValueOrDefault(true),
                 nodeAccess.Admin.GetValueOrDefault(),
-                currentUser: CurrentUserService.Context.CurrentUserInfo,
-                managePermissionToCurrentNode: IsCPortAdmin);
+                userinfo: CurrentUserService.Context.CurrentUserInfo,
+                skipAccessCheck: IsCPortAdmin);
         }
 
         public void RemoveGroupNodeAccess(NodeAccess nodeAccess)
@@ -189,8 +189,8 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
                 nodeAccess.Read.Value,
                 nodeAccess.Write.Value,
                 nodeAccess.Admin.Value,
-                currentUser: CurrentUserService.Context.CurrentUserInfo,
-                managePermissionToCurrentNode: IsCPortAdmin);
+                userinfo: CurrentUserService.Context.CurrentUserInfo,
+                skipAccessCheck: IsCPortAdmin);
         }
 
         public void RemoveEmployeeNodeAccess(NodeAccess nodeAccess)
@@ -204,8 +204,8 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
                 nodeAccess.Write.Value,
                 nodeAccess.Admin.Value,
                 nodeAccess.Automatic.Value,
-                currentUser: CurrentUserService.Context.CurrentUserInfo,
-                managePermissionToCurrentNode: IsCPortAdmin);
+                userinfo: CurrentUserService.Context.CurrentUserInfo,
+                skipAccessCheck: IsCPortAdmin);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportFoundation.Parsers
             Watcher.IncludeSubdirectories = true;
             FileExtension = ".json";
             this.FoundationDirectoryPath = foundationDirectory;
-            this.SetPathAndDefaultValueDir(FoundationDirectoryPath);
+            SetPathAndDefaultValueDir(FoundationDirectoryPath);
             
         }
         

@@ -33,7 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportFoundation.Repositories
             var customFoundations = CustomFoundationCache.GetCollection().Items;
             // Custom foundations come first, and Union drops duplicates only by object equality,
             // so a custom and a standard foundation with the same Id can both appear.
-            return customFoundations.Union(standardFoundations);
+            return customFoundations.Cast<FoundationDefinition>().Union(standardFoundations);
         }
 
         /// <inheritdoc />
