@@ -17,22 +17,21 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
     public static HashSet<F2DocumentType>ExcludedDocumentTypes => IncludeApprovalProcessDocument ? [] : [F2DocumentType.ApprovalProcessDocument];
 
     /// <summary>
-    /// Sort direction and sort property are separate settings. The default of None for each leaves
-    /// the order to the caller.
+    /// Sort direction and sort property are separate settings; by default ascending by title.
     /// </summary>
     public static readonly DBAppSetting<PublicDisclosureSortDirection> SortDirection = new(
           "PublicDisclosureSortDirection",
-          PublicDisclosureSortDirection.None,
+          PublicDisclosureSortDirection.Ascending,
           "Determines the way public disclosure Sort direction",
           35,
-          DBAppSettingGroupEnum.Modules
+          DBAppSettingGroupEnum.PublicDisclosure
       );
     public static readonly DBAppSetting<PublicDisclosureSortProperties> SortProperty = new(
           "PublicDisclosureSortProperty",
-          PublicDisclosureSortProperties.None,
+          PublicDisclosureSortProperties.Title,
           "Determines the way public disclosure sort property",
           35,
-          DBAppSettingGroupEnum.Modules
+          DBAppSettingGroupEnum.PublicDisclosure
       );
 
     /// <summary>
@@ -40,10 +39,10 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
     /// </summary>
     public static readonly DBAppSetting<IncludedContent> PDFContentToInclude = new(
         "PDFContentToInclude",
-        IncludedContent.DossiersAndDocuments,
+        IncludedContent.FullIncludingDocumentsRequisitionsAndEndorsements,
         "Determines the way public disclosure pdf is created",
         35,
-        DBAppSettingGroupEnum.Modules
+        DBAppSettingGroupEnum.PublicDisclosure
     );
 
     public static readonly DBAppSetting<bool> CreateNewDossierForPublicDisclosure = new(
@@ -51,7 +50,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         false,
         "Create new dossier for new public disclosure",
         35,
-        DBAppSettingGroupEnum.Modules
+        DBAppSettingGroupEnum.PublicDisclosure
     );
 
     /// <summary>
@@ -63,8 +62,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       false,
       "Determines whether the checkbox is shown when creating a public disclosure. If checked, the public disclosure will be filtered based on an xml file (IgnoreFilter).",
       34,
-      DBAppSettingGroupEnum.Modules,
-      DBAppSettingFlagEnum.FrozenConfigFile
+      DBAppSettingGroupEnum.PublicDisclosure,
+      DBAppSettingFlagEnum.EnvironmentSetting
     );
 
     public static readonly DBAppSetting<bool> RemoveUnwantedFilesCheckBoxIsChecked = new(
@@ -72,8 +71,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         false,
         "Determines whether the checkbox is checked by default. If checked, the public disclosure will be filtered based on an xml file (IgnoreFilter).",
         34,
-        DBAppSettingGroupEnum.Modules,
-        DBAppSettingFlagEnum.FrozenConfigFile
+        DBAppSettingGroupEnum.PublicDisclosure,
+        DBAppSettingFlagEnum.EnvironmentSetting
     );
 
     /// <summary>
@@ -85,7 +84,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         false,
         "This setting is used to automatically exclude empty dossier documents from public disclosures. Empty dossier documents are defined in EmptyDossierDocumentMd5s.",
         34,
-        DBAppSettingGroupEnum.Modules
+        DBAppSettingGroupEnum.PublicDisclosure
     );
 
     public static readonly DBAppSetting<bool> IncludeApprovalProcessDocument = new(
@@ -93,7 +92,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       false,
       "Determines whether approval process documents are included in public disclosures. They can be ignored using the IgnoreFilter.",
       34,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
       );
 
     /// <summary>
@@ -105,7 +104,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       new[] { "9c9b6bfb5e1a7999308979c9b0fae22e" },
       "This setting is used as an array of md5s which corresponds to the possible empty dossier documents. Only applicable if 'ExcludeEmptyDossierDocuments' is set to 'true'.",
       34,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
       );
 
     /// <summary>
@@ -117,7 +116,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       null,
       "This setting is used as an array of titles which corresponds to the dossier documents that should be excluded based on their title. The default value is NULL. That means that all empty dossier documents (regardless of titles) will be excluded from public disclosures - only applicable if 'ExcludeEmptyDossierDocuments' is set to 'true' and the dossier document's md5 sum matches one in 'EmptyDossierDocumentMd5s'.",
       34,
-      DBAppSettingGroupEnum.Modules      
+      DBAppSettingGroupEnum.PublicDisclosure      
       );
 
 
@@ -129,7 +128,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         "== AKT $$dossier_documentnumber$$ == [ $$dossier_title$$ ] == Dokument $$appendixnumber$$ == [ $$document_title$$ ] ==",
         "This setting defines how the black block on top of documents should be laid out in public disclosures. Merge data from dossiers as well as 'appendixnumber' can be used as dollar mergefields.",
       34,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
     );
 
 
@@ -142,8 +141,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
        "F2CaseNumber,CaseTitle,DocumentNumber,Title,Document.Title,To,From,Responsible,LetterDate,DocumentType,F2DossierNumber,IsIncluded,Comment",
        "Determines which columns from the public disclosure that are include in the Excel result. Available fields for the mask are (separated by comma): Title,DocumentNumber,Responsible,LetterDate,CaseTitle,DocumentAccessType,F2CaseNumber,F2DossierNumber,To,From,DocumentType,Document.Title.",
       34,
-      DBAppSettingGroupEnum.Modules,
-      DBAppSettingFlagEnum.FrozenConfigFile
+      DBAppSettingGroupEnum.PublicDisclosure,
+      DBAppSettingFlagEnum.EnvironmentSetting
        );
 
     public static readonly DBAppSetting<string> ExcelFileName = new(
@@ -151,8 +150,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
        "PublicDisclosureExcel",
        "The standard file name provided when creating a new public discloure with Excel.",
        35,
-      DBAppSettingGroupEnum.Modules,
-      DBAppSettingFlagEnum.FrozenConfigFile
+      DBAppSettingGroupEnum.PublicDisclosure,
+      DBAppSettingFlagEnum.EnvironmentSetting
        );
 
     /// <summary>
@@ -164,8 +163,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
        "Attached: {0}",
        "The string mask for document titles on Excel public disclosures. Format: 'text: {0}', where the document title will replace {0}. The text will only be translated if it exists in the dictionary.",
       34,
-      DBAppSettingGroupEnum.Modules,
-      DBAppSettingFlagEnum.FrozenConfigFile
+      DBAppSettingGroupEnum.PublicDisclosure,
+      DBAppSettingFlagEnum.EnvironmentSetting
        );
 
     /// <summary>
@@ -176,8 +175,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
        240,
        "The maximum size of Excel columns.",
        35,
-      DBAppSettingGroupEnum.Modules,
-      DBAppSettingFlagEnum.FrozenConfigFile
+      DBAppSettingGroupEnum.PublicDisclosure,
+      DBAppSettingFlagEnum.EnvironmentSetting
        );
 
     public static readonly DBAppSetting<string> ExcelSheetName = new(
@@ -185,8 +184,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
        "pdeExcelDisclosure",
        "The name for the Excel sheet created for the public disclosure. It will be translated if it exists in the dictionary.",
        35,
-      DBAppSettingGroupEnum.Modules,
-      DBAppSettingFlagEnum.FrozenConfigFile
+      DBAppSettingGroupEnum.PublicDisclosure,
+      DBAppSettingFlagEnum.EnvironmentSetting
        );
 
     /// <summary>
@@ -198,8 +197,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       "$F2TemplateDir$\\PublicDisclosureTemplates",
       "Directory for public disclosure templates. Can be an absolute path, or relative to F2TemplateDir (by merging).",
       33,
-      DBAppSettingGroupEnum.Modules,
-      DBAppSettingFlagEnum.DirectoryName
+      DBAppSettingGroupEnum.PublicDisclosure,
+      DBAppSettingFlagEnum.Path
     );
 
     public static readonly DBAppSetting<bool> SeperateCasesIsChecked = new(
@@ -207,7 +206,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       false,
       "This setting determines whether the seperate per case checkbox is checked, in the adjust public disclosure dialog.",
       35,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
     );
 
     public static readonly DBAppSetting<bool> AddDossierAndCaseInformationOnDuplicateComments = new(
@@ -215,7 +214,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       true,
       "This setting determines whether to add dossier title, dossier id and case number to comment for duplicate documents.",
       35,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
     );
 
     public static readonly DBAppSetting<bool> RemoveDuplicateDocumentsIsChecked = new(
@@ -223,7 +222,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       false,
       "This setting determines whether the checkbox 'remove duplicate documents' is checked per default.",
       35,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
     );
 
     public static readonly DBAppSetting<bool> DisableRequisitionsAndEndorsements = new(
@@ -231,7 +230,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       false,
       "This setting avoids adding requisition and endorsement when dossiers are added to advanced public disclosures",
       35,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
     );
 
     public static readonly DBAppSetting<bool> IncludeFrontPage = new(
@@ -239,7 +238,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       false,
       "Whether to include a front page (which can contain a table of contents) in the public disclosure pdf.",
       35,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
     );
 
     public static readonly DBAppSetting<bool> AddPageNumbers = new(
@@ -247,15 +246,15 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       false,
       "Add page numbers to the public disclosure pdf",
       35,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
     );
 
     public static readonly DBAppSetting<PdfTextPositioning> PageNumberLocation = new(
       "PageNumberLocation",
-      PdfTextPositioning.BottomMiddle,
+      PdfTextPositioning.BottomCenter,
       "Where page numbers should be placed in the public disclosure pdf",
       35,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
     );
 
     /// <summary>
@@ -266,8 +265,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       false,
       "If false, a new case is always created for the public disclosure/FOI. If true, the user can choose whether to create a new case or use an existing case.",
       34,
-      DBAppSettingGroupEnum.Modules,
-      DBAppSettingFlagEnum.FrozenConfigFile
+      DBAppSettingGroupEnum.PublicDisclosure,
+      DBAppSettingFlagEnum.EnvironmentSetting
     );
 
     /// <summary>
@@ -278,7 +277,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
       true,
       "This setting avoids ocr handling of documents when dossiers are added to a public disclosure in order to avoid an extra document version being created.",
       35,
-      DBAppSettingGroupEnum.Modules
+      DBAppSettingGroupEnum.PublicDisclosure
     );
 
   }

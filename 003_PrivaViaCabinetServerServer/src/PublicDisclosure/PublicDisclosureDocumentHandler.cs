@@ -29,11 +29,11 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
     public PublicDisclosureDocument Save(PublicDisclosureDocument publicDisclosureDocument)
     {
       var id = publicDisclosureDocument.Id;
-      if (id == 0) id = Handler.Create(publicDisclosureDocument);
+      if (id == 0) id = (long)Handler.Create(publicDisclosureDocument);
       else
       {
         var existing = Handler.Get(publicDisclosureDocument.Id, true);
-        if (existing == null) id = Handler.Create(publicDisclosureDocument);
+        if (existing == null) id = (long)Handler.Create(publicDisclosureDocument);
         else Handler.Update(publicDisclosureDocument);
       }
       // Re-read so the caller gets the stored state and the generated id, not the passed-in

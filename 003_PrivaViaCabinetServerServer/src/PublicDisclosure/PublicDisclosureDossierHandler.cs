@@ -49,14 +49,14 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 	    {
 	        long id = publicDisclosureDossier.Id;
 	        if (id == 0)
-	            id = Handler.Create(publicDisclosureDossier);
+	            id = (long)Handler.Create(publicDisclosureDossier);
 	
 	        else
 	        {
 	            // Probes for an existing row by id before choosing between update and create.
 	            var row = Handler.Get<long>(publicDisclosureDossier.Id, true);
 	            if (row == null)
-	                id = Handler.Create(publicDisclosureDossier);
+	                id = (long)Handler.Create(publicDisclosureDossier);
 	            else
                     Handler.Update(publicDisclosureDossier);
 	        }

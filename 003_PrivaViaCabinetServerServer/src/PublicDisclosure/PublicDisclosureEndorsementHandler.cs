@@ -30,13 +30,13 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         {
             long id = publicDisclosureEndorsement.Id;
             if (id == 0)
-                id = Handler.Create(publicDisclosureEndorsement);
+                id = (long)Handler.Create(publicDisclosureEndorsement);
 
             else
             {
                 var row = Handler.Get<long>(publicDisclosureEndorsement.Id, true);
                 if (row == null)
-                    id = Handler.Create(publicDisclosureEndorsement);
+                    id = (long)Handler.Create(publicDisclosureEndorsement);
                 else
                     Handler.Update(publicDisclosureEndorsement);
             }

@@ -41,7 +41,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 return existingPublicDisclosure;
             }
 
-            long newPdId = Handler.Create(publicDisclosure);
+            long newPdId = (long)Handler.Create(publicDisclosure);
 
             return Handler.Get(newPdId);
         }

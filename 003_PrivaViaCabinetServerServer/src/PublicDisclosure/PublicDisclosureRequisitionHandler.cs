@@ -29,13 +29,13 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         {
             long id = publicDisclosureRequisition.Id;
             if (id == 0)
-                id = Handler.Create(publicDisclosureRequisition);
+                id = (long)Handler.Create(publicDisclosureRequisition);
 
             else
             {
                 var row = Handler.Get<long>(publicDisclosureRequisition.Id, true);
                 if (row == null)
-                    id = Handler.Create(publicDisclosureRequisition);
+                    id = (long)Handler.Create(publicDisclosureRequisition);
                 else
                     Handler.Update(publicDisclosureRequisition);
 
