@@ -91,7 +91,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     group.RegisterRenderer(type, intRenderer);
                 }
 
-                group.RegisterRenderer(typeof(String), new StringTemplateStringRenderer());
+                group.RegisterRenderer(typeof(String), new StringRenderer());
 
                 return group;
             });
