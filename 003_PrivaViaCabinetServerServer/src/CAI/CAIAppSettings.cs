@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
             .SetClientSide();
 
         public static readonly DBAppSetting<AIProviderType> CAIProvider = DBAppSettingFactory.New(nameof(CAIProvider))
-            .AndDefaultValue(AIProviderType.ChatGpt)
+            .AndDefaultValue(AIProviderType.GPT)
             .WithDescription("The provider (ChatGPT, Llama etc.) which should be used by the CAIService")
             .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
             .Grouped(DBAppSettingGroupEnum.CAI)

@@ -33,12 +33,22 @@ namespace PrivaVia.Cabinet.Server.Server.CShare
 
         public CSharePublication() { }
 
+        public CSharePublication(SendDownloadLinkArgs args)
+            : this(args.DossierNodeId, args.FromDate, args.ToDate, notifyType: (byte)args.SelectedNotifyType)
+        {
+        }
+
+        public CSharePublication(SendUploadLinkArgs args)
+            : this(args.DossierNodeId, args.FromDate, args.ToDate, notifyType: (byte)args.SelectedNotifyType, isUpload: true)
+        {
+        }
+
         public CSharePublication(
             long dossierNodeId,
             DateTime? activeFrom,
             DateTime? activeTo,
             long? xmlStructureDocumentNodeId = null,
-            byte notifyType = (byte)SendDownloadLinkNotifyType.ToSenderAndReceiver,
+            byte notifyType = (byte)SendDownloadLinkNotifyType.WhenDocumentIsDownloadedOrTimeIsUp,
             bool isUpload = false)
         {
             DossierNodeId = dossierNodeId;

@@ -10,6 +10,7 @@ using Rebus.Handlers;
 using PrivaVia.Cabinet.Server.Server.F2.Services;
 using PushService.Messages;
 using PrivaVia.Utility;
+using PrivaVia.Product.F2.Common;
 
 namespace PrivaVia.Cabinet.Server.Server.DigitalMail
 {
@@ -60,10 +61,10 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
 
       using (var impersonator =
         new CurrentUserImpersonator(
-          userInformation: EmployeeHandler.GetCompleteUserInfo(
-            userName: userName,
-            log: null,
-            currentEmployeeID: null)))
+          otherUser: EmployeeHandler.GetCompleteUserInfo(
+            login: userName,
+            lg: null,
+            organizationId: null)))
       {
         var userInfo = impersonator.ImpersonatingUserInformation.CurrentUserInfo;
 
@@ -117,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.DigitalMail
         blamedPartyDocId: senderDocId,
         errorMessage: errorMessage,
         blamedPartyRoleName: "e-Boks",
-        nodeInfoType: NodeInfoTypes.DispatchFailed,
+        nodeInfoType: NodeInfoTypes.DigitalMail,
         postListInclusionType: F2NodeInfoService.PostListInclusionType.IgnorePostList,
         pushNotificationOrigin: PushNotificationOrigin.Unknown);
     }

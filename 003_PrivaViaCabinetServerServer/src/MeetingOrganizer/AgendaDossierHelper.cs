@@ -51,7 +51,7 @@ public class AgendaDossierHelper
 
         // A case that inherits access gets no explicit owner; otherwise the current user is added
         // as the owner party.
-        var caseOwner = agendaCaseHandler.ReadWithoutNodeAccessChecks(caseNodeId).AccessInherit
+        var caseOwner = agendaCaseHandler.ReadWithoutNodeAccessChecks(caseNodeId, false).AccessInherit
             ? new List<EsdhParty>()
             : new List<EsdhParty>
             {
@@ -86,7 +86,7 @@ public class AgendaDossierHelper
             {
                 // A validation failure is swallowed, so the dossier still exists in inbox and
                 // archive while meetingDossierId stays null.
-                meetingDossierId = meetingDossierBucketHandler.AddMeetingDossiersToBucket(new List<MeetingDossier> { meetingDossier }, bucketToAddDossierTo.Value)
+                meetingDossierId = meetingDossierBucketHandler.AddMeetingDossiersToBucket(new List<MeetingDossier> { meetingDossier }, bucketToAddDossierTo.Value, false, false)
                     .FirstOrDefault();
             }
             catch (ErrorHandling.ValidationException) { }

@@ -49,7 +49,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
 
         private void HandleReceiptCompleted(NgDPReceiptCommand receipt, DateTime timeStampLocal)
         {
-            DispatchItemService.Update(new AcceptedByNgDPUpdateArgs(new Guid(receipt.MessageUUID), new Guid(receipt.TransmissionId), timeStampLocal));
+            DispatchItemService.Update(new ReceivedByNgDPUpdateArgs(new Guid(receipt.MessageUUID), new Guid(receipt.TransmissionId), timeStampLocal));
         }
 
         private void HandleReceiptNotCompleted(NgDPReceiptCommand receipt, DateTime timeStampLocal)
@@ -87,7 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
                 var f2NodeInfoService = new F2NodeInfoService();
                 // Puts the error message in the sender's inbox as an incoming-dossier notice,
                 // bypassing the post list.
-                f2NodeInfoService.CreateNodeInfoAndAddToInbox(ngDPDispatchItem.DossierNodeId, senderDocId.Value, errorMessage, "NgDP", NodeInfoTypes.IncomingDossier, F2NodeInfoService.PostListInclusionType.IgnorePostList, default(PushNotificationOrigin));
+                f2NodeInfoService.CreateNodeInfoAndAddToInbox(ngDPDispatchItem.DossierNodeId, senderDocId.Value, errorMessage, "NgDP", NodeInfoTypes.NgDP, F2NodeInfoService.PostListInclusionType.IgnorePostList, default(PushNotificationOrigin));
             }
         }
 

@@ -13,8 +13,8 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
     using PrivaVia.Product.F2.Common.NgDP;
     using PrivaVia.Utility;
     using CuttingEdge.Conditions;
-    using Rebus.Bus;
-    using Rebus.Bus.Advanced;
+    using global::Rebus.Bus;
+    using global::Rebus.Bus.Advanced;
     using static PrivaVia.F2.NgDP.Sending.NgDPAppSettings;
     using System;
     using System.Linq;
@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
 
         private ISenderSystemFinder SenderSystemFinder => new SenderSystemFinder(); 
 
-        public DossierTypes DossierType => DossierTypes.NgDP;
+        public DossierTypes DossierType => DossierTypes.SendNgDP;
 
         public SendDossierResult UpdateAndSend(SendWithCheckArgs args, F2Dossier dossier, SenderAndReceivers senderAndReceivers)
         {

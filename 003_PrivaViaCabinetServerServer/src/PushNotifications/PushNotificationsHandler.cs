@@ -279,7 +279,12 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
             return new PushServiceUpdateDossierLocationMessage
             {
                 DocId = userDocId,
-                DossierLocation = dossierLocation,
+                DossierLocation = dossierLocation switch
+                {
+                    Product.F2.Common.DossierLocation.Locations.Outbox => PushDossierLocation.Outbox,
+                    Product.F2.Common.DossierLocation.Locations.Bin => PushDossierLocation.MyBin,
+                    _ => (PushDossierLocation)dossierLocation
+                },
                 Origin = nameOfCallingMethod,
                 OriginatingClientHash = originatingClientHash
             };
@@ -290,7 +295,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
             return new PushServiceMeetingEvent
             {
                 MeetingId = meetingId,
-                OriginType = PushNotificationOrigin.MEETING,
+                OriginType = PushNotificationOrigin.Meeting,
                 Origin = origin
             };
         }

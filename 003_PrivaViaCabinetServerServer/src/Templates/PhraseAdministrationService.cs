@@ -351,7 +351,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             // The value 9 is bound to @param1 as the node type. The parent node is a root node (no
             // parent) named 'PhraseDefinitionDocuments'; without it no phrase document can be
             // created.
-            long? nodeId = dbUtil.ExecuteScalar<long>(sql, 9);
+            long? nodeId = dbUtil.ExecuteScalarWithTypeCheck<long>(sql, 9);
             if (nodeId.HasValue == false)
                 throw new ApplicationException("Unable to find Node for PhraseDefinitionDocuments");
             return nodeId.Value;
@@ -474,19 +474,19 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
 
         private void CheckUserHasPrivilege()
         {
-            var requiredPrivilege = PrivilegeTypeType.F2_ADVANCED_DOCUMENT_PRODUCTION_PHRASE_ADMIN_EDIT;
+            var requiredPrivilege = PrivilegeTypeType.PhraseAdministrator;
             bool hasPrivilege = privilegeHandler.HasUserPrivilege(requiredPrivilege);
             if (!hasPrivilege)
             {
                 string message = TC("The user {0} is not allowed to create or edit phrases. Editing phrases requires the privilege '{1}'.", currentUser.Username, requiredPrivilege);
-                throw new AccessDeniedException(message, logMessageOnly: false, isLoginError: true);
+                throw new AccessDeniedException(message, localizeMsg: false, showMessageOnClient: true);
             }
         }
 
         private void CheckLicense()
         {
             if (licenseService.LicenseInformation.AdvancedDocumentProductionLicensed == false)
-                throw new AccessDeniedException(TC("No license for advanced document production"), logMessageOnly: false, isLoginError: true);
+                throw new AccessDeniedException(TC("No license for advanced document production"), localizeMsg: false, showMessageOnClient: true);
         }
 
         private void CheckUserOwnsLock()

@@ -13,6 +13,7 @@ using PrivaVia.Product.F2.Common.Interfaces;
 using static PrivaVia.Product.F2.Common.NodeAccess;
 
 using CPort.Domain.Configuration.Interfaces;
+using CPort.Domain.Interfaces;
 using CPort.Domain.Report;
 
 using PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers;
@@ -39,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
 
         private ReportAccessHandler handler { get; set; } = new ReportAccessHandler();
 
-        private bool IsCPortAdmin => CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.CPortAdmin);
+        private bool IsCPortAdmin => CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.AccessToCPort);
 
         public List<AccessParty> GetAccessParties(string searchText)
         {

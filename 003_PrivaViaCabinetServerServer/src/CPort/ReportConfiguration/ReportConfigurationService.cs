@@ -10,7 +10,7 @@ using global::CPort.Domain.Interfaces;
 using global::CPort.Domain.Report;
 using DBEntities;
 using Linq;
-using Log;
+using global::PrivaVia.Log;
 using Mappers;
 using Newtonsoft.Json;
 using Product.F2.Common.CurrentUser;
@@ -37,7 +37,7 @@ public class ReportConfigurationService : IReportConfigurationService
     private IConfigurationHandlerFactory ConfigurationHandlerFactory { get; }
 
     private bool HasExtendedUserLicense => LicenseService.LicenseInformation.F2AnalyticsExtendedUserAccessLicensed;
-    private bool IsCPortAdmin => CurrentUserService.Context.HasPrivilege(PrivilegeTypeType.CPortAdmin);
+    private bool IsCPortAdmin => CurrentUserService.Context.HasPrivilege(PrivilegeTypeType.AccessToCPort);
 
     public ReportConfigurationService(
         ILicenseService licenseService,
@@ -129,7 +129,7 @@ public class ReportConfigurationService : IReportConfigurationService
         {
             try
             {
-                convertedEntries.Add(entry.ToMetaDataDTO());
+                convertedEntries.Add(ConfigurationConverter.ToMetaDataDTO(entry));
             }
             catch (JsonException)
             {

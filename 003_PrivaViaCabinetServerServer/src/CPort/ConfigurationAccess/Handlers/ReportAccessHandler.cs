@@ -20,7 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(ReportAccessHandler));
         private readonly ICurrentUserService CurrentUserService = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
-        private bool IsCPortAdmin => CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.CheckAccessUsers);
+        private bool IsCPortAdmin => CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.AccessToCPort);
         public Dictionary<long, List<AccessParty>> GetAccessParteisForNodes(IEnumerable<INodeId> nodes)
         {
             var result = nodes.ToDictionary(node => node.NodeId, node => new List<AccessParty>());
@@ -156,13 +156,13 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
             AccessHandler.AddEmployeeNodeAccess(
                 nodeAccess.NodeId.Value,
                 nodeAccess.StaffId.Value,
-                NodeAccess.AccessDimensions.Default,
+                NodeAccess.AccessDimensions.DMSAccess,
                 nodeAccess.Read.GetValueOrDefault(true),
                 nodeAccess.Write.GetValueOrDefault(true),
                 nodeAccess.Admin.GetValueOrDefault(),
                 nodeAccess.Automatic.GetValueOrDefault(false),
-                currentUser: CurrentUserService.Context.CurrentUserInfo,
-                managePermissionToCurrentNode: IsCPortAdmin);
+                userinfo: CurrentUserService.Context.CurrentUserInfo,
+                skipAccessCheck: IsCPortAdmin);
         }
 
         public void GiveGroupAccess(NodeAccess nodeAccess)
@@ -171,12 +171,12 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
             AccessHandler.AddGroupNodeAccess(
                 nodeAccess.NodeId.Value,
                 nodeAccess.GroupId.Value,
-                NodeAccess.AccessDimensions.Default,
+                NodeAccess.AccessDimensions.DMSAccess,
                 nodeAccess.Read.GetValueOrDefault(true),
                 nodeAccess.Write.GetValueOrDefault(true),
                 nodeAccess.Admin.GetValueOrDefault(),
-                currentUser: CurrentUserService.Context.CurrentUserInfo,
-                managePermissionToCurrentNode: IsCPortAdmin);
+                userinfo: CurrentUserService.Context.CurrentUserInfo,
+                skipAccessCheck: IsCPortAdmin);
         }
 
         public void RemoveGroupNodeAccess(NodeAccess nodeAccess)
@@ -185,12 +185,12 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
             AccessHandler.RemoveGroupNodeAccess(
                 nodeAccess.NodeId.Value,
                 nodeAccess.GroupId.Value,
-                NodeAccess.AccessDimensions.Default,
+                NodeAccess.AccessDimensions.DMSAccess,
                 nodeAccess.Read.Value,
                 nodeAccess.Write.Value,
                 nodeAccess.Admin.Value,
-                currentUser: CurrentUserService.Context.CurrentUserInfo,
-                managePermissionToCurrentNode: IsCPortAdmin);
+                userinfo: CurrentUserService.Context.CurrentUserInfo,
+                skipAccessCheck: IsCPortAdmin);
         }
 
         public void RemoveEmployeeNodeAccess(NodeAccess nodeAccess)
@@ -199,13 +199,13 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess.Handlers
             AccessHandler.RemoveEmployeeNodeAccess(
                 nodeAccess.NodeId.Value,
                 nodeAccess.StaffId.Value,
-                NodeAccess.AccessDimensions.Default,
+                NodeAccess.AccessDimensions.DMSAccess,
                 nodeAccess.Read.Value,
                 nodeAccess.Write.Value,
                 nodeAccess.Admin.Value,
                 nodeAccess.Automatic.Value,
-                currentUser: CurrentUserService.Context.CurrentUserInfo,
-                managePermissionToCurrentNode: IsCPortAdmin);
+                userinfo: CurrentUserService.Context.CurrentUserInfo,
+                skipAccessCheck: IsCPortAdmin);
         }
     }
 }

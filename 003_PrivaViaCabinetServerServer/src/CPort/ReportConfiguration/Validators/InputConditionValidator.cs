@@ -4,7 +4,7 @@ using global::CPort.Domain.Exceptions;
 using global::CPort.Domain.Foundation;
 using global::CPort.Domain.Report.Conditions;
 using Linq;
-using Log;
+using global::PrivaVia.Log;
 using Utility;
 
 /// <summary>
@@ -87,5 +87,5 @@ internal class InputConditionValidator : ConditionValidator
     }
 
     private bool ConditionHasNoOperatorArguments(ReportColumnConditionDTO condition) => 
-        GetConditionOperator(condition).ArgumentNumber == global::CPort.Domain.Enums.RequiredArguments.Zero;
+        GetConditionOperator(condition).ArgumentNumber == global::CPort.Domain.Enums.RequiredArguments.None;
 }
