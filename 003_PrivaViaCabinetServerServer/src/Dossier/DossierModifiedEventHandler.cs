@@ -12,6 +12,7 @@ using PrivaVia.Cabinet.Server.Server.ReceiverRegistration;
 using PrivaVia.Cabinet.Server.Server.Reminder;
 using PrivaVia.Cabinet.Server.Server.Requisition.DomainEvents;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.Reminder;
 using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.Dossier

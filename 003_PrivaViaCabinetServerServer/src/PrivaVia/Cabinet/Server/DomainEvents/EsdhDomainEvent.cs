@@ -1,3 +1,4 @@
+using System;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Utility;
 
@@ -10,6 +11,16 @@ namespace PrivaVia.Cabinet.Server.DomainEvents
     public abstract class EsdhDomainEvent : IDomainEvent
     {
         public EsdhUserInfo UserInfo { get; protected set; }
+
+        /// <summary>
+        /// Each event gets its own id when it is made.
+        /// </summary>
+        public Guid EventId { get; } = Guid.NewGuid();
+
+        /// <summary>
+        /// Hash of the client the event came from, so that the client is not told of its own change.
+        /// </summary>
+        public string OriginatingClientHash { get; set; }
 
         protected EsdhDomainEvent()
         {
