@@ -21,7 +21,7 @@ namespace PrivaVia.Utility
         public void ThrowIfCannot()
         {
             if (Cannot)
-                throw new ValidationException(Reason, Message);
+                throw _exceptionFactory?.Invoke() ?? new ValidationException(Reason, Message);
         }
 
         public static CanResult Success => new CanResult { Can = true };
@@ -33,6 +33,17 @@ namespace PrivaVia.Utility
         public static CanResult Failure(string message, string reason = null)
         {
             return new CanResult { Can = false, Message = message, Reason = reason == null ? null : new ErrorReason(reason) };
+        }
+
+        [NonSerialized]
+        private Func<Exception> _exceptionFactory;
+
+        /// <summary>
+        /// A failure that ThrowIfCannot raises as the exception the factory makes.
+        /// </summary>
+        public static CanResult Failure(string message, Func<Exception> exceptionFactory)
+        {
+            return new CanResult { Can = false, Message = message, _exceptionFactory = exceptionFactory };
         }
 
         public static implicit operator bool(CanResult result) => result.Can;

@@ -1,0 +1,28 @@
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.DossierOperations;
+using Xunit;
+
+namespace PrivaVia.Tests.Common
+{
+    public class DossierPermissionTests
+    {
+        [Fact]
+        public void Editing_is_refused_for_the_first_rule_broken_and_document_write_access_passes_the_dossier_checks()
+        {
+            var dossier = new F2Dossier { ActiveVersion = true, WriteAccessToDossier = true };
+            Assert.True(dossier.CanEdit());
+            Assert.Contains("has been locked", new DossierBusinessLogic(dossier, null).CanEditDocumentsWithResult(true).Message);
+
+            dossier.NodeLockId = 1;
+            Assert.Equal("The dossier is locked.", dossier.CanEditWithResult().Message);
+            dossier.WriteAccessToDossier = false;
+            Assert.Equal("You do not have write access to the dossier.", dossier.CanEditWithResult().Message);
+            dossier.ActiveVersion = false;
+            Assert.Equal("The dossier is not the active version.", dossier.CanEditWithResult().Message);
+
+            dossier.HasDocumentWriteAccess = true;
+            Assert.True(dossier.HasEditAccess());
+            Assert.False(dossier.CanEdit());
+        }
+    }
+}
