@@ -14,5 +14,8 @@ namespace PrivaVia.Utility
         public static bool IsValid(string value, ref string errorMessage) => StringUtility.Utility.IsValidEMail(value, ref errorMessage);
 
         public override string ToString() => address;
+
+        /// <summary>The part after the last '@' (the whole address when it has none).</summary>
+        public string HostName => address.Substring(address.LastIndexOf('@') + 1);
     }
 }

@@ -51,9 +51,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         /// NodeInfoCreatedDomainEvent
         /// </param>
         public void Handle(PrivaVia.Cabinet.Server.Server.NodeInfo.NodeInfoCreatedDomainEvent e) {
-            // Only a node info of type DossierSendFailed touches the external requisition. A null
+            // Only a node info of type DossierSend (the send-error record) touches the external requisition. A null
             // event or null data is ignored.
-            if (e != null && e.Data != null && e.Data.NodeInfoType == NodeInfoTypes.DossierSendFailed) {
+            if (e != null && e.Data != null && e.Data.NodeInfoType == NodeInfoTypes.DossierSend) {
                 new RequisitionService().TouchExternalRequisitionDueToDossierSendFailed(e.Data.NodeId);
             }
         }
@@ -383,7 +383,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
                 // against.
                 return (bool)RequisitionAppSettings.FinishWhenDeadlineIsOverdueIsEnabled
                     && ((bool)RequisitionAppSettings.DeadlineIsEnabled
-                        || (PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic.InternalRequisitionDeadlineIsEnabledEnum)RequisitionAppSettings.InternalDeadlineIsEnabled == PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic.InternalRequisitionDeadlineIsEnabledEnum.Enabled);
+                        || (PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic.InternalRequisitionDeadlineIsEnabledEnum)RequisitionAppSettings.InternalDeadlineIsEnabled != PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic.InternalRequisitionDeadlineIsEnabledEnum.Disabled);
             }
         }
         

@@ -48,9 +48,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         public DistributedRequisition GetByDossierId(long nodeId, bool useLock)
         {
-            // A LockTimeoutSec of -1 is passed through with UseLock. If several rows share the
+            // The read waits for the lock without a timeout. If several rows share the
             // node id, only the first one read is returned. Null is returned when there is none.
-            var requisitionLst = this.Handler.Read("NodeId = @nodeId", new { nodeId }, LockTimeoutSec: -1, UseLock: useLock);
+            var requisitionLst = this.Handler.Read("NodeId = @nodeId", new { nodeId }, 0, null, useLock: useLock);
 
             var res = requisitionLst.FirstOrDefault();
 

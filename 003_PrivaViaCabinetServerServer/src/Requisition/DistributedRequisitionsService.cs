@@ -108,7 +108,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         /// The local feature set version is 1. The common version is the lower of the partner's
         /// version and 1, for example a partner on 3 gives 1. When the partner's feature set is not
         /// known, or is stale and stale data is not accepted, an event asks for it and
-        /// FeatureSetVersionUnknown is returned, so the caller must retry later.
+        /// Missing is returned, so the caller must retry later.
         /// </summary>
         public virtual FeatureSetVersionDTO GetCommonFeatureSetVersion(GetCommonFeatureSetVersionArgs args)
         {
@@ -120,12 +120,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 var featureSet = FeatureSetManager.Instance.GetFeatureSet(f2RestBaseUrl, args.AcceptStaleFeatureSet);
                 if (featureSet != null)
                 {
-                    if(featureSet.AcceptsRequisitions == false) return new FeatureSetVersionDTO { Status = FeatureSetStatus.NotAcceptingRequisitions };
+                    if(featureSet.AcceptsRequisitions == false) return new FeatureSetVersionDTO { Status = FeatureSetStatus.DeniedByRemoteInstance };
 
-                    if(IsAcceptableFeatureSetVersion(featureSet.FeatureSetVersion) == false) return new FeatureSetVersionDTO { Status = FeatureSetStatus.IncompatibleFeatureSet };
+                    if(IsAcceptableFeatureSetVersion(featureSet.FeatureSetVersion) == false) return new FeatureSetVersionDTO { Status = FeatureSetStatus.DeniedByLocalInstance };
 
                     var commonFeatureSetVersion = Math.Min(featureSet.FeatureSetVersion, 1);
-                    return new FeatureSetVersionDTO { Status = FeatureSetStatus.OK, CommonFeatureSetVersion = commonFeatureSetVersion, AuthorityName = featureSet.AuthorityName };
+                    return new FeatureSetVersionDTO { Status = FeatureSetStatus.Accepted, CommonFeatureSetVersion = commonFeatureSetVersion, AuthorityName = featureSet.AuthorityName };
                 }
             }
 
@@ -145,7 +145,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 FeatureSetMissingLastPublished[f2RestBaseUrl] = DateTime.Now;
             }
 
-            return new FeatureSetVersionDTO { Status = FeatureSetStatus.FeatureSetVersionUnknown };
+            return new FeatureSetVersionDTO { Status = FeatureSetStatus.Missing };
         }
 
         /// <summary>

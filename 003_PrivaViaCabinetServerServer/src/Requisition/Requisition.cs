@@ -41,12 +41,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         if (_defaultReturnToType == null)
         {
           // Cached for the object's lifetime, so the setting is read at most once per instance. A
-          // user with no selected membership always gets CurrentUser. That is also what lets
+          // user with no selected membership always gets Party (the current user). That is also what lets
           // GetDefaultReturnToDocId read SelectedMembershipId.Value on the Unit branch.
           _defaultReturnToType = this.CurrentUser.SelectedMembershipId.HasValue
             ? (DefaultReturnToType) (AppSetting<DefaultReturnToType, DefaultReturnToType>) RequisitionAppSettings
               .DefaultReturnToType
-            : DefaultReturnToType.CurrentUser;
+            : DefaultReturnToType.Party;
         }
         return _defaultReturnToType.Value;
       }
@@ -232,7 +232,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     [Mapping(Field.Derived)]
     public bool RelevantAnswerSent => 
       AnswerSent && 
-      (!(!IsDistributedRequisition && !IsExternalRequisition && ExecuteOnAnswerAction != ExecuteOnAnswerAction.Default) || ExecuteOnAnswerAction == ExecuteOnAnswerAction.NoApproval);
+      (!(!IsDistributedRequisition && !IsExternalRequisition && ExecuteOnAnswerAction != ExecuteOnAnswerAction.AnswerSent) || ExecuteOnAnswerAction == ExecuteOnAnswerAction.AnswerSentOrApprovalApproved);
 
     public bool AnswerCreated { get; protected set; }
 
@@ -250,8 +250,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     [Mapping(Field.Derived)]
     public bool RelevantApprovalApproved => AnswerApprovalApproved && !IsDistributedRequisition &&
                                             !IsExternalRequisition &&
-                                            (ExecuteOnAnswerAction == ExecuteOnAnswerAction.Approved ||
-                                             ExecuteOnAnswerAction == ExecuteOnAnswerAction.NoApproval);
+                                            (ExecuteOnAnswerAction == ExecuteOnAnswerAction.ApprovalApproved ||
+                                             ExecuteOnAnswerAction == ExecuteOnAnswerAction.AnswerSentOrApprovalApproved);
 
     [Mapping(Field.Derived, Sql = @"
       SELECT TOP 1 [FinishedDate]
@@ -507,12 +507,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public long? ExternalRequisitionId { get; protected set; }
 
     /// <summary>
-    /// The dossier must be marked as the receiver side of an external message, and its external
+    /// The dossier must carry an external requisition data file, and its external
     /// requisition id must point back to this row. Another requisition on the same dossier is
     /// therefore not external.
     /// </summary>
     [Mapping(Field.Derived)]
-    public bool IsExternalRequisition => this.ExternalMessageType == ExternalMessageTypes.Receiver && this.ExternalRequisitionId == this.Id;
+    public bool IsExternalRequisition => this.ExternalMessageType == ExternalMessageTypes.ExternalRequisitionDataFile && this.ExternalRequisitionId == this.Id;
 
     public long? SyncRequisitionId { get; protected set; }
 
@@ -624,7 +624,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       this.ExecutorMembershipId = args.ExecutorMembershipId;
       // When the receiver is a unit and no visibility was chosen, the requisition becomes visible
       // to the unit. Any explicit choice is kept as given.
-      this.VisibleFor = args.ReceiverIsUnit && args.VisibleFor == VisibleForTypes.Unknown ? VisibleForTypes.Unit : args.VisibleFor;
+      this.VisibleFor = args.ReceiverIsUnit && args.VisibleFor == VisibleForTypes.Unknown ? VisibleForTypes.ReceiversUnit : args.VisibleFor;
       this.Deadline = args.Deadline;
       this.Description = args.Description;
       this.LastUpdatedDateTime = dateTime;
@@ -743,7 +743,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       this.LastUpdatedDateTime = now;
       this.LastUpdatedByDocId = id;
       this.VisibleFor = args.ReceiverIsUnit && args.VisibleFor == VisibleForTypes.Unknown
-        ? VisibleForTypes.Unit
+        ? VisibleForTypes.ReceiversUnit
         : args.VisibleFor;
       this.NotifyCreatorOnExecuted = args.NotifyCreatorOnExecuted;
       this.FinishRequisitionWhenDeadlineIsOverdue = args.FinishRequisitionWhenDeadlineIsOverdue;

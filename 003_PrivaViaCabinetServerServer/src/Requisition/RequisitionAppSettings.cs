@@ -34,7 +34,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         public static readonly DBAppSettings.DBAppSetting<AssessmentLineVisibilityType> AssessmentLineVisibility =
             new DBAppSettings.DBAppSetting<AssessmentLineVisibilityType>(
                 "RequisitionAssessmentLineVisible",
-                AssessmentLineVisibilityType.OnlyForSender,
+                AssessmentLineVisibilityType.OnlyForReceiverAndReturnTo,
                 "Determines when the assessmentline should be shown to the user.",
                 DBAppSettingPrivileges.PrivaViaInstaller,
                 DBAppSettingGroupEnum.Requisition,
@@ -115,7 +115,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         public static readonly DBAppSettings.DBAppSetting<AnswerType> AllowedAnswerTypes =
             new DBAppSettings.DBAppSetting<AnswerType>(
                 "AllowedAnswerTypes",
-                AnswerType.Dossier | AnswerType.Approvalprocess,
+                AnswerType.Dossier | AnswerType.Approval,
                 "Sets which answer types are allowed for internal requisitions. Possible values are: Dossier, Approval and All. More than one value can be selected, e.g. 'Dossier, Approval' allows both regular dossier and approval. If more than one type is allowed, the user will be asked at runtime. Regardless of this setting, approval processes can be created only if the module is licensed.",
                 DBAppSettingPrivileges.PrivaViaInstaller,
                 DBAppSettingGroupEnum.Requisition,
@@ -134,7 +134,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         public static readonly DBAppSettings.DBAppSetting<AttachType> DefaultAnswerAttachType =
             new DBAppSettings.DBAppSetting<AttachType>(
                 "DefaultAnswerAttachType",
-                AttachType.CopyFile,
+                AttachType.CopyAttachments,
                 "Sets which attach type is checked when creating an answer dossier to an internal requisition. The selected attach type will always be used in F2 Touch.",
                 DBAppSettingPrivileges.PrivaViaInstaller,
                 DBAppSettingGroupEnum.Requisition,
@@ -196,7 +196,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         /// Written with "," and no space, unlike the option list above. The example therefore shows
         /// the exact form an administrator types, e.g. 'Requisition,Dossier'.
         /// </summary>
-        private static string AnswerDeadlineSourcePrioritiesExample => string.Join(",", new[] {AnswerDeadlineSource.Requisition.ToString(), AnswerDeadlineSource.Dossier.ToString()});
+        private static string AnswerDeadlineSourcePrioritiesExample => string.Join(",", new[] {AnswerDeadlineSource.RequisitionDeadline.ToString(), AnswerDeadlineSource.RequisitionDossierDeadline.ToString()});
 
         /// <summary>
         /// Shared by the description strings of the three answer priority settings below. Because
@@ -227,7 +227,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         public static readonly DBAppSetting<AnswerDeadlineSource[]> AnswerDossierDeadlineSourcePriorities =
             new DBAppSetting<AnswerDeadlineSource[]>(
                 "AnswerDossierDeadlineSourcePriorities",
-                new[] {AnswerDeadlineSource.Requisition, AnswerDeadlineSource.Dossier},
+                new[] {AnswerDeadlineSource.RequisitionDeadline, AnswerDeadlineSource.RequisitionDossierDeadline},
                 $"This setting is used to control which date is auto inserted as dossier deadline in 'new dossier dialog' when creating a requisition answer. {AnswerDeadlineSourcePrioritiesExplanation}",
                 DBAppSettingPrivileges.PrivaViaInstaller,
                 DBAppSettingGroupEnum.NewRequisition,
@@ -285,7 +285,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         public static readonly DBAppSetting<AnswerDeadlineSource[]> AnswerApprovalDeadlineSourcePriorities =
             new DBAppSetting<AnswerDeadlineSource[]>(
                 "AnswerApprovalDeadlineSourcePriorities",
-                new[] {AnswerDeadlineSource.Dossier, AnswerDeadlineSource.Requisition},
+                new[] {AnswerDeadlineSource.RequisitionDossierDeadline, AnswerDeadlineSource.RequisitionDeadline},
                 $"This setting is used to control which date is auto inserted as approval process deadline in 'new dossier dialog' when creating a requisition answer with an approval process. {AnswerDeadlineSourcePrioritiesExplanation}",
                 DBAppSettingPrivileges.PrivaViaInstaller,
                 DBAppSettingGroupEnum.NewRequisition,
@@ -305,7 +305,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         public static readonly DBAppSettings.DBAppSetting<VisibleForTypes> VisibleForDefaultValue =
             new DBAppSettings.DBAppSetting<VisibleForTypes>(
                 "VisibleForDefaultValue",
-                VisibleForTypes.ForReceiverAndReceiverUnit,
+                VisibleForTypes.ReceiversUnit,
                 "Determines who can see received requisitions",
                 DBAppSettingPrivileges.PrivaViaInstaller,
                 DBAppSettingGroupEnum.Requisition,

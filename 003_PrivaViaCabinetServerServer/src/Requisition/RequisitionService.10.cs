@@ -17,6 +17,7 @@ using PrivaVia.Utility;
 using CsvHelper;
 using CsvHelper.Configuration;
 using CuttingEdge.Conditions;
+using ValidationException = PrivaVia.ErrorHandling.ValidationException;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -136,7 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		{
 			Condition.Requires(args, "args").IsNotNull();
 
-			var requisitionToDelete = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: true);
+			var requisitionToDelete = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: false);
 
 			if (requisitionToDelete == null)
 			{
@@ -180,7 +181,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		{
 			Condition.Requires(args, "args").IsNotNull();
 
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.Id, readOnly: true);
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.Id, useLock: false);
 
 			if (!AccessHandler.AccessRightRead(requisition.NodeId, CurrentUserInfo))
 			{
@@ -220,7 +221,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		{
 			Condition.Requires(args, "args").IsNotNull();
 
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: true);
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: false);
 
 			if (!AccessHandler.AccessRightRead(requisition.NodeId, CurrentUserInfo))
 			{
@@ -253,7 +254,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		{
 			Condition.Requires(args, "args").IsNotNull();
 
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: true);
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: false);
 
 			if (!AccessHandler.AccessRightRead(requisition.NodeId, CurrentUserInfo))
 			{
@@ -272,23 +273,23 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
 			switch (featureSetVersionResult.Status)
 			{
-				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.Compatible:
+				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.Accepted:
 					// Compatible: the common version is stored and the pending-change flag
 					// cleared.
 					requisition.UpdateFeatureSetVersionAndChangePending(featureSetVersionResult.CommonFeatureSetVersion, false);
 					this.SaveDistributedRequisition(requisition);
 					break;
-				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.RemoteDistributedRequisitionsDeactivated:
+				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.DeniedByLocalInstance:
 					// When either side refuses requisitions, the receiver is reset by selecting
 					// with no receiver, then saved.
 					requisition.SelectReceiver(new SelectReceiverArgs { RequisitionId = args.RequisitionId }, this.LockService.IsLocked(requisition.NodeId));
 					this.SaveDistributedRequisition(requisition);
 					break;
-				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.RemoteSystemNotAuthorized:
+				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.DeniedByRemoteInstance:
 					requisition.SelectReceiver(new SelectReceiverArgs { RequisitionId = args.RequisitionId }, this.LockService.IsLocked(requisition.NodeId));
 					this.SaveDistributedRequisition(requisition);
 					break;
-				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.Stale:
+				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.Missing:
 					// Stale leaves the requisition unchanged and unsaved.
 					break;
 				default:
@@ -304,7 +305,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		{
 			Condition.Requires(args, "args").IsNotNull();
 
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: true);
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: false);
 
 			var dossier = RequisitionServiceExtensions.ToDossier(requisition.NodeId);
 			if (dossier == null)
@@ -330,16 +331,16 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
 			switch (featureSetVersionResult.Status)
 			{
-				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.Compatible:
+				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.Accepted:
 					requisition.UpdateFeatureSetVersion(featureSetVersionResult.CommonFeatureSetVersion);
 					break;
-				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.RemoteDistributedRequisitionsDeactivated:
+				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.DeniedByLocalInstance:
 					// Deactivated means the local system refuses the remote one; NotAuthorized
 					// means the remote system refuses this one.
 					throw new UIApplicationException(_(@"You cannot send to this recipient because your system denies requisitions to their system."));
-				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.RemoteSystemNotAuthorized:
+				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.DeniedByRemoteInstance:
 					throw new UIApplicationException(_(@"You cannot send to this recipient because their system denies requisitions from your system."));
-				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.Stale:
+				case Product.F2.Common.DistributedRequisitions.FeatureSetVersionDTO.FeatureSetStatus.Missing:
 					// Stale does not block selection; the requisition is flagged as having a
 					// change pending instead of storing a version.
 					requisition.UpdateChangePending(true);
@@ -367,7 +368,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			Condition.Requires(args.RequisitionId, "RequisitionId").IsGreaterThan(0);
 			Condition.Requires(args.SendUpdateArgs, "SendUpdateArgs").IsNotNull();
 
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: true);
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: false);
 
 			// CanUpdate is checked separately before CanSend so an update that is not allowed
 			// reports its own message.
@@ -401,7 +402,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			Condition.Requires(args.RequisitionId, "RequisitionId").IsGreaterThan(0);
 			Condition.Requires(args.SendUpdateArgs, "SendUpdateArgs").IsNotNull();
 
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: true);
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: false);
 
 			// The same deadline and update steps as a plain update are applied first, flagged as
 			// part of a send, so the sent requisition carries the edited values.
@@ -460,7 +461,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		{
 			Condition.Requires(args, "args").IsNotNull();
 
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: true);
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: false);
 
 			var dossier = this.ReadDossier(requisition.NodeId);
 
@@ -494,7 +495,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		{
 			Condition.Requires(args, "args").IsNotNull();
 
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: true);
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: false);
 
 			var dossier = this.ReadDossier(requisition.NodeId);
 
@@ -521,8 +522,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		{
 			Condition.Requires(args, "args").IsNotNull();
 
-			// Unlike the other operations, this load is not read-only.
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: false);
+			// Unlike the other operations, this load takes the row lock.
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: true);
 
 			if (!AccessHandler.AccessRightRead(requisition.NodeId, CurrentUserInfo))
 			{
@@ -548,7 +549,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
 		public DistributedRequisitionDTO AssessOutgoingDistributedRequisition(AssessOutgoingDistributedRequisitionArgs args)
 		{
-			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, readOnly: true);
+			var requisition = this.GetDistributedRequisitionAndRelatedData(args.RequisitionId, useLock: false);
 
 			if (!AccessHandler.AccessRightRead(requisition.NodeId, CurrentUserInfo))
 			{

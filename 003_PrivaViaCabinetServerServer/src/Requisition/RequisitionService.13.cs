@@ -144,7 +144,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         /// <param name="requisitionId"></param>
         /// <param name="useLock"></param>
         /// <returns></returns>
-        public DistributedRequisition GetDistributedRequisitionAndRelatedData(long requisitionId, bool useLock)
+        public DistributedRequisition GetDistributedRequisitionAndRelatedData(long requisitionId, bool useLock = false)
         {
             DistributedRequisition requisition = this.DistributedRequisitionHandler.GetNullable(requisitionId, useLock);
 

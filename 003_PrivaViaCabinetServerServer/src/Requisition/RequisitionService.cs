@@ -36,6 +36,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         #region Properties
 
         protected static readonly ILog Logger = LogManager.GetLogger(typeof (RequisitionService));
+        private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
+        private static readonly LazyLocalizeFormatDelegate __ = LazyLocalizedString.New;
         protected RequisitionHandler RequisitionHandler { get; set; }
         private RequisitionTypeHandler RequisitionTypeHandler { get; set; }
         private ContributorHandler ContributorHandler { get; set; }
@@ -297,9 +299,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             var ids = new F2NodeInfoHandler();
             var infos = ids.GetUserInfosForDossierInternal(dossierNodeId);
 
-            // A send counts as failed if any node info for the dossier has type SendFailed. Null
+            // A send counts as failed if any node info for the dossier has type DossierSend (the send-error record). Null
             // or empty info means false.
-            return infos != null && infos.Any(n => n.NodeInfoType == NodeInfoTypes.SendFailed);
+            return infos != null && infos.Any(n => n.NodeInfoType == NodeInfoTypes.DossierSend);
         }
 
         public RequisitionsDTO GetMyUnansweredUncompletedRequisitions(GetMyUnansweredUncompletedRequisitionsArgs args)

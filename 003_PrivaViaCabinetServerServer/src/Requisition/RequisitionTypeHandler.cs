@@ -7,6 +7,7 @@ using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Rebus;
 using PrivaVia.Utility;
+using PrivaVia.Castle;
 using log4net;
 using PrivaVia.Product.F2.Common.RequisitionsNew;
 using System.ServiceModel;
