@@ -133,13 +133,13 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // below then describe a requisition already moved to the executed state.
             distributedRequisition.Execute(args, dossier.NodeIsLocked);
 
-            this.NotifyParty(CurrentUserInfo, RequisitionNodeInfoMessages.GetRequisitionExecutedMessage(),
+            NotifyParty(CurrentUserInfo, RequisitionNodeInfoMessages.GetRequisitionExecutedMessage(),
                 distributedRequisition.CreatedByDocId, distributedRequisition.CreatedByMembershipId, dossier);
 
             // The return-to party is notified in addition to the creator only when one is set, so
             // a requisition without HasReturnTo notifies just its creator.
             if (distributedRequisition.HasReturnTo)
-                this.NotifyParty(CurrentUserInfo, RequisitionNodeInfoMessages.GetRequisitionExecutedMessage(),
+                NotifyParty(CurrentUserInfo, RequisitionNodeInfoMessages.GetRequisitionExecutedMessage(),
                     distributedRequisition.ReturnToDocId, distributedRequisition.ReturnToMembershipId, dossier);
 
             DistributedRequisitionDTO dto = SaveDistributedRequisitionAndGetDTOWithRelatedData(distributedRequisition);

@@ -21,10 +21,10 @@ using PrivaVia.F2.Messages.DistributedRequisitions;
 using Enumeration = PrivaVia.F2.Messages.DistributedRequisitions.Enumeration;
 using Macaroons;
 using System.Collections.Generic;
-using Party = PrivaVia.F2.Messages.DistributedRequisitions.Party;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {
+    using Party = PrivaVia.F2.Messages.DistributedRequisitions.Party;
     public partial class RequisitionService : IRequisitionService, ISendDossierService
     {
         #region Helpers
@@ -403,7 +403,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
             var returnTo = dto.ReturnTo;
 
-            var bus = PrivaVia.Castle.ObjectContainer.Instance.Resolve<Rebus.Bus.IBus>();
+            var bus = PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::Rebus.Bus.IBus>();
 
             // RequisitionNumber carries the local id. The receiving side later finds the incoming
             // requisition by this number, so it must stay equal to req.Id.
@@ -424,7 +424,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                                                      RequisitionTypes = requisitionTypes.Select(rt => rt.Title).ToArray(),
                                                      ReceiverAssessmentTypes = receiverAssessmentTypes.Select(c => new Enumeration { Code = c.Id, Title = c.Title }).ToArray(),
                                                      UpdateVersion = req.UpdateVersion,
-                                                     AssessmentVisibility = RequisitionAppSettings.AssessmentLineVisibility.Value,
+                                                     AssessmentVisibility = (PrivaVia.F2.Messages.DistributedRequisitions.DistributedRequisitionSentEvent.AssessmentVisibilityType) RequisitionAppSettings.AssessmentLineVisibility.Value,
                                                      EnableReceiverAssessment = RequisitionAppSettings.UseReceiverAssessment,
                                                      FeatureSetVersion = req.FeatureSetVersion,
                                                      AuthorizationToken = macaroon.Serialize(),
@@ -510,7 +510,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             e.DischargeToken = dischargeToken;
             e.RemoteRequisitionUrl = dto.OtherPartysUrl;
             e.ActingUserStaffId = CurrentUserInfo.StaffId;
-            var bus = PrivaVia.Castle.ObjectContainer.Instance.Resolve<Rebus.Bus.IBus>();
+            var bus = PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::Rebus.Bus.IBus>();
             bus.Advanced.SyncBus.Publish(e);
         }
 
@@ -518,7 +518,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         {
             string dischargeToken = BuildDischargeToken(dto, AuthorityNameSelectorType.Sender);
 
-            var bus = PrivaVia.Castle.ObjectContainer.Instance.Resolve<Rebus.Bus.IBus>();
+            var bus = PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::Rebus.Bus.IBus>();
 
             // ReceiverAssessedDate must already be stored on the DTO, or .Value throws before
             // anything is published.
@@ -544,7 +544,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         {
             string dischargeToken = BuildDischargeToken(dto, AuthorityNameSelectorType.Sender);
 
-            var bus = PrivaVia.Castle.ObjectContainer.Instance.Resolve<Rebus.Bus.IBus>();
+            var bus = PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::Rebus.Bus.IBus>();
 
             // SeenDate must be set before accepting is published, or .Value throws.
             var distributedRequisitionAccepted = new DistributedRequisitionAcceptedEvent

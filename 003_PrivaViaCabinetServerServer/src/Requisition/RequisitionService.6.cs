@@ -283,7 +283,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             return receiverParty;
         }
 
-        private AddExecutorAsNodePartyAndAddToInboxUnreadResult AddExecutorAsNodePartyAndAddToInboxUnread(int executorDocId, int? executorMembershipId, F2Dossier dossier, long? answerNodeId, string notificationMessage, PartiesWithoutAccessArgs partiesWithoutAccessArgs)
+        private AddExecutorAsNodePartyAndAddToInboxUnreadResult AddExecutorAsNodePartyAndAddToInboxUnread(int executorDocId, int? executorMembershipId, F2Dossier dossier, long? answerNodeId, LazyLocalizedString notificationMessage, PartiesWithoutAccessArgs partiesWithoutAccessArgs)
         {
             var result = new AddExecutorAsNodePartyAndAddToInboxUnreadResult();
             EsdhParty executorParty;
@@ -323,7 +323,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         /// Same as the method above but skips the access restriction check and resolves the
         /// executor directly from the party registry.
         /// </summary>
-        private void AddExecutorAsNodePartyAndAddToInboxUnreadNoAccessCheck(int executorDocId, int? executorMembershipId, F2Dossier dossier, long? answerNodeId, string notificationMessage)
+        private void AddExecutorAsNodePartyAndAddToInboxUnreadNoAccessCheck(int executorDocId, int? executorMembershipId, F2Dossier dossier, long? answerNodeId, LazyLocalizedString notificationMessage)
         {
             var nodePartyList = EsdhPartyHandler.GetExecutors(dossier.NodeId, CurrentUserInfo);
 

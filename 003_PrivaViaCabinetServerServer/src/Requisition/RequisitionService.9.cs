@@ -325,12 +325,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		/// These overloads all end in the version with a bool unit flag and a ready push message.
 		/// The int? membership is turned into the unit flag through IsUnit.
 		/// </summary>
-		private static void NotifyParty(EsdhUserInfo currentUserInfo, string message, int? partyDocId, int? partyMembershipId, long dossierNodeId)
+		private static void NotifyParty(EsdhUserInfo currentUserInfo, LazyLocalizedString message, int? partyDocId, int? partyMembershipId, long dossierNodeId)
 		{
 			NotifyParty(currentUserInfo, message, partyDocId, partyMembershipId, dossierNodeId.ToDossier());
 		}
 		
-		private static void NotifyParty(EsdhUserInfo currentUserInfo, string message, int? partyDocId, int? partyMembershipId, F2Dossier dossier)
+		private static void NotifyParty(EsdhUserInfo currentUserInfo, LazyLocalizedString message, int? partyDocId, int? partyMembershipId, F2Dossier dossier)
 		{
 			NotifyParty(currentUserInfo, message, partyDocId, partyMembershipId.IsUnit(), dossier);
 		}
@@ -340,7 +340,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			NotifyParty(currentUserInfo, partyDocId, partyMembershipId.IsUnit(), dossierNodeId, pushMessage);
 		}
 		
-		private static void NotifyParty(EsdhUserInfo currentUserInfo, string message, int? partyDocId, bool partyIsUnit, F2Dossier dossier)
+		private static void NotifyParty(EsdhUserInfo currentUserInfo, LazyLocalizedString message, int? partyDocId, bool partyIsUnit, F2Dossier dossier)
 		{
 			NotifyParty(currentUserInfo, partyDocId, partyIsUnit, dossier.NodeId, CreatePushMessage(dossier, message));
 		}
@@ -364,12 +364,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			nodeInfoHandler.CreateNewNodeInfo(nodeInfo);
 		}
 
-		private static void AddToInboxUnread(EsdhUserInfo currentUserInfo, int partyDocId, int? partyMembershipId, F2Dossier dossier, string pushMessage)
+		private static void AddToInboxUnread(EsdhUserInfo currentUserInfo, int partyDocId, int? partyMembershipId, F2Dossier dossier, LazyLocalizedString pushMessage)
 		{
 			AddToInboxUnread(currentUserInfo, partyDocId, partyMembershipId.IsUnit(), dossier, pushMessage);
 		}
 		
-		private static void AddToInboxUnread(EsdhUserInfo currentUserInfo, int partyDocId, bool partyIsUnit, F2Dossier dossier, string pushMessage)
+		private static void AddToInboxUnread(EsdhUserInfo currentUserInfo, int partyDocId, bool partyIsUnit, F2Dossier dossier, LazyLocalizedString pushMessage)
 		{
 			AddToInboxUnread(currentUserInfo, partyDocId, partyIsUnit, dossier.NodeId, CreatePushMessage(dossier, pushMessage));
 		}
@@ -399,9 +399,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
 		#endregion
 
-		private static PushServiceDossierMessage CreatePushMessage(F2Dossier dossier, string pushMessage)
+		private static PushServiceDossierMessage CreatePushMessage(F2Dossier dossier, LazyLocalizedString pushMessage)
 		{
-			return PushNotificationsHandler.CreateDossierPushMessage(dossier, pushMessage, GetPushMessageOrigin(), PushNotificationOrigin.Server);
+			return PushNotificationsHandler.CreateDossierPushMessage(dossier, (string) pushMessage, GetPushMessageOrigin(), PushNotificationOrigin.Server);
 		}
 
 		/// <summary>

@@ -321,7 +321,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             requisitions = requisitions.Where(r => new PickRequisitionAnswerArgs {AnswerDossierNodeId = args.AnswerDossierNodeId}.CanPickAnswer(r, answerDossier, RequisitionAppSettings.AllowedAnswerTypes, answerDossier.NodeIsLocked).Can).ToList();
             return new RequisitionsDTO
             {
-                Requisitions = requisitions.Select(r => r.ToDTO(GetReceiver(r), GetReturnTo(r), GetExecutor(r), GetContributors(r), GetAnswerDossier(r), logMessages: GetLogMessages(r.Id), newRequisitionStatus: GetNewRequisitionStatus(r.Id))).ToArray()
+                Requisitions = requisitions.Select(r => r.ToDTO(GetReceiver(r), GetReturnTo(r), GetExecutor(r), GetContributors(r), GetAnswerDossier(r), logMessages: GetLogMessages(r.Id), newStatus: GetNewRequisitionStatus(r.Id))).ToArray()
             };
         }
 
