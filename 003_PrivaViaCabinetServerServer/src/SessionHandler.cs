@@ -354,7 +354,7 @@ SELECT SessionGuid FROM Sessions WHERE LogOnUserStaffId = @staffId";
     /// </summary>
     public static SwitchMembershipResult SwitchMembershipContextInSession(UserMembershipContext newMembershipContext, EsdhUserInfo uinf, Guid sessionGuid)
     {
-      var user = EsdhPartyHandler.GetUserByMembershipId(newMembershipContext.MembershipId, uinf, fetchUserInfo: true);
+      var user = EsdhPartyHandler.GetUserByMembershipId(newMembershipContext.MembershipId, uinf);
       if (user == null)
         throw new MissingResourceException(_("Unable to get user from membershipId"));
 

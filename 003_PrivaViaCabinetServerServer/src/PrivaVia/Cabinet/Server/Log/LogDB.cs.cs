@@ -83,7 +83,7 @@ namespace PrivaVia.Cabinet.Server.Log
             {
                 if (o is System.DateTime)
                 {
-                    var culture = F2GeneralAppSettings.Culture.HasValue ? System.Globalization.CultureInfo.GetCultureInfo(F2GeneralAppSettings.Culture.Value) :
+                    var culture = F2GeneralServerAppSettings.Culture.HasValue ? System.Globalization.CultureInfo.GetCultureInfo(F2GeneralServerAppSettings.Culture.Value) :
                         System.Threading.Thread.CurrentThread.CurrentCulture;
 
                     retVal = ((System.DateTime)o).ToString("d", culture);
@@ -105,7 +105,7 @@ namespace PrivaVia.Cabinet.Server.Log
             long? dossierNodeId = GetParentDossier(doc.NodeId);
             long? caseNodeId = dossierNodeId.HasValue ? GetCaseNodeIfAny(dossierNodeId.Value) : null;
 
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DocumentViewed,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DocumentSeen,
                               userinfo, doc.NodeId, caseNodeId, dossierNodeId);
         }
 
@@ -193,7 +193,7 @@ namespace PrivaVia.Cabinet.Server.Log
             long? dossierNodeId = GetParentDossier(doc.NodeId);
             long? caseNodeId = dossierNodeId.HasValue ? GetCaseNodeIfAny(dossierNodeId.Value) : null;
 
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DocumentPropertiesChanged,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ChangeDocumentProperties,
                               userinfo, doc.NodeId, caseNodeId, dossierNodeId);
 
         }
@@ -236,127 +236,127 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteNewPDFForPublicDisclosureDossierItemCreated(UserInfo userinfo, long caseNodeId, string documentTitle)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewPDFForEsdhNewsDossierItemCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewPDFForPublicDisclosureDossierItemCreated,
                               userinfo, caseNodeId, caseNodeId, null, description: documentTitle);
         }
 
         public static long? WriteNewPublicDisclosureCreated(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewEsdhNewsCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewPublicDisclosureCreated,
                               userinfo, caseNodeId, caseNodeId, null);
         }
 
         public static long? WritePublicDisclosureContentSettingsSaved(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsContentSettingsSaved,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureContentSettingsSaved,
                               userinfo, caseNodeId, caseNodeId, null);
         }
 
         public static long? WriteDossierAddedToPublicDisclosure(UserInfo userinfo, long caseNodeId, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierAddedToEsdhNews,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierAddedToPublicDisclosure,
                               userinfo, caseNodeId, caseNodeId, dossierNodeId);
         }
 
         public static long? WriteDossierRemovedFromPublicDisclosure(UserInfo userinfo, long caseNodeId, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierRemovedFromEsdhNews,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierRemovedFromPublicDisclosure,
                               userinfo, caseNodeId, caseNodeId, dossierNodeId);
         }
 
         public static long? WriteCommentToPublicDisclosureDossierAdded(UserInfo userinfo, long caseNodeId, long dossierNodeId, string comment)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CommentToEsdhNewsDossierAdded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CommentToPublicDisclosureDossierAdded,
                               userinfo, caseNodeId, caseNodeId, dossierNodeId, description: comment);
         }
 
         public static long? WritePublicDisclosureDossierExcluded(UserInfo userinfo, long caseNodeId, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsDossierExcluded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureDossierExcluded,
                               userinfo, caseNodeId, caseNodeId, dossierNodeId);
         }
 
         public static long? WritePublicDisclosureDocumentExcluded(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsDocumentExcluded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureDocumentExcluded,
                               userinfo, caseNodeId, caseNodeId, null);
         }
 
         public static long? WritePublicDisclosureRequisitionExcluded(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsRequisitionExcluded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureRequisitionExcluded,
                               userinfo, caseNodeId, caseNodeId, null);
         }
 
         public static long? WritePublicDisclosureEndorsementExcluded(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsEndorsementExcluded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureEndorsementExcluded,
                               userinfo, caseNodeId, caseNodeId, null);
         }
 
         public static long? WritePublicDisclosureDossierIncluded(UserInfo userinfo, long caseNodeId, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsDossierIncluded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureDossierIncluded,
                               userinfo, caseNodeId, caseNodeId, dossierNodeId);
         }
 
         public static long? WritePublicDisclosureDocumentIncluded(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsDocumentIncluded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureDocumentIncluded,
                               userinfo, caseNodeId, caseNodeId, null);
         }
 
         public static long? WritePublicDisclosureRequisitionIncluded(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsRequisitionIncluded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureRequisitionIncluded,
                               userinfo, caseNodeId, caseNodeId, null);
         }
 
         public static long? WritePublicDisclosureEndorsementIncluded(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsEndorsementIncluded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureEndorsementIncluded,
                               userinfo, caseNodeId, caseNodeId, null);
         }
 
         public static long? WriteCommentToPublicDisclosureDocumentAdded(UserInfo userinfo, long caseNodeId, string comment)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CommentToEsdhNewsDocumentAdded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CommentToPublicDisclosureDocumentAdded,
                               userinfo, caseNodeId, caseNodeId, null, description: comment);
         }
 
         public static long? WriteCommentToPublicDisclosureRequisitionAdded(UserInfo userinfo, long caseNodeId, string comment)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CommentToEsdhNewsRequisitionAdded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CommentToPublicDisclosureRequisitionAdded,
                               userinfo, caseNodeId, caseNodeId, null, description: comment);
         }
 
         public static long? WriteCommentToPublicDisclosureEndorsementAdded(UserInfo userinfo, long caseNodeId, string comment)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CommentToEsdhNewsEndorsementAdded,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CommentToPublicDisclosureEndorsementAdded,
                               userinfo, caseNodeId, caseNodeId, null, description: comment);
         }
 
         public static long? WritePublicDisclosureFinalized(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsFinalized,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureFinalized,
                               userinfo, caseNodeId, caseNodeId, null);
         }
 
         public static long? WritePublicDisclosureCopied(UserInfo userinfo, long fromCaseNodeId, string copiedToF2CaseNumber, string copiedToCaseTitle)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsCopied,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureCopied,
                               userinfo, fromCaseNodeId, fromCaseNodeId, null, description: _("PublicDisclosure copied to case '{0}: {1}'", copiedToF2CaseNumber, copiedToCaseTitle));
         }
 
         public static long? WritePublicDisclosureImported(UserInfo userinfo, long caseNodeId, F2Case importedFromF2Case)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsImported,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosureImported,
                               userinfo, caseNodeId, caseNodeId, null, description: _("PublicDisclosure imported from case '{0}: {1}'", importedFromF2Case.F2CaseNumber, importedFromF2Case.Title));
         }
 
         public static long? WritePublicDisclosurePDFCreated(UserInfo userinfo, long caseNodeId, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EsdhNewsPDFCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.PublicDisclosurePDFCreated,
                               userinfo, caseNodeId, caseNodeId, dossierNodeId);
         }
 
@@ -549,19 +549,19 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteEndorsementCreated(UserInfo userinfo, Server.Endorsement.Endorsement endorsement)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EndorsementCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateEndorsement,
                               userinfo, endorsement.NodeId, GetCaseNodeIfAny(endorsement.NodeId), GetNodeIdIfDossier(endorsement.NodeId), description: GetEndorsementSummary(endorsement));
         }
 
         public static long? WriteEndorsementEdited(UserInfo userinfo, Server.Endorsement.Endorsement endorsement)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EndorsementEdited,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EditEndorsement,
                               userinfo, endorsement.NodeId, GetCaseNodeIfAny(endorsement.NodeId), GetNodeIdIfDossier(endorsement.NodeId), description: GetEndorsementSummary(endorsement));
         }
 
         public static long? WriteEndorsementDeleted(UserInfo userinfo, Server.Endorsement.Endorsement endorsement)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EndorsementDeleted,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DeleteEndorsement,
                               userinfo, endorsement.NodeId, GetCaseNodeIfAny(endorsement.NodeId), GetNodeIdIfDossier(endorsement.NodeId), description: GetEndorsementSummary(endorsement));
         }
 
@@ -662,125 +662,125 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteOldRequisitionCreated(UserInfo userinfo, OldRequisition requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.OldRequisitionCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateRequisition,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetOldRequisitionSummary(requisition));
         }
 
         public static long? WriteOldRequisitionEdited(UserInfo userinfo, OldRequisition requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.OldRequisitionEdited,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EditRequisition,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetOldRequisitionSummary(requisition));
         }
 
         public static long? WriteOldRequisitionDeadlineEdited(UserInfo userinfo, OldRequisition requisition, DateTime? originalDeadline)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.OldRequisitionDeadlineEdited,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EditRequisitionDeadline,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionDeadlineChangedDescription(originalDeadline, requisition.DeadLine));
         }
 
         public static long? WriteOldRequisitionDeleted(UserInfo userinfo, OldRequisition requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.OldRequisitionDeleted,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DeleteRequisition,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetOldRequisitionSummary(requisition));
         }
 
         public static long? WriteOldRequisitionSeen(UserInfo userinfo, OldRequisition requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.OldRequisitionSeen,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionSeen,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetOldRequisitionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionCreated(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateNewRequisition,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionEdited(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionEdited,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.EditNewRequisition,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionSent(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionSent,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionSent,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSentSummary(requisition));
         }
 
         public static long? WriteNewRequisitionDistributed(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionDistributed,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionDistributed,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionDistributionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionDeleted(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionDeleted,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DeleteNewRequisition,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionRetracted(UserInfo userinfo, RequisitionDTO requisition)
-        => ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionRetracted,
+        => ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionRetracted,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
 
         public static long? WriteNewRequisitionRejected(UserInfo userinfo, RequisitionDTO requisition)
-        => ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionRejected,
+        => ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionRejected,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
 
         public static long? WriteNewRequisitionExecutionCommentSaved(UserInfo userinfo, RequisitionDTO requisition)
-        => ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionExecutionCommentSaved,
+        => ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionExecutionCommentSaved,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
 
         public static long? WriteNewRequisitionExecutorSet(UserInfo userinfo, RequisitionDTO requisition)
-        => ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionExecutorSet,
+        => ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionExecutorSet,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
 
         public static long? WriteNewRequisitionSeen(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionSeen,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.SeeNewRequisition,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionAnswerCreated(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionAnswerCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionAnswerCreated,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionForcedChangeDeadline(UserInfo userinfo, RequisitionDTO requisition, DateTime? oldDeadline)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionForcedChangeDeadline,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ForcedChangeDeadlineRequisition,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionForcedChangeDeadlineSummary(requisition, oldDeadline));
         }
 
         public static long? WriteNewRequisitionForcedChangedReceiver(UserInfo userinfo, RequisitionDTO requisition, string oldReceiverName)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionForcedChangeReceiver,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ForcedChangedReceiverRequisition,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionForcedChangeReceiverSummary(requisition, oldReceiverName));
         }
 
         public static long? WriteNewRequisitionExecuted(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionExecuted,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionExecuted,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionAssessed(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionAssessed,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionAssessed,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionReceiverAssessed(UserInfo userinfo, RequisitionDTO requisition)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionReceiverAssessed,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionReceiverAssessed,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionSummary(requisition));
         }
 
         public static long? WriteNewRequisitionInternalDeadlineEdited(UserInfo userinfo, RequisitionDTO requisition, DateTime? oldInternalDeadline)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewRequisitionInternalDeadlineEdited,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RequisitionInternalDeadlineChanged,
                               userinfo, requisition.NodeId, GetCaseNodeIfAny(requisition.NodeId), requisition.NodeId, description: GetRequisitionInternalDeadlineChangedSummary(requisition, oldInternalDeadline));
         }
 
@@ -880,61 +880,61 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteDossierPropertiesChanged(UserInfo userinfo, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierPropertiesChanged,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ChangeDossierProperties,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId);
         }
         
         public static long? WriteMailDeleted(UserInfo userinfo, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.MailDeleted,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DeleteMail,
                               userinfo, dossierNodeId, null, dossierNodeId);
         }
 
         public static long? WriteAddDossierParty(UserInfo userinfo, long dossierNodeId, EsdhParty party)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.AddDossierParty,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.AddPartyToDossier,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId, party.Name, partType: party.Type);
         }
 
         public static long? WriteDeleteDossierParty(UserInfo userinfo, long dossierNodeId, EsdhPartyWithId party)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DeleteDossierParty,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RemovePartyFromDossier,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId, party.Name, partType: party.Type);
         }
 
         public static long? WriteCreateDossier(UserInfo userinfo, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateDossier,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId);
         }
 
         public static long? WriteCreateDossierFromMail(UserInfo userinfo, long dossierNodeId, string fromFolderName = "")
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierCreatedFromMail,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateDossierFromMail,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId, description: fromFolderName);
         }
 
         public static long? WriteCreateDossierFromScanner(UserInfo userinfo, long dossierNodeId, string fromFolderName = "")
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierCreatedFromScanner,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateDossierFromScanner,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId, description: fromFolderName);
         }
 
         public static long? WriteCreateDossierFromOther(UserInfo userinfo, long dossierNodeId, string description = "")
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateDossier,
                 userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId, description: description);
         }
 
         public static long? WriteCreateDossierFromFolder(UserInfo userinfo, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierCreatedFromFolder,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateDossierFromFolder,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId);
         }
 
         public static long? WriteJournalizeEmail(UserInfo userinfo, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierJournalizedEmail,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.JournalizeEmail,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId);
         }
         
@@ -952,13 +952,13 @@ namespace PrivaVia.Cabinet.Server.Log
 
             if (sourceCase != null)
             {
-                sourceLogId = ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierRejournalized,
+                sourceLogId = ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ReJournalize,
                       userinfo, dossierNodeId, sourceCase.NodeId, dossierNodeId);
                 ArchiveLogDetails(sourceLogId, "esdhDossier", "parent", source, destination);
             }
             if (destinationCase != null)
             {
-                destinationLogId = ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierRejournalized,
+                destinationLogId = ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ReJournalize,
                       userinfo, dossierNodeId, destinationCase.NodeId, dossierNodeId);
                 ArchiveLogDetails(destinationLogId, "esdhDossier", "parent", source, destination);
             }
@@ -966,25 +966,25 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteDossierDeleted(UserInfo userinfo, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierDeleted,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DeleteDossier,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId);
         }
 
         public static long? WriteNewDossierVersionCreated(UserInfo userinfo, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.NewDossierVersionCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateNewDossierVersion,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId);
         }
 
         public static long? WriteSendDossier(UserInfo userinfo, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierSent,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.SendDossier,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId);
         }
 
         public static long? WriteResendDossier(UserInfo userinfo, long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierResent,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ResendDossier,
                               userinfo, dossierNodeId, GetCaseNodeIfAny(dossierNodeId), dossierNodeId);
         }
 
@@ -1030,7 +1030,7 @@ namespace PrivaVia.Cabinet.Server.Log
         
         public static long? WriteCopyDossierToCase(UserInfo userinfo, long dossierNodeId, long sourceDossierDocumentNumber)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DossierCopiedToCase, userinfo, dossierNodeId, caseNodeId: GetCaseNodeIfAny(dossierNodeId), dossierNodeId: dossierNodeId, description: sourceDossierDocumentNumber.ToString());
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateDossierCopyToNewCase, userinfo, dossierNodeId, caseNodeId: GetCaseNodeIfAny(dossierNodeId), dossierNodeId: dossierNodeId, description: sourceDossierDocumentNumber.ToString());
         }
 
         public static long? WriteDossierImportFinished(UserInfo userinfo, long dossierNodeId)
@@ -1048,7 +1048,7 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         public static long? WriteRecallSentDossier(long dossierNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RecallSentDossier, CurrentUser, dossierNodeId, caseNodeId: null, dossierNodeId: dossierNodeId, partName: null, description: null);
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RecalledSentDossier, CurrentUser, dossierNodeId, caseNodeId: null, dossierNodeId: dossierNodeId, partName: null, description: null);
         }
 
         public static long? WriteExtensionDataCreated(ExtensionData data, UserInfo userinfo)
@@ -1062,7 +1062,7 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         public static long? WriteExtensionDataUpdated(ExtensionData data, UserInfo userinfo)
         {
-            if (data.NodeType == (int) NodeTypes.ESDHDossier)
+            if (data.NodeType == (int) NodeTypes.EsdhDossier)
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionDataUpdated, userinfo, data.NodeId, caseNodeId: null, dossierNodeId: data.NodeId, partName: null, description: data.ProcessName);
             else
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionDataUpdated, userinfo, data.NodeId, data.NodeId, dossierNodeId: null, partName: null, description: data.ProcessName);
@@ -1074,7 +1074,7 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         public static long? WriteExtensionRecordUpdated(long nodeId, NodeTypes type, UserInfo userinfo)
         {
-            if (type == NodeTypes.ESDHDossier)
+            if (type == NodeTypes.EsdhDossier)
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRecordUpdated, userinfo, nodeId, caseNodeId: null, dossierNodeId: nodeId, partName: null, description: null);
             else
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRecordUpdated, userinfo, nodeId, nodeId, dossierNodeId: null, partName: null, description: null);
@@ -1082,7 +1082,7 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteExtensionRecordCreated(long nodeId, NodeTypes type, UserInfo userinfo)
         {
-            if (type == NodeTypes.ESDHDossier)
+            if (type == NodeTypes.EsdhDossier)
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRecordCreated, userinfo, nodeId, caseNodeId: null, dossierNodeId: nodeId, partName: null, description: null);
             else
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRecordCreated, userinfo, nodeId, nodeId, dossierNodeId: null, partName: null, description: null);
@@ -1090,7 +1090,7 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteExtensionRecordDeleted(long nodeId, NodeTypes type, UserInfo userinfo)
         {
-            if (type == NodeTypes.ESDHDossier)
+            if (type == NodeTypes.EsdhDossier)
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRecordDeleted, userinfo, nodeId, caseNodeId: null, dossierNodeId: nodeId, partName: null, description: null);
             else
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRecordDeleted, userinfo, nodeId, nodeId, dossierNodeId: null, partName: null, description: null);
@@ -1098,7 +1098,7 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteExtensionRowUpdated(long nodeId, NodeTypes type, UserInfo userinfo)
         {
-            if (type == NodeTypes.ESDHDossier)
+            if (type == NodeTypes.EsdhDossier)
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRowUpdated, userinfo, nodeId, caseNodeId: null, dossierNodeId: nodeId, partName: null, description: null);
             else
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRowUpdated, userinfo, nodeId, nodeId, dossierNodeId: null, partName: null, description: null);
@@ -1106,7 +1106,7 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteExtensionRowAdded(long nodeId, NodeTypes type, string listName, UserInfo userinfo)
         {
-            if (type == NodeTypes.ESDHDossier)
+            if (type == NodeTypes.EsdhDossier)
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRowAdded, userinfo, nodeId, caseNodeId: null, dossierNodeId: nodeId, partName: null, description: listName);
             else
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRowAdded, userinfo, nodeId, nodeId, dossierNodeId: null, partName: null, description: listName);
@@ -1117,7 +1117,7 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         public static long? WriteExtensionRowDeleted(long nodeId, NodeTypes type, string listName, int position, UserInfo userinfo)
         {
-            if (type == NodeTypes.ESDHDossier)
+            if (type == NodeTypes.EsdhDossier)
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRowDeleted, userinfo, nodeId, caseNodeId: null, dossierNodeId: nodeId, partName: null, description: listName + "[" + position + "]");
             else
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionRowDeleted, userinfo, nodeId, nodeId, dossierNodeId: null, partName: null, description: listName + "[" + position + "]");
@@ -1125,7 +1125,7 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteExtensionListDeleted(long nodeId, NodeTypes type, string listName, UserInfo userinfo)
         {
-            if (type == NodeTypes.ESDHDossier)
+            if (type == NodeTypes.EsdhDossier)
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionListDeleted, userinfo, nodeId, caseNodeId: null, dossierNodeId: nodeId, partName: null, description: listName);
             else
                 return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExtensionListDeleted, userinfo, nodeId, nodeId, dossierNodeId: null, partName: null, description: listName);
@@ -1136,25 +1136,25 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         public static long? WriteCreateCase(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CaseCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreateEsdhCase,
                               userinfo, caseNodeId, caseNodeId, null, null);
         }
 
         public static long? WriteCasePropertiesChanged(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CasePropertiesChanged,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ChangeCaseProperties,
                               userinfo, caseNodeId, caseNodeId, null, null);
         }
 
         public static long? WriteAddCaseParty(UserInfo userinfo, long caseNodeId, EsdhParty party)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.AddCaseParty,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.AddPartyToCase,
                               userinfo, caseNodeId, caseNodeId, null, partName: party.Name, partType: party.Type);
         }
 
         public static long? WriteDeleteCaseParty(UserInfo userinfo, long caseNodeId, EsdhPartyWithId party)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DeleteCaseParty,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RemovePartyFromCase,
                               userinfo, caseNodeId, caseNodeId, null, partName: party.Name, partType: party.Type);
         }
 
@@ -1163,25 +1163,25 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         public static long? WriteQualityStampCreated(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.QualityStampCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CreatedQualityStamp,
                               userinfo, caseNodeId, caseNodeId, GetNodeIdIfDossier(caseNodeId));
         }
 
         public static long? WriteQualityStampDescriptionChanged(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.QualityStampDescriptionChanged,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ChangedQualityStampDescription,
                               userinfo, caseNodeId, caseNodeId, GetNodeIdIfDossier(caseNodeId));
         }
 
         public static long? WriteQualityStampDeleted(UserInfo userinfo, long caseNodeId)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.QualityStampDeleted,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DeletedQualityStamp,
                               userinfo, caseNodeId, caseNodeId, GetNodeIdIfDossier(caseNodeId));
         }
 
         public static long? WriteCaseFolderCaseCreated(UserInfo userinfo, long caseNodeId, string folder)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CaseFolderCaseCreated,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.AddFolderToCase,
                               userinfo, caseNodeId, caseNodeId, null, description: folder);
         }
 
@@ -1193,7 +1193,7 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteCaseFolderMoved(UserInfo userinfo, long caseNodeId, string folder, string oldParent, string newParent)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.CaseFolderMoved,
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.MovaCaseFolder,
                               userinfo, caseNodeId, caseNodeId, null, description: _("Folder '{0}' moved from '{1}' to '{2}'", folder, oldParent, newParent));
         }
 
@@ -1316,7 +1316,7 @@ namespace PrivaVia.Cabinet.Server.Log
         {
             //For documents we know that parent is only documents for a short while
             //Therefore we do not need to look further up the tree. 
-            if (doc.ParentNodeType == (int)NodeTypes.ESDHDossier)
+            if (doc.ParentNodeType == (int)NodeTypes.EsdhDossier)
                 return doc.parentId;
             if(doc.ParentNodeType == (int) NodeTypes.AttachedDossier)
                 return GetParentDossier(doc.parentId);
@@ -1331,12 +1331,12 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         public static long? WriteTaskGuideAdded(EsdhUserInfo userInfo, long caseNodeId, string taskGuideTitle)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.TaskGuideAdded, userInfo, caseNodeId, caseNodeId: GetCaseNodeIfAny(caseNodeId), dossierNodeId: null, description: taskGuideTitle);
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.AddedTaskGuideToCase, userInfo, caseNodeId, caseNodeId: GetCaseNodeIfAny(caseNodeId), dossierNodeId: null, description: taskGuideTitle);
         }
 
         public static long? WriteTaskGuideRemoved(EsdhUserInfo userInfo, long caseNodeId, string taskTitle)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.TaskGuideRemoved, userInfo, caseNodeId, caseNodeId: GetCaseNodeIfAny(caseNodeId), dossierNodeId: null, description: taskTitle);
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.DeletedTaskGuideFromCase, userInfo, caseNodeId, caseNodeId: GetCaseNodeIfAny(caseNodeId), dossierNodeId: null, description: taskTitle);
         }
 
         public static long? WriteTaskGuideChanged(EsdhUserInfo userInfo, long caseNodeId, string taskTitle)
@@ -1376,12 +1376,12 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteAddedAssignedDossierToTask(UserInfo userInfo, long caseNodeId, string taskTitle)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.AddedAssignedDossierToTask, userInfo, caseNodeId, caseNodeId: caseNodeId, dossierNodeId: null, description: taskTitle);
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.AssignedDossierToTask, userInfo, caseNodeId, caseNodeId: caseNodeId, dossierNodeId: null, description: taskTitle);
         }
 
         public static long? WriteRemovedAssignedDossierFromTask(UserInfo userInfo, long caseNodeId, string taskTitle)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.RemovedAssignedDossierFromTask, userInfo, caseNodeId, caseNodeId: caseNodeId, dossierNodeId: null, description: taskTitle);
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.UnassignedDossierFromTask, userInfo, caseNodeId, caseNodeId: caseNodeId, dossierNodeId: null, description: taskTitle);
         }
 
         public static long? WriteCreatedNewFormVersion(UserInfo userInfo, long caseNodeId, string formTitle)
@@ -1406,7 +1406,7 @@ namespace PrivaVia.Cabinet.Server.Log
 
         public static long? WriteExecutedRubyDebugScript(UserInfo userInfo, long caseNodeId, string description)
         {
-            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExecuteRubyDebugScript, userInfo, caseNodeId, caseNodeId: caseNodeId, dossierNodeId: null, description: description);
+            return ArchiveLog(ArchiveLogEntry.ArchiveLogOperationTypes.ExecutedRubyDebugScript, userInfo, caseNodeId, caseNodeId: caseNodeId, dossierNodeId: null, description: description);
         }
 
         public static long? WriteTaskGuideScriptOperation(UserInfo userInfo, long caseNodeId, string scriptName, ArchiveLogEntry.ArchiveLogOperationTypes operationType)
@@ -1494,7 +1494,7 @@ namespace PrivaVia.Cabinet.Server.Log
             long? parentDossier = null;
             long parent = NodeHandler.ReadNodeParentId(nodeId);
             var parentType = NodeHandler.ReadNodeType(parent);
-            if(parentType == NodeTypes.ESDHDossier)
+            if(parentType == NodeTypes.EsdhDossier)
                 parentDossier = parent;
             else if (parentType == NodeTypes.AttachedDossier)
                 parentDossier = GetParentDossier(parent);
@@ -1514,7 +1514,7 @@ namespace PrivaVia.Cabinet.Server.Log
             else
             {
                 long parentId = NodeHandler.ReadNodeParentId(nodeId.Value);
-                if (NodeHandler.ReadNodeType(parentId) == NodeTypes.ESDHCase) return parentId;
+                if (NodeHandler.ReadNodeType(parentId) == NodeTypes.EsdhCase) return parentId;
                 else return null;
             }
         }
@@ -1524,13 +1524,13 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         private static long? GetNodeIdIfDossier(long nodeId)
         {
-            if (NodeHandler.ReadNodeType(nodeId) == NodeTypes.ESDHDossier) return nodeId;
+            if (NodeHandler.ReadNodeType(nodeId) == NodeTypes.EsdhDossier) return nodeId;
             else return null;
         }
 
         private static bool IsEsdhCase(long nodeId)
         {
-            return NodeHandler.ReadNodeType(nodeId) == NodeTypes.ESDHCase;
+            return NodeHandler.ReadNodeType(nodeId) == NodeTypes.EsdhCase;
         }
 
         /// <summary>
@@ -1613,7 +1613,7 @@ namespace PrivaVia.Cabinet.Server.Log
             if (nodeId == 0)
                 return retList;
 
-            bool isCase = NodeHandler.ReadNodeType(nodeId) == NodeTypes.ESDHCase;
+            bool isCase = NodeHandler.ReadNodeType(nodeId) == NodeTypes.EsdhCase;
 
             // Check access
             if (!skipAccessCheck)
@@ -1638,9 +1638,9 @@ namespace PrivaVia.Cabinet.Server.Log
                             esdhDossierBase.title dossiertitle,
                             node.name nodename,
                             case node.nodetype
-                              when " + ((int)NodeTypes.F2Document) + @" then (select title from documents where nodeid = archivelog.nodeid and active = 1)
-                              when " + ((int)NodeTypes.ESDHCase) + @" then (select title from esdhcasebase where nodeid = archivelog.nodeid)
-                              when " + ((int)NodeTypes.ESDHDossier) + @" then (select title from esdhdossierbase where nodeid = archivelog.nodeid)
+                              when " + ((int)NodeTypes.Document) + @" then (select title from documents where nodeid = archivelog.nodeid and active = 1)
+                              when " + ((int)NodeTypes.EsdhCase) + @" then (select title from esdhcasebase where nodeid = archivelog.nodeid)
+                              when " + ((int)NodeTypes.EsdhDossier) + @" then (select title from esdhdossierbase where nodeid = archivelog.nodeid)
                             end nodetitle,
                             partId,
                             partname,
@@ -1659,15 +1659,15 @@ namespace PrivaVia.Cabinet.Server.Log
                             left outer join employees logOnUser on logOnUser.staffId = logOnUserStaffId
                             left outer join esdhDossierBase on archivelog.dossiernodeid=esdhDossierBase.nodeid
                       where " + ((isCase) ? "casenodeid = @nodeId" : "dossiernodeid = @nodeId") + @"
-                        and not ( archivelog.operationtype in (" + ((int)ArchiveLogEntry.ArchiveLogOperationTypes.AddDossierParty) + ", " + ((int)ArchiveLogEntry.ArchiveLogOperationTypes.DeleteDossierParty) + @")
-                                  and NodePartyType = " + ((int)PartyType.Unit) + @")
+                        and not ( archivelog.operationtype in (" + ((int)ArchiveLogEntry.ArchiveLogOperationTypes.AddPartyToDossier) + ", " + ((int)ArchiveLogEntry.ArchiveLogOperationTypes.RemovePartyFromDossier) + @")
+                                  and NodePartyType = " + ((int)PartyType.AdditionalUnit) + @")
                         and (archivelog.operationtype not in (" + ArchiveLogEntry.OperationTypesWithLogDetailsString + ", " +
                               ((int)ArchiveLogEntry.ArchiveLogOperationTypes.DossierSeen) + ", " +
                               ((int)ArchiveLogEntry.ArchiveLogOperationTypes.CaseSeen) + @"))
                               " + (includeDocumentViews ? "" : " and operationtype <> " +
-                              ((int)ArchiveLogEntry.ArchiveLogOperationTypes.DocumentViewed)) +
+                              ((int)ArchiveLogEntry.ArchiveLogOperationTypes.DocumentSeen)) +
                               (isCase ? "" : "and archivelog.operationtype != " +
-                              ((int)ArchiveLogEntry.ArchiveLogOperationTypes.DossierRejournalized)) +
+                              ((int)ArchiveLogEntry.ArchiveLogOperationTypes.ReJournalize)) +
                             @"union
                        select archivelog.Id,
                             eventtime, 
@@ -1678,9 +1678,9 @@ namespace PrivaVia.Cabinet.Server.Log
                             esdhDossierBase.title dossiertitle,
                             node.name nodename,
                             case node.nodetype
-                              when " + ((int)NodeTypes.F2Document) + @" then (select title from documents where nodeid = archivelog.nodeid and active = 1)
-                              when " + ((int)NodeTypes.ESDHCase) + @" then (select title from esdhcasebase where nodeid = archivelog.nodeid)
-                              when " + ((int)NodeTypes.ESDHDossier) + @" then (select title from esdhdossierbase where nodeid = archivelog.nodeid)
+                              when " + ((int)NodeTypes.Document) + @" then (select title from documents where nodeid = archivelog.nodeid and active = 1)
+                              when " + ((int)NodeTypes.EsdhCase) + @" then (select title from esdhcasebase where nodeid = archivelog.nodeid)
+                              when " + ((int)NodeTypes.EsdhDossier) + @" then (select title from esdhdossierbase where nodeid = archivelog.nodeid)
                             end nodetitle,
                             partId,
                             partname,
@@ -1701,8 +1701,8 @@ namespace PrivaVia.Cabinet.Server.Log
                             left outer join esdhDossierBase on archivelog.dossiernodeid=esdhDossierBase.nodeid
                       where " + ((isCase) ? "casenodeid = @nodeId" : "dossiernodeid = @nodeId") + @"
                         and (archivelog.operationtype in (" + ArchiveLogEntry.OperationTypesWithLogDetailsString + @"))" +
-                            (includeDocumentViews ? "" : " and operationtype <> " + ((int)ArchiveLogEntry.ArchiveLogOperationTypes.DocumentViewed)) +
-                              (isCase ? "" : "and archivelog.operationtype != " + ((int)ArchiveLogEntry.ArchiveLogOperationTypes.DossierRejournalized));
+                            (includeDocumentViews ? "" : " and operationtype <> " + ((int)ArchiveLogEntry.ArchiveLogOperationTypes.DocumentSeen)) +
+                              (isCase ? "" : "and archivelog.operationtype != " + ((int)ArchiveLogEntry.ArchiveLogOperationTypes.ReJournalize));
 
             var dbHandler = new DBHandler();
             var command = dbHandler.BuildCommand(query);
@@ -1775,7 +1775,7 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         private static IEnumerable<ArchiveLogEntry.ArchiveLogOperationTypes> ToValueAsNodeIdTypes()
         {
-            yield return ArchiveLogEntry.ArchiveLogOperationTypes.AddedAssignedDossierToTask;
+            yield return ArchiveLogEntry.ArchiveLogOperationTypes.AssignedDossierToTask;
         }
 
         /// <summary>
@@ -1783,7 +1783,7 @@ namespace PrivaVia.Cabinet.Server.Log
         /// </summary>
         private static IEnumerable<ArchiveLogEntry.ArchiveLogOperationTypes> FromValueAsNodeIdTypes()
         {
-            yield return ArchiveLogEntry.ArchiveLogOperationTypes.RemovedAssignedDossierFromTask;
+            yield return ArchiveLogEntry.ArchiveLogOperationTypes.UnassignedDossierFromTask;
         }
         /// <summary>
         /// A shorthand for a detail row without fromId and toId.

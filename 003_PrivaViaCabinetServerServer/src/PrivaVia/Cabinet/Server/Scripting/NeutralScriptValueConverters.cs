@@ -102,7 +102,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
                     notFoundDetails = "User not found";
                 }
             }
-            else if (reference.Kind == ReferenceKind.MyOrganization)
+            else if (reference.Kind == ReferenceKind.MyUnit)
             {
                 party = currentUserInfo.CurrentUserInfo.OrganizationId != null ? EsdhPartyHandler.GetOrganizationAsEsdhParty(currentUserInfo.CurrentUserInfo.OrganizationId.Value, currentUserInfo.CurrentUserInfo) : null;
 
@@ -158,7 +158,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
                     notFoundDetails = _("Distributionlist: {0}", e.Message);
                 }
             }
-            else if (reference.Kind == ReferenceKind.CPRCVR)
+            else if (reference.Kind == ReferenceKind.CPR)
             {
                 party = EsdhPartyHandler.GetPartyFromCVRCPR(reference.CPR, reference.CVRP, currentUserInfo.CurrentUserInfo);
 
@@ -184,7 +184,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
                     notFoundDetails = _("SecurityGroup: {0}", e.Message);
                 }
             }
-            else if (reference.Kind == ReferenceKind.EsdhParty)
+            else if (reference.Kind == ReferenceKind.Party)
             {
                 // The cast assumes EsdhParty references wrap an EsdhParty with a DocId; the party
                 // is re-read instead of the passed instance being used.
@@ -277,7 +277,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
 
                 try
                 {
-                    restriction = NodeAccessHandler.ConvertEsdhPartyToNodeAccess(nodeId, party);
+                    restriction = NodeAccessHandler.ConvertEsdhPartyToNodeAccess(nodeId, party, false);
                 }
                 catch (Exception e)
                 {
@@ -299,7 +299,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
         public static string ConvertStatusToString(DossierStatusTypes status)
         {
             // Every status other than Open is reported as "Closed".
-            return status == DossierStatusTypes.Open ? "InProgress" : "Closed";
+            return status == DossierStatusTypes.InProgress ? "InProgress" : "Closed";
         }
 
         private static DossierStatusTypes ConvertStringToStatus(string status)
@@ -307,10 +307,10 @@ namespace PrivaVia.Cabinet.Server.Scripting
             switch (status)
             {
                 case "InProgress":
-                    return DossierStatusTypes.Open;
+                    return DossierStatusTypes.InProgress;
 
                 case "Closed":
-                    return DossierStatusTypes.Close;
+                    return DossierStatusTypes.Closed;
 
                 default:
                     throw new ValidationException($"Cannot convert value '{status}' to dossier status. Allowed values are 'InProgress' and 'Closed'.");
@@ -324,7 +324,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
         {
             switch (access)
             {
-                case F2Dossier.AccessTypes.InvolvedParties:
+                case F2Dossier.AccessTypes.Involved:
                     return "Involved";
 
                 case F2Dossier.AccessTypes.Unit:
@@ -340,7 +340,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             switch (access)
             {
                 case "Involved":
-                    return F2Dossier.AccessTypes.InvolvedParties;
+                    return F2Dossier.AccessTypes.Involved;
 
                 case "Unit":
                     return F2Dossier.AccessTypes.Unit;
@@ -357,10 +357,10 @@ namespace PrivaVia.Cabinet.Server.Scripting
         {
             switch (documentType)
             {
-                case F2Dossier.DocumentTypes.Indgående:
+                case F2Dossier.DocumentTypes.Inbound:
                     return "Inbound";
 
-                case F2Dossier.DocumentTypes.Udgående:
+                case F2Dossier.DocumentTypes.Outbound:
                     return "Outbound";
 
                 default:
@@ -373,13 +373,13 @@ namespace PrivaVia.Cabinet.Server.Scripting
             switch (documentType)
             {
                 case "Inbound":
-                    return F2Dossier.DocumentTypes.Indgående;
+                    return F2Dossier.DocumentTypes.Inbound;
 
                 case "Outbound":
-                    return F2Dossier.DocumentTypes.Udgående;
+                    return F2Dossier.DocumentTypes.Outbound;
 
                 case "Internal":
-                    return F2Dossier.DocumentTypes.Intern;
+                    return F2Dossier.DocumentTypes.Internal;
 
                 default:
                     throw new ValidationException($"Cannot convert value '{documentType}' to document type. Allowed values are 'Inbound', 'Outbound' and 'Internal'.");
@@ -1061,7 +1061,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             {
                 needsUpdate = true;
 
-                UpdateExtensionData(dossier.NodeId, NodeTypes.Dossier, dossierResult.ExtensionData);
+                UpdateExtensionData(dossier.NodeId, NodeTypes.EsdhDossier, dossierResult.ExtensionData);
             }
 
             var textResult = dossierResult.Text;
@@ -1221,7 +1221,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
 
                 // Parties lacking access are ignored here, so the update never prompts or fails
                 // over them.
-                args.PartiesWithoutAccessArgs = new PartiesWithoutAccessArgs(PartiesWithoutAccessArgs.AccessHandlingModeType.Ignore, null);
+                args.PartiesWithoutAccessArgs = new PartiesWithoutAccessArgs(PartiesWithoutAccessArgs.AccessHandlingModeType.IgnoreAccessRestriction, null);
 
                 dh.Update(args);
 
@@ -1307,7 +1307,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             // Update document with node id.
             var currentUserInfo = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
             // Throws when the dossier has no dossier document, so a text update never creates one.
-            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossierNodeId, F2DocumentType.Dossier, currentUserInfo);
+            var doc = DocHandler.GetChildDocumentByF2DocumentType(dossierNodeId, F2DocumentType.DossierDocument, currentUserInfo);
             if (doc == null)
                 throw new ValidationException(_("Dossier document does not exist."));
 
@@ -1550,7 +1550,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             {
                 // LastUpdated is passed so the update can check for concurrent changes; it comes
                 // from the case as read before these edits.
-                caseService.UpdateCase(f2case.LastUpdated, updateCaseArgs);
+                caseService.UpdateCase(f2case.LastUpdated, updateCaseArgs, false);
             }
             catch (Exception e)
             {
@@ -1563,7 +1563,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             {
                 try
                 {
-                    UpdateExtensionData(f2case.NodeId, NodeTypes.Case, caseResult.ExtensionData);
+                    UpdateExtensionData(f2case.NodeId, NodeTypes.EsdhCase, caseResult.ExtensionData);
                 }
                 catch (Exception e)
                 {
@@ -1667,7 +1667,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             var keyWordHandler = new KeyWordHandler();
             var enumTypeItemsHandler = new EnumTypeItemsHandler();
             // Uses the unlocalized item, unlike GetEnumTypeItemFromId.
-            return keyWordHandler.Read(nodeId).Select(kw => enumTypeItemsHandler.GetItemByIdUnlocalized(kw.KeyWordId)).ToList();
+            return keyWordHandler.Read(nodeId).Select(kw => enumTypeItemsHandler.GetItemByIdUnlocalized(kw.KeyWordId, false)).ToList();
         }
 
         public static ScriptParty GetResponsible(long nodeId)
@@ -1752,7 +1752,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             var currentUserInfo = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
             try
             {
-                var doc = DocHandler.GetChildDocumentByF2DocumentType(dossierNodeId, F2DocumentType.Dossier, currentUserInfo);
+                var doc = DocHandler.GetChildDocumentByF2DocumentType(dossierNodeId, F2DocumentType.DossierDocument, currentUserInfo);
                 if (doc != null)
                     text = DocHandler.GetDocumentContentLogged(doc.NodeId, currentUserInfo);
             }

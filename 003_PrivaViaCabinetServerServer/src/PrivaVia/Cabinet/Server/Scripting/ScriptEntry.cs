@@ -70,10 +70,10 @@ namespace PrivaVia.Cabinet.Server.Scripting
 
             switch (language)
             {
-                case ScriptLanguageType.F2Script:
+                case ScriptLanguageType.F2:
                     ScriptEngine = new F2ScriptExecutionService();
                     break;
-                case ScriptLanguageType.IronRuby:
+                case ScriptLanguageType.Ruby:
                     ScriptEngine = ObjectContainer.Instance.Resolve<IScriptExecutionService>("IronRuby");
                     break;
                 default:
@@ -85,7 +85,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             // is cached as well and reported again for every reference.
             Func<long, bool, IResult<ScriptCase, string>> f = (nodeId, isWritable) =>
                 TryReadAndConvertImportedCase(args, nodeId, isWritable);
-            CachedImportedCaseLoader = f.Memoize();
+            CachedImportedCaseLoader = DelegateExtensions.Memoize(f);
         }
 
         // ------- RunScript -------
