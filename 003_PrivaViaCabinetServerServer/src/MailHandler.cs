@@ -16,6 +16,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Documents;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
+using PrivaVia.Utility.StringExtensions;
 using PrivaVia.Windows.FileHandling;
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PrivaVia.Cabinet.Server.Tests")]
 namespace PrivaVia.Cabinet.Server.Server

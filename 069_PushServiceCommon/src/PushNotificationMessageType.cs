@@ -13,6 +13,7 @@ namespace PushService.Common
         Meeting = 5,
         PdfStatus = 6,
         DossierRead = 7,
-        ChatSeen = 8
+        ChatSeen = 8,
+        NotesUpdated = 9
     }
 }

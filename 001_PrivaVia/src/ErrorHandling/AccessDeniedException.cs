@@ -99,5 +99,12 @@ namespace PrivaVia.ErrorHandling
         {
             MessageForUsers = localizeMsg ? FileLocalizer.Default.Localize(msgForUsers) : msgForUsers;
         }
+
+        /// <summary>
+        /// Both messages come already localized from the caller.
+        /// </summary>
+        public AccessDeniedException(string msg, string msgForUsers) : this(msg, msgForUsers, false)
+        {
+        }
 	}
 }

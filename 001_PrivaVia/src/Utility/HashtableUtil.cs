@@ -125,7 +125,7 @@ public static class HashtableUtil
     /// Entries of firstTable win; with ignoreCase, keys differing only in case in firstTable make
     /// Add throw, and all keys must be strings for the culture comparer.
     /// </summary>
-    public static Hashtable Merge(Hashtable firstTable, Hashtable secondTable, bool ignoreCase = false)
+    public static Hashtable Merge(this Hashtable firstTable, Hashtable secondTable, bool ignoreCase = false)
     {
         Hashtable mergedTable;
         if (ignoreCase)

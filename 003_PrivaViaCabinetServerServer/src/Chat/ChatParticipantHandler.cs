@@ -579,7 +579,7 @@ namespace PrivaVia.Cabinet.Server.Server.Chat
         // Only the creator can remove themselves from a Normal chat. Other chat types let any
         // permitted user remove the creator. The throw comes mid-loop, so participants already
         // deleted stay deleted.
-        if (!chatStarter && chatParticipant.UserDocId == chat.CreatedByDocId && chat.Type == F2Chat.F2ChatTypes.Normal)
+        if (!chatStarter && chatParticipant.UserDocId == chat.CreatedByDocId && chat.Type == F2Chat.F2ChatTypes.Chat)
           throw new ValidationException(_("The chat creater can only be removed by himself"));
 
         Handler.Delete(existingParticipant);
@@ -616,7 +616,7 @@ namespace PrivaVia.Cabinet.Server.Server.Chat
       // The participation requirement applies only to Normal chats. Other chat types only need
       // read access and an unlocked node.
       if (!chatStarter && !currentParticipants.Any(p => p.UserDocId == userId || userOrganizations.Any(d => d == p.UserDocId))
-          && chat.Type == F2Chat.F2ChatTypes.Normal)
+          && chat.Type == F2Chat.F2ChatTypes.Chat)
       {
         throw new UIApplicationException(_("You can not add or remove chat participants on chats where you do not participate or is the creator of."));
       }
@@ -704,7 +704,7 @@ WHERE ChatId = @chatId
       }
 
       // Only Normal chats require the current user to participate.
-      if (type == F2Chat.F2ChatTypes.Normal && !userIsCurrentlyParticipant)
+      if (type == F2Chat.F2ChatTypes.Chat && !userIsCurrentlyParticipant)
         throw new ChatNotFoundException("The current user is not a participant on this chat");
       PartiesWithoutAccessResult accessResult = accessErrors.Count > 0
         ? AccessRestrictionHelper.HandlePartiesWithoutAccess(

@@ -76,7 +76,7 @@ public class ChatService
 		Condition.Requires(args, nameof(args)).IsNotNull();
 		Condition.Requires(args.Chat, "Chat").IsNotNull();
 
-		var parentIsDossier = NodeHandler.ReadNodeType(args.Chat.ParentNodeId) == NodeTypes.Dossier;
+		var parentIsDossier = NodeHandler.ReadNodeType(args.Chat.ParentNodeId) == NodeTypes.EsdhDossier;
 		if (args.Chat.Type == F2Chat.F2ChatTypes.Chat && !parentIsDossier)
 			throw new ValidationException
 			(

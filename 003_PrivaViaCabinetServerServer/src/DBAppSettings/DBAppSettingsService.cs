@@ -197,10 +197,10 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
 				}
 
 				result.DBAppSettings.Add( dbAppSettingItem.ToDBAppSettingDTO(
-					canEditDBAppSetting: canEditDBAppSetting,
+					canEdit: canEditDBAppSetting,
 					runtimeInfo: runtimeInfo,
-					valueTypeName: customDTOType?.Name,
-					serializedCustomDBAppSettingValue: CustomDBAppSettingsUtil.SerializeCustomTypeValue( customDBAppSettingValue ) ) );
+					customDTOTypeName: customDTOType?.Name,
+					customDTOTypeValue: CustomDBAppSettingsUtil.SerializeCustomTypeValue( customDBAppSettingValue ) ) );
 			}
 
 			return result;
@@ -317,7 +317,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
 
 				// Validate that merge keys are allowed
 				var mergeKeyWrongUse = !updateArg.ToBeDeleted && (runtimeInfo!=null) && ( runtimeInfo.Flags.Contains( DBAppSettingFlagEnum.DoNotSupportMergeKeys.ToString() ) ) &&
-					(DBAppSettingsUtility.FindMergeKeys( updateArg.Value, anyKey: false ).Any());
+					(DBAppSettingsUtility.FindMergeKeys( updateArg.Value, findAll: false ).Any());
 				if ( mergeKeyWrongUse )
 					throw new ValidationException(_("The DBAppSetting {0} do not support merge keys", updateArg));
 				

@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"ApprovedString",
 			_("Approved"),
 			"Text to show for the 'approved' action in the F2 Manager iPad app when handling approvals.",
-			DBAppSettingPrivileges.F2Setter,
+			(int)DBAppSettingPrivileges.F2Setter,
 			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"ConditionallyApprovedString",
 			_("Conditionally approved"),
 			"Text to show for the 'conditionally approved' action in the F2 Manager iPad app when handling approvals.",
-			DBAppSettingPrivileges.F2Setter,
+			(int)DBAppSettingPrivileges.F2Setter,
 			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
@@ -49,7 +49,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"ReturnedString",
 			_("Rejected"),
 			"Text to show for the 'rejected' action in the F2 Manager iPad app when handling approvals.",
-			DBAppSettingPrivileges.F2Setter,
+			(int)DBAppSettingPrivileges.F2Setter,
 			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
@@ -69,7 +69,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessDeltaSynchronizationEnabled",
 				true,
 				"Determines whether or not delta synchronization for approval processes should be enabled.",
-				DBAppSettingPrivileges.PrivaViaSetter,
+				(int)DBAppSettingPrivileges.PrivaViaSetter,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
@@ -82,7 +82,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessHideReturnOptions",
 				false,
 				"Determines whether or not the return options should be hidden for approval processes on the F2 Manager app with secretariat activated. When hidden another option: \"Conditionally approve\" will be shown instead.",
-				DBAppSettingPrivileges.PrivaViaSetter,
+				(int)DBAppSettingPrivileges.PrivaViaSetter,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
@@ -154,7 +154,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"DossierNoteMode",
 				ChatHandler.DossierNoteMode.excludeDossierNotes,
 				"Determines whether or not dossier notes should be excluded or included-if-participating or always included on F2 Manager.",
-				DBAppSettingPrivileges.PrivaViaSetter,
+				(int)DBAppSettingPrivileges.PrivaViaSetter,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
@@ -166,7 +166,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"ApprovalProcessHistoryDays",
 			5,
 			"Determines the length of the approval process history (in days).",
-			DBAppSettingPrivileges.PrivaViaSetter,
+			(int)DBAppSettingPrivileges.PrivaViaSetter,
 			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
@@ -202,7 +202,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessErrorDossierTitleTemplate",
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval"),
 				"This setting overrides the default value of how the dossier created on approval processing failure dossiers are entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
-				DBAppSettingPrivileges.PrivaViaSetter,
+				(int)DBAppSettingPrivileges.PrivaViaSetter,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
@@ -216,7 +216,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessSeenErrorDossierTitleTemplate",
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval seen remark"),
 				"This setting overrides the default value for how the dossier created on approval seen processing failure dossiers is entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
-				DBAppSettingPrivileges.PrivaViaSetter,
+				(int)DBAppSettingPrivileges.PrivaViaSetter,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
@@ -230,7 +230,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessErrorDossierNoteTemplate",
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval"),
 				"This setting overrides the default value for how the dossier note entry on approval processing failure dossiers is entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
-				DBAppSettingPrivileges.PrivaViaSetter,
+				(int)DBAppSettingPrivileges.PrivaViaSetter,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
@@ -243,7 +243,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"ApprovalProcessSeenErrorDossierNoteTemplate",
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval seen remark"),
 				"This setting overrides the default value for how the dossier note entry on approval seen processing failure dossiers is entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
-				DBAppSettingPrivileges.PrivaViaSetter,
+				(int)DBAppSettingPrivileges.PrivaViaSetter,
 				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
@@ -257,7 +257,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"DefaultAdHocMeetingDossierOrdering",
 			"LastModifiedDescending",
 			"This setting overrides the default value for how ad hoc meeting dossiers are ordered on the iPad, when they are not included in the manual ordering made on the F2 Manager tab. Possible values are 'None', 'LastModifiedAscending', 'LastModifiedDescending'. 'None' will leave the dossiers ordered as they are, which will typically be by creation date ascending.",
-			DBAppSettingPrivileges.PrivaViaSetter,
+			(int)DBAppSettingPrivileges.PrivaViaSetter,
 			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
@@ -270,7 +270,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"DefaultAdhocMeetingStartTime",
 			"00:00",
 			"Determines the time-of-day for starting adhoc meetings. Format is hh:mm.",
-			DBAppSettingPrivileges.F2Setter,
+			(int)DBAppSettingPrivileges.F2Setter,
 			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
@@ -278,7 +278,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"DefaultAdhocMeetingEndTime",
 			"23:59",
 			"Determines the time-of-day for ending adhoc meetings. Format is hh:mm.",
-			DBAppSettingPrivileges.F2Setter,
+			(int)DBAppSettingPrivileges.F2Setter,
 			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
@@ -291,7 +291,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				"DefaultStructuredMeetingStartTime",
 				"00:00",
 				"Determines the time-of-day for starting structured meetings. Format is hh:mm.",
-				DBAppSettingPrivileges.F2Setter,
+				(int)DBAppSettingPrivileges.F2Setter,
 				new List<DBAppSettingGroupEnum>
 				{ DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.StructuredMeeting },
 				DBAppSettingFlagEnum.EnvironmentSetting);
@@ -300,7 +300,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"DefaultStructuredMeetingEndTime",
 			"23:59",
 			"Determines the time-of-day for ending structured meetings. Format is hh:mm.",
-			DBAppSettingPrivileges.F2Setter,
+			(int)DBAppSettingPrivileges.F2Setter,
 			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.StructuredMeeting },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 

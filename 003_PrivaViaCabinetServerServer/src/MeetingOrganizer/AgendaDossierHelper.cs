@@ -37,7 +37,7 @@ public class AgendaDossierHelper
         var dossierLocationService = new DossierLocationService();
 
         // Strips invalid characters from every file name before the files are attached.
-        var validFilenames = filenames.Select(filename => filename.StripInvalidFileNameCharacters(AgendaAppSettings.InvalidFileNameCharacterMapping)).ToList();
+        var validFilenames = filenames.Select(filename => FileUtils.StripInvalidFileNameCharacters(filename, AgendaAppSettings.InvalidFileNameCharacterMapping)).ToList();
 
         List<EsdhParty> participants = new List<EsdhParty>();
         List<EsdhParty> stakeholders = new List<EsdhParty>();

@@ -524,7 +524,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             var destinationAgendaItem = CopyAgendaItemToMeeting_CreateDestinationAgendaItem(sourceAgendaItem, copyInfo, args.mode, destinationMeeting);
             var destinationMinutesItem = CopyAgendaItemToMeeting_CreateDestinationMinutesItem(sourceMinutesItem, copyInfo, destinationMeeting, destinationAgendaItem);
 
-            if (args.mode == CopyAgendaItemToMeetingArgs.CopyMode.Move)  // Move and delete
+            if (args.mode == CopyAgendaItemToMeetingArgs.CopyMode.move)  // Move and delete
             {
                 // The false flag means the minutes item is not deleted alongside, in contrast to
                 // DeleteAgendaItem, which passes true.
@@ -534,7 +534,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             {
                 // Assumes the source minutes item has an HtmlConclusion to prefix; the note is
                 // wrapped as a paragraph followed by a line break, like the copy info.
-                sourceMinutesItem.HtmlConclusion = sourceMinutesItem.HtmlConclusion.FixHtmlAndAddHtmlPrefix(true, "<p>" + _((string)AgendaAppSettings.AgendaItemCopyInfoTemplate_To, destinationMeeting.Title) + "</p><br>");
+                sourceMinutesItem.HtmlConclusion = HtmlUtil.FixHtmlAndAddHtmlPrefix(sourceMinutesItem.HtmlConclusion, true, "<p>" + _((string)AgendaAppSettings.AgendaItemCopyInfoTemplate_To, destinationMeeting.Title) + "</p><br>");
                 MinutesItemHandler.Update(sourceMinutesItem);
             }
         }
@@ -591,7 +591,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                 SpokespersonNodePartyId = srcAgendaItem.SpokespersonNodePartyId,
                 Title = srcAgendaItem.Title,
                 Type = srcAgendaItem.Type,
-                HtmlDescription = srcAgendaItem.HtmlDescription.FixHtmlAndAddHtmlPrefix(true, copyInfo)
+                HtmlDescription = HtmlUtil.FixHtmlAndAddHtmlPrefix(srcAgendaItem.HtmlDescription, true, copyInfo)
             };
 
             // create the new agenda item in the destination meeting
@@ -631,7 +631,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
             // Copy mode uses the copy template and every other mode uses the move template. When
             // the template setting is null the result is an empty string and no notice is added.
-            var appsetting = mode == CopyAgendaItemToMeetingArgs.CopyMode.Copy ? AgendaAppSettings.AgendaItemCopyInfoTemplate : AgendaAppSettings.AgendaItemMoveInfoTemplate;
+            var appsetting = mode == CopyAgendaItemToMeetingArgs.CopyMode.copy ? AgendaAppSettings.AgendaItemCopyInfoTemplate : AgendaAppSettings.AgendaItemMoveInfoTemplate;
             if (appsetting != null)
             {
                 copyInfoHtml = copyInfoHtml + "<p>" + _((string)appsetting, sourceMeeting.Title) + "</p><br>";
@@ -1004,7 +1004,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
             // Absentees never change dossier access. All current callers pass ...HandledByMe, so
             // this branch is not taken from within this class.
-            if (result && type != PartyType.Absentee && updateDossierNodeAccesAction == EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess)
+            if (result && type != PartyType.MeetingAbsentee && updateDossierNodeAccesAction == EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess)
                 AccessHandler.UpdateDossierNodeAccessForAllDossiersOnCase(caseNodeId);
 
             if (result)
@@ -1026,7 +1026,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
         {
             switch (type)
             {
-                case PartyType.Participant:
+                case PartyType.MeetingParticipant:
                     List<MeetingParty> meetingParties = MeetingPartyHandler.GetFromMeetingId(meetingId);
                     // Participants are filtered to this meeting's links as they were when the
                     // delegate was built; the other types return every party of the case.
@@ -1035,11 +1035,11 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                         .GetMeetingParticipantsForCase(nodeId, userInfo)
                         .Where(esdhParty => meetingParties.Select(mp => mp.NodePartyId).Contains((long)esdhParty.Id))
                         .ToList();
-                case PartyType.Stakeholder:
+                case PartyType.MeetingStakeholder:
                     return EsdhPartyHandler.GetMeetingStakeholdersForCase;
-                case PartyType.ExternalStakeholder:
+                case PartyType.MeetingExternalStakeholder:
                     return EsdhPartyHandler.GetMeetingExternalStakeholdersForCase;
-                case PartyType.Absentee:
+                case PartyType.MeetingAbsentee:
                     return EsdhPartyHandler.GetMeetingAbsenteesForCase;
                 default:
                     throw new ApplicationException(string.Format("Unexpected party type {0}", type));
@@ -1115,7 +1115,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
             // Case2:
             var errorMsg2 = string.Empty;
-            if (meetingType == MeetingType.Adhoc && meetingPartyType != PartyType.ExternalStakeholder)
+            if (meetingType == MeetingType.Adhoc && meetingPartyType != PartyType.MeetingExternalStakeholder)
             {
                 // Uses the non-short-circuit &; both sides are plain flags, so the result is the
                 // same as with &&.
@@ -1126,7 +1126,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
             // Case3:
             var errorMsg3 = string.Empty;
-            if (meetingPartyType == PartyType.ExternalStakeholder)
+            if (meetingPartyType == PartyType.MeetingExternalStakeholder)
             {
                 var internalPartyNames = string.Join(delimiter, partiesAll.Where(p => !p.IsExternal).Select(p => p.Name).ToList());
                 if (!string.IsNullOrEmpty(internalPartyNames))
@@ -1146,16 +1146,16 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             var ret = string.Empty;
             switch (meetingPartyType)
             {
-                case PartyType.Participant:
+                case PartyType.MeetingParticipant:
                     ret = _("participants");
                     break;
-                case PartyType.Stakeholder:
+                case PartyType.MeetingStakeholder:
                     ret = _("stakeholders");
                     break;
-                case PartyType.ExternalStakeholder:
+                case PartyType.MeetingExternalStakeholder:
                     ret = _("external stakeholders");
                     break;
-                case PartyType.Absentee:
+                case PartyType.MeetingAbsentee:
                     ret = _("absentees");
                     break;
                 default:
@@ -1167,10 +1167,10 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
         public MeetingParticipantsWithMissingAccess SaveParticipants(long meetingId, long caseNodeId, List<EsdhParty> participants, MeetingType meetingType)
         {
-            var participantsToBeSet = BuildMeetingPartyList(participants, meetingType, PartyType.Participant);
+            var participantsToBeSet = BuildMeetingPartyList(participants, meetingType, PartyType.MeetingParticipant);
             // The participants' own access is not updated here; the return value lists named users
             // who cannot read the case.
-            var result = SaveParties(meetingId, caseNodeId, participantsToBeSet, PartyType.Participant, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe);
+            var result = SaveParties(meetingId, caseNodeId, participantsToBeSet, PartyType.MeetingParticipant, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe);
 
             // Return the validation result
             EsdhPartyHandler.maintainNodePartyOrder(participantsToBeSet);
@@ -1192,22 +1192,22 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
         public void SaveStakeholders(long meetingId, long caseNodeId, List<EsdhParty> stakeholders, MeetingType meetingType)
         {
-            var stakeholdersToBeSet = BuildMeetingPartyList(stakeholders, meetingType, PartyType.Stakeholder);
-            SaveParties(meetingId, caseNodeId, stakeholdersToBeSet, PartyType.Stakeholder, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe);
+            var stakeholdersToBeSet = BuildMeetingPartyList(stakeholders, meetingType, PartyType.MeetingStakeholder);
+            SaveParties(meetingId, caseNodeId, stakeholdersToBeSet, PartyType.MeetingStakeholder, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe);
             EsdhPartyHandler.maintainNodePartyOrder(stakeholdersToBeSet);
         }
 
         public void SaveExternalStakeholders(long meetingId, long caseNodeId, List<EsdhParty> externalStakeholders, MeetingType meetingType)
         {
-            var externalStakeholdersToBeSet = BuildMeetingPartyList(externalStakeholders, meetingType, PartyType.ExternalStakeholder);
-            SaveParties(meetingId, caseNodeId, externalStakeholdersToBeSet, PartyType.ExternalStakeholder, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe);
+            var externalStakeholdersToBeSet = BuildMeetingPartyList(externalStakeholders, meetingType, PartyType.MeetingExternalStakeholder);
+            SaveParties(meetingId, caseNodeId, externalStakeholdersToBeSet, PartyType.MeetingExternalStakeholder, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe);
             EsdhPartyHandler.maintainNodePartyOrder(externalStakeholdersToBeSet);
         }
 
         public void SaveAbsentees(long meetingId, long caseNodeId, List<EsdhParty> absentees, MeetingType meetingType)
         {
-            var absenteesToBeSet = BuildMeetingPartyList(absentees, meetingType, PartyType.Absentee);
-            SaveParties(meetingId, caseNodeId, absenteesToBeSet, PartyType.Absentee, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe);
+            var absenteesToBeSet = BuildMeetingPartyList(absentees, meetingType, PartyType.MeetingAbsentee);
+            SaveParties(meetingId, caseNodeId, absenteesToBeSet, PartyType.MeetingAbsentee, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe);
             // Unlike the other save methods, this passes the raw input list instead of the built
             // list.
             EsdhPartyHandler.maintainNodePartyOrder(absentees);

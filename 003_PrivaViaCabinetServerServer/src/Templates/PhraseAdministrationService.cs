@@ -12,6 +12,7 @@ using static PrivaVia.Product.F2.Common.RolePrivilege;
 using PrivaVia.Product.F2.Common.Templates;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
+using PrivaVia.Utility.StringExtensions;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Database;
 using CuttingEdge.Conditions;

@@ -52,5 +52,22 @@ namespace PrivaVia.Utility.StringExtensions
         {
             return string.IsNullOrEmpty(s) ? text : s + Environment.NewLine + Environment.NewLine + text;
         }
+
+        /// <summary>
+        /// Joins value to s with separator between, as for a dotted path: "a".Append("b", ".") gives
+        /// "a.b"; an empty s gives value alone.
+        /// </summary>
+        public static string Append(this string s, string value, string separator)
+        {
+            return string.IsNullOrEmpty(s) ? value : s + separator + value;
+        }
+
+        /// <summary>
+        /// Removes every byte order mark (U+FEFF) from s. Null stays null.
+        /// </summary>
+        public static string StripByteOrderMarks(this string s)
+        {
+            return s?.Replace("\uFEFF", "");
+        }
     }
 }

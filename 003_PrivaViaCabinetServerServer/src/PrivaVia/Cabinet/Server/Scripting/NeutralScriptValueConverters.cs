@@ -616,7 +616,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
 
             var service = new TaskManagementService();
 
-            return service.GetAllVarValuesWithEnvironment(f2case);
+            return service.GetAllVarValuesWithEnvironment(f2case, null, null, false, false, true, true, false);
         }
 
         /// <summary>
@@ -1213,7 +1213,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
                     // Restrictions failed to resolve while an Inherit or Clear action is pending;
                     // the current groups are supplied so the action has a concrete list to work
                     // from.
-                    if (args.NewDossierSecurityGroups == null && newSecurityGroupAction.Value.Item1 != F2Dossier.SecurityGroupActions.KeepAll)
+                    if (args.NewDossierSecurityGroups == null && newSecurityGroupAction.Value.Item1 != F2Dossier.SecurityGroupActions.DoNotModifySecurityGroups)
                     {
                         args.NewDossierSecurityGroups = NodeAccessHandler.GetSecurityGroups(dossier.NodeId, false, currentUserInfo);
                     }
@@ -1257,7 +1257,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             // as they are and the requested inherit value passes through unchanged.
             if (!accessInheritIsDirty && accessRestrictions == null)
             {
-                return new Tuple<F2Dossier.SecurityGroupActions, bool>(F2Dossier.SecurityGroupActions.KeepAll, inheritAccessRestrictions);
+                return new Tuple<F2Dossier.SecurityGroupActions, bool>(F2Dossier.SecurityGroupActions.DoNotModifySecurityGroups, inheritAccessRestrictions);
             }
 
             // A null list means the script did not supply a resolved list, so the original
