@@ -604,7 +604,7 @@ namespace PrivaVia.Utility
             // Matches by reference, not by content: only the string instance passed to
             // DontLocalizeStringRef is skipped. Trim returns the same instance only when there is
             // nothing to trim.
-            if (NoAutoLocalizeStrings.TryGetValue(text, out _))
+            if (NoAutoLocalizeStrings.TryGetValue(text, out var _))
                 return (text, false, true);
 
             if (text.EndsWith("{noloc}"))
@@ -928,5 +928,10 @@ namespace PrivaVia.Utility
                 throw new ApplicationException("No default language specified for localization. The default language must be set in code or using the config-setting LocalizeDefaultLanguageId.");
             return result;
         }
+    
+        /// <summary>
+        /// Localizes through the default localizer, for files that import this class with using static.
+        /// </summary>
+        public static string _(string text, params object[] args) => Default.Localize(text, args);
     }
 }

@@ -22,14 +22,13 @@ public class ActionCodeHandler
         // A result set size of -1 reads every row; rows come back ordered by Id.
         var actionCodes = handler.Read(
             whereClause: "NodeId = @nodeId",
-            parametersAndValues: new
+            parameters: new
             {
                 nodeId = nodeId
             },
-            resultSetSize: -1,
-            rowOrder: "Id",
-            ascDesc: null,
-            selectTargetFields: null,
+            maxResults: -1,
+            orderBy: "Id",
+            extraSelectList: null,
             useLock: useLock
             ).ToList();
         return actionCodes;

@@ -40,7 +40,7 @@ public class ActionCodeRequirementHandler
         var whereClause = GetWhereClauseForAllRequirements(journalPlanCode, param);
 
         // Terrible public interface for GenericHandler, but it is what it is for now
-        return handler.Read(whereClause, param, -1, rowOrder: "Id");
+        return handler.Read(whereClause, param, -1, orderBy: "Id");
     }
 
     /// <summary>
@@ -153,7 +153,7 @@ public class ActionCodeRequirementHandler
     /// </summary>
     private List<ActionCodeRequirement> GetRequirementsForJournalPlanCode(int journalPlanCode)
     {
-        return handler.Read("JournalPlanEnumTypeItemId = @journalPlanCode", new { journalPlanCode = journalPlanCode }, -1, rowOrder: "Id");
+        return handler.Read("JournalPlanEnumTypeItemId = @journalPlanCode", new { journalPlanCode = journalPlanCode }, -1, orderBy: "Id");
     }
 
     private void ResetRequirements(int journalPlanCode)

@@ -54,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         /// Constructor, new instance with the given parameters
         /// </summary>
         public CaseDeletedEventLog(string externalId, long caseNodeId, long deletedNodeId, NodeTypes deletedItemType, string description, long caseDeletedOperationId)
-                : base(null, EventLogDTO.EventLogTypes.CaseDeletedLog, description)
+                : base(null, EventLogDTO.EventLogTypes.CaseDeleted, description)
         {
             // Restored is left null, so a new entry counts as not restored and is returned by
             // GetAllLogsForCase by default.

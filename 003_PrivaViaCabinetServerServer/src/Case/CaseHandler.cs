@@ -239,7 +239,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
       if( extensionData != null )
       {
         // Extension data is written after the case update.
-        ExtensionDataHandler.CreateOrUpdate( (int)NodeTypes.EsdhCase, f2case.NodeId, "CaseExtensionData", extensionData, isHtml: false, isTabular: false );
+        ExtensionDataHandler.CreateOrUpdate( (int)NodeTypes.EsdhCase, f2case.NodeId, "CaseExtensionData", extensionData );
       }
 
       PrivaVia.Utility.DomainEvents.Raise( new CaseUpdatedDomainEvent(CurrentUserInfo, f2case));
@@ -282,7 +282,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                     }
                 }
                 // The caller's list is overwritten in place with the expanded parties.
-                supplementaryCaseWorkers.Replace(xSupplementaryCaseWorkers);
+                supplementaryCaseWorkers.Clear(); supplementaryCaseWorkers.AddRange(xSupplementaryCaseWorkers);
                 logger.Info("finish extracting DistributionList");
             }
             List<EsdhParty> supplementaryCaseWorkers2 = new List<EsdhParty>();
@@ -307,14 +307,14 @@ namespace PrivaVia.Cabinet.Server.Server.Case
     {
       // Close case, and implicitly close all its connected dossiers
       // Remember: All dossiers in a case are confidential, and we can see only our own dossiers (unless we have access rights)
-      if( CaseStatusSemantics == F2Case.CaseStatusSemantics.Dossier )
+      if( CaseStatusSemantics == F2Case.CaseStatusSemantics.Full )
       {
-        F2DossierSearchArguments searchArguments = F2DossierSearchArguments.ConstructEmpty( StandardSearch.BlankSearch );
+        F2DossierSearchArguments searchArguments = F2DossierSearchArguments.ConstructEmpty( StandardSearch.NoStandardSearch );
         searchArguments.ParentId = f2case.NodeId; // Only show dossiers from this case
-        searchArguments.Status = StatusTypesSearch.ActiveAndFinalized; // Only show active dossiers
+        searchArguments.Status = StatusTypesSearch.InProgress; // Only show active dossiers
         // The dossier search returns only the current user's own dossiers, so dossiers the user
         // cannot see stay open when the case closes.
-        searchArguments.StatusTypeSearch = BaseDocumentTypesSearch.MyDossiersSearch; // Only show MyDossiers ("Mine sager")
+        searchArguments.StatusTypeSearch = BaseDocumentTypesSearch.Dossiers; // Only show MyDossiers ("Mine sager")
 
         F2DossierHandler f2DossierHandler = new F2DossierHandler();
 
@@ -327,7 +327,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         {
           try
           {
-            f2DossierHandler.CloseDossier( d, forceClose: true );
+            f2DossierHandler.CloseDossier( d );
           }
           catch( ValidationException ex )
           {
@@ -336,7 +336,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         }
 
         // Also close outstanding requisitions
-        searchArguments = F2DossierSearchArguments.ConstructEmpty( StandardSearch.BlankSearch );
+        searchArguments = F2DossierSearchArguments.ConstructEmpty( StandardSearch.NoStandardSearch );
         searchArguments.ParentId = f2case.NodeId; // Only show dossiers from this case
         searchArguments.IsRequisition = true; // All dossiers must be requisitions
         searchArguments.IsRequisitionCompleted = false; // All dossiers must be incomplete
@@ -442,8 +442,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
       }
 
       DataTable caseDataTable = Handler.ReadTable(whereClause, parameters, maxResults, orderBy, preselect, searchListSql, false, false,
-                                                  join: join,
-                                                  hint: "RECOMPILE");
+                                                  extraJoin: join,
+                                                  queryHint: "RECOMPILE");
       // Apply formatting to CPR numbers
       if (caseDataTable.Columns.Contains("CprCvrNumber"))
       {
@@ -680,7 +680,7 @@ select distinct(dossiernode.id) dossierNodeId, casenode.id caseNodeId from Node 
     select top 1 1 
 	from NodeParty 
 	where 
-	  PartyType in ({(int)PartyType.Sender},{(int)PartyType.MainAddressee},{(int)PartyType.CarbonCopyRecipient},{(int)PartyType.BlindCarbonCopy}) and
+	  PartyType in ({(int)PartyType.Sender},{(int)PartyType.Receiver},{(int)PartyType.CopyTo},{(int)PartyType.BCCReceiver}) and
 	  NodeParty.docId=@docId and
 	  nodeId in (select id from Node where parentid=casenode.id) 
   )
@@ -718,7 +718,7 @@ from nodeparty
   join node casenode on casenode.id=dossiernode.parentid and casenode.nodetype={(int)NodeTypes.EsdhCase}
 where
   docId=@docId and
-  PartyType in ({(int)PartyType.Sender},{(int)PartyType.MainAddressee},{(int)PartyType.CarbonCopyRecipient},{(int)PartyType.BlindCarbonCopy})
+  PartyType in ({(int)PartyType.Sender},{(int)PartyType.Receiver},{(int)PartyType.CopyTo},{(int)PartyType.BCCReceiver})
   group by casenode.id
 )x
 OPTION (RECOMPILE)";

@@ -6,6 +6,7 @@ using PrivaVia.CaseManagement.Extensibility.Server;
 using ExtensionStore = PrivaVia.CaseManagement.Extensibility.Server.Modules.ExtensionStore;
 using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.Extensions;
+using PrivaVia.Cabinet.Server.Server.Instance;
 using PrivaVia.Cabinet.Server.Server.TaskManagement;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.Comparison;
@@ -80,12 +81,12 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
             // Party access is checked for the current user even when ignoreAccessChecks is set;
             // that flag only affects extension data.
-            var parties = EsdhPartyHandler.GetRelatedParties(f2Case.NodeId, CurrentUserInfo, skipCaseAccessCheck: false);
+            var parties = EsdhPartyHandler.GetRelatedParties(f2Case.NodeId, CurrentUserInfo, false);
             var involvedParties = parties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.InvolvedParty).ToList();
-            var supplCaseWorkers = parties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.RelatedCaseWorker).ToList();
-            var supplUnits = parties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.RelatedSubUnit).ToList();
-            var responsible = parties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.PrimaryCaseWorker).ToList();
-            var adminUnits = parties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.AdministrativeUnit).ToList();
+            var supplCaseWorkers = parties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.AdditionalCaseWorker).ToList();
+            var supplUnits = parties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.AdditionalUnit).ToList();
+            var responsible = parties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.CaseWorker).ToList();
+            var adminUnits = parties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.ResponsibleUnit).ToList();
             // When the case has no primary caseworker, the administrative units are used as the
             // responsible party instead.
             var finalResponsible = responsible != null && responsible.Count > 0 ? responsible : adminUnits;
@@ -101,9 +102,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         public Hashtable ExtractBaseCaseMergeData (F2Case f2case, string mergePrefix, string mergeSuffix, bool htmlEscapeMergefields = false, bool convertAllValuesToString = true, bool ignoreCase = true) {
             // Enumerations are turned into literals and values into strings by default so
             // templates receive text.
-            Hashtable caseMergeData = HashtableUtil.ConvertObjectToHashtable<F2Case> (f2case, extractProperties: true, extractFields: false, extractForUnassignedProperties: true,
-                prefix: mergePrefix, suffix: mergeSuffix, convertAllValuesToString: convertAllValuesToString, convertEnumDataProcedure: EnumerationOrdinalToLiteral,
-                htmlEscape: htmlEscapeMergefields, ignoreCase: ignoreCase);
+            Hashtable caseMergeData = HashtableUtil.ConvertObjectToHashtable<F2Case> (f2case, true, false, true,
+                mergePrefix, mergeSuffix, convertAllValuesToString, EnumerationOrdinalToLiteral,
+                htmlEscapeMergefields, ignoreCase);
             // Keywords are merged into the same table, so duplicate keys are resolved by
             // HashtableUtil.Merge with the given case rule.
             caseMergeData = HashtableUtil.Merge (caseMergeData, ExtractKeyWordsMergeData(f2case.NodeId, mergePrefix, htmlEscapeMergefields), ignoreCase: ignoreCase);
@@ -142,8 +143,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
                 // When excludeVarValues is set, the data source update is skipped here and
                 // variable data is left out further down.
-                varCalculationEnvironment = service.GetAllVarValuesWithEnvironment(f2case, taskGuideInstance.Id, taskGuide, skipDataSourceUpdate: excludeVarValues,
-                    includeSearchTemplateData: includeSearchTemplateData, preloadedInfoFields: preloadedInfoFields);
+                varCalculationEnvironment = service.GetAllVarValuesWithEnvironment(f2case, taskGuideInstance.Id, taskGuide, null, null, excludeVarValues,
+                    false, false, includeSearchTemplateData, false, preloadedInfoFields, false);
             }
             
             Dictionary<long, Hashtable> importedMergeData = new Dictionary<long, Hashtable>();
@@ -203,7 +204,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                     fieldValue = title ?? fieldValue;
                 }
             }
-            else if (includeImportedCases && fieldType is CaseReferenceType && fieldValue is long)
+            else if (includeImportedCases && fieldType is PrivaVia.F2.UIRules.TaskManagement.CaseReferenceType && fieldValue is long)
             {
                 // A referenced case is expanded into keys under prefix + lowercased field name +
                 // "_", e.g. prefix "x_" and field "Owner" give "x_owner_...", and the plain key
@@ -382,7 +383,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             var mergeDataFactoryRegistry = ObjectContainer.PrivaViaInstance.Resolve<IExtensionMergeDataFactoryRegistry>();
           
             var handler = new ExtensionDataHandler();            
-            var allEntries = handler.GetEntries((int)EntryType.Case, nodeId, !ignoreAccessChecks);
+            var allEntries = handler.GetEntries((int)NodeTypes.EsdhCase, nodeId, !ignoreAccessChecks);
             var extensionMergeData = new Hashtable();
 
             foreach (ExtensionData currentEntry in allEntries)

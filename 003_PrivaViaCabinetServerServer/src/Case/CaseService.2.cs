@@ -52,12 +52,12 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
                 Status = f2Case.Status,
 
-                InvolvedParties = parties.Where(p => p.Type == PartyType.PersonRelativeToCase).ToList(),
+                InvolvedParties = parties.Where(p => p.Type == PartyType.InvolvedParty).ToList(),
 
-                Responsible = parties.FirstOrDefault(p => p.Type == PartyType.ResponsiblePerson) ??
-                              parties.FirstOrDefault(p => p.Type == PartyType.ResponsibleGroup),
+                Responsible = parties.FirstOrDefault(p => p.Type == PartyType.CaseWorker) ??
+                              parties.FirstOrDefault(p => p.Type == PartyType.ResponsibleUnit),
 
-                SupplementaryCaseWorkers = parties.Where(p => p.Type == PartyType.CaseWorker || p.Type == PartyType.Unit).ToList(),
+                SupplementaryCaseWorkers = parties.Where(p => p.Type == PartyType.AdditionalCaseWorker || p.Type == PartyType.AdditionalUnit).ToList(),
 
                 ActionCodes = actionCodes,
 
@@ -210,7 +210,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         {
             // Users with this privilege bypass the edit check, so they can change the responsible
             // person even on a closed case or one they cannot otherwise edit.
-            var overwiteCheck = CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.Employee_Change_Responsible_Even_If_Wrong_Or_Closed_Case_EsdhService) ? OverwriteCanEditCheck.AllowNoAccess : OverwriteCanEditCheck.DoCheck;
+            var overwiteCheck = CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.ReassignAllCases) ? OverwriteCanEditCheck.IDontWantTheEditCheck : OverwriteCanEditCheck.DoCheck;
 
             ValidateArguments(previousVersionLastUpdated, caseNodeId, overwiteCheck);
 
@@ -387,7 +387,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
         public void AddAccessRestriction(long caseNodeId, DateTime? previousVersionLastUpdated, bool readAccessPossible, List<int> partiesDocs, bool allowUserNotInGroups = false)
         {
-            var f2Case = ValidateArguments(previousVersionLastUpdated, caseNodeId, allowUserNotInGroups ? OverwriteCanEditCheck.AllowNoAccess : OverwriteCanEditCheck.DoCheck);
+            var f2Case = ValidateArguments(previousVersionLastUpdated, caseNodeId, allowUserNotInGroups ? OverwriteCanEditCheck.IDontWantTheEditCheck : OverwriteCanEditCheck.DoCheck);
 
             // Without allowUserNotInGroups the user needs write access to the case; with it, party
             // write access on the node is required instead.
@@ -406,13 +406,12 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
                 {
                     PartyDocIds = partiesDocs,
-                    ResultTypes = EsdhPartySearchArguments.ResultObjectType.Person |
-                                  EsdhPartySearchArguments.ResultObjectType.Poster |
-                                  EsdhPartySearchArguments.ResultObjectType.SecurityGroup |
-                                  EsdhPartySearchArguments.ResultObjectType.Job |
-                                  EsdhPartySearchArguments.ResultObjectType.Team |
-                                  EsdhPartySearchArguments.ResultObjectType.Unit |
-                                  EsdhPartySearchArguments.ResultObjectType.Ou,
+                    ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users |
+                                  EsdhPartySearchArguments.ResultObjectType.TopOrganization |
+                                  EsdhPartySearchArguments.ResultObjectType.AccessGroups |
+                                  EsdhPartySearchArguments.ResultObjectType.Authorities |
+                                  EsdhPartySearchArguments.ResultObjectType.Teams |
+                                  EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations,
 
                     ReturnOnlySecurityGroupsUserAreMemberOff = false
                 };
@@ -445,7 +444,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
                 // Inherited access is kept; the new entries are appended to the existing list
                 // rather than replacing it.
-                UpdateSecurityGroups(caseNodeId, readAccessPossible, true, accessList, doOverwriteInheritedAccess: false, allowUserNotInGroups: allowUserNotInGroups);
+                UpdateSecurityGroups(caseNodeId, readAccessPossible, true, accessList, allowUserNotInGroups: allowUserNotInGroups);
             });
         }
 
@@ -497,6 +496,30 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             return CreateCase(newCaseArgs);
         }
 
+        /// <summary>
+        /// Reads the case with the data a copy takes over: keywords, action codes, extension data,
+        /// supplementary and case parties, and the parties of its security groups. Dossiers are
+        /// read only when the args ask for them.
+        /// </summary>
+        public F2CaseAndRelatedData ReadF2CaseRelated(ReadF2CaseRelatedArgs args, bool checkNodeReadRight)
+        {
+            var f2Case = ProtectedRead(args.CaseNodeId, false, checkNodeReadRight);
+            var supplParties = EsdhPartyHandler.GetAdditionalCaseWorkers(args.CaseNodeId, CurrentUserInfo);
+            supplParties.AddRange(EsdhPartyHandler.GetAdditionalUnits(args.CaseNodeId, CurrentUserInfo));
+
+            return new F2CaseAndRelatedData
+            {
+                Case = f2Case,
+                Keywords = new KeyWordHandler().Read(args.CaseNodeId).ToArray(),
+                ActionCodes = GetActionCodesAsEnumTypeInfo(args.CaseNodeId),
+                ExtensionData = new PrivaVia.Cabinet.Server.Server.Extensions.ExtensionDataHandler().GetEntryNullable((int)NodeTypes.EsdhCase, args.CaseNodeId, "CaseExtensionData"),
+                SupplParties = supplParties,
+                CaseParties = EsdhPartyHandler.GetInvolvedParties(args.CaseNodeId, CurrentUserInfo),
+                SecurityGroupsAsParties = EsdhPartyHandler.GetPartiesFromNodeAccessList(NodeAccessHandler.GetSecurityGroups(args.CaseNodeId, false, CurrentUserInfo), CurrentUserInfo),
+                Dossiers = args.LoadDossiers ? DossierHandler.GetCaseDossierList(args.CaseNodeId, int.MaxValue) : null
+            };
+        }
+
         public PrivaVia.Product.F2.Common.EsdhParty GetResponsibleForNewCase()
         {
             //Check case help-settings in order to find out what responsible to set for the new case
@@ -505,8 +528,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
             switch (DossierAppSettings.CaseHelp.Value.NewCase_SetResponsibleValue)
             {
-                case SetResponsibleValue.CopiedCase: return GetCurrentUserParty();
-                case SetResponsibleValue.LoggedInUserDepartment: return GetCurrentUsersUnit();
+                case SetResponsibleValue.TheUser: return GetCurrentUserParty();
+                case SetResponsibleValue.TheUsersUnit: return GetCurrentUsersUnit();
                 default:
                     // Thrown for any setting value added to the enum without a case here.
                     throw new NotSupportedException("Unknown SetResponsibleValue for new case in casehelp");

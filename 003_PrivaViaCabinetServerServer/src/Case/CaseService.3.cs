@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 // Users holding the deletion trust code get the advanced DTO with the failure
                 // reason, creator and responsible filled in; everyone else only sees success or
                 // failure.
-                runWithoutAccessControl = CurrentUserInfo.HasTrustCode(TrustCodes.Deletion);
+                runWithoutAccessControl = CurrentUserInfo.HasTrustCode(TrustCodes.CanDeleteCasesWithoutAccess);
             }, true);
 
             dryRunResult.DossierResults = DeleteCaseDossiersRunInTransaction(
@@ -89,10 +89,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                         if (runWithoutAccessControl && (dto is DeleteCaseDossierAdvancedDTO castedDossierDto))
                         {
                             castedDossierDto.DeleteResult = statusMessage.Message;
-                            castedDossierDto.Creator = EsdhPartyHandler.GetUserAsEsdhParty(userInfo: CurrentUserInfo, orgUnitId: null, userId: dossier.CreatedByUserId, respectMatrix: false, useSubstituteFromUnitId: false);
+                            castedDossierDto.Creator = EsdhPartyHandler.GetUserAsEsdhParty(null, dossier.CreatedByUserId, CurrentUserInfo, false);
                             // The responsible is optional on a dossier, so a missing ResponsibleId
                             // leaves Responsible null instead of resolving a party.
-                            castedDossierDto.Responsible = dossier.ResponsibleId == null ? null : EsdhPartyHandler.GetUserAsEsdhParty(orgUnitId: dossier.ResponsibleUnitId, userId: dossier.ResponsibleId.Value, CurrentUserInfo, respectMatrix: false, useSubstituteFromUnitId: false);
+                            castedDossierDto.Responsible = dossier.ResponsibleId == null ? null : EsdhPartyHandler.GetUserAsEsdhParty(dossier.ResponsibleUnitId, dossier.ResponsibleId.Value, CurrentUserInfo, false);
                         }
 
                         dto.Success = false;
@@ -161,10 +161,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             document.FileExtension = ".pdf";
             // The MD5 is taken from the same bytes that are stored, so content and checksum always
             // match.
-            DocHandler.CreateDocument(document, content, Document.ContentMd5(content), parentNodeId: reportDossierNodeId, userInfo: this.CurrentUserInfo, isClosed: false, storeFilesDatalayerIterationIndex: 0, newVersion: true, forIAdvis: false, insertPosition: NodeHandler.DocumentInsertPosition.Top, isHealth: false, ignoreAccessRightTemplate: false, skipCreateOperation: true, isConvertedFile: false);
+            DocHandler.CreateDocument(document, content, Document.ContentMd5(content), parentNodeId: reportDossierNodeId, userInfo: this.CurrentUserInfo, insertPosition: NodeHandler.DocumentInsertPosition.Top);
 
             // Add the report dossier to the inboxes of the people closing the report
-            new DossierLocationService().AddDossierToInbox(reportDossierNodeId, ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserId);
+            new DossierLocationService().AddDossierToInbox(reportDossierNodeId, ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserId, null);
         }
 
 
@@ -224,11 +224,11 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 document.Name = _("Report for deleted case '{0}: {1}'", caseData[MergeFieldConstants.Case + "f2casenumber"], caseData[MergeFieldConstants.Case + "title"]);
                 document.FileExtension = ".pdf";
 
-                DocHandler.CreateDocument(document, content, Document.ContentMd5(content), parentNodeId: reportDossier.NodeId, userInfo: this.CurrentUserInfo, isClosed: false, storeFilesDatalayerIterationIndex: 0, newVersion: true, forIAdvis: false, insertPosition: NodeHandler.DocumentInsertPosition.Top, isHealth: false, ignoreAccessRightTemplate: false, skipCreateOperation: true, isConvertedFile: false);
+                DocHandler.CreateDocument(document, content, Document.ContentMd5(content), parentNodeId: reportDossier.NodeId, userInfo: this.CurrentUserInfo, insertPosition: NodeHandler.DocumentInsertPosition.Top);
             }
 
             // Add the report dossier to the inboxes of the people closing the report
-            new DossierLocationService().AddDossierToInbox(reportDossier.NodeId, ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserId);
+            new DossierLocationService().AddDossierToInbox(reportDossier.NodeId, ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserId, null);
 
             return (reportDossier.NodeId, mergeData);
         }

@@ -45,10 +45,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
             // Either trust code switches the whole run into the unchecked branch below, where
             // every dossier is marked successful.
-            runWithoutAccessControl = CurrentUserInfo.HasTrustCode(TrustCodes.MayIgnoreAccessControl_OnDeleteCase) || CurrentUserInfo.HasTrustCode(TrustCodes.MayIgnoreAccessControl_OnDeleteDossier);
+            runWithoutAccessControl = CurrentUserInfo.HasTrustCode(TrustCodes.CanDeleteCasesWithoutAccess) || CurrentUserInfo.HasTrustCode(TrustCodes.CanUseCleaningListsWithExtraAccess);
 
             systemUser = EmployeeHandler.GetSystemUser();
-            var caseDossiers = PrivaVia.Cabinet.Server.Server.CurrentUser.Session.Impersonate(systemUser, () => new F2DossierHandler().GetF2CaseDossiers(caseNodeId));
+            var caseDossiers = PrivaVia.Cabinet.Server.Server.CurrentUser.Session.Impersonate(systemUser, () => new F2DossierHandler().GetF2CaseDossiers(caseNodeId, null, int.MaxValue));
                   
 
             DeleteCaseDTO deleteResults = new DeleteCaseDTO();
@@ -144,9 +144,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 // This removes the case tree while only extracting merge data, so calling this
                 // method deletes nodes as well.
                 var recursiveDeleteResults = TreeHandler.RecursiveTree(f2Case.NodeId, EmployeeHandler.GetSystemUser());
-                var caseDeleteResult = recursiveDeleteResults.FirstOrDefault(i => i.type == NodeTypes.EsdhCase);
+                var caseDeleteResult = recursiveDeleteResults.FirstOrDefault(i => i.NodeType == NodeTypes.EsdhCase);
 
-                deleteResults.CaseDeleted = caseDeleteResult.success;
+                deleteResults.CaseDeleted = caseDeleteResult.Result;
             }
 
             Hashtable data = new CaseMergeDataExtractor().ExtractCaseData(f2Case, false, true);
@@ -266,8 +266,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             {
                 f2Case = DeleteCasePreValidation(args.CaseNodeId, initiatedFromCleaningLists);
 
-                runWithoutAccessControl = CurrentUserInfo.HasTrustCode(TrustCodes.MayIgnoreAccessControl_OnDeleteCase) || 
-                                          CurrentUserInfo.HasTrustCode(TrustCodes.MayIgnoreAccessControl_OnDeleteDossier);
+                runWithoutAccessControl = CurrentUserInfo.HasTrustCode(TrustCodes.CanDeleteCasesWithoutAccess) || 
+                                          CurrentUserInfo.HasTrustCode(TrustCodes.CanUseCleaningListsWithExtraAccess);
 
                 systemUser = EmployeeHandler.GetSystemUser();
                 // A missing logged-in employee stops the method before any dossier is deleted.
@@ -275,7 +275,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
                 // Dossiers are listed as the system user so that the list includes dossiers the
                 // current user cannot see.
-                caseDossiers = PrivaVia.Cabinet.Server.Server.CurrentUser.Session.Impersonate(systemUser, () => new F2DossierHandler().GetF2CaseDossiers(args.CaseNodeId));
+                caseDossiers = PrivaVia.Cabinet.Server.Server.CurrentUser.Session.Impersonate(systemUser, () => new F2DossierHandler().GetF2CaseDossiers(args.CaseNodeId, null, int.MaxValue));
             });
             
 
@@ -292,7 +292,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 },
                 (exception, dossierDeleteResults) =>
                 {
-                    deleteResults.ExtractMergeDataErrors.Add(_("Error deleting dossier '{0}': {1}", dossierDeleteResults.Title, _(exception.Message)));
+                    deleteResults.ExtractMergeDataErrors.Add(_("Error deleting dossier '{0}': {1}", dossierDeleteResults.NodeId, _(exception.Message)));
                     dossierDeleteResults.ExtractMergeDataErrors.Add(exception.Message);
                 }, 
                 caseDossiers, 
@@ -319,9 +319,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                     // Deletion runs as the system user, so nodes under the case are removed
                     // whatever the acting user's node rights.
                     var recursiveDeleteResults = TreeHandler.RecursiveTree(c.NodeId, EmployeeHandler.GetSystemUser());
-                    var caseDeleteResult = recursiveDeleteResults.FirstOrDefault(i => i.type == NodeTypes.EsdhCase);
+                    var caseDeleteResult = recursiveDeleteResults.FirstOrDefault(i => i.NodeType == NodeTypes.EsdhCase);
 
-                    dto.CaseDeleted = caseDeleteResult.success;
+                    dto.CaseDeleted = caseDeleteResult.Result;
                 },  (exception, dto) =>
                 {
                     dto.CaseDeleted = false;
@@ -378,8 +378,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // Deleting outside the cleaning lists needs the case-delete trust code or privilege. A
             // call from the cleaning lists may also pass with the dossier-delete trust code or the
             // Cleaning privilege.
-            bool mayDelete = CurrentUserInfo.HasTrustCode(TrustCodes.MayIgnoreAccessControl_OnDeleteCase) || CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.AllowedToDeleteCase);
-            bool mayDeleteInCleaningList = CurrentUserInfo.HasTrustCode(TrustCodes.MayIgnoreAccessControl_OnDeleteDossier) || CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.Cleaning);
+            bool mayDelete = CurrentUserInfo.HasTrustCode(TrustCodes.CanDeleteCasesWithoutAccess) || CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.CanDeleteCases);
+            bool mayDeleteInCleaningList = CurrentUserInfo.HasTrustCode(TrustCodes.CanUseCleaningListsWithExtraAccess) || CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.CanUseCleaningListsWithoutExtraAccess);
 
             if (!mayDelete && !(initiatedFromCleaningLists && mayDeleteInCleaningList))
                 throw new AccessDeniedException("User does not have a role or privilege with access to deleting cases");
@@ -392,7 +392,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // Users with either ignore-access trust code can load a case they could not otherwise
             // read. This matches the test that later lets the whole deletion skip per-dossier
             // access checks.
-            CaseHandler.DisableNodeAccessChecksOnReads = CurrentUserInfo.HasTrustCode(TrustCodes.MayIgnoreAccessControl_OnDeleteCase) || CurrentUserInfo.HasTrustCode(TrustCodes.MayIgnoreAccessControl_OnDeleteDossier);
+            CaseHandler.DisableNodeAccessChecksOnReads = CurrentUserInfo.HasTrustCode(TrustCodes.CanDeleteCasesWithoutAccess) || CurrentUserInfo.HasTrustCode(TrustCodes.CanUseCleaningListsWithExtraAccess);
                       
             F2Case f2Case = Read(caseNodeId);
 
@@ -490,6 +490,111 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                     // that may be added later.
                     throw new NotImplementedException($"NodeType {nodeType} (id: {itemNodeId}) has not been defined for logging when deleted from case (id: {caseNodeId})");
             }
+        }
+
+        /// <summary>
+        /// Runs the action in one database transaction. With rollback set (a dry run) the
+        /// transaction is rolled back even when the action succeeds.
+        /// </summary>
+        private void RunInTransactionHelper(Action action, bool rollback = false)
+        {
+            new DBHandler().ExecuteInTransaction(() => action(), rollback);
+        }
+
+        /// <summary>
+        /// Runs one step of a case deletion in its own transaction; a failure is handed to
+        /// handleException with the result DTO instead of being thrown.
+        /// </summary>
+        private void RunInTransactionHelper(F2Case f2Case, DeleteCaseDTO dto, Action<F2Case, DeleteCaseDTO> action, Action<Exception, DeleteCaseDTO> handleException)
+        {
+            try
+            {
+                RunInTransactionHelper(() => action(f2Case, dto));
+            }
+            catch (Exception exception)
+            {
+                logger.Error(exception);
+                handleException(exception, dto);
+            }
+        }
+
+        private T RunInTransactionHelper<T>(F2Case f2Case, DeleteCaseDTO dto, Func<F2Case, DeleteCaseDTO, T> action, Func<Exception, DeleteCaseDTO, T> handleException)
+        {
+            T result = default(T);
+            try
+            {
+                RunInTransactionHelper(() => { result = action(f2Case, dto); });
+            }
+            catch (Exception exception)
+            {
+                logger.Error(exception);
+                return handleException(exception, dto);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Each dossier gets its own transaction, so one failing dossier does not undo the others.
+        /// In a dry run every transaction is rolled back and only the action runs; otherwise the
+        /// dossier is soft deleted first and the action runs only when that succeeded.
+        /// </summary>
+        private List<DeleteCaseDossierDTO> DeleteCaseDossiersRunInTransaction(Action<F2Dossier, DeleteCaseDossierDTO> dryRunAction, Func<F2Dossier, DeleteCaseDossierDTO> buildDTO,
+            Action<Exception, DeleteCaseDossierDTO> handleException, List<F2Dossier> dossiers, bool dryRun)
+        {
+            var results = new List<DeleteCaseDossierDTO>();
+            var dossierService = new DossierService();
+            foreach (F2Dossier dossier in dossiers)
+            {
+                DeleteCaseDossierDTO dto = buildDTO(dossier);
+                try
+                {
+                    RunInTransactionHelper(() =>
+                    {
+                        if (!dryRun)
+                        {
+                            var deleteResult = dossierService.DeleteForEveryone(new DossierService.DeleteDossierArgs
+                            {
+                                DeletionType = DossierService.DossierDeletionType.SoftDelete,
+                                DossierNodeId = dossier.NodeId,
+                                DeleteNodeContextArgs = new DeleteNodeContextArgs { Context = NodeDeleteContext.Case, OriginatingNodeId = dossier.parentId }
+                            }, dossier);
+                            dto.Success = deleteResult.Success;
+                            if (!deleteResult.Success)
+                            {
+                                dto.ExtractMergeDataErrors.Add(deleteResult.ErrorMessage?.Message);
+                                return;
+                            }
+                        }
+                        dryRunAction(dossier, dto);
+                    }, dryRun);
+                }
+                catch (Exception exception)
+                {
+                    logger.Error(exception);
+                    dto.Success = false;
+                    handleException(exception, dto);
+                }
+                results.Add(dto);
+            }
+            return results;
+        }
+
+        /// <summary>
+        /// Users allowed to delete without access control get the advanced DTO, which can carry the
+        /// dossier's number, title, creator, responsible and delete result.
+        /// </summary>
+        private DeleteCaseDossierDTO DeleteCaseBuildDossierDTO(F2Dossier dossier, bool runWithoutAccessControl)
+        {
+            return runWithoutAccessControl
+                ? new DeleteCaseDossierAdvancedDTO { NodeId = dossier.NodeId, DossierNumber = (int?)dossier.DocumentNumber, DossierTitle = dossier.Title }
+                : new DeleteCaseDossierDTO { NodeId = dossier.NodeId };
+        }
+
+        private void DeleteCaseHandleDossierException(Exception exception, DeleteCaseDossierDTO dto, bool runWithoutAccessControl)
+        {
+            dto.Success = false;
+            if (runWithoutAccessControl && dto is DeleteCaseDossierAdvancedDTO advancedDto)
+                advancedDto.DeleteResult = exception.Message;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // truncated stored values.
             if (lastUpdated == null)
             {
-                lastUpdated = GetLastUpdated(caseNodeId) ?? DateTime.Now;
+                lastUpdated = CaseHandler.GetLastUpdated(caseNodeId) ?? DateTime.Now;
                 lastUpdated = lastUpdated.Value.TruncateMilliseconds();
             }
 
@@ -74,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
             // The stored time is truncated the same way as the caller's value is assumed to be, so
             // an unchanged case compares equal and returns null rather than a fresh copy.
-            DateTime? actualLastUpdated = (GetLastUpdated(caseNodeId) ?? DateTime.Now).TruncateMilliseconds();
+            DateTime? actualLastUpdated = (CaseHandler.GetLastUpdated(caseNodeId) ?? DateTime.Now).TruncateMilliseconds();
             // Passing the truncated actual time avoids a second lookup and makes the returned
             // LastUpdated the value the caller should send next time.
             if (actualLastUpdated.Value > lastUpdated) return GetCaseInvolvedParties(caseNodeId, actualLastUpdated.Value);
@@ -142,7 +142,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 CaseOrDossier = CaseOrDossier.Case
             });
 
-            List<F2DossierListEntry> dossiers = DossierHandler.GetCaseDossierList(args.CaseNodeId);
+            List<F2DossierListEntry> dossiers = DossierHandler.GetCaseDossierList(args.CaseNodeId, int.MaxValue);
             // Dictionary keys are node IDs as strings; a dossier whose node ID equals the case ID
             // would throw on Add.
             foreach (long nodeId in dossiers.Select(cd => cd.NodeId))
@@ -318,7 +318,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             var dto = new CasePreviewDTO();
             // The case is read without an explicit access check; a null case still gets the
             // preview data filled in.
-            dto.Case = CaseHandler.Read(args.CaseNodeId);
+            dto.Case = CaseHandler.Read(args.CaseNodeId, false);
             SetCasePreviewData(args, dto);
             return dto;           
         }
@@ -337,7 +337,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             dto.SupplementaryParties = supplementaryParties;
 
             //Persons aded as security groups
-            dto.SecurityGroupsAsParties = EsdhPartyHandler.GetPartiesFromNodeAccessList(NodeAccessHandler.GetSecurityGroups(args.CaseNodeId, checkAccess: false, CurrentUserInfo), CurrentUserInfo);
+            dto.SecurityGroupsAsParties = EsdhPartyHandler.GetPartiesFromNodeAccessList(NodeAccessHandler.GetSecurityGroups(args.CaseNodeId, false, CurrentUserInfo), CurrentUserInfo);
 
             // Case parties
             dto.CaseParties = EsdhPartyHandler.GetInvolvedParties(args.CaseNodeId, CurrentUserInfo);
@@ -354,7 +354,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             if (args.CurrentDossierNodeId != null)
             {
                 // The cast is safe because the null check above guarantees a value.
-                retVal.SuggestionsForNewCase = GetSuggestionsForNewCase((long)args.CurrentDossierNodeId);
+                retVal.SuggestionsForNewCase = CaseHandler.GetSuggestionsForNewCase((long)args.CurrentDossierNodeId);
             }
 
             if (CurrentUserInfo.SelectedMembershipId != null)
@@ -414,7 +414,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         public CaseInfoForMouseOver GetCaseInfoForMouseOver(long nodeid)
         {
             EsdhParty responsible = EsdhPartyHandler.GetResponsible(nodeid, CurrentUserInfo);
-            F2Case @case = CaseHandler.Read(nodeid);
+            F2Case @case = CaseHandler.Read(nodeid, false);
             // A case that cannot be read still reports its responsible party, but marks access as
             // false and omits the creator.
             if (@case == null) return new CaseInfoForMouseOver {Responsible = responsible, AccessToCase = false};
@@ -424,7 +424,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             EsdhParty creator = EsdhPartyHandler.Search(new EsdhPartySearchArguments
             {
                 ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
-                MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.No,
+                MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.PickOne,
                 PartyDocIds = new List<int> { @case.CreatedByUserId }
             }, 1, CurrentUserInfo)?.FirstOrDefault();
             return new CaseInfoForMouseOver { AccessToCase = true, Responsible = responsible, Creator = creator };
@@ -470,10 +470,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
         private void CheckPriviligeForCreate()
         {
-            if (!RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.CreateCase))
+            if (!RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.CaseCreator))
                 throw new AccessDeniedException(
                     _("The user {0} is not allowed to create cases.\nCreating a case requires the privilege '{1}'.",
-                        CurrentUserInfo.Username, PrivilegeTypeType.CreateCase));
+                        CurrentUserInfo.Username, PrivilegeTypeType.CaseCreator));
         }
         private List<string> ExtractCPRNumbers(CaseInvolvedPartiesDTO involvedParties)
         {
@@ -535,7 +535,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             {
                 // The third argument is true only for an empty list, so the call is told it is
                 // clearing the groups.
-                ret = NodeAccessHandler.SetNodeSecurityGroups(caseNodeId, groupsToSet, groupsToSet.Count == 0, setupCreate: false, readAccessPossible, CurrentUserInfo, allowUserNotInGroups);
+                ret = NodeAccessHandler.SetNodeSecurityGroups(caseNodeId, groupsToSet, groupsToSet.Count == 0, nodeIsDossier: false, readAccessPossible, CurrentUserInfo, allowUserNotInGroups);
                
                 // A change record is saved only when groups actually changed, but the access cache
                 // is cleared whenever a set was attempted.
@@ -568,8 +568,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             ValidateJournalPlanCode(args.JournalPlanCode);
             ValidateActionCodes(args.ActionCodes);
             ValidateActionCodeRequirements(args.ActionCodes, args.JournalPlanCode);
-            ValidateDisposalCode(args.DisposalCode);
-            ValidateProgressCode(args.ProgressCode);
+            ValidateDisposalCode(args.DisposalCode, null);
+            ValidateProgressCode(args.ProgressCode, null);
             ValidateExtensionData(args.ExtensionData);
             ValidateDocumentAccessType(args.DocumentAccessType);
             ValidateDeadline(args.Deadline);

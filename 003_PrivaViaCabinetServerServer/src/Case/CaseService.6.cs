@@ -53,7 +53,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
 			// Under "Active" semantics only closed cases count as inactive when checking for
 			// duplicate titles.
-			bool onlyConsiderClosedAsNotActiveCases = SharedSettingsService.F2CaseClosedSemantics == F2Case.CaseStatusSemantics.Active;
+			bool onlyConsiderClosedAsNotActiveCases = SharedSettingsService.F2CaseClosedSemantics == F2Case.CaseStatusSemantics.Full;
 
 			if (CaseHandler.CaseTitleExistsForUser(args.Title, onlyConsiderClosedAsNotActiveCases))
 			{
@@ -357,7 +357,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 					throw new ValidationException(_("All parties must have a valid name (must contain characters other than whitespace)."));
 				// A party is accepted when it is Supplementary, CaseWorker, User, or an internal
 				// organization; anything else is rejected.
-				if ((party.PartyCategory != PartyCategory.Supplementary && party.PartyCategory != PartyCategory.CaseWorker) && ((!party.IsOrganization || party.IsExternal) && party.PartyCategory != PartyCategory.User))
+				if ((party.PartyCategory != PartyCategory.User && party.PartyCategory != PartyCategory.Unit) && ((!party.IsOrganization || party.IsExternal) && party.PartyCategory != PartyCategory.User))
 					throw new ValidationException(_("Only F2 users are allowed as supplementary caseworkers. as supplementary caseworkers."));
 			}
 		}
@@ -534,10 +534,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // still found and can block closing.
             var dossierHandler = new F2DossierHandler() {DisableAccessChecksOnReads = true};
 
-            F2DossierSearchArguments args = F2DossierSearchArguments.ConstructEmpty(Product.F2.Common.StandardSearch.All);
+            F2DossierSearchArguments args = F2DossierSearchArguments.ConstructEmpty(Product.F2.Common.StandardSearch.NoStandardSearch);
             args.ParentId = f2case.NodeId;
-            args.Status = StatusTypesSearch.Open;
-            args.StatusTypeSearch = BaseDocumentTypesSearch.StatusType;
+            args.Status = StatusTypesSearch.InProgress;
+            args.StatusTypeSearch = BaseDocumentTypesSearch.Dossiers;
 
             // Only the first 200 open dossiers are examined; blocking dossiers beyond that number
             // are not found.
@@ -580,7 +580,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// No key means no task guide; callers must handle a null result.
 			if (taskGuideKey == null) return null;
 
-			TaskGuide taskGuide = TaskManagementService.InstantiateAndSaveTaskGuide(taskGuideKey, caseNodeId, false);
+			var taskGuide = TaskManagementService.InstantiateAndSaveTaskGuide(taskGuideKey, caseNodeId, false);
 
 			return taskGuide;
 		}
@@ -656,7 +656,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
 			// The editor and open-dossier checks apply only when case status means "Active"; under
 			// other semantics a case closes even while others are editing.
-			if (CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Active)
+			if (CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full)
 			{
 				// Active editors are checked before open dossiers, so when both problems exist the
 				// user sees the editor message first.

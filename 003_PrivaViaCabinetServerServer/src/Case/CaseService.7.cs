@@ -44,7 +44,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
             // The write-access check can be skipped only by passing IDontWantTheEditCheck. The
             // metadata edit check below always runs.
-            if (f2Case.UserHasWriteAccess == false && overwriteCanEditCheck != OverwriteCanEditCheck.IDontWantTheEditCheck) throw new AccessDeniedException(_("The user {0} does not have read access to case with nodeid: {1}.", CurrentUserInfo.Username, caseNodeId), _("You do not have write access to the case."));
+            if (f2Case.UserHasWriteAccess == false && overwriteCanEditCheck != OverwriteCanEditCheck.IDontWantTheEditCheck) throw new AccessDeniedException(_("The user {0} does not have read access to case with nodeid: {1}.", CurrentUserInfo.Username, caseNodeId), _("You do not have write access to the case."), false);
 
             var checkResults = f2Case.CanEditCaseMetadataWithResult();
             if (checkResults.Cannot)
@@ -160,31 +160,31 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             {
                 switch (caseTemplateItem.Type)
                 {
-                    case DataTemplateItem.ResponsibleSelector:
+                    case DataTemplateItem.Responsible:
                         // Only the first party becomes responsible. An empty or null party list
                         // leaves no responsible party.
                         args.Responsible = ((CaseTemplatePartiesItemDTO)caseTemplateItem).Parties.IsNullOrEmpty() ? null : ((CaseTemplatePartiesItemDTO)caseTemplateItem).Parties.First();
                         break;
-                    case DataTemplateItem.ActionCodeEnumSelector:
+                    case DataTemplateItem.ActionCodes:
                         args.ActionCodes = ((CaseTemplateEnumTypeItemDTO) caseTemplateItem).EnumTypeItems.Select(i => i.Id).ToList();
                         break;
-                    case DataTemplateItem.KeywordEnumSelector:
+                    case DataTemplateItem.Keywords:
                         args.Keywords = ((CaseTemplateEnumTypeItemDTO)caseTemplateItem).EnumTypeItems.Select(i => i.ToKeyword()).ToList();
                         break;
-                    case DataTemplateItem.JournalPlanCodeEnumSelector:
+                    case DataTemplateItem.JournalPlans:
                         // Takes the first enum item; First throws if the item has none.
                         args.JournalPlanCode = ((CaseTemplateEnumTypeItemDTO)caseTemplateItem).EnumTypeItems.Select(i => i.Id).First();
                         break;
-                    case DataTemplateItem.DisposalCodeSelector:
+                    case DataTemplateItem.DisposalCodes:
                         args.DisposalCode = ((CaseTemplateIntItemDTO)caseTemplateItem).Code;
                         break;
-                    case DataTemplateItem.ProgressCodeSelector:
+                    case DataTemplateItem.ProgressCodes:
                         args.ProgressCode = ((CaseTemplateProgressCodeItemDTO)caseTemplateItem).ProgressCode.Id;
                         break;
-                    case DataTemplateItem.SupplementaryPartiesSelector:
+                    case DataTemplateItem.SupplementaryParties:
                         args.SupplementaryParties = ((CaseTemplatePartiesItemDTO)caseTemplateItem).Parties;
                         break;
-                    case DataTemplateItem.RestrictedDocumentsAccessSelector:
+                    case DataTemplateItem.AccessRestrictions:
                         // Parties without a DocId cannot be restricted by document id and are
                         // skipped.
                         args.AccessRestrictionDocIds = ((CaseTemplatePartiesItemDTO)caseTemplateItem).Parties.Where(i => i.DocId.HasValue).Select(i => i.DocId.Value).ToList();
@@ -192,13 +192,13 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                     case DataTemplateItem.CaseParties:
                         args.CaseParties = ((CaseTemplatePartiesItemDTO)caseTemplateItem).Parties;
                         break;
-                    case DataTemplateItem.DateSelector:
+                    case DataTemplateItem.Deadline:
                         args.Deadline = ((CaseTemplateDateTimeItemDTO)caseTemplateItem).SelectedDateTime;
                         break;
-                    case DataTemplateItem.TaskGuideSelector:
+                    case DataTemplateItem.TaskGuide:
                         args.TaskGuideKey = ((CaseTemplateTaskGuideItemDTO)caseTemplateItem).SelectedTaskGuideKey;
                         break;
-                    case DataTemplateItem.TitleSelector:
+                    case DataTemplateItem.Title:
                         // With no dossier the template title is used verbatim; otherwise merge
                         // fields are filled from the dossier.
                         args.Title = dossier == null ? ((CaseTemplateTitleItemDTO)caseTemplateItem).Title : MergeTitleWithDossierMergeData(((CaseTemplateTitleItemDTO)caseTemplateItem).Title, dossier);

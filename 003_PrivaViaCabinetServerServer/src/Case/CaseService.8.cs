@@ -4,6 +4,16 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 	{
 		private sealed partial class bcq
 		{
+			public global::System.Collections.Generic.List<CaseDeletedEventLog> logs;
+			public global::PrivaVia.Cabinet.Server.Server.AttachedDossiers.AttachedDossierMergeDataExtractor attachedDossierExtractor;
+			public global::System.Collections.Generic.Dictionary<long, global::System.Collections.Generic.List<global::System.Collections.Hashtable>> attachedDocuments;
+			public global::System.Collections.Generic.Dictionary<long, global::System.Collections.Generic.List<global::System.Collections.Hashtable>> attachedDossiers;
+			public global::System.Collections.Hashtable mergeData;
+			public global::PrivaVia.Product.F2.Common.F2Case f2Case;
+			public global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDTO caseDeletedDTO;
+			public CaseDeletedOperation caseDeletedOperation;
+			public global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.F2Dossier> caseDossiers;
+			public global::System.Collections.Generic.List<global::System.Collections.Hashtable> dossierMergeData;
 			/// <summary>
 			/// Builds the merge data for the case-deletion report. Attached dossiers are grouped by
 			/// parent first, so the dossier loop below can look them up by its own node id.
@@ -93,6 +103,47 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		{
 			DoCheck,
 			IDontWantTheEditCheck
+		}
+
+		/// <summary>
+		/// Null when the case does not exist or the user cannot read it; checkNodeReadRight false
+		/// reads it past the node access checks.
+		/// </summary>
+		public global::PrivaVia.Product.F2.Common.F2Case Read(long caseNodeId, bool useLock = false, bool checkNodeReadRight = true)
+		{
+			return checkNodeReadRight ? CaseHandler.Read(caseNodeId, useLock) : CaseHandler.ReadWithoutNodeAccessChecks(caseNodeId, useLock);
+		}
+
+		public global::PrivaVia.Product.F2.Common.F2Case ProtectedRead(long caseNodeId, bool useLock = false, bool checkNodeReadRight = true)
+		{
+			global::PrivaVia.Product.F2.Common.F2Case f2Case = Read(caseNodeId, useLock, checkNodeReadRight);
+			if (f2Case == null)
+				ThrowAccessDeniedException(caseNodeId);
+			return f2Case;
+		}
+
+		/// <summary>
+		/// A missing case and one the user cannot read give the same error.
+		/// </summary>
+		private void ThrowAccessDeniedException(long caseNodeId)
+		{
+			throw new global::PrivaVia.ErrorHandling.AccessDeniedException(_("User with staff id: {0} doesn't have read access to case with nodeid: {1}", CurrentUserInfo.StaffId, caseNodeId),
+				_("Either the case does not exist or you do not have access to it"), false);
+		}
+
+		/// <summary>
+		/// Reads the case, or throws when it is missing, not readable, or (for Write) not writable;
+		/// ValidateType first checks that the node is a case at all.
+		/// </summary>
+		public global::PrivaVia.Product.F2.Common.F2Case VerifyAccessToCase(long CaseNodeId, AccessTypeEnum AccessType, bool UseLock = false, bool ValidateType = false)
+		{
+			if (ValidateType && global::PrivaVia.Cabinet.Server.Server.NodeHandler.ReadNodeType(CaseNodeId) != global::PrivaVia.Product.F2.Common.NodeTypes.EsdhCase)
+				throw new global::PrivaVia.ErrorHandling.ValidationException(_("The node with nodeid: {0} is not a case", CaseNodeId));
+			global::PrivaVia.Product.F2.Common.F2Case f2Case = ProtectedRead(CaseNodeId, UseLock);
+			if (AccessType == AccessTypeEnum.Write && !f2Case.UserHasWriteAccess)
+				throw new global::PrivaVia.ErrorHandling.AccessDeniedException(_("The user {0} does not have write access to case with nodeid: {1}.", CurrentUserInfo.Username, CaseNodeId),
+					_("You do not have write access to the case."), false);
+			return f2Case;
 		}
 	}
 }

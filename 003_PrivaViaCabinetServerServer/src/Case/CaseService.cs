@@ -49,7 +49,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         private Product.F2.Common.EsdhUserInfo CurrentUserInfo => CurrentUserInformation.CurrentUserInfo;
         #region Variables
 
-        private static readonly LocalizeFormatDelegate _ = LocaleUtil.LocalizeFormat;
+        private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
         private static readonly ILog logger =
             LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
@@ -248,12 +248,12 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             var attachmentDocumentNodes = new Dictionary<long, string>();
             var mergeableDocuments = new Dictionary<long, string>();
             var nodeId2DocumentId = new Dictionary<long, long>();
-            // ElectronicDocumentFileNoShow documents are never copied. Every other document is
+            // Secure e-mail wrapper documents are never copied. Every other document is
             // sorted by file extension, compared case-insensitively, into exactly one of the two
             // dictionaries.
             foreach (var subDossierNode in subNodes.Where(s => s.IsDocument &&
                                                                s.Document.F2DocumentType !=
-                                                               F2DocumentType.ElectronicDocumentFileNoShow))
+                                                               F2DocumentType.SecureEmailWrapper))
             {
                 // Records the source document id per node id so the new documents can later be
                 // matched to mail format options, which are keyed by document id and not by node
@@ -284,7 +284,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             foreach (var mergeableDocument in attachmentDocumentNodes)
                 mergeableDocumentTitles[mergeableDocument.Key] = TextMerge.Merge(mergeableDocument.Value, mergeData);
 
-            var newDocuments = new Dictionary<long, DocumentItem>();
+            var newDocuments = new Dictionary<long, DocHandler.DocumentWithContent>();
             var nodeId2NewDocumentId = new Dictionary<long, long>();
             // These PDF and image documents are created with the party merge prefix and signature
             // replacement, unless PostponeMergePartyKeyWord is set, in which case the prefix is
@@ -311,7 +311,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 Title = dossierTitle,
                 CaseNodeId = args.CaseNodeId,
                 // If a reciever is set, the DeliveryType of the new dossier must not be Internal (fixes MPARTYDOCMERGE-33)
-                DeliveryType = args.SetPartyAsReciever ? GetDeliveryTypeFromOriginalDossier(f2Dossier) : DeliveryTypes.NotApplicable
+                DeliveryType = args.SetPartyAsReciever ? GetDeliveryTypeFromOriginalDossier(f2Dossier) : DeliveryTypes.None
             });
 
             PrivaVia.Product.F2.Common.EsdhParty newParty = null;
@@ -360,7 +360,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 EsdhPartyHandler.SetReceivers(newDossierWithDocumentsAndParties, newReceivers, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess, CurrentUserInfo);
             }
 
-            DossierHandler.Update(newDossierWithDocumentsAndParties, newReceivers, null);
+            DossierHandler.Update(newDossierWithDocumentsAndParties, newReceivers, null, null);
 
             // Read again after Update so the caller gets the stored state rather than the instance
             // that was just modified.
@@ -414,8 +414,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         private DeliveryTypes GetDeliveryTypeFromOriginalDossier(F2Dossier originalDossier)
         {
             // MPARTYDOCMERGE-33. The new dossier cannot have DeliveryType Internal if a party is set as reciever
-            if (originalDossier.DeliveryType == DeliveryTypes.NotApplicable)
-                return DeliveryTypes.EmailDelivery;
+            if (originalDossier.DeliveryType == DeliveryTypes.None)
+                return DeliveryTypes.Email;
             else
                 return originalDossier.DeliveryType;
         }
@@ -427,8 +427,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         {
             // The privilege check and the closed-case check both run before any task guide change,
             // so a closed case is never altered here.
-            if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CaseEdit))
-                throw new MissingPrivilegeException(RolePrivilege.PrivilegeTypeType.CaseEdit);
+            if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.TaskGuideChanger))
+                throw new MissingPrivilegeException(RolePrivilege.PrivilegeTypeType.TaskGuideChanger);
 
             var dbCase = ProtectedRead(caseNodeId, true);
 
@@ -449,7 +449,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             }
             else if (taskGuideKey != null && TaskManagementService.HasTaskGuide(caseNodeId))
             {
-                TaskGuideSwitcher g = TaskGuideSwitcher.Create(taskGuideKey);
+                TaskGuideSwitcher g = TaskGuideSwitcher.Create(taskGuideKey, false);
                 g.Switch(caseNodeId);
             }
 
@@ -566,10 +566,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 };
 
             // Retrieve all dossier id's
-            var searchArgs = F2DossierSearchArguments.ConstructEmpty(StandardSearch.All);
+            var searchArgs = F2DossierSearchArguments.ConstructEmpty(StandardSearch.NoStandardSearch);
             searchArgs.ParentId = caseId;
-            searchArgs.Status = StatusTypesSearch.NotApplicable;
-            searchArgs.StatusTypeSearch = BaseDocumentTypesSearch.F2Document;
+            searchArgs.Status = StatusTypesSearch.DontCare;
+            searchArgs.StatusTypeSearch = BaseDocumentTypesSearch.Dossiers;
 
             // Access checks are disabled for this search so that dossiers the current user cannot
             // read are still reported. The search returns at most 1000 dossiers.
@@ -667,7 +667,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // security enforced. A null list adds no restriction, while an empty list is still
             // passed on.
             if (accessRestrictionDocIds != null)
-                AddAccessRestriction(newCaseNodeId, securityEnforced: disableNodeAccessChecks, accessRestrictionDocIds: accessRestrictionDocIds);
+                AddAccessRestriction(newCaseNodeId, null, false, accessRestrictionDocIds, allowUserNotInGroups: disableNodeAccessChecks);
 
             // Restore the original access check settings
             if (disableNodeAccessChecks)
@@ -720,10 +720,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
         /// </summary>
         private static HashSet<string> fileExtensionsForMergePartyDocuments = new HashSet<string>(new[]
         {
-            FileExtensions.PDF,
-            FileExtensions.PNG,
-            FileExtensions.JPG,
-            FileExtensions.JPEG
+            ".pdf",
+            ".png",
+            ".jpg",
+            ".jpeg"
         }, StringComparer.OrdinalIgnoreCase);
 
 

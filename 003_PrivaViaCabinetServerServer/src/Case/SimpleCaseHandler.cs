@@ -47,7 +47,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			string normalizedPartialNumber = "";
 			bool isCaseNumber;
 			// normalizedPartialNumber is filled through ref and used only when this returns true.
-			isCaseNumber = global::PrivaVia.Product.F2.Common.F2Case.IsValidPartialCaseNumber(searchtext, ref normalizedPartialNumber);
+			isCaseNumber = global::PrivaVia.Product.F2.Common.F2Case.IsValidPartialCaseNumber(searchtext, out normalizedPartialNumber);
 			if (isCaseNumber) {
 				string caseNumberPattern;
 				// This is a prefix match: a normalized number N matches every case number that

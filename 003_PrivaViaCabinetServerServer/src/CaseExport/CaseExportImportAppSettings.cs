@@ -9,7 +9,8 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
         /// both must see the same path. No default is given.
         /// </summary>
         public static readonly DBAppSetting<string> CaseExportTransportFolder = new DBAppSetting<string>(
-            name: "CaseExportTransportFolder",
+            appSettingKey: "CaseExportTransportFolder",
+            defaultValue: null,
             description: "Path to a folder on the integration-server where the case-export files (zip) are stored by the case export, and read by the case import.",
             DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport,
@@ -20,14 +21,14 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
         /// have their own separate caps.
         /// </summary>
         public static readonly DBAppSetting<int> MaximumNumberOfCasesInExport = new DBAppSetting<int>(
-            name: "MaximumNumberOfCasesInExport",
+            appSettingKey: "MaximumNumberOfCasesInExport",
             defaultValue: 100,
             description: "This setting sets a limit on how many cases the case export allows.",
             DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         public static readonly DBAppSetting<int> MaximumNumberOfDossiersInExport = new DBAppSetting<int>(
-            name: "MaximumNumberOfDossiersInExport",
+            appSettingKey: "MaximumNumberOfDossiersInExport",
             defaultValue: 5000,
             description: "This setting sets a limit on the total number of dossiers the case export allows.",
             DBAppSettingPrivileges.PrivaViaSetter,
@@ -38,14 +39,14 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
         /// dossiers.
         /// </summary>
         public static readonly DBAppSetting<int> MaximumNumberOfDocumentsInExport = new DBAppSetting<int>(
-            name: "MaximumNumberOfDocumentsInExport",
+            appSettingKey: "MaximumNumberOfDocumentsInExport",
             defaultValue: 10000,
             description: "This setting sets a limit on the total number of documents the case export allows.",
             DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         public static readonly DBAppSetting<int> MaximumExportSizeInMB = new DBAppSetting<int>(
-            name: "MaximumExportSizeInMB",
+            appSettingKey: "MaximumExportSizeInMB",
             defaultValue: 300,
             description: "This setting sets a limit on the total size of the export (in megabytes).",
             DBAppSettingPrivileges.PrivaViaSetter,
@@ -56,14 +57,14 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
         /// skipped, while the 300 MB total cap still applies to the rest.
         /// </summary>
         public static readonly DBAppSetting<int> MaximumDocumentSizeInMB = new DBAppSetting<int>(
-            name: "MaximumDocumentSizeInMB",
+            appSettingKey: "MaximumDocumentSizeInMB",
             defaultValue: 50,
             description: "This setting sets a limit (in megabytes) on documents included when exporting a case. Larger documents will be skipped when exporting.",
             DBAppSettingPrivileges.PrivaViaSetter,
             DBAppSettingGroupEnum.CaseExportImport);
 
         public static readonly DBAppSetting<bool> CaseExportRequiresReadAccessToAllDossiers = new DBAppSetting<bool>(
-            name: "CaseExportRequiresReadAccessToAllDossiers",
+            appSettingKey: "CaseExportRequiresReadAccessToAllDossiers",
             defaultValue: true,
             description: "Setting CaseExportRequiresReadAccessToAllDossiers to true means that a user will not be able to export a case if the case contains a dossier that the user doesn't have read-access to.",
             DBAppSettingPrivileges.PrivaViaSetter,
@@ -73,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
         /// When false, which is the default, importing a case that already exists is refused.
         /// </summary>
         public static readonly DBAppSetting<bool> AllowImportExistingCase = new DBAppSetting<bool>(
-            name: "AllowImportExistingCase",
+            appSettingKey: "AllowImportExistingCase",
             defaultValue: false,
             description:
                 "By default a case cannot be imported more than once. Setting AllowImportExistingCase to true means a case can be imported even though it already exists.",
@@ -85,7 +86,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
         /// user ids.
         /// </summary>
         public static readonly DBAppSetting<int[]> CaseImportExtraNotificationReceivers = new DBAppSetting<int[]>(
-            name: "CaseImportExtraNotificationReceivers",
+            appSettingKey: "CaseImportExtraNotificationReceivers",
             defaultValue: null,
             description:
             "List of users or units that should be notified when a case is imported, and when the case import is finished. Use the \"PartyNumber\" (DocSearchId) to specify the users or units. (The user importing the case(s) is always notified.)",

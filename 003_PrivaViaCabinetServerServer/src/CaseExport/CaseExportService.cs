@@ -101,7 +101,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
 
         private void CheckUserHasPrivilege()
         {
-            PrivilegeTypeType privilege = PrivilegeTypeType.ExportCases;
+            PrivilegeTypeType privilege = PrivilegeTypeType.CanExportCases;
             if (!privilegeHandler.HasUserPrivilege(privilege))
             {
                 string message = _("The user {0} is not allowed to export cases. Exporting cases requires the privilege '{1}'.", currentUser.Username, privilege);

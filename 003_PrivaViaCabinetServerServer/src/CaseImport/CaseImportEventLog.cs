@@ -29,7 +29,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseImport
             string importedCaseNumber, 
             string importedCaseTitle, 
             long caseNodeId)
-            : base(null, EventLogDTO.EventLogTypes.CaseImport, null)
+            : base(null, EventLogDTO.EventLogTypes.CaseImported, null)
         {
             OriginalCaseNumber = originalCaseNumber;
             ImportedCaseNumber = importedCaseNumber;

@@ -137,7 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseImport
 
         private void CheckUserHasPrivilege()
         {
-            PrivilegeTypeType privilege = PrivilegeTypeType.ImportCases;
+            PrivilegeTypeType privilege = PrivilegeTypeType.CanImportCases;
             if (!privilegeHandler.HasUserPrivilege(privilege))
             {
                 string message = _("The user {0} is not allowed to import cases. Importing cases requires the privilege '{1}'.", 

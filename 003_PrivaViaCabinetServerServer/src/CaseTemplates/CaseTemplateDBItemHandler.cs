@@ -23,7 +23,7 @@ public class CaseTemplateDBItemHandler
     public List<CaseTemplateDBItem> GetItems(ICollection<int> caseTemplateIds)
     {
         using var _ = APMGlobal.ExecuteInAPMSpan();
-        return Handler.ReadFromIds(caseTemplateIds, "CaseTemplateId");
+        return Handler.ReadFromIds(caseTemplateIds.Select(id => (long)id).ToList(), "CaseTemplateId");
     }
     
     public CaseTemplateDBItem GetItem(int caseTemplateItemId)

@@ -140,7 +140,7 @@ public class CaseTemplateHandler
         
         // The count is turned into "has access" by HasValue, so the result depends only on whether
         // a value comes back, not on its size.
-        var count = (int?) dbHandler.ExecuteScalar<int>(sqlCommand);
+        var count = (int?) dbHandler.ExecuteScalar(sqlCommand);
         return count.HasValue;
     }
 

@@ -30,7 +30,7 @@ public class CaseTemplateSelectedItemHandler
         // Returns an empty list for null or empty input and makes no database call.
         if (caseTemplateItemId == null || caseTemplateItemId.Count == 0) return new List<CaseTemplateSelectedItem>(0);
         
-        return Handler.ReadFromIds<int>(caseTemplateItemId, "CaseTemplateItemId");
+        return Handler.ReadFromIds(caseTemplateItemId.Select(id => (long)id).ToList(), "CaseTemplateItemId");
     }
 
     public List<CaseTemplateSelectedItem> GetSelectedItemsFromReference(string reference)

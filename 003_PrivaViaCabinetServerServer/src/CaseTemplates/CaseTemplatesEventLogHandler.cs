@@ -38,7 +38,7 @@ public class CaseTemplatesEventLogHandler : EventLogBaseHandler
     /// </summary>
     public CaseTemplatesEventLog? GetCreateLog(int caseTemplateId)
     {
-        var eventLog = Handler.Read("CaseTemplateId = @param1 AND EventType = @param2", caseTemplateId, EventLogDTO.EventLogTypes.CreatedCaseTemplate);
+        var eventLog = Handler.Read("CaseTemplateId = @param1 AND EventType = @param2", caseTemplateId, EventLogDTO.EventLogTypes.CaseTemplateCreated);
 
         if(eventLog.Count == 0)
             Logger.Debug($"Could not find the created event for case template with id {caseTemplateId}");
@@ -85,7 +85,7 @@ public class CaseTemplatesEventLogHandler : EventLogBaseHandler
     {
         // Only one row is read, newest first, so LastOrDefault returns that row, or null when the
         // log is empty.
-        var eventLogs = Handler.Read("", orderby: "EventTime DESC", top: 1);
+        var eventLogs = Handler.Read("", (object)null, 1, "EventTime DESC");
         return eventLogs.LastOrDefault();
     }
 }

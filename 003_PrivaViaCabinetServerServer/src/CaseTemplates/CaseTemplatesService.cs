@@ -19,6 +19,7 @@ using PrivaVia.Product.F2.Common.DataTemplates;
 using PrivaVia.Product.F2.Common.EnumType;
 using PrivaVia.Product.F2.Common.EventLog;
 using PrivaVia.Product.F2.Common.IdentityReferences;
+using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Product.F2.Common.ProgressCodes;
 using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Product.F2.Common.UserInteraction;
@@ -93,7 +94,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
             get
             {
                 if (!_currentUserIsSecurityGroupAdmin.HasValue)
-                    _currentUserIsSecurityGroupAdmin = RolePrivilegeHandler.HasPrivilege(CurrentUserInfo, PrivilegeTypeType.AccessAndRolesAdmin_SecurityGroup);
+                    _currentUserIsSecurityGroupAdmin = RolePrivilegeHandler.HasPrivilege(CurrentUserInfo, PrivilegeTypeType.SecurityGroupAdministrator);
 
                 return _currentUserIsSecurityGroupAdmin.Value;
             }
@@ -130,7 +131,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
 
             // Skipping the unit filter is honoured only for security group admins. For anyone else
             // the flag is silently reset rather than rejected.
-            if (args.SkipUnitCheck && !RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.AccessAndRolesAdmin_SecurityGroup))
+            if (args.SkipUnitCheck && !RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.SecurityGroupAdministrator))
                 args.SkipUnitCheck = false;
 
             return CreateCaseTemplatesDTO(GetCaseTemplatesFromDB(false, args.SkipUnitCheck), args.SkipUnitCheck);
@@ -140,7 +141,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
         {
             ValidateLicense();
 
-            if (args.SkipUnitCheck && !RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.AccessAndRolesAdmin_SecurityGroup))
+            if (args.SkipUnitCheck && !RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.SecurityGroupAdministrator))
                 args.SkipUnitCheck = false;
 
             return CreateCaseTemplatesTitlesDTO(GetCaseTemplatesTitlesFromDB(false, args.SkipUnitCheck), args.SkipUnitCheck);
@@ -207,7 +208,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
             {
                 ct = CaseTemplateHandler.Create(new CaseTemplate(caseTemplateArgs));
                 AddAndRemoveCaseTemplateUnits(ct.Id, caseTemplateArgs.AttachedUnits);
-                log = new CaseTemplatesEventLog(ct.Id, EventLogDTO.EventLogTypes.CaseTemplateAdded, null, ct.Title);
+                log = new CaseTemplatesEventLog(ct.Id, EventLogDTO.EventLogTypes.CaseTemplateCreated, null, ct.Title);
             }
             else
             {
@@ -231,7 +232,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
                 DeleteCaseTemplateItems((int)caseTemplateArgs.Id);
                 ct = CaseTemplateHandler.Update(new CaseTemplate(caseTemplateArgs));
                 AddAndRemoveCaseTemplateUnits(ct.Id, caseTemplateArgs.AttachedUnits);
-                log = new CaseTemplatesEventLog(ct.Id, EventLogDTO.EventLogTypes.CaseTemplateModified, existingCaseTemplate.Title, ct.Title);
+                log = new CaseTemplatesEventLog(ct.Id, EventLogDTO.EventLogTypes.CaseTemplateUpdated, existingCaseTemplate.Title, ct.Title);
 
             }
 
@@ -305,7 +306,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
                 }
             }
 
-            CaseTemplatesEventLogHandler.CreateLogEntry(new CaseTemplatesEventLog(createdCaseTemplate.Id, EventLogDTO.EventLogTypes.CaseTemplateAdded, null, createdCaseTemplate.Title));
+            CaseTemplatesEventLogHandler.CreateLogEntry(new CaseTemplatesEventLog(createdCaseTemplate.Id, EventLogDTO.EventLogTypes.CaseTemplateCreated, null, createdCaseTemplate.Title));
 
             GetCaseTemplatesDesignDTO result = CreateCaseTemplatesDesignDTO(GetCaseTemplatesFromDB(CurrentUserIsSecurityGroupAdmin, true));
             return result;
@@ -348,7 +349,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
 
             TemplateInteractionArgs replayArgs = uia?.CaseTemplateArgs;
 
-            if ((uia != null && uia.Skip) || replayArgs?.ReplayAction == CaseTemplateReplayAction.Skip)
+            if ((uia != null && uia.Skip) || replayArgs?.ReplayAction == CaseTemplateReplayAction.SkipTemplate)
                 return;
 
             using (MemoryStream fileContents = new MemoryStream(args.Content))
@@ -356,7 +357,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
                 var ctsd = new CaseTemplatesParser(
                     args.XsdPath).Deserialize<CaseTemplatesDefinition>(args.Title, fileContents);
 
-                if (replayArgs?.ReplayAction == CaseTemplateReplayAction.Rename)
+                if (replayArgs?.ReplayAction == CaseTemplateReplayAction.ChangeTitle)
                 {
                     Condition.Requires(uia.CaseTemplateArgs.Title).IsNotNullOrWhiteSpace();
 
@@ -408,7 +409,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
                         throw;
                     }
 
-                    CaseTemplatesEventLogHandler.CreateLogEntry(new CaseTemplatesEventLog(caseTemplate.Id, EventLogDTO.EventLogTypes.CaseTemplateAdded, null, caseTemplate.Title));
+                    CaseTemplatesEventLogHandler.CreateLogEntry(new CaseTemplatesEventLog(caseTemplate.Id, EventLogDTO.EventLogTypes.CaseTemplateCreated, null, caseTemplate.Title));
                 }
             }
         }
@@ -557,13 +558,13 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
         /// <summary>
         /// Builds every template's items with three queries in total (templates, items, selected
         /// items) rather than one query per template. skipAccessCheck takes precedence: Skip when
-        /// true, otherwise SkipUnitsCheckOnly or Normal depending on skipUnitAccessCheck.
+        /// true, otherwise SkipUnitCheck or FullAccessCheck depending on skipUnitAccessCheck.
         /// </summary>
         private Dictionary<CaseTemplate, List<CaseTemplateDBItem>> GetCaseTemplatesFromDB(bool skipAccessCheck, bool skipUnitAccessCheck)
         {
             using (APMGlobal.ExecuteInAPMSpan("GetCaseTemplatesFromDB", "CaseTemplatesService"))
             {
-                List<CaseTemplate> caseTemplates = CaseTemplateHandler.GetCaseTemplates(skipAccessCheck ? CaseTemplateHandler.AccessCheck.Skip : skipUnitAccessCheck ? CaseTemplateHandler.AccessCheck.SkipUnitsCheckOnly : CaseTemplateHandler.AccessCheck.Normal);
+                List<CaseTemplate> caseTemplates = CaseTemplateHandler.GetCaseTemplates(skipAccessCheck ? CaseTemplateHandler.AccessCheck.SkipAccessCheckEntirely : skipUnitAccessCheck ? CaseTemplateHandler.AccessCheck.SkipUnitCheck : CaseTemplateHandler.AccessCheck.FullAccessCheck);
                 List<CaseTemplateDBItem> items = CaseTemplateDBItemHandler.GetItems(caseTemplates.Select(ct => ct.Id).ToList());
 
                 ILookup<int, CaseTemplateDBItem> itemLookup = items.ToLookup(item => item.CaseTemplateId);
@@ -584,7 +585,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
 
         private List<CaseTemplate> GetCaseTemplatesTitlesFromDB(bool skipAccessCheck, bool skipUnitAccessCheck)
         {
-            return CaseTemplateHandler.GetValidCaseTemplateTitles(skipAccessCheck ? CaseTemplateHandler.AccessCheck.Skip : skipUnitAccessCheck ? CaseTemplateHandler.AccessCheck.SkipUnitsCheckOnly : CaseTemplateHandler.AccessCheck.Normal);
+            return CaseTemplateHandler.GetValidCaseTemplateTitles(skipAccessCheck ? CaseTemplateHandler.AccessCheck.SkipAccessCheckEntirely : skipUnitAccessCheck ? CaseTemplateHandler.AccessCheck.SkipUnitCheck : CaseTemplateHandler.AccessCheck.FullAccessCheck);
         }
 
         private List<CaseTemplateDBItem> GetAndPopulateCaseTemplateDBItems(int caseTemplateId)
@@ -763,48 +764,48 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
 
             switch (item.Type)
             {
-                case DataTemplateItem.Sender:
-                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.SenderTypes, cache);
+                case DataTemplateItem.CaseParties:
+                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.CaseParties, cache);
                     break;
 
-                case DataTemplateItem.SecondaryAgent:
-                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.SecondaryAgentTypes, cache);
+                case DataTemplateItem.SupplementaryParties:
+                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.SupplementaryParties, cache);
                     break;
 
-                case DataTemplateItem.Agent:
-                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.CaseManager, cache);
+                case DataTemplateItem.Responsible:
+                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.Responsible, cache);
                     break;
 
-                case DataTemplateItem.SupportingAgents:
-                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.SupportingAgent, cache);
+                case DataTemplateItem.AccessRestrictions:
+                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.AccessLimitation, cache);
                     break;
 
-                case DataTemplateItem.Unit:
-                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.ArchiveUnit, cache);
+                case DataTemplateItem.AttachedUnit:
+                    dto = CreateAutocompleterItem(item, IdentityReferenceItemType.Unit, cache);
                     break;
 
-                case DataTemplateItem.ActionCode:
+                case DataTemplateItem.ActionCodes:
                     dto = CreateAbbreviationItem(item, IdentityReferenceItemType.ActionCodes, cache);
                     break;
 
-                case DataTemplateItem.Keyword:
+                case DataTemplateItem.Keywords:
                     dto = CreateAbbreviationItem(item, IdentityReferenceItemType.Keywords, cache);
                     break;
 
-                case DataTemplateItem.JournalPlan:
+                case DataTemplateItem.JournalPlans:
                     dto = CreateAbbreviationItem(item, IdentityReferenceItemType.JournalPlans, cache);
                     break;
 
-                case DataTemplateItem.DisposalCode:
+                case DataTemplateItem.DisposalCodes:
                     dto = CreateDisposalCodeItem(item, IdentityReferenceItemType.DisposalCodes, cache);
                     break;
 
-                case DataTemplateItem.ProgressCode:
+                case DataTemplateItem.ProgressCodes:
                     dto = CreateProgressCode(item, IdentityReferenceItemType.ProgressCode, cache);
                     break;
 
-                case DataTemplateItem.SuggestedDate:
-                    dto = CreateDateTimeItem(item, IdentityReferenceItemType.SuggestedDate, DataTemplateItem.SuggestedDate);
+                case DataTemplateItem.Deadline:
+                    dto = CreateDateTimeItem(item, IdentityReferenceItemType.Deadline, DataTemplateItem.Deadline);
                     break;
 
                 case DataTemplateItem.TaskGuide:
@@ -870,16 +871,16 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
         }
 
         /// <summary>
-        /// Sender and SecondaryAgent resolve to the current user and the current user's unit. A
-        /// Dossier reference is a placeholder party. Other kinds are cached per reference.
+        /// Me and MyUnit resolve to the current user and the current user's unit. A
+        /// DossierSender reference is a placeholder party. Other kinds are cached per reference.
         /// </summary>
         public EsdhParty FetchPartyFromReference(IdentityReference reference, DataTemplateItem itemType, CreateCaseTemplatesCache cache)
         {
             IdentityReferenceItemType refType = IdentityReferencesHelper.GetEnumFromType(reference);
-            if (refType == IdentityReferenceItemType.Sender || refType == IdentityReferenceItemType.SecondaryAgent)
+            if (refType == IdentityReferenceItemType.Me || refType == IdentityReferenceItemType.MyUnit)
                 return FetchPartySynonym(reference, itemType, cache);
 
-            if (refType == IdentityReferenceItemType.Dossier)
+            if (refType == IdentityReferenceItemType.DossierSender)
             {
                 return new EsdhParty() { IsDossierSender = true };
             }
@@ -922,12 +923,12 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
 
         private EsdhParty FetchPartySynonym(IdentityReference reference, DataTemplateItem itemType, CreateCaseTemplatesCache cache)
         {
-            // An organisation id is required even for Sender; both branches rely on it.
+            // An organisation id is required even for Me; both branches rely on it.
             if (!CurrentUserInfo.OrganizationId.HasValue)
                 throw new MissingResourceException("The current user with username '" + CurrentUserInfo.LogOnUsername + "' does not have a valid organization id.");
 
             IdentityReferenceItemType refType = IdentityReferencesHelper.GetEnumFromType(reference);
-            if (refType == IdentityReferenceItemType.Sender)
+            if (refType == IdentityReferenceItemType.Me)
             {
                 EsdhParty result = cache.Me.Value;
                 if (result == null)
@@ -935,7 +936,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
 
                 return result;
             }
-            if (refType == IdentityReferenceItemType.SecondaryAgent)
+            if (refType == IdentityReferenceItemType.MyUnit)
             {
                 EsdhParty result = cache.MyUnit.Value;
                 if (result == null)
@@ -951,7 +952,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
         {
             // Keywords are not subject to the journal plan settings; action codes and journal
             // plans are.
-            if (item.Type != DataTemplateItem.Keyword)
+            if (item.Type != DataTemplateItem.Keywords)
                 ValidateUseJournalPlan(item);
 
             List<EnumTypeItemInfo> enumTypeItems = FetchEnumTypeItems(item.SelectedItems, validType, item.Type, cache);
@@ -1015,11 +1016,11 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
         {
             // Journal plan, action code and disposal code items make the whole template fail while
             // the matching setting hides them.
-            if ((UseJournalPlanEnum)CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.False && (itemDef.Type == DataTemplateItem.JournalPlan || itemDef.Type == DataTemplateItem.ActionCode || itemDef.Type == DataTemplateItem.DisposalCode))
+            if ((UseJournalPlanEnum)CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.False && (itemDef.Type == DataTemplateItem.JournalPlans || itemDef.Type == DataTemplateItem.ActionCodes || itemDef.Type == DataTemplateItem.DisposalCodes))
                 throw new ValidationException($"UseJournalPlan is set to false, case templates of type '{itemDef.Type}' can not be shown when this is the case.");
-            if (itemDef.Type == DataTemplateItem.ActionCode && (bool)CaseAppSettings.HideActionCode)
+            if (itemDef.Type == DataTemplateItem.ActionCodes && (bool)CaseAppSettings.HideActionCode)
                 throw new ValidationException($"HideActionCode is set to true, case templates of type '{itemDef.Type}' can not be shown when this is the case.");
-            if (itemDef.Type == DataTemplateItem.DisposalCode && (bool)CaseAppSettings.HideDisposalCode)
+            if (itemDef.Type == DataTemplateItem.DisposalCodes && (bool)CaseAppSettings.HideDisposalCode)
                 throw new ValidationException($"HideDisposalCode is set to true, case templates of type '{itemDef.Type}' can not be shown when this is the case.");
         }
 
@@ -1132,8 +1133,8 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
             if (taskGuide == null || string.IsNullOrWhiteSpace(taskGuide.AttachedKeyword))
                 return;
 
-            // Attached items are resolved only for guides whose KeywordMatch is None or Attached.
-            if (taskGuide.KeywordMatch != KeywordMatchEnum.None && taskGuide.KeywordMatch != KeywordMatchEnum.Attached)
+            // Attached items are resolved only for guides that carry their keyword to the case.
+            if (taskGuide.KeywordMatch != KeywordMatchEnum.FromGuideToKeyword && taskGuide.KeywordMatch != KeywordMatchEnum.BothWays)
                 return;
 
             if ((UseJournalPlanEnum)CaseAppSettings.UseJournalPlan != UseJournalPlanEnum.False)
@@ -1161,10 +1162,10 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
                 return null;
             }
 
-            EnumSearchArguments arg = new EnumSearchArguments() { TypeId = typeId, Active = EnumSearchArguments.ActiveType.Active, Applicable = EnumSearchArguments.ApplicableType.Applicable };
+            EnumSearchArguments arg = new EnumSearchArguments() { TypeId = typeId, Active = EnumSearchArguments.ActiveType.ActiveOnly, Applicable = EnumSearchArguments.ApplicableType.ApplicableOnly };
             arg.Abbreviation = searchString;
 
-            EnumTypeItemInfo result = EnumTypeItemInfoHandler.SearchWithInfo(arg, ESDHCaptionQueryHandler.EnumFollowupOperations.ResolveLagacyAlias).FirstOrDefault();
+            EnumTypeItemInfo result = EnumTypeItemInfoHandler.SearchWithInfo(arg, -1).FirstOrDefault();
             if (result == null)
                 Logger.Warn($"The task guide with key '{taskGuideKey}' has an attached item of type '{type}' with search string '{searchString}' that could not be found.");
 
@@ -1291,7 +1292,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
         private List<IdentityReferenceDTO> GetAttachedUnitIdRefs(int caseTemplateId)
         {
             List<string> unitReferences = CaseTemplateUnitHandler.GetReferencesFromCaseTemplate(caseTemplateId);
-            return GetIdentityReferenceDTOs(unitReferences, DataTemplateItem.Unit).ToList();
+            return GetIdentityReferenceDTOs(unitReferences, DataTemplateItem.AttachedUnit).ToList();
         }
 
         private List<EsdhParty> GetUnitsFromIdentityReferences(List<string> unitReferences, CreateCaseTemplatesCache cache)
@@ -1303,10 +1304,10 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
 
             foreach (string reference in unitReferences)
             {
-                IdentityReferenceUnit unitReference = IdentityReferencesInstanceHandlers.GetReference(IdentityReferenceItemType.ArchiveUnit, reference) as IdentityReferenceUnit;
+                IdentityReferenceUnit unitReference = IdentityReferencesInstanceHandlers.GetReference(IdentityReferenceItemType.Unit, reference) as IdentityReferenceUnit;
                 if (unitReference != null)
                 {
-                    EsdhParty client = FetchPartyFromReference(unitReference, DataTemplateItem.Unit, cache);
+                    EsdhParty client = FetchPartyFromReference(unitReference, DataTemplateItem.AttachedUnit, cache);
                     units.Add(client);
                 }
             }
@@ -1510,13 +1511,13 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
         private void ValidateLicense()
         {
             if (!LicenseService.LicenseInformation.CaseTemplatesLicensed)
-                throw new AccessDeniedException(_("No F2 license for case templates"), verifyFeatureValidation: false, verifyAuthentication: true);
+                throw new AccessDeniedException(_("No F2 license for case templates"), false, true);
         }
 
         private void ValidateDialogLicense()
         {
             if (!LicenseService.LicenseInformation.CaseTemplatesDialogLicensed)
-                throw new AccessDeniedException(_("No F2 license for case templates dialog"), verifyFeatureValidation: false, verifyAuthentication: true);
+                throw new AccessDeniedException(_("No F2 license for case templates dialog"), false, true);
         }
         
         /// <summary>
@@ -1528,8 +1529,8 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
             ValidateLicense();
             ValidateDialogLicense();
 
-            if (!RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.CaseTemplates))
-                throw new AccessDeniedException(_("User does not have a role with access to the case templates editor"), verifyFeatureValidation: false, verifyAuthentication: true);
+            if (!RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.CaseTemplatesEditor))
+                throw new AccessDeniedException(_("User does not have a role with access to the case templates editor"), false, true);
         }
 
         #endregion

@@ -49,7 +49,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
                 : DelayedActionsAppSettings.HolidayBaseCulture.Value;
             if (baseCulture == null)
             {
-                var generalCulture = F2GeneralAppSettings.Culture;
+                var generalCulture = F2GeneralServerAppSettings.Culture;
                 baseCulture = generalCulture != null ? generalCulture.Value : System.Globalization.CultureInfo.CurrentCulture.Name;
             }
 

@@ -15,7 +15,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
             "WorkDayStartTime",
             new TimeSpan(9, 0, 0),
             "Set for use with the Delayed actions. If delayed actions are enabled (license) and an action is done outside work time (i.e. between 'WorkDayEndTime' and 'WorkDayStartTime', this action is delayed until beginning of work time (i.e. next work day at 'WorkDayStartTime'",
-            appSettingGroup: DBAppSettingGroupEnum.DelayedActions
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.DelayedActions
         );
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
             "WorkDayEndTime",
             new TimeSpan(17, 0, 0),
             "Set for use with the Delayed actions. If delayed actions are enabled (license) and an action is done outside work time (i.e. between 'WorkDayEndTime' and 'WorkDayStartTime', this action is delayed until beginning of work time (i.e. next work day at 'WorkDayStartTime'",
-            appSettingGroup: DBAppSettingGroupEnum.DelayedActions
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.DelayedActions
         );
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
             "HolidayBaseCulture",
             null,
             "Base culture to use for determining work days e.g. 'da-DK' - extra holidays can be set with setting 'ExtraHolidays' and holidays can be excluded with the setting 'ExcludedHolidays'",
-            appSettingGroup: DBAppSettingGroupEnum.DelayedActions
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.DelayedActions
         );
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
             "ExcludedHolidays",
             null,
             "List of dates that are part of the base holidays (set in setting 'HolidayBaseCulture') but should be excluded as holidays for this installation (e.g. '<1;1>,<2;5>,<2;29>' for january 1st and February 5th and 29th)",
-            appSettingGroup: DBAppSettingGroupEnum.DelayedActions
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.DelayedActions
         );
 
         public static readonly DBAppSetting<List<Tuple<int, int>>> ExtraHolidays = new DBAppSetting<List<Tuple<int, int>>>
@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
             "ExtraHolidays",
             null,
             "List of dates that are not part of the base holidays (set in setting 'HolidayBaseCulture') but should be included as holidays for this installation (e.g. '<1;1>,<2;5>,<2;29>' for january 1st and February 5th and 29th)",
-            appSettingGroup: DBAppSettingGroupEnum.DelayedActions
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.DelayedActions
         );
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
             "WeekDaysOff",
             FlagsDayOfWeek.Saturday | FlagsDayOfWeek.Sunday,
             "This setting indicates which weekdays are considered 'non working days' when determining whether to delay actions (such as delayed inbox notifications).",
-            appSettingGroup: DBAppSettingGroupEnum.DelayedActions
+            DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.DelayedActions
         );
 
     }

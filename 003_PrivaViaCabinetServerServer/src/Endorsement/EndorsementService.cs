@@ -256,7 +256,7 @@ namespace PrivaVia.Cabinet.Server.Server.Endorsement
                 throw new AccessDeniedException(_("The endorsement could not be updated, because you do not have read access to the corresponding dossier or case."));
 
             // Sjekker om man har tilgang til å redigere en endorsement. Has to be THE USER on this dossier.
-            if (endorsement.ParentNodeType == NodeTypes.F2Dossier)
+            if (endorsement.ParentNodeType == NodeTypes.EsdhDossier)
                 this.AssertCanEditEndorsement(endorsement.NodeId);
 
             if (args.EndorsementTypes == null || args.EndorsementTypes.Count < 1)
@@ -370,18 +370,18 @@ namespace PrivaVia.Cabinet.Server.Server.Endorsement
             // Only cases and dossiers are checked; every other node type passes.
             switch (NodeHandler.ReadNodeType(nodeId))
             {
-                case NodeTypes.F2Case:
+                case NodeTypes.EsdhCase:
                     {
                         // Henter saken
                         var cas = this.GetCaseOrThrow(nodeId);
 
                         // Om saken er lukket skal man ikke kunne kommentere
-                        if (CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Status && cas.Status == F2Case.CaseStatus.Closed)
+                        if (CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full && cas.Status == F2Case.CaseStatus.Closed)
                             throw new ValidationException(_("An endorsement cannot be created on the case {0} because it is closed.", cas.F2CaseNumber));
 
                         break;
                     }
-                case NodeTypes.F2Dossier:
+                case NodeTypes.EsdhDossier:
                     {
                         // Henter mappa
                         var dossier = this.GetDossierOrThrow(nodeId);
@@ -391,8 +391,8 @@ namespace PrivaVia.Cabinet.Server.Server.Endorsement
                         {
                             // The parent case is read without node access checks, because the user
                             // may see the dossier but not its case.
-                            var cas = this.F2CaseHandler.ReadWithoutNodeAccessChecks(dossier.parentId);
-                            if (CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Status && cas.Status == F2Case.CaseStatus.Closed)
+                            var cas = this.F2CaseHandler.ReadWithoutNodeAccessChecks(dossier.parentId, false);
+                            if (CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full && cas.Status == F2Case.CaseStatus.Closed)
                                 throw new ValidationException(_(
                                     "An endorsement cannot be created on the dossier '{0}', because it belongs to the case {1} which is closed.", 
                                     dossier.Title, cas.F2CaseNumber));
@@ -406,7 +406,7 @@ namespace PrivaVia.Cabinet.Server.Server.Endorsement
 
         private F2Case GetCaseOrThrow(long caseNodeId)
         {
-            var cas = this.F2CaseHandler.Read(caseNodeId);
+            var cas = this.F2CaseHandler.Read(caseNodeId, false);
 
             if (cas == null)
                 throw new Exception($"Unable to read case with nodeId {caseNodeId}");

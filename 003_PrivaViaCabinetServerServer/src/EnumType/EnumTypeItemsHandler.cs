@@ -434,7 +434,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 					}
 					item.ParentId = refItem.ParentId;
 					break;
-				case PositionType.Child:
+				case PositionType.LastChildOf:
 					// Appended after the last child of the new parent; 0 when it has none.
 					item.Priority = GetNextPriority(item.TypeId, refId); ;  
 					item.ParentId = refId;

@@ -108,7 +108,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 		{
 			RolePrivilegeHandler privilegeHandler = new RolePrivilegeHandler();
 
-			if (!privilegeHandler.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.AdminKeywords))
+			if (!privilegeHandler.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.KeyWordAdministrator))
 			{
 				throw new Exception("Only administrators can change keywords");
 			}

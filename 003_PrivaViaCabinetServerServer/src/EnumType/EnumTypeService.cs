@@ -40,8 +40,8 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
         public void CreateEnumType(CreateEnumTypeArgs args)
         {
             Condition.Requires(args, "args").IsNotNull();
-            if (!currentUserInformation.CurrentUserInfo.HasUserPrivilege(Product.F2.Common.RolePrivilege.PrivilegeTypeType.ChangeValuelist))
-                throw new MissingPrivilegeException(_("Only valuelist administrators can create enum types"), Product.F2.Common.RolePrivilege.PrivilegeTypeType.ChangeValuelist);
+            if (!currentUserInformation.CurrentUserInfo.HasUserPrivilege(Product.F2.Common.RolePrivilege.PrivilegeTypeType.ValueListAdministrator))
+                throw new MissingPrivilegeException(_("Only valuelist administrators can create enum types"), Product.F2.Common.RolePrivilege.PrivilegeTypeType.ValueListAdministrator);
             EnumTypesHandler.Create(args.Name, args.Id, "");
         }
 

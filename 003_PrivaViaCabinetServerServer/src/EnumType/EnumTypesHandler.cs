@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 
         public List<EnumType> GetAllEnumTypes()
         {
-            return LocalizeTypes(handler.Read());
+            return LocalizeTypes(handler.Read(""));
         }
 
         private static EnumType LocalizeType(EnumType type)

@@ -20,7 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
         //MEMBERS
         public IList<ExtensionDataRow> GetRowsInternal(long extensionId, string name, bool useLock)
         {
-            return Handler.Read("Record_Id = @extensionId AND Name = @name", new { extensionId, name }, orderBy: "Position", useLock: useLock);
+            return Handler.Read("Record_Id = @extensionId AND Name = @name", new { extensionId, name }, -1, orderBy: "Position", useLock: useLock);
         }
 
         public IList<ExtensionDataRow> GetRows(long extensionId, string name, bool useLock = false)
@@ -33,7 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
             return GetRowsInternal(extensionId, name, true);
             // Returns 0 if selected 0 rows.
             int CountRows(bool useNoLock)
-                => Handler.ReadCount("Record_Id = @extensionId AND Name = @name", new { extensionId, name }, useNoLock);
+                => Handler.ExistsWhere("Record_Id = @extensionId AND Name = @name", new Dictionary<string, object> { ["@extensionId"] = extensionId, ["@name"] = name });
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
         /// </summary>
         public IList<ExtensionDataRow> GetRowsByRecordId(long extensionId, bool useLock = false)
         {
-            return Handler.Read("Record_Id = @extensionId", new { extensionId }, orderBy: "Position", useLock: useLock);
+            return Handler.Read("Record_Id = @extensionId", new { extensionId }, -1, orderBy: "Position", useLock: useLock);
         }
 
         public ExtensionDataRow GetRow(Guid id, bool useLock)

@@ -41,7 +41,7 @@ WHERE ID = @param1";
 
         public IList<ExtensionDataRowWithXml> GetRows(long extensionId, string name, bool useLock = false)
         {
-            return Handler.Read("Record_Id = @extensionId AND Name = @name", new { extensionId, name }, orderBy: "Position", useLock: useLock);
+            return Handler.Read("Record_Id = @extensionId AND Name = @name", new { extensionId, name }, -1, orderBy: "Position", useLock: useLock);
         }
 
         public ExtensionDataRowWithXml GetRow(Guid id, bool useLock)

@@ -312,7 +312,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 
                 // A replacement can register lists that have no rows yet; the record is re-read
                 // after the update so the follow-up list actions see the stored state.
-                var newActions = record.AddActionsForUnregisteredLists();
+                var newActions = record.AddActionsForUnregisteredLists(null);
                 if (newActions != null)
                 {
                     var existing = Get(extensionId, true, false, false);

@@ -153,7 +153,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
         {
             // Reads with a lock so the row stays held until the update below; access is checked
             // only when checkAccess is true.
-            var entry = Get(id, true, checkAccess ? AccessHandler.AccessCheckType.Write : AccessHandler.AccessCheckType.None);
+            var entry = Get(id, true, checkAccess ? AccessHandler.AccessCheckType.Write : AccessHandler.AccessCheckType.NoCheck);
             entry.UpdateData(content);
             Handler.Update(entry);
         }

@@ -96,9 +96,9 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
 
         private static void CheckFieldTypeSize(ExtensionSearchFieldReference.FieldTypeEnum fieldType, ColumnMappingElement mapping)
         {
-            // Text has 10 numbered columns and the other types 5, so FieldNumber 11 is rejected
+            // String (text) has 10 numbered columns and the other types 5, so FieldNumber 11 is rejected
             // for text and 6 for int.
-            int maxSize = fieldType == ExtensionSearchFieldReference.FieldTypeEnum.Text ? 10 : 5;
+            int maxSize = fieldType == ExtensionSearchFieldReference.FieldTypeEnum.String ? 10 : 5;
             int fieldNo = mapping.FieldNumber;
             if (fieldNo < 1 || fieldNo > maxSize) throw new System.InvalidOperationException(
                 $"Invalid field number {fieldNo} for extension search mapping of process '{mapping.ProcessName}' and column '{mapping.ColumnName}'. Field number must be in the range [1..{maxSize}].");

@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.ProgressCodes
         private static readonly ILog logger = LogManager.GetLogger(typeof(ProgressCodeHandler));
 
         public ProgressCodeHandler()
-            : this(IoCContainer.Resolve<ICurrentUserService>().Context.CurrentUserInfo)
+            : this(PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo)
         {
         }
 

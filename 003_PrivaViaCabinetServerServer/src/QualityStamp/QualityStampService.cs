@@ -112,7 +112,7 @@ namespace PrivaVia.Cabinet.Server.Server.QualityStamp
         {
             // Missing cases raise a plain exception rather than a validation error, since the case
             // id should have been valid after the access check.
-            var caseObj = new CaseHandler().Read(caseNodeId);
+            var caseObj = new CaseHandler().Read(caseNodeId, false);
             if (caseObj == null)
                 throw new Exception($"Unable to read case with nodeId {caseNodeId}");
             return caseObj;
@@ -123,7 +123,7 @@ namespace PrivaVia.Cabinet.Server.Server.QualityStamp
             var caseObj = GetCaseOrThrow(caseNodeId);
             // Closed cases are only blocked when the system uses the Nebula status semantics;
             // under other semantics a closed case can still be stamped.
-            if (CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Nebula && caseObj.Status == F2Case.CaseStatus.Closed)
+            if (CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full && caseObj.Status == F2Case.CaseStatus.Closed)
                 throw new ValidationException(_("A qualitystamp cannot be created on the case {0} because it is closed.", caseObj.F2CaseNumber));
 
             // Throws if the case node is locked, which also blocks deletion even though the

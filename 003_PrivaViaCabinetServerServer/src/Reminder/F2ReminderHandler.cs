@@ -114,7 +114,7 @@ namespace PrivaVia.Cabinet.Server.Server.Reminder
         {
             F2Reminder reminderToUpdate = new();
             reminderToUpdate.Id = reminderId;
-            reminderToUpdate = handler.Read(reminderToUpdate, isReadOnly: true, protect: true);
+            reminderToUpdate = handler.Read(reminderToUpdate, useLock: false);
             if (reminderToUpdate == null)
                 throw new MissingResourceException(_("Attempt to update a non existing reminder"));
 
@@ -140,7 +140,7 @@ namespace PrivaVia.Cabinet.Server.Server.Reminder
         {
             F2Reminder reminderToDelete = new F2Reminder();
             reminderToDelete.Id = F2ReminderId;
-            reminderToDelete = handler.Read(reminderToDelete, isReadOnly: true, protect: true);
+            reminderToDelete = handler.Read(reminderToDelete, useLock: false);
             if (reminderToDelete == null)
                 throw new MissingResourceException(_("Attempt to delete a non existing reminder"));
 
@@ -154,11 +154,11 @@ namespace PrivaVia.Cabinet.Server.Server.Reminder
         {
             F2Reminder reminder = new();
             reminder.Id = reminderId;
-            reminder = handler.Read(reminder, isReadOnly: false, protect: true);
+            reminder = handler.Read(reminder, useLock: true);
             if (reminder == null)
                 throw new MissingResourceException(_("Attempt to read a non existing reminder"));
 
-            F2DossierHandler.ProtectedRead(reminder.DossierId, throwErrorsForMissing: true);
+            F2DossierHandler.ProtectedRead(reminder.DossierId);
 
             return reminder;
         }
@@ -175,7 +175,7 @@ namespace PrivaVia.Cabinet.Server.Server.Reminder
             dict["@overdueTime"] = overdueTime;
 
             List<F2Reminder> reminders = handler.Read(
-                "dismissed is null AND dateadd(minute, isnull(SnoozeTime, 0), RemindDate ) <= @overdueTime AND SentToSignalR = 0", dict, orderby: "RemindDate");
+                "dismissed is null AND dateadd(minute, isnull(SnoozeTime, 0), RemindDate ) <= @overdueTime AND SentToSignalR = 0", dict, -1, "RemindDate");
 
             return reminders;
         }
@@ -191,7 +191,7 @@ namespace PrivaVia.Cabinet.Server.Server.Reminder
             dict["@userId"] = CurrentUserInformation.CurrentUserId;
 
             var reminders = handler.Read(
-                "userId=@userId and dismissed is null and dossierId=@dossierId", dict, orderby: "RemindDate");
+                "userId=@userId and dismissed is null and dossierId=@dossierId", dict, -1, "RemindDate");
             return reminders;
         }
 
@@ -219,7 +219,7 @@ namespace PrivaVia.Cabinet.Server.Server.Reminder
             {
                 F2Reminder reminderToDelete = new F2Reminder();
                 reminderToDelete.Id = remId;
-                reminderToDelete = handler.Read(reminderToDelete, isReadOnly: true, protect: true);
+                reminderToDelete = handler.Read(reminderToDelete, useLock: false);
                 if (reminderToDelete == null)
                     throw new MissingResourceException(_("Attempt to delete a non existing reminder"));
 

@@ -87,7 +87,7 @@ public class TimeRegistrationHandler : NotificationReceiver
         var results = Handler.Read(
             whereClause: "CaseNodeId = @CaseNodeId AND WorkerUserId=@WorkerUserId", 
             parameters: new { caseNodeId, workerUserId}, 
-            topXRecords: 1,
+            maxResults: 1,
             orderBy: "EndTime DESC");
 
         if (results.Count == 0) return null;

@@ -39,8 +39,8 @@ class TimeRegistrationLogReader
         var handler = new DBHandler();
         SqlCommand command = handler.BuildCommand(commandText);
         command.Parameters.AddWithValue("@timeRegistrationId", timeregistrationId);
-        command.Parameters.AddWithValue("@created", ArchiveLogEntry.ArchiveLogOperationTypes.Create);
-        command.Parameters.AddWithValue("@edited", ArchiveLogEntry.ArchiveLogOperationTypes.Modify);
+        command.Parameters.AddWithValue("@created", ArchiveLogEntry.ArchiveLogOperationTypes.TimeRegistrationCreated);
+        command.Parameters.AddWithValue("@edited", ArchiveLogEntry.ArchiveLogOperationTypes.TimeRegistrationEdited);
 
         var returnList = new List<ArchiveLogEntry>();
 
@@ -65,7 +65,7 @@ class TimeRegistrationLogReader
                         row.GetString("Objecttype"),
                         row.GetString("Attributename"),
                         row.GetString("From"),
-                        row.GetString("To"));
+                        row.GetString("To"), null, null, null);
             returnList.Add(entry);
         }
 

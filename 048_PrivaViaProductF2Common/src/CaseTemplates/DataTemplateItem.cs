@@ -18,5 +18,6 @@ namespace PrivaVia.Product.F2.Common.CaseTemplates
         TaskGuide,
         Title,
         AttachedUnit,
+        CreateAndAddNote,
     }
 }

@@ -31,5 +31,11 @@ namespace PrivaVia.Product.F2.Common.Reminder
 		public string SoundFile { get; set; }
 
 		public bool SentToSignalR { get; set; }
+
+		/// <summary>
+		/// True while the reminder's dossier lies in the bin.
+		/// </summary>
+		[Mapping(Field.Derived, Sql = "cast(case when (select BinnedDate from Node where Node.Id = F2Reminder.DossierId) is null then 0 else 1 end as bit)")]
+		public bool DossierBinned { get; set; }
 	}
 }

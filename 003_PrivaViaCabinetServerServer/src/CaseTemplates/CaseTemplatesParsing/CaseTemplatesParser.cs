@@ -244,14 +244,14 @@ public class CaseTemplatesParser : FileWatchParser<string, CaseTemplatesCollecti
     {
         switch(item.Key)
         {
-            case DataTemplateItem.JournalPlan:
+            case DataTemplateItem.JournalPlans:
                 if (CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.False) Logger.Warn($"UseJournalPlan is set to false, case templates of type '{item.Key}' can not be shown when this is the case.");
                 break;
-            case DataTemplateItem.ActionCode:
+            case DataTemplateItem.ActionCodes:
                 if (CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.False) Logger.Warn($"UseJournalPlan is set to false, case templates of type '{item.Key}' can not be shown when this is the case.");
                 if (CaseAppSettings.HideActionCode) Logger.Warn($"HideActionCode is set to true, case templates of type '{item.Key}' can not be shown when this is the case.");
                 break;
-            case DataTemplateItem.DisposalCode:
+            case DataTemplateItem.DisposalCodes:
                 if (CaseAppSettings.UseJournalPlan == UseJournalPlanEnum.False) Logger.Warn($"UseJournalPlan is set to false, case templates of type '{item.Key}' can not be shown when this is the case.");
                 if (CaseAppSettings.HideDisposalCode) Logger.Warn($"HideDisposalCode is set to true, case templates of type '{item.Key}' can not be shown when this is the case.");
                 break;

@@ -19,7 +19,7 @@ public class CaseTemplatesHelper
     {
         var enumTypeId = ConvertExternalIdTypeToId(type);
 
-        return enumTypeId is null ? null : enumTypeItemInfoHandler.GetItemByExternalId(enumTypeId, externalId);
+        return enumTypeId is null ? null : enumTypeItemInfoHandler.GetItemByExternalId(enumTypeId, externalId, false);
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions.DomainEventHandlers
                 Logger.DebugFormat("Loading file '{0}' and creating case extension data.", filePath);
                 string sxml = File.ReadAllText(filePath);
                 var extensionDataHandler = new ExtensionDataHandler();
-                extensionDataHandler.CreateOrUpdate((int)ExtensionDataInstanceType.Case, e.Case.NodeId, "CaseExtensionData", sxml, notifyListeners: false, logEvent: false);
+                extensionDataHandler.CreateOrUpdate((int)PrivaVia.Product.F2.Common.NodeTypes.EsdhCase, e.Case.NodeId, "CaseExtensionData", sxml);
             }
         }
     }
