@@ -132,6 +132,11 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		}
 
 		/// <summary>
+		/// The case number of each given case node id.
+		/// </summary>
+		public global::System.Collections.Generic.Dictionary<long, string> GetCaseNumbers(global::System.Collections.Generic.IEnumerable<long> caseNodeIds) => CaseHandler.GetCaseNumbers(caseNodeIds);
+
+		/// <summary>
 		/// Reads the case, or throws when it is missing, not readable, or (for Write) not writable;
 		/// ValidateType first checks that the node is a case at all.
 		/// </summary>
