@@ -53,7 +53,7 @@ public class AutosaveRecoveryService
         var newDocumentVersion = WorkingDocumentHandler.ChangeToNewDocument(args.WorkingDocumentId);
 
         // Create dossiers for documents that are not in a dossier
-        long? dossierNodeId = WorkingDocumentHandler.CreateDossierFromWorkingDocument(newDocumentVersion, allowPartialCompletion: true);
+        long? dossierNodeId = WorkingDocumentHandler.CreateDossierFromWorkingDocument(newDocumentVersion, useDossierDocument: true);
 
         // Value is read without a check, so a null node id from the creation step throws
         // InvalidOperationException here.

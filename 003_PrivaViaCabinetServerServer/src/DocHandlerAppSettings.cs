@@ -13,9 +13,11 @@ namespace PrivaVia.Cabinet.Server.Server
         /// </summary>
         public static readonly DBAppSetting<DocumentInsertPosition> InsertNewDocumentDisplayType =
             new DBAppSetting<DocumentInsertPosition>(
-                appSetName: "InsertNewDocumentDisplayType",
+                appSettingKey: "InsertNewDocumentDisplayType",
                 defaultValue:DocumentInsertPosition.Bottom,
-                description: "Where to insert attached dossiers/documents - Top/Bottom");
+                description: "Where to insert attached dossiers/documents - Top/Bottom",
+                privileges: DBAppSettingPrivileges.PrivaViaSetter,
+                groups: DBAppSettingGroupEnum.Documents);
         
         /// <summary>
         /// gets InsertNewDocumentDisplayType as Server's defined NodeHandler.DocumentInsertPosition
@@ -32,7 +34,7 @@ namespace PrivaVia.Cabinet.Server.Server
             }
         }
         /// <summary> The directory where uploaded file attachments are stored. </summary>
-        public static readonly AppSetting<string> UploadDir = new AppSetting<string>("UploadDir", (AppSettingMissingHandler)null);
+        public static readonly AppSetting<string> UploadDir = new AppSetting<string>("UploadDir", (string)null);
 
         /// <summary> The file where Upload validation rules are defined. </summary>
         public static readonly AppSetting<string> UploadValidationConfigFile = new AppSetting<string>("UploadValidationConfigFile", null,false);

@@ -284,7 +284,7 @@ else
 
             // The insert returns no result set, so only the else branch's -1 reports that someone
             // already holds the key.
-            if (db.ExecuteScalar<int>(sql, userinfo.StaffId, documentKey, sessionid, editorSpecialization == EditorSpecializationEnum.None ? (object)DBNull.Value : (object)editorSpecialization) == -1)
+            if (db.ExecuteScalarWithTypeCheck<int>(sql, userinfo.StaffId, documentKey, sessionid, editorSpecialization == EditorSpecializationEnum.None ? (object)DBNull.Value : (object)editorSpecialization) == -1)
                 throw new LockedByAnotherUserException();
         }
 

@@ -143,7 +143,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
 			// Refuses when anyone else holds the key, or when the current user holds it in any
 			// mode other than Local.
-			if (allEditors.Any(de => de.UserId != CurrentUser.StaffId || de.EditorSpecialization != EditorSpecializationEnum.Local))
+			if (allEditors.Any(de => de.UserId != CurrentUser.StaffId || de.EditorSpecialization != EditorSpecializationEnum.LocalEditor))
 				return false;
 
 			// The approval check is skipped once the user has confirmed, or when there is no
@@ -161,7 +161,7 @@ namespace PrivaVia.Cabinet.Server.Server
 				sessionId,
 				CurrentUser,
 				null,
-				EditorSpecializationEnum.Local);
+				EditorSpecializationEnum.LocalEditor);
 			return true;
 		}
 
@@ -182,7 +182,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			// taken edit, but if another request (from word) is sent then all other editors will be removed
 			// and the new approver will have access to take document due to the office-lock.
 
-			var otherEditorsThanOfficeEditors = DocumentEditorsHandler.GetAllDocumentEditors(NodeBase.DocumentLockKey(documentNodeId), CurrentUser).Where(e => e.EditorSpecialization != EditorSpecializationEnum.Office);
+			var otherEditorsThanOfficeEditors = DocumentEditorsHandler.GetAllDocumentEditors(NodeBase.DocumentLockKey(documentNodeId), CurrentUser).Where(e => e.EditorSpecialization != EditorSpecializationEnum.OfficeEditor);
 			// Office locks held by others never block; only editors with another specialization
 			// are returned, and the first such editor stops the call.
 			if (otherEditorsThanOfficeEditors.Any())
@@ -193,7 +193,7 @@ namespace PrivaVia.Cabinet.Server.Server
 				sessionId,
 				CurrentUser,
 				null,
-				EditorSpecializationEnum.Office);
+				EditorSpecializationEnum.OfficeEditor);
 			return null;
 		}
 
@@ -258,7 +258,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			// editors are then filtered out here.
 			var editors = DocumentEditorsHandler.GetDocumentEditors(NodeBase.DocumentLockKey(documentNodeId), CurrentUser, false);
 			foreach(F2ConcurrentEditorInfo editor in editors)
-				if(editor.EditorSpecialization != EditorSpecializationEnum.Office)
+				if(editor.EditorSpecialization != EditorSpecializationEnum.OfficeEditor)
 					result.Add(editor);
 			return result;
 		}

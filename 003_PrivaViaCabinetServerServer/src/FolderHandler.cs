@@ -39,7 +39,7 @@ namespace PrivaVia.Cabinet.Server.Server
       // joined with AND, or with a leading space when the where clause is empty. ISNULL keeps
       // folders with a null type visible.
       var canSeecSearchFolders = licenseInformation.CSearchLicensed &&
-        CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SearchProfiles_Create_Edit);
+        CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CSearchAccess);
 
       if (canSeecSearchFolders == false)
       {
@@ -557,7 +557,7 @@ namespace PrivaVia.Cabinet.Server.Server
       var cSearchRestriction = "";
 
       var canSeecSearchFolders = licenseInformation.CSearchLicensed &&
-      CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SearchProfiles_Create_Edit);
+      CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CSearchAccess);
 
       if (canSeecSearchFolders == false)
       {
@@ -702,7 +702,7 @@ namespace PrivaVia.Cabinet.Server.Server
         links.ForEach(l => ids.Add(l.TargetId));
 
         linkHandler.CreateLinks(folder.NodeId, ids);
-        AccessHandler.SetNodeAccessLookup(folder.NodeId, NodeAccess.AccessDimensions.Read, true, null);
+        AccessHandler.SetNodeAccessLookup(folder.NodeId, NodeAccess.AccessDimensions.DMSAccess, true, null);
       }
 
       return folder;
@@ -772,7 +772,7 @@ namespace PrivaVia.Cabinet.Server.Server
       // This reads the flag back from the handler rather than args.Override, so the two must stay
       // in step.
       if (linkHandler.DisableNodeAccessPreviewOnCreate)
-        AccessHandler.SetNodeAccessLookup(destinationFolder.NodeId, NodeAccess.AccessDimensions.Read, true, null);
+        AccessHandler.SetNodeAccessLookup(destinationFolder.NodeId, NodeAccess.AccessDimensions.DMSAccess, true, null);
     }
   }
 }

@@ -12,6 +12,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.EnumType;
 using PrivaVia.Castle;
 using Castle.Core.Internal;
+using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server
 {

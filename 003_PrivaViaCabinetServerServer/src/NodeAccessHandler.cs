@@ -187,7 +187,7 @@ namespace PrivaVia.Cabinet.Server.Server {
             // additions.
             if (!oldNodeInherit) {
                AccessHandler.SetNodeInherit(nodeId, true, userInfo, true);
-               AccessHandler.SetNodeAccessLookup(nodeId, NodeAccess.AccessDimensions.NodeAccess, false);
+               AccessHandler.SetNodeAccessLookup(nodeId, NodeAccess.AccessDimensions.DMSAccess, false);
             }
 
             // Removing every entry always turns inheritance back on, whatever the caller passed as
@@ -235,10 +235,10 @@ namespace PrivaVia.Cabinet.Server.Server {
             foreach (var sg in notInNewNodeAccesses) {
                if (allowUserNotInGroups || AccessHandler.AccessRightWrite(nodeId, userInfo, null)) {
                   if (sg.GroupId.HasValue) {
-                     AccessHandler.RemoveGroupNodeAccess(nodeId, sg.GroupId.Value, NodeAccess.AccessDimensions.NodeAccess, sg.Read.Value, sg.Write.Value, sg.Admin.Value, userInfo, skipAccessCheckWhenAddingGroupsToNode);
+                     AccessHandler.RemoveGroupNodeAccess(nodeId, sg.GroupId.Value, NodeAccess.AccessDimensions.DMSAccess, sg.Read.Value, sg.Write.Value, sg.Admin.Value, userInfo, skipAccessCheckWhenAddingGroupsToNode);
                      LogDB.WriteAccessGroupRemoved(sg, nodeIsDossier ? (long?)nodeId : null, caseNodeId, userInfo);
                   } else {
-                     AccessHandler.RemoveEmployeeNodeAccess(nodeId, sg.StaffId.Value, NodeAccess.AccessDimensions.NodeAccess, sg.Read.Value, sg.Write.Value, sg.Admin.Value, sg.Automatic.Value, userInfo, allowUserNotInGroups);
+                     AccessHandler.RemoveEmployeeNodeAccess(nodeId, sg.StaffId.Value, NodeAccess.AccessDimensions.DMSAccess, sg.Read.Value, sg.Write.Value, sg.Admin.Value, sg.Automatic.Value, userInfo, allowUserNotInGroups);
                      LogDB.WriteAccessGroupRemoved(sg, nodeIsDossier ? (long?)nodeId : null, caseNodeId, userInfo);
                   }
                   retVal = true;
@@ -259,7 +259,7 @@ namespace PrivaVia.Cabinet.Server.Server {
                AccessHandler.SetNodeInherit(nodeId, false, userInfo, true, setNodeAccessLookupPreviewTimeout);
             }
             // The lookup is rebuilt only after inherit and every entry are in their final state.
-            AccessHandler.SetNodeAccessLookup(nodeId, NodeAccess.AccessDimensions.NodeAccess, true, setNodeAccessLookupPreviewTimeout);
+            AccessHandler.SetNodeAccessLookup(nodeId, NodeAccess.AccessDimensions.DMSAccess, true, setNodeAccessLookupPreviewTimeout);
 
             // The domain event and the party cache reset only happen on the change path, never
             // when nothing changed.
@@ -279,7 +279,7 @@ namespace PrivaVia.Cabinet.Server.Server {
          return AddXsNodeAccess(employees, allowUserNotInGroups, userInfo, nodeId, nodeIsDossier, caseNodeId,
             nodeAccess => AccessHandler.AddEmployeeNodeAccess(nodeId,
                                                               nodeAccess.StaffId.Value,
-                                                              NodeAccess.AccessDimensions.NodeAccess, true,
+                                                              NodeAccess.AccessDimensions.DMSAccess, true,
                                                               readAccessPossible && caseReadAccessRestrictionEnabled ? 
                                                                  nodeAccess.Write.GetValueOrDefault(true) : true, 
                                                               false, false, userInfo, allowUserNotInGroups));
@@ -296,7 +296,7 @@ namespace PrivaVia.Cabinet.Server.Server {
                   throw new ValidationException(_("You cannot add the security group '{0}' because it is inactive.", nodeAccess.DisplayTitle));
                AccessHandler.AddGroupNodeAccess(nodeId,
                                                 nodeAccess.GroupId.Value,
-                                                NodeAccess.AccessDimensions.NodeAccess, true,
+                                                NodeAccess.AccessDimensions.DMSAccess, true,
                                                 readAccessPossible && caseReadAccessRestrictionEnabled ? 
                                                    nodeAccess.Write.GetValueOrDefault(true) : true,
                                                 false, userInfo, skipAccessCheckWhenAddingGroupsToNode,
@@ -399,7 +399,7 @@ namespace PrivaVia.Cabinet.Server.Server {
       /// loaded. Loading is deferred by the Lazy until a user without read access turns up.
       /// </summary>
       static string CheckSecurityGroupAccessForImpersonation(Impersonation.Impersonation impersonation, long nodeId, Lazy<ICollection<NodeAccess>> accessRestriction, string message = "User {0} - on behalf of {1} - is not included in the access restriction.") {
-         if (AccessHandler.AccessRightRead(nodeId, impersonation.StaffId, NodeAccess.AccessDimensions.NodeAccess))
+         if (AccessHandler.AccessRightRead(nodeId, impersonation.StaffId, NodeAccess.AccessDimensions.DMSAccess))
             return null;
 
          var employee = EmployeeHandler.GetEmployee(impersonation.StaffId);
@@ -432,7 +432,7 @@ namespace PrivaVia.Cabinet.Server.Server {
       static string CheckSecurityGroupAccessForUser(int userDocId, long nodeId, Lazy<ICollection<NodeAccess>> accessRestriction, string message = "{0} is not included in the access restriction.") {
  int staffId = UserHandler.GetStaffId(userDocId);
 
-         if (AccessHandler.AccessRightRead(nodeId, staffId, NodeAccess.AccessDimensions.NodeAccess))
+         if (AccessHandler.AccessRightRead(nodeId, staffId, NodeAccess.AccessDimensions.DMSAccess))
             return null;
          var employee = EmployeeHandler.GetEmployee(staffId);
 
@@ -804,8 +804,8 @@ namespace PrivaVia.Cabinet.Server.Server {
       /// caller's own access dimension.
       /// </summary>
       static void ValidateUserIsAccessInformationAccessPrivileged(long nodeId, EsdhUserInfo uinf) {
-         if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanSeeAccessRightsDetails))
-            throw new MissingPrivilegeException(_("The user '{0}' does not have access to access information", uinf.Username), false, false, RolePrivilege.PrivilegeTypeType.CanSeeAccessRightsDetails);
+         if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.AccessInformationAccess))
+            throw new MissingPrivilegeException(_("The user '{0}' does not have access to access information", uinf.Username), false, false, RolePrivilege.PrivilegeTypeType.AccessInformationAccess);
 
          if (!AccessHandler.AccessRightRead(nodeId, uinf.StaffId, AccessHandler.GetAccessDimension(uinf)))
             throw new AccessDeniedException(_("Either the dossier does not exist or you do not have access to it"), false, true);

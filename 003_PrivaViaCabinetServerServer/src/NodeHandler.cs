@@ -151,7 +151,7 @@ namespace PrivaVia.Cabinet.Server.Server
         public static bool ReadNodeInherit(long nodeId)
         {
             string sqlCommand = "SELECT [inherit] FROM [Node] WHERE [id] = @param1";
-            var inherit = new DBHandler().ExecuteScalar<bool>(sqlCommand, nodeId);
+            var inherit = new DBHandler().ExecuteScalarWithTypeCheck<bool>(sqlCommand, nodeId);
             return inherit.Value;
         }
 

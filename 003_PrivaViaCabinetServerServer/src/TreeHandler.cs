@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Security.Principal;
 using System.Transactions;
 using PrivaVia.Utility;
+using PrivaVia.Database;
 
 using PrivaVia.Product.F2.Common;
 using static PrivaVia.Product.F2.Common.NodeAccess;

@@ -188,6 +188,7 @@ namespace Ramone
         public HttpStatusCode StatusCode => WebResponse.StatusCode;
         public WebHeaderCollection Headers => WebResponse.Headers;
         public MediaType ContentType => string.IsNullOrEmpty(WebResponse.ContentType) ? null : new MediaType(WebResponse.ContentType);
+        public long ContentLength => WebResponse.ContentLength;
 
         public Response(HttpWebResponse response, ISession session)
         {
@@ -197,6 +198,9 @@ namespace Ramone
 
         /// <summary>The body as the type asked for (text when none was); null for an empty body.</summary>
         public object Body => ReadBody(typeof(object));
+
+        /// <summary>The body read as T with the session's codecs; null for an empty body.</summary>
+        public T Decode<T>() where T : class => (T)ReadBody(typeof(T));
 
         protected object ReadBody(Type type)
         {

@@ -81,12 +81,12 @@ namespace PrivaVia.Cabinet.Server.Server.CleaningLists
         {
             switch(ListType)
             {
-                case CleaningListType.CaseListType:
+                case CleaningListType.Case:
                     var caseListSearchCriteria = new CleaningListCaseSearchCriteriaDTO();
                     var caseSearchItems = TransformCaseSearchCriteriaItemsFromBase();
                     caseSearchItems.ForEach(i => i.AddSearchCriteriaItemDTO(caseListSearchCriteria));
                     return caseListSearchCriteria;
-                case CleaningListType.DossierListType:
+                case CleaningListType.Dossier:
                     var dossierListSearchCriteria = new CleaningListDossierSearchCriteriaDTO();
                     var dossierSearchItems = TransformDossierSearchCriteriaItemsFromBase();
                     dossierSearchItems.ForEach(i => i.AddSearchCriteriaItemDTO(dossierListSearchCriteria));

@@ -125,7 +125,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
 
         public GetOfficeFileResult GetOfficeFilePreview(GetOfficeFilePreviewArgs args)
         {
-            return GetOfficeFileHelper(args, WopiAction.view);
+            return GetOfficeFileHelper(args, WopiAction.View);
         }
 
         public GetOfficeFileResult GetOfficeFileForEdit(GetOfficeFileForEditArgs args)
@@ -166,7 +166,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
 
             // The helper repeats the license, setting and extension checks, which can still reject
             // the edit after the working document has been created.
-            return GetOfficeFileHelper(args, WopiAction.edit);
+            return GetOfficeFileHelper(args, WopiAction.Edit);
         }
 
 
@@ -460,10 +460,10 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
         {
             // Only the setting that matches the action is checked, so edit and preview can be
             // enabled separately.
-            if (action == WopiAction.edit && !DocumentsAppSettings.OfficeOnlineToEditDocumentsInDesktopEnabled.Value)
+            if (action == WopiAction.Edit && !DocumentsAppSettings.OfficeOnlineToEditDocumentsInDesktopEnabled.Value)
                 ThrowDBAppSettingNotEnabledException(
                     DocumentsAppSettings.OfficeOnlineToEditDocumentsInDesktopEnabled.AppSettingKey, errorMsg);
-            if (action == WopiAction.view && !DocumentsAppSettings.OfficeOnlineForPreviewInDesktopEnabled.Value)
+            if (action == WopiAction.View && !DocumentsAppSettings.OfficeOnlineForPreviewInDesktopEnabled.Value)
                 ThrowDBAppSettingNotEnabledException(
                     DocumentsAppSettings.OfficeOnlineForPreviewInDesktopEnabled.AppSettingKey, errorMsg);
         }
@@ -472,10 +472,10 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
         {
             // Only the setting that matches the action is checked, so edit and preview can be
             // enabled separately.
-            if (action == WopiAction.edit && !DocumentsAppSettings.OfficeOnlineToEditDocumentsInF2D2Enabled.Value)
+            if (action == WopiAction.Edit && !DocumentsAppSettings.OfficeOnlineToEditDocumentsInF2D2Enabled.Value)
                 ThrowDBAppSettingNotEnabledException(
                     DocumentsAppSettings.OfficeOnlineToEditDocumentsInF2D2Enabled.AppSettingKey, errorMsg);
-            if (action == WopiAction.view && !DocumentsAppSettings.OfficeOnlineForPreviewInF2D2Enabled.Value)
+            if (action == WopiAction.View && !DocumentsAppSettings.OfficeOnlineForPreviewInF2D2Enabled.Value)
                 ThrowDBAppSettingNotEnabledException(DocumentsAppSettings.OfficeOnlineForPreviewInF2D2Enabled.AppSettingKey,
                     errorMsg);
         }
@@ -490,13 +490,13 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
         {
             // The check uses the extension with its dot, while the discovery lookup below uses it
             // without the dot.
-            if (action == WopiAction.view && !PreviewAppSettings.WebViewAsOfficePreviewSupportedExtensions.Value.Contains(fileExtension))
+            if (action == WopiAction.View && !PreviewAppSettings.WebViewAsOfficePreviewSupportedExtensions.Value.Contains(fileExtension))
             {
                 Logger.Error($"The file extension: '{fileExtension}' is not specified in DBAppSetting with name: '{PreviewAppSettings.WebViewAsOfficePreviewSupportedExtensions.AppSettingKey}'");
                 throw new ValidationException(_("Documents with file extension: '{0}' can not be shown.", fileExtension));
             }
 
-            if (action == WopiAction.edit && !DocumentsAppSettings.OfficeOnlineToEditDocumentsSupportedExtensions.Value.Contains(fileExtension))
+            if (action == WopiAction.Edit && !DocumentsAppSettings.OfficeOnlineToEditDocumentsSupportedExtensions.Value.Contains(fileExtension))
             {
                 Logger.Error($"The file extension: '{fileExtension}' is not specified in DBAppSetting with name: '{DocumentsAppSettings.OfficeOnlineToEditDocumentsSupportedExtensions.AppSettingKey}'");
                 throw new ValidationException(_("Documents with file extension: '{0}' can not be edited.", fileExtension));

@@ -14,33 +14,33 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
   {
     /* ReSharper disable InconsistentNaming*/
 
-    public static readonly DBAppSetting<TimeSpan> DocumentSelectionCallbackTimeout = new DBAppSetting<TimeSpan>("DocumentSelectionCallbackTimeout", TimeSpan.FromSeconds(10), "Determines the timeout for callbacks to document selection services invoked via f2p-links", 35, Documents);
+    public static readonly DBAppSetting<TimeSpan> DocumentSelectionCallbackTimeout = new DBAppSetting<TimeSpan>("DocumentSelectionCallbackTimeout", TimeSpan.FromSeconds(10), "Determines the timeout for callbacks to document selection services invoked via f2p-links", 35, DBAppSettingGroupEnum.Documents);
 
-    public static readonly DBAppSetting<bool> Office365Enabled = new DBAppSetting<bool>("Office365Enabled", false, "Enables Office 365 for document editing.", 34, Documents, new List<DBAppSettingFlagEnum>() { DBAppSettingFlagEnum.EnvironmentSetting });
+    public static readonly DBAppSetting<bool> Office365Enabled = new DBAppSetting<bool>("Office365Enabled", false, "Enables Office 365 for document editing.", 34, DBAppSettingGroupEnum.Documents, new List<DBAppSettingFlagEnum>() { DBAppSettingFlagEnum.EnvironmentSetting });
 
-    public static readonly DBAppSetting<string> Office365HostPageUrl = new DBAppSetting<string>("Office365HostPageUrl", null, "Host page url for Office 365", 34, Documents, new List<DBAppSettingFlagEnum>() { DBAppSettingFlagEnum.EnvironmentSetting });
+    public static readonly DBAppSetting<string> Office365HostPageUrl = new DBAppSetting<string>("Office365HostPageUrl", null, "Host page url for Office 365", 34, DBAppSettingGroupEnum.Documents, new List<DBAppSettingFlagEnum>() { DBAppSettingFlagEnum.EnvironmentSetting });
 
     /// <summary>
     /// Working documents edited in an online office client are promoted automatically once this
     /// interval has passed, 30 minutes by default.
     /// </summary>
-    public static readonly DBAppSetting<TimeSpan> AutomaticOfficeWorkerDocumentPromotionInterval = new DBAppSetting<TimeSpan>("AutomaticOfficeWorkerDocumentPromotionInterval", TimeSpan.FromMinutes(30), "Determines how long we wait before automatically promoting working documents, edited in an online office client.", 34, Documents);
+    public static readonly DBAppSetting<TimeSpan> AutomaticOfficeWorkerDocumentPromotionInterval = new DBAppSetting<TimeSpan>("AutomaticOfficeWorkerDocumentPromotionInterval", TimeSpan.FromMinutes(30), "Determines how long we wait before automatically promoting working documents, edited in an online office client.", 34, DBAppSettingGroupEnum.Documents);
 
     /// <summary>
     /// The desktop pair and the F2D2 pair below are separate switches, so each client and each use,
     /// editing or preview, is turned on by itself.
     /// </summary>
-    public static readonly DBAppSetting<bool> OfficeOnlineToEditDocumentsInDesktopEnabled = new DBAppSetting<bool>("OfficeOnlineToEditDocumentsInDesktopEnabled", false, "Enables Office online for editing documents in collaboration mode in F2 desktop.", 34, Documents, new List<DBAppSettingFlagEnum>() { DBAppSettingFlagEnum.EnvironmentSetting });
-    public static readonly DBAppSetting<bool> OfficeOnlineForPreviewInDesktopEnabled = new DBAppSetting<bool>("OfficeOnlineForPreviewInDesktopEnabled", false, "Enables Office online when previewing documents in F2 desktop.", 34, Documents, new List<DBAppSettingFlagEnum>() { DBAppSettingFlagEnum.EnvironmentSetting });
+    public static readonly DBAppSetting<bool> OfficeOnlineToEditDocumentsInDesktopEnabled = new DBAppSetting<bool>("OfficeOnlineToEditDocumentsInDesktopEnabled", false, "Enables Office online for editing documents in collaboration mode in F2 desktop.", 34, DBAppSettingGroupEnum.Documents, new List<DBAppSettingFlagEnum>() { DBAppSettingFlagEnum.EnvironmentSetting });
+    public static readonly DBAppSetting<bool> OfficeOnlineForPreviewInDesktopEnabled = new DBAppSetting<bool>("OfficeOnlineForPreviewInDesktopEnabled", false, "Enables Office online when previewing documents in F2 desktop.", 34, DBAppSettingGroupEnum.Documents, new List<DBAppSettingFlagEnum>() { DBAppSettingFlagEnum.EnvironmentSetting });
 
-    public static readonly DBAppSetting<bool> OfficeOnlineToEditDocumentsInF2D2Enabled = new DBAppSetting<bool>("OfficeOnlineToEditDocumentsInF2D2Enabled", false, "Enables Office online (wopi) for document editing in F2D2.", 34, Documents);
-    public static readonly DBAppSetting<bool> OfficeOnlineForPreviewInF2D2Enabled = new DBAppSetting<bool>("OfficeOnlineForPreviewInF2D2Enabled", false, "Enables Office online (wopi) when previewing documents in F2D2.", 34, Documents);
+    public static readonly DBAppSetting<bool> OfficeOnlineToEditDocumentsInF2D2Enabled = new DBAppSetting<bool>("OfficeOnlineToEditDocumentsInF2D2Enabled", false, "Enables Office online (wopi) for document editing in F2D2.", 34, DBAppSettingGroupEnum.Documents);
+    public static readonly DBAppSetting<bool> OfficeOnlineForPreviewInF2D2Enabled = new DBAppSetting<bool>("OfficeOnlineForPreviewInF2D2Enabled", false, "Enables Office online (wopi) when previewing documents in F2D2.", 34, DBAppSettingGroupEnum.Documents);
 
     /// <summary>
     /// Entries include the leading dot, so comparisons must use extensions in that form rather than
     /// values without the dot.
     /// </summary>
-    public static readonly DBAppSetting<string[]> OfficeOnlineToEditDocumentsSupportedExtensions = new DBAppSetting<string[]>("OfficeOnlineToEditDocumentsSupportedExtensions", new[] { ".docx", ".docm", ".xlsm", ".xlsx", ".xlsb", ".ppsx", ".pptx", ".odt", ".ods", ".odp" }, "The list of file types that can be edited in collaboration using our office online plugin.", 34, Documents, new FlagList { DBAppSettingFlagEnum.EnvironmentSetting });
+    public static readonly DBAppSetting<string[]> OfficeOnlineToEditDocumentsSupportedExtensions = new DBAppSetting<string[]>("OfficeOnlineToEditDocumentsSupportedExtensions", new[] { ".docx", ".docm", ".xlsm", ".xlsx", ".xlsb", ".ppsx", ".pptx", ".odt", ".ods", ".odp" }, "The list of file types that can be edited in collaboration using our office online plugin.", 34, DBAppSettingGroupEnum.Documents, new FlagList { DBAppSettingFlagEnum.EnvironmentSetting });
 
     /// <summary>
     /// This list is separate from the office online editing list above; a type can be editable on
@@ -75,7 +75,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
     /// Chooses which PDF operations PdfSharp performs instead of iText; the default hands it every
     /// operation.
     /// </summary>
-    public static readonly DBAppSetting<PdfSharpOperationsEnum> PdfSharpOperations = new DBAppSetting<PdfSharpOperationsEnum>("PdfSharpOperations", PdfSharpOperationsEnum.Everything, "Determines which PDF operations are performed by PdfSharp instead of iText, iText is an outdated technology.", 34, General, new FlagList { DBAppSettingFlagEnum.EnvironmentSetting });
+    public static readonly DBAppSetting<PdfSharpOperationsEnum> PdfSharpOperations = new DBAppSetting<PdfSharpOperationsEnum>("PdfSharpOperations", PdfSharpOperationsEnum.AllOperations, "Determines which PDF operations are performed by PdfSharp instead of iText, iText is an outdated technology.", 34, General, new FlagList { DBAppSettingFlagEnum.EnvironmentSetting });
 
     /* ReSharper restore InconsistentNaming*/
   }

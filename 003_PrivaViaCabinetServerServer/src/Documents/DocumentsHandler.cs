@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
 	SELECT doc.DocumentId
 	FROM Documents doc
 		JOIN Node docnode ON docnode.id = doc.nodeId
-		JOIN Node attachmentnode ON attachmentnode.id = docnode.parentid AND attachmentnode.nodetype = {(int)F2NodeType.Attachment}
+		JOIN Node attachmentnode ON attachmentnode.id = docnode.parentid AND attachmentnode.nodetype = {(int)NodeTypes.AttachedDossier}
 		JOIN Node dossiernode ON dossiernode.id = attachmentnode.parentid
 		JOIN F2Dossier dossier ON dossier.NodeId = dossiernode.Id
 	WHERE dossier.Activeversion = 1

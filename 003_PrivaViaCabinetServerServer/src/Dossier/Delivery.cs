@@ -97,10 +97,10 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       case DossierLayoutStyle.BOM:
         return DeliveryTypes.BOM;
       }
-      // Plain mail or at least one receiver means print mail; otherwise only a local copy is made.
-      if (PlainMail || hasReceivers) return DeliveryTypes.PrintMail;
+      // Plain mail or at least one receiver means mail delivery; otherwise no delivery (a local copy only).
+      if (PlainMail || hasReceivers) return DeliveryTypes.Email;
 
-      return DeliveryTypes.LocalCopy;
+      return DeliveryTypes.None;
     }
 
     public static DeliveryOptions GetNullable(long dossierNodeId) => Handler.GetNullable(dossierNodeId);
@@ -138,7 +138,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
     public DeliveryOptions GetNullable(long dossierNodeId)
     {
-      return (Handler.Read("Dossier_NodeId = @dossierNodeId", new { dossierNodeId }, orderClause: null)).FirstOrDefault();
+      return (Handler.Read("Dossier_NodeId = @dossierNodeId", new { dossierNodeId }, 0, orderBy: null)).FirstOrDefault();
     }
 
     public void Save(long dossierNodeId, bool cleanupWhenSending, bool confirmCleanupWhenSending, DeliveryTypes deliveryType)

@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             var existingFormatOption = existingFormatOptionsForMailOptions.Where(fo => fo.Documents_DocumentId == formatOption.Documents_DocumentId).FirstOrDefault();
             if (existingFormatOption == null)
             {
-               return Handler.Create(formatOption);
+               return (long)Handler.Create(formatOption);
             }
             else
             {

@@ -45,7 +45,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       "SendSecureDisabled",
       false,
       privileges: DBAppSettingPrivileges.PrivaViaInstaller,
-      groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.TaskManagement, DBAppSettingGroupEnum.SendSecure },
+      groups: new GroupList { DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.TaskManagement, DBAppSettingGroupEnum.SendSecure },
       flags: DBAppSettingFlagEnum.EnvironmentSetting,
       description: "Determines whether send secure is disabled for the entire installation - to disable 'send secure' set this setting to 'true'"
     );

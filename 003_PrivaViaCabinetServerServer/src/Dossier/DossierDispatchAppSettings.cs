@@ -25,7 +25,7 @@ public class DossierDispatchAppSettings
     Example of usage: 12345678,123456-7890,0987654321
     """,
     DBAppSettingPrivileges.PrivaViaInstaller,
-    new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.DigitalMail, DBAppSettingGroupEnum.OutputManager },
+    new GroupList { DBAppSettingGroupEnum.DigitalMail, DBAppSettingGroupEnum.OutputManager },
     flags: DBAppSettingFlagEnum.EnvironmentSetting,
     trim: AppSetting.TrimSetting.EnableTrim);
 
@@ -48,7 +48,7 @@ public class DossierDispatchAppSettings
   /// setting to the lone server.
   /// </summary>
   public static readonly DBAppSetting<TimeSpan[]> CheckForPdfVersionsSchedule =
-    new(name: "CheckForPdfVersionsSchedule",
+    new(appSettingKey: "CheckForPdfVersionsSchedule",
       defaultValue: new[]
       {
         TimeSpan.FromSeconds(1),
@@ -77,7 +77,7 @@ public class DossierDispatchAppSettings
   /// document rather than the PDF. The two schedules can be tuned independently.
   /// </summary>
   public static readonly DBAppSetting<TimeSpan[]> CheckForMetaDataRemoverSchedule =
-    new(name: "CheckForMetaDataRemoverSchedule",
+    new(appSettingKey: "CheckForMetaDataRemoverSchedule",
       defaultValue: new[]
       {
         TimeSpan.FromSeconds(1),

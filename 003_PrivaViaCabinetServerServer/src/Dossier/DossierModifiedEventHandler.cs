@@ -74,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             var parentType = NodeHandler.ReadNodeType(e.Data.parentId);
             if (parentType == NodeTypes.EsdhDossier)
                 nodeId = e.Data.parentId;
-            else if (parentType == NodeTypes.CaseFile)
+            else if (parentType == NodeTypes.AttachedDossier)
                 nodeId = NodeHandler.ReadNodeParentId(e.Data.parentId);
 
             if (nodeId.HasValue)

@@ -359,7 +359,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             if (CurrentUserInfo.IsSystemUser)
                 return;
             var dossier = DossierHandler.ProtectedRead(dossierNodeId, false);
-            if (dossier.ActiveVersion && dossier.IsJournalized)
+            if (dossier.ActiveVersion && dossier.IsOnCase)
             {
                 var @case =
                     new CaseHandler().ReadWithoutNodeAccessChecks(dossier.parentId);
@@ -1452,7 +1452,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                 dossier.Title));
                     }
 
-                    if (dossier.IsJournalized)
+                    if (dossier.IsOnCase)
                         if (DossierHandler
                             .BlockOperationBecauseCaseIsClosed(
                                 dossier))
@@ -1920,7 +1920,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                         dossier.Title));
             }
 
-            if (dossier.IsJournalized &&
+            if (dossier.IsOnCase &&
                 DossierHandler.BlockOperationBecauseCaseIsClosed(dossier))
                 throw new ValidationException(
                     _("The dossier cannot be sent because it belongs to a closed case.")
@@ -3881,7 +3881,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                 // A journalized dossier whose case is now closed is moved to the archive parent
                 // instead, and a warning is added.
-                if (item.ActiveVersion && dossier.IsJournalized)
+                if (item.ActiveVersion && dossier.IsOnCase)
                 {
                     var @case = new CaseHandler().Read(dossier.parentId);
                     if (@case != null &&

@@ -30,7 +30,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
         /// <summary> The status of the case the dossier is journalized on; open when it is on none. </summary>
         private F2Case.CaseStatus CaseStatus =>
-            dossier.IsJournalized ? new CaseHandler().ReadWithoutNodeAccessChecks(dossier.parentId, false)?.Status ?? F2Case.CaseStatus.Open : F2Case.CaseStatus.Open;
+            dossier.IsOnCase ? new CaseHandler().ReadWithoutNodeAccessChecks(dossier.parentId, false)?.Status ?? F2Case.CaseStatus.Open : F2Case.CaseStatus.Open;
 
         public CanResult CanEditDocumentsWithResult() => CanEditDocumentsWithResult(dossier.DocumentsLocked, CaseStatus);
 

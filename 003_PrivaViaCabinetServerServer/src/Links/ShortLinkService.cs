@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Log;
 using PrivaVia.Utility;
+using PrivaVia.Castle;
 using System.Linq;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
@@ -78,7 +79,7 @@ namespace PrivaVia.Cabinet.Server.Server.Links
             {
                 Description =
                     $"'{args.Key}' short link fetching {(linkFromDb == null ? "failed" : "succeeded - target link: '" + linkFromDb.TargetLink + "'")}",
-                EventLogType = EventLogDTO.EventLogTypes.ShortLinkAccess
+                EventLogType = EventLogDTO.EventLogTypes.ShortLinkFetched
             });
 
             return linkFromDb;

@@ -92,7 +92,7 @@ namespace PrivaVia.Cabinet.Server.Server.NodeLock
             //it does not understand the NON SELECT-queries in run via dbo.LockNode @lockId @nodeId
             DBHandler db = new DBHandler();
             // A missing NodeLock row yields no value, which means the item is unlocked.
-            int? lockId = db.ExecuteScalar<int>(@"
+            int? lockId = db.ExecuteScalarWithTypeCheck<int>(@"
           SELECT LockId FROM NodeLock WHERE NodeId = @param1", nodeId);
 
             if (lockId.HasValue)

@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 "WebViewAsOfficePreviewSupportedExtensions",
                 new string[] { ".doc", ".docx", ".docm", ".dot", ".dotm", ".xlsm", ".xlsx", ".ppt", ".pot", ".potx", ".pptx", ".pptm", ".pps", ".odt", ".ods", ".odp" },
                 "The list of file types supported by the Office365 WOPI server.",
-                (int)ProductEnum.Esdh,
+                (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
                 DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
                 new FlagList { DBAppSettingFlagEnum.HighRisk, DBAppSettingFlagEnum.ParseAsArray });
 
@@ -32,7 +32,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 nameof(WopiCommunicationTokenKey),
                 string.Empty,
                 "The key used to encrypt JWT used in WOPI messages using HS256",
-                (int)ProductEnum.Esdh,
+                (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
                 DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
                 DBAppSettingFlagEnum.HighRisk);
 
@@ -41,7 +41,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 nameof(WopiCommunicationTokenLifetimeMinutes),
                 120,
                 "Lifttime in minutes of the token used to encrypt JWT used in WOPI messages",
-                (int)ProductEnum.Esdh,
+                (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
                 DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
                 DBAppSettingFlagEnum.HighRisk);
 
@@ -50,7 +50,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 nameof(WopiDiscoveryUrl),
                 string.Empty,
                 "The URL of the WOPI discovery document",
-                (int)ProductEnum.Esdh,
+                (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
                 DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
                 DBAppSettingFlagEnum.HighRisk);
 
@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 nameof(WopiHostBaseUrl),
                 string.Empty,
                 "The base URL of the WOPI host",
-                (int)ProductEnum.Esdh,
+                (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
                 DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
                 DBAppSettingFlagEnum.HighRisk);
 

@@ -49,7 +49,7 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedCase
             return SimpleCaseHandler.Read(whereClause, new Dictionary<string, object>()
             {
                 {"param1", caseId}
-            }).Count;
+            }, null, 0).Count;
         }
 
         public RelatedCaseDTO CreateCaseRelation(CreateCaseRelationArgs args)
@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedCase
                 case RelatedCaseDTO.RelationType.Parent:
                     return CreateCaseRelationInternal(args.CaseId, args.RelatedCaseId, Relations.Parent);
 
-                case RelatedCaseDTO.RelationType.Duplicate:
+                case RelatedCaseDTO.RelationType.Duplicated:
                     return CreateCaseRelationInternal(args.CaseId, args.RelatedCaseId, Relations.Duplicated);
 
                 case RelatedCaseDTO.RelationType.Related:
@@ -159,7 +159,7 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedCase
                 // Any value other than Parent or Duplicate becomes Related.
                 newRelation = args.NewRelation == RelatedCaseDTO.RelationType.Parent
                     ? Relations.Parent
-                    : args.NewRelation == RelatedCaseDTO.RelationType.Duplicate
+                    : args.NewRelation == RelatedCaseDTO.RelationType.Duplicated
                         ? Relations.Duplicated
                         : Relations.Related;
             }
@@ -204,7 +204,7 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedCase
         {
             // Any stored value other than Parent or Duplicated is reported as Related.
             var relation = (relations.Relation == Relations.Parent ? RelatedCaseDTO.RelationType.Parent :
-                                    relations.Relation == Relations.Duplicated ? RelatedCaseDTO.RelationType.Duplicate :
+                                    relations.Relation == Relations.Duplicated ? RelatedCaseDTO.RelationType.Duplicated :
                                     RelatedCaseDTO.RelationType.Related
             );
             return new RelationAlreadyExistsException(relations.CaseId, relations.RelatedCaseId, relation, _("A relation between cases already exists."));

@@ -17,79 +17,79 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
 
         public override bool AddCondition(F2DossierSearchArguments args, List<EsdhParty> parties)
         {
-            // Value maps No to No, Yes to Yes, and anything else to DontCare. A Key not listed
+            // Value maps No to false, Yes to true, and anything else to null (don't care). A Key not listed
             // here sets nothing but still returns true.
             switch (Key)
             {
                 case BoolExtensionDataKeys.Bool01:
                     args.Bool01 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare; ;
+                            ? true
+                            : (bool?)null; ;
                     break;
                 case BoolExtensionDataKeys.Bool02:
                     args.Bool02 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare;
+                            ? true
+                            : (bool?)null;
                     break;
                 case BoolExtensionDataKeys.Bool03:
                     args.Bool03 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare;
+                            ? true
+                            : (bool?)null;
                     break;
                 case BoolExtensionDataKeys.Bool04:
                     args.Bool04 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare;
+                            ? true
+                            : (bool?)null;
                     break;
                 case BoolExtensionDataKeys.Bool05:
                     args.Bool05 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare;
+                            ? true
+                            : (bool?)null;
                     break;
                 case BoolExtensionDataKeys.CaseBool01:
                     args.CaseBool01 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare;
+                            ? true
+                            : (bool?)null;
                     break;
                 case BoolExtensionDataKeys.CaseBool02:
                     args.CaseBool02 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare;
+                            ? true
+                            : (bool?)null;
                     break;
                 case BoolExtensionDataKeys.CaseBool03:
                     args.CaseBool03 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare;
+                            ? true
+                            : (bool?)null;
                     break;
                 case BoolExtensionDataKeys.CaseBool04:
                     args.CaseBool04 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare;
+                            ? true
+                            : (bool?)null;
                     break;
                 case BoolExtensionDataKeys.CaseBool05:
                     args.CaseBool05 = Value == BoolSearchValues.No
-                        ? YesNoDontCareUndefinedType.No
+                        ? false
                         : Value == BoolSearchValues.Yes
-                            ? YesNoDontCareUndefinedType.Yes
-                            : YesNoDontCareUndefinedType.DontCare;
+                            ? true
+                            : (bool?)null;
                     break;
             }
             return true;

@@ -39,13 +39,13 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
                 switch (Type)
                 {
                     case RelatedSearchType.Case:
-                        return GridSettings.SearchResultType.CaseOpen;
+                        return GridSettings.SearchResultType.Cases;
                     case RelatedSearchType.Document:
-                        return GridSettings.SearchResultType.DocumentOpen;
+                        return GridSettings.SearchResultType.Documents;
                     case RelatedSearchType.Requsition:
-                        return GridSettings.SearchResultType.UnitMailOpen;
+                        return GridSettings.SearchResultType.Requisitions;
                     default:
-                        return GridSettings.SearchResultType.DossierOpen;
+                        return GridSettings.SearchResultType.Dossiers;
                 }
             }
         }

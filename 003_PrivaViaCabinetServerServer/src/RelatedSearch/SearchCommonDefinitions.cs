@@ -21,11 +21,11 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
                 switch (Scope)
                 {
                     case RelatedSearchScope.Case:
-                        return BaseDocumentTypesSearch.Case;
+                        return BaseDocumentTypesSearch.Cases;
                     case RelatedSearchScope.CaseOrDossier:
-                        return BaseDocumentTypesSearch.CaseOrDossier;
+                        return BaseDocumentTypesSearch.DossiersAndCases;
                     default:
-                        return BaseDocumentTypesSearch.Dossier;
+                        return BaseDocumentTypesSearch.Dossiers;
                 }
             }
         }
@@ -46,7 +46,7 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
             {
                 // Replaces rather than appends, so only the last keyword condition in a search
                 // takes effect.
-                args.KeywordIds = new List<int> { item.Id.Value };
+                args.KeywordIds = new List<int> { item.Id };
                 args.KeyWordTypeSearch = TypesSearch;
             }
             // Returns true even when no keyword matched.

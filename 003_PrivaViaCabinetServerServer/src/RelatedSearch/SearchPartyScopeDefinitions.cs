@@ -36,11 +36,11 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
                 switch (Scope)
                 {
                     case RelatedSearchScope.Case:
-                        return BaseDocumentTypesSearch.Case;
+                        return BaseDocumentTypesSearch.Cases;
                     case RelatedSearchScope.CaseOrDossier:
-                        return BaseDocumentTypesSearch.CaseOrDossier;
+                        return BaseDocumentTypesSearch.DossiersAndCases;
                     default:
-                        return BaseDocumentTypesSearch.Dossier;
+                        return BaseDocumentTypesSearch.Dossiers;
                 }
             }
         }

@@ -50,6 +50,9 @@ namespace PrivaVia.Database.Generic
 			return GenericTypeMap.Get(type).MainTable.Table;
 		}
 
+		/// <summary>The table of T itself.</summary>
+		public static string GetRelationName() => GetRelationName(typeof(T));
+
 		/// <summary>
 		/// Adds the parameters to the command; a name without a leading @ gets one. Null goes in as
 		/// DBNull, an enum as its number and an AnsiString as varchar.

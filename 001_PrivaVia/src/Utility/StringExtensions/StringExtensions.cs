@@ -52,5 +52,12 @@ namespace PrivaVia.Utility.StringExtensions
         {
             return string.IsNullOrEmpty(s) ? text : s + Environment.NewLine + Environment.NewLine + text;
         }
+
+        /// <summary>
+        /// Pads every run of digits with leading zeros to a common width, so that an ordinal sort
+        /// puts "Folder 2" before "Folder 10"; null stays null.
+        /// </summary>
+        public static string PadNumbers(this string s)
+            => s == null ? null : System.Text.RegularExpressions.Regex.Replace(s, @"\d+", m => m.Value.PadLeft(20, '0'));
     }
 }

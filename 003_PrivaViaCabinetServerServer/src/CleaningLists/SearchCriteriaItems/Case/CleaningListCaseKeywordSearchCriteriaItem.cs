@@ -26,7 +26,7 @@ public class CleaningListCaseKeywordSearchCriteriaItem(CleaningListSearchCriteri
         {
             searchArguments.KeywordIds.Add(SearchCriteriaValue.Value);
             searchArguments.KeywordsJunctionOperator = SearchArgumentJunctionOperator.OR();
-            searchArguments.KeyWordTypeSearch = BaseDocumentTypesSearch.Case;
+            searchArguments.KeyWordTypeSearch = BaseDocumentTypesSearch.Cases;
         }
     }
 }

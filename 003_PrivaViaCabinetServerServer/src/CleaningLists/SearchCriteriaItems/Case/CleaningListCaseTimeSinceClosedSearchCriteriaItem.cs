@@ -27,7 +27,7 @@ public class CleaningListCaseTimeSinceClosedSearchCriteriaItem(CleaningListSearc
             // The cut-off is truncated to midnight before subtracting the months. AddMonths clamps
             // to the month's last day, so 31 March minus 1 month gives 28 or 29 February.
             searchArguments.ClosedDateTo = new NamedOrRegularDate(DateTime.Now.Date.AddMonths(-SearchCriteriaValue.Value));
-            searchArguments.ClosedDateTypeSearch = BaseDocumentTypesSearch.Case;
+            searchArguments.ClosedDateTypeSearch = BaseDocumentTypesSearch.Cases;
         }
     }
 }

@@ -19,6 +19,6 @@ public class CleaningListCaseTitleSearchCriteriaItem(CleaningListSearchCriteriaI
     {
         searchArguments.Title = this.Value;
         // The title search is always scoped to cases, even when it is applied to a dossier search.
-        searchArguments.TitleTypeSearch = TitleTypesSearch.Case;
+        searchArguments.TitleTypeSearch = TitleTypesSearch.Cases;
     }
 }

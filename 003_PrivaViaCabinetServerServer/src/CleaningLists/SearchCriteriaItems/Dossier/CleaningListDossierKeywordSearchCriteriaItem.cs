@@ -32,7 +32,7 @@ public class CleaningListDossierKeywordSearchCriteriaItem(CleaningListSearchCrit
             searchArguments.KeywordsJunctionOperator = SearchArgumentJunctionOperator.OR();
             // This shares KeywordIds with the case keyword item, and whichever of them runs last
             // sets the keyword type for all the ids.
-            searchArguments.KeyWordTypeSearch = BaseDocumentTypesSearch.Dossier;
+            searchArguments.KeyWordTypeSearch = BaseDocumentTypesSearch.Dossiers;
         }
     }
 }

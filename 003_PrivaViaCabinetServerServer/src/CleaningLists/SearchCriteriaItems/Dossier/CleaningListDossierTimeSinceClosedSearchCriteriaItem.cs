@@ -27,7 +27,7 @@ public class CleaningListDossierTimeSinceClosedSearchCriteriaItem(CleaningListSe
             // midnight. With 12 months on 15 March at 14:00, the cut-off is 15 March of the
             // previous year at 14:00.
             searchArguments.ClosedDateTo = new NamedOrRegularDate(DateTime.Now.AddMonths(-SearchCriteriaValue.Value));
-            searchArguments.ClosedDateTypeSearch = BaseDocumentTypesSearch.Dossier;
+            searchArguments.ClosedDateTypeSearch = BaseDocumentTypesSearch.Dossiers;
         }
     }
 }
