@@ -1,0 +1,42 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using PrivaVia.Cabinet.Server.Server.RelatedSearch;
+using PrivaVia.Product.F2.Common;
+using Xunit;
+
+namespace PrivaVia.Tests.CabinetServer.Dossiers
+{
+    public class RelatedSearchDefinitionTests
+    {
+        const string Config = @"<Related xmlns='http://privavia.com/relatedsearch/search/schema/2016/07/19'>
+  <Searches>
+    <PartySearch Title='Open cases' Type='Case'>
+      <Conditions>
+        <BoolExtensionData Key='Bool01' Value='No' />
+        <BoolExtensionData Key='CaseBool01' Value='Yes' />
+        <BoolExtensionData Key='Bool02' Value='Undefined' />
+      </Conditions>
+    </PartySearch>
+    <DossierSearch Title='Dossiers' />
+  </Searches>
+</Related>";
+
+        // The related-search configuration is read into its definitions, and a party search's yes/no
+        // conditions become the search arguments' flags (undefined means "don't care").
+        [Fact]
+        public void Related_search_config_is_read_and_bool_conditions_become_search_flags()
+        {
+            var definition = (RelatedSearchDefinition)new XmlSerializer(typeof(RelatedSearchDefinition)).Deserialize(new StringReader(Config));
+
+            Assert.Equal(new[] { "Open cases", "Dossiers" }, definition.SearchCollection.Select(s => s.Title));
+            var partySearch = Assert.IsType<PartySearchDefinition>(definition.SearchCollection[0]);
+            Assert.Equal(PrivaVia.Product.F2.Common.GridSettings.SearchResultType.Cases, partySearch.ResultType);
+
+            F2DossierSearchArguments args = partySearch.ToSearchArg(new System.Collections.Generic.List<EsdhParty>());
+            Assert.False(args.Bool01);
+            Assert.True(args.CaseBool01);
+            Assert.Null(args.Bool02);
+        }
+    }
+}
