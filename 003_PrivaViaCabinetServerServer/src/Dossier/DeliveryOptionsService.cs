@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
         public SetNewDeliveryTypeResult SetNewDeliveryType(long dossierNodeId, DeliveryTypes deliveryType)
         {
-            var dossier = DossierHandler.Read(dossierNodeId, fetchDocuments: true);
+            var dossier = DossierHandler.Read(dossierNodeId);
             return SetNewDeliveryType(ref dossier, deliveryType);
         }
 
@@ -116,7 +116,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             switch (deliveryType)
             {
-                case DeliveryTypes.DigitalMail:
+                case DeliveryTypes.NgDP:
                     EnsureRecipientIsntADistributionList(lazyReceivers.Value, _("A digital mail dispatch cannot be sent to a distribution list."));
                     EnsureAtMostOneRecipient(lazyReceivers.Value, _("A digital mail dispatch can have at most one recipient."));
                     updatedData = new NgDPDossierDataService().SaveDefaultNgDPDataForUnsentDossier(dossierNodeId, lazyReceivers.Value);
@@ -130,7 +130,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     EnsureAtMostOneRecipient(lazyReceivers.Value, _("An output manager dispatch can have at most one recipient. Please remove the extras and select output manger view again."));
                     break;
                 case DeliveryTypes.Email:
-                    var allReceivers = EsdhPartyHandler.GetAllReceivers(dossier.NodeId, CurrentUserInfo, forView: true);
+                    var allReceivers = EsdhPartyHandler.GetAllReceivers(dossier.NodeId, CurrentUserInfo);
                     if (allReceivers.Any())
                     {
                         EsdhPartyHandler.SetReceivers(dossier, new List<EsdhParty>(), EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
