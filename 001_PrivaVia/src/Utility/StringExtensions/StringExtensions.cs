@@ -69,5 +69,12 @@ namespace PrivaVia.Utility.StringExtensions
         {
             return s?.Replace("\uFEFF", "");
         }
+
+        /// <summary>
+        /// Pads every run of digits with leading zeros to a common width, so that an ordinal sort
+        /// puts "Folder 2" before "Folder 10"; null stays null.
+        /// </summary>
+        public static string PadNumbers(this string s)
+            => s == null ? null : System.Text.RegularExpressions.Regex.Replace(s, @"\d+", m => m.Value.PadLeft(20, '0'));
     }
 }
