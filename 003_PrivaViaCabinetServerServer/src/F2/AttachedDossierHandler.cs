@@ -92,7 +92,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (onlyDossierPdf)
             {
                 var dossierPdfHandle = templateHandler.WriteDossierPdfToFile(sourceDossier.NodeId,
-                    (dossier, destinationpath, documentsInfo, passwordProtectedDocIds) => templateHandler.BuildPdfForAttachDossierAsPdf(dossier, destinationpath, includeApprovalProcessDocument),
+                    (dossier, destinationpath, documentsInfo, passwordProtectedDocIds) => templateHandler.BuildPdfForAttachDossierAsPdf(dossier, destinationpath, includeApprovalProcessDocument, passwordProtectedDocIds),
                     null, true, true, includeApprovalProcessDocument, false);
 
                 var document = new Document(dossierPdfHandle.FullName, CurrentUserInfo.Login, CurrentUserInfo.StaffId)
@@ -146,7 +146,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 CopyDocumentsFromSourceDossier(sourceDossier, copyFormatOptionsToAttachedDossiersDocuments, includeApprovalProcessDocument, result, documentIdMapping);
 
                 var tmpFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pdf");
-                templateHandler.BuilPdfForAttachDossier(sourceDossier, tmpFilePath);
+                templateHandler.BuilPdfForAttachDossier(sourceDossier, tmpFilePath, null);
 
                 var dossierMetadataAttachment = new Document(tmpFilePath, CurrentUserInfo.Login, CurrentUserInfo.StaffId)
                 {
@@ -188,7 +188,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             var mainDocument =
                 documents.Find(document =>
-                    document.F2DocumentType == F2DocumentType.Default);
+                    document.F2DocumentType == F2DocumentType.DossierDocument);
 
             if (mainDocument == null)
             {
@@ -196,7 +196,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             }
             // After this, the approval document no longer counts as ApprovalProcessDocument, so
             // the include check in the copy loop does not skip it.
-            attachedDossierDocument.F2DocumentType = F2DocumentType.Appendix;
+            attachedDossierDocument.F2DocumentType = F2DocumentType.None;
         }
 
         private void CopyDocumentsFromSourceDossier(F2Dossier sourceDossier,
@@ -297,7 +297,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             if (!AccessHandler.AccessRightAdminSubnodes(destinationNodeId, CurrentUserInfo))
             {
-                var error = new AccessToNodeDeniedException(CurrentUserInfo.StaffId, destinationNodeId);
+                var error = new AccessToDocumentDeniedException(CurrentUserInfo.StaffId, destinationNodeId);
                 logger.Warn("Copy AttachedDossier Error:", error);
                 throw error;
             }

@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // Built once and shared by every caller, so the localized title is fixed in
                 // whichever culture was active on first access.
                 if (_commonTemplatesLocation == null)
-                    _commonTemplatesLocation = new TemplateLocation {NodeId = CommonTemplatesNodeId, Type = TemplateLocation.LocationType.StandardTemplate, FullTemplatePath = _("Standard templates") + "/"};
+                    _commonTemplatesLocation = new TemplateLocation {NodeId = CommonTemplatesNodeId, Type = TemplateLocation.LocationType.Standard, FullTemplatePath = _("Standard templates") + "/"};
                 return _commonTemplatesLocation;
             }
         }
@@ -342,7 +342,7 @@ WHERE nodetype = 22 AND parentid = (
         private static long? GetNodeIdForCommonTemplates()
         {
             const string sql = "select id from Node where Nodetype = @param1 and ParentId is null and [Name] = 'CommonTemplates'";
-            var id = new DBHandler().ExecuteScalar<long>(sql, (int)NodeTypes.EsdhTemplateFolder);
+            var id = new DBHandler().ExecuteScalarWithTypeCheck<long>(sql, (int)NodeTypes.EsdhTemplateFolder);
             return id;
         }
 
@@ -449,7 +449,7 @@ WHERE Active = 1 AND ExternalId = @id AND n.deleted IS NULL AND (SELECT nodeType
         public static long? GetRootOrganizationFolderId(string orgName)
         {
             const string query = "SELECT id FROM Node WHERE name = @param1 AND parentid is NULL AND deleted is null AND nodetype = @param2";
-            var folderId = new DBHandler().ExecuteScalar<long>(query, orgName, (int)NodeTypes.EsdhOrganizationFolder);
+            var folderId = new DBHandler().ExecuteScalarWithTypeCheck<long>(query, orgName, (int)NodeTypes.EsdhOrganizationFolder);
             return folderId;
         }
 
@@ -480,14 +480,14 @@ WHERE Active = 1 AND ExternalId = @id AND n.deleted IS NULL AND (SELECT nodeType
         public static long? GetOrganizationFolderId(string name, long parentId)
         {
             const string query = "SELECT id FROM Node WHERE name = @param1 and parentid = @param2 AND deleted is null AND nodetype = @param3";
-            var folderId = new DBHandler().ExecuteScalar<long>(query, name, parentId, (int)NodeTypes.EsdhOrganizationFolder);
+            var folderId = new DBHandler().ExecuteScalarWithTypeCheck<long>(query, name, parentId, (int)NodeTypes.EsdhOrganizationFolder);
             return folderId;
         }
 
         public static long? GetTemplateFolderId(string name, long parentId)
         {
             const string query = "SELECT id FROM Node WHERE name = @param1 and parentid = @param2 AND deleted is null AND nodetype = @param3";
-            var folderId = new DBHandler().ExecuteScalar<long>(query, name, parentId, (int)NodeTypes.EsdhTemplateFolder);
+            var folderId = new DBHandler().ExecuteScalarWithTypeCheck<long>(query, name, parentId, (int)NodeTypes.EsdhTemplateFolder);
             return folderId;
         }
 
@@ -555,7 +555,7 @@ WHERE Active = 1 AND ExternalId = @id AND n.deleted IS NULL AND (SELECT nodeType
             const string query = "SELECT id FROM Node JOIN Documents ON Node.id = Documents.NodeId WHERE title = @param1 and parentid = @param2 AND Node.deleted is null AND Active = 1";
             // If several active documents in the folder share the title, ExecuteScalar returns
             // whichever row SQL Server gives first.
-            var templateId = new DBHandler().ExecuteScalar<long>(query, templateName, parentId);
+            var templateId = new DBHandler().ExecuteScalarWithTypeCheck<long>(query, templateName, parentId);
             return templateId;
         }
 
@@ -594,7 +594,7 @@ WHERE nodetype = 22 AND parentid = (
             // A parentless template folder is the standard root, so no ancestor lookup is needed.
             if (node.NodeType == NodeTypes.EsdhTemplateFolder && !node.ParentId.HasValue)
             {
-                base_.Type = TemplateLocation.LocationType.StandardTemplate;
+                base_.Type = TemplateLocation.LocationType.Standard;
                 base_.OrganizationTitle = _("Standard templates");
                 return base_;
             }
@@ -612,13 +612,10 @@ ORDER BY position DESC";
             cmd.Parameters.AddWithValue("@parentId", node.ParentId);
             DataTable nodeParents = dbHandler.SqlQuery(cmd).Tables[0];
 
-            var nodes = new List<Node>();
+            var nodes = new List<TemplateNode>();
             foreach (DataRow parentRow in nodeParents.Rows)
             {
-                nodes.Add(new Node{
-                     Id = (long) parentRow["id"],
-                     NodeType = (NodeTypes) parentRow["nodetype"]
-                });
+                nodes.Add(new TemplateNode(parentRow));
             }
 
             // Results are ordered from nearest ancestor outward, so the first non-template-folder
@@ -628,13 +625,13 @@ ORDER BY position DESC";
             var ancestorOfRelevantType = nodes.FirstOrDefault(n => n.NodeType != NodeTypes.EsdhTemplateFolder);
 
             // If ancestorOfRelevantType is null, the later branches dereference it. Reaching them
-            // needs one of these conditions to hold. Node objects built above never set ParentId.
+            // needs one of these conditions to hold.
             if (ancestorOfRelevantType == null && nodes[0].NodeType == NodeTypes.EsdhTemplateFolder && !nodes[0].ParentId.HasValue)
             {
-                base_.Type = TemplateLocation.LocationType.StandardTemplate;
+                base_.Type = TemplateLocation.LocationType.Standard;
                 return base_;
             }
-            else if (ancestorOfRelevantType.NodeType == NodeTypes.Staff || ancestorOfRelevantType.NodeType == NodeTypes.StaffFolder)
+            else if (ancestorOfRelevantType.NodeType == NodeTypes.PersonalTopFolder || ancestorOfRelevantType.NodeType == NodeTypes.PersonalFolder)
             {
                 // Subfolders keep their own name; only the top personal folder shows the localized
                 // title.
@@ -643,7 +640,7 @@ ORDER BY position DESC";
                 base_.Type = TemplateLocation.LocationType.Personal;
                 return base_;
             }
-            else if (ancestorOfRelevantType.NodeType != NodeTypes.EsdhOrganizationFolder && ancestorOfRelevantType.NodeType != NodeTypes.Staff)
+            else if (ancestorOfRelevantType.NodeType != NodeTypes.EsdhOrganizationFolder && ancestorOfRelevantType.NodeType != NodeTypes.PersonalTopFolder)
                 return null;
 
             string orgSql = @"
@@ -673,15 +670,15 @@ WHERE organizationFolderNode = @nodeId";
             // The order matters: a top operational organisation falls through to Authority or
             // Operational. This mirrors the Type CASE in the SQL queries (5, 3, 4, 6, else 2).
             if (orgData.IsTopOrganizationType && !orgData.IsOperational)
-                base_.Type = TemplateLocation.LocationType.Municipality;
+                base_.Type = TemplateLocation.LocationType.IsTopAuthority;
             else if (orgData.IsPrivate && !orgData.IsOperational)
-                base_.Type = TemplateLocation.LocationType.Private;
+                base_.Type = TemplateLocation.LocationType.Personal;
             else if (orgData.IsAuthority && orgData.IsOperational)
                 base_.Type = TemplateLocation.LocationType.Authority;
             else if (orgData.IsOperational)
                 base_.Type = TemplateLocation.LocationType.Operational;
             else
-                base_.Type = TemplateLocation.LocationType.AdministrationFolder;
+                base_.Type = TemplateLocation.LocationType.Organization;
 
             return base_;
         }

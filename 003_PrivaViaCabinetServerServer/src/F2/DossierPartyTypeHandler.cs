@@ -41,7 +41,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (!includeInactive)
                 query += " and active = 1";
 
-            return enumHandler.Read(query, parameters, orderBy: "title");
+            return enumHandler.Read(query, parameters, 0, "title");
 
         }
 
@@ -108,9 +108,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         private void CheckAccess()
         {
             var currentUser = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo;
-            if (!currentUser.HasUserPrivilege(PrivilegeTypeType.AdministerParties))
+            if (!currentUser.HasUserPrivilege(PrivilegeTypeType.PartyEditor))
                 throw new MissingPrivilegeException(_("Only a party administrator can edit partytypes"), false, true,
-                    PrivilegeTypeType.AdministerParties);
+                    PrivilegeTypeType.PartyEditor);
         }
 
         public EnumTypeItem CreateDossierPartyType(EnumTypeItem item)

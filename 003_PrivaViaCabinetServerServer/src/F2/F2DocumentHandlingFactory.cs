@@ -518,15 +518,15 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     errorMessages.Add(_("Could not find the document that should be updated"));
                 }
             }
-            catch (AccessDeniedException ade)
-            {
-                res.Error = true;
-                errorMessages.Add(ade.Message);
-            }
             catch (AccessToDocumentDeniedException atde)
             {
                 res.Error = true;
                 errorMessages.Add(atde.Message);
+            }
+            catch (AccessDeniedException ade)
+            {
+                res.Error = true;
+                errorMessages.Add(ade.Message);
             }
 
             res.ErrorMessages = errorMessages.ToArray();
@@ -747,15 +747,15 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     errorMessages.Add(_("Could not find the document"));
                 }
             }
-            catch (AccessDeniedException ade)
-            {
-                res.Error = true;
-                errorMessages.Add(ade.Message);
-            }
             catch (AccessToDocumentDeniedException atde)
             {
                 res.Error = true;
                 errorMessages.Add(atde.Message);
+            }
+            catch (AccessDeniedException ade)
+            {
+                res.Error = true;
+                errorMessages.Add(ade.Message);
             }
 
             res.ErrorMessages = errorMessages.ToArray();

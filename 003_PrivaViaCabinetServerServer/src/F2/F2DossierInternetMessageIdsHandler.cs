@@ -29,11 +29,12 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
 			// The type filter is always applied. A non-empty extra condition is appended to it as
 			// raw text.
-			return Handler.ReadFromIds(messageId, 
-						"MessageId", 
-						10, 
-						"Referenceindex", 
-						"Type= " + (int)type + (string.IsNullOrEmpty(additionnalCondition)? "" : "AND " + additionnalCondition));
+			var parameters = messageId.Select((id, i) => new KeyValuePair<string, object>("@messageId" + i, id)).ToDictionary(p => p.Key, p => p.Value);
+			return Handler.Read("MessageId IN (" + string.Join(", ", parameters.Keys) + ") AND " +
+						"Type= " + (int)type + (string.IsNullOrEmpty(additionnalCondition)? "" : " AND " + additionnalCondition),
+						parameters,
+						0,
+						"Referenceindex");
 		}
 
 		public F2DossierInternetMessageId Read(MessageIdTypes type, string messageId)

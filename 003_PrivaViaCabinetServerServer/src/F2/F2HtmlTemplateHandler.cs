@@ -45,7 +45,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     public class F2HtmlTemplateHandler
     {
         private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-        private static LocalizeFormatDelegate _ = LocalizationUtility.GetLocalizeFormatFunction(typeof(F2HtmlTemplateHandler));
+        private static LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
         private static object lockobj = new object();
         private static string _oldTemplateDir;
@@ -66,7 +66,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         private IEsdhOrganizationHandler EsdhOrganizationHandler => PrivaVia.Castle.ObjectContainer.Instance.Resolve<IEsdhOrganizationHandler>();
 
-        private bool UsePdfSharpToConcatenateFiles => Documents.DocumentsAppSettings.PdfSharpOperations.Value.HasFlag(PdfSharpOperationsEnum.ConcatenateFile);
+        private bool UsePdfSharpToConcatenateFiles => Documents.DocumentsAppSettings.PdfSharpOperations.Value.HasFlag(PdfSharpOperationsEnum.ConcatenatePDFs);
 
         public static string F2TemplateDir
         {
@@ -506,7 +506,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     // Documents whose PDF status is not OK are listed separately, in
                     // htmlMissingPdfDocuments, not in htmlDocuments.
-                    if (doc.PdfStatus != PdfStatusType.OK)
+                    if (doc.PdfStatus != PdfStatusType.Exist)
                     {
                         missingPdfDocuments.Add(WebUtility.HtmlEncode(doc.Title));
                     }
@@ -633,7 +633,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                         string header = null;
                         if (IsHeaderIncluded(documentsInfo, pdfDoc.Document.NodeId, includeDocumentsAndHeadersFromUserSetting))
                         {
-                            if (pdfDoc.Document.F2DocumentType == F2DocumentType.Appendix)
+                            if (pdfDoc.Document.F2DocumentType == F2DocumentType.None)
                                 header = $"== {_("DOSSIER")} {dossier.DocumentNumber} == {_("APPENDIX")} {appendixCounter} == [ {dossier.Title} ] ==";
                             else
                                 header = $"-- {_("DOSSIER")} {dossier.DocumentNumber} -- {_("APPENDIX")} {appendixCounter} -- [ {pdfDoc.Document.Title} ] --";
@@ -1051,7 +1051,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 htmlContent = String.Format("<html><head><style>{1}</style></head><body>{0}</body></html>", content, css);
 
             byte[] finalcontent;
-            using (var pdfFile = new TemporaryFile(extension: ".pdf", shouldDelete: true))
+            using (var pdfFile = new TemporaryFile(null, extension: ".pdf", ensureCleanup: true))
             {
                 var converter = HtmlToPdfConverter.CreateConverterInstance();
                 if(converter is IStringToPdfConverterAsync)

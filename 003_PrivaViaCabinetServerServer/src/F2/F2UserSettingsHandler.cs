@@ -59,8 +59,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         {
             // Every admin-only operation goes through this one check, so deleting, saving by id
             // and re-fetching defaults all demand the same privilege.
-            if (!userInfo.HasUserPrivilege(PrivilegeTypeType.EsdhAdministrator))
-                throw new MissingPrivilegeException(PrivilegeTypeType.EsdhAdministrator);
+            if (!userInfo.HasUserPrivilege(PrivilegeTypeType.SettingsAdministrator))
+                throw new MissingPrivilegeException(PrivilegeTypeType.SettingsAdministrator);
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             {
                 // Every matching trust code is applied in turn, so when several match, the last
                 // one's defaults win.
-                if (mapping.SettingsType == SettingsTypes.TrustCode && userInfo.HasTrustCode(mapping.TrustCode))
+                if (mapping.SettingsType == SettingsTypes.UserSetups && userInfo.HasTrustCode(mapping.TrustCode))
                 {
                     if (settings == null)
                     {

@@ -94,5 +94,15 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             get { return new GridSettingsDTO(Id, DocId, GridName, LayoutSettings.Compress(), AutoGrouping, ShowGrouping, AssociatedObjectId, LastUpdated); }
         }
         #endregion DTO-methods
+
+        /// <summary>
+        /// A personal layout of one list or folder: any associatedObjectId but '0', the standard's.
+        /// </summary>
+        public bool IsPersonalNonStandard() => AssociatedObjectId != "0";
+
+        /// <summary>
+        /// A user's own standard layout of a grid: associatedObjectId '0'.
+        /// </summary>
+        public bool IsPersonalStandard() => AssociatedObjectId == "0";
     }
 }

@@ -11,6 +11,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.GridSettings;
 using PrivaVia.Utility;
+using PrivaVia.Utility.StringExtensions;
 
 using log4net;
 
@@ -180,7 +181,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// </summary>
         public void DeleteGlobalStandardGridSettings(string gridName)
         {
-            if (!UserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.BasicSettingsModifier))
+            if (!UserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.LayoutAdministrator))
                 return;
             string filter = "docId is null and gridName = @gridName and associatedObjectId = '0'";
             var param = new Dictionary<string, object>
@@ -263,7 +264,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // forAllUsers only takes effect for users with BasicSettingsModifier. Without that
             // privilege the save quietly becomes personal.
-            var layoutType = forAllUsers && UserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.BasicSettingsModifier) ? LayoutType.Standard : LayoutType.Personal;
+            var layoutType = forAllUsers && UserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.LayoutAdministrator) ? LayoutType.Standard : LayoutType.Personal;
             var docId = gridSettings.DocId ?? UserHandler.GetUserId(UserInfo);
 
             // A personal layout that equals the user's personal standard is not stored. It is
@@ -352,7 +353,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // organisation-wide.
                 newGridSettings.DocId = forAllUsers ? null : docId ?? UserHandler.GetUserId(UserInfo);
                 newGridSettings.LastUpdated = DateTimeUtility.GetPrivaViaNow();
-                newGridSettings.Id = Handler.Create(newGridSettings);
+                newGridSettings.Id = (long)Handler.Create(newGridSettings);
             });
         }
 

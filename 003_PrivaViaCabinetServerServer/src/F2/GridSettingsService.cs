@@ -30,7 +30,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             Condition.Requires(args, nameof(args)).IsNotNull();
             Condition.Requires(args.GridSettings, nameof(args.GridSettings)).IsNotNull();
 
-            GridSettingsHandler.UpdateOrCreateGridSettings(Database.Generic.GridSettings.FromDTO(args.GridSettings), args.ForAllUsers);
+            GridSettingsHandler.UpdateOrCreateGridSettings(GridSettings.FromDTO(args.GridSettings), args.ForAllUsers);
         }
     }
 }

@@ -81,35 +81,35 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             DeliveryType = deliveryType;
 
             // Validation runs after assignment. A failed check throws from the constructor, so no
-            // half-valid instance escapes. Only PecMail and PecReceipt are accepted as delivery
+            // half-valid instance escapes. Only Email and M4Mail are accepted as delivery
             // types.
             Condition.Requires(Mail, nameof(Mail)).IsNotNull();
             Condition.Requires(MailContent, nameof(MailContent)).IsNotEmpty();
             Condition.Requires(FromFolderName, nameof(FromFolderName)).IsNotEmpty();
             Condition.Requires(MailUniqueId, nameof(MailUniqueId)).IsNotEmpty();
-            Condition.Requires(DeliveryType, nameof(DeliveryType)).Evaluate(dt => dt == DeliveryTypes.PecMail || dt == DeliveryTypes.PecReceipt);
+            Condition.Requires(DeliveryType, nameof(DeliveryType)).Evaluate(dt => dt == DeliveryTypes.Email || dt == DeliveryTypes.M4Mail);
         }
 
         /// <see cref="F2Dossier.AccessTypes"/>
         public F2Dossier.AccessTypes GetAccessType()
         {
-            // UserSetting gives a unit mailbox the dossier default access type, while a personal
+            // UseDefaultForMailbox gives a unit mailbox the dossier default access type, while a personal
             // mailbox uses the user's imported-mail setting. Any other value throws.
             switch (AccessType)
             {
-                case PrivaVia.Product.F2.Common.Mail.ImportAccessTypes.UserSetting:
+                case PrivaVia.Product.F2.Common.Mail.ImportAccessTypes.UseDefaultForMailbox:
                     return FromUnitMailbox
                         ? F2Dossier.GetDossierDefaultAccessType(true)
                         : UserSettings.ImportedMailsAccessType;
 
-                case PrivaVia.Product.F2.Common.Mail.ImportAccessTypes.AllReaders:
-                    return F2Dossier.AccessTypes.AllReaders;
+                case PrivaVia.Product.F2.Common.Mail.ImportAccessTypes.All:
+                    return F2Dossier.AccessTypes.All;
 
-                case PrivaVia.Product.F2.Common.Mail.ImportAccessTypes.AllChangers:
-                    return F2Dossier.AccessTypes.AllChangers;
+                case PrivaVia.Product.F2.Common.Mail.ImportAccessTypes.Unit:
+                    return F2Dossier.AccessTypes.Unit;
 
-                case PrivaVia.Product.F2.Common.Mail.ImportAccessTypes.Secure:
-                    return F2Dossier.AccessTypes.Secure;
+                case PrivaVia.Product.F2.Common.Mail.ImportAccessTypes.Involved:
+                    return F2Dossier.AccessTypes.Involved;
 
                 default:
                     throw new System.ApplicationException($"Unknown accesstype: {AccessType}");

@@ -17,6 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         public DateTime? Deleted { get; }
         public bool HasChildren { get; }
         public bool HasSubFolders { get; }
+        public bool IsSubFolder { get; }
 
         public TemplateNode(DataRow row)
         {
@@ -27,6 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             Deleted = row["deleted"] as DateTime?;
             HasChildren = row.Table.Columns.Contains("HasChildren") && row["HasChildren"] is bool children && children;
             HasSubFolders = row.Table.Columns.Contains("HasSubFolders") && row["HasSubFolders"] is bool subFolders && subFolders;
+            IsSubFolder = row.Table.Columns.Contains("IsSubFolder") && row["IsSubFolder"] is bool subFolder && subFolder;
         }
     }
 }

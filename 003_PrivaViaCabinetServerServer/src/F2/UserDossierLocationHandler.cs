@@ -27,7 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
         private static readonly ILog logger = LogManager.GetLogger(typeof(UserDossierLocationHandler));
 
-        private ICurrentUserService CurrentUserService => PrivaViaInstance.Resolve<ICurrentUserService>();
+        private ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
         private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
         private EsdhUserInfo CurrentUserInfo => CurrentUserInformation.CurrentUserInfo;
 
@@ -107,8 +107,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // This is a dirty read (NOLOCK), so the count can see uncommitted rows. That is why
             // the else branch reads again with a lock before it decides.
-            var countCmd = dbHandler.BuildCommand("SELECT count(*) FROM UserDossierLocation WITH (NOLOCK) WHERE  docId = @param1 AND nodeId = @param2", docId, nodeId);
-            var count = (int)dbHandler.ExecuteScalar(countCmd);
+            var count = (int)dbHandler.ExecuteScalar("SELECT count(*) FROM UserDossierLocation WITH (NOLOCK) WHERE  docId = @param1 AND nodeId = @param2", docId, nodeId);
 
             if (count == 0)
             {

@@ -615,7 +615,7 @@ namespace PrivaVia.Database.Generic
 		}
 
 		/// <summary>Reads the object with obj's key into obj; null when there is none.</summary>
-		public T Read(T obj, bool useLock, bool includeDerivedValues = true)
+		public T Read(T obj, bool useLock = false, bool includeDerivedValues = true)
 		{
 			return ReadById(KeyOf(obj), useLock, null, obj, includeDerivedValues);
 		}

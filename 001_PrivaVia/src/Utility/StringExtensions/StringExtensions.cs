@@ -52,5 +52,35 @@ namespace PrivaVia.Utility.StringExtensions
         {
             return string.IsNullOrEmpty(s) ? text : s + Environment.NewLine + Environment.NewLine + text;
         }
+
+        /// <summary>
+        /// GZip of the UTF-8 bytes, as Base64, so that the text travels short in a DTO; null stays null.
+        /// </summary>
+        public static string Compress(this string s)
+        {
+            if (s == null)
+                return null;
+            using (var stream = new System.IO.MemoryStream())
+            {
+                using (var zip = new System.IO.Compression.GZipStream(stream, System.IO.Compression.CompressionMode.Compress))
+                {
+                    var bytes = System.Text.Encoding.UTF8.GetBytes(s);
+                    zip.Write(bytes, 0, bytes.Length);
+                }
+                return Convert.ToBase64String(stream.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// The text that Compress gave s for; null stays null.
+        /// </summary>
+        public static string Decompress(this string s)
+        {
+            if (s == null)
+                return null;
+            using (var zip = new System.IO.Compression.GZipStream(new System.IO.MemoryStream(Convert.FromBase64String(s)), System.IO.Compression.CompressionMode.Decompress))
+            using (var reader = new System.IO.StreamReader(zip, System.Text.Encoding.UTF8))
+                return reader.ReadToEnd();
+        }
     }
 }

@@ -56,12 +56,12 @@ namespace PrivaVia.Cabinet.Server.Server.F2.PDF
 			db.ExecuteInTransaction(() =>
 			{
 				var doc = DocHandler.GetDocumentInfoByDocumentId(documentId, systemUser, false);
-				if (doc != null && doc.F2DocumentType == F2DocumentType.DocumentFromNode) {
+				if (doc != null && doc.F2DocumentType == F2DocumentType.DossierDocument) {
 					// The dossier and its parties are read as the system user, so the header does
 					// not depend on who asked for the PDF.
 					Session.Impersonate(systemUser, _ =>
 					{
-						var dossier = new F2DossierHandler().Read(doc.parentId, includeHistoric: false);
+						var dossier = new F2DossierHandler().Read(doc.parentId);
 						// Only dossiers with a mail send date get a header; when the document or
 						// dossier is missing, the HTML is returned unchanged.
 						if (dossier != null && dossier.MailSendDate != null) {

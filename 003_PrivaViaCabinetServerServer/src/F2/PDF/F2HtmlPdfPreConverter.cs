@@ -49,12 +49,12 @@ namespace PrivaVia.Cabinet.Server.Server.F2.PDF
 			// The head element is created here when the parsed document has none.
 			if (head == null)
 			{
-				head = html.CreateElement(TagNames.Head);
-				var firstHtmlChild = html.Head.FirstElementChild;
+				head = (IHtmlHeadElement)html.CreateElement(TagNames.Head);
+				var firstHtmlChild = html.DocumentElement.FirstElementChild;
 				if (firstHtmlChild != null)
-					html.InsertBefore(head, firstHtmlChild);
+					html.DocumentElement.InsertBefore(head, firstHtmlChild);
 				else
-					html.AppendChild(head);
+					html.DocumentElement.AppendChild(head);
 			}
 
 			// The meta tag goes first in head, so the charset is declared before any other head

@@ -118,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.PDF
 
 				// Mails created from a dossier node get no header here, because the dossier
 				// converter adds that header.
-				if (document == null || document.F2DocumentType == F2DocumentType.DocumentFromFile)
+				if (document == null || document.F2DocumentType == F2DocumentType.None)
 				{
 					// If the mail is not attached/linked to the dossier, add a header containing the relevant information
 					html = InsertMailMetaData(html, simpleEmail);

@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.PDF
 			foreach (int userDocId in userDocIds) {
 				_logger.InfoFormat("Sending push message for documentNodeId {0}, user {1}", args.NodeId, userDocId);
 				PushServicePdfStatusMessage msg = PushNotificationsHandler.CreatePdfStatusMessage(
-					args.NodeId, userDocId, args.PdfStatus, origin: PushNotificationOrigin.Cabinet, source: nameof(F2PdfGeneratorEventHandler));
+					args.NodeId, userDocId, args.PdfStatus, originType: PushNotificationOrigin.PdfGeneratorEventHandler, origin: nameof(F2PdfGeneratorEventHandler));
 				pushHandler.SendMessage(msg);
 			}
             

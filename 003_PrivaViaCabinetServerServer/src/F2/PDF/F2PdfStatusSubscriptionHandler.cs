@@ -51,7 +51,7 @@ end
             if (userDocIds == null || userDocIds.Count == 0)
                 return;
 
-            var joinedString = Utility.SmartJoinList(null, null, ", ", userDocIds);
+            var joinedString = PrivaVia.StringUtility.Utility.SmartJoinList(null, null, ", ", userDocIds);
 
             var sql = $"delete from PdfStatusSubscription where nodeId = @param1 and userDocId in ({joinedString})";
             _db.ExecuteNonQuery(sql, nodeId);

@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
     {
         private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
-        public ICurrentUserService CurrentUserService => PrivaViaInstance.Resolve<ICurrentUserService>();
+        public ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
         private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
         private EsdhUserInfo CurrentUserInfo => CurrentUserInformation.CurrentUserInfo;
 
@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
             // checks all run first.
             var dossier = dossierHandler.ProtectedRead(dossierId, true);
 
-            if (dossier.IsJournalized)
+            if (dossier.IsOnCase)
             {
                 if (dossierHandler.BlockOperationBecauseCaseIsClosed(dossier))
                 {
@@ -161,12 +161,12 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
                                            supportingCaseworkers,
                                            EsdhPartyHandler.GetInvolvedParties(dossier.NodeId, CurrentUserInfo),
                                            new KeyWordHandler().Read(dossier.NodeId),
-                                           F2Dossier.SecurityGroupActions.UpdateDossierNodeAccessHandledByMe,
+                                           F2Dossier.SecurityGroupActions.DoNotModifySecurityGroups,
                                            partiesWithoutAccessArgs: partiesWithoutAccessArgs);
         }
 
         /// <summary>
-        /// Expands each distribution list one level into its members, and each member inherits the
+        /// Expands each distribution list into its members, and each member inherits the
         /// list's access flags.
         /// </summary>
         private List<EsdhParty> UnfoldDistributionLists(IEnumerable<EsdhParty> parties)
@@ -182,11 +182,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
                 }
 
                 // DocId.Value throws if a distribution list has no DocId.
-                var unfoldedReceivers = new Cabinet.Server.Server.DistributionList.DistributionListService().ExpandDistributionList(party.DocId.Value,
-                                                                                                               recursive: false,
-                                                                                                               onlyPersons: false,
-                                                                                                               onlyValidEmailReceivers: false,
-                                                                                                               currentAuthorityId: CurrentUserInfo.AuthorityId);
+                var unfoldedReceivers = new Cabinet.Server.Server.DistributionList.DistributionListService().ExpandDistributionList(party.DocId.Value, returnOnlyUsers: false, limitToAuthority: CurrentUserInfo.AuthorityId);
 
                 // A null expansion drops that list without any error.
                 if (unfoldedReceivers == null)

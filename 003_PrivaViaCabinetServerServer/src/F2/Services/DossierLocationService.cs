@@ -34,13 +34,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
         /// </summary>
         private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
-        public ICurrentUserService CurrentUserService => PrivaViaInstance.Resolve<ICurrentUserService>();
+        public ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
 
         private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
 
         private EsdhUserInfo CurrentUserInfo => CurrentUserInformation.CurrentUserInfo;
 
-        private ILicenseService LicenseService => PrivaViaInstance.Resolve<ILicenseService>();
+        private ILicenseService LicenseService => ObjectContainer.PrivaViaInstance.Resolve<ILicenseService>();
 
         
         /// <summary>
@@ -208,7 +208,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
             // The removal is done before the audit entry, so a failure in the log call comes after
             // the outbox row is already gone.
             RemoveDossierFromOutbox(args.DossierNodeId, CurrentUserInformation.CurrentUserId);
-            var sender = GetUserAsEsdhParty(CurrentUserInfo.OrganizationId, CurrentUserInformation.CurrentUserId, currentUserInfo: CurrentUserInformation.CurrentUserInfo);
+            var sender = GetUserAsEsdhParty(CurrentUserInfo.OrganizationId, CurrentUserInformation.CurrentUserId, CurrentUserInformation.CurrentUserInfo);
             LogDB.WriteDossierManuallyRemovedFromOutbook(CurrentUserInformation.CurrentUserInfo, sender, args.DossierNodeId);
         }
 
@@ -238,7 +238,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
         private void CheckReadAccessOnDossier(long nodeId)
         {
             if (!AccessHandler.AccessRightRead(nodeId, CurrentUserInformation.CurrentUserInfo.StaffId, accessDimension: AccessHandler.GetAccessDimension(CurrentUserInformation.CurrentUserInfo)))
-                throw new AccessDeniedException(_("You don't have access to read one or more dossiers."), writeTrace: false, skipAdminRoles: true);
+                throw new AccessDeniedException(_("You don't have access to read one or more dossiers."), localizeMsg: false, showMessageOnClient: true);
         }
 
         public void InsertDossierInPersonalLocationWithAccessCheck(Locations location, long nodeId, int docId) => InsertDossierLocationWithAccessCheck(location, nodeId, docId, InsertDossierInPersonalLocation);
@@ -254,7 +254,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
         private void InsertDossierLocationWithAccessCheck(Locations location, long nodeId, int docId, Action<Locations, long, int> insertDossier)
         {
             if (!AccessHandler.AccessRightRead(nodeId, CurrentUserInformation.CurrentUserInfo.StaffId))
-                throw new AccessDeniedException(_("User with staff id: {0} doesn't have read access to dossier with nodeid: {1}", CurrentUserInformation.CurrentUserInfo.StaffId, nodeId), _("Either the dossier does not exist or you do not have access to it"), writeTrace: false);
+                throw new AccessDeniedException(_("User with staff id: {0} doesn't have read access to dossier with nodeid: {1}", CurrentUserInformation.CurrentUserInfo.StaffId, nodeId), _("Either the dossier does not exist or you do not have access to it"), localizeMsg: false);
 
             insertDossier(location, nodeId, docId);
         }
@@ -347,7 +347,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
 
             // Audits only when docId resolves to a party marked as an organization; when the
             // lookup returns null, no log entry is written.
-            bool? isOrganization = EsdhPartyHandler.GetOrganizationAsEsdhParty(docId, PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo)?.IsOrganization;
+            bool? isOrganization = EsdhPartyHandler.GetOrganizationAsEsdhParty(docId, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo)?.IsOrganization;
             if (isOrganization.HasValue && isOrganization.Value)
                 LogDB.WriteDossierUnitDeadlineChanged(CurrentUserInformation.CurrentUserInfo, nodeId, docId, result.OldDeadline, result.NewUserDossierLocation.Deadline);
         }
@@ -389,7 +389,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
 
             // A location push event is sent for personal and unit flags alike, marked as coming
             // from the GUI.
-            SendLocationPushEvent(result.NewUserDossierLocation, docIsUnit, PushNotificationOrigin.GUI);
+            SendLocationPushEvent(result.NewUserDossierLocation, docIsUnit, PushNotificationOrigin.UserDossierLocationFlag);
         }
 
         public void RemoveLocation(Locations location, long nodeId, int docId)
@@ -430,7 +430,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
         public void MoveDossierWithAccessCheck(long nodeId, Locations location, bool unitLocation, [CanBeNull] int? orgId)
         {
             if (!AccessHandler.AccessRightRead(nodeId, CurrentUserInformation.CurrentUserInfo.StaffId))
-                throw new AccessDeniedException(_("User with staff id: {0} doesn't have read access to dossier with nodeid: {1}", CurrentUserInformation.CurrentUserInfo.StaffId, nodeId), _("Either the dossier does not exist or you do not have access to it"), writeTrace: false);
+                throw new AccessDeniedException(_("User with staff id: {0} doesn't have read access to dossier with nodeid: {1}", CurrentUserInformation.CurrentUserInfo.StaffId, nodeId), _("Either the dossier does not exist or you do not have access to it"), localizeMsg: false);
 
             MoveDossier(nodeId, location, unitLocation, orgId);
         }

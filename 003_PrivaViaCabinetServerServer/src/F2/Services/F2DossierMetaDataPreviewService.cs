@@ -123,7 +123,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
                     var docToLinkedDoc = handler.ReadAttachedDossierDocument(dossierSubNode.AttachedDossier.NodeId);
                     if (docToLinkedDoc == null)
                     {//file attached only to installation no real file version
-                        listAttachments.Add(new ListAttachment() { Id = dossierSubNode.AttachedDossier.NodeId, FileName = dossierSubNode.AttachedDossier.DisplayTitle, DocumentType = F2DocumentType.LinkedDossier });
+                        listAttachments.Add(new ListAttachment() { Id = dossierSubNode.AttachedDossier.NodeId, FileName = dossierSubNode.AttachedDossier.DisplayTitle, DocumentType = F2DocumentType.AttachedDossierDocument });
                     }
                     else
                     {
@@ -141,14 +141,14 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
             // Asks for one more party than reciversCount so the preview can tell whether more
             // recipients exist than it shows.
             var list = nodePartyHandler.GetFromToReplyToCCBCCListNodeParty(dossierId, reciversCount + 1, userInfo.CurrentUserInfo.StaffId);
-            var from = list.FirstOrDefault(n => n.PartyType == PartyType.From);
+            var from = list.FirstOrDefault(n => n.PartyType == PartyType.Sender);
             if (from != null)
             {
                 service.From = from.GetNodeParty(nodePartyHandler.GetSpecificParty(from.SpecificPartyId));
             }
             service.ReplyTo = GetPartiesWithPartyType (list, PartyType.ReplyTo).ToArray();
 
-            var to = GetPartiesWithPartyType (list, PartyType.To);
+            var to = GetPartiesWithPartyType (list, PartyType.Receiver);
             service.MoreToRecivers = false;
             // With reciversCount 3 and 5 To parties, the first 3 are shown and MoreToRecivers is
             // set. The Cc and Bcc lists below follow the same rule.
@@ -160,7 +160,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
             else
                 service.To = to.ToArray();
 
-            var cc = GetPartiesWithPartyType(list, PartyType.Cc);
+            var cc = GetPartiesWithPartyType(list, PartyType.CopyTo);
             service.MoreCCRecivers = false;
             if (cc.Count > reciversCount)
             {
@@ -170,7 +170,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
             else
                 service.CC = cc.ToArray();
 
-            var bcc = GetPartiesWithPartyType(list, PartyType.Bcc);
+            var bcc = GetPartiesWithPartyType(list, PartyType.BCCReceiver);
             service.MoreBCCRecivers = false;
             if (bcc.Count > reciversCount)
             {
