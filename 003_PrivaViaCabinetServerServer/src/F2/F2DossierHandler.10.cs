@@ -43,7 +43,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Stays null for dossiers that are not journalized or whose parent case cannot be
             // read; the business logic receives null in both cases.
             var caseStatus = default(F2Case.CaseStatus?);
-            if (dossier.IsJournalized)
+            if (dossier.IsOnCase)
             {
                 var parentCase = (new CaseHandler()).Read(dossier.parentId, false);
                 if (parentCase != null)

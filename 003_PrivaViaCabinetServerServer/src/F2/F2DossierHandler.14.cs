@@ -331,7 +331,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         {
             // A dossier that is not journalized belongs to no case, so its status is null and no
             // closed-case check applies.
-            if (activeDossier.IsJournalized)
+            if (activeDossier.IsOnCase)
             {
                 CaseHandler caseHandler = new CaseHandler();
                 F2Case f2case = caseHandler.ReadWithoutNodeAccessChecks(activeDossier.parentId);

@@ -275,7 +275,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             dossierLocService.DeleteAllLocationsForDossier(dossierVersion.NodeId);
 
             // Slet dossieret fra sagen i Mapstruktur
-            if(dossierVersion.IsJournalized)
+            if(dossierVersion.IsOnCase)
                 new FolderTreeHandler().DeleteDossierFileFromCase(dossierVersion.parentId, dossierVersion.NodeId, DateTime.MaxValue);
         }
 
@@ -436,8 +436,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 resultInfo.KeyWords = new KeyWordHandler().Read(dossier.NodeId);
                 // Case security groups only exist for journalized dossiers, whose parentId is the
                 // case. Otherwise both fields stay null.
-                resultInfo.CaseSecurityGroups = dossier.IsJournalized ? NodeAccessHandler.GetSecurityGroups(dossier.parentId, false, CurrentUserInfo) : null;
-                resultInfo.CaseSecurityGroupsPartyList = dossier.IsJournalized ? EsdhPartyHandler.GetPartiesFromNodeAccessList(resultInfo.CaseSecurityGroups, CurrentUserInfo) : null;
+                resultInfo.CaseSecurityGroups = dossier.IsOnCase ? NodeAccessHandler.GetSecurityGroups(dossier.parentId, false, CurrentUserInfo) : null;
+                resultInfo.CaseSecurityGroupsPartyList = dossier.IsOnCase ? EsdhPartyHandler.GetPartiesFromNodeAccessList(resultInfo.CaseSecurityGroups, CurrentUserInfo) : null;
                 resultInfo.SecurityGroups = NodeAccessHandler.GetSecurityGroups(dossier.NodeId, false, CurrentUserInfo);
                 resultInfo.DossierSecurityGroupsPartyList = EsdhPartyHandler.GetPartiesFromNodeAccessList(resultInfo.SecurityGroups, CurrentUserInfo);
                 resultInfo.Endorsements = new EndorsementService().GetEndorsementsDTOForNode(new PrivaVia.Product.F2.Common.Endorsements.GetEndorsementsForNodeArgs(dossier.NodeId), loadSignatures: false);
@@ -458,7 +458,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                 resultInfo.DossierRelevantCaseFieldsLastUpdated = new NodeChangedHandler().GetLastChangedInfo(dossier.parentId, "Dossier");
 
-                if (dossier.IsJournalized)
+                if (dossier.IsOnCase)
                 {
                     // The parent case is read without access checks so its status can be shown.
                     // Whether the user may open the case is reported separately in AccessToCase.

@@ -545,7 +545,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 if (settings.AssignToCaseOnImport)
                 {
                     // Tilordning er kun mulig hvis sagbehandlingen allerede er journaliseret
-                    if (dossierFound.IsJournalized)
+                    if (dossierFound.IsOnCase)
                     {
                         var case1 = new CaseHandler().ReadWithoutNodeAccessChecks(dossierFound.parentId, false);
                         if (case1 != null)

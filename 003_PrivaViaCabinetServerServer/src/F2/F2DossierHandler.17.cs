@@ -118,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     // Only a journalized dossier has a case as parent, so a non-journalized
                     // original gives no case and the mail stays unassigned.
-                    if (replyToDossier.IsJournalized)
+                    if (replyToDossier.IsOnCase)
                     {
                         // The case is read without access checks; access is enforced afterwards in
                         // TryAssignDossierToCase according to the recipient.
@@ -488,7 +488,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     // The old case is known only for journalized dossiers; otherwise no access
                     // groups are moved.
-                    long? currentCaseId = dossier.IsJournalized ? new long?(dossier.parentId) : new long?();
+                    long? currentCaseId = dossier.IsOnCase ? new long?(dossier.parentId) : new long?();
                     List<NodeAccess> currentDossierSecurityGroups = NodeAccessHandler.GetSecurityGroups(dossier.NodeId, true, CurrentUserInfo);
 
                     // Merging into an empty list gives a separate copy, so it can later be

@@ -280,7 +280,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
             throw new ValidationException(DossierErrorReason.CaseClosed, _("The dossier '{0}' cannot be removed from the case {1}, because the case is closed.", dossier.Title, originalCase.F2CaseNumber));
         }
 
-        if (dossierOrig.IsJournalized && !NewVersionAlreadyCreate) {
+        if (dossierOrig.IsOnCase && !NewVersionAlreadyCreate) {
           dossierOrig = CreateNewDossierVersion(dossierOrig.NodeId, true);
           dossier.VersionNumber = dossierOrig.VersionNumber;
         }
@@ -319,7 +319,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
         dossier.F2DossierNumber = new CaseHandler().AllocateDossierNumber(dossier.parentId);
       }
 
-      if (dossierOrig.IsJournalized && (dossier.BinnedDate != dossierOrig.BinnedDate || dossier.parentId != dossierOrig.parentId)) {
+      if (dossierOrig.IsOnCase && (dossier.BinnedDate != dossierOrig.BinnedDate || dossier.parentId != dossierOrig.parentId)) {
         new FolderTreeHandler().DeleteDossierFileFromCase(dossierOrig.parentId, dossier.NodeId, DateTime.MaxValue);
         new F2ManagerDossierHandler().DeleteByDossierNodeId(dossier.NodeId);
       }

@@ -141,11 +141,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 			// edit is refused only if the parent case is inactive and the configured status
 			// semantics use the inactive field; a parent case that cannot be read lets the edit
 			// through.
-			if (dossier.ActiveVersion && dossier.IsJournalized && checkCaseStatus)
+			if (dossier.ActiveVersion && dossier.IsOnCase && checkCaseStatus)
 			{
 				F2Case parentCase = new CaseHandler().ReadWithoutNodeAccessChecks(dossier.parentId, false);
-				if (parentCase != null && parentCase.Status == CaseBase.CaseStatus.Inactive && 
-					CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.UseIsinactiveField)
+				if (parentCase != null && parentCase.Status == CaseBase.CaseStatus.Closed && 
+					CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full)
 				{
 					throw new ValidationException(DossierErrorReason.CaseClosed,
 						_("The dossier cannot be edited because it belongs to a closed case."));

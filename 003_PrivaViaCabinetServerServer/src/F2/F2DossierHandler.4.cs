@@ -432,7 +432,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     DossierBase dosbas = existingDossier as DossierBase;
 
                     // The cast assumes the stored dossier derives from DossierBase.
-                    if (dosbas.IsJournalized)
+                    if (existingDossier.IsOnCase)
                         journalizedparentId = existingDossier.parentId;
 
                     var kindOfCaseParent = NodeHandler.ReadNodeType(dossier.parentId);
