@@ -50,7 +50,7 @@ namespace PrivaVia.Cabinet.Server.Server
       if (!string.IsNullOrEmpty(cvrcpr))
       {
         EsdhPartySearchArguments args = new EsdhPartySearchArguments();
-        args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.ExternalUser;
+        args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.ExternalParties;
         args.ActiveFilter = onlyActive ? EsdhPartySearchArguments.ActiveFilterType.Active : EsdhPartySearchArguments.ActiveFilterType.All;
         args.CVR = cvrcpr;
         args.CVR_P = cvrp;
@@ -202,7 +202,7 @@ namespace PrivaVia.Cabinet.Server.Server
       args.SubTreeReferenceOrgId = organizationId;
       // Only users whose subtree top parent is this organization are returned, not users of its
       // descendant units.
-      args.SubTreeSelectionType = EsdhPartySearchArguments.SubTreeReferenceType.ObjectSubTreeTopParentOnly;
+      args.SubTreeSelectionType = EsdhPartySearchArguments.SubTreeReferenceType.Children;
       args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active;
 
       return Search(args, null, userInfo);
@@ -273,7 +273,7 @@ namespace PrivaVia.Cabinet.Server.Server
     {
       EsdhPartySearchArguments args = new EsdhPartySearchArguments();
       args.ReturnOnlySecurityGroupsUserAreMemberOff = returnOnlySecurityGroupsUserAreMemberOff;
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.FunctionalRole;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations;
       args.PartyDocIds = new List<int>() { organizationDocId };
 
       List<EsdhParty> ret = Search(args, null, userInfo);
@@ -522,9 +522,9 @@ where mbr.id = @membershipId";
     public static EsdhParty GetOrganizationBySearchId(int searchId, EsdhUserInfo userInfo)
     {
       EsdhPartySearchArguments args = new EsdhPartySearchArguments();
-      // Searching by DocSearchId uses FunctionalRole only as the result type, despite the method's
+      // Searching by DocSearchId uses NonSystemOrganizations only as the result type, despite the method's
       // name.
-      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.FunctionalRole;
+      args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations;
       args.DocSearchId = searchId;
 
       List<EsdhParty> ret = Search(args, null, userInfo);

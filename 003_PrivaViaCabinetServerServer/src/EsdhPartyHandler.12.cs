@@ -192,7 +192,7 @@ namespace PrivaVia.Cabinet.Server.Server
             }
             // The archive-department path needs both the privilege and a matching non-null
             // AuthorityId, and never applies to external senders.
-            if (uinfo.HasUserPrivilege(PrivilegeTypeType.PermissionToUseArchiveDepartmentSenderEmail) && uinfo.AuthorityId != null && uinfo.AuthorityId == desiredSender.AuthorityId && !desiredSender.IsExternal)
+            if (uinfo.HasUserPrivilege(PrivilegeTypeType.CanSendOnBehalfOfAnyoneInAuthority) && uinfo.AuthorityId != null && uinfo.AuthorityId == desiredSender.AuthorityId && !desiredSender.IsExternal)
             {
                 //Kan sende fra arkivansvarlig
                 return true;
@@ -314,21 +314,21 @@ namespace PrivaVia.Cabinet.Server.Server
                     break;
             }
 
-            // An empty input list gives ReceiverIsInternal plus ReceiverIsSameOrg.
+            // An empty input list gives OnlyInternal plus InternalForMyUnit.
             if (receiverHasProblems)
             {
-                listReceiverPartyTypes.Add(ReceiverPartyTypes.ReceiverHasProblems);
+                listReceiverPartyTypes.Add(ReceiverPartyTypes.External);
             }
             else
             {
-                listReceiverPartyTypes.Add(ReceiverPartyTypes.ReceiverIsInternal);
+                listReceiverPartyTypes.Add(ReceiverPartyTypes.OnlyInternal);
                 if (isReceiverExternalToAuthority)
                 {
-                    listReceiverPartyTypes.Add(ReceiverPartyTypes.ReceiverIsOtherOrg);
+                    listReceiverPartyTypes.Add(ReceiverPartyTypes.ExternalForMyUnit);
                 }
                 else
                 {
-                    listReceiverPartyTypes.Add(ReceiverPartyTypes.ReceiverIsSameOrg);
+                    listReceiverPartyTypes.Add(ReceiverPartyTypes.InternalForMyUnit);
                 }
             }
 

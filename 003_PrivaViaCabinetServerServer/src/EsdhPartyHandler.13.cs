@@ -336,10 +336,10 @@ namespace PrivaVia.Cabinet.Server.Server
                 }
                 // These checks run even when the user could already edit, and they can only turn
                 // the result to true, never to false. Internal organisations need the
-                // opretpersonMV privilege and external ones need modifykontakt.
+                // OrganizationAdministrator privilege and external ones need PartyEditor.
                 if (par.IsOrganization)
                 {
-                    if (!par.IsExternal && uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.opretpersonMV))
+                    if (!par.IsExternal && uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.OrganizationAdministrator))
                     {
                         CanEdit = true;
                     }

@@ -320,12 +320,12 @@ namespace PrivaVia.Cabinet.Server.Server
 
             // The node info for the party is deleted under an EsdhUserInfo built from uinf, before
             // the party row is deactivated.
-            CurrentUser.Session.Impersonate(new EsdhUserInfo(uinf, RolePrivilegeHandler.HasPrivilege), _ => new F2NodeInfoHandler().DeleteNodeInfoForParty(party));
+            CurrentUser.Session.Impersonate(new EsdhUserInfo(uinf, RolePrivilegeHandler.HasPrivilege), _ => new F2NodeInfoHandler().DeleteNodeInfoForParty(party, null));
 
             // The statement also deactivates every row whose matchesNodeParty points at this
             // party, so linked copies go together with it. Read access is removed only on open
             // dossiers; on other dossiers, deactivated parties keep their read flag.
-            string sql = @"UPDATE nodeParty SET active = 0, writeAccessToNode = 0, DocumentWriteAccess = 0" + (dossier.AccessType == F2Dossier.AccessTypes.Open ? ", ReadAccessToNode = 0" : "") + @"
+            string sql = @"UPDATE nodeParty SET active = 0, writeAccessToNode = 0, DocumentWriteAccess = 0" + (dossier.AccessType == F2Dossier.AccessTypes.All ? ", ReadAccessToNode = 0" : "") + @"
                       WHERE id = @id OR matchesNodeParty = @id";
             DBHandler dbh = new DBHandler();
             SqlCommand cmd = dbh.BuildCommand(sql);
@@ -565,8 +565,8 @@ namespace PrivaVia.Cabinet.Server.Server
         /// </summary>
         public static List<EsdhParty> GetAdditionalUnits(long dossierNodeId, UserInfo userInfo)
         {
-            // Additional units are the parties stored with PartyType.Unknown.
-            return GetNodePartiesHelper(dossierNodeId, PartyType.Unknown, userInfo, true);
+            // Additional units are the parties stored with PartyType.AdditionalUnit.
+            return GetNodePartiesHelper(dossierNodeId, PartyType.AdditionalUnit, userInfo, true);
         }
 
         /// <summary>

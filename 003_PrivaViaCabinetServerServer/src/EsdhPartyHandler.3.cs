@@ -388,7 +388,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     // rights.
                     if (!allowChangesToWriteAccess)
                     {
-                        party.SetAccessRight(F2UserSettings.DossierAccessControl.ReadOnly);
+                        party.SetAccessRight(Product.F2.Common.F2UserSettings.DossierAccessControl.Read);
                     }
                     party = CreateDossierParty(dossier, party, updateDossierNodeAccesAction, userInfo, skipCreateLocation);
                     partyChanged = true;
@@ -421,7 +421,7 @@ namespace PrivaVia.Cabinet.Server.Server
             List<EsdhParty> existingParties = getExistingParties(caseNodeId, userInfo);
             // When the existing list already matches, nothing is deactivated or created, no event
             // is raised and the method reports false.
-            if (ComparePartyLists(existingParties, partiesToBeSet))
+            if (ComparePartyLists(existingParties, partiesToBeSet, false))
                 return false;
 
             // Ids of incoming parties are collected so that rows which stay are excluded from

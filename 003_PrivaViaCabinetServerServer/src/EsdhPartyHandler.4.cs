@@ -78,7 +78,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     }
                     else
                     {
-                        pFromDB = p.DocId == null ? null : GetPartyFromPartyRegistry(p.DocId.Value, p.MembershipId, userInfo, uniqueGLNNumberRequired: true);
+                        pFromDB = p.DocId == null ? null : GetPartyFromPartyRegistry(p.DocId.Value, p.MembershipId, userInfo);
                     }
                     if (pFromDB != null)
                     {
@@ -118,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server
                         // so they cannot gain write access through this path. Existing parties get
                         // the flag passed to InternalUpdateNodeParty instead.
                         if (!allowChangesToWriteAccess)
-                            p.SetAccessRight(F2UserSettings.DossierAccessControl.ReadOnly);
+                            p.SetAccessRight(Product.F2.Common.F2UserSettings.DossierAccessControl.Read);
 
                         EsdhParty newPartyCreated = CreateDossierParty(dossier, p, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, userInfo, skipCreateLocation);
                         p.Id = newPartyCreated.Id;
@@ -180,10 +180,10 @@ namespace PrivaVia.Cabinet.Server.Server
                         if (party.DocId != null &&
                             !oldAdditionalCaseWorkers.Exists(p => p.DocId != null && party.DocId.Value == p.DocId.Value))
                         {
-                            new F2DossierEventHandler(userInfo).Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.NewInInbox, party.DocId.Value);
+                            new F2DossierEventHandler(userInfo).Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.AddedToInbox, party.DocId.Value);
                             // mark all as processed, no need to send a notification mail when you are added
                             party.AddedToInboxDate = DateTime.Now;
-                            F2NodeInfo info = new F2NodeInfo(dossier.NodeId, party.DocId, NodeInfoTypes.DossierInformation, "F2Client",
+                            F2NodeInfo info = new F2NodeInfo(dossier.NodeId, party.DocId, NodeInfoTypes.SupplUnit, "F2Client",
                              __("The unit has been added as a supplementary unit"), null);
                             nodeHandler.CreateNewNodeInfo(info);
                         }
@@ -494,10 +494,10 @@ namespace PrivaVia.Cabinet.Server.Server
                         if (party.DocId != null &&
                             !oldAdditionalCaseWorkers.Exists(p => p.DocId != null && party.DocId.Value == p.DocId.Value))
                         {
-                            new F2DossierEventHandler(userInfo).Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.NewInInbox, party.DocId.Value);
+                            new F2DossierEventHandler(userInfo).Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.AddedToInbox, party.DocId.Value);
                             // mark all as processed, no need to send a notification mail when you are added
                             party.AddedToInboxDate = DateTime.Now;
-                            F2NodeInfo info = new F2NodeInfo(dossier.NodeId, party.DocId, NodeInfoTypes.CaseWorkInformation, "F2Client",
+                            F2NodeInfo info = new F2NodeInfo(dossier.NodeId, party.DocId, NodeInfoTypes.SupplCaseWorker, "F2Client",
                              __("You have been added as a supplementary Caseworker"), null);
                             nodeHandler.CreateNewNodeInfo(info);
                         }
@@ -542,7 +542,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 // For dossiers imported from mail, the creator gets an inbox event. creator.DocId
                 // must be set on this path, or .Value throws.
                 if (dossier.IsImportedFromMail)
-                    new F2DossierEventHandler(userInfo).Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.NewInInbox, creator.DocId.Value);
+                    new F2DossierEventHandler(userInfo).Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.AddedToInbox, creator.DocId.Value);
             }
 
             bool notUsed;

@@ -73,13 +73,13 @@ namespace PrivaVia.Cabinet.Server.Server {
                     var responsibleUnitWithAccess = GetResponsibleUnitWithAccess(dossier.NodeId);
                     // With the UseUser access type, the unit gets no access from becoming
                     // responsible. Access comes from the case worker only.
-                    bool giveAccess = dossier.AccessType != F2Dossier.AccessTypes.UseUser;
+                    bool giveAccess = dossier.AccessType != F2Dossier.AccessTypes.Involved;
                     bool giveReadAccessToCurrentUnitUser = true;
 
                     // Under UseUser, the unit keeps read access only if it already had it. If
                     // there was no responsible unit before, or it lacked read access, no read
                     // access is granted now.
-                    if (dossier.AccessType == F2Dossier.AccessTypes.UseUser) {
+                    if (dossier.AccessType == F2Dossier.AccessTypes.Involved) {
                         if (responsibleUnitWithAccess == null) {
                             giveReadAccessToCurrentUnitUser = false;
                         } else if (!responsibleUnitWithAccess.ReadAccessToNode)
@@ -187,7 +187,7 @@ namespace PrivaVia.Cabinet.Server.Server {
             var dbHandler = new DBHandler();
             var command = dbHandler.BuildCommand(deactivateSQL);
             command.Parameters.AddWithValue("@dossierNodeId", dossier.NodeId);
-            command.Parameters.AddWithValue("@partyType", PartyType.UnitAccessType);
+            command.Parameters.AddWithValue("@partyType", PartyType.DossierAccessTypeRepresentation);
             dbHandler.ExecuteNonQuery(command);
             ClearCache(dossier.NodeId);
 
@@ -195,13 +195,13 @@ namespace PrivaVia.Cabinet.Server.Server {
 
             // UseUnit requires a responsible unit. Its registry party becomes the access party
             // with write access.
-            if (dossierAccessType == F2Dossier.AccessTypes.UseUnit) {
+            if (dossierAccessType == F2Dossier.AccessTypes.Unit) {
                 if(responsibleUnitDocId == null)
                     throw new UIApplicationException(_("{0}(Id-{1}): The access-type cannot be 'unit' when no responsible is selected.", dossier.Title, dossier.DocumentNumber));
                 newResponsibleUnit = GetPartyFromPartyRegistry(responsibleUnitDocId.Value, null, uinf, false);
                 newResponsibleUnit.WriteAccessToNode = true;
 
-            } else if (dossierAccessType == F2Dossier.AccessTypes.UseFull) {
+            } else if (dossierAccessType == F2Dossier.AccessTypes.All) {
                 // UseFull uses the whole authority as the access party. uinf.AuthorityId must have
                 // a value.
                 newResponsibleUnit = GetPartyFromPartyRegistry(uinf.AuthorityId.Value, null, uinf, true);
@@ -217,7 +217,7 @@ namespace PrivaVia.Cabinet.Server.Server {
                 // throws if that setting is null.
                 newResponsibleUnit.WriteAccessToNode = (bool)DossierAppSettings.WriteAccessToAccessTypeAll;
 
-            } else if (dossierAccessType == F2Dossier.AccessTypes.UseUser) {
+            } else if (dossierAccessType == F2Dossier.AccessTypes.Involved) {
                 var currentResponsibleUnit = GetResponsibleUnitWithId(dossier.NodeId);
                 var currentCaseworker = GetCaseWorkerWithId(dossier.NodeId);
                 // Under UseUser, the responsible unit's access is removed only when a case worker
@@ -232,7 +232,7 @@ namespace PrivaVia.Cabinet.Server.Server {
 
             //If new responsibleunit has been set we can add it to node and then update dossier node access to sgi
             if (newResponsibleUnit != null) {
-                newResponsibleUnit.Type = PartyType.UnitAccessType;
+                newResponsibleUnit.Type = PartyType.DossierAccessTypeRepresentation;
                 newResponsibleUnit.ReadAccessToNode = true;
                 CreateNodeParty(dossier, newResponsibleUnit, uinf, UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe);
             }
@@ -381,7 +381,7 @@ namespace PrivaVia.Cabinet.Server.Server {
                                 // The push key is namespace, class and method name, for example
                                 // "PrivaVia.Cabinet.Server.Server.EsdhPartyHandler.CreateDossierLocationsForParties".
                                 string pushKey = typeof(EsdhPartyHandler).Namespace + "." + typeof(EsdhPartyHandler).Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
-                                dossierLocationService.AddDossierToInbox(dossier.NodeId, party.DocId.Value, PushNotificationsHandler.CreateDossierPushMessage(dossier,null,pushKey,PushNotificationOrigin.DossierCaseFile), false);
+                                dossierLocationService.AddDossierToInbox(dossier.NodeId, party.DocId.Value, PushNotificationsHandler.CreateDossierPushMessage(dossier,null,pushKey,PushNotificationOrigin.UserDossierLocation), false);
                             }
                         }
                     }
@@ -445,7 +445,7 @@ namespace PrivaVia.Cabinet.Server.Server {
 
                          * */
                         var ss = new DistributionListService();
-                        var sres = ss.ExpandDistributionList(r.DocId.Value, includeUsers: true, includeOrganizations: false, includeDistributionListMembers: true, maxExpandLevel: null);
+                        var sres = ss.ExpandDistributionList(r.DocId.Value, returnOnlyUsers: true);
                         if (sres != null && HasExternalReceiver(sres, authorityId, internalDomains, checkDistributionLists, userInfo))
                             hasUntrustedReceivere = true;
                     } else {
@@ -464,7 +464,7 @@ namespace PrivaVia.Cabinet.Server.Server {
                 hasExternalReceiverAndTrustedReceivers = ExternalReceiverTypes.ExternalReceiver;
 
             if (hasTrustedReceivere)
-                hasExternalReceiverAndTrustedReceivers = hasExternalReceiverAndTrustedReceivers | ExternalReceiverTypes.TrustedReceiver;
+                hasExternalReceiverAndTrustedReceivers = hasExternalReceiverAndTrustedReceivers | ExternalReceiverTypes.ExternalTrustedReceiver;
 
             return hasExternalReceiverAndTrustedReceivers;
         }

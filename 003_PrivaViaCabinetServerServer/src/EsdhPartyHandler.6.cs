@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server
 						// Access is not updated per party; it is updated once per list below, and
 						// only when the caller asks for it.
 						CreateNodeParty( dossier, party, userInfo,
-						                UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, addToInbox: true );
+						                UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CreateDossierLocations: true );
 						alreadyAddedParties.Add( party.DocId );
 					}
 				}
@@ -82,7 +82,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			int count = 0;
 			count += CreateReceiversForDistributionLists( dossier, PartyType.Receiver,
 			                                             UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, skipCurrentUser, userInfo );
-			count += CreateReceiversForDistributionLists( dossier, PartyType.RecipientCopy,
+			count += CreateReceiversForDistributionLists( dossier, PartyType.CopyTo,
 			                                             UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, skipCurrentUser, userInfo );
 			count += CreateReceiversForDistributionLists( dossier, PartyType.CompletionCopyRecipient,
 			                                             UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, skipCurrentUser, userInfo );
@@ -116,7 +116,7 @@ namespace PrivaVia.Cabinet.Server.Server
 					{
 						party.NodeId = dossier.NodeId;
 						party.AddedToInboxDate = DateTime.Now;
-						var newParty = CreateNodeParty( dossier, party, userInfo, UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, addToInbox: true );
+						var newParty = CreateNodeParty( dossier, party, userInfo, UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CreateDossierLocations: true );
 						addedList.Add( newParty );
 					}
 				}
@@ -409,7 +409,7 @@ namespace PrivaVia.Cabinet.Server.Server
             WHERE organizationEmailDomain = @param1 AND " + ActiveCondition( "org", null );
 					var result = dbh.ExecuteScalar( statement, new object[] { domain } );
 					if ( result != null )
-						domainMatch = GetPartyFromPartyRegistry( (int)result, null, userinfo, includeContactGroups: true );
+						domainMatch = GetPartyFromPartyRegistry( (int)result, null, userinfo );
 				}
 
 				retList.Add( domainMatch );
@@ -479,7 +479,7 @@ namespace PrivaVia.Cabinet.Server.Server
 					var result = dbh.ExecuteScalar( sub, new object[] { domain } );
 					if ( result != null )
 					{
-						var matchParty = GetPartyFromPartyRegistry( (int)result, null, userinfo, includeContactGroups: true );
+						var matchParty = GetPartyFromPartyRegistry( (int)result, null, userinfo );
 						if ( matchParty != null )
 						{
 							// The match takes over the original party's role. Internal

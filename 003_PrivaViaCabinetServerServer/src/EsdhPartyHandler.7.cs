@@ -143,7 +143,7 @@ and exists
             // The node party query used here needs the staff id and the trust code as parameters,
             // so they are always supplied.
             cmd.Parameters.AddWithValue("@userStaffId", uinf.StaffId);
-            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode",TrustCodes.KaldenavnListeEjer);
+            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode",TrustCodes.ADDRESSELISTOWNER);
             DataSet ds = dbh.SqlQuery(cmd);
             DataTable tbl = ds.Tables[0];
             // Returns null rather than an empty list when nothing qualifies, so callers must check
@@ -158,7 +158,7 @@ and exists
         {
             // Repointing parties across all dossiers needs the admin privilege for editing node
             // party organizations; without it the method throws before any update runs.
-            var hasPrivilege = new RolePrivilegeHandler(uinf).HasUserPrivilege(RolePrivilege.PrivilegeTypeType.AdminEditNodePartyOrganization);
+            var hasPrivilege = new RolePrivilegeHandler(uinf).HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanReplaceExternalParties);
             if (!hasPrivilege)
                 throw new AccessDeniedException();
 
@@ -250,7 +250,7 @@ and exists
 
             cmd.Parameters.AddWithValue("@nodePartyId", nodePartyId);
             cmd.Parameters.AddWithValue("@userStaffId", uinf.StaffId);
-            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.KaldenavnListeEjer);
+            cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
 
             DataSet ds = dbh.SqlQuery(cmd);
             DataTable tbl = ds.Tables[0];

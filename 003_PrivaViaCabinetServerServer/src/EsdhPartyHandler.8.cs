@@ -126,9 +126,9 @@ OPTION (RECOMPILE)";
             // whether it is the first condition.
             var sql = "1=1";
 
-            // Any selection other than None compares against @currentAuthorityId, so the id must
+            // Any selection other than All compares against @currentAuthorityId, so the id must
             // be present before the SQL is built.
-            if (selectionType != GetAllPartiesSelectionType.None && currentAuthorityId == null)
+            if (selectionType != GetAllPartiesSelectionType.All && currentAuthorityId == null)
                 throw new ArgumentException(_("No value specified for 'currentAuthorityId'"));
 
             if (selectionType == GetAllPartiesSelectionType.InternalToCurrentAuthority)
@@ -297,7 +297,7 @@ OPTION (RECOMPILE)";
                 string searchStr = "";
                 for (int idx = 0; idx < searchWords.Length; idx++)
                     searchWords[idx] = new SearchExpression(searchWords[idx]).SearchString;
-                searchWords = ArrayUtil.RemoveEmptyElements(searchWords);
+                searchWords = searchWords.Where(w => !string.IsNullOrEmpty(w)).ToArray();
                 // With several words, the first word is required and any one of the rest must
                 // match, e.g. "jane and (doe or smith)".
                 if (searchWords.Length > 1)
@@ -439,7 +439,7 @@ OPTION (RECOMPILE)";
                         emailMatches = emailMatches.GetRange(0, 10);
                 }
 
-                bool s = matchCriteria == PartyPropertyMatchCriteria.EXACT;
+                bool s = matchCriteria == PartyPropertyMatchCriteria.OnlyOnEMail;
 
                 // With several e-mail matches the result is ambiguous, so no party is resolved.
                 // The e-mail matches are put in front of the fuzzy matches unless a fuzzy match

@@ -33,8 +33,8 @@ namespace PrivaVia.Cabinet.Server.Server
             {
                 EsdhPartySearchArguments args = new EsdhPartySearchArguments()
                 {
-                    ResultTypes = EsdhPartySearchArguments.ResultObjectType.UsersContacts | EsdhPartySearchArguments.ResultObjectType.RecipientsExpected | EsdhPartySearchArguments.ResultObjectType.ExtraEmails,
-                    ActiveFilter = onlyActive ? EsdhPartySearchArguments.ActiveFilterType.OnlyActiveUsersOrUnits : EsdhPartySearchArguments.ActiveFilterType.All,
+                    ResultTypes = EsdhPartySearchArguments.ResultObjectType.AllButTeamsAndAccessGroups,
+                    ActiveFilter = onlyActive ? EsdhPartySearchArguments.ActiveFilterType.Active : EsdhPartySearchArguments.ActiveFilterType.All,
                     Email = email,
                     EmailSearchExplicit = true,
                     RelatedOrganizationDocSearchId = organizationNo
@@ -341,7 +341,7 @@ namespace PrivaVia.Cabinet.Server.Server
         private static List<EsdhParty> GetPartyFromSearchIdHelper(int searchId, EsdhUserInfo uinf)
         {
             // Asks Search for at most one row.
-            return Search(new EsdhPartySearchArguments() { DocSearchId = searchId, ResultTypes = EsdhPartySearchArguments.ResultObjectType.UsersContactsAndAccessGroups }, 1, uinf);
+            return Search(new EsdhPartySearchArguments() { DocSearchId = searchId, ResultTypes = EsdhPartySearchArguments.ResultObjectType.AllButTeams }, 1, uinf);
         }
 
         public static EsdhParty GetNullableAccessGroupWithoutAccessCheck(int searchId, EsdhUserInfo uinf)
@@ -349,7 +349,7 @@ namespace PrivaVia.Cabinet.Server.Server
             EsdhPartySearchArguments args = new EsdhPartySearchArguments()
             {
                 DocSearchId = searchId,
-                ResultTypes = EsdhPartySearchArguments.ResultObjectType.UsersContactsAndAccessGroups,
+                ResultTypes = EsdhPartySearchArguments.ResultObjectType.AllButTeams,
                 ReturnOnlySecurityGroupsUserAreMemberOff = false
             };
             // The final true, together with ReturnOnlySecurityGroupsUserAreMemberOff being false,
@@ -397,7 +397,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // FirstMembershipIgnoreAccess returns one row per person, taking the first membership
             // regardless of access.
-            List<EsdhParty> result = GetActiveUsersOrUnitsUsingSearchIds(new int[]{docSearchId}, EsdhPartySearchArguments.UserMembershipSelectionType.FirstMembershipIgnoreAccess, uinf);
+            List<EsdhParty> result = GetActiveUsersOrUnitsUsingSearchIds(new int[]{docSearchId}, EsdhPartySearchArguments.UserMembershipSelectionType.PickOne, uinf);
             
             return result.FirstOrDefault();
         }
@@ -411,12 +411,12 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             EsdhPartySearchArguments args = new EsdhPartySearchArguments()
             {
-                ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.OnlyActiveUsersOrUnits,
+                ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
                 DocSearchIds = docSearchIds.ToList(),
                 MembershipSelection = membershipSelection,
-                ResultTypes = EsdhPartySearchArguments.ResultObjectType.UsersContacts | EsdhPartySearchArguments.ResultObjectType.UsersContacts
+                ResultTypes = EsdhPartySearchArguments.ResultObjectType.AllButTeamsAndAccessGroups
             };
-            return Search(args, uinf);
+            return Search(args, null, uinf);
         }
 
         public static List<EsdhParty> GetPartiesFromSearchIdHelper(int searchId, int? relatedOrganizationSearchId, EsdhUserInfo uinf, bool includeOnlyActive = false)
@@ -425,8 +425,8 @@ namespace PrivaVia.Cabinet.Server.Server
             {
                 DocSearchId = searchId,
                 RelatedOrganizationDocSearchId = relatedOrganizationSearchId,
-                ResultTypes = EsdhPartySearchArguments.ResultObjectType.UsersContactsAndAccessGroups,
-                ActiveFilter = includeOnlyActive ? EsdhPartySearchArguments.ActiveFilterType.OnlyActiveUsersOrUnits : EsdhPartySearchArguments.ActiveFilterType.All
+                ResultTypes = EsdhPartySearchArguments.ResultObjectType.AllButTeams,
+                ActiveFilter = includeOnlyActive ? EsdhPartySearchArguments.ActiveFilterType.Active : EsdhPartySearchArguments.ActiveFilterType.All
             };
 
             // Two rows are enough to tell "unique" from "ambiguous".

@@ -444,7 +444,7 @@ namespace PrivaVia.Cabinet.Server.Server
                                     MethodBase.GetCurrentMethod().Name;
                             // The inbox entry carries a push message, so the receiving user is
                             // notified. Desktop and archive locations send none.
-                            dossierLocationService.AddDossierToInbox(dossier.NodeId, party.DocId.Value, PushNotificationsHandler.CreateDossierPushMessage(dossier, null, methodName, PushNotificationOrigin.User));
+                            dossierLocationService.AddDossierToInbox(dossier.NodeId, party.DocId.Value, PushNotificationsHandler.CreateDossierPushMessage(dossier, null, methodName, PushNotificationOrigin.UserDossierLocation));
                             break;
                         case PrivaVia.Product.F2.Common.DossierLocation.Locations.View:
                             dossierLocationService.AddDossierToDesktop(dossier.NodeId, party.DocId.Value);
