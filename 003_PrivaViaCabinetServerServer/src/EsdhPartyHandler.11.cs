@@ -339,7 +339,7 @@ where id =
       // This changes the caller's args object, so the narrowing stays in effect if the same args
       // is reused.
       if (!skipAccessCheck && args.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.TopOrganization))
-        if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.RegisterHandlingGetAccessToOrganizationForAllUsers))
+        if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.OrganizationAdministrator))
           args.ReturnOnlySecurityGroupsUserAreMemberOff = true;
 
       SearchTemplateDefinition template = null;

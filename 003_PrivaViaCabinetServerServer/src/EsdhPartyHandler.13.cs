@@ -291,7 +291,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 (Party.PartyAppSettings.EveryoneHasWriteAccessToExternalParties && EsdhPartyHandler.IsNonPrivateExternalParty(partyOrganizationId)) ||
                 EsdhPartyHandler.EveryoneHasWriteAccessToExternalParty(partyOrganizationId) ||
                 privilegeHandler.HasUserPrivilegeAtSuperiorOrgLevel(partyOrganizationId, PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.OrganizationAdministrator) ||
-                privilegeHandler.HasUserTrustCodeAtSuperiorOrgLevel(partyOrganizationId, PrivaVia.Product.F2.Common.Members.TrustCodes.createorgrole) ||
+                privilegeHandler.HasUserTrustCodeAtSuperiorOrgLevel(partyOrganizationId, PrivaVia.Product.F2.Common.Members.TrustCodes.ADMINISTRATOR) ||
                 isTeam && (privilegeHandler.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.TeamCreator) || new Teams.TeamHandler().CurrentUserIsTeamAdmin(partyOrganizationId));
             return editParty;
         }

@@ -26,17 +26,17 @@ namespace PrivaVia.Cabinet.Server.Server {
       // before the switch, so every filter uses the same result.
       int? authorityId = EsdhOrganization.GetParentAuthorityOrgId(uinf.OrganizationId.Value);
       switch (sortBy) {
-        case SortablePartyType.Person:
+        case SortablePartyType.CaseWorker:
           filteredParties = parties.FindAll(p => {
             return !p.IsOrganization && !p.IsExternal && (!activeOnly || p.PartyActive) && (!authorityOnly || p.IsInternalToAuthority(authorityId));
           });
           break;
-        case SortablePartyType.PersonOrOrganization:
+        case SortablePartyType.PersonOrUnit:
           filteredParties = parties.FindAll(p => {
             return !p.IsExternal && (!activeOnly || p.PartyActive) && (!authorityOnly || p.IsInternalToAuthority(authorityId));
           });
           break;
-        case SortablePartyType.Organization:
+        case SortablePartyType.ResponsibleUnit:
           filteredParties = parties.FindAll(p => {
             return p.IsOrganization && !p.IsExternal && (!activeOnly || p.PartyActive) && (!authorityOnly || p.IsInternalToAuthority(authorityId));
           });

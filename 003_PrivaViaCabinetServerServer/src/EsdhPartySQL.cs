@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server {
     /// base SQL unchanged.
     /// </summary>
     public static string SelectUser(IEnumerable<string> extraColumns) {
-      return EsdhPartyRawSQL.DefaultSelectUserSQL + extraColumns.RiffleFromStartWith(",\n");
+      return EsdhPartyRawSQL.DefaultSelectUserSQL + string.Concat(extraColumns.Select(c => ",\n" + c));
     }
 
     public static string SelectOrganization() {
@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server {
     }
 
     public static string SelectOrganization(IEnumerable<string> extraColumns) {
-      return EsdhPartyRawSQL.DefaultSelectOrganizationSQL + extraColumns.RiffleFromStartWith(",\n");
+      return EsdhPartyRawSQL.DefaultSelectOrganizationSQL + string.Concat(extraColumns.Select(c => ",\n" + c));
     }
   }
 

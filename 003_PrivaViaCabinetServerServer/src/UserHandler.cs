@@ -322,12 +322,12 @@ namespace PrivaVia.Cabinet.Server.Server
         public static void ValidateIsUserAdministrator(EsdhUserInfo uinf)
         {
 			if (!IsUserAdministrator(uinf))
-				throw new MissingPrivilegeException(_("Only user administrators can edit users"), false, true, PrivilegeTypeType.AdminBrugerStamoplysninger);
+				throw new MissingPrivilegeException(_("Only user administrators can edit users"), false, true, PrivilegeTypeType.UserAdministrator);
         }
 
 		public static bool IsUserAdministrator(EsdhUserInfo uinf)
 		{
-			return uinf.HasUserPrivilege(PrivilegeTypeType.AdminBrugerStamoplysninger);
+			return uinf.HasUserPrivilege(PrivilegeTypeType.UserAdministrator);
 		}
 
 		private static void ValidateProposedLoginChange(int? userDocId, string login)
@@ -384,7 +384,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             if (!membership.IsDecentral)
                 throw new AccessDeniedException(_("A unit administrator may only alter memberships with a decentral trust code"), false, true);
-            if (!new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(membership.OrgId, PrivilegeTypeType.AdministrerEnheder))
+            if (!new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(membership.OrgId, PrivilegeTypeType.UnitAdministrator))
                 throw new AccessDeniedException(_("A unit administrator may only alter users in or under the unit where the privilege is active"), false, true);
         }
 
@@ -439,7 +439,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			catch (AccessDeniedException)
 			{
 				// Check if user could be editing his decentral and local permissions
-				if (uinf.HasUserPrivilege(PrivilegeTypeType.AdministrerEnheder))
+				if (uinf.HasUserPrivilege(PrivilegeTypeType.UnitAdministrator))
 				{	
 					var membershipApi = new MembershipEsdhApi(uinf);
 					var dbMemberships = membershipApi.GetMemberships(userAsParty.DocId.Value);
@@ -575,8 +575,8 @@ namespace PrivaVia.Cabinet.Server.Server
 		/// </summary>
 		private static DeactivateUserDTO DeactivateUserCore(EsdhParty userAsParty, int staffId, EsdhUserInfo uinf)
 		{
-			if (!uinf.HasUserPrivilege(PrivilegeTypeType.AdminBrugerStamoplysninger))
-				throw new MissingPrivilegeException(PrivilegeTypeType.AdminBrugerStamoplysninger);
+			if (!uinf.HasUserPrivilege(PrivilegeTypeType.UserAdministrator))
+				throw new MissingPrivilegeException(PrivilegeTypeType.UserAdministrator);
 
 			DBHandler dBHandler = new DBHandler();
 			string _query = "Update doc set docactive = 0, docactiveto = @param1 where id = @param2";

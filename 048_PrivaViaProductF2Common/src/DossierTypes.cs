@@ -24,5 +24,6 @@ namespace PrivaVia.Product.F2.Common
         ReceivedM4Mail = 10,
         SendNgDP = 11,
         ReceivedNgDP = 12,
+        InlineJournal = 13,
     }
 }

@@ -54,7 +54,7 @@ namespace PrivaVia.Product.F2.Common
 
 
         /// <summary>
-        /// Members are grouped by region, not by number, so the next free value is 37.
+        /// Members are grouped by region, not by number, so the next free value is 56.
         /// </summary>
         IntroductionObserver = 23,
 
@@ -77,5 +77,28 @@ namespace PrivaVia.Product.F2.Common
         ActiveDocumentEditor = 35,
 
         NoteParticipant = 36,
+
+        #region Types that the server's party handling names (node lock, inbox, matching, filters)
+        CitizenCustomerCenter = 37,
+        FointCitizenAction = 38,
+        FointWorkplaceAction = 39,
+        FointAction = 40,
+        Organization = 41,
+        ExternalPerson = 42,
+        InternalPerson = 43,
+        TrustedUnitFromMail = 44,
+        Applicant = 45,
+        CaseSupervisor = 46,
+        Person = 47,
+        Hidden = 48,
+        CoverNoteRecipient = 49,
+        // The external-only pendants of a matched receiver and sender.
+        RecipientExternal = 50,
+        ExternalOnly = 51,
+        CompletionCopyRecipient = 52,
+        EksternErstatningsmodtager = 53,
+        EksternAfsender = 54,
+        User = 55,
+        #endregion
     }
 }

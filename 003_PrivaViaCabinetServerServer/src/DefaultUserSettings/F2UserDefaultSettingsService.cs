@@ -288,7 +288,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
     }
     private void AdministratorCheck()
     {
-      if (!CurrentUser.HasTrustCode(TrustCodes.Administrator) && !CurrentUser.HasUserPrivilege(PrivilegeTypeType.AdministrateF2Cases))
+      if (!CurrentUser.HasTrustCode(TrustCodes.ADMINISTRATOR) && !CurrentUser.HasUserPrivilege(PrivilegeTypeType.AdministrateF2Cases))
         throw new AccessDeniedException();
     }
   }
@@ -382,6 +382,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
   /// </summary>
   public class DBAppSettingChangedDomainEventHandler : IDomainEventHandler<DBAppSettingChangedDomainEvent>
   {
+    protected static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
     protected virtual string DBAppSettingName { get; }
     protected virtual string MessageForUsers { get; }
 
@@ -405,6 +406,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
 
   public class DBAppSettingHandler
   {
+    private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
     private GenericHandler<DBAppSettingItem> ItemHandler;
     private GenericHandler<DBAppSettingItemDescription> ItemDescriptionHandler;
     private GenericHandler<DBAppSettingItemPrivilege> ItemPrivilegeHandler;

@@ -43,7 +43,7 @@ namespace PrivaVia.Cabinet.Server.Server.DistributionList
 
         public DistributionListsDTONew GetAllDistributionLists(GetAllDistributionListsArgs args)
         {
-            var distributionLists = EsdhPartyHandler.GetDistributionLists(this.CurrentUser);
+            var distributionLists = EsdhPartyHandler.GetDistributionLists(this.CurrentUser, args.IncludeDeactivatedParties);
 
             if (distributionLists.Count == 0)
             {

@@ -1,4 +1,5 @@
 using PrivaVia.CPR;
+using PrivaVia.Castle;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.Chat;
@@ -86,12 +87,12 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         /// When private dossiers are searchable by setting, exact party searches include them;
         /// otherwise private dossiers are excluded at the search level.
         /// </summary>
-        private SearchTypes ExactSearchType => GDPRAppSettings.GDPRSearchInPrivateDossiers.Value ? SearchTypes.WithAll : SearchTypes.NotPrivateDossiers;
+        private SearchTypes ExactSearchType => GDPRAppSettings.GDPRSearchInPrivateDossiers.Value ? SearchTypes.Any : SearchTypes.Normal;
         /// <summary>
         /// Holders of this trust code bypass node access checks in reads, text search and previews,
         /// and pass the role check without the GDPR privilege.
         /// </summary>
-        private bool HasExtendedAccess => CurrentUserInfo.HasTrustCode(TrustCodes.SupportAdminOffentligJournal);
+        private bool HasExtendedAccess => CurrentUserInfo.HasTrustCode(TrustCodes.CanAccessGDPRModule);
 
         public ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
         private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
@@ -186,7 +187,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         /// </summary>
         private static void ValidateRoleAndPrivilege(EsdhUserInfo userInfo, RolePrivilegeHandler rolePrivilegeHandler)
         {
-            if (!userInfo.HasTrustCode(TrustCodes.SupportAdminOffentligJournal) && !rolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.SearchGDPR))
+            if (!userInfo.HasTrustCode(TrustCodes.CanAccessGDPRModule) && !rolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.CanAccessGDPRWithoutExtraAccess))
             {
                 throw new AccessDeniedException("User does not have a role or privilege with access to the GDPR module");
             }
@@ -227,7 +228,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                     SearchText = searchText,
                     SessionGuid = sessionGuid,
                     HighlightResult = GDPRAppSettings.GDPRShowHighlightOnTextSearchResult.Value,
-                    AccessControl = HasExtendedAccess ? SearchArgs.AccessControlType.AccessControlSkipped : SearchArgs.AccessControlType.AccessControlActive
+                    AccessControl = HasExtendedAccess ? PrivaVia.F2.CSearch.Common.SearchArgs.AccessControlType.AccessControlSkipped : PrivaVia.F2.CSearch.Common.SearchArgs.AccessControlType.AccessControlActive
                 };
 
                 var searchResult = TextSearchService.Search(ftSearchArguments);
@@ -252,7 +253,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             var searchArgs = new F2DossierSearchArguments()
             {
                 AllInvolvedParties = involvedParties,
-                AllInvolvedPartiesType = BaseDocumentTypesSearch.DossierOnly,
+                AllInvolvedPartiesType = BaseDocumentTypesSearch.Dossiers,
                 SearchType = ExactSearchType
             };
 
@@ -378,7 +379,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             var searchArgs = new F2DossierSearchArguments()
             {
                 AllInvolvedParties = involvedParties,
-                AllInvolvedPartiesType = BaseDocumentTypesSearch.CaseOnly,
+                AllInvolvedPartiesType = BaseDocumentTypesSearch.Cases,
                 SearchType = ExactSearchType
             };
 
@@ -765,16 +766,16 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
 
                 // Notes and endorsements can belong to a dossier or directly to a case. The
                 // context type decides which parent the hit is filed under.
-                if (((SearchHitWithCaseOrDossierRelationDTO)note).Context == SearchHitWithCaseOrDossierRelationDTO.ContextType.DossierContext)
+                if (((SearchHitWithCaseOrDossierRelationDTO)note).Context == SearchHitWithCaseOrDossierRelationDTO.ContextType.Dossier)
                 {
                     noteDTO.ParentId = ((SearchHitWithDossierRelationDTO)note).DossierNodeId.Value;
-                    noteDTO.ParentNodeType = NodeTypes.Dossier;
+                    noteDTO.ParentNodeType = NodeTypes.EsdhDossier;
                     AddCSearchDossierBasedResult(note, noteDTO, searchText, dossiers, cases);
                 }
                 else
                 {
                     noteDTO.ParentId = ((SearchHitWithCaseOrDossierRelationDTO)note).CaseNodeId.Value;
-                    noteDTO.ParentNodeType = NodeTypes.F2Case;
+                    noteDTO.ParentNodeType = NodeTypes.EsdhCase;
                     AddCSearchCaseBasedResult(note, noteDTO, searchText, cases);
                 }
             }
@@ -802,16 +803,16 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                     Title = endorsement.Title
                 };
 
-                if (((SearchHitWithCaseOrDossierRelationDTO)endorsement).Context == SearchHitWithCaseOrDossierRelationDTO.ContextType.DossierContext)
+                if (((SearchHitWithCaseOrDossierRelationDTO)endorsement).Context == SearchHitWithCaseOrDossierRelationDTO.ContextType.Dossier)
                 {
                     endorsementDTO.ParentId = ((SearchHitWithDossierRelationDTO)endorsement).DossierNodeId.Value;
-                    endorsementDTO.ParentNodeType = NodeTypes.Dossier;
+                    endorsementDTO.ParentNodeType = NodeTypes.EsdhDossier;
                     AddCSearchDossierBasedResult(endorsement, endorsementDTO, searchText, dossiers, cases);
                 }
                 else
                 {
                     endorsementDTO.ParentId = ((SearchHitWithCaseOrDossierRelationDTO)endorsement).CaseNodeId.Value;
-                    endorsementDTO.ParentNodeType = NodeTypes.F2Case;
+                    endorsementDTO.ParentNodeType = NodeTypes.EsdhCase;
                     AddCSearchCaseBasedResult(endorsement, endorsementDTO, searchText, cases);
                 }
             }

@@ -333,11 +333,11 @@ namespace PrivaVia.Cabinet.Server.Server.Party
             switch (t)
             {
                 case PartyType.CaseWorker:
-                case PartyType.Responsible:
+                case PartyType.ResponsibleUnit:
                     return ("Responsible");
                 case PartyType.AdditionalCaseWorker:
                     return "AdditionalCaseWorkers";
-                case PartyType.InvolvedParties:
+                case PartyType.InvolvedParty:
                     return "InvolvedParties";
                 default:
                     return (null);
@@ -349,11 +349,11 @@ namespace PrivaVia.Cabinet.Server.Server.Party
             switch (s)
             {
                 case "Responsible":
-                    return (PartyType.Responsible);
+                    return (PartyType.ResponsibleUnit);
                 case "AdditionalCaseWorkers":
                     return PartyType.AdditionalCaseWorker;
                 case "InvolvedParties":
-                    return PartyType.InvolvedParties;
+                    return PartyType.InvolvedParty;
                 default:
                     return (null);
             }

@@ -167,7 +167,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
                 case GroupMembershipRestrictionType.RequireGroupMembership:
                     return true;
                 case GroupMembershipRestrictionType.RequireGroupMembershipIfNotAdministrator:
-                    return !CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.ManageAccessGroups);
+                    return !CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
                 default:
                     throw new NotImplementedException();
             }

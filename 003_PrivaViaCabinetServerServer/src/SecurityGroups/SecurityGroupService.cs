@@ -233,8 +233,8 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
             // then reported as a ValidationException rather than a null result.
             Condition.Requires(accessGroupDocId, "accessGroupDocId").IsGreaterThan(0);
 
-            if (!CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrators))
-                throw new MissingPrivilegeException(_("Properties of a security group are only visible to a security group administrator."), privilegeType: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrators);
+            if (!CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator))
+                throw new MissingPrivilegeException(_("Properties of a security group are only visible to a security group administrator."), privilegeType: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
 
             return EsdhPartyHandler.GetSecurityGroupAsEsdhParty(accessGroupDocId, CurrentUserInfo) ?? throw new ValidationException(_("Unable to load data for security group with id {0}", accessGroupDocId));
         }
@@ -360,11 +360,11 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
 
         private void VerifyCurrentUserIsSecurityGroupAdministrator()
         {
-            bool isSecurityGroupAdmin = CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrators);
+            bool isSecurityGroupAdmin = CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
             if (!isSecurityGroupAdmin)
             {
                 string message = _("Only security group administrators can create or update security groups.");
-                throw new MissingPrivilegeException(message, privilegeType: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrators);
+                throw new MissingPrivilegeException(message, privilegeType: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
             }
         }
 

@@ -20,6 +20,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.CSVImport {
   using Members;
   using Organization;
   using MissingFieldException = CsvHelper.MissingFieldException;
+  using ValidationException = PrivaVia.ErrorHandling.ValidationException;
 
   /// <summary>
   /// Imports external parties from a CSV file with a header row. Mapped columns fill the party, and
