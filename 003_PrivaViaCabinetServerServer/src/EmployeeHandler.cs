@@ -107,7 +107,7 @@ namespace PrivaVia.Cabinet.Server.Server
     public static EsdhUserInfo GetCompleteUserInfoFromMailAccount(string mailAccount)
     {
       try {
-        int? staffId = PrivaVia.Cabinet.Server.Server.Users.UserHandler.TryGetStaffIdFromMailServerAccount(mailAccount);
+        int? staffId = PrivaVia.Cabinet.Server.Server.UserHandler.TryGetStaffIdFromMailServerAccount(mailAccount);
         if (!staffId.HasValue) {
           logger.ErrorFormat("Unable to get staffid for mailbox {0}", mailAccount);
           return null;

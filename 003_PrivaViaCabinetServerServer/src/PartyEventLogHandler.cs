@@ -50,7 +50,7 @@ namespace PrivaVia.Cabinet.Server.Server
           eventLogType = EventLogDTO.EventLogTypes.PartyGet;
           break;
         case PartyEventType.FetchPartyFromCPR:
-          eventLogType = EventLogDTO.EventLogTypes.F2FetchPartyFromCPR;
+          eventLogType = EventLogDTO.EventLogTypes.CPRSearchResult;
           break;
         case PartyEventType.ShowFamilyRelations:
           eventLogType = EventLogDTO.EventLogTypes.ShowFamilyRelations;

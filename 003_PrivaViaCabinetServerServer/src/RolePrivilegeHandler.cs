@@ -263,19 +263,19 @@ where PrivilegeType=0
     }
 
     /// <summary>
-    /// Only the two CP2 privileges need a licence; every other type reports active with an empty
+    /// Only the two F2AIAssistant privileges need a licence; every other type reports active with an empty
     /// missing-licence name.
     /// </summary>
     private static bool IsPrivilegesLicenseActive(RolePrivilege.PrivilegeTypeType privilege, out string missingLicense)
     {
         switch (privilege)
         {
-            case RolePrivilege.PrivilegeTypeType.UsedFunctionalityCP2:
+            case RolePrivilege.PrivilegeTypeType.F2AIAssistantUser:
                 // nameof gives the property name "F2AIAssistantLicensed", which is shown to the
                 // user as the missing licence.
                 missingLicense = nameof(LicenseService.LicenseInformation.F2AIAssistantLicensed);
                 return LicenseService.LicenseInformation.F2AIAssistantLicensed;
-            case RolePrivilege.PrivilegeTypeType.RequiredFunctionalityCP2:
+            case RolePrivilege.PrivilegeTypeType.F2AIAssistantAdmin:
                 missingLicense = nameof(LicenseService.LicenseInformation.F2AIAssistantLicensed);
                 return LicenseService.LicenseInformation.F2AIAssistantLicensed;
         }
@@ -310,13 +310,13 @@ where PrivilegeType=0
         List<int> privileges;
         int limit;
 
-        // Both CP2 privileges count against one shared limit, so a user holding either one uses
+        // Both F2AIAssistant privileges count against one shared limit, so a user holding either one uses
         // one seat.
         switch (privilege)
         {
-            case RolePrivilege.PrivilegeTypeType.UsedFunctionalityCP2:
-            case RolePrivilege.PrivilegeTypeType.RequiredFunctionalityCP2:
-                privileges = new List<int> { (int)RolePrivilege.PrivilegeTypeType.UsedFunctionalityCP2, (int)RolePrivilege.PrivilegeTypeType.RequiredFunctionalityCP2 };
+            case RolePrivilege.PrivilegeTypeType.F2AIAssistantUser:
+            case RolePrivilege.PrivilegeTypeType.F2AIAssistantAdmin:
+                privileges = new List<int> { (int)RolePrivilege.PrivilegeTypeType.F2AIAssistantUser, (int)RolePrivilege.PrivilegeTypeType.F2AIAssistantAdmin };
                 limit = LicenseService.LicenseInformation.AllowedF2AIAssistantUsers;
                 break;
             default:

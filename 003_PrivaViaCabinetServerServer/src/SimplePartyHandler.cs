@@ -165,7 +165,7 @@ namespace PrivaVia.Cabinet.Server.Server
     public static List<SimpleParty> Search(EsdhPartySearchArguments args, int? maxResults, string orderBy, EsdhUserInfo uinf)
     {
       // Only the first table of the result is read.
-      var parties = EsdhPartyHandler.SearchForPartiesInPartyRegistry(args: args, maxResults: maxResults, orderBy: orderBy, userSelectList: userSelectList, orgSelectList: organizationSelectList, userInfo: uinf);
+      var parties = EsdhPartyHandler.SearchForPartiesInPartyRegistry(args: args, maxResults: maxResults, orderBy: orderBy, userSelectList: userSelectList, organizationSelectList: organizationSelectList, uinf: uinf);
       return ReadParties(parties.Item1);
     }
   }

@@ -191,9 +191,9 @@ namespace PrivaVia.Cabinet.Server.Server
             // else gets the one of their authority. The matching OrganizationId or AuthorityId
             // must have a value, or .Value throws.
             if(e.LimitedUserAccess)
-                listNodeId = NodeHandler.GetFolderNodeIdOfType(EsdhOrganization.GetOrganizationFolderNodeId(u.OrganizationId.Value),NodeTypes.DraftsList);
+                listNodeId = NodeHandler.GetFolderNodeIdOfType(EsdhOrganization.GetOrganizationFolderNodeId(u.OrganizationId.Value),NodeTypes.EsdhDraftFolder);
             else
-                listNodeId = NodeHandler.GetFolderNodeIdOfType(EsdhOrganization.GetOrganizationFolderNodeId(u.AuthorityId.Value), NodeTypes.DraftsList);
+                listNodeId = NodeHandler.GetFolderNodeIdOfType(EsdhOrganization.GetOrganizationFolderNodeId(u.AuthorityId.Value), NodeTypes.EsdhDraftFolder);
 			return listNodeId;
 		}
 
@@ -295,7 +295,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
 			// The private external organization is looked up and created in the context of the new
 			// employee, not the caller.
-			var executinguser = new EsdhUserInfo(employee.Staffid);
+			var executinguser = EmployeeHandler.GetUserInfo(employee.Staffid);
 			var externalorg = EsdhPartyHandler.GetPrivateExternalOrganization(executinguser);
 			if (externalorg == null)
 				EsdhOrganization.CreatePrivateExternalOrganization(executinguser);

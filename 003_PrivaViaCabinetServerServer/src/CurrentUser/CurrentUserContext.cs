@@ -17,11 +17,7 @@ public static class CurrentUserContext
    private static EsdhParty UserParty => EsdhPartyHandler.GetPartyFromPartyRegistry(
       DocId,
       MembershipId,
-      UserInfo,
-      createIfMissing: true,
-      alwaysUpdateParty: false,
-      alwaysUpdateUserCommInfo: false,
-      updateUserInfo: false);
+      UserInfo);
 
    public static EsdhUserInfo UserInfo => Context.CurrentUserInfo;
    

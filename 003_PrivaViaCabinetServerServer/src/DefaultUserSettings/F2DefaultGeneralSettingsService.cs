@@ -104,7 +104,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
       {
         switch (item.SettingsType)
         {
-          case SettingsTypes.UserSettings:
+          case SettingsTypes.UserSetups:
             var userSettings = F2UserDefaultSettingsService.GetSelectedDefaultUserSettings(item);
             // A user setting that resolves to null is left out of the list instead of failing the
             // whole fetch.
@@ -112,7 +112,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
               continue;
             result.Add(userSettings);
             break;
-          case SettingsTypes.GridSettings:
+          case SettingsTypes.ColumnSettings:
             var gridSettings = F2DefaultGridSettingsService.GetSelectedDefaultGridSettings(item.Id);
             result.Add(item.ToDTO(gridSettings, item.SettingsType));
             break;
@@ -142,11 +142,11 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 
       switch (args.SettingsType)
       {
-        case SettingsTypes.UserSettings:
+        case SettingsTypes.UserSetups:
           // For user settings, F2UserSettingsId must be set, or .Value throws.
           F2UserDefaultSettingsService.DeleteDefaultUserSetting(args.DefaultUserSettingId, args.F2UserSettingsId.Value);
           break;
-        case SettingsTypes.GridSettings:
+        case SettingsTypes.ColumnSettings:
           F2DefaultGridSettingsService.DeleteDefaultGridSettings(args.DefaultUserSettingId);
           break;
         case SettingsTypes.ListSettings:
@@ -161,7 +161,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
       // The type-specific data is removed before the shared settings item that references it.
       DefaultSettingsItemHandler.DeleteDefaultSetting(args.DefaultUserSettingId);
 
-      CreateOperation(OperationType.Deleted, args.DefaultUserSettingId);
+      CreateOperation(OperationType.Delete, args.DefaultUserSettingId);
     }
 
     public DefaultSettingsDTO ReFetchDefaultSettings(ReFetchDefaultUserSettingArgs args)
@@ -173,12 +173,12 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
       DefaultSettingsDTO updatedDTO;
       switch (args.SettingsType)
       {
-        case SettingsTypes.UserSettings:
+        case SettingsTypes.UserSetups:
           if (!args.F2UserSettingsId.HasValue)
             throw new InvalidOperationException("Refetch of user setups must be called with a user settings id");
           updatedDTO = F2UserDefaultSettingsService.RefetchDefaultUserSettings(staffId, itemFromDB, args.F2UserSettingsId.Value);
           break;
-        case SettingsTypes.GridSettings:
+        case SettingsTypes.ColumnSettings:
           updatedDTO = F2DefaultGridSettingsService.RefetchDefaultGridSettings(itemFromDB);
           break;
         case SettingsTypes.ListSettings:
@@ -193,7 +193,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 
       // The last-updated stamp and the refetch operation use the id of the returned DTO.
       DefaultSettingsItemHandler.UpdateLastUpdated(updatedDTO.Id);
-      CreateOperation(OperationType.Refetched, updatedDTO.Id);
+      CreateOperation(OperationType.ReFetchDefaultSettingFromUser, updatedDTO.Id);
       return updatedDTO;
     }
 
@@ -260,7 +260,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         var docIds = new HashSet<int>();
         // The operation is created only when there is at least one user. An empty push therefore
         // returns a result with no counts and leaves no operation record.
-        int operationId = CreateOperation(OperationType.Pushed, args.DefaultUserSettingId);
+        int operationId = CreateOperation(OperationType.Push, args.DefaultUserSettingId);
         var ignoredReceivers = new List<string>();
         // The list is not deduplicated. A user reached through several sources, for example a team
         // and a unit, is pushed to and gets an operation item once per occurrence. The docIds
@@ -279,7 +279,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 
           switch (args.SettingsType)
           {
-            case SettingsTypes.UserSettings:
+            case SettingsTypes.UserSetups:
               bool noErrors = F2UserDefaultSettingsService.PushDefaultUserSetting(args.DefaultUserSettingId, args.F2UserSettingsId.Value, staffId);
               if (!noErrors)
               {
@@ -290,7 +290,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
                 docIds.Remove(toUser.DocId);
               }
               break;
-            case SettingsTypes.GridSettings:
+            case SettingsTypes.ColumnSettings:
               F2DefaultGridSettingsService.PushDefaultGridSettings(args.DefaultUserSettingId, toUser.DocId);
               break;
             case SettingsTypes.ListSettings:
@@ -379,7 +379,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 	            JOIN UserDetails on Membership.StaffId = UserDetails.StaffId
               JOIN TrustCode on Membership.trustCode = TrustCode.trustCode and (Membership.endDate is null OR Membership.endDate > GETDATE())
           where 
-	          TrustCode.id = {trustCodeId}");
+	          TrustCode.id = {trustCodeId}", new Dictionary<string, object>());
 
       return rawSqlReader;
     }
@@ -405,7 +405,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 	            JOIN [User] on Membership.StaffId = [User].StaffId
 				      JOIN TrustCode on Membership.trustCode = TrustCode.trustCode and (Membership.endDate is null OR Membership.endDate > GETDATE())
 	        where
-		        docActive = 1 AND TrustCode.id = {trustCodeId}");
+		        docActive = 1 AND TrustCode.id = {trustCodeId}", new Dictionary<string, object>());
 
       return rawSqlReader;
     }
@@ -454,7 +454,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
             dateReceived: DateTime.Now,
             dateCreated: DateTime.Now,
             existingDossierId: null,
-            accessProfile: F2Dossier.AccessTypes.Normal,
+            accessProfile: F2Dossier.AccessTypes.Involved,
             msg: msg,
             setOriginalDossierDate: false,
             creator: currentUserParty,

@@ -404,7 +404,7 @@ public class F2DefaultGridSettingsService : F2DefaultSettingsService
             {
                 // forceCreate is false, so an existing layout for the same grid and object is
                 // updated rather than duplicated.
-                GridSettingsHandler.UpdateOrCreateGridSettings(newGridSetting, forceCreate: false);
+                GridSettingsHandler.UpdateOrCreateGridSettings(newGridSetting);
                 
                 if (args.IsPull)
                 {

@@ -193,7 +193,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
                 return null;
 
             ListSettingsType type = GetSettingsTypeFromList(list[0]);
-            if (type == ListSettingsType.Unknown)
+            if (type == ListSettingsType.Other)
                 return null;
 
             if (!long.TryParse(list[1], out long id))

@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         {
             int targetDefaultSettingsId = DefaultSettingsItemHandler.CreateDefaultSettingItem(args.Name, args.DocId, args.SettingsType, args.Active);
 
-            CreateOperation(OperationType.Save, targetDefaultSettingsId);
+            CreateOperation(OperationType.Create, targetDefaultSettingsId);
 
             F2UserDefaultSettingsItem defaultSettingsItem = DefaultSettingsItemHandler.GetMappingFromId(targetDefaultSettingsId);
             return createSetting(defaultSettingsItem);
@@ -91,7 +91,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         {
             switch (gridSettingsType)
             {
-                case ListSettingsType.CaseList:
+                case ListSettingsType.List:
                     return "List";
                 case ListSettingsType.Folder:
                     return "Folder";
@@ -112,7 +112,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
             switch (list.ToLower())
             {
                 case "list":
-                    return ListSettingsType.CaseList;
+                    return ListSettingsType.List;
                 case "folder":
                     return ListSettingsType.Folder;
                 case "meetingforum":
@@ -120,7 +120,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
                 case "meetingitem":
                     return ListSettingsType.Meeting;
                 default:
-                    return ListSettingsType.Unknown;
+                    return ListSettingsType.Other;
             }
         }
     }

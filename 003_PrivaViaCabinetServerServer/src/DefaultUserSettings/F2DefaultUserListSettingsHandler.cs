@@ -113,7 +113,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         {
             // Access is granted by either the customer administrator trust code or the
             // DefaultUserSettingsUpdate privilege; only lacking both is refused.
-            if (!this.CurrentUser.HasTrustCode(TrustCodes.F2CustomerAdministrator) && !this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.SettingsAdministrator))
+            if (!this.CurrentUser.HasTrustCode(TrustCodes.BUSINESS_ADMINISTRATOR) && !this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.SettingsAdministrator))
             {
                 throw new AccessDeniedException();
             }

@@ -105,14 +105,14 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// </summary>
         public DefaultUserSettingsDTO ToDTO(F2UserSettings settings, List<string> selectedDefaultSetups, long f2UserSettingsId)
         {
-            // SettingsType is always set to None here, whatever is stored on the item.
+            // SettingsType is always UserSetups here (the F2 user settings), whatever is stored on the item.
             return new DefaultUserSettingsDTO()
             {
                 Id = this.Id,
                 Name = this.Name,
                 UserDocId = this.UserDocId,
                 Active = this.Active,
-                SettingsType = SettingsTypes.None,
+                SettingsType = SettingsTypes.UserSetups,
                 F2UserSettingsId = f2UserSettingsId,
                 UserDocTitle = this.UserDocTitle,
                 UserSettings = settings,

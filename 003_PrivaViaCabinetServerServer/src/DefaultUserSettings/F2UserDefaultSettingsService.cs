@@ -92,7 +92,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
       // The staff id passed is 0 here, while PushDefaultUserSetting passes a real staff id; the
       // helper distinguishes the two cases by that argument.
       var result = UserSettingsHandler.OverwriteF2UserSettingsHelper(args.DefaultSettingId, args.F2UserSettingsId.Value, 0);
-      CreateOperation(OperationType.Overwrite, args.DefaultSettingId);
+      CreateOperation(OperationType.Update, args.DefaultSettingId);
       return result;
     }
 
@@ -152,7 +152,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
       // Sorted by Priority ascending unless descending is asked; the DTO list keeps this order.
       result = (descending ? result.OrderByDescending(r => r.Priority) : result.OrderBy(r => r.Priority)).ToList();
 
-      var defaultUserSettingsItems = new F2UserDefaultSettingsItemHandler(CurrentUserInfo).GetMappingsFromUserSettingsIds(result.Select(d => d.DefaultUserSettingId).ToList());
+      var defaultUserSettingsItems = new F2UserDefaultSettingsItemHandler(CurrentUserInfo).GetMappingsFromUserSettingsIds(result.Select(d => (long)d.DefaultUserSettingId).ToList());
       var roleTypeDTOs = new List<DefaultSettingRoletypesDTO>();
 
       foreach (var item in result)
@@ -180,7 +180,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
     /// </summary>
     private bool CannotAccessSecurityGroupInDefaultSetup(List<string> selectedDefaultSetups, F2UserSettings userSettings)
     {
-      bool userIsAllow = RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.AdministrateF2Cases);
+      bool userIsAllow = RolePrivilegeHandler.HasUserPrivilege(PrivilegeTypeType.SettingsAdministrator);
       if (userIsAllow)
         return false;
 
@@ -207,7 +207,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
       {
         return false;
       }
-      return !CaseTemplatesService.HasAccessToCaseTemplate(userSettings.FavoriteCaseTemplateId.Value, CurrentUserInfo.StaffId);
+      return !CaseTemplatesService.HasAccessToCaseTemplate(userSettings.FavoriteCaseTemplateId.Value, CurrentUserInfo.StaffId, false);
     }
   }
 }
@@ -288,7 +288,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
     }
     private void AdministratorCheck()
     {
-      if (!CurrentUser.HasTrustCode(TrustCodes.ADMINISTRATOR) && !CurrentUser.HasUserPrivilege(PrivilegeTypeType.AdministrateF2Cases))
+      if (!CurrentUser.HasTrustCode(TrustCodes.ADMINISTRATOR) && !CurrentUser.HasUserPrivilege(PrivilegeTypeType.SettingsAdministrator))
         throw new AccessDeniedException();
     }
   }

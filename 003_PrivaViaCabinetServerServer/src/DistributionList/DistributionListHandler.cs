@@ -332,10 +332,10 @@ WHERE OrganizationId IN (
             // thrown before any change is made.
             if (distributionList == null || !distributionList.IsDistributionList)
                 throw new ValidationException("Distributionlist could not be found.");
-            // A non-private list needs the CreatePrivateDistributionLists privilege, or a
+            // A non-private list needs the DistributionListEditor privilege, or a
             // MissingPrivilegeException is thrown.
-            if (!distributionList.IsPrivate && !userInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CreatePrivateDistributionLists))
-                throw new MissingPrivilegeException("You are not allowed to update this distributionlist", false, true, RolePrivilege.PrivilegeTypeType.CreatePrivateDistributionLists);
+            if (!distributionList.IsPrivate && !userInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.DistributionListEditor))
+                throw new MissingPrivilegeException("You are not allowed to update this distributionlist", false, true, RolePrivilege.PrivilegeTypeType.DistributionListEditor);
             distributionList.Name = name;
 
             // The whole organization hashtable is sent to the update, so the fields read from the

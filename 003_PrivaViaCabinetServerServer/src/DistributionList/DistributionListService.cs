@@ -208,8 +208,7 @@ namespace PrivaVia.Cabinet.Server.Server.DistributionList
                     OrganizationType = OrganizationTypeHandler.GetDistributionListTypeName()
                 },
                 this.CurrentUser,
-                isExternal: false,
-                extraInformation: DateTime.Now.Apply(now => new System.Collections.Hashtable { { "docCreatedDate", now }, { "docEditedDate", now } }));
+                extraColumns: DateTime.Now.Apply(now => new System.Collections.Hashtable { { "docCreatedDate", now }, { "docEditedDate", now } }));
 
             if (distributionListOrganization == null) throw new System.ApplicationException(_("Could not create distributionlist under organization - {0}.\nContact your system Administrator", titleOfDistributionList));
             this.DistributionListHandler.CreateCriterias(distributionListOrganization.DocId.Value, args.Criterias);
@@ -472,11 +471,12 @@ and synchronizationKey is not null and synchronizationKey <> ' '
                 || !organization.IsPrivate
                 && CurrentUser.HasUserPrivilege(PrivilegeTypeType.DistributionListEditor);
 
-            var result = organization.DeleteOrDeactivate(CurrentUser, args.DeactivateOnly, doEsdhLog: userHasDeletePrivileges).ResultCode;
+            // Skipped, Deactivated and Deleted stand in the same order as NotDeleted, Deactivated and Deleted.
+            var result = (DeleteResult)EsdhOrganization.DeleteOrDeactivate(organization, CurrentUser, args.DeactivateOnly).ResultCode;
             switch (result)
             {
-                case DeleteResult.Success:
-                case DeleteResult.DeactivatedNotDeleted:
+                case DeleteResult.Deleted:
+                case DeleteResult.Deactivated:
                     if (!args.DeactivateOnly)
                         this.DistributionListHandler.DeleteCriterias(organization.DocId.Value);
                     break;
@@ -505,7 +505,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
                     DeactivateOnly = true
                 };
                 var result = DeleteDistributionList(args);
-                if (result.DeleteResult == DeleteResult.DeactivatedNotDeleted)
+                if (result.DeleteResult == DeleteResult.Deactivated)
                     dto.SucceededIds.Add(id);
                 else
                     dto.FailedIds.Add(id);

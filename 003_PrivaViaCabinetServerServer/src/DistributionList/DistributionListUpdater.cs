@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.DistributionList
     {
       var criteria = _distributionListHandler.Read(
         distributionListId: distributionList.DocId.Value,
-        recipientDocId: recipient.DocId.Value);
+        criteriaDocId: recipient.DocId.Value);
       
       _distributionListHandler.DeleteCriteria(criteria);
     }
@@ -83,7 +83,7 @@ namespace PrivaVia.Cabinet.Server.Server.DistributionList
     {
       var criteria = _distributionListHandler.Read(
         distributionListId: distributionList.DocId.Value,
-        recipientDocId: recipient.DocId.Value);
+        criteriaDocId: recipient.DocId.Value);
       
       return criteria != null;
     }

@@ -100,13 +100,13 @@ public class ExtraEmailHandler
     }
 
     /// <summary>
-    /// Passes for a system administrator or for a leader at a superior organisation level of the
+    /// Passes for an extra e-mail administrator or for a unit administrator at a superior organisation level of the
     /// given unit; anyone else gets AccessDeniedException.
     /// </summary>
     private void AdministratorCheck(int docId)
     {
-        if (!CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.ADMINISTRATOR) &&
-                !RolePrivilegeHandler.HasUserPrivilegeAtSuperiorOrgLevel(docId, RolePrivilege.PrivilegeTypeType.LEDER))
+        if (!CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.ExtraEmailAdministrator) &&
+                !RolePrivilegeHandler.HasUserPrivilegeAtSuperiorOrgLevel(docId, RolePrivilege.PrivilegeTypeType.UnitAdministrator))
         {
             throw new PrivaVia.ErrorHandling.AccessDeniedException(
                 _("You do not have the necessary rights to alter extra emails, a unit administrator may only do so in the unit where the privilege is active"));

@@ -60,7 +60,7 @@ public class ExtraEmailsService
         if (string.IsNullOrWhiteSpace(args.Email)) throw new ValidationException(_("The email provided is empty"));
         if (args.Email.Length > maxColumnSize)
             throw new ValidationException(_("The email has more than {0} characters"), maxColumnSize);
-        if (!args.Email.IsValidEMail(out invalidAddress))
+        if (!args.Email.IsValidEMail(ref invalidAddress))
             throw new ValidationException(_($"Invalid email address: {{0}}"), invalidAddress);
         if (string.IsNullOrWhiteSpace(args.Name)) throw new ValidationException(_("Name is empty"));
         if (args.Name.Length > maxColumnSize)

@@ -95,7 +95,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
         public List<long> GetSavedDossierNodeIdsWithoutCase(int gdprSearchId)
         {
             var db = new DBHandler();
-            // Returns saved dossier items whose parent node has the Draft case type. A dossier
+            // Returns saved dossier items whose parent node is a draft folder. A dossier
             // whose node no longer exists is skipped by the EXISTS test.
             var sql =
                 $@"
@@ -117,7 +117,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             SqlCommand cmd = db.BuildCommand(sql);
             cmd.Parameters.AddWithValue("@gdprSearchId", gdprSearchId);
             cmd.Parameters.AddWithValue("@dossierType", (int)GDPRSearchResultType.Dossier);
-            cmd.Parameters.AddWithValue("@draftType", (int)CaseType.Draft);
+            cmd.Parameters.AddWithValue("@draftType", (int)PrivaVia.Product.F2.Common.NodeTypes.EsdhDraftFolder);
             DataSet set = db.SqlQuery(cmd);
 
             var dt = set.Tables[0];

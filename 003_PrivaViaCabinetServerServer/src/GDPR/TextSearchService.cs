@@ -63,8 +63,8 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
       var objectTypeFacet = new SelectedFacetDTO
       {
         Id = "Objecttype",
-        SelectedFacetValues = args.SearchFacets
-          .GetFlags(true)
+        SelectedFacetValues = Enum.GetValues(typeof(TextSearchFacets)).Cast<TextSearchFacets>()
+          .Where(flag => flag != 0 && args.SearchFacets.HasFlag(flag))
           .Select(flag => flag.ToString())
           .ToList()
       };

@@ -113,7 +113,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
         private void ValidateNotificationType(int userStaffId, NotificationType notificationType, int? notificationOrgId)
         {
             // Only unit-inbox notification needs a unit, and the acting user must belong to it.
-            if (notificationType == NotificationType.UnitUserInbox)
+            if (notificationType == NotificationType.SpecificUnitInbox)
             {
                 if (!notificationOrgId.HasValue || !IsUserInOrganization(userStaffId, notificationOrgId.Value))
                 {
@@ -238,12 +238,11 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
 
         private void AssertCurrentUserIsAdministrator()
         {
-            // Holding the SysSetupUserDetailsDocRead privilege counts as being a user
-            // administrator.
-            if (!CurrentUserInformation.HasPrivilege(PrivilegeTypeType.SysSetupUserDetailsDocRead))
+            // Holding the ImpersonationAdministrator privilege counts as being a user
+            // administrator here.
+            if (!CurrentUserInformation.HasPrivilege(PrivilegeTypeType.ImpersonationAdministrator))
                 throw new PrivaVia.Product.F2.Common.ErrorHandling.MissingPrivilegeException(_("Only user-administrators can access setup of user-impersonation."), 
-                    addManagerMessages: false, addPositionOrganizationInformation: true,
-                    missingPrivilege: PrivilegeTypeType.SysSetupUserDetailsDocRead);
+                    missingPrivilege: PrivilegeTypeType.ImpersonationAdministrator);
         }
 
     }

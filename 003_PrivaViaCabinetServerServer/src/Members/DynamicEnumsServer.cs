@@ -29,7 +29,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             EnumTypeItemsHandler handler = new EnumTypeItemsHandler();
             // showActiveOnly true filters to active items only; false asks for active and inactive
             // items together, never inactive items alone.
-            var args = new EnumSearchArguments { TypeId = typeId, Active = showActiveOnly ? EnumSearchArguments.ActiveType.Active : EnumSearchArguments.ActiveType.ActiveAndInactive };
+            var args = new EnumSearchArguments { TypeId = typeId, Active = showActiveOnly ? EnumSearchArguments.ActiveType.ActiveOnly : EnumSearchArguments.ActiveType.All };
             // The -1 is passed as the second Search argument on every call; what it limits is left
             // to the handler.
             var list = handler.Search(args, -1);

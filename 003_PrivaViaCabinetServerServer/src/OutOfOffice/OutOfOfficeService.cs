@@ -82,9 +82,9 @@ namespace PrivaVia.Cabinet.Server.Server.OutOfOffice
 		/// </summary>
 		private bool HasAccessToChangeOOOSettingsForUnit(int unitDocId)
 		{
-			if (CurrentUserInformation.HasPrivilege(RolePrivilege.PrivilegeTypeType.CanAdministrateUnitPrivilegesOnMyUnit)
-				|| CurrentUserInformation.HasPrivilege(RolePrivilege.PrivilegeTypeType.CanAdministrateUnitPrivilegesOnTopUnit)
-				|| new RolePrivilegeHandler(CurrentUser).HasUserPrivilegeAtSuperiorOrgLevel(unitDocId, RolePrivilege.PrivilegeTypeType.AdministrateOpenEndedParties))
+			if (CurrentUserInformation.HasPrivilege(RolePrivilege.PrivilegeTypeType.UnitAdministrator)
+				|| CurrentUserInformation.HasPrivilege(RolePrivilege.PrivilegeTypeType.OrganizationAdministrator)
+				|| new RolePrivilegeHandler(CurrentUser).HasUserPrivilegeAtSuperiorOrgLevel(unitDocId, RolePrivilege.PrivilegeTypeType.UnitAdministrator))
 				return true;
 
 			if (CurrentUserInformation.CurrentUserInfo.IsInUnit(unitDocId) && OutOfOfficeAppSettings.UsersCanChangeOutOfOfficeForUnitsTheyHaveARoleIn)

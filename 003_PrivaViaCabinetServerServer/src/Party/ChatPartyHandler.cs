@@ -51,13 +51,13 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 		public static ChatParty GetChatPartyFromPartyRegistry(int docId, EsdhUserInfo uinf)
 		{
 			EsdhPartySearchArguments args = new EsdhPartySearchArguments();
-			args.ResultTypes = EsdhPartySearchArguments.AllPartyObjectTypes;
+			args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.All;
 
 			args.PartyDocIds = new List<int>() { docId };
 
 			// Only the default active filter applies here, unlike GetChatParties, so a party that
 			// the filter excludes comes back as null rather than being found.
-			DataTable data = EsdhPartyHandler.SearchForPartiesInPartyRegistry(args, null, "isExternal, Name", PartyHandlerUtility.userSelectList, PartyHandlerUtility.organizationSelectList, uinf, isProVersion : false, isAccessGroupHandler : false).Item1;
+			DataTable data = EsdhPartyHandler.SearchForPartiesInPartyRegistry(args, null, "isExternal, Name", PartyHandlerUtility.userSelectList, PartyHandlerUtility.organizationSelectList, uinf).Item1;
 
 			List<ChatParty> chatParties = ReadParties(data);
 
@@ -71,7 +71,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 			// Returns early on an empty id list, so no search runs with an empty id filter.
 			if (!docIds.Any()) { return new List<ChatParty>(); }
 			EsdhPartySearchArguments args = new EsdhPartySearchArguments();
-			args.ResultTypes = EsdhPartySearchArguments.AllPartyObjectTypes;
+			args.ResultTypes = EsdhPartySearchArguments.ResultObjectType.All;
 
 			args.PartyDocIds = docIds.ToList();
 
@@ -79,7 +79,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 			// ids of inactive parties.
 			args.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All;
 
-			DataTable data = EsdhPartyHandler.SearchForPartiesInPartyRegistry(args, null, "isExternal, Name", PartyHandlerUtility.userSelectList, PartyHandlerUtility.organizationSelectList, uinf, isProVersion: false, isAccessGroupHandler: false).Item1;
+			DataTable data = EsdhPartyHandler.SearchForPartiesInPartyRegistry(args, null, "isExternal, Name", PartyHandlerUtility.userSelectList, PartyHandlerUtility.organizationSelectList, uinf).Item1;
 
 			List<ChatParty> chatParties = ReadParties(data);
 

@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 
 			// Uses the ambient current user from the container, since this overload takes no user
 			// argument.
-			return EsdhPartyHandler.SearchForPartiesInPartyRegistry(args, maxResults, orderBy, userSelectList, organizationSelectList, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo, isProVersion: false, isAccessGroupHandler: false);
+			return EsdhPartyHandler.SearchForPartiesInPartyRegistry(args, maxResults, orderBy, userSelectList, organizationSelectList, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo);
 		}
 		#endregion
 		public static EsdhParty GetPartyFromPartyRegistry(int docId, int? membershipId, EsdhUserInfo uinf)
@@ -158,7 +158,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 					return party.IsTeam;
 				case EsdhPartySearchArguments.ResultObjectType.TopOrganization:
 					return party.IsOrganization && !party.IsExternal;
-				case EsdhPartySearchArguments.ResultObjectType.DistributionList:
+				case EsdhPartySearchArguments.ResultObjectType.DistributionLists:
 					return party.IsDistributionList;
 				case EsdhPartySearchArguments.ResultObjectType.AccessGroups:
 					return party.IsAccessGroup;
@@ -195,7 +195,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 
 			EventLogBaseHandler logHandler = new EventLogBaseHandler();
 			// The lookup is logged before the registry call, so a failing call is still recorded.
-			logHandler.CreateLogEntry(eventId, EventLogDTO.EventLogTypes.CPRLookup, args.CPR);
+			logHandler.CreateLogEntry(eventId, EventLogDTO.EventLogTypes.CPRSearch, args.CPR);
 
 			GetDataFromCPRDTO retVal = new F2OrganizationCPRService().GetDataFromCPR(args);
 			if (retVal.Party != null)
@@ -213,12 +213,12 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 
 			EventLogBaseHandler logHandler = new EventLogBaseHandler();
 			// The search terms themselves are logged, since no CPR number is known yet.
-			logHandler.CreateLogEntry(eventId, EventLogDTO.EventLogTypes.CPRLookup, String.Format("CPR lookup: Name={0};Address={1},PostalCode={2}", args.Name, args.Address, args.PostalCode));
+			logHandler.CreateLogEntry(eventId, EventLogDTO.EventLogTypes.CPRSearch, String.Format("CPR lookup: Name={0};Address={1},PostalCode={2}", args.Name, args.Address, args.PostalCode));
 
 			FindCPRFromAddressDTO retVal = new F2OrganizationCPRService().FindCPRFromAddress(args);
 			foreach (CPRResultDTO result in retVal.Results)
 			{
-				new EventLogBaseHandler().CreateLogEntry(eventId, EventLogDTO.EventLogTypes.CPRResult, result.CPR);
+				new EventLogBaseHandler().CreateLogEntry(eventId, EventLogDTO.EventLogTypes.CPRSearchResult, result.CPR);
 			}
 
 			return retVal;

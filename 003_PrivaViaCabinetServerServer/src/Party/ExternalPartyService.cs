@@ -68,13 +68,11 @@ namespace PrivaVia.Cabinet.Server.Server.Party
                 return;
             }
 
-            // With deactivateOnly set the party is kept but marked inactive; positions not related
-            // to parties are left alone.
+            // With deactivateOnly set the party is kept but marked inactive.
             EsdhOrganization.DeleteOrDeactivate(
                     existingExternalParty,
                     CurrentUserInformation.CurrentUserInfo,
-                    deactivateOnly: true,
-                    includeNonPartyRelatedPositions: false);
+                    deactivateOnly: true);
         }
 
         /// <summary>
@@ -88,8 +86,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
             var deleteResult = EsdhOrganization.DeleteOrDeactivate(
                     existingExternalParty,
                     CurrentUserInformation.CurrentUserInfo,
-                    deactivateOnly: false,
-                    includeNonPartyRelatedPositions: false);
+                    deactivateOnly: false);
             return deleteResult.ResultCode;
         }
 

@@ -34,7 +34,7 @@ public class PartyInfoCaseHandler : NodeBaseHandler
   {
     var relationName = GenericHandler<F2Case>.GetRelationName(typeof(F2Case));
     Handler = new GenericHandler<PartyInfoCase>(this,
-      LoggingProvider.LoggingProviderFactory.Construct(relationName, currentUserInfo: CurrentUserInfo));
+      LoggingProvider.LoggingProviderFactory.Construct(relationName, uinf: CurrentUserInfo));
   }
 
   /// <summary>

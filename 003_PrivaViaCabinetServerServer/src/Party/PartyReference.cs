@@ -117,7 +117,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 
         public static PartyReference FromEMail(EMail email)
         {
-            return FromEMail(email.Literal);
+            return FromEMail(email.ToString());
         }
 
         public static List<PartyReference> FromEMails(List<string> emails)

@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 				});
 
 			// No match means a new row.
-			if (existingRelations == null || existingRelations.Count == 0) return Handler.Create(relation);
+			if (existingRelations == null || existingRelations.Count == 0) return Convert.ToInt64(Handler.Create(relation));
 
 			// More than one match is treated as an error, since it leaves no single row to
 			// replace.
@@ -46,7 +46,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 
 			PartyRelation existingRelation = existingRelations.FirstOrDefault();
 
-			if (existingRelation == null) return Handler.Create(relation);
+			if (existingRelation == null) return Convert.ToInt64(Handler.Create(relation));
 
 			// Replace the old one
 			relation.SetId(existingRelation.Id);

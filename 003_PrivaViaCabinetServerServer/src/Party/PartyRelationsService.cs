@@ -74,6 +74,11 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 			RelationHandler.ChangeToPersonalNumber(pnrOld, pnrNew);
 		}
 
+		private bool IsParentOrChild(PartyRelation relation)
+		{
+			return relation.Relation == PartyRelationType.FATHER || relation.Relation == PartyRelationType.MOTHER || relation.Relation == PartyRelationType.CHILD;
+		}
+
 		private bool IsChildOverLegalAge(PartyRelation relation)
 		{
 			// A Child relation is hidden when the child's age, taken from its personal number,
@@ -86,7 +91,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 		{
 			// Parent and married relations are hidden when the reference person, not the target,
 			// has reached the legal age.
-			return (relation.Relation == PartyRelationType.Parent || relation.Relation == PartyRelationType.MarriedRelationTypeId)
+			return (relation.Relation == PartyRelationType.FATHER || relation.Relation == PartyRelationType.MOTHER || relation.Relation == PartyRelationType.SPOUSE)
 			       && CPRUtility.GetAge(childPnr) >= PartyAppSettings.CPRLegalAgeRelationFilter;
 		}
 

@@ -186,7 +186,7 @@ namespace PrivaVia.Cabinet.Server.Server.PartyProperties
             
             // A read of an existing party is written to the party event log together with its
             // CPR/CVR number. Nothing is logged when no party is loaded.
-            if(party != null) new PartyEventLogHandler().CreateLogEntry(null, party.DocId.Value, PartyEventLogHandler.PartyEventType.GetParty, cvrCpr: party.CVRCPR);
+            if(party != null) new PartyEventLogHandler().CreateLogEntry(null, party.DocId.Value, PartyEventLogHandler.PartyEventType.GetParty, null, party.CVRCPR);
             
             var ret = (PartyPropertiesDTO) GetPartyProperties(party, type, false);
 
@@ -255,7 +255,7 @@ namespace PrivaVia.Cabinet.Server.Server.PartyProperties
             if (party == null || !party.DocId.HasValue)
             {
                 var msg = $"The user with staffId '{CurrentUserInfo.StaffId}' could not retrieve the party of type '{type}' with docId '{docId}'";
-                throw new AccessDeniedException(msg, GetMsgForUsers(type));
+                throw new AccessDeniedException(msg, GetMsgForUsers(type), false);
             }
 
             return party;
@@ -268,7 +268,7 @@ namespace PrivaVia.Cabinet.Server.Server.PartyProperties
             if (party == null)
             {
                 var msg = $"The user with staffId '{CurrentUserInfo.StaffId}' could not retrieve the node party with NodePartyId '{nodePartyId}'";
-                throw new AccessDeniedException(msg, _("You do not have access to fetch the original version of the party."));
+                throw new AccessDeniedException(msg, _("You do not have access to fetch the original version of the party."), false);
             }
 
             return party;
@@ -400,12 +400,12 @@ namespace PrivaVia.Cabinet.Server.Server.PartyProperties
             if (party == null)
                 return new PartyPropertiesPictureDTO()
                 {
-                    PartyType = type.StringValue()
+                    PartyType = EnumLocalizer.GetEnumDescription(type)
                 };
             return new PartyPropertiesPictureDTO()
             {
                 PartyName     = party.Name,
-                PartyType     = type != PartyPropertiesType.External || !party.IsPrivate ? type.StringValue() : "Private party",
+                PartyType     = type != PartyPropertiesType.External || !party.IsPrivate ? EnumLocalizer.GetEnumDescription(type) : "Private party",
                 PartyInitials = party.Initials
             };
         }

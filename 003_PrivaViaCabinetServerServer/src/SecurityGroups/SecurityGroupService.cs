@@ -190,7 +190,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
             // The check below runs after the membership has been removed. If the staff member
             // still reaches the group through a role, a ValidationException is raised.
             membershipApi.RemoveMembership(args.UserId, authorityId, trustCodeObj.TrustCode, suppressErrorMessages: true);
-            if (roleApi.EmployeeHaveAccessGroup(argStaffId: UserHandler.GetStaffId(args.UserId), argAccessGroupId: args.SecurityGroupId))
+            if (roleApi.EmployeeHaveAccessGroup(staffId: UserHandler.GetStaffId(args.UserId), groupId: args.SecurityGroupId))
                 throw new ValidationException(_("The user can not be removed from security group {0} because the security group is associated with more than one role.", args.SecurityGroupName));
         }
 
@@ -234,7 +234,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
             Condition.Requires(accessGroupDocId, "accessGroupDocId").IsGreaterThan(0);
 
             if (!CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator))
-                throw new MissingPrivilegeException(_("Properties of a security group are only visible to a security group administrator."), privilegeType: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
+                throw new MissingPrivilegeException(_("Properties of a security group are only visible to a security group administrator."), missingPrivilege: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
 
             return EsdhPartyHandler.GetSecurityGroupAsEsdhParty(accessGroupDocId, CurrentUserInfo) ?? throw new ValidationException(_("Unable to load data for security group with id {0}", accessGroupDocId));
         }
@@ -277,7 +277,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
 
         [OSGi]
         public List<SecurityGroupDTO> GetAvailableSecurityGroups() =>
-            new SecurityGroupHandler().GetAvailableSecurityGroupsWithTrustCodes(CurrentUserInfo.StaffId, argGroupIdToNotFromAuthority: null, argAuthorityId: null, isAdministratorFilter: false);
+            new SecurityGroupHandler().GetAvailableSecurityGroupsWithTrustCodes(CurrentUserInfo.StaffId);
         
         
         [OSGi]
@@ -287,10 +287,8 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
             // Authority id must be positive.
             Condition.Requires(args.AuthorityId,"AuthorityId").IsGreaterThan(0);
 
-            // showAll and masterData are both false here. The null argument applies no further
-            // filter from this caller.
-            var securityGroups = new SecurityGroupHandler().GetSecurityGroupsForAuthority(args.AuthorityId, null,
-                showAll: false, masterData: false);
+            // The null title applies no further filter from this caller.
+            var securityGroups = new SecurityGroupHandler().GetSecurityGroupsForAuthority(args.AuthorityId, null);
             PopulateGroups(securityGroups);
             return securityGroups;
         }
@@ -364,7 +362,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
             if (!isSecurityGroupAdmin)
             {
                 string message = _("Only security group administrators can create or update security groups.");
-                throw new MissingPrivilegeException(message, privilegeType: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
+                throw new MissingPrivilegeException(message, missingPrivilege: RolePrivilege.PrivilegeTypeType.SecurityGroupAdministrator);
             }
         }
 
@@ -407,7 +405,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
         /// </summary>
         private void VerifyIsAuthorityId(int authorityId)
         {
-            EsdhParty authority = EsdhPartyHandler.GetPartyFromPartyRegistry(authorityId, null, CurrentUserInfo, isCompanyIdentifier: true);
+            EsdhParty authority = EsdhPartyHandler.GetPartyFromPartyRegistry(authorityId, null, CurrentUserInfo);
 
             if (authority == null || !authority.IsAuthority)
                 throw new ValidationException($"Unable to find authority with id {authorityId}");

@@ -125,8 +125,7 @@ namespace PrivaVia.Cabinet.Server.Server.Teams
             teamParty.SynchronizationKey = syncKey;
 
             var result =
-                EsdhOrganization.Create( currentUserAuthorityId, teamParty, currentUser,
-                    emailChief: false, localParty: null, applyData: false, notifyNewUsers: true, notifyChangedUsers: true);
+                EsdhOrganization.Create( currentUserAuthorityId, teamParty, currentUser, isTeam: true);
 
             // The team is re-read from the database, so a team outside the current user's view
             // still throws here.

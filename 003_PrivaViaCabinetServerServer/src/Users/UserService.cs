@@ -96,11 +96,11 @@ namespace PrivaVia.Cabinet.Server.Server.Users
 			{
 				var isEditable = partyPropertiesService
 					.ParseAndEvaluateIsEditable(
-						type: PartyPropertiesType.User,
-						expression: field.IsEditable,
-						elementType: ElementType.DataField,
-						name: field.Name,
-						docId: args.PartyDocId)
+						propertiesSubject: PartyPropertiesType.User,
+						isEditable: field.IsEditable,
+						type: ElementType.DataField,
+						fieldName: field.Name,
+						partyDocId: args.PartyDocId)
 					.Apply(result => result.GetValueOrDefault());
 
 				//if property can't be edited for user, throw an exception
@@ -112,7 +112,7 @@ namespace PrivaVia.Cabinet.Server.Server.Users
 						_("You do not have sufficient privileges to alter the user properties."), false,
 						true, new List<PrivilegeTypeType>
 						{
-							PrivilegeTypeType.AlwaysVisualResourcePermission,
+							PrivilegeTypeType.CanEditSelectUserProperties,
 							PrivilegeTypeType.UserAdministrator
 						});
 				}
@@ -172,12 +172,12 @@ namespace PrivaVia.Cabinet.Server.Server.Users
 			// Null memberships mean keep the current ones: they are reloaded and passed back
 			// unchanged.
 			UserHandler.UpdateUser(
-				user: args.User,
-				newMemberships: args.Memberships ?? MembershipEsdhApi.GetMemberships(args.User.DocId.Value, null),
+				userAsParty: args.User,
+				memberships: args.Memberships ?? MembershipEsdhApi.GetMemberships(args.User.DocId.Value, null),
 				login: args.Login ?? lazyUserEmployee.Value.Login,
 				limitedUserAccess: args.LimitedUserAccess ?? lazyUserEmployee.Value.LimitedUserAccess,
-				updatingUser: CurrentUser,
-				validateUserPrivileges: validateUserPrivileges ?? UserHandler.ValidateIsUserAdministrator);
+				uinf: CurrentUser,
+				validatePrivileges: validateUserPrivileges ?? UserHandler.ValidateIsUserAdministrator);
 		}
 
 		/// <summary>

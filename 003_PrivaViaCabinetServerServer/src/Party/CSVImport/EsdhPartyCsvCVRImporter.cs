@@ -464,7 +464,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.CSVImport
 						var result = EsdhOrganization.DeleteOrDeactivate(party, _uinf);
 						switch (result.ResultCode)
 						{
-							case PrivaVia.Product.F2.Common.Party.DeleteOrDeactivateResultEnum.Fail:
+							case PrivaVia.Product.F2.Common.Party.DeleteOrDeactivateResultEnum.Skipped:
 								logger.ErrorFormat("Could not delete party, CVR = {0}", cvrNo);
 								break;
 							case PrivaVia.Product.F2.Common.Party.DeleteOrDeactivateResultEnum.Deactivated:

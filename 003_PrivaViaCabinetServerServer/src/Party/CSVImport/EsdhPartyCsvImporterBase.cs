@@ -149,7 +149,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.CSVImport {
         if (string.IsNullOrEmpty(item) || item.Substring(0, 1) != "*")
           continue;
 
-        item = item.Substring(1).InsertGroupMarks(".", 2);
+        item = PrivaVia.StringUtility.Utility.InsertGroupMarks(item.Substring(1), ".", 2);
         var existingItem = enumHandler.GetItem("DB07Code", item);
 
         // A code not yet known is created as an active enum item before it is linked.

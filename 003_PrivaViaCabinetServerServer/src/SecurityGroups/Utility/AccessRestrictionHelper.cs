@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups.Utility
       {
         // A null args object is not ignore mode; processing continues and the checksum comparison
         // below fails.
-        if (partiesWithoutAccessArgs?.Mode == PartiesWithoutAccessArgs.AccessHandlingModeType.Ignore)
+        if (partiesWithoutAccessArgs?.Mode == PartiesWithoutAccessArgs.AccessHandlingModeType.IgnoreAccessRestriction)
           return null;
 
         // Without write access the parties can only be reported, never added to the restriction.
@@ -95,7 +95,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups.Utility
           // With a matching checksum but any mode other than adding, the method falls through and
           // returns null.
           if (partiesWithoutAccessArgs.Mode ==
-            PartiesWithoutAccessArgs.AccessHandlingModeType.AddToAccessRestriction)
+            PartiesWithoutAccessArgs.AccessHandlingModeType.AddParties)
           {
             var partiesAddedToAccessRestriction = errors
               .Where(e => e.Party != null)
@@ -106,10 +106,10 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups.Utility
               .Select(e => e.Impersonation)
               .ToList();
 
-            // The current restriction is read first because the Replace action below overwrites
+            // The current restriction is read first because the ModifyDossierSecurityGroups action below overwrites
             // it; adding only the new entries would drop the existing ones.
             var accessRestrictions = NodeAccessHandler.GetSecurityGroups(dossierNodeId, false, uinf);
-            var nodeAccessAdded = NodeAccessHandler.ConvertPartyListToNodeAccesslist(dossierNodeId, partiesAddedToAccessRestriction);
+            var nodeAccessAdded = NodeAccessHandler.ConvertPartyListToNodeAccesslist(dossierNodeId, partiesAddedToAccessRestriction, true);
             if (impersonationsAddedToAccessRestriction != null && impersonationsAddedToAccessRestriction.Any())
               nodeAccessAdded.AddRange(NodeAccessHandler.ConvertImpersonationListToNodeAccesslist(dossierNodeId, impersonationsAddedToAccessRestriction));
 
@@ -118,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups.Utility
             // Runs as the acting user with privilege checks, so the change is applied under that
             // user's rights.
             var result = CurrentUser.Session.Impersonate(new EsdhUserInfo(uinf, RolePrivilegeHandler.HasPrivilege), () =>
-              new F2DossierHandler().ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.Replace,
+              new F2DossierHandler().ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups,
                 accessRestrictions,
                 dossierNodeId,
                 null,
