@@ -7,7 +7,7 @@ namespace PrivaVia.Utility
     /// Wraps a dictionary so that reading a missing or null key gives default(V) (null for
     /// reference types) instead of throwing.
     /// </summary>
-    public class NullableDictionary<K, V> : DictionaryDecorator<K, V>
+    public class NullableDictionary<K, V> : DictionaryDecorator<K, V>, IReadOnlyDictionary<K, V>
     {
         public NullableDictionary(IDictionary<K, V> dictionary) : base(dictionary) { }
 
@@ -16,5 +16,8 @@ namespace PrivaVia.Utility
             get => key != null && TryGetValue(key, out V value) ? value : default(V);
             set => base[key] = value;
         }
+
+        IEnumerable<K> IReadOnlyDictionary<K, V>.Keys => Keys;
+        IEnumerable<V> IReadOnlyDictionary<K, V>.Values => Values;
     }
 }

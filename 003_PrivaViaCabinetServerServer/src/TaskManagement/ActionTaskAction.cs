@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         Logger.Debug($"Executed action '{Title}' in {caseInfo}.");
         // The guide is passed through guideArgs rather than as taskGuide, which is deliberately
         // null here.
-        var errors = tms.ExecuteItemActions(ItemActions, recordGuid, taskGuideInstance, createdCases, taskGuideScriptActions, callerAllowsRuby: true, taskGuide: null, guideArgs, alertAndLogArgs, dirtyTasks, Title);
+        var errors = tms.ExecuteItemActions(ItemActions, recordGuid, taskGuideInstance, createdCases, taskGuideScriptActions, allowEditingCase: true, rubyArgs: null, guideArgs, alertAndLogArgs, dirtyTasks, Title);
         foreach (var message in errors.SelectMany(r => r.Messages))
           Logger.Warn(TaskGuideUtility.TryDeserializeAndLocalize(message, localize: false));
         // One timestamp is shared by all error entries of this run so they sort together.
@@ -66,15 +66,15 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         errors.DoForEach(error => error.Messages.DoForEach(errorMessage => logEntryHandler.Save(new TaskActionLogEntry(
           taskGuideInstanceId: taskGuideInstance.Id,
           itemKey: task?.ItemKey,
-          when: when,
-          finalMessage: false,
-          logMessage: errorMessage,
+          timeStamp: when,
+          success: false,
+          message: errorMessage,
           user: CurrentUserInfo,
-          taskActionTitle: Title,
+          actionTitle: Title,
           extensionRowId: recordGuid,
           showRowNumber: !noRowNumberInLog,
-          logType: TaskGuideLogType.Action,
-          showInAlert: !alertAndLogArgs.SuppressAlerts))));
+          actionType: TaskGuideLogType.Action,
+          unseenAlert: !alertAndLogArgs.SuppressAlerts))));
         ret = new ItemActionsResult
         {
           CreatedCases = createdCases,
@@ -162,15 +162,15 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             logs.Add(new TaskActionLogEntry(
                 taskGuideInstanceId: taskGuideInstanceId,
                 itemKey: taskGuideScriptErrors.IssuingTaskItemKey,
-                when: when,
-                finalMessage: false,
-                logMessage: taskGuideScriptErrors.ErrorMessage(taskGuideScriptErrors.CaseNodeId != caseNodeId),
+                timeStamp: when,
+                success: false,
+                message: taskGuideScriptErrors.ErrorMessage(taskGuideScriptErrors.CaseNodeId != caseNodeId),
                 user: usr,
-                taskActionTitle: Title,
+                actionTitle: Title,
                 extensionRowId: recordGuid,
                 showRowNumber: !noRowNumberInLog,
-                logType: TaskGuideLogType.Action,
-                showInAlert: show));
+                actionType: TaskGuideLogType.Action,
+                unseenAlert: show));
           }
           else
           {
@@ -179,15 +179,15 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
               var entry = new TaskActionLogEntry(
                   taskGuideInstanceId: taskGuideInstanceId,
                   itemKey: itemKey,
-                  when: when,
-                  finalMessage: false,
-                  logMessage: taskGuideScriptErrors.ErrorMessage(false),
+                  timeStamp: when,
+                  success: false,
+                  message: taskGuideScriptErrors.ErrorMessage(false),
                   user: usr,
-                  taskActionTitle: Title,
+                  actionTitle: Title,
                   extensionRowId: recordGuid,
                   showRowNumber: !noRowNumberInLog,
-                  logType: TaskGuideLogType.Action,
-                  showInAlert: false);
+                  actionType: TaskGuideLogType.Action,
+                  unseenAlert: false);
               logs.Add(entry);
             }
           }
@@ -210,15 +210,15 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
           new TaskActionLogEntry(
             taskGuideInstanceId: taskGuideInstanceId,
             itemKey: itemKey,
-            when: when,
-            finalMessage: true,
-            logMessage: serializedMessage,
+            timeStamp: when,
+            success: true,
+            message: serializedMessage,
             user: usr,
-            taskActionTitle: Title,
+            actionTitle: Title,
             extensionRowId: recordGuid,
             showRowNumber: !noRowNumberInLog,
-            logType: TaskGuideLogType.Action,
-            showInAlert: false)
+            actionType: TaskGuideLogType.Action,
+            unseenAlert: false)
         };
       }
       else // > 0 errors

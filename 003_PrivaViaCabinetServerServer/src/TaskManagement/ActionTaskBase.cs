@@ -90,7 +90,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         if (pushAction.Mode is TaskGuideParsing.Definitions.WebPushTaskDefinition.Action.WebPushMode.Async or TaskGuideParsing.Definitions.WebPushTaskDefinition.Action.WebPushMode.AsyncPolling)
           return pushAction.AsyncPushStart(taskGuideInstance, this, alertAndLogArgs.SuppressAlerts, logEntryHandler, guide);
 
-        return pushAction.Push(taskGuideInstance, guide, this, alertAndLogArgs.SuppressAlerts, logEntryHandler);
+        return pushAction.Push(taskGuideInstance, guide, this, alertAndLogArgs.SuppressAlerts, logEntryHandler, false, null, true);
       }
 
       APMGlobal.UpdateCurrentTransaction("ActionTaskAction", ("Title", action.Title), ("Name", action.Name));

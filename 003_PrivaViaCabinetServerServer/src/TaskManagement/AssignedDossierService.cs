@@ -234,7 +234,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
             if (assignedAs == AssignAsEnum.Ask)
             {
                 Logger.Warn("Illegal value for AssignedAs. Value 'Ask' should not be persisted (will be auto corrected).");
-                assignedAs = AssignAsEnum.Original;
+                assignedAs = AssignAsEnum.Link;
             }
         }
 
@@ -271,7 +271,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 
             // The details give the dossier node id as the new value (old null). The removal log
             // reverses this.
-            LogDB.ArchiveLogDetails(logId, GenericHandler<AssignedDossier>.GetRelationName(), "Id", null, attachedDossierNodeId.ToString());
+            LogDB.ArchiveLogDetails(logId, GenericHandler<AssignedDossier>.GetRelationName(typeof(AssignedDossier)), "Id", null, attachedDossierNodeId.ToString());
         }
 
 
@@ -284,7 +284,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 
             long? logId = LogDB.WriteRemovedAssignedDossierFromTask(user, caseNodeId, taskGuideItemTitle);
 
-            LogDB.ArchiveLogDetails(logId, GenericHandler<AssignedDossier>.GetRelationName(), "Id", assignedDossierNodeId.ToString(), null);
+            LogDB.ArchiveLogDetails(logId, GenericHandler<AssignedDossier>.GetRelationName(typeof(AssignedDossier)), "Id", assignedDossierNodeId.ToString(), null);
         }
     }
 }

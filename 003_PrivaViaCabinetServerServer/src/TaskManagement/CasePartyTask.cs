@@ -16,6 +16,7 @@ using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definitions;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
+using PrivaVia.Collections.Dictionary;
 using PrivaVia.Cabinet.Server.Server.Instance;
 
 namespace PrivaVia.Cabinet.Server.Server.TaskManagement
@@ -204,7 +205,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 				{
 					result = new ExecuteCasePartyTaskResult { Status = ExecuteTaskResult.StatusType.Cancel, TaskGuideInstanceId = taskGuideInstance.Id, ItemKey = ItemKey, TransactionalTaskExecution = taskGuide.TransactionalTaskExecution };
 				}
-				else if (casePartyTaskArgs.Action == ExecuteCasePartyActions.ExecuteOneParty)
+				else if (casePartyTaskArgs.Action == ExecuteCasePartyActions.ExecuteOne)
 				{
 					//SAPI SO129874
 					var assignedPartyData = AssignedPartiesData.FirstOrDefault(ap => ap.ExtensionRowId == casePartyTaskArgs.RecordGuid);
@@ -437,7 +438,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 						};
 					}
 				}
-				else if (DetailsAction == DetailsActionEnum.GetPartyDetailsFromRegistry)
+				else if (DetailsAction == DetailsActionEnum.GetFromCPR)
 				{
 					party = UpdatePartyInRegistry(party, fields);
 				}
@@ -456,7 +457,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			// Extra fields are stored against the party's correlation id, so DocId must be set by
 			// now; every path that reaches here has resolved or created a party.
 			var corrPartyId = EsdhParty.CreateCorrelationId(party.DocId.Value);
-			fieldDataHandler.Save(GetExtraFields().Select(field => new FieldData(corrPartyId, field.PartyField, FieldRefUtility.GetMergedValue(field.Value, fields))));
+			fieldDataHandler.Save(GetExtraFields().Select(field => new FieldData.FieldData(corrPartyId, field.PartyField, FieldRefUtility.GetMergedValue(field.Value, fields))));
 
 			// Update party data row to point at DocID
 			assignedPartyData.CasePartyDocId = party.DocId;
@@ -469,7 +470,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 				DossierPartyTypeId = party.DossierPartyTypeId = PartyTypeEnum?.Id
 			});
 			party.DossierPartyTypeId = PartyTypeEnum?.Id;
-			if (CasePartyRelation == CasePartyRelationEnum.InvolvedInCase)
+			if (CasePartyRelation == CasePartyRelationEnum.InvolvedParty)
 				InvolvedParties.Add(party);
 
 			return new ExecuteCasePartyTaskResult { Status = ExecuteTaskResult.StatusType.Ok, TaskGuideInstanceId = taskGuideInstance.Id, ItemKey = ItemKey, TransactionalTaskExecution = transactionalTaskExecution };
@@ -567,7 +568,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 							CPR = cpr,
 							DocId = docId,
 							ParentOrganizationId = parentOrganizationId,
-							ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.RestrictPartiesToActive
+							ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active
 						});
 					 }
 				}

@@ -118,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 // Only a CVE2 task with Text evaluation has a constant mail type; any other
                 // channel or evaluation mode yields null, so DigitalMailV3MailTypeConst and
                 // DigitalMailV3MailTypeExpr are never both non-null.
-                if (SendVia != SendViaType.CVE2 || DigitalMailV3MailTypeEvaluationType != PrivaVia.Cabinet.Server.Server.TaskManagement.Utility.DigitalMailV3MailTypeEvaluationType.Text)
+                if (SendVia != SendViaType.DigitalMailV3 || DigitalMailV3MailTypeEvaluationType != PrivaVia.Cabinet.Server.Server.TaskManagement.Utility.DigitalMailV3MailTypeEvaluationType.Text)
                     return null;
                 // The stored value is cast without a range check, so "3" becomes
                 // (DigitalMailV3MailTypeEnum)3 even when no member has that value.
@@ -137,7 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             {
                 // Expression mode returns the raw stored text unparsed; interpreting it is left to
                 // the consumer of the DTO.
-                if (SendVia != SendViaType.CVE2 || DigitalMailV3MailTypeEvaluationType != PrivaVia.Cabinet.Server.Server.TaskManagement.Utility.DigitalMailV3MailTypeEvaluationType.Expression)
+                if (SendVia != SendViaType.DigitalMailV3 || DigitalMailV3MailTypeEvaluationType != PrivaVia.Cabinet.Server.Server.TaskManagement.Utility.DigitalMailV3MailTypeEvaluationType.Expression)
                     return null;
                 return DigitalMailV3MailTypeValue;
             }
@@ -189,10 +189,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             dossierTaskBase.SendVia = SendVia;
             // An explicit PostalType wins; otherwise only Print tasks get the application-wide
             // default, and every other SendVia leaves it null.
-            dossierTaskBase.PostalType = PostalType ?? (SendVia == SendViaType.Print ? global::OutputManager.Server.OutputManagerAppSettings.DefaultPostalType.Value : (PostalType?)null);
+            dossierTaskBase.PostalType = PostalType ?? (SendVia == SendViaType.OutputManager ? global::OutputManager.Server.OutputManagerAppSettings.DefaultPostalType.Value : (PostalType?)null);
             // Channel follows the same rule as PostalType: explicit value first, then the default
             // for Print only.
-            dossierTaskBase.Channel = Channel ?? (SendVia == SendViaType.Print ? global::OutputManager.Server.OutputManagerAppSettings.DefaultChannel.Value : (ChannelSelectionType?)null);
+            dossierTaskBase.Channel = Channel ?? (SendVia == SendViaType.OutputManager ? global::OutputManager.Server.OutputManagerAppSettings.DefaultChannel.Value : (ChannelSelectionType?)null);
             dossierTaskBase.DigitalMailV3MailTypeConst = DigitalMailV3MailTypeConst;
             dossierTaskBase.DigitalMailV3MailTypeExpr = DigitalMailV3MailTypeExpr;
             dossierTaskBase.DigitalMailV3IsReplyable = DigitalMailV3IsReplyable;
@@ -242,7 +242,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 {
                     // This uses the current user's organization from the party registry; any other
                     // setting falls back to the user's own party.
-                    case DefaultSenderEnum.BelongsToCurrentOrganization:
+                    case DefaultSenderEnum.CurrentUnit:
                         esdhFrom = EsdhPartyHandler.GetPartyFromPartyRegistry(CurrentUserInformation.CurrentOrganizationId, CurrentUserInfo);
                         break;
                     default:

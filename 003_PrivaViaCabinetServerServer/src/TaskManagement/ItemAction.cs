@@ -313,6 +313,73 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
       // current property values.
       this.GenerateItemValues();
     }
+
+    /// <summary>
+    /// Builds the action from a parsed related item action, the reverse of GenerateScriptActions:
+    /// each part the definition leaves out gets UpdateAction.None.
+    /// </summary>
+    public ItemAction(RelatedItemActionDefinition def, ActionTargetType targetType, ActionSourceType cSourceType, string actionKey = null)
+      : this(cSourceType, targetType, def.ItemKey, def.FindDossierWhere, def.LockOnFoundDossier, def.ExecuteOn,
+          def.Keywords?.Action ?? UpdateAction.None, def.Keywords?.Keywords?.Select(k => k.Value).ToList(),
+          def.Deadline?.UpdateType ?? UpdateTypeEnum.None, def.Deadline?.Value,
+          Set(def.Status), def.Status?.Value,
+          Set(def.Navigation), def.Navigation?.ItemKey,
+          UpdateAction.None, null,
+          Set(def.Responsible), PartyNo(def.Responsible), OrganizationNo(def.Responsible),
+          Set(def.Access), def.Access?.Access ?? default,
+          Set(def.Journalized), def.Journalized?.Journalized ?? false,
+          def.SecurityGroups?.Action ?? UpdateAction.None, def.SecurityGroups?.SecurityGroups?.Select(sg => sg.Value).ToList(),
+          def.ExtensionDataList?.Action ?? UpdateAction.None, def.ExtensionDataList?.ExtensionDataList?.ToDictionary(e => e.Name, e => e.Value),
+          def.CaseParties?.PartyTypes?.Select(t => t.PartyType).ToList(),
+          Set(def.SendDossier), def.SendDossier != null,
+          Set(def.SendVia), def.SendVia?.GetSendViaType(), def.SendVia?.DigitalMailV3?.MailType?.TextOrExpression, def.SendVia?.DigitalMailV3?.MailType?.EvaluationType,
+          def.SendVia?.DigitalMailV3?.IsReplyable, def.SendVia?.DigitalMailV3?.SendAsMandatory,
+          def.SendVia?.OutputManager?.PostalTypeSpecified == true ? def.SendVia.OutputManager.PostalType : (PostalType?)null,
+          def.SendVia?.OutputManager?.ChannelSpecified == true ? def.SendVia.OutputManager.Channel : (ChannelSelectionType?)null,
+          Set(def.CreatedCase),
+          def.CreatedCase?.Title, def.CreatedCase?.CaseRelation?.CaseRelation ?? CaseRelationTypeEnum.None, def.CreatedCase?.TaskGuide?.Value,
+          CaseFields(def.CreatedCase, f => f.Value), CaseFields(def.CreatedCase, f => f.SourceFieldName), CaseFields(def.CreatedCase, f => f.Expr),
+          def.CreatedCase?.JournalPlan?.Value, def.CreatedCase?.ActionCode?.Value, def.CreatedCase?.DisposalCode?.Value,
+          def.CreatedCase?.Keywords?.Keywords?.Select(k => k.Value).ToList(),
+          PartyNo(def.CreatedCase?.Responsible), OrganizationNo(def.CreatedCase?.Responsible), def.CreatedCase?.Deadline?.Value,
+          def.CreatedCase?.SecurityGroups?.SecurityGroups?.Select(sg => sg.Value).ToList(),
+          def.CreatedCase?.CaseParties?.PartyTypes?.Select(t => t.PartyType).ToList(),
+          def.CreatedCase?.TaskGuide?.ExecuteScript, def.CreatedCase?.Connection?.CaseField, def.CreatedCase?.Connection?.CreatedCaseField,
+          def.ScriptSource, def.F2Script != null || def.Script == null ? ScriptLanguageType.F2 : ScriptLanguageType.Ruby,
+          def.ScriptIncludePartyDetails, def.ScriptIncludeIdentityReferences, def.ScriptImports.ToList(),
+          actionKey, null)
+    {
+    }
+
+    /// <summary>
+    /// Builds the action that a task's own case action runs on the case itself.
+    /// </summary>
+    public ItemAction(CaseActionDefinition def, ActionSourceType cSourceType, string actionKey = null)
+      : this(cSourceType, ActionTargetType.Case, null, null, false, def.ExecuteOn,
+          def.Keywords?.Action ?? UpdateAction.None, def.Keywords?.Keywords?.Select(k => k.Value).ToList(),
+          def.Deadline?.UpdateType ?? UpdateTypeEnum.None, def.Deadline?.Value,
+          Set(def.Status), def.Status?.Value,
+          UpdateAction.None, null,
+          Set(def.ProgressCode), def.ProgressCode?.Value,
+          Set(def.Responsible), PartyNo(def.Responsible), OrganizationNo(def.Responsible),
+          UpdateAction.None, default, UpdateAction.None, false, UpdateAction.None, null, UpdateAction.None, null, null,
+          UpdateAction.None, false, UpdateAction.None, null, null, null, null, null, null, null,
+          UpdateAction.None, null, CaseRelationTypeEnum.None, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null,
+          def.ScriptSource, def.ScriptLanguage, def.ScriptIncludePartyDetails, def.ScriptIncludeIdentityReferences, def.ScriptImports.ToList(),
+          actionKey, def.TaskGuideScript?.Name)
+    {
+    }
+
+    private static UpdateAction Set(object definition) => definition == null ? UpdateAction.None : UpdateAction.Replace;
+
+    private static string PartyNo(PartyDefinition party) =>
+      party?.PartyNo?.GetEncodedFieldNameOrValue() ?? (party?.ObsoletePartyNoSpecified == true ? party.ObsoletePartyNo.ToString() : null);
+
+    private static string OrganizationNo(PartyDefinition party) =>
+      party?.OrganizationNo?.GetEncodedFieldNameOrValue() ?? (party?.ObsoleteOrganizationNoSpecified == true ? party.ObsoleteOrganizationNo.ToString() : null);
+
+    private static List<string> CaseFields(CaseDefinition createdCase, Func<FieldValueDefinition, string> value) =>
+      createdCase?.Fields?.Fields?.Where(f => value(f) != null).Select(f => FieldValueDefinition.Compress(f.Name, value(f))).ToList();
     #endregion
 
     #region methods
@@ -718,7 +785,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         // the flag is set.
         switch (this.SendVia)
         {
-          case SendViaType.EMail:
+          case SendViaType.Email:
             @SendViaRelatedItemActionDefinition.EMail = new EMailSendViaDefinition();
             break;
           case SendViaType.DigitalMail:

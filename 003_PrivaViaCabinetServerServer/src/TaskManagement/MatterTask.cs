@@ -108,7 +108,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             //Only matter tasks has the assignbutton
             AssignButtonText = def.AssignButton?.Text;
             // Without an assign button definition, assigning defaults to AssignAsData.
-            AssignButtonAssignAs = def.AssignButton?.AssignAs ?? AssignAsEnum.AssignAsData;
+            AssignButtonAssignAs = def.AssignButton?.AssignAs ?? AssignAsEnum.Copy;
             AssignedDossiersHeaderText = def.AssignedDossiersHeaderText?.Text;
             AssignButtonValidations = (def.AssignButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.AssignDossierButton)).ToList();
             AssignButtonValidations.ForEach(a => a.RegisterExternals(this));
@@ -179,7 +179,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 					SendVia = SendViaType.OutputManager;
 				}
                 else if (def.CreatedMatter.SendVia?.DigitalMail != null) SendVia = SendViaType.DigitalMail;
-                else if (def.CreatedMatter.SendVia?.EMail != null) SendVia = SendViaType.EMail;
+                else if (def.CreatedMatter.SendVia?.EMail != null) SendVia = SendViaType.Email;
                 else if (def.CreatedMatter.SendVia?.DigitalMailV3 != null)
                 {
 	                DigitalMailV3SendViaDefinition d = def.CreatedMatter.SendVia.DigitalMailV3;
@@ -403,7 +403,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			}
 			var transactionalTaskExecution = taskGuide.TransactionalTaskExecution;
 
-			if (matterTaskArgs.Action == ExecuteMatterActions.ExecuteMatterForOneRecord)
+			if (matterTaskArgs.Action == ExecuteMatterActions.ExecuteOne)
 			{
 				var record = DataSourceList.FirstOrDefault(r => r.Id == matterTaskArgs.RecordGuid);
 				var matterData = MatterData.FirstOrDefault(md => md.ExtensionRowId == matterTaskArgs.RecordGuid);
@@ -664,7 +664,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
 	        // Priority: the activation set on the created matter, then the form's activation, then
 	        // Immediate.
-	        return CreatedMatterActivation ?? formActivation ?? ItemActivationType.Immediate;
+	        return CreatedMatterActivation ?? formActivation ?? ItemActivationType.None;
         }
 
         private MatterDynamicListDataDTO CreateMatterDynamicListDataDTO(long taskGuideInstanceId, MatterDataItem item, F2SimpleDossierDerivedHandler dossierHandlerWithoutReadAccessChecks)

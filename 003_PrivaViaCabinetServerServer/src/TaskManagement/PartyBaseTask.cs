@@ -317,7 +317,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             {
                 EsdhPartySearchArguments args = new EsdhPartySearchArguments()
                 {
-                    ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.ActiveOnly,
+                    ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
                     ResultTypes = EsdhPartySearchArguments.ResultObjectType.Person | EsdhPartySearchArguments.ResultObjectType.Company | EsdhPartySearchArguments.ResultObjectType.FirmaForify | EsdhPartySearchArguments.ResultObjectType.AC | EsdhPartySearchArguments.ResultObjectType.Kommune,
                     MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.MemberOfGroups,
                     EmailSearchExplicit = true

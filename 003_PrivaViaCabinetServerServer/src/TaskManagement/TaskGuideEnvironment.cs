@@ -164,7 +164,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 						// Only references of type Field are considered. They are declared only if
 						// neither the extended record type, the predefined identifiers nor idDecls
 						// already know the name.
-						if (listIdentifier.Type == InfoFieldDefinition.ReferenceType.Field)
+						if (listIdentifier.Type == InfoFieldDefinition.ReferenceType.Direct)
 						if(
 							!recordType.IsProperty(listIdentifier.Name) &&
 							!predefinedIdentifiers.IsProperty(listIdentifier.Name)

@@ -242,7 +242,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             const string itemActionSourceType = "SourceType";
             // The enum is formatted as an integer literal in the SQL. Changing the enum's
             // numbering would change which rows these conditions match.
-            var itemActionSourceTypeInt = ((int)TaskGuideItemAction.SourceTypeEnum.GuideItem).ToString();
+            var itemActionSourceTypeInt = ((int)ActionSourceType.TaskGuideItem).ToString();
             var result = $@"
 {itemActionTable}.{itemActionSourceType} = {itemActionSourceTypeInt}
 AND {itemActionTable}.{itemActionSourceId} IN
@@ -266,7 +266,7 @@ AND {itemActionTable}.{itemActionSourceId} IN
             const string baseActionToTaskItemId = "TaskGuideTaskItem_Id";
             const string itemActionSourceType = "SourceType";
 
-            var itemActionSourceTypeInt = ((int)TaskGuideItemAction.SourceTypeEnum.TaskProperties).ToString();
+            var itemActionSourceTypeInt = ((int)ActionSourceType.TaskAction).ToString();
             var result = $@"
 {taskItemActionTable}.{itemActionSourceType} = {itemActionSourceTypeInt}
 AND {taskItemActionTable}.{itemActionSourceId} IN
@@ -290,7 +290,7 @@ AND {taskItemActionTable}.{itemActionSourceId} IN
             const string itemActionSourceId = "Source_Id";
             const string itemActionSourceType = "SourceType";
 
-            var itemActionSourceTypeInt = ((int)TaskGuideItemAction.SourceTypeEnum.TaskProperties).ToString();
+            var itemActionSourceTypeInt = ((int)ActionSourceType.TaskAction).ToString();
             var result = $@"
 {actionItemActionTable}.{itemActionSourceType} = {itemActionSourceTypeInt}
 AND {actionItemActionTable}.{itemActionSourceId} IN

@@ -109,7 +109,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     var searchArgs = new EsdhPartySearchArguments
                     {
                         ResultTypes = EsdhPartySearchArguments.ResultObjectType.Subscriber | EsdhPartySearchArguments.ResultObjectType.Contact | EsdhPartySearchArguments.ResultObjectType.Authorised,
-                        ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.ActiveOnly,
+                        ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
                         Email = email,
                         EmailSearchExplicit = true,
                         RelatedOrganizationDocSearchId = organizationNo
@@ -144,7 +144,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     var searchArgs = new EsdhPartySearchArguments
                     {
                         ResultTypes = EsdhPartySearchArguments.ResultObjectType.Subscriber | EsdhPartySearchArguments.ResultObjectType.Contact | EsdhPartySearchArguments.ResultObjectType.Authorised,
-                        ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.ActiveOnly,
+                        ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
                         CVR = cvrcpr,
                         CVR_P = cvr_p,
                         RelatedOrganizationDocSearchId = organizationNo
@@ -161,7 +161,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     var searchArgs = new EsdhPartySearchArguments
                     {
                         ResultTypes = EsdhPartySearchArguments.ResultObjectType.Subscriber | EsdhPartySearchArguments.ResultObjectType.Contact | EsdhPartySearchArguments.ResultObjectType.Authorised,
-                        ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.ActiveOnly,
+                        ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
                         Phone = phone,
                         RelatedOrganizationDocSearchId = organizationNo
                     };

@@ -26,10 +26,10 @@ public static class TaskManagementAppSettings
 	/// in ShowPDFDocumentFormats, so one extension can be embedded and also shown as PDF.
 	/// </summary>
 	public static readonly DBAppSetting<string[]> EmbeddedDocumentFormats = new(
-		name: "EmbeddedDocumentFormats",
+		appSettingKey: "EmbeddedDocumentFormats",
 		defaultValue: new[]{".pdf", ".jpg", ".jpeg", ".gif", ".bmp", ".png", ".docx", ".docm", ".dotx", ".dotm", ".doc", ".dot", ".ppt", ".pptx", ".pptm", ".pps", ".ppsx", ".ppsm", ".potx"},
 		description: "List of filename extensions for documents that should be embedded in the F2 self-service web-theme when shown in reply processes",
-		group: DBAppSettingGroupEnum.TaskManagement,
+		groups: DBAppSettingGroupEnum.TaskManagement,
 		privileges: DBAppSettingPrivileges.PrivaViaSuperSetter,
 		flags: DBAppSettingFlagEnum.Empty
 		);
@@ -40,12 +40,12 @@ public static class TaskManagementAppSettings
 	/// because the set is built with the default string comparer.
 	/// </summary>
 	public static readonly DBAppSettingCached<HashSet<string>, string[]> ShowPDFDocumentFormats = new(
-		name: "ShowPDFDocumentFormats",
-		dTransformer: (s =>  new HashSet<string>(s)),
+		appSettingKey: "ShowPDFDocumentFormats",
+		transformer: (s =>  new HashSet<string>(s)),
 		defaultValue: new[] {".docx", ".docm", ".dotx", ".dotm", ".doc", ".dot", ".ppt", ".pptx", ".pptm", ".pps", ".ppsx", ".ppsm", ".potx", ".html", ".txt"},
 		description: "List of filename extensions for documents that should be displayed as PDF documents in the F2 self-service reply processes",
-		group: DBAppSettingGroupEnum.TaskManagement,
-		privileges: DBAppSettingPrivileges.PrivaViaSuperSetter
+		privilege: (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
+		group: DBAppSettingGroupEnum.TaskManagement
 		);
 
 	/// <summary>
@@ -81,17 +81,17 @@ public static class TaskManagementAppSettings
 	/// the link.
 	/// </summary>
 	public static readonly DBAppSetting<int> SelfServiceReplyKeyRandomSizeWithLogin = new(
-		name: "SelfServiceReplyKeyRandomSizeWithLogin",
+		appSettingKey: "SelfServiceReplyKeyRandomSizeWithLogin",
 		defaultValue: 3,
 		description: "Determines the size of the random string that makes up part of the reply key used in the self service reply link. Used for self service reply links that require login.",
-		group: DBAppSettingGroupEnum.TaskManagement,
+		groups: DBAppSettingGroupEnum.TaskManagement,
 		privileges: DBAppSettingPrivileges.PrivaViaSuperSetter
 		);
 	public static readonly DBAppSetting<int> SelfServiceReplyKeyRandomSizeWithNoLogin = new(
-		name: "SelfServiceReplyKeyRandomSizeWithNoLogin",
+		appSettingKey: "SelfServiceReplyKeyRandomSizeWithNoLogin",
 		defaultValue: 12,
 		description: "Determines the size of the random string that makes up part of the reply key used in the self service reply link. Used for self service reply links that require no login.",
-		group: DBAppSettingGroupEnum.TaskManagement,
+		groups: DBAppSettingGroupEnum.TaskManagement,
 		privileges: DBAppSettingPrivileges.PrivaViaSuperSetter
 		);
 
@@ -100,20 +100,22 @@ public static class TaskManagementAppSettings
 	/// must join paths without depending on it.
 	/// </summary>
 	public static readonly DBAppSetting<string> SelfServiceBaseUrl = new(
-		name: "SelfServiceBaseUrl",
+		appSettingKey: "SelfServiceBaseUrl",
+		defaultValue: null,
 		description: "F2 Self-service base URL for preparing replies via it's web API (with or without trailing slash).",
 		privileges: DBAppSettingPrivileges.PrivaViaSuperSetter,
-		group: DBAppSettingGroupEnum.TaskManagement
+		groups: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	/// <summary>
 	/// Like SelfServiceBaseUrl, this has no default and is editable only with SuperUser rights.
 	/// </summary>
 	public static readonly DBAppSetting<string> SelfServiceAuthorizationSecret = new(
-		name: "SelfServiceAuthorizationSecret",
+		appSettingKey: "SelfServiceAuthorizationSecret",
+		defaultValue: null,
 		description: "Authorization secret for preparing replies in F2 Self-service via it's web API.",
 		privileges: DBAppSettingPrivileges.PrivaViaSuperSetter,
-		group: DBAppSettingGroupEnum.TaskManagement
+		groups: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	public static readonly AppSetting<bool> RubyDebugAllowed = new("RubyDebugAllowed");
@@ -124,13 +126,14 @@ public static class TaskManagementAppSettings
 	public static readonly AppSetting<long?> RubyDebugAllowedForCaseNodeId = new("RubyDebugAllowedForCaseNodeId");
 
 	public static readonly DBAppSetting<bool> RubyTypeCheckFields = new(
-		name: "RubyTypeCheckFields",
+		appSettingKey: "RubyTypeCheckFields",
 		defaultValue: false,
 		description: "Type check field values against field definitions. This is a dynamic check that is done after executing a Ruby script.\n" +
 			"Note that the parts of the script that are not executed are not checked.\n" +
 			"In case of errors the Ruby script execution will fail.\n" +
 			"It is recommended to activate this setting in test systems.",
-		group: DBAppSettingGroupEnum.TaskManagement
+		privileges: DBAppSettingPrivileges.PrivaViaSetter,
+		groups: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	/// <summary>
@@ -138,19 +141,19 @@ public static class TaskManagementAppSettings
 	/// setting, unlike the SuperUser settings here.
 	/// </summary>
 	public static readonly DBAppSetting<bool> CanEditProcessStepFromDossier = new(
-		name: "CanEditProcessStepFromDossier",
+		appSettingKey: "CanEditProcessStepFromDossier",
 		defaultValue: true,
 		description: "Determines if the dossier field 'process step' can be altered from the dossier manually. If false, process step can only be set from the task management module (e.g. from Ruby scripts)",
 		privileges: DBAppSettingPrivileges.F2Setter,
-		group: DBAppSettingGroupEnum.TaskManagement,
+		groups: DBAppSettingGroupEnum.TaskManagement,
 		flags: DBAppSettingFlagEnum.ClientSetting
 	);
 
 	public static readonly DBAppSetting<bool> SwitchTaskOnComplete = new(
-		name: "SwitchTaskOnComplete",
+		appSettingKey: "SwitchTaskOnComplete",
 		defaultValue: false,
 		description: "This setting decides if completing/uncompleting a task in a case-guide switches the active tab to that task",
-		group: DBAppSettingGroupEnum.TaskManagement,
+		groups: DBAppSettingGroupEnum.TaskManagement,
 		privileges: DBAppSettingPrivileges.PrivaViaSuperSetter,
 		flags: DBAppSettingFlagEnum.ClientSetting
 	);
@@ -160,11 +163,12 @@ public static class TaskManagementAppSettings
 	/// scripts that create cases with scripts from recursing without end.
 	/// </summary>
 	public static readonly DBAppSetting<int> MaxNumberOfExtraTaskGuideScriptRequests = new(
-		name: "MaxNumberOfExtraTaskGuideScriptRequests",
+		appSettingKey: "MaxNumberOfExtraTaskGuideScriptRequests",
 		defaultValue: 5,
 		description: "When a task guide script is executed it may create new cases with task guides and task guide scripts to be executed. To safeguard against infinite recursion and thereby filling up the database there is a limit on the number of task guide scripts to run recursively.\n" +
 		"This setting defines the maximum number of extra task guide script requests allowed by running a single script.",
-		group: DBAppSettingGroupEnum.TaskManagement
+		privileges: DBAppSettingPrivileges.PrivaViaSetter,
+		groups: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	/// <summary>
@@ -172,17 +176,19 @@ public static class TaskManagementAppSettings
 	/// 0.5 would mean every half second.
 	/// </summary>
 	public static readonly DBAppSetting<double> WebPushPollInterval = new(
-		name: "WebPushPollInterval",
+		appSettingKey: "WebPushPollInterval",
 		defaultValue: 30.0, // 30 seconds
 		description: "The interval in seconds, of which web push actions with mode 'AsyncPolling' should poll the external service for an answer.",
-		group: DBAppSettingGroupEnum.TaskManagement
+		privileges: DBAppSettingPrivileges.PrivaViaSetter,
+		groups: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	public static readonly DBAppSetting<bool> UseSendDossierV8 = new(
-		name: "UseSendDossierV8",
+		appSettingKey: "UseSendDossierV8",
 		defaultValue: true,
 		description: "Activates use of faster dossier sending which respect user's send-format settings.",
-		group: DBAppSettingGroupEnum.TaskManagement
+		privileges: DBAppSettingPrivileges.PrivaViaSetter,
+		groups: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	/// <summary>
@@ -190,21 +196,22 @@ public static class TaskManagementAppSettings
 	/// look it up by that name in the database.
 	/// </summary>
 	public static readonly DBAppSetting<TimeSpan> AsyncUpdateRetryDelay = new(
-		name: "WebPushAsyncUpdateRetryDelay",
+		appSettingKey: "WebPushAsyncUpdateRetryDelay",
 		defaultValue: TimeSpan.FromSeconds(15), // 15 seconds
 		description: "Retry delay when updating case values from async webpush actions. Used to delay pending updates when someone is actively editing the case.",
 		privileges: DBAppSettingPrivileges.PrivaViaInstaller,
-		group: DBAppSettingGroupEnum.TaskManagement
+		groups: DBAppSettingGroupEnum.TaskManagement
 	);
 
 	public static readonly DBAppSetting<int> MaxNumberOfSearchTemplateRows = new(
-		name: "MaxNumberOfSearchTemplateRows",
+		appSettingKey: "MaxNumberOfSearchTemplateRows",
 		defaultValue: 100,
 		description: "Max number of result rows in search template lists used in task guides",
-		group: DBAppSettingGroupEnum.TaskManagement
+		privileges: DBAppSettingPrivileges.PrivaViaSetter,
+		groups: DBAppSettingGroupEnum.TaskManagement
 	);
 
-	public static readonly AppSetting<bool> UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility = new(name: "TaskManagement.UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility");
+	public static readonly AppSetting<bool> UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility = new(appSettingKey: "TaskManagement.UseOriginalPartyInDisplayFieldsAndRubyMergeData_BackwardsCompatibility");
 
-	public static readonly AppSetting<bool> UseProgressCodeExternalIdAsDefault = new(name: "UseProgressCodeExternalIdAsDefault");
+	public static readonly AppSetting<bool> UseProgressCodeExternalIdAsDefault = new(appSettingKey: "UseProgressCodeExternalIdAsDefault");
 }

@@ -346,8 +346,8 @@ public partial class TaskManagementService
                 taskGuideInstance,
                 createdCases,
                 pendingTaskGuideScripts,
-                overridePossibleDelayedAction: true,
-                rubyDebugArgs: rubyDebugArgs,
+                allowEditingCase: true,
+                rubyArgs: rubyDebugArgs,
                 guideArgs,
                 alertAndLogArgs,
                 blocked

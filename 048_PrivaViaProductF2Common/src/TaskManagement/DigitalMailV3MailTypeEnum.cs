@@ -1,10 +1,11 @@
 namespace PrivaVia.Product.F2.Common.TaskManagement
 {
     /// <summary>
-    /// Explicit values start at 1, so 0 is not a valid mail type.
+    /// Ordinary (0) is the mail type when none is given.
     /// </summary>
     public enum DigitalMailV3MailTypeEnum
     {
+        Ordinary = 0,
         CompanyMail = 1,
         AuthorityMail = 2,
     }

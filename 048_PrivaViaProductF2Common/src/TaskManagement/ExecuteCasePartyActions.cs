@@ -7,6 +7,8 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
         GetAssignedParties,
 
         // Input forced definitions
-        ExecuteOne
+        ExecuteOne,
+        ContinueWithSelectedParty,
+        CancelSelectingParties
     }
 }

@@ -18,7 +18,9 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
             ListField,
             MemberField,
             VariableField,
-            RelatedGlobalMemberField
+            RelatedGlobalMemberField,
+            Document,
+            DynamicIdentifier
         }
 
         public ReferenceType Type { get; protected set; }

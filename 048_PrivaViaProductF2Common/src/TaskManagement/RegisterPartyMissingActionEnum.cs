@@ -11,5 +11,9 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
         Create,
         CreateIfMultipleMatches,
         CreateIfNoPartyOtherwiseShowDialog,
+        RaiseError,
+        RegisterMissingParty,
+        RegisterMissingPartyAndFetchNewestData,
+        RegisterMissingPartyAndGetCpr,
     }
 }

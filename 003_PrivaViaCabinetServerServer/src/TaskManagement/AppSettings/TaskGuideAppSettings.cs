@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
         /// </summary>
         public static readonly DBAppSetting<LayoutVersionEnum> DefaultTaskGuideLayoutVersion = new DBAppSetting<LayoutVersionEnum>(
                             nameof(DefaultTaskGuideLayoutVersion),
-                            LayoutVersionEnum.Newest,
+                            LayoutVersionEnum.V2,
                             "This setting determines which layout version newly instantiated task guides should have, if this is specificed in the guide definition.",
                             DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaInstaller,
                             DBAppSettingGroupEnum.TaskManagement);

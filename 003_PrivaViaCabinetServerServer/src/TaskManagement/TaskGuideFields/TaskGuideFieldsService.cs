@@ -784,7 +784,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
             foreach (var ifd in fieldDefinitions.Fields)
             {
                 // Only fields that are not references are given defaults or lists.
-                if (ifd.ExpressionReferenceType == InfoFieldDefinition.ReferenceType.None)
+                if (ifd.ExpressionReferenceType == InfoFieldDefinition.ReferenceType.Direct)
                 {
 
                     // TypeLookup throws if a field's Type is not declared.

@@ -670,7 +670,7 @@ public class TaskGuideParser : SelfActivatingFileWatchParser<string, TaskGuideDe
             {
                 // The dictionary check stops a variable from being added twice, which also
                 // guarantees the loop ends.
-                if (!usedVariablesByNameDict.ContainsKey(variable.Name) && usedIdentifiers.Contains(new IdentifierReference(variable.Name, InfoFieldDefinition.ReferenceType.GuidePath)))
+                if (!usedVariablesByNameDict.ContainsKey(variable.Name) && usedIdentifiers.Contains(new IdentifierReference(variable.Name, InfoFieldDefinition.ReferenceType.Direct)))
                 {
                     env.Guide.VarUtil.GetIdentifiersFromExpression(variable.Value, usedIdentifiers, env.GetCaseReferences());
                     usedVariablesByNameDict.Add(variable.Name, variable);
@@ -687,14 +687,14 @@ public class TaskGuideParser : SelfActivatingFileWatchParser<string, TaskGuideDe
             // A plain guide path reference keeps the shared field as is; a reference only from an
             // expression gets a copy marked GuideExpressionPath, so the shared definition is left
             // unchanged.
-            if (usedIdentifiers.Contains(new IdentifierReference(field.Name, InfoFieldDefinition.ReferenceType.GuidePath)))
+            if (usedIdentifiers.Contains(new IdentifierReference(field.Name, InfoFieldDefinition.ReferenceType.Direct)))
             {
                 usedFields.Fields.Add(field);
             }
-            else if (usedIdentifiers.Contains(new IdentifierReference(field.Name, InfoFieldDefinition.ReferenceType.GuideExpressionPath)))
+            else if (usedIdentifiers.Contains(new IdentifierReference(field.Name, InfoFieldDefinition.ReferenceType.Indirect)))
             {
                 var infoField = new InfoFieldDefinition(field);
-                infoField.ExpressionReferenceType = InfoFieldDefinition.ReferenceType.GuideExpressionPath;
+                infoField.ExpressionReferenceType = InfoFieldDefinition.ReferenceType.Indirect;
                 usedFields.Fields.Add(infoField);
             }
         }
@@ -856,7 +856,7 @@ public class TaskGuideParser : SelfActivatingFileWatchParser<string, TaskGuideDe
                 // Skips names declared by the record itself and variables that were already
                 // collected, so a record cannot pull in the same shared variable twice.
                 if (!names.Contains(variable.Name) &&
-                    !usedInfoFields.Variables.Any(v => v.Name == variable.Name) && usedIdentifiers.Contains(new IdentifierReference(variable.Name, InfoFieldDefinition.ReferenceType.GuidePath)))
+                    !usedInfoFields.Variables.Any(v => v.Name == variable.Name) && usedIdentifiers.Contains(new IdentifierReference(variable.Name, InfoFieldDefinition.ReferenceType.Direct)))
                 {
                     env.Guide.VarUtil.GetIdentifiersFromExpression(variable.Value, usedIdentifiers, env.GetCaseReferences());
                     usedInfoFields.Variables.Add(variable); 
@@ -885,18 +885,18 @@ public class TaskGuideParser : SelfActivatingFileWatchParser<string, TaskGuideDe
             {
                 // If a field was first added as expression-only and a plain path reference appears
                 // later, it is upgraded to GuidePath and never downgraded.
-                if (alreadyDefinedInfoField.ExpressionReferenceType == InfoFieldDefinition.ReferenceType.GuideExpressionPath && 
-                    usedIdentifier.Type == InfoFieldDefinition.ReferenceType.GuidePath)
-                    alreadyDefinedInfoField.ExpressionReferenceType = InfoFieldDefinition.ReferenceType.GuidePath;
+                if (alreadyDefinedInfoField.ExpressionReferenceType == InfoFieldDefinition.ReferenceType.Indirect && 
+                    usedIdentifier.Type == InfoFieldDefinition.ReferenceType.Direct)
+                    alreadyDefinedInfoField.ExpressionReferenceType = InfoFieldDefinition.ReferenceType.Direct;
             } 
-            else if (usedIdentifier.Type == InfoFieldDefinition.ReferenceType.GuidePath)
+            else if (usedIdentifier.Type == InfoFieldDefinition.ReferenceType.Direct)
             {
                 usedInfoFields.Fields.Add(infoField);
                 AddTypeName(infoField.Type);
-            } else if (usedIdentifier.Type == InfoFieldDefinition.ReferenceType.GuideExpressionPath)
+            } else if (usedIdentifier.Type == InfoFieldDefinition.ReferenceType.Indirect)
             {
                 var infoFieldClone = new InfoFieldDefinition(infoField);
-                infoFieldClone.ExpressionReferenceType = InfoFieldDefinition.ReferenceType.GuideExpressionPath;
+                infoFieldClone.ExpressionReferenceType = InfoFieldDefinition.ReferenceType.Indirect;
                 usedInfoFields.Fields.Add(infoFieldClone);
                 AddTypeName(infoFieldClone.Type);
             }

@@ -468,7 +468,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
 
                 // Only plain identifier references are validated. Other reference types are
                 // skipped entirely.
-                if (identifier.Type == InfoFieldDefinition.ReferenceType.Identifier)
+                if (identifier.Type == InfoFieldDefinition.ReferenceType.Direct)
                 {
                     if (IsReferenceType(env, identifier))
                         continue;
@@ -773,7 +773,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
 
         private IEnumerable<string> CalculateItemVisibleDependencies(ItemVisibleDefinition itemVisible, ITaskGuideEnvironment env)
         {
-            List<ExpressionDefinition> exprDefs = itemVisible.Items.DefaultEmpty().ToList();
+            List<ExpressionDefinition> exprDefs = itemVisible.Items.DefaultEmpty().ToList<ExpressionDefinition>();
             if (itemVisible.DefaultItem != null)
                 exprDefs.Add(itemVisible.DefaultItem);
             if (itemVisible.All != null)

@@ -74,8 +74,7 @@ public class ActionTaskActionDefinition : ActionTaskBaseActionDefinition
             {
                 try
                 {
-                    itemActions.Add(new ItemAction(relatedItemActionDefinition, guide.GetActionTargetType(ItemKey), cSourceType: ActionSourceType.TaskAction, 
-                                                    cSourceTaskKey: null));
+                    itemActions.Add(new ItemAction(relatedItemActionDefinition, guide.GetActionTargetType(ItemKey), cSourceType: ActionSourceType.TaskAction));
                 }
                 catch(ArgumentException e)
                 {
@@ -89,7 +88,7 @@ public class ActionTaskActionDefinition : ActionTaskBaseActionDefinition
             var caseAction = Case.Create();
             if(caseAction != null)
             {
-                itemActions.Add(new ItemAction(caseAction, ActionSourceType.TaskAction, cSourceTaskKey: null));
+                itemActions.Add(new ItemAction(caseAction, ActionSourceType.TaskAction));
             }
         }
 
@@ -113,8 +112,7 @@ public class ActionTaskActionDefinition : ActionTaskBaseActionDefinition
             };
             try
             {
-                itemActions.Add(new ItemAction(scriptItemActionDefinition, guide.GetActionTargetType(ItemKey), cSourceType: ActionSourceType.TaskAction, 
-                                                    cSourceTaskKey: null));
+                itemActions.Add(new ItemAction(scriptItemActionDefinition, guide.GetActionTargetType(ItemKey), cSourceType: ActionSourceType.TaskAction));
             }
             catch (ArgumentException e)
             {
@@ -138,8 +136,7 @@ public class ActionTaskActionDefinition : ActionTaskBaseActionDefinition
             };
             try
             {
-                itemActions.Add(new ItemAction(f2ScriptItemActionDefinition, guide.GetActionTargetType(ItemKey), cSourceType: ActionSourceType.TaskAction, 
-                                                    cSourceTaskKey: null));
+                itemActions.Add(new ItemAction(f2ScriptItemActionDefinition, guide.GetActionTargetType(ItemKey), cSourceType: ActionSourceType.TaskAction));
             }
             catch (ArgumentException e)
             {

@@ -154,7 +154,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         {
             // The target Name is always recorded as a field reference; the source field is added
             // only when one is given.
-            fields.Add(new IdentifierReference(Name, InfoFieldDefinition.ReferenceType.Field));
+            fields.Add(new IdentifierReference(Name, InfoFieldDefinition.ReferenceType.Direct));
             if (SourceFieldName != null)
                 fields.Add(new IdentifierReference(SourceFieldName));
         }
@@ -234,7 +234,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             Layout?.Content?.GetReferencedFields(fieldRefs);
             foreach (var fieldRef in fieldRefs)
             {
-                if (fieldRef.Type == FieldReference.ReferenceType.Field)
+                if (fieldRef.Type == FieldReference.ReferenceType.GlobalDataField)
                 {
                     // A missing lookup table counts as "not declared", so every field reference is
                     // reported when no fields files were loaded.

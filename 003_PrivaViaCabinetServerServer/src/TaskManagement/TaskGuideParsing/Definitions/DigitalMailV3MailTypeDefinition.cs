@@ -30,7 +30,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         /// if text is also set.
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
-        public DigitalMailV3MailTypeEvaluationType EvaluationType => Expr == null ? DigitalMailV3MailTypeEvaluationType.TextOrInnerText : DigitalMailV3MailTypeEvaluationType.Expression;
+        public DigitalMailV3MailTypeEvaluationType EvaluationType => Expr == null ? DigitalMailV3MailTypeEvaluationType.Text : DigitalMailV3MailTypeEvaluationType.Expression;
 
         [System.Xml.Serialization.XmlIgnore]
         public string TextOrExpression

@@ -359,12 +359,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
                 if (!string.IsNullOrEmpty(dataSourceListName))
                 {
-                    fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.Value));
+                    fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.ListField));
                 }
             }
             else if (env.AllInfoFields.FieldLookup.ContainsKey(this.FieldName))
             {
-                fields.Add(new FieldReference(this.FieldName));
+                fields.Add(new FieldReference(this.FieldName, FieldReference.ReferenceType.GlobalDataField));
             }
             else
             {
@@ -376,12 +376,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
                     if (!string.IsNullOrEmpty(dataSourceListName))
                     {
-                        fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.Value));
+                        fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.ListField));
                     }
                 }
                 else if (env.Guide.NamedVariables.Any(v => v.Name == this.FieldName) || env.AllInfoFields.VariableLookup.ContainsKey(this.FieldName))
                 {
-                    fields.Add(new FieldReference(this.FieldName, FieldReference.ReferenceType.Variable));
+                    fields.Add(new FieldReference(this.FieldName, FieldReference.ReferenceType.VariableField));
                 }
             }
         }

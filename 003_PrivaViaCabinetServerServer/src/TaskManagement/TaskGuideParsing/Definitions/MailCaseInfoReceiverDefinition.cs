@@ -52,10 +52,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 if (recordMemberNames.Contains(field))
                 {
                     if (!string.IsNullOrEmpty(listName))
-                        fields.Add(new FieldReference(listName, FieldReference.ReferenceType.RecordMember));
+                        fields.Add(new FieldReference(listName, FieldReference.ReferenceType.MemberField));
                 }
                 else
-                    fields.Add(new FieldReference(field, FieldReference.ReferenceType.CaseInfo));
+                    fields.Add(new FieldReference(field, FieldReference.ReferenceType.GlobalDataField));
             }
         }
     }

@@ -64,7 +64,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             foreach (var dataFieldName in dataFieldNames)
             {
                 if (recordMemberNames == null || !recordMemberNames.Any(member => member == dataFieldName))
-                    fields.Add(new FieldReference(dataFieldName));
+                    fields.Add(new FieldReference(dataFieldName, FieldReference.ReferenceType.GlobalDataField));
             }
         }
 
@@ -147,7 +147,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                         // The cast assumes the appsetting always has a value. A missing title only
                         // fails for forms that activate after save when default titles are not
                         // allowed.
-                        if (CreatedMatter.Title == null && form.Activation == ItemActivationType.AfterSave && !(bool)DossierAppSettings.AllowDefaultDossierTitleOnSaveAndSend)
+                        if (CreatedMatter.Title == null && form.Activation == ItemActivationType.Send && !(bool)DossierAppSettings.AllowDefaultDossierTitleOnSaveAndSend)
                             args.Errors.Add(new CheckError("The title for CreatedMatter is not defined. The form.xml is set to Send, and 'Dossier.AllowDefaultTitleOnSaveAndSend' appsetting is set to false. This combination will fail on execute."));
 
                         if (form.Documents != null)
@@ -278,7 +278,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             IReadOnlyDictionary<string, InfoFieldDefinition> resourceFieldsLookup;
             if (this.DataSource?.RecordType?.Members != null)
             {
-                var dataSource = this.DataSource.RecordType.Members.ToDictionary(m => m.Name, m => (InfoFieldDefinition)m).ToNullableDictionary();
+                var dataSource = new NullableDictionary<string, InfoFieldDefinition>(this.DataSource.RecordType.Members.ToDictionary(m => m.Name, m => (InfoFieldDefinition)m));
                 infoFieldsLookup = dataSource;
                 resourceFieldsLookup = new BinaryStackDictionary<string, InfoFieldDefinition>(dataSource, args.FieldDefinitions.FieldLookup);
             }

@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                     var isReplyable = TryGetObjectFromScope<bool?>(DigitalMailV3.IsReplyable, varCalcEnvironment, varNamer);
                     // Maps the three states: true gives Replyable, false gives Unreplyable, null
                     // leaves the setting unset.
-                    dEnv.DigitalMailV3IsReplyable = isReplyable.HasValue ? isReplyable.Value ? Replyability.Replyable : Replyability.Unreplyable : null;
+                    dEnv.DigitalMailV3IsReplyable = isReplyable.HasValue ? isReplyable.Value ? Replyability.IsReplyable : Replyability.IsNotReplyable : null;
                     if (DigitalMailV3.MailType != null)
                     {
                         if (DigitalMailV3.MailType.EvaluationType == DigitalMailV3MailTypeEvaluationType.Text)
@@ -112,14 +112,14 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         public SendViaType GetSendViaType()
         {
             if (EMail != null)
-                return SendViaType.EMailOverride;
+                return SendViaType.Email;
             if (DigitalMail != null)
-                return SendViaType.DigitalMailOverride;
+                return SendViaType.DigitalMail;
             if (OutputManager != null)
-                return SendViaType.OutputManagerOverride;
+                return SendViaType.OutputManager;
             if (DigitalMailV3 != null)
-                return SendViaType.DigitalMailV3Override;
-            return SendViaType.Default;
+                return SendViaType.DigitalMailV3;
+            return SendViaType.None;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             {
                 // Dossier status is set without any verification, unlike a case.
                 if (Value == "Complete")
-                    dossierEnvironment.Status = DossierStatusTypes.Complete;
+                    dossierEnvironment.Status = DossierStatusTypes.Closed;
 
                 if (Value == "InProgress")
                     dossierEnvironment.Status = DossierStatusTypes.InProgress;

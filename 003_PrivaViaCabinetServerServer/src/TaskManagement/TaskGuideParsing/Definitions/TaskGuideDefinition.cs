@@ -93,7 +93,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 		public TextRenderingEngine TextRenderingEngine => Features?.TextRenderingEngine ?? TaskGuideParsingAppSettings.DefaultTextRenderingEngine;
 
 		[XmlIgnore]
-		public AutoNavigateEnum AutoNavigate => Features?.AutoNavigate ?? AutoNavigateEnum.TaskType;
+		public AutoNavigateEnum AutoNavigate => Features?.AutoNavigate ?? AutoNavigateEnum.None;
 
 		[XmlElement("Initialization")]
 		public InitializationDefinition Initialization { get; set; }
@@ -625,7 +625,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 		{
 			HashSet<FieldReference> fields = new HashSet<FieldReference>();
 			GetReferencedFields(env, fields);
-			return fields.Where(fr => fr.Type == FieldReference.ReferenceType.Field).Select(fr => new DisplayFieldProperty(fr.Name, fr.Format)).ToHashSet();
+			return fields.Where(fr => fr.Type == FieldReference.ReferenceType.DisplayField || fr.Type == FieldReference.ReferenceType.GlobalDataField).Select(fr => new DisplayFieldProperty(fr.Name, fr.Format)).ToHashSet();
 		}
 
 		public List<AutoCompleteDefinition> GetAutoCompleterDefinitions(ITaskGuideEnvironment env)
@@ -649,7 +649,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
 			// The references to records and the names of record types in the task guide itself
 			return fields
-				.Where(f => f.Type == FieldReference.ReferenceType.List)
+				.Where(f => f.Type == FieldReference.ReferenceType.ListField)
 				.Select(f => env.AllInfoFields.GetRecordTypeFromListName(f.Name, true))
 				.Union(
 					env.Guide.Types

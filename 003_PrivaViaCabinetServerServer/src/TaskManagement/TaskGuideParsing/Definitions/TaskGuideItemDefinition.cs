@@ -200,7 +200,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 {
                     // Only unqualified field references are looked up in the declared fields. With
                     // no field definitions loaded, every such reference is reported.
-                    if (fieldName.Type == FieldReference.ReferenceType.Unspecified)
+                    if (fieldName.Type == FieldReference.ReferenceType.GlobalDataField)
                     {
                         if (args.FieldDefinitions == null || args.FieldDefinitions.FieldLookup == null ||
                             !args.FieldDefinitions.FieldLookup.ContainsKey(fieldName.Name))

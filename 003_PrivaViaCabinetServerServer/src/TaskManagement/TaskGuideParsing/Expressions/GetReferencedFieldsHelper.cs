@@ -48,16 +48,16 @@ public static class GetReferencedFieldsHelper
 
             foreach (var exprField in exprFields)
 			{
-				if (exprField.Type == InfoFieldDefinition.ReferenceType.Record)
+				if (exprField.Type == InfoFieldDefinition.ReferenceType.Direct)
 				{
 					if (memberList.Contains(exprField.Name))
 					{
 						// Without a data source list name, member references add nothing.
 						if(!String.IsNullOrEmpty(dataSourceListName))
-							fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.Entity));
+							fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.ListField));
 					}
 					else
-						fields.Add(new FieldReference(exprField.Name, FieldReference.ReferenceType.Record));
+						fields.Add(new FieldReference(exprField.Name, FieldReference.ReferenceType.GlobalDataField));
 				}
 			}
 		}
