@@ -189,10 +189,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             dossierTaskBase.SendVia = SendVia;
             // An explicit PostalType wins; otherwise only Print tasks get the application-wide
             // default, and every other SendVia leaves it null.
-            dossierTaskBase.PostalType = PostalType ?? (SendVia == SendViaType.OutputManager ? global::OutputManager.Server.OutputManagerAppSettings.DefaultPostalType.Value : (PostalType?)null);
+            dossierTaskBase.PostalType = PostalType ?? (SendVia == SendViaType.OutputManager ? (PrivaVia.Product.F2.Common.OutputManager.PostalType?)global::OutputManager.Server.OutputManagerAppSettings.DefaultPostalType.Value : null);
             // Channel follows the same rule as PostalType: explicit value first, then the default
             // for Print only.
-            dossierTaskBase.Channel = Channel ?? (SendVia == SendViaType.OutputManager ? global::OutputManager.Server.OutputManagerAppSettings.DefaultChannel.Value : (ChannelSelectionType?)null);
+            dossierTaskBase.Channel = Channel ?? (SendVia == SendViaType.OutputManager ? (PrivaVia.Product.F2.Common.OutputManager.ChannelSelectionType?)global::OutputManager.Server.OutputManagerAppSettings.DefaultChannel.Value : null);
             dossierTaskBase.DigitalMailV3MailTypeConst = DigitalMailV3MailTypeConst;
             dossierTaskBase.DigitalMailV3MailTypeExpr = DigitalMailV3MailTypeExpr;
             dossierTaskBase.DigitalMailV3IsReplyable = DigitalMailV3IsReplyable;

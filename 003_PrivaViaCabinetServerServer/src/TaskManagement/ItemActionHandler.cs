@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             // Reads actions whose Source_Id is in the given list and whose SourceType is task
             // guide item action; the values are loaded after the read.
             var boundActions = Handler.ReadFromIds(taskActionIds, "Source_Id", 0, "Id",
-                $"SourceType = '{ActionSourceType.TaskGuideItemAction}'");
+                $"SourceType = '{ActionSourceType.TaskAction}'");
 
             if (boundActions != null)
             {

@@ -191,10 +191,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 	                    DigitalMailV3MailTypeEvaluationType = d.MailType.EvaluationType;
 	                }
 	                else {
-	                    // Without a mail type, DigitalMailV3 sends as the Brev type, with the name
+	                    // Without a mail type, DigitalMailV3 sends as the Ordinary type, with the name
 	                    // treated as literal text.
-	                    DigitalMailV3MailTypeValue = DigitalMailType.Brev.ToString();
-	                    DigitalMailV3MailTypeEvaluationType = DigitalMailV3MailTypeEvaluationType.Text;
+	                    DigitalMailV3MailTypeValue = DigitalMailV3MailTypeEnum.Ordinary.ToString();
+	                    DigitalMailV3MailTypeEvaluationType = PrivaVia.Cabinet.Server.Server.TaskManagement.Utility.DigitalMailV3MailTypeEvaluationType.Text;
 	                }
 
 	                DigitalMailV3SendAsMandatory = d.SendAsMandatory;

@@ -698,7 +698,7 @@ public class SelfServiceTask : Task
         var infoFields = TaskGuideFieldsService.GetInfoFieldsFromTaskGuideId(taskGuideInstance.TaskGuideId);
 
         var varEnv = TaskManagementService.GetLazyVarCalculationEnvironment(
-            taskGuideInstance, infoFields, calculatePromotedIdentifierData: true, includeUnreferencedMultipleSpecialLists: false);
+            taskGuideInstance, infoFields);
 
         var dynamicListData = new TaskDynamicListDataHandler().LoadDynamicListData<SelfServiceDynamicListData>(taskGuideInstance.Id, ItemKey);
 

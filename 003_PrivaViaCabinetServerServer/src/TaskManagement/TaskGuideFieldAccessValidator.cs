@@ -56,7 +56,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             long taskGuideInstanceId,
             TaskGuide guide,
             ExtensionRecord newRecord,
-            Dictionary<string, object> initialListScope)
+            Dictionary<string, object> initialListScope = null)
         {
             var verifiedCase = new CaseService().VerifyAccessToCase(caseNodeId, CaseService.AccessTypeEnum.Read);
 
@@ -150,12 +150,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         var recordIdentifierDeclarations = identifierDeclarations.CreateNewScope();
                         // Existing rows are evaluated in a scope where the row's members are
                         // promoted and the owning list is reachable as Parent.
-                        recordIdentifierDeclarations.PromoteList(new Property("Parent", identifierDeclarations.GetProperty(fd.Name).Type, isCalculated: false));
+                        recordIdentifierDeclarations.PromoteList(new Property("Parent", identifierDeclarations.GetProperty(fd.Name).Type));
 
                         var addRecordIdentifierDeclarations = identifierDeclarations.CreateNewScope();
                         // Adding a row gets a scope where only Parent is declared, because no row
                         // values exist yet.
-                        addRecordIdentifierDeclarations.DeclareProperty(new Property("Parent", identifierDeclarations.GetProperty(fd.Name).Type, isCalculated: false));
+                        addRecordIdentifierDeclarations.DeclareProperty(new Property("Parent", identifierDeclarations.GetProperty(fd.Name).Type));
 
                         // Only members with a writable rule get a definition, so other members of
                         // a promoted row are never checked.
@@ -300,7 +300,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 {
                     // denyClientRetries is false, so the rejection is raised as an ordinary
                     // validation error carrying the localized field title.
-                    throw new ValidationException(_(@"Write access to field '{0}' denied - user is not allowed to update this field value.", Base.DisplayTitle), denyClientRetries: false);
+                    throw new ValidationException(_(@"Write access to field '{0}' denied - user is not allowed to update this field value.", Base.DisplayTitle));
                 }
             }
         }
@@ -365,7 +365,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 var result = AddRecordAccessExpr.EvaluatePredicate(calculationEnvironment, Methods, Classes);
                 if (!result)
                 {
-                    throw new ValidationException(_("Add row access to list '{0}' denied - user is not allowed to add a row to this list.", Base.DisplayTitle), denyClientRetries: false);
+                    throw new ValidationException(_("Add row access to list '{0}' denied - user is not allowed to add a row to this list.", Base.DisplayTitle));
                 }
             }
 
@@ -384,7 +384,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 var result = RecordAccessExpr.EvaluatePredicate(calculationEnvironment, Methods, Classes);
                 if (!result)
                 {
-                    throw new ValidationException(_("Access to row in list '{0}' denied - user is not allowed to change rows in this list.", Base.DisplayTitle), denyClientRetries: false);
+                    throw new ValidationException(_("Access to row in list '{0}' denied - user is not allowed to change rows in this list.", Base.DisplayTitle));
                 }
             }
 
@@ -401,7 +401,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 var result = DeleteRecordAccessExpr.EvaluatePredicate(calculationEnvironment, Methods, Classes);
                 if (!result)
                 {
-                    throw new ValidationException(_("Delete row access to list '{0}' denied - user is not allowed to delete a row in this list.", Base.DisplayTitle), denyClientRetries: false);
+                    throw new ValidationException(_("Delete row access to list '{0}' denied - user is not allowed to delete a row in this list.", Base.DisplayTitle));
                 }
             }
         }

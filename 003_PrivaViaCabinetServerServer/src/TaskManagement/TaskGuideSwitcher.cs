@@ -69,7 +69,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// Initialize loads and checks the new guide up front, so a bad guide fails before any case
         /// is touched.
         /// </summary>
-        public static TaskGuideSwitcher Create(string taskGuideKey, bool forceSwitchOnOldGuides)
+        public static TaskGuideSwitcher Create(string taskGuideKey, bool forceSwitchOnOldGuides = false)
         {
             //1. We read information from task guide file
             var taskGuideSwitcher = new TaskGuideSwitcher(taskGuideKey, forceSwitchOnOldGuides);
@@ -79,7 +79,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         private void Initialize()
         {
-            NewTaskGuide = TaskManagementService.GetOrCreateNewTaskGuide(TaskGuideKey, doLogging: false);
+            NewTaskGuide = TaskManagementService.GetOrCreateNewTaskGuide(TaskGuideKey);
             VarDTOs = TaskManagementService.GetVarDTOs(NewTaskGuide.Id);
             FieldDefinitions = FieldsService.GetInfoFieldsFromId(NewTaskGuide.InfoFieldsXml_Id);
 
@@ -115,7 +115,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     oldTaskguide.Id,
                     oldTaskguide.TaskGuideKey,
                     TaskGuideParsingAppSettings.DefaultTaskGuideLayoutVersion,
-                    MainDocument.Value);
+                    (PrivaVia.Product.F2.Common.NgDP.NgDPMainDocumentType)MainDocument.Value);
                 return;
             }
 
@@ -132,7 +132,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 NewTaskGuide.Id,
                 NewTaskGuide.TaskGuideKey,
                 TaskGuideParsingAppSettings.DefaultTaskGuideLayoutVersion,
-                NgDPAppSettings.MainDocument.Value
+                (PrivaVia.Product.F2.Common.NgDP.NgDPMainDocumentType)NgDPAppSettings.MainDocument.Value
             );
 
             // For module log

@@ -79,8 +79,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			ValidatorExtensions.IsNotNull(Condition.Requires(args));
 			// Changing a case's guide needs the TaskGuide_Change_Queue privilege on top of write
 			// access to the case.
-			if (!CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.TaskGuide_Change_Queue))
-				throw new MissingPrivilegeException(PrivilegeTypeType.TaskGuide_Change_Queue);
+			if (!CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.TaskGuideChanger))
+				throw new MissingPrivilegeException(PrivilegeTypeType.TaskGuideChanger);
 			var _case = CheckCaseAccess(args.CaseNodeId, CaseService.AccessTypeEnum.Write);
 			if (_case.Status == CaseBase.CaseStatus.Closed) throw new ValidationException(_("Case is closed"));
 

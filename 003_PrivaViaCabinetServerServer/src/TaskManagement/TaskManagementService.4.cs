@@ -191,7 +191,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         private TaskGuideInstance CreateOrUpdateTaskGuideInstance(long caseNodeId, TaskGuide taskGuide) =>
             new TaskGuideInstanceHandler().CreateOrUpdate(caseNodeId, taskGuide.Id, taskGuide.TaskGuideKey,
                 TaskGuideParsingAppSettings.DefaultTaskGuideLayoutVersion,
-                NgDPAppSettings.MainDocument.Value);
+                (PrivaVia.Product.F2.Common.NgDP.NgDPMainDocumentType)NgDPAppSettings.MainDocument.Value);
 
         /// <summary>
         /// Persists a guide built by CreateTaskGuide. The order matters: the guide row must exist

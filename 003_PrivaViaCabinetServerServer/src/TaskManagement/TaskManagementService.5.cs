@@ -113,7 +113,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
       var allowVariantIdentifiersInVariants = TaskGuideVersion.SupportsFeature(taskguide.EngineVersion, TaskGuideVersion.FeatureType.AllowVariantIdentifiersInVariants);
       // get OpenGroupsList data:
       var groups = GetGroupsData(taskGuideInstance.Id, taskguide.Id);
-      var fieldsData = TaskGuideFieldsService.GetFieldsData(new GetFieldsDataArgs() { CaseNodeId = taskGuideInstance.CaseNodeId }, infoFields, taskguide: taskguide);
+      var fieldsData = TaskGuideFieldsService.GetFieldsData(new GetFieldsDataArgs() { CaseNodeId = taskGuideInstance.CaseNodeId }, infoFields, false, guide: taskguide);
 
       var f2Case = new CaseService().VerifyAccessToCase(taskGuideInstance.CaseNodeId, CaseService.AccessTypeEnum.Read);
 
@@ -183,7 +183,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     /// </summary>
     private RecordScopeSpecifier? GetRecordScope(Guid recordGuid)
     {
-      var extensionValue = ExtensionDataRowHandler.GetRowNullable(recordGuid);
+      var extensionValue = ExtensionDataRowHandler.GetRowNullable(recordGuid, false);
 
       if (extensionValue == null)
         return null;
@@ -221,7 +221,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             if (task.HasDataSource)
             {
               var dataInfoFields = TaskGuideFieldsService.GetInfoFieldsFromTaskGuideId(taskGuideId);
-              var varScope = GetLazyVarCalculationEnvironment(taskGuideInstance, dataInfoFields, forContext: true);
+              var varScope = GetLazyVarCalculationEnvironment(taskGuideInstance, dataInfoFields);
               var extensionRows = task.LoadDataSource(task.DataSourceValue, varScope.Value).Value;
 
               listRowGuids = extensionRows.Select(record => record.Id).ToList();
@@ -426,7 +426,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         if (warningsList.Any())
         {
           string taskTitleMessage = errorContext.IsNullOrEmpty()
-            ? TaskGuideUtility.Serialize("An error occurred during the execution of an automated action.")
+            ? TaskGuideUtility.Serialize("An error occurred during the execution of an automated action.", "")
             : TaskGuideUtility.Serialize("An error occurred during the execution of an automated action: {0}", "", errorContext);
           errors.Add(RelatedItemActionErrorsForNodeDTO.Create(dossier, new List<string>() { taskTitleMessage }));
         }

@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 					// single ad hoc script runs against the case and the method returns after
 					// storing its output in rubyArgs.Result.
 					var scriptRunner = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<IScriptRunner>();
-					var result       = scriptRunner.RunScript(rubyArgs.Language, rubyArgs.Script, rubyArgs.IncludeExtendedPartyData, rubyArgs.IncludeIdentityReferences, rubyArgs.Imports, recordScopeSpecifier, caseNodeId: caseNodeId, taskGuideArgs: guideArgs);
+					var result       = scriptRunner.RunScript(rubyArgs.Language, rubyArgs.Script, rubyArgs.IncludeExtendedPartyData, rubyArgs.IncludeIdentityReferences, rubyArgs.Imports, recordScopeSpecifier, null, caseNodeId, guideArgs);
 
 					if (result.Errors != null) errors.Add(RelatedItemActionErrorsForNodeDTO.Create(readCase, result.Errors));
 					rubyArgs.Result = result.Output?.ToString();
@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 						errors.Add(RelatedItemActionErrorsForNodeDTO.Create(readCase, allScriptActionErrors));
 					}
 					if (otherScriptActionErrors.Any()) {
-						var msg = errorContext.IsNullOrEmpty() ? "An error occurred during the execution of an automated action.".Serialize("") : "An error occurred during the execution of an automated action: {0}".Serialize("", errorContext);
+						var msg = errorContext.IsNullOrEmpty() ? TaskGuideUtility.Serialize("An error occurred during the execution of an automated action.", "") : TaskGuideUtility.Serialize("An error occurred during the execution of an automated action: {0}", "", errorContext);
 						// This is reached only when the environment reported errors apart from the
 						// per-action ones; those raw messages are not passed on, only one generic
 						// message, with errorContext appended when it is non-empty.
@@ -136,7 +136,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 				var id = LogDB.WriteChangedTaskCompletionStatus(CurrentUserInfo, caseNodeId, task.Title + TaskGuideUtility.LocalizationContext(taskGuide.TaskGuideKey));
 				// The archived detail records the flag moving from false to true; UnCompleteTask
 				// records the reverse.
-				LogDB.ArchiveLogDetails(id, nameof(TaskGuideTaskItem), nameof(TaskGuideTaskItem.IsComplete), false.ToString(), true.ToString());
+				LogDB.ArchiveLogDetails(id, "TaskGuideTaskItem", "IsComplete", false.ToString(), true.ToString());
 			}
 
 			string externalMessageMerged = null;
@@ -162,7 +162,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 				TaskGuideInstanceId        = taskGuideInstance.Id,
 				ItemKey                    = task.ItemKey,
 				TransactionalTaskExecution = taskGuide.TransactionalTaskExecution,
-				DirtyTasks                 = new DirtyTasksResult(caseNodeId: caseNodeId, itemKeys: result.DirtyTasks)
+				DirtyTasks                 = new DirtyTasksResult(caseNodeId: caseNodeId, dirtyTaskItemKeys: result.DirtyTasks)
 			};
 			ctResult.SetQualifiedTaskInfo(taskGuideInstance.TaskGuideKey, task.ItemKey, null);
 
@@ -193,7 +193,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 				TaskGuideItemInstanceHandler.CreateOrUpdate(itemInstance);
 
 				var id = LogDB.WriteChangedTaskCompletionStatus(CurrentUserInfo, caseNodeId, task.Title + TaskGuideUtility.LocalizationContext(taskGuideInstance.TaskGuideKey));
-				LogDB.ArchiveLogDetails(id, nameof(TaskGuideTaskItem), nameof(TaskGuideTaskItem.IsComplete), true.ToString(), false.ToString());
+				LogDB.ArchiveLogDetails(id, "TaskGuideTaskItem", "IsComplete", true.ToString(), false.ToString());
 			}
 
 			PrivaVia.Utility.DomainEvents.Raise(new TaskUnCompletedDomainEvent(CurrentUserInfo, task));
@@ -211,7 +211,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 				TaskGuideInstanceId        = taskGuideInstance.Id,
 				ItemKey                    = task.ItemKey,
 				TransactionalTaskExecution = taskGuide.TransactionalTaskExecution,
-				DirtyTasks                 = new DirtyTasksResult(caseNodeId: caseNodeId, itemKeys: result.DirtyTasks)
+				DirtyTasks                 = new DirtyTasksResult(caseNodeId: caseNodeId, dirtyTaskItemKeys: result.DirtyTasks)
 			};
 			ctResult.SetQualifiedTaskInfo(taskGuideInstance.TaskGuideKey, task.ItemKey, null);
 
@@ -232,7 +232,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 
 			var varCalcEnv = GetLazyVarCalculationEnvironment(taskGuideInstance, infoFieldDefinitions, true, false);
 			var task       = LoadTaskForExecute(taskGuideInstance, infoFieldDefinitions, varCalcEnv, args.TaskId);
-			APMGlobal.UpdateCurrentTransaction(null, (nameof(Task.Title), task.Title), (nameof(Task.Type), task.GetType()?.Name));
+			APMGlobal.UpdateCurrentTransaction(null, (nameof(Task.Title), task.Title), ("Type", task.GetType()?.Name));
 
 			var taskGuide = this.TaskGuideHandler.Get(task.TaskGuide_Id);
 			var result    = task.ExecuteTask(args, taskGuideInstance, infoFieldDefinitions, varCalcEnv);

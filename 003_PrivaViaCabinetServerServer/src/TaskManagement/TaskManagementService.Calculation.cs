@@ -2,6 +2,7 @@ using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
 using PrivaVia.Collections.Dictionary;
+using PrivaVia.Linq.Framework;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.Types;
 using PrivaVia.Product.F2.Common;
@@ -134,7 +135,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     // not an enumeration type name, not Parent, and not already a declared
                     // property or variable. Whatever is left is declared dynamically below.
                     HashSet<string> fieldIdentifiers = dependencies
-                        .Where(depIdentifier => !(depIdentifier is MemberIdentifier) && !enumerationTypesLookup.Contains(depIdentifier.Id) && depIdentifier.Id != nameof(VarConstants.VariableNames.Parent) && !decls.IsProperty(depIdentifier.Id) && !decls.IsVariable(depIdentifier.Id))
+                        .Where(depIdentifier => !(depIdentifier is MemberIdentifier) && !enumerationTypesLookup.Contains(depIdentifier.Id) && depIdentifier.Id != "Parent" && !decls.IsProperty(depIdentifier.Id) && !decls.IsVariable(depIdentifier.Id))
                         .Select(depIdentifier => depIdentifier.Id)
                         .ToHashSet();
 
@@ -146,7 +147,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             if (allFields.Any())
             {
                 Hashtable caseData = new CaseMergeDataExtractor()
-                    .ExtractCaseData(f2case, false, false, true, false, infoFields: infoFields);
+                    .ExtractCaseData(f2case, false, false, true, false, preloadedInfoFields: infoFields);
                 foreach (string fieldId in allFields)
                 {
                     // Each dynamic field is declared as a string property and put in the global
@@ -274,7 +275,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             }
         }
 
-        public Lazy<VarCalculationEnvironment> GetLazyVarCalculationEnvironment(TaskGuideInstance taskGuideInstance, InfoFieldsDefinition infoFields, bool useLock, bool includeLayout, Lazy<ExtensionRecordDTO> lazyExtensionRecordDTO = null, F2Case f2case = null)
+        public Lazy<VarCalculationEnvironment> GetLazyVarCalculationEnvironment(TaskGuideInstance taskGuideInstance, InfoFieldsDefinition infoFields, bool useLock = false, bool includeLayout = false, Lazy<ExtensionRecordDTO> lazyExtensionRecordDTO = null, F2Case f2case = null)
         {
             // Nothing is computed until Value is first read. The lazy extension record is also
             // resolved at that point.

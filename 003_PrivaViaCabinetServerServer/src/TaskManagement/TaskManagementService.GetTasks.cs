@@ -1,4 +1,5 @@
 using System.Linq;
+using CuttingEdge.Conditions;
 using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields;
@@ -59,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     /// <param name="args">Save arguments, case node ID and task ID for the relevant task</param>
     public PrivaVia.Product.F2.Common.TaskManagement.SaveFieldDataAndExecuteResult SaveInfoFieldsDataAndExecuteRelatedActions(PrivaVia.Product.F2.Common.TaskManagement.SaveFieldDataAndExecuteArgs args)
     {
-      args.IsNotNull(nameof(args));
+      Condition.Requires(args, nameof(args)).IsNotNull();
 
       var saveArgs = args.SaveArgs;
       var caseNodeId = saveArgs?.Data.NodeId ?? args.CaseNodeId;
@@ -122,7 +123,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
     public PrivaVia.Product.F2.Common.TaskManagement.GetTasksResult GetTasks(PrivaVia.Product.F2.Common.TaskManagement.GetTasksArgs arg)
     {
-      arg.IsNotNull(nameof(arg));
+      Condition.Requires(arg, nameof(arg)).IsNotNull();
 
       var caseNodeId = arg.CaseNodeId;
       CheckCaseAccess(caseNodeId, Case.CaseService.AccessTypeEnum.Read, false);
@@ -159,7 +160,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
       foreach (var tuple in arg.TaskRefs)
       {
-        var task = LoadTaskForClientGetTasks(taskGuideInstance, infoFields, getVarCalculationResult, tuple.taskId, tuple.taskElementKey);
+        var task = LoadTaskForClientGetTasks(taskGuideInstance, infoFields, getVarCalculationResult, tuple.TaskId, tuple.TaskTag);
         if (task != null)
         {
           var links_ = BuildLinks(task, links);
@@ -329,7 +330,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
     public PrivaVia.Product.F2.Common.TaskManagement.DeleteAssignedDossierResult DeleteAssignedDossier(PrivaVia.Product.F2.Common.TaskManagement.DeleteAssignedDossierArgs arg)
     {
-      arg.IsNotNull(nameof(arg));
+      Condition.Requires(arg, nameof(arg)).IsNotNull();
 
       this.CheckCaseForOperation(arg.CaseNodeId);
       CheckValidTask(arg.CaseNodeId, arg.TaskId, out var taskGuideInstance, out var item);
@@ -344,7 +345,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
     public PrivaVia.Product.F2.Common.TaskManagement.TaskActionResult LayoutAction(PrivaVia.Product.F2.Common.TaskManagement.LayoutActionArgs args)
     {
-      args.IsNotNull();
+      Condition.Requires(args, nameof(args)).IsNotNull();
 
       var caseNodeId = args.CaseNodeId;
       this.CheckCaseForOperation(caseNodeId);
@@ -398,7 +399,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
     public PrivaVia.Product.F2.Common.TaskManagement.TaskActionResult FinalizeLayoutAction(PrivaVia.Product.F2.Common.TaskManagement.LayoutActionArgs args, PrivaVia.Product.F2.Common.TaskManagement.TaskActionResult preResult)
     {
-      args.IsNotNull();
+      Condition.Requires(args, nameof(args)).IsNotNull();
 
       TaskGuideInstance taskGuideInstance;
       string itemKey = null;

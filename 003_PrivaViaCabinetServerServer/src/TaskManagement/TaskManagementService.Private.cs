@@ -162,7 +162,7 @@ public partial class TaskManagementService
         // Load Task and inject VarCalculator
         var infoFields = TaskGuideFieldsService.GetInfoFieldsFromTaskGuideId(taskGuideInstance.TaskGuideId);
         Lazy<VarCalculationEnvironment> lazyVarCalculationEnvironment =
-            GetLazyVarCalculationEnvironment(instance: taskGuideInstance, infoFields, skipExtensions: false, skipCurrentTask: false, currentTask: null, propertyCache: null);
+            GetLazyVarCalculationEnvironment(taskGuideInstance, infoFields);
         // The task is loaded with the SelfServiceTask entity type. The cast below throws
         // InvalidCastException if the id refers to another kind of task.
         Task task = LoadTaskForExecute(taskGuideInstance, infoFields, lazyVarCalculationEnvironment, args.TaskId, typeof(SelfServiceTask));
@@ -320,7 +320,7 @@ public partial class TaskManagementService
                 // First throws InvalidOperationException when no list has the given name. A
                 // missing row, by contrast, gives the localized validation error.
                 ExtensionListDTO list = ExtensionRecordService
-                    .GetCaseInfo(caseNodeId, getLinkedCases: true, nested: false, includeInactiveEntries: false).Lists
+                    .GetCaseInfo(caseNodeId, includeLists: true).Lists
                     .First(l => l.Name == args.ListName);
                 ExtensionRow row = list.Rows.FirstOrDefault(r => r.Position == args.RecordCounter);
                 if (row == null)
@@ -358,13 +358,12 @@ public partial class TaskManagementService
             result.Success = results.Count == 0;
             result.Message = result.Success
                 ? $"Ruby debug:\nScript:\n---\n'{rubyDebugArgs.Script}'\n---\nResult:\n'{rubyDebugArgs.Result}'"
-                : results
+                : TaskGuideUtility.TryDeserializeAndLocalize(results
                     .SelectMany(r => r.Messages)
-                    .FirstOrDefault()
-                    .TryDeserializeAndLocalize(doLocalize: false);
+                    .FirstOrDefault(), localize: false);
             result.RubyResult = rubyDebugArgs.Result;
             foreach (var itemActionError in results.SelectMany(r => r.Messages))
-                Logger.Warn(itemActionError.TryDeserializeAndLocalize(doLocalize: false));
+                Logger.Warn(TaskGuideUtility.TryDeserializeAndLocalize(itemActionError, localize: false));
         }
         else
         {

@@ -239,7 +239,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 				if (_plainDependencyCalculator == null) {
 					// Parses with no identifier set and returns only the dependencies of the
 					// expression; the repositories are rebuilt on every call.
-					_plainDependencyCalculator = s => ExpressionParser.ParseAndConvert(s, TaskGuideExpressionConversion.TaskGuideExpressionConverterSettings, null, TaskManagementStandardMethods.BuildRepository(), StandardClassTypes.BuildRepository()).CalculateDependencies();
+					_plainDependencyCalculator = s => ExpressionParser.ParseAndConvert(s, TaskGuideExpressionConversion.TaskGuideExpressionConverterSettings, null, TaskManagementStandardMethods.BuildRepository(), StandardClassTypes.BuildRepository()).CalculateDependencies(true);
 				}
 				return _plainDependencyCalculator;
 			}
@@ -545,8 +545,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 					where IsVisibleForUser(e)
 					select new TaskGuideListItemDTO {
 						Key = e.Key,
-						Title = e.Title.Localize(e.Key, e.Localize),
-						Description = e.Description.Localize(e.Key, e.Localize),
+						Title = TaskGuideUtility.Localize(e.Title, e.Key, e.Localize),
+						Description = TaskGuideUtility.Localize(e.Description, e.Key, e.Localize),
 						AttachedKeyword = e.AttachedKeyword,
 						KeywordMatch = e.KeywordMatch,
 						ProcessStepEnumTypeId = e.ProcessStepEnumTypeId,
@@ -637,9 +637,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 			// returns the value already fetched, so processes and fields share one record instead
 			// of loading it again. Field values are not computed here, only the F2 expressions.
 			var variableCalculationEnvironment = GetLazyVarCalculationEnvironment(
-				tgi, infoFieldsDefinition, computeFieldValues: false, computeF2Expressions: true,
+				tgi, infoFieldsDefinition, useLock: false, includeLayout: false,
 				new Lazy<ExtensionRecordDTO>(()=> caseExtensionRecord),
-				f2Case: f2Case
+				f2case: f2Case
 			);
 
 			// Processes are read after the layout actions and pending async actions are known,
@@ -657,7 +657,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 				variableCalculationEnvironment,
 				caseExtensionRecord);
 
-			var involvedParties = GetInvolvedCaseParties(caseNodeId, fetchFolderKeyDict: true);
+			var involvedParties = GetInvolvedCaseParties(caseNodeId);
 
 			var vars = GetTaskGuideVarDTOs(taskGuide);
 

@@ -1108,7 +1108,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             {
                 if (IdentifierDeclarations.TryParseBuiltinTypeName(typeName,out var res))
                 {
-                    if (res.BaseType == PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Boolean)
+                    if (res.BaseType == PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Bool)
                         return false;
                 }
                 return null;
@@ -1118,17 +1118,17 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 if (IdentifierDeclarations.TryParseBuiltinTypeName(typeName, out var res))
                     switch (res.BaseType)
                     {
-                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Boolean:
+                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Bool:
                             if (field is bool) return field;
                             return bool.Parse(field.ToString());
 
-                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Int64:
+                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Integer:
                             // An int is returned as it is, without widening to long, so the stored
                             // value can be either type.
                             if (field is long or int) return field;
                             return long.Parse(field.ToString());
 
-                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Number:
+                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Double:
                             if (field is double) return field;
                             return double.Parse(field.ToString());
 
@@ -1136,13 +1136,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                             if (field is decimal) return field;
                             return decimal.Parse(field.ToString());
 
-                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.DateTime:
+                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Date:
                             if (field is DateTime) return field;
                             return DateTime.Parse(field.ToString());
                         case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.String:
-                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.FilePath:
-                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Money:
-                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Party:
+                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Text:
+                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.PhoneNumber:
+                        case PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.EMail:
                             return field.ToString();
                         default:
                             throw new NotImplementedException();

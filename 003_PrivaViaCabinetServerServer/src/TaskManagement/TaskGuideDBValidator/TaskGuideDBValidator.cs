@@ -21,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideDBValidator
             // Keyword titles are lowercased but the property is not, so a property matches a
             // keyword only if it is passed in lowercase. Core case fields are compared exactly as
             // given. The match is an exact, case-sensitive Contains on the merged set.
-            return coreCaseFields.Union(eHandler.GetItemsByTypeIdUnlocalized(EnumTypeIds.KeyWord.ToString(),false).Select(eti => eti.Title.ToLower())).Contains(property);
+            return coreCaseFields.Union(eHandler.GetItemsByTypeIdUnlocalized(PrivaVia.Product.F2.Common.EnumType.AutoCompleterEnumTypeId.KeyWord.ToString(),false).Select(eti => eti.Title.ToLower())).Contains(property);
         }
 
         public bool DisplayFieldReferenceIsValidNodePartyType(string nodePartyType)

@@ -101,7 +101,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
 
             // Predefined case fields are written into the record in place, overwriting stored
             // values that have the same ids, before the record is returned to the client.
-            PredefinedEnvironmentFactory.AddCaseFields(caseNodeId, guideKey: guide?.TaskGuideKey, (id, value) => extensionRecordDTO.Record[id] = value);
+            PredefinedEnvironmentFactory.AddCaseFields(caseNodeId, taskGuideKey: guide?.TaskGuideKey, (id, value) => extensionRecordDTO.Record[id] = value);
 
             var enums = infoFields.GetEnumerationTypes().Select(t => new FieldsDataDTO.Enumeration
             {
@@ -463,7 +463,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
                 var searchTemplateTime = "";
                 foreach (var searchTemplate in studies.Value)
                 {
-                    using (APMGlobal.ExecuteInAPMSpan(name: "SearchTemplate: Name = " + searchTemplate.Name, type: "taskmanagement", ("CaseNodeId", f2case.NodeId.ToString())))
+                    using (APMGlobal.ExecuteInAPMSpan(name: "SearchTemplate: Name = " + searchTemplate.Name, typeExternal: "taskmanagement", ("CaseNodeId", f2case.NodeId.ToString())))
                     {
                         GetSearchTemplateResults(
                             searchTemplate,
@@ -498,7 +498,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
 
             List<SearchTemplateConditionValue> searchTemplateInputs;
             List<string> inputForLogging;
-            using (APMGlobal.ExecuteInAPMSpan(name: "SearchTemplate: Get inputs", type: "taskmanagement", ("Name", searchTemplate.Name)))
+            using (APMGlobal.ExecuteInAPMSpan(name: "SearchTemplate: Get inputs", typeExternal: "taskmanagement", ("Name", searchTemplate.Name)))
             {
                 (searchTemplateInputs, inputForLogging) = GetSearchTemplateInputs(searchTemplate, identifierDeclarations, methods, classes, globalCalculationEnvironment);
             }
@@ -519,7 +519,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
             List<F2Case> searchResult;
             try
             {
-                using (APMGlobal.ExecuteInAPMSpan(name: "SearchTemplate: Do the search", type: "taskmanagement", ("Name", searchTemplate.Name)))
+                using (APMGlobal.ExecuteInAPMSpan(name: "SearchTemplate: Do the search", typeExternal: "taskmanagement", ("Name", searchTemplate.Name)))
                 {
                     searchResult = caseHandler.Search(arguments, maxrows);
                 }
@@ -537,7 +537,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
             // ".
             searchTemplateTime += $"{searchTemplate.Name} - {sw.Elapsed}. ";
             var casesInSearchResult = new HashSet<long>();
-            using (APMGlobal.ExecuteInAPMSpan(name: "SearchTemplate: Integrate search results", type: "taskmanagement", ("Name", searchTemplate.Name), ("Number of results", searchResult.Count.ToString())))
+            using (APMGlobal.ExecuteInAPMSpan(name: "SearchTemplate: Integrate search results", typeExternal: "taskmanagement", ("Name", searchTemplate.Name), ("Number of results", searchResult.Count.ToString())))
             {
                 PopulateListFromSearchTemplateOutput(searchTemplate, fieldDefinitions, fields, searchResult, casesInSearchResult, globalCalculationEnvironment);
 
@@ -839,7 +839,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
 
             // Don't persist if no fields and nothing to update - just return existing record.
             var result = (newRecord.GetFields().Any() || newRecord.GetLists().Any() || recordsExists == false)
-                ? ExtensionRecordService.CreateOrUpdateRecordWithDefaults(nodeId, NodeTypes.CaseType, ExtensionRecordName.CaseInfo, newRecord, createOrUpdateResult, ExtensionRecordService.NonvalidatingFieldAccessValidator).Record
+                ? ExtensionRecordService.CreateOrUpdateRecordWithDefaults(nodeId, NodeTypes.EsdhCase, ExtensionConstants.CaseInfoProcessName, newRecord, createOrUpdateResult, ExtensionRecordService.NonvalidatingFieldAccessValidator).Record
                 : createOrUpdateResult.Record;
 
             if (recordsExists)
@@ -856,7 +856,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
                         Actions = listUpdateActions
                     };
 
-                    ExtensionRecordService.UpdateLists(args, NodeTypes.CaseType, nodeId, result, ExtensionRecordService.NonvalidatingFieldAccessValidator);
+                    ExtensionRecordService.UpdateLists(args, NodeTypes.EsdhCase, nodeId, result, ExtensionRecordService.NonvalidatingFieldAccessValidator);
                 }
             }
 
@@ -927,7 +927,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
             // With saveVariables false, only the field is stored. Saved variables are then not
             // recalculated and can be stale until the next save.
             if(saveVariables) SaveFieldsAndVariables(nodeId, extensionRecord, actions, fieldAccessValidator, TaskManagementService);
-            else new ExtensionRecordService().UpdateAll(nodeId, ExtensionRecordName.CaseInfo, extensionRecord, actions, fieldAccessValidator);
+            else new ExtensionRecordService().UpdateAll(nodeId, ExtensionConstants.CaseInfoProcessName, extensionRecord, actions, fieldAccessValidator);
         }
 
         public void SaveInfoFieldsData(SaveFieldsDataArgs args, ExtensionRecordService.FieldAccessValidatorBase fieldAccessValidator, TaskManagementService tms = null)
@@ -958,7 +958,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
         {
             // Fields and lists are stored first, so the variable calculation that follows reads
             // the values just written.
-            ExtensionRecordService.UpdateAll(caseNodeId, ExtensionRecordName.CaseInfo, fields, listActions, fieldAccessValidator);
+            ExtensionRecordService.UpdateAll(caseNodeId, ExtensionConstants.CaseInfoProcessName, fields, listActions, fieldAccessValidator);
             SaveVariables(caseNodeId, fields, fieldAccessValidator, tms, taskGuide);
         }
 
@@ -1068,7 +1068,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
                     listUpdateActions.Add(new ExtensionListUpdateArgs.UpdateAction { Row = row });
             }
 
-            ExtensionRecordService.UpdateAll(caseNodeId, ExtensionRecordName.CaseInfo, fields, listUpdateActions, fieldAccessValidator);
+            ExtensionRecordService.UpdateAll(caseNodeId, ExtensionConstants.CaseInfoProcessName, fields, listUpdateActions, fieldAccessValidator);
         }
 
 
@@ -1118,7 +1118,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
             // The record is read with no access check, and only its name and node id are used.
             var extensionRecord = new ExtensionRecordHandler().Get(extensionRecordId, false, AccessHandler.AccessCheckType.NoCheck);
             // Only CaseInfo records belong to a task guide. Other record names give null.
-            if (extensionRecord.Name != ExtensionRecordName.CaseInfo)
+            if (extensionRecord.Name != ExtensionConstants.CaseInfoProcessName)
                 return null;
 
             TaskGuide tg = this.TaskManagementService.GetTaskGuideFromCaseNodeId(extensionRecord.NodeId);
@@ -1361,7 +1361,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
 
 
                 if (extensionRecordDTO != null)
-                    PredefinedEnvironmentFactory.AddCaseFields(c.NodeId, guideKey: guide?.TaskGuideKey, (id, value) => extensionRecordDTO.Record[id] = value);
+                    PredefinedEnvironmentFactory.AddCaseFields(c.NodeId, taskGuideKey: guide?.TaskGuideKey, (id, value) => extensionRecordDTO.Record[id] = value);
 
                 var caseEntry = new FieldsDataDTO.CaseReferenceInfo()
                 {

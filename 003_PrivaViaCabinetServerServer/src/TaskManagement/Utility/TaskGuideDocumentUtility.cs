@@ -179,7 +179,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
                 List<Hashtable> resultSetDatalist = new List<Hashtable>();
                 // The title is HTML escaped and non-ASCII encoded because it is used as merge
                 // data.
-                resultSetData.Add("title", title.HtmlEscapeAndEncodeNonAsciiCharacters());
+                resultSetData.Add("title", HtmlUtil.HtmlEscapeAndEncodeNonAsciiCharacters(title));
                 resultSetData.Add("documents", resultSetDatalist);
                 docsData.Add(resultSetData);
                 foreach (var resultDoc in resultSet.Documents)
@@ -189,7 +189,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
                     // copy has already been made, so exceeding the cap throws once the documents
                     // are already in the dossier.
                     if (!(docCount++ < maxNumberOfDocuments))
-                        throw new ValidationException("The maximum allowed number of documents to attach ({0}) has been exceeded - cannot execute task.".LocalizeFormat(maxNumberOfDocuments));
+                        throw new ValidationException(FileLocalizer.Default.Localize("The maximum allowed number of documents to attach ({0}) has been exceeded - cannot execute task.", maxNumberOfDocuments));
 
                     // The document info is read again from the copied node, so merge data reflects
                     // the new copy rather than the source.
@@ -327,13 +327,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
             }
 
             if (!AccessHandler.AccessRightRead(nodeId, currentUserInfo.StaffId))
-                return new TaskGuideDocumentInfo { Title = "Dossier without access".LocalizeFormat(), NodeId = nodeId, NoAccess = true };
+                return new TaskGuideDocumentInfo { Title = FileLocalizer.Default.Localize("Dossier without access"), NodeId = nodeId, NoAccess = true };
 
             var doc = DocHandler.GetDocumentInfo(nodeId, -1, currentUserInfo, false);
             if (doc == null)
                 return null;
 
-            return new TaskGuideDocumentInfo { NodeId = nodeId, Title = doc.Title, PdfStatus = doc.PdfStatus, DossierNodeId = doc.parentId, LastUpdated = null, IsDossierDocument = doc.F2DocumentType == F2DocumentType.Dossier };
+            return new TaskGuideDocumentInfo { NodeId = nodeId, Title = doc.Title, PdfStatus = doc.PdfStatus, DossierNodeId = doc.parentId, LastUpdated = null, IsDossierDocument = doc.F2DocumentType == F2DocumentType.DossierDocument };
         }
 
         private static IEnumerable<TaskDocumentDTO> CreateTaskDocumentDTOs(long caseNodeId, long taskGuideInstanceId, TaskDocument taskDocument, Lazy<VarCalculationEnvironment> lazyVarCalculationEnvironment, Lazy<ExtensionRecordDTO> lazyExtensionRecordDTO, InfoFieldsDefinition infoFields, Task task)
@@ -421,7 +421,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
                 {
                     Title = taskDocument.Title,
                     Type = TaskDocumentType.Template,
-                    Documents = new List<TaskGuideDocumentInfo> { new TaskGuideDocumentInfo { Title = taskDocument.Title, NodeId = taskDocument.GetTemplateNodeId(), PdfStatus = PdfStatusType.Unchanged, DossierNodeId = null, LastUpdated = null } }
+                    Documents = new List<TaskGuideDocumentInfo> { new TaskGuideDocumentInfo { Title = taskDocument.Title, NodeId = taskDocument.GetTemplateNodeId(), PdfStatus = PdfStatusType.DoesntExist, DossierNodeId = null, LastUpdated = null } }
                 }.AsSingleton();
             }
             catch (PrivaVia.ErrorHandling.MissingResourceException)
@@ -460,7 +460,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
                         Title = taskDocument.Title,
                         ItemKey = taskDocument.ItemKey,
                         // NOTE: Only docs directly in dossier for now
-                        Documents = DocHandler.GetNoneHiddenChildrenDocuments(dossierNodeIdFromMatter.Value, false, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo).Select(doc => new TaskGuideDocumentInfo { Title = doc.Title, NodeId = doc.NodeId, PdfStatus = doc.PdfStatus, DossierNodeId = dossierNodeIdFromMatter, LastUpdated = doc.AuthorDate, IsDossierDocument = doc.F2DocumentType == F2DocumentType.Dossier }).ToList(),
+                        Documents = DocHandler.GetNoneHiddenChildrenDocuments(dossierNodeIdFromMatter.Value, false, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo).Select(doc => new TaskGuideDocumentInfo { Title = doc.Title, NodeId = doc.NodeId, PdfStatus = doc.PdfStatus, DossierNodeId = dossierNodeIdFromMatter, LastUpdated = doc.AuthorDate, IsDossierDocument = doc.F2DocumentType == F2DocumentType.DossierDocument }).ToList(),
                     };
                 }
                 else

@@ -93,11 +93,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 									inputs: this.Inputs,
 									outputs: this.Outputs,
 									receiver: JwtAuthorization?.Receiver,
-									relatedItemActions: itemActions,
+									itemActions: itemActions,
 									name: this.Name,
 									validations: this.Validations,
-									actionTargetType: recordType,
-									caption: this.ExecuteButton?.Text);
+									recordType: recordType,
+									buttonText: this.ExecuteButton?.Text);
 		}
 
 		public override void Check(CheckArgs args)
@@ -109,7 +109,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 			base.Check(args);
 
 			this.CaseAction?.Check(args, null, where);
-			this.CheckExecuteOnActions(args, where, false, false);
+			RelatedItemActionsHelper.CheckExecuteOnActions(this, args, where, false, false);
 
 			// ExecuteOn is set after CaseAction.Check has run, so the check sees the value that
 			// came from the XML.

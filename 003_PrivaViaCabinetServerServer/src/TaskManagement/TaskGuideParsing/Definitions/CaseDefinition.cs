@@ -242,7 +242,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 						var ownRecordDTO = new Lazy<ExtensionRecordDTO>(() => extensionRecordService.GetCaseInfo(caseNodeId, true, false, false));
 						Lazy<InfoFieldsDefinition> newCaseInfoFieldsDefinition = null;
 
-						APMGlobal.UpdateCurrentTransaction(name: null, parameters: ("DossierNodeId", dossier.NodeId.ToString()));
+						APMGlobal.UpdateCurrentTransaction(taskTitle: null, labels: ("DossierNodeId", dossier.NodeId.ToString()));
 
 						// Get merge data
 						var api = new DossierMergeDataExtractor();
@@ -300,7 +300,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 						// relatedCaseId keeps the link to its previous parent.
 						dossier.parentId = theCase.NodeId;
 
-						APMGlobal.UpdateCurrentTransaction(name: null, parameters: ("NewCaseNodeId", newCaseNodeId.ToString()));
+						APMGlobal.UpdateCurrentTransaction(taskTitle: null, labels: ("NewCaseNodeId", newCaseNodeId.ToString()));
 
 						handler.Update(dossier, null, null, null, false, null);
 						// The environment is marked dirty so that the dossier is saved again when

@@ -7,6 +7,7 @@ using PrivaVia.F2.UIRules;
 using PrivaVia.F2.UIRules.AST;
 using PrivaVia.F2.UIRules.TaskManagement;
 using PrivaVia.F2.UIRules.TaskManagement.F2Script;
+using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types.Record;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Types;

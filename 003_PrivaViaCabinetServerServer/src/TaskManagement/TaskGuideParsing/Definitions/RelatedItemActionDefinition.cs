@@ -188,7 +188,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         public void GetUsedFieldsInExpressions(HashSet<IdentifierReference> fields, ITaskGuideEnvironment env)
         {
             if (FindDossierWhere != null)
-                Helpers.RelatedItemActionsHelper.GetFieldNamesFromCondition(FindDossierWhere, fields);
+                TaskManagement.Helpers.RelatedItemActionsHelper.GetFieldNamesFromCondition(FindDossierWhere, fields);
             Script?.GetUsedFieldsInExpressions(fields, env);
             F2Script?.GetUsedFieldsInExpressions(fields, env);
             CreatedCase?.GetReferencedFields(fields);

@@ -97,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 {
                     if (!FieldRefDefinition.IsDefinedAsField(DataField, args, out var type, out var problem))
                         args.Errors.Add(new CheckError($"DataField with value '{DataField}' in document element refers to a field that does not exist, in SelfService task '{taskTitle}'."));
-                    else if (type.BaseType != F2.UIRules.Utility.Types.ExpressionType.TypeId.DocumentLinkType)
+                    else if (type.BaseType != PrivaVia.F2.UIRules.Utility.Types.ExpressionType.TypeId.Document)
                         args.Errors.Add(new CheckError($"DataField with value '{DataField}' in document element refers to a field that is not a document field, in SelfService task '{taskTitle}'."));
                 }
                 else

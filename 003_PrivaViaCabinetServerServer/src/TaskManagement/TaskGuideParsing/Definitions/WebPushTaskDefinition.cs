@@ -100,9 +100,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                     if (keys.Contains(action.Key)) args.Errors.Add(new CheckError("The action key '{0}' is used more than once in WebPush task '{1}'.", action.Key, Title));
 
                     var titleReference = $"Action (Title='{action.Title}') in WebPush task '{Title}'";
-                    action.CaseAction?.Check(args: args, taskTitle: Title, taskReference: titleReference);
+                    action.CaseAction?.Check(args: args, taskTitle: Title, hereItIs: titleReference);
 
-                    RelatedItemActionsHelper.CheckExecuteOnActions(action, args, titleReference);
+                    RelatedItemActionsHelper.CheckExecuteOnActions(action, args, titleReference, false, false);
 
                     // This runs after the case action's own Check, so that check sees the
                     // ExecuteOn value read from the XML, and the value is then forced to
