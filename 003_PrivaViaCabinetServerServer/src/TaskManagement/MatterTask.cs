@@ -374,7 +374,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             ExecuteMatterTaskResult result = null;
             ExecuteMatterTaskArgs matterTaskArgs = args as ExecuteMatterTaskArgs ?? new ExecuteMatterTaskArgs(args);
             var dynamicDataPerRecordGuid = new TaskDynamicListDataHandler().LoadDynamicListData<MatterDynamicListData>(taskGuideInstance.Id, ItemKey);
-			LoadDynamicData(new LoadDynamicDataArgs(taskGuideInstance, infoFields, new Lazy<VarCalculationEnvironment>(() => globalCalculationEnvironment), dynamicDataPerRecordGuid: dynamicDataPerRecordGuid));
+			LoadDynamicData(new LoadDynamicDataArgs(taskGuideInstance, infoFields, new Lazy<VarCalculationEnvironment>(() => globalCalculationEnvironment), null, dynamicDataPerRecordGuid));
 
             var formKey = GetFormKey(globalCalculationEnvironment.ExtendedIdentifierData);
 			var activation = GetActivation(new FormHandler().GetFormForFormKey(TaskGuide_Id, formKey)?.Activation);
@@ -784,7 +784,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			if (!string.IsNullOrEmpty(approvalTypeExternalId))
 			{
 				var enumTypeItemsHandler = new EnumTypeItemsHandler();
-				approvalType = enumTypeItemsHandler.GetItemByExternalId(approvalTypeExternalId);
+				approvalType = enumTypeItemsHandler.GetItemByExternalId(approvalTypeExternalId, true);
 				// An approval type that is named but unknown fails the whole execution instead of
 				// being ignored.
 				if (approvalType == null)

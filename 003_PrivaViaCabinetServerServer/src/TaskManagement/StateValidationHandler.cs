@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Database.Generic;
 
@@ -24,6 +25,14 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             return Handler.Read("TaskGuideBaseAction_Id IN (SELECT Id FROM TaskGuideBaseAction WHERE TaskGuide_Id = @taskGuideId)", new { taskGuideId })
                 .ToLookup(v => v.TaskGuideBaseAction_Id.Value);
+        }
+
+        /// <summary>
+        /// The validations of the guide's tasks and of their actions, all carrying a task item id.
+        /// </summary>
+        public List<StateValidation> GetStateValidationsForTasks(long taskGuideId)
+        {
+            return Handler.Read("TaskGuideTaskItem_Id IN (SELECT Id FROM TaskGuideItem WHERE TaskGuide_Id = @taskGuideId)", new { taskGuideId }).ToList();
         }
     }
 }

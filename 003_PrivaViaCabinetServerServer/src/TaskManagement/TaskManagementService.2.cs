@@ -477,7 +477,7 @@ SELECT DISTINCT
 FROM TaskGuide tg
 LEFT JOIN EnumTypes et
   ON et.id = tg.ProcessStepEnumTypeId";
-                rawGuidesSearchInfos = handler.ReadFromRawSql(sql);
+                rawGuidesSearchInfos = handler.ReadFromRawSql(sql, null);
             }
             else
             {

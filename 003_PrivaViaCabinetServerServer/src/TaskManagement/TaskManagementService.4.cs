@@ -335,7 +335,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         // A row's own Counter field wins; otherwise its position fills the slot.
                         // For example, a row at position 2 gets Counter = 2L.
                         if (!rowData.ContainsKey("Counter")) rowData.Add("Counter", (long)r.Position);
-                        rowData.SetRecordId(r.Id);
+                        VarCalculation.SetRecordId(rowData, r.Id);
                         rowsData.Add(rowData);
                     }
                     fieldsData.Add(l.Name, rowsData);

@@ -281,7 +281,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             }
             break;
           case ActionTargetType.Case:
-            var targetCase = CaseHandler.Read(caseNodeId);
+            var targetCase = CaseHandler.Read(caseNodeId, false);
 
             RecordScopeSpecifier? specifier = null;
             // A case that cannot be read skips the record lookup and passes null on. That case

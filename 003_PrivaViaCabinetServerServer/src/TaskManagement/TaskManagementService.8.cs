@@ -412,11 +412,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 Logger.DebugFormat("Access denied to document '{0}' specified as description document in task guide.",
                     documentId);
             }
-            catch (AccessToDocumentDeniedException)
-            {
-                Logger.DebugFormat("Access denied to document '{0}' specified as description document in task guide.",
-                    documentId);
-            }
 
             if (rValue == null)
             {

@@ -282,7 +282,7 @@ where TaskGuideTaskItem_Id in
                 SaveProcessesRecursively(subproc, stateValidatorsArgs);
             foreach (var subtask in process.TaskList)
                 SaveTask(subtask, stateValidatorsArgs);
-            process.Save();
+            process.Save(new TaskGuideItem.SaveArgs(stateValidatorsArgs));
         }
 
         protected void SaveTask(Task task, StateValidatorsArgs stateValidatorsArgs)
@@ -293,7 +293,7 @@ where TaskGuideTaskItem_Id in
             // one.
             task.EnforceItemKey();
             TaskHandler.Save(task);
-            task.Save(new Product.F2.Common.TaskManagement.TaskGuideItem.SaveArgs(stateValidatorsArgs));
+            task.Save(new TaskGuideItem.SaveArgs(stateValidatorsArgs));
         }
 
         protected void CreateAutoCompletes(long guideId, IEnumerable<AutoCompleteItem> autoCompletes)
@@ -492,18 +492,18 @@ where TaskGuideTaskItem_Id in
         public string GetItemKeyFromNavigationUrl(string url)
         {
             string key = null;
-            var args = PrivaVia.Product.F2.Common.NodeNavigation.NodeNavigationArgsHelper.GetArgs(url);
+            var args = PrivaVia.Product.F2.Common.NodeNavigation.NodeNavigationArgsHelper.GetArgs(url, null);
             // Only paths of the form tasks/item/<id> or tasks/itemkey/<key> give a key; anything
             // else returns null. For example, "tasks/item/42" returns the ItemKey of item 42, and
             // "tasks/itemkey/abc" returns "abc".
-            if (args != null && args.Path != null && args.Path.Length >= 3 && args.Path[0] == "tasks")
+            if (args != null && args.Paths != null && args.Paths.Length >= 3 && args.Paths[0] == "tasks")
             {
                 int itemId;
-                if (args.Path[1] == "item")
+                if (args.Paths[1] == "item")
                 {
                     // The id is parsed as an int, so a non-numeric id, or one beyond the int
                     // range, gives null instead of an error.
-                    if (int.TryParse(args.Path[2], out itemId))
+                    if (int.TryParse(args.Paths[2], out itemId))
                     {
                         TaskGuideItem item = null;
                         try
@@ -516,8 +516,8 @@ where TaskGuideTaskItem_Id in
                             key = item.ItemKey;
                     }
                 }
-                else if (args.Path[1] == "itemkey")
-                    key = args.Path[2];
+                else if (args.Paths[1] == "itemkey")
+                    key = args.Paths[2];
             }
             return key;
         }

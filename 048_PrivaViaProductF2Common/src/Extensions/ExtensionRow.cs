@@ -53,4 +53,15 @@ public class ExtensionRow : ExtensionRecord
         result.Lists = GetLists().ToList();
         return result;
     }
+
+    /// <summary>
+    /// A full copy under a new id, as a row of the named list.
+    /// </summary>
+    public ExtensionRow CopyForList(string listName)
+    {
+        var result = FullCopy();
+        result.Id = Guid.NewGuid();
+        result.Name = listName;
+        return result;
+    }
 }

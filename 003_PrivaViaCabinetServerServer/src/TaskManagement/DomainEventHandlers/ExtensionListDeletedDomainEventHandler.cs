@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.DomainEventHandlers
             }
 
             var repository = new ExtensionRecordService();
-            var extensionList = repository.GetList(e.ExtensionRecordId, e.ListName);
+            var extensionList = repository.GetList(e.ExtensionRecordId, e.ListName, false);
 
             // If the list or its rows cannot be read, an empty id set is passed on and the handler
             // does not fail.

@@ -76,10 +76,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.SubmissionEventLog
         /// The identity of submission user (if any)
         /// </param>
         public SubmissionEventLog(Guid? transactionId, long nodeId, string ipAddress, string userAgent, string identity, string submissionKey, string urlReferrer)
-            : base(transactionId, EventLogDTO.EventLogTypes.SubmissionEvent)
+            : base(transactionId, EventLogDTO.EventLogTypes.Submission, null)
         {
 
-            // The event type is always SubmissionEvent for this class. Every other value is stored
+            // The event type is always Submission for this class. Every other value is stored
             // as passed in, including null for the optional identity, submission key and referrer.
             NodeId = nodeId;
             IpAddress = ipAddress;

@@ -314,7 +314,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
                 // with the node-party suffix appended. Example: Name gives "name" and "name" plus
                 // the suffix.
                 if (_corePartyFields == null)
-                    _corePartyFields = GetPropertiesOfObject(typeof(EsdhParty), false, true, "", new List<string>() { "" , MergeFields.MergeFieldConstants.NodePartySuffix });
+                    _corePartyFields = GetPropertiesOfObject(typeof(EsdhParty), false, true, "", new List<string>() { "" , PrivaVia.Product.F2.Common.MergeFields.MergeFieldConstants.NodePartySuffix });
                 return _corePartyFields;
             }
         }
