@@ -108,7 +108,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             //Only matter tasks has the assignbutton
             AssignButtonText = def.AssignButton?.Text;
             // Without an assign button definition, assigning defaults to AssignAsData.
-            AssignButtonAssignAs = def.AssignButton?.AssignAs ?? AssignAsEnum.AssignAsData;
+            AssignButtonAssignAs = def.AssignButton?.AssignAs ?? AssignAsEnum.Copy;
             AssignedDossiersHeaderText = def.AssignedDossiersHeaderText?.Text;
             AssignButtonValidations = (def.AssignButton?.Validations ?? new List<ValidationBaseDefinition>()).Select(v => v.CreateStateValidation(StateValidationContextEnum.AssignDossierButton)).ToList();
             AssignButtonValidations.ForEach(a => a.RegisterExternals(this));
@@ -179,7 +179,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 					SendVia = SendViaType.OutputManager;
 				}
                 else if (def.CreatedMatter.SendVia?.DigitalMail != null) SendVia = SendViaType.DigitalMail;
-                else if (def.CreatedMatter.SendVia?.EMail != null) SendVia = SendViaType.EMail;
+                else if (def.CreatedMatter.SendVia?.EMail != null) SendVia = SendViaType.Email;
                 else if (def.CreatedMatter.SendVia?.DigitalMailV3 != null)
                 {
 	                DigitalMailV3SendViaDefinition d = def.CreatedMatter.SendVia.DigitalMailV3;
@@ -191,10 +191,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 	                    DigitalMailV3MailTypeEvaluationType = d.MailType.EvaluationType;
 	                }
 	                else {
-	                    // Without a mail type, DigitalMailV3 sends as the Brev type, with the name
+	                    // Without a mail type, DigitalMailV3 sends as the Ordinary type, with the name
 	                    // treated as literal text.
-	                    DigitalMailV3MailTypeValue = DigitalMailType.Brev.ToString();
-	                    DigitalMailV3MailTypeEvaluationType = DigitalMailV3MailTypeEvaluationType.Text;
+	                    DigitalMailV3MailTypeValue = DigitalMailV3MailTypeEnum.Ordinary.ToString();
+	                    DigitalMailV3MailTypeEvaluationType = PrivaVia.Cabinet.Server.Server.TaskManagement.Utility.DigitalMailV3MailTypeEvaluationType.Text;
 	                }
 
 	                DigitalMailV3SendAsMandatory = d.SendAsMandatory;
@@ -374,7 +374,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             ExecuteMatterTaskResult result = null;
             ExecuteMatterTaskArgs matterTaskArgs = args as ExecuteMatterTaskArgs ?? new ExecuteMatterTaskArgs(args);
             var dynamicDataPerRecordGuid = new TaskDynamicListDataHandler().LoadDynamicListData<MatterDynamicListData>(taskGuideInstance.Id, ItemKey);
-			LoadDynamicData(new LoadDynamicDataArgs(taskGuideInstance, infoFields, new Lazy<VarCalculationEnvironment>(() => globalCalculationEnvironment), dynamicDataPerRecordGuid: dynamicDataPerRecordGuid));
+			LoadDynamicData(new LoadDynamicDataArgs(taskGuideInstance, infoFields, new Lazy<VarCalculationEnvironment>(() => globalCalculationEnvironment), null, dynamicDataPerRecordGuid));
 
             var formKey = GetFormKey(globalCalculationEnvironment.ExtendedIdentifierData);
 			var activation = GetActivation(new FormHandler().GetFormForFormKey(TaskGuide_Id, formKey)?.Activation);
@@ -403,7 +403,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			}
 			var transactionalTaskExecution = taskGuide.TransactionalTaskExecution;
 
-			if (matterTaskArgs.Action == ExecuteMatterActions.ExecuteMatterForOneRecord)
+			if (matterTaskArgs.Action == ExecuteMatterActions.ExecuteOne)
 			{
 				var record = DataSourceList.FirstOrDefault(r => r.Id == matterTaskArgs.RecordGuid);
 				var matterData = MatterData.FirstOrDefault(md => md.ExtensionRowId == matterTaskArgs.RecordGuid);
@@ -664,7 +664,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
 	        // Priority: the activation set on the created matter, then the form's activation, then
 	        // Immediate.
-	        return CreatedMatterActivation ?? formActivation ?? ItemActivationType.Immediate;
+	        return CreatedMatterActivation ?? formActivation ?? ItemActivationType.None;
         }
 
         private MatterDynamicListDataDTO CreateMatterDynamicListDataDTO(long taskGuideInstanceId, MatterDataItem item, F2SimpleDossierDerivedHandler dossierHandlerWithoutReadAccessChecks)
@@ -784,7 +784,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 			if (!string.IsNullOrEmpty(approvalTypeExternalId))
 			{
 				var enumTypeItemsHandler = new EnumTypeItemsHandler();
-				approvalType = enumTypeItemsHandler.GetItemByExternalId(approvalTypeExternalId);
+				approvalType = enumTypeItemsHandler.GetItemByExternalId(approvalTypeExternalId, true);
 				// An approval type that is named but unknown fails the whole execution instead of
 				// being ignored.
 				if (approvalType == null)

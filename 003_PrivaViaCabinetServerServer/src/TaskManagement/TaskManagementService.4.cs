@@ -191,7 +191,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         private TaskGuideInstance CreateOrUpdateTaskGuideInstance(long caseNodeId, TaskGuide taskGuide) =>
             new TaskGuideInstanceHandler().CreateOrUpdate(caseNodeId, taskGuide.Id, taskGuide.TaskGuideKey,
                 TaskGuideParsingAppSettings.DefaultTaskGuideLayoutVersion,
-                NgDPAppSettings.MainDocument.Value);
+                (PrivaVia.Product.F2.Common.NgDP.NgDPMainDocumentType)NgDPAppSettings.MainDocument.Value);
 
         /// <summary>
         /// Persists a guide built by CreateTaskGuide. The order matters: the guide row must exist
@@ -335,7 +335,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         // A row's own Counter field wins; otherwise its position fills the slot.
                         // For example, a row at position 2 gets Counter = 2L.
                         if (!rowData.ContainsKey("Counter")) rowData.Add("Counter", (long)r.Position);
-                        rowData.SetRecordId(r.Id);
+                        VarCalculation.SetRecordId(rowData, r.Id);
                         rowsData.Add(rowData);
                     }
                     fieldsData.Add(l.Name, rowsData);

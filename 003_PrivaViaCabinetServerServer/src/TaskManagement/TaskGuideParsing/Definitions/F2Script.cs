@@ -7,6 +7,7 @@ using PrivaVia.F2.UIRules;
 using PrivaVia.F2.UIRules.AST;
 using PrivaVia.F2.UIRules.TaskManagement;
 using PrivaVia.F2.UIRules.TaskManagement.F2Script;
+using PrivaVia.F2.UIRules.TaskManagement.F2Script.Types.Record;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Types;
@@ -359,12 +360,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
                 if (!string.IsNullOrEmpty(dataSourceListName))
                 {
-                    fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.Value));
+                    fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.ListField));
                 }
             }
             else if (env.AllInfoFields.FieldLookup.ContainsKey(this.FieldName))
             {
-                fields.Add(new FieldReference(this.FieldName));
+                fields.Add(new FieldReference(this.FieldName, FieldReference.ReferenceType.GlobalDataField));
             }
             else
             {
@@ -376,12 +377,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
                     if (!string.IsNullOrEmpty(dataSourceListName))
                     {
-                        fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.Value));
+                        fields.Add(new FieldReference(dataSourceListName, FieldReference.ReferenceType.ListField));
                     }
                 }
                 else if (env.Guide.NamedVariables.Any(v => v.Name == this.FieldName) || env.AllInfoFields.VariableLookup.ContainsKey(this.FieldName))
                 {
-                    fields.Add(new FieldReference(this.FieldName, FieldReference.ReferenceType.Variable));
+                    fields.Add(new FieldReference(this.FieldName, FieldReference.ReferenceType.VariableField));
                 }
             }
         }
