@@ -173,6 +173,8 @@ namespace PrivaVia.Product.F2.Common
 			F2AIAssistantUser,
 			[Description("UserAdministrationControlAdministrator")]
 			UserAdministrationControlAdministrator,
+			[Description("Can create and change dossiers#Privileges")]
+			CreateChangeDossiers,
 		}
 	}
 }

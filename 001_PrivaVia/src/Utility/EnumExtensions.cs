@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.Reflection;
@@ -15,6 +16,22 @@ namespace PrivaVia.Utility
 			if (!attributes.Any())
 				throw new InvalidOperationException("Attempted to extract the value of DescriptionAttribute on an Enum with no DescriptionAttribute");
 			return (attributes.First() as DescriptionAttribute).Description;
+		}
+
+		/// <summary>
+		/// The members of the enum that are set in value; 0 is never returned. With onlySingleBits
+		/// the combined members (more than one bit) are left out, so only the single flags come back.
+		/// </summary>
+		public static IEnumerable<Enum> GetFlags(this Enum value, bool onlySingleBits)
+		{
+			foreach (Enum member in Enum.GetValues(value.GetType()))
+			{
+				long bits = Convert.ToInt64(member);
+				if (bits == 0 || (onlySingleBits && (bits & (bits - 1)) != 0))
+					continue;
+				if (value.HasFlag(member))
+					yield return member;
+			}
 		}
 	}
 }

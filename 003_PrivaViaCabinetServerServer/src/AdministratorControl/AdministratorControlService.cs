@@ -117,7 +117,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
 
             // The started event is written before the delayed action. Cancel, resume and delete
             // logging later find this entry by approval process id.
-            new UserToUserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.OnBehalfOfCreateApproved, userDocId, userDocName, onBehalfOfDocId, onBehalfOfDocName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
+            new UserToUserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.CreateImpersonation_ApprovalStarted, userDocId, userDocName, onBehalfOfDocId, onBehalfOfDocName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
 
             // The arguments record the current user as well as the request, so whoever starts the
             // approval is kept with the action that runs later.
@@ -152,7 +152,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
 
             // The last two values name the 'Template for changes', because that template drives
             // this approval. It is read again from the store here.
-            new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.TemplateActionApproval_DeleteTemplate_ApprovalStarted, args.Template_Id, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
+            new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.DeleteAdministratorApprovalTemplate_ApprovalStarted, args.Template_Id, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
 
             var delayedActionArgs = new DelayedActionDeleteApprovalTemplateInUseArgs(CurrentUserInformation, args);
 
@@ -179,7 +179,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
             // .Value is used on the next line.
             var (approvalProcessId, templateName, dossierId, documentText) = ValidateAndStartApprovalForApprovalTemplateChange(args.ApprovalTemplateId, args.StartApprovalWithInactiveConfirmed);
 
-            new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.TemplateActionApproval_UpdateTemplate_ApprovalStarted, args.ApprovalTemplateId.Value, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
+            new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.UpdateAdministratorApprovalTemplate_ApprovalStarted, args.ApprovalTemplateId.Value, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
 
             var delayedActionArgs = new DelayedActionUpdateApprovalTemplateInUseArgs(CurrentUserInformation, args);
 
@@ -205,7 +205,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
             // The 'true' selects the security group path, so a missing trust code is accepted and
             // the requested trust name is used in the texts.
             var (templateId, templateName, approvalProcessId, dossierId, documentText) = ValidateAndStartApprovalForControlledPrivilege(args.ControlledPrivilege, args.StartApprovalWithInactiveConfirmed, true, args.ToBeCreatedTrustName);
-            new PrivilegeActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.OnSecurityGroupApprovalStarted, args.ControlledPrivilege.PrivilegeType, null, args.ToBeCreatedTrustName, null, args.SecurityGroupTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
+            new PrivilegeActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.CreateSecurityGroup_ApprovalStarted, args.ControlledPrivilege.PrivilegeType, null, args.ToBeCreatedTrustName, null, args.SecurityGroupTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
 
             var delayedActionArgs = new DelayedActionCreateSecurityGroupArgs(CurrentUserInformation, args);
 
@@ -229,7 +229,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
         {
             var (templateId, templateName, approvalProcessId, dossierId, documentText) = ValidateAndStartApprovalForControlledPrivilege(privilege, startApprovalWithInactiveConfirmed);
 
-            new PrivilegeActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.OnPrivilegeToRoleApprovalStarted, privilege.PrivilegeType, privilege.TrustId, privilege.TrustName, privilege.GroupId, privilege.GroupName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
+            new PrivilegeActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.CreateRolePrivilege_ApprovalStarted, privilege.PrivilegeType, privilege.TrustId, privilege.TrustName, privilege.GroupId, privilege.GroupName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
 
             var delayedActionArgs = new DelayedActionCreateRolePrivilegeArgs(CurrentUserInformation, privilege);
 
@@ -258,7 +258,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
 
             // DocId.Value requires that the party already has a document id; an existing user
             // being updated is expected here.
-            new UserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.OnUserApprovalStarted, userAsParty.DocId.Value, userAsParty.Name, controlledMembership.Membership.TrustCode, controlledMembership.Membership.TrustName, controlledMembership.Membership.OrgId, controlledMembership.Membership.OrganizationTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
+            new UserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.UpdateUser_ApprovalStarted, userAsParty.DocId.Value, userAsParty.Name, controlledMembership.Membership.TrustCode, controlledMembership.Membership.TrustName, controlledMembership.Membership.OrgId, controlledMembership.Membership.OrganizationTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
 
             var delayedActionArgs = new DelayedActionUpdateUserArgs(CurrentUserInformation, userAsParty, memberships, login, limitedUserAccess, controlledMembership);
 
@@ -284,7 +284,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
         {
             var (templateId, templateName, approvalProcessId, dossierId, documentText) = ValidateAndStartApprovalForControlledMembership(userAsParty.Name, userAsParty.Name, controlledMembership, startApprovalWithInactiveConfirmed);
 
-            new UserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.OnCreateUserApprovalStarted, userAsParty.DocId, userAsParty.Name, controlledMembership.Membership.TrustCode, controlledMembership.Membership.TrustName, controlledMembership.Membership.OrgId, controlledMembership.Membership.OrganizationTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
+            new UserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.CreateUser_ApprovalStarted, userAsParty.DocId, userAsParty.Name, controlledMembership.Membership.TrustCode, controlledMembership.Membership.TrustName, controlledMembership.Membership.OrgId, controlledMembership.Membership.OrganizationTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
 
             var delayedActionArgs = new DelayedActionCreateUserArgs(CurrentUserInformation, userAsParty, memberships, login, limitedUserAccess, controlledMembership);
 
@@ -313,7 +313,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
             // Confirmed above; the two flags answer different prompts.
             var (templateId, templateName, approvalProcessId, dossierId, documentText) = ValidateAndStartApprovalForControlledMembership(args.AddRoleToPartyArgs.Name, args.AddRoleToPartyArgs.Name, args.ControlledMembership, userInteractionArgs.StartWithInactiveApproversConfirmed);
 
-            new UserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.OnUserApprovalStarted, args.AddRoleToPartyArgs.DocId, args.AddRoleToPartyArgs.Name, args.ControlledMembership.Membership.TrustCode, args.ControlledMembership.Membership.TrustName, args.ControlledMembership.Membership.OrgId, args.ControlledMembership.Membership.OrganizationTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
+            new UserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.UpdateUser_ApprovalStarted, args.AddRoleToPartyArgs.DocId, args.AddRoleToPartyArgs.Name, args.ControlledMembership.Membership.TrustCode, args.ControlledMembership.Membership.TrustName, args.ControlledMembership.Membership.OrgId, args.ControlledMembership.Membership.OrganizationTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
 
             var delayedActionArgs = new DelayedActionAddRoleArgs(args, CurrentUserInformation);
 
@@ -345,7 +345,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
 
             var (templateId, templateName, approvalProcessId, dossierId, documentText) = ValidateAndStartApprovalForControlledMembership(args.Args.Name,args.Args.Name, args.ControlledMembership, userInteractionArgs.StartWithInactiveApproversConfirmed);
 
-            new UserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.OnUserApprovalStarted, args.Args.DocId, args.Args.Name, args.ControlledMembership.Membership.TrustCode, args.ControlledMembership.Membership.TrustName, args.ControlledMembership.Membership.OrgId, args.ControlledMembership.Membership.OrganizationTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
+            new UserActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.UpdateUser_ApprovalStarted, args.Args.DocId, args.Args.Name, args.ControlledMembership.Membership.TrustCode, args.ControlledMembership.Membership.TrustName, args.ControlledMembership.Membership.OrgId, args.ControlledMembership.Membership.OrganizationTitle, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, templateId, templateName).CreateInDatabase();
 
             var delayedActionArgs = new DelayedActionAddUserToSecurityGroupArgs(args, CurrentUserInformation);
 
@@ -391,7 +391,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
 
             // Example: with sub units included, a unit with two operational children gives three
             // ids; without them, only the given id.
-            var docIds = args.IncludeSubUnits ? EsdhOrganizationHandler.GetOperationalChildOrganizations(args.UnitDocId, true) : args.UnitDocId.AsSingleton();
+            var docIds = args.IncludeSubUnits ? EsdhOrganizationHandler.GetOperationalChildOrganizations(args.UnitDocId, true, true) : args.UnitDocId.AsSingleton();
 
             foreach (var docId in docIds)
             {
@@ -584,7 +584,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
                         
                     // The final two values are the current 'Template for changes', not the
                     // requested one; at this point the setting is still unchanged.
-                    new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.TemplateActionApproval_ChangeTemplateForApprovalAdministration_ApprovalStarted, args.ApprovalProcessTemplateId, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
+                    new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.SetAdministratorControl_ApprovalStarted, args.ApprovalProcessTemplateId, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
 
                     var delayedActionArgs = new DelayedActionSetAdministratorControlArgs(CurrentUserInformation, args.ApprovalProcessTemplateId);
 
@@ -655,10 +655,10 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
                     // Two event log entries may be written: one for the current template and one
                     // for the requested template when it is not null.
                     if(OnBehalfOfUnderControlChangesApproval != null)
-                        new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.TemplateActionApproval_ChangeTemplateForApprovalOnBehalfOfAdministration_ApprovalStarted, OnBehalfOfUnderControlChangesApproval.ApprovalProcessTemplateId, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
+                        new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.RemoveOnBehalfOfControl_ApprovalStarted, OnBehalfOfUnderControlChangesApproval.ApprovalProcessTemplateId, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
 
                     if (args.ApprovalProcessTemplateId != null)
-                        new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.TemplateActionApproval_ChangeTemplateOnBehalfOfAdministrationAdministratorApprovedStart, args.ApprovalProcessTemplateId, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
+                        new TemplateActionApprovalTemplateStartedEventLog(EventLogDTO.EventLogTypes.AddOnBehalfOfControl_ApprovalStarted, args.ApprovalProcessTemplateId, templateName, CurrentUserInformation.CurrentUserId, CurrentUserInfo.Username, approvalProcessId, dossierId, documentText, AdministratorControlChangesApproval.ApprovalProcessTemplateId, AdministratorControlChangesApproval.ApprovalProcessTemplateName).CreateInDatabase();
 
                     var delayedActionArgs = new DelayedActionSetOnBehalfOfControlArgs(CurrentUserInformation, args.ApprovalProcessTemplateId);
 
@@ -963,8 +963,8 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
         {
             ValidateLicense();
 
-            if (!CurrentUserInformation.HasPrivilege(RolePrivilege.PrivilegeTypeType.CanAccessApprovalControl))
-                throw new MissingPrivilegeException(RolePrivilege.PrivilegeTypeType.CanAccessApprovalControl);
+            if (!CurrentUserInformation.HasPrivilege(RolePrivilege.PrivilegeTypeType.UserAdministrationControlAdministrator))
+                throw new MissingPrivilegeException(RolePrivilege.PrivilegeTypeType.UserAdministrationControlAdministrator);
         }
 
         private void ValidateLicense()
@@ -973,7 +973,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
             {
                 var logMessage = "The license: 'UserAdministrationControlLicensed' has not been activated.";
                 var userMessage = _("UserAdministrationControl has not been licensed.");
-                throw new AccessDeniedException(logMessage, userMessage);
+                throw new AccessDeniedException(logMessage, userMessage, false);
             }
         }
 

@@ -44,7 +44,7 @@ internal sealed class PrivilegeUnderAdministratorControlHandler : NotificationRe
         // The enum is logged as its integer value, so renumbering PrivilegeTypeType changes what
         // older log entries refer to.
         if (obj is FastPrivilegeUnderAdministratorControl fastPrivUnder)
-            new AdministratorControlChangedEventLog(AdministratorControlEventType.Created, (int)fastPrivUnder.Privilege,
+            new AdministratorControlChangedEventLog(AdministratorControlEventType.Added, (int)fastPrivUnder.Privilege,
                 AdministratorControlEntityType.Privilege, fastPrivUnder.ApprovalProcessTemplateId)
                 .CreateInDatabase();
     }
@@ -69,7 +69,7 @@ internal sealed class PrivilegeUnderAdministratorControlHandler : NotificationRe
 
     public void Delete(int id, bool throwMissingResourceException = true)
     {
-        FastHandler.DeleteById(id, throwMissingResourceException: throwMissingResourceException);
+        FastHandler.DeleteById(id, doThrowMissingResource: throwMissingResourceException);
     }
 
     public void Delete(IEnumerable<int> ids, bool throwMissingResourceException = true)
@@ -89,7 +89,7 @@ internal sealed class PrivilegeUnderAdministratorControlHandler : NotificationRe
         base.AfterDelete(obj);
 
         if (obj is FastPrivilegeUnderAdministratorControl fastPrivUnder)
-            new AdministratorControlChangedEventLog(AdministratorControlEventType.Deleted, (int)fastPrivUnder.Privilege,
+            new AdministratorControlChangedEventLog(AdministratorControlEventType.Removed, (int)fastPrivUnder.Privilege,
                 AdministratorControlEntityType.Privilege, fastPrivUnder.ApprovalProcessTemplateId)
                 .CreateInDatabase();
     }

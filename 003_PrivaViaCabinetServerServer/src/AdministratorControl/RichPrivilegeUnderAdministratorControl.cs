@@ -38,7 +38,7 @@ internal sealed class RichPrivilegeUnderAdministratorControl : IUnderAdministrat
 
     public EventLogDTO.EventLogTypes GetRemoveEventLogType()
     {
-        return EventLogDTO.EventLogTypes.PrivilegeRemovedFromAdministratorControl;
+        return EventLogDTO.EventLogTypes.RemovePrivilegeUnderAdminstratorControl_ApprovalStarted;
     }
 
     public long ApprovalProcessTemplateId { get; private set; }

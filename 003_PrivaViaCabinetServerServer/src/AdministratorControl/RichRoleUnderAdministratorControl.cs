@@ -48,7 +48,7 @@ internal sealed class RichRoleUnderAdministratorControl : IUnderAdministratorCon
 
     public EventLogDTO.EventLogTypes GetRemoveEventLogType()
     {
-        return EventLogDTO.EventLogTypes.RoleRemovedFromAdministratorControl;
+        return EventLogDTO.EventLogTypes.RemoveRoleUnderAdminstratorControl_ApprovalStarted;
     }
 
     /// <summary>
@@ -106,7 +106,7 @@ internal sealed class RichRoleUnderAdministratorControl : IUnderAdministratorCon
     {
         return new RoleWithAdministratorApprovalTemplateDTO(Id,
             new RoleDTO(TrustCodeId, TrustName,
-                ParsePrivileges().ListTranslatedNames()),
+                string.Join(", ", ParsePrivileges().Select(p => EnumLocalizer.GetEnumDescription(typeof(PrivilegeTypeType), p, true)))),
             new AdministratorApprovalTemplateDTO(ApprovalProcessTemplateId, ApprovalTemplateName));
     }
 

@@ -42,7 +42,7 @@ internal sealed class RichUnitUnderAdministratorControl : IUnderAdministratorCon
 
     public EventLogDTO.EventLogTypes GetRemoveEventLogType()
     {
-        return EventLogDTO.EventLogTypes.UnitRemovedFromAdministratorControl;
+        return EventLogDTO.EventLogTypes.RemoveUnitUnderAdminstratorControl_ApprovalStarted;
     }
 
 

@@ -36,7 +36,7 @@ internal sealed class RoleUnderAdministratorControlHandler : NotificationReceive
 
         // The trust code id, not the link id, is logged as the item id.
         if (obj is FastRoleUnderAdministratorControl fastRoleUnder)
-            new AdministratorControlChangedEventLog(AdministratorControlEventType.Created, fastRoleUnder.TrustCodeId,
+            new AdministratorControlChangedEventLog(AdministratorControlEventType.Added, fastRoleUnder.TrustCodeId,
                 AdministratorControlEntityType.Role, fastRoleUnder.ApprovalProcessTemplateId).CreateInDatabase();
     }
 
@@ -59,7 +59,7 @@ internal sealed class RoleUnderAdministratorControlHandler : NotificationReceive
 
     public void Delete(int id, bool throwMissingResourceException = true)
     {
-        FastHandler.DeleteById(id, throwMissingResourceException: throwMissingResourceException);
+        FastHandler.DeleteById(id, doThrowMissingResource: throwMissingResourceException);
     }
 
     public void Delete(IEnumerable<int> ids, bool throwMissingResourceException = true)
@@ -75,7 +75,7 @@ internal sealed class RoleUnderAdministratorControlHandler : NotificationReceive
 
         // Logs the removed role with the template it was bound to.
         if (obj is FastRoleUnderAdministratorControl fastRoleUnder)
-            new AdministratorControlChangedEventLog(AdministratorControlEventType.Deleted, fastRoleUnder.TrustCodeId,
+            new AdministratorControlChangedEventLog(AdministratorControlEventType.Removed, fastRoleUnder.TrustCodeId,
                 AdministratorControlEntityType.Role, fastRoleUnder.ApprovalProcessTemplateId).CreateInDatabase();
     }
 }

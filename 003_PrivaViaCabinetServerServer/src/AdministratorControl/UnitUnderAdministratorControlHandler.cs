@@ -36,7 +36,7 @@ internal sealed class UnitUnderAdministratorControlHandler : NotificationReceive
 
         // The unit's document id is logged as the item id.
         if (obj is FastUnitUnderAdministratorControl fastUnitUnder)
-            new AdministratorControlChangedEventLog(AdministratorControlEventType.Created, fastUnitUnder.UnitDocId,
+            new AdministratorControlChangedEventLog(AdministratorControlEventType.Added, fastUnitUnder.UnitDocId,
                 AdministratorControlEntityType.Unit, fastUnitUnder.ApprovalProcessTemplateId).CreateInDatabase();
     }
 
@@ -63,7 +63,7 @@ internal sealed class UnitUnderAdministratorControlHandler : NotificationReceive
     /// </summary>
     public void Delete(int id, bool throwMissingResourceException)
     {
-        FastHandler.DeleteById(id, throwMissingResourceException: throwMissingResourceException);
+        FastHandler.DeleteById(id, doThrowMissingResource: throwMissingResourceException);
     }
 
     public void Delete(IEnumerable<int> ids, bool throwMissingResourceException)
@@ -79,7 +79,7 @@ internal sealed class UnitUnderAdministratorControlHandler : NotificationReceive
 
         // Logs the removed unit with its template id.
         if (obj is FastUnitUnderAdministratorControl fastUnitUnder)
-            new AdministratorControlChangedEventLog(AdministratorControlEventType.Deleted, fastUnitUnder.UnitDocId,
+            new AdministratorControlChangedEventLog(AdministratorControlEventType.Removed, fastUnitUnder.UnitDocId,
                 AdministratorControlEntityType.Unit, fastUnitUnder.ApprovalProcessTemplateId).CreateInDatabase();
     }
 }

@@ -50,7 +50,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// </summary>
         public ApprovalActor()
         {
-            ApprovalStatus = ApprovalStatus.Pending;
+            ApprovalStatus = ApprovalStatus.None;
             LastUpdated = DateTime.Now;
         }
 
@@ -73,7 +73,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         public virtual void SetReturnersIdToNull()
         {
             ReturnersId = null;
-            if (ApprovalStatus == ApprovalStatus.Returned) Comment = null;
+            if (ApprovalStatus == ApprovalStatus.PendingReview) Comment = null;
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             // throw there leaves this object half-changed in memory.
             Comment = args.Comment;
             Instruction = args.Instruction;
-            ApprovalStatus = ApprovalStatus.Pending;
+            ApprovalStatus = ApprovalStatus.None;
 
             // Lifted comparison: if either side is null it is false and no exception is thrown.
             if (args.LowerFwdReturnProgress > ReturnersReturnProgress) throw new InvalidOperationException("You cannot change the return progress level to a higher level");

@@ -190,7 +190,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             dto.SecretariatDeadline = SecretariatDeadline;
             dto.SecretariatFlagId = SecretariatFlagId;
             // Before the process reaches this step the location is always reported as Approver.
-            dto.CurrentSecretariatLocation = currentStepIsThisStepOrAfter ? CurrentSecretariatLocation : SecretariatLocation.Approver;
+            dto.CurrentSecretariatLocation = currentStepIsThisStepOrAfter ? CurrentSecretariatLocation : SecretariatLocation.None;
             dto.FastTrackRelease = FastTrackRelease;
             dto.FastTrackSee = FastTrackSee;
             bool infoRecipientIsLoggedInUser = RecipientDocId == currentUserInfo.CurrentUserId || (RecipientDocId != null && hasOnBehalfOfRightToApprove);

@@ -26,7 +26,7 @@ public static class ApprovalProcessAppSettings
             nameof(InitialsMaxLength),
             defaultValue: 4,
             description: "Maximum length of initials shown on an approval process.",
-            site: DBAppSettingSiteEnum.Both,
+            privileges: DBAppSettingPrivileges.F2Setter,
             groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.Cached
         );
@@ -36,7 +36,7 @@ public static class ApprovalProcessAppSettings
             nameof(InitialsToUppercase),
             defaultValue: true,
             description: "Convert initials shown on an approval process to uppercase.",
-            site: DBAppSettingSiteEnum.Both,
+            privileges: DBAppSettingPrivileges.F2Setter,
             groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.Cached
         );
@@ -49,7 +49,7 @@ public static class ApprovalProcessAppSettings
             nameof(DeadlineDefaultTime),
             defaultValue: new TimeSpan(hours: 23, minutes: 59, seconds: 0),
             description: "This setting is used to set the time-of-day for approval deadlines. Format is hh:mm.",
-            site: DBAppSettingSiteEnum.Both,
+            privileges: DBAppSettingPrivileges.F2Setter,
             groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -62,7 +62,7 @@ public static class ApprovalProcessAppSettings
            nameof(InfoRecipientSyncWindowSize),
            defaultValue: 30,
            description: "Number of days info that recipients have approval processes synchronized to F2 Manager after the approval process has reached their step.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: new() { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager },
            flags: DBAppSettingFlagEnum.Empty
        );
@@ -75,7 +75,7 @@ public static class ApprovalProcessAppSettings
             nameof(DocumentTemplatesDir),
             defaultValue: "$F2TemplateDir$\\ApprovalProcessDocumentTemplates",
             description: "Directory for Approval process document templates. Can be an absolute- or a relative path.",
-            site: DBAppSettingSiteEnum.Both,
+            privileges: DBAppSettingPrivileges.F2Setter,
             groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.Hidden
         );
@@ -85,7 +85,7 @@ public static class ApprovalProcessAppSettings
             nameof(StepDeadlineDisabled),
             defaultValue: false,
             description: "Determines whether the individual deadlines on steps are available.",
-            site: DBAppSettingSiteEnum.Both,
+            privileges: DBAppSettingPrivileges.F2Setter,
             groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -95,7 +95,7 @@ public static class ApprovalProcessAppSettings
             nameof(StepLimitedVisibilityDisabled),
             defaultValue: false,
             description: "Determines whether the limited visibility on steps is available.",
-            site: DBAppSettingSiteEnum.Both,
+            privileges: DBAppSettingPrivileges.F2Setter,
             groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -105,22 +105,21 @@ public static class ApprovalProcessAppSettings
            nameof(RevokeApproverWriteAccessWhenNotApprover),
            defaultValue: false,
            description: "Indicates whether write access to the dossier for approvers should be revoked when one is no longer an active approver.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.Empty
         );
 
     /// <summary>
-    /// The second argument is a name that differs from nameof, so the stored value is tied to that
+    /// The key is a name that differs from nameof, so the stored value is tied to that
     /// string; renaming the field does not move the stored value.
     /// </summary>
     public static readonly DBAppSetting<bool> ApprovalLimitedVisibilityAlwaysFiltersActionFeedEntries = new
         DBAppSetting<bool>(
-           nameof(ApprovalLimitedVisibilityAlwaysFiltersActionFeedEntries),
            "LimitedVisibilityAlwaysFiltersActionFeedEntries",
            defaultValue: false,
            description: "When set, approvers and approval info recipients will only have limited action feed visibility even if they have gained access to the dossier (except for being the responsible party).",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.Empty
         );
@@ -133,7 +132,7 @@ public static class ApprovalProcessAppSettings
            nameof(DefaultSubscribedToAction),
            defaultValue: 0,
            description: "Determines the default value for subscribed to actions for approval process steps.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -148,35 +147,33 @@ public static class ApprovalProcessAppSettings
         DBAppSettingCached<SubscribedToApprovalProcessActions, ResponsibleSubscribedToApprovalProcessActions>(
            nameof(DefaultResponsibleSubscribedToAction),
            ResponsibleSubscribedToConverter.ConvertToSubscribedToActions,
-           defaultValue: ResponsibleSubscribedToApprovalProcessActions.Off,
+           defaultValue: ResponsibleSubscribedToApprovalProcessActions.NoExtraNotifications,
            description: "Determines the default value for subscribed to actions for the responsible party on the approval process.",
-           site: DBAppSettingSiteEnum.Both,
-           groups: DBAppSettingGroupEnum.ApprovalProcess,
-            flags: DBAppSettingFlagEnum.ToolOnly
+           privilege: (int)DBAppSettingPrivileges.F2Setter,
+           group: DBAppSettingGroupEnum.ApprovalProcess,
+            flag: DBAppSettingFlagEnum.ToolOnly
         );
 
     /// <summary>
-    /// The second argument is a name that differs from nameof, so the stored value is tied to that
+    /// The key is a name that differs from nameof, so the stored value is tied to that
     /// string; renaming the field does not move the stored value.
     /// </summary>
     public static readonly DBAppSetting<bool> LockDocumentsAfterApproved = new
         DBAppSetting<bool>(
-           nameof(LockDocumentsAfterApproved),
            "ApprovalProcess.LockDocumentsAfterApproved",
            defaultValue: false,
            description: "Determines whether documents can be edited on finished approval processes.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.ToolOnly
         );
 
     public static readonly DBAppSetting<bool> SavePersonalTemplatesDisabled = new
         DBAppSetting<bool>(
-           nameof(SavePersonalTemplatesDisabled),
            "ApprovalProcess.SavePersonalTemplatesDisabled",
            defaultValue: false,
            description: "Determines whether users can save their own personal approval templates.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -186,7 +183,7 @@ public static class ApprovalProcessAppSettings
            nameof(CanCreateEmptyApprovalProcess),
            defaultValue: true,
            description: "Determines whether users can create an empty approval process.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
            flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -196,7 +193,7 @@ public static class ApprovalProcessAppSettings
            nameof(CanAddApprovalToExistingDossier),
            defaultValue: true,
            description: "Determines whether users can create a approval process on existing dossiers, i.e. the button will disappear when set to false.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
            flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -206,7 +203,7 @@ public static class ApprovalProcessAppSettings
            nameof(DisableMultipleApproversOnSteps),
            defaultValue: false,
            description: "Determines whether multiple approvers can be chosen on steps.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
            flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -216,7 +213,7 @@ public static class ApprovalProcessAppSettings
            nameof(HideUrgentCheckboxOnApproval),
            defaultValue: false,
            description: "Determines whether the urgent checkbox is visible on the edit approval process dialog.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
            flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -226,7 +223,7 @@ public static class ApprovalProcessAppSettings
           nameof(DisableFinalApprovalSignatureMerging),
           defaultValue: false,
           description: "This setting disables the 'automatic' signature merging functionality on final approvals.",
-          site: DBAppSettingSiteEnum.Both,
+          privileges: DBAppSettingPrivileges.F2Setter,
           groups: DBAppSettingGroupEnum.ApprovalProcess,
            flags: DBAppSettingFlagEnum.Empty
        );
@@ -241,7 +238,7 @@ public static class ApprovalProcessAppSettings
           defaultValue: false,
           description: "Determines whether the action and the comment is visible when approval is returned from Manager. " +
           "This setting has no effect if the setting 'HideApprovalProcessLogEntryForRecommendedActions' is set to 'true'.",
-          site: DBAppSettingSiteEnum.Both,
+          privileges: DBAppSettingPrivileges.F2Setter,
           groups: DBAppSettingGroupEnum.ApprovalProcess,
           flags: DBAppSettingFlagEnum.ToolOnly
        );
@@ -255,7 +252,7 @@ public static class ApprovalProcessAppSettings
           defaultValue: false,
           description: "Determines whether the approval log entry is visible when approval is returned from Manager. " +
           "When this is set to 'true', the setting 'EnableApprovalProcessActionAndComment' has no effect.",
-          site: DBAppSettingSiteEnum.Both,
+          privileges: DBAppSettingPrivileges.F2Setter,
           groups: DBAppSettingGroupEnum.ApprovalProcess,
           flags: DBAppSettingFlagEnum.Empty
        );
@@ -265,7 +262,7 @@ public static class ApprovalProcessAppSettings
           nameof(VisibleApproverCommentToEveryone),
           defaultValue: false,
           description: "Determines whether the comment from an approver is visible to anyone with read access to the approval.",
-          site: DBAppSettingSiteEnum.Both,
+          privileges: DBAppSettingPrivileges.F2Setter,
           groups: DBAppSettingGroupEnum.ApprovalProcess,
           flags: DBAppSettingFlagEnum.ToolOnly
        );
@@ -275,7 +272,7 @@ public static class ApprovalProcessAppSettings
            nameof(AlwaysCreateNewDossierVersionOnApprovalActions),
            defaultValue: false,
            description: "Determines whether approval actions automatically should create a new dossier version.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
            flags: DBAppSettingFlagEnum.ToolOnly
         );
@@ -285,7 +282,7 @@ public static class ApprovalProcessAppSettings
            nameof(ShowWarningIfTryingToEditDossierWithOngoingApprovalProcess),
            defaultValue: false,
            description: "If you try to edit a dossier with an ongoing approval process, and you are not at the current approval step, you will be given a warning popup.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.Empty
         );
@@ -295,7 +292,7 @@ public static class ApprovalProcessAppSettings
            nameof(ShowWarningIfTryingToSendDossierWithUnfinishedApprovalProcess),
            defaultValue: true,
            description: "If you try to send a dossier with an unfinished approval process, you will be given a warning.",
-           site: DBAppSettingSiteEnum.Both,
+           privileges: DBAppSettingPrivileges.F2Setter,
            groups: DBAppSettingGroupEnum.ApprovalProcess,
             flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
         );
@@ -305,7 +302,7 @@ public static class ApprovalProcessAppSettings
           nameof(UseChatOrientationWindowToSyncToManager),
           defaultValue: false,
           description: "Determines if we are using a time window from when an approval was placed in the users inbox to qualify the dossier for sync to F2Manager. The number of days the window lasts can be set with ChatOrientedSyncWindowSize (default 30 days). If this is not set, all started, non-finished approvals with a chat will be synced",
-          site: DBAppSettingSiteEnum.Both,
+          privileges: DBAppSettingPrivileges.F2Setter,
           groups: new() { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager },
           flags: DBAppSettingFlagEnum.Empty
        );
@@ -319,7 +316,7 @@ public static class ApprovalProcessAppSettings
           nameof(ChatOrientedSyncWindowSize),
           defaultValue: 7,
           description: "Max number of days a started approval will we synced to F2Manager after it has been placed in the users inbox. This only takes effect if UseChatOrientationWindowToSyncToManager is set.",
-          site: DBAppSettingSiteEnum.Both,
+          privileges: DBAppSettingPrivileges.F2Setter,
           groups: new() { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager },
           flags: DBAppSettingFlagEnum.Empty
         );
@@ -330,7 +327,7 @@ public static class ApprovalProcessAppSettings
     /// </summary>
     public static readonly DBAppSetting<Dictionary<string, string[]>, OrdinalIgnoreCaseStringDictionary<string[]>> MergeFieldUserLabels =
         DBAppSettingHelper.CreateOrdinalIgnoreCaseStringDictionaryDBAppSetting<string[]>(
-            name: nameof(MergeFieldUserLabels),
+            appSettingKey: nameof(MergeFieldUserLabels),
         defaultValue: new OrdinalIgnoreCaseStringDictionary<string[]>(),
         description: $"""
                 Assign custom labels to certain user logins. Then in the approval process template check if the current user has the label using the merge field '{ApprovalProcessAppSettingsHelper.GetUserLabelMaskMergeField("<label>")}'.
@@ -338,9 +335,10 @@ public static class ApprovalProcessAppSettings
                 {Environment.NewLine}{Environment.NewLine}Usage and resulting merge fields:
                 {Environment.NewLine}abc#{ApprovalProcessAppSettingsHelper.UserLabelHideSteps}#minister{Environment.NewLine}{Environment.NewLine}{ApprovalProcessAppSettingsHelper.UserLabelHideStepsMergeField}{Environment.NewLine}{ApprovalProcessAppSettingsHelper.GetUserLabelMaskMergeField("minister")}
                 """,
-        site: DBAppSettingSiteEnum.Manager,
+        privileges: new PrivilegeList { DBAppSettingPrivileges.F2Setter },
         groups: [DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager,
-            DBAppSettingGroupEnum.Editor]
+            DBAppSettingGroupEnum.Editor],
+        flags: null
     );
 
     /// <summary>
@@ -353,8 +351,8 @@ public static class ApprovalProcessAppSettings
          description: "Comma separated list of trust codes for which there is a secretariat handling the operational approval processing. " +
             "These trust codes are found in the F2 Database. " +
             "Users with the trust code 'SecretariatApprover' always has a secreatariat handling approval processing and needs not be inserted here.",
-         site: DBAppSettingSiteEnum.Manager,
-         groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess }
+         privileges: DBAppSettingPrivileges.F2Setter,
+         groups: new GroupList { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess }
      );
 
     /// <summary>
@@ -373,11 +371,11 @@ public static class ApprovalProcessAppSettings
                 // The SecretariatApprover trust code is always appended, even when the stored list
                 // already contains it, so the result can hold that code twice. Example: a stored
                 // value of [12, 40] yields [12, 40, SecretariatApprover].
-                retVal.Add((int)SysTrustEnum.SecretariatApprover);
+                retVal.Add((int)PrivaVia.Product.F2.Common.Members.TrustCodes.SecretariatApprover);
                 return retVal;
             }
             else
-                return new() { (int)SysTrustEnum.SecretariatApprover };
+                return new() { (int)PrivaVia.Product.F2.Common.Members.TrustCodes.SecretariatApprover };
         }
     }
 
@@ -386,8 +384,8 @@ public static class ApprovalProcessAppSettings
          nameof(EnableApprovalProcessSecretariatExplicitComment),
          defaultValue: false,
          description: "Enables that the explicit comment will be inserted into the approval comment for users with secretariat.",
-         site: DBAppSettingSiteEnum.Manager,
-         groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+         privileges: DBAppSettingPrivileges.F2Setter,
+         groups: new GroupList { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
          flags: DBAppSettingFlagEnum.Cached
      );
 
@@ -396,8 +394,8 @@ public static class ApprovalProcessAppSettings
           nameof(ArchiveProcessedApprovalsEnabled),
           defaultValue: false,
           description: "Whether acting on an approval on manager should archive the approval.",
-          site: DBAppSettingSiteEnum.Manager,
-          groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ApprovalProcess },
+          privileges: DBAppSettingPrivileges.F2Setter,
+          groups: new GroupList { DBAppSettingGroupEnum.ApprovalProcess },
           flags: DBAppSettingFlagEnum.Empty
       );
 
@@ -409,23 +407,22 @@ public static class ApprovalProcessAppSettings
           nameof(ArchiveProcessedApprovalsForSpecificUsers),
           defaultValue: null,
           description: "Comma seperated list of users e.g. caa, gqh, gpe. Set to NULL to enable for everyone. Requires ArchiveProcessedApprovalsEnabled to be true",
-          site: DBAppSettingSiteEnum.Manager,
-          groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ApprovalProcess },
+          privileges: DBAppSettingPrivileges.F2Setter,
+          groups: new GroupList { DBAppSettingGroupEnum.ApprovalProcess },
           flags: DBAppSettingFlagEnum.Empty
       );
 
     /// <summary>
-    /// The second argument is a name that differs from nameof, so the stored value is tied to that
+    /// The key is a name that differs from nameof, so the stored value is tied to that
     /// string; renaming the field does not move the stored value.
     /// </summary>
     public static readonly DBAppSetting<bool> ApprovalProcessAllowLastApproverToOverrideSecretariat = new
         DBAppSetting<bool>(
-           nameof(ApprovalProcessAllowLastApproverToOverrideSecretariat),
            "ApprovalProcessAllowLastApproverToOverride",
            defaultValue: false,
            description: "Determines whether approvers on the last step of an ApprovalProcess are allowed to override.",
-           site: DBAppSettingSiteEnum.Manager,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           privileges: DBAppSettingPrivileges.F2Setter,
+           groups: new GroupList { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
            flags: DBAppSettingFlagEnum.Empty
        );
 
@@ -434,8 +431,8 @@ public static class ApprovalProcessAppSettings
            nameof(ApprovalProcessDisableOverrideSecratariat),
            defaultValue: false,
            description: "This setting overrides secretariat and disables it globally.",
-           site: DBAppSettingSiteEnum.Manager,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           privileges: DBAppSettingPrivileges.F2Setter,
+           groups: new GroupList { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
            flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
        );
 
@@ -454,35 +451,33 @@ public static class ApprovalProcessAppSettings
                + "\'has returned the approval process at {0:F} with return progress set to me\' "
                + "and \'has returned the approval process at {0:F} with return progress set to all\'. "
                + "If setting 'EnableApprovalProcessSecretariatExplicitComment' is not set, this setting has no effect.",
-           site: DBAppSettingSiteEnum.Both,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           privileges: DBAppSettingPrivileges.F2Setter,
+           groups: new GroupList { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
            flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
        );
 
 
     /// <summary>
-    /// The second argument is a name that differs from nameof, so the stored value is tied to that
+    /// The key is a name that differs from nameof, so the stored value is tied to that
     /// string; renaming the field does not move the stored value.
     /// </summary>
     public static readonly DBAppSetting<bool> NotifySecretariatByPlacingNotificationInUnitInbox = new
         DBAppSetting<bool>(
-           nameof(NotifySecretariatByPlacingNotificationInUnitInbox),
            "NotifyByPlacingNotificationInUnitInbox",
            defaultValue: true,
            description: "Determines whether or not processing with a secretariat should result in the approval being placed in the unit inbox.",
-           site: DBAppSettingSiteEnum.Both,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           privileges: DBAppSettingPrivileges.F2Setter,
+           groups: new GroupList { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
            flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
        );
 
     public static readonly DBAppSetting<bool> NotifySecretariatBySendingChatToOnBehalfOfStaff = new
         DBAppSetting<bool>(
-           nameof(NotifySecretariatBySendingChatToOnBehalfOfStaff),
            "NotifyBySendingChatToOnBehalfOfStaff",
            defaultValue: false,
            description: "Determines whether or not processing with a secretariat should result in the on-behalf-of staff being notified via chat.",
-           site: DBAppSettingSiteEnum.Both,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
+           privileges: DBAppSettingPrivileges.F2Setter,
+           groups: new GroupList { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.ApprovalProcess },
            flags: DBAppSettingFlagEnum.ToolOnly | DBAppSettingFlagEnum.Hidden
        );
 
@@ -491,8 +486,8 @@ public static class ApprovalProcessAppSettings
            nameof(EnableApprovalProcessSecretariatOnDesktop),
            defaultValue: false,
            description: "Determines whether approval process actions on F2 Desktop for users with secretariat are handled as secretariat actions.",
-           site: DBAppSettingSiteEnum.Desktop,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ApprovalProcess },
+           privileges: DBAppSettingPrivileges.F2Setter,
+           groups: new GroupList { DBAppSettingGroupEnum.ApprovalProcess },
            flags: DBAppSettingFlagEnum.ClientSetting
        );
 
@@ -508,8 +503,8 @@ public static class ApprovalProcessAppSettings
            "Enables using final approval deadline as part of sorting for approvals for secretariat. "
                + "If \"true\" approvals for secretariat are sorted by secretariat flag, then by secretariat deadline, then by final approval deadline and finally by title. "
                + "If \"false\" approvals for secretariat are sorted by secretariat flag, then by secretariat deadline, and finally by title.",
-           site: DBAppSettingSiteEnum.Both,
-           groups: new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager },
+           privileges: DBAppSettingPrivileges.F2Setter,
+           groups: new GroupList { DBAppSettingGroupEnum.ApprovalProcess, DBAppSettingGroupEnum.F2Manager },
            flags: DBAppSettingFlagEnum.Cached
        );
 }

@@ -37,9 +37,8 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             var dossierMergeDataExtractor = new DossierMergeDataExtractor();
             ApprovalProcessMergeData.Process processMergeData = ExtractProcessMergeData(process, "approvalprocess_", htmlEscapeMergefields);
             F2Dossier dossier = dossierHandler.Read(process.DossierNodeId);
-            // For a cancelled process, the current user's alias dossier is left out, and the same
-            // flag is passed when documents are fetched below.
-            var dossierMergeData = dossierMergeDataExtractor.ExtractMergeData(dossier, htmlEscapeMergefields, shouldIncludeCurrentUserAliasDossier: !process.CancelledDate.HasValue, shouldIncludeCurrentNonPrioritizedResponsiblesDossier: true, shouldIncludeCurrentPrioritizedResponsibleDossier: true);
+            // For a cancelled process, the documents fetched below are fetched with that flag.
+            var dossierMergeData = dossierMergeDataExtractor.ExtractMergeData(dossier, htmlEscapeMergefields);
 
             // Only the dossier's own dates are shortened; document tables are added after this
             // step and keep their original date values.
@@ -282,7 +281,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             string approvalStatus = null;
             if (responsible.ApprovalStatus == ApprovalStatus.Cancelled)
                 approvalStatus = EnumLocalizer.GetEnumDescription(typeof(ApprovalStatus), responsible.ApprovalStatus, true);
-            else if (responsible.ApprovalStatus == ApprovalStatus.Pending)
+            else if (responsible.ApprovalStatus == ApprovalStatus.None)
                 approvalStatus = _("Pending the start of the approval process");
 
 
@@ -331,8 +330,8 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             // Lists the people on whose behalf the current user may approve, so their entries
             // count as the user's own.
             List<OnBehalfOfApprovalsAccessRight> impersonations =
-                new ImpersonationHandler().GetImpersonationsForUser(ctx.CurrentUserInfo.StaffId)
-                                          .Where(i => i.Scope == ImpersonationScope.ApprovalAccess)
+                new ImpersonationHandler().GetImpersonationsForUser(ctx.CurrentUserInfo.StaffId, ImpersonationScope.Approvals)
+                                          .Where(i => i.Scope == ImpersonationScope.Approvals)
                                           .Select(i => new OnBehalfOfApprovalsAccessRight(i.OnBehalfOfStaffId, i.OnBehalfOfUserId))
                                           .ToList();
 
@@ -381,8 +380,8 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
             ICurrentUserInformation ctx = ObjectContainer.Instance.Resolve<ICurrentUserService>().Context;
             List<OnBehalfOfApprovalsAccessRight> impersonations =
-                new ImpersonationHandler().GetImpersonationsForUser(ctx.CurrentUserInfo.StaffId)
-                                          .Where(i => i.Scope == ImpersonationScope.ApprovalAccess)
+                new ImpersonationHandler().GetImpersonationsForUser(ctx.CurrentUserInfo.StaffId, ImpersonationScope.Approvals)
+                                          .Where(i => i.Scope == ImpersonationScope.Approvals)
                                           .Select(i => new OnBehalfOfApprovalsAccessRight(i.OnBehalfOfStaffId, i.OnBehalfOfUserId))
                                           .ToList();
 

@@ -154,7 +154,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
                     ApprovalDocumentTemplateTitle = DocumentTitle,
                     ResponsibleActions =
                         ResponsibleTemplate == null
-                            ? SubscribedToApprovalProcessActions.None
+                            ? SubscribedToApprovalProcessActions.NoExtraNotifications
                             : ResponsibleTemplate.SubscribedToActions,
                     Steps = GetStepDTOs(),
                     RelativeDeadline = GetRelativeDate(),

@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             return this.Handler.Get(id);
         }
         
-        public ApprovalProcessTemplate GetNullable(long id, bool useLock)
+        public ApprovalProcessTemplate GetNullable(long id, bool useLock = false)
         {
             return this.Handler.GetNullable(id, useLock);
         }
@@ -61,7 +61,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         }
 
         
-        public ApprovalProcessTemplate GetRecursiveNullable(long id, bool useLock)
+        public ApprovalProcessTemplate GetRecursiveNullable(long id, bool useLock = false)
         {
             ApprovalProcessTemplate template = this.GetNullable(id, useLock);
             if (template == null)
@@ -219,9 +219,9 @@ OR Owner_DocId = @param2";
             ApprovalProcessTemplate template = this.Handler.Get(args.Template_Id);
             if (template != null)
             {
-                if (template.Owner_DocId != CurrentUserInformation.CurrentUserId && !CurrentUserInformation.HasPrivilege(PrivilegeTypeType.ApprovalAdministration))
+                if (template.Owner_DocId != CurrentUserInformation.CurrentUserId && !CurrentUserInformation.HasPrivilege(PrivilegeTypeType.TemplateAdministrator))
                     throw new MissingPrivilegeException(
-                        _("Only template administrators can delete non-personal approval process templates"), PrivilegeTypeType.ApprovalAdministration);
+                        _("Only template administrators can delete non-personal approval process templates"), PrivilegeTypeType.TemplateAdministrator);
                 // Child rows are removed before the template row itself.
                 this.DeleteTemplateItems(template.Id);
                 this.Handler.DeleteById(args.Template_Id);

@@ -40,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         public ApprovalSecretariat(bool currentStep)
         {
             if(currentStep) 
-                CurrentLocation = SecretariatLocation.CurrentStep;
+                CurrentLocation = SecretariatLocation.BeforeManager;
         }
 
         public void SetSecretariatFlag(int? flagId)
@@ -55,22 +55,22 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
         public void ReleaseToManager()
         {
-            CurrentLocation = SecretariatLocation.Manager;
+            CurrentLocation = SecretariatLocation.OnManager;
         }
 
         public void RetractFromManager()
         {
-            CurrentLocation = SecretariatLocation.CurrentStep;
+            CurrentLocation = SecretariatLocation.BeforeManager;
         }
 
         public void BackFromManager()
         {
-            CurrentLocation = SecretariatLocation.RetrievedBackFromManager;
+            CurrentLocation = SecretariatLocation.AfterManager;
         }
 
         public void ResetSecretariatLocation()
         {
-            CurrentLocation = SecretariatLocation.NotSet;
+            CurrentLocation = SecretariatLocation.None;
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// </summary>
         public void SetSecretariatLocationToBefore()
         {
-            CurrentLocation = SecretariatLocation.CurrentStep;
+            CurrentLocation = SecretariatLocation.BeforeManager;
         }
 
         /// <summary>

@@ -216,7 +216,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             Instruction = args.Instruction;
             // A return at the Conditional level counts as a conditional approval, so ApprovedDate
             // is filled for it. Any other level counts as returned.
-            ApprovalStatus = args.ReturnProgress == ReturnProgressEnum.Conditional ? ApprovalStatus.ConditionallyApproved : ApprovalStatus.Returned;
+            ApprovalStatus = args.ReturnProgress == ReturnProgressEnum.Conditional ? ApprovalStatus.ConditionallyApproved : ApprovalStatus.PendingReview;
             ReturnProgress = args.ReturnProgress;
             ReturnToApproverId = args.ReturnToApproverId;
             if (args.LowerFwdReturnProgress > ReturnersReturnProgress)
@@ -246,7 +246,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         {
             // Only approved approvers are suspended; any other status is left as it is.
             if (ApprovalStatus == ApprovalStatus.Approved)
-                ApprovalStatus = ApprovalStatus.Suspended;
+                ApprovalStatus = ApprovalStatus.ApprovalSuspended;
         }
 
         public void ConditionalToApproved()
@@ -267,20 +267,20 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             // A conditional approval dropped below Conditional becomes a plain return.
             if (ApprovalStatus == ApprovalStatus.ConditionallyApproved && returnProgress < ReturnProgressEnum.Conditional)
             {
-                ApprovalStatus = ApprovalStatus.Returned;
+                ApprovalStatus = ApprovalStatus.PendingReview;
             }
         }
 
         public void ResetApprovalStatusWhenReturnToHasBeenLowered(ReturnProgressEnum? lowerTo)
         {
             // A returned approver cannot be moved up to a Conditional level.
-            if (lowerTo == ReturnProgressEnum.Conditional && ApprovalStatus == ApprovalStatus.Returned)
+            if (lowerTo == ReturnProgressEnum.Conditional && ApprovalStatus == ApprovalStatus.PendingReview)
             {
                 throw new AccessDeniedException(@_("You cannot change the return progress level to a higher level"), false, true);
             }
             if (ApprovalStatus == ApprovalStatus.ConditionallyApproved && lowerTo < ReturnProgressEnum.Conditional)
             {
-                ApprovalStatus = ApprovalStatus.Returned;
+                ApprovalStatus = ApprovalStatus.PendingReview;
             }
         }
 
@@ -335,7 +335,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             dto.SecretariatId = SecretariatId;
             dto.SecretariatDeadline = SecretariatDeadline;
             dto.SecretariatFlagId = SecretariatFlagId;
-            dto.CurrentSecretariatLocation = isAtActiveStep ? CurrentSecretariatLocation : SecretariatLocation.NotSet;
+            dto.CurrentSecretariatLocation = isAtActiveStep ? CurrentSecretariatLocation : SecretariatLocation.None;
             dto.IsAtActiveStep = isAtActiveStep;
             dto.FastTrackRelease = FastTrackRelease;
             dto.FastTrackApprove = FastTrackApprove;

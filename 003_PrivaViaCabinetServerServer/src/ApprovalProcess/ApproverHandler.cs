@@ -70,7 +70,7 @@ internal class ApproverHandler
         Logger.DebugFormat("Removing approver with id={0}", approver.Id);
 
         // delete from DB its deleted. if you want to use logging to see the history, change to Handler.Update. But if we set all the old data to something deleted..
-        Handler.DeleteById(approver.Id, deleteRelations: true);
+        Handler.DeleteById(approver.Id);
     }
 
     public void UpdateApprover(Approver approver)

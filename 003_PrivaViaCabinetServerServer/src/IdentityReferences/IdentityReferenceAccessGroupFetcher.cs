@@ -18,10 +18,10 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             if (idRefAccGrp == null) return;
             // The lookup skips access checks, so the privilege and membership test below decides
             // visibility.
-            EsdhParty party = EsdhPartyService.GetNullableAccessGroupWithoutAccessCheck(idRefAccGrp.GetPartyNumber(), ResultObjectType.AccessGroup, uinf);
+            EsdhParty party = EsdhPartyService.GetNullableAccessGroupWithoutAccessCheck(idRefAccGrp.GetPartyNumber(), ResultObjectType.AccessGroups, uinf);
             if (party != null)
             {
-                if (RolePrivilegeHandler.HasPrivilege(uinf, PrivilegeTypeType.ReadAllAccessGroups)
+                if (RolePrivilegeHandler.HasPrivilege(uinf, PrivilegeTypeType.SecurityGroupAdministrator)
                     || AccessHandler.IsUserPartOfAccessRestriction(uinf.StaffId, new System.Collections.Generic.List<EsdhParty>() { party }))
                 {
                     idRefAccGrp.Party = party;

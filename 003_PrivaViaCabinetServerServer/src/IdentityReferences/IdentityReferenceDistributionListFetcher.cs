@@ -15,7 +15,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         {
             IdentityReferenceDistributionListDTO dis = reference as IdentityReferenceDistributionListDTO;
             if (dis == null) return;
-            dis.Party = EsdhPartyService.GetNullablePartyFromSearchIdWithParent(dis.GetPartyNumber(), resultObjectType : ResultObjectType.DistributionList, uinf: uinf);
+            dis.Party = EsdhPartyService.GetNullablePartyFromSearchIdWithParent(dis.GetPartyNumber(), null, ResultObjectType.DistributionLists, uinf);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         {
             IdentityReferenceExternalPartyDTO ep = reference as IdentityReferenceExternalPartyDTO;
             if (ep == null) return;
-            ep.Party = EsdhPartyService.GetNullablePartyFromSearchIdWithParent(ep.GetPartyNumber(), resultObjectType: ResultObjectType.Organization, uinf: uinf);
+            ep.Party = EsdhPartyService.GetNullablePartyFromSearchIdWithParent(ep.GetPartyNumber(), null, ResultObjectType.ExternalParties, uinf);
         }
     }
 }

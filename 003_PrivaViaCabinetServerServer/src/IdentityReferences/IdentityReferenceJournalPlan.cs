@@ -87,7 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
                 return;
             var searchArgs = new EnumSearchArguments
             {
-                TypeId = AutoCompleterEnumTypeId.OrderTypes.ToString(),
+                TypeId = AutoCompleterEnumTypeId.JournalPlan.ToString(),
                 ExternalId = idRef.ExternalId
             };
 

@@ -87,7 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
                 return;
             var searchArgs = new EnumSearchArguments
             {
-                TypeId = AutoCompleterEnumTypeId.Keywords.ToString(),
+                TypeId = AutoCompleterEnumTypeId.KeyWord.ToString(),
                 ExternalId = idRef.ExternalId
             };
 

@@ -77,7 +77,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             identityReferenceTeamDTO.Party = EsdhPartyService.GetNullablePartyFromSearchIdWithParent(
                     identityReferenceTeamDTO.GetPartyNumber(),
                     null,
-                    ResultObjectType.Team,
+                    ResultObjectType.Teams,
                     uinf);
         }
     }

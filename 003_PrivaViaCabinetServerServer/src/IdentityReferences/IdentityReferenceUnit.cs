@@ -73,7 +73,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             identityReferenceUnitDTO.Party = EsdhPartyService.GetNullablePartyFromSearchIdWithParent(
                     identityReferenceUnitDTO.GetPartyNumber(),
                     null,
-                    ResultObjectType.Unit,
+                    ResultObjectType.NonSystemOrganizations,
                     uinf);
         }
     }

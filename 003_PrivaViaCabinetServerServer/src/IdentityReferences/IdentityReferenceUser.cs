@@ -93,7 +93,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             identityReferenceUserDTO.Party = EsdhPartyService.GetNullablePartyFromSearchIdWithParent(
                     identityReferenceUserDTO.GetPartyNumber(),
                     identityReferenceUserDTO.ParentPartyNumber,
-                    ResultObjectType.User,
+                    ResultObjectType.Users,
                     uinf);
         }
     }

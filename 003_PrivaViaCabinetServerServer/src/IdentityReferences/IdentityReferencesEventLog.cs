@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         /// <param name="oldRef">Reference prior to event</param>
         /// <param name="currentRef">Current reference</param>
         public IdentityReferencesEventLog(int? identityReferenceId, EventLogDTO.EventLogTypes logType, string oldRef, string currentRef)
-            : base(logType: logType)
+            : base(null, logType, null)
         {
             // The id is nullable because the handler clears it when the reference is removed; the
             // old and current reference strings stay as the record of the change.

@@ -109,13 +109,13 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             // Looks up the access group without an access check, so that the access rule below,
             // not the lookup, decides the result.
             var accessGroup = Party.EsdhPartyService.GetNullableAccessGroupWithoutAccessCheck(partyNumber,
-                EsdhPartySearchArguments.ResultObjectType.AccessGroup, uInfo);
+                EsdhPartySearchArguments.ResultObjectType.AccessGroups, uInfo);
             // When no access group exists for the number, there is no restriction to enforce, so
             // true is returned.
             if (accessGroup != null)
             {
                 //Check if the user has access to the access group 
-                bool hasAccess = RolePrivilegeHandler.HasPrivilege(uInfo, PrivilegeTypeType.ManageAccessGroups) ||
+                bool hasAccess = RolePrivilegeHandler.HasPrivilege(uInfo, PrivilegeTypeType.SecurityGroupAdministrator) ||
                                 AccessHandler.IsUserPartOfAccessRestriction(uInfo.StaffId, new List<EsdhParty> { accessGroup });
                 if (!hasAccess)
                     return false;

@@ -136,7 +136,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         {
             // Splits the combined type into its single flags. Each flag must be registered in
             // InstanceHandlers unless searchFunc ignores the handler map.
-            var allowedTypes = EnumUtil.GetFlags(type, true).Cast<IdentityReferenceItemType>();
+            var allowedTypes = type.GetFlags(true).Cast<IdentityReferenceItemType>();
 
             var searchedReferences = new List<IdentityReference>();
             foreach (var itemType in allowedTypes)

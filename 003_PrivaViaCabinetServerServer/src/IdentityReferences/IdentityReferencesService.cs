@@ -142,7 +142,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             // The access group check runs before anything is read or deleted, so a user without
             // access gets AccessDeniedException, not a confirmation prompt that would list the
             // templates.
-            if (args.IdentityReference.Type == IdentityReferenceItemType.UnitGroupType) ValidateAccessToAccessGroup(args.IdentityReference.Type, args.IdentityReference.IdentityReferenceId);
+            if (args.IdentityReference.Type == IdentityReferenceItemType.AccessGroup) ValidateAccessToAccessGroup(args.IdentityReference.Type, args.IdentityReference.IdentityReferenceId);
             var currentRef = IdentityReferenceHandler.GetReference(args.IdentityReference.IdentityReferenceId);
             // The usage check is keyed on the reference text, not the id, because templates refer
             // to references by name.
@@ -244,14 +244,14 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
 
         public IdentityReferenceUnit GetUnitIdentityReference(string reference)
         {
-            return IdentityReferencesInstanceHandlers.GetReference(IdentityReferenceItemType.UnitType, reference) as IdentityReferenceUnit;
+            return IdentityReferencesInstanceHandlers.GetReference(IdentityReferenceItemType.Unit, reference) as IdentityReferenceUnit;
         }
 
         public IdentityReferenceUnit GetUserIdentityReference(string reference)
         {
             // The user lookup is cast to IdentityReferenceUnit. If the stored type is not
             // assignable, the as cast gives null.
-            return IdentityReferencesInstanceHandlers.GetReference(IdentityReferenceItemType.UserType, reference) as IdentityReferenceUnit;
+            return IdentityReferencesInstanceHandlers.GetReference(IdentityReferenceItemType.User, reference) as IdentityReferenceUnit;
         }
 
         public IdentityReferencesDTO CreateOrUpdateMeIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -260,7 +260,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceMe(args);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.MeType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.Me, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateMyUnitIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -269,7 +269,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceMyUnit(args);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.MyUnitType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.MyUnit, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateDossierSenderIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -278,7 +278,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceDossierSender(args);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.DossierSenderType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.DossierSender, item, args.Confirmed);
         }
 
         /// <summary>
@@ -293,10 +293,10 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             // number passed to the check is then null, and only the stored reference is checked.
             var partyArgs = args as CreateOrUpdatePartyIdentityReferenceArgs;
 
-            ValidateAccessToAccessGroup(IdentityReferenceItemType.UnitGroupType, args.Id, partyArgs?.PartyNumber);
+            ValidateAccessToAccessGroup(IdentityReferenceItemType.AccessGroup, args.Id, partyArgs?.PartyNumber);
 
             var item = new IdentityReferenceAccessGroup(partyArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.UnitGroupType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.AccessGroup, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateUserIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -313,7 +313,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
                 item.ParentPartyNumber = EsdhPartyHandler.GetPartyFromPartyRegistry(userArgs.MemberShipOrganizationId.Value, CurrentUser)?.DocSearchId;
             }
 
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.UserType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.User, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateExternalPartyIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -323,7 +323,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             var partyArgs = args as CreateOrUpdatePartyIdentityReferenceArgs;
 
             var item = new IdentityReferenceExternalParty(partyArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.ExternalPartyType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.ExternalParty, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateUnitIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -333,7 +333,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             var partyArgs = args as CreateOrUpdatePartyIdentityReferenceArgs;
 
             var item = new IdentityReferenceUnit(partyArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.UnitType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.Unit, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateTeamIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -343,7 +343,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             var partyArgs = args as CreateOrUpdatePartyIdentityReferenceArgs;
 
             var item = new IdentityReferenceTeam(partyArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.TeamType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.Team, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateDistributionListIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -352,7 +352,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceDistributionList(args as CreateOrUpdatePartyIdentityReferenceArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.DistributionListType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.DistributionList, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateKeyWordIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -361,7 +361,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceKeyword(args as CreateOrUpdateExternalIdIdentityReferenceArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.KeyWordType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.Keywords, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateJournalPlanIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -370,7 +370,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceJournalPlan(args as CreateOrUpdateExternalIdIdentityReferenceArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.JournalPlanType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.JournalPlans, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateActionCodeIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -379,7 +379,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceActionCode(args as CreateOrUpdateExternalIdIdentityReferenceArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.ActionCodeType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.ActionCodes, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateDisposalCodeIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -388,7 +388,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceDisposalCode(args as CreateOrUpdateExternalIdIdentityReferenceArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.DisposalCodeType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.DisposalCodes, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateProgressCodeIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -401,7 +401,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             ValidateProgressCode(progressCodeArgs);
 
             var item = new IdentityReferenceProgressCode(progressCodeArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.ProgressCodeType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.ProgressCode, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateDeadlineIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -410,7 +410,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceDeadline(args as CreateOrUpdateDeadlineIdentityReferenceArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.DeadlineType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.Deadline, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateTaskGuideIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -419,7 +419,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceTaskGuide(args as CreateOrUpdateTaskGuideIdentityReferenceArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.TaskGuideType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.TaskGuide, item, args.Confirmed);
         }
 
         public IdentityReferencesDTO CreateOrUpdateTitleIdentityReference(CreateOrUpdateIdentityReferenceArgs args)
@@ -428,7 +428,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             Condition.Requires(args).IsNotNull();
 
             var item = new IdentityReferenceTitle(args as CreateOrUpdateTitleIdentityReferenceArgs);
-            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.TitleType, item, args.Confirmed);
+            return CreateOrUpdateIdentityReference(IdentityReferenceItemType.Title, item, args.Confirmed);
         }
 
         /// <summary>
@@ -438,7 +438,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         private void ValidateCaseTemplateDialogLicense()
         {
             if (!LicenseService.LicenseInformation.CaseTemplatesDialogLicensed)
-                throw new AccessDeniedException(_("No F2 license for case templates dialog"), false);
+                throw new AccessDeniedException(_("No F2 license for case templates dialog"), false, true);
         }
 
         /// <summary>
@@ -463,11 +463,11 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
 
             // The group is fetched without an access check because the access decision is made
             // explicitly on the next line.
-            var accessGroup = EsdhPartyService.GetNullableAccessGroupWithoutAccessCheck((int)partyNumber, EsdhPartySearchArguments.ResultObjectType.Party, CurrentUser);
+            var accessGroup = EsdhPartyService.GetNullableAccessGroupWithoutAccessCheck((int)partyNumber, EsdhPartySearchArguments.ResultObjectType.AccessGroups, CurrentUser);
             if (accessGroup == null || RolePrivilegeHandler.HasPrivilege(CurrentUser, PrivilegeTypeType.CreateChangeDossiers) || AccessHandler.IsUserPartOfAccessRestriction(CurrentUser.StaffId, new List<EsdhParty> { accessGroup }))
                 return;
 
-            throw new AccessDeniedException($"User with StaffId '{CurrentUser.StaffId}' does not have access to the AccessGroup with DocSearchId '{accessGroup.DocSearchId}'", "You don't have access to the attached access group.");
+            throw new AccessDeniedException($"User with StaffId '{CurrentUser.StaffId}' does not have access to the AccessGroup with DocSearchId '{accessGroup.DocSearchId}'", "You don't have access to the attached access group.", true);
         }
 
         /// <summary>
@@ -508,7 +508,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         {
             var newId = IdentityReferencesInstanceHandlers.CreateReference(type, item);
             // Only the new reference text is logged. For a create there is no previous value.
-            var eventLog = new IdentityReferencesEventLog(newId, EventLogDTO.EventLogTypes.CreateIdentityReference, createdIdRef: item.Reference);
+            var eventLog = new IdentityReferencesEventLog(newId, EventLogDTO.EventLogTypes.IdentityReferenceCreated, null, item.Reference);
             IdentityReferencesEventLogHandler.CreateLogEntry(eventLog);
         }
 
@@ -525,7 +525,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
 
             IdentityReferencesInstanceHandlers.UpdateReference(type, item);
             // Both old and new text are logged so that a rename can be traced.
-            var eventLog = new IdentityReferencesEventLog(item.Id, EventLogDTO.EventLogTypes.UpdateIdentityReference, current.Reference, item.Reference);
+            var eventLog = new IdentityReferencesEventLog(item.Id, EventLogDTO.EventLogTypes.IdentityReferenceUpdated, current.Reference, item.Reference);
             IdentityReferencesEventLogHandler.CreateLogEntry(eventLog);
         }
 
@@ -552,7 +552,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             var eventLogs = IdentityReferencesEventLogHandler.GetEventLogs(identityReference.Id);
             // Only create entries count toward Created. All entries count toward LastUpdated. When
             // no entry is found, the fields keep their existing values.
-            var createdResult = EventLogUtil.CreatedLogResult(eventLogs.Where(l => l.EventLogType == EventLogDTO.EventLogTypes.CreateIdentityReference), "identity reference", identityReference.Id);
+            var createdResult = EventLogUtil.CreatedLogResult(eventLogs.Where(l => l.EventLogType == EventLogDTO.EventLogTypes.IdentityReferenceCreated), "identity reference", identityReference.Id);
             if (createdResult != null)
             {
                 identityReference.Created = createdResult.EventTime;
@@ -587,11 +587,11 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             
             if (!importAll) return;
 
-            ImportPartyReferences(identityReferences.DistributionListReferences, IdentityReferenceItemType.DistributionListType, result);
-            ImportPartyReferences(identityReferences.ExternalParties, IdentityReferenceItemType.ExternalPartyType, result);
-            ImportPartyReferences(identityReferences.SecurityGroups, IdentityReferenceItemType.UnitGroupType, result);
-            ImportPartyReferences(identityReferences.TeamReferences, IdentityReferenceItemType.TeamType, result);
-            ImportPartyReferences(identityReferences.UnitReferences, IdentityReferenceItemType.UnitType, result);
+            ImportPartyReferences(identityReferences.DistributionListReferences, IdentityReferenceItemType.DistributionList, result);
+            ImportPartyReferences(identityReferences.ExternalParties, IdentityReferenceItemType.ExternalParty, result);
+            ImportPartyReferences(identityReferences.SecurityGroups, IdentityReferenceItemType.AccessGroup, result);
+            ImportPartyReferences(identityReferences.TeamReferences, IdentityReferenceItemType.Team, result);
+            ImportPartyReferences(identityReferences.UnitReferences, IdentityReferenceItemType.Unit, result);
             ImportUserReferences(identityReferences.UserReferences, result);
         }
 
@@ -600,19 +600,19 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             if (identityReferences.MeReferences != null)
             {
                 foreach (var newRef in identityReferences.MeReferences)
-                    CreateOrUpdateReferenceFromImport(new IdentityReferenceMe { Reference = newRef.Reference }, IdentityReferenceItemType.MeType, result);
+                    CreateOrUpdateReferenceFromImport(new IdentityReferenceMe { Reference = newRef.Reference }, IdentityReferenceItemType.Me, result);
             }
 
             if (identityReferences.MyUnitReferences != null)
             {
                 foreach (var newRef in identityReferences.MyUnitReferences)
-                    CreateOrUpdateReferenceFromImport(new IdentityReferenceMyUnit { Reference = newRef.Reference }, IdentityReferenceItemType.MyUnitType, result);
+                    CreateOrUpdateReferenceFromImport(new IdentityReferenceMyUnit { Reference = newRef.Reference }, IdentityReferenceItemType.MyUnit, result);
             }
 
             if (identityReferences.DossierSenderReferences != null)
             {
                 foreach (var newRef in identityReferences.DossierSenderReferences)
-                    CreateOrUpdateReferenceFromImport(new IdentityReferenceDossierSender { Reference = newRef.Reference }, IdentityReferenceItemType.DossierSenderType, result);
+                    CreateOrUpdateReferenceFromImport(new IdentityReferenceDossierSender { Reference = newRef.Reference }, IdentityReferenceItemType.DossierSender, result);
             }
         }
 
@@ -621,25 +621,25 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             foreach (var idDef in identityReferences.ActionCodes)
             {
                 var newRef = new IdentityReferenceActionCode { Reference = idDef.Reference, ExternalId = idDef.ExternalId };
-                ImportAbbreviation(newRef, IdentityReferenceItemType.ActionCodeType, result);
+                ImportAbbreviation(newRef, IdentityReferenceItemType.ActionCodes, result);
             }
 
             foreach (var idDef in identityReferences.DisposalCodes)
             {
                 var newRef = new IdentityReferenceDisposalCode { Reference = idDef.Reference, ExternalId = idDef.ExternalId };
-                ImportAbbreviation(newRef, IdentityReferenceItemType.DisposalCodeType, result);
+                ImportAbbreviation(newRef, IdentityReferenceItemType.DisposalCodes, result);
             }
 
             foreach (var idDef in identityReferences.JournalPlans)
             {
                 var newRef = new IdentityReferenceJournalPlan { Reference = idDef.Reference, ExternalId = idDef.ExternalId };
-                ImportAbbreviation(newRef, IdentityReferenceItemType.JournalPlanType, result);
+                ImportAbbreviation(newRef, IdentityReferenceItemType.JournalPlans, result);
             }
 
             foreach (var idDef in identityReferences.Keywords)
             {
                 var newRef = new IdentityReferenceKeyword { Reference = idDef.Reference, ExternalId = idDef.ExternalId };
-                ImportAbbreviation(newRef, IdentityReferenceItemType.KeyWordType, result);
+                ImportAbbreviation(newRef, IdentityReferenceItemType.Keywords, result);
             }
         }
 
@@ -680,11 +680,11 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             if (codes.Count == 0)
             {
                 Logger.Debug($"The progress code '{newRef.Name}' could not be found, for reference '{newRef.Reference}'");
-                result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = newRef.Reference, Type = IdentityReferenceItemType.ProgressCodeType });
+                result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = newRef.Reference, Type = IdentityReferenceItemType.ProgressCode });
                 return;
             }
             
-            CreateOrUpdateReferenceFromImport(newRef, IdentityReferenceItemType.ProgressCodeType, result);
+            CreateOrUpdateReferenceFromImport(newRef, IdentityReferenceItemType.ProgressCode, result);
         }
 
         private void ImportDateTimes(IdentityReferencesDefinition identityReferences, ImportIdentityReferencesResult result)
@@ -707,11 +707,11 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             catch (Exception e)
             {
                 Logger.Error("Could not import reference: '" + dateRef.Reference + "', error: " + e.Message);
-                result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = dateRef.Reference, Type = IdentityReferenceItemType.DeadlineType });
+                result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = dateRef.Reference, Type = IdentityReferenceItemType.Deadline });
                 return;
             }
 
-            CreateOrUpdateReferenceFromImport(dateRef, IdentityReferenceItemType.DeadlineType, result);
+            CreateOrUpdateReferenceFromImport(dateRef, IdentityReferenceItemType.Deadline, result);
         }
 
         private void ImportTaskGuides(IdentityReferencesDefinition identityReferences, ImportIdentityReferencesResult result)
@@ -750,12 +750,12 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
                 return;
             }
 
-            CreateOrUpdateReferenceFromImport(taskGuideRef, IdentityReferenceItemType.TaskGuideType, result);
+            CreateOrUpdateReferenceFromImport(taskGuideRef, IdentityReferenceItemType.TaskGuide, result);
         }
 
         private void CreateTaskGuideError(IdentityReferenceTaskGuide newRef, ImportIdentityReferencesResult result)
         {
-            result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = newRef.Reference, Type = IdentityReferenceItemType.TaskGuideType });
+            result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = newRef.Reference, Type = IdentityReferenceItemType.TaskGuide });
         }
 
         private void ImportTitles(IdentityReferencesDefinition identityReferences, ImportIdentityReferencesResult result)
@@ -770,11 +770,11 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             if (String.IsNullOrWhiteSpace(titleRef.Title))
             {
                 Logger.Debug("The title reference '" + titleRef.Reference + "' is empty");
-                result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = titleRef.Reference, Type = IdentityReferenceItemType.TitleType });
+                result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = titleRef.Reference, Type = IdentityReferenceItemType.Title });
                 return;
             }
 
-            CreateOrUpdateReferenceFromImport(titleRef, IdentityReferenceItemType.TitleType, result);
+            CreateOrUpdateReferenceFromImport(titleRef, IdentityReferenceItemType.Title, result);
         }
 
         private void ImportPartyReferences(List<IdentityReferencesPartyNumberDefinition> partyRefs, IdentityReferenceItemType type, ImportIdentityReferencesResult result)
@@ -815,7 +815,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
 
             // Access groups run the same access rules as interactive edits. Denial is recorded per
             // entry rather than aborting the import.
-            if (type == IdentityReferenceItemType.UnitGroupType && !HasAccessToImportedAccessGroup(partyDef))
+            if (type == IdentityReferenceItemType.AccessGroup && !HasAccessToImportedAccessGroup(partyDef))
             {
                 Logger.Debug($"No access to the access group with party number '{partyDef.PartyNumber}', for reference '{partyDef.Reference}'");
                 CreatePartyError(partyDef, type, result);
@@ -834,14 +834,14 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             try
             {
                 // Id 0 forces the check to use the supplied party number, not a stored reference.
-                ValidateAccessToAccessGroup(IdentityReferenceItemType.UnitGroupType, 0, partyDef.PartyNumber);
+                ValidateAccessToAccessGroup(IdentityReferenceItemType.AccessGroup, 0, partyDef.PartyNumber);
 
                 var existingId = IdentityReferenceHandler.ReferenceExist(partyDef.Reference);
                 if (existingId != null)
                 {
                     var existing = IdentityReferencesInstanceHandlers.FindReferenceWithType(existingId.Value);
-                    if (existing != null && existing.Item1 == IdentityReferenceItemType.UnitGroupType && existing.Item2 is IdentityReferenceAccessGroup existingGroup)
-                        ValidateAccessToAccessGroup(IdentityReferenceItemType.UnitGroupType, 0, existingGroup.PartyNumber);
+                    if (existing != null && existing.Item1 == IdentityReferenceItemType.AccessGroup && existing.Item2 is IdentityReferenceAccessGroup existingGroup)
+                        ValidateAccessToAccessGroup(IdentityReferenceItemType.AccessGroup, 0, existingGroup.PartyNumber);
                 }
             }
             catch (AccessDeniedException)
@@ -864,15 +864,15 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         {
             switch (type)
             {
-                case IdentityReferenceItemType.DistributionListType:
+                case IdentityReferenceItemType.DistributionList:
                     return new IdentityReferenceDistributionList { Reference = partyDef.Reference, PartyNumber = partyDef.PartyNumber.Value };
-                case IdentityReferenceItemType.ExternalPartyType:
+                case IdentityReferenceItemType.ExternalParty:
                     return new IdentityReferenceExternalParty { Reference = partyDef.Reference, PartyNumber = partyDef.PartyNumber.Value };
-                case IdentityReferenceItemType.UnitGroupType:
+                case IdentityReferenceItemType.AccessGroup:
                     return new IdentityReferenceAccessGroup { Reference = partyDef.Reference, PartyNumber = partyDef.PartyNumber.Value };
-                case IdentityReferenceItemType.TeamType:
+                case IdentityReferenceItemType.Team:
                     return new IdentityReferenceTeam { Reference = partyDef.Reference, PartyNumber = partyDef.PartyNumber.Value };
-                case IdentityReferenceItemType.UnitType:
+                case IdentityReferenceItemType.Unit:
                     return new IdentityReferenceUnit { Reference = partyDef.Reference, PartyNumber = partyDef.PartyNumber.Value };
             }
             return null;
@@ -904,12 +904,12 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
                 return;
             }
 
-            CreateOrUpdateReferenceFromImport(user, IdentityReferenceItemType.UserType, result);
+            CreateOrUpdateReferenceFromImport(user, IdentityReferenceItemType.User, result);
         }
 
         private void CreateUserError(IdentityReferencesUserDefinition userDef, ImportIdentityReferencesResult result)
         {
-            result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = userDef.Reference, Type = IdentityReferenceItemType.UserType });
+            result.ReferenceErrors.Add(new IdentityReferenceErrorObject() { Reference = userDef.Reference, Type = IdentityReferenceItemType.User });
         }
 
         /// <summary>
@@ -949,7 +949,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
 
             // The text is unchanged in an import update, so old and new are the same value. The
             // description marks the source.
-            var eventLog = new IdentityReferencesEventLog(id, EventLogDTO.EventLogTypes.UpdateIdentityReference, idRef.Reference, idRef.Reference) { Description = "From Import" };
+            var eventLog = new IdentityReferencesEventLog(id, EventLogDTO.EventLogTypes.IdentityReferenceUpdated, idRef.Reference, idRef.Reference) { Description = "From Import" };
             IdentityReferencesEventLogHandler.CreateLogEntry(eventLog);
         }
 
@@ -960,7 +960,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             IdentityReferencesEventLogHandler.RemoveIdentityReferenceIdsFromLog(refId);
             IdentityReferencesInstanceHandlers.DeleteReference(type, refId);
 
-            var eventLog = new IdentityReferencesEventLog(null, EventLogDTO.EventLogTypes.DeleteIdentityReference, currentRef, null);
+            var eventLog = new IdentityReferencesEventLog(null, EventLogDTO.EventLogTypes.IdentityReferenceDeleted, currentRef, null);
             IdentityReferencesEventLogHandler.CreateLogEntry(eventLog);
         }
 
@@ -969,7 +969,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             var newId = IdentityReferencesInstanceHandlers.CreateReference(type, idRef);
             result.ImportedReferences.Add(idRef.Reference);
 
-            var eventLog = new IdentityReferencesEventLog(newId, EventLogDTO.EventLogTypes.CreateIdentityReference, createdIdRef: idRef.Reference) { Description = "From Import" };
+            var eventLog = new IdentityReferencesEventLog(newId, EventLogDTO.EventLogTypes.IdentityReferenceCreated, null, idRef.Reference) { Description = "From Import" };
             IdentityReferencesEventLogHandler.CreateLogEntry(eventLog);
         }
 
@@ -983,7 +983,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             bool progressCodeIsNotActive = ProgressCodeHandler.ProgressCodeIsInactive(args.Name);
             if (!progressCodeIsNotActive) return;
 
-            var identityReference = IdentityReferencesInstanceHandlers.GetReference(IdentityReferenceItemType.ProgressCodeType, args.Id) as IdentityReferenceProgressCode;
+            var identityReference = IdentityReferencesInstanceHandlers.GetReference(IdentityReferenceItemType.ProgressCode, args.Id) as IdentityReferenceProgressCode;
             // The name comparison is case-insensitive. For a new reference the lookup is by a
             // non-positive id and is expected to give null, so it counts as different.
             bool progressCodeIsDifferent = (identityReference == null || identityReference.Name.ToLower() != args.Name.ToLower());

@@ -23,6 +23,27 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
         [ProtoMember(4)]
         public DateTime LastUpdated { get; set; }
 
+        [ProtoMember(5)]
+        public string Initials { get; set; }
+
+        [ProtoMember(6)]
+        public long? ReturnersId { get; set; }
+
+        [ProtoMember(7)]
+        public ReturnProgressEnum? ReturnersReturnProgress { get; set; }
+
+        [ProtoMember(8)]
+        public string Instruction { get; set; }
+
+        [ProtoMember(9)]
+        public string Comment { get; set; }
+
+        [ProtoMember(10)]
+        public DateTime? InboxDate { get; set; }
+
+        [ProtoMember(11)]
+        public ReturnProgressEnum? LowerFwdReturnProgress { get; set; }
+
         public string Name => Actor == null ? ActorName : Actor.Name;
 
         public override int? IApproverDocId => ActorDocId;

@@ -25,6 +25,12 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
         [Description("conditionally approved")]
         ConditionallyApproved,
         [Description("undergoing revision")]
-        Revising
+        Revising,
+        [Description("cancelled")]
+        Cancelled,
+        [Description("rejected")]
+        Rejected,
+        [Description("to be approved")]
+        ToBeApproved
     }
 }

@@ -16,6 +16,8 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
         [Description("Resume with me")]
         Me,
         [Description("Resumed after me")]
-        Next
+        Next,
+        [Description("Approved conditionally")]
+        Conditional
     }
 }

@@ -49,6 +49,8 @@ namespace PrivaVia.Product.F2.Common.IdentityReferences
 		Title = 0x08000,
 		[Description("DossierSender#IdentityReferenceItemType")]
 		DossierSender = 0x10000,
+		[Description("AccessGroupBlank#IdentityReferenceItemType")]
+		AccessGroupBlank = 0x20000,
 		
 		[Description("Responsible#IdentityReferenceItemType")]
 		Responsible = Me | MyUnit | User | Unit,

@@ -22,7 +22,7 @@ internal class AdministratorApprovalCancelledEventLog : AdministratorApprovalAct
     /// names null.
     /// </summary>
     public AdministratorApprovalCancelledEventLog(PrivaVia.Product.F2.Common.EventLog.EventLogDTO.EventLogTypes eventLogType, int cancellingUserDocId, string cancellingUserUserName, long approvalProcessId, long dossierNodeId, AdministratorApprovalActionEventLog startedEventLog)
-        : base(null, null, eventLogType, startedEventLog?.ExecutingUserDocId ?? 0, startedEventLog?.ExecutingUserUserName, approvalProcessId, dossierNodeId, startedEventLog?.DossierTitle, startedEventLog?.StartedApprovalProcessTemplateId ?? 0, startedEventLog?.StartedApprovalProcessTemplateName, PrivaVia.Product.F2.Common.ApprovalProcess.ApprovalProcessBaseDTO.ApprovalProcessAction.Cancelled)
+        : base(null, null, eventLogType, startedEventLog?.ExecutingUserDocId ?? 0, startedEventLog?.ExecutingUserUserName, approvalProcessId, dossierNodeId, startedEventLog?.DossierTitle, startedEventLog?.StartedApprovalProcessTemplateId ?? 0, startedEventLog?.StartedApprovalProcessTemplateName, ApprovalProcessAction.Cancelled)
     {
         CancellingUserDocId = cancellingUserDocId;
         CancellingUserUserName = cancellingUserUserName;

@@ -21,7 +21,7 @@ internal class AdministratorApprovalDeletedEventLog : AdministratorApprovalActio
     /// log gives 0 ids and null names.
     /// </summary>
     public AdministratorApprovalDeletedEventLog(PrivaVia.Product.F2.Common.EventLog.EventLogDTO.EventLogTypes eventLogType, int deletingUserDocId, string deletingUserUserName, long approvalProcessId, long dossierNodeId, AdministratorApprovalActionEventLog startedEventLog)
-        : base(null, null, eventLogType, startedEventLog?.ExecutingUserDocId ?? 0, startedEventLog?.ExecutingUserUserName, approvalProcessId, dossierNodeId, startedEventLog?.DossierTitle, startedEventLog?.StartedApprovalProcessTemplateId ?? 0, startedEventLog?.StartedApprovalProcessTemplateName, PrivaVia.Product.F2.Common.ApprovalProcess.ApprovalProcessBaseDTO.ApprovalProcessAction.Deleted)
+        : base(null, null, eventLogType, startedEventLog?.ExecutingUserDocId ?? 0, startedEventLog?.ExecutingUserUserName, approvalProcessId, dossierNodeId, startedEventLog?.DossierTitle, startedEventLog?.StartedApprovalProcessTemplateId ?? 0, startedEventLog?.StartedApprovalProcessTemplateName, ApprovalProcessAction.Deleted)
     {
         DeletingUserDocId = deletingUserDocId;
         DeletingUserUserName = deletingUserUserName;

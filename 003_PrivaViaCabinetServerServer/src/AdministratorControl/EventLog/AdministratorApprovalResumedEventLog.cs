@@ -21,7 +21,7 @@ internal class AdministratorApprovalResumedEventLog : AdministratorApprovalActio
     /// action is recorded as Resumed.
     /// </summary>
     public AdministratorApprovalResumedEventLog(PrivaVia.Product.F2.Common.EventLog.EventLogDTO.EventLogTypes eventLogType, int resumingUserDocId, string resumingUserUserName, long approvalProcessId, long dossierNodeId, AdministratorApprovalActionEventLog startedEventLog)
-        : base(null, null, eventLogType, startedEventLog?.ExecutingUserDocId ?? 0, startedEventLog?.ExecutingUserUserName, approvalProcessId, dossierNodeId, startedEventLog?.DossierTitle, startedEventLog?.StartedApprovalProcessTemplateId ?? 0, startedEventLog?.StartedApprovalProcessTemplateName, PrivaVia.Product.F2.Common.ApprovalProcess.ApprovalProcessBaseDTO.ApprovalProcessAction.Resumed)
+        : base(null, null, eventLogType, startedEventLog?.ExecutingUserDocId ?? 0, startedEventLog?.ExecutingUserUserName, approvalProcessId, dossierNodeId, startedEventLog?.DossierTitle, startedEventLog?.StartedApprovalProcessTemplateId ?? 0, startedEventLog?.StartedApprovalProcessTemplateName, ApprovalProcessAction.Resumed)
     {
         ResumingUserDocId = resumingUserDocId;
         ResumingUserUserName = resumingUserUserName;

@@ -10,6 +10,6 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl.Remover
     /// </summary>
     internal interface IAdministrationControlHandler
     {
-        void Delete(IEnumerable<int> Ids, bool throwMissingResourceException);
+        void Delete(IEnumerable<int> Ids, bool throwMissingResourceException = true);
     }
 }

@@ -162,7 +162,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences.IdentityReferencesPa
             ParsePartyItems(references.TeamReferences, referencesToBeSaved, IdentityReferenceItemType.Team);
             ParsePartyItems(references.DistributionListReferences, referencesToBeSaved, IdentityReferenceItemType.DistributionList);
             ParsePartyItems(references.ExternalParties, referencesToBeSaved, IdentityReferenceItemType.ExternalParty);
-            ParsePartyItems(references.SecurityGroups, referencesToBeSaved, IdentityReferenceItemType.SecurityGroup);
+            ParsePartyItems(references.SecurityGroups, referencesToBeSaved, IdentityReferenceItemType.AccessGroup);
             ParseExternalIdItems(references.Keywords, referencesToBeSaved ,IdentityReferenceItemType.Keywords);
             ParseExternalIdItems(references.JournalPlans, referencesToBeSaved, IdentityReferenceItemType.JournalPlans);
             ParseExternalIdItems(references.ActionCodes, referencesToBeSaved, IdentityReferenceItemType.ActionCodes);
@@ -372,7 +372,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences.IdentityReferencesPa
                     if (!party.IsOrganization || !party.IsExternal)
                         InvalidPartyLogEntry(party, type);
                     break;
-                case IdentityReferenceItemType.SecurityGroup:
+                case IdentityReferenceItemType.AccessGroup:
                     if (!party.IsOrganization || !party.IsAccessGroup)
                         InvalidPartyLogEntry(party, type);
                     break;
@@ -483,9 +483,9 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences.IdentityReferencesPa
                 return false;
             }
 
-            // includeInvalid lets a reference name a code that is marked invalid without producing
+            // includeInactive lets a reference name a code that is marked inactive without producing
             // a warning.
-            var foundProgressCodes = ProgressCodeHandler.GetByCode(progressCode.Name, includeInvalid: true);
+            var foundProgressCodes = ProgressCodeHandler.GetByCode(progressCode.Name, includeInactive: true);
             if (foundProgressCodes.Count == 0)
                 Logger.Warn($"Could not find progressCode with name '{progressCode.Name}', from reference '{progressCode.Reference}'.");
 
