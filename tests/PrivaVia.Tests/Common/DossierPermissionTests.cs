@@ -9,9 +9,12 @@ namespace PrivaVia.Tests.Common
         [Fact]
         public void Editing_is_refused_for_the_first_rule_broken_and_document_write_access_passes_the_dossier_checks()
         {
-            var dossier = new F2Dossier { ActiveVersion = true, WriteAccessToDossier = true, ArchiveLocation = F2Dossier.ArchiveLocationType.Normal };
+            var dossier = new F2Dossier { ActiveVersion = true, WriteAccessToDossier = true };
             Assert.True(dossier.CanEdit());
             Assert.True(dossier.CanEditArchived());
+            dossier.ParentNodeType = 11;
+            Assert.False(dossier.CanEditArchived());
+            dossier.ParentNodeType = 0;
             dossier.InCurrentUsersBin = true;
             Assert.False(dossier.CanEditArchived());
             Assert.Contains("has been locked", new DossierBusinessLogic(dossier, null).CanEditDocumentsWithResult(true).Message);
