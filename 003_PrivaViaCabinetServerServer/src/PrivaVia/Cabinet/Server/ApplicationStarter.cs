@@ -246,11 +246,10 @@ namespace PrivaVia.Cabinet.Server
 
         public void StartApplicationListeners(IEnumerable<string> additionalAssemblies)
         {
-            // Listeners run in a fixed order: framework, this server, caller supplied assemblies,
-            // then configured assemblies.
+            // Listeners run in a fixed order: the product's own assembly (framework and server in one),
+            // caller supplied assemblies, then configured assemblies.
             var dispatcher = new ApplicationEventBus(ObjectContainer.PrivaViaInstance);
-            dispatcher.Invoke<ApplicationEventBus.IListener>("PrivaVia.F2", "ApplicationInit", null);
-            dispatcher.Invoke<ApplicationEventBus.IListener>("PrivaVia.Cabinet.Server", "ApplicationInit", null);
+            dispatcher.Invoke<ApplicationEventBus.IListener>("PrivaVia", "ApplicationInit", null);
             // A null list simply skips the caller supplied step.
             if (additionalAssemblies != null)
             {
