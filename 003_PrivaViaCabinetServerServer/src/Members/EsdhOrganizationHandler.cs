@@ -477,7 +477,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             {
                 if (esdhparty.IsDistributionList)
                 {
-                    if (!avoidDLPrivilegeCheck && !new RolePrivilegeHandler(uinf).HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanCreateDistributionGroups))
+                    if (!avoidDLPrivilegeCheck && !new RolePrivilegeHandler(uinf).HasUserPrivilege(RolePrivilege.PrivilegeTypeType.DistributionListEditor))
                         throw new AccessDeniedException(_("You are not allowed to create distributionlists"));
                 }
                 else if (creatingUnit)
@@ -486,13 +486,13 @@ namespace PrivaVia.Cabinet.Server.Server.Members
                     {
                         // A decentral unit needs either decentral admin rights above the parent or
                         // the general decentral privilege.
-                        if (!DecentralUnitAdminCanEditOrg(parentOrganizationId, organizationType.Name, uinf) && !uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanAdministrateDecentralParties))
-                            throw new MissingPrivilegeException(_("You do not have the rights for creating a decentral unit under {0}", (string)parentOrg["docTitle"]), privilege: RolePrivilege.PrivilegeTypeType.CanAdministrateDecentralParties);
+                        if (!DecentralUnitAdminCanEditOrg(parentOrganizationId, organizationType.Name, uinf) && !uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.UnitAdministrator))
+                            throw new MissingPrivilegeException(_("You do not have the rights for creating a decentral unit under {0}", (string)parentOrg["docTitle"]), missingPrivilege: RolePrivilege.PrivilegeTypeType.UnitAdministrator);
                     }
                     else
                     {
-                        if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanUpdateOrganization))
-                            throw new MissingPrivilegeException(_("You are not allowed to create units"), privilege: RolePrivilege.PrivilegeTypeType.CanUpdateOrganization);
+                        if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.OrganizationAdministrator))
+                            throw new MissingPrivilegeException(_("You are not allowed to create units"), missingPrivilege: RolePrivilege.PrivilegeTypeType.OrganizationAdministrator);
                     }
                 }
                 else if (esdhparty.IsAccessGroup)
@@ -554,7 +554,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             Hashtable extraColumns = null)
         {
             if(originalParty == null)
-                originalParty = EsdhPartyHandler.GetPartyFromPartyRegistry(esdhparty.DocId.Value, null, uinf, checkIfCanOpen: false, false, false, false);
+                originalParty = EsdhPartyHandler.GetPartyFromPartyRegistry(esdhparty.DocId.Value, null, uinf, false, false, false, false);
 
             if (!originalParty.IsOrganization)
                 throw new Exception("Organization.Update called with a user");
@@ -758,7 +758,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
         {
             DBHandler dbStream = new DBHandler();
 
-            string membershipEventLogTypes = $"{(int)EventLogType.MembershipEnded}, {(int)EventLogType.MembershipCreated}";
+            string membershipEventLogTypes = $"{(int)PrivaVia.Product.F2.Common.EventLog.EventLogDTO.EventLogTypes.MembershipRemoved}, {(int)PrivaVia.Product.F2.Common.EventLog.EventLogDTO.EventLogTypes.MembershipCreated}";
             // Deletes membershipeventlogs and membership with enddate exceeded
             string sql = $@"
         DECLARE @MembershipIds TABLE (MembershipId INT NOT NULL)
@@ -792,7 +792,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
         bool DecentralUnitAdminCanEditOrg(int docId, string organizationType, EsdhUserInfo uinf)
         {
             OrganizationTypeObject orgTypeObject = OrganizationTypeHandler.GetOrganizationType(organizationType);
-            bool canEdit = new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(docId, RolePrivilege.PrivilegeTypeType.ManageDecentralParties);
+            bool canEdit = new RolePrivilegeHandler(uinf).HasUserPrivilegeAtSuperiorOrgLevel(docId, RolePrivilege.PrivilegeTypeType.UnitAdministrator);
             return canEdit && orgTypeObject.IsDecentral;
         }
 
@@ -808,7 +808,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             DeleteOrDeactivateOrganizationResult result = new DeleteOrDeactivateOrganizationResult();
 
             // First get the new updated p - object
-            var existingParty = EsdhPartyHandler.GetPartyFromPartyRegistry(p?.DocId ?? 0, p.MembershipId, uinf, checkIfCanOpen: false, false, false, false);
+            var existingParty = EsdhPartyHandler.GetPartyFromPartyRegistry(p?.DocId ?? 0, p.MembershipId, uinf, false, false, false, false);
             
             if (existingParty == null)
                 throw new ValidationException(_("Cannot find the party you are trying to delete - either it does not exist or it has already been deleted"));
@@ -897,7 +897,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
             }
             else
             {
-                result.ResultCode = DeleteOrDeactivateResultEnum.CanNotDeleteWhenItHasSubs;
+                result.ResultCode = DeleteOrDeactivateResultEnum.Skipped;
             }
             
             // The reload follows the caller's IsAccessGroup flag, not the re-read party.
@@ -1476,7 +1476,7 @@ SELECT accessGroupId
 
         public void MoveOrganization(int childDocId, int newParentDocId, EsdhUserInfo uinf)
         {
-            EsdhParty child = EsdhPartyHandler.GetPartyFromPartyRegistry(childDocId, null, uinf, checkIfCanOpen: false, false, false, false);
+            EsdhParty child = EsdhPartyHandler.GetPartyFromPartyRegistry(childDocId, null, uinf, false, false, false, false);
             if (child == null)
                 throw new Exception("Unable to find party with docid=" + childDocId.ToString());
 
@@ -1498,7 +1498,7 @@ SELECT accessGroupId
             if (child.IsAccessGroup)
                 throw new AccessDeniedException("You are not allowed to move a security group"); // uses organization api to bypass party privilege check
 
-            EsdhParty destination = EsdhPartyHandler.GetPartyFromPartyRegistry(newParentDocId, null, uinf, checkIfCanOpen: false, false, false, false);
+            EsdhParty destination = EsdhPartyHandler.GetPartyFromPartyRegistry(newParentDocId, null, uinf, false, false, false, false);
             // A missing destination skips this check. External moves look the destination up again
             // below.
             if (destination != null && !destination.PartyActive && child.PartyActive)

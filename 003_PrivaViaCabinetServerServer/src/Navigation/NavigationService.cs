@@ -118,11 +118,11 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 			// A demo licence unlocks management cabinets in the same way as a full licence.
 			bool managementCabinetsLicensed = licenseInformation.ManagementCabinetsLicensed || licenseInformation.ManagementCabinetsDemoLicensed;
 			NavigationDTO navigationDTO = new NavigationDTO();
-			if (args.TypeToUpdate.HasFlag(TypesToUpdate.SavedSearches))
+			if (args.TypeToUpdate.HasFlag(TypesToUpdate.Searches))
 			{
 				navigationDTO.SavedSearches = this.SavedSearchHandler.GetSavedSearchesForUser(args.SavedSearchesArgs, CurrentUserInfo);
 			}
-			if (args.TypeToUpdate.HasFlag(TypesToUpdate.SecretariatLists))
+			if (args.TypeToUpdate.HasFlag(TypesToUpdate.ApprovalSecretariat))
 			{
 				navigationDTO.SecretariatLists = SecretariatService.GetSecretariatLists();
 			}
@@ -133,13 +133,13 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 			// Favourites are outside the flag checks because sub-folder results are also paired
 			// with the favourites list.
 			navigationDTO.Favorites = FavoritesListsService.GetUserFavorites();
-			if (args.TypeToUpdate.HasFlag(TypesToUpdate.ManagementCabinets))
+			if (args.TypeToUpdate.HasFlag(TypesToUpdate.ManagementCabinet))
 			{
 				// When unlicensed, an empty selection is returned instead of null, so the client
 				// always receives a cabinet object when it asks for one.
 				navigationDTO.ManagementCabinets = (managementCabinetsLicensed ? this.ManagementCabinetService.GetCabinetSelection() : new PrivaVia.Product.F2.Common.ManagementCabinet.DTOs.CabinetSelectionDTO());
 			}
-			if (args.TypeToUpdate.HasFlag(TypesToUpdate.MeetingForums))
+			if (args.TypeToUpdate.HasFlag(TypesToUpdate.Meetings))
 			{
 				// Forums are sorted by title here. The same service call in
 				// GetChooseGridSettingsDTO is left unsorted.
@@ -153,13 +153,13 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 			{
 				navigationDTO.PublicDisclosures = (licenseInformation.FullPublicDisclosureLicensed ? PublicDisclosureService.GetAllMyPublicDisclosures() : new List<FullPublicDisclosureSearchDTO>());
 			}
-			if (args.TypeToUpdate.HasFlag(TypesToUpdate.Organizations))
+			if (args.TypeToUpdate.HasFlag(TypesToUpdate.Parties))
 			{
 				navigationDTO.Organizations = GetNavigationOrganizationsDTO(args.OrganizationArgs);
 			}
 			// Search templates reuse the SavedSearches flag, so they are refreshed together with
 			// saved searches and have no flag of their own.
-			if (args.TypeToUpdate.HasFlag(TypesToUpdate.SavedSearches))
+			if (args.TypeToUpdate.HasFlag(TypesToUpdate.Searches))
 			{
 				navigationDTO.SearchTemplates = this.SearchTemplatesService.GetSearchTemplatesSelection();
 			}
@@ -271,7 +271,7 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 				return TreeCaseDTO.Empty;
 
 			var structure = new FolderTreeHandler().GetCaseDossiersFolderStructure(args.CaseNodeId, false);
-			var caseTreeDto = new TreeCaseDTO(caseFolderLink.parentId, f2Case.Title, TreeFolderTypes.CaseFolder, caseFolderLink.NodeId, f2Case.F2CaseNumber, args.CaseNodeId, structure.LastUpdated);
+			var caseTreeDto = new TreeCaseDTO(caseFolderLink.parentId, f2Case.Title, TreeFolderTypes.TreeCase, caseFolderLink.NodeId, f2Case.F2CaseNumber, args.CaseNodeId, structure.LastUpdated);
 
 			AddFolders(caseTreeDto, structure.Folders.OfType<CaseDossiersFolder>().ToList());
 
@@ -286,7 +286,7 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 				{
 					// Dossier folders are assumed to always have a parent id, and Value throws if
 					// one does not.
-					TreeCaseFolderDTO innerTarget = new TreeCaseFolderDTO(caseFolderLink.parentId, folder.Name, TreeFolderTypes.DossierFolder, caseFolderLink.NodeId, f2Case.F2CaseNumber, args.CaseNodeId, structure.LastUpdated, folder.Id, folder.ParentId.Value);
+					TreeCaseFolderDTO innerTarget = new TreeCaseFolderDTO(caseFolderLink.parentId, folder.Name, TreeFolderTypes.TreeCaseFolder, caseFolderLink.NodeId, f2Case.F2CaseNumber, args.CaseNodeId, structure.LastUpdated, folder.Id, folder.ParentId.Value);
 					AddFolders(innerTarget, folder.FolderItems.OfType<CaseDossiersFolder>().ToList());
 					target.Items.Add(innerTarget);
 				}

@@ -9,6 +9,9 @@ namespace PrivaVia.Product.F2.Common.PartyProperties {
         Organization,
         [Description("External party")]
         External,
-        AccessGroup
+        AccessGroup,
+        CPR,
+        Company,
+        Private
     }
 }

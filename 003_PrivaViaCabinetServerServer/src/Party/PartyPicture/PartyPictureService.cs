@@ -164,7 +164,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.PartyPicture {
                     // Either being admin of this team or holding the global TeamAdministrator
                     // privilege is enough.
                     if(!teamHandler.CurrentUserIsTeamAdmin(party.DocId.Value) &&
-                        !CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.TeamAdministrator))
+                        !CurrentUser.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.TeamCreator))
                         throw new AccessDeniedException(_("You need to be Team administrator for the team in order to change it"));
                 }
                 else if(party.IsAccessGroup) {
