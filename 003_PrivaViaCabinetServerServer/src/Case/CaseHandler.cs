@@ -885,5 +885,13 @@ order by createddate desc
 
       return null;
     }
+
+    /// <summary>
+    /// Reads the cases with the given node ids.
+    /// </summary>
+    public List<F2Case> ReadFromIds( List<long> ids, string OrderBy = null )
+    {
+      return ReadFromIds( ids, "F2Case.NodeId", 0, OrderBy );
+    }
   }
 }

@@ -1488,7 +1488,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 // cannot be read are skipped too.
                 if (!includedSaveCaseItemId.HasValue || documentDossierIds.Contains(includedSaveCaseItemId.Value)) continue;
                 if (CaseHandler.Read(includedSaveCaseItemId.Value, false) == null) continue;
-                var caseDossierList = DossierHandler.GetCaseDossierList(includedSaveCaseItemId.Value);
+                var caseDossierList = DossierHandler.GetCaseDossierList(includedSaveCaseItemId.Value, int.MaxValue);
                 if (GDPRAppSettings.GDPRFetchAllDossiersOnEachCaseWhenCreatingPersonalDataDisclosure)
                 {
                     additionalDossiersFromCases.AddRange(caseDossierList.Select(d => d.NodeId));
