@@ -95,21 +95,21 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
                  CaseHelpEvent.CaseHelpType == ClientCaseHelpEvent.CaseHelpTypes.EditNodeProposedByUser))
                 if (CaseHelpEvent.CaseHelpType == ClientCaseHelpEvent.CaseHelpTypes.EditNode || !((int)status == (int)CaseHelpEvent.Status.DefaultValue))
                 {
-                    if (CaseHelpEvent.Status.Action == ClientCaseHelpConfig.Actions.JournalizeOnSave &&
+                    if (CaseHelpEvent.Status.Action == ClientCaseHelpConfig.Actions.Force &&
                         CaseHelpEvent.Status.DefaultValue == ClientCaseHelpStatus.StatusEnum.Closed)
-                        suggestedChanges.Add(SuggestedChangeType.StatusOnSaveJournalizeClosed);
-                    else if (CaseHelpEvent.Status.Action == ClientCaseHelpConfig.Actions.JournalizeOnSave &&
-                             CaseHelpEvent.Status.DefaultValue == ClientCaseHelpStatus.StatusEnum.Ongoing)
-                        suggestedChanges.Add(SuggestedChangeType.StatusOnSaveJournalizeOngoing);
-                    else if (CaseHelpEvent.Status.Action == ClientCaseHelpConfig.Actions.SuggestedAction &&
+                        suggestedChanges.Add(SuggestedChangeType.ForceSetClosed);
+                    else if (CaseHelpEvent.Status.Action == ClientCaseHelpConfig.Actions.Force &&
+                             CaseHelpEvent.Status.DefaultValue == ClientCaseHelpStatus.StatusEnum.InProgress)
+                        suggestedChanges.Add(SuggestedChangeType.ForceSetInProgress);
+                    else if (CaseHelpEvent.Status.Action == ClientCaseHelpConfig.Actions.Ask &&
                              CaseHelpEvent.Status.DefaultValue == ClientCaseHelpStatus.StatusEnum.Closed)
-                        suggestedChanges.Add(SuggestedChangeType.StatusOnSaveSuggestClosed);
-                    else if (CaseHelpEvent.Status.Action == ClientCaseHelpConfig.Actions.SuggestedAction &&
-                             CaseHelpEvent.Status.DefaultValue == ClientCaseHelpStatus.StatusEnum.Ongoing)
-                        suggestedChanges.Add(SuggestedChangeType.StatusOnSaveSuggestOngoing);
+                        suggestedChanges.Add(SuggestedChangeType.SetClosed);
+                    else if (CaseHelpEvent.Status.Action == ClientCaseHelpConfig.Actions.Ask &&
+                             CaseHelpEvent.Status.DefaultValue == ClientCaseHelpStatus.StatusEnum.InProgress)
+                        suggestedChanges.Add(SuggestedChangeType.SetInProgress);
                     // Selected is added on its own, so an action of neither kind can still produce
                     // just the Selected entry.
-                    if (CaseHelpEvent.Status.Selected == true) suggestedChanges.Add(SuggestedChangeType.StatusOnSaveSelected);
+                    if (CaseHelpEvent.Status.Selected == true) suggestedChanges.Add(SuggestedChangeType.StatusSelected);
                 }
         }
 
@@ -129,14 +129,14 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
                          (DossierLetterDate == null || DossierLetterDate.Value.Date != DateTime.Today)))
                         if (CaseHelpEvent.Archive.LetterDate != null && CaseHelpEvent.Archive.LetterDate.SetLetterDateToday)
                         {
-                            if (CaseHelpEvent.Archive.LetterDate.Action == ClientCaseHelpConfig.Actions.JournalizeOnSave)
-                                suggestedChanges.Add(SuggestedChangeType.LetterDateOnSaveJournalize);
+                            if (CaseHelpEvent.Archive.LetterDate.Action == ClientCaseHelpConfig.Actions.Force)
+                                suggestedChanges.Add(SuggestedChangeType.ForceSetLetterDateToToday);
                             else if (CaseHelpEvent.Archive.LetterDate.Action ==
-                                     ClientCaseHelpConfig.Actions.SuggestedAction)
-                                suggestedChanges.Add(SuggestedChangeType.LetterDateOnSaveSuggest);
+                                     ClientCaseHelpConfig.Actions.Ask)
+                                suggestedChanges.Add(SuggestedChangeType.SetLetterDateToToday);
 
                             if (CaseHelpEvent.Archive.LetterDate.Selected == true)
-                                suggestedChanges.Add(SuggestedChangeType.LetterDateOnSaveSelected);
+                                suggestedChanges.Add(SuggestedChangeType.SetLetterDateToTodaySelected);
                         }
         }
 
@@ -154,9 +154,9 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
                 CaseHelpEvent.AccessControl.DefaultValue ==
                 ClientCaseHelpAccessControl.DefaultValues.DepartmentResponsibleCanSee)
             {
-                if (CaseHelpEvent.AccessControl.Action == ClientCaseHelpConfig.Actions.JournalizeOnSave)
+                if (CaseHelpEvent.AccessControl.Action == ClientCaseHelpConfig.Actions.Force)
                     suggestedChanges.Add(SuggestedChangeType.AccessOnSaveJournalizeToAccessForDepartment);
-                else if (CaseHelpEvent.AccessControl.Action == ClientCaseHelpConfig.Actions.SuggestedAction)
+                else if (CaseHelpEvent.AccessControl.Action == ClientCaseHelpConfig.Actions.Ask)
                     suggestedChanges.Add(SuggestedChangeType.AccessOnSaveSuggestToAccessForDepartment);
                 if (CaseHelpEvent.AccessControl.Selected == true) suggestedChanges.Add(SuggestedChangeType.AccessOnSaveForDepartmentSelected);
             }
@@ -170,9 +170,9 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
                 // Suggesting responsible-only access makes no sense without a responsible, so
                 // nothing is added, not even Selected.
                 if (!DossierHasResponsible) return;
-                if (CaseHelpEvent.AccessControl.Action == ClientCaseHelpConfig.Actions.JournalizeOnSave)
+                if (CaseHelpEvent.AccessControl.Action == ClientCaseHelpConfig.Actions.Force)
                     suggestedChanges.Add(SuggestedChangeType.AccessOnSaveJournalizeToAccessForResponsible);
-                else if (CaseHelpEvent.AccessControl.Action == ClientCaseHelpConfig.Actions.SuggestedAction)
+                else if (CaseHelpEvent.AccessControl.Action == ClientCaseHelpConfig.Actions.Ask)
                     suggestedChanges.Add(SuggestedChangeType.AccessOnSaveSuggestToAccessForResponsible);
                 if (CaseHelpEvent.AccessControl.Selected == true) suggestedChanges.Add(SuggestedChangeType.AccessOnSaveForResponsibleSelected);
             }
@@ -187,11 +187,11 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
                     CaseHelpEvent.CaseHelpType == ClientCaseHelpEvent.CaseHelpTypes.NewNodeProposedByUser ||
                     (CaseHelpEvent.CaseHelpType == ClientCaseHelpEvent.CaseHelpTypes.EditNodeProposedByUser && !DossierArchived))
                 {
-                    if (CaseHelpEvent.Archive.Action == ClientCaseHelpConfig.Actions.JournalizeOnSave)
-                        suggestedChanges.Add(SuggestedChangeType.ArchiveOnSaveJournalizeToArchive);
-                    else if (CaseHelpEvent.Archive.Action == ClientCaseHelpConfig.Actions.SuggestedAction)
-                        suggestedChanges.Add(SuggestedChangeType.ArchiveOnSaveSuggestToArchive);
-                    if (CaseHelpEvent.Archive.Selected == true) suggestedChanges.Add(SuggestedChangeType.ArchiveOnSaveSelected);
+                    if (CaseHelpEvent.Archive.Action == ClientCaseHelpConfig.Actions.Force)
+                        suggestedChanges.Add(SuggestedChangeType.ForceJournalize);
+                    else if (CaseHelpEvent.Archive.Action == ClientCaseHelpConfig.Actions.Ask)
+                        suggestedChanges.Add(SuggestedChangeType.Journalize);
+                    if (CaseHelpEvent.Archive.Selected == true) suggestedChanges.Add(SuggestedChangeType.JournalizeSelected);
                 }
         }
 
@@ -203,15 +203,15 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
         {
             if (DossierIsAttachedToCase || CaseHelpEvent.CaseControl == null ||
                 CaseHelpEvent.CaseControl.Selected != true ||
-                CaseHelpEvent.CaseControl.Action != ClientCaseHelpConfig.Actions.JournalizeOnSave) return;
-            // With BoundTo All, attaching also requires the dossier to be archived already or to
+                CaseHelpEvent.CaseControl.Action != ClientCaseHelpConfig.Actions.Force) return;
+            // With BoundTo Archive, attaching also requires the dossier to be archived already or to
             // have an archive suggestion in the list from the step before.
             if (CaseHelpEvent.CaseControl.BoundTo ==
-                ClientCaseHelpCaseControl.CaseControlBoundTo.CreatingNewDossierAndDossierIsNotDraft ||
-                (CaseHelpEvent.CaseControl.BoundTo == ClientCaseHelpCaseControl.CaseControlBoundTo.All &&
-                 (DossierArchived || suggestedChanges.Contains(SuggestedChangeType.ArchiveOnSaveJournalizeToArchive) ||
-                  suggestedChanges.Contains(SuggestedChangeType.ArchiveOnSaveSuggestToArchive))))
-                suggestedChanges.Add(SuggestedChangeType.CaseControlSelected);
+                ClientCaseHelpCaseControl.CaseControlBoundTo.None ||
+                (CaseHelpEvent.CaseControl.BoundTo == ClientCaseHelpCaseControl.CaseControlBoundTo.Archive &&
+                 (DossierArchived || suggestedChanges.Contains(SuggestedChangeType.ForceJournalize) ||
+                  suggestedChanges.Contains(SuggestedChangeType.Journalize))))
+                suggestedChanges.Add(SuggestedChangeType.AttachToCase);
         }
     }
 }

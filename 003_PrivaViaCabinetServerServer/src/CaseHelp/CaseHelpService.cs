@@ -85,35 +85,35 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
             }
             var changesMade = false;
             // Forced changes are applied in order, so later ones override earlier ones. With both
-            // ToPublic and ToConfidential the result is Secret, and with both ToDraft and
-            // ToOlderDraft the status is Closed. Unlike ExecuteCaseHelpAction, this path does not
-            // check that access only tightens.
-            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ToPublic))
+            // ForceSetAccessToUnit and ForceSetAccessToAll the result is All, and with both
+            // ForceSetInProgress and ForceSetClosed the status is Closed. Unlike
+            // ExecuteCaseHelpAction, this path does not check that access only widens.
+            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ForceSetAccessToUnit))
             {
-                dossier.AccessType = F2Dossier.AccessTypes.Public;
+                dossier.AccessType = F2Dossier.AccessTypes.Unit;
                 changesMade = true;
             }
-            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ToConfidential))
+            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ForceSetAccessToAll))
             {
-                dossier.AccessType = F2Dossier.AccessTypes.Secret;
+                dossier.AccessType = F2Dossier.AccessTypes.All;
                 changesMade = true;
             }
-            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ToArchive))
+            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ForceJournalize))
             {
                 dossier.Archived = true;
                 changesMade = true;
             }
-            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ChangeDateInSender))
+            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ForceSetLetterDateToToday))
             {
                 dossier.LetterDate = DateTime.Now;
                 changesMade = true;
             }
-            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ToDraft))
+            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ForceSetInProgress))
             {
-                dossier.Status = DossierStatusTypes.Registered;
+                dossier.Status = DossierStatusTypes.InProgress;
                 changesMade = true;
             }
-            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ToOlderDraft))
+            if (caseHelpResult.SuggestedChanges.Contains(SuggestedChangeType.ForceSetClosed))
             {
                 dossier.Status = DossierStatusTypes.Closed;
                 changesMade = true;
@@ -124,16 +124,16 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
 
         public bool ValidateCaseHelpAndExecuteDecision(F2Dossier dossier, UserInteractionArgs args)
         {
-            // Skip bypasses case help entirely, including a Cancel action.
+            // Skip bypasses case help entirely, including an ExecuteOverallAction decision.
             if (args != null && args.Skip)
             {
                 return false;
             }
 
-            // A Cancel decision runs its OverallAction before the CaseHelp flag and suggestions
+            // An ExecuteOverallAction decision runs its OverallAction before the CaseHelp flag and suggestions
             // are checked, so it still applies after the user turned case help off or the rules
             // changed.
-            if (args != null && args.CaseHelpArgs?.OverallDecision == CaseHelpDecision.Cancel)
+            if (args != null && args.CaseHelpArgs?.OverallDecision == CaseHelpDecision.ExecuteOverallAction)
             {
                 return ExecuteCaseHelpAction(dossier, args.CaseHelpArgs.OverallAction);
             }
@@ -151,7 +151,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
 
             // With suggestions but no decision, the exception carries the result and event back so
             // the client can ask the user and resubmit with a decision.
-            if (args?.CaseHelpArgs == null || args.CaseHelpArgs.OverallDecision == CaseHelpDecision.None)
+            if (args?.CaseHelpArgs == null || args.CaseHelpArgs.OverallDecision == CaseHelpDecision.Undecided)
             {
                 throw new CaseHelpException
                 {
@@ -163,10 +163,10 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
             var execute = false;
             switch (args.CaseHelpArgs.OverallDecision)
             {
-                case CaseHelpDecision.AllIndividualDecisions:
+                case CaseHelpDecision.DecidePerSuggestionSet:
                     execute = ExecuteDecision(dossier, args, caseHelpResult, caseHelpEvent);
                     break;
-                case CaseHelpDecision.All:
+                case CaseHelpDecision.ComplyWithSuggestions:
                     execute = ExecuteSuggestions(dossier, caseHelpResult);
                     break;
                 default:
@@ -186,19 +186,19 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
         private AppliedCaseHelpChanges ConvertSuggestionsToAppliedChanges(List<SuggestedChangeType> suggestions)
         {
             var changedSuggestions = new AppliedCaseHelpChanges();
-            if (suggestions.Contains(SuggestedChangeType.SuggestAccessType) || suggestions.Contains(SuggestedChangeType.SuggestToPublic))
+            if (suggestions.Contains(SuggestedChangeType.SetAccessToUnit) || suggestions.Contains(SuggestedChangeType.SetAccessToAll))
             {
                 changedSuggestions.AccessTypeChanged = true;
-                // Confidential wins when suggested together with public; otherwise the new access
-                // is Public.
-                changedSuggestions.NewAccessType = suggestions.Contains(SuggestedChangeType.SuggestToConfidential) ? F2Dossier.AccessTypes.Secret : F2Dossier.AccessTypes.Public;
+                // All wins when suggested together with Unit; otherwise the new access
+                // is Unit.
+                changedSuggestions.NewAccessType = suggestions.Contains(SuggestedChangeType.SetAccessToAll) ? F2Dossier.AccessTypes.All : F2Dossier.AccessTypes.Unit;
             }
-            if (suggestions.Contains(SuggestedChangeType.SuggestToArchive))
+            if (suggestions.Contains(SuggestedChangeType.Journalize))
             {
                 changedSuggestions.ArchivedChanged = true;
                 changedSuggestions.NewArchived = true;
             }
-            if (suggestions.Contains(SuggestedChangeType.SuggestChangeDateInSender))
+            if (suggestions.Contains(SuggestedChangeType.SetLetterDateToToday))
             {
                 changedSuggestions.LetterDateChanged = true;
                 // The letter date comes from the database clock, not the application server clock.
@@ -228,8 +228,8 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
         private bool ExecuteCaseHelpAction(F2Dossier dossier, CaseHelpAction action)
         {
             var changesMade = false;
-            // Ignore leaves the dossier untouched and reports no change.
-            if (action.ActionType == CasehelpActionType.Ignore)
+            // Skip leaves the dossier untouched and reports no change.
+            if (action.ActionType == CasehelpActionType.Skip)
             {
                 return changesMade;
             }
@@ -247,8 +247,8 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
                 dossier.Archived = action.Changes.NewArchived;
                 changesMade = true;
             }
-            // Access is only ever tightened: Private can go to Public or Secret, Public only to
-            // Secret, and Secret never changes. A requested Secret-to-Public change is silently
+            // Access is only ever widened: Involved can go to Unit or All, Unit only to
+            // All, and All never changes. A requested All-to-Unit change is silently
             // skipped.
             if (action.Changes.AccessTypeChanged && IsDossierAccessLessInclusive(dossier.AccessType, action.Changes.NewAccessType))
             {
@@ -281,11 +281,11 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelp
         {
             switch (dossierAccess)
             {
-                case F2Dossier.AccessTypes.Private:
-                    return accessType == F2Dossier.AccessTypes.Public || accessType == F2Dossier.AccessTypes.Secret;
-                case F2Dossier.AccessTypes.Public:
-                    return accessType == F2Dossier.AccessTypes.Secret;
-                case F2Dossier.AccessTypes.Secret:
+                case F2Dossier.AccessTypes.Involved:
+                    return accessType == F2Dossier.AccessTypes.Unit || accessType == F2Dossier.AccessTypes.All;
+                case F2Dossier.AccessTypes.Unit:
+                    return accessType == F2Dossier.AccessTypes.All;
+                case F2Dossier.AccessTypes.All:
                     return false;
                 default:
                     throw new NotImplementedException("Unknown dossier access type");

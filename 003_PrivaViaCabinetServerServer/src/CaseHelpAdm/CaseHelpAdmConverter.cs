@@ -97,15 +97,15 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
             if (!CaseHelpAdm.NewCase_SetResponsibleEnabled)
                 return;
 
-            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.OnCaseCreate);
+            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.CaseCreate);
 
             clientCaseHelpEvent.Responsible = CreateClientCaseHelpResponsible();
-            clientCaseHelpEvent.Responsible.Responsible = ClientCaseHelpResponsible.ResponsibleEnum.Accessible;
-            // A value of First means the responsible is set only when none is set yet. Any other
-            // value overwrites the existing one every time.
-            clientCaseHelpEvent.Responsible.Type = CaseHelpAdm.NewCase_SetResponsibleValue == SetResponsibleValue.First
-                ? ClientCaseHelpResponsible.ResponsibleTypeEnum.SkipIfAlreadySet
-                : ClientCaseHelpResponsible.ResponsibleTypeEnum.AlwaysSet;
+            clientCaseHelpEvent.Responsible.Responsible = ClientCaseHelpResponsible.ResponsibleEnum.Blank;
+            // A value of TheUsersUnit sets the user's unit as responsible. Any other value sets
+            // the user.
+            clientCaseHelpEvent.Responsible.Type = CaseHelpAdm.NewCase_SetResponsibleValue == SetResponsibleValue.TheUsersUnit
+                ? ClientCaseHelpResponsible.ResponsibleTypeEnum.MyUnit
+                : ClientCaseHelpResponsible.ResponsibleTypeEnum.Me;
 
             ClientCaseHelp.AddEvent(clientCaseHelpEvent);
         }
@@ -119,7 +119,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
             if (!CaseHelpAdm.EditDossier_SetResponsibleEnabled)
                 return;
 
-            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.OnDossierEdit);
+            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.DossierEdit);
 
             clientCaseHelpEvent.Responsible = CreateClientCaseHelpResponsible();
             // Edit events use the three-way SetResponsibleMode, unlike case creation, which uses
@@ -138,7 +138,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
             if (!CaseHelpAdm.EditCase_SetResponsibleEnabled)
                 return;
 
-            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.OnCaseEdit);
+            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.CaseEdit);
 
             clientCaseHelpEvent.Responsible = CreateClientCaseHelpResponsible();
             GetResponsibleType(CaseHelpAdm.EditCase_SetResponsibleMode, clientCaseHelpEvent.Responsible);
@@ -154,7 +154,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
         {
             // The event is built up front and dropped afterwards if none of archive, case
             // attachment or access widening is enabled.
-            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.OnDossierSave);
+            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.DossierSave);
 
             var add = ConvertToSentDossierEvent(
                 clientCaseHelpEvent,
@@ -187,7 +187,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
 
             // Inbound external mail uses the same three sub-settings as a dossier save, but it has
             // no letter-date option.
-            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.OnSaveExternalMail);
+            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.SaveExternalMail);
 
             var add = ConvertToSentDossierEvent(
                 clientCaseHelpEvent,
@@ -211,7 +211,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
         private void ConvertToDossierSendMyUnitEvent()
         {
 
-            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.OnDossierSendMyUnit);
+            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.DossierSendMyUnit);
 
             var add = ConvertToSentDossierEvent(
                 clientCaseHelpEvent,
@@ -239,7 +239,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
 
             // SendDossierInternally settings feed the OnDossierSendExternalUnit event, meaning a
             // send to another unit.
-            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.OnDossierSendExternalUnit);
+            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.DossierSendExternalUnit);
 
             var add = ConvertToSentDossierEvent(
                 clientCaseHelpEvent,
@@ -265,7 +265,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
         private void ConvertToDossierSendExternalEvent()
         {
 
-            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.OnDossierSendExternal);
+            var clientCaseHelpEvent = CreateClientCaseHelpEvent(ClientCaseHelpEvent.EventType.DossierSendExternal);
 
             var add = ConvertToSentDossierEvent(
                 clientCaseHelpEvent,
@@ -335,8 +335,8 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
             // Every action type other than Suggest maps to Mandatory, including any value added to
             // the enum later.
             clientCaseHelpEvent.Archive.Action = archiveActionType == CaseHelpActionType.Suggest
-                ? ClientCaseHelpConfig.Actions.Suggest
-                : ClientCaseHelpConfig.Actions.Mandatory;
+                ? ClientCaseHelpConfig.Actions.Ask
+                : ClientCaseHelpConfig.Actions.Force;
 
             return true;
         }
@@ -362,7 +362,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
 
             // Assigning to a case is always offered as Suggest. A confirmation requirement is
             // expressed through Mandatory instead.
-            clientCaseHelpEvent.CaseControl.Action = ClientCaseHelpConfig.Actions.Suggest;
+            clientCaseHelpEvent.CaseControl.Action = ClientCaseHelpConfig.Actions.Ask;
 
             if (suggestAssignToCaseOnlyIfArchivedOrToBeArchived)
             {
@@ -397,13 +397,13 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
             clientCaseHelpEvent.AccessControl = new ClientCaseHelpAccessControl();
 
             clientCaseHelpEvent.AccessControl.Action = expandAccessTypeActionType == CaseHelpActionType.Suggest
-                ? ClientCaseHelpConfig.Actions.Suggest
-                : ClientCaseHelpConfig.Actions.Mandatory;
+                ? ClientCaseHelpConfig.Actions.Ask
+                : ClientCaseHelpConfig.Actions.Force;
 
             // Every value other than All falls back to MyUnit.
             clientCaseHelpEvent.AccessControl.DefaultValue = expandAccessType == ExpandAccessTypeValue.All
                 ? ClientCaseHelpAccessControl.DefaultValues.All
-                : ClientCaseHelpAccessControl.DefaultValues.MyUnit;
+                : ClientCaseHelpAccessControl.DefaultValues.Unit;
 
             return true;
         }
@@ -439,22 +439,22 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
             // event is still added.
             switch (mode)
             {
-                case SetResponsibleMode.News:
+                case SetResponsibleMode.WhenBlankSetUser:
 
-                    responsible.Responsible = ClientCaseHelpResponsible.ResponsibleEnum.Accessible;
-                    responsible.Type = ClientCaseHelpResponsible.ResponsibleTypeEnum.SkipIfAlreadySet;
+                    responsible.Responsible = ClientCaseHelpResponsible.ResponsibleEnum.Blank;
+                    responsible.Type = ClientCaseHelpResponsible.ResponsibleTypeEnum.Me;
                     break;
                 
-                case SetResponsibleMode.Always:
+                case SetResponsibleMode.WhenBlankSetUsersUnit:
 
-                    responsible.Responsible = ClientCaseHelpResponsible.ResponsibleEnum.Accessible;
-                    responsible.Type = ClientCaseHelpResponsible.ResponsibleTypeEnum.AlwaysSet;
+                    responsible.Responsible = ClientCaseHelpResponsible.ResponsibleEnum.Blank;
+                    responsible.Type = ClientCaseHelpResponsible.ResponsibleTypeEnum.MyUnit;
                     break;
 
-                case SetResponsibleMode.CurrentUser:
+                case SetResponsibleMode.WhenNotUserSetUser:
 
-                    responsible.Responsible = ClientCaseHelpResponsible.ResponsibleEnum.CurrentUser;
-                    responsible.Type = ClientCaseHelpResponsible.ResponsibleTypeEnum.SkipIfAlreadySet;
+                    responsible.Responsible = ClientCaseHelpResponsible.ResponsibleEnum.BlankOrUnit;
+                    responsible.Type = ClientCaseHelpResponsible.ResponsibleTypeEnum.Me;
                     break;
             }
         }
@@ -468,7 +468,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseHelpAdm
             var result = new ClientCaseHelpResponsible();
             // Responsible events are always mandatory. Only who is made responsible and whether an
             // existing value is overwritten can vary.
-            result.Action = ClientCaseHelpConfig.Actions.Mandatory;
+            result.Action = ClientCaseHelpConfig.Actions.Force;
 
             return result;
         }
