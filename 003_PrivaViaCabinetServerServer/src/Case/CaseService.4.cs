@@ -271,7 +271,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
                 systemUser = EmployeeHandler.GetSystemUser();
                 // A missing logged-in employee stops the method before any dossier is deleted.
-                actingUser = this.ReadEmployee(args.LoggedInEmployeeId) ?? throw new ArgumentNullException("Needs a logged in employee.");
+                actingUser = CurrentUserInfo ?? throw new ArgumentNullException("Needs a logged in employee.");
 
                 // Dossiers are listed as the system user so that the list includes dossiers the
                 // current user cannot see.

@@ -27,6 +27,7 @@ namespace PrivaVia.Product.F2.Common.Cases
         public bool GenerateReportForDeletedItems { get; set; }
         public string DeleteReason { get; set; }
         public long? ReportNodeId { get; set; }
+        public bool PopulateMergeData { get; set; }
     }
 
     /// <summary>
@@ -41,5 +42,6 @@ namespace PrivaVia.Product.F2.Common.Cases
         public long? ReportNodeId { get; set; }
         public List<DeleteCaseDossierDTO> DossierResults { get; set; } = new List<DeleteCaseDossierDTO>();
         public List<string> ExtractMergeDataErrors { get; set; } = new List<string>();
+        public EsdhUserInfo ActingUser { get; set; }
     }
 }
