@@ -346,7 +346,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                         "CasesDeletedAuditReport",
                         reportData,
                         0,
-                        String.Format(_("CasesDeletedAuditReportTitle"), dto.ActingUser.UserProfile.EmployeeFullName),
+                        String.Format(_("CasesDeletedAuditReportTitle"), dto.ActingUser.Username),
                         TitleType.CasesDeletedAuditReport,
                         caseDossiers.FirstOrDefault(d => d.CaseNodeId == c.NodeId).NodeId,
                         null,
