@@ -91,7 +91,7 @@ namespace PrivaVia.Cabinet.Server.Server.BOM
                     StatusTypes     = BOMConfigurationProvider.Sagsstatuskoder.Select(kv      => new XmlSerializableKeyValuePair<string, string>(kv.Key, kv.Value)).ToList(),
                     InitiativeTypes = BOMConfigurationProvider.Initiativtyper.Select(kv       => new XmlSerializableKeyValuePair<string, string>(kv.Key, kv.Value)).ToList(),
 
-                    DossierStatus   = DossierBOMStatus.ReadyForSending,
+                    DossierStatus   = DossierBOMStatus.NotSent,
                     Phase           = BOMConfigurationProvider.Sagsfaser[0].Key,
                     Status          = BOMConfigurationProvider.Sagsstatuskoder[0].Key,
                     Initiative      = BOMConfigurationProvider.Initiativtyper[0].Key,
@@ -104,7 +104,7 @@ namespace PrivaVia.Cabinet.Server.Server.BOM
                 result = new SendDefaultsDTO
                 {
                     HasEndPointError = true,
-                    DossierStatus = DossierBOMStatus.ReadyForSending
+                    DossierStatus = DossierBOMStatus.NotSent
                 };
             }
 
@@ -229,7 +229,7 @@ namespace PrivaVia.Cabinet.Server.Server.BOM
             d.MailSendDate = DateTime.Now;
             d.DossierType = DossierTypes.BOM;
             d.DocumentsLocked = true;
-            DossierHandler.Update(d);
+            DossierHandler.Update(new F2DossierHandler.UpdateDossierArgs(d));
             // The case record is written with the values being sent so the event can report
             // whether status or caseworker changed since the last sending.
             var newCase = BOMCaseHandler.CreateOrUpdate(d.parentId, args.Status, args.Phase, args.Initiative, args.Deadline, args.CaseWorkerName, args.CaseWorkerEMail, args.CaseWorkerPhoneNumber);
@@ -286,7 +286,7 @@ namespace PrivaVia.Cabinet.Server.Server.BOM
 
             // A dossier may only be sent when it has no record yet, is ready for sending, or
             // failed an earlier sending.
-            if (bd != null && bd.Status != DossierBOMStatus.ReadyForSending && bd.Status != DossierBOMStatus.SendingError)
+            if (bd != null && bd.Status != DossierBOMStatus.NotSent && bd.Status != DossierBOMStatus.SendFailed)
                 throw new ValidationException("Akten er allerede sendt og kan ikke sendes igen");
         }
 

@@ -330,7 +330,7 @@ public class CAICommunicationService : ICAICommunicationService
     /// </summary>
     private string GetTextContentFromCSearch(PrivaVia.Product.F2.Common.Document document)
     {
-        F2.CSearch.Common.FileTextContentDTO textContent = null;
+        PrivaVia.F2.CSearch.Common.FileTextContentDTO textContent = null;
         try
         {
             textContent = TaskUtils.ExecuteSingleThreaded(()
@@ -342,7 +342,7 @@ public class CAICommunicationService : ICAICommunicationService
                 _("The F2 AI Assistant service was not able to extract the text from the selected document. Please try again later."), ex);
         }
         
-        if (textContent?.Status == F2.CSearch.Common.FileTextContentDTO.StatusType.Ok)
+        if (textContent?.Status == PrivaVia.F2.CSearch.Common.FileTextContentDTO.StatusType.Ok)
         {
             Logger.DebugFormat("Found text content for document with node id {0}", document.NodeId);
             return textContent.Text;

@@ -585,7 +585,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                 ((DossierBase)dossier).DossierType = DossierTypes.LockedDossier;
                 dossier.DocumentsLocked = true;
 
-                _dossierHandler.Update(dossier);
+                _dossierHandler.Update(new F2DossierHandler.UpdateDossierArgs(dossier));
             }
         }
     }

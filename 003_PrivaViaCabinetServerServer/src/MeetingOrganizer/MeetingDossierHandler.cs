@@ -264,7 +264,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             var children = DocHandler.GetChildrenDocuments(dossier.NodeId, false, false, CurrentUserInfo);
             // The case node id is set only when the dossier sits directly under a case node. It is
             // later given only to documents that are still originals.
-            long? caseNodeId = dossier.ParentNodeType == F2NodeTypes.CaseNode ? dossier.parentId : default(long?);
+            long? caseNodeId = dossier.IsOnCase ? dossier.parentId : default(long?);
             // Hidden documents are never shown. Document-list documents are also left out once the
             // dossier's approval process is cancelled.
             var docs = children.Where(d => !d.IsHiddenDocument && !(d.F2DocumentType == F2DocumentType.ApprovalProcessDocument && dossier.ApprovalProcessCancelled));

@@ -141,7 +141,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             // The meeting must be stored first so its id exists for the Agenda and Minutes rows
             // that point to it. Every meeting gets an agenda, but only structured ones get
             // minutes.
-            long id = _meetingHandler.Create(meeting);
+            long id = (long)_meetingHandler.Create(meeting);
             meeting.Agenda = _agendaHandler.Create(new Agenda() { MeetingId = id });
             if (meeting.IsStructured())
                 meeting.Minutes = _minutesHandler.Create(new Minutes() { MeetingId = id });

@@ -114,7 +114,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
             // document.
             if (onCreateDossier)
             {
-                Handler.Create(new NgDPDossierData(dossierNodeId, postType, replyability, sendAsMandatory, mainDocument));
+                Handler.Create(new NgDPDossierData(dossierNodeId, postType, replyability, sendAsMandatory, (NgDPMainDocumentType)mainDocument));
             }
             else
             {
@@ -143,7 +143,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
             // Must run before the upsert, so a sent dossier's values are never overwritten.
             ValidateNoChangesToSentNgDPData(args);
             // A null MainDocument in the arguments is stored as the configured default.
-            Handler.Upsert(new NgDPDossierData(args.DossierNodeId, args.PostType, args.Replyability, args.SendAsMandatory, args.MainDocument ?? NgDPAppSettings.MainDocument.Value));
+            Handler.Upsert(new NgDPDossierData(args.DossierNodeId, args.PostType, args.Replyability, args.SendAsMandatory, args.MainDocument ?? (NgDPMainDocumentType)NgDPAppSettings.MainDocument.Value));
         }
 
         public void ValidateNoChangesToSentNgDPData(NgDPDataSaveArgs args)
@@ -192,6 +192,6 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
             Handler.Delete(dossierNodeId);
         }
 
-        private static NgDPMainDocumentType DefaultMainDocument => NgDPAppSettings.MainDocument.Value;
+        private static NgDPMainDocumentType DefaultMainDocument => (NgDPMainDocumentType)NgDPAppSettings.MainDocument.Value;
     }
 }

@@ -50,7 +50,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
             var dossierNgDPData = NgDPDossierDataService.Get(args.Dossier.NodeId, args.Dossier.IsSent, args.SenderAndReceivers.Sender);
             // The membership organisation is preferred over the sender's own DocId. If both are
             // null, DocId.Value throws.
-            if (dossierNgDPData.SendAsMandatory && !NgDPAppSettings.DefaultSendAsMandatory(args.SenderAndReceivers.Sender.MembershipOrganizationId ?? args.SenderAndReceivers.Sender.DocId.Value).canSendAs)
+            if (dossierNgDPData.SendAsMandatory && !PrivaVia.F2.NgDP.Sending.NgDPAppSettings.DefaultSendAsMandatory(args.SenderAndReceivers.Sender.MembershipOrganizationId ?? args.SenderAndReceivers.Sender.DocId.Value).canSendAs)
             {
                 throw new ValidationException(_("Sending as mandatory is not allowed."));
             }
@@ -106,7 +106,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
             Logger.Info($"Sending {nameof(SendNgDPCommand)} (senderDocId={senderDocId}): DossierNodeId={dossier.NodeId}, MessageUuid={ngdpDispatchItem.MessageUuid}, SenderSystemId={senderSystemId}, {(memoXml != null ? "with" : "without")} replydata, PostType={ngDPData.PostType}, Replyability={ngDPData.Replyability}, MainDocument={ngDPData.MainDocument}");
             // The MessageUuid published here is the key later used to match receipts back to this
             // dispatch item.
-            return Bus.Publish(new SendNgDPCommand(ngdpDispatchItem.MessageUuid, dossier.NodeId, memoXml, senderSystemId, ngDPData.PostType, ngDPData.Replyability, ngDPData.SendAsMandatory, ngDPData.MainDocument));
+            return Bus.Publish(new SendNgDPCommand(ngdpDispatchItem.MessageUuid, dossier.NodeId, memoXml, senderSystemId, ngDPData.PostType, ngDPData.Replyability, ngDPData.SendAsMandatory, (MainDocumentType)ngDPData.MainDocument));
         }
 
         private void VerifyLicense()

@@ -101,7 +101,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
                 ngdpDossierData.PostType, 
                 ngdpDossierData.Replyability, 
                 ngdpDossierData.SendAsMandatory, 
-                ngdpDossierData.MainDocument
+                (PrivaVia.F2.NgDP.RebusMessages.MainDocumentType)ngdpDossierData.MainDocument
                 ));
 
             // Callers receive null, not a result object, for this dossier type.

@@ -203,7 +203,7 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
                 var eventLogEntries = forsendelseHaendelseList
                     .Select(e => new OutputManagerEventLogEntry(dispatchItem.Id,
                                                                 e.ForsendelseHaendelseDatoTid,
-                                                                typeof(StralforsEventCode).GetEnumDescription(
+                                                                EnumLocalizer.GetEnumDescription(typeof(StralforsEventCode),
                                                                     (StralforsEventCode)Enum.Parse(typeof(StralforsEventCode), e.ForsendelseHaendelseTypeKode))
                                                                 ?? e.ForsendelseHaendelseTypeKode, true))
                     .ToList();

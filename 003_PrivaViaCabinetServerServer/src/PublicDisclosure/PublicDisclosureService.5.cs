@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 // The copy is taken from the PDF whose parent is the original document, not from
                 // the original itself. If no such PDF is in pdfDocuments, null is passed on to
                 // CopyDocumentToNode.
-                var pdf = pdfDocuments.FirstOrDefault(d => d.ParentNodeId == document.OriginalDocument_NodeId);
+                var pdf = pdfDocuments.FirstOrDefault(d => d.parentId == document.OriginalDocument_NodeId);
                 var docId = DocHandler.CopyDocumentToNode(pdf, caseNodeId, CurrentUserInfo);
                 
                 document.Reset(newpd.Id, docId);
@@ -407,7 +407,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         public Hashtable SetDossierMailInformationOnMergeData(F2Dossier dossier, Hashtable dossierMergeData)
         {
             // Mail counts as incoming only when it was received and also has a mail send date.
-            dossierMergeData["isincomingmail"] = dossier.DocumentType == F2Dossier.DocumentTypes.Received &&
+            dossierMergeData["isincomingmail"] = dossier.DocumentType == F2Dossier.DocumentTypes.Inbound &&
                                dossier.MailSendDate != null;
 
             return dossierMergeData;

@@ -305,7 +305,7 @@ public partial class PublicDisclosureService
         // Checks stay on unless the user holds the GDPR trust code. The flag is set on this
         // service and on both handlers so that reads agree. GDPRResetAccessCheck must be called
         // afterwards to turn the checks back on.
-        DisableAccessChecksOnReads = CurrentUserInfo.HasTrustCode(TrustCodes.GDPRAccess);
+        DisableAccessChecksOnReads = CurrentUserInfo.HasTrustCode(TrustCodes.CanAccessGDPRModule);
         F2DossierHandler.DisableAccessChecksOnReads = DisableAccessChecksOnReads;
         CaseHandler.DisableNodeAccessChecksOnReads = DisableAccessChecksOnReads;
     }

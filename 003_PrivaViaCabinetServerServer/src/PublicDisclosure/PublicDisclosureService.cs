@@ -40,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 {
     public partial class PublicDisclosureService
     {
-        protected static readonly LocalizeFormatDelegate _ = Localize.LocalizeFormat;
+        protected static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
         protected static readonly PrivaVia.Log.ILog Logger = PrivaVia.Log.LogManager.GetLogger(typeof(PublicDisclosureService));
         protected LazyReference<CaseService> CaseService;
         private CaseHandler CaseHandler;
@@ -82,7 +82,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         {
             get
             {
-                return DocumentsAppSettings.PdfSharpOperations.Value.HasFlag(PdfSharpOperationsEnum.ConcatenateFiles);
+                return DocumentsAppSettings.PdfSharpOperations.Value.HasFlag(PdfSharpOperationsEnum.ConcatenatePDFs);
             }
         }
 

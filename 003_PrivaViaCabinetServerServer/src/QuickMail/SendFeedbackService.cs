@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                 throw new ValidationException($"F2 config '{nameof(QuickMailAppSettings.SendFeedbackEmailAddress)}' must be set in order to send feedback.");
 
             string receiverMail = null;
-            if (!StringUtility.Utility.IsValidEMail(QuickMailAppSettings.SendFeedbackEmailAddress.Value, ref receiverMail, allowEmpty: false))
+            if (!StringUtility.Utility.IsValidEMail(QuickMailAppSettings.SendFeedbackEmailAddress.Value, ref receiverMail, emptyStringResultsInError: true))
             {
                 Logger.Error($"F2 config '{nameof(QuickMailAppSettings.SendFeedbackEmailAddress)}' must be set to a valid email address in order to send feedback. Current value={QuickMailAppSettings.SendFeedbackEmailAddress.Value}");
                 throw new ValidationException($"{_("The email address for user feedback is not valid. Contact your system admin.")}{Environment.NewLine}{receiverMail}");
@@ -268,7 +268,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
             var feedbackMsg = dossierInfo.Text
                 .AppendTwoLines(receiverPromiseMsg)
                 .AppendTwoLines(CurrentUserInfo.Username)
-                .AppendLine(trustAndOrgName);
+                .Append(trustAndOrgName, Environment.NewLine);
 
             // The text is html-encoded before it is turned into html, so markup typed by the user
             // shows as text.
