@@ -40,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.M4Mail
 				{
 					DocSearchId = m4Sender.DocSearchId,
 					Email = m4Sender.Email,
-					ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Both,
+					ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All,
 					EmailSearchExplicit = true,
 					ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.Units | EsdhPartySearchArguments.ResultObjectType.Others | EsdhPartySearchArguments.ResultObjectType.Customers
 				}, 1, uinf).FirstOrDefault();

@@ -5,6 +5,7 @@ using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 using PrivaVia.Cabinet.Server.Server.License;
 using PrivaVia.F2.M4Mail.Gateway;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.M4Mail;
 using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.Dossiers;
 using PrivaVia.Product.F2.Common.MailQueue;
@@ -58,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.M4Mail
 		{
 			// Uses the attachment format from user settings fetched with id 0 and null, not the
 			// current user's settings.
-			DossierHandler.SendToExternalReceivers(dossier, senderAndReceivers.ToReceivers, senderAndReceivers.CcReceivers, senderAndReceivers.BccReceivers, MailServerTypes.ExternalM4Mail, UserSettingsHandler.GetSettingsForUser(0, null).DossierDefaultAttachementFormat);
+			DossierHandler.SendToExternalReceivers(dossier, senderAndReceivers.ToReceivers, senderAndReceivers.CcReceivers, senderAndReceivers.BccReceivers, MailServerTypes.M4Mail, UserSettingsHandler.GetSettingsForUser(0, null).DossierDefaultAttachementFormat);
 			return new SendDossierResult();
 		}
 

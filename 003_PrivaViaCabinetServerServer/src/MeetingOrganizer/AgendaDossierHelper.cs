@@ -62,7 +62,7 @@ public class AgendaDossierHelper
             caseOwner, participants, new List<EsdhParty>(), stakeholders, out documentNodeIds);
 
         //Add dossier to inbox (so the user will find it)
-        dossierLocationService.AddDossierToInbox(dossier.NodeId, CurrentUserInformation.CurrentUserId);
+        dossierLocationService.AddDossierToInbox(dossier.NodeId, CurrentUserInformation.CurrentUserId, null);
 
         //Add dossier to collection bin
         if (CurrentUserInfo.OrganizationId.HasValue)

@@ -282,7 +282,7 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
 
             // Remove from sender's outbox and add to sender's inbox
             DossierLocationService.RemoveDossierFromOutbox(args.DossierNodeId);
-            DossierLocationService.AddDossierToInbox(args.DossierNodeId, CurrentUserInformation.CurrentUserId);
+            DossierLocationService.AddDossierToInbox(args.DossierNodeId, CurrentUserInformation.CurrentUserId, null);
 
             LogDB.WriteRecallSentDossier(dossier.NodeId);
 

@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         /// <summary>
         /// The count is passed from the list size, so the whole id list is requested.
         /// </summary>
-        public List<PublicDisclosure> GetPublicDisclosuresForIds(List<long> publicDisclosureIds) => Handler.ReadFromIds(publicDisclosureIds, "Id", count: publicDisclosureIds.Count);
+        public List<PublicDisclosure> GetPublicDisclosuresForIds(List<long> publicDisclosureIds) => Handler.ReadFromIds(publicDisclosureIds, "Id", defaultTopValue: publicDisclosureIds.Count);
 
         public PublicDisclosure Save(PublicDisclosure publicDisclosure)
         {

@@ -330,7 +330,7 @@ public partial class PublicDisclosureService
 		    docIds,
 		    CurrentUserInfo,
 		    EsdhPartySearchArguments.ResultObjectType.PartyDocumentParties,
-		    EsdhPartySearchArguments.ActiveFilterType.NoFilter);
+		    EsdhPartySearchArguments.ActiveFilterType.All);
 
 	    // If no parties are linked to the documents, no dossier is created.
 	    if (parties == null || parties.Count == 0) return null;

@@ -191,7 +191,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                         eoData.Documents.Add(GetDocumentMergeData(shownDocuments[document.NodeId], document, orderNo++, true));
                 }
 
-                var reqs = RequisitionService.GetRequisitionAndDistributedForDossier(dossierArg.NodeId);
+                var reqs = RequisitionService.GetRequisitionAndDistributedForDossier(dossierArg.NodeId, false);
                 foreach (var req in reqs)
                 {
                     if (shownRequisitions.ContainsKey(req.Id))

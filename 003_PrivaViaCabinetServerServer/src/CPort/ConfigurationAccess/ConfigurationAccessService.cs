@@ -54,11 +54,11 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
                 FullTextWildcardMode = FullTextWildcardType.WildcardSearch,
                 ReturnOnlySecurityGroupsUserAreMemberOff = CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.AccessManageSearchOnlySecurityGroupsAreMemberOffIncaseOfNonAccessAdministrator),
                 ResultTypes = ResultObjectType.SearchResultsWithTribe,
-                ActiveFilter = ActiveFilterType.OnlyInactiveResults,
+                ActiveFilter = ActiveFilterType.Inactive,
                 MembershipSelection = UserMembershipSelectionType.CurrentUserOnlySOActsLikeCurrentUserOnlySearchSetting
             };
 
-            var searchResults = EsdhPartyHandler.Search(arguments, 30, userInfo: CurrentUserService.Context.CurrentUserInfo);
+            var searchResults = EsdhPartyHandler.Search(arguments, 30, uinf: CurrentUserService.Context.CurrentUserInfo);
 
             var matches = searchResults
                 .Where(p => p.DocId.HasValue)
