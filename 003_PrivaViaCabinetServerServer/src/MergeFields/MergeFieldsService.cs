@@ -9,6 +9,7 @@ using PrivaVia.Utility;
 using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.Dossier;
+using PrivaVia.Product.F2.Common;
 
 namespace PrivaVia.Cabinet.Server.Server.MergeFields
 {
