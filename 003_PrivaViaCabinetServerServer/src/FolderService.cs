@@ -47,22 +47,22 @@ namespace PrivaVia.Cabinet.Server.Server
                 // the name stored on the node.
                 switch (f.Type)
                 {
-                    case TreeFolderTypes.PersonalFolders:
+                    case TreeFolderTypes.PersonalFolderTopNode:
                         folder.Name = _("Personal Folders");
                         break;
 
-                    case TreeFolderTypes.ManagementFolders:
+                    case TreeFolderTypes.ManagementCabinetResultsFolder:
                         folder.Name = _("Management cabinet results");
                         break;
 
-                    case TreeFolderTypes.SearchFolders:
+                    case TreeFolderTypes.CSearchResultsFolder:
                         folder.Name = _("cSearch results");
                         break;
                 }
 
                 // Personal-folder subtrees fall back to PersonalFolder as their type, and that
                 // type is also what enables the personal auto-refresh settings.
-                BuildTree(personalFolders, folder, TreeFolderTypes.PersonalFolder);
+                BuildTree(personalFolders, folder, TreeFolderTypes.PersonalFolderNode);
 
                 root.Add(folder);
             }
@@ -76,7 +76,7 @@ namespace PrivaVia.Cabinet.Server.Server
             {
                 var folder = f.ToDTO();
 
-                if (f.Type == TreeFolderTypes.RegistrationFolders)
+                if (f.Type == TreeFolderTypes.SharedUnitFolderTopNode)
                 {
                     // If no organization row matches, ExecuteScalar is taken to return DBNull and
                     // the folder's own name is used inside the "Shared Folders (...)" label.
@@ -86,7 +86,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     folder.Name = _("Shared Folders ({0})", organizationName);
                 }
 
-                BuildTree(groupFolders, folder, TreeFolderTypes.RegistrationFolder);
+                BuildTree(groupFolders, folder, TreeFolderTypes.SharedUnitFolderNode);
 
                 root.Add(folder);
             }
@@ -121,12 +121,12 @@ namespace PrivaVia.Cabinet.Server.Server
             // Search folders are hidden unless cSearch is licensed and the user holds the CSearch
             // privilege. Management folders are hidden unless either the demo or the full
             // management licence is present.
-            bool csearchInLicense = LicenseInformation.CSearchLicensed && CurrentUserInformation.CurrentUserInfo.HasUserPrivilege(Product.F2.Common.RolePrivilege.PrivilegeTypeType.CSearch);
+            bool csearchInLicense = LicenseInformation.CSearchLicensed && CurrentUserInformation.CurrentUserInfo.HasUserPrivilege(Product.F2.Common.RolePrivilege.PrivilegeTypeType.CSearchAccess);
             if (!csearchInLicense)
-                typeFilter += string.Format(" AND (ISNULL(Folders.foldertype, 0) != {0})", (int) TreeFolderTypes.SearchFolders);
+                typeFilter += string.Format(" AND (ISNULL(Folders.foldertype, 0) != {0})", (int) TreeFolderTypes.CSearchResultsFolder);
             bool managementCabinetModuleInLicense = LicenseInformation.ManagementCabinetsDemoLicensed || LicenseInformation.ManagementCabinetsLicensed;
             if (!managementCabinetModuleInLicense)
-                typeFilter += string.Format(" AND (ISNULL(Folders.foldertype, 0) != {0})", (int) TreeFolderTypes.ManagementFolders);
+                typeFilter += string.Format(" AND (ISNULL(Folders.foldertype, 0) != {0})", (int) TreeFolderTypes.ManagementCabinetResultsFolder);
 
 
             //Queries node and esdhcasebase (dossier and case structure)
@@ -218,12 +218,12 @@ SELECT
 	CASE
 		WHEN 
 			CaseFolders.FolderType IS NOT NULL 
-			AND CaseFolders.FolderType = {(int) TreeFolderTypes.DossierFolder} 
+			AND CaseFolders.FolderType = {(int) TreeFolderTypes.TreeCase} 
 		THEN 
 			EsdhCaseBase.title
         WHEN 
 			CaseFolders.FolderType IS NOT NULL 
-			AND CaseFolders.FolderType = {(int) TreeFolderTypes.CaseFolder} 
+			AND CaseFolders.FolderType = {(int) TreeFolderTypes.TreeCaseFolder} 
 		THEN 
 			CaseFolders.CaseFolderTitle
         ELSE 
@@ -328,10 +328,10 @@ OPTION (RECOMPILE)";
                 // every other type, including null, becomes a plain TreeFolder.
                 switch (row.GetNullableEnum<TreeFolderTypes?>("Type"))
                 {
-                    case TreeFolderTypes.DossierFolder:
-                    case TreeFolderTypes.CaseFolder:
+                    case TreeFolderTypes.TreeCase:
+                    case TreeFolderTypes.TreeCaseFolder:
 
-                        if (row.GetNullableEnum<TreeFolderTypes?>("Type") == TreeFolderTypes.DossierFolder)
+                        if (row.GetNullableEnum<TreeFolderTypes?>("Type") == TreeFolderTypes.TreeCase)
                             item = new TreeCase();
                         else
                             item = new TreeCaseFolder();
@@ -413,10 +413,10 @@ OPTION (RECOMPILE)";
 
             // The refresh intervals are set on every node visited, not just the root, because
             // BuildTree calls itself for each child.
-            if ((bool) Caching.CacheAppSettings.AutoRefreshPersonalFolders && defaultType == TreeFolderTypes.PersonalFolder)
+            if ((bool) Caching.CacheAppSettings.AutoRefreshPersonalFolders && defaultType == TreeFolderTypes.PersonalFolderNode)
                 SetRefreshIntervals(root);
 
-            if ((bool) Caching.CacheAppSettings.AutoRefreshPublicFolders && defaultType == TreeFolderTypes.RegistrationFolder)
+            if ((bool) Caching.CacheAppSettings.AutoRefreshPublicFolders && defaultType == TreeFolderTypes.SharedUnitFolderNode)
                 SetRefreshIntervals(root);
         }
 

@@ -364,8 +364,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 var @case =
                     new CaseHandler().ReadWithoutNodeAccessChecks(dossier.parentId);
                 if (@case != null &&
-                    @case.Status == CaseBase.CaseStatus.closed &&
-                    CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.OpenClosedState
+                    @case.Status == CaseBase.CaseStatus.Closed &&
+                    CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full
                 )
                 {
                     throw new ValidationException(
@@ -636,7 +636,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                         Extension =
                             item.AttachedDossierDocumentFileExtension,
                         DocumentType = F2DocumentType
-                            .AttachedDossier
+                            .AttachedDossierDocument
                     }
                 );
             }
@@ -985,7 +985,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 } && args.WorkingDocumentIdentificationList.All(
                     w => w.DocumentType ==
                          F2DocumentType
-                             .DossierApprovalDocument
+                             .ApprovalProcessDocument
                 ))
             {
                 var validationResult =
@@ -1829,12 +1829,12 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         private static Result<LazyLocalizedString> GetUserFriendlyExceptionMessage(Exception ex)
         {
             if (!(ex is SqlException))
-                return Result.Failure<LazyLocalizedString>(new Error("Exception isn't an SqlException"));
+                return Result.Failure<LazyLocalizedString>(new PrivaVia.Functional.Error("Exception isn't an SqlException"));
 
             if (DBHandler.IsDeadlockException(ex) || DBHandler.IsTimeoutExpiredException(ex))
                 return Result.Ok(__("The database is currently busy. Please try again later. Contact your system administrator if the problem persists."));
 
-            return Result.Failure<LazyLocalizedString>(new Error("SqlException isn't a deadlock or timeout exception"));
+            return Result.Failure<LazyLocalizedString>(new PrivaVia.Functional.Error("SqlException isn't a deadlock or timeout exception"));
         }
 
         /// <summary>
@@ -2312,10 +2312,10 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                 var nodeId = dossierHandler.ImportMailDossier(new ImportMailDossierArgs(mail,
                         content,
-                        isUnitMail ? ImportMailDossierArgs.SourceTypes.FromUnitMailBox : ImportMailDossierArgs.SourceTypes.FromPersonalMailBox,
+                        isUnitMail ? ImportMailDossierArgs.SourceTypes.UnitMailbox : ImportMailDossierArgs.SourceTypes.PersonalMailbox,
                         null,
                         mailUniqueId, 
-                        ImportAccessTypes.Default,
+                        ImportAccessTypes.UseDefaultForMailbox,
                         deliveryChannel));
 
                 var dossier = dossierHandler.Read(nodeId);
@@ -2481,9 +2481,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 false,
                 isIncomingMail
                     ? DeliveryTypes
-                        .Mail
+                        .Email
                     : DeliveryTypes
-                        .NotSelected,
+                        .None,
                 false,
                 EsdhPartyHandler.UpdateDossierNodeAccesAction
                     .UpdateDossierNodeAccessHandledByMe,
@@ -2568,7 +2568,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 null,
                 false,
                 DeliveryTypes
-                    .NotSelected,
+                    .None,
                 false,
                 EsdhPartyHandler.UpdateDossierNodeAccesAction
                     .UpdateDossierNodeAccess,
@@ -2746,7 +2746,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                     new DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                         ((DeleteCaseDossierAdvancedDTO)res)
@@ -2760,7 +2760,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                     new DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                         foreach (var attachedDossier in ((DeleteCaseDossierAdvancedDTO)res).DeletedAttachedDossiers)
@@ -2777,7 +2777,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                             NodeId =
                                                 t.NodeId,
                                             Success =
-                                                t.Success
+                                                t.Result
                                         }).ToList();
 
                         // A new service instance is used here, so its lazily created handlers
@@ -2865,7 +2865,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                         DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                         ((DeleteCaseDossierAdvancedDTO)res)
@@ -2879,7 +2879,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                         DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
 
@@ -2898,7 +2898,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                             NodeId =
                                                 t.NodeId,
                                             Success =
-                                                t.Success
+                                                t.Result
                                         }).ToList();
 
 
@@ -2986,7 +2986,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                             NodeId =
                                                 t.NodeId,
                                             Success =
-                                                t.Success
+                                                t.Result
                                         }).ToList();
                             dossierDTO.DeletedAttachedDossiers =
                                 tree.Where(t =>
@@ -2997,7 +2997,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                         DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                             foreach (var deletedAttachedDossier in
@@ -3017,7 +3017,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                                 NodeId =
                                                     t.NodeId,
                                                 Success =
-                                                    t.Success
+                                                    t.Result
                                             }).ToList();
 
                             dossierDTO.Success = true;
@@ -3083,7 +3083,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                 new DeleteDocumentDTO
                                 {
                                     NodeId = t.NodeId,
-                                    Success = t.Success
+                                    Success = t.Result
                                 }).ToList();
                     dossierDTO.DeletedAttachedDossiers =
                         tree.Where(t =>
@@ -3093,7 +3093,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             new DeleteDocumentDTO
                             {
                                 NodeId = t.NodeId,
-                                Success = t.Success
+                                Success = t.Result
                             }).ToList();
 
                     foreach (var deletedAttached in
@@ -3109,7 +3109,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                         DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                     var args = new DeleteDossierArgs
@@ -3888,7 +3888,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                         @case.Status ==
                         CaseBase.CaseStatus
                             .closed && 
-                        F2Case.CaseStatusSemantics.OpenClosedState ==
+                        F2Case.CaseStatusSemantics.Full ==
                         global::PrivaVia.Cabinet.Server.Server.Case.CaseHandler.CaseStatusSemantics)
                     {
                         item.parentId = archiveParent;
@@ -4045,7 +4045,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             PartyDisplayTitle =
                             p.DisplayTitle,
                             Role = PartyType
-                                .Recipient
+                                .Receiver
                         }).ToList(),
                     DossierTitle = dossier.Title,
                     DocumentNumber = dossier.DocumentNumber
@@ -4257,7 +4257,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         {
             var document = DocHandler.GetDocumentInfo(args.DocumentNodeId, -1, CurrentUserInfo, false, "You do not have access to this document");
 
-            if (document.PdfStatus != PdfStatusType.Success)
+            if (document.PdfStatus != PdfStatusType.Exist)
                 throw new ValidationException(_("The document PDF does not exist."));
 
             return DocHandler.CreatePdfOfDocumentOnNode(document, args.DossierNodeId, CurrentUserInfo, true);
