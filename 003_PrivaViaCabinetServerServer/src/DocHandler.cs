@@ -171,8 +171,8 @@ order by n.DisplayIndex, d.Version");
         public static Document[] GetHiddenChildrenDocuments(long parentNodeId, bool skipAccessCheck, UserInfo userInfo) =>
             GetChildrenDocuments(parentNodeId, skipAccessCheck, false, userInfo).Where(d => d.IsHiddenDocument).ToArray();
 
-        public static Document GetChildDocumentByF2DocumentType(long parentNodeId, F2DocumentType documentType, UserInfo userInfo) =>
-            GetChildrenDocuments(parentNodeId, false, false, userInfo).FirstOrDefault(d => d.F2DocumentType == documentType);
+        public static Document GetChildDocumentByF2DocumentType(long parentNodeId, F2DocumentType documentType, UserInfo userInfo, bool skipAccessCheck = false) =>
+            GetChildrenDocuments(parentNodeId, skipAccessCheck, false, userInfo).FirstOrDefault(d => d.F2DocumentType == documentType);
 
         /// <summary>
         /// Documents picked by a where clause over the Documents row (alias d, also reachable as

@@ -21,6 +21,7 @@ using PrivaVia.Product.F2.Common.DossierOperations;
 using PrivaVia.Product.F2.Common.Templates;
 using PrivaVia.StringUtility;
 using PrivaVia.Utility;
+using PrivaVia.Utility.StringExtensions;
 using log4net;
 using File = System.IO.File;
 using Path = System.IO.Path;
@@ -210,7 +211,7 @@ namespace PrivaVia.Cabinet.Server.Server
         /// </summary>
         private static string FixFilename(string filename)
         {
-            string fixFilename = (filename ?? "").FixPath();
+            string fixFilename = StringUtility.Utility.FixPath(filename ?? "");
             if (fixFilename.Length <= 255)
                 return fixFilename;
 
@@ -383,7 +384,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     // The working copy is deleted inside this call, so the event below carries the
                     // copy's state from before promotion.
                     UpdateDocumentFromWorkingDocument(workingDocument, oldDoc, skipOwnerCheck, allowInactiveVersionPromotion);
-                    new HistoryHandler(_userInfo).AddEntry((long)workingDocument.DocumentNodeId, HistoryEvent.DocumentVersionUpdated);
+                    new HistoryHandler(_userInfo).AddEntry((long)workingDocument.DocumentNodeId, HistoryEvent.Update);
                     
                     PrivaVia.Utility.DomainEvents.Raise(new WorkingDocumentPromotedEvent(workingDocument));
                     return null;
@@ -424,13 +425,13 @@ namespace PrivaVia.Cabinet.Server.Server
             }
             else
             {
-                F2Dossier newDossier = new DossierService().CreateNewDossierFromFileContent(workingDocument.FileName, content);
+                F2Dossier newDossier = new DossierService().CreateNewDossierFromFileContent(workingDocument.FileName, content, false, false);
                 newDossierNodeId = newDossier.NodeId;
             }
 
             // Delete is filtered by owner, so the copy stays when it belongs to someone else.
             Delete(workingDocument.Id);
-            new HistoryHandler(_userInfo).AddEntry(newDossierNodeId, HistoryEvent.DossierCreated);
+            new HistoryHandler(_userInfo).AddEntry(newDossierNodeId, HistoryEvent.Create);
 
             return newDossierNodeId;
         }
@@ -466,7 +467,7 @@ namespace PrivaVia.Cabinet.Server.Server
             // The new version is one above the version the copy was taken from, not the document's
             // latest version. A null version throws on the cast.
             existingDocument.Version = (short)(workingDocInfo.DocumentVersion + 1);
-            DocHandler.CreateDocumentVersion(existingDocument, content, workingDocInfo.Md5, _userInfo, false, skipOwnerCheck, allowInactiveVersionPromotion: allowInactiveVersionPromotion);
+            DocHandler.CreateDocumentVersion(existingDocument, content, workingDocInfo.Md5, new EsdhUserInfo(_userInfo, RolePrivilegeHandler.HasPrivilege), false, skipOwnerCheck, allowInactiveVersionPromotion: allowInactiveVersionPromotion);
 
             if (skipOwnerCheck)
                 DeleteWithoutStaffIdCheck(workingDocInfo.Id);

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PrivaVia.Cabinet.Server.Server.Case;
 using PrivaVia.Castle;
+using PrivaVia.Utility;
 using PrivaVia.F2;
 using PrivaVia.Product.F2.Common.MergeFields;
 using PrivaVia.CMail;
@@ -58,13 +59,13 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             var involedParties = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.InvolvedParty).ToList();
             var caseWorkerParties = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.CaseWorker).ToList();
-            var supplUnitParties = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.SupplUnits).ToList();
-            var sender = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.SenderOutInBox).ToList();
+            var supplUnitParties = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.AdditionalUnit).ToList();
+            var sender = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.Sender).ToList();
             var replyTo = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.ReplyTo).ToList();
-            var receivers = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.Receivers).ToList();
-            var ccReceivers = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.CcReceivers).ToList();
-            var bccReceivers = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.BccReceivers).ToList();
-            var responsibles = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.Responsible).ToList();
+            var receivers = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.Receiver).ToList();
+            var ccReceivers = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.CopyTo).ToList();
+            var bccReceivers = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.BCCReceiver).ToList();
+            var responsibles = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.ResponsibleUnit).ToList();
             var caseResponsibles = allParties.Where(p => p.Type.HasValue && p.Type.Value == PartyType.CaseResponsible).ToList();
             // Uses case responsibles when there are any, otherwise falls back to the responsibles.
             // Both end up under the Responsible key.
@@ -94,7 +95,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     // apart from the plain dossier fields.
                     var dossierSimpleMail = MailHandler.GetSimpleMail(dossierDocument.NodeId, -1, CurrentUserInfo);
                     if (dossierSimpleMail != null)
-                        mergeData = mergeData.Merge(dossierSimpleMail.ConvertObjectToHashtable(true, false, true, MergeFieldConstants.Dossier + "mail_", "",
+                        mergeData = mergeData.Merge(HashtableUtil.ConvertObjectToHashtable(dossierSimpleMail, true, false, true, MergeFieldConstants.Dossier + "mail_", "",
                         true, EnumerationOrdinalToLiteral, htmlEscapeMergefields: htmlEscapeMergefields), ignoreCase);
                 }
 
@@ -104,7 +105,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             // parentId. A missing case is logged and skipped, not treated as an error.
             if (includeCaseMergeData && !string.IsNullOrEmpty(dossier.F2CaseNumber))
             {
-                var cas = new Case.CaseHandler().Read(dossier.parentId);
+                var cas = new Case.CaseHandler().Read(dossier.parentId, false);
                 if (cas != null)
                 {
                     var caseMergeData = CaseMergeDataExtractor.ExtractCaseMergeDataNew(cas, htmlEscapeMergefields: htmlEscapeMergefields, recordScopeSpecifier: recordScopeSpecifier, 
@@ -140,7 +141,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             bool htmlEscapeMergefields = false, bool convertAllValuesToString = true, bool ignoreCase = true)
         {
             // Field keys come out as prefix + name + suffix.
-            var mergeData = dossier.ConvertObjectToHashtable(true, false, true, mergePrefix, mergeSuffix, convertAllValuesToString, EnumerationOrdinalToLiteral, htmlEscapeMergefields, ignoreCase: ignoreCase);
+            var mergeData = HashtableUtil.ConvertObjectToHashtable(dossier, true, false, true, mergePrefix, mergeSuffix, convertAllValuesToString, EnumerationOrdinalToLiteral, htmlEscapeMergefields, ignoreCase: ignoreCase);
             mergeData.AddTableToHashTable(ExtractKeyWordsMergeData(dossier.NodeId, mergePrefix, htmlEscapeMergefields));
 
             // The key is built from the prefix only. For example, prefix "dossier_" gives

@@ -362,7 +362,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             if (dossier.ActiveVersion && dossier.IsOnCase)
             {
                 var @case =
-                    new CaseHandler().ReadWithoutNodeAccessChecks(dossier.parentId);
+                    new CaseHandler().ReadWithoutNodeAccessChecks(dossier.parentId, false);
                 if (@case != null &&
                     @case.Status == CaseBase.CaseStatus.Closed &&
                     CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full
@@ -3883,7 +3883,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 // instead, and a warning is added.
                 if (item.ActiveVersion && dossier.IsOnCase)
                 {
-                    var @case = new CaseHandler().Read(dossier.parentId);
+                    var @case = new CaseHandler().Read(dossier.parentId, false);
                     if (@case != null &&
                         @case.Status ==
                         CaseBase.CaseStatus

@@ -141,7 +141,7 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 			IEnumerable<string> availableLanguages = WebViewSpellCheckingLanguages.Value.Values;
 			// With the pooling beta flag off, every spelling language gets exactly one pooled view
 			// and WebViewInitializationArgs is ignored.
-			if(sharedSettings.HasBetaFlagEnabled(BetaMode.BetaFlags.WebViewPooling))
+			if(sharedSettings.HasBetaFlagEnabled(Product.F2.Common.BetaMode.BetaFlags.WebViewPrefilledPool))
 				return GetBetaInitializationArgs(availableLanguages);
 			else
 				return GetInitializationArgs(availableLanguages);
