@@ -271,7 +271,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
         
         public void QueueDocumentForPDFGeneration(long documentId, int priority = 0, bool forceNewTransformation = false)
         {
-            PdfQueueHandler.QueueDocument(documentId, priority, forceNewTransformation: forceNewTransformation);
+            PdfQueueHandler.QueueDocument(documentId, priority, forceNewtransformation: forceNewTransformation);
         }
 
         public Document GetDossierDocument(long dossierNodeId)
@@ -450,7 +450,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
                 throw new ValidationException(errorMsg);
 
             // Clients other than these two skip the per-client setting checks.
-            if (client.Equals(ClientEnum.Desktopclient))
+            if (client.Equals(ClientEnum.Desktop))
                 ValidateOfficeInDesktop(action, errorMsg);
             else if (client.Equals(ClientEnum.F2D2))
                 ValidateOfficeInF2D2(action, errorMsg);

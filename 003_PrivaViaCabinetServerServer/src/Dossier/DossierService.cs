@@ -2412,7 +2412,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             // The mail is parsed from a temporary file, which is deleted when the using block
             // ends.
             using (var tmpFile = new TemporaryFile(
-                       fileName: null,
+                       folder: null,
                        extension: extension
                    ))
             {
@@ -2502,12 +2502,13 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             var dossierDocument = DossierHandler.CreateDocumentForNewDossier(
                 fileName: fileName,
-                fileContent: content,
-                dossierNodeId: dossier.NodeId,
+                content: content,
+                parentNodeId: dossier.NodeId,
                 documentTitle: title,
-                markDocumentForSecureMail:
+                secureEmail:
                 shouldBeMarkedAsForSecureMail,
-                isIncomingMail: isIncomingMail
+                isIncommingMail: isIncomingMail,
+                language: null
             );
 
             // Attachment failures do not stop the import; the dossier is only flagged with a
@@ -2580,10 +2581,10 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             DossierHandler.CreateDocumentForNewDossier(
                 fileName: fileName,
-                fileContent: content,
-                dossierNodeId: dossier.NodeId,
+                content: content,
+                parentNodeId: dossier.NodeId,
                 documentTitle: documentName,
-                markDocumentForSecureMail: false,
+                secureEmail: false,
                 false,
                 null,
                 true
