@@ -109,7 +109,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 if (cas != null)
                 {
                     var caseMergeData = CaseMergeDataExtractor.ExtractCaseMergeDataNew(cas, htmlEscapeMergefields: htmlEscapeMergefields, recordScopeSpecifier: recordScopeSpecifier, 
-                        includeSearchTemplateData: includeSearchTemplateData, preloadedInfofields : preloadedInfoFields);
+                        includeSearchTemplateData: includeSearchTemplateData, preloadedInfoFields: preloadedInfoFields);
                     mergeData = mergeData.Merge(caseMergeData, ignoreCase);
                 }
                 else
@@ -142,7 +142,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         {
             // Field keys come out as prefix + name + suffix.
             var mergeData = HashtableUtil.ConvertObjectToHashtable(dossier, true, false, true, mergePrefix, mergeSuffix, convertAllValuesToString, EnumerationOrdinalToLiteral, htmlEscapeMergefields, ignoreCase: ignoreCase);
-            mergeData.AddTableToHashTable(ExtractKeyWordsMergeData(dossier.NodeId, mergePrefix, htmlEscapeMergefields));
+            HashtableUtil.AddTableToHashTable(mergeData, ExtractKeyWordsMergeData(dossier.NodeId, mergePrefix, htmlEscapeMergefields));
 
             // The key is built from the prefix only. For example, prefix "dossier_" gives
             // "dossier_letterdate", even when a suffix is passed.

@@ -1370,7 +1370,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 Logger.Debug("Report document for cleaning lists created");
 
                 // The report dossier goes into the inbox of the current user.
-                new DossierLocationService().AddDossierToInbox(reportDossierNodeId.Value, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserId);
+                new DossierLocationService().AddDossierToInbox(reportDossierNodeId.Value, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserId, null);
             }
         }
 
@@ -3888,7 +3888,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     if (@case != null &&
                         @case.Status ==
                         CaseBase.CaseStatus
-                            .closed && 
+                            .Closed && 
                         F2Case.CaseStatusSemantics.Full ==
                         global::PrivaVia.Cabinet.Server.Server.Case.CaseHandler.CaseStatusSemantics)
                     {
