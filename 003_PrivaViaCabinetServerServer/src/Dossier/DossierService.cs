@@ -553,7 +553,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             var document = DocHandler
                 .GetChildDocumentByF2DocumentType(
                     args.DossierNodeId,
-                    F2DocumentType.Email,
+                    F2DocumentType.DossierDocument,
                     CurrentUserInfo
                 );
 
@@ -1692,8 +1692,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                     case DossierTypes.Letter:
                         if (!OutputManagerAppSettings
-                                .DelayConfigured
-                            .Value)
+                                .DelayConfigured)
                         {
                             dossier.DossierDate =
                                 dossier.MailSendDate;
