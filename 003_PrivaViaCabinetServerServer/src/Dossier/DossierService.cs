@@ -362,10 +362,10 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             if (dossier.ActiveVersion && dossier.IsOnCase)
             {
                 var @case =
-                    new CaseHandler().ReadWithoutNodeAccessChecks(dossier.parentId);
+                    new CaseHandler().ReadWithoutNodeAccessChecks(dossier.parentId, false);
                 if (@case != null &&
-                    @case.Status == CaseBase.CaseStatus.closed &&
-                    CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.OpenClosedState
+                    @case.Status == CaseBase.CaseStatus.Closed &&
+                    CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full
                 )
                 {
                     throw new ValidationException(
@@ -553,7 +553,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             var document = DocHandler
                 .GetChildDocumentByF2DocumentType(
                     args.DossierNodeId,
-                    F2DocumentType.Email,
+                    F2DocumentType.DossierDocument,
                     CurrentUserInfo
                 );
 
@@ -636,7 +636,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                         Extension =
                             item.AttachedDossierDocumentFileExtension,
                         DocumentType = F2DocumentType
-                            .AttachedDossier
+                            .AttachedDossierDocument
                     }
                 );
             }
@@ -985,7 +985,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 } && args.WorkingDocumentIdentificationList.All(
                     w => w.DocumentType ==
                          F2DocumentType
-                             .DossierApprovalDocument
+                             .ApprovalProcessDocument
                 ))
             {
                 var validationResult =
@@ -1370,7 +1370,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 Logger.Debug("Report document for cleaning lists created");
 
                 // The report dossier goes into the inbox of the current user.
-                new DossierLocationService().AddDossierToInbox(reportDossierNodeId.Value, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserId);
+                new DossierLocationService().AddDossierToInbox(reportDossierNodeId.Value, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserId, null);
             }
         }
 
@@ -1692,8 +1692,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                     case DossierTypes.Letter:
                         if (!OutputManagerAppSettings
-                                .DelayConfigured
-                            .Value)
+                                .DelayConfigured)
                         {
                             dossier.DossierDate =
                                 dossier.MailSendDate;
@@ -1829,12 +1828,12 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         private static Result<LazyLocalizedString> GetUserFriendlyExceptionMessage(Exception ex)
         {
             if (!(ex is SqlException))
-                return Result.Failure<LazyLocalizedString>(new Error("Exception isn't an SqlException"));
+                return Result.Failure<LazyLocalizedString>(new PrivaVia.Functional.Error("Exception isn't an SqlException"));
 
             if (DBHandler.IsDeadlockException(ex) || DBHandler.IsTimeoutExpiredException(ex))
                 return Result.Ok(__("The database is currently busy. Please try again later. Contact your system administrator if the problem persists."));
 
-            return Result.Failure<LazyLocalizedString>(new Error("SqlException isn't a deadlock or timeout exception"));
+            return Result.Failure<LazyLocalizedString>(new PrivaVia.Functional.Error("SqlException isn't a deadlock or timeout exception"));
         }
 
         /// <summary>
@@ -2312,10 +2311,10 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                 var nodeId = dossierHandler.ImportMailDossier(new ImportMailDossierArgs(mail,
                         content,
-                        isUnitMail ? ImportMailDossierArgs.SourceTypes.FromUnitMailBox : ImportMailDossierArgs.SourceTypes.FromPersonalMailBox,
+                        isUnitMail ? ImportMailDossierArgs.SourceTypes.UnitMailbox : ImportMailDossierArgs.SourceTypes.PersonalMailbox,
                         null,
                         mailUniqueId, 
-                        ImportAccessTypes.Default,
+                        ImportAccessTypes.UseDefaultForMailbox,
                         deliveryChannel));
 
                 var dossier = dossierHandler.Read(nodeId);
@@ -2412,7 +2411,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             // The mail is parsed from a temporary file, which is deleted when the using block
             // ends.
             using (var tmpFile = new TemporaryFile(
-                       fileName: null,
+                       folder: null,
                        extension: extension
                    ))
             {
@@ -2481,9 +2480,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 false,
                 isIncomingMail
                     ? DeliveryTypes
-                        .Mail
+                        .Email
                     : DeliveryTypes
-                        .NotSelected,
+                        .None,
                 false,
                 EsdhPartyHandler.UpdateDossierNodeAccesAction
                     .UpdateDossierNodeAccessHandledByMe,
@@ -2502,12 +2501,13 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             var dossierDocument = DossierHandler.CreateDocumentForNewDossier(
                 fileName: fileName,
-                fileContent: content,
-                dossierNodeId: dossier.NodeId,
+                content: content,
+                parentNodeId: dossier.NodeId,
                 documentTitle: title,
-                markDocumentForSecureMail:
+                secureEmail:
                 shouldBeMarkedAsForSecureMail,
-                isIncomingMail: isIncomingMail
+                isIncommingMail: isIncomingMail,
+                language: null
             );
 
             // Attachment failures do not stop the import; the dossier is only flagged with a
@@ -2568,7 +2568,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 null,
                 false,
                 DeliveryTypes
-                    .NotSelected,
+                    .None,
                 false,
                 EsdhPartyHandler.UpdateDossierNodeAccesAction
                     .UpdateDossierNodeAccess,
@@ -2580,10 +2580,10 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             DossierHandler.CreateDocumentForNewDossier(
                 fileName: fileName,
-                fileContent: content,
-                dossierNodeId: dossier.NodeId,
+                content: content,
+                parentNodeId: dossier.NodeId,
                 documentTitle: documentName,
-                markDocumentForSecureMail: false,
+                secureEmail: false,
                 false,
                 null,
                 true
@@ -2746,7 +2746,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                     new DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                         ((DeleteCaseDossierAdvancedDTO)res)
@@ -2760,7 +2760,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                     new DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                         foreach (var attachedDossier in ((DeleteCaseDossierAdvancedDTO)res).DeletedAttachedDossiers)
@@ -2777,7 +2777,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                             NodeId =
                                                 t.NodeId,
                                             Success =
-                                                t.Success
+                                                t.Result
                                         }).ToList();
 
                         // A new service instance is used here, so its lazily created handlers
@@ -2865,7 +2865,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                         DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                         ((DeleteCaseDossierAdvancedDTO)res)
@@ -2879,7 +2879,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                         DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
 
@@ -2898,7 +2898,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                             NodeId =
                                                 t.NodeId,
                                             Success =
-                                                t.Success
+                                                t.Result
                                         }).ToList();
 
 
@@ -2986,7 +2986,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                             NodeId =
                                                 t.NodeId,
                                             Success =
-                                                t.Success
+                                                t.Result
                                         }).ToList();
                             dossierDTO.DeletedAttachedDossiers =
                                 tree.Where(t =>
@@ -2997,7 +2997,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                         DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                             foreach (var deletedAttachedDossier in
@@ -3017,7 +3017,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                                 NodeId =
                                                     t.NodeId,
                                                 Success =
-                                                    t.Success
+                                                    t.Result
                                             }).ToList();
 
                             dossierDTO.Success = true;
@@ -3083,7 +3083,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                 new DeleteDocumentDTO
                                 {
                                     NodeId = t.NodeId,
-                                    Success = t.Success
+                                    Success = t.Result
                                 }).ToList();
                     dossierDTO.DeletedAttachedDossiers =
                         tree.Where(t =>
@@ -3093,7 +3093,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             new DeleteDocumentDTO
                             {
                                 NodeId = t.NodeId,
-                                Success = t.Success
+                                Success = t.Result
                             }).ToList();
 
                     foreach (var deletedAttached in
@@ -3109,7 +3109,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                         DeleteDocumentDTO
                                     {
                                         NodeId = t.NodeId,
-                                        Success = t.Success
+                                        Success = t.Result
                                     }).ToList();
 
                     var args = new DeleteDossierArgs
@@ -3883,12 +3883,12 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 // instead, and a warning is added.
                 if (item.ActiveVersion && dossier.IsOnCase)
                 {
-                    var @case = new CaseHandler().Read(dossier.parentId);
+                    var @case = new CaseHandler().Read(dossier.parentId, false);
                     if (@case != null &&
                         @case.Status ==
                         CaseBase.CaseStatus
-                            .closed && 
-                        F2Case.CaseStatusSemantics.OpenClosedState ==
+                            .Closed && 
+                        F2Case.CaseStatusSemantics.Full ==
                         global::PrivaVia.Cabinet.Server.Server.Case.CaseHandler.CaseStatusSemantics)
                     {
                         item.parentId = archiveParent;
@@ -4045,7 +4045,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             PartyDisplayTitle =
                             p.DisplayTitle,
                             Role = PartyType
-                                .Recipient
+                                .Receiver
                         }).ToList(),
                     DossierTitle = dossier.Title,
                     DocumentNumber = dossier.DocumentNumber
@@ -4257,7 +4257,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         {
             var document = DocHandler.GetDocumentInfo(args.DocumentNodeId, -1, CurrentUserInfo, false, "You do not have access to this document");
 
-            if (document.PdfStatus != PdfStatusType.Success)
+            if (document.PdfStatus != PdfStatusType.Exist)
                 throw new ValidationException(_("The document PDF does not exist."));
 
             return DocHandler.CreatePdfOfDocumentOnNode(document, args.DossierNodeId, CurrentUserInfo, true);
