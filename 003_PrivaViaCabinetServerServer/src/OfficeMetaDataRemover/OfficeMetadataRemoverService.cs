@@ -94,11 +94,11 @@ namespace PrivaVia.Cabinet.Server.Server.OfficeMetaDataRemover {
             }
 
             var formatOptions = this.DocumentFormatOptionsHandler.GetFormatOptionsForDocument(doc.DocumentId);
-            // A document's own format option overrides the dossier default. Only the two "without
-            // office metadata" PDF formats need cleaning.
+            // A document's own format option overrides the dossier default. Only the two "Cleaned"
+            // formats (without office metadata) need cleaning.
             DocumentAttachmentFormat selectedFormat = formatOptions?.DocumentAttachmentFormat ?? defaultAttachmentFormat;
-            return selectedFormat == DocumentAttachmentFormat.PdfWithTextLayerWithoutOfficeMetaData ||
-                selectedFormat == DocumentAttachmentFormat.PdfWithoutTextLayerWithoutOfficeMetaData;
+            return selectedFormat == DocumentAttachmentFormat.PdfCleaned ||
+                selectedFormat == DocumentAttachmentFormat.OriginalCleaned;
         }
     }
 }

@@ -146,22 +146,22 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 ReloadIfDirty();
                 try
                 {
-                    // For Secret access the current user is made responsible and saved first, so
+                    // For Involved access the current user is made responsible and saved first, so
                     // the user keeps access while the access type changes; the requested
                     // responsible is set last.
-                    if (Access == F2Dossier.AccessTypes.Secret)
+                    if (Access == F2Dossier.AccessTypes.Involved)
                     {
                         var esdhParty = PartyReference.FromUserInfo(uinf).GetEsdhParty();
                         EsdhPartyHandler.SetResponsible(Dossier, esdhParty,
                             EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, uinf);
-                        F2DossierHandler.Update(Dossier);
+                        F2DossierHandler.Update(new F2DossierHandler.UpdateDossierArgs(Dossier));
                         ReLoad();
                     }
                     
                     // Access is known to be non-null here, so the cast cannot throw.
                     Dossier.AccessType = (F2Dossier.AccessTypes)Access;
 
-                    F2DossierHandler.Update(Dossier);
+                    F2DossierHandler.Update(new F2DossierHandler.UpdateDossierArgs(Dossier));
                     ReLoad();
 
                     EsdhPartyHandler.SetResponsible(Dossier, Responsible,

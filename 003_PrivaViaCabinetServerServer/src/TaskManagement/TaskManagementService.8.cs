@@ -61,7 +61,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     creator = EsdhPartyHandler.GetPartyFromSearchId(
                         creatorSpec.PartyNo,
                         creatorSpec.OrganizationNoSpecified ? (int?)creatorSpec.OrganizationNo : null,
-                        CurrentUserInfo);
+                        CurrentUserInfo, PartyReference.PartyReferenceKind.WithOrganization);
                 }
                 catch (MissingResourceException e)
                 {
@@ -385,9 +385,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     }
                     else
                     {
-                        // Security level -1 and throwOnAccessDenied false mean an inaccessible
+                        // Version -1 is the active version; with no access message an inaccessible
                         // document gives null here instead of an exception.
-                        var doc = DocHandler.GetDocumentInfo(id, securityLevel: -1, userInfo: CurrentUserInfo, throwOnAccessDenied: false);
+                        var doc = DocHandler.GetDocumentInfo(id, version: -1, userInfo: CurrentUserInfo);
                         if (doc != null)
                             rValue = new[] { doc };
                     }
@@ -401,7 +401,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
                     if (nodeId != null)
                     {
-                        var doc = DocHandler.GetDocumentInfo(nodeId.Value, securityLevel: -1, userInfo: CurrentUserInfo, throwOnAccessDenied: false);
+                        var doc = DocHandler.GetDocumentInfo(nodeId.Value, version: -1, userInfo: CurrentUserInfo);
                         if (doc != null)
                             rValue = new[] { doc };
                     }

@@ -355,12 +355,12 @@ public class RelatedItemActionsHelper
     }
 
     /// <summary>
-    /// For dossiers of type ESDH_Esager, an inbound document becomes BOMSubmission and every other
+    /// For dossiers of type BOM, an inbound document becomes BOMSubmission and every other
     /// document type becomes BOMReply. For other dossiers, any document type besides Internal,
     /// Inbound and Outbound maps to "".
     /// </summary>
     private string GetDossierType(F2Dossier.DocumentTypes documentType, DossierTypes dossierType) =>
-        dossierType == DossierTypes.ESDH_Esager ?
+        dossierType == DossierTypes.BOM ?
             documentType == F2Dossier.DocumentTypes.Inbound ?
                 Type_BOMSubmission
                 : Type_BOMReply
@@ -378,9 +378,9 @@ public class RelatedItemActionsHelper
     private string GetDossierAccessLevel(F2Dossier.AccessTypes accessType) =>
         accessType == F2Dossier.AccessTypes.All ?
             Access_All :
-                accessType == F2Dossier.AccessTypes.UnitWide ?
+                accessType == F2Dossier.AccessTypes.Unit ?
                     Access_Unit
-                    : accessType == F2Dossier.AccessTypes.InvolvedOnly ?
+                    : accessType == F2Dossier.AccessTypes.Involved ?
                         Access_Involved
                         : "";
 
