@@ -38,14 +38,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
             {
                 var pSearchArgs = new EsdhPartySearchArguments
                 {
-                    ResultTypes = EsdhPartySearchArguments.ResultObjectType.WithNames |
-                                  EsdhPartySearchArguments.ResultObjectType.OrgUnit
-                                  | EsdhPartySearchArguments.ResultObjectType.Contact
-                                  | EsdhPartySearchArguments.ResultObjectType.Role
-                                  | EsdhPartySearchArguments.ResultObjectType.WithProperties,
+                    ResultTypes = EsdhPartySearchArguments.ResultObjectType.All,
                     PartyDocIds = entries.Select(entry => entry.ParticipantDocId).ToList()
                 };
-                List<EsdhParty> participants = EsdhPartyHandler.Search(pSearchArgs, uinf: uinf);
+                List<EsdhParty> participants = EsdhPartyHandler.Search(pSearchArgs, null, uinf);
                 foreach (var party in participants)
                 {
                     if (parties.FirstOrDefault(p => p.DocId == party.DocId) == null)

@@ -318,8 +318,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 EsdhPartySearchArguments args = new EsdhPartySearchArguments()
                 {
                     ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
-                    ResultTypes = EsdhPartySearchArguments.ResultObjectType.Person | EsdhPartySearchArguments.ResultObjectType.Company | EsdhPartySearchArguments.ResultObjectType.FirmaForify | EsdhPartySearchArguments.ResultObjectType.AC | EsdhPartySearchArguments.ResultObjectType.Kommune,
-                    MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.MemberOfGroups,
+                    ResultTypes = EsdhPartySearchArguments.ResultObjectType.ExternalParties,
+                    MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.All,
                     EmailSearchExplicit = true
                 };
 

@@ -67,7 +67,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var accessCase = caseService.VerifyAccessToCase(caseNodeId, Case.CaseService.AccessTypeEnum.Read);
 
             VarCalculationEnvironment varCalculationEnvironment =
-                varingCalculationService.GetAllVarValuesWithEnvironment(accessCase, null, null, false, false, true, true, treatErrorsAsNotPresent: true);
+                varingCalculationService.GetAllVarValuesWithEnvironment(accessCase, null, null, false, false, true, true, useLock: false);
 
             return varCalculationEnvironment;
         }

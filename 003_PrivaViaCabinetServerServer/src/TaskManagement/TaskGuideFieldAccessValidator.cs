@@ -72,13 +72,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     guide,
                     newRecord,
                     initialListScope,
-                    additionalVarScope: null,
-                    excludeRawIdentifiers: false,
-                    excludeComputedFieldDefinitions: false,
-                    excludeFieldsDefinition: true,
-                    excludeRelations: false,
+                    excludeVarValues: false,
+                    includeLayout: false,
+                    includeAnonymousVariables: false,
+                    includeSearchTemplateData: false,
+                    includeExtendedIdentifierData: false,
                     infoFields: infoFields,
-                    skipValidations: true);
+                    useLock: false);
 
             Initialize(
                 calcEnv.FieldsDataDTO,

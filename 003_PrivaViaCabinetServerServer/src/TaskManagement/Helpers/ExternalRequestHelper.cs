@@ -121,9 +121,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers
                     var infoFields = new TaskGuideFields.TaskGuideFieldsService()
                         .GetInfoFieldsFromId(taskGuide.InfoFieldsXml_Id);
                     var varCalculationEnvironment = tmService.GetAllVarValuesWithEnvironment(
-                        _case, taskGuideInstance.Id, taskGuide,
-                        saveIntermediateVarValues: false,
-                        infoFields: infoFields);
+                        _case, taskGuideInstance.Id, taskGuide, null, null,
+                        false, false, false, false, false,
+                        infoFields: infoFields, useLock: false);
                     varScopes = varCalculationEnvironment.VarValues;
                     caseInfo = varCalculationEnvironment.FieldsDataDTO.Data;
                     // The empty-name scope holds the case-level variables and must hold exactly

@@ -430,7 +430,7 @@ public class RelatedItemActionsHelper
         TaskGuide myTaskGuide = TaskGuideHandler.Get(taskGuideInstance.TaskGuideId, false);
         var dossier = new Case.CaseService().VerifyAccessToCase(taskGuideInstance.CaseNodeId, CaseService.AccessTypeEnum.Read, false, true);
         var infoFields = TaskGuideFieldsService.GetInfoFieldsFromId(myTaskGuide.InfoFieldsXml_Id);
-        var fieldEnvironment = TaskManagementService.GetAllVarValuesWithEnvironment(dossier, taskGuideInstance.Id, myTaskGuide, null, null, false, false, false, true, false, infoFields);
+        var fieldEnvironment = TaskManagementService.GetAllVarValuesWithEnvironment(dossier, taskGuideInstance.Id, myTaskGuide, null, null, false, false, false, true, false, infoFields, false);
 
         // Add all variables used in conditions
         var allFieldsType = new RecordType("FieldType", fieldEnvironment.IdentifierDeclarations.Properties, fieldEnvironment.IdentifierDeclarations.Variables);

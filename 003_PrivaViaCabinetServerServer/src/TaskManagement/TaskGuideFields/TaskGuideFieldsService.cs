@@ -992,9 +992,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
 
             var varCalculationEnvironment = tms.GetAllVarValuesWithEnvironment(
                 f2case, taskGuideInstanceId: taskGuideInstance.Value.Id, taskGuide, newRecord: null,
-               initialScope: null, varDependencyChainIncludingSouceInformation: false, includeUnsaved: false,
-                allowMissingInitialize: false, includeOnlyUnsaved: true,
-                excludeVarValues: false,
+               initialScope: null,
+                excludeVarValues: false, includeLayout: false, includeAnonymousVariables: false,
+                includeSearchTemplateData: false, includeExtendedIdentifierData: false,
                 infoFields: infoFieldsDef,
                  useLock: true,
                  varDTOs: varDTOs
