@@ -135,7 +135,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         public void UpdateDossierWithResponsibleScriptActions(List<string> errors)
         {
-            // The current user comes from the container and is used both as actor and, for Secret
+            // The current user comes from the container and is used both as actor and, for Involved
             // access, as the temporary responsible.
             var uinf = PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
 
