@@ -246,7 +246,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
 
                 if  (record != null) {
-                    var actions = new List<ExtensionListUpdateArgs.ListAction> { new ExtensionListUpdateArgs.ReplaceAction((ExtensionRow)currentRecord) };
+                    var actions = new List<ExtensionListUpdateArgs.ListAction> { new ExtensionListUpdateArgs.ReplaceAction { Row = (ExtensionRow)currentRecord } };
                     // Only sublists are updated for the list row. The case variables are saved
                     // separately, from the case record.
                     extensionRecordService.UpdateLists(new ExtensionListUpdateArgs { Actions = actions, ExtensionId = caseExtensionRecord.Id }, caseExtensionRecord, taskGuideFieldAccessValidator, subListsOnly: true);
