@@ -238,6 +238,9 @@ namespace PrivaVia.Product.F2.Common
             Inbound = 0,
             Outbound = 1,
             Internal = 2,
+            NoDocument = 3,
+            Document = 4,
+            WorkingDocument = 5,
         }
 
         [TypeConverter(typeof(EnumLocalizer))]
@@ -255,6 +258,8 @@ namespace PrivaVia.Product.F2.Common
             ExtendCaseSecurityGroupsWithDossierSecurityGroups = 2,
             LimitToDossierSecurityGroup = 3,
             DoNotModifySecurityGroups = 4,
+            InheritFromParent = 5,
+            ClearAndInherit = 6,
         }
 
         [TypeConverter(typeof(EnumLocalizer))]

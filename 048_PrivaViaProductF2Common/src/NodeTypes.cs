@@ -99,5 +99,9 @@ namespace PrivaVia.Product.F2.Common
         /// F2 Eengang (CPort)
         /// </summary>
         CPortTopNode = 28,
+        Registry = 29,
+        InternalReceivedArchive = 30,
+        ExternalReceivedArchive = 31,
+        MailTask = 32,
     }
 }

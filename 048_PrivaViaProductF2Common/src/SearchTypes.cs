@@ -18,6 +18,9 @@ namespace PrivaVia.Product.F2.Common
         Library,
         Private,
         Any,
-        AnyExceptBinned
+        AnyExceptBinned,
+        InOwnReg,
+        FinishedDossiers,
+        ShowAllVersions
     }
 }

@@ -46,6 +46,36 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Binned, Private, Library and Everywhere correspond to the SearchTypes scopes.
         /// </summary>
-        Everywhere = 37
+        Everywhere = 37,
+        MyAccess = 38,
+        UnitAccess = 39,
+        MyCases = 40,
+        OtherEmployeesCases = 41,
+        MyTasks = 42,
+        OtherEmployeesTasks = 43,
+        MyTasksToday = 44,
+        OtherEmployeesTasksToday = 45,
+        ResponsibleMe = 46,
+        ResponsibleMyOrganization = 47,
+        ResponsibleOtherOrganizations = 48,
+        ResponsibleMeDue = 49,
+        ResponsibleMeVeryDue = 50,
+        CaseWorkerMeDue = 51,
+        CaseWorkerMeVeryDue = 52,
+        MyDocuments = 53,
+        MyDraftDocuments = 54,
+        AttachedFilesSearch = 55,
+        OtherEmployeesDocuments = 56,
+        OtherEmployeesDraftDocuments = 57,
+        MyUnfinishedTasks = 58,
+        PreviousEmployee_TaskToday = 59,
+        PreviousEmployee_Tasks = 60,
+        MyFavourites = 61,
+        MyFavouritesBinned = 62,
+        MyFavouriteBinned = 63,
+        MyFavourite = 64,
+        MyFavouriteFiled = 65,
+        MyFavouritesFiled = 66,
+        MyFavouritesOpen = 67
     }
 }

@@ -399,7 +399,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         }
 
         /// <summary>
-        /// Maps a standard search to a user or unit id and a location. For example, UnitInbox uses
+        /// Maps a standard search to a user or unit id and a location. For example, InboxForMyUnit uses
         /// orgId, or the current user's organization when orgId is null, together with
         /// PersonalInreg. Searches outside these six values return an empty DossierListUpdatedTime.
         /// </summary>
@@ -408,19 +408,19 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var dln = new DossierListUpdatedTime();
             int? userId = null;
             Locations? location = null;
-            if (standardSearch == StandardSearch.PersonalInbox
-                || standardSearch == StandardSearch.PersonalInProgress
+            if (standardSearch == StandardSearch.InboxForMe
+                || standardSearch == StandardSearch.InProgressForMe
                 || standardSearch == StandardSearch.MyAccess)
                 userId = CurrentUserInformation.CurrentUserId;
-            if (standardSearch == StandardSearch.UnitInbox
-                || standardSearch == StandardSearch.UnitResponsibility
+            if (standardSearch == StandardSearch.InboxForMyUnit
+                || standardSearch == StandardSearch.InProgressForMyUnit
                 || standardSearch == StandardSearch.UnitAccess)
                 userId = orgId ?? CurrentUserInfo.OrganizationId.Value;
-            if (standardSearch == StandardSearch.PersonalInProgress
-                || standardSearch == StandardSearch.UnitResponsibility)
+            if (standardSearch == StandardSearch.InProgressForMe
+                || standardSearch == StandardSearch.InProgressForMyUnit)
                 location = Locations.Archive;
-            if (standardSearch == StandardSearch.PersonalInbox
-                || standardSearch == StandardSearch.UnitInbox)
+            if (standardSearch == StandardSearch.InboxForMe
+                || standardSearch == StandardSearch.InboxForMyUnit)
                 location = Locations.Inbox;
             if (standardSearch == StandardSearch.MyAccess
                 || standardSearch == StandardSearch.UnitAccess)

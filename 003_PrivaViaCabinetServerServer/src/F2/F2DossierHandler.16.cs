@@ -209,7 +209,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             }
 
             if (args.DeliveryType == DossierOperations.DeliveryTypes.DigitalMail)
-                dossier.DossierType = DossierTypes.Eboks;
+                dossier.DossierType = DossierTypes.SendDigitalMail;
             AccessHandler.UpdateDossierNodeAccess(dossier.NodeId);
             AccessHandler.SetNodeAccessLookup(dossier.NodeId, NodeAccess.AccessDimensions.None, true);
 
@@ -502,7 +502,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // lands in the inbox.
             if (sender != null && !sender.IsInternalToAuthority(authority))
             {
-                return PrivaVia.Product.F2.Common.F2Dossier.DocumentTypes.Incoming;
+                return PrivaVia.Product.F2.Common.F2Dossier.DocumentTypes.Inbound;
             }
 
             // Then check receivers
@@ -511,10 +511,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             if (receivers.Any(p => !p.IsInternalToAuthority(authority)))
             {
-                return PrivaVia.Product.F2.Common.F2Dossier.DocumentTypes.Outgoing;
+                return PrivaVia.Product.F2.Common.F2Dossier.DocumentTypes.Outbound;
             }
 
-            return PrivaVia.Product.F2.Common.F2Dossier.DocumentTypes.Inbox;
+            return PrivaVia.Product.F2.Common.F2Dossier.DocumentTypes.Internal;
         }
 
         /// <summary>

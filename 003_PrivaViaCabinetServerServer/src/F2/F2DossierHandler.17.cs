@@ -193,7 +193,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                                     var securityGroups = NodeAccessHandler.GetSecurityGroups(dossier.NodeId, dossier.AccessInherit, CurrentUserInfo);
                                     securityGroups.Add(nodeAccess);
                                     ApplySecurityGroupChanges(
-                                        F2Dossier.SecurityGroupActions.Update,
+                                        F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups,
                                         securityGroups,
                                         dossier.NodeId,
                                         dossier.AccessInherit,

@@ -528,7 +528,7 @@ WHERE F2Dossier.nodeId = @dossierNodeId";
         {
             F2Dossier dossier = Read(dossierNodeId);
             dossier.MailSendDate = DateTime.Now;
-            dossier.DossierType = DossierTypes.Public;
+            dossier.DossierType = DossierTypes.NotSendViaF2;
             dossier.DocumentsLocked = true;
             dossierHandler.Update(dossier);
         }

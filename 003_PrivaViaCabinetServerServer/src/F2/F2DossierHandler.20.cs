@@ -316,7 +316,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                         accessToAdd.AddRange(NodeAccessHandler.ConvertImpersonationListToNodeAccesslist(
                             dossierNodeId, errors.Where(e => e.Impersonation != null).Select(e => e.Impersonation).ToList()));
                         existingAccess.AddRange(accessToAdd);
-                        ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.Update,
+                        ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups,
                             existingAccess, dossierNodeId, existingDossierInherit, false, out _, false, false);
                     }
                 }

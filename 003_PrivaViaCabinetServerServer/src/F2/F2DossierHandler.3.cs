@@ -267,8 +267,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 		}
 
 		public void Update(F2Dossier dossier,
-			List<EsdhParty> receivers,
-			List<EsdhParty> ccReceivers, List<EsdhParty> bccReceivers, bool failOnDefaultTitle = false,
+			List<EsdhParty> receivers = null,
+			List<EsdhParty> ccReceivers = null, List<EsdhParty> bccReceivers = null, bool failOnDefaultTitle = false,
 			List<EsdhParty> supplementaryCaseWorkersAndUnits = null)
 		{
 			UpdateInternal(dossier, receivers, ccReceivers, bccReceivers, failOnDefaultTitle: failOnDefaultTitle, 

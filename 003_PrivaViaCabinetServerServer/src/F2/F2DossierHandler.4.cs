@@ -178,9 +178,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     dossier.ActiveVersion = existingDossier.ActiveVersion;
 
 
-                    // True only for the step from a non-mail type to Mail. Saving a dossier that
-                    // is already Mail does not stamp the send date again.
-                    isTransitionToMail = existingDossier.DossierType != DossierTypes.Mail && dossier.DossierType == DossierTypes.Mail;
+                    // True only for the step from another type to NotSendViaF2 (postal mail). Saving a dossier that
+                    // is already NotSendViaF2 does not stamp the send date again.
+                    isTransitionToMail = existingDossier.DossierType != DossierTypes.NotSendViaF2 && dossier.DossierType == DossierTypes.NotSendViaF2;
 
                     if (isTransitionToMail)
                     {
@@ -214,9 +214,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                             //sender = from com component
                             if (sender != null && sender.IsExternal)
-                                dossier.DocumentType = F2Dossier.DocumentTypes.External;
+                                dossier.DocumentType = F2Dossier.DocumentTypes.Inbound;
                             else if (hasExternalReceiverForInboundMail)
-                                dossier.DocumentType = F2Dossier.DocumentTypes.Outgoing;
+                                dossier.DocumentType = F2Dossier.DocumentTypes.Outbound;
                             else
                                 dossier.DocumentType = F2Dossier.DocumentTypes.Internal;
                         }
@@ -229,7 +229,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             dossier.DossierDate = now;
                         dossier.DocumentsLocked = true;
 
-                        if (dossier.DocumentType == F2Dossier.DocumentTypes.External)
+                        if (dossier.DocumentType == F2Dossier.DocumentTypes.Inbound)
                         {
                             if (!dossier.MailReceivedDate.HasValue)
                                 dossier.MailReceivedDate = now;
@@ -564,18 +564,21 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             switch (securityGroupAction)
             {
-                case F2Dossier.SecurityGroupActions.NoChange:
+                case F2Dossier.SecurityGroupActions.DoNotModifySecurityGroups:
                     newInherit = existingDossierInherit;
                     return null;
+                case F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups:
+                    newInherit = existingDossierInherit;
+                    break;
                 case F2Dossier.SecurityGroupActions.InheritFromParent:
                     newSecurityGroups = newDossierSecurityGroups;
                     newInherit = true;
                     break;
-                case F2Dossier.SecurityGroupActions.OverwriteFromParent:
+                case F2Dossier.SecurityGroupActions.LimitToDossierSecurityGroup:
                     newSecurityGroups = newDossierSecurityGroups;
                     newInherit = false;
                     break;
-                case F2Dossier.SecurityGroupActions.ExtendFromParent:
+                case F2Dossier.SecurityGroupActions.ExtendCaseSecurityGroupsWithDossierSecurityGroups:
                     newSecurityGroups = newDossierSecurityGroups;
                     // Keeps the current inheritance only if the dossier already has groups.
                     // Otherwise inheritance is switched off.

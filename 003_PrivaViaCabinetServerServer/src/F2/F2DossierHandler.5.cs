@@ -311,7 +311,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (dossierName.Length > 255) logger.WarnFormat("The dossiers title was truncated because it has more than 255 characters. The original title was '{0}'", dossierName);
             //Set the name property so the folder gets saved with the right name when stashing
             newDossier.Name = newDossier.Title;
-            newDossier.DossierType = DossierTypes.Dossier;
+            newDossier.DossierType = DossierTypes.DraftDossier;
             // The document number comes from a sequence scoped to the authority's organization
             // folder. Numbers are therefore unique per organization, not globally.
             newDossier.DocumentNumber = GetNextDocumentNumber(organizationFolderId);
@@ -322,8 +322,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             newDossier.Status = DossierStatusTypes.Draft;
             newDossier.AccessType = accessType;
             newDossier.DocumentType = isIncommingMail
-                ? F2Dossier.DocumentTypes.Incoming
-                : F2Dossier.DocumentTypes.Outgoing;
+                ? F2Dossier.DocumentTypes.Inbound
+                : F2Dossier.DocumentTypes.Outbound;
             newDossier.IsImportedFromMail = isIncommingMail;
             newDossier.IsImportedFromScanner = isFromScanner;
             // Create returns the stored dossier and replaces the local instance. Every later step

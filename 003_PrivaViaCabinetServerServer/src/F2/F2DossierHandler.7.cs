@@ -277,7 +277,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         {
             // Any external receiver makes the record incoming; otherwise it is internal.
             bool hasExternal = EsdhPartyHandler.HasExternalReceiver(newDossier.NodeId, CurrentUserInfo.AuthorityId, null, false, CurrentUserInfo);
-            newDossier.DocumentType = hasExternal ? F2Dossier.DocumentTypes.Incoming : F2Dossier.DocumentTypes.Internal;
+            newDossier.DocumentType = hasExternal ? F2Dossier.DocumentTypes.Inbound : F2Dossier.DocumentTypes.Internal;
         }
 
         /// <summary>

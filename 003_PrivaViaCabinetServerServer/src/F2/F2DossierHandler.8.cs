@@ -165,9 +165,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // finished-dossier search, or the search type is Archive. Any other standard search
             // counts as a non-archive search.
             bool isArchiveSearch = 
-                !(searchArguments.StandardSearch != StandardSearch.None 
+                !(searchArguments.StandardSearch != StandardSearch.NoStandardSearch 
                 && searchArguments.SearchType != SearchTypes.FinishedDossiers) 
-                || searchArguments.SearchType == SearchTypes.Archive;
+                || searchArguments.SearchType == SearchTypes.AnyExceptBinned;
 
             // Document administrators who ask for read access to all dossiers skip the full access
             // dimension check. When the setting limits this to archive searches, it applies only
@@ -420,7 +420,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var userId = CurrentUserInformation.CurrentUserId;
             // Standard-search variables are bound only when the user has an organization. An
             // explicit OrgId on the arguments takes the place of the user's own organization.
-            if (searchArguments.StandardSearch != StandardSearch.None && CurrentUserInfo.OrganizationId.HasValue)
+            if (searchArguments.StandardSearch != StandardSearch.NoStandardSearch && CurrentUserInfo.OrganizationId.HasValue)
                 SetBindVariables(cmd, searchArguments.StandardSearch, userId, searchArguments.OrgId.HasValue ? searchArguments.OrgId.Value : CurrentUserInfo.OrganizationId.Value);
             cmd.Parameters.AddWithValue("@userId", userId);
             cmd.Parameters.AddWithValue("@standardSearch_staffId", CurrentUserInformation.CurrentUserInfo.StaffId);

@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         public List<F2DossierListEntry> DossierListSearch(F2DossierSearchArguments searchArguments, int maxResults, LogRequestType logRequest)
         {
             var stopwatch = Stopwatch.StartNew();
-            if (searchArguments.SearchType != SearchTypes.InPersonal && logRequest == LogRequestType.LogRequestInDB)
+            if (searchArguments.SearchType != SearchTypes.Private && logRequest == LogRequestType.LogRequestInDB)
                 Cabinet.Server.Log.LogDB.WriteArchiveSearchArguments(
                         searchArguments.LogDescription(
                             SearchDataMapping.GetTransportObject()),
@@ -55,7 +55,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             {
                 try
                 {
-                    var searchType = searchArguments.StandardSearch == StandardSearch.MyArchive ? "my-archive" : "archive";
+                    var searchType = searchArguments.StandardSearch == StandardSearch.ArchiveForMe ? "my-archive" : "archive";
                     logger.Debug("Attempting " + searchType + "-search with cSearch");
                     return ConductCSearch(searchArguments, maxResults, stopwatch);
                 }
@@ -302,28 +302,28 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
       }
 
       /// <summary>
-      /// Turns SearchType into restrictions on the arguments. InBin limits to the bin, InArchive
-      /// excludes it, and Everything clears the bin restriction. Other types leave the arguments
+      /// Turns SearchType into restrictions on the arguments. Binned limits to the bin, AnyExceptBinned
+      /// excludes it, and Any clears the bin restriction. Other types leave the arguments
       /// unchanged.
       /// </summary>
       private void PrepareSearchArguments(F2DossierSearchArguments searchArguments)
       {
         switch (searchArguments.SearchType)
         {
-            case SearchTypes.InBin:
+            case SearchTypes.Binned:
                 searchArguments.InBin = true;
                 break;
             case SearchTypes.InOwnReg:
                 // Needs CurrentUserInfo.OrganizationId. Calling Value throws when it is null.
                 searchArguments.ParentId = Cabinet.Server.Server.F2.NodeHandler.GetFolderNodeIdOfType(EsdhOrganization.GetRegistrationOrganizationFolderNodeId(CurrentUserInfo.OrganizationId.Value), NodeTypes.Registry);
                 break;
-            case SearchTypes.InPersonal:
+            case SearchTypes.Private:
                 searchArguments.ParentId = CurrentUserInfo.PersonalFolderNodeId;
                 break;
-            case SearchTypes.Everything:
+            case SearchTypes.Any:
                 searchArguments.InBin = null;
                 break;
-            case SearchTypes.InArchive:
+            case SearchTypes.AnyExceptBinned:
                 searchArguments.InBin = false;
                 break;
         }
@@ -335,7 +335,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
       /// </summary>
       private void ResolveMeAndMyUnit(F2DossierSearchArguments searchArguments, bool addNodeTypeRestriction, int userId)
       {
-        if (addNodeTypeRestriction) searchArguments.NodeType = NodeTypes.F2Dossier;
+        if (addNodeTypeRestriction) searchArguments.NodeType = NodeTypes.EsdhDossier;
 
         // find alle attributes med typen PartySearchArgument
         var propertyInfos = searchArguments.GetType().GetProperties();
@@ -405,7 +405,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
       /// </summary>
       public F2DossierSearchResult FolderSearch(F2DossierSearchArguments searchArguments, int maxResults)
       {
-          if (searchArguments.SearchType != SearchTypes.InPersonal) 
+          if (searchArguments.SearchType != SearchTypes.Private) 
             Cabinet.Server.Log.LogDB.WriteArchiveSearchArguments(searchArguments.LogDescription(SearchDataMapping.GetTransportObject()), CurrentUserInfo);
           return Search(searchArguments, maxResults);
       }
@@ -439,7 +439,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
               command.CommandText = PatchF2CaseDossiersSQLWithSearchLocation(command.CommandText, matchSearchLocation);
 
               SqlCommand commandWithSearchLocation = handler.BuildCommand(command.CommandText);
-              commandWithSearchLocation.Parameters.AddWithValue("NodeType", (int)NodeTypes.F2Dossier);
+              commandWithSearchLocation.Parameters.AddWithValue("NodeType", (int)NodeTypes.EsdhDossier);
               foreach (SqlParameter param in actualCommand.Parameters)
                   commandWithSearchLocation.Parameters.AddWithValue(param.ParameterName, param.Value);
 
@@ -516,7 +516,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
           command.CommandText = PatchF2CaseDossiersSQLWithSearchLocation(command.CommandText, matchSearchLocation);
 
           SqlCommand commandWithSearchLocation = handler.BuildCommand(command.CommandText);
-          commandWithSearchLocation.Parameters.AddWithValue("NodeType", (int)NodeTypes.F2Dossier);
+          commandWithSearchLocation.Parameters.AddWithValue("NodeType", (int)NodeTypes.EsdhDossier);
           foreach (SqlParameter param in actualCommand.Parameters)
               commandWithSearchLocation.Parameters.AddWithValue(param.ParameterName, param.Value);
           

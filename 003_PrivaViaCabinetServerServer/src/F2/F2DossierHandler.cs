@@ -466,13 +466,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2
              AND Dossierlocation.Location = @Searchlocation
              AND Dossierlocation.NodeId = F2Dossier.NodeId";
             }
-            else if (standardSearch == StandardSearch.MailSent)
+            else if (standardSearch == StandardSearch.SendDossiersByMe)
             {
                 // Sent-mail searches sort by MailSendDate. This branch selects only from the outer
                 // row, so it always gives exactly one row per dossier.
                 sortDateString = $@"SELECT EsdhDossierBase.NodeId, EsdhDossierBase.MailSendDate SortDate";
             }
-            else if (standardSearch == StandardSearch.MyChats)
+            else if (standardSearch == StandardSearch.DossiersChattedByMe)
             {
                 // Chat searches sort by the user's most recent chat entry on the dossier and need
                 // @userId. With no GROUP BY, MAX gives one row even when there are no entries, so

@@ -119,7 +119,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 newDossier.MailSendDate = null;
                 newDossier.Status = DossierStatusTypes.Registered;
                 newDossier.DocumentsLocked = false;
-                newDossier.DossierType = DossierTypes.Document;
+                newDossier.DossierType = DossierTypes.DraftDossier;
                 //Skip copying keywords if they are read only, because this action can not be undone when delete validation is needed on update.
                 if (!DossierAppSettings.CreateDossierKeywordsIsVisible)
                 {
@@ -255,7 +255,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             bool? accessinherit;
             if (justCopyDossierAccessRestriction)
-                ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.SelectGroup, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, true, out accessinherit);
+                ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, true, out accessinherit);
             else
                 ApplySecurityGroupChanges(args.SecurityGroupAction, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, false, out accessinherit);
 
@@ -264,7 +264,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (!AccessHandler.AccessRightRead(newDossier.NodeId, CurrentUserInfo, NodeAccess.AccessDimensions.None))
             {
                 args.NewDossierSecurityGroups.Add(new NodeAccess(newDossier.NodeId, CurrentUserInfo.StaffId, default(int?), currentUserAsParty.Name, null, "", true, true, false, false));
-                ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.SelectGroup, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, false, out accessinherit);
+                ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, false, out accessinherit);
             }
                 
             LogDB.WriteCopyDossierToCase(CurrentUserInfo, newDossier.NodeId, dossier.DocumentNumber);

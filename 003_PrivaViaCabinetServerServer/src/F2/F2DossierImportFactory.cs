@@ -181,7 +181,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                         logstatementCondition: LogstatementCondition.LogstatementRequired,
                         skipCreateLocation: skipCreateLocation,
                         deliveryType: deliveryType.GetValueOrDefault());
-            dossier.DossierType = DossierTypes.Common;
+            dossier.DossierType = DossierTypes.DraftDossier;
             dossier.DocumentType = DocumentTypes.Document;
             dossier.DocumentsLocked = documentsLocked;
             // Without an explicit access type the default depends only on whether a responsible
@@ -297,10 +297,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             switch (source)
             {
                 case DossierSource.Email:
-                    dossierType = DossierTypes.Email;
+                    dossierType = DossierTypes.ReceivedMail;
                     break;
                 case DossierSource.BOM:
-                    dossierType = DossierTypes.BOMOrder;
+                    dossierType = DossierTypes.BOM;
                     // Incoming BOM orders are marked Received here, while outgoing ones are marked
                     // Sent; this call runs before the dossier type is assigned and before Update
                     // persists it.
@@ -414,7 +414,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 responsibleCondition: responsibleCondition,
                 logstatementCondition: logstatementCondition,
                 deliveryType: deliveryType);
-            dossier.DossierType = DossierTypes.Email;
+            dossier.DossierType = DossierTypes.ReceivedMail;
             dossier.DocumentType = DocumentTypes.NoDocument;
             dossier.DocumentsLocked = true;
             dossier.AccessType = accessType;
@@ -441,7 +441,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 InvolvedParties = (involvedParties == null) ? new List<EsdhParty>(0) : involvedParties.Select(r => r.GetEsdhParty()).ToList(),
                 SupplCaseWorkers = supplementaryCaseWorkersNotOrg.ToList(),
                 SupplUnits = supplementaryCaseWorkersOrg.ToList(),
-                SecurityGroupAction = SecurityGroupActions.UpdateDossierGroup,
+                SecurityGroupAction = SecurityGroupActions.ModifyDossierSecurityGroups,
                 PartiesWithoutAccessArgs =
                     new DossierOperations.PartiesWithoutAccessArgs
                     { Mode = DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.Replace },
@@ -520,10 +520,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             switch (source)
             {
                 case DossierSource.Email:
-                    dossier.DossierType = DossierTypes.OutgoingMail;
+                    dossier.DossierType = DossierTypes.SendMail;
                     break;
                 case DossierSource.BOM:
-                    dossier.DossierType = DossierTypes.BOMOrder;
+                    dossier.DossierType = DossierTypes.BOM;
                     // A BOM order records the Sent status in the BOM handler right after the
                     // dossier exists, before its type and parties are written, so a failure later
                     // in this method leaves the status already stored.
