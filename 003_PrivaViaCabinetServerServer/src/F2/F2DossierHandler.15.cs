@@ -226,7 +226,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                     // Opdater hasparent lookup på noden og dens børn, så de nu stemmer overens med den nye parent. Kunne vi ikke gøre det her, ville sagen
                     // være usynlig i My-folders visningen indtil næste rebuild.
-                    AccessHandler.SetNodeAccessLookup(dossier.NodeId, accessDimensions: NodeAccess.AccessDimensions.none, markRebuildRequired: true, organizationId: null);
+                    AccessHandler.SetNodeAccessLookup(dossier.NodeId, accessDimensions: NodeAccess.AccessDimensions.DMSAccess, markRebuildRequired: true, organizationId: null);
                 }
                 catch (ValidationException ex)
                 {

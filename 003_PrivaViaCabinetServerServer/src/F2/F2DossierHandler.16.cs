@@ -211,7 +211,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (args.DeliveryType == DossierOperations.DeliveryTypes.DigitalMail)
                 dossier.DossierType = DossierTypes.SendDigitalMail;
             AccessHandler.UpdateDossierNodeAccess(dossier.NodeId);
-            AccessHandler.SetNodeAccessLookup(dossier.NodeId, NodeAccess.AccessDimensions.None, true);
+            AccessHandler.SetNodeAccessLookup(dossier.NodeId, NodeAccess.AccessDimensions.DMSAccess, true);
 
             // Parties, message ids and the reply matching are applied only after the documents
             // exist, because the requisition lookup inside searches the dossier's documents.

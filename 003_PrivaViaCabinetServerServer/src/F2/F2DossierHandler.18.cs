@@ -177,8 +177,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         private void SetPartyAsDossierResponsible(long dossierNodeId, EsdhParty party, UserInteractionArgs userInteractionArgs)
         {
-            if ((userInteractionArgs?.PartiesWithoutAccessArgs?.Mode ?? PartiesWithoutAccessArgs.AccessHandlingModeType.GrantAccess)
-                != PartiesWithoutAccessArgs.AccessHandlingModeType.IgnorePartiesWithoutAccess)
+            if ((userInteractionArgs?.PartiesWithoutAccessArgs?.Mode ?? PartiesWithoutAccessArgs.AccessHandlingModeType.AddParties)
+                != PartiesWithoutAccessArgs.AccessHandlingModeType.KeepParties)
             {
                 SecurityGroups.Utility.ServerAccessRestrictionError accessRestrictionError = CheckSecurityGroupAccessForResponsible(dossierNodeId, party, true);
                 if (accessRestrictionError != null)

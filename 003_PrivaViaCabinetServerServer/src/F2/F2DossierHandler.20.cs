@@ -170,9 +170,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // loaded and nothing is validated.
             if (userInteractionArgs != null && (userInteractionArgs.Skip ||
                 userInteractionArgs.PartiesWithoutAccessArgs?.Mode ==
-                DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.SkipRestriction ||
+                DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.IgnoreAccessRestriction ||
                 userInteractionArgs.PartiesWithoutAccessArgs?.Mode ==
-                DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.SkipAll))
+                DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.SkipGeneralAccessCheck))
                 return;
 
             EsdhParty responsible = EsdhPartyHandler.GetResponsible(dossier.NodeId, CurrentUserInfo);
@@ -221,7 +221,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         {
             // SkipAll stops every check here. SkipRestriction and Skip are handled by the caller
             // overload only, so a direct call with SkipRestriction still runs the checks.
-            if (partiesWithoutAccessArgs?.Mode == DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.SkipAll)
+            if (partiesWithoutAccessArgs?.Mode == DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.SkipGeneralAccessCheck)
                 return;
 
             // The access restriction is read once, with the dossier's inherit flag, and shared by
@@ -288,7 +288,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         public void HandleAccessRestrictionErrors(List<ServerAccessRestrictionError> errors, DossierOperations.PartiesWithoutAccessArgs partiesWithoutAccessArgs, long dossierNodeId, bool? existingDossierInherit)
         {
-            if (partiesWithoutAccessArgs?.Mode == DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.SkipAll)
+            if (partiesWithoutAccessArgs?.Mode == DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.SkipGeneralAccessCheck)
                 return;
 
             // Errors are joined into one string and hashed, so the checksum changes whenever any
@@ -304,7 +304,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // skip if error is identical to accepted error
                 if (partiesWithoutAccessArgs != null && checkSum == partiesWithoutAccessArgs.ErrorMd5Checksum)
                 {
-                    if (partiesWithoutAccessArgs.Mode == DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.AddToAccess)
+                    if (partiesWithoutAccessArgs.Mode == DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.AddParties)
                     {
                         // Existing access is read with inherit passed as false, and the failing
                         // parties and impersonations are appended to it before the whole list is

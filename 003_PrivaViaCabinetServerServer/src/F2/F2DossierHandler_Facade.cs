@@ -261,7 +261,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // If the chosen groups would leave the current user unable to read the copy, the user
             // is added as an extra group and the groups are applied again.
-            if (!AccessHandler.AccessRightRead(newDossier.NodeId, CurrentUserInfo, NodeAccess.AccessDimensions.None))
+            if (!AccessHandler.AccessRightRead(newDossier.NodeId, CurrentUserInfo, NodeAccess.AccessDimensions.DMSAccess))
             {
                 args.NewDossierSecurityGroups.Add(new NodeAccess(newDossier.NodeId, CurrentUserInfo.StaffId, default(int?), currentUserAsParty.Name, null, "", true, true, false, false));
                 ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, false, out accessinherit);
