@@ -154,7 +154,9 @@ end")]
         public enum F2ChatTypes
         {
             Chat,
-            Note
+            Note,
+            NotApproved,
+            Anonymous
         }
 
         [Protobuf]

@@ -14,5 +14,14 @@ namespace PrivaVia.Product.F2.Common
         DossierMetadataDescription = 4,
         AttachedDossierDocument = 5,
         ApprovalProcessDocument = 6,
+        Mail = 7,
+        Journalized = 8,
+        Other = 9,
+        Original = 10,
+        Incoming = 11,
+        Outgoing = 12,
+        PdfDocument = 13,
+        RecieptDocument = 14,
+        ExportXmlDocument = 15,
     }
 }

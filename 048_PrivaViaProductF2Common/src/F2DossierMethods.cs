@@ -218,6 +218,8 @@ namespace PrivaVia.Product.F2.Common
             Normal = 0,
             Private = 1,
             Library = 2,
+            InternalArchive = 3,
+            ExternalArchive = 4,
         }
 
         /// <summary>

@@ -211,10 +211,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             switch (mailServerType)
             {
                 case MailServerTypes.OutlookOrActiveSync:
-                case MailServerTypes.M4:
+                case MailServerTypes.M4Mail:
                     msg = new System.Net.Mail.MailMessage();
                     break;
-                case MailServerTypes.SmtpExtended:
+                case MailServerTypes.ExtendedSmtp:
                     msg = new PrivaVia.Mail.MailMessage();
                     break;
                 default:
@@ -262,7 +262,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     // The extended SMTP message keeps envelope recipients (SmtpTo/Cc/Bcc) apart
                     // from the header recipients. The envelope lists are built by their own
                     // validation and can differ from the header lists.
-                    case MailServerTypes.SmtpExtended:
+                    case MailServerTypes.ExtendedSmtp:
                         ((PrivaVia.Mail.MailMessage)msg).SmtpFrom = senderMailAddress;
                         ValidateEmailAdressesForExtendedSMTPSend(receivers, dossier).ForEach(rma => ((PrivaVia.Mail.MailMessage)msg).SmtpTo.Add(rma));
                         ValidateEmailAdressesForExtendedSMTPSend(ccList, dossier).ForEach(rma => ((PrivaVia.Mail.MailMessage)msg).SmtpCc.Add(rma));
@@ -273,7 +273,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                         break;
                     // Only the first entry of receivers is used. First() throws if receivers is
                     // empty, even when cc or bcc addresses exist.
-                    case MailServerTypes.M4:
+                    case MailServerTypes.M4Mail:
                         //Only first receiver in used, by now
                         var receiver = receivers.First();
                         msg.To.Add(M4Recipient.ToMailAddress(receiver));

@@ -216,7 +216,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             {
                 // Signing PDFs are relevant only while an approval process is running, so outside
                 // one they neither block nor get reported.
-                if (child.F2DocumentType == F2DocumentType.SigningPDFDocument && !approvalProcessInUse)
+                if (child.F2DocumentType == F2DocumentType.ApprovalProcessDocument && !approvalProcessInUse)
                 {
                     continue;;
                 }

@@ -145,7 +145,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     destinationFolderNodeId = NodeHandler.GetFolderNodeIdOfType(nodeId, NodeTypes.ExternalReceivedArchive);
                     parentNodeType = (int)NodeTypes.ExternalReceivedArchive;
                     break;
-                case F2Dossier.ArchiveLocationType.PersonalArchive:
+                case F2Dossier.ArchiveLocationType.Private:
                     destinationFolderNodeId = CurrentUserInfo.PersonalFolderNodeId;
                     parentNodeType = (int)NodeTypes.PersonalFolder;
                     break;

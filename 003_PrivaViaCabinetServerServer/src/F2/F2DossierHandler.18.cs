@@ -285,7 +285,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         public Document GetDocumentInfo(long nodeId, short version)
         {
             //Get path nodes
-            List<SimpleNode> nodes = TreeHandler.GetPathNodes(nodeId);
+            List<SimpleNode> nodes = TreeHandler.GetPathNodes(nodeId).ToList();
 
             //run through nodes and check access to each dossier on the path
             foreach (SimpleNode node in nodes)

@@ -98,15 +98,15 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             this.Update(dossier);
                         }
                     }
-                    catch (PrivaVia.ErrorHandling.UIApplicationException ex2)
-                    {
-                        logger.Warn("Failed to associate answer to the requisition's case");
-                        logger.Warn(ex2.Message, ex2);
-                    }
                     catch (PrivaVia.ErrorHandling.MissingResourceException ex3)
                     {
                         logger.Warn("Failed to associate answer to the requisition's case");
                         logger.Warn(ex3.Message, ex3);
+                    }
+                    catch (PrivaVia.ErrorHandling.UIApplicationException ex2)
+                    {
+                        logger.Warn("Failed to associate answer to the requisition's case");
+                        logger.Warn(ex2.Message, ex2);
                     }
                 }
             }

@@ -283,7 +283,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // DontAlwaysAssignCreatorAsResponsible is on. An explicit Public access type forces it
             // to true even when that setting is on. The same flag picks the default access type
             // when none is given and decides the SetResponsible call near the end.
-            bool assignCreatorAsResponsible = !(bool)DossierAppSettings.DontAlwaysAssignCreatorAsResponsible || accessTypeArg == F2Dossier.AccessTypes.Public;
+            bool assignCreatorAsResponsible = !(bool)DossierAppSettings.DontAlwaysAssignCreatorAsResponsible || accessTypeArg == F2Dossier.AccessTypes.All;
             F2Dossier.AccessTypes accessType = accessTypeArg ?? F2Dossier.GetDossierDefaultAccessType(assignCreatorAsResponsible);
 
             var organizationFolderId = EsdhOrganization.GetOrganizationFolderNodeId(CurrentUserInfo.AuthorityId.Value);
@@ -319,7 +319,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             newDossier.ActiveVersion = true;
             newDossier.Archived = false;
             newDossier.CaseHelp = new ClientCaseHelpHandler().CaseHelpEnabledForNewDossier(isPrivate, ignoreCaseHelp);
-            newDossier.Status = DossierStatusTypes.Draft;
+            newDossier.Status = DossierStatusTypes.InProgress;
             newDossier.AccessType = accessType;
             newDossier.DocumentType = isIncommingMail
                 ? F2Dossier.DocumentTypes.Inbound
@@ -438,7 +438,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     dossierDoc.FileExtension = ".html";
 
                     //Fix HTML if the content sent is not formated as HTML
-                    string FixedMailBody = mailBodyIsHtml ? mailBody : this.Htmlize(mailBody);
+                    string FixedMailBody = mailBodyIsHtml ? mailBody : Htmlize(mailBody);
                     
                     // The charset declared inside the HTML is set to UTF-8 to match the
                     // UTF-8-with-BOM bytes written below. The MD5 is taken over those exact bytes,

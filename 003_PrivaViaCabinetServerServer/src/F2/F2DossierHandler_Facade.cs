@@ -117,7 +117,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 newDossier.DossierDate = null;
                 newDossier.MailReceivedDate = null;
                 newDossier.MailSendDate = null;
-                newDossier.Status = DossierStatusTypes.Registered;
+                newDossier.Status = DossierStatusTypes.InProgress;
                 newDossier.DocumentsLocked = false;
                 newDossier.DossierType = DossierTypes.DraftDossier;
                 //Skip copying keywords if they are read only, because this action can not be undone when delete validation is needed on update.

@@ -441,7 +441,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 InvolvedParties = (involvedParties == null) ? new List<EsdhParty>(0) : involvedParties.Select(r => r.GetEsdhParty()).ToList(),
                 SupplCaseWorkers = supplementaryCaseWorkersNotOrg.ToList(),
                 SupplUnits = supplementaryCaseWorkersOrg.ToList(),
-                SecurityGroupAction = SecurityGroupActions.ModifyDossierSecurityGroups,
+                SecurityGroupAction = F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups,
                 PartiesWithoutAccessArgs =
                     new DossierOperations.PartiesWithoutAccessArgs
                     { Mode = DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.Replace },

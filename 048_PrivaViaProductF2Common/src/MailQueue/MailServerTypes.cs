@@ -6,6 +6,7 @@ namespace PrivaVia.Product.F2.Common.MailQueue
     public enum MailServerTypes {
         Smtp,
         ExtendedSmtp,
-        M4Mail
+        M4Mail,
+        OutlookOrActiveSync
     }
 }
