@@ -293,7 +293,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             CaseHandler caseHandler = new CaseHandler();
             // The case is read without node access checks, so the closed-case check gives the same
             // answer for every user.
-            F2Case f2case = caseHandler.ReadWithoutNodeAccessChecks(caseNodeId);
+            F2Case f2case = caseHandler.ReadWithoutNodeAccessChecks(caseNodeId, false);
             f2CaseNumber = f2case?.F2CaseNumber;
             return BlockOperationBecauseCaseIsClosed(f2case);
         }
@@ -334,7 +334,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (activeDossier.IsOnCase)
             {
                 CaseHandler caseHandler = new CaseHandler();
-                F2Case f2case = caseHandler.ReadWithoutNodeAccessChecks(activeDossier.parentId);
+                F2Case f2case = caseHandler.ReadWithoutNodeAccessChecks(activeDossier.parentId, false);
                 // A closed case is reported as a ValidationException that carries the case number.
                 // This happens before the business logic ever sees the status.
                 if (BlockOperationBecauseCaseIsClosed(f2case))

@@ -270,8 +270,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
         F2Case currCase = null;
         F2Case originalCase = null;
         var caseHandler = new CaseHandler();
-        currCase = caseHandler.ReadWithoutNodeAccessChecks(dossier.parentId);
-        originalCase = caseHandler.ReadWithoutNodeAccessChecks(dossierOrig.parentId);
+        currCase = caseHandler.ReadWithoutNodeAccessChecks(dossier.parentId, false);
+        originalCase = caseHandler.ReadWithoutNodeAccessChecks(dossierOrig.parentId, false);
 
         if (dossierOrig.ActiveVersion && originalCase != null
           && !(dossierOrig.BinnedBy != null && dossier.BinnedBy == null)) {

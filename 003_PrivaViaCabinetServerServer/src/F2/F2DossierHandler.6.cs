@@ -221,7 +221,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             string modifiedContent = doHtmlize ? Htmlize(content) : content;
             // The declared encoding is set to UTF-8 to match the UTF-8 bytes with BOM produced
             // next.
-            modifiedContent = HtmlEncodingUtility.SetEncodingInHtml(content: modifiedContent, encoding: System.Text.Encoding.UTF8);
+            modifiedContent = HtmlEncodingUtility.SetEncodingInHtml(html: modifiedContent, encoding: System.Text.Encoding.UTF8);
             var bytes = EncodingUtility.GetBytesForUTF8WithBOM(modifiedContent);
             // Create the F2Document
             string md5 = Document.ContentMd5(bytes);
@@ -356,7 +356,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // HTML encoding applied below.
                 doc.FileExtension = ".html";
                 string modifiedText = doHtmlize ? Htmlize(text) : text;
-                modifiedText = HtmlEncodingUtility.SetEncodingInHtml(content: modifiedText, encoding: System.Text.Encoding.UTF8);
+                modifiedText = HtmlEncodingUtility.SetEncodingInHtml(html: modifiedText, encoding: System.Text.Encoding.UTF8);
                 var bytes = EncodingUtility.GetBytesForUTF8WithBOM(modifiedText);
 
                 // Create the F2Document
@@ -399,7 +399,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             dossierDocument.Version += 1;
             dossierDocument.FileExtension = ".html";
             string modifiedText = doHtmlize ? Htmlize(text) : text;
-            modifiedText = HtmlEncodingUtility.SetEncodingInHtml(content: modifiedText, encoding: System.Text.Encoding.UTF8);
+            modifiedText = HtmlEncodingUtility.SetEncodingInHtml(html: modifiedText, encoding: System.Text.Encoding.UTF8);
             var bytes = EncodingUtility.GetBytesForUTF8WithBOM(modifiedText);
 
             // Create the F2Document
@@ -499,7 +499,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             Document newDoc = new Document(CurrentUserInfo.Login, CurrentUserInfo.StaffId);
                             newDoc.FileExtension = ".html";
                             newDoc.Name = DocHandler.GetCleanedName(doc.Name);
-                            newDoc.SetContentFromFile(localPath: fileName);
+                            newDoc.SetContentFromFile(fileName, fileName);
                             newDoc.F2DocumentType = doc.F2DocumentType;
 
                             DocHandler.CreateDocument(newDoc, data, md5, toDossierNodeId, CurrentUserInfo, false, 0, true, false, NodeHandler.DocumentInsertPosition.Bottom);

@@ -184,7 +184,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 true);
 
             // Attachments are copied only when includeAttachments is set.
-            CopyDossierDocuments(originalDossier.NodeId, newDossier.NodeId, false, includeAttachments, excludeExternalRequisitionXml);
+            CopyDossierDocuments(originalDossier.NodeId, newDossier.NodeId, false, includeAttachments, excludeExternalRequisitionXml, false);
 
             ConfigureBOMForReplyOrForward(originalDossier, newDossier, isReply);
 
@@ -224,7 +224,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 deliveryType = DossierOperations.DeliveryTypes.InternalDelivery;
 
             //Create new body document
-            long newDossierNodeId = CreateNewEmptyDossier(title: newDossierName,
+            long newDossierNodeId = CreateNewEmptyDossier(dossierName: newDossierName,
                                                           createInternetMessageIds: false,
                                                           isPrivate: originalDossier.IsPrivate,
                                                           accessType: DossierAppSettings.UseAccessFomOriginalDossierInReplyForward

@@ -68,7 +68,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // The copy is created empty, taking the private flag and delivery type from the
             // source. Its title, case and approval settings come from args.
-            var newDossierId = CreateNewEmptyDossier(newDossierName: args.Title, caseNodeId: args.CaseNodeId, admin: false, general: false, copy: true, copyIsPrivate: dossier.IsPrivate, deliveryType: dossier.DeliveryType, newEmptyApproval: args.NewEmptyApproval, approvalProcessTemplateId: args.ApprovalProcessTemplateId, approvalProcessDeadline: args.ApprovalProcessDeadline, respectApprovalDeadline: args.RespectApprovalDeadline);
+            var newDossierId = CreateNewEmptyDossier(dossierName: args.Title, caseNodeId: args.CaseNodeId, admin: false, general: false, copy: true, copyIsPrivate: dossier.IsPrivate, deliveryType: dossier.DeliveryType, newEmptyApproval: args.NewEmptyApproval, approvalProcessTemplateId: args.ApprovalProcessTemplateId, approvalProcessDeadline: args.ApprovalProcessDeadline, respectApprovalDeadline: args.RespectApprovalDeadline);
             F2Dossier newDossier = Read(newDossierId, true);
 
             // Documents are copied even when CopyMetadata is false. Attachments, relations and the
