@@ -13,6 +13,7 @@ using PrivaVia.Product.F2.Common.ExtraEmails;
 using static PrivaVia.Product.F2.Common.RolePrivilege;
 using CsvHelper;
 using CsvHelper.Configuration;
+using ValidationException = PrivaVia.ErrorHandling.ValidationException;
 using System;
 using System.Collections.Generic;
 using System.Data;

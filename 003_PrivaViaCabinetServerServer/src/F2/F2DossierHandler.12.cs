@@ -10,6 +10,7 @@ using PrivaVia.Product.F2.Common;
 using System.Diagnostics;
 using PrivaVia.DBAppSettings;
 using PrivaVia.ErrorHandling;
+using PrivaVia.Database;
 
 namespace PrivaVia.Cabinet.Server.Server.F2
 {

@@ -17,6 +17,7 @@ using PrivaVia.Cabinet.Server.Server.OldRequisitions;
 using PrivaVia.F2.UIRules.TaskManagement;
 using PrivaVia.F2.UIRules;
 using PrivaVia.PdfSharp.Wrapping;
+using Locations = PrivaVia.Product.F2.Common.DossierLocation.Locations;
 
 namespace PrivaVia.Cabinet.Server.Server.F2
 {

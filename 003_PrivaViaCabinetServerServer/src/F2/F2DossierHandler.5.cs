@@ -27,6 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     using EsdhPartyHandler = PrivaVia.Cabinet.Server.Server.EsdhPartyHandler;
     using PrivaVia.Utility.StringExtensions;
     using CsvHelper;
+    using ValidationException = PrivaVia.ErrorHandling.ValidationException;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -61,8 +61,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     cmd.Parameters.AddWithValue("@standardSearch_userDocId", userId);
                     cmd.Parameters.AddWithValue("@standardSearch_receiverRegistration", (int)PartyType.ReceiverRegistration);
                     cmd.Parameters.AddWithValue("@standardSearch_responsibleUnit", (int)PartyType.ResponsibleUnit);
-                    cmd.Parameters.AddWithValue("@standardSearch_unitAccess", (int)AccessSetup.Unit);
-                    cmd.Parameters.AddWithValue("@standardSearch_allAccess", (int)AccessSetup.All);
+                    cmd.Parameters.AddWithValue("@standardSearch_unitAccess", (int)F2Dossier.AccessTypes.Unit);
+                    cmd.Parameters.AddWithValue("@standardSearch_allAccess", (int)F2Dossier.AccessTypes.All);
                     break;
                 case StandardSearch.MyTasksToday:
                     cmd.Parameters.AddWithValue("@standardSearch_userDocId", userId);
@@ -139,8 +139,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     cmd.Parameters.AddWithValue("@standardSearch_organizationDocId", organizationId);
                     cmd.Parameters.AddWithValue("@standardSearch_receiverRegistration", (int)PartyType.ReceiverRegistration);
                     cmd.Parameters.AddWithValue("@standardSearch_responsibleUnit", (int)PartyType.ResponsibleUnit);
-                    cmd.Parameters.AddWithValue("@standardSearch_unitAccess", (int)AccessSetup.Unit);
-                    cmd.Parameters.AddWithValue("@standardSearch_allAccess", (int)AccessSetup.All);
+                    cmd.Parameters.AddWithValue("@standardSearch_unitAccess", (int)F2Dossier.AccessTypes.Unit);
+                    cmd.Parameters.AddWithValue("@standardSearch_allAccess", (int)F2Dossier.AccessTypes.All);
                     break;
                 case StandardSearch.PreviousEmployee_TaskToday:
                     cmd.Parameters.AddWithValue("@standardSearch_organizationDocId", organizationId);

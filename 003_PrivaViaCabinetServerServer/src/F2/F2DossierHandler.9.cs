@@ -315,7 +315,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
                 break;
             case SearchTypes.InOwnReg:
                 // Needs CurrentUserInfo.OrganizationId. Calling Value throws when it is null.
-                searchArguments.ParentId = Cabinet.Server.Server.F2.NodeHandler.GetFolderNodeIdOfType(EsdhOrganization.GetRegistrationOrganizationFolderNodeId(CurrentUserInfo.OrganizationId.Value), NodeTypes.Registry);
+                searchArguments.ParentId = NodeHandler.GetFolderNodeIdOfType(EsdhOrganization.GetRegistrationOrganizationFolderNodeId(CurrentUserInfo.OrganizationId.Value), NodeTypes.Registry);
                 break;
             case SearchTypes.Private:
                 searchArguments.ParentId = CurrentUserInfo.PersonalFolderNodeId;

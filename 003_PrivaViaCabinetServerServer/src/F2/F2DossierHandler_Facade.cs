@@ -35,6 +35,7 @@ using PrivaVia.F2.UIRules;
 using PrivaVia.Product.F2.Common.Signatures;
 using CsvHelper;
 using CsvHelper.Configuration;
+using ValidationException = PrivaVia.ErrorHandling.ValidationException;
 using PrivaVia.Pdf.Common;
 using OutputManager.Messages;
 using PrivaVia.Rebus;
