@@ -58,6 +58,7 @@ using Path = System.IO.Path;
 using System.Text.Json;
 
 using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
+using PrivaVia.Cabinet.Server.Server.ApprovalProcess;
 namespace PrivaVia.Cabinet.Server.Server.F2
 {
     public partial class F2DossierHandler

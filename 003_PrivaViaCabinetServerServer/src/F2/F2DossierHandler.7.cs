@@ -192,7 +192,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var userSettings =
                 F2UserSettingsService.GetSettingsForUser(new GetF2UserSettingsArgs());
             // The user's cleanup-on-send settings are applied to the new record's delivery type.
-            DeliveryOptionsService.UpdateDeliveryType(new DeliveryOptionsDTO(newDossier.NodeId, userSettings.CleanupWhenSending, userSettings.ConfirmCleanupWhenSending, newDossier.DeliveryType));
+            DeliveryOptionsService.UpdateDeliveryType(new DossierOperations.DeliveryOptionsDTO(newDossier.NodeId, userSettings.CleanupWhenSending, userSettings.ConfirmCleanupWhenSending, newDossier.DeliveryType));
 
             // Update must be called to handle rest
             UpdateInternal(newDossier, EsdhPartyHandler.GetReceivers(newDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.GetCCList(newDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.GetBccList(newDossier.NodeId, CurrentUserInfo));
