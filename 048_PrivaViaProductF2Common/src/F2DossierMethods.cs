@@ -218,6 +218,8 @@ namespace PrivaVia.Product.F2.Common
             Normal = 0,
             Private = 1,
             Library = 2,
+            InternalArchive = 3,
+            ExternalArchive = 4,
         }
 
         /// <summary>
@@ -238,6 +240,9 @@ namespace PrivaVia.Product.F2.Common
             Inbound = 0,
             Outbound = 1,
             Internal = 2,
+            NoDocument = 3,
+            Document = 4,
+            WorkingDocument = 5,
         }
 
         [TypeConverter(typeof(EnumLocalizer))]
@@ -255,6 +260,8 @@ namespace PrivaVia.Product.F2.Common
             ExtendCaseSecurityGroupsWithDossierSecurityGroups = 2,
             LimitToDossierSecurityGroup = 3,
             DoNotModifySecurityGroups = 4,
+            InheritFromParent = 5,
+            ClearAndInherit = 6,
         }
 
         [TypeConverter(typeof(EnumLocalizer))]

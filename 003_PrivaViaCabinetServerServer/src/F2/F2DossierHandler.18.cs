@@ -177,8 +177,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         private void SetPartyAsDossierResponsible(long dossierNodeId, EsdhParty party, UserInteractionArgs userInteractionArgs)
         {
-            if ((userInteractionArgs?.PartiesWithoutAccessArgs?.Mode ?? PartiesWithoutAccessArgs.AccessHandlingModeType.GrantAccess)
-                != PartiesWithoutAccessArgs.AccessHandlingModeType.IgnorePartiesWithoutAccess)
+            if ((userInteractionArgs?.PartiesWithoutAccessArgs?.Mode ?? PartiesWithoutAccessArgs.AccessHandlingModeType.AddParties)
+                != PartiesWithoutAccessArgs.AccessHandlingModeType.KeepParties)
             {
                 SecurityGroups.Utility.ServerAccessRestrictionError accessRestrictionError = CheckSecurityGroupAccessForResponsible(dossierNodeId, party, true);
                 if (accessRestrictionError != null)
@@ -285,7 +285,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         public Document GetDocumentInfo(long nodeId, short version)
         {
             //Get path nodes
-            List<SimpleNode> nodes = TreeHandler.GetPathNodes(nodeId);
+            List<SimpleNode> nodes = TreeHandler.GetPathNodes(nodeId).ToList();
 
             //run through nodes and check access to each dossier on the path
             foreach (SimpleNode node in nodes)
@@ -528,7 +528,7 @@ WHERE F2Dossier.nodeId = @dossierNodeId";
         {
             F2Dossier dossier = Read(dossierNodeId);
             dossier.MailSendDate = DateTime.Now;
-            dossier.DossierType = DossierTypes.Public;
+            dossier.DossierType = DossierTypes.NotSendViaF2;
             dossier.DocumentsLocked = true;
             dossierHandler.Update(dossier);
         }

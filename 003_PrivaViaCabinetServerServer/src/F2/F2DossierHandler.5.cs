@@ -27,6 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     using EsdhPartyHandler = PrivaVia.Cabinet.Server.Server.EsdhPartyHandler;
     using PrivaVia.Utility.StringExtensions;
     using CsvHelper;
+    using ValidationException = PrivaVia.ErrorHandling.ValidationException;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -283,7 +284,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // DontAlwaysAssignCreatorAsResponsible is on. An explicit Public access type forces it
             // to true even when that setting is on. The same flag picks the default access type
             // when none is given and decides the SetResponsible call near the end.
-            bool assignCreatorAsResponsible = !(bool)DossierAppSettings.DontAlwaysAssignCreatorAsResponsible || accessTypeArg == F2Dossier.AccessTypes.Public;
+            bool assignCreatorAsResponsible = !(bool)DossierAppSettings.DontAlwaysAssignCreatorAsResponsible || accessTypeArg == F2Dossier.AccessTypes.All;
             F2Dossier.AccessTypes accessType = accessTypeArg ?? F2Dossier.GetDossierDefaultAccessType(assignCreatorAsResponsible);
 
             var organizationFolderId = EsdhOrganization.GetOrganizationFolderNodeId(CurrentUserInfo.AuthorityId.Value);
@@ -311,7 +312,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (dossierName.Length > 255) logger.WarnFormat("The dossiers title was truncated because it has more than 255 characters. The original title was '{0}'", dossierName);
             //Set the name property so the folder gets saved with the right name when stashing
             newDossier.Name = newDossier.Title;
-            newDossier.DossierType = DossierTypes.Dossier;
+            newDossier.DossierType = DossierTypes.DraftDossier;
             // The document number comes from a sequence scoped to the authority's organization
             // folder. Numbers are therefore unique per organization, not globally.
             newDossier.DocumentNumber = GetNextDocumentNumber(organizationFolderId);
@@ -319,11 +320,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             newDossier.ActiveVersion = true;
             newDossier.Archived = false;
             newDossier.CaseHelp = new ClientCaseHelpHandler().CaseHelpEnabledForNewDossier(isPrivate, ignoreCaseHelp);
-            newDossier.Status = DossierStatusTypes.Draft;
+            newDossier.Status = DossierStatusTypes.InProgress;
             newDossier.AccessType = accessType;
             newDossier.DocumentType = isIncommingMail
-                ? F2Dossier.DocumentTypes.Incoming
-                : F2Dossier.DocumentTypes.Outgoing;
+                ? F2Dossier.DocumentTypes.Inbound
+                : F2Dossier.DocumentTypes.Outbound;
             newDossier.IsImportedFromMail = isIncommingMail;
             newDossier.IsImportedFromScanner = isFromScanner;
             // Create returns the stored dossier and replaces the local instance. Every later step
@@ -438,7 +439,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     dossierDoc.FileExtension = ".html";
 
                     //Fix HTML if the content sent is not formated as HTML
-                    string FixedMailBody = mailBodyIsHtml ? mailBody : this.Htmlize(mailBody);
+                    string FixedMailBody = mailBodyIsHtml ? mailBody : Htmlize(mailBody);
                     
                     // The charset declared inside the HTML is set to UTF-8 to match the
                     // UTF-8-with-BOM bytes written below. The MD5 is taken over those exact bytes,

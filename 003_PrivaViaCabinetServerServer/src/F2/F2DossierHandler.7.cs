@@ -184,7 +184,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 true);
 
             // Attachments are copied only when includeAttachments is set.
-            CopyDossierDocuments(originalDossier.NodeId, newDossier.NodeId, false, includeAttachments, excludeExternalRequisitionXml);
+            CopyDossierDocuments(originalDossier.NodeId, newDossier.NodeId, false, includeAttachments, excludeExternalRequisitionXml, false);
 
             ConfigureBOMForReplyOrForward(originalDossier, newDossier, isReply);
 
@@ -192,7 +192,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var userSettings =
                 F2UserSettingsService.GetSettingsForUser(new GetF2UserSettingsArgs());
             // The user's cleanup-on-send settings are applied to the new record's delivery type.
-            DeliveryOptionsService.UpdateDeliveryType(new DeliveryOptionsDTO(newDossier.NodeId, userSettings.CleanupWhenSending, userSettings.ConfirmCleanupWhenSending, newDossier.DeliveryType));
+            DeliveryOptionsService.UpdateDeliveryType(new DossierOperations.DeliveryOptionsDTO(newDossier.NodeId, userSettings.CleanupWhenSending, userSettings.ConfirmCleanupWhenSending, newDossier.DeliveryType));
 
             // Update must be called to handle rest
             UpdateInternal(newDossier, EsdhPartyHandler.GetReceivers(newDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.GetCCList(newDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.GetBccList(newDossier.NodeId, CurrentUserInfo));
@@ -224,7 +224,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 deliveryType = DossierOperations.DeliveryTypes.InternalDelivery;
 
             //Create new body document
-            long newDossierNodeId = CreateNewEmptyDossier(title: newDossierName,
+            long newDossierNodeId = CreateNewEmptyDossier(dossierName: newDossierName,
                                                           createInternetMessageIds: false,
                                                           isPrivate: originalDossier.IsPrivate,
                                                           accessType: DossierAppSettings.UseAccessFomOriginalDossierInReplyForward
@@ -277,7 +277,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         {
             // Any external receiver makes the record incoming; otherwise it is internal.
             bool hasExternal = EsdhPartyHandler.HasExternalReceiver(newDossier.NodeId, CurrentUserInfo.AuthorityId, null, false, CurrentUserInfo);
-            newDossier.DocumentType = hasExternal ? F2Dossier.DocumentTypes.Incoming : F2Dossier.DocumentTypes.Internal;
+            newDossier.DocumentType = hasExternal ? F2Dossier.DocumentTypes.Inbound : F2Dossier.DocumentTypes.Internal;
         }
 
         /// <summary>

@@ -35,6 +35,7 @@ using PrivaVia.F2.UIRules;
 using PrivaVia.Product.F2.Common.Signatures;
 using CsvHelper;
 using CsvHelper.Configuration;
+using ValidationException = PrivaVia.ErrorHandling.ValidationException;
 using PrivaVia.Pdf.Common;
 using OutputManager.Messages;
 using PrivaVia.Rebus;
@@ -68,7 +69,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // The copy is created empty, taking the private flag and delivery type from the
             // source. Its title, case and approval settings come from args.
-            var newDossierId = CreateNewEmptyDossier(newDossierName: args.Title, caseNodeId: args.CaseNodeId, admin: false, general: false, copy: true, copyIsPrivate: dossier.IsPrivate, deliveryType: dossier.DeliveryType, newEmptyApproval: args.NewEmptyApproval, approvalProcessTemplateId: args.ApprovalProcessTemplateId, approvalProcessDeadline: args.ApprovalProcessDeadline, respectApprovalDeadline: args.RespectApprovalDeadline);
+            var newDossierId = CreateNewEmptyDossier(dossierName: args.Title, caseNodeId: args.CaseNodeId, admin: false, general: false, copy: true, copyIsPrivate: dossier.IsPrivate, deliveryType: dossier.DeliveryType, newEmptyApproval: args.NewEmptyApproval, approvalProcessTemplateId: args.ApprovalProcessTemplateId, approvalProcessDeadline: args.ApprovalProcessDeadline, respectApprovalDeadline: args.RespectApprovalDeadline);
             F2Dossier newDossier = Read(newDossierId, true);
 
             // Documents are copied even when CopyMetadata is false. Attachments, relations and the
@@ -117,9 +118,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 newDossier.DossierDate = null;
                 newDossier.MailReceivedDate = null;
                 newDossier.MailSendDate = null;
-                newDossier.Status = DossierStatusTypes.Registered;
+                newDossier.Status = DossierStatusTypes.InProgress;
                 newDossier.DocumentsLocked = false;
-                newDossier.DossierType = DossierTypes.Document;
+                newDossier.DossierType = DossierTypes.DraftDossier;
                 //Skip copying keywords if they are read only, because this action can not be undone when delete validation is needed on update.
                 if (!DossierAppSettings.CreateDossierKeywordsIsVisible)
                 {
@@ -255,16 +256,16 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             bool? accessinherit;
             if (justCopyDossierAccessRestriction)
-                ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.SelectGroup, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, true, out accessinherit);
+                ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, true, out accessinherit);
             else
                 ApplySecurityGroupChanges(args.SecurityGroupAction, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, false, out accessinherit);
 
             // If the chosen groups would leave the current user unable to read the copy, the user
             // is added as an extra group and the groups are applied again.
-            if (!AccessHandler.AccessRightRead(newDossier.NodeId, CurrentUserInfo, NodeAccess.AccessDimensions.None))
+            if (!AccessHandler.AccessRightRead(newDossier.NodeId, CurrentUserInfo, NodeAccess.AccessDimensions.DMSAccess))
             {
                 args.NewDossierSecurityGroups.Add(new NodeAccess(newDossier.NodeId, CurrentUserInfo.StaffId, default(int?), currentUserAsParty.Name, null, "", true, true, false, false));
-                ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.SelectGroup, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, false, out accessinherit);
+                ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups, args.NewDossierSecurityGroups, newDossier.NodeId, newDossier.AccessInherit, false, out accessinherit);
             }
                 
             LogDB.WriteCopyDossierToCase(CurrentUserInfo, newDossier.NodeId, dossier.DocumentNumber);
