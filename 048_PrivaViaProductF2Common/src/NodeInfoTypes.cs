@@ -88,6 +88,31 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// CShare
         /// </summary>
-        CShare
+        CShare,
+
+        /// <summary>
+        /// Warning about a failed operation on the node
+        /// </summary>
+        Warning,
+
+        /// <summary>
+        /// Distributed requisition
+        /// </summary>
+        DistributedRequisition,
+
+        /// <summary>
+        /// A unit was added as return to for a requisition
+        /// </summary>
+        HandleRequisitionReturnToUnit,
+
+        /// <summary>
+        /// A user was added as return to for a requisition
+        /// </summary>
+        HandleRequisitionReturnToUser,
+
+        /// <summary>
+        /// Reminder of a todo
+        /// </summary>
+        ReminderTodo
     }
 }

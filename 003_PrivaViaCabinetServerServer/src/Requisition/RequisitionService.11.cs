@@ -383,7 +383,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // registered party. For this reason delivery is set to Manual below.
             var receivers = new List<EsdhParty> { CreateNewAnswerRecipientNodeParty(distributedRequisition.ForeignReturnToName, distributedRequisition.ForeignReturnToEmail) };
             EsdhPartyHandler.SetReceivers(newEmptyDossier, receivers, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
-            newEmptyDossier.ExternalMessageType = ExternalMessageTypes.ForeignRequisitionAnswer;
+            newEmptyDossier.ExternalMessageType = ExternalMessageTypes.DistributedRequisitionAnswer;
             newEmptyDossier.ExternalRequisitionId = distributedRequisition.Id;
             // ReplyToDossier links the answer back to the requisition dossier. It is set before
             // Update so it is persisted together with the message type and requisition id.

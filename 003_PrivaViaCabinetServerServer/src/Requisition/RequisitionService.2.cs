@@ -140,7 +140,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                                           WHEN SeenDate IS NOT NULL THEN {(int)RequisitionStatusTypes.Seen}
                                           WHEN EditedAfterSentDate IS NOT NULL THEN {(int)RequisitionStatusTypes.EditedAfterSent}
                                           WHEN SentDate IS NOT NULL THEN {(int)RequisitionStatusTypes.Sent}
-                                          ELSE {(int)RequisitionStatusTypes.New}
+                                          ELSE {(int)RequisitionStatusTypes.Created}
                                     END AS status,
                                     case when createdByMembershipId is null 
                                     then createdByDocId
@@ -299,7 +299,7 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
                 return RequisitionStatusTypes.Seen;
             if (req.EditedAfterSentDate != null)
                 return RequisitionStatusTypes.EditedAfterSent;
-            return req.RequisitionSentDate != null ? RequisitionStatusTypes.Sent : RequisitionStatusTypes.New;
+            return req.RequisitionSentDate != null ? RequisitionStatusTypes.Sent : RequisitionStatusTypes.Created;
         }
 
         private RequisitionStatuses MapRequisitionToItsStatus(Requisition req)
@@ -322,11 +322,11 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
 
             if (req.ForwardedDate != null) return RequisitionStatuses.Forwarded;
 
-            if (req.EditedAfterSentDate != null) return RequisitionStatuses.Edited;
+            if (req.EditedAfterSentDate != null) return RequisitionStatuses.EditedAfterSent;
 
             if (req.SentDate != null) return RequisitionStatuses.Sent;
 
-            return RequisitionStatuses.New;
+            return RequisitionStatuses.Created;
         }
 
         private bool IsRequisitionExecuted(IRequisition req)
@@ -346,7 +346,7 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
                     var dossier = originalDossier;
                     if (!(originalDossier.MailSendDate == null
                         && originalDossier.CanEdit()
-                        && originalDossier.ExternalMessageType != ExternalMessageTypes.Receive
+                        && originalDossier.ExternalMessageType != ExternalMessageTypes.Requisition
                         && originalDossier.ExternalMessageType != ExternalMessageTypes.Both
                         && originalDossier.ExternalMessageType != ExternalMessageTypes.Sent)
                         || originalDossier.ExternalMessageType == ExternalMessageTypes.None)
@@ -366,7 +366,7 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
 
                     if (reqDTO == null) throw new ValidationException("Error creating new requisition");
 
-                    dossier.ExternalMessageType = ExternalMessageTypes.Receive;
+                    dossier.ExternalMessageType = ExternalMessageTypes.Requisition;
                     dossier.ExternalRequisitionId = reqDTO.Id;
                     EsdhPartyHandler.SetResponsible(dossier, EsdhPartyHandler.GetPartyFromPartyRegistry(UserHandler.GetUserId(CurrentUserInfo),
                                                                                                         CurrentUserInfo.SelectedMembershipId,

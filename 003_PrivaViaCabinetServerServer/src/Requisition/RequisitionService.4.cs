@@ -237,7 +237,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 var returnToParty = GetReturnToOrFallbackParty(requisition);
                 var receivers = new List<EsdhParty> { returnToParty };
                 EsdhPartyHandler.SetReceivers(answerDossier, receivers, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
-                answerDossier.ExternalMessageType = ExternalMessageTypes.Reply;
+                answerDossier.ExternalMessageType = ExternalMessageTypes.RequisitionAnswer;
                 answerDossier.ExternalRequisitionId = requisition.Id;
                 F2DossierHandler.Update(answerDossier, receivers, externalContacts: null);
             }
@@ -322,7 +322,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 answerDossier.parentId = dossier.parentId;
             }
 
-            answerDossier.ExternalMessageType = ExternalMessageTypes.Reply;
+            answerDossier.ExternalMessageType = ExternalMessageTypes.RequisitionAnswer;
             answerDossier.ExternalRequisitionId = requisition.Id;
             answerDossier.ReplyToDossier = dossier.NodeId;
             answerDossier.LastUpdated = DateTime.Now;

@@ -22,6 +22,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Mail;
 using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
+using ExternalMessage = PrivaVia.Product.F2.Common.ExternalMessage;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {
@@ -318,7 +319,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                     DossiersToAttach = new List<long> { dossier.NodeId },
                     Title = @_("Info about requisition #{0} ({1} dossier id: {2})", args.RequisitionId, CurrentUserAuthorityName, dossier.DocumentNumber),
                     MailBody = @_("Requisition dossier title: {0}", dossier.Title),
-                    DeliveryType = DossierOperations.DeliveryTypes.Mail
+                    DeliveryType = DossierOperations.DeliveryTypes.InternalDelivery
                 });
                 // If creation returns nothing, the error is raised before a PDF is attached to a
                 // missing node.

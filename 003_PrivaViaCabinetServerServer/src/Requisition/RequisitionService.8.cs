@@ -27,6 +27,7 @@ using PrivaVia.Cabinet.Server.Server.SecurityGroups.Utility;
 using static PrivaVia.Product.F2.Common.F2Dossier;
 using PrivaVia.F2.Messages;
 using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
+using ExternalMessage = PrivaVia.Product.F2.Common.ExternalMessage;
 
 namespace PrivaVia.Cabinet.Server.Server.Requisition
 {
@@ -135,7 +136,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             var newDossier = F2DossierHandler.CreateNewEmptyDossier(translatedMailSubject, parties, null, null,
                 parentId,
                 subject: translatedMailBody,
-                deliveryType: DossierOperations.DeliveryTypes.NEW_MESSAGE);
+                deliveryType: DossierOperations.DeliveryTypes.None);
 
             var actualParties = new List<EsdhParty>();
             // Receivers with limited user access and the same authority as the current user are
@@ -432,9 +433,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         /// </summary>
         private void RemoveRequisitionDossierMarking(F2Dossier dossier)
         {
-            dossier.ExternalMessageType = ExternalMessage.ExternalMessageTypes.Undefined;
+            dossier.ExternalMessageType = ExternalMessage.ExternalMessageTypes.None;
             dossier.ExternalRequisitionId = null;
-            new DeliveryOptionsService().SetNewDeliveryType(ref dossier, DossierOperations.DeliveryTypes.NOT_SPECIFIED);
+            new DeliveryOptionsService().SetNewDeliveryType(ref dossier, DossierOperations.DeliveryTypes.None);
             F2DossierHandler.Update(dossier, null, null, null);
         }
 

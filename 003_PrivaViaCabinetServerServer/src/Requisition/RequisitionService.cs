@@ -332,5 +332,17 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 Templates = TemplateLoader.GetTemplates()
             };
         }
+
+        // The visibility tests of GetRequisitionsForDossier, read from the requisition's dates.
+        private static bool HasStatus(Requisition r) => r.Sent && !r.Retracted;
+
+        private bool IsUnanswered(Requisition r) => r.AnswerDossierNodeId == null && !r.Assessed && !IsRequisitionExecuted(r);
+
+        // Opened by the receiver with a comment back to the sender.
+        private static bool IsQuery(Requisition r) => r.Seen && r.SeenComment != null;
+
+        private bool IsOpen(Requisition r) => r.Seen && !r.Assessed && !IsRequisitionExecuted(r);
+
+        private static bool IsAnsweredAndDistributed(Requisition r) => r.IsDistributedRequisition && r.AnswerSent;
     }
 }

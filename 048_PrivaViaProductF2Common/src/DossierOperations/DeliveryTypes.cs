@@ -23,6 +23,12 @@ namespace PrivaVia.Product.F2.Common.DossierOperations
 
 		M4Mail,
 
-		NgDP
+		NgDP,
+
+		Manual,
+
+		RequisitionReplyReceived,
+
+		InternalDelivery
 	}
 }

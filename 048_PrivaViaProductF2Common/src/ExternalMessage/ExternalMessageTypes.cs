@@ -33,6 +33,16 @@ namespace PrivaVia.Product.F2.Common.ExternalMessage
 		/// <summary>
 		/// External requisition datafile
 		/// </summary>
-		ExternalRequisitionDataFile
+		ExternalRequisitionDataFile,
+
+		/// <summary>
+		/// Sent message
+		/// </summary>
+		Sent,
+
+		/// <summary>
+		/// Sent and received message
+		/// </summary>
+		Both
 	}
 }

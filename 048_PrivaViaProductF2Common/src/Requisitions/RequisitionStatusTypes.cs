@@ -17,6 +17,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         Executed,
         Assessed,
         Approved,
-        Rejected
+        Rejected,
+        Seen
     }
 }

@@ -56,6 +56,27 @@ namespace PrivaVia.Product.F2.Common.RequisitionsNew.DomainLogic
         Ended = 14,
 
         [Description("Ended with assessment#NewRequisitions")]
-        EndedWithAssessment = 15
+        EndedWithAssessment = 15,
+
+        [Description("Answer sent earlier#NewRequisitions")]
+        AnswerSentEarlier = 16,
+
+        [Description("Answer sent and seen#NewRequisitions")]
+        AnswerAndSeen = 17,
+
+        [Description("Executed#NewRequisitions")]
+        Executed = 18,
+
+        [Description("Requisition opened#NewRequisitions")]
+        RequisitionNotComment = 19,
+
+        [Description("Requisition opened with comment#NewRequisitions")]
+        RequisitionOpenedAndComment = 20,
+
+        [Description("Response approved#NewRequisitions")]
+        ResponseApproved = 21,
+
+        [Description("Response not approved#NewRequisitions")]
+        ResponseNotApproved = 22
     }
 }
