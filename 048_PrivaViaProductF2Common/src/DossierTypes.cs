@@ -25,5 +25,6 @@ namespace PrivaVia.Product.F2.Common
         SendNgDP = 11,
         ReceivedNgDP = 12,
         InlineJournal = 13,
+        Requisition = 14,
     }
 }

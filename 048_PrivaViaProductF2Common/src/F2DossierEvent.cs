@@ -20,6 +20,7 @@ namespace PrivaVia.Product.F2.Common
 			/// </summary>
 			AddedToInbox = 0,
 			RemovedFromPersonalArchive = 1,
+			HasOpen = 2,
 		}
 
 		[NonUIProperty]

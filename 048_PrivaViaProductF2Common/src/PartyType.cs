@@ -54,7 +54,7 @@ namespace PrivaVia.Product.F2.Common
 
 
         /// <summary>
-        /// Members are grouped by region, not by number, so the next free value is 56.
+        /// Members are grouped by region, not by number, so the next free value is 57.
         /// </summary>
         IntroductionObserver = 23,
 
@@ -100,5 +100,6 @@ namespace PrivaVia.Product.F2.Common
         EksternAfsender = 54,
         User = 55,
         #endregion
+        Other = 56,
     }
 }

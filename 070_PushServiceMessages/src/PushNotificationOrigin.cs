@@ -11,6 +11,7 @@ namespace PushService.Messages
         Meeting,
         UserDossierLocation,
         UserDossierLocationFlag,
-        PdfGeneratorEventHandler
+        PdfGeneratorEventHandler,
+        Server
     }
 }

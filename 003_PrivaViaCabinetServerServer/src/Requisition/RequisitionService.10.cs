@@ -501,7 +501,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
 			requisition.ForcedChangeDeadline(args, dossier.NodeIsLocked);
 
-			var dto = this.SaveDistributedRequisitionAndRelatedDataGetDTOWithRelatedData(requisition);
+			var dto = this.SaveDistributedRequisitionAndGetDTOWithRelatedData(requisition);
 
 			this.ResetDossierNodeInfo(requisition.NodeId);
 

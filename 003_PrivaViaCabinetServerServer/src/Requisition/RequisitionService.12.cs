@@ -433,7 +433,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                     recipients: new[] { PartyReference.FromEsdhParty(returnTo) }, receiverMembershipIds: args.AnswerDossierArgs.CcRecipients?.Select(r => PartyReference.FromEsdhParty(r)).ToList(),
                     sentDate: args.SentDate, createdDate: args.SentDate, replyToDossierNodeId: replyToDossierNodeId, caseNodeId: caseNodeId,
                     mailBody: args.AnswerDossierArgs.MailBody,
-                    acl: F2Dossier.AccessTypes.Restricted,
+                    acl: F2Dossier.AccessTypes.Involved,
                     mailCreatorType: F2DossierImportFactory.MailCreatorType.Unit, modifiedDate: DateTime.Now);
 
                 // Documents are attached while still impersonating, under the same user that
@@ -462,7 +462,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 var dossierNodeId = importFactory.CreateIncomingDossierAndAddToInboxes(args.Title,
                     PartyReference.FromEsdhParty(args.Receiver), "Created request from distributed requisition", senderMembershipId: PartyReference.FromEsdhParty(args.Sender),
                     recipients: new[] { PartyReference.FromEsdhParty(args.Receiver) }, sentDate: sentDate, createdDate: sentDate,
-                    modifiedDate: DateTime.Now, mailBody: args.MailBody, acl: F2Dossier.AccessTypes.Restricted,
+                    modifiedDate: DateTime.Now, mailBody: args.MailBody, acl: F2Dossier.AccessTypes.Involved,
                     mailCreatorType: F2DossierImportFactory.MailCreatorType.Unit, deliveryType: DeliveryTypes.RequisitionReplyReceived);
 
                 AddDossierToCaseIfConfigured(dossierNodeId, receiverUserInfo);

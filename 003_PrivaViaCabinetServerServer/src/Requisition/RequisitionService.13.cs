@@ -331,7 +331,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         private DistributedRequisitionDTO SaveDistributedRequisitionAndRelatedDataGetDTOWithRelatedData(DistributedRequisition req,
                                                               IEnumerable<IRequisitionType> requisitionTypes,
-                                                              IEnumerable<EsdhParty> contributors)
+                                                              IEnumerable<EsdhParty> contributors = null)
         {
             long id = SaveDistributedRequisitionAndRelatedData(req, requisitionTypes, contributors);
 

@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         {
             // Loaded for update so the state change and the save below act on a row held by this
             // call.
-            var requisition = GetRequisitionAndRelatedData(args.RequisitionId, forUpdate: true);
+            var requisition = GetRequisitionAndRelatedData(args.RequisitionId, useLock: true);
             if (!AccessHandler.AccessRightRead(requisition.NodeId, CurrentUserInfo))
                 throw new ValidationException(_("The requisition cannot be set as accepted because there is no read access to the dossier."));
 
@@ -361,8 +361,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
                     createdByUnit.ReadAccessToNode = true;
                     additionalUnits.Add(createdByUnit);
-                    EsdhPartyHandler.SetAdditionalUnits(answerDossier, additionalUnits, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess, forUpdate: false,
-                        repositoryUserInfo: CurrentUserInfo, addUnitToDossier: false);
+                    EsdhPartyHandler.SetAdditionalUnits(answerDossier, additionalUnits, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess, updateNodeInfo: false,
+                        userInfo: CurrentUserInfo, skipCreateLocation: true);
                 }
             }
 
@@ -431,8 +431,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                         // here, so a deactivated creator unit throws a NullReferenceException.
                         createdByUnit.ReadAccessToNode = true;
                         additionalUnits.Add(createdByUnit);
-                        EsdhPartyHandler.SetAdditionalUnits(answerDossier, additionalUnits, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess, forUpdate: false,
-                            repositoryUserInfo: CurrentUserInfo, addUnitToDossier: false);
+                        EsdhPartyHandler.SetAdditionalUnits(answerDossier, additionalUnits, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess, updateNodeInfo: false,
+                            userInfo: CurrentUserInfo, skipCreateLocation: true);
                     }
                 }
 
@@ -489,7 +489,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             if (RequisitionAppSettings.UseLatestDesignForRequisitions && !RequisitionAppSettings.CanChangeDeadlineAfterAccept)
                 throw new UIApplicationException(_("The system is configured to disallow changing requisition deadline after accept"));
 
-            var requisition = GetRequisitionAndRelatedData(args.Id, forUpdate: true);
+            var requisition = GetRequisitionAndRelatedData(args.Id, useLock: true);
             // Kept before the change so LogDB can record old and new deadline.
             var oldDeadline = requisition.Deadline;
 

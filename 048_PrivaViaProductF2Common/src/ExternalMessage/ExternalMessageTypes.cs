@@ -43,6 +43,11 @@ namespace PrivaVia.Product.F2.Common.ExternalMessage
 		/// <summary>
 		/// Sent and received message
 		/// </summary>
-		Both
+		Both,
+
+		/// <summary>
+		/// Policy document, no longer a requisition message
+		/// </summary>
+		PolicyDocument
 	}
 }

@@ -15,6 +15,8 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         [System.ComponentModel.Description("AllWithAccess#VisibleFor")]
         AllWithAccess,
         [System.ComponentModel.Description("Unknown#VisibleFor")]
-        Unknown
+        Unknown,
+        [System.ComponentModel.Description("AssignedMemberAndApprover#VisibleFor")]
+        AssignedMemberAndApprover
     }
 }
