@@ -344,6 +344,34 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       Stamp(now);
     }
 
+    /// <summary>
+    /// The other side has sent its answer to the outgoing requisition; it is kept in the given
+    /// answer dossier on this side.
+    /// </summary>
+    public void Answer(RequisitionService.AnswerOutgoingDistributedRequisitionArgs args, long answerDossierNodeId, bool dossierIsLocked)
+    {
+      Condition.Requires(args, nameof(args)).IsNotNull();
+      Check(args.CanAnswer(this, dossierIsLocked));
+      AnswerDossierNodeId = answerDossierNodeId;
+      AnswerCreated = true;
+      AnswerSent = true;
+      Stamp(DateTime.Now);
+    }
+
+    public void RemoveAnswer(RequisitionService.RemoveOutgoingDistributedRequisitionAnswerArgs args, bool dossierIsLocked)
+    {
+      Condition.Requires(args, nameof(args)).IsNotNull();
+      Check(args.CanRemoveAnswer(this, dossierIsLocked));
+      RemoveAnswer();
+    }
+
+    public void RemoveAnswer(RemoveIncomingDistributedRequisitionAnswerArgs args, bool dossierIsLocked)
+    {
+      Condition.Requires(args, nameof(args)).IsNotNull();
+      Check(args.CanRemoveAnswer(this, dossierIsLocked));
+      RemoveAnswer();
+    }
+
     public new DistributedRequisitionDTO ToDTO(EsdhParty receiver = null, EsdhParty returnTo = null, EsdhParty executor = null, List<EsdhParty> contributors = null, F2Dossier answerDossier = null)
     {
       var dto = new DistributedRequisitionDTO();

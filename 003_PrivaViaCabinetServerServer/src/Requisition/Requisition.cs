@@ -1523,7 +1523,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// Clears the answer link and both answer flags together, so AnswerSent is never left true
     /// without an answer.
     /// </summary>
-    private void RemoveAnswer()
+    protected void RemoveAnswer()
     {
       this.AnswerCreated = false;
       this.AnswerDossierNodeId = new long?();

@@ -360,7 +360,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         void ResetDossierNodeInfo(long nodeId)
         {
             var handler = new F2NodeInfoHandler();
-            handler.DeleteNodeInfoForNode(nodeId, nodeInfoType: NodeInfoTypes.DistributedRequisition);
+            handler.DeleteNodeInfoForNode(nodeId, null, NodeInfoTypes.DistributedRequisition);
         }
 
         public CreateDistributedRequisitionInfoMailDTO CreateInfoMail(CreateDistributedRequisitionInfoMailArgs args)

@@ -379,7 +379,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         {
             var enumTypeItemsHandler = new EnumTypeItemsHandler();
 
-            var requisitionTypes = enumTypeItemsHandler.GetItemsById(dto.RequisitionTypes.Select(r => r.EnumTypeItem_Id).ToList());
+            var requisitionTypes = enumTypeItemsHandler.GetItemsById(dto.RequisitionTypes.Select(r => (long)r.EnumTypeItem_Id).ToList());
             // The event carries every receiver assessment type, unlocalized, and not only a
             // selected one. This lets the receiver choose among all of them.
             var receiverAssessmentTypes = enumTypeItemsHandler.GetItemsByTypeIdUnlocalized("F2RequisitionReceiverAssessment", false);
@@ -462,7 +462,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         private void PublishOutgoingUpdatedEvent(DistributedRequisitionDTO dto, DistributedRequisitionUpdatedEvent e)
         {
             var enumHandler = new EnumTypeItemsHandler();
-            var requisitionTypes = enumHandler.GetItemsById(dto.RequisitionTypes.Select(r => r.EnumTypeItem_Id).ToList());
+            var requisitionTypes = enumHandler.GetItemsById(dto.RequisitionTypes.Select(r => (long)r.EnumTypeItem_Id).ToList());
 
             // AcceptedDate comes from SeenDate: accepting is recorded locally as the requisition
             // being seen.

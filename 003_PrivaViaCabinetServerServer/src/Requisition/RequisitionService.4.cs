@@ -143,7 +143,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             var addExecutorAsNodePartyResult = AddExecutorAsNodePartyAndAddToInboxUnread(args.ExecutorDocId,
                 args.ExecutorMembershipId,
                 dossier,
-                fileId: null,
+                answerNodeId: null,
                 RequisitionNodeInfoMessages.GetSetExecutorMessage(),
                 args.PartiesWithoutAccessArgs);
             setExecutorResult.PartiesWithoutAccessResult = addExecutorAsNodePartyResult.PartiesWithoutAccessResult;

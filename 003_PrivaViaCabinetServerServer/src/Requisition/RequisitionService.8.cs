@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             {
                 // Type names are looked up from the new type list, so the mail lists the types
                 // after the change.
-                var types = new EnumTypeItemsHandler().GetItemsById(requisitionTypes.Select(rt => rt.EnumTypeItem_Id).ToList());
+                var types = new EnumTypeItemsHandler().GetItemsById(requisitionTypes.Select(rt => (long)rt.EnumTypeItem_Id).ToList());
                 var typeNames = PrivaVia.StringUtility.Utility.Join(", ", types);
 
                 translatedMailBody += "\n\n" + (requisitionTypes is not null && requisitionTypes.Count > 0
