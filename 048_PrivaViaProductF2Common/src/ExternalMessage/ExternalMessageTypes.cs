@@ -33,6 +33,21 @@ namespace PrivaVia.Product.F2.Common.ExternalMessage
 		/// <summary>
 		/// External requisition datafile
 		/// </summary>
-		ExternalRequisitionDataFile
+		ExternalRequisitionDataFile,
+
+		/// <summary>
+		/// Sent message
+		/// </summary>
+		Sent,
+
+		/// <summary>
+		/// Sent and received message
+		/// </summary>
+		Both,
+
+		/// <summary>
+		/// Policy document, no longer a requisition message
+		/// </summary>
+		PolicyDocument
 	}
 }
