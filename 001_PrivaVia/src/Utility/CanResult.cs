@@ -16,7 +16,8 @@ namespace PrivaVia.Utility
         public ErrorReason Reason { get; set; }
 
         /// <summary>
-        /// Throws a ValidationException with the message and reason when the result is a failure.
+        /// Throws when the result is a failure: the exception the failure's factory makes, or else a
+        /// ValidationException with the message and reason.
         /// </summary>
         public void ThrowIfCannot()
         {
