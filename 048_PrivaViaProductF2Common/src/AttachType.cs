@@ -11,5 +11,6 @@ namespace PrivaVia.Product.F2.Common
         Dossier = 0,
         PDF = 1,
         CopyAttachments = 2,
+        ExcludeDocuments = 3,
     }
 }

@@ -26,5 +26,6 @@ namespace PrivaVia.Product.F2.Common
         ReceivedNgDP = 12,
         InlineJournal = 13,
         Requisition = 14,
+        Task = 15,
     }
 }

@@ -21,6 +21,8 @@ namespace PrivaVia.Product.F2.Common
 			AddedToInbox = 0,
 			RemovedFromPersonalArchive = 1,
 			HasOpen = 2,
+			ReceiverRegistration = 3,
+			Created = 4,
 		}
 
 		[NonUIProperty]

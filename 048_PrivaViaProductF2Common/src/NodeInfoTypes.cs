@@ -113,6 +113,16 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Reminder of a todo
         /// </summary>
-        ReminderTodo
+        ReminderTodo,
+
+        /// <summary>
+        /// Failures that mark a dossier's delivery as failed (DossierService.HasDossierDeliveryFailed)
+        /// </summary>
+        SendDossierFailed,
+        DossierMoved,
+        PostDeliveryChannelDispatchFailed,
+        PostDeliveryChannelRegistrationFailed,
+        M4MailBackgroundProcessingFailed,
+        DocumentManagerIntentFailed
     }
 }

@@ -101,5 +101,17 @@ namespace PrivaVia.Product.F2.Common
         User = 55,
         #endregion
         Other = 56,
+        // Copied with a dossier (DossierHelper.GetCopyDossierPartyTypes).
+        Gruppe = 57,
+        PartyMail = 58,
+        PartyMailAddress = 59,
+        PartyTdcDialog = 60,
+        PartyTdcThread = 61,
+        PartyPhone = 62,
+        PartyLegacyCase = 63,
+        PartyCaseworker = 64,
+        Egentlig = 65,
+        // Preferred over ResponsibleUnit as the responsible in dossier merge data.
+        CaseResponsible = 66,
     }
 }

@@ -22,7 +22,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                PartyType.PartyTdcDialog,
                PartyType.PartyTdcThread,
                PartyType.PartyPhone,
-               PartyType.PartyPrimary,
+               PartyType.PrimaryParty,
                PartyType.PartyLegacyCase,
                PartyType.PartyCaseworker,
                PartyType.Egentlig

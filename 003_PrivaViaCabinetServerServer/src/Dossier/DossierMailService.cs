@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         {
             get
             {
-                return DossierTypes.F2;
+                return DossierTypes.SendMail;
             }
         }
 
@@ -195,7 +195,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             sender.Add(desiredSender);
 
             // Mark external requisition as sent
-            if (dossier.ExternalMessageType == ExternalMessageTypes.Expeditionskrav)
+            if (dossier.ExternalMessageType == ExternalMessageTypes.Requisition)
                 new RequisitionService().SendExternalRequisition(dossier);
             // Send dossier to external receivers with e-mail
             if (dossier.DossierType != DossierTypes.Task)

@@ -11,6 +11,7 @@ using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.DigitalMail;
 using PrivaVia.Cabinet.Server.Server.Dossier.DomainEvents;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
+using DigitalMail.Server;
 using PrivaVia.Cabinet.Server.Server.Dossier.EventLog;
 using PrivaVia.Cabinet.Server.Server.DossierUnread;
 using PrivaVia.Cabinet.Server.Server.EnumType;
@@ -276,23 +277,23 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             switch (dossier.DeliveryType)
             {
                 case DeliveryTypes.NgDP:
-                    return new NgDPDispatchArgs(dossier.NodeId, closeDossier: true);
-                case DeliveryTypes.DistributionService:
-                    return new DigitalMailDispatchArgs(dossier.NodeId, closeDossier: true);
+                    return new NgDPDispatchArgs(dossier.NodeId, dossierWasJustCreated: false) { CloseDossier = true };
+                case DeliveryTypes.DigitalMail:
+                    return new DigitalMailDispatchArgs(dossier.NodeId, dossierWasJustCreated: false) { CloseDossier = true };
                 case DeliveryTypes.OutputManager:
                     // An output manager send uses the app setting defaults for channel and postal
                     // type, not a per-dossier choice.
                     return new DispatchArgs(
                         dossier.NodeId,
                         closeDossier: true,
-                        OutputManagerAppSettings.DefaultChannel.Value,
-                        OutputManagerAppSettings.DefaultPostalType.Value);
-                case DeliveryTypes.M4MailService:
-                    return new M4MailDispatchArgs(dossier.NodeId, closeDossier: true);
+                        (PrivaVia.Product.F2.Common.OutputManager.ChannelSelectionType)OutputManagerAppSettings.DefaultChannel.Value,
+                        (PrivaVia.Product.F2.Common.OutputManager.PostalType)OutputManagerAppSettings.DefaultPostalType.Value);
+                case DeliveryTypes.M4Mail:
+                    return new PrivaVia.Product.F2.Common.M4Mail.M4MailDispatchArgs(dossier.NodeId, closeDossier: true);
 
                 case DeliveryTypes.Email:
                 default:
-                    return new SendWithCheckArgs(dossier.NodeId);
+                    return new SendWithCheckArgs { DossierNodeId = dossier.NodeId };
             }
         }
 
@@ -510,8 +511,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 .GetRefsFromEsdhParties(
                     EsdhPartyHandler.GetReplyTo(
                         args.DossierNodeId,
-                        CurrentUserInfoOrSystemUser: CurrentUserInformation.CurrentUserInfo,
-                        returnDefaultAuthority: true
+                        userInfo: CurrentUserInformation.CurrentUserInfo,
+                        excludeFromDistributionList: true
                     )
                 );
 
@@ -520,7 +521,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     EsdhPartyHandler.GetReceivers(
                         args.DossierNodeId,
                         CurrentUserInfo,
-                        returnDefaultAuthority: true
+                        excludeFromDistributionList: true
                     ),
                     EsdhPartyHandler
                         .GetSpecificReceivers(args.DossierNodeId,
@@ -532,7 +533,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 .GetRefsFromEsdhParties(
                     EsdhPartyHandler.GetCCList(args.DossierNodeId,
                         CurrentUserInfo,
-                        returnDefaultAuthority: true
+                        excludeFromDistributionList: true
                     )
                 );
 
@@ -540,7 +541,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 .GetRefsFromEsdhParties(
                     EsdhPartyHandler.GetBccList(args.DossierNodeId,
                         CurrentUserInfo,
-                        returnDefaultAuthority: true
+                        excludeFromDistributionList: true
                     )
                 );
 
@@ -1061,7 +1062,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 args.NewDossierSecurityGroups,
                 args.ExtensionData,
                 args.DossierDocumentLanguage,
-                updateCaseActivityLock: true,
+                assertDossierIsNotLocked: true,
                 args.PartiesWithoutAccessArgs,
                 args.AboutToSend,
                 false,
@@ -1191,15 +1192,15 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     // or change format. With only digital receivers, the user must explicitly
                     // choose to keep metadata.
                     if ((receiverTypes &
-                         ExternalReceiverTypes.NonDigital) ==
-                        ExternalReceiverTypes.NonDigital)
+                         ExternalReceiverTypes.ExternalReceiver) ==
+                        ExternalReceiverTypes.ExternalReceiver)
                     {
                         ExecuteMetadataRemoverAction(args,
                             dossierNodeId);
                     }
                     else if ((receiverTypes &
-                              ExternalReceiverTypes.Digital) ==
-                             ExternalReceiverTypes.Digital)
+                              ExternalReceiverTypes.ExternalTrustedReceiver) ==
+                             ExternalReceiverTypes.ExternalTrustedReceiver)
                     {
                         if (args == null ||
                             args.Action != MetadataRemoverAction
@@ -1209,7 +1210,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                 {
                                     ExternalReceiverType =
                                         ExternalReceiverTypes
-                                            .Digital
+                                            .ExternalTrustedReceiver
                                 };
                     }
                 }
@@ -1232,11 +1233,11 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     MetadataRemoverException
                     {
                         ExternalReceiverType =
-                            ExternalReceiverTypes.NonDigital
+                            ExternalReceiverTypes.ExternalReceiver
                     };
             }
 
-            if (args.Action == MetadataRemoverAction.ChangeFormatOptions)
+            if (args.Action == MetadataRemoverAction.ReplaceFormatOptions)
             {
                 DossierMailService.SaveFormatOptions(dossierNodeId,
                     args.FormatOptions);
@@ -1247,7 +1248,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     MetadataRemoverException
                     {
                         ExternalReceiverType =
-                            ExternalReceiverTypes.NonDigital
+                            ExternalReceiverTypes.ExternalReceiver
                     };
             }
         }
@@ -1275,7 +1276,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             //under autodeletion we need to impersonate as System since we cannot change the nodelock value
             //when the lock was not set by the logged in user
-            bool runWithoutAccessControl = initiatedFromCleaningLists && CurrentUserInfo.HasTrustCode(TrustCodes.CanAlterAllDistributedDeletions);
+            bool runWithoutAccessControl = initiatedFromCleaningLists && CurrentUserInfo.HasTrustCode(TrustCodes.CanUseCleaningListsWithExtraAccess);
 
             Dictionary<long, Hashtable> dossierWithMergeData = new Dictionary<long, Hashtable>();
 
@@ -1378,6 +1379,17 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
          bool dossierWasJustCreated) => SendDossier<SendDossierResult>(dossierNodeId, dossierWasJustCreated, (args, dossier) => SendDossier(args, dossier));
 
         public SendDossierResult SendDossier(SendWithCheckArgs args, F2Dossier dossier = null) => SendDossier(args, out var _, true, false, dossier);
+
+        /// <summary>
+        /// Reads the dossier and builds the send args for its delivery type, then hands both to send.
+        /// </summary>
+        private T SendDossier<T>(long dossierNodeId, bool dossierWasJustCreated, Func<SendWithCheckArgs, F2Dossier, T> send)
+        {
+            var dossier = ReadDossierThrows(dossierNodeId, true);
+            var args = GetSendArgs(dossier);
+            args.DossierWasJustCreated = dossierWasJustCreated;
+            return send(args, dossier);
+        }
 
         /// <summary>
         /// Sends a dossier through the service chosen by its delivery type. When Office metadata
@@ -1576,12 +1588,12 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 {
                     case DeliveryTypes.SMS:
                         throw new NotImplementedException();
-                    case DeliveryTypes.DistributionService:
+                    case DeliveryTypes.DigitalMail:
                         service =
                             new DigitalMailService(null);
                         break;
-                    case DeliveryTypes.FDV:
-                    case DeliveryTypes.XMLExport:
+                    case DeliveryTypes.DistributedRequisition:
+                    case DeliveryTypes.DistributedRequisitionAnswer:
                         service = new RequisitionService();
                         break;
                     case DeliveryTypes.Export:
@@ -1590,7 +1602,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                         service =
                             new OutputManagerService();
                         break;
-                    case DeliveryTypes.M4MailService:
+                    case DeliveryTypes.M4Mail:
                         service = M4MailService;
                         break;
                     case DeliveryTypes.NgDP:
@@ -1660,7 +1672,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                                 dossier.NodeId,
                                 CurrentUserInfo.StaffId,
                                 (int) CurrentUserInfo.OrganizationId,
-                                sendAfterRemoval: true,
+                                sendDossierAfterMetaDataRemoved: true,
                                 args.CloseDossier,
                                 formatOption,
                                 args);
@@ -1672,7 +1684,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                 dossier.DossierType = service.DossierType;
 
-                dossier.DispatchStatus = DispatchStatus.Pending;
+                dossier.DispatchStatus = DispatchStatus.ReadyToSend;
                 dossier.MailSendDate = DateTime.Now;
 
                 // A requisition keeps an existing DossierDate and only gets the send date when
@@ -1690,7 +1702,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                         break;
 
-                    case DossierTypes.Letter:
+                    case DossierTypes.SendOutputManager:
                         if (!OutputManagerAppSettings
                                 .DelayConfigured)
                         {
@@ -1715,8 +1727,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 // make it Memo.
                 dossier.DocumentType =
                     hasExternalReceiver
-                        ? F2Dossier.DocumentTypes.Letter
-                        : F2Dossier.DocumentTypes.Memo;
+                        ? F2Dossier.DocumentTypes.Outbound
+                        : F2Dossier.DocumentTypes.Internal;
 
                 if (dossier.ReplyToDossier.HasValue)
                     PrivaVia.Utility.DomainEvents.Raise(
@@ -2209,7 +2221,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         {
             Condition.Requires(content, nameof(content)).IsNotEmpty();
             Condition.Requires(deliveryChannel, nameof(deliveryChannel))
-                .Evaluate(d => d == DeliveryTypes.Email || d == DeliveryTypes.M4MailService);
+                .Evaluate(d => d == DeliveryTypes.Email || d == DeliveryTypes.M4Mail);
             Condition.Requires(mailBox, nameof(mailBox)).IsNotNull();
 
             var mail = GenerateIMail(content);
@@ -2522,7 +2534,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             AccessHandler.UpdateDossierNodeAccess(dossier.NodeId);
             AccessHandler.SetNodeAccessLookup(dossier.NodeId,
-                NodeAccess.AccessDimensions.Normal, true);
+                NodeAccess.AccessDimensions.DMSAccess, true);
             DossierHandler.UpdateDossierFromImportedMail(dossier,
                 null,
                 simpleEmail,
@@ -2648,7 +2660,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             {
                 //under autodeletion we need to impersonate as System since we cannot change the nodelock value
                 //when the lock was not set by the logged in user
-                runWithoutAccessControl = initiatedFromCleaningLists && CurrentUserInfo.HasTrustCode(TrustCodes.CanAlterAllDistributedDeletions);
+                runWithoutAccessControl = initiatedFromCleaningLists && CurrentUserInfo.HasTrustCode(TrustCodes.CanUseCleaningListsWithExtraAccess);
 
             });
 
@@ -3740,7 +3752,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     EsdhOrganization
                         .GetRegistrationOrganizationFolderNodeId(CurrentUserInfo
                             .OrganizationId.Value),
-                    NodeTypes.CaseFolder
+                    NodeTypes.Registry
                 );
             }
             catch (ApplicationException)
@@ -3864,9 +3876,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             args.ShowInactive = true;
             args.ActiveNodeId = dossier.NodeId;
             args.InBin = null;
-            args.SearchType = SearchTypes.OpenRegistry;
+            args.SearchType = SearchTypes.Any;
             //Get actual dossier and archive all versions created whilst deleted
-            var dossiers = DossierHandler.Search(args).Dossiers;
+            var dossiers = DossierHandler.Search(args, Int32.MaxValue).Dossiers;
 
             foreach (var item in dossiers)
             {
@@ -4006,7 +4018,6 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 = NodeAccessHandler
                   .CheckSecurityGroupAccessForUsers(checkParties,
                       dossier.NodeId,
-                      (int)DossierRights.Use_DossierFunctions,
                       CurrentUserInfo);
 
             var messageBuilder = "";

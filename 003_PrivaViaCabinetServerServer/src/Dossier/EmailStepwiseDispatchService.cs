@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
         public CanResult CanSendAsPdf(F2Dossier dossier)
         {
-            return new DossierSend.CanSendDocumentsAsPdfService().CanSendDocuments(dossier);
+            return new DossierSend.CanSendDocumentsAsPdfService().CanSendDocumentsAsPdf(dossier.NodeId, null, true);
         }
 
         public CanResult CanSendAsCleaned(F2Dossier dossier)
@@ -128,7 +128,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     var organizationAsParty = EsdhPartyHandler.GetOrganizationAsEsdhParty(registrationOrganizationId, CurrentUserInfo, true);
                     organizationAsParty.InitAsReceiverRegistration(dossier.DeadLine);
                     organizationAsParty.AddedToInboxDate = DateTime.Now;
-                    new PrivaVia.Cabinet.Server.Server.F2.F2DossierEventHandler().Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.CreateReceiverRegistrationEvent, organizationAsParty.DocId.Value);
+                    new PrivaVia.Cabinet.Server.Server.F2.F2DossierEventHandler().Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.ReceiverRegistration, organizationAsParty.DocId.Value);
                     createdReceiverRegistrations.Add(organizationAsParty);
                 }
             }
@@ -145,7 +145,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                 if (receiver.AlwaysUseMailBox && receiver.EMail != null && receiver.EMail != "")
                     continue;
-                new PrivaVia.Cabinet.Server.Server.F2.F2DossierEventHandler().Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.CreateReceiverRegistrationEvent, receiver.DocId.Value);
+                new PrivaVia.Cabinet.Server.Server.F2.F2DossierEventHandler().Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.ReceiverRegistration, receiver.DocId.Value);
             }
 
             var alsoGiveReadAccessToParties = new List<EsdhParty>();
@@ -155,7 +155,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             // Requisitions are also sent through the external requisition channel. This happens
             // before the dossier-type check, so it runs for closed dossiers too.
-            if (dossier.ExternalMessageType == ExternalMessage.ExternalMessageTypes.Requisition)
+            if (dossier.ExternalMessageType == PrivaVia.Product.F2.Common.ExternalMessage.ExternalMessageTypes.Requisition)
             {
                 var requisitionService = new PrivaVia.Cabinet.Server.Server.Requisition.RequisitionService();
                 requisitionService.SendExternalRequisition(dossier);
@@ -163,7 +163,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             // Closed dossiers skip external mail and location creation. Registrations, events and
             // read access above and below still apply.
-            if ((dossier.DossierType != DossierTypes.Closed))
+            if ((dossier.DossierType != DossierTypes.LockedDossier))
             {
                 // Private dossiers go through the mail path even with no external receiver.
                 if (parties.HasExternalReceiver || dossier.IsPrivate)

@@ -9,5 +9,7 @@ namespace PrivaVia.Product.F2.Common.DossierOperations
 		SuppressInternalWarning,
 		ReplaceFormatOptions,
 		KeepFormatOptions,
+		UseMetaData,
+		RemoveMetaData,
 	}
 }
