@@ -238,6 +238,8 @@ namespace PrivaVia.Product.F2.Common
             /// none of the composites.
             /// </summary>
             All = AllButTeams | Teams | TeamMembersWithoutJobRole,
+            Membership = 0x1000,
+            Position = 0x2000,
         }
         public enum UserMembershipSelectionType
         {
@@ -251,7 +253,9 @@ namespace PrivaVia.Product.F2.Common
             Children,
             OutsideReferenceSubTree,
             ReferenceAndPrivatePartiesAndAllDescendants,
-            AllSharedExternalParties
+            AllSharedExternalParties,
+            None,
+            OrgRoles
         }
         public enum FullTextWildcardType
         {

@@ -12,5 +12,8 @@ namespace PrivaVia.Product.F2.Common
         InternalToCurrentAuthority = 1,
         ExternalToCurrentAuthority = 2,
         UsersInCurrentAuthority = 3,
+        TasksAndDistributionLists = 4,
+        OnlyTasks = 5,
+        RoleTemplates = 6,
     }
 }

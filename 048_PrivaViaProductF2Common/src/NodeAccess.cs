@@ -21,7 +21,7 @@ namespace PrivaVia.Product.F2.Common
         /// group never match.
         /// </summary>
         public enum AccessDimensions
-        { DMSAccess, DossierAccessType }
+        { DMSAccess, DossierAccessType, Cases }
 
         public long? NodeId { get; set; }
         public int? StaffId { get; set; }

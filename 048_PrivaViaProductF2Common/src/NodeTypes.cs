@@ -103,5 +103,8 @@ namespace PrivaVia.Product.F2.Common
         InternalReceivedArchive = 30,
         ExternalReceivedArchive = 31,
         MailTask = 32,
+        EmployeesFolder = 33,
+        RolesFolder = 34,
+        BackofficeMembershipDistributionGroupsFolder = 35,
     }
 }

@@ -175,6 +175,12 @@ namespace PrivaVia.Product.F2.Common
 			UserAdministrationControlAdministrator,
 			[Description("Can create and change dossiers#Privileges")]
 			CreateChangeDossiers,
+			[Description("Access to dossiers via case and dossier roles#Privileges")]
+			AccessViaCaseDossierRole,
+			[Description("Can view all units and users#Privileges")]
+			OP_DOSSIER_UNITS_USERS_VIEW,
+			[Description("Can create private external parties#Privileges")]
+			CanCreatePrivateExternalParties,
 		}
 	}
 }

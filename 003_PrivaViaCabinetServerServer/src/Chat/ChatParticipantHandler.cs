@@ -112,9 +112,7 @@ namespace PrivaVia.Cabinet.Server.Server.Chat
       var dossierLocationHandler = new DossierLocationHandler();
       // Existing dossier locations for the removed user are marked modified so their inbox entries
       // reflect the change. Nothing is marked when the user has no locations.
-      var dossierLocations = dossierLocationHandler.GetDossierLocationsForUser(chat.ParentNodeId, participant.UserDocId);
-      if (dossierLocations.Any())
-        dossierLocationHandler.MarkLocationsAsModified(chat.ParentNodeId, participant.UserDocId, new HashSet<DossierLocation.Locations>(dossierLocations.Select(l => l.Location)), true);
+      dossierLocationHandler.MarkLocationsAsModified(chat.ParentNodeId, participant.UserDocId, (DossierLocation.Locations[])Enum.GetValues(typeof(DossierLocation.Locations)));
     }
 
     /// <summary>
@@ -162,7 +160,7 @@ namespace PrivaVia.Cabinet.Server.Server.Chat
     {
       // Chat id 0 means an unsaved chat, so an empty list is returned without a query.
       if (chatId == 0) return new List<F2ChatParticipant>();
-      var chatParticipants = Handler.Read(" ChatId = @chatId", new Dictionary<string, object> { { "@chatId", chatId } }, -1, useLock: useLock);
+      var chatParticipants = Handler.Read(" ChatId = @chatId", new Dictionary<string, object> { { "@chatId", chatId } }, -1, null, useLock: useLock);
       if (chatParticipants.Count == 0) return chatParticipants;
       return PopulateChatParticipants(chatId, chatParticipants);
     }
@@ -481,7 +479,7 @@ namespace PrivaVia.Cabinet.Server.Server.Chat
               // does not refresh dossier node access.
               continue;
             }
-            else if (partiesWithoutAccessArgs == null || partiesWithoutAccessArgs.Mode != PartiesWithoutAccessArgs.AccessHandlingModeType.ContinueWithoutParties)
+            else if (partiesWithoutAccessArgs == null || partiesWithoutAccessArgs.Mode != PartiesWithoutAccessArgs.AccessHandlingModeType.SkipGeneralAccessCheck)
             {
               var restrictionText = CheckAccessForUserOrUnit(chatParticipant.UserDocId, chat.ParentNodeId, lazyAccessList.Value);
               failedAccessCheck += restrictionText;
@@ -489,7 +487,7 @@ namespace PrivaVia.Cabinet.Server.Server.Chat
               if (!String.IsNullOrEmpty(restrictionText))
               {
                 var esdhParty = GetEsdhParty(chatParticipant.UserDocId);
-                var partyType = chat.IsNote ? PartyType.DossierWriter : PartyType.Chat;
+                var partyType = chat.IsNote ? PartyType.NoteParticipant : PartyType.ChatParticipant;
                 accessErrors.Add(new ServerAccessRestrictionError(esdhParty, restrictionText, partyType));
               }
             }
@@ -686,7 +684,7 @@ WHERE ChatId = @chatId
             failedAccessCheck += restrictionText;
 
             var esdhParty = GetEsdhParty(participant.UserDocId);
-            var partyType = chat.IsNote ? PartyType.DossierWriter : PartyType.Chat;
+            var partyType = chat.IsNote ? PartyType.NoteParticipant : PartyType.ChatParticipant;
             accessErrors.Add(new ServerAccessRestrictionError(esdhParty, restrictionText, partyType));
           }
         }
@@ -709,10 +707,10 @@ WHERE ChatId = @chatId
       PartiesWithoutAccessResult accessResult = accessErrors.Count > 0
         ? AccessRestrictionHelper.HandlePartiesWithoutAccess(
            partiesWithoutAccessArgs: partiesWithoutAccessArgs,
-           failedAccessCheck: failedAccessCheck,
-           dossierId: chat.ParentNodeId,
-           accessErrors: accessErrors,
-           currentUserInfo: CurrentUserInfo,
+           errorMessage: failedAccessCheck,
+           dossierNodeId: chat.ParentNodeId,
+           errors: accessErrors,
+           uinf: CurrentUserInfo,
            useConfirmationException: useConfirmationException,
            userConfirmed: userConfirmed)
         : null;
@@ -776,7 +774,7 @@ WHERE ChatId = @chatId
       else
         sqlWhere += "UserDocId = @userDocId";
 
-      return Handler.Read(sqlWhere, arguments, -1, useLock: useLock);
+      return Handler.Read(sqlWhere, arguments, -1, null, useLock: useLock);
     }
 
     public void SetSeenMark(SetSeenMarkArgs args)
@@ -870,8 +868,8 @@ WHERE ChatId = @chatId
     {
       return EsdhPartyHandler.GetParties(partyDocIds,
                                                CurrentUserInfo,
-                                               EsdhPartySearchArguments.ResultObjectType.AllPartiesWithOrgTree,
-                                               EsdhPartySearchArguments.ActiveFilterType.ActiveNone);
+                                               EsdhPartySearchArguments.ResultObjectType.All,
+                                               EsdhPartySearchArguments.ActiveFilterType.All);
     }
 
     private void AssertNodeNotLocked(F2Chat chat)

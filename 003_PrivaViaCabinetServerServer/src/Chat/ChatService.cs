@@ -112,7 +112,7 @@ public class ChatService
 			}
 
 			addChatParticipantsToNewChatResult = ChatParticipantHandler.AddChatParticipantsToNewChat(args.Chat, chatParticipants,
-				args.PartiesWithoutAccessArgs, validateAccess: true, skipChatStakeholdersValidation: false, throwExceptionOnMissingAccess: true);
+				args.PartiesWithoutAccessArgs, checkPartyAccess: true);
 		}
 
 		var addChatEntryResult = AddChatEntry(args.ChatEntry, args.PartiesWithoutAccessArgs, args.Chat.Id, checkPartyAccess: false, firstEntryOfNewlyCreatedChat: true);
@@ -143,7 +143,7 @@ public class ChatService
 		if (chat.ParentIsDossier)
 		{
 			addChatParticipantsResult = ChatParticipantHandler.AddChatParticipantsToNewChat(chat, chatParticipants,
-				partiesWithoutAccessArgs: null, validateAccess: false, skipChatStakeholdersValidation: true, throwExceptionOnMissingAccess: false);
+				partiesWithoutAccessArgs: null, checkPartyAccess: false);
 		}
 
 		AddChatEntryResult addChatEntryResult = null;
@@ -552,7 +552,7 @@ public class ChatService
 			var changedChatParticipantsUnderOneChatId = chatParticipants.Where(cp => cp.ChatId == chatId).ToList();
 
 			List<F2ChatParticipant> populatedChatParticipants =
-				ChatParticipantHandler.PopulateChatParticipants(chat, changedChatParticipantsUnderOneChatId, useLock: true);
+				ChatParticipantHandler.PopulateChatParticipants(chat, changedChatParticipantsUnderOneChatId);
 			foreach (F2ChatParticipant chatParticipant in populatedChatParticipants)
 				changedChatParticipantDTOs.Add(new ChangedChatParticipantDTO(chat.ParentNodeId, chatParticipant));
 		}
@@ -628,8 +628,7 @@ public class ChatService
 
 	public List<ChatParty> GetChatPartiesFromDistributionList(int distributionListDocId)
 	{
-		return new DistributionListService().ExpandDistributionList(distributionListDocId, considerHierarchyInAuthority: false,
-			considerHierarchyInOrganization: false, useCaseWorkerIfMissingInOrganization: false, CurrentUserInfo.AuthorityId)
+		return new DistributionListService().ExpandDistributionList(distributionListDocId, limitToAuthority: CurrentUserInfo.AuthorityId)
 			.Select(esdhParty => new ChatParty(esdhParty)).ToList();
 	}
 
@@ -675,7 +674,7 @@ public class ChatService
 
 	public GetMySecretariatAsChatPartiesResult GetMySecretariatAsChatParties()
 	{
-		var impersonations = ImpersonationHandler.GetOnBehalfOfForUser(CurrentUserInfo.StaffId, ImpersonationScope.Secretariat);
+		var impersonations = ImpersonationHandler.GetOnBehalfOfForUser(CurrentUserInfo.StaffId, ImpersonationScope.Approvals);
 
 		var parties = EsdhPartyHandler.GetDistinctParties(impersonations.Select(u => u.UserId), CurrentUserInfo);
 

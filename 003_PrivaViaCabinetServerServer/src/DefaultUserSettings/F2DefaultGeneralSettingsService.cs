@@ -447,18 +447,13 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 
         dossierFactory.CreateIncomingDossierAndAddToInboxes(
             subject,
-            querySourceId: null,
-            casePlanId: "Created when pushing user settings",
-            dateLastLogEntry: DateTime.Now,
-            dateClosed: null,
-            dateReceived: DateTime.Now,
-            dateCreated: DateTime.Now,
-            existingDossierId: null,
-            accessProfile: F2Dossier.AccessTypes.Involved,
-            msg: msg,
-            setOriginalDossierDate: false,
-            creator: currentUserParty,
-            to: receiverGroup.Select(PartyReference.FromEsdhParty).ToList()
+            responsible: currentUserParty,
+            logStatement: "Created when pushing user settings",
+            receivedDate: DateTime.Now,
+            sentDate: DateTime.Now,
+            accessType: F2Dossier.AccessTypes.Involved,
+            bodyText: msg,
+            receivers: receiverGroup.Select(PartyReference.FromEsdhParty).ToList()
         );
       }
     }

@@ -228,7 +228,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                     SearchText = searchText,
                     SessionGuid = sessionGuid,
                     HighlightResult = GDPRAppSettings.GDPRShowHighlightOnTextSearchResult.Value,
-                    AccessControl = HasExtendedAccess ? PrivaVia.F2.CSearch.Common.SearchArgs.AccessControlType.AccessControlSkipped : PrivaVia.F2.CSearch.Common.SearchArgs.AccessControlType.AccessControlActive
+                    AccessControl = HasExtendedAccess ? PrivaVia.F2.CSearch.Common.SearchArgs.AccessControlType.Full : PrivaVia.F2.CSearch.Common.SearchArgs.AccessControlType.DisabledForGDPR
                 };
 
                 var searchResult = TextSearchService.Search(ftSearchArguments);
@@ -866,7 +866,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                         NodeId = docNodeId.Value,
                         Title = model.Title,
                         DossierTitle = model.Title,
-                        F2DocumentType = (int)F2DocumentType.OriginalFile,
+                        F2DocumentType = (int)F2DocumentType.Original,
                         DossierNodeId = model.NodeId,
                         FileExtension = ".html",
                         IndexId = model.IndexId,
@@ -1155,7 +1155,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 {
                     var doc = DocHandler.GetChildDocumentByF2DocumentType(
                         subNode.AttachedDossier.NodeId,
-                        F2DocumentType.Data,
+                        F2DocumentType.AttachedDossierDocument,
                         CurrentUserInfo,
                         HasExtendedAccess
                     );
@@ -1168,7 +1168,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                         {
                             Id = subNode.AttachedDossier.NodeId,
                             FileName = subNode.AttachedDossier.DisplayTitle,
-                            DocumentType = F2DocumentType.Data
+                            DocumentType = F2DocumentType.AttachedDossierDocument
                         });
                     }
                     else
@@ -1248,7 +1248,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
 
             var dossiers = new List<GDPRDossierItemDTO>();
 
-            var dossierEntries = DossierHandler.GetF2CaseDossiers(args.CaseNodeId, null, F2DossierListType.CaseDossiers);
+            var dossierEntries = DossierHandler.GetF2CaseDossiers(args.CaseNodeId, null, int.MaxValue);
             foreach (var dossier in dossierEntries)
             {
                 if (args.ExistingDossierNodeIds.Any(id => id == dossier.NodeId)) continue;
@@ -1559,7 +1559,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                     {
                         PublicDisclosureCaseNodeId = dto.CaseNodeId,
                         PartyId = value,
-                        Type = F2PartyType.InitialParty
+                        Type = F2PartyType.RegistryParty
                     });
                 }
             }
@@ -1569,7 +1569,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             {
                 PublicDisclosureCaseNodeId = dto.CaseNodeId,
                 PartyId = d.Identifier.Value,
-                Type = F2PartyType.PartyTypedOnLevelOne
+                Type = F2PartyType.NodeParty
             }));
             PublicDisclosureService.StorePartyRelations(partyRelations);
         }

@@ -284,7 +284,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
                     var filterParams = new Dictionary<string, object>();
                     filterParams["@emaildomain"] = esdhparty.EMailDomain;
 
-                    var registryParties = EsdhPartyHandler.GetPartiesFromPartyRegistry(GetAllPartiesSelectionType.AllExternal,
+                    var registryParties = EsdhPartyHandler.GetPartiesFromPartyRegistry(GetAllPartiesSelectionType.ExternalToCurrentAuthority,
                         uinf.AuthorityId, true, null, null, filterEmaildomain, null, null, null, Array.Empty<string>(),
                         null, true, filterParams, uinf);
                     // This applies the same privacy filter as the e-mail check: a public party

@@ -83,7 +83,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 			searchPartiesArg.ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active;
 			// Names and emails are matched from the start of words, and only active parties are
 			// returned.
-			searchPartiesArg.FullTextWildcardMode = EsdhPartySearchArguments.FullTextWildcardType.FromBeginning;
+			searchPartiesArg.FullTextWildcardMode = EsdhPartySearchArguments.FullTextWildcardType.AutoWildcardIfSimpleQuery;
 
 			// A negative limit means no maximum; results list internal parties first, then by
 			// name.

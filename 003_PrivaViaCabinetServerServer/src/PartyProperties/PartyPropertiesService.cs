@@ -877,13 +877,9 @@ namespace PrivaVia.Cabinet.Server.Server.PartyProperties
 
         private EsdhParty CreateParty(EsdhParty party, int parentOrgId)
         {
-            // allowDuplicatedCvrCpr is false here, but the CVRCPR is set only afterwards, during
-            // population, where HandleCPRCVR applies its own duplicate rule.
-            return EsdhOrganizationHandler.Create(parentOrgId, party, CurrentUserInfo, sendNotification: false,
-                                                  permissions: null
-                                                , autoForward: false, forwardOriginalSender: false, forwardCc: false
-                                                , updateEmployeePosition: true, employeeMappedCustomValues: null, isSenderParty: true
-                                                , customValues: null, wasCreatedInsideCabinet: null, allowDuplicatedCvrCpr: false);
+            // The CVRCPR is set only afterwards, during population, where HandleCPRCVR applies its
+            // own duplicate rule.
+            return EsdhOrganizationHandler.Create(parentOrgId, party, CurrentUserInfo);
         }
 
         private void SaveParty(EsdhParty party)

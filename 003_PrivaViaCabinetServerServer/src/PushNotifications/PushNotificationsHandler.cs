@@ -176,7 +176,7 @@ namespace PrivaVia.Cabinet.Server.Server.PushNotifications
                 LastUpdated = dossier.LastUpdated,
                 LastUpdatedBy = dossier.LastUpdatedByUserName,
                 MailReceivedDate = dossier.MailReceivedDate,
-                IsEmail = dossier.PlainMailLayout,
+                IsEmail = dossier.IsEmail,
                 Responsible = dossier.ResponsibleName,
                 From = dossier.SenderDisplayTitle,
                 OriginType = originType,

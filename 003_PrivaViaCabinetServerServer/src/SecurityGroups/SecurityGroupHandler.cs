@@ -74,21 +74,12 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
                 SynchronizationKey = synchronizationKey
             };
 
-            // Trust codes are synchronized from trustCodeSynchronizationKey instead of being
-            // created or auto-mapped. No owner is set, and parent trust codes are validated.
+            // The group's trust code is synchronized from trustCodeSynchronizationKey.
             var groupParty = EsdhOrganizationHandler.Create(
-                authorityId: authorityId,
-                organization: party,
-                currentUser: this.CurrentUser,
-                createTrustCodes: false,
-                ownerTrustCodeOrganization: null,
-                setOwner: false,
-                autoSetConfidentiality: true,
-                autoMapTrustCodes: false,
-                syncTrustCodes: true,
-                trustCodeSynchronizationKey: trustCodeSynchronizationKey,
-                checkValidParentTrustCodes: true,
-                securityLevel: null,
+                parentOrganizationId: authorityId,
+                esdhparty: party,
+                uinf: this.CurrentUser,
+                accessGroupTrustCodeSynchronizationKey: trustCodeSynchronizationKey,
                 controlledPrivilege: controlledPrivilege,
                 isDelayedSecurityGroup: isDelayedSecurityGroup);
 
@@ -109,7 +100,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
             var esdhParty = GetGroupAsPartyOrThrow(securityGroupDocId);
             // The third argument is true here, so DeleteOrDeactivate deactivates the group.
             // DeleteElseDeactivateGroup passes false first, which tries a delete.
-            return EsdhOrganizationHandler.DeleteOrDeactivate(esdhParty, this.CurrentUser, true, false, DeactivationReason.Manual).UpdatedParty;
+            return EsdhOrganizationHandler.DeleteOrDeactivate(esdhParty, this.CurrentUser, true, false).UpdatedParty;
         }
 
         public EsdhParty ReactivateGroup(int securityGroupDocId)
@@ -131,11 +122,11 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
             var esdhParty = GetGroupAsPartyOrThrow(securityGroupDocId);
             try
             {
-                return EsdhOrganizationHandler.DeleteOrDeactivate(esdhParty, this.CurrentUser, false, false, DeactivationReason.Manual);
+                return EsdhOrganizationHandler.DeleteOrDeactivate(esdhParty, this.CurrentUser, false, false);
             }
             catch (ValidationException)
             {
-                return EsdhOrganizationHandler.DeleteOrDeactivate(esdhParty, this.CurrentUser, true, false, DeactivationReason.Manual);
+                return EsdhOrganizationHandler.DeleteOrDeactivate(esdhParty, this.CurrentUser, true, false);
             }
         }
 

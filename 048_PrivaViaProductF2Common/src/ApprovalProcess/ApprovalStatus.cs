@@ -31,6 +31,8 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
         [Description("rejected")]
         Rejected,
         [Description("to be approved")]
-        ToBeApproved
+        ToBeApproved,
+        [Description("requested approval expired")]
+        RequestedApprovalExpired
     }
 }

@@ -22,6 +22,7 @@ namespace PrivaVia.Product.F2.Common.Members {
         CanDeleteCasesWithoutAccess = 2101,
         CanUseCleaningListsWithExtraAccess = 2102,
         SecretariatApprover = 2103,
+        IsUsedForPrivateExternalPartiesDoesntShareWithOthers = 2104,
 
         DEPARTEMENTHEAD = 3000,
         MINISTER = 3001,
