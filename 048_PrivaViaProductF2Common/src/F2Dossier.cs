@@ -1643,6 +1643,12 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         public bool IsOnCase => ParentNodeType == 13;
 
         /// <summary>
+        /// True once the dossier has been sent: MarkAsSent stamps MailSendDate.
+        /// </summary>
+        [Mapping(Field.Ignored), NonUIProperty]
+        public bool IsSent => MailSendDate.HasValue;
+
+        /// <summary>
         /// CaseNodeId
         /// </summary>
         [Mapping(Field.Ignored), NonUIProperty]

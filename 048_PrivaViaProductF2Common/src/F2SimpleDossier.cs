@@ -1,4 +1,5 @@
 using System;
+using PrivaVia.Database.Generic;
 
 namespace PrivaVia.Product.F2.Common
 {
@@ -9,5 +10,10 @@ namespace PrivaVia.Product.F2.Common
     [Serializable]
     public class F2SimpleDossier : DossierBase
     {
+        /// <summary>
+        /// The dossier's number, from its F2Dossier row; null when it has none.
+        /// </summary>
+        [Mapping(Field.Derived, IgnoreForUpdate = true, Sql = "(select F2Dossier.DocumentNumber from F2Dossier where F2Dossier.NodeId = EsdhDossierBase.NodeId)")]
+        public long? DocumentNumber { get; set; }
     }
 }

@@ -113,6 +113,31 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Reminder of a todo
         /// </summary>
-        ReminderTodo
+        ReminderTodo,
+
+        /// <summary>
+        /// The dossier was updated. Cleared for the user when the dossier is opened.
+        /// </summary>
+        Dossier,
+
+        /// <summary>
+        /// The user became caseworker and has not read the dossier yet. Cleared when it is opened.
+        /// </summary>
+        StartCaseworkerRead,
+
+        /// <summary>
+        /// No update type (NG10). Cleared when the dossier is opened.
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// The dossier was changed from Exchange. Cleared when the dossier is opened.
+        /// </summary>
+        ExchangeChange,
+
+        /// <summary>
+        /// Organization-wide notice on a case and its dossier. Cleared when the dossier is opened.
+        /// </summary>
+        CaseAndDossier
     }
 }

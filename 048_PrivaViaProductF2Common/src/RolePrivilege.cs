@@ -175,6 +175,8 @@ namespace PrivaVia.Product.F2.Common
 			UserAdministrationControlAdministrator,
 			[Description("Can create and change dossiers#Privileges")]
 			CreateChangeDossiers,
+			[Description("Maintenance super user#Privileges")]
+			MaintenanceSuper,
 		}
 	}
 }

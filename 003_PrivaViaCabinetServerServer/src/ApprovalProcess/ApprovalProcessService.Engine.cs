@@ -89,5 +89,27 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         {
             new ApprovalProcessTemplateHandler().Delete(args.DeleteArgs);
         }
+
+        /// <summary>
+        /// One error for each approver that the dossier's access restriction leaves out.
+        /// </summary>
+        public List<SecurityGroups.Utility.ServerAccessRestrictionError> CheckAccessRestrictionForApprovers(long dossierNodeId, List<Product.F2.Common.EsdhParty> approvers)
+        {
+            return NodeAccessHandler.CheckAccessRestrictionAccessForUsersAndUnits(approvers, dossierNodeId, CurrentUserInformation.CurrentUserInfo,
+                    "Approver {0} is not included in the access restriction.")
+                .Select(pair => new SecurityGroups.Utility.ServerAccessRestrictionError(pair, Product.F2.Common.PartyType.Approver))
+                .ToList();
+        }
+
+        /// <summary>
+        /// One error for each approval info recipient that the dossier's access restriction leaves out.
+        /// </summary>
+        public List<SecurityGroups.Utility.ServerAccessRestrictionError> CheckAccessRestrictionForInfoRecipients(long dossierNodeId, List<Product.F2.Common.EsdhParty> infoRecipients)
+        {
+            return NodeAccessHandler.CheckAccessRestrictionAccessForUsersAndUnits(infoRecipients, dossierNodeId, CurrentUserInformation.CurrentUserInfo,
+                    "Approval info recipient {0} is not included in the access restriction.")
+                .Select(pair => new SecurityGroups.Utility.ServerAccessRestrictionError(pair, Product.F2.Common.PartyType.ApprovalInfoRecipient))
+                .ToList();
+        }
     }
 }

@@ -29,25 +29,31 @@ namespace PrivaVia.Cabinet.Server.Server.DossierUnread
             handler = new GenericHandler<Product.F2.Common.DossierUnread>(this);
         }
 
-        private void Mark(long dossierNodeId, int docId, UnreadStatus status)
+        /// <summary> Returns true when the row was created or its unread flag changed. </summary>
+        private bool Mark(long dossierNodeId, int docId, UnreadStatus status)
         {
             var row = handler.ReadSingleNullable("DossierId = @dossierId and DocId = @docId", new { dossierId = dossierNodeId, docId });
+            bool changed;
             if (row == null)
             {
                 row = new Product.F2.Common.DossierUnread { DossierId = dossierNodeId, DocId = docId };
                 row.SetUnread(status);
                 handler.Create(row);
+                changed = true;
             }
             else
             {
+                bool wasUnread = row.Unread;
                 row.SetUnread(status);
                 handler.Update(row);
+                changed = wasUnread != row.Unread;
             }
             var user = CurrentUserInformation.CurrentUserInfo;
             if (status == UnreadStatus.Read)
                 PrivaVia.Utility.DomainEvents.Raise(new DossierMarkedAsReadDomainEvent(user, dossierNodeId));
             else
                 PrivaVia.Utility.DomainEvents.Raise(new DossierMarkedAsUnreadDomainEvent(user, dossierNodeId));
+            return changed;
         }
 
         /// <summary> Marks the dossier unread for each user or unit, leaving the modified state of their locations as it is. </summary>
@@ -57,18 +63,20 @@ namespace PrivaVia.Cabinet.Server.Server.DossierUnread
                 Mark(dossierNodeId, docId, UnreadStatus.Unread);
         }
 
-        public void MarkDossierAsReadOrUnreadForCurrentUser(long dossierNodeId, UnreadStatus status, bool markLocationsAsModified)
+        public bool MarkDossierAsReadOrUnreadForCurrentUser(long dossierNodeId, UnreadStatus status, bool markLocationsAsModified)
         {
             var docId = CurrentUserInformation.CurrentUserId;
-            Mark(dossierNodeId, docId, status);
+            bool changed = Mark(dossierNodeId, docId, status);
             if (markLocationsAsModified)
                 new DossierLocationHandler().MarkLocationsAsModified(dossierNodeId, docId, ListLocations);
+            return changed;
         }
 
-        public void MarkDossierAsReadOrUnreadForOrganization(long dossierNodeId, int organizationId, UnreadStatus status)
+        public bool MarkDossierAsReadOrUnreadForOrganization(long dossierNodeId, int organizationId, UnreadStatus status)
         {
-            Mark(dossierNodeId, organizationId, status);
+            bool changed = Mark(dossierNodeId, organizationId, status);
             new DossierLocationHandler().MarkLocationsAsModified(dossierNodeId, organizationId, ListLocations);
+            return changed;
         }
     }
 }

@@ -64,10 +64,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // DossierRemovedFromBin tells the caller.
             dossierLocationService.AddDossierToArchive(args.DossierNodeId, currentUser);
 
-            // Read again with includeDeleted, because the dossier may have left the bin in the
+            // Read again (Read finds binned dossiers too), because the dossier may have left the bin in the
             // step above. A null here skips all read marking and NodeInfo clean-up, but the
             // archive location has already been added.
-            dossier = Read(args.DossierNodeId, includeDeleted: true);
+            dossier = Read(args.DossierNodeId);
             if (dossier != null)
             {
                 DossierUnreadHandler dossierUnreadHandler = new DossierUnreadHandler();
@@ -155,7 +155,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             foreach (var dossierNodeId in dossierNodeIds)
             {
-                F2Dossier dossier = Read(dossierNodeId, includeDeleted: true);
+                F2Dossier dossier = Read(dossierNodeId);
                 if (dossier == null)
                 {
                     errorMessages.Add(_("The dossier '{0}' wasn't found. Perhaps it was deleted or you no longer have read-access to it.", dossierNodeId));
@@ -226,7 +226,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                     // Opdater hasparent lookup på noden og dens børn, så de nu stemmer overens med den nye parent. Kunne vi ikke gøre det her, ville sagen
                     // være usynlig i My-folders visningen indtil næste rebuild.
-                    AccessHandler.SetNodeAccessLookup(dossier.NodeId, accessDimensions: NodeAccess.AccessDimensions.DMSAccess, markRebuildRequired: true, organizationId: null);
+                    AccessHandler.SetNodeAccessLookup(dossier.NodeId, NodeAccess.AccessDimensions.DMSAccess, recursively: true);
                 }
                 catch (ValidationException ex)
                 {
@@ -440,10 +440,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 resultInfo.CaseSecurityGroupsPartyList = dossier.IsOnCase ? EsdhPartyHandler.GetPartiesFromNodeAccessList(resultInfo.CaseSecurityGroups, CurrentUserInfo) : null;
                 resultInfo.SecurityGroups = NodeAccessHandler.GetSecurityGroups(dossier.NodeId, false, CurrentUserInfo);
                 resultInfo.DossierSecurityGroupsPartyList = EsdhPartyHandler.GetPartiesFromNodeAccessList(resultInfo.SecurityGroups, CurrentUserInfo);
-                resultInfo.Endorsements = new EndorsementService().GetEndorsementsDTOForNode(new PrivaVia.Product.F2.Common.Endorsements.GetEndorsementsForNodeArgs(dossier.NodeId), loadSignatures: false);
-                resultInfo.Chats = new ChatService().GetChatsForDossierForMe(dossier.NodeId, ChatHandler.DossierNoteMode.includeAllDossierNotes, hideEmptyChats: true);
+                resultInfo.Endorsements = new EndorsementService().GetEndorsementsDTOForNode(new PrivaVia.Product.F2.Common.Endorsements.GetEndorsementsForNodeArgs(dossier.NodeId));
+                resultInfo.Chats = new ChatService().GetChatsForDossierForMe(dossier.NodeId, ChatHandler.DossierNoteMode.includeAllDossierNotes);
                 RequisitionService requisitionService = new RequisitionService();
-                resultInfo.Requisitions = requisitionService.GetRequisitionAndDistributedDTOsForDossier(dossier.NodeId, loadRequisitionSignatures: false);
+                resultInfo.Requisitions = requisitionService.GetRequisitionAndDistributedDTOsForDossier(dossier.NodeId, useLock: false);
                 // The related requisition is looked up only for e-Boks receipts and extended
                 // automails that carry a requisition id.
                 if (dossier.ExternalRequisitionId != null
@@ -503,10 +503,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 DigitalMailDispatchItem digitalMailDispatchItem = new DigitalMailDispatchItemHandler().GetFromDossierNullable(dossier.NodeId);
                 if (digitalMailDispatchItem != null)
                 {
-                    resultInfo.DigitalMailDispatchInfoDTO = digitalMailDispatchItem.ToDTO();
+                    resultInfo.DigitalMailDispatchInfoDTO = DigitalMailDTOMapper.ToDTO(digitalMailDispatchItem);
                     if (digitalMailDispatchItem.ErrorMessage != null)
                     {
-                        LazyLocalizedString errorCodeText = new DigitalMailService(null).ExtractErrorCodeText(digitalMailDispatchItem.ErrorMessage);
+                        LazyLocalizedString errorCodeText = new global::DigitalMail.Server.DigitalMailService(null).ExtractErrorCodeText(digitalMailDispatchItem.ErrorMessage);
                         // A known error code gives its localized text. Otherwise only the exact
                         // message "End user not registered" is translated, and any other raw
                         // message gives null.
@@ -595,9 +595,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 && !sender.IsExternal
                 && !sender.IsPrivate)
             {
-                sender.ExtraEmails = new ExtraEmailsService().GetExtraEmails((long)sender.DocId);
+                sender.ExtraEmails = new ExtraEmailsService().GetExtraEmails(sender.DocId.Value);
 
-                Tuple<string, string> OrganizationNameEmailTuple = EsdhPartyHandler.GetOrganizationNameAndEmailFromPartyRegistry((long)sender.DocId, CurrentUserInfo);
+                Tuple<string, string> OrganizationNameEmailTuple = EsdhPartyHandler.GetOrganizationNameAndEmailFromPartyRegistry(sender.DocId.Value, CurrentUserInfo);
 
                 // If the party register has no entry, NameFromPartyRegister and
                 // EMailFromPartyRegister are left unchanged.

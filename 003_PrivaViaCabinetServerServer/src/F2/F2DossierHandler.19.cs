@@ -30,8 +30,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             foreach (var xmlDocument in xmlDocuments)
             {
                 // Only the file data is used; the second out value is discarded.
-                DocHandler.GetDocumentUnLogged(out var docFileData, out _, xmlDocument.NodeId, -1, true, CurrentUserInfo, isSystemProcess: false);
-                var fileContents = docFileData.GetString();
+                DocHandler.GetDocumentUnLogged(out var docFileData, out var _, xmlDocument.NodeId, -1, true, CurrentUserInfo, isSystemProcess: false);
+                var fileContents = PrivaVia.EncodingTools.EncodingUtility.GetString(docFileData, false);
                 XDocument doc = null;
 
                 try
@@ -193,7 +193,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // A unit set as responsible is reported as an organisational role; a person is
             // reported as responsible.
-            return new ServerAccessRestrictionError(responsible, msg, responsible.IsOrganizationalUnit ? PartyType.OrganisationalRole : PartyType.Responsible);
+            return new ServerAccessRestrictionError(responsible, msg, responsible.IsOrganizationalUnit ? PartyType.ResponsibleUnit : PartyType.CaseWorker);
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (supplCaseWorkers.Count > 0)
             {
                 var usersAccesses = NodeAccessHandler.CheckSecurityGroupAccessForUsers(supplCaseWorkers, dossierNodeId, CurrentUserInfo, "Supplementary case worker {0} is not included in the access restriction.", accessRestriction);
-                errors = usersAccesses.Select(pair => new ServerAccessRestrictionError(pair, PartyType.SupplementaryCaseWorker)).ToList();
+                errors = usersAccesses.Select(pair => new ServerAccessRestrictionError(pair, PartyType.AdditionalCaseWorker)).ToList();
             }
             return errors;
         }
@@ -220,7 +220,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (supplUnits.Count == 0) return new List<ServerAccessRestrictionError>(0);
             // The same message text is passed for both message arguments of the unit check.
             var errors = NodeAccessHandler.CheckAccessRestrictionAccessForUnits(dossierNodeId, supplUnits, CurrentUserInfo, "Supplementary unit {0} is not included in the access restriction.", "Supplementary unit {0} is not included in the access restriction.", accessRestriction);
-            return errors.Select(pair=> new ServerAccessRestrictionError(pair, PartyType.Unit)).ToList();
+            return errors.Select(pair=> new ServerAccessRestrictionError(pair, PartyType.AdditionalUnit)).ToList();
         }
 
         private List<ServerAccessRestrictionError> CheckSecurityGroupAccessForApprovalProcess(long dossierNodeId, ICollection<NodeAccess> accessRestriction = null)
@@ -238,9 +238,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 }
 
                 errors.AddRange(this.ApprovalProcessService.CheckAccessRestrictionForApprovers(
-                     dossierNodeId, this.EsdhPartyHandler.GetApprovers(dossierNodeId, this.CurrentUserInfo)));
+                     dossierNodeId, EsdhPartyHandler.GetApprovers(dossierNodeId, this.CurrentUserInfo)));
                 errors.AddRange(this.ApprovalProcessService.CheckAccessRestrictionForInfoRecipients(
-                   dossierNodeId, this.EsdhPartyHandler.GetApprovalInfoRecipients(dossierNodeId, this.CurrentUserInfo)));
+                   dossierNodeId, EsdhPartyHandler.GetApprovalInfoRecipients(dossierNodeId, this.CurrentUserInfo)));
             }
             return errors;
         }
@@ -256,7 +256,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     var missingAccessMsg = NodeAccessHandler.CheckSecurityGroupAccessForUser(creator.DocId.Value, dossierNodeId, CurrentUserInfo, accessRestriction, "{0} is not included in the access restriction.");
                     if (missingAccessMsg != null)
-                        return new ServerAccessRestrictionError(creator, missingAccessMsg, PartyType.CreatorAndNoResponsible);
+                        return new ServerAccessRestrictionError(creator, missingAccessMsg, PartyType.Creator);
                 }
             }
             return null;
@@ -287,10 +287,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // once.
             foreach (var editorId in activeDocumentEditors.Select(editor => editor.UserId).Distinct())
             {
-                var user = this.EmployeeHandler.GetUserInfoBasic(editorId);
+                var user = EmployeeHandler.GetUserInfoBasic(editorId);
                 // Each editor is turned into a party from the staff record so the same
                 // users-and-units check can be used.
-                var editor = this.EsdhPartyHandler.GetUserAsEsdhParty(null, this.UserHandler.GetUserId(user), user.StaffId, false, false);
+                var editor = EsdhPartyHandler.GetUserAsEsdhParty(null, UserHandler.GetUserId(user), user.StaffId, false, false);
 
                 documentEditors.Add(editor);
             }
@@ -298,7 +298,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var unauthorizedDocumentEditors = NodeAccessHandler.CheckAccessRestrictionAccessForUsersAndUnits(documentEditors, dossierNodeId, CurrentUserInfo, "{0} is currently editing documents on the dossier and is not included in the access restriction.", accessRestriction);
             // Returns null when every editor has access, matching the chat participant check.
             if (unauthorizedDocumentEditors.Count > 0)
-                errors = unauthorizedDocumentEditors.Select(pair => new ServerAccessRestrictionError(pair, PartyType.DocumentEditor)).ToList();
+                errors = unauthorizedDocumentEditors.Select(pair => new ServerAccessRestrictionError(pair, PartyType.ActiveDocumentEditor)).ToList();
 
             return errors;
         }

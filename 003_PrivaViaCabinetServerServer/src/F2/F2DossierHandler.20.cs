@@ -86,7 +86,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     "CcReceiver {0} is not included in the access restriction.",
                     accessRestriction);
                 errors.AddRange(ccReceiverErrorsByParty
-                    .Select(pair => new ServerAccessRestrictionError(pair, PartyType.CCReveiver))
+                    .Select(pair => new ServerAccessRestrictionError(pair, PartyType.CopyTo))
                     .ToList());
             }
 
@@ -148,7 +148,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             if (errorsByParty.Count > 0)
                 errors = errorsByParty
-                    .Select(pair => new ServerAccessRestrictionError(pair, PartyType.RequisitionExecutor))
+                    .Select(pair => new ServerAccessRestrictionError(pair, PartyType.Executor))
                     .ToList();
 
             return errors;
@@ -317,7 +317,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             dossierNodeId, errors.Where(e => e.Impersonation != null).Select(e => e.Impersonation).ToList()));
                         existingAccess.AddRange(accessToAdd);
                         ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups,
-                            existingAccess, dossierNodeId, existingDossierInherit, false, out _, false, false);
+                            existingAccess, dossierNodeId, existingDossierInherit, false, out var _, false, false);
                     }
                 }
                 else
@@ -366,13 +366,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             }
             // The CPR number is normalized to the hyphenated form before the description is
             // deserialized.
-            dossier.CprNumber = dossier.CprNumber.Conditional_AddCPRHyphen();
+            dossier.CprNumber = CPRUtility.AddCPRHyphen(dossier.CprNumber);
             DeserializeNodeInfoDescription(dossier);
         }
 
         public List<EsdhParty> GetAllReceivers(long dossierNodeId)
         {
-            return GetAllReceivers(dossierNodeId, out _, out _, out _);
+            return GetAllReceivers(dossierNodeId, out var _, out var _, out var _);
         }
         public DossierOperations.SenderAndReceivers GetAllSendersAndReceivers(long dossierNodeId)
         {
@@ -380,7 +380,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // is the combined list used for the external-receiver test.
             var allRecipients = GetAllReceivers(dossierNodeId, out var recipients, out var cc, out var bcc);
             var sender = EsdhPartyHandler.GetSender(dossierNodeId, CurrentUserInfo);
-            bool hasExternalReceiver = EsdhPartyHandler.HasExternalReceiver(allRecipients, CurrentUserInfo.AuthorityId, skipCheck: true, userInfo: CurrentUserInfo);
+            bool hasExternalReceiver = EsdhPartyHandler.HasExternalReceiver(allRecipients, CurrentUserInfo.AuthorityId, null, false, CurrentUserInfo);
             return new DossierOperations.SenderAndReceivers()
             {
                 AllReceivers = allRecipients,

@@ -9,6 +9,7 @@ using PrivaVia.Product.F2.Common.Requisitions;
 using PrivaVia.Utility;
 
 using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
+using ExternalMessage = PrivaVia.Product.F2.Common.ExternalMessage;
 namespace PrivaVia.Cabinet.Server.Server.F2;
 
 public partial class F2DossierHandler : EsdhDossierBaseHandler
@@ -65,8 +66,8 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
             null,
             null,
             caseHandler.IsOrganization
-                ? F2DossierImportFactory.MailCreatorType.Organization
-                : F2DossierImportFactory.MailCreatorType.Person,
+                ? F2DossierImportFactory.MailCreatorType.Unit
+                : F2DossierImportFactory.MailCreatorType.Personal,
             null,
             F2DossierImportFactory.ResponsibleCondition.ResponsibleNotRequired,
             F2DossierImportFactory.LogstatementCondition.LogstatementNotRequired,
@@ -95,14 +96,14 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
             switch (dossier.ExternalMessageType)
             {
                 // External requisition, copy the external requisition to the new dossier
-                case ExternalMessage.ExternalMessageTypes.ExternalRequisition:
+                case ExternalMessage.ExternalMessageTypes.ExternalRequisitionDataFile:
                     // CreateCopyFromDTO may return null. In that case the copy stays unmarked and
                     // the method returns null.
                     var newReq = reqHandler.CreateCopyFromDTO(dossierNodeId, req);
                     if (newReq != null)
                     {
                         newReqId = newReq.Id;
-                        dossierCopy.ExternalMessageType = ExternalMessage.ExternalMessageTypes.ExternalRequisition;
+                        dossierCopy.ExternalMessageType = ExternalMessage.ExternalMessageTypes.ExternalRequisitionDataFile;
                         dossierCopy.ExternalRequisitionId = newReq.Id;
                         handler.Update(dossierCopy);
                     }
@@ -157,8 +158,8 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
                 // copy, whatever format was asked for. This is why the print branch below excludes
                 // ".pdf", so a PDF source is never copied twice.
                 if (dossierDoc.IsLinkedMailDocument ||
-                    postFormat.DocumentAttachmentFormat == DossierOperations.DocumentAttachmentFormat.Electronic ||
-                    postFormat.DocumentAttachmentFormat == DossierOperations.DocumentAttachmentFormat.WhenNotAvailableForPrint ||
+                    postFormat.DocumentAttachmentFormat == DossierOperations.DocumentAttachmentFormat.Original ||
+                    postFormat.DocumentAttachmentFormat == DossierOperations.DocumentAttachmentFormat.OriginalCleaned ||
                     dossierDoc.FileExtension == ".pdf")
                 {
                     // Create the regular document copy
@@ -168,8 +169,8 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
                 }
 
                 // Create the print PDF copy
-                if ((postFormat.DocumentAttachmentFormat == DossierOperations.DocumentAttachmentFormat.Physical ||
-                     postFormat.DocumentAttachmentFormat == DossierOperations.DocumentAttachmentFormat.OnlyForPrint) &&
+                if ((postFormat.DocumentAttachmentFormat == DossierOperations.DocumentAttachmentFormat.Pdf ||
+                     postFormat.DocumentAttachmentFormat == DossierOperations.DocumentAttachmentFormat.PdfCleaned) &&
                     dossierDoc.FileExtension != ".pdf")
                 {
                     DocHandler.GetTransformedDoc(out content, out errorMsgKey, dossierDoc.DocumentId,

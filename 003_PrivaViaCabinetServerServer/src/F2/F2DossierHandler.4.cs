@@ -294,11 +294,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     MultipleCaseWorkers.AddRange(supplCaseWorkers);
                     MultipleCaseWorkers.AddRange(supplUnits);
 
-                    if (!skipCaseHelp && !CurrentUserInfo.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.CASE_HELP))
+                    if (!skipCaseHelp && !CurrentUserInfo.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.NoCaseHelpOnSaveAndSendDossier))
                         CaseHelpService.Value.ExecuteForcedCaseHelp(dossier);
 
                     doUpdateDossierAccessControlInAfterUpdate = false;
-                    UpdateInternal(dossier, receivers, ccList, bccList, keywords, updateLastEditTime: true, failOnDefaultTitle: failOnDefaultTitle, multiWorker: MultipleCaseWorkers);
+                    UpdateInternal(dossier, receivers, ccList, bccList, keywords, failOnDefaultTitle: failOnDefaultTitle, supplementaryCaseWorkersAndUnits: MultipleCaseWorkers);
 
                     // Re-read after UpdateInternal so the party setters below work on the saved
                     // state. A null result means the change itself took away the current user's
@@ -317,7 +317,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 if (starResponsibleChanged)
                 {
 
-                    new F2DossierEventHandler().Create(currentDossier.NodeId, PrivaVia.Product.F2.Common.F2DossierEvent.F2DossierEventTypes.INBOX_NEW_CASEWORKER, responsible.DocId.Value);
+                    new F2DossierEventHandler().Create(currentDossier.NodeId, PrivaVia.Product.F2.Common.F2DossierEvent.F2DossierEventTypes.AddedToInbox, responsible.DocId.Value);
                     responsible.AddedToInboxDate = DateTime.Now;
 
                 }
@@ -536,7 +536,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         {
             if (extensionData != null)
             {
-                ExtensionDataHandler.CreateOrUpdate((int)NodeTypes.EsdhDossier, dossierNodeId, "DossierExtensionData", csv: extensionData, saveVersionExtensionData: false, checkAccess: checkAccess);
+                ExtensionDataHandler.CreateOrUpdate((int)NodeTypes.EsdhDossier, dossierNodeId, "DossierExtensionData", extensionData, checkAccess: checkAccess);
             }
         }
 
@@ -555,8 +555,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             bool? existingDossierInherit,
             bool allowUserNotInGroups,
             out bool? newInherit,
-            bool readAccessPossible,
-            bool updateDossierLastUpdated
+            bool readAccessPossible = false,
+            bool updateDossierLastUpdated = false
             )
         {
             List<NodeAccess> newSecurityGroups = newDossierSecurityGroups;

@@ -54,14 +54,14 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 return null;
 
             //Handle receivers
-            List<EsdhParty> originalReceivers = EsdhPartyHandler.GetReceivers(originalDossier.NodeId, CurrentUserInfo, loadPersonOrgUnitGlobalAdrListRefs: true);
+            List<EsdhParty> originalReceivers = EsdhPartyHandler.GetReceivers(originalDossier.NodeId, CurrentUserInfo);
             EsdhParty esdhParty = SetSender(newDossier, originalReceivers);
 
             Document originalContentDocument = DocHandler.GetChildDocumentByF2DocumentType(originalDossier.NodeId, F2DocumentType.DossierDocument, CurrentUserInfo);
 
             if (isReply)
             {
-                List<EsdhParty> replyToParties = EsdhPartyHandler.GetReplyTo(originalDossier.NodeId, CurrentUserInfo, loadPersonOrgUnitGlobalAdrListRefs: true);
+                List<EsdhParty> replyToParties = EsdhPartyHandler.GetReplyTo(originalDossier.NodeId, CurrentUserInfo, false);
                 PrepareReceivers(newDossier, originalDossier.NodeId, esdhParty, replyToParties, replyAll, false, originalReceivers, null, null);
             }
             // Node access is recomputed only after sender and receivers are set, since it depends
@@ -225,16 +225,16 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             //Create new body document
             long newDossierNodeId = CreateNewEmptyDossier(dossierName: newDossierName,
-                                                          createInternetMessageIds: false,
+                                                          doCreateMessageIds: false,
                                                           isPrivate: originalDossier.IsPrivate,
-                                                          accessType: DossierAppSettings.UseAccessFomOriginalDossierInReplyForward
+                                                          accessTypeArg: DossierAppSettings.UseAccessFomOriginalDossierInReplyForward
                                                               ? originalDossier.AccessType
                                                               : F2Dossier.GetDossierDefaultAccessType(originalDossier.ResponsibleId.HasValue),
                                                           createSpecialDocument: createSpecialDocument,
                                                           deliveryType: deliveryType,
                                                           language: language,
-                                                          content: mailBody,
-                                                          contentIsHtml: mailBodyIsHtml);
+                                                          mailBody: mailBody,
+                                                          mailBodyIsHtml: mailBodyIsHtml);
 
             // This runs before the read below, because it moves the new record and sets its access
             // groups.
@@ -418,7 +418,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // the explicit group copy below.
                 ExecuteWithoutNodeAccessOnUpdates(() =>
                 {
-                    UpdateInternal(dossier, null, null, null, null, skipUpdateNodeAccess: true, preserveModifiedStat: false);
+                    UpdateInternal(dossier, null, null, null, null);
                 });
 
                 // Copy case security groups to the reply/forward dossier
@@ -426,8 +426,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     // The inherit flag follows the original only when the reply stays in the case.
                     // Outside a case the groups are copied as fixed groups.
-                    NodeAccessHandler.SetNodeSecurityGroups(replyDossierNodeId, replyForwardSecurityGroups, originalDossier.AccessInherit, true, presentChangeInUI: false, currentUserInfo: CurrentUserInfo);
-                    AccessHandler.SetNodeAccessLookup(replyDossierNodeId, NodeAccess.AccessDimensions.Read, true);
+                    NodeAccessHandler.SetNodeSecurityGroups(replyDossierNodeId, replyForwardSecurityGroups, originalDossier.AccessInherit, true, false, CurrentUserInfo);
+                    AccessHandler.SetNodeAccessLookup(replyDossierNodeId, NodeAccess.AccessDimensions.DMSAccess, true);
                     EsdhPartyHandler.NodeAccessChangedSoClearCache(replyDossierNodeId);
                 }
             }
@@ -436,8 +436,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 if (replyForwardSecurityGroups.Count > 0)
                 {
                     // Copy/overwrite node security groups from original dossier
-                    NodeAccessHandler.SetNodeSecurityGroups(replyDossierNodeId, replyForwardSecurityGroups, false, true, presentChangeInUI: false, currentUserInfo: CurrentUserInfo);
-                    AccessHandler.SetNodeAccessLookup(replyDossierNodeId, NodeAccess.AccessDimensions.Read, true);
+                    NodeAccessHandler.SetNodeSecurityGroups(replyDossierNodeId, replyForwardSecurityGroups, false, true, false, CurrentUserInfo);
+                    AccessHandler.SetNodeAccessLookup(replyDossierNodeId, NodeAccess.AccessDimensions.DMSAccess, true);
                     EsdhPartyHandler.NodeAccessChangedSoClearCache(replyDossierNodeId);
                 }
             }
@@ -450,7 +450,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Only replies to a BOM record get a BOM status and a trimmed title.
             if (IsBOMDossier(originalDossier) && isReply)
             {
-                BOMDossierHandler.CreateOrUpdate(newDossier.NodeId, status: PrivaVia.Product.F2.Common.BOM.DossierBOMStatus.UdbudtTilKandidat, sagsansvarligMail: null);
+                BOMDossierHandler.CreateOrUpdate(newDossier.NodeId, status: PrivaVia.Product.F2.Common.BOM.DossierBOMStatus.UdbudtTilKandidat);
 
                 // Hvis titlen allerede indeholder Re:, så slet alt efter et evt kolon
                 bool hasReJunk = newDossier.Title.StartsWith(_("Re:"));
@@ -462,7 +462,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     newDossier.Title = newDossier.Title.Substring(0, colonPos);
 
                 // The title is limited to 50 characters after trimming.
-                newDossier.Title = newDossier.Title.SubstringWord(0, 50);
+                newDossier.Title = StringUtility.Utility.SubstringWord(newDossier.Title, 0, 50);
             }
         }
 

@@ -69,7 +69,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // The copy is created empty, taking the private flag and delivery type from the
             // source. Its title, case and approval settings come from args.
-            var newDossierId = CreateNewEmptyDossier(dossierName: args.Title, caseNodeId: args.CaseNodeId, admin: false, general: false, copy: true, copyIsPrivate: dossier.IsPrivate, deliveryType: dossier.DeliveryType, newEmptyApproval: args.NewEmptyApproval, approvalProcessTemplateId: args.ApprovalProcessTemplateId, approvalProcessDeadline: args.ApprovalProcessDeadline, respectApprovalDeadline: args.RespectApprovalDeadline);
+            var newDossierId = CreateNewEmptyDossier(dossierName: args.Title, caseNodeId: args.CaseNodeId, isPrivate: dossier.IsPrivate, deliveryType: dossier.DeliveryType, newEmptyApproval: args.NewEmptyApproval, approvalTemplateId: args.ApprovalProcessTemplateId, approvalProcessDeadline: args.ApprovalProcessDeadline, respectApprovalDeadline: args.RespectApprovalDeadline);
             F2Dossier newDossier = Read(newDossierId, true);
 
             // Documents are copied even when CopyMetadata is false. Attachments, relations and the
@@ -77,11 +77,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             CopyDossierDocuments(
                 dossier.NodeId,
                 newDossierId,
-                hasPermissionCheck: true,
-                copyArg: args.CopyDocument,
-                attachArg: false,
-                withRelation: false,
-                copyDefaultTemplate: false);
+                copySpecialDocument: args.CopyDocument,
+                copyAttachedDocuments: false,
+                excludeExternalRequisitionXml: false,
+                copyMultibleDossiers: false);
 
             List<EsdhParty> receivers = null;
             List<EsdhParty> ccList = null;
@@ -91,7 +90,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             if (args.CopyMetadata)
             {
-                EsdhPartyHandler.CopyDossierNodeParties(dossier.NodeId, newDossier, true, CurrentUserInfo, copyDossierPartyTypes: PrivaVia.Cabinet.Server.Server.Dossier.DossierHelper.GetCopyDossierPartyTypes(), true, true);
+                EsdhPartyHandler.CopyDossierNodeParties(dossier.NodeId, newDossier, true, CurrentUserInfo, onlyTheseTypes: PrivaVia.Cabinet.Server.Server.Dossier.DossierHelper.GetCopyDossierPartyTypes(), true, true);
 
                 // CurrentUserInfo.OrganizationId.Value throws when no organization is set. The
                 // current user becomes responsible for the copy, replacing any responsible party
@@ -175,7 +174,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // When CopyMetadata is false, every list is still null at this point. The update then
             // runs without party or keyword lists, and without a permission check.
-            UpdateInternal(newDossier, receivers, ccList, bccList, keywordList, hasPermissionCheck: false, isMigration: false, additionalFunctionList: additionalFunctionsList);
+            UpdateInternal(newDossier, receivers, ccList, bccList, keywordList, supplementaryCaseWorkersAndUnits: additionalFunctionsList);
             AccessHandler.UpdateDossierNodeAccess(newDossier.NodeId);
 
             return Read(newDossier.NodeId, false);
@@ -226,12 +225,12 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // later duplicate checks will not find it.
             newDossier.CaseCopyId = args.DoNotSetCaseCopyId ? null : dossier.CaseCopyId;
             newDossier = Create(newDossier);
-            DuplicateDossierDocuments(dossier.NodeId, newDossier.NodeId, hasPermissionCheck: true, includeRelations: false, documentProvenance: DocumentProvenance.TargetDocuments, copyDefaultTemplate: false);
+            DuplicateDossierDocuments(dossier.NodeId, newDossier.NodeId, updateFiledByOnThese: DocumentProvenance.TargetDocuments);
 
             var partyTypesToCopy = PrivaVia.Cabinet.Server.Server.Dossier.DossierHelper.GetCopyDossierPartyTypes();
             // Unlike CopyDossier, this path also copies the primary caseworker.
-            partyTypesToCopy.Add(PartyType.PrimaryCaseworker);
-            var copyDossierNodePartiesResult = EsdhPartyHandler.CopyDossierNodeParties(dossier.NodeId, newDossier, false, CurrentUserInfo, copyDossierPartyTypes: partyTypesToCopy, true, false);
+            partyTypesToCopy.Add(PartyType.CaseWorker);
+            var copyDossierNodePartiesResult = EsdhPartyHandler.CopyDossierNodeParties(dossier.NodeId, newDossier, false, CurrentUserInfo, onlyTheseTypes: partyTypesToCopy, true, false);
 
             new KeyWordHandler().ReplaceKeywordsForNode(dossier.NodeId, newDossier.NodeId);
 

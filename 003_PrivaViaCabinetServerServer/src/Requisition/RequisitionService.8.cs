@@ -132,7 +132,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
             // The mail dossier is placed under the requisition dossier's parent only when the
             // requisition dossier is journalized; otherwise it gets no parent.
-            var parentId = (requisitionDossier.IsJournalized ? (long?)requisitionDossier.parentId : null);
+            var parentId = (requisitionDossier.IsOnCase ? (long?)requisitionDossier.parentId : null);
             var newDossier = F2DossierHandler.CreateNewEmptyDossier(translatedMailSubject, parties, null, null,
                 parentId,
                 subject: translatedMailBody,

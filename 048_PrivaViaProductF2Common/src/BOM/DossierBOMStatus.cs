@@ -9,6 +9,10 @@ namespace PrivaVia.Product.F2.Common.BOM
         Pending,
         Sent,
         SendFailed,
-        Received
+        Received,
+        /// <summary>
+        /// A reply to a BOM dossier: offered to the candidate.
+        /// </summary>
+        UdbudtTilKandidat
     }
 }

@@ -29,6 +29,23 @@ namespace PrivaVia.Product.F2.Common.DossierOperations
 
 		RequisitionReplyReceived,
 
-		InternalDelivery
+		InternalDelivery,
+
+		// Channels that a reply or forward handles by kind (F2DossierHandler.CreateDossierForReplyOrForward).
+		StealiiNice,
+
+		StealiiGaldoorFap,
+
+		Oio,
+
+		// Not decided yet; a copy narrows it to ExternalInitial or InternalInitial by its receivers.
+		Initial,
+
+		ExternalInitial,
+
+		InternalInitial,
+
+		// Physical post.
+		Physical
 	}
 }

@@ -48,6 +48,16 @@ namespace PrivaVia.Product.F2.Common.ExternalMessage
 		/// <summary>
 		/// Policy document, no longer a requisition message
 		/// </summary>
-		PolicyDocument
+		PolicyDocument,
+
+		/// <summary>
+		/// e-Boks receipt, which may carry the id of a related requisition
+		/// </summary>
+		EBoksReceipt,
+
+		/// <summary>
+		/// Extended automail, which may carry the id of a related requisition
+		/// </summary>
+		AutomailExtended
 	}
 }

@@ -1030,7 +1030,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
             // Lazy so that resolving restrictions and the case lookup only run when inherit or
             // restrictions are used below; reading Value also runs the restrictions lambda, which
             // may add errors to the result.
-            var newSecurityGroupAction = Lazy.New(() => GetSecurityGroupAction(accessRestrictions.Value, inheritAccessRestrictionsResult.New, dossier.IsJournalized, dossier.parentId, dossierResult));
+            var newSecurityGroupAction = Lazy.New(() => GetSecurityGroupAction(accessRestrictions.Value, inheritAccessRestrictionsResult.New, dossier.IsOnCase, dossier.parentId, dossierResult));
 
             var responsibleResult = dossierResult.Responsible;
             List<EsdhParty> responsibleParties = null;
