@@ -181,6 +181,8 @@ namespace PrivaVia.Product.F2.Common
 			OP_DOSSIER_UNITS_USERS_VIEW,
 			[Description("Can create private external parties#Privileges")]
 			CanCreatePrivateExternalParties,
+			[Description("Maintenance super user#Privileges")]
+			MaintenanceSuper,
 		}
 	}
 }
