@@ -512,7 +512,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     EsdhPartyHandler.GetReplyTo(
                         args.DossierNodeId,
                         userInfo: CurrentUserInformation.CurrentUserInfo,
-                        excludeFromDistributionList: true
+                        excludeFromDistributionList: false
                     )
                 );
 
@@ -520,8 +520,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 .GetRefsFromEsdhPartiesWithSpecificParties(
                     EsdhPartyHandler.GetReceivers(
                         args.DossierNodeId,
-                        CurrentUserInfo,
-                        excludeFromDistributionList: true
+                        CurrentUserInfo
                     ),
                     EsdhPartyHandler
                         .GetSpecificReceivers(args.DossierNodeId,
@@ -532,16 +531,14 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             emailReference.MetaData.Cc = MailPartyReferenceHelper
                 .GetRefsFromEsdhParties(
                     EsdhPartyHandler.GetCCList(args.DossierNodeId,
-                        CurrentUserInfo,
-                        excludeFromDistributionList: true
+                        CurrentUserInfo
                     )
                 );
 
             emailReference.MetaData.Bcc = MailPartyReferenceHelper
                 .GetRefsFromEsdhParties(
                     EsdhPartyHandler.GetBccList(args.DossierNodeId,
-                        CurrentUserInfo,
-                        excludeFromDistributionList: true
+                        CurrentUserInfo
                     )
                 );
 
