@@ -14,5 +14,9 @@ namespace PrivaVia.Product.F2.Common
         /// </summary>
         InProgress = 0,
         Closed = 1,
+        /// <summary>
+        /// A recalled dispatch, back with its sender before it is sent again.
+        /// </summary>
+        Outbox = 2,
     }
 }

@@ -103,5 +103,9 @@ namespace PrivaVia.Product.F2.Common
         InternalReceivedArchive = 30,
         ExternalReceivedArchive = 31,
         MailTask = 32,
+        /// <summary>
+        /// Delivered NemSMS
+        /// </summary>
+        NemSMSDelivered = 37,
     }
 }

@@ -175,6 +175,11 @@ namespace PrivaVia.Product.F2.Common
 			UserAdministrationControlAdministrator,
 			[Description("Can create and change dossiers#Privileges")]
 			CreateChangeDossiers,
+			/// <summary>
+			/// A user with this privilege finds only the security groups he is a member of when
+			/// searching parties to give access to.
+			/// </summary>
+			AccessManageSearchOnlySecurityGroupsAreMemberOffIncaseOfNonAccessAdministrator,
 		}
 	}
 }

@@ -26,6 +26,11 @@ namespace OutputManager.Messages
         /// Description holds the display name, separate from the member name.
         /// </summary>
         [Description("Strålfors Connect")]
-        StralforsConnect
+        StralforsConnect,
+        /// <summary>
+        /// Sent from F2.
+        /// </summary>
+        [Description("F2")]
+        F2
     }
 }

@@ -10,6 +10,6 @@ public static class CSearchAppSettings
     /// <summary>
     /// Marked secret; the same value signs both the CSearch tokens and the macaroons.
     /// </summary>
-    public static readonly DBAppSetting<string> CSearchAuthorizationSecret = new DBAppSetting<string>("CSearchAuthorizationSecret", Secret: true, Description: "CSearch authorization secret for accessing CSearch API.");
+    public static readonly DBAppSetting<string> CSearchAuthorizationSecret = new DBAppSetting<string>("CSearchAuthorizationSecret", defaultValue: null, description: "CSearch authorization secret for accessing CSearch API.", privileges: DBAppSettingPrivileges.PrivaViaInstaller, groups: DBAppSettingGroupEnum.CSearch, hideFromUnderprivilegedUsers: true);
 
 }

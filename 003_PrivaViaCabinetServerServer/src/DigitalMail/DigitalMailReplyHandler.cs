@@ -5,6 +5,7 @@ using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Cabinet.Server.Server.NodeInfo;
 using PrivaVia.Localization;
 using DigitalMail.Messages;
+using DigitalMail.Server;
 using log4net;
 using Rebus.Handlers;
 using PrivaVia.Cabinet.Server.Server.F2.Services;

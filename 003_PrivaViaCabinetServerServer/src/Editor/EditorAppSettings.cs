@@ -35,18 +35,24 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 			new string[0],
 			"Determines for which users the WebView will load from a fixed version. " +
 			"Requires there to be a webview installation in F2Service/Resources/WebView/[fixedversionname].cab to load from. " +
-			"Fixed versions can be fetched from https://developer.microsoft.com/en-us/microsoft-edge/webview2/#download-section.");
+			"Fixed versions can be fetched from https://developer.microsoft.com/en-us/microsoft-edge/webview2/#download-section.",
+			33,
+			DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug);
 
 		public static readonly DBAppSetting<string> WebViewDefaultEditorStyle = new DBAppSetting<string>(
 			nameof(WebViewDefaultEditorStyle),
 			"font-family:Calibri, Helvetica, sans-serif;font-size:12pt",
-			"CSS styling of the default behaviour for the text in the editor. See default value for example.");
+			"CSS styling of the default behaviour for the text in the editor. See default value for example.",
+			33,
+			DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug);
 
 		public static readonly DBAppSetting<string> WebViewBrowserArguments = new DBAppSetting<string>(
 			nameof(WebViewBrowserArguments),
 			null,
 			"A list of arguments that can be passed to the browser, following the specification from: https://learn.microsoft.com/en-us/dotnet/api/microsoft.web.webview2.core.corewebview2environmentoptions.additionalbrowserarguments. " +
-			"This should most likely only be used for disabling ms features in case of unintended behavior (see the following comment https://github.com/MicrosoftEdge/WebView2Feedback/issues/2140#issuecomment-1034348165).");
+			"This should most likely only be used for disabling ms features in case of unintended behavior (see the following comment https://github.com/MicrosoftEdge/WebView2Feedback/issues/2140#issuecomment-1034348165).",
+			33,
+			DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug);
 
 		/// <summary>
 		/// Keys are display titles and values are language codes; title lookups ignore case.
@@ -88,7 +94,8 @@ namespace PrivaVia.Cabinet.Server.Server.Editor
 			false,
 			"Determines whether users can add misspelled words to the 'dictionary', which means those words will not appear as if they are misspelled going forward. It will work globally on the user's computer," +
 			" i.e. the words will not appear as if they are misspelled in Edge either.",
-			35);
+			35,
+			DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.Debug);
 
 		public static readonly DBAppSetting<bool> DisableClearingWebViewPreferencesOnClientStartup = new DBAppSetting<bool>(
 			nameof(DisableClearingWebViewPreferencesOnClientStartup),

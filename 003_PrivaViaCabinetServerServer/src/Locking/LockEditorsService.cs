@@ -125,7 +125,7 @@ namespace PrivaVia.Cabinet.Server.Server.Locking
 		/// <returns></returns>
 		public bool OfficeDocumentEditorExists(long documentNodeId, int staffId)
 		{
-			return new DocumentEditorsService().DocumentEditorExists(key: NodeBase.DocumentLockKey(documentNodeId), staffId: staffId, specializationFilter: EditorSpecializationEnum.OfficeEditor);
+			return new DocumentEditorsService().DocumentEditorExists(documentKey: NodeBase.DocumentLockKey(documentNodeId), staffId: staffId, editorSpecialization: EditorSpecializationEnum.OfficeEditor);
 		}
 
 		public List<F2ConcurrentEditorInfo> GetDocumentEditorsKeyWithoutDoRequest(string documentKey)

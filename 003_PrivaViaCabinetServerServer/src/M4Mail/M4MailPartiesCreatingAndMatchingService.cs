@@ -42,16 +42,16 @@ namespace PrivaVia.Cabinet.Server.Server.M4Mail
 					Email = m4Sender.Email,
 					ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All,
 					EmailSearchExplicit = true,
-					ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.Units | EsdhPartySearchArguments.ResultObjectType.Others | EsdhPartySearchArguments.ResultObjectType.Customers
+					ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations | EsdhPartySearchArguments.ResultObjectType.ExternalParties | EsdhPartySearchArguments.ResultObjectType.TopOrganization
 				}, 1, uinf).FirstOrDefault();
 			}
 
-			// Falls back to an email lookup, which also searches other parties only for dossiers
-			// imported from mail.
+			// Falls back to an email lookup of active parties; an unknown address gives a new external
+			// party.
 			if (sender == null)
 			{
 				sender = EsdhPartyHandler.GetPartyFromEmail(m4Sender.Email, m4Sender.Name,
-					includePerson: true, includeFictive: true, searchInOthers: dossier.IsImportedFromMail, esdhUserInfo: uinf);
+					onlyActive: true, objectIfNotInDb: true, matchCurrentUser: false, uinf: uinf);
 			}
 
 			if (sender != null)
@@ -72,11 +72,11 @@ namespace PrivaVia.Cabinet.Server.Server.M4Mail
 				EsdhParty ReceiverParty = EsdhPartyHandler.ReceiverIsExtraEmail(receiverEmail, uinf);
 				if (ReceiverParty == null)
 				{
-					ReceiverParty = EsdhPartyHandler.GetPartyFromEmail(receiverEmail, receiverName, includePerson: true, includeFictive: true, searchInOthers: dossier.IsImportedFromMail, esdhUserInfo: uinf);
+					ReceiverParty = EsdhPartyHandler.GetPartyFromEmail(receiverEmail, receiverName, onlyActive: true, objectIfNotInDb: true, matchCurrentUser: false, uinf: uinf);
 				}
 				if (ReceiverParty != null)
 				{
-					ReceiverParty.Type = PartyType.Reciever;
+					ReceiverParty.Type = PartyType.Receiver;
 					ReceiverParty.IsReceiver = true;
 					partiesToMatch.Add(ReceiverParty);
 				}

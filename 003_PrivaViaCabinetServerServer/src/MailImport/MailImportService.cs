@@ -27,7 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.MailImport
 		/// </summary>
 		public void StartMailImportForUser(StartMailImportForUserArgs args, EsdhUserInfo uinf)
 		{
-			EsdhParty user = EsdhPartyHandler.GetUserAsEsdhParty(userId: args.UserDocId, esdhUserInfo: uinf);
+			EsdhParty user = EsdhPartyHandler.GetUserAsEsdhParty(organizationId: null, userDocId: args.UserDocId, userInfo: uinf);
 			StartMailImportForUser(accountName: user.MailServerAccountId, tryAgainIfNoMails: false);
 		}
 

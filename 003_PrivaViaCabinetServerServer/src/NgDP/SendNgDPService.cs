@@ -143,16 +143,15 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
             // type, and any other setting skips the check.
             switch (NgDPAppSettings.MainDocument.Value)
             {
-                case MainDocumentType.FirstDocument:
-                    // Any document after the first with a status other than Waiting blocks the
-                    // send; the first document is not checked.
-                    if (!documents.Skip(1).Any(d => d.PdfStatus != PdfGenerator.Common.Domain.PdfStatusType.Waiting))
+                case NgDPAppSettings.MainDocumentType.FirstAttachment:
+                    // Any document after the first without an existing PDF blocks the send; the
+                    // first document is not checked.
+                    if (!documents.Skip(1).Any(d => d.PdfStatus != PdfGenerator.Common.Domain.PdfStatusType.Exist))
                         return;
                     break;
-                case MainDocumentType.LastModifiedDocument:
-                    // Every document must be Waiting; one document in another status blocks the
-                    // send.
-                    if (!documents.Any(d => d.PdfStatus != PdfGenerator.Common.Domain.PdfStatusType.Waiting))
+                case NgDPAppSettings.MainDocumentType.DossierDocument:
+                    // Every document must have its PDF; one document without it blocks the send.
+                    if (!documents.Any(d => d.PdfStatus != PdfGenerator.Common.Domain.PdfStatusType.Exist))
                         return;
                     break;
                 default:

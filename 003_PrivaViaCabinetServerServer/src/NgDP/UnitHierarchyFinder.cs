@@ -28,7 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
                 // .Value throws.
                 case PartyCategory.Unit: 
                     return Result.Ok(this.Find(party.MembershipOrganizationId.Value));
-                case PartyCategory.Member: 
+                case PartyCategory.User: 
                     // For a member, the party's own DocId is used as the unit id.
                     return Result.Ok(this.Find(party.DocId.Value));
                 default:

@@ -144,8 +144,8 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
                     dispatchArgs.DossierNodeId,
                     dispatchItem.DispatchId,
                     global::OutputManager.Messages.ContextType.F2,
-                    dispatchItem.PostalType,
-                    dispatchItem.Channel,
+                    (OutputManagerPostalType)dispatchItem.PostalType,
+                    (OutputManagerChannelSelectionType)dispatchItem.Channel,
                     recallToken),
                 null);
 

@@ -77,8 +77,8 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
                     dossier.NodeId,
                     dispatchItem.DispatchId,
                     global::OutputManager.Messages.ContextType.F2,
-                    dispatchItem.PostalType,
-                    dispatchItem.Channel,
+                    (global::OutputManager.Messages.PostalType)dispatchItem.PostalType,
+                    (global::OutputManager.Messages.ChannelSelectionType)dispatchItem.Channel,
                     dossier.DispatchRecallToken.Value),
                 null);
             return task;

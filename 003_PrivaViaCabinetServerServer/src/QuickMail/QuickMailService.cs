@@ -137,7 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
             // document type and update are written.
             Server.AccessHandler.UpdateDossierNodeAccess(dossier.NodeId);
             DossierHandler.SetDocumentType(dossier);
-            DossierHandler.Update(dossier, receivers, ccList, bccList, skipCaseHelpValidation: false);
+            DossierHandler.Update(dossier, receivers, ccList, bccList);
 
             // Attachments are added after the dossier update, so they land on a dossier that
             // already has its parties and access.
@@ -224,13 +224,9 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                         DocHandler.CopyDocumentToNodeInternal(
                             document,
                             newDossierNodeId,
-                            createCaseHelpOrderTask: true,
-                            setCurrentTimestamp: false,
-                            useNotes: true,
-                            uinf: uinf,
-                            documentInsertPosition: NodeHandler.DocumentInsertPosition.Bottom,
-                            copyCaseNumber: true,
-                            copyMetadata: false
+                            skipWriteAccessCheck: false,
+                            userInfo: uinf,
+                            position: NodeHandler.DocumentInsertPosition.Bottom
                         );
                     }
                 }
@@ -251,13 +247,9 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                 DocHandler.CopyDocumentToNodeInternal(
                     document,
                     newDossierNodeId,
-                    createCaseHelpOrderTask: true,
-                    setCurrentTimestamp: false,
-                    useNotes: true,
-                    uinf: uinf,
-                    documentInsertPosition: NodeHandler.DocumentInsertPosition.Bottom,
-                    copyCaseNumber: true,
-                    copyMetadata: false
+                    skipWriteAccessCheck: false,
+                    userInfo: uinf,
+                    position: NodeHandler.DocumentInsertPosition.Bottom
                 );
             }
 
@@ -296,15 +288,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                 Document.ContentMd5(uploadedFile.Content),
                 newDossierNodeId,
                 CurrentUserInformation.CurrentUserInfo,
-                skipReadAccessRightValidation: false,
-                expectedCurrentMetaDataVersion: 0,
-                createOrderTask: true,
-                setCurrentTimestamp: false,
-                documentInsertPosition: NodeHandler.DocumentInsertPosition.Top,
-                copyAllMetadata: false,
-                copyCaseNumber: false,
-                copyVersion: true,
-                isDossierTask: false
+                insertPosition: NodeHandler.DocumentInsertPosition.Top
             );
         }
 
@@ -330,9 +314,9 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                     true,
                     ignoreCaseHelp,
                     mailBody,
-                    isContentOfMailHtml: true,
-                    useMailBodyAsText: true,
-                    language
+                    mailBodyIsHtml: true,
+                    createSpecialDocument: true,
+                    language: language
                 );
             }
             else
@@ -356,8 +340,8 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
             dossier.CaseHelp =
                 !ignoreCaseHelp
                 && new ClientCaseHelpHandler().CaseHelpEnabledForNewDossier(
-                    skipDocumentTypeCheck: false,
-                    skipAccessModeCheck: false
+                    isPrivate: isPrivate,
+                    ignoreCaseHelp: false
                 );
 
             return dossier;

@@ -136,7 +136,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                 EMail = QuickMailAppSettings.SendFeedbackEmailAddress
             };
 
-            if (QuickMailAppSettings.SendFeedbackEmailAddress.IsUsingDefaultValue)
+            if (!QuickMailAppSettings.SendFeedbackEmailAddress.HasValue)
                 feedbackEsdhParty.Name = _("F2 UX");
 
             var receivers = new List<EsdhParty>
@@ -160,9 +160,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
             var esdhUserParty = EsdhPartyHandler.GetUserAsEsdhParty(
                 CurrentUserInfo.OrganizationId.Value,
                 CurrentUserInformation.CurrentUserId,
-                CurrentUserInfo,
-                addUserAccessPoint: false,
-                createMemberManagementIfNoMatchingAccessPointFound: false
+                CurrentUserInfo
             );
 
             EsdhPartyHandler.SetSender(
@@ -170,8 +168,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                 esdhUserParty,
                 EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess,
                 CurrentUserInfo,
-                out var esdhPartyCreationStatus,
-                addParticipantRole: false
+                out var esdhPartyCreationStatus
             );
         }
 
@@ -199,13 +196,9 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                 DocHandler.CopyDocumentToNodeInternal(
                     document,
                     newDossierNodeId,
-                    createCaseHelpOrderTask: true,
-                    setCurrentTimestamp: false,
-                    useNotes: true,
-                    uinf: CurrentUserInfo,
-                    documentInsertPosition: NodeHandler.DocumentInsertPosition.Bottom,
-                    copyCaseNumber: true,
-                    copyMetadata: false
+                    skipWriteAccessCheck: false,
+                    userInfo: CurrentUserInfo,
+                    position: NodeHandler.DocumentInsertPosition.Bottom
                 );
             }
 
@@ -238,15 +231,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                 Document.ContentMd5(uploadedFile.Content),
                 newDossierNodeId,
                 CurrentUserInformation.CurrentUserInfo,
-                skipReadAccessRightValidation: false,
-                expectedCurrentMetaDataVersion: 0,
-                createOrderTask: true,
-                setCurrentTimestamp: false,
-                documentInsertPosition: NodeHandler.DocumentInsertPosition.Top,
-                copyAllMetadata: false,
-                copyCaseNumber: false,
-                copyVersion: true,
-                isDossierTask: false
+                insertPosition: NodeHandler.DocumentInsertPosition.Top
             );
         }
 

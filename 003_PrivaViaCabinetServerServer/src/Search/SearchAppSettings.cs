@@ -12,9 +12,9 @@ public class SearchAppSettings
         "ShowCurrentDossierTitleSearchOption",
         defaultValue: false,
         description: "Adds current dossier title option to title search dropdown, saved searches could be affected when hiding it.",
-        orderIndex: 34,
-        groupId: DBAppSettingGroupEnum.Search,
-        hideIfNotInHierarchy: true
+        privilege: 34,
+        group: DBAppSettingGroupEnum.Search,
+        hideFromUnderprivilegedUsers: true
         );
 
     /// <summary>
@@ -26,8 +26,8 @@ public class SearchAppSettings
             defaultValue: false,
             description:
             "When updating a dossier this setting allows the temporary cancelling of any active search and restarts the temporary cancelled search after the handling of dossier update.",
-            orderIndex: 33,
-            groupId: DBAppSettingGroupEnum.Search
+            privilege: 33,
+            group: DBAppSettingGroupEnum.Search
         );
 
     /// <summary>
@@ -41,6 +41,6 @@ public class SearchAppSettings
             "Setting this to true causes textual searches in Archive or My Archive to be transparently forwarded to cSearch instead of the regular search procedure. The results from cSearch will be used to populate the main window result list.",
             privileges: (DBAppSettingPrivileges.F2Setter | DBAppSettingPrivileges.F2Setter),
             groups: new GroupList { DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.Search },
-            hideIfNotInHierarchy: true
+            hideFromUnderprivilegedUsers: true
         );
 }

@@ -8,7 +8,11 @@ namespace PrivaVia.Product.F2.Common.NgDP {
     /// </summary>
     public enum NgDPMainDocumentType {
         FirstAttachment,
-        DossierDocument
+        DossierDocument,
+        /// <summary>
+        /// The documents are sent as they are, without converting them to PDF.
+        /// </summary>
+        NgDPAsOriginal
     }
 
     /// <summary>

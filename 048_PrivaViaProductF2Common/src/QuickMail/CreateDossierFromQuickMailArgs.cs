@@ -31,5 +31,7 @@ namespace PrivaVia.Product.F2.Common.QuickMail
 			IsForward = isForward;
 			Language = language;
 		}
+
+		public bool IsPrivate { get; set; }
 	}
 }

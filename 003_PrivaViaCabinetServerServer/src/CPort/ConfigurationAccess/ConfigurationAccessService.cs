@@ -50,12 +50,12 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
             var arguments = new EsdhPartySearchArguments
             {
                 AutoCompleterSearchString = searchText,
-                SubTreeSelectionType = SubTreeReferenceType.EntireSearchTree,
-                FullTextWildcardMode = FullTextWildcardType.WildcardSearch,
+                SubTreeSelectionType = SubTreeReferenceType.ReferenceAndAllDescendants,
+                FullTextWildcardMode = FullTextWildcardType.AutoWildcardIfSimpleQuery,
                 ReturnOnlySecurityGroupsUserAreMemberOff = CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.AccessManageSearchOnlySecurityGroupsAreMemberOffIncaseOfNonAccessAdministrator),
-                ResultTypes = ResultObjectType.SearchResultsWithTribe,
+                ResultTypes = ResultObjectType.Users | ResultObjectType.NonSystemOrganizations | ResultObjectType.AccessGroups | ResultObjectType.Teams,
                 ActiveFilter = ActiveFilterType.Inactive,
-                MembershipSelection = UserMembershipSelectionType.CurrentUserOnlySOActsLikeCurrentUserOnlySearchSetting
+                MembershipSelection = UserMembershipSelectionType.PickOne
             };
 
             var searchResults = EsdhPartyHandler.Search(arguments, 30, uinf: CurrentUserService.Context.CurrentUserInfo);
@@ -204,7 +204,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
 
         private static void UpdateNodeAccessLookupTable(INodeAccessInfoProvider configuration)
         {
-            AccessHandler.SetNodeAccessLookup(configuration.NodeId, AccessDimensions.Nothing, accessRight: true);
+            AccessHandler.SetNodeAccessLookup(configuration.NodeId, AccessDimensions.DMSAccess, recursively: true);
             // The party search cache for this node is cleared so searches reflect the new access.
             EsdhPartyHandler.NodeAccessChangedSoClearCache(configuration.NodeId);
         }

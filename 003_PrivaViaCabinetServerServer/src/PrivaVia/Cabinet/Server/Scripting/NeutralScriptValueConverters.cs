@@ -1290,7 +1290,7 @@ namespace PrivaVia.Cabinet.Server.Scripting
                 }
             }
 
-            var action = inheritAccessRestrictions ? F2Dossier.SecurityGroupActions.Inherit : F2Dossier.SecurityGroupActions.Clear;
+            var action = inheritAccessRestrictions ? F2Dossier.SecurityGroupActions.InheritFromParent : F2Dossier.SecurityGroupActions.LimitToDossierSecurityGroup;
 
             return new Tuple<F2Dossier.SecurityGroupActions, bool>(action, inheritAccessRestrictions);
         }
