@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.M4Mail
 					Email = m4Sender.Email,
 					ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All,
 					EmailSearchExplicit = true,
-					ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations | EsdhPartySearchArguments.ResultObjectType.ExternalParties | EsdhPartySearchArguments.ResultObjectType.TopOrganization
+					ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations | EsdhPartySearchArguments.ResultObjectType.ExternalParties | EsdhPartySearchArguments.ResultObjectType.Authorities
 				}, 1, uinf).FirstOrDefault();
 			}
 
