@@ -106,5 +106,9 @@ namespace PrivaVia.Product.F2.Common
         EmployeesFolder = 33,
         RolesFolder = 34,
         BackofficeMembershipDistributionGroupsFolder = 35,
+        /// <summary>
+        /// Delivered NemSMS
+        /// </summary>
+        NemSMSDelivered = 37,
     }
 }

@@ -183,6 +183,11 @@ namespace PrivaVia.Product.F2.Common
 			CanCreatePrivateExternalParties,
 			[Description("Maintenance super user#Privileges")]
 			MaintenanceSuper,
+			/// <summary>
+			/// A user with this privilege finds only the security groups he is a member of when
+			/// searching parties to give access to.
+			/// </summary>
+			AccessManageSearchOnlySecurityGroupsAreMemberOffIncaseOfNonAccessAdministrator,
 		}
 	}
 }
