@@ -297,5 +297,17 @@ SELECT CAST(1 AS bit)
       cmd.Parameters.AddWithValue("@ProtectedAddress", party.ProtectedAddress);
       if (!isUpdate) cmd.Parameters.AddWithValue("@IsExtraEmail", party.IsExtraEmail);
     }
+
+    /// <summary>
+    /// The node's active parties as preview grid rows, each typed with its localized relation
+    /// name; parties not yet stored (no id) are left out.
+    /// </summary>
+    public static List<PrivaVia.Product.F2.Common.Party.RelatedPartiesGridItemDTO> GetRelatedPartiesPreviewGridItems(long nodeId) {
+      var userInfo = PrivaVia.Castle.ObjectContainer.Instance.Resolve<PrivaVia.Product.F2.Common.CurrentUser.ICurrentUserService>().Context.CurrentUserInfo;
+      return GetRelatedParties(nodeId, userInfo)
+        .Where(p => p.Id.HasValue)
+        .Select(p => new PrivaVia.Product.F2.Common.Party.RelatedPartiesGridItemDTO(p, p.Type.HasValue ? EnumLocalizer.GetEnumDescription(p.Type.Value, true) : ""))
+        .ToList();
+    }
 }
 }

@@ -175,6 +175,11 @@ namespace PrivaVia.Product.F2.Common
 			UserAdministrationControlAdministrator,
 			[Description("Can create and change dossiers#Privileges")]
 			CreateChangeDossiers,
+			/// <summary>
+			/// Archive searches of a user with this privilege never go through cSearch full-text search.
+			/// </summary>
+			[Description("Archive search without cSearch#Privileges")]
+			RigGeneral,
 		}
 	}
 }

@@ -89,5 +89,19 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         {
             new ApprovalProcessTemplateHandler().Delete(args.DeleteArgs);
         }
+
+        /// <summary>
+        /// The approval processes of the given dossiers in search form, each with its responsible.
+        /// </summary>
+        public Product.F2.Common.ApprovalProcess.ApprovalProcessesDTO GetDossierApprovalProcesses(Product.F2.Common.ApprovalProcess.GetDossierApprovalProcessesArgs args)
+        {
+            var processes = new ApprovalProcessHandler().GetApprovalProcessesByNodeId(args.DossierNodeIds);
+            var responsibles = new ApprovalResponsibleHandler().GetFromProcessIds(processes.Select(p => p.Id).ToList());
+            return new Product.F2.Common.ApprovalProcess.ApprovalProcessesDTO
+            {
+                ApprovalProcesses = processes.Select(p => p.ToSearchDto(responsibles.FirstOrDefault(r => r.ApprovalProcess_Id == p.Id)
+                    ?.ToDto(null, p.FinishedDate == null && p.CurrentStepId == null, false))).ToList()
+            };
+        }
     }
 }

@@ -21,5 +21,10 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
                 .Select(t => t.Value)
                 .ToList();
         }
+    
+        /// <summary>
+        /// The template name the client offers for an approval process document with empty content.
+        /// </summary>
+        public const string BlankApprovalProcessDocumentTitle = "Blank approval process document";
     }
 }

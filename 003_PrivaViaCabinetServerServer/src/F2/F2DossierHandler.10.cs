@@ -53,7 +53,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 }
             }
 
-            var hasSender = EsdhPartyHandler.GetPartyCount(dossier.NodeId, PartyType.sender) > 0;
+            var hasSender = EsdhPartyHandler.GetPartyCount(dossier.NodeId, PartyType.Sender) > 0;
 
             var receivers = GetAllReceivers(dossier.NodeId);
             var hasReceivers = receivers.Count > 0;
@@ -207,7 +207,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 senderText.AppendLine().AppendLine();
                 // The advice in the message depends on whether the current user has the Edit
                 // privilege to correct the address.
-                var hasEditPriv = CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.Edit);
+                var hasEditPriv = CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.PartyEditor);
                 if (hasEditPriv)
                     senderText.Append(_("Please update the email address."));
                 else
@@ -239,10 +239,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                 // External organizations are rejected, while persons, users, security groups and
                 // internal organizations pass.
-                bool hasSupplementaryCaseworkerAccess = supplementaryParty.PartyCategory == PartyCategory.Person ||
+                bool hasSupplementaryCaseworkerAccess = supplementaryParty.PartyCategory == PartyCategory.Private ||
                                                         supplementaryParty.PartyCategory == PartyCategory.User ||
                                                         (supplementaryParty.IsOrganization && !supplementaryParty.IsExternal) ||
-                                                        supplementaryParty.PartyCategory == PartyCategory.SecurityGroup;
+                                                        supplementaryParty.PartyCategory == PartyCategory.AccessGroup;
                 if (!hasSupplementaryCaseworkerAccess)
                 {
                     throw new ValidationException(_("Only F2 users are allowed as supplementary caseworkers. as case workers"));
@@ -260,9 +260,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     // The two flags come from one setting and are mutually exclusive:
                     // DocumentAndDossier grants document write only, Dossier grants dossier write
                     // only, and any other value leaves both false with read access alone.
-                    supplementaryParty.DocumentWriteAccess = additionalCaseWorkerDefaultAccessRights == DossierAccessControl.DocumentAndDossier;
+                    supplementaryParty.DocumentWriteAccess = additionalCaseWorkerDefaultAccessRights == DossierAccessControl.DocumentWrite;
 
-                    supplementaryParty.WriteAccessToNode = additionalCaseWorkerDefaultAccessRights == DossierAccessControl.Dossier;
+                    supplementaryParty.WriteAccessToNode = additionalCaseWorkerDefaultAccessRights == DossierAccessControl.Write;
                 }
             }
         }

@@ -374,7 +374,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                         var dossierInfo = new RelatedDossierInfo(
                             type,
-                            RelatedDossierLineType.None,
+                            RelatedDossierLineType.ReceiverRegistration,
                             dossier.NodeId,
                             dossier.DossierDocumentId,
                             dossier.Title,
@@ -440,7 +440,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     {
                         var dossierInfo = new RelatedDossierInfo(
                             type,
-                            RelatedDossierLineType.UnitPersonalControl,
+                            RelatedDossierLineType.UnitsPersonalControl,
                             dossier.NodeId,
                             dossier.DossierDocumentId,
                             dossier.Title,

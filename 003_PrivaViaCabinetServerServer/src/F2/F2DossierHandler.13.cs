@@ -81,25 +81,25 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Add Dossiers that are correspondance before the given dossier.
             foreach (var correspondanceBefore in correspondanceBeforeDossier)
             {
-                CreateFullRelatedDossierInfo(correspondanceBefore, RelatedDossierType.CorrespondanceBefore, includeClosed, includeReceiverRegistrations, includePersonalControl, includeAllReadAccessDossiers, includeIfDossierHasEditLock, result);
+                CreateFullRelatedDossierInfo(correspondanceBefore, RelatedDossierType.ReplyParent, includeClosed, includeReceiverRegistrations, includePersonalControl, includeAllReadAccessDossiers, includeIfDossierHasEditLock, result);
             }
 
             // Add Dossiers that are correspondance after the given dossier.
             foreach (var correspondanceAfter in correspondanceAfterDossier)
             {
-                CreateFullRelatedDossierInfo(correspondanceAfter, RelatedDossierType.CorrespondanceAfter, includeClosed, includeReceiverRegistrations, includePersonalControl, includeAllReadAccessDossiers, includeIfDossierHasEditLock, result);
+                CreateFullRelatedDossierInfo(correspondanceAfter, RelatedDossierType.ReplyChild, includeClosed, includeReceiverRegistrations, includePersonalControl, includeAllReadAccessDossiers, includeIfDossierHasEditLock, result);
             }
 
             // Add Dossiers that is linked to the given dossier.
             foreach (var attachedDossier in attachedDossiers)
             {
-                CreateFullRelatedDossierInfo(attachedDossier, RelatedDossierType.LinkedToGivenDossier, includeClosed, includeReceiverRegistrations, includePersonalControl, includeAllReadAccessDossiers, includeIfDossierHasEditLock, result);
+                CreateFullRelatedDossierInfo(attachedDossier, RelatedDossierType.AttachedDossier, includeClosed, includeReceiverRegistrations, includePersonalControl, includeAllReadAccessDossiers, includeIfDossierHasEditLock, result);
             }
 
             // Add Dossiers that are attached to the given dossier.
             foreach (var dossierAttachment in dossierAttachments)
             {
-                CreateFullRelatedDossierInfo(dossierAttachment, RelatedDossierType.DossierAttachment, includeClosed, includeReceiverRegistrations, includePersonalControl, includeAllReadAccessDossiers, includeIfDossierHasEditLock, result);
+                CreateFullRelatedDossierInfo(dossierAttachment, RelatedDossierType.DossierAttached, includeClosed, includeReceiverRegistrations, includePersonalControl, includeAllReadAccessDossiers, includeIfDossierHasEditLock, result);
             }
             return result;
         }
@@ -167,7 +167,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             Update(dossier);
 
-            EsdhPartyHandler.SetDossierRead(dossier, PartyType.GroupAccessRead, CurrentUserInfo);
+            EsdhPartyHandler.SetDossierRead(dossier, PartyType.DossierAccessTypeRepresentation, CurrentUserInfo);
 
             if (completeOldRequisitions)
                 CompleteOldRequisitionIfAny(dossier.NodeId);
@@ -224,7 +224,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 Update(dossier);
 
                 // set dossier read
-                EsdhPartyHandler.SetDossierRead(dossier, PartyType.GroupAccessRead, CurrentUserInfo);
+                EsdhPartyHandler.SetDossierRead(dossier, PartyType.DossierAccessTypeRepresentation, CurrentUserInfo);
             }
             catch (ValidationException e)
             {
@@ -295,7 +295,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                     Update(dossier);
                     // set dossier read
-                    EsdhPartyHandler.SetDossierRead(dossier, PartyType.GroupAccessRead, CurrentUserInfo);
+                    EsdhPartyHandler.SetDossierRead(dossier, PartyType.DossierAccessTypeRepresentation, CurrentUserInfo);
                     closedDossiers.Add(dossier);
                 }
                 catch (ValidationException e)
@@ -509,7 +509,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     foreach (var dossier in dossiers)
                     {
-                        var file = f2HtmlTemplateHandler.WriteDossierPdfToFile(dossier.NodeId, f2HtmlTemplateHandler.BuildPdfForUseInReport, documentsInfo);
+                        var file = f2HtmlTemplateHandler.WriteDossierPdfToFile(dossier.NodeId, f2HtmlTemplateHandler.BuildPdfForUseInReport, documentsInfo, includeMetaDataPage: true);
 
                         fileList.Add(file.FullName);
                     }

@@ -18,6 +18,7 @@ using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Logging;
+using PrivaVia.Mail;
 using PrivaVia.PdfGenerator.Common.Domain;
 using PrivaVia.PdfSharp.Wrapping;
 using PrivaVia.Product.F2.Common;
@@ -224,7 +225,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // ready and are not listed.
                 if (child.PdfStatus == PdfStatusType.UnderConstruction)
                     inProgressDocumentTitles.Add(child.Title);
-                else if (child.PdfStatus == PdfStatusType.Error)
+                else if (child.PdfStatus == PdfStatusType.UnderConstructionFailed)
                     errorDocumentTitles.Add(child.Title);
             }
 
@@ -257,7 +258,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             foreach (Document child in children)
             {
-                List<DocumentEditor> editors =
+                List<F2ConcurrentEditorInfo> editors =
                     DocumentEditorsHandler.GetAllDocumentEditors(NodeBase.DocumentLockKey(child.NodeId),
                                                                  CurrentUserInfo);
 
@@ -304,7 +305,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // case never blocks.
             return f2case != null
                    && f2case.Status == CaseBase.CaseStatus.Closed
-                   && CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Status;
+                   && CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full;
         }
 
         
@@ -361,7 +362,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 var canResult = serverDossierBusinessLogic.CanCreateNewVersion(GetCaseStatusForDossier(activeDossier));
                 if (!canResult.Can)
                 {
-                    throw new AccessDeniedException(_("Could not create new dossier version. Error {0}", canResult.Message), authorized: false, forceLockDefender: false);
+                    throw new AccessDeniedException(_("Could not create new dossier version. Error {0}", canResult.Message), localizeMsg: false, showMessageOnClient: true);
                 }
             }
 
@@ -477,7 +478,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var canResult = new ServerDossierBusinessLogic(activeDossier).CanActivatePreviousVersion(GetCaseStatusForDossier(activeDossier));
             if (!canResult.Can)
             {
-                throw new AccessDeniedException(_("Could not create new dossier version. Error {0}", canResult.Message), authorized: false, forceLockDefender: false);
+                throw new AccessDeniedException(_("Could not create new dossier version. Error {0}", canResult.Message), localizeMsg: false, showMessageOnClient: true);
             }
 
             // The new version is not created with skipValidation, so the regular checks run a

@@ -201,7 +201,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 dossier.NodeId, title, isEnc, true, null, false);
             // Attachment documents are created without the access lookup. The lookup is set once
             // for the whole dossier after its access has been updated below.
-            CreateDocumentsFromAttachments(args.Mail, dossier.NodeId, wi, doSetNodeAccesslookup: false, isIncoming: false);
+            CreateDocumentsFromAttachments(args.Mail, dossier.NodeId, wi, isRecursive: false, doSetNodeAccesslookup: false);
             if (simpleEmail != null)
             {
                 logger.Debug("Saving simple email to database");
@@ -264,7 +264,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (accessLimitation.Count > 0)
             {
                 var accessList = NodeAccessHandler.ConvertPartyListToNodeAccesslist(dossierNodeId, accessLimitation, false);
-                NodeAccessHandler.SetNodeSecurityGroups(dossierNodeId, accessList, doSetNodeAccesslookup: true, handleRelatedDocuments: true, userInfo: CurrentUserInfo, raiseEvent: false, addAsActivityOnNode: true);
+                NodeAccessHandler.SetNodeSecurityGroups(dossierNodeId, accessList, null, nodeIsDossier: true, readAccessPossible: false, userInfo: CurrentUserInfo, allowUserNotInGroups: true);
                 EsdhPartyHandler.NodeAccessChangedSoClearCache(dossierNodeId);
             }
 
@@ -317,7 +317,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 language: language);
             LogDB.WriteCreateDossierFromScanner(CurrentUserInfo, nodeId, "");
 
-            CreateDocumentsFromAttachments(mail, nodeId, doSetNodeAccesslookup: true, isIncoming: true);
+            CreateDocumentsFromAttachments(mail, nodeId, secureEmailInfo: null, isRecursive: false, doSetNodeAccesslookup: true);
 
             var dossier = Read(nodeId);
             dossier.ExchangeEntryId = mail.MailUniqueId;

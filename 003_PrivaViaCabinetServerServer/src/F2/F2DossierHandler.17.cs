@@ -189,7 +189,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                                     // The dossier is saved before its groups are read and changed,
                                     // so the access update applies to the dossier under its new
                                     // parent.
-                                    UpdateInternal(dossier, null, null, null, null, ignoreSearch: false, updateContactInformation: false);
+                                    UpdateInternal(dossier, null, null, null, null);
                                     var securityGroups = NodeAccessHandler.GetSecurityGroups(dossier.NodeId, dossier.AccessInherit, CurrentUserInfo);
                                     securityGroups.Add(nodeAccess);
                                     ApplySecurityGroupChanges(
@@ -199,8 +199,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                                         dossier.AccessInherit,
                                         false,
                                         out bool? justInheritFromParent,
-                                        innerUpdate: false,
-                                        createNodeHistory: false);
+                                        readAccessPossible: false,
+                                        updateDossierLastUpdated: true);
                                     AccessHandler.UpdateDossierNodeAccess(dossier.NodeId);
                                 }
                                 else
@@ -416,7 +416,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 if (lockInfo.Count == 0)
                 {
                     dossierToUpdate.Archived = true;
-                    UpdateInternal(dossierToUpdate, ignoreSearch: true, updateContactInformation: false);
+                    UpdateInternal(dossierToUpdate);
                     HandleUserInteraction(dossierToUpdate, userInteractionArgs);
                 }
                 else
@@ -444,7 +444,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 if (lockInfo.Count == 0)
                 {
                     dossierToUpdate.Archived = false;
-                    UpdateInternal(dossierToUpdate, ignoreSearch: true, updateContactInformation: false);
+                    UpdateInternal(dossierToUpdate);
                     HandleUserInteraction(dossierToUpdate, userInteractionArgs);
                 }
                 else
@@ -498,7 +498,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     dossier.parentId = newCaseNodeId;
                     // The dossier is saved under the new case before the access groups are
                     // adjusted.
-                    UpdateInternal(dossier, ignoreSearch: true, updateContactInformation: false);
+                    UpdateInternal(dossier);
                     if (currentCaseId.HasValue && currentCaseId.HasValue && !(currentCaseId.Value == newCaseNodeId))
                     {
                         List<NodeAccess> originalDossierSecurityGroups = this.DossierAndCaseSecurityGroupsUnion(dossier, currentCaseId.Value, userInfo);
@@ -516,15 +516,12 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                                 NodeAccessHandler.SetNodeSecurityGroups
                                 (
                                      nodeId: dossier.NodeId,
-                                     securityGroups: new List<NodeAccess>(),
-                                     accessInherit: true,
-                                     ignoreConstraints: true,
-                                     ignoreIndex: false,
+                                     newGroups: new List<NodeAccess>(),
+                                     newInherit: true,
+                                     nodeIsDossier: true,
+                                     readAccessPossible: false,
                                      userInfo: userInfo,
-                                     createNodeHistory: true,
-                                     fromDocumentVersion: null,
-                                     innerUpdate: false,
-                                     moveToNewCase: false
+                                     allowUserNotInGroups: true
                                 );
                             }
                             else
@@ -561,7 +558,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                     if (caseFolderArgs == null)
                         return;
-                    FolderTreeHandler.AddFileToFolder(newCaseNodeId, caseFolderArgs.CaseFolderId, new long?(), dossier.NodeId, caseFolderArgs.CaseFolderLastUpdated, mergeFolders: true);
+                    FolderTreeHandler.AddFileToFolder(newCaseNodeId, caseFolderArgs.CaseFolderId, new long?(), dossier.NodeId, caseFolderArgs.CaseFolderLastUpdated);
                 }
                 else
                 {

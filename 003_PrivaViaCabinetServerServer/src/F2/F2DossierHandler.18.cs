@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     {
         public void UnlinkCaseFromDossier(long dossierNodeId, UserInteractionArgs userInteractionArgs)
         {
-            F2Dossier dossier = Read(dossierNodeId, readThroughCache: true);
+            F2Dossier dossier = Read(dossierNodeId);
 
             if (dossier != null && dossier.CanEditCaseNumber())
             {
@@ -40,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     List<NodeAccess> nodeAccessList = DossierAndCaseSecurityGroupsUnion(dossier, dossier.parentId, CurrentUserInfo);
                     NodeAccessHandler.SetNodeSecurityGroups(dossier.NodeId, nodeAccessList, false,
-                        clearCacheForThisNode: true, false, CurrentUserInfo, false);
+                        true, false, CurrentUserInfo, false);
 
                     dossier.parentId = UserHandler.GetDraftFolderForUser();
                     dossier.F2CaseNumber = null;
@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                     // Re-read the dossier, since the other handlers (symbiosis) might have changed it, and we do not want 
                     // to modify the version seen by the caller here
-                    dossier = Read(dossier.NodeId, readThroughCache: false);
+                    dossier = Read(dossier.NodeId);
                     HandleUserInteraction(dossier, userInteractionArgs);
                 }
                 else
@@ -63,7 +63,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         private void AddConfiguredMergeToCasePartiesKeyWord(long dossierNodeId)
         {
-            var dossier = Read(dossierNodeId, readThroughCache: true);
+            var dossier = Read(dossierNodeId);
             this.AddConfiguredMergeToCasePartiesKeyWordToDossier(dossier);
 
         }
@@ -90,7 +90,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             F2Dossier dossier = null;
             try
             {
-                dossier = Read(dossierNodeId, readThroughCache: true);
+                dossier = Read(dossierNodeId);
                 if (dossier == null)
                     hasNoWriteAccess = true;
             }
@@ -117,7 +117,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             logger.DebugFormat("Setting responsible to '{0}' with docid {1} for dossier with ID. No. {2}", responsibleParty.DisplayTitle, responsibleParty.DocId, dossier.DocumentNumber);
 
-            if (CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.ManageGlobalPartyDirectory))
+            if (CurrentUserInfo.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.ReassignAllDossiers))
             {
                 DisableAccessControlOnUpdates = true;
                 devineRights = true;
@@ -183,14 +183,14 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 SecurityGroups.Utility.ServerAccessRestrictionError accessRestrictionError = CheckSecurityGroupAccessForResponsible(dossierNodeId, party, true);
                 if (accessRestrictionError != null)
                 {
-                    var dossier = Read(dossierNodeId, readThroughCache: false);
+                    var dossier = Read(dossierNodeId);
                     if (dossier == null) // user has no access
                         throw
                             new AccessDeniedException(
                                 $"User with staff id: {CurrentUserInfo.StaffId} doesn't have read access to dossier with nodeid: {dossierNodeId}",
                                 $"Either the dossier does not exist or you do not have access to it");
 
-                    string errorMessageMd5 = accessRestrictionError.Message.CalculateMD5String();
+                    string errorMessageMd5 = PrivaVia.Utility.MD5.CalculateMD5String(accessRestrictionError.Message);
                     throw
                         new AccessRestrictionException(accessRestrictionError.Message)
                         {

@@ -41,7 +41,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
 
       var idList = new List<long>() { CurrentUserInformation.CurrentUserId };
       if (CurrentUserInfo.Memberships != null && CurrentUserInfo.Memberships.Count > 0)
-        idList.AddRange(CurrentUserInfo.Memberships.Where(x => x.DocId != null).Select(x => x.DocId.Value));
+        idList.AddRange(CurrentUserInfo.Memberships.Select(x => (long)x.OrgId));
 
       string preSelectClause;
       string tableName;
@@ -175,7 +175,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
       cmdParams["@caseWorkerPartyType"] = PartyType.CaseWorker;
       cmdParams["@senderPartyType"] = PartyType.Sender;
       cmdParams["@responsibleUnitPartyType"] = PartyType.ResponsibleUnit;
-      cmdParams["@receiverRegPartyType"] = PartyType.ReceiverRegistry;
+      cmdParams["@receiverRegPartyType"] = PartyType.ReceiverRegistration;
       cmdParams["@SearchLocation"] = -1;
       cmdParams["@LocationDocid"] = -1;
     }
@@ -286,7 +286,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
         }
 
         if (currCase != null) {
-          if (currCase.Status == CaseBase.CaseStatus.Closed && CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Level0)
+          if (currCase.Status == CaseBase.CaseStatus.Closed && CaseHandler.CaseStatusSemantics == F2Case.CaseStatusSemantics.Full)
             throw new ValidationException(DossierErrorReason.CaseClosed, _("The dossier '{0}' cannot be added to the case {1}, because the case is closed.", dossier.Title, currCase.F2CaseNumber));
 
           dossier.F2CaseNumber = currCase.F2CaseNumber;
@@ -348,7 +348,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
 
       if (dossier.AccessType != dossierOrig.AccessType || dossier.parentId != dossierOrig.parentId) //Makes DossierAccess
         EsdhPartyHandler.UpdateDossierAccessTypeRepresentation(dossier, dossier.AccessType, dossier.ResponsibleUnitId,
-          doUpdateDossierAccessControlInAfterUpdate ? EsdhPartyHandler.UpdateDossierNodeAccesAction.DropDossierNodesAccess : EsdhPartyHandler.UpdateDossierNodeAccesAction.DoNotDropDossierNodesAccess,
+          doUpdateDossierAccessControlInAfterUpdate ? EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess : EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe,
           CurrentUserInfo);
       doUpdateDossierAccessControlInAfterUpdate = true;
 

@@ -118,7 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var defaultSender = GetDefaultSenderToBeUsed();
             // OrganizationId.Value throws if the current user has no organization. Both branches
             // require it.
-            return defaultSender == DefaultSenderEnum.User
+            return defaultSender == DefaultSenderEnum.CurrentUser
                 ? EsdhPartyHandler.GetUserAsEsdhParty(CurrentUserInfo.OrganizationId.Value, CurrentUserInformation.CurrentUserId, CurrentUserInfo, false, false)
                 : EsdhPartyHandler.GetOrganizationAsEsdhParty(CurrentUserInfo.OrganizationId.Value, CurrentUserInfo, true);
         }
@@ -337,7 +337,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             {
                 try
                 {
-                    defaultSignature = SignatureService.GetSignature(new GetSignatureArgument(SignatureTypes.Outgoing));
+                    defaultSignature = SignatureService.GetSignature(new GetSignatureArgument(SignatureTypes.NewDossier));
                 }
                 catch (NonCriticalServerException)
                 {
@@ -363,7 +363,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             }
             else
             {
-                creator = EsdhPartyHandler.GetUserAsEsdhParty(CurrentUserInfo.OrganizationId, CurrentUserInformation.CurrentUserId, CurrentUserInfo, addCorrespondentDepartment: false, addParentOrganization: false);
+                creator = EsdhPartyHandler.GetUserAsEsdhParty(CurrentUserInfo.OrganizationId, CurrentUserInformation.CurrentUserId, CurrentUserInfo, false, false);
             }
 
             EsdhPartyHandler.SetCreator(newDossier, creator, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, this.CurrentUserInfo, skipCreateLocation);
@@ -444,7 +444,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     // The charset declared inside the HTML is set to UTF-8 to match the
                     // UTF-8-with-BOM bytes written below. The MD5 is taken over those exact bytes,
                     // BOM included.
-                    FixedMailBody = FixedMailBody.SetEncodingInHtml(Encoding.UTF8);
+                    FixedMailBody = HtmlEncodingUtility.SetEncodingInHtml(FixedMailBody, Encoding.UTF8);
 
                     var bytesUTF8withBOM = EncodingUtility.GetBytesForUTF8WithBOM(FixedMailBody);
 
@@ -543,7 +543,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     // When more than one dossier is copied, only the last active document versions
                     // are taken from each. A single dossier is copied with all its versions.
                     // Archived documents are always excluded.
-                    CopyDossierDocuments(dossierToCopy, newDossier.NodeId, excludeSpecialDocuments: false, excludeArchivedDocuments: true, moveDocuments: false, limitToLastActiveDocumentVersions: dossiersToAttach.Count > 1, copyFormatOptionsToAttachedDossiersDocuments);
+                    CopyDossierDocuments(dossierToCopy, newDossier.NodeId, copySpecialDocument: true, copyAttachedDocuments: true, excludeExternalRequisitionXml: false, copyMultibleDossiers: dossiersToAttach.Count > 1, copyFormatOptionsToAttachedDossiersDocuments);
                 }
             }
             else

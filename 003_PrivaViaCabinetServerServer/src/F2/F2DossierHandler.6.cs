@@ -19,6 +19,7 @@ using PrivaVia.StringUtility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PrivaVia.DBAppSettings;
+using PrivaVia.Mail;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.Dossier;
 using PrivaVia.EncodingTools;
@@ -237,7 +238,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                                       bytes,
                                       md5,
                                       dossierNodeId,
-                                      uinf,
+                                      uinf as EsdhUserInfo ?? new EsdhUserInfo(uinf, RolePrivilegeHandler.HasPrivilege),
                                       false,
                                       0,
                                       true,

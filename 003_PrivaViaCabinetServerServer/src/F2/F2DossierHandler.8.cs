@@ -281,7 +281,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             Dictionary<string, object> additionalParameters = new Dictionary<string, object>();
             var templateId = searchArguments.SearchTemplateSearchArgs?.SearchTemplateId;
             // A template id that resolves to no definition leaves the where clause unchanged.
-            var searchTemplateDefinition = templateId != null ? new SearchTemplatesParser().GetElement((Guid)templateId, true) : null;
+            var searchTemplateDefinition = templateId != null ? new SearchTemplatesParser().GetElement(templateId, true) : null;
             if (searchTemplateDefinition != null)
             {
                 var htmlTemplateExpr = searchTemplateDefinition.GenerateSQL(searchArguments.SearchTemplateSearchArgs.ConditionValues, additionalParameters);
@@ -341,7 +341,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Additional parameters are then retrieved in GenerateSearchSql
             Dictionary<string, object> additionalParameters = new Dictionary<string, object> ();
             var templateId = searchArguments.SearchTemplateSearchArgs?.SearchTemplateId;
-            var searchTemplateDefinition = templateId != null ? new SearchTemplatesParser().GetElement((Guid)templateId, true) : null;
+            var searchTemplateDefinition = templateId != null ? new SearchTemplatesParser().GetElement(templateId, true) : null;
             if (searchTemplateDefinition != null)
             {
                 var htmlTemplateExpr = searchTemplateDefinition.GenerateSQL(searchArguments.SearchTemplateSearchArgs.ConditionValues, additionalParameters);
@@ -577,9 +577,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 Max = maxResults
             };
             cSearchArgs.EnableSynonyms = false;
-            cSearchArgs.SortOrder = BaseSearchArgs.SortOrderType.FullTextRank;
+            cSearchArgs.SortOrder = BaseSearchArgs.SortOrderType.Priority;
             cSearchArgs.SearchString = searchText;
-            cSearchArgs.Mode = ExtractDossierNodeIdsArgs.ExtractMode.Free;
+            cSearchArgs.Mode = ExtractDossierNodeIdsArgs.ExtractMode.ExtractFromTopSearcHits;
             // The asynchronous call is waited on here, so the ids are available before returning.
             var res = TaskUtils.ExecuteSingleThreaded(() => CSearchServiceClient.ExtractDossierNodeIdsAsync(CurrentUserInfo.SessionGuid.Value, cSearchArgs));
             return res.Dossiers;

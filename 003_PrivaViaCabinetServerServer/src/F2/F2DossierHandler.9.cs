@@ -581,7 +581,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
 
           // This runs even when nothing is requeued, so the envelope result is removed in every
           // case.
-          handler.DeleteNodeInfoForNode(dossierNodeId, null, NodeInfoTypes.EnvelopeResult);
+          handler.DeleteNodeInfoForNode(dossierNodeId, null, NodeInfoTypes.SendDossierFailed);
 
           var result = MailOutQueueHandler.ClearErrorResult(dossierNodeId);
           if (result > 0)
@@ -594,12 +594,12 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
       }
 
       /// <summary>
-      /// Records a flow note on the dossier for the current user. infoFrom is stored as the source
+      /// Records the failed send on the dossier for the current user. infoFrom is stored as the source
       /// text.
       /// </summary>
       public void AddNodeInfoForSendDossier(long dossierNodeId, LazyLocalizedString description, string infoFrom)
       {
-          var info = new F2NodeInfo(dossierNodeId, CurrentUserInformation.CurrentUserId, NodeInfoTypes.Flow, infoFrom, description, null);
+          var info = new F2NodeInfo(dossierNodeId, CurrentUserInformation.CurrentUserId, NodeInfoTypes.SendDossierFailed, infoFrom, description, null);
           var infoHandler = new F2NodeInfoHandler();
           infoHandler.CreateNewNodeInfo(info);
       }

@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         private readonly PrivaVia.PdfSharp.Wrapping.IPdfHandlerFactory PdfHandlerFactory = new PrivaVia.PdfSharp.Wrapping.PdfHandlerFactory();
 
         private bool SharedMailboxesLicensed => new License.LicenseService().LicenseInformation.SharedMailboxesLicensed;
-        private bool UsePdfSharpToConcatenateFiles => DocumentsAppSettings.PdfSharpOperations.Value.HasFlag(PrivaVia.Product.F2.Common.Documents.PdfSharpOperationsEnum.ConcatenateDocuments);
+        private bool UsePdfSharpToConcatenateFiles => DocumentsAppSettings.PdfSharpOperations.Value.HasFlag(PrivaVia.Product.F2.Common.Documents.PdfSharpOperationsEnum.ConcatenatePDFs);
         
         private static  string receiveSecureEmailAddress;
         private DistributionList.DistributionListService distributionListService;

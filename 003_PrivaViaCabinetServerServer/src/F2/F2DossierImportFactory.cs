@@ -218,6 +218,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 supplementaryCaseWorkersNotOrg.ToList(),
                 (involvedParties ?? new List<PartyReference>()).Select(r => r.GetEsdhParty()).ToList(),
                 keywords,
+                F2Dossier.SecurityGroupActions.DoNotModifySecurityGroups,
+                null,
+                null,
+                null,
                 skipCreateLocationForCaseWorkers: skipCreateLocationForCaseWorkers);
 
             return dossier.NodeId;
@@ -338,6 +342,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 supplementaryCaseWorkersNotOrg.ToList(),
                 (involvedParties ?? new List<PartyReference>()).Select(r => r.GetEsdhParty()).ToList(),
                 keywords,
+                F2Dossier.SecurityGroupActions.DoNotModifySecurityGroups,
+                null,
+                null,
+                null,
                 skipCreateLocationForCaseWorkers: skipCreateLocationForCaseWorkers);
 
             return dossier.NodeId;
@@ -444,7 +452,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 SecurityGroupAction = F2Dossier.SecurityGroupActions.ModifyDossierSecurityGroups,
                 PartiesWithoutAccessArgs =
                     new DossierOperations.PartiesWithoutAccessArgs
-                    { Mode = DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.Replace },
+                    { Mode = DossierOperations.PartiesWithoutAccessArgs.AccessHandlingModeType.IgnoreAccessRestriction },
                 Keywords = keywords,
                 SkipInboxForCaseWorkers = skipCreateLocationForCaseWorkers,
                 SkipCaseHelp = skipCaseHelp
@@ -562,6 +570,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 supplementaryCaseWorkersNotOrg.ToList(),
                 (involvedParties ?? new List<PartyReference>()).Select(r => r.GetEsdhParty()).ToList(),
                 keywords,
+                F2Dossier.SecurityGroupActions.DoNotModifySecurityGroups,
+                null,
+                null,
+                null,
                 skipCreateLocationForCaseWorkers: skipCreateLocationForCaseWorkers);
             // Without a sent date the dossier stays unlocked and keeps no MailSendDate, so a draft
             // outgoing mail can still be edited.
@@ -633,7 +645,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (logstatementCondition == LogstatementCondition.LogstatementRequired)
                 logStatement.Requires(nameof(logStatement)).IsNotNullOrEmpty();
 
-            var nodeId = DossierHandler.CreateNewEmptyDossier(title, caseNodeId, isIncommingMail, isFromScanner, isPersonaliMail: mailCreator == MailCreatorType.Personal, showTitle: true, skipCreateLocation: skipCreateLocation, deliveryType: deliveryType);
+            var nodeId = DossierHandler.CreateNewEmptyDossier(title, caseNodeId, isIncommingMail, isFromScanner, useUserAsCreator: mailCreator == MailCreatorType.Personal, skipCreateLocation: skipCreateLocation, deliveryType: deliveryType);
 
             // The log line is written whenever text is present, even if the caller passed
             // LogstatementNotRequired.
@@ -673,9 +685,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     new DossierLocationService()
                         .AddDossierToInbox(
                             nodeId: dossier.NodeId,
-                            receiverDocId: endReceiver.DocId.Value,
-                            pushNotification: PushNotificationsHandler.CreateDossierPushMessage(dossier: dossier, origin: origin),
-                            skipCaseHelp: false);
+                            docId: endReceiver.DocId.Value,
+                            pushMessage: PushNotificationsHandler.CreateDossierPushMessage(dossier: dossier, reason: null, origin: origin));
             }
         }
     }

@@ -21,6 +21,12 @@ namespace PrivaVia.Product.F2.Common.DossierOperations
 		PdfCleaned = 4,
 
 		[Description("OriginalCleaned#DocumentAttachmentFormat")]
-		OriginalCleaned = 5
+		OriginalCleaned = 5,
+
+		/// <summary>Sent as stored, like Original.</summary>
+		Attachment = 6,
+
+		/// <summary>Sent as a PDF, converted like Pdf.</summary>
+		PDFSigned = 7
 	}
 }

@@ -162,6 +162,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
                                            EsdhPartyHandler.GetInvolvedParties(dossier.NodeId, CurrentUserInfo),
                                            new KeyWordHandler().Read(dossier.NodeId),
                                            F2Dossier.SecurityGroupActions.DoNotModifySecurityGroups,
+                                           null,
+                                           null,
+                                           null,
                                            partiesWithoutAccessArgs: partiesWithoutAccessArgs);
         }
 
