@@ -188,6 +188,11 @@ namespace PrivaVia.Product.F2.Common
 			/// searching parties to give access to.
 			/// </summary>
 			AccessManageSearchOnlySecurityGroupsAreMemberOffIncaseOfNonAccessAdministrator,
+			/// <summary>
+			/// Archive searches of a user with this privilege never go through cSearch full-text search.
+			/// </summary>
+			[Description("Archive search without cSearch#Privileges")]
+			RigGeneral,
 		}
 	}
 }
