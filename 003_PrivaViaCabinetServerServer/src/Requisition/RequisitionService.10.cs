@@ -37,14 +37,16 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			return this.CreateRequisition(
 				args: args,
 
-				doValidationBefore: () =>
+				useLock: true,
+
+				checkArgs: () =>
 				{
 					Condition.Requires(args, "args").IsNotNull();
 				},
 
-				doVerification: VerifyLicenseForDistributedRequisitions,
+				verifyLicense: VerifyLicenseForDistributedRequisitions,
 
-				mapDossierBeforeCreate: originalDossier =>
+				createRequisitionFunction: originalDossier =>
 				{
 					var dossier = originalDossier;
 
@@ -123,7 +125,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 					return ToDTOWithRelatedData(saved);
 				},
 
-				doLogging: req =>
+				writeToLogDB: req =>
 				{
 					LogDB.WriteNewRequisitionCreated(CurrentUserInfo, req);
 				});

@@ -291,11 +291,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 // Receiver and executor are notified separately; each is optional and is skipped
                 // when its document id is null.
                 if (requisitionDTO.ReceiverDocId != null)
-                    AddToInboxUnread(CurrentUserInfo, (long)requisitionDTO.ReceiverDocId, requisitionDTO.ReceiverMembershipId, requisitionDTO.NodeId,
+                    AddToInboxUnread(CurrentUserInfo, (int)requisitionDTO.ReceiverDocId, requisitionDTO.ReceiverMembershipId, requisitionDTO.NodeId,
                         CreatePushMessage(requisitionDTO.NodeId.ToDossier(),
                             GetDeadlineChangedNodeInfoForIncomingDistributedMessage(requisitionDTO.Id, args.Requisition.Deadline)));
                 if (requisitionDTO.ExecutorDocId != null)
-                    AddToInboxUnread(CurrentUserInfo, (long)requisitionDTO.ExecutorDocId, requisitionDTO.ExecutorMembershipId, requisitionDTO.NodeId,
+                    AddToInboxUnread(CurrentUserInfo, (int)requisitionDTO.ExecutorDocId, requisitionDTO.ExecutorMembershipId, requisitionDTO.NodeId,
                         CreatePushMessage(requisitionDTO.NodeId.ToDossier(),
                             GetDeadlineChangedNodeInfoForIncomingDistributedMessage(requisitionDTO.Id, args.Requisition.Deadline)));
             }

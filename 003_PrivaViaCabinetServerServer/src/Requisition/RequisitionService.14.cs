@@ -441,20 +441,20 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             }
             catch (MetadataRemoverException ex)
             {
-                if (ex.ExternalReceiverType == ExternalReceiverTypes.F2)
+                if (ex.ExternalReceiverType == ExternalReceiverTypes.ExternalTrustedReceiver)
                 {
                     DossierService.SendDossier(new SendWithCheckArgs
                     {
                         DossierNodeId = dossierNodeId,
-                        MetadataRemoverArgs = new MetadataRemoverCheckArgs { Action = MetadataRemoverAction.DoNotRemove }
+                        MetadataRemoverArgs = new MetadataRemoverCheckArgs { Action = MetadataRemoverAction.UseMetaData }
                     }, null);
                 }
-                else if (ex.ExternalReceiverType == ExternalReceiverTypes.Email)
+                else if (ex.ExternalReceiverType == ExternalReceiverTypes.ExternalReceiver)
                 {
                     DossierService.SendDossier(new SendWithCheckArgs
                     {
                         DossierNodeId = dossierNodeId,
-                        MetadataRemoverArgs = new MetadataRemoverCheckArgs { Action = MetadataRemoverAction.Remove }
+                        MetadataRemoverArgs = new MetadataRemoverCheckArgs { Action = MetadataRemoverAction.RemoveMetaData }
                     }, null);
                 }
             }

@@ -255,7 +255,9 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
 
             var returnDto = new RequisitionAndPreviewMetadataDTO();
             returnDto.RequisitionDTO = GetRequisitionOrDistributedRequisitionDTOByIdNullable(args.RequisitionId);
-            returnDto.PreviewMetadataDTO = returnDto.RequisitionDTO == null ? null : F2DossierMetaDataPreviewService.GetMetaDatePreviewDTO(returnDto.RequisitionDTO.NodeId);
+            returnDto.PreviewMetadataDTO = returnDto.RequisitionDTO == null ? null : F2DossierMetaDataPreviewService.GetMetaDatePreviewDTO(returnDto.RequisitionDTO.NodeId,
+                // every receiver is shown in the requisition's preview
+                EsdhPartyHandler.GetAllReceivers(returnDto.RequisitionDTO.NodeId, CurrentUserInfo, false).Count);
             return returnDto;
         }
 

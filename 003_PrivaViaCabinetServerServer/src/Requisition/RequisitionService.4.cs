@@ -129,10 +129,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 // result means the executor cannot be made responsible.
                 var party = EsdhPartyHandler.GetPartyFromPartyRegistry(args.ExecutorDocId,
                     args.ExecutorMembershipId,
-                    CurrentUserInfo,
-                    onlyOrganizationalSelectableParties: true,
-                    onlyUsersSelectableParties: false,
-                    noPrivateGroups: false);
+                    CurrentUserInfo);
 
                 if (party == null) throw new MissingResourceException(_("Could not retrieve the executor from the database."));
 
@@ -225,7 +222,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             }
             else
             {
-                answerDossier = F2DossierHandler.ReplyF2Dossier(dossier.NodeId);
+                answerDossier = F2DossierHandler.ReplyF2Dossier(dossier.NodeId, false, false, false);
                 if (answerDossier == null) throw new ValidationException("Failed to create answer dossier");
             }
 
@@ -239,7 +236,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 EsdhPartyHandler.SetReceivers(answerDossier, receivers, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
                 answerDossier.ExternalMessageType = ExternalMessageTypes.RequisitionAnswer;
                 answerDossier.ExternalRequisitionId = requisition.Id;
-                F2DossierHandler.Update(answerDossier, receivers, externalContacts: null);
+                F2DossierHandler.Update(answerDossier, receivers);
             }
 
             // The answer dossier id is written into args because Answer reads it from there.
@@ -351,10 +348,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 var additionalUnits = EsdhPartyHandler.GetAdditionalUnits(answerDossier.NodeId, CurrentUserInfo);
                 if (!additionalUnits.Select(p => p.DocId).Contains(requisition.CreatedByUnitDocId))
                 {
-                    var createdByUnit = EsdhPartyHandler.GetPartyFromPartyRegistry(createdByUnitDocId, default, CurrentUserInfo,
-                        onlyOrganizationalSelectableParties: true,
-                        onlyUsersSelectableParties: false,
-                        noPrivateGroups: false);
+                    var createdByUnit = EsdhPartyHandler.GetPartyFromPartyRegistry(createdByUnitDocId, default, CurrentUserInfo);
                     // A null registry result means the creator's unit is deactivated; the pick
                     // fails rather than skip the access grant.
                     if (createdByUnit is null) throw new ValidationException(_("The creator's unit has been deactivated."));
@@ -423,10 +417,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                     var additionalUnits = EsdhPartyHandler.GetAdditionalUnits(answerDossierNodeId, CurrentUserInfo);
                     if (!additionalUnits.Select(p => p.DocId).Contains(requisition.CreatedByUnitDocId))
                     {
-                        var createdByUnit = EsdhPartyHandler.GetPartyFromPartyRegistry(createdByUnitDocId, default, CurrentUserInfo,
-                            onlyOrganizationalSelectableParties: true,
-                            onlyUsersSelectableParties: false,
-                            noPrivateGroups: false);
+                        var createdByUnit = EsdhPartyHandler.GetPartyFromPartyRegistry(createdByUnitDocId, default, CurrentUserInfo);
                         // Unlike PickRequisitionAnswer, a null registry result is not checked
                         // here, so a deactivated creator unit throws a NullReferenceException.
                         createdByUnit.ReadAccessToNode = true;

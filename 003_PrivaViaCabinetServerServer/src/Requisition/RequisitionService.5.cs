@@ -3,6 +3,7 @@ using PrivaVia.Cabinet.Server.Log;
 using PrivaVia.Cabinet.Server.Server.Dossier.DossierSend;
 using PrivaVia.Cabinet.Server.Server.EventLog;
 using PrivaVia.Cabinet.Server.Server.F2;
+using PrivaVia.Cabinet.Server.Server.License;
 using PrivaVia.Cabinet.Server.Server.NodeLock;
 using PrivaVia.Cabinet.Server.Server.Requisition.EventLog;
 using PrivaVia.DBAppSettings;
@@ -74,7 +75,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         public ExecuteUpdateRequisitionResult ExecuteUpdateRequisition(ExecuteUpdateRequisitionArgs args)
         {
-            PartiesWithoutAccessResult partiesWithoutAccessResult = null;
+            DossierOperations.PartiesWithoutAccessResult partiesWithoutAccessResult = null;
 
             // A null comment gives a null length, the comparison is false, and the request passes.
             // The limit is 1024 characters.

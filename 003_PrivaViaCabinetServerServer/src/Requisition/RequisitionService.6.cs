@@ -172,17 +172,17 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         private EsdhParty GetReceiver(Requisition req)
         {
-            return req.ReceiverDocId.HasValue ? EsdhPartyHandler.GetPartyFromPartyRegistry(req.ReceiverDocId.Value, req.ReceiverMembershipId, CurrentUserInfo, nestedUnits: false, nestedGroups: false, includeAssistants: true) : null;
+            return req.ReceiverDocId.HasValue ? EsdhPartyHandler.GetPartyFromPartyRegistry(req.ReceiverDocId.Value, req.ReceiverMembershipId, CurrentUserInfo) : null;
         }
 
         private EsdhParty GetReturnTo(Requisition req)
         {
-            return req.ReturnToDocId.HasValue ? EsdhPartyHandler.GetPartyFromPartyRegistry(req.ReturnToDocId.Value, req.ReturnToMembershipId, CurrentUserInfo, nestedUnits: false, nestedGroups: false, includeAssistants: true) : null;
+            return req.ReturnToDocId.HasValue ? EsdhPartyHandler.GetPartyFromPartyRegistry(req.ReturnToDocId.Value, req.ReturnToMembershipId, CurrentUserInfo) : null;
         }
 
         private EsdhParty GetExecutor(Requisition req)
         {
-            return req.ExecutorDocId.HasValue ? EsdhPartyHandler.GetPartyFromPartyRegistry(req.ExecutorDocId.Value, req.ExecutorMembershipId, CurrentUserInfo, nestedUnits: false, nestedGroups: false, includeAssistants: true) : null;
+            return req.ExecutorDocId.HasValue ? EsdhPartyHandler.GetPartyFromPartyRegistry(req.ExecutorDocId.Value, req.ExecutorMembershipId, CurrentUserInfo) : null;
         }
 
         private List<EsdhParty> GetContributors(Requisition req)
@@ -196,7 +196,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         private EsdhParty GetContributor(Requisition req, Contributor contributor)
         {
-            return EsdhPartyHandler.GetPartyFromPartyRegistry(contributor.DocId, contributor.MembershipId, CurrentUserInfo, nestedUnits: false, nestedGroups: false, includeAssistants: true);
+            return EsdhPartyHandler.GetPartyFromPartyRegistry(contributor.DocId, contributor.MembershipId, CurrentUserInfo);
         }
 
         private List<EsdhParty> GetAdditionalRecipients(Requisition req)
@@ -227,7 +227,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // access.
             if (!nodePartyList.Select(p => p.DocId).Contains(receiverDocId))
             {
-                var receiverPartyInfo = EsdhPartyHandler.GetPartyFromPartyRegistry(receiverDocId, receiverMembershipId, CurrentUserInfo, nestedUnits: true);
+                var receiverPartyInfo = EsdhPartyHandler.GetPartyFromPartyRegistry(receiverDocId, receiverMembershipId, CurrentUserInfo);
                 // Receivers get read access only on the case file, while the answer file below
                 // grants write access so they can answer.
                 receiverParty = CreateExecutorNodePartyWithReadAccess(receiverPartyInfo, dossierNodeId, grantWriteAccess: false);
@@ -252,7 +252,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 // are set under the same condition above.
                 if (!answerDossierParties.Select(p => p.DocId).Contains(receiverDocId))
                 {
-                    var receiverPartyInfo = EsdhPartyHandler.GetPartyFromPartyRegistry(receiverDocId, receiverMembershipId, CurrentUserInfo, nestedUnits: true);
+                    var receiverPartyInfo = EsdhPartyHandler.GetPartyFromPartyRegistry(receiverDocId, receiverMembershipId, CurrentUserInfo);
                     CreateExecutorNodePartyWithReadAccess(receiverPartyInfo, answerNodeId.Value, grantWriteAccess: true);
                 }
             }
@@ -266,7 +266,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 // which is fine because the unit and the receiver have different DocIds.
                 if (!nodePartyList.Select(p => p.DocId).Contains(receiverUnitDocId))
                 {
-                    var receiverPartyInfo = EsdhPartyHandler.GetPartyFromPartyRegistry(receiverUnitDocId, null, CurrentUserInfo, nestedUnits: true);
+                    var receiverPartyInfo = EsdhPartyHandler.GetPartyFromPartyRegistry(receiverUnitDocId, null, CurrentUserInfo);
                     CreateExecutorNodePartyWithReadAccess(receiverPartyInfo, dossierNodeId, grantWriteAccess: false);
                 }
 
@@ -274,7 +274,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 {
                     if (!answerDossierParties.Select(p => p.DocId).Contains(receiverUnitDocId))
                     {
-                        var receiverPartyInfo = EsdhPartyHandler.GetPartyFromPartyRegistry(receiverUnitDocId, null, CurrentUserInfo, nestedUnits: true);
+                        var receiverPartyInfo = EsdhPartyHandler.GetPartyFromPartyRegistry(receiverUnitDocId, null, CurrentUserInfo);
                         CreateExecutorNodePartyWithReadAccess(receiverPartyInfo, answerNodeId.Value, grantWriteAccess: true);
                     }
                 }
@@ -306,7 +306,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 var answerDossierParties = EsdhPartyHandler.GetExecutors(answerNodeId.Value, CurrentUserInfo);
                 if (!answerDossierParties.Select(p => p.DocId).Contains(executorDocId))
                 {
-                    var answerDossierParty = EsdhPartyHandler.GetPartyFromPartyRegistry(executorDocId, executorMembershipId, CurrentUserInfo, nestedUnits: true);
+                    var answerDossierParty = EsdhPartyHandler.GetPartyFromPartyRegistry(executorDocId, executorMembershipId, CurrentUserInfo);
                     CreateExecutorNodePartyWithReadAccess(answerDossierParty, answerNodeId.Value, grantWriteAccess: true);
                 }
 
@@ -329,7 +329,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
             if (!nodePartyList.Select(p => p.DocId).Contains(executorDocId))
             {
-                var executorParty = EsdhPartyHandler.GetPartyFromPartyRegistry(executorDocId, executorMembershipId, CurrentUserInfo, nestedUnits: true);
+                var executorParty = EsdhPartyHandler.GetPartyFromPartyRegistry(executorDocId, executorMembershipId, CurrentUserInfo);
                 CreateExecutorNodePartyWithReadAccess(executorParty, dossier.NodeId, grantWriteAccess: false);
             }
 
@@ -341,7 +341,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 var answerDossierParties = EsdhPartyHandler.GetExecutors(answerNodeId.Value, CurrentUserInfo);
                 if (!answerDossierParties.Select(p => p.DocId).Contains(executorDocId))
                 {
-                    var answerDossierParty = EsdhPartyHandler.GetPartyFromPartyRegistry(executorDocId, executorMembershipId, CurrentUserInfo, nestedUnits: true);
+                    var answerDossierParty = EsdhPartyHandler.GetPartyFromPartyRegistry(executorDocId, executorMembershipId, CurrentUserInfo);
                     CreateExecutorNodePartyWithReadAccess(answerDossierParty, answerNodeId.Value, grantWriteAccess: true);
                 }
 
@@ -365,7 +365,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             executor.ReadAccessToNode = true;
             if (grantWriteAccess)
                 executor.WriteAccessToNode = true;
-            var nodeParties = EsdhPartyHandler.CreateAdditionalNodePartiesAndRemoveUnknown(dossierNodeId, new List<EsdhParty> { executor }, updateDossierNodeAccesAction: EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess);
+            var nodeParties = EsdhPartyHandler.CreateAdditionalNodePartiesAndRemoveUnknown(dossierNodeId, new List<EsdhParty> { executor }, unknownparties: null, updateDossierNodeAccessAction: EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess);
             // The handler may return null or an empty list, which gives null here.
             return nodeParties?.FirstOrDefault();
         }
@@ -376,7 +376,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         /// </summary>
         private EsdhParty GetReturnToPartyAdjustedForDeactivation(int returnToDocId, int? returnToMembershipId)
         {
-            var returnToParty = EsdhPartyHandler.GetPartyFromPartyRegistry(returnToDocId, returnToMembershipId, CurrentUserInfo, nestedUnits: true);
+            var returnToParty = EsdhPartyHandler.GetPartyFromPartyRegistry(returnToDocId, returnToMembershipId, CurrentUserInfo);
 
             if (returnToParty == null)
             {
@@ -405,7 +405,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 var returnToParty = GetReturnToPartyAdjustedForDeactivation(returnToDocId, returnToMembershipId);
                 returnToParty.Type = PartyType.Executor;
                 returnToParty.ReadAccessToNode = true;
-                EsdhPartyHandler.CreateAdditionalNodePartiesAndRemoveUnknown(nodeId, new List<EsdhParty> { returnToParty }, updateDossierNodeAccesAction: EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess);
+                EsdhPartyHandler.CreateAdditionalNodePartiesAndRemoveUnknown(nodeId, new List<EsdhParty> { returnToParty }, unknownparties: null, updateDossierNodeAccessAction: EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess);
 
                 // No self-notification when the current user adds themselves as return-to.
                 if (CurrentUserId != returnToDocId)
@@ -431,7 +431,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // Try to get an active return to if it exists
             if (requisition.ReturnToDocId.HasValue)
             {
-                var returnToParty = EsdhPartyHandler.GetPartyFromPartyRegistry(requisition.ReturnToDocId.Value, requisition.ReturnToMembershipId, CurrentUserInfo, nestedUnits: true);
+                var returnToParty = EsdhPartyHandler.GetPartyFromPartyRegistry(requisition.ReturnToDocId.Value, requisition.ReturnToMembershipId, CurrentUserInfo);
                 if (returnToParty != null)
                     return returnToParty;
             }
@@ -439,7 +439,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // If the return to is inactive or deleted, try it on the created by party.
             if (requisition.CreatedByDocId.HasValue)
             {
-                var createdByParty = EsdhPartyHandler.GetPartyFromPartyRegistry(requisition.CreatedByDocId.Value, requisition.CreatedByMembershipId, CurrentUserInfo, nestedUnits: true);
+                var createdByParty = EsdhPartyHandler.GetPartyFromPartyRegistry(requisition.CreatedByDocId.Value, requisition.CreatedByMembershipId, CurrentUserInfo);
                 if (createdByParty != null)
                     return createdByParty;
             }

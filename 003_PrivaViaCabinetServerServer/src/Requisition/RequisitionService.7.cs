@@ -39,9 +39,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // The MD5 is computed from the same bytes that are stored, so the hash and the content
             // match.
             var md5 = Document.ContentMd5(pdfContent);
-            // Stored as an unofficial, non-primary document at confidentiality level 0.
+            // Stored as a plain document of the dossier.
             DocHandler.CreateDocument(
-                document: document, content: pdfContent, md5:md5, containerNodeId: dossierNodeId, userInfo: CurrentUserInfo, isOfficial: false, confidentialityLevelLogin: 0, assignedTag: true, markAsPrimary: false);
+                document: document, content: pdfContent, md5:md5, parentNodeId: dossierNodeId, userInfo: CurrentUserInfo);
         }
 
         void CreateAndAttachXmlOfRequisitionToDossier(Requisition requisition, long dossierNodeId)
@@ -160,7 +160,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             var md5 = Document.ContentMd5(xmlContent);
 
             DocHandler.CreateDocument(
-                document: document, content: xmlContent, md5:md5, containerNodeId: dossierNodeId, userInfo: CurrentUserInfo, isOfficial: false, confidentialityLevelLogin: 0, assignedTag: true, markAsPrimary: false);
+                document: document, content: xmlContent, md5:md5, parentNodeId: dossierNodeId, userInfo: CurrentUserInfo);
         }
         private string RequisitionXmlFileName(long requisitionId)
         {
@@ -189,7 +189,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // Other XML files are passed over.
             foreach (var doc in requisitionXmlDocuments)
             {
-                var fbstring = doc.Content.GetString(false);
+                var fbstring = PrivaVia.EncodingTools.EncodingUtility.GetString(doc.Content, false);
                 XDocument xml = null;
                 try
                 {

@@ -91,7 +91,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 return;
 
             // Find all involved parties
-            var parties = req.Contributors == null ? new List<EsdhParty>() : EsdhPartyHandler.GetDistinctParties(req.Contributors.Select(c => c.DocId).ToList(), CurrentUserInfo, ResultObjectType.Party).ToList();
+            var parties = req.Contributors == null ? new List<EsdhParty>() : EsdhPartyHandler.GetDistinctParties(req.Contributors.Select(c => c.DocId).ToList(), CurrentUserInfo, ResultObjectType.AllButTeams).ToList();
 
             var externalEmails = new List<string>();
             // Only internal parties are looked at here; their own external info address, or their
@@ -135,7 +135,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             var parentId = (requisitionDossier.IsJournalized ? (long?)requisitionDossier.parentId : null);
             var newDossier = F2DossierHandler.CreateNewEmptyDossier(translatedMailSubject, parties, null, null,
                 parentId,
-                subject: translatedMailBody,
+                mailBody: translatedMailBody, mailBodyIsHtml: true,
                 deliveryType: DossierOperations.DeliveryTypes.None);
 
             var actualParties = new List<EsdhParty>();
@@ -160,7 +160,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
                 var nodeAccesslist = NodeAccessHandler.ConvertPartyListToNodeAccesslist(newDossier, actualParties.Append(distListParty));
 
-                F2DossierHandler.ApplySecurityGroupChanges(SecurityGroupActions.INCLUDE, nodeAccesslist, newDossier, dossier.AccessInherit, true, out var _);
+                F2DossierHandler.ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ExtendCaseSecurityGroupsWithDossierSecurityGroups, nodeAccesslist, newDossier, dossier.AccessInherit, true, out var _, true, false);
             }
 
             DossierService.SendDossier(new SendWithCheckArgs()
@@ -297,20 +297,20 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                     receiver,
                     dossierNodeId,
                     CurrentUserInfo,
-                    messageSuffix: "{0} is not included in the access restriction.");
+                    message: "{0} is not included in the access restriction.");
 
                 if (receiverError != null)
                     receiverErrors.Add(new ServerAccessRestrictionError(receiver, receiverError, PartyType.Receiver));
             }
 
-            var additionalReceivers = EsdhPartyHandler.GetParties(additionalReceiverDocIds, CurrentUserInfo, ResultObjectType.Party, ActiveFilterType.All).ToList();
+            var additionalReceivers = EsdhPartyHandler.GetParties(additionalReceiverDocIds, CurrentUserInfo, ResultObjectType.AllButTeams, ActiveFilterType.All).ToList();
 
             // Validate additional receivers
             var additionalReceiversResult = NodeAccessHandler.CheckAccessRestrictionAccessForUsersAndUnits(
                 additionalReceivers,
                 dossierNodeId,
                 CurrentUserInfo,
-                messageSuffix: "{0} is not included in the access restriction.");
+                message: "{0} is not included in the access restriction.");
 
             // Additional receivers are reported with the Other role, not the Receiver role.
             receiverErrors.AddRange(additionalReceiversResult.Select(pair => new ServerAccessRestrictionError(pair, PartyType.Other)));
@@ -351,7 +351,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 party,
                 dossier.NodeId,
                 CurrentUserInfo,
-                messageSuffix: "{0} is not included in the access restriction.");
+                message: "{0} is not included in the access restriction.");
 
             if (!string.IsNullOrEmpty(has_access_message))
                 return AccessRestrictionHelper.HandlePartiesWithoutAccess(

@@ -314,7 +314,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			while (strippedDossierTitle.StartsWith(ourPrefixWithLocalizedNoExt))
 				strippedDossierTitle = strippedDossierTitle.ReplaceFirstOccurrence(ourPrefixWithLocalizedNoExt, "").Trim();
 
-			strippedDossierTitle = strippedDossierTitle.GenerateReplyMailSubject(ourPrefixWithLocalizedNoExt);
+			strippedDossierTitle = PrivaVia.StringUtility.Utility.GenerateReplyMailSubject(strippedDossierTitle, ourPrefixWithLocalizedNoExt);
 
 			return strippedDossierTitle;
 		}
@@ -390,11 +390,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			var pushMessageOrNull = (partyIsUnit || partyDocId.HasReadAccessTo(dossierNodeId)) ? pushMessage : null;
 
 			var dossierLocationService = new DossierLocationService();
-			// Job functions with the same user name are not notified here.
-			dossierLocationService.AddDossierToInbox(dossierNodeId, partyDocId, pushMessageOrNull, alsoNotifyJobFunctionWithEqualUserName: false);
+			dossierLocationService.AddDossierToInbox(dossierNodeId, partyDocId, pushMessageOrNull);
 
 			var dossierEventHandler = new F2DossierEventHandler(currentUserInfo);
-			dossierEventHandler.Create(dossierNodeId, F2DossierEvent.F2DossierEventTypes.HasOpen, forUserId: partyDocId);
+			dossierEventHandler.Create(dossierNodeId, F2DossierEvent.F2DossierEventTypes.HasOpen, docId: partyDocId);
 		}
 
 		#endregion
@@ -402,6 +401,16 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		private static PushServiceDossierMessage CreatePushMessage(F2Dossier dossier, LazyLocalizedString pushMessage)
 		{
 			return PushNotificationsHandler.CreateDossierPushMessage(dossier, (string) pushMessage, GetPushMessageOrigin(), PushNotificationOrigin.Server);
+		}
+
+		/// <summary>
+		/// The dossier's push message with message as its content.
+		/// </summary>
+		private static PushServiceDossierMessage CreatePushMessage(long dossierNodeId, string message, LazyLocalizedString pushMessage)
+		{
+			var dossierMessage = CreatePushMessage(dossierNodeId.ToDossier(), pushMessage);
+			dossierMessage.Content = message;
+			return dossierMessage;
 		}
 
 		/// <summary>

@@ -37,5 +37,16 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         {
             return new F2DossierHandler().Read(dossierNodeId, true);
         }
+
+        public static EsdhParty GetPartyFromPartyRegistry(this int docId, EsdhUserInfo userInfo) => EsdhPartyHandler.GetPartyFromPartyRegistry(docId, userInfo);
+
+        public static EsdhParty GetPartyFromPartyRegistry(this int docId, int? membershipId, EsdhUserInfo userInfo) => EsdhPartyHandler.GetPartyFromPartyRegistry(docId, membershipId, userInfo);
+
+        public static EsdhParty GetNullablePartyFromSearchId(this int searchId, EsdhUserInfo userInfo) => EsdhPartyHandler.GetNullablePartyFromSearchId(searchId, userInfo);
+
+        /// <summary>
+        /// The value itself when the predicate holds for it, else null.
+        /// </summary>
+        public static T WhereOrNull<T>(this T value, System.Func<T, bool> predicate) where T : class => predicate(value) ? value : null;
     }
 }

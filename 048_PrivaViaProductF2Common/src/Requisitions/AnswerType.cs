@@ -9,6 +9,11 @@ namespace PrivaVia.Product.F2.Common.Requisitions {
         None = 0,
         Dossier = 1,
         Approval = 2,
-        All = Dossier | Approval
+        All = Dossier | Approval,
+        /// <summary>
+        /// Answer kinds that are not picked as an answer: acceptance goes through SeeRequisition.
+        /// </summary>
+        Accepted = 4,
+        NoiMinisterialDocumentAnswer = 8
     }
 }
