@@ -399,5 +399,89 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       dto.EnableReceiverAssessment = EnableReceiverAssessment;
       return dto;
     }
+
+    /// <summary>
+    /// Edits the outgoing requisition's content and return-to party; the receiver is chosen
+    /// through SelectReceiver. The send path passes skipValidation, as it checks CanSend instead.
+    /// </summary>
+    public void SendUpdate(SendUpdateDistributedRequisitionArgs args, bool dossierIsLocked, bool skipValidation)
+    {
+      Condition.Requires(args, nameof(args)).IsNotNull();
+      if (!skipValidation)
+        Check(args.CanUpdate(this, dossierIsLocked));
+      Deadline = args.Deadline;
+      InternalDeadline = args.InternalDeadline;
+      Description = args.Description;
+      ReturnToDocId = args.ReturnToDocId;
+      ReturnToMembershipId = args.ReturnToMembershipId;
+      VisibleFor = args.VisibleFor;
+      NotifyCreatorOnExecuted = args.NotifyCreatorOnExecuted;
+      Stamp(DateTime.Now);
+    }
+
+    /// <summary>
+    /// Stamps the outgoing requisition as sent to the receiver's authority; changePending marks it
+    /// as waiting for the other side to register it.
+    /// </summary>
+    public void Send(SendDistributedRequisitionArgs args, bool dossierIsSent, bool dossierIsLocked, bool changePending)
+    {
+      Condition.Requires(args, nameof(args)).IsNotNull();
+      args.SentDate ??= DateTime.Now;
+      args.SentByDocId ??= UserHandler.GetUserId(CurrentUser);
+      args.SentByMembershipId ??= CurrentUser.SelectedMembershipId;
+      Check(args.CanSend(this, dossierIsSent, dossierIsLocked));
+      RejectedDate = null;
+      SentDate = args.SentDate;
+      SentByDocId = args.SentByDocId;
+      SentByMembershipId = args.SentByMembershipId;
+      ReceiverAuthorityName = args.ReceiverAuthorityName ?? ReceiverAuthorityName;
+      ChangePending = changePending;
+      LastUpdatedDateTime = args.SentDate.Value;
+      LastUpdatedByDocId = args.SentByDocId.Value;
+    }
+
+    public void ForcedChangeDeadline(ForcedChangeDeadlineDistributedRequisitionArgs args, bool dossierIsLocked)
+    {
+      Condition.Requires(args, nameof(args)).IsNotNull();
+      args.UpdatedDate ??= DateTime.Now;
+      args.UpdatedByDocId ??= UserHandler.GetUserId(CurrentUser);
+      Check(args.CanUpdate(this, dossierIsLocked));
+      Deadline = args.Deadline;
+      EditedAfterSentDate = args.UpdatedDate;
+      EditedAfterSentByDocId = args.UpdatedByDocId;
+      LastUpdatedDateTime = args.UpdatedDate.Value;
+      LastUpdatedByDocId = args.UpdatedByDocId.Value;
+    }
+
+    public void Retract(RetractOutgoingDistributedRequisitionArgs args, bool dossierIsLocked)
+    {
+      Condition.Requires(args, nameof(args)).IsNotNull();
+      args.RetractedDate ??= DateTime.Now;
+      args.RetractedByDocId ??= UserHandler.GetUserId(CurrentUser);
+      args.RetractedByMembershipId ??= CurrentUser.SelectedMembershipId;
+      Check(args.CanRetract(this, dossierIsLocked));
+      RetractedDate = args.RetractedDate;
+      RetractedByDocId = args.RetractedByDocId;
+      RetractedByMembershipId = args.RetractedByMembershipId;
+      LastUpdatedDateTime = args.RetractedDate.Value;
+      LastUpdatedByDocId = args.RetractedByDocId.Value;
+    }
+
+    /// <summary>
+    /// The other side has executed the outgoing requisition; its executor is kept by name and
+    /// e-mail. An executed requisition counts as accepted.
+    /// </summary>
+    public void Execute(RequisitionService.ExecuteOutgoingDistributedRequisitionArgs args, bool dossierIsLocked)
+    {
+      Condition.Requires(args, nameof(args)).IsNotNull();
+      Check(args.CanExecute(this, dossierIsLocked));
+      var now = args.ExecutedDate ?? DateTime.Now;
+      ExecutedDate = now;
+      ExecutedComment = args.ExecutedComment;
+      ForeignExecutorName = args.Executor?.Name;
+      ForeignExecutorEmail = args.Executor?.EMail;
+      SeenDate ??= now;
+      LastUpdatedDateTime = now;
+    }
   }
 }

@@ -18,6 +18,7 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using CuttingEdge.Conditions;
 using ValidationException = PrivaVia.ErrorHandling.ValidationException;
+using ExternalMessage = PrivaVia.Product.F2.Common.ExternalMessage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,13 +55,13 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 					// imported, outgoing or received external message; anything else, and any
 					// incoming dossier, gets a separate clone so the original keeps its state.
 					if (!(originalDossier.MailSendDate == null && originalDossier.CanEdit() &&
-						originalDossier.ExternalMessageType != ExternalMessage.ExternalMessageTypes.Imported &&
-						originalDossier.ExternalMessageType != ExternalMessage.ExternalMessageTypes.Outgoing &&
-						originalDossier.ExternalMessageType != ExternalMessage.ExternalMessageTypes.Recieved) ||
-						originalDossier.ExternalMessageType == ExternalMessage.ExternalMessageTypes.Incoming)
+						originalDossier.ExternalMessageType != ExternalMessage.ExternalMessageTypes.Requisition &&
+						originalDossier.ExternalMessageType != ExternalMessage.ExternalMessageTypes.DistributedRequisition &&
+						originalDossier.ExternalMessageType != ExternalMessage.ExternalMessageTypes.DistributedRequisitionAnswer) ||
+						originalDossier.ExternalMessageType == ExternalMessage.ExternalMessageTypes.ExternalRequisitionDataFile)
 					{
 						// Clone original dossier
-						dossier = this.F2DossierHandler.ExternalRequisitionDossier(args.DossierNodeId);
+						dossier = this.F2DossierHandler.ExternalRequisitionDossier(args.DossierNodeId, true, false);
 						if (dossier == null)
 						{
 							throw new UIApplicationException($"Error creating external requisition dossier");
@@ -87,7 +88,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 					// Marking the dossier as outgoing and linking the requisition id must happen
 					// after creation, since the id only exists once CreateDistributedRequisition
 					// has returned.
-					dossier.ExternalMessageType = ExternalMessage.ExternalMessageTypes.Outgoing;
+					dossier.ExternalMessageType = ExternalMessage.ExternalMessageTypes.DistributedRequisition;
 					dossier.ExternalRequisitionId = createdRequisition.Id;
 
 					this.F2DossierHandler.Update(dossier);
@@ -96,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
 					// Delivery type is switched only after the dossier update above, so the change
 					// applies to the dossier that now carries the requisition link.
-					deliveryOptionsService.SetNewDeliveryType(dossier.NodeId, DeliveryTypes.WEBESDH);
+					deliveryOptionsService.SetNewDeliveryType(dossier.NodeId, Product.F2.Common.DossierOperations.DeliveryTypes.DistributedRequisition);
 
 					var requisition = this.DistributedRequisitionHandler.Get(createdRequisition.Id);
 					if (requisition == null)

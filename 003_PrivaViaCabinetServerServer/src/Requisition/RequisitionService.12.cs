@@ -386,7 +386,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         private void VerifyLicenseForDistributedRequisitions()
         {
             if (!new LicenseService().LicenseInformation.SendDistributedRequisitionsLicensed)
-                throw new AccessDeniedException(_("No license to send distributed requisitions."), logAsError: false, hideExceptionDetails: true);
+                throw new AccessDeniedException(_("No license to send distributed requisitions."), localizeMsg: false, showMessageOnClient: true);
         }
 
         public DistributedRequisitionDTO ToDTOWithRelatedData(DistributedRequisition req)
@@ -429,12 +429,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                     args.AnswerDossierArgs.Title,
                     PartyReference.FromEsdhParty(returnTo),
                     "Created answer from distributed requisition",
-                    senderMembershipId: PartyReference.FromEsdhParty(args.AnswerDossierArgs.Sender),
-                    recipients: new[] { PartyReference.FromEsdhParty(returnTo) }, receiverMembershipIds: args.AnswerDossierArgs.CcRecipients?.Select(r => PartyReference.FromEsdhParty(r)).ToList(),
-                    sentDate: args.SentDate, createdDate: args.SentDate, replyToDossierNodeId: replyToDossierNodeId, caseNodeId: caseNodeId,
-                    mailBody: args.AnswerDossierArgs.MailBody,
-                    acl: F2Dossier.AccessTypes.Involved,
-                    mailCreatorType: F2DossierImportFactory.MailCreatorType.Unit, modifiedDate: DateTime.Now);
+                    sender: PartyReference.FromEsdhParty(args.AnswerDossierArgs.Sender),
+                    receivers: new[] { PartyReference.FromEsdhParty(returnTo) }, ccReceivers: args.AnswerDossierArgs.CcRecipients?.Select(r => PartyReference.FromEsdhParty(r)).ToList(),
+                    sentDate: args.SentDate, letterDate: args.SentDate, replyToDossierNodeId: replyToDossierNodeId, caseNodeId: caseNodeId,
+                    bodyText: args.AnswerDossierArgs.MailBody,
+                    accessType: F2Dossier.AccessTypes.Involved,
+                    mailCreator: F2DossierImportFactory.MailCreatorType.Unit);
 
                 // Documents are attached while still impersonating, under the same user that
                 // created the dossier.
@@ -460,10 +460,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             {
                 var importFactory = new F2DossierImportFactory();
                 var dossierNodeId = importFactory.CreateIncomingDossierAndAddToInboxes(args.Title,
-                    PartyReference.FromEsdhParty(args.Receiver), "Created request from distributed requisition", senderMembershipId: PartyReference.FromEsdhParty(args.Sender),
-                    recipients: new[] { PartyReference.FromEsdhParty(args.Receiver) }, sentDate: sentDate, createdDate: sentDate,
-                    modifiedDate: DateTime.Now, mailBody: args.MailBody, acl: F2Dossier.AccessTypes.Involved,
-                    mailCreatorType: F2DossierImportFactory.MailCreatorType.Unit, deliveryType: DeliveryTypes.RequisitionReplyReceived);
+                    PartyReference.FromEsdhParty(args.Receiver), "Created request from distributed requisition", sender: PartyReference.FromEsdhParty(args.Sender),
+                    receivers: new[] { PartyReference.FromEsdhParty(args.Receiver) }, sentDate: sentDate, letterDate: sentDate,
+                    bodyText: args.MailBody, accessType: F2Dossier.AccessTypes.Involved,
+                    mailCreator: F2DossierImportFactory.MailCreatorType.Unit, deliveryType: DeliveryTypes.RequisitionReplyReceived);
 
                 AddDossierToCaseIfConfigured(dossierNodeId, receiverUserInfo);
                 foreach (var document in args.Documents)

@@ -182,7 +182,7 @@ public partial class RequisitionService : IRequisitionService, IRequisitionServi
 
         // The receiver is checked against the party registry. External parties are rejected here,
         // while additional recipients are rejected only on external requisitions.
-        if (args.ReceiverDocId.HasValue && args.ReceiverDocId.Value.GetPartyFromPartyRegistry(CurrentUserInfo).IsExternalPart)
+        if (args.ReceiverDocId.HasValue && args.ReceiverDocId.Value.GetPartyFromPartyRegistry(CurrentUserInfo).IsExternal)
         {
             throw new ValidationException("The receiver cannot be an external party.");
         }

@@ -158,7 +158,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 var dossier = newDossier.ToDossier();
                 var distListParty = EsdhPartyHandler.GetOrganizationAsEsdhParty(CurrentUserInfo.AuthorityId.Value, CurrentUserInfo, true);
 
-                var nodeAccesslist = NodeAccessHandler.ConvertPartyListToNodeAccesslist(newDossier, actualParties.Append(distListParty));
+                var nodeAccesslist = NodeAccessHandler.ConvertPartyListToNodeAccesslist(newDossier, actualParties.Append(distListParty), true);
 
                 F2DossierHandler.ApplySecurityGroupChanges(F2Dossier.SecurityGroupActions.ExtendCaseSecurityGroupsWithDossierSecurityGroups, nodeAccesslist, newDossier, dossier.AccessInherit, true, out var _, true, false);
             }
