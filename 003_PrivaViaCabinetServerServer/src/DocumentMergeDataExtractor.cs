@@ -20,8 +20,8 @@ namespace PrivaVia.Cabinet.Server.Server
 		{
 			// Keys are rooted at the Document merge-field key with an empty postfix; values are
 			// formatted, and HTML-escaped only when asked.
-			var extractedData = HashtableUtil.ConvertObjectToHashtable(doc, true, mergeMode: true,
-				mergeFieldKey: MergeFieldConstants.Document, postfix: "", formatValues: true, htmlEscapeValues: htmlEscapeMergefields);
+			var extractedData = HashtableUtil.ConvertObjectToHashtable(doc, true, false, true,
+				MergeFieldConstants.Document, "", true, htmlEscapeMergefields);
 			return extractedData;
 		}
 

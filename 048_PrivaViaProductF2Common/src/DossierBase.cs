@@ -54,5 +54,9 @@ namespace PrivaVia.Product.F2.Common
         [Mapping(Field.Ignored)]
         [NonUIProperty]
         public override NodeTypes NodeType { get => NodeTypes.EsdhDossier; }
+
+        // Set to -1 on create, so the database numbers the dossier.
+        [NonUIProperty]
+        public long DossierNumber { get; set; }
     }
 }

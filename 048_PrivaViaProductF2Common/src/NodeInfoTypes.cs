@@ -113,6 +113,14 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Reminder of a todo
         /// </summary>
-        ReminderTodo
+        ReminderTodo,
+        /// <summary>
+        /// Shown to every reader of the node, whatever DocId it is stored with
+        /// </summary>
+        Alert,
+        // Notations kept for a party on the node, one type per party kind
+        EmployeeMajor,
+        Organization,
+        PersonalResource
     }
 }

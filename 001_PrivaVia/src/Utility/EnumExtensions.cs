@@ -33,5 +33,15 @@ namespace PrivaVia.Utility
 					yield return member;
 			}
 		}
+
+		/// <summary>
+		/// The member of enum T (or of the enum under a nullable T) with the same name as value,
+		/// for enums that mirror each other across assemblies. A name T lacks throws.
+		/// </summary>
+		public static T ToAS<T>(this Enum value)
+		{
+			var target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+			return (T)Enum.Parse(target, value.ToString());
+		}
 	}
 }

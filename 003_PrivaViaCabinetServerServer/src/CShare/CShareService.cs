@@ -26,6 +26,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using DossierOperations = PrivaVia.Product.F2.Common.DossierOperations;
+
 namespace PrivaVia.Cabinet.Server.Server.CShare;
 
 /// <summary>

@@ -369,7 +369,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
             // Only subnodes that are documents with an extension the merge engine supports are
             // merged. Other files on the dossier are left untouched.
             var documents = subnodes.Where(
-                s => s.IsDocument && documentMergeHelper.FileExtensionSupported(s.Document.FileExtension, TemplateMergeEngineType.DocumentFilner));
+                s => s.IsDocument && documentMergeHelper.FileExtensionSupported(s.Document.FileExtension, TemplateMergeEngineType.Default));
 
             // Documents are merged one at a time. An exception stops the loop, and the versions
             // already created stay.
@@ -392,13 +392,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
                 if (dossier != null)
                 {
                     mergeData = new DossierMergeDataExtractor().ExtractMergeData(dossier,
-                        includeMembers: false,
-                        includeMembersByFunction: false,
-                        includeItems: true,
-                        includeAllItems: true,
-                        includeCreationDate: false,
-                        includeDossierTags: false,
-                        includeNodeId: false,
+                        includeDocumentsMergeData: true,
                         recordScopeSpecifier: recordScopeSpecifier);
                 }
 

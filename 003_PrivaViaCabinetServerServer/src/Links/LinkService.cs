@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.Links
                     {
                         AllFields = $"{args.Prompt}*",
                         MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.All,
-                        ResultTypes = EsdhPartySearchArguments.ResultObjectType.Style | EsdhPartySearchArguments.ResultObjectType.Organization | EsdhPartySearchArguments.ResultObjectType.Position | EsdhPartySearchArguments.ResultObjectType.Person
+                        ResultTypes = EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations | EsdhPartySearchArguments.ResultObjectType.ExternalParties
                     };
                     // Parties without a DocId are dropped because a link needs a document id.
                     var parties = EsdhPartyHandler.Search(partyArgs, 5, CurrentUserService.Context.CurrentUserInfo)
@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.Links
                     var dossierArgs = new F2DossierSearchArguments
                     {
                         Title = $"{args.Prompt}*",
-                        TitleTypeSearch = TitleTypesSearch.Startswith
+                        TitleTypeSearch = TitleTypesSearch.Dossiers
                     };
                     var dossiers = new F2DossierHandler().Search(dossierArgs, 5).Dossiers
                         .Select(d => new GetLinkSuggestionDTO(d.Title, d.NodeId, F2LinkTypes.Dossier));
@@ -71,7 +71,7 @@ namespace PrivaVia.Cabinet.Server.Server.Links
             {
                 using (APMGlobal.ExecuteInAPMSpan("LinkSuggestions: case search", "links", (nameof(args.Prompt), args.Prompt)))
                 {
-                    var cases = new CaseService().SimpleCaseSearch(args.Prompt, 5, true)
+                    var cases = new SimpleCaseHandler().SimpleCaseSearch(args.Prompt, 5, true)
                         .Select(c => new GetLinkSuggestionDTO(c.F2CaseTitle, c.NodeId, F2LinkTypes.Case));
                     linkSuggestions.AddRange(cases);
                 }

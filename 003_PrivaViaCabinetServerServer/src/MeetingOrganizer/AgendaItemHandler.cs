@@ -201,7 +201,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             // both built-in templates. If the override uses {1} and there is no meeting title, {1}
             // becomes an empty string.
             string title = string.Format(GetShadowDossierTitleTemplate(meetingtitle), item.Title, meetingtitle ?? "");
-            item.DossierNodeId = _dossierHandler.CreateBasicDossier(CurrentUserInfo, title, item.HtmlDescription, shouldCreateEmptyMainDoc: false, caseNodeId: caseNodeId);
+            item.DossierNodeId = _dossierHandler.CreateBasicDossier(CurrentUserInfo, title, item.HtmlDescription, caseNodeId: caseNodeId);
 
             var message = "";
             new MeetingForumHandler().SetPlannerAsAdditionalCaseworkerOrUnitByMeetingCase(caseNodeId, item.DossierNodeId, true, out message);
@@ -249,7 +249,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
             // Once the stored item is finalized, only the title is saved. All other changes, and
             // every dossier move, are ignored.
-            if (existingItem.Mode == AgendaItemMode.FinalizedAfterMeeting)
+            if (existingItem.Mode == AgendaItemMode.Final)
             {
                 existingItem.Title = item.Title;
                 _agendaItemHandler.Update(existingItem);
@@ -282,7 +282,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
             // Finalizing happens after the plain update. This way the incoming item is saved
             // first, and then its documents are decoupled and its mode is set.
-            if (item.Mode == AgendaItemMode.FinalizedAfterMeeting)
+            if (item.Mode == AgendaItemMode.Final)
                 FinalizeAgendaItemAndMinutesItem(item);
         }
 
@@ -509,7 +509,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             }
             idsToCheck = idsToCheck.Substring(0, idsToCheck.Length - 2);
 
-            string query = string.Format("SELECT id FROM node WHERE id in ({0}) AND NodeType = {1}", idsToCheck, (int)NodeTypes.DossierNode);
+            string query = string.Format("SELECT id FROM node WHERE id in ({0}) AND NodeType = {1}", idsToCheck, (int)NodeTypes.EsdhDossier);
             DBHandler dbHandler = new DBHandler();
             DataSet ds = dbHandler.SqlQuery(query);
             foreach (DataRow row in ds.Tables[0].Rows)
@@ -554,7 +554,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 
             // The mode is set only after every document has been decoupled, so an exception during
             // decoupling leaves the item unfinalized.
-            agendaitem.Mode = AgendaItemMode.FinalizedAfterMeeting;
+            agendaitem.Mode = AgendaItemMode.Final;
             agendaitem.FinalizedBy = CurrentUserInformation.CurrentUserId;
             agendaitem.FinalizedDate = DateTime.Now;
 

@@ -349,7 +349,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                         Title = _("Minutes"),
                         HtmlDescription = null,
                         Type = AgendaItemType.Information,
-                        MeetingDossiersBucket = new MeetingDossiersBucket { Type = MeetingDossiersBucketType.MeetingDossiersRegardingAgenda },
+                        MeetingDossiersBucket = new MeetingDossiersBucket { Type = MeetingDossiersBucketType.AgendaItem },
                         Mode = AgendaItemMode.Normal,
                         ConfidentialityType = AgendaItemConfidentiality.IntradepartmentalAndIntradepartmentalDossiersAreAllowedAccessed,
                         Number = 0,

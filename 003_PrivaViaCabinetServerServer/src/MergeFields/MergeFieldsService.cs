@@ -40,17 +40,10 @@ namespace PrivaVia.Cabinet.Server.Server.MergeFields
 
             // The signing bundle is read so signing data is available to the extractor; docs,
             // default texts, claves and images are left out of the field list.
-            F2Dossier dossier = new F2DossierHandler().ProtectedRead(args.DossierNodeId, readsigningbundle: true);
+            F2Dossier dossier = new F2DossierHandler().ProtectedRead(args.DossierNodeId);
 
             Hashtable mergeData = new DossierMergeDataExtractor().ExtractMergeData(dossier,
-                includedocs: false,
-                includedefaulttexts: false,
-                includevariables: true,
-                includeprevattr: true,
-                includeclaves: false,
-                includeparties: true,
-                includeimages: false,
-                includetimestamps: true);
+                includeDocumentsMergeData: false);
 
             return new DocumentTemplatesMergeFieldsDTOFactory().Create(mergeData);
         }
@@ -72,7 +65,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeFields
 
             // The result is discarded; the call goes through the protected read path for the
             // process's dossier before any merge data is gathered.
-            new F2DossierHandler().ProtectedRead(process.DossierNodeId, readsigningbundle: true);
+            new F2DossierHandler().ProtectedRead(process.DossierNodeId);
 
             var mergeData = service.GetApprovalProcessMergeData(process);
 

@@ -8,6 +8,7 @@ using Rebus.Bus;
 using Rebus.Bus.Advanced;
 using System.Linq;
 using PrivaVia.Product.F2.Common.Cases;
+using PrivaVia.Utility;
 
 namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 {
@@ -112,7 +113,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 CaseNodeId = caseNodeId,
                 UserAcceptedReuseOfExistingPD = userAcceptedReuseOfExistingPD,
                 RemoveUnwantedFiles = args.RemoveUnwantedFiles,
-                IncludedContent = args.IncludedContent,
+                IncludedContent = args.IncludedContent.ToAS<MergingIncludedContent?>(),
                 DossierTitle = args.DossierTitle,
                 DossierNodeIdForCreatedPDFs = dossierNodeId,
                 DossierDocumentNumberForCreatedPDFs = dossierDocumentNumber,

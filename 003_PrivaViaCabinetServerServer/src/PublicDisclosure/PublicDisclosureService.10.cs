@@ -26,9 +26,10 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure {
             // the subject is always the fixed public disclosure text.
             var provider = this.DossierImportFactory;
             return provider.CreateBasicDossier(
-                dossierTitle: string.IsNullOrWhiteSpace(dossierTitle) ? _("Public disclosure report title") : dossierTitle,
-                sender: DossierImportFactory.GetCurrentUserReference(),
-                subject: "Created for public disclosure",
+                title: string.IsNullOrWhiteSpace(dossierTitle) ? _("Public disclosure report title") : dossierTitle,
+                responsible: provider.GetCurrentUserReference(),
+                sender: provider.GetCurrentUserReference(),
+                logStatement: "Created for public disclosure",
                 caseNodeId: caseNodeId,
                 accessType: null,
                 bodyText: bodyText,

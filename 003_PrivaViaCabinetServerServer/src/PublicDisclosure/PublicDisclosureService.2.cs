@@ -158,7 +158,7 @@ public partial class PublicDisclosureService
             throw new MissingResourceException(_("Could not find public disclosure."), typeof(PublicDisclosure));
         }
 
-        var c = CaseService.Instance.GetLastUpdated(args.CaseNodeId);
+        var c = CaseHandler.GetLastUpdated(args.CaseNodeId);
         return c == null ? publicDisclosure.LastUpdated : (publicDisclosure.LastUpdated > c.Value ? publicDisclosure.LastUpdated : c.Value);
     }
 
@@ -236,11 +236,11 @@ public partial class PublicDisclosureService
 
         // add documents 
         var no = 1;
-        foreach (var doc in documents.Where(d => !d.Document.ShouldNotBeIncludedInPublicDisclosure()))
+        foreach (var doc in documents.Where(x => x.PublicDisclosureDossier_Id == d.Id))
         {
             var documentDTO = FromPublicDisclosureDocumentToDTO(doc,
-                docInfos.FirstOrDefault(i => i.DerivedDocument_NodeId == doc.Document_NodeId),
-                docInfos.FirstOrDefault(i => i.DerivedDocument_NodeId == doc.MotherDocument_NodeId),
+                docInfos.FirstOrDefault(i => i.NodeId == doc.OriginalDocument_NodeId),
+                docInfos.FirstOrDefault(i => i.NodeId == doc.PDF_NodeId),
                 d.Dossier_NodeId,
                 d.F2CaseNumber,
                 no,
@@ -257,7 +257,7 @@ public partial class PublicDisclosureService
         if (!removeUnwantedContent || ignoreFilters == null || !ignoreFilters.AreRequisitionsIgnored())
         {
             // add requisitions
-            foreach (var req in requsitions.Where(r => r.IncludedInPublicDisclosure == PublicDisclosureItemIncludedResult.Include))
+            foreach (var req in requsitions.Where(r => r.PublicDisclosureDossier_Id == d.Id))
             {
                 // Note: Not processing documents in requisitions! e.g. to find one of the requistions with lastupdated==null
                 dDTO.Requisitions.Add(FromPublicDisclosureRequisitionToDTO(req, d.Dossier_NodeId, d.F2CaseNumber, no));
@@ -268,7 +268,7 @@ public partial class PublicDisclosureService
         if (!removeUnwantedContent || ignoreFilters == null || !ignoreFilters.AreEndorsementsIgnored())
         {
             // add endorsements
-            foreach (var endorsement in endorsements.Where(r => r.IncludedInPublicDisclosure == PublicDisclosureItemIncludedResult.Include))
+            foreach (var endorsement in endorsements.Where(r => r.PublicDisclosureDossier_Id == d.Id))
             {
                 dDTO.Endorsements.Add(FromPublicDisclosureEndorsementToDTO(endorsement, d.Dossier_NodeId, d.F2CaseNumber, no));
                 no++;

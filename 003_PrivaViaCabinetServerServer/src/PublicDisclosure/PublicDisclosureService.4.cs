@@ -91,7 +91,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     bool remove = false;
                     if (excludeEmptyDossierDocuments)
                     {
-                        if (this.EmptyDossierDocumentMd5s.Contains(doc.Md5) && doc.F2DocumentType == F2DocumentType.F2)
+                        if (this.EmptyDossierDocumentMd5s.Contains(doc.Md5) && doc.F2DocumentType == F2DocumentType.DossierDocument)
                             if (!HasEmptyDossierDocumentTitleSetting || TitlesForEmptyDossierDocuments.Contains(doc.Title))
                                 remove = true;
                     }
@@ -284,7 +284,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 
             List<PublicDisclosureDossierArgs> inDossiers = args.Dossiers;
             if (args.AddDossiersFromCaseToPD)
-                inDossiers.AddRange(CaseService.Instance.GetF2CaseDossiers(args.Case_NodeId)
+                inDossiers.AddRange(F2DossierHandler.GetF2CaseDossiers(args.Case_NodeId, null, int.MaxValue)
                     .Select(d => new PublicDisclosureDossierArgs { Dossier_NodeId = d.NodeId }).ToList());
 
             FullPublicDisclosureDTO result = null;

@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 // Passing -1 together with forceDeletedDocumentError means a deleted or
                 // inaccessible requisition PDF fails the copy with that message instead of being
                 // skipped.
-                var pdfD = DocHandler.GetDocumentInfo(req.PDF_NodeId, -1, CurrentUserInfo, forceDeletedDocumentError: "You do not have access to this document");
+                var pdfD = DocHandler.GetDocumentInfo(req.PDF_NodeId, -1, CurrentUserInfo, noAccessMessage: "You do not have access to this document");
                 var pdfDId = DocHandler.CopyDocumentToNode(pdfD, caseNodeId, CurrentUserInfo);
 
                 req.Reset(newpd.Id, pdfDId);
@@ -90,7 +90,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 
             foreach (var end in pdends.Where(x => x.PublicDisclosureDossier_Id == originalDossierId))
             {
-                var pdfE = DocHandler.GetDocumentInfo(end.PDF_NodeId, -1, CurrentUserInfo, forceDeletedDocumentError: "You do not have access to this document");
+                var pdfE = DocHandler.GetDocumentInfo(end.PDF_NodeId, -1, CurrentUserInfo, noAccessMessage: "You do not have access to this document");
                 var pdfEId = DocHandler.CopyDocumentToNode(pdfE, caseNodeId, CurrentUserInfo);
 
                 end.Reset(newpd.Id, pdfEId);
@@ -177,7 +177,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             // Otherwise both stay null, and the null-conditional lookups below leave the comment
             // as plain "Duplicate".
             List<PublicDisclosureDocument> motherDocs = addDossierAndCaseInformationOnDuplicateComments ? documents.Where(d => duplicateDocs.Select(dup => dup.DuplicateOf).Contains(d.Id)).ToList() : null;
-            List<DocHandler.DocumentWithContent> extraInformationForMotherDocs = addDossierAndCaseInformationOnDuplicateComments ? GetDocumentWithExtraInfoFromIds(motherDocs.Select(d => d.OriginalDocument_NodeId).ToList(), "d.nodeId", addDossierAndCaseInformationOnDuplicateComments, removeDossierAndCaseCommentsFromDuplicate: false) : null;
+            List<DocHandler.DocumentWithContent> extraInformationForMotherDocs = addDossierAndCaseInformationOnDuplicateComments ? GetDocumentWithExtraInfoFromIds(motherDocs.Select(d => d.OriginalDocument_NodeId).ToList(), "d.nodeId", addDossierAndCaseInformationOnDuplicateComments) : null;
 
             foreach (var duplicateDoc in duplicateDocs)
             {
@@ -233,7 +233,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             // group exists.
             var mother = pdDocuments.FirstOrDefault(d => d.NumberOfDuplicates > 0);
             var newOriginal = pdDocuments.FirstOrDefault(d => d.Id == args.DocumentToBeSetAsOriginalId);
-            var newOriginalDocInfo = DocHandler.GetDocumentInfo(newOriginal.OriginalDocument_NodeId, -1, CurrentUserInfo, forceDeletedDocumentError: "You do not have access to this document");
+            var newOriginalDocInfo = DocHandler.GetDocumentInfo(newOriginal.OriginalDocument_NodeId, -1, CurrentUserInfo, noAccessMessage: "You do not have access to this document");
             // Duplicates are matched by MD5 alone here. InitializeDuplicateRetrieval groups by
             // extension plus MD5.
             var duplicateDocInfos = GetDocumentInfosFromPDDocuments(pdDocuments).Where(d => d.Md5 == newOriginalDocInfo.Md5 && d.NodeId != newOriginal.OriginalDocument_NodeId).ToList();

@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             Log.LogDB.WriteDossierAddedToPublicDisclosure(CurrentUserInfo, caseNodeId, dossierArgs.Dossier_NodeId);
 
             // Extract merge data
-            var mergeData = DossierMergeDataExtractor.ExtractMergeData(dossier, DisableAccessChecksOnReads: DisableAccessChecksOnReads);
+            var mergeData = DossierMergeDataExtractor.ExtractMergeData(dossier, seeAllDocuments: DisableAccessChecksOnReads);
 
             // Set values that were unavailable, on the merge data, replace sender and receivers values, with whoever sent it and who it was sent to
             mergeData = SetDossierMailInformationAndDatesOnMergeData(dossier, mergeData);
@@ -104,10 +104,10 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     if (!new DocumentContentHandler().ContentExistsInDocumentContent(doc.Md5, doc.FileExtension))
                     {
                         var content = DocHandler.GetDocumentContent(doc.DocumentId, new DBHandler());
-                        newPdfDocId = DocHandler.CreateDocument(pdfDoc, content, doc.Md5, caseNodeId, CurrentUserInfo, true, loadUnassignedPrivateInboxUsers: true, suppressOcrHandlingOnDocumentCreation: PublicDisclosureAppSettings.SuppressOcrHandlingOnDossierAddition);
+                        newPdfDocId = DocHandler.CreateDocument(pdfDoc, content, doc.Md5, caseNodeId, CurrentUserInfo, true, suppressOcrHandlingOnDocumentCreation: PublicDisclosureAppSettings.SuppressOcrHandlingOnDossierAddition);
                     }
                     else
-                        newPdfDocId = DocHandler.CreateDocument(pdfDoc, null, doc.Md5, caseNodeId, CurrentUserInfo, true, loadUnassignedPrivateInboxUsers: true, suppressPdfCreation: true, suppressOcrHandlingOnDocumentCreation: PublicDisclosureAppSettings.SuppressOcrHandlingOnDossierAddition);
+                        newPdfDocId = DocHandler.CreateDocument(pdfDoc, null, doc.Md5, caseNodeId, CurrentUserInfo, true, suppressPdfCreation: true, suppressOcrHandlingOnDocumentCreation: PublicDisclosureAppSettings.SuppressOcrHandlingOnDossierAddition);
                 }
                 else
                 {
@@ -152,13 +152,13 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                         Name = _("Requisition (id: {0})", requisition.Id),
                         FileExtension = ".pdf"
                     };
-                    var docNodeId = DocHandler.CreateDocument(requisitionDoc, requisitionPdf, md5, caseNodeId, CurrentUserInfo, true, loadUnassignedPrivateInboxUsers: true);
+                    var docNodeId = DocHandler.CreateDocument(requisitionDoc, requisitionPdf, md5, caseNodeId, CurrentUserInfo, true);
 
                     // Set default comment for items that are not included on GDPR public disclosure
                     defaultComment = isPersonalDataDisclosure ? GetGDPRNotIncludedComment() : null;
                     // On a personal data disclosure, requisitions start as not included and carry
                     // the default comment. Otherwise they are included with no comment.
-                    var pdRequisition = new PublicDisclosureRequisition(newPdD.Id, docNodeId, requisition.LastUpdatedDateTime, requisition.Id, !isPersonalDataDisclosure, defaultComment);
+                    var pdRequisition = new PublicDisclosureRequisition(newPdD.Id, docNodeId, requisition.LastUpdatedDateTime, requisition.Id, !isPersonalDataDisclosure, defaultComment, null);
                     PublicDisclosureRequisitionHandler.Save(pdRequisition);
                 }
 
@@ -184,13 +184,13 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                             Name = _("Endorsement (id: {0})", endorsement.Id),
                             FileExtension = ".pdf"
                         };
-                        var docNodeId = DocHandler.CreateDocument(endorsementDoc, space, md5, caseNodeId, CurrentUserInfo, true, loadUnassignedPrivateInboxUsers: true);
+                        var docNodeId = DocHandler.CreateDocument(endorsementDoc, space, md5, caseNodeId, CurrentUserInfo, true);
 
                         // Set default comment for items that are not included on GDPR public disclosure
                         defaultComment = isPersonalDataDisclosure ? GetGDPRNotIncludedComment() : null;
                         // The same inclusion rule as for requisitions applies: not included on
                         // personal data disclosures, included otherwise.
-                        var pdEndorsement = new PublicDisclosureEndorsement(newPdD.Id, docNodeId, endorsement.LastUpdated, endorsement.Id, !isPersonalDataDisclosure, defaultComment);
+                        var pdEndorsement = new PublicDisclosureEndorsement(newPdD.Id, docNodeId, endorsement.LastUpdated, endorsement.Id, !isPersonalDataDisclosure, defaultComment, null);
                         PublicDisclosureEndorsementHandler.Save(pdEndorsement);
                     }
                 }
@@ -272,7 +272,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 // fails, with the dossier title when the dossier can still be read.
                 if (currentDossier == null)
                 {
-                    var dossier = F2DossierHandler.Read(dossierNodeId, forceLoad: false);
+                    var dossier = F2DossierHandler.Read(dossierNodeId);
 
                     if (dossier != null)
                         throw new ValidationException(_("The dossier '{0} - ({1})' cannot be removed, it is not part of the public disclosure", dossier.Title, dossier.DocumentNumber));

@@ -329,7 +329,7 @@ public partial class PublicDisclosureService
 	    var parties = EsdhPartyHandler.GetParties(
 		    docIds,
 		    CurrentUserInfo,
-		    EsdhPartySearchArguments.ResultObjectType.PartyDocumentParties,
+		    EsdhPartySearchArguments.ResultObjectType.All,
 		    EsdhPartySearchArguments.ActiveFilterType.All);
 
 	    // If no parties are linked to the documents, no dossier is created.

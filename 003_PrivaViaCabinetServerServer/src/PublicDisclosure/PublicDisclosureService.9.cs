@@ -156,13 +156,13 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 if (dossierMergeData == null)
                 {
                     dossierMergeData = DossierMergeDataExtractor.ExtractMergeData(f2Dossier,
-                        htmlEscapeMergeFields: true, extractDbRecordMergeFields: false, extractAccountMergeFields: false, extractPrimaryReferentPersonMergeFields: false, extractDisclosureDatesMergeFields: true);
+                        htmlEscapeMergefields: true);
                     dossierMergeData = SetDossierMailInformationAndDatesOnMergeData(f2Dossier, dossierMergeData);
                 }
 
                 // NOTE: We do not want HTML-escaped merge fields in the title, so we re-extract with disabled escaping.
                 var mergeDataForTitle = DossierMergeDataExtractor.ExtractMergeData(f2Dossier,
-                    htmlEscapeMergeFields: false, extractDbRecordMergeFields: false, extractAccountMergeFields: false, extractPrimaryReferentPersonMergeFields: false, extractDisclosureDatesMergeFields: true);
+                    htmlEscapeMergefields: false);
                 // When the setting is on, dates in title merge data are shortened to short date
                 // strings; the body merge data is not shortened here.
                 if ((bool)MergeFieldAppSettings.TruncateDateMergeFields)
@@ -636,12 +636,12 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 PdfPages = pageCount
             };
 
-            // The MD5 hash is computed from the same stream that is then stored; the stream is not
-            // rewound here between the two calls.
-            string md5Hash = Document.ContentMd5(pdfData);
-            // Duplicate checks are turned off and the new document is placed at the top of the
-            // file.
-            long docNodeId = DocHandler.CreateDocument(document, pdfData, md5Hash, dossierNodeId, CurrentUserInfo, checkDuplicate: false, currentIndexSubjected: 0, essential: true, isPublicDisclosure: false, insertPosition: NodeHandler.DocumentInsertPosition.Top, verifyDuplicates: false, skipConvertToPdf: false, skipParsingPdfFields: true);
+            // The stream is read once; the MD5 hash is computed from the same bytes that are stored.
+            var content = new MemoryStream();
+            pdfData.CopyTo(content);
+            string md5Hash = Document.ContentMd5(content.ToArray());
+            // The new document is placed at the top of the file.
+            long docNodeId = DocHandler.CreateDocument(document, content.ToArray(), md5Hash, dossierNodeId, CurrentUserInfo, false, 0, true, false, NodeHandler.DocumentInsertPosition.Top);
             return docNodeId;
         }
     }

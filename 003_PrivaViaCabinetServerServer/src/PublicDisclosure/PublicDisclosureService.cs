@@ -207,7 +207,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 
         public void HasWriteAccessToCase(long caseNodeId)
         {
-            var c = CaseHandler.Read(caseNodeId);
+            var c = CaseHandler.Read(caseNodeId, false);
             // A case that cannot be read is treated the same as one without write access, so
             // callers cannot tell a missing case from a denied one.
             if (c == null || !c.UserHasWriteAccess)

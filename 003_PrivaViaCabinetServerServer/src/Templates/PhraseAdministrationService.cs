@@ -381,15 +381,11 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
                 Document.ContentMd5(content),
                 parentNodeId,
                 currentUser,
-                forceLock: false,
-                componentFileSetId: 0,
-                createMainTextFile: true,
-                createEmailFile: false,
-                insertPosition: NodeHandler.DocumentInsertPosition.None,
-                createAuthorizationLevel: false,
-                isDocumentScanned: false,
-                suppressNotifications: true,
-                clearSettings: false);
+                false,
+                0,
+                true,
+                false,
+                insertPosition: NodeHandler.DocumentInsertPosition.None);
 
             return documentByVersionNodeId;
         }

@@ -100,7 +100,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             logger.Debug($"Saving version of phrase {phrase.Name}");
 
             // Version -1 asks for the current document of the node.
-            var documentInDatabase = DocHandler.GetDocumentInfo(phrase.PhraseDocumentNodeId, -1, currentUser, includeColumnInfo: false);
+            var documentInDatabase = DocHandler.GetDocumentInfo(phrase.PhraseDocumentNodeId, -1, currentUser);
 
             if (documentInDatabase == null)
                 throw new ApplicationException($"Unable to find phrase definition document for phrase {phrase.Name} (NodeId {phrase.PhraseDocumentNodeId}");
@@ -113,8 +113,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
                 var previousDocumentVersion = (short) (documentInDatabase.Version - 1);
 
                 var phraseDocument =
-                    DocHandler.GetDocumentInfo(phrase.PhraseDocumentNodeId, previousDocumentVersion, currentUser,
-                        includeColumnInfo: false);
+                    DocHandler.GetDocumentInfo(phrase.PhraseDocumentNodeId, previousDocumentVersion, currentUser);
 
                 if (phraseDocument == null)
                     throw new ApplicationException($"Unable to find previous version of phrase definition document (NodeId = {phrase.PhraseDocumentNodeId}, Version = {previousDocumentVersion})");

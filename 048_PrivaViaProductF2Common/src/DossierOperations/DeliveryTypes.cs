@@ -29,6 +29,8 @@ namespace PrivaVia.Product.F2.Common.DossierOperations
 
 		RequisitionReplyReceived,
 
-		InternalDelivery
+		InternalDelivery,
+
+		ExportToFiles
 	}
 }

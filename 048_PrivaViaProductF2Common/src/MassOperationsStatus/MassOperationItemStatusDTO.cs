@@ -29,7 +29,8 @@ namespace PrivaVia.Product.F2.Common.MassOperationsStatus
             [Description("document")] TemporaryDocument,
             [Description("case template")] CaseTemplate,
             [Description("party#ItemType")] Party, 
-            [Description("requisition")]Requisition
+            [Description("requisition")]Requisition,
+            [Description("meeting")] Meeting
         }
         public long Id { get; set; }
 

@@ -34,7 +34,10 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer {
         Open,
 
         [Description("Closed point")]
-        Closed
+        Closed,
+
+        [Description("Intradepartmental point")]
+        IntradepartmentalAndIntradepartmentalDossiersAreAllowedAccessed
     }
     /// <summary>
     /// The byte values are kept explicit because Final sits at 9, not 2, so a new mode placed
@@ -48,7 +51,14 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer {
         Shared = 1,
 
         [Description("Final")]
-        Final = 9
+        Final = 9,
+
+        [Description("Normal")]
+        Normal = 2,
+
+        // A copy left behind when an agenda item was moved to another meeting.
+        [Description("Copied")]
+        Copied = 3
     }
     public enum MeetingComponentType {
         Agenda, Minutes
