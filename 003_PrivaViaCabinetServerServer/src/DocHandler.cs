@@ -699,6 +699,38 @@ where NodeId = @nodeId and Version = @version");
             };
         }
 
+        /// <summary>
+        /// Merges the template with the dossier's merge data as CreateDocumentFromTemplate does,
+        /// but returns the merged document and its content instead of storing them. Every field is
+        /// merged now; none is postponed.
+        /// </summary>
+        public static DocumentWithContent MergeDocumentFromTemplate(long dossierNodeId, string title, long templateNodeId, EsdhUserInfo userInfo,
+            TemplateMergeErrorHandlingType errorHandling = TemplateMergeErrorHandlingType.Throw, RecordScopeSpecifier recordScope = null,
+            Func<F2Dossier, RecordScopeSpecifier, Hashtable> preMergeFunctionNoThrow = null)
+        {
+            var template = GetDocumentInfo(templateNodeId, -1, userInfo, false, "You do not have access to this document", false);
+            var dossier = new F2DossierHandler().Read(dossierNodeId);
+            var mergeData = (preMergeFunctionNoThrow ?? GetDefaultDocumentMergeDataBuilder(userInfo))(dossier, recordScope);
+            var merged = MergeTemplate(template, mergeData, false, null, false);
+            if (merged.HasError)
+            {
+                if (errorHandling == TemplateMergeErrorHandlingType.Throw)
+                    throw new ValidationException(string.Join(Environment.NewLine, merged.ErrorMessages));
+                logger.Warn($"Merge of template {templateNodeId} with dossier {dossierNodeId}: {string.Join("; ", merged.ErrorMessages)}");
+            }
+            var md5 = Document.ContentMd5(merged.Content);
+            return new DocumentWithContent
+            {
+                Document = new Document(userInfo.Login, userInfo.StaffId)
+                {
+                    Name = title, Title = title, FileExtension = template.FileExtension, Md5 = md5, Size = merged.Content.Length, CopiedFrom = template.DocumentId,
+                    FiledDate = DateTime.Now,
+                },
+                Content = merged.Content,
+                Md5 = md5,
+            };
+        }
+
         #endregion
     }
 }

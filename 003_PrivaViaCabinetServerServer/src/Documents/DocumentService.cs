@@ -411,8 +411,8 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
             };
 
             MergeExistingDocument(documentNodeId, dossierNodeId,
-                existingDocument => DocHandler.CreateDocumentFromTemplate(dossierNodeId, existingDocument.Title, existingDocument.NodeId,
-                    CurrentUser, preMergeFunctionNoThrow: mergeInfo, refreshData: false, tagPrefix: MergeFieldAppSettings.PostMergePrefix.Value,
+                existingDocument => DocHandler.MergeDocumentFromTemplate(dossierNodeId, existingDocument.Title, existingDocument.NodeId,
+                    CurrentUser, preMergeFunctionNoThrow: mergeInfo,
                     errorHandling: DocHandler.TemplateMergeErrorHandlingType.Ignore));
         }
 
