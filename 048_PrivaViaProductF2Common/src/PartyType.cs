@@ -101,10 +101,10 @@ namespace PrivaVia.Product.F2.Common
         User = 55,
         #endregion
         Other = 56,
-        // Values from 60 up, so they stay clear of the members other areas add from 57.
+        // Values from 80 up, so they stay clear of the members other areas add from 57.
         // An external user who collaborates through a share link (CShare).
-        CollaborationUser = 60,
-        CaseEmployeeMajor = 61,
-        CasePersonalResources = 62,
+        CollaborationUser = 80,
+        CaseEmployeeMajor = 81,
+        CasePersonalResources = 82,
     }
 }
