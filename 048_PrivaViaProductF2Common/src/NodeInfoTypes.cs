@@ -148,6 +148,14 @@ namespace PrivaVia.Product.F2.Common
         /// <summary>
         /// Organization-wide notice on a case and its dossier. Cleared when the dossier is opened.
         /// </summary>
-        CaseAndDossier
+        CaseAndDossier,
+        /// <summary>
+        /// Shown to every reader of the node, whatever DocId it is stored with
+        /// </summary>
+        Alert,
+        // Notations kept for a party on the node, one type per party kind
+        EmployeeMajor,
+        Organization,
+        PersonalResource
     }
 }

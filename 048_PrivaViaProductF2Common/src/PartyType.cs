@@ -113,5 +113,10 @@ namespace PrivaVia.Product.F2.Common
         Egentlig = 65,
         // Preferred over ResponsibleUnit as the responsible in dossier merge data.
         CaseResponsible = 66,
+        // Values from 80 up, so they stay clear of the members other areas add from 57.
+        // An external user who collaborates through a share link (CShare).
+        CollaborationUser = 80,
+        CaseEmployeeMajor = 81,
+        CasePersonalResources = 82,
     }
 }

@@ -48,6 +48,8 @@ namespace PrivaVia.Product.F2.Common.DossierOperations
 		InternalInitial,
 
 		// Physical post.
-		Physical
+		Physical,
+
+		ExportToFiles
 	}
 }
