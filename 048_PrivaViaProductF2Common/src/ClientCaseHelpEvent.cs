@@ -22,7 +22,11 @@ namespace PrivaVia.Product.F2.Common
       None = 1,
       AskAlways = 2,
       Ask = 3,
-      Automatic = 4
+      Automatic = 4,
+      Journalize = 5,
+      EditNode = 6,
+      NewNodeProposedByUser = 7,
+      EditNodeProposedByUser = 8
     }
 
     private EventType _type = EventType.None;
@@ -38,7 +42,8 @@ namespace PrivaVia.Product.F2.Common
       CaseCreate = 6,
       CaseEdit = 7,
       DossierEdit = 8,
-      None = 9
+      None = 9,
+      CreateNode = 10
     }
 
     /// <summary>

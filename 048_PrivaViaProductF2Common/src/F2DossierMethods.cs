@@ -168,6 +168,8 @@ namespace PrivaVia.Product.F2.Common
             Involved = 0,
             Unit = 1,
             All = 2,
+            Department = 3,
+            DossierResponsibleCanSee = 4,
         }
 
         /// <summary>

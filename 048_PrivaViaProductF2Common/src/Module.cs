@@ -661,7 +661,9 @@ namespace PrivaVia.Product.F2.Common
         {
             All,
             Unit,
-            Department
+            Department,
+            DepartmentResponsibleCanSee,
+            ResponsibleCanSee
         }
 
         private DefaultValues _DefaultValue;

@@ -74,7 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.AccessRestrictionHelp
 
 			// Sender, To, CC and BCC are all checked together, with access inheritance taken into
 			// account.
-			var accessRestrictionResult = DossierHandler.CheckSecurityGroupAccessForSenderAndReceivers(dossier.NodeId, currentSender, currentRecipients, currentCC, currentBcc, considerInheritFlag: true);
+			var accessRestrictionResult = DossierHandler.CheckSecurityGroupAccessForSenderAndReceivers(dossier.NodeId, currentSender, currentRecipients, currentCC, currentBcc);
 			DossierHandler.HandleAccessRestrictionErrors(accessRestrictionResult, partiesWithoutAccessArgs, dossier.NodeId, dossier.AccessInherit);
 		}
 	}

@@ -19,6 +19,7 @@ using PrivaVia.Product.F2.Common.TaskManagement;
 using PrivaVia.Rebus;
 
 using PrivaVia.Utility;
+using PrivaVia.Utility.StringExtensions;
 using CuttingEdge.Conditions;
 
 
@@ -193,25 +194,23 @@ public partial class TaskManagementService
         string guideVersion = null;
         bool rubyScriptsExpectFieldValuesAsStrings = false;
         TaskScriptsDefinition scripts = null;
-        TaskScript script = null;
+        ScriptDefinition script = null;
 
         // All database reads needed to locate the script are grouped here, so a deadlock retry
         // repeats the whole lookup. The captured variables are reassigned on every attempt.
         void getSource()
         {
             // Note context TaskGuideId extractable by either TaskGuideInstance.TaskGuideId or via CaseNodeInformalCase.TaskGuide_Id
-            taskGuideInstance = GetTaskGuideInstance(caseNodeId, false);
+            taskGuideInstance = TaskGuideInstanceHandler.GetFromCaseNodeId(caseNodeId, false);
 
             guide = TaskGuideHandler.Get(taskGuideInstance.TaskGuideId);
-            guideVersion = TaskGuideParser.GetVersion(guide.TaskGuideKey);
-            // String conversion of field values only applies to Ruby-engine guides. The .NET
-            // engine version is excluded even if the version check would match it.
-            rubyScriptsExpectFieldValuesAsStrings = guideVersion != TaskGuideEngineVersions.DotNetVersion && TaskGuideEngineVersions.IsVersionRubyStringConvertingVersion(guideVersion);
+            guideVersion = guide.EngineVersion;
+            rubyScriptsExpectFieldValuesAsStrings = guide.RubyScriptsExpectFieldValuesAsStrings;
 
-            string xml = taskGuideInstance.Scripts;
-            // Scripts come either from the guide definition files or from the XML stored on the
-            // instance. Null stored XML gives null scripts, and FindScript would then fail.
-            if (taskGuideInstance.UsesGuidesDefinitionFromFile)
+            string xml = guide.ScriptsXml_Id.HasValue ? ScriptsXmlHandler.Get(guide.ScriptsXml_Id.Value).Content : null;
+            // Scripts come either from the scripts XML stored with the guide or, when none is
+            // stored, from the guide definition files.
+            if (xml == null)
             {
                 scripts = TaskGuideParser.GetScripts(guide.TaskGuideKey);
             }
@@ -224,7 +223,7 @@ public partial class TaskManagementService
             // This exception is thrown inside the retry. Since it is not a deadlock, it is logged
             // with the message below and rethrown, so the script never runs.
             if (script == null)
-                throw new Exception(_("No script '{0}' found as '{1}'", args.Name, guide.TaskGuideKey).AppendContact());
+                throw new Exception(_("No script '{0}' found as '{1}'", args.Name, guide.TaskGuideKey).AppendTwoLines(_("Contact your system administrator.")));
         }
 
         RetryOnSqlDeadlockWithTransaction(getSource, args.StartRebusTransaction,
@@ -265,7 +264,7 @@ public partial class TaskManagementService
 
         // The archive log write catches its own errors and returns null, so a logging failure
         // never replaces the script result.
-        WriteTaskGuideScriptOperationInTransaction(CurrentUserInfo, caseNodeId, script.Name, result.IsOk ? ArchiveLogEntry.ArchiveLogOperationTypes.TaskGuideScriptOperationSuccess : ArchiveLogEntry.ArchiveLogOperationTypes.TaskGuideScriptOperationFailed, args.StartRebusTransaction, guide.TaskGuideKey);
+        WriteTaskGuideScriptOperationInTransaction(CurrentUserInfo, caseNodeId, script.Name, result.IsOk ? ArchiveLogEntry.ArchiveLogOperationTypes.TaskGuideScriptCompleted : ArchiveLogEntry.ArchiveLogOperationTypes.TaskGuideScriptFailed, args.StartRebusTransaction, guide.TaskGuideKey);
 
         return result;
     }

@@ -30,7 +30,8 @@ namespace PrivaVia.F2.UIRules.Utility.Types
             Reference,
             Type,
             ScriptType,
-            Unknown
+            Unknown,
+            And
         }
 
         /// <summary>

@@ -24,5 +24,11 @@ namespace PrivaVia.Product.F2.Common.CaseHelp
         ForceSetClosed,
         StatusSelected,
         AttachToCase,
+        AccessOnSaveJournalizeToAccessForDepartment,
+        AccessOnSaveSuggestToAccessForDepartment,
+        AccessOnSaveForDepartmentSelected,
+        AccessOnSaveJournalizeToAccessForResponsible,
+        AccessOnSaveSuggestToAccessForResponsible,
+        AccessOnSaveForResponsibleSelected,
     }
 }

@@ -233,7 +233,8 @@ namespace PrivaVia.Product.F2.Common.DossierOperations
       KeepParties = 0,
       AddParties = 1,
       IgnoreAccessRestriction = 2,
-      SkipGeneralAccessCheck = 3
+      SkipGeneralAccessCheck = 3,
+      ReturnWarnings = 4
     }
 
     public AccessHandlingModeType Mode { get; set; }

@@ -1072,5 +1072,14 @@ public class TaskGuideParser : SelfActivatingFileWatchParser<string, TaskGuideDe
     {
         return Convert.ToBase64String(sha1.ComputeHash(Encoding.UTF8.GetBytes(text)));
     }
+
+    /// <summary>
+    /// The scripts of the guide with the given key, as read from its *.scripts.xml file; null when
+    /// the guide has none.
+    /// </summary>
+    public TaskScriptsDefinition GetScripts(string guideKey)
+    {
+        return GetElement(guideKey).Scripts;
+    }
 }
 }

@@ -634,7 +634,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
 						// Persisting new case - is used for things we cannot do in the TaskGuide engine but services can handle
 
-						var lastUpdated = svc.GetLastUpdated(newCaseNodeId);
+						var lastUpdated = svc.Read(newCaseNodeId).LastUpdated;
 						var newCaseUpdateArgs = svc.GetUpdateCaseArgs(newCaseNodeId);
 
 						newCaseUpdateArgs.Responsible = responsibleParty;
@@ -650,7 +650,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 							newCaseUpdateArgs.DoUpdateSecurityGroups = true;
 						}
 
-						svc.UpdateCase(lastUpdated.Value, newCaseUpdateArgs, false);
+						svc.UpdateCase(lastUpdated, newCaseUpdateArgs, false);
 					}
 					catch (SqlException)
 					{

@@ -33,5 +33,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         {
             return Scripts.DefaultEmpty().SelectMany(s => s.GetReferencedFields());
         }
+
+        /// <summary>
+        /// The script with the given name, or null when there is none.
+        /// </summary>
+        public ScriptDefinition FindScript(string name)
+        {
+            return Scripts.DefaultEmpty().FirstOrDefault(s => s.Name == name);
+        }
     }
 }
