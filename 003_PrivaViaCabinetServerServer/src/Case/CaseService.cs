@@ -726,6 +726,15 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             ".jpeg"
         }, StringComparer.OrdinalIgnoreCase);
 
-
+        /// <summary>
+        /// The navigation view of the case; throws access denied when the case cannot be read.
+        /// </summary>
+        public NavigationSimpleCase ReadNavigationSimpleCase(long caseNodeId)
+        {
+            var navigationSimpleCase = NavigationSimpleCaseHandler.Read(caseNodeId);
+            if (navigationSimpleCase == null)
+                ThrowAccessDeniedException(caseNodeId);
+            return navigationSimpleCase;
+        }
     }
 }

@@ -1222,7 +1222,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideFields
         private List<NavigationSimpleCase> GetCasesFromCaseNodeIds(HashSet<long> caseNodeIds)
         {
             // Int32.MaxValue is passed so the search does not cut off any of the requested ids.
-            var result = NavigationSimpleCaseHandler.SimpleCaseNodeIdSearch(caseNodeIds.ToList(), Int32.MaxValue, omniSearch: false);
+            var result = NavigationSimpleCaseHandler.SimpleCaseNodeIdSearch(caseNodeIds.ToList(), Int32.MaxValue, ExcludeClosedCasesIfFullCaseSemantics: false);
 
             // The search returns no entry for cases that are missing or not visible. A "No access"
             // placeholder is added for each such id, so every requested id appears in the result.
