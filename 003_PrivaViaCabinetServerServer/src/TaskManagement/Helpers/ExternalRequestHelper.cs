@@ -57,7 +57,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers
             if (method == "GET")
                 uri = uri.AddQueryParameters(args);
 
-            var req = new Ramone.Request(uri)
+            var req = new Request(uri)
                 .AsJson()
                 .Accept(MediaType.ApplicationJson)
                 .Method(method);
