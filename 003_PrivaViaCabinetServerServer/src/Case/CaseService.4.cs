@@ -314,7 +314,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                     // is read from the F2Case row.
                     this.LogCaseItemDeleted(c.NodeId, NodeTypes.EsdhCase, args.CaseNodeId);
 
-                    ((ProxyUserHandler) ProxyUserHandler.GetInstance(dto.ActingUser)).DeleteProxyUsersForLoggedInEmployee();
+                    // The proxy users of the logged-in employee are the impersonations acting on their behalf.
+                    var impersonationHandler = new Impersonation.ImpersonationHandler();
+                    impersonationHandler.GetOnBehalfOfForUser(CurrentUserInfo.GetLogOnUserStaffId(), null).ForEach(i => impersonationHandler.Delete(i.Id));
 
                     // Deletion runs as the system user, so nodes under the case are removed
                     // whatever the acting user's node rights.
@@ -337,6 +339,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 // dto.ActingUser depends on a value set before this method was called.
                 dto.ActingUser = actingUser;
                 var reportData = new CaseMergeDataExtractor().ExtractCaseData(c, false, true);
+                reportData["caseDeleted"] = dto.CaseDeleted;
+                reportData["dossiers"] = dto.DossierResults.Where(d => d.Success).ToList();
 
                 // A report is saved only when one was requested and the extracted data contains
                 // items that were removed.
@@ -350,7 +354,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                         TitleType.CasesDeletedAuditReport,
                         caseDossiers.FirstOrDefault(d => d.CaseNodeId == c.NodeId).NodeId,
                         null,
-                        NodeSecurityInfoHandler.MergeSecurityMaskClearance(caseDossiers.Select(d => d.NodeId))
+                        caseDossiers.SelectMany(d => NodeAccessHandler.GetSecurityGroups(d.NodeId, systemUser)).Distinct(new NodeAccess.SameGroupOrEmployeeRegardlessOfNodeComparer()).ToList()
                         );
                 }
 
@@ -362,7 +366,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             {
                 dto.ReportFailed = true;
                 dto.ReportException = exception.Message;
-                return (null, null);
+                return ((long?)null, (Hashtable)null);
             });
 
             var (reportNodeId, mergeData) = reportData;
@@ -371,6 +375,15 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 deleteResults.ReportNodeId = reportNodeId;
 
             return (deleteResults, populateMergeData ? mergeData : null);
+        }
+
+        /// <summary>
+        /// The deletion report lists removed items: the case when it was deleted and the dossiers
+        /// that were deleted.
+        /// </summary>
+        private static bool ReportContainsItemsToCleaningListsPresented(Hashtable mergeData)
+        {
+            return mergeData["caseDeleted"] is true || (mergeData["dossiers"] as ICollection)?.Count > 0;
         }
 
         private F2Case DeleteCasePreValidation(long caseNodeId, bool initiatedFromCleaningLists)
