@@ -299,19 +299,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         protected Hashtable ExtractCaseMergeData(F2Case f2Case, InfoFieldsDefinition infoFields, VarCalculationEnvironment calculationEnvironment)
         {
-            // Only case-user data is populated here; parties, participants and responsible users
-            // are left out of the case merge data.
+            // The case's fields are taken from the given info fields and calculation environment.
             var infoFieldValues = new CaseMergeDataExtractor().ExtractCaseMergeDataNew(
                 f2Case: f2Case,
-                populateMainOrganization: false,
-                populateParties: false,
-                populateParticipants: false,
-                caseUsers: null,
-                populateCaseUser: true,
-                populateAdministrativeConstraint: false,
-                populateTaskResponsibleUsers: false,
-                infoFields: infoFields,
-                calculationEnvironment: calculationEnvironment);
+                preloadedInfoFields: infoFields,
+                existingCalculationEnvironment: calculationEnvironment);
             return infoFieldValues;
         }
 
@@ -319,15 +311,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             var dossier = dossierHandler.Read(dossierNodeId, true);
             var dossierInfoFieldValues = new DossierMergeDataExtractor().ExtractMergeData(
-                F2Dossier: dossier,
-                populateDossier: false,
-                populateAdministratorGroup: false,
-                populateAssignedTo: true,
-                populateEventDate: true,
-                populateCaseAuthority: false,
-                populateDocumentHandlingResult: false,
-                populateSearchInfoFields: false,
-                populateAccessControl: false);
+                dossier: dossier,
+                includeCaseMergeData: false);
             // Dossier values are merged with the case data and then with the task fields. The
             // dossier-plus-case table wins over fields on duplicate keys, so a field cannot
             // override a dossier or case value.

@@ -249,7 +249,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     var actions = new List<ExtensionListUpdateArgs.ListAction> { new ExtensionListUpdateArgs.ReplaceAction { Row = (ExtensionRow)currentRecord } };
                     // Only sublists are updated for the list row. The case variables are saved
                     // separately, from the case record.
-                    extensionRecordService.UpdateLists(new ExtensionListUpdateArgs { Actions = actions, ExtensionId = caseExtensionRecord.Id }, caseExtensionRecord, taskGuideFieldAccessValidator, subListsOnly: true);
+                    extensionRecordService.UpdateLists(new ExtensionListUpdateArgs { Actions = actions, ExtensionId = caseExtensionRecord.Id }, caseExtensionRecord, taskGuideFieldAccessValidator);
                     taskGuideFieldsService.SaveVariables(caseNodeId, caseExtensionRecord.Record, taskGuideFieldAccessValidator, taskManagementService, taskguide);
                 } else {
                     taskGuideFieldsService.SaveFieldsAndVariables(caseNodeId, currentRecord, null, taskGuideFieldAccessValidator,  taskManagementService, taskguide);

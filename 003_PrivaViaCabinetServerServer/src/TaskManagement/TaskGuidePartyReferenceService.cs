@@ -17,6 +17,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         private static readonly ILog Logger = LogManager.GetLogger(typeof(TaskGuidePartyReferenceService));
         private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
+        // Email, CVRCPR and phone references pick the organisation's users and units, external
+        // contacts and authorities.
+        private const EsdhPartySearchArguments.ResultObjectType PartyReferenceResultTypes =
+            EsdhPartySearchArguments.ResultObjectType.Users | EsdhPartySearchArguments.ResultObjectType.TopOrganization | EsdhPartySearchArguments.ResultObjectType.NonSystemOrganizations
+            | EsdhPartySearchArguments.ResultObjectType.ExternalParties | EsdhPartySearchArguments.ResultObjectType.Authorities;
+
         private GenericHandler<TaskGuidePartyReference> Handler { get; set; }
 
         public TaskGuidePartyReferenceService()
@@ -108,7 +114,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 {
                     var searchArgs = new EsdhPartySearchArguments
                     {
-                        ResultTypes = EsdhPartySearchArguments.ResultObjectType.Subscriber | EsdhPartySearchArguments.ResultObjectType.Contact | EsdhPartySearchArguments.ResultObjectType.Authorised,
+                        ResultTypes = PartyReferenceResultTypes,
                         ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
                         Email = email,
                         EmailSearchExplicit = true,
@@ -143,7 +149,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
                     var searchArgs = new EsdhPartySearchArguments
                     {
-                        ResultTypes = EsdhPartySearchArguments.ResultObjectType.Subscriber | EsdhPartySearchArguments.ResultObjectType.Contact | EsdhPartySearchArguments.ResultObjectType.Authorised,
+                        ResultTypes = PartyReferenceResultTypes,
                         ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
                         CVR = cvrcpr,
                         CVR_P = cvr_p,
@@ -160,14 +166,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 {
                     var searchArgs = new EsdhPartySearchArguments
                     {
-                        ResultTypes = EsdhPartySearchArguments.ResultObjectType.Subscriber | EsdhPartySearchArguments.ResultObjectType.Contact | EsdhPartySearchArguments.ResultObjectType.Authorised,
+                        ResultTypes = PartyReferenceResultTypes,
                         ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.Active,
                         Phone = phone,
                         RelatedOrganizationDocSearchId = organizationNo
                     };
 
-                    var result = EsdhPartyHandler.Search(searchArgs, (int)PartySearchType.ContactPreferred, env.CurrentUser);
-                    return MatchSingle(result, phone);
+                    return SearchAndMatchSingle(searchArgs, phone, env.CurrentUser);
                 }
             }
             else if (reference.PartyReferenceType == TaskGuidePartyReferenceTypeEnum.UserId)
@@ -234,7 +239,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         private ResolvedSinglePartyReference SearchAndMatchSingle(EsdhPartySearchArguments searchArgs, string source, EsdhUserInfo uinf)
         {
-            var searchResult = EsdhPartyHandler.Search(searchArgs, (int)PartySearchType.ContactPreferred, uinf);
+            // A user comes back once, with the default job role first, so that one person with
+            // several memberships is not taken for several parties.
+            searchArgs.MembershipSelection = EsdhPartySearchArguments.UserMembershipSelectionType.PickOne;
+            var searchResult = EsdhPartyHandler.Search(searchArgs, null, uinf);
             return MatchSingle(searchResult, source);
         }
 

@@ -118,13 +118,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
       var f2Case = new CaseService().VerifyAccessToCase(taskGuideInstance.CaseNodeId, CaseService.AccessTypeEnum.Read);
 
       var identDeclarations = VarCalculation.CreateIdentifierDeclarations(
-          fieldsData: fieldsData,
-          varDeclarations: GetVarDTOs(taskguide.Id),
-          groupNames: groups.Keys,
+          fieldsDataDTO: fieldsData,
+          varDTOs: GetVarDTOs(taskguide.Id),
+          groupIds: groups.Keys,
           false,
-          references: GetReferenceTypesWithForms(forms.Select(f => f.FormKey), f2Case),
-          allowVariantIdentifiersInVariants: allowVariantIdentifiersInVariants,
-          forContext: true);
+          referenceTypes: GetReferenceTypesWithForms(forms.Select(f => f.FormKey), f2Case),
+          allowVarIdentifiersInVars: allowVariantIdentifiersInVariants,
+          includePredefinedIdentifiers: true);
 
       // If a record scope is specifed, we assume that the identifier declarations that we created are used for descending into a related item listing
       // for more information, read the documentation of 'GetRelatedItemListingsRubyRowContext'.

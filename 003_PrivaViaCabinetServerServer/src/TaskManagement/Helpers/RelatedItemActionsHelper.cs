@@ -441,9 +441,8 @@ public class RelatedItemActionsHelper
 
     private Dictionary<string, object> GetMergeDataEnvironment(F2Dossier dossier, IIdentifierDeclarations decl, InfoFieldsDefinition? infoFields = null)
     {
-        var mergeData = new DossierMergeDataExtractor().ExtractMergeData(dossier, includeGeneral: false, includeStatistics: false,
-          includeRecipient: true, includeSender: true, includePersonState: false, includeFromSagHandling: true,
-          includeFromFilesAndFolders: false, includeAttachedDocuments: true, cachedAccessTokens: null, isLogging: false, infoFields: infoFields);
+        var mergeData = new DossierMergeDataExtractor().ExtractMergeData(dossier, includeCaseMergeData: true,
+          includeDocumentsMergeData: true, preloadedInfoFields: infoFields);
         var mergeDataDictionary = new Dictionary<string, object>();
 
         var mergeDataProperties = new List<Property>();
