@@ -252,6 +252,117 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             return CreateApprovalProcess(args, recreateFromMessage: false);
         }
 
+        /// <summary>
+        /// Saves the design-mode changes to a dossier's process: its own fields, the responsible's
+        /// subscription, and its steps in the given order with their approvers and info recipients.
+        /// Steps, approvers and recipients that carry an id are updated, those without one are
+        /// created, and those left out are deleted. An immutable process is refused, and so is a
+        /// dossier the user cannot edit, unless skipAccessCheck is set.
+        /// </summary>
+        public ApprovalProcessDTO SaveDesignModeChangesToProcess(SaveDesignModeChangesToProcessArgs args, bool skipAccessCheck)
+        {
+            var userInfo = CurrentUserInformation.CurrentUserInfo;
+            var handler = new ApprovalProcessHandler();
+            var process = GetApprovalProcessRecursive(args.ApprovalProcessId.Value);
+            var dossier = new F2DossierHandler().Read(process.DossierNodeId);
+            if (dossier == null)
+                throw new MissingResourceException(_("The dossier does not exist or you do not have access to it"));
+            if (!skipAccessCheck && !dossier.CanEdit())
+                throw new AccessDeniedException(_("You do not have write access to the dossier"));
+            if (process.IsImmutable)
+                throw new ApprovalProcessIsImmutableException(_("The approval process cannot be changed"));
+
+            process.ApplyChangesToApprovalProcess(args);
+            handler.UpdateApprovalProcess(process);
+            if (process.Responsible != null)
+            {
+                process.Responsible.SubscribedToActions = args.ResponsibleSubscribedToActions;
+                new ApprovalResponsibleHandler().UpdateResponsible(process.Responsible);
+            }
+
+            var stepHandler = new ApprovalStepHandler();
+            var approverHandler = new ApproverHandler();
+            var recipientHandler = new ApprovalInfoRecipientHandler();
+            var existingSteps = process.ApprovalSteps.Cast<ApprovalStep>().ToList();
+            var keptStepIds = new HashSet<long>();
+            var sequenceNumber = 1;
+            foreach (var stepArgs in args.Steps)
+            {
+                var step = stepArgs.Id.HasValue ? existingSteps.FirstOrDefault(s => s.Id == stepArgs.Id.Value) : null;
+                long stepId;
+                if (step == null)
+                    stepId = stepHandler.CreateNewStep(new ApprovalStep(process.Id, sequenceNumber++, stepArgs));
+                else
+                {
+                    step.UpdateStep(sequenceNumber++, stepArgs);
+                    stepHandler.Update(step);
+                    stepId = step.Id;
+                }
+                keptStepIds.Add(stepId);
+
+                var existingApprovers = step?.Approvers ?? new List<Approver>();
+                var keptApproverIds = new HashSet<long>();
+                foreach (var approverArgs in stepArgs.Approvers)
+                {
+                    var approver = approverArgs.ApproverId.HasValue ? existingApprovers.FirstOrDefault(a => a.Id == approverArgs.ApproverId.Value) : null;
+                    // An approver keeps its node party while its person stays the same; an
+                    // approver without a person is left empty, to be filled in before the start.
+                    var samePerson = approver?.ApproverNodePartyId != null && approverArgs.Person != null &&
+                                     EsdhPartyHandler.GetNodeParty(approver.ApproverNodePartyId.Value, (UserInfo)userInfo)?.DocId == approverArgs.Person.DocId;
+                    var nodePartyId = samePerson ? approver.ApproverNodePartyId
+                        : approverArgs.Person == null ? null : AddActorNodeParty(dossier, approverArgs.Person, PartyType.Approver, userInfo);
+                    var nodePartyIds = nodePartyId == null ? null : Tuple.Create(nodePartyId, (long?)null);
+                    if (approver == null)
+                        keptApproverIds.Add(approverHandler.CreateNewApprover(new Approver(stepId, approverArgs, nodePartyIds)));
+                    else
+                    {
+                        if (!samePerson)
+                        {
+                            approver.UpdateExistingApprover(nodePartyIds);
+                            approverHandler.UpdateApprover(approver);
+                        }
+                        keptApproverIds.Add(approver.Id);
+                    }
+                }
+                foreach (var removed in existingApprovers.Where(a => !keptApproverIds.Contains(a.Id)))
+                    approverHandler.RemoveApprover(removed);
+
+                var existingRecipients = step?.InfoRecipients ?? new List<ApprovalInfoRecipient>();
+                var keptRecipientIds = new HashSet<long>();
+                foreach (var recipientArgs in stepArgs.InfoRecipients)
+                {
+                    var recipient = recipientArgs.RecipientId.HasValue ? existingRecipients.FirstOrDefault(r => r.Id == recipientArgs.RecipientId.Value) : null;
+                    if (recipient != null && (recipientArgs.Person == null || recipient.RecipientDocId == recipientArgs.Person.DocId))
+                    {
+                        keptRecipientIds.Add(recipient.Id);
+                        continue;
+                    }
+                    var nodePartyId = recipientArgs.Person == null ? null : AddActorNodeParty(dossier, recipientArgs.Person, PartyType.ApprovalInfoRecipient, userInfo);
+                    if (!nodePartyId.HasValue)
+                        continue;
+                    if (recipient == null)
+                        keptRecipientIds.Add(recipientHandler.CreateNewRecipient(new ApprovalInfoRecipient(stepId, nodePartyId.Value)));
+                    else
+                    {
+                        recipient.UpdateExistingRecipient(nodePartyId.Value);
+                        recipientHandler.UpdateRecipient(recipient);
+                        keptRecipientIds.Add(recipient.Id);
+                    }
+                }
+                foreach (var removed in existingRecipients.Where(r => !keptRecipientIds.Contains(r.Id)))
+                    recipientHandler.RemoveRecipient(removed);
+            }
+
+            foreach (var removedStep in existingSteps.Where(s => !keptStepIds.Contains(s.Id)))
+            {
+                approverHandler.DeleteApproversOnStep(removedStep.Id);
+                recipientHandler.DeleteRecipientsOnStep(removedStep.Id);
+                stepHandler.RemoveStep(removedStep.Id);
+            }
+
+            return GetApprovalProcess(new GetApprovalProcessArgs { DossierNodeId = process.DossierNodeId, ApprovalProcessId = process.Id });
+        }
+
         private static long? AddActorNodeParty(F2Dossier dossier, EsdhParty party, PartyType partyType, EsdhUserInfo userInfo)
         {
             party.Id = null;

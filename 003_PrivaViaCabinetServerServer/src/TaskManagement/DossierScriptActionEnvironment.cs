@@ -133,6 +133,151 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             }
         }
 
+        /// <summary>
+        /// Applies what the non-case script actions collected to the dossier: the script runs
+        /// first (its errors are warnings), then deadline, status, journalized, keywords, security
+        /// groups and extension data go in one update, access without a responsible on its own
+        /// (with a responsible it is left to UpdateDossierWithResponsibleScriptActions), then the
+        /// delivery settings, and sending comes last. A refused step adds an error and the rest
+        /// still runs.
+        /// </summary>
+        public void UpdateDossierWithCollectedScriptActions(List<string> errors, List<string> warnings, EsdhUserInfo uinf)
+        {
+            ReloadIfDirty();
+            if (RubySource != null && RubyIncludePartyDetails != null)
+            {
+                var dossier = Dossier;
+                ExecuteRuby(RubySource, Language, RubyIncludePartyDetails.Value, RubyIncludeIdentityReferences, Imports, RecordScopeSpecifier, ref dossier, Dossier.parentId, warnings);
+            }
+
+            if (Deadline != null || Status != null || Journalized != null || Keywords != null || SecurityGroups != null || ExtensionDataXml != null)
+            {
+                try
+                {
+                    // The args hold the dossier's current parties, keywords and groups, so only
+                    // the collected values change.
+                    var updateArgs = DossierService.GetUpdateDossierArgs(Dossier.NodeId);
+                    if (Deadline != null) updateArgs.Dossier.DeadLine = Deadline;
+                    if (Status != null) updateArgs.Dossier.Status = Status.Value;
+                    if (Journalized != null) updateArgs.Dossier.Archived = Journalized;
+                    if (Keywords != null) updateArgs.Keywords = Keywords;
+                    if (SecurityGroups != null) updateArgs.NewDossierSecurityGroups = SecurityGroups;
+                    if (ExtensionDataXml != null) updateArgs.ExtensionData = ExtensionDataXml;
+                    F2DossierHandler.Update(updateArgs);
+                }
+                catch (ErrorHandling.ValidationException e)
+                {
+                    HandleUpdateError(e, e.Message, errors);
+                }
+                catch (ErrorHandling.MissingResourceException e)
+                {
+                    HandleUpdateError(e, null, errors);
+                }
+                DossierIsDirty = true;
+            }
+
+            if (Access != null && Responsible == null)
+            {
+                ReloadIfDirty();
+                try
+                {
+                    Dossier.AccessType = Access.Value;
+                    F2DossierHandler.Update(new F2DossierHandler.UpdateDossierArgs(Dossier));
+                }
+                catch (ArgumentException e)
+                {
+                    HandleAccessError(e, null, errors);
+                }
+                catch (ErrorHandling.ValidationException e)
+                {
+                    HandleAccessError(e, e.Message, errors);
+                }
+                DossierIsDirty = true;
+            }
+
+            try
+            {
+                if (SendVia != null)
+                    DeliveryOptionsService.UpdateDeliveryType(new Product.F2.Common.DossierOperations.DeliveryOptionsDTO { DossierNodeId = Dossier.NodeId, DeliveryType = GetDeliveryType(SendVia.Value) });
+
+                // A postal type or channel left out takes the application default, as the task's
+                // own dispatch settings do.
+                if (OutputManagerPostalType != null || OutputManagerChannel != null)
+                    OutputManagerService.SaveDispatch(new SaveDispatchArgs
+                    {
+                        DossierNodeId = Dossier.NodeId,
+                        PostalType = OutputManagerPostalType ?? (PostalType)global::OutputManager.Server.OutputManagerAppSettings.DefaultPostalType.Value,
+                        Channel = OutputManagerChannel ?? (ChannelSelectionType)global::OutputManager.Server.OutputManagerAppSettings.DefaultChannel.Value
+                    });
+
+                if (DigitalMailV3MailType != null || DigitalMailV3IsReplyable != null || DigitalMailV3SendAsMandatory != null)
+                {
+                    var current = NgDPDossierDataService.Get(Dossier.NodeId, false, EsdhPartyHandler.GetSender(Dossier.NodeId, uinf));
+                    NgDPDossierDataService.Save(new NgDPDataSaveArgs
+                    {
+                        DossierNodeId = Dossier.NodeId,
+                        PostType = DigitalMailV3MailType == null ? current.PostType : GetPostType(DigitalMailV3MailType.Value),
+                        Replyability = DigitalMailV3IsReplyable ?? current.Replyability,
+                        SendAsMandatory = DigitalMailV3SendAsMandatory ?? current.SendAsMandatory,
+                        MainDocument = current.MainDocument
+                    });
+                }
+            }
+            catch (ErrorHandling.ValidationException e)
+            {
+                HandleUpdateError(e, e.Message, errors);
+            }
+
+            if (SendDossier == true)
+            {
+                try
+                {
+                    DossierService.SendDossier(Dossier.NodeId, false);
+                }
+                catch (ErrorHandling.ValidationException e)
+                {
+                    var sendErrorMsg = "Unable to send dossier '{0}' (Id: {1}).";
+                    Logger.Warn(string.Format(sendErrorMsg, Dossier.Title, Dossier.DocumentNumber) + " " + e.Message, e);
+                    errors.Add(T(sendErrorMsg, Dossier.Title, Dossier.DocumentNumber) + " " + e.Message);
+                }
+                DossierIsDirty = true;
+            }
+        }
+
+        private static Product.F2.Common.DossierOperations.DeliveryTypes GetDeliveryType(SendViaType sendVia)
+        {
+            switch (sendVia)
+            {
+                case SendViaType.Email: return Product.F2.Common.DossierOperations.DeliveryTypes.Email;
+                case SendViaType.DigitalMail: return Product.F2.Common.DossierOperations.DeliveryTypes.DigitalMail;
+                case SendViaType.OutputManager: return Product.F2.Common.DossierOperations.DeliveryTypes.OutputManager;
+                case SendViaType.DigitalMailV3: return Product.F2.Common.DossierOperations.DeliveryTypes.NgDP;
+                default: return Product.F2.Common.DossierOperations.DeliveryTypes.None;
+            }
+        }
+
+        /// <summary>
+        /// The ordinary mail type sends no postal mail.
+        /// </summary>
+        private static PostType GetPostType(DigitalMailV3MailTypeEnum mailType)
+        {
+            switch (mailType)
+            {
+                case DigitalMailV3MailTypeEnum.CompanyMail: return PostType.CompanyMail;
+                case DigitalMailV3MailTypeEnum.AuthorityMail: return PostType.AuthorityMail;
+                default: return PostType.None;
+            }
+        }
+
+        private void HandleUpdateError(Exception e, string extraMessage, List<string> errors)
+        {
+            var updateErrorMsg = "Unable to update dossier '{0}' (Id: {1}).";
+            var extra = extraMessage == null ? "" : " " + extraMessage;
+
+            Logger.Warn(string.Format(updateErrorMsg, Dossier.Title, Dossier.DocumentNumber) + extra, e);
+            errors.Add(T(updateErrorMsg, Dossier.Title, Dossier.DocumentNumber) + extra);
+        }
+
         public void UpdateDossierWithResponsibleScriptActions(List<string> errors)
         {
             // The current user comes from the container and is used both as actor and, for Involved

@@ -458,6 +458,87 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             return result;
         }
 
+        /// <summary>
+        /// Creates the matter (dossier) of one row, or of the task itself without a data source, on
+        /// the case: title, receivers, sender and responsible, content, the form's documents, case
+        /// folder and approval process, all from the row's promoted fields. The new dossier becomes
+        /// the row's active dossier. A row whose required receivers are missing is not created:
+        /// its error message is set and Failed is returned. Null when there is no row data.
+        /// </summary>
+        private ExecuteMatterTaskResult ExecuteTaskForOneRecord(TaskGuideInstance taskGuideInstance, MatterDataItem matterData, ItemActivationType activation, ExtensionRow record,
+            VarCalculationEnvironment globalCalculationEnvironment, Hashtable caseMergeData, F2DossierHandler dossierHandler, DossierService dossierService, bool transactionalTaskExecution)
+        {
+            if (matterData == null)
+                return null;
+
+            var caseNodeId = taskGuideInstance.CaseNodeId;
+            // Positions are 1-based; a null record gives -1, so the global environment is used.
+            var fields = globalCalculationEnvironment.GetPromotedCalculationEnvironment(record?.Name, (record?.Position ?? 0) - 1, false);
+            var result = new ExecuteMatterTaskResult
+            {
+                Status = ExecuteTaskResult.StatusType.Default,
+                TaskGuideInstanceId = taskGuideInstance.Id,
+                ItemKey = ItemKey,
+                FormActivation = activation,
+                TransactionalTaskExecution = transactionalTaskExecution,
+            };
+
+            var canExecute = CanExecute(fields, matterData.ExtensionRowId, taskGuideInstance);
+            if (canExecute.Cannot)
+            {
+                matterData.ErrorMessage = canExecute.Message;
+                result.Status = ExecuteTaskResult.StatusType.Failed;
+                result.AdditionalInfo = canExecute.Message;
+                return result;
+            }
+
+            var warnings = new List<string>();
+            var title = FieldRefUtility.GetMergedValue(CreatedMatterTitle, fields);
+            if (string.IsNullOrWhiteSpace(title))
+                title = Title;
+            var receivers = ConvertReceiversToEsdhParties(taskGuideInstance, fields, matterData.ExtensionRowId, warnings);
+            long dossierNodeId;
+            using (APMGlobal.ExecuteInAPMSpan("MatterTask: Create dossier", "taskmanagement", ("CaseNodeId", caseNodeId.ToString()), ("Title", Title), ("ItemKey", ItemKey), ("Type", GetType().Name)))
+            {
+                dossierNodeId = dossierHandler.CreateNewEmptyDossier(title, receivers, null, null, caseNodeId);
+            }
+            var dossier = dossierHandler.Read(dossierNodeId, true);
+
+            var sender = ConvertSenderToEsdhParty(fields, caseNodeId, warnings, CreatedMatterSenderPartyNo, CreatedMatterSenderOrganizationNo, NoSender);
+            if (sender != null)
+                EsdhPartyHandler.SetSender(dossier, sender, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess, CurrentUserInfo, out bool senderChanged);
+            var responsible = ConvertResponsibleToEsdhParty(fields, caseNodeId, warnings, CreatedMatterResponsiblePartyNo, CreatedMatterResponsibleOrganizationNo);
+            if (responsible != null)
+                EsdhPartyHandler.SetResponsible(dossier, responsible, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess, CurrentUserInfo);
+
+            var content = GetCreatedMatterContent();
+            if (content != null)
+                MergeAndUpdateDossierContent(dossierNodeId, content, fields, caseMergeData, dossierHandler);
+
+            var form = new FormHandler().GetFormForFormKey(TaskGuide_Id, GetFormKey(globalCalculationEnvironment.ExtendedIdentifierData));
+            if (form != null)
+            {
+                var createdDocuments = form.CreateDocuments(dossierNodeId, record, caseMergeData, taskGuideInstance, new Lazy<IReadOnlyDictionary<string, object>>(() => fields));
+                matterData.CreatedDocumentNodeIds = createdDocuments.CreatedDocumentNodeIds;
+                result.ChangedDocumentFields = createdDocuments.ChangedDocumentFields
+                    .Select(f => new ExecuteMatterTaskResult.ChangedDocumentField(f.Name, f.Value, f.RowId, f.Documents)).ToList();
+            }
+
+            UpdateCaseFolderLocation(dossier, FieldRefUtility.GetMergedValue(CaseFolderFieldRef, fields), caseNodeId);
+
+            AddApprovalProccess(taskGuideInstance, dossierNodeId, record, caseMergeData, fields, out var updateDossier);
+            // The approval process changed the dossier's parties, so it is saved again from its
+            // current state.
+            if (updateDossier)
+                dossierHandler.Update(dossierService.GetUpdateDossierArgs(dossierNodeId));
+
+            matterData.ActiveDossierNodeId = dossierNodeId;
+            matterData.DossierNodeIds.Add(dossierNodeId);
+            matterData.ErrorMessage = null;
+            result.ExecuteWarnings = warnings;
+            return result;
+        }
+
         private void UpdateCaseFolderLocation(F2Dossier dossier, string caseFolderPath, long caseNodeId)
         {
             // A null or blank path leaves the dossier where it is.
