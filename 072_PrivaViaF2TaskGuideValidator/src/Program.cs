@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using PrivaVia.F2.Logging;
 using PrivaVia.F2.StandaloneParser;
@@ -15,6 +17,13 @@ namespace PrivaVia.F2.TaskGuideValidator
         /// </summary>
         static void Main(string[] args)
         {
+            // The parsers create a missing folder and would report it as valid.
+            foreach (var dir in args.Where(a => !Directory.Exists(a)))
+            {
+                Console.Error.WriteLine($"The folder '{dir}' does not exist.");
+                Environment.Exit(1);
+            }
+
             Log4NetConfiguration.Configure();
             ApplicationStartUtility.SetUp();
 
