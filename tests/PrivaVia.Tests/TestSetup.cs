@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Specialized;
 using System.Runtime.CompilerServices;
 using Castle.MicroKernel.Registration;
@@ -17,6 +18,9 @@ namespace PrivaVia.Tests
         [ModuleInitializer]
         internal static void Init()
         {
+            // The server start test's own domain starts from the server's settings and container.
+            if (AppDomain.CurrentDomain.FriendlyName == Server.ServerStartTests.DomainName)
+                return;
             AppSettingsProvider.Initialize(new NameValueCollection());
             // A database setting that finds no cache at its first read never looks for one again.
             ObjectContainer.Instance.Register(Component.For<IDBAppSettingCache>().ImplementedBy<DBAppSettingsCache>());
