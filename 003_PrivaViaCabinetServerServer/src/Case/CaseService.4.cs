@@ -314,9 +314,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                     // is read from the F2Case row.
                     this.LogCaseItemDeleted(c.NodeId, NodeTypes.EsdhCase, args.CaseNodeId);
 
-                    // The proxy users of the logged-in employee are the impersonations acting on their behalf.
-                    var impersonationHandler = new Impersonation.ImpersonationHandler();
-                    impersonationHandler.GetOnBehalfOfForUser(CurrentUserInfo.GetLogOnUserStaffId(), null).ForEach(i => impersonationHandler.Delete(i.Id));
+                    // Self-service proxy users have no counterpart in this product, so none are deleted here;
+                    // the impersonation (on-behalf-of) entries are another thing and stay.
 
                     // Deletion runs as the system user, so nodes under the case are removed
                     // whatever the acting user's node rights.

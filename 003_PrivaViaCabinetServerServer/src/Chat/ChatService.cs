@@ -441,7 +441,7 @@ public class ChatService
 		return chatsAndNotesForMe.FirstOrDefault();
 	}
 
-	public List<F2Chat> GetChatsForDossierForMe(long dossierNodeId, ChatHandler.DossierNoteMode mode, bool throwExceptionOnMissingDossierAccess = true)
+	public List<F2Chat> GetChatsForDossierForMe(long dossierNodeId, ChatHandler.DossierNoteMode mode, bool throwExceptionOnMissingDossierAccess = true, bool hideEmptyChats = false)
 	{
 		int staffId = CurrentUserInformation.CurrentUserId;
 
@@ -462,6 +462,10 @@ public class ChatService
 			return new List<F2Chat>();
 
 		var chats = ChatHandler.GetChatsForDossierForUser(dossierNodeId, staffId, impersonatedUsersOrgIds, mode);
+
+		// A chat with no entries has LatestEntryId 0.
+		if (hideEmptyChats)
+			chats = chats.Where(c => c.LatestEntryId != 0).ToList();
 
 		return chats;
 	}

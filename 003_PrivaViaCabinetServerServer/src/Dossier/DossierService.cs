@@ -1059,7 +1059,9 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 args.NewDossierSecurityGroups,
                 args.ExtensionData,
                 args.DossierDocumentLanguage,
-                assertDossierIsNotLocked: true,
+                // The other version's updateCaseActivityLock has no counterpart here; refusing the save while
+                // another user edits the dossier is not what it asked for.
+                assertDossierIsNotLocked: false,
                 args.PartiesWithoutAccessArgs,
                 args.AboutToSend,
                 false,

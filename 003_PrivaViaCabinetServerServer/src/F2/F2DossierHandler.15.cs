@@ -441,7 +441,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 resultInfo.SecurityGroups = NodeAccessHandler.GetSecurityGroups(dossier.NodeId, false, CurrentUserInfo);
                 resultInfo.DossierSecurityGroupsPartyList = EsdhPartyHandler.GetPartiesFromNodeAccessList(resultInfo.SecurityGroups, CurrentUserInfo);
                 resultInfo.Endorsements = new EndorsementService().GetEndorsementsDTOForNode(new PrivaVia.Product.F2.Common.Endorsements.GetEndorsementsForNodeArgs(dossier.NodeId));
-                resultInfo.Chats = new ChatService().GetChatsForDossierForMe(dossier.NodeId, ChatHandler.DossierNoteMode.includeAllDossierNotes);
+                resultInfo.Chats = new ChatService().GetChatsForDossierForMe(dossier.NodeId, ChatHandler.DossierNoteMode.includeAllDossierNotes, hideEmptyChats: true);
                 RequisitionService requisitionService = new RequisitionService();
                 resultInfo.Requisitions = requisitionService.GetRequisitionAndDistributedDTOsForDossier(dossier.NodeId, useLock: false);
                 // The related requisition is looked up only for e-Boks receipts and extended

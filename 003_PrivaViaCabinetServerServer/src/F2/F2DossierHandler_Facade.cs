@@ -69,7 +69,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // The copy is created empty, taking the private flag and delivery type from the
             // source. Its title, case and approval settings come from args.
-            var newDossierId = CreateNewEmptyDossier(dossierName: args.Title, caseNodeId: args.CaseNodeId, isPrivate: dossier.IsPrivate, deliveryType: dossier.DeliveryType, newEmptyApproval: args.NewEmptyApproval, approvalTemplateId: args.ApprovalProcessTemplateId, approvalProcessDeadline: args.ApprovalProcessDeadline, respectApprovalDeadline: args.RespectApprovalDeadline);
+            // With CopyDocument the source's dossier document is copied below, so no empty one is made.
+            var newDossierId = CreateNewEmptyDossier(dossierName: args.Title, caseNodeId: args.CaseNodeId, isPrivate: dossier.IsPrivate, createSpecialDocument: !args.CopyDocument, deliveryType: dossier.DeliveryType, newEmptyApproval: args.NewEmptyApproval, approvalTemplateId: args.ApprovalProcessTemplateId, approvalProcessDeadline: args.ApprovalProcessDeadline, respectApprovalDeadline: args.RespectApprovalDeadline);
             F2Dossier newDossier = Read(newDossierId, true);
 
             // Documents are copied even when CopyMetadata is false. Attachments, relations and the
