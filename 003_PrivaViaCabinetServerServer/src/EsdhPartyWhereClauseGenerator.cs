@@ -527,13 +527,13 @@ union
                     }
                     else
                     {
-                        // Here @CVR keeps the trailing '%', so the equality check matches only
-                        // values that literally end in it.
+                        // Here @CVR is the exact number, without the trailing '%' of the prefix
+                        // match above.
                         this.userWhere.Append(" and ([user].useremail like @AutoCompleterSearchStringAsEMail or userCPR = @CVR)");
                         this.organizationWhere.Append(" and (org.organizationemail like @AutoCompleterSearchStringAsEMail or org.organizationCVRNumber = @CVR)");
 
                         this.parameters["@AutoCompleterSearchStringAsEMail"] = this.searchArgs.AutoCompleterSearchString.Trim() + "%";
-                        var cvrStriped = CPRUtility.StripCPRPrefixHyphen(this.searchArgs.AutoCompleterSearchString).Trim() + "%";
+                        var cvrStriped = CPRUtility.StripCPRPrefixHyphen(this.searchArgs.AutoCompleterSearchString).Trim();
                         this.parameters["@CVR"] = cvrStriped;
                     }
                 }

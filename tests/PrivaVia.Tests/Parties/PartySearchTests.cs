@@ -1,0 +1,127 @@
+using Castle.MicroKernel.Registration;
+using PrivaVia.Cabinet.Server.Server;
+using PrivaVia.Cabinet.Server.Server.CPR;
+using PrivaVia.Cabinet.Server.Server.CurrentUser;
+using PrivaVia.Castle;
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.CPR;
+using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Product.F2.Common.Members;
+using Xunit;
+using ResultType = PrivaVia.Product.F2.Common.EsdhPartySearchArguments.ResultObjectType;
+
+namespace PrivaVia.Tests.Parties
+{
+    internal static class PartyTestUser
+    {
+        /// <summary>Signs the user in through the server's own current-user service, as a session does.</summary>
+        public static EsdhUserInfo SignIn(int? organizationId, EsdhUserInfo.HasPrivilegeProcType hasPrivilege = null)
+        {
+            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
+                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
+            var user = new EsdhUserInfo(7, "ab", "Anne", 0, new List<MembershipObject>(), hasPrivilege) { OrganizationId = organizationId };
+            Session.Initialize(user);
+            return user;
+        }
+    }
+
+    public class PartySearchTests
+    {
+        [Fact]
+        public void Search_criteria_go_into_both_where_clauses_as_parameters()
+        {
+            PartyTestUser.SignIn(3);
+            var args = new EsdhPartySearchArguments
+            {
+                ResultTypes = ResultType.Users | ResultType.ExternalParties,
+                Name = "Anna' Hansen",
+                CVR = "010183-2345",
+                Email = "anna@x.dk",
+                EmailSearchExplicit = true
+            };
+
+            var parts = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(args, null);
+
+            Assert.Contains(" or (orgType.isExternal = 1 and topOrgType.isPrivate = 0)", parts.OrganizationWhereclause);
+            Assert.Contains("(org.AccessRestrictedToUnitId is null or org.AccessRestrictedToUnitId = @CurrentUserOrgId)", parts.OrganizationWhereclause);
+            Assert.Contains("and userId in (select docId from @docNameMatches)", parts.UserWhereClause);
+            Assert.Contains("and userCPR = @CVR", parts.UserWhereClause);
+            Assert.Contains("and org.organizationCVRNumber = @CVR", parts.OrganizationWhereclause);
+            Assert.Contains("and useremail = @email", parts.UserWhereClause);
+            Assert.Contains("or trustCategory='job'", parts.UserMembershipWhereClause);
+            Assert.Contains("containstable(doc, docTitle, @name)", parts.PreSelectStatements);
+            foreach (var clause in new[] { parts.UserWhereClause, parts.OrganizationWhereclause, parts.PreSelectStatements })
+                Assert.DoesNotContain("Hansen", clause);
+            Assert.Equal("\"Anna\" AND \"Hansen\"", parts.Parameters["@name"]);
+            Assert.Equal("0101832345", parts.Parameters["@CVR"]);
+            Assert.Equal("anna@x.dk", parts.Parameters["@email"]);
+            Assert.Equal(3, parts.Parameters["@CurrentUserOrgId"]);
+        }
+
+        [Fact]
+        public void The_autocompleter_matches_a_number_by_prefix_alone_and_exactly_beside_a_name()
+        {
+            PartyTestUser.SignIn(3);
+            var alone = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { AutoCompleterSearchString = "010183-23" }, null);
+            Assert.Contains("userCPR like @CVR", alone.UserWhereClause);
+            Assert.Equal("01018323%", alone.Parameters["@CVR"]);
+
+            var withName = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { Name = "Anna", AutoCompleterSearchString = "010183-2345" }, null);
+            Assert.Contains("or userCPR = @CVR)", withName.UserWhereClause);
+            Assert.Equal("0101832345", withName.Parameters["@CVR"]);
+
+            var mail = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { AutoCompleterSearchString = " ann@x " }, null);
+            Assert.Contains("o1.organizationemail like @AutoCompleterSearchStringAsEMail", mail.OrganizationWhereclause);
+            Assert.Equal("ann@x%", mail.Parameters["@AutoCompleterSearchStringAsEMail"]);
+        }
+
+        [Fact]
+        public void Parties_restricted_to_a_unit_are_shown_by_the_users_unit_and_privilege()
+        {
+            var limited = new EsdhPartySearchArguments { ReturnOnlyPartiesWithLimittedAccess = true };
+
+            PartyTestUser.SignIn(null);
+            Assert.Contains("and (0=1)", EsdhPartyWhereClauseGenerator.GenerateWhereClauses(limited, null).OrganizationWhereclause);
+            Assert.Contains("and (org.AccessRestrictedToUnitId is null)", EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments(), null).OrganizationWhereclause);
+
+            PartyTestUser.SignIn(3);
+            Assert.Contains("and (org.AccessRestrictedToUnitId = @CurrentUserOrgId)", EsdhPartyWhereClauseGenerator.GenerateWhereClauses(limited, null).OrganizationWhereclause);
+
+            PartyTestUser.SignIn(3, (u, p) => p == RolePrivilege.PrivilegeTypeType.CanSeePartiesWithLimittedAccess);
+            Assert.Contains("and (org.AccessRestrictedToUnitId is not null)", EsdhPartyWhereClauseGenerator.GenerateWhereClauses(limited, null).OrganizationWhereclause);
+            Assert.DoesNotContain("AccessRestrictedToUnitId", EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments(), null).OrganizationWhereclause);
+        }
+
+        [Fact]
+        public void Cpr_and_cvr_numbers_are_checked_against_the_configured_format_and_the_cpr_date()
+        {
+            // The default CPR.Format: a CPR number with or without its hyphen, or an eight-digit CVR number.
+            Assert.True(CPRCVRUtility.IsValidCprNumber("010183-2345"));
+            Assert.True(CPRCVRUtility.IsValidCprNumber("0101832345"));
+            Assert.True(CPRCVRUtility.IsValidCprNumber("12345678"));
+            Assert.False(CPRCVRUtility.IsValidCprNumber("1234567"));
+            Assert.False(CPRCVRUtility.IsValidCprNumber("320183-2345"));
+            // An invalid number is not looked up; a party search by it finds nothing without asking the database.
+            Assert.Null(EsdhPartyHandler.GetPartiesFromCVRCPR("320183-2345", null, null));
+
+            var lookup = new F2OrganizationCPRService().GetDataFromCPR(new GetDataFromCPRArgs { CPR = "310280-1234" });
+            Assert.Equal("Invalid CPR/CVR: 310280-1234", lookup.ErrorMessage);
+        }
+
+        [Fact]
+        public void Domain_matches_line_up_with_the_given_parties()
+        {
+            var user = PartyTestUser.SignIn(3);
+            var parties = new List<EsdhParty>
+            {
+                new EsdhParty { Name = "No mail" },
+                new EsdhParty { Name = "Bad mail", EMail = "not a mail" },
+                new EsdhParty { Name = "Matched already", EMail = "anna@x.dk", EmailDomainMatching = true }
+            };
+
+            var matches = EsdhPartyHandler.GetDomainMatches(parties, user);
+
+            Assert.Equal(new EsdhParty[] { null, null, null }, matches);
+        }
+    }
+}
