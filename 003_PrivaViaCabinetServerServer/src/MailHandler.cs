@@ -19,6 +19,7 @@ using PrivaVia.Utility;
 using PrivaVia.Utility.StringExtensions;
 using PrivaVia.Windows.FileHandling;
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PrivaVia.Cabinet.Server.Tests")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PrivaVia.Tests")]
 namespace PrivaVia.Cabinet.Server.Server
 {
 	#region MailHandler

@@ -1,0 +1,94 @@
+using System.Reflection;
+using Castle.MicroKernel.Registration;
+using CPort.Domain.Configuration;
+using CPort.Domain.Enums;
+using CPort.Domain.Foundation;
+using CPort.Domain.Report;
+using CPort.Domain.Report.Conditions;
+using PrivaVia.Cabinet.Server.Server.CPort.ReportData.Handlers;
+using PrivaVia.Cabinet.Server.Server.CurrentUser;
+using PrivaVia.Castle;
+using PrivaVia.DBAppSettings;
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.CurrentUser;
+using Xunit;
+
+namespace PrivaVia.Tests.Communication
+{
+    public class SqlReportDataProviderTests
+    {
+        public SqlReportDataProviderTests()
+        {
+            // The row limits are settings; the provider binds the current user's staff id.
+            ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
+                .Instance(new AppSettingToDBAppSettingWrapper()).Named(System.Guid.NewGuid().ToString()).IsDefault());
+            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
+                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
+        }
+
+        private static ReportColumnConditionDTO Condition(string column, string op, params string[] values) => new ReportColumnConditionDTO
+        {
+            ColumnId = column, OperatorId = op + "#cPortOperator", ColumnArguments = values.Select(v => new ValueToken(v)).ToList()
+        };
+
+        // The SQL the provider would send, and the parameters bound to it.
+        private static (string Sql, Dictionary<string, object> Parameters) Build(ConfigurationDTO configuration, List<ReportColumnConditionDTO> userConditions)
+        {
+            var foundation = new FoundationDefinition
+            {
+                Id = "cases", DataSourceType = DataSourceType.SqlView, DataSourceDefinition = "[dbo].[CaseView]", MaxRows = 200,
+                Columns = new List<ReportFoundationColumn>
+                {
+                    new ReportFoundationColumn { Id = "title" },
+                    new ReportFoundationColumn { Id = "created", ColumnType = ReportColumnDataType.DateTime },
+                    new ReportFoundationColumn { Id = "cases", Function = "COUNT(*)", ColumnType = ReportColumnDataType.Number }
+                }
+            };
+            var args = ReportDataProviderArgs.CreateArgsWithValidation(foundation, configuration, userConditions);
+            using (new CurrentUserImpersonator(new EsdhUserInfo { StaffId = 7 }))
+            {
+                var provider = ReportDataProviderFactory.CreateDataSourceProvider(args);
+                var sql = (string)provider.GetType().GetMethod("CreateSql", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(provider, new object[] { false, false });
+                var parameters = (Dictionary<string, object>)provider.GetType().GetField("Parameters", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider);
+                return (sql, parameters);
+            }
+        }
+
+        [Fact]
+        public void A_report_selects_its_columns_from_the_foundation_filtered_grouped_and_limited()
+        {
+            var configuration = new ConfigurationDTO
+            {
+                Title = "Cases per title", FoundationId = "cases", OutputColumnIds = new List<string> { "title", "cases" }, MaxRows = 50,
+                FilterConditions = { Condition("title", "Equals", "ab*"), Condition("created", "GreaterThan", "2024-01-01") }
+            };
+
+            var (sql, parameters) = Build(configuration, new List<ReportColumnConditionDTO> { Condition("title", "Equals", "x"), Condition("cases", "GreaterThan", "3") });
+
+            Assert.Equal(string.Join(System.Environment.NewLine,
+                "EXEC sp_set_session_context 'staffid', @f2StaffId;",
+                "SELECT TOP (50)",
+                "  [title],",
+                "  COUNT(*) AS [cases]",
+                "FROM",
+                "  [dbo].[CaseView]",
+                "WHERE",
+                "(",
+                "  (",
+                "    [title] LIKE @p2 OR",
+                "    [title] = @p3",
+                "  ) AND",
+                "  [created] > @p4",
+                ")",
+                "GROUP BY",
+                "  [title]",
+                "HAVING",
+                "COUNT(*) > @p5",
+                "ORDER BY",
+                "  [title],",
+                "  COUNT(*)", ""), sql);
+            Assert.Equal(7, parameters["F2StaffId"]);
+            Assert.Equal(new object[] { "ab%", "x", "2024-01-01", "3" }, new[] { parameters["@p2"], parameters["@p3"], parameters["@p4"], parameters["@p5"] });
+        }
+    }
+}
