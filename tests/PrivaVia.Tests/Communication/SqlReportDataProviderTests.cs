@@ -42,6 +42,11 @@ namespace PrivaVia.Tests.Communication
                     new ReportFoundationColumn { Id = "title" },
                     new ReportFoundationColumn { Id = "created", ColumnType = ReportColumnDataType.DateTime },
                     new ReportFoundationColumn { Id = "cases", Function = "COUNT(*)", ColumnType = ReportColumnDataType.Number }
+                },
+                CustomOperators = new List<CustomReportOperator>
+                {
+                    new CustomReportOperator { Id = "AgeInDays#cPortOperator", ArgumentNumber = RequiredArguments.Two, ApplicableForColumns = { "created" },
+                                               Definition = "DATEDIFF(day, {0}, GETDATE()) BETWEEN {1} AND {2}" }
                 }
             };
             var args = ReportDataProviderArgs.CreateArgsWithValidation(foundation, configuration, userConditions);
@@ -89,6 +94,25 @@ namespace PrivaVia.Tests.Communication
                 "  COUNT(*)", ""), sql);
             Assert.Equal(7, parameters["F2StaffId"]);
             Assert.Equal(new object[] { "ab%", "x", "2024-01-01", "3" }, new[] { parameters["@p2"], parameters["@p3"], parameters["@p4"], parameters["@p5"] });
+        }
+
+        [Fact]
+        public void List_range_and_foundation_operators_bind_each_argument_and_a_count_alone_is_not_grouped()
+        {
+            var configuration = new ConfigurationDTO
+            {
+                Title = "Count", FoundationId = "cases", OutputColumnIds = new List<string> { "cases" },
+                FilterConditions = { Condition("title", "In", "a", "b"), Condition("created", "AgeInDays", "1", "30"), Condition("created", "Between", "2024-01-01", "2024-12-31") }
+            };
+
+            var (sql, parameters) = Build(configuration, null);
+
+            var nl = System.Environment.NewLine;
+            Assert.StartsWith($"EXEC sp_set_session_context 'staffid', @f2StaffId;{nl}SELECT TOP (200){nl}  COUNT(*) AS [cases]{nl}", sql);
+            Assert.Contains($"WHERE{nl}({nl}  [title] IN (@p2,@p3) AND{nl}  ({nl}    DATEDIFF(day, [created], GETDATE()) BETWEEN @p4 AND @p5 OR{nl}" +
+                            $"    [created] BETWEEN @p6 AND @p7{nl}  ){nl}){nl}HAVING{nl}1 = 1{nl}", sql);
+            Assert.DoesNotContain("GROUP BY", sql);
+            Assert.Equal(new object[] { "a", "b", "1", "30", "2024-01-01", "2024-12-31" }, Enumerable.Range(2, 6).Select(i => parameters["@p" + i]));
         }
     }
 }
