@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Linq;
+using Component = Castle.MicroKernel.Registration.Component;
+using PrivaVia.Cabinet.Server.Server.CurrentUser;
+using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing;
+using PrivaVia.Castle;
+using PrivaVia.DBAppSettings;
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Cabinet.Server.Server;
+using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Cabinet.Server.Server.TaskManagement;
+using PrivaVia.ErrorHandling;
+using PrivaVia.F2.UIRules.Utility;
+using PrivaVia.F2.UIRules.Utility.Types;
+using PrivaVia.Product.F2.Common.TaskManagement;
+using Xunit;
+
+namespace PrivaVia.Tests.TaskGuides
+{
+    public class TaskGuideServerTests
+    {
+        private const string Guide = "<TaskGuide xmlns=\"http://schemas.example/taskguide/guide/schema/2011/07/01\" Title=\"{0}\">" +
+            "<Variables><Variable Name=\"Ready\" Type=\"bool\" Value=\"{1}\" /></Variables>" +
+            "<GuideData /><MainProcess Title=\"Main\" ItemKey=\"main\"><Processes><Process Title=\"Step\" ItemKey=\"step\" Visible=\"Ready\" /></Processes></MainProcess></TaskGuide>";
+
+        // The server registers its user service and settings table before any parser is made; the parsers resolve them.
+        public TaskGuideServerTests()
+        {
+            ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
+                .Instance(new AppSettingToDBAppSettingWrapper()).Named(Guid.NewGuid().ToString()).IsDefault());
+            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
+                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<DummyCurrentUserService>(),
+                    Component.For<ISharedSettingsService>().ImplementedBy<SharedSettingsService>());
+        }
+
+        [Fact]
+        public void A_folder_scan_keeps_the_valid_guide_and_a_single_parse_reports_the_unknown_field()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tgparser-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "simple.guide.xml"), string.Format(Guide, "Simple", "true"));
+            File.WriteAllText(Path.Combine(dir, "broken.guide.xml"), string.Format(Guide, "Broken", "NoSuchField = 1"));
+            try
+            {
+                var parser = new TaskGuideParser(dir);
+
+                var guide = parser.AllGuides.Single();
+                Assert.Equal("simple", guide.Key);
+                Assert.NotNull(guide.Checksum);
+
+                var error = Assert.Throws<ValidationException>(() => parser.ParseFullGuide("broken"));
+                Assert.Contains("The identifier 'NoSuchField' used in variable 'Ready' in guide 'Broken' is unknown", string.Join("\n", error.Errors.Select(e => e.Message)));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private class Calculator : TaskGuideStateCalculator
+        {
+            public List<Process> Calculate(TaskGuideDTO guide, IIdentifierDeclarations identifiers, Dictionary<string, object> values)
+            {
+                IdentifierDeclarations = identifiers;
+                return CalculateProcesses(guide, values);
+            }
+        }
+
+        [Fact]
+        public void The_state_shows_each_process_and_task_by_its_visible_rule_and_completion()
+        {
+            var identifiers = new IdentifierDeclarations();
+            identifiers.DeclareProperty(new Property("amount", ExpressionType.IntegerType));
+            identifiers.DeclareProperty(new Property("name", ExpressionType.StringType));
+            var guide = new TaskGuideDTO
+            {
+                Process = new ProcessDTO
+                {
+                    Processes = new[]
+                    {
+                        new ProcessDTO
+                        {
+                            ItemKey = "shown", Visible = "amount > 3",
+                            Tasks = new[]
+                            {
+                                new TaskDTO { ItemKey = "hidden", Visible = "name = 'Bob'", IsComplete = true },
+                                new TaskDTO { ItemKey = "always" },
+                            }
+                        },
+                        new ProcessDTO { ItemKey = "failing", Visible = "amount / 0 > 1", Tasks = new TaskDTO[0] },
+                    }
+                }
+            };
+
+            var processes = new Calculator().Calculate(guide, identifiers, new Dictionary<string, object> { ["amount"] = 5L, ["name"] = "Ann" });
+
+            Assert.Equal(new[] { "shown:True", "failing:False" }, processes.Select(p => p.ItemKey + ":" + p.Visible));
+            Assert.Equal(new[] { "hidden:False:True", "always:True:False" }, processes[0].Tasks.Select(t => $"{t.ItemKey}:{t.Visible}:{t.Complete}"));
+        }
+    }
+}
