@@ -9,6 +9,7 @@ using PrivaVia.DBAppSettings;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Cabinet.Server.Server;
 using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Cabinet.Server.Server.IgnoreFilter.IgnoreFilterParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement;
 using PrivaVia.ErrorHandling;
 using PrivaVia.F2.UIRules.Utility;
@@ -97,6 +98,35 @@ namespace PrivaVia.Tests.TaskGuides
 
             Assert.Equal(new[] { "shown:True", "failing:False" }, processes.Select(p => p.ItemKey + ":" + p.Visible));
             Assert.Equal(new[] { "hidden:False:True", "always:True:False" }, processes[0].Tasks.Select(t => $"{t.ItemKey}:{t.Visible}:{t.Complete}"));
+        }
+
+        private const string Filter = "<IgnoreFilter xmlns=\"http://privavia.com/ignorefilter/filter/schema/2015/03/31\" Key=\"PublicDisclosure\">" +
+            "<DossierTitles><DossierTitle Title=\"{0}\" /></DossierTitles><FileNames /><FileExtensions /><AttachedItems /></IgnoreFilter>";
+
+        [Fact]
+        public void Ignore_filters_are_read_from_their_folder_and_read_again_when_a_file_changes()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ignorefilter-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "public.config"), string.Format(Filter, "Drafts"));
+            File.WriteAllText(Path.Combine(dir, "other.config"), "<Other />");
+            try
+            {
+                var parser = new IgnoreFilterParser(dir);
+                Assert.True(parser.GetPublicDisclosureIgnoreFilter().IsDossierIgnored("DRAFTS"));
+
+                File.WriteAllText(Path.Combine(dir, "public.config"), string.Format(Filter, "Archive"));
+                var deadline = DateTime.Now.AddSeconds(10);
+                while (!parser.GetPublicDisclosureIgnoreFilter().IsDossierIgnored("archive") && DateTime.Now < deadline)
+                    System.Threading.Thread.Sleep(100);
+
+                Assert.True(parser.GetPublicDisclosureIgnoreFilter().IsDossierIgnored("archive"));
+                Assert.False(parser.GetPublicDisclosureIgnoreFilter().IsDossierIgnored("drafts"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
