@@ -32,7 +32,7 @@ namespace OutputManager.Server.Handlers
         {
             if (args.DelayUntil > DateTime.Now)
             {
-                await Bus.Defer(args.DelayUntil.Value - DateTime.Now, args);
+                await Bus.DeferLocal(args.DelayUntil.Value - DateTime.Now, args);
                 return;
             }
 
