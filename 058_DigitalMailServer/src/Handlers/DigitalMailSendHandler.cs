@@ -91,8 +91,16 @@ namespace DigitalMail.Server.Handlers
             }
             if (DigitalMailAppSettings.LogAllPayloads.Value)
                 Logger.Debug(payload);
-            using (session.Bind(DigitalMailHelper.GetDanishAPIDispatchUri(systemId, dispatchId).Resolve()).AsXml().Put<string>(payload))
+            try
             {
+                using (session.Bind(DigitalMailHelper.GetDanishAPIDispatchUri(systemId, dispatchId).Resolve()).AsXml().Put<string>(payload))
+                {
+                }
+            }
+            catch (WebException e) when (e.Response is HttpWebResponse response)
+            {
+                // Returns only when e-Boks got the dispatch on an earlier attempt; else throws with its reply.
+                EboksHandler.HandleWebExceptionWithResponse(e, response, out _);
             }
         }
 
