@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Xml.Linq;
 using Castle.MicroKernel.Registration;
 using DigitalMail.Server;
@@ -5,6 +6,7 @@ using DigitalMail.Server.Handlers;
 using DigitalMail.Server.Interface;
 using PrivaVia.Castle;
 using PrivaVia.DBAppSettings;
+using PrivaVia.Tests.Web;
 using Xunit;
 
 namespace PrivaVia.Tests.DigitalMail
@@ -31,5 +33,31 @@ namespace PrivaVia.Tests.DigitalMail
 
             Assert.Equal("001067-7-1234", EboksHandler.CreateDanishDispatchId(new DigitalMailConfiguration(1067), 7, 1234));
         }
-    }
+    
+
+        private class HostSetting : IDBAppSettingsWrapper
+        {
+            public string Url;
+            public string GetDBAppSettingValue(string name, string targetKey) => name == "DigitalMail.HostUrl" ? Url : null;
+            public DBAppSettingLight GetDBAppSetting(string name, string targetKey) =>
+                GetDBAppSettingValue(name, targetKey) is string value ? new DBAppSettingLight { Name = name, Value = value, TargetKey = targetKey } : null;
+        }
+
+        [Fact]
+        public void The_send_handler_puts_the_payload_to_the_dispatch_of_its_system_at_the_configured_host()
+        {
+            string call = null;
+            using (var server = new LocalServer((request, body) => { call = request.HttpMethod + " " + request.Url.AbsolutePath; return ("application/xml", "<ok/>"); }))
+            {
+                ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().Instance(new HostSetting { Url = server.BaseUrl })
+                    .Named(Guid.NewGuid().ToString()).IsDefault());
+                typeof(DigitalMailSendHandler).GetMethod("Put", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { 1067, "001067-7-1234", "<Afsendelse />" });
+
+                Assert.Equal("PUT /oio/V1.svc/afsendersystem/1067/afsendelser/001067-7-1234", call);
+                Assert.Equal("<Afsendelse />", server.LastBody);
+                Assert.StartsWith("application/xml", server.LastContentType);
+            }
+        }
+}
 }
