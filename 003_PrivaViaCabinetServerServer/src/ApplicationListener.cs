@@ -97,6 +97,8 @@ namespace PrivaVia.Cabinet.Server.Server
             
             ObjectContainer.Instance.Register(Component.For<ITaskGuideDBValidator>().ImplementedBy<TaskGuideDBValidator>());
             ObjectContainer.Instance.Register(Component.For<ILogoutAllService>().ImplementedBy<LogoutAllService>());
+            ObjectContainer.Instance.Register(Component.For<IIdentityProviderService>().ImplementedBy<IdentityProviderService>());
+            ObjectContainer.Instance.Register(Component.For<IDiscoveryService>().ImplementedBy<DiscoveryService>());
             ObjectContainer.Instance.Register(Component.For<PrivaVia.Cabinet.Server.Scripting.IScriptExecutionService>().ImplementedBy<PrivaVia.Cabinet.Server.Scripting.IronRuby.IronRubyScriptExecutionService>().Named("IronRuby"));
 
             ObjectContainer.Instance.Register(Component.For<IArtifactsService>().ImplementedBy<ArtifactsService>());
