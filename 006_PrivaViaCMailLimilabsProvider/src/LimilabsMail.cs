@@ -840,7 +840,7 @@ namespace PrivaVia.CMail.LimilabsProvider
 			{
 				var reply = MailBuilder != null ? MailBuilder.InReplyTo : HeaderMail.InReplyTo;
 				var reply2 = !string.IsNullOrWhiteSpace(reply) ? "<" + reply + ">" : null;
-				var refs = string.Join(" ", (IList<string>)(MailBuilder != null ? MailBuilder.References : HeaderMail.References).Select(r => "<" + r + ">"));
+				var refs = string.Join(" ", (MailBuilder != null ? MailBuilder.References : HeaderMail.References).Select(r => "<" + r + ">"));
 
 				return CMailUtils.GetParentMessageIdsHelper(headers, reply2, refs, null, null).ToArray();
 			}

@@ -353,7 +353,6 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
           }
           else if (propertyInfo.PropertyType == typeof(List<F2DossierSearchArguments.PersonOrUnit>))
           {
-            // A null list property throws in the overload that is called here.
             var parties = (List<F2DossierSearchArguments.PersonOrUnit>)propertyInfo.GetValue(searchArguments, null);
             ReplaceMeOrMyUnit(parties, userId);
           }
@@ -367,12 +366,12 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
 
       private void ReplaceMeOrMyUnit(List<F2DossierSearchArguments.PersonOrUnit> parties, int userId)
       {
-        parties.ForEach(p => ReplaceMeOrMyUnit(p, userId ));
+        parties?.ForEach(p => ReplaceMeOrMyUnit(p, userId ));
       }
 
       private void ReplaceMeOrMyUnit(List<F2DossierSearchArguments.CaseWorkerOrMe> parties, int userId)
       {
-        parties.ForEach(p => ReplaceMeOrMyUnit(p, userId));
+        parties?.ForEach(p => ReplaceMeOrMyUnit(p, userId));
       }
 
       /// <summary>

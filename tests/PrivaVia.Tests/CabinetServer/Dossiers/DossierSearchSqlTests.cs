@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using Castle.MicroKernel.Registration;
+using PrivaVia.Cabinet.Server.Server.CurrentUser;
+using PrivaVia.Cabinet.Server.Server.F2;
+using PrivaVia.Castle;
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.CurrentUser;
+using Xunit;
+
+namespace PrivaVia.Tests.CabinetServer.Dossiers
+{
+    public class DossierSearchSqlTests
+    {
+        // The server's dossier list search: the criteria's where clause under the node access
+        // filter and a TOP limit, every value bound as a parameter, none in the text.
+        [Fact]
+        public void The_dossier_list_search_binds_title_case_number_and_limit_as_parameters()
+        {
+            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
+                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<DummyCurrentUserService>());
+            var args = new F2DossierSearchArguments { Title = "budget", CaseNumber = "2024-117", DocumentNumber = 4711 };
+            var cmd = new SqlCommand();
+
+            new F2DossierHandler().BuildSearchListSql(cmd, true, args, new List<ExtraSelectField>(), 25);
+
+            var sql = cmd.CommandText;
+            Assert.Contains("TOP (@maxResults)", sql);
+            Assert.Contains("containstable([EsdhDossierBase], (title, OriginalTitle) , @title)", sql);
+            Assert.Contains("F2CaseNumber = @F2CaseNumber", sql);
+            Assert.Contains("DocumentNumber = @documentNumber", sql);
+            Assert.Contains("nal.staffid=@staffid", sql);
+            Assert.DoesNotContain("budget", sql);
+            Assert.DoesNotContain("2024-117", sql);
+            Assert.DoesNotContain("4711", sql);
+            Assert.Equal(25, cmd.Parameters["@maxResults"].Value);
+            Assert.Equal("2024-117", cmd.Parameters["@F2CaseNumber"].Value);
+            Assert.Equal(4711L, cmd.Parameters["@documentNumber"].Value);
+            Assert.Contains("budget", (string)cmd.Parameters["@title"].Value);
+        }
+    }
+}
