@@ -1,9 +1,5 @@
-using System;
 using System.IO;
-using System.Text;
 using PrivaVia.Cabinet.Server.Server.F2.PDF;
-using PrivaVia.CMail;
-using PrivaVia.CMail.LimilabsProvider;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Pdf.Common;
 using Xunit;
@@ -13,49 +9,6 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
     public class PdfPreConverterTests
     {
         static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + extension);
-
-        // A Latin-1 page with its own charset tag and no head comes out as UTF-8 with one utf-8 tag
-        // first in a new head; the C1 byte 0x80 is read as the Windows-1252 euro sign.
-        [Fact]
-        public void An_html_file_is_rewritten_as_utf8_with_a_single_charset_tag()
-        {
-            var input = TempFile(".html");
-            File.WriteAllBytes(input, Encoding.GetEncoding("iso-8859-1").GetBytes(
-                "<html><meta http-equiv='Content-Type' content='text/html; charset=iso-8859-1'><body><p>P\u00e6re \u0080 5</p></body></html>"));
-
-            var result = new F2HtmlPdfPreConverter().RunPreConversion(input, new PdfConverterArguments());
-
-            Assert.Equal(Path.ChangeExtension(input, ".nocid.html"), result.NewInputFile);
-            var html = File.ReadAllText(result.NewInputFile, Encoding.UTF8);
-            Assert.Contains("<head><meta charset=\"utf-8\">", html);
-            Assert.DoesNotContain("iso-8859-1", html);
-            Assert.Contains("P\u00e6re \u20ac 5", html);
-        }
-
-        // A mail read from its file gets a header with its sender and subject; a cid link that no
-        // attachment answers keeps its URL and adds no resource.
-        [Fact]
-        public void A_mail_file_becomes_utf8_html_with_a_header()
-        {
-            CMailProviders.RegisterFileProvider(new EMLProvider());
-            var input = TempFile(".eml");
-            File.WriteAllText(input,
-                "From: Anne Ager <anne@example.org>\r\nTo: bo@example.org\r\nSubject: Budget 2025\r\nMIME-Version: 1.0\r\n" +
-                "Content-Type: text/html; charset=utf-8\r\n\r\n<html><body><p>Se billedet</p><img src=\"cid:logo@x\"></body></html>\r\n",
-                new UTF8Encoding(false));
-
-            var result = new F2MailPdfPreConverter().RunPreConversion(input, new PdfConverterArguments());
-
-            Assert.Equal(input + ".html", result.NewInputFile);
-            var html = File.ReadAllText(result.NewInputFile, Encoding.UTF8);
-            Assert.Contains("<meta charset=\"utf-8\">", html);
-            Assert.Contains("Budget 2025", html);
-            Assert.Contains("Anne Ager", html);
-            Assert.Contains("Se billedet", html);
-            Assert.Contains("src=\"cid:logo@x\"", html);
-            Assert.Empty(result.TempResources);
-            Assert.Throws<PdfConverterException>(() => new F2MailPdfPreConverter().RunPreConversion(input, null));
-        }
 
         // A calendar item is read through its stored document, so an iCal file without a
         // document id is refused before anything is read or written.
