@@ -18,11 +18,13 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
         public void The_dossier_list_search_binds_title_case_number_and_limit_as_parameters()
         {
             if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
-                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<DummyCurrentUserService>());
+                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
             var args = new F2DossierSearchArguments { Title = "budget", CaseNumber = "2024-117", DocumentNumber = 4711 };
             var cmd = new SqlCommand();
 
-            new F2DossierHandler().BuildSearchListSql(cmd, true, args, new List<ExtraSelectField>(), 25);
+            // The user of a program without a server (user id 0), so no user is looked up in the database.
+            using (new CurrentUserImpersonator(new DummyCurrentUserInformation()))
+                new F2DossierHandler().BuildSearchListSql(cmd, true, args, new List<ExtraSelectField>(), 25);
 
             var sql = cmd.CommandText;
             Assert.Contains("TOP (@maxResults)", sql);
