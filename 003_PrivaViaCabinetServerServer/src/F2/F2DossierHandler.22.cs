@@ -96,14 +96,14 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
             switch (dossier.ExternalMessageType)
             {
                 // External requisition, copy the external requisition to the new dossier
-                case ExternalMessage.ExternalMessageTypes.ExternalRequisitionDataFile:
+                case ExternalMessage.ExternalMessageTypes.Requisition:
                     // CreateCopyFromDTO may return null. In that case the copy stays unmarked and
                     // the method returns null.
                     var newReq = reqHandler.CreateCopyFromDTO(dossierNodeId, req);
                     if (newReq != null)
                     {
                         newReqId = newReq.Id;
-                        dossierCopy.ExternalMessageType = ExternalMessage.ExternalMessageTypes.ExternalRequisitionDataFile;
+                        dossierCopy.ExternalMessageType = ExternalMessage.ExternalMessageTypes.Requisition;
                         dossierCopy.ExternalRequisitionId = newReq.Id;
                         handler.Update(dossierCopy);
                     }

@@ -336,11 +336,12 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
             }
 
             // Case help is set afterwards, and only when it is not ignored and is enabled for new
-            // dossiers.
+            // dossiers. The check has no document-type or access-mode switches to leave on; it
+            // runs on the created dossier's own privacy, the opt-out being handled just before.
             dossier.CaseHelp =
                 !ignoreCaseHelp
                 && new ClientCaseHelpHandler().CaseHelpEnabledForNewDossier(
-                    isPrivate: isPrivate,
+                    isPrivate: dossier.IsPrivate,
                     ignoreCaseHelp: false
                 );
 

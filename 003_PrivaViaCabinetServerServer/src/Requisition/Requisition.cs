@@ -507,12 +507,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public long? ExternalRequisitionId { get; protected set; }
 
     /// <summary>
-    /// The dossier must carry an external requisition data file, and its external
-    /// requisition id must point back to this row. Another requisition on the same dossier is
+    /// The dossier must be marked as an external requisition (as RequisitionListItemDTO reads it),
+    /// and its external requisition id must point back to this row. Another requisition on the same dossier is
     /// therefore not external.
     /// </summary>
     [Mapping(Field.Derived)]
-    public bool IsExternalRequisition => this.ExternalMessageType == ExternalMessageTypes.ExternalRequisitionDataFile && this.ExternalRequisitionId == this.Id;
+    public bool IsExternalRequisition => this.ExternalMessageType == ExternalMessageTypes.Requisition && this.ExternalRequisitionId == this.Id;
 
     public long? SyncRequisitionId { get; protected set; }
 

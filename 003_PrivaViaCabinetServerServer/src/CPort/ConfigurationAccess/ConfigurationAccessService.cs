@@ -204,7 +204,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
 
         private static void UpdateNodeAccessLookupTable(INodeAccessInfoProvider configuration)
         {
-            AccessHandler.SetNodeAccessLookup(configuration.NodeId, AccessDimensions.DMSAccess, recursively: true);
+            AccessHandler.SetNodeAccessLookup(configuration.NodeId, AccessDimensions.DMSAccess);
             // The party search cache for this node is cleared so searches reflect the new access.
             EsdhPartyHandler.NodeAccessChangedSoClearCache(configuration.NodeId);
         }
