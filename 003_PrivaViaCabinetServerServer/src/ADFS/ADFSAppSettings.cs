@@ -22,7 +22,7 @@ namespace PrivaVia.Cabinet.Server.Server.ADFS
 		{
 			return new DBAppSetting<T>(
 				appSettingKey, defaultValue, description,
-				DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.ADFS, DBAppSettingFlagEnum.ClientSetting);
+				DBAppSettingPrivileges.PrivaViaInstaller, DBAppSettingGroupEnum.ADFS, DBAppSettingFlagEnum.ClientSetting);
 		}
 
 		/// <summary>

@@ -11,7 +11,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             "UseWebViewForCPort",
             true,
             "When turned on it will use the chromium based version of Microsoft Edge to display cPort",
-            DBAppSettingPrivileges.PrivaViaInstaller | DBAppSettingPrivileges.PrivaViaSetter | DBAppSettingPrivileges.PrivaViaInstaller,
+            new PrivilegeList { DBAppSettingPrivileges.PrivaViaInstaller, DBAppSettingPrivileges.PrivaViaSetter },
             DBAppSettingGroupEnum.General,
             DBAppSettingFlagEnum.ReadOnly);
 
@@ -23,7 +23,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             "UseDeprecatedCPortModule",
             false,
             "Enables the use of the deprecated cPort module. Cannot be enabled automatically - needs F2 R&D database support to be able to enable",
-            DBAppSettingPrivileges.PrivaViaInstaller | DBAppSettingPrivileges.PrivaViaSetter | DBAppSettingPrivileges.PrivaViaInstaller,
+            new PrivilegeList { DBAppSettingPrivileges.PrivaViaInstaller, DBAppSettingPrivileges.PrivaViaSetter },
             DBAppSettingGroupEnum.General);
     }
 }

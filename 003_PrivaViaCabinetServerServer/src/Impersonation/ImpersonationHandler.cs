@@ -222,7 +222,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
 
             var logOnContext = GetContexts(logOnUserStaffId, logOnUserName);
             var impersonationsContext = new List<UserMembershipContext>();
-            foreach (Impersonation imp in impersonations.Where(i => i.Scope == ImpersonationScope.Approvals))
+            foreach (Impersonation imp in impersonations.Where(i => i.Scope == ImpersonationScope.SwitchToUser))
             {
                 impersonationsContext.AddRange(GetContexts(imp.OnBehalfOfStaffId, imp.OnBehalfOfUsername));
             }

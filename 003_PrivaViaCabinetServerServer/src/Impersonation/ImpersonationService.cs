@@ -181,7 +181,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
         /// </summary>
         public List<int> GetImpersonationDocIdsForUser(int staffId)
         {
-            var impersonations = Handler.GetImpersonationsForUser(staffId, ImpersonationScope.Approvals);
+            var impersonations = Handler.GetImpersonationsForUser(staffId, ImpersonationScope.SwitchToUser);
             Logger.DebugFormat("Returning list of impersonations - found {0}", impersonations.Count);
             return (from i in impersonations
                     select i.OnBehalfOfUserId).ToList();
@@ -206,7 +206,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
             // While acting for someone in OnBehalfOf scope, the check uses the logged-on user's
             // real identity, so acting for A never grants acting for B.
             if (CurrentUserInformation.CurrentUserInfo.IsImpersonating &&
-                args.Scope == ImpersonationScope.Approvals)
+                args.Scope == ImpersonationScope.SwitchToUser)
             {
                 // .Value throws if IsImpersonating is true while LogOnUserStaffId is null.
                 userId = CurrentUserInformation.CurrentUserInfo.LogOnUserStaffId.Value;
@@ -222,7 +222,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
             Logger.DebugFormat("Checking if {0} can impersonate user with staffId {1} in scope {2}", userName, args.OnBehalfOfStaffId, args.Scope.ToString());
 
             // when using on behalf of everyone can run impersonation
-            if (args.Scope == ImpersonationScope.Approvals && userId == args.OnBehalfOfStaffId)
+            if (args.Scope == ImpersonationScope.SwitchToUser && userId == args.OnBehalfOfStaffId)
                 return true;
 
             // Find an active impersonation
@@ -231,7 +231,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
 
         public List<UserMembershipContext> GetUserMembershipContexts()
         {
-            var impersonations = Handler.GetImpersonationsForLogonUser(ImpersonationScope.Approvals);
+            var impersonations = Handler.GetImpersonationsForLogonUser(ImpersonationScope.SwitchToUser);
             return Handler.GetUserMembershipContexts(impersonations);
         }
 

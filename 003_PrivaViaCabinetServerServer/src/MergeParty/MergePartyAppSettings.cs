@@ -28,7 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"AllowUnlinkCaseFromDossier",
 			defaultValue: false,
 			description: "Enables removing the original (merging) dossier from the case when using merge to case parties.",
-			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.Parties, onParseFailed: null, emptyIsDefault: false, logErrorIfNoItemInDataBase: true);
+			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.MergeToCaseParties, flags: DBAppSettingFlagEnum.RequiresRestart, onParseFailed: null, emptyIsDefault: false, logErrorIfNoItemInDataBase: true);
 
 		/// <summary>
 		/// Enables check box, allowing users to send dossiers after being merged by 'merge to case parties'.
@@ -37,7 +37,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"SendToRecipientsAfterMergingIsEnabled",
 			defaultValue: false,
 			description: "Enable check box, allowing users to send dossiers after being merged by 'merge to case parties'.",
-			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.Parties, onParseFailed: null, emptyIsDefault: false, logErrorIfNoItemInDataBase: true);
+			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.MergeToCaseParties, flags: DBAppSettingFlagEnum.RequiresRestart, onParseFailed: null, emptyIsDefault: false, logErrorIfNoItemInDataBase: true);
 
 		/// <summary>
 		/// ExternalId for the keyword to be automatically added to dossier when it is removed from a case by merge to case parties.   
@@ -46,7 +46,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"DossierMergedToCasePartiesKeyword",
 			defaultValue: null,
 			description: "ExternalId for the keyword to be automatically added to dossier when it is removed from a case by merge to case parties.",
-			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.Parties, logErrorIfNoItemInDataBase: true);
+			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.MergeToCaseParties, logErrorIfNoItemInDataBase: true);
 
 		/// <summary>
 		/// If true, will always assign the keyword configured by 'DossierMergedToCasePartiesKeyword' to dossiers when using merge to case parties.   
@@ -55,7 +55,7 @@ namespace PrivaVia.Cabinet.Server.Server.MergeParty
 			"AlwaysAssignKeywordToDossierIfMergedToCaseParties",
 			defaultValue: false,
 			description: "If true, will always assign the keyword configured by 'DossierMergedToCasePartiesKeyword' to dossiers when using merge to case parties.",
-			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.Parties, logErrorIfNoItemInDataBase: true);
+			privileges: DBAppSettingPrivileges.PrivaViaSetter, groups: DBAppSettingGroupEnum.MergeToCaseParties, logErrorIfNoItemInDataBase: true);
 
 	}
 

@@ -58,7 +58,7 @@ public static class PartyAppSettings
         "A list of locations in the party registry where all users are allowed to create/edit/delete external parties. The locations are specified as a list of party-numbers. Also see EveryoneHasWriteAccessToExternalParties.", DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Parties);
 
     public static readonly DBAppSetting<int[]> SupportedPartyPictureSizes = new DBAppSetting<int[]>("SupportedPartyPictureSizes", new[] { 32, 48, 60, 100, 120, 150, 288 },
-        "Determines which party picture sizes we support in the system.", DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.Parties);
+        "Determines which party picture sizes we support in the system.", DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingGroupEnum.Parties);
 
     public static readonly DBAppSetting<bool> EnablePartyPicturesEverywhere = new DBAppSetting<bool>(
         "EnablePartyPicturesEverywhere", true,
@@ -81,7 +81,7 @@ public static class PartyAppSettings
     public static readonly DBAppSetting<bool> ShowRolesTabOnUsers = new DBAppSetting<bool>(
         "ShowRolesTabOnUsers", false,
         "This setting determines whether the 'roles' tab are shown when showing the user properties/details outside of the 'Units and users' administrator dialog.",
-        DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientSetting);
+        DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingGroupEnum.General, DBAppSettingFlagEnum.ClientSetting, logErrorIfNoItemInDataBase: false);
 
     public static readonly DBAppSetting<bool> ShowSuggestionDetailsOnMouseOver = new DBAppSetting<bool>(
         "ShowSuggestionDetailsOnMouseOver", false,
