@@ -109,7 +109,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups.Utility
             // The current restriction is read first because the ModifyDossierSecurityGroups action below overwrites
             // it; adding only the new entries would drop the existing ones.
             var accessRestrictions = NodeAccessHandler.GetSecurityGroups(dossierNodeId, false, uinf);
-            var nodeAccessAdded = NodeAccessHandler.ConvertPartyListToNodeAccesslist(dossierNodeId, partiesAddedToAccessRestriction, true);
+            var nodeAccessAdded = NodeAccessHandler.ConvertPartyListToNodeAccesslist(dossierNodeId, partiesAddedToAccessRestriction, false);
             if (impersonationsAddedToAccessRestriction != null && impersonationsAddedToAccessRestriction.Any())
               nodeAccessAdded.AddRange(NodeAccessHandler.ConvertImpersonationListToNodeAccesslist(dossierNodeId, impersonationsAddedToAccessRestriction));
 
