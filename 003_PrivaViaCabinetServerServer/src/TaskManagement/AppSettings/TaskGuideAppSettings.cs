@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
                             nameof(DefaultTaskGuideLayoutVersion),
                             LayoutVersionEnum.V2,
                             "This setting determines which layout version newly instantiated task guides should have, if this is specificed in the guide definition.",
-                            DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaInstaller,
+                            new PrivilegeList { DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingPrivileges.PrivaViaInstaller },
                             DBAppSettingGroupEnum.TaskManagement);
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
             "TaskGuideShouldThrowOnMissingLocalization",
             false,
             "This setting determines if the task guide should fail parsing, if a text will be localized, but no localization exists.",
-            DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaInstaller,
+            new PrivilegeList { DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingPrivileges.PrivaViaInstaller },
             DBAppSettingGroupEnum.TaskManagement);
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
             "This setting determines if task operations like Execute/ExecuteAction/Complete should roll back all changes in case of error.\r\n" +
             "Value 'false' corresponds to original behavior to commit as many changes as possible.\r\n"+
             "Value 'true' corresponds to new feature where the operation is committed in case of no errors, or otherwise the entire operation is rolled back and nothing is committed.",
-            DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaInstaller,
+            new PrivilegeList { DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingPrivileges.PrivaViaInstaller },
             DBAppSettingGroupEnum.TaskManagement);
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.AppSettings
             "This setting determines the which rendering engine is used to show text elements in task guides.\r\n"+
             "Value 'BasicText' means plain text is shown.\r\n" +
             "Value 'MarkDown' means text is rendered as markdown." ,
-             DBAppSettingPrivileges.PrivaViaSuperSetter | DBAppSettingPrivileges.PrivaViaInstaller,
+             new PrivilegeList { DBAppSettingPrivileges.PrivaViaSuperSetter, DBAppSettingPrivileges.PrivaViaInstaller },
              DBAppSettingGroupEnum.TaskManagement);
     }
 
