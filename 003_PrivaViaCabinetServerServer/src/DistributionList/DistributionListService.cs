@@ -591,10 +591,11 @@ and synchronizationKey is not null and synchronizationKey <> ' '
             bool returnOnlyUsers = false,
             bool includeTeamMembers = true,
             bool includeExternal = true,
-            int? limitToAuthority = null)
+            int? limitToAuthority = null,
+            bool recursive = true)
         {
             return this.ExpandDistributionList(distributionListDocId, returnOnlyUsers, includeTeamMembers, includeExternal,
-                                               limitToAuthority, new List<int>());
+                                               limitToAuthority, new List<int>(), recursive);
         }
 
         public HashSet<EsdhParty> ExpandDistributionLists(
@@ -908,7 +909,8 @@ and synchronizationKey is not null and synchronizationKey <> ' '
             bool includeTeamMembers,
             bool includeExternal,
             int? limitToAuthority,
-            IEnumerable<int> seenDocIds)
+            IEnumerable<int> seenDocIds,
+            bool recursive = true)
         {
             var docIds = this.DistributionListHandler.GetContactDocIdsFromList(distributionListDocId, includeTeamMembers, false, includeExternal)
                 .Except(seenDocIds)
@@ -925,7 +927,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
                 if (party == null)
                     continue;
 
-                if (party.IsDistributionList)
+                if (party.IsDistributionList && recursive)
                 {
                     returnList.AddRange(
                         this.ExpandDistributionList(

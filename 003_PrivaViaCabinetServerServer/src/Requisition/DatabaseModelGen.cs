@@ -51,9 +51,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         /// NodeInfoCreatedDomainEvent
         /// </param>
         public void Handle(PrivaVia.Cabinet.Server.Server.NodeInfo.NodeInfoCreatedDomainEvent e) {
-            // Only a node info of type DossierSend (the send-error record) touches the external requisition. A null
+            // Only a node info of type SendDossierFailed touches the external requisition. A null
             // event or null data is ignored.
-            if (e != null && e.Data != null && e.Data.NodeInfoType == NodeInfoTypes.DossierSend) {
+            if (e != null && e.Data != null && e.Data.NodeInfoType == NodeInfoTypes.SendDossierFailed) {
                 new RequisitionService().TouchExternalRequisitionDueToDossierSendFailed(e.Data.NodeId);
             }
         }

@@ -299,9 +299,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             var ids = new F2NodeInfoHandler();
             var infos = ids.GetUserInfosForDossierInternal(dossierNodeId);
 
-            // A send counts as failed if any node info for the dossier has type DossierSend (the send-error record). Null
+            // A send counts as failed if any node info for the dossier has type SendDossierFailed. Null
             // or empty info means false.
-            return infos != null && infos.Any(n => n.NodeInfoType == NodeInfoTypes.DossierSend);
+            return infos != null && infos.Any(n => n.NodeInfoType == NodeInfoTypes.SendDossierFailed);
         }
 
         public RequisitionsDTO GetMyUnansweredUncompletedRequisitions(GetMyUnansweredUncompletedRequisitionsArgs args)

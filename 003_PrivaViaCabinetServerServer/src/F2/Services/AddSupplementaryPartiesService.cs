@@ -169,7 +169,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
         }
 
         /// <summary>
-        /// Expands each distribution list into its members, and each member inherits the
+        /// Expands each distribution list one level into its members, and each member inherits the
         /// list's access flags.
         /// </summary>
         private List<EsdhParty> UnfoldDistributionLists(IEnumerable<EsdhParty> parties)
@@ -185,7 +185,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
                 }
 
                 // DocId.Value throws if a distribution list has no DocId.
-                var unfoldedReceivers = new Cabinet.Server.Server.DistributionList.DistributionListService().ExpandDistributionList(party.DocId.Value, returnOnlyUsers: false, limitToAuthority: CurrentUserInfo.AuthorityId);
+                var unfoldedReceivers = new Cabinet.Server.Server.DistributionList.DistributionListService().ExpandDistributionList(party.DocId.Value, returnOnlyUsers: false, limitToAuthority: CurrentUserInfo.AuthorityId, recursive: false);
 
                 // A null expansion drops that list without any error.
                 if (unfoldedReceivers == null)
