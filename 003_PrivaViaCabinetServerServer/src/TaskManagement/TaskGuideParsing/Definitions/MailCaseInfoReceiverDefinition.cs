@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 if (recordMemberNames.Contains(field))
                 {
                     if (!string.IsNullOrEmpty(listName))
-                        fields.Add(new FieldReference(listName, FieldReference.ReferenceType.MemberField));
+                        fields.Add(new FieldReference(listName, FieldReference.ReferenceType.ListField));
                 }
                 else
                     fields.Add(new FieldReference(field, FieldReference.ReferenceType.GlobalDataField));

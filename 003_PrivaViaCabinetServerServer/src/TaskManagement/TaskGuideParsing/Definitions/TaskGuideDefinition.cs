@@ -625,7 +625,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 		{
 			HashSet<FieldReference> fields = new HashSet<FieldReference>();
 			GetReferencedFields(env, fields);
-			return fields.Where(fr => fr.Type == FieldReference.ReferenceType.DisplayField || fr.Type == FieldReference.ReferenceType.GlobalDataField).Select(fr => new DisplayFieldProperty(fr.Name, fr.Format)).ToHashSet();
+			return fields.Where(fr => fr.Type == FieldReference.ReferenceType.DisplayField).Select(fr => new DisplayFieldProperty(fr.Name, fr.Format)).ToHashSet();
 		}
 
 		public List<AutoCompleteDefinition> GetAutoCompleterDefinitions(ITaskGuideEnvironment env)
