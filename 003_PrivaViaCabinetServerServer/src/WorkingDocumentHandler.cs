@@ -339,7 +339,7 @@ namespace PrivaVia.Cabinet.Server.Server
             // If the document is existing and has the same file extension or the new file has a template extension, then we add a version
             if (workingDocument.IsExistingDocument)
             {
-                // The access exception is suppressed; a null result would fail at the next line.
+                // Without access to the document the access check throws with the message below.
                 Document oldDoc = DocHandler.GetDocumentInfo((long)workingDocument.DocumentNodeId, (short)workingDocument.DocumentVersion, _userInfo, 
                     false, "You do not have access to this document", false);
 
