@@ -225,9 +225,9 @@ public class CShareService
     private long StartQueueHandlerMassOperationForPublishing(F2Dossier dossier, long publicationId, SendLinkArgs args)
     {
         // Before a download link is sent, the dossier's documents are locked for good, unless they
-        // are already locked or the dossier was already mailed.
+        // are already locked for good or the dossier was already mailed.
         if (args.LinkType == LinkTypeEnum.DownloadLink &&
-            !dossier.DocumentsLocked && dossier.MailSendDate == null)
+            !dossier.DocumentsPermanentlyLocked && dossier.MailSendDate == null)
         {
 
             new DossierService().PermanentlyLockDocumentsOnDossier(dossier.NodeId);

@@ -144,7 +144,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 case DeliveryTypes.None: break;
             }
 
-            if (currentDeliveryType?.DeliveryType == DeliveryTypes.DigitalMail)
+            if (currentDeliveryType?.DeliveryType == DeliveryTypes.NgDP)
                 new NgDPDossierDataService().DeleteInternal(dossier.NodeId);
 
             if (currentDeliveryType == null)

@@ -551,7 +551,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // AttachedDossierHandler.Create fills this map from source document id to new
                 // document id. The format-option copy below depends on it.
                 Dictionary<long, long> documentIdMapping = new Dictionary<long, long>();
-                new AttachedDossierHandler().Create(dossiersToAttach, newDossier.NodeId, attachType == AttachType.Dossier, NodeHandler.DocumentInsertPosition.Bottom, copyFormatOptionsToAttachedDossiersDocuments, documentIdMapping);
+                new AttachedDossierHandler().Create(dossiersToAttach, newDossier.NodeId, attachType == AttachType.PDF, NodeHandler.DocumentInsertPosition.Bottom, copyFormatOptionsToAttachedDossiersDocuments, documentIdMapping);
 
                 // Format options are copied only for reference or other non-copy attachments. In
                 // the Copy branch, the flag is passed on to CopyDossierDocuments instead.

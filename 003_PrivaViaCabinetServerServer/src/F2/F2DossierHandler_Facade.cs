@@ -443,7 +443,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <param name="originalDossierNodeId"></param>
         /// <param name="includeAttachments"></param>
         /// <param name="ignoreCaseHelp"></param>
-        public F2Dossier ExternalRequisitionDossier(long originalDossierNodeId, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.NewDossier)
+        public F2Dossier ExternalRequisitionDossier(long originalDossierNodeId, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.ReplyForwardDossier)
         {
             var originalDossier = Read(originalDossierNodeId, false);
             var newDossierTitle = Cabinet.Server.Server.Requisition.RequisitionService.GenerateExternalRequisitionDossierTitle(originalDossier.Title);
@@ -452,14 +452,14 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             return ReplyOrForwardF2Dossier(originalDossier, newDossierTitle, false, false, null, includeAttachments, false, ignoreCaseHelp, signatureTypes, true);
         }
 
-        public F2Dossier ForwardF2Dossier(long originalDossierNodeId, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.NewDossier)
+        public F2Dossier ForwardF2Dossier(long originalDossierNodeId, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.ReplyForwardDossier)
         {
             var originalDossier = Read(originalDossierNodeId, false);
             var newDossierTitle = StringUtility.Utility.GenerateForwardMailSubject(originalDossier.Title);
             return ReplyOrForwardF2Dossier(originalDossier, newDossierTitle, false, false, null, includeAttachments, false, ignoreCaseHelp, signatureTypes);
         }
 
-        public F2Dossier ReplyF2Dossier(long originalDossierNodeId, bool replyAll, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.NewDossier)
+        public F2Dossier ReplyF2Dossier(long originalDossierNodeId, bool replyAll, bool includeAttachments, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.ReplyForwardDossier)
         {
             var originalDossier = Read(originalDossierNodeId, false);
             var newDossierTitle = StringUtility.Utility.GenerateReplyMailSubject(originalDossier.Title);
@@ -468,7 +468,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             return ReplyOrForwardF2Dossier(originalDossier, newDossierTitle, replyAll, false, null, includeAttachments, isReply: true, ignoreCaseHelp, signatureTypes);
         }
 
-        public F2Dossier ReplyOrForwardF2Dossier(long originalDossierNodeId, string newDossierName, bool replyAll, bool overrideReplyContent, string replyContent, bool includeAttachments, bool isReply, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.NewDossier)
+        public F2Dossier ReplyOrForwardF2Dossier(long originalDossierNodeId, string newDossierName, bool replyAll, bool overrideReplyContent, string replyContent, bool includeAttachments, bool isReply, bool ignoreCaseHelp, SignatureTypes signatureTypes = SignatureTypes.ReplyForwardDossier)
         {
             var originalDossier = Read(originalDossierNodeId, false);
             return ReplyOrForwardF2Dossier(originalDossier, newDossierName, replyAll, overrideReplyContent, replyContent, includeAttachments, isReply, ignoreCaseHelp, signatureTypes);

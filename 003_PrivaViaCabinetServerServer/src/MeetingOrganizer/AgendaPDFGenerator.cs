@@ -297,7 +297,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                 // Dossiers without a CaseNodeId are left out of both case lists.
                 var cases = item.MeetingDossiersBucket.MeetingDossiers
                      .Where(d => d.Dossier.CaseNodeId != null)
-                     .Select(d => new Tuple<string,string>(d.Dossier.CaseFolderTitle, d.Dossier.F2CaseNumber))
+                     .Select(d => new Tuple<string,string>(d.Dossier.CaseTitle, d.Dossier.F2CaseNumber))
                      .ToList();
 
             return new Hashtable

@@ -259,7 +259,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             switch (parentLocation.Type)
             {
                 case TemplateLocation.LocationType.Organization:
-                case TemplateLocation.LocationType.Authority:
+                case TemplateLocation.LocationType.IsTopAuthority:
                     return TemplateLocation.LocationType.Organization;
                 default:
                     return parentLocation.Type;
