@@ -159,7 +159,10 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
                 if (!recreateFromMessage)
                     throw new UIApplicationException(_("The dossier already has an approval process"), _("The dossier already has an approval process"));
                 foreach (var step in new ApprovalStepHandler().GetSteps(existing.Id))
+                {
                     new ApproverHandler().DeleteApproversOnStep(step.Id);
+                    new ApprovalInfoRecipientHandler().DeleteRecipientsOnStep(step.Id);
+                }
                 new ApprovalStepHandler().DeleteStepsOnApprovalProcess(existing.Id);
                 var oldResponsible = new ApprovalResponsibleHandler().GetFromProcessId(existing.Id);
                 if (oldResponsible != null)
@@ -232,10 +235,10 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
                 {
                     Name = template?.DocumentTitle ?? _("Approval process"),
                     Title = template?.DocumentTitle ?? _("Approval process"),
-                    FileExtension = "html",
+                    FileExtension = ".html",
                     F2DocumentType = F2DocumentType.ApprovalProcessDocument,
                 };
-                DocHandler.CreateDocument(document, content, Document.ContentMd5(content), args.DossierNodeId, userInfo, false, 0, true, false, NodeHandler.DocumentInsertPosition.Bottom);
+                DocHandler.CreateDocument(document, content, Document.ContentMd5(content), args.DossierNodeId, userInfo, skipAccessCheck, 0, true, false, NodeHandler.DocumentInsertPosition.Bottom);
             }
             if (!string.IsNullOrEmpty(args.Language))
                 DocHandler.SetLanguageForDocument(args.DossierNodeId, args.Language, F2DocumentType.ApprovalProcessDocument, userInfo);
