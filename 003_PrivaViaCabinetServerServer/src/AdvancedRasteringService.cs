@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common;
@@ -14,8 +13,6 @@ namespace PrivaVia.Cabinet.Server.Server
     /// </summary>
     public static class AdvancedRasteringService
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(typeof(AdvancedRasteringService));
-
         /// <summary>
         /// Merges the template named by titleType in the template group (case template directory),
         /// with the merge data as "c", and stores the PDF on the dossier under the given title.
@@ -31,25 +28,9 @@ namespace PrivaVia.Cabinet.Server.Server
 
             string html = HtmlMerge.Merge("c", mergeData, templateGroupName, titleType.ToString(), templateDir);
 
-            string path = null;
             byte[] content;
-            try
-            {
-                path = HtmlToPdfConverter.ConvertHtmlToPdfFile(html, templateDir);
-                content = File.ReadAllBytes(path);
-            }
-            finally
-            {
-                try
-                {
-                    if (!string.IsNullOrWhiteSpace(path))
-                        File.Delete(path);
-                }
-                catch (IOException ex)
-                {
-                    logger.Warn(ex.Message, ex);
-                }
-            }
+            using (var pdf = HtmlToPdfConverter.ConvertHtmlToPdfTmpFile(html, templateDir))
+                content = pdf.ReadAllBytes();
 
             EsdhUserInfo user = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
             if (securityGroups != null && securityGroups.Count > 0)
