@@ -19,7 +19,7 @@ namespace PrivaVia.Tests
         internal static void Init()
         {
             // The server start test's own domain starts from the server's settings and container.
-            if (AppDomain.CurrentDomain.FriendlyName == Server.ServerStartTests.DomainName)
+            if (AppDomain.CurrentDomain.FriendlyName == Server.ServerCoreTests.DomainName)
                 return;
             AppSettingsProvider.Initialize(new NameValueCollection());
             // A database setting that finds no cache at its first read never looks for one again.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using PrivaVia.Cabinet.Server;
 using PrivaVia.Cabinet.Server.Scripting;
@@ -23,25 +24,29 @@ using RSA = PrivaVia.Utility.RSA;
 namespace PrivaVia.Tests.Server
 {
     /// <summary>
-    /// The server's core jobs, run in a domain of its own after the server's start has registered its services and
-    /// domain event handlers (the start stops at its first database read, as there is no SQL Server here).
+    /// The server's start as the server program runs it, and its core jobs, in a domain of its own with the server's
+    /// settings, so that its statics, container and bus stay apart from the other tests. The start registers the
+    /// services and domain event handlers and stops at its first database read, as there is no SQL Server here.
     /// </summary>
     public class ServerCoreTests : IClassFixture<ServerCoreTests.StartedServer>
     {
+        public const string DomainName = "PrivaVia.Server start";
+
         public sealed class StartedServer : IDisposable
         {
             private readonly AppDomain domain;
             public readonly ServerInDomain Server;
+            public readonly string StartFailure;
 
             public StartedServer()
             {
                 string dir = AppDomain.CurrentDomain.BaseDirectory;
-                domain = AppDomain.CreateDomain(ServerStartTests.DomainName, null, new AppDomainSetup
+                domain = AppDomain.CreateDomain(DomainName, null, new AppDomainSetup
                 {
                     ApplicationBase = dir, ConfigurationFile = Path.Combine(dir, "PrivaVia.Server.exe.config")
                 });
                 Server = (ServerInDomain)domain.CreateInstanceAndUnwrap(typeof(ServerInDomain).Assembly.FullName, typeof(ServerInDomain).FullName);
-                Server.Start();
+                StartFailure = Server.Start();
             }
 
             public void Dispose() => AppDomain.Unload(domain);
@@ -49,12 +54,32 @@ namespace PrivaVia.Tests.Server
 
         public class ServerInDomain : MarshalByRefObject
         {
-            public void Start()
+            private ApplicationStarter starter;
+
+            public string Start()
             {
                 AppSettingsProvider.Initialize(ConfigurationManager.AppSettings);
-                Record.Exception(() => new ApplicationStarter("PrivaVia.Server", RebusTransactionHandlingType.AutomaticTransactionForAllMessageHandlers).Start(null, startRebus: false));
+                starter = new ApplicationStarter("PrivaVia.Server", RebusTransactionHandlingType.AutomaticTransactionForAllMessageHandlers);
+                var failure = Record.Exception(() => starter.Start(null, startRebus: false));
                 // With no database, its settings are read from the config file, as a program without a server reads them.
                 ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().ImplementedBy<AppSettingToDBAppSettingWrapper>().IsDefault());
+                return failure?.GetBaseException().GetType().Name;
+            }
+
+            /// <summary>A few services the listeners registered, then the bus started and stopped as the server does.</summary>
+            public string[] ResolveAndRunBus()
+            {
+                var container = ObjectContainer.Instance;
+                var resolved = new[]
+                {
+                    container.Resolve<Product.F2.Common.License.ILicenseService>().GetType().Name,
+                    container.Resolve<IScriptExecutionService>().GetType().Name,
+                    container.Resolve<Product.F2.Common.ISharedSettingsService>().GetType().Name,
+                };
+                BusDriver.Start(context => new RebusUnitOfWorkForDBHandler(RebusTransactionHandlingType.AutomaticTransactionForAllMessageHandlers, context), false);
+                var bus = container.Resolve<ICBus>().GetType().Name;
+                starter.Stop();
+                return new[] { bus }.Concat(resolved).ToArray();
             }
 
             private static string Message(Action action)
@@ -88,9 +113,17 @@ namespace PrivaVia.Tests.Server
             }
         }
 
+        private readonly StartedServer started;
         private readonly ServerInDomain server;
 
-        public ServerCoreTests(StartedServer started) => server = started.Server;
+        public ServerCoreTests(StartedServer started) => (this.started, server) = (started, started.Server);
+
+        [Fact]
+        public void The_start_registers_the_services_and_stops_at_the_database_step_without_SQL_Server()
+        {
+            Assert.Equal("SqlException", started.StartFailure);
+            Assert.Equal(new[] { "CBus", "LicenseService", "IronRubyScriptExecutionService", "SharedSettingsService" }, server.ResolveAndRunBus());
+        }
 
         [Fact]
         public void A_password_sealed_with_the_servers_public_key_is_opened_and_one_sealed_with_another_key_is_refused()
