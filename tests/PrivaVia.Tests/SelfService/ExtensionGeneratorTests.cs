@@ -25,9 +25,14 @@ namespace PrivaVia.Tests.SelfService
                 string file = Path.Combine(dir, "Order.config");
                 File.WriteAllText(file,
                     "<F2Extension xmlns=\"http://privavia.com/f2extension-generator/schema/\"><Title>Order \"A\"</Title><Web><PageTitle>Order</PageTitle></Web>" +
+                    "<Types><Enumeration Name=\"Colour\"><Item Value=\"Red\" Title=\"Red\" /><Item Value=\"Blue\" Title=\"Dark blue\" /></Enumeration>" +
+                    "<Record Name=\"Line\"><Properties><Property Name=\"Item\" Type=\"String\" Title=\"Item\" /></Properties></Record><List Name=\"Lines\" Type=\"Line\" /></Types>" +
                     "<Properties><Property Name=\"Quantity\" Type=\"Int\" Title=\"Quantity\"><Required Expr=\"true\" /></Property>" +
-                    "<Property Name=\"Note\" Type=\"String\" Title=\"Note\"><Required Expr=\"Quantity &gt; 2\" /></Property></Properties>" +
-                    "<Layout><Page Title=\"First\"><StackPanel><DataField Name=\"Quantity\" /><DataField Name=\"Note\" /></StackPanel></Page></Layout></F2Extension>");
+                    "<Property Name=\"Note\" Type=\"String\" Title=\"Note\"><Required Expr=\"Quantity &gt; 2\" /></Property>" +
+                    "<Property Name=\"Favourite\" Type=\"Colour\" Title=\"Favourite\" /><Property Name=\"Extras\" Type=\"Set\" Elements=\"Colour\" Title=\"Extras\" />" +
+                    "<Property Name=\"OrderLines\" Type=\"Lines\" Title=\"Lines\" /><Property Name=\"Mail\" Type=\"EMail\" Title=\"Mail\" /></Properties>" +
+                    "<Layout><Page Title=\"First\"><StackPanel><DataField Name=\"Quantity\" /></StackPanel></Page>" +
+                    "<Page Title=\"More\" Visible=\"Quantity &gt; 3\"><StackPanel><DataField Name=\"Note\" /><DataField Name=\"Favourite\" /><DataField Name=\"Extras\" /><DataField Name=\"Mail\" /></StackPanel></Page><Page Title=\"Done\" /></Layout></F2Extension>");
                 var parser = new XmlDocumentExtensionParser(cfg);
                 var extension = (SubmissionExtension)parser.Parse(file, ExtensionParser.GetReaderSettings(cfg));
                 Assert.Empty(parser.GetErrors());
@@ -61,13 +66,20 @@ namespace PrivaVia.Tests.SelfService
 
                 var assembly = Assembly.LoadFrom(Path.Combine(cfg.CommonBinaryDirectory, "F2Extensions.Common.1.dll"));
                 dynamic model = Activator.CreateInstance(assembly.GetType("F2Extensions.Common." + extension.ExtensionName + "Model"));
-                Assert.Equal(new[] { "Quantity", "Note" }, (string[])model.AllProperties);
+                Assert.Equal(new[] { "Quantity", "Note", "Favourite", "Extras", "OrderLines", "Mail" }, (string[])model.AllProperties);
                 Assert.Equal("Order \"A\"", assembly.GetType("F2Extensions.Common." + extension.ExtensionName + "ExtensionModel").GetField("Title").GetValue(null));
 
                 Assert.Equal(new[] { "Quantity" }, Invalid(model));
+                // On the second page Note is required from 3 on, but the page shows only from 4 on.
+                model.CurrentPage = 1;
+                model.Quantity = 3;
+                Assert.Empty(Invalid(model));
                 model.Quantity = 5;
-                Assert.Equal(new[] { "Note" }, Invalid(model));
-                model.Quantity = 2;
+                Assert.Equal(new[] { "Note", "Favourite", "Mail" }, Invalid(model));
+                model.Note = "x";
+                model.Favourite = (dynamic)Enum.Parse(assembly.GetType("F2Extensions.Common." + extension.ExtensionName + "Model+Colour"), "Blue");
+                model.Mail = new PrivaVia.Utility.EMail("a@example.com");
+                model.Extras.Red = true;
                 Assert.Empty(Invalid(model));
             }
             finally

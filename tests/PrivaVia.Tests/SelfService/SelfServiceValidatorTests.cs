@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Diagnostics;
 using System.IO;
 using PrivaVia.F2.SelfService.SelfServiceValidator;
 using PrivaVia.Utility;
@@ -44,6 +45,22 @@ namespace PrivaVia.Tests.SelfService
             Assert.Contains("<File Name=\"Broken.config\">\n      <Errors>\n        <Error>", report);
             Assert.Contains("The identifier 'Missing' was not a known identifier.", report);
             Assert.DoesNotContain("web.config", report);
+        }
+
+        [Fact]
+        public void The_program_logs_a_folder_that_does_not_exist()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ssvalidator-missing-" + Guid.NewGuid().ToString("N"));
+            var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelfServiceValidator.exe"), "SelfServiceValidator.exe.config " + dir)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            using (var process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Contains($"DirectoryNotFoundException: Could not find a part of the path '{dir}'", output);
+            }
         }
     }
 }

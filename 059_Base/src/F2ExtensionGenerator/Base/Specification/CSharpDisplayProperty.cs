@@ -54,8 +54,9 @@ namespace F2ExtensionGenerator.Base.Specification
                     // Reads the member's DescriptionAttribute at runtime; a missing attribute
                     // throws.
                     return WrapDisplayGetterExpressionInNullCheck("ModelLocalizationUtility.LocalizedEnumDisplayName(" + Name + ".GetType().GetMember(" + Name + ".ToString())[0].GetCustomAttribute<DescriptionAttribute>().Description, \"" + extensionName + "\", \"" + enumTypeName + "\", " + Name + ".GetType().GetMember(" + Name + ".ToString())[0].Name)");
-                // These types have no display form and always render empty.
-                default: throw new ParserException(string.Format("{0} cannot generate code for: {1} = {2}", "CreateDisplayGetterExpression", "Type", Type));
+                // The other types (e-mail, phone number, list, document, ...) have no display form
+                // and always render empty.
+                default: return "string.Empty";
             }
         }
 

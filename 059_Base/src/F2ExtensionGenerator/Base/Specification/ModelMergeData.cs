@@ -15,8 +15,10 @@ namespace F2ExtensionGenerator.Base.Specification
         public string VariableDefinitions { get; set; }
         public string ProductDefinitions { get; set; }
         public string RequiredProperties { get; set; }
+        public string VisibleProperties { get; set; }
         public string DateRangeProperties { get; set; }
         public string VisiblePages { get; set; }
         public string DropDownSourceExpressions { get; set; }
+        public string TypeDefinitions { get; set; }
     }
 }

@@ -111,9 +111,11 @@ namespace F2ExtensionGenerator.Base.Specification
         VariableDefinitions = CreateBasicModelVariables(),
         ProductDefinitions = CreateBasicModelProducts(),
         RequiredProperties = CSharpGenerator.GetRequiredActionCSharp(IdentifierScope.Properties.Cast<IActionItem>(), this),
+        VisibleProperties = CSharpGenerator.GetVisibleActionCSharp(IdentifierScope.Properties.Cast<IActionItem>(), this),
         DateRangeProperties = CSharpGenerator.GetDateRangeActionsCSharp(IdentifierScope.Properties.Cast<IActionItem>(), this),
         VisiblePages = this.BuildPageVisibility(),
-        DropDownSourceExpressions = BuildDropDownSourceExpressions(this.CalculateDropDowns())
+        DropDownSourceExpressions = BuildDropDownSourceExpressions(this.CalculateDropDowns()),
+        TypeDefinitions = CreateBasicModelTypes()
       };
       
       string templateName = "BasicModel";
@@ -198,6 +200,17 @@ namespace F2ExtensionGenerator.Base.Specification
         sb.AppendLine(p.CreateDisplayProperty(this.ExtensionName));
       }
       return sb.ToString();
+    }
+
+    /// <summary>
+    /// The enumerations, records and the set classes of the set properties (top-level and in
+    /// records), each declared once.
+    /// </summary>
+    protected string CreateBasicModelTypes() {
+      var setTypes = IdentifierScope.Properties.Concat(IdentifierScope.Records.Values.SelectMany(r => r.Properties))
+        .Select(p => p.Type).OfType<Types.SetType>().GroupBy(t => t.Name).Select(g => g.First());
+      return string.Concat(IdentifierScope.Enumerations.Values.Cast<ExpressionType>().Concat(IdentifierScope.Records.Values).Concat(setTypes)
+        .OfType<Types.IExtensionType>().Select(t => t.CreateTypeDefinitionCode(this, this.ExtensionName)));
     }
 
     private string CreateBasicModelPropertyNames(IEnumerable<Property> properties) {

@@ -7,7 +7,7 @@ namespace F2ExtensionGenerator.Base.Specification.Types
     /// <summary>
     /// An enumeration of an extension; Sort ("asc", "desc" or null) orders its items by title.
     /// </summary>
-    public class EnumerationType : PrivaVia.F2.UIRules.Utility.Types.EnumerationType
+    public class EnumerationType : PrivaVia.F2.UIRules.Utility.Types.EnumerationType, IExtensionType
     {
         public string Sort { get; private set; }
 
@@ -26,5 +26,11 @@ namespace F2ExtensionGenerator.Base.Specification.Types
                 default: return items;
             }
         }
+
+        /// <summary>
+        /// The enum that the model's properties name, each member with its title as description.
+        /// </summary>
+        public string CreateTypeDefinitionCode(IExtensionIdentifierInfo identifierInfo, string extensionName)
+            => "\r\n    public enum @" + Name + "\r\n    {" + string.Concat(Items.Select(i => "\r\n      [Description(" + Layouts.Base.EscapeForCSharpString(i.Title) + ")] @" + i.Value + ",")) + "\r\n    }\r\n";
     }
 }
