@@ -375,7 +375,8 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
         /// <summary>
         /// Starts the process at its first step, once StartApprovalProcessArgs.CanStart lets it
-        /// (inactive approvers need Confirmed), and puts the first step's approvers' inbox date.
+        /// (inactive approvers need Confirmed), saves the start's comment and instruction on the
+        /// responsible and puts the first step's approvers' inbox date.
         /// </summary>
         public ApprovalProcessDTO StartApprovalProcess(StartApprovalProcessArgs args)
         {
@@ -387,6 +388,8 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             var firstStep = process.Steps.OrderBy(s => s.SequenceNumber).First();
             process.StartProcess(firstStep.Id);
             handler.UpdateApprovalProcess(process);
+            process.Responsible.StartApproval(args);
+            new ApprovalResponsibleHandler().UpdateResponsible(process.Responsible);
             foreach (var approver in firstStep.Approvers)
                 new ApproverHandler().AddToInbox(approver);
             PrivaVia.Utility.DomainEvents.Raise(new DomainEvents.ApprovalProcessActionDomainEvent(CurrentUserInformation.CurrentUserInfo, process.DossierNodeId));

@@ -1683,7 +1683,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                 dossier.DossierType = service.DossierType;
 
-                dossier.DispatchStatus = DispatchStatus.ReadyToSend;
+                dossier.DispatchStatus = DispatchStatus.None;
                 dossier.MailSendDate = DateTime.Now;
 
                 // A requisition keeps an existing DossierDate and only gets the send date when

@@ -217,11 +217,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         {
             var deliveryType = originalDossier.DeliveryType;
             // A StealiiNice delivery is kept only for replies. StealiiGaldoorFap and Oio always
-            // become internal delivery for both replies and forwards.
+            // become email delivery for both replies and forwards.
             if (deliveryType == DossierOperations.DeliveryTypes.StealiiNice && !isReply)
-                deliveryType = DossierOperations.DeliveryTypes.InternalDelivery;
+                deliveryType = DossierOperations.DeliveryTypes.Email;
             else if (deliveryType == DossierOperations.DeliveryTypes.StealiiGaldoorFap || deliveryType == DossierOperations.DeliveryTypes.Oio)
-                deliveryType = DossierOperations.DeliveryTypes.InternalDelivery;
+                deliveryType = DossierOperations.DeliveryTypes.Email;
 
             //Create new body document
             long newDossierNodeId = CreateNewEmptyDossier(dossierName: newDossierName,

@@ -15,7 +15,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     {
         private readonly GenericHandler<SavedSearch> handler = new GenericHandler<SavedSearch>();
 
-        /// <summary> Stores the search for the user (docId) or the unit (orgId), after the owner's other searches. </summary>
+        /// <summary> Stores the search for the user (docId) or the unit (orgId), above the owner's other searches in priority. </summary>
         public SavedSearch CreateSavedSearch(int? docId, string title, XmlDocument searchArgumentsXml, int? orgId = null)
         {
             var ownerSearches = handler.Read("isnull(DocId, -1) = isnull(@docId, -1) and isnull(OrgId, -1) = isnull(@orgId, -1)",
@@ -34,13 +34,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         /// <summary>
         /// The standard searches, the user's personal searches (args.DocId, else the user's own)
-        /// and the searches of the user's unit, each in priority order.
+        /// and the searches of the user's unit, each in priority order, the highest first.
         /// </summary>
         public SavedSearchCollection GetSavedSearchesForUser(GetClientSavedSearchesArgs args, EsdhUserInfo userInfo)
         {
             var docId = args?.DocId ?? UserHandler.GetUserId(userInfo);
             var all = handler.Read("DocId is null and OrgId is null or DocId = @docId or OrgId = @orgId",
-                new Dictionary<string, object> { ["@docId"] = docId, ["@orgId"] = (object)userInfo.OrganizationId ?? -1 }, -1, "Priority");
+                new Dictionary<string, object> { ["@docId"] = docId, ["@orgId"] = (object)userInfo.OrganizationId ?? -1 }, -1, "Priority desc");
             var collection = new SavedSearchCollection
             {
                 StandardSearches = all.Where(s => s.DocId == null && s.OrgId == null).ToList(),

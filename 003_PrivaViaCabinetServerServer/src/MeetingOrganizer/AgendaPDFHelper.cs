@@ -1,24 +1,19 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using PrivaVia.Castle;
+using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.F2Manager;
 using PrivaVia.Product.F2.Common.MeetingOrganizer;
-using PrivaVia.Windows.FileHandling;
 
 namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 {
     /// <summary>
     /// Builds the PDF of a meeting's agenda or minutes, with the PDF versions of the selected
-    /// documents of its agenda items (the annexes) after it.
+    /// documents of its agenda items (the annexes, each under its appendix header) after it.
     /// </summary>
     public class AgendaPDFHelper
     {
-        private ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
-        private EsdhUserInfo CurrentUserInfo => CurrentUserService.Context.CurrentUserInfo;
-
         /// <summary>
         /// The items come in their numbered order; onlyOpenAgendaItems leaves the closed ones out,
         /// and agendaItemIds, when given, keeps only those. The titles of selected documents that
@@ -34,28 +29,20 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                 .ToList();
 
             var files = new List<string> { new AgendaPDFGenerator().CreateMeetingPDF(meeting, agendaItems, pdfType) };
+            var headers = new List<string> { null };
             try
             {
                 if (addAnnexes)
                 {
-                    var documents = agendaItems
-                        .Where(i => i.MeetingDossiersBucket != null)
-                        .SelectMany(i => i.MeetingDossiersBucket.MeetingDossiers)
-                        .Where(d => d.Attachments != null)
-                        .SelectMany(d => d.Attachments.OfType<DocumentDTO>().Where(a => a.IsSelected));
-                    foreach (var document in documents)
+                    var meetingDossierHandler = new MeetingDossierHandler();
+                    foreach (var agendaItem in agendaItems.Where(i => i.MeetingDossiersBucket != null))
                     {
-                        if (DocHandler.GetPdfTransformation(out var content, out _, document.DocumentId, CurrentUserInfo) && content != null)
-                        {
-                            var file = new TemporaryFile(F2GeneralServerAppSettings.TmpDir, ".pdf", false);
-                            File.WriteAllBytes(file.FilePath, content);
-                            files.Add(file.FilePath);
-                        }
-                        else
-                            documentsWithoutPdf.Add(document.Title);
+                        files.AddRange(meetingDossierHandler.GetMeetingDossierDocumentsPdf(meeting.Title, agendaItem, out _, out var withoutPdf, out var itemHeaders));
+                        headers.AddRange(itemHeaders);
+                        documentsWithoutPdf.AddRange(withoutPdf);
                     }
                 }
-                return global::PrivaVia.PdfSharp.Utility.ConcatenatePDFFiles(global::PrivaVia.PdfSharp.Utility.GetFilesToConcatenate(files));
+                return global::PrivaVia.PdfSharp.Utility.ConcatenatePDFFiles(global::PrivaVia.PdfSharp.Utility.GetFilesToConcatenate(files, headers), F2HtmlTemplateHandler.HeaderParameters);
             }
             finally
             {

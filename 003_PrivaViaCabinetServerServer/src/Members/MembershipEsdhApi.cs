@@ -162,7 +162,8 @@ SELECT TOP 1 dbo.GetOrganizationPartyAuthorityId(m.OrgId)
         /// Saves the memberships of the user. A system operation or an incremental save takes the
         /// list as the user's whole set, so current memberships missing from it are ended;
         /// otherwise the list is added to them, and with overWriteExistingRoles a current
-        /// membership of the same organization and trust code is ended and replaced.
+        /// membership of the same organization and trust code is ended and replaced. A kept
+        /// membership takes the changed start and end dates of its match in the list.
         /// Unless autoVerify (or without a user), a change is checked by verifyPrivileges, or by
         /// default the user must be a user administrator; with saveDecentralPermissionsForEveryone a
         /// change of decentral memberships only needs no check. With triggerApprovalRequest an added
@@ -185,8 +186,10 @@ SELECT TOP 1 dbo.GetOrganizationPartyAuthorityId(m.OrgId)
                     : overWriteExistingRoles && proposed.Exists(p => p.OrgId == e.OrgId && p.TrustCode == e.TrustCode)).ToList();
             var added = proposed.Where(p => !existing.Exists(e => SameMembership(p, e)) || removed.Exists(r => SameMembership(p, r)))
                                 .GroupBy(p => new { p.OrgId, p.TrustCode }).Select(g => g.First()).ToList();
+            var changed = existing.Where(e => !removed.Contains(e) && proposed.Exists(p => SameMembership(p, e) &&
+                    (p.StartDate != null && p.StartDate != e.StartDate || (p.EndDate ?? NoEndDate) != (e.EndDate ?? NoEndDate)))).ToList();
 
-            if (!added.Any() && !removed.Any())
+            if (!added.Any() && !removed.Any() && !changed.Any())
                 return;
 
             var trustCodes = GetTrustCodes(false).ToDictionary(t => t.TrustCode);
@@ -200,7 +203,7 @@ SELECT TOP 1 dbo.GetOrganizationPartyAuthorityId(m.OrgId)
             }
 
             if (userInfo != null && !autoVerify &&
-                !(saveDecentralPermissionsForEveryone && added.Concat(removed).All(m => m.IsDecentral)))
+                !(saveDecentralPermissionsForEveryone && added.Concat(removed).Concat(changed).All(m => m.IsDecentral)))
             {
                 if (verifyPrivileges != null ? !verifyPrivileges(userInfo) : !UserHandler.IsUserAdministrator(userInfo))
                     throw new AccessDeniedException(_("You do not have the rights to change the roles of a user"), false, !suppressErrorMessages);
@@ -225,6 +228,14 @@ SELECT TOP 1 dbo.GetOrganizationPartyAuthorityId(m.OrgId)
                 membershipHandler.Update(membership);
                 eventLog.LogMembershipRemoved(membership.Id.Value);
                 rolePrivilegeHandler.RemovePrivilegesFromUserForTrustCode(staffId, membership.TrustCode);
+            }
+            foreach (var membership in changed)
+            {
+                var dates = proposed.First(p => SameMembership(p, membership));
+                if (dates.StartDate != null)
+                    membership.StartDate = !allowHistoricalChanges && dates.StartDate < now ? now : dates.StartDate;
+                membership.EndDate = dates.EndDate ?? NoEndDate;
+                membershipHandler.Update(membership);
             }
             foreach (var membership in added)
             {

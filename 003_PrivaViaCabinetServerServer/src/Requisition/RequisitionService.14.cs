@@ -304,7 +304,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 DossiersToAttach = new List<long>() { requisitionDossier.NodeId },
                 Title = @_("Info about requisition #{0} ({1} dossier id: {2})", requisition.Id, CurrentUserAuthorityName, requisitionDossier.DocumentNumber),
                 MailBody = @_("Requisition dossier title: {0}", requisitionDossier.Title),
-                DeliveryType = DeliveryTypes.InternalDelivery,
+                DeliveryType = DeliveryTypes.Email,
                 CopyFormatOptionsToAttachedDossiersDocuments = true
             });
 

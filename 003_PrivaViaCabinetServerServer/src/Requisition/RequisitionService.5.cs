@@ -320,7 +320,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                     DossiersToAttach = new List<long> { dossier.NodeId },
                     Title = @_("Info about requisition #{0} ({1} dossier id: {2})", args.RequisitionId, CurrentUserAuthorityName, dossier.DocumentNumber),
                     MailBody = @_("Requisition dossier title: {0}", dossier.Title),
-                    DeliveryType = DossierOperations.DeliveryTypes.InternalDelivery
+                    DeliveryType = DossierOperations.DeliveryTypes.Email
                 });
                 // If creation returns nothing, the error is raised before a PDF is attached to a
                 // missing node.

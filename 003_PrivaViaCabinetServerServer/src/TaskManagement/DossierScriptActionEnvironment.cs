@@ -182,7 +182,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 try
                 {
                     Dossier.AccessType = Access.Value;
-                    F2DossierHandler.Update(new F2DossierHandler.UpdateDossierArgs(Dossier));
+                    F2DossierHandler.Update(Dossier);
                 }
                 catch (ArgumentException e)
                 {
@@ -299,14 +299,14 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         var esdhParty = PartyReference.FromUserInfo(uinf).GetEsdhParty();
                         EsdhPartyHandler.SetResponsible(Dossier, esdhParty,
                             EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, uinf);
-                        F2DossierHandler.Update(new F2DossierHandler.UpdateDossierArgs(Dossier));
+                        F2DossierHandler.Update(Dossier);
                         ReLoad();
                     }
                     
                     // Access is known to be non-null here, so the cast cannot throw.
                     Dossier.AccessType = (F2Dossier.AccessTypes)Access;
 
-                    F2DossierHandler.Update(new F2DossierHandler.UpdateDossierArgs(Dossier));
+                    F2DossierHandler.Update(Dossier);
                     ReLoad();
 
                     EsdhPartyHandler.SetResponsible(Dossier, Responsible,

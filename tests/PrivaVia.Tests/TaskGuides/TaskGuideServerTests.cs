@@ -60,6 +60,21 @@ namespace PrivaVia.Tests.TaskGuides
             }
         }
 
+        // The Access action saves the dossier alone (F2DossierHandler.Update(F2Dossier)), whose own
+        // checks run before any SQL; the full update would read the dossier and its parties first.
+        [Fact]
+        public void An_access_script_action_saves_the_dossier_alone_and_reports_a_refusal()
+        {
+            var errors = new List<string>();
+            using (new CurrentUserImpersonator(new DummyCurrentUserInformation()))
+            {
+                var environment = new DossierScriptActionEnvironment(new F2Dossier { Title = " ", DocumentNumber = 12 }, null, null, null) { Access = F2Dossier.AccessTypes.Involved };
+                environment.UpdateDossierWithCollectedScriptActions(errors, new List<string>(), null);
+            }
+
+            Assert.Equal(new[] { "Unable to assign access type 'Involved' to dossier ' ' (Id: 12). The dossier must have a title." }, errors);
+        }
+
         private class Calculator : TaskGuideStateCalculator
         {
             public List<Process> Calculate(TaskGuideDTO guide, IIdentifierDeclarations identifiers, Dictionary<string, object> values)

@@ -14,7 +14,8 @@ namespace PrivaVia.Tests.TaskGuides
         {
             var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaskGuideValidator.exe"), string.Join(" ", args))
             {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
             };
             using (var process = Process.Start(start))
             {
@@ -45,6 +46,38 @@ namespace PrivaVia.Tests.TaskGuides
             finally
             {
                 Directory.Delete(dir, true);
+            }
+        }
+
+        // The search templates folder is named relative to the program's folder, as its settings name it.
+        [Fact]
+        public void A_misspelt_field_in_a_search_template_input_is_reported()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tgvalidator-search-" + Guid.NewGuid().ToString("N"));
+            string templates = "tgtemplates-" + Guid.NewGuid().ToString("N");
+            string templatesDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, templates);
+            Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(templatesDir);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SearchTemplates", "SearchTemplate.xsd"), Path.Combine(templatesDir, "SearchTemplate.xsd"));
+            File.WriteAllText(Path.Combine(templatesDir, "cases.config"), "<SearchTemplates xmlns=\"http://privavia.com/f2/searchtemplate/search/schema/2017/05/09\">" +
+                "<SearchTemplate Id=\"cases\" Title=\"Cases\" Entity=\"Case\" DataSource=\"dbo.Cases\"><Columns><IntColumn Id=\"Number\" Title=\"Number\" Value=\"Number\" /></Columns></SearchTemplate></SearchTemplates>");
+            File.WriteAllText(Path.Combine(dir, "search.fields.xml"), "<FieldsDefinition xmlns=\"http://privavia.com/infofields/schema/2012/04/01\">" +
+                "<SearchTemplates><SearchTemplate Name=\"Found\" Type=\"string\" Source=\"cases\" /></SearchTemplates></FieldsDefinition>");
+            File.WriteAllText(Path.Combine(dir, "search.guide.xml"), Guide.Replace("<GuideData />", "<Variables><Variable Name=\"Count\" Type=\"int\" Value=\"1\" /></Variables>" +
+                "<SearchTemplates><SearchTemplate Name=\"Found\" Source=\"cases\"><Inputs><Input Parameter=\"Number\">Cuont + 1</Input></Inputs></SearchTemplate></SearchTemplates><GuideData />"));
+            try
+            {
+                var (exitCode, report, _) = Run(dir, templates, dir, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaskGuides"));
+
+                Assert.Equal(0, exitCode);
+                Assert.Contains("<TotalErrors>1</TotalErrors>", report);
+                Assert.Contains("<File Name=\"search.guide.xml\">", report);
+                Assert.Contains("The identifier 'Cuont' used in expression 'Cuont + 1' for input 'Number' in task guide search template 'Found'", report);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+                Directory.Delete(templatesDir, true);
             }
         }
 

@@ -1124,21 +1124,21 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
                     $"expression '{input.InputExpression}' for input '{input.Parameter}' in task guide search template '{templateName}'.",
                     args.DistinctNamedVars, args.RecordTypes, args.Variables, args.Variants?.DynamicIdentifiers,
                     args.GuideKey,
-                    errors: errors);
+                    errors: errors, fieldDefinitions: args.FieldDefinitions);
 
             if (input.InputFromExpression != null)
                 args.VarUtil.CheckTaskManagementVar(input.InputFromExpression, CheckVarArgs.StandardVarNamer, t,
                     $"expression '{input.InputFromExpression}' for input '{input.Parameter}' in task guide search template '{templateName}'.",
                     args.DistinctNamedVars, args.RecordTypes, args.Variables, args.Variants?.DynamicIdentifiers,
                     args.GuideKey,
-                    errors: errors);
+                    errors: errors, fieldDefinitions: args.FieldDefinitions);
 
             if (input.InputToExpression != null)
                 args.VarUtil.CheckTaskManagementVar(input.InputToExpression, CheckVarArgs.StandardVarNamer, t,
                     $"expression '{input.InputToExpression}' for input '{input.Parameter}' in task guide search template '{templateName}'.",
                     args.DistinctNamedVars, args.RecordTypes, args.Variables, args.Variants?.DynamicIdentifiers,
                     args.GuideKey,
-                    errors: errors);
+                    errors: errors, fieldDefinitions: args.FieldDefinitions);
         }
     }
 }

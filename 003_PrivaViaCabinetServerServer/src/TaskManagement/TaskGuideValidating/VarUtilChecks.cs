@@ -19,14 +19,16 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
     public static class VarUtilChecks
     {
         /// <summary>
-        /// An expression over the guide's variables. Without the fields at hand, an expression that
-        /// uses a name that is no variable, variant or dynamic identifier is only checked to parse.
+        /// An expression over the guide's fields and variables. Without the fields at hand, an
+        /// expression that uses a name that is no variable, variant or dynamic identifier is only
+        /// checked to parse.
         /// </summary>
         public static void CheckTaskManagementVar(this VarUtil varUtil, string expr, Func<string> varNamer, string type, string element,
             Dictionary<string, VariableBaseDefinition> distinctNamedVars, TypesDefinition recordTypes, HashSet<VariableDefinition> variables,
-            List<DynamicIdentifierDefinition> dynamicIdentifiers, string guideKey, List<string> recordScopes = null, List<string> errors = null)
+            List<DynamicIdentifierDefinition> dynamicIdentifiers, string guideKey, List<string> recordScopes = null, List<string> errors = null,
+            InfoFieldsDefinition fieldDefinitions = null)
         {
-            Check(varUtil, expr, type, element, distinctNamedVars, recordTypes, variables, dynamicIdentifiers, guideKey, null, recordScopes, errors);
+            Check(varUtil, expr, type, element, distinctNamedVars, recordTypes, variables, dynamicIdentifiers, guideKey, fieldDefinitions, recordScopes, errors);
         }
 
         /// <summary>

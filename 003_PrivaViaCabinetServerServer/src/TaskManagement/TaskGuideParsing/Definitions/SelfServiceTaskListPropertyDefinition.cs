@@ -41,7 +41,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                                                     args.Variants?.DynamicIdentifiers,
                                                     args.GuideKey,
                                                     args.RecordScope != null ? new List<string> { args.RecordScope.Name } : new List<string> (),
-                                                    localErrors);
+                                                    localErrors,
+                                                    args.FieldDefinitions);
                 CheckError.AddErrors(args.Errors, localErrors);
             }
             else

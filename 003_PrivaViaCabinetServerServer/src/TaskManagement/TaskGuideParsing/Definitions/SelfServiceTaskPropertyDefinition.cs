@@ -101,7 +101,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 args.VarUtil.CheckTaskManagementVar(
                     Expr, CheckVarArgs.StandardVarNamer, Type, errorMsg, args.DistinctNamedVars, 
                     args.RecordTypes, args.Variables, args.Variants?.DynamicIdentifiers, args.GuideKey,
-                    referencedRecordTypes, remoteCheckErrors);
+                    referencedRecordTypes, remoteCheckErrors, args.FieldDefinitions);
                 CheckError.AddErrors(args.Errors, remoteCheckErrors);
             }
             else
