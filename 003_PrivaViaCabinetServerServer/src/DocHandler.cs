@@ -183,12 +183,13 @@ order by n.DisplayIndex, d.Version");
         {
             var where = $"d.DocumentId in (select Documents.DocumentId from Documents where {whereClause})"
                         + (onlyActive ? " and d.Active = 1" : "") + (includeDeleted ? "" : " and d.Deleted is null");
-            var extraColumns = includeDossierInfo ? ", dossier.Title DossierTitle, dossier.DocumentNumber DossierDocumentNumber" : "";
-            var extraJoin = includeDossierInfo ? "left join F2Dossier dossier on dossier.NodeId = n.parentid and dossier.ActiveVersion = 1" : "";
+            var extraColumns = includeDossierInfo ? ", dossierBase.Title DossierTitle, dossier.DocumentNumber DossierDocumentNumber" : "";
+            var extraJoin = includeDossierInfo ? "left join F2Dossier dossier on dossier.NodeId = n.parentid and dossier.ActiveVersion = 1 left join EsdhDossierBase dossierBase on dossierBase.NodeId = dossier.NodeId" : "";
             if (includeCaseInfo)
             {
-                extraColumns += ", f2case.CaseNumber F2CaseNumber";
-                extraJoin += " left join F2Case f2case on f2case.NodeId = dossier.CaseNodeId";
+                // The case is the parent node of the dossier's node.
+                extraColumns += ", f2case.F2CaseNumber F2CaseNumber";
+                extraJoin += " left join Node dossierNode on dossierNode.id = dossier.NodeId left join F2Case f2case on f2case.NodeId = dossierNode.parentid";
             }
             var db = new DBHandler();
             var cmd = db.BuildCommand($@"{preSelect}
@@ -218,10 +219,11 @@ select {DocumentColumns}{extraColumns} from Documents d join Node n on n.id = d.
         public static DocumentVersionInfoDTO[] GetGetDocumentVersionInfos(long nodeId)
         {
             var db = new DBHandler();
-            var cmd = db.BuildCommand(@"select d.Version, d.FiledDate, creator.Name CreatorName, retainer.Name RetainByUserName, d.RetainComment, d.RetainDate
+            var cmd = db.BuildCommand(@"select d.Version, d.FiledDate, creator.Name CreatorName, retainer.Name RetainByUserName, bcm.Comment RetainComment, bcm.CreatedDate RetainDate
 from Documents d
-left join Employee creator on creator.StaffId = d.FiledBy
-left join Employee retainer on retainer.StaffId = d.RetainedBy
+left join Employees creator on creator.StaffId = d.FiledBy
+left join BCMDocumentVersion bcm on bcm.DocumentId = d.DocumentId
+left join Employees retainer on retainer.StaffId = bcm.StaffId
 where d.NodeId = @nodeId and d.Deleted is null
 order by d.Version desc");
             cmd.Parameters.AddWithValue("@nodeId", nodeId);
@@ -292,10 +294,14 @@ order by d.Version desc");
         {
             content = null;
             fileExtension = null;
-            if (!DocumentIdInfo(documentId, out long nodeId, out _) || (!skipAccessCheck && !CanRead(nodeId, userInfo)))
+            if (!skipAccessCheck && (!DocumentIdInfo(documentId, out long nodeId, out _) || !CanRead(nodeId, userInfo)))
                 return false;
             var db = new DBHandler();
-            var cmd = db.BuildCommand("select top 1 Content, ConverterSource from dbo.GetTransformedDocContent(@documentId, @transformation)");
+            // The content through the transformation function (its DLM variant when DLM is installed), the converter from TransformedDocs.
+            var contentFunc = DataLifecycleManagement.DLMStateHandler.GetIsDLMInstalled() ? "GetTransformedDocContentDLM" : "GetTransformedDocContent";
+            var cmd = db.BuildCommand($@"select top 1 tdc.Content, t.ConverterSource from TransformedDocs t
+cross apply (select content from dbo.{contentFunc}(t.DocumentId, t.Transformation)) tdc
+where t.DocumentId = @documentId and t.Transformation = @transformation");
             cmd.Parameters.AddWithValue("@documentId", documentId);
             cmd.Parameters.AddWithValue("@transformation", (int)transform);
             var rows = db.SqlQuery(cmd).Tables[0].Rows;
@@ -405,13 +411,9 @@ select cast(SCOPE_IDENTITY() as bigint)");
                          ("@OutputManagerTemplateType", (int)document.OutputManagerTemplateType), ("@ShowInCompatibilityMode", document.ShowInCompatibilityMode)))
                 cmd.Parameters.Add(p);
             document.DocumentId = (long)db.ExecuteScalar(cmd);
-            if (content != null)
-            {
-                var contentCmd = db.BuildCommand("insert into DocumentContent (DocumentId, Content) values (@DocumentId, @Content)");
-                contentCmd.Parameters.Add("@DocumentId", SqlDbType.BigInt).Value = document.DocumentId;
-                contentCmd.Parameters.Add("@Content", SqlDbType.VarBinary, -1).Value = content;
-                db.ExecuteNonQuery(contentCmd);
-            }
+            // Content is stored once per Md5 and file extension and shared by the versions that have them.
+            if (content != null && !new DocumentContentHandler().ContentExistsInDocumentContent(document.Md5, document.FileExtension))
+                new GenericHandler<DocumentContent>().Create(new DocumentContent { Md5 = document.Md5, FileExtension = document.FileExtension, Content = content });
         }
 
         /// <summary>
@@ -515,8 +517,10 @@ where NodeId = @NodeId and Active = 1");
         {
             AssertWrite(nodeId, ObjectContainerUser());
             var db = new DBHandler();
-            var cmd = db.BuildCommand(@"update Documents set RetainedBy = @staffId, RetainComment = @comment, RetainDate = case when @staffId is null then null else getdate() end
-where NodeId = @nodeId and Version = @version");
+            // A retained version has its BCMDocumentVersion row; releasing removes it.
+            var cmd = db.BuildCommand(@"delete from BCMDocumentVersion where DocumentId in (select DocumentId from Documents where NodeId = @nodeId and Version = @version);
+if @staffId is not null insert into BCMDocumentVersion (DocumentId, StaffId, Comment, CreatedDate)
+select DocumentId, @staffId, @comment, getdate() from Documents where NodeId = @nodeId and Version = @version");
             foreach (var p in Params(("@staffId", staffId), ("@comment", comment), ("@nodeId", nodeId), ("@version", version)))
                 cmd.Parameters.Add(p);
             db.ExecuteNonQuery(cmd);

@@ -1,5 +1,6 @@
-using System.Data;
-using PrivaVia.Database;
+using System.Collections.Generic;
+using PrivaVia.Database.Generic;
+using PrivaVia.Product.F2.Common;
 
 namespace PrivaVia.Cabinet.Server.Server
 {
@@ -11,13 +12,8 @@ namespace PrivaVia.Cabinet.Server.Server
     {
         public bool ContentExistsInDocumentContent(string md5, string fileExtension)
         {
-            var db = new DBHandler();
-            var command = db.BuildCommand(@"SELECT COUNT(*) FROM DocumentContent dc
-JOIN Documents d ON d.DocumentId = dc.DocumentId
-WHERE d.Md5 = @md5 AND d.FileExtension = @fileExtension");
-            command.Parameters.Add("@md5", SqlDbType.NVarChar, 50).Value = md5;
-            command.Parameters.Add("@fileExtension", SqlDbType.NVarChar, 50).Value = fileExtension;
-            return System.Convert.ToInt32(db.ExecuteScalar(command)) > 0;
+            return new GenericHandler<DocumentContent>().ExistsWhere("Md5 = @md5 AND FileExtension = @fileExtension",
+                new Dictionary<string, object> { { "@md5", md5 }, { "@fileExtension", fileExtension } }) > 0;
         }
     }
 }

@@ -21,5 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server
         public DocumentAttachmentFormat DefaultAttachmentFormat { get; set; }
         public string SerializedSendArgs { get; set; }
         public string ErrorMessage { get; set; }
+        [Mapping(Field.NullableWithDBDefault)]
+        public DateTime? NextAttempt { get; set; }
     }
 }

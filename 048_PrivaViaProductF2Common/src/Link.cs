@@ -41,7 +41,7 @@ namespace PrivaVia.Product.F2.Common
       this.CopyAllFrom(copyFrom);
     }
 
-    [Mapping(Field.Ignored)]
+    [Mapping(Field.Simple)]
     public override NodeTypes NodeType
     {
       // Fixed type; Link has no setter for it.

@@ -357,7 +357,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                 var senderMail = UserHandler.GetUser(CurrentUserInfo.StaffId);
                 var sentOnBehalfOf = GetSentOnBehalfOfEmailAccount(dossier.NodeId, senderMail);
-                MailOutQueueHandler.Enqueue(msg, dossier.NodeId, senderMail.UserEMail, senderMail.MailserverAddress, mailServerType, sentOnBehalfOf, mailOptions != null ? mailOptions.SecureSend : false);
+                MailOutQueueHandler.Enqueue(msg, dossier.NodeId, senderMail.UserEMail, senderMail.MailserverAddress, mailServerType, sentOnBehalfOf, mailOptions != null ? mailOptions.SecureSend : false, CurrentUserInfo);
                 // The dossier is only updated when the secure send choice differs from the stored
                 // flag. This avoids a write on every send.
                 if (dossier.MailIsDigitallySigned != (mailOptions != null ? mailOptions.SecureSend : false))

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Mail;
 using PrivaVia.Database;
+using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.MailQueue;
 
 namespace PrivaVia.Cabinet.Server.Server.F2
@@ -12,13 +13,21 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     /// </summary>
     public class MailOutQueueHandler
     {
-        /// <summary> Queues the mail of the dossier for sending from mailBox through mailServer. </summary>
+        /// <summary>
+        /// Queues the mail of the dossier for sending from mailBox through mailServer by the user. The
+        /// Bcc receivers, which the MIME text leaves out, and an extended SMTP mail's envelope sender
+        /// and recipients (as MailQueueEntry's XML) go beside it.
+        /// </summary>
         public void Enqueue(MailMessage message, long dossierNodeId, string mailBox, string mailServer, MailServerTypes mailServerType,
-            string sentOnBehalfOfEmailAccount, bool sendSecure)
+            string sentOnBehalfOfEmailAccount, bool sendSecure, UserInfo userInfo)
         {
+            var envelope = message as PrivaVia.Mail.MailMessage;
+            var entry = new MailQueueEntry { SmtpFrom = envelope?.SmtpFrom, SmtpTo = envelope?.SmtpTo };
             var db = new DBHandler();
-            var cmd = db.BuildCommand(@"insert into MailQueue (MailServerType, MailBox, Mailserver, Contents, MailFormat, DossierNodeId, SentOnBehalfOfEmailAccount, SendSecure, Retries)
-values (@MailServerType, @MailBox, @Mailserver, @Contents, 'eml', @DossierNodeId, @SentOnBehalfOfEmailAccount, @SendSecure, 0)");
+            var cmd = db.BuildCommand(@"insert into MailQueue (MailServerType, MailBox, Mailserver, Contents, BccReceivers, MailFormat, DossierNodeId, SentOnBehalfOfEmailAccount,
+ StaffId, OrganizationId, SendSecure, Retries, SmtpTo, SmtpFrom)
+values (@MailServerType, @MailBox, @Mailserver, @Contents, @BccReceivers, 'eml', @DossierNodeId, @SentOnBehalfOfEmailAccount,
+ @StaffId, @OrganizationId, @SendSecure, 0, @SmtpTo, @SmtpFrom)");
             cmd.Parameters.AddWithValue("@MailServerType", (int)mailServerType);
             cmd.Parameters.AddWithValue("@MailBox", (object)mailBox ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@Mailserver", (object)mailServer ?? DBNull.Value);
@@ -26,6 +35,11 @@ values (@MailServerType, @MailBox, @Mailserver, @Contents, 'eml', @DossierNodeId
             cmd.Parameters.AddWithValue("@DossierNodeId", dossierNodeId);
             cmd.Parameters.AddWithValue("@SentOnBehalfOfEmailAccount", (object)sentOnBehalfOfEmailAccount ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@SendSecure", sendSecure);
+            cmd.Parameters.AddWithValue("@BccReceivers", message.Bcc.Count == 0 ? (object)DBNull.Value : string.Join(";", message.Bcc.Select(a => a.Address)));
+            cmd.Parameters.AddWithValue("@StaffId", userInfo.StaffId);
+            cmd.Parameters.AddWithValue("@OrganizationId", (object)userInfo.OrganizationId ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@SmtpTo", (object)entry.GetSmtpToAsXml() ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@SmtpFrom", entry.GetSmtpFromAsXml());
             db.ExecuteNonQuery(cmd);
         }
 

@@ -11,7 +11,7 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
     [Relation("NgDPDossierData")]
     public class NgDPDossierData
     {
-        [Mapping(Field.PrimaryKey)]
+        [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = false)]
         public long DossierNodeId { get; set; }
 
         public PostType PostType { get; set; }

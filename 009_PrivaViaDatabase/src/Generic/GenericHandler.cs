@@ -99,7 +99,7 @@ namespace PrivaVia.Database.Generic
 					p.Property.SetValue(obj, value, null);
 					continue;
 				}
-				if (!p.IsScalar)
+				if (!p.IsScalar || !p.Property.CanWrite)
 					continue;
 				var name = prefix + p.Name;
 				if (!columns.Contains(name))
@@ -368,8 +368,8 @@ namespace PrivaVia.Database.Generic
 		}
 
 		/// <summary>
-		/// One UPDATE a table that has columns to set, each by the object's key. The key itself and
-		/// the IgnoreForUpdate properties are not set.
+		/// One UPDATE a table that has columns to set, each by the object's key. The key itself, the
+		/// IgnoreForUpdate properties and a get-only one (written on insert only) are not set.
 		/// </summary>
 		public string GenerateUpdateSql(T obj, out Dictionary<string, object> cmdParams)
 		{
@@ -380,7 +380,7 @@ namespace PrivaVia.Database.Generic
 			foreach (var table in map.Tables)
 			{
 				var sets = new List<string>();
-				foreach (var p in Stored(table).Where(p => p.Field != Field.PrimaryKey && !p.Mapping.IgnoreForUpdate))
+				foreach (var p in Stored(table).Where(p => p.Field != Field.PrimaryKey && !p.Mapping.IgnoreForUpdate && p.Property.CanWrite))
 				{
 					sets.Add("[" + p.Column + "] = @" + p.Name);
 					cmdParams["@" + p.Name] = p.Property.GetValue(obj, null);
@@ -391,14 +391,16 @@ namespace PrivaVia.Database.Generic
 			return sql;
 		}
 
-		/// <summary>Deletes the rows of one object, the derived tables first.</summary>
-		public string GenerateDeleteSql(object id, out Dictionary<string, object> cmdParams)
+		/// <summary>Deletes the rows of one object, the derived tables first; with a version only the base row of that version.</summary>
+		public string GenerateDeleteSql(object id, out Dictionary<string, object> cmdParams, int? version = null)
 		{
 			var map = Map;
 			cmdParams = new Dictionary<string, object> { { "@id", id } };
+			if (version != null)
+				cmdParams["@version"] = version;
 			var sql = "";
 			for (int i = map.Tables.Count - 1; i >= 0; i--)
-				sql += "DELETE FROM [" + map.Tables[i].Table + "] WHERE [" + map.Tables[i].KeyColumn + "] = @id;\n";
+				sql += "DELETE FROM [" + map.Tables[i].Table + "] WHERE [" + map.Tables[i].KeyColumn + "] = @id" + (i == 0 && version != null ? " AND [Version] = @version" : "") + ";\n";
 			return sql;
 		}
 
@@ -475,12 +477,14 @@ namespace PrivaVia.Database.Generic
 			return updated;
 		}
 
-		public void Delete(T obj)
+		public void Delete(T obj) => Delete(obj, null);
+
+		private void Delete(T obj, int? version)
 		{
 			if (receiver != null)
 				receiver.BeforeDelete(obj);
 			Dictionary<string, object> cmdParams;
-			var sql = GenerateDeleteSql(KeyOf(obj), out cmdParams);
+			var sql = GenerateDeleteSql(KeyOf(obj), out cmdParams, version);
 			DB.ExecuteNonQuery(Command(sql, cmdParams));
 			if (logProvider != null)
 				logProvider.LogDelete(obj);
@@ -523,7 +527,7 @@ namespace PrivaVia.Database.Generic
 					throw new MissingResourceException("No " + typeof(T).Name + " with id " + id + (version == null ? "" : " and version " + version) + ".", typeof(T));
 				return;
 			}
-			Delete(obj);
+			Delete(obj, version);
 		}
 
 		public int ExistsWhere(string whereClause, Dictionary<string, object> parameters = null, bool useLock = false, string preSelect = null)

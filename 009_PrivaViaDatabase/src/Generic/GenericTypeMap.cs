@@ -70,8 +70,9 @@ namespace PrivaVia.Database.Generic
 			{
 				foreach (var pi in t.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
 				{
-					// Only properties that can be both read and set map onto a column.
-					if (pi.GetIndexParameters().Length > 0 || pi.GetGetMethod(true) == null || pi.GetSetMethod(true) == null)
+					// Only properties that can be both read and set map onto a column, and an abstract
+					// get-only one (NodeBase.NodeType), whose override gives the value written on insert.
+					if (pi.GetIndexParameters().Length > 0 || pi.GetGetMethod(true) == null || (pi.GetSetMethod(true) == null && !pi.GetGetMethod(true).IsAbstract))
 						continue;
 					// An override maps where the property was first declared, with the mapping of
 					// the most derived declaration.

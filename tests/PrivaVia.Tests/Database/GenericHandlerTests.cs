@@ -1,9 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Reflection;
+using PrivaVia.Cabinet.Server.Server;
 using PrivaVia.Cabinet.Server.Server.DBAppSettings;
+using PrivaVia.Cabinet.Server.Server.NgDP;
+using PrivaVia.Cabinet.Server.Server.SimpleNotes;
 using PrivaVia.DataLifecycleManagement;
 using PrivaVia.Database.Generic;
+using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Party;
 using PrivaVia.Product.F2.Common.EventLog;
 using Xunit;
@@ -54,6 +60,38 @@ namespace PrivaVia.Tests.Database
                 "DELETE FROM [PartyEventLog] WHERE [EventLogId] = @id;\n" +
                 "DELETE FROM [EventLogBase] WHERE [Id] = @id;\n", sql);
             Assert.Equal(3L, cmdParams["@id"]);
+
+            // With a version only that version's row goes.
+            Assert.Equal("DELETE FROM [SimpleNote] WHERE [Id] = @id AND [Version] = @version;\n", new GenericHandler<SimpleNote>().GenerateDeleteSql("n1", out var versioned, 2));
+            Assert.Equal(2, versioned["@version"]);
+        }
+
+        [Fact]
+        public void An_organization_folder_is_created_with_its_node_type_which_is_not_updated()
+        {
+            var folderType = typeof(EsdhOrganizationFolderHandler).GetNestedType("EsdhOrganizationFolder", BindingFlags.NonPublic);
+            var folder = (NodeBase)Activator.CreateInstance(folderType, true);
+            folder.Name = "Finance";
+            folder.parentId = 4;
+            var handler = Activator.CreateInstance(typeof(GenericHandler<>).MakeGenericType(folderType), null, null, null);
+            var args = new object[] { folder, null };
+
+            var sql = (string)handler.GetType().GetMethod("GenerateInsertSql").Invoke(handler, args);
+
+            Assert.StartsWith("INSERT INTO [node] ([Name], [parentId], [NodeType], [DisplayIndex], [BinnedBy], [BinnedDate]) VALUES (@Name, @parentId, @NodeType, ", sql);
+            Assert.Equal(NodeTypes.EsdhOrganizationFolder, ((Dictionary<string, object>)args[1])["@NodeType"]);
+            args[1] = null;
+            Assert.DoesNotContain("NodeType", (string)handler.GetType().GetMethod("GenerateUpdateSql").Invoke(handler, args));
+        }
+
+        [Fact]
+        public void NgDP_dossier_data_is_saved_under_the_dossiers_own_node_id()
+        {
+            var sql = new GenericHandler<NgDPDossierData>().GenerateInsertSql(new NgDPDossierData(42, default, default, true, default), out var cmdParams);
+
+            Assert.Equal("INSERT INTO [NgDPDossierData] ([DossierNodeId], [PostType], [Replyability], [SendAsMandatory], [MainDocument]) " +
+                         "VALUES (@DossierNodeId, @PostType, @Replyability, @SendAsMandatory, @MainDocument);\nSELECT @DossierNodeId;", sql);
+            Assert.Equal(42L, cmdParams["@DossierNodeId"]);
         }
 
         [Fact]

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Reflection;
+using System.Threading.Tasks;
+using PrivaVia.API;
+using PrivaVia.Cabinet.Server.Server;
+using PrivaVia.DataLifecycleManagement;
+using PrivaVia.Database;
+using PrivaVia.Database.Generic;
+using PrivaVia.PdfGenerator.Common.Domain;
+using PrivaVia.Product.F2.Common;
+using Xunit;
+
+namespace PrivaVia.Tests.CabinetServer.Documents
+{
+    // The documents' SQL as the server builds it, checked against the mappings without SQL Server:
+    // DBHandler hands each statement to its APM client, which here records it instead of running it.
+    public class DocumentSqlTests
+    {
+        private sealed class StatementRecorder : IAPMClient, IDisposable
+        {
+            private readonly IAPMClient previous = DBHandler.APMClient;
+            public readonly List<string> Statements = new List<string>();
+
+            public StatementRecorder()
+            {
+                DBHandler.ConnectionStringSetting.OverrideWithValue("Data Source=localhost;Initial Catalog=F2");
+                DBHandler.APMClient = this;
+            }
+
+            public void ExecuteSpan(string statement, string parameters, Func<int> executer) => Statements.Add(statement + "\n" + parameters);
+            public Task ExecuteAsyncTransaction(string name, string type, Func<Task> asyncExecuter) => asyncExecuter();
+            public void AddClientTransaction(IAPMClientCommand command) { }
+
+            public void Dispose()
+            {
+                DBHandler.APMClient = previous;
+                DBHandler.ConnectionStringSetting.OverrideWithValue(null);
+            }
+        }
+
+        [Fact]
+        public void Document_content_is_looked_up_and_stored_once_per_md5_and_file_extension()
+        {
+            using (var recorder = new StatementRecorder())
+            {
+                Assert.False(new DocumentContentHandler().ContentExistsInDocumentContent("9e107d9d", ".docx"));
+                Assert.Equal("SELECT COUNT(*)\nFROM [DocumentContent]\nWHERE Md5 = @md5 AND FileExtension = @fileExtension\n" +
+                             "@md5 : String = 9e107d9d; @fileExtension : String = .docx", Assert.Single(recorder.Statements));
+            }
+
+            var insert = new GenericHandler<DocumentContent>().GenerateInsertSql(new DocumentContent { Md5 = "9e107d9d", FileExtension = ".docx", Content = new byte[] { 1 } }, out var cmdParams);
+
+            Assert.Equal("INSERT INTO [DocumentContent] ([Md5], [FileExtension], [Content]) VALUES (@Md5, @FileExtension, @Content);\n" +
+                         "DECLARE @identity NUMERIC(38, 0) = SCOPE_IDENTITY();\nSELECT @identity;", insert);
+            Assert.Equal("9e107d9d", cmdParams["@Md5"]);
+        }
+
+        [Fact]
+        public void A_documents_dossier_title_is_read_from_EsdhDossierBase_and_its_case_through_the_dossiers_parent_node()
+        {
+            using (var recorder = new StatementRecorder())
+            {
+                // Nothing runs, so the rows are missing.
+                Assert.ThrowsAny<IndexOutOfRangeException>(() => DocHandler.GetDocumentsByWhereClause("Documents.DocumentId = @id", new[] { new SqlParameter("@id", 7L) },
+                    false, true, null, includeDossierInfo: true, includeCaseInfo: true));
+
+                var sql = Assert.Single(recorder.Statements);
+                Assert.Contains(", dossierBase.Title DossierTitle, dossier.DocumentNumber DossierDocumentNumber, f2case.F2CaseNumber F2CaseNumber from Documents d", sql);
+                Assert.Contains("left join F2Dossier dossier on dossier.NodeId = n.parentid and dossier.ActiveVersion = 1 left join EsdhDossierBase dossierBase on dossierBase.NodeId = dossier.NodeId" +
+                                " left join Node dossierNode on dossierNode.id = dossier.NodeId left join F2Case f2case on f2case.NodeId = dossierNode.parentid", sql);
+                Assert.DoesNotContain("CaseNodeId", sql);
+            }
+        }
+
+        [Fact]
+        public void A_transformed_pdf_is_read_with_its_converter_from_TransformedDocs_through_the_DLM_function_when_DLM_is_installed()
+        {
+            var dlmState = typeof(DLMStateHandler).GetProperty("_currentDlmState", BindingFlags.NonPublic | BindingFlags.Static);
+            dlmState.SetValue(null, new DLMState { State = DLMStateType.Installed });
+            try
+            {
+                using (var recorder = new StatementRecorder())
+                {
+                    Assert.ThrowsAny<IndexOutOfRangeException>(() => DocHandler.GetTransformedDoc(out byte[] _, out string _, 12L, Transform.ManualPdf, null, true));
+
+                    Assert.Equal("select top 1 tdc.Content, t.ConverterSource from TransformedDocs t\n" +
+                                 "cross apply (select content from dbo.GetTransformedDocContentDLM(t.DocumentId, t.Transformation)) tdc\n" +
+                                 "where t.DocumentId = @documentId and t.Transformation = @transformation\n" +
+                                 $"@documentId : Int64 = 12; @transformation : Int32 = {(int)Transform.ManualPdf}", Assert.Single(recorder.Statements));
+                }
+            }
+            finally
+            {
+                dlmState.SetValue(null, null);
+            }
+        }
+    }
+}
