@@ -165,7 +165,7 @@ namespace PrivaVia.Pdf.Slave
             };
 
             ApplicationEventBus.Invoke<ApplicationEventBus.IListener>(
-                    "PrivaVia.Cabinet.Server",
+                    "PrivaVia",
                     ObjectContainer.PrivaViaInstance,
                     "ApplicationInit",
                     null);

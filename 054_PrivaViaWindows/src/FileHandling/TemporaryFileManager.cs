@@ -360,6 +360,11 @@ namespace PrivaVia.Windows.FileHandling
 
 				try
 				{
+					// Off Windows a lock file that another process holds can still be opened and deleted, so a folder
+					// stays while the process that its name gives (PrivaVia-<pid>-<appdomain>-<n>) still runs.
+					if (Environment.OSVersion.Platform != PlatformID.Win32NT && IsProcessRunning(int.Parse(Path.GetFileName(possibleInstanceDir).Split('-')[1])))
+						continue;
+
 					// Enumerate every lock file, so we can try to fulfill any cleanup requests (e.g. delete a file that couldn't be deleted during the App run)
 					// and to determine whether to finally clean up thie instance directory.
 					foreach (var filename in Directory.EnumerateFiles(possibleInstanceDir, "*.lock"))
@@ -398,6 +403,19 @@ namespace PrivaVia.Windows.FileHandling
 					// since we're relying on the file names to have their original text.
 					continue;
 				}
+			}
+		}
+
+		private static bool IsProcessRunning(int pid)
+		{
+			try
+			{
+				using (Process.GetProcessById(pid))
+					return true;
+			}
+			catch (ArgumentException)
+			{
+				return false;
 			}
 		}
 

@@ -636,6 +636,21 @@ namespace PrivaVia.Windows.FileHandling
         /// </summary>
         public static bool TryReserveFile(string fileName, FileAccess fileAccess, FileShare shareAccess, out FileStream fileStream)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // Elsewhere there is no NT native API: the same step with the managed call.
+                try
+                {
+                    fileStream = new FileStream(fileName, FileMode.CreateNew, fileAccess, shareAccess & ~FileShare.Inheritable, 0x1000, true);
+                    return true;
+                }
+                catch (IOException) when (File.Exists(fileName) || Directory.Exists(fileName))
+                {
+                    fileStream = null;
+                    return false;
+                }
+            }
+
             fileName = GetNtPath(fileName);
 
             bool inheritHandle = (shareAccess & FileShare.Inheritable) == FileShare.Inheritable;

@@ -45,8 +45,9 @@ namespace PrivaVia.Tests.Utilities
                 File.WriteAllText(Path.Combine(folder, "left-over.tmp"), "x");
                 return folder;
             }
-            var released = Instance("PrivaVia-1-1-0", "");
-            var custom = Instance("PrivaVia-2-1-0", "!!" + typeof(KeepingHandler).AssemblyQualifiedName + "\nstate");
+            // Process ids that no process has (off Windows a folder stays while its process runs).
+            var released = Instance("PrivaVia-99999991-1-0", "");
+            var custom = Instance("PrivaVia-99999992-1-0", "!!" + typeof(KeepingHandler).AssemblyQualifiedName + "\nstate");
             var other = Instance("Other-1-1-0", "");
 
             var deadline = DateTime.UtcNow.AddSeconds(10);
