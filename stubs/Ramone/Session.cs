@@ -88,7 +88,7 @@ namespace Ramone
 
         /// <summary>
         /// The url may be an RFC 6570 template filled from the properties of parameters; a relative
-        /// result is taken relative to the session's base address.
+        /// result, also a path that begins with '/', is taken relative to the session's base address.
         /// </summary>
         public Request Bind(string url, object parameters = null)
         {
@@ -99,7 +99,7 @@ namespace Ramone
                     template.SetParameter(p.Name, p.GetValue(parameters)?.ToString());
                 url = template.Resolve();
             }
-            var uri = new Uri(url, UriKind.RelativeOrAbsolute);
+            var uri = new Uri(url, url.StartsWith("/") ? UriKind.Relative : UriKind.RelativeOrAbsolute);
             if (!uri.IsAbsoluteUri)
             {
                 if (BaseUri == null)

@@ -41,7 +41,7 @@ namespace Limilabs.Mail
 		public IList<MailAddress> Bcc => Convert(Message.Bcc);
 		public IList<MailAddress> ReplyTo => Convert(Message.ReplyTo);
 		public IList<MailBox> From => Message.From.Mailboxes.Select(m => (MailBox)MailAddress.From(m)).ToList();
-		public MailBox Sender => Message.Sender == null ? null : (MailBox)MailAddress.From(Message.Sender);
+		public MailBox Sender => (Message.Sender ?? Message.From.Mailboxes.FirstOrDefault()) is MailboxAddress sender ? (MailBox)MailAddress.From(sender) : null;
 		public string MessageID => Message.MessageId;
 		public string InReplyTo => Message.InReplyTo;
 		public IList<string> References => Message.References.ToList();

@@ -31,7 +31,7 @@ namespace PrivaVia.Tests.Mail
             "--b1--\r\n";
 
         [Fact]
-        public void An_eml_file_with_an_attachment_and_a_non_ascii_subject_is_read_into_the_mail_model()
+        public void An_eml_file_with_an_attachment_a_non_ascii_subject_and_no_sender_header_is_read_into_the_mail_model()
         {
             var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".eml");
             File.WriteAllText(path, Eml, new UTF8Encoding(false));
@@ -41,6 +41,8 @@ namespace PrivaVia.Tests.Mail
             {
                 Assert.Equal("Møde om æbler", mail.Subject);
                 Assert.Equal("Se bilaget.", mail.PlainTextBody.Trim());
+                // No Sender: header: the first From address is the sender.
+                Assert.Equal("Anne Ager <anne@example.org>", mail.GetFromNameAddress());
                 Assert.Equal(new[] { "Bo Berg <bo@example.org>" }, mail.GetToList());
                 Assert.Equal("<m1@example.org>", mail.MessageIds[0].MessageId);
                 var attachment = Assert.Single(mail.Attachments);

@@ -6,7 +6,7 @@ namespace PrivaVia.Tests.Web
 {
     /// <summary>
     /// A small HTTP server on 127.0.0.1 for the web tests: answers each request (and the body it
-    /// brought) with the handler's content type and body, and keeps the last request body it got.
+    /// brought) with Status and the handler's content type and body, and keeps the last request body it got.
     /// </summary>
     public sealed class LocalServer : IDisposable
     {
@@ -14,6 +14,7 @@ namespace PrivaVia.Tests.Web
         public string BaseUrl { get; }
         public string LastBody { get; private set; }
         public string LastContentType { get; private set; }
+        public HttpStatusCode Status { get; set; } = HttpStatusCode.OK;
 
         public LocalServer(Func<HttpListenerRequest, string, (string contentType, string body)> handler)
         {
@@ -35,6 +36,7 @@ namespace PrivaVia.Tests.Web
                     LastContentType = context.Request.ContentType;
                     var (contentType, body) = handler(context.Request, LastBody);
                     var bytes = Encoding.UTF8.GetBytes(body);
+                    context.Response.StatusCode = (int)Status;
                     context.Response.ContentType = contentType;
                     context.Response.ContentLength64 = bytes.Length;
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
