@@ -81,7 +81,7 @@ namespace PrivaVia.Cabinet.Server.Server
                                                                                                     "Specifies the site url for the external parties",
                                                                                                     34,
                                                                                                     DBAppSettingGroupEnum.Parties,
-                                                                                                    new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.ClientSetting, DBAppSettingFlagEnum.ClientSetting }
+                                                                                                    new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.ClientSetting }
         );
 
         public static readonly DBAppSetting<string> ExternalPartyLinkTitle = new DBAppSetting<string>(nameof(ExternalPartyLinkTitle),
@@ -97,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server
                                                                                     "URL for retrieving cTube videoes",
                                                                                     (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
                                                                                     DBAppSettingGroupEnum.Search,
-                                                                                    new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.ClientSetting, DBAppSettingFlagEnum.ClientSetting }
+                                                                                    new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.ClientSetting }
         );
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<bool> OutlookCalendarIntegrationEnabled = DBAppSettingFactory.New("OutlookCalendarIntegrationEnabled")
             .AndDefaultValue(false)
             .WithDescription(@"This setting can enable Outlook calendar integration.")
-            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
             .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
@@ -29,7 +29,7 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> OthersCalendarUrl = DBAppSettingFactory.New("OthersCalendarUrl")
             .AndDefaultValue("{0}/{1}/calendar")
             .WithDescription(@"The format of the URL for fetching the calendar of another user - only used in OWA 2003.")
-            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
             .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
@@ -40,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> WeeklyCalendarUrl = DBAppSettingFactory.New("WeeklyCalendarUrl")
             .AndDefaultValue("")
             .WithDescription("How to show the calendar in OWA with view = week. Different syntax in OWA 2003 compared to 2007/2010.\r\n\r\nExample: https://mailtest.example/owa/auth/logon.aspx?replaceCurrent=1&url=https%3a%2f%2fmailtest.example%2fowa%2f%23path=%2fcalendar")
-            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
             .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> DailyCalendarUrl = DBAppSettingFactory.New("DailyCalendarUrl")
             .AndDefaultValue("")
             .WithDescription("How to show the calendar in OWA with view = week. Different syntax in OWA 2003 compared to 2007/2010.\r\n\r\nExample: https://servername/owa/{0:yy-MM-dd hh:mm:ss}{1:y}{2:M}{3:d}")
-            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
             .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> AppointmentCalendarUrl = DBAppSettingFactory.New("AppointmentCalendarUrl")
             .AndDefaultValue("")
             .WithDescription("Used in OWA 2007 and 2010 to show an appointment directly in OWA.\r\n\r\nExample: https://servername/owa/?ae=Folder&amp;t=IPF.Appointment")
-            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
             .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
@@ -72,7 +72,7 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> OwaVersion = DBAppSettingFactory.New("OwaVersion")
             .AndDefaultValue("Outlook")
             .WithDescription(@"Specifies the version of OWA that the customer uses. Allowed values are 2003, 2007, 2010 and Outlook (use Outlook instead of OWA).")
-            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
             .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();
@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server.CalendarIntegration
         public static readonly DBAppSetting<string> WebAccessUrl = DBAppSettingFactory.New("WebAccessUrl")
             .AndDefaultValue("")
             .WithDescription("URL to exchange calendar - only used in OWA 2003.\r\n\r\nExample: http://servername/exchange")
-            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter, DBAppSettingPrivileges.PrivaViaSetter)
+            .RestrictedAs(DBAppSettingPrivileges.PrivaViaSetter)
             .Grouped(DBAppSettingGroupEnum.General)
             .Flagged(DBAppSettingFlagEnum.Hidden)
             .SetClientSide();

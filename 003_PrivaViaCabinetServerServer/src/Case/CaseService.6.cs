@@ -355,9 +355,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			{
 				if (string.IsNullOrWhiteSpace(party.Name))
 					throw new ValidationException(_("All parties must have a valid name (must contain characters other than whitespace)."));
-				// A party is accepted when it is Supplementary, CaseWorker, User, or an internal
+				// A party is accepted when it is a User, a Unit, or an internal
 				// organization; anything else is rejected.
-				if ((party.PartyCategory != PartyCategory.User && party.PartyCategory != PartyCategory.Unit) && ((!party.IsOrganization || party.IsExternal) && party.PartyCategory != PartyCategory.User))
+				if ((party.PartyCategory != PartyCategory.User && party.PartyCategory != PartyCategory.Unit) && ((!party.IsOrganization || party.IsExternal)))
 					throw new ValidationException(_("Only F2 users are allowed as supplementary caseworkers. as supplementary caseworkers."));
 			}
 		}

@@ -267,7 +267,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       true,
       "Determines whether the service for dossier suggestions is enabled).",
       DBAppSettingPrivileges.PrivaViaSetter,
-      new GroupList(DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.General),
+      new GroupList(DBAppSettingGroupEnum.General),
       DBAppSettingFlagEnum.EnvironmentSetting,
       false,
       null,
@@ -286,7 +286,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       new List<int>(),
       "This list of SQLite error-codes will not delete the SQLite database when thrown in SQLiteException all others will",
       DBAppSettingPrivileges.PrivaViaSetter,
-      new GroupList(DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.General),
+      new GroupList(DBAppSettingGroupEnum.General),
       flags: DBAppSettingFlagEnum.EnvironmentSetting,
       trim: AppSetting.TrimSetting.EnableTrim
     );
@@ -322,10 +322,10 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
       new List<int> { 35, },
       new List<DBAppSettingGroupEnum>
       {
-        DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.General,
+        DBAppSettingGroupEnum.General,
         DBAppSettingGroupEnum.TaskManagement,
       },
-      new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.EnvironmentSetting, DBAppSettingFlagEnum.EnvironmentSetting, },
+      new List<DBAppSettingFlagEnum> { DBAppSettingFlagEnum.EnvironmentSetting, },
       typeof(CaseHelpAdmDTO)
     );
 

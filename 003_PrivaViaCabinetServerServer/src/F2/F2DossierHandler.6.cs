@@ -483,7 +483,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     continue;
                 }
 
-                if (doc.F2DocumentType == F2DocumentType.DossierDocument || doc.F2DocumentType == F2DocumentType.DossierDocument)
+                if (doc.F2DocumentType == F2DocumentType.DossierDocument)
                 {
                     //If the doc is an email we need to extract the email to a html file and create a new doc 
                     if (doc.FileExtension == ".msg" || doc.FileExtension == ".eml")

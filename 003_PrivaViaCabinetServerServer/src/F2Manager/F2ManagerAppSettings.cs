@@ -27,7 +27,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			_("Approved"),
 			"Text to show for the 'approved' action in the F2 Manager iPad app when handling approvals.",
 			(int)DBAppSettingPrivileges.F2Setter,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
@@ -39,7 +39,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			_("Conditionally approved"),
 			"Text to show for the 'conditionally approved' action in the F2 Manager iPad app when handling approvals.",
 			(int)DBAppSettingPrivileges.F2Setter,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
@@ -50,7 +50,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			_("Rejected"),
 			"Text to show for the 'rejected' action in the F2 Manager iPad app when handling approvals.",
 			(int)DBAppSettingPrivileges.F2Setter,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
@@ -70,7 +70,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				true,
 				"Determines whether or not delta synchronization for approval processes should be enabled.",
 				(int)DBAppSettingPrivileges.PrivaViaSetter,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
@@ -83,7 +83,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				false,
 				"Determines whether or not the return options should be hidden for approval processes on the F2 Manager app with secretariat activated. When hidden another option: \"Conditionally approve\" will be shown instead.",
 				(int)DBAppSettingPrivileges.PrivaViaSetter,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<bool> AppendDocumentIdToDocumentTitle = new DBAppSetting<bool>(
@@ -155,7 +155,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				ChatHandler.DossierNoteMode.excludeDossierNotes,
 				"Determines whether or not dossier notes should be excluded or included-if-participating or always included on F2 Manager.",
 				(int)DBAppSettingPrivileges.PrivaViaSetter,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
@@ -167,7 +167,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			5,
 			"Determines the length of the approval process history (in days).",
 			(int)DBAppSettingPrivileges.PrivaViaSetter,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
@@ -203,7 +203,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval"),
 				"This setting overrides the default value of how the dossier created on approval processing failure dossiers are entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
 				(int)DBAppSettingPrivileges.PrivaViaSetter,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
 
@@ -217,7 +217,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval seen remark"),
 				"This setting overrides the default value for how the dossier created on approval seen processing failure dossiers is entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
 				(int)DBAppSettingPrivileges.PrivaViaSetter,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
 
@@ -231,7 +231,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval"),
 				"This setting overrides the default value for how the dossier note entry on approval processing failure dossiers is entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
 				(int)DBAppSettingPrivileges.PrivaViaSetter,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
 
@@ -244,7 +244,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				_("F2 Manager: Problem with {0}'s processing of '{1}' for approval seen remark"),
 				"This setting overrides the default value for how the dossier note entry on approval seen processing failure dossiers is entitled. Parameterized as follows: 0:Title of dossier for approval, 1:Username.",
 				(int)DBAppSettingPrivileges.PrivaViaSetter,
-				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting,
 				trim: TrimSetting.NoTrim);
 
@@ -258,7 +258,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"LastModifiedDescending",
 			"This setting overrides the default value for how ad hoc meeting dossiers are ordered on the iPad, when they are not included in the manual ordering made on the F2 Manager tab. Possible values are 'None', 'LastModifiedAscending', 'LastModifiedDescending'. 'None' will leave the dossiers ordered as they are, which will typically be by creation date ascending.",
 			(int)DBAppSettingPrivileges.PrivaViaSetter,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting,
 			trim: TrimSetting.NoTrim);
 
@@ -271,7 +271,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"00:00",
 			"Determines the time-of-day for starting adhoc meetings. Format is hh:mm.",
 			(int)DBAppSettingPrivileges.F2Setter,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<string> DefaultAdhocMeetingEndTime = new DBAppSetting<string>(
@@ -279,7 +279,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 			"23:59",
 			"Determines the time-of-day for ending adhoc meetings. Format is hh:mm.",
 			(int)DBAppSettingPrivileges.F2Setter,
-			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+			new List<DBAppSettingGroupEnum> { DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
@@ -421,8 +421,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 		public static readonly DBAppSetting<bool> EnableADFSLogin =
 			new DBAppSetting<bool>("F2ManagerEnableADFSLogin", false,
 				"If true allows the F2Manager (vanilla) to try to login with ADFS through MSAL. F2Manager Intune is not affected by this setting.",
-				DBAppSettingPrivileges.F2Setter, new GroupList { DBAppSettingGroupEnum.F2Manager,
-					DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingPrivileges.F2Setter, new GroupList { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
 
@@ -435,8 +434,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 		public static readonly DBAppSetting<string> F2ManagerClientId =
 			new DBAppSetting<string>("F2ManagerClientId", @$"${ADFSAppSettings.DesktopClientID.AppSettingKey}$",
 				$"The OAuth2 client identifier for F2Manager, e.g. f2-desktop-client{Environment.NewLine}{Environment.NewLine}Must match the configured client ID for the F2 Manager client in AD FS.",
-				DBAppSettingPrivileges.PrivaViaSetter, new GroupList { DBAppSettingGroupEnum.F2Manager,
-					DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingPrivileges.PrivaViaSetter, new GroupList { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		/// <summary>
@@ -446,8 +444,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 		public static readonly DBAppSetting<string[]> Scopes = new DBAppSetting<string[]>("Scopes",
 			Array.Empty<string>(),
 			"Add scopes to be requested when logging in with ADFS",
-			DBAppSettingPrivileges.PrivaViaSetter, new GroupList { DBAppSettingGroupEnum.F2Manager,
-				DBAppSettingGroupEnum.F2Manager },
+			DBAppSettingPrivileges.PrivaViaSetter, new GroupList { DBAppSettingGroupEnum.F2Manager },
 			DBAppSettingFlagEnum.EnvironmentSetting
 		);
 
@@ -462,14 +459,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2Manager
 				@$"${ADFSAppSettings.Authority.AppSettingKey}$",
 				$"The Indentity provider url to use for F2Manager, e.g. https://login.microsoftonline.com/{{tenant id}}",
 				DBAppSettingPrivileges.PrivaViaSetter,
-				new GroupList { DBAppSettingGroupEnum.F2Manager, DBAppSettingGroupEnum.F2Manager },
+				new GroupList { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<bool> FlattenApprovalPdfs =
 			new DBAppSetting<bool>("F2ManagerFlattenApprovalPdfs", false,
 				"Whether the PDF-version of attachments on approval processes should be flattened on F2 Manager. Digitial signatures will not show on F2 Manager if the PDF is not flattened.",
-				DBAppSettingPrivileges.PrivaViaSetter, new GroupList { DBAppSettingGroupEnum.F2Manager,
-					DBAppSettingGroupEnum.F2Manager },
+				DBAppSettingPrivileges.PrivaViaSetter, new GroupList { DBAppSettingGroupEnum.F2Manager },
 				DBAppSettingFlagEnum.EnvironmentSetting);
 
 		public static readonly DBAppSetting<NotificationsBatchCounters> NotificationsBatchCounter =
