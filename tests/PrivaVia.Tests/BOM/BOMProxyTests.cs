@@ -1,37 +1,40 @@
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.ServiceModel.Description;
 using System.Xml.Linq;
 using PrivaVia.F2.BOMConnector.BOMAPI.SagsbehandlingService;
+using PrivaVia.Tests.Web;
 using Xunit;
 
 namespace PrivaVia.Tests.BOM
 {
     public class BOMProxyTests
     {
-        private static readonly XNamespace Service = "urn:oio:Kombit.BygOgMiljoe.Web.Sagsbehandling.Contracts.SagsbehandlingService:7.0.0";
+        private const string Service = "urn:oio:Kombit.BygOgMiljoe.Web.Sagsbehandling.Contracts.SagsbehandlingService:7.0.0";
         private static readonly XNamespace Arrays = "http://schemas.microsoft.com/2003/10/Serialization/Arrays";
 
         [Fact]
-        public void An_overview_request_is_written_as_the_wrapped_soap_body_the_service_reads()
+        public void An_overview_request_goes_to_the_service_as_the_wrapped_soap_body_it_reads_and_its_ids_come_back()
         {
-            // The contract's operation is read the way WCF's client reads it: XmlSerializer format.
-            var operation = ContractDescription.GetContract(typeof(ISagsbehandlingService)).Operations.Find("LaesAnsoegningOversigt");
-            Assert.NotNull(operation.Behaviors.Find<XmlSerializerOperationBehavior>());
+            using (var server = new LocalServer((request, body) => ("application/soap+xml; charset=utf-8",
+                "<s:Envelope xmlns:s='http://www.w3.org/2003/05/soap-envelope' xmlns:a='http://www.w3.org/2005/08/addressing'><s:Header>" +
+                $"<a:Action s:mustUnderstand='1'>{Service}/ISagsbehandlingService/LaesAnsoegningOversigtResponse</a:Action></s:Header><s:Body>" +
+                $"<LaesAnsoegningOversigtResponse xmlns='{Service}'><LaesAnsoegningOversigtResult><indsendelseId>A-1</indsendelseId><indsendelseId>A-2</indsendelseId>" +
+                "</LaesAnsoegningOversigtResult></LaesAnsoegningOversigtResponse></s:Body></s:Envelope>")))
+            {
+                // The service's own SOAP 1.2 with WS-Addressing, over plain HTTP to the local server instead of its certificate-secured endpoint.
+                var binding = new CustomBinding(new TextMessageEncodingBindingElement(MessageVersion.Soap12WSAddressing10, System.Text.Encoding.UTF8), new HttpTransportBindingElement());
+                var client = new SagsbehandlingServiceClient(binding, new EndpointAddress(server.BaseUrl + "SagsbehandlingV7.svc"));
 
-            var converter = TypedMessageConverter.Create(typeof(LaesAnsoegningOversigtRequest), operation.Messages[0].Action, new XmlSerializerFormatAttribute());
-            var request = new LaesAnsoegningOversigtRequest(new DateTime(2024, 1, 1), new DateTime(2024, 2, 1), "29189846", new[] { "BYG" }, null);
-            Message message = converter.ToMessage(request, MessageVersion.Soap12WSAddressing10);
+                var ids = client.LaesAnsoegningOversigt(new DateTime(2024, 1, 1), new DateTime(2024, 2, 1), "29189846", new[] { "BYG" }, null);
 
-            var envelope = new XDocument();
-            using (var writer = envelope.CreateWriter())
-                message.WriteMessage(writer);
-            var body = envelope.Root.Elements().Last().Elements().Single();
-            Assert.Equal(Service + "LaesAnsoegningOversigt", body.Name);
-            Assert.Equal("2024-01-01T00:00:00", (string)body.Element(Service + "fraDato"));
-            Assert.Equal("29189846", (string)body.Element(Service + "kommuneCvr"));
-            Assert.Equal("BYG", (string)body.Element(Service + "sagOmraadeKoder").Element(Arrays + "string"));
-            Assert.Equal("true", (string)body.Element(Service + "sagTypeKoder").Attribute(XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance") + "nil"));
+                Assert.Equal(new[] { "A-1", "A-2" }, ids);
+                var sent = XDocument.Parse(server.LastBody).Root.Elements().Last().Elements().Single();
+                Assert.Equal(XName.Get("LaesAnsoegningOversigt", Service), sent.Name);
+                Assert.Equal("2024-01-01T00:00:00", (string)sent.Element(XName.Get("fraDato", Service)));
+                Assert.Equal("29189846", (string)sent.Element(XName.Get("kommuneCvr", Service)));
+                Assert.Equal("BYG", (string)sent.Element(XName.Get("sagOmraadeKoder", Service)).Element(Arrays + "string"));
+                Assert.Equal("true", (string)sent.Element(XName.Get("sagTypeKoder", Service)).Attribute(XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance") + "nil"));
+            }
         }
     }
 }

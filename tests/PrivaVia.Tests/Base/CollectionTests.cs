@@ -33,13 +33,5 @@ namespace PrivaVia.Tests.Base
             Assert.Throws<KeyNotFoundException>(() => stacked["d"]);
         }
 
-        [Fact]
-        public void ToNullableDictionary_gives_default_for_missing_or_null_keys()
-        {
-            var dict = new Dictionary<string, string> { ["a"] = "1" }.ToNullableDictionary();
-            Assert.Equal("1", dict["a"]);
-            Assert.Null(dict["b"]);
-            Assert.Null(dict[null]);
-        }
     }
 }

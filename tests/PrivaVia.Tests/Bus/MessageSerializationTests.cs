@@ -18,30 +18,35 @@ namespace PrivaVia.Tests.Bus
             "PrivaVia.Rebus.CacheSynchronizer", "DigitalMail.Messages", "OutputManager.Messages", "PushService.Common", "PushService.Messages",
         };
 
-        static readonly JsonSerializerSettings Comparison = new JsonSerializerSettings
-        {
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-            Error = (s, e) => e.ErrorContext.Handled = true,
-        };
+        static readonly JsonSerializerSettings Comparison = new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
+
+        static bool InNamespace(Type t, string n) => t.Namespace == n || t.Namespace?.StartsWith(n + ".") == true;
 
         [Fact]
         public void Every_message_class_comes_out_of_the_bus_serializer_as_it_went_in()
         {
             var messageTypes = typeof(BusDriver).Assembly.GetTypes()
                 .Where(t => t.IsClass && t.IsPublic && !t.IsAbstract && !t.IsGenericTypeDefinition && t.GetConstructor(Type.EmptyTypes) != null
-                            && MessageNamespaces.Any(n => t.Namespace == n || t.Namespace?.StartsWith(n + ".") == true))
+                            && MessageNamespaces.Any(n => InNamespace(t, n)))
                 .ToList();
-            Assert.True(messageTypes.Count > 100);
+            Assert.All(MessageNamespaces, n => Assert.Contains(messageTypes, t => InNamespace(t, n)));
 
             var failed = new List<string>();
             var serializer = new JsonNetSerializer();
             foreach (var type in messageTypes)
             {
                 var sample = Sample(type, 0);
-                var sent = serializer.Serialize(new Message(new Dictionary<string, string>(), sample)).Result;
-                var back = serializer.Deserialize(sent).Result.Body;
-                if (back.GetType() != type || JsonConvert.SerializeObject(back, Comparison) != JsonConvert.SerializeObject(sample, Comparison))
-                    failed.Add(type.FullName);
+                try
+                {
+                    var sent = serializer.Serialize(new Message(new Dictionary<string, string>(), sample)).Result;
+                    var back = serializer.Deserialize(sent).Result.Body;
+                    if (back.GetType() != type || JsonConvert.SerializeObject(back, Comparison) != JsonConvert.SerializeObject(sample, Comparison))
+                        failed.Add(type.FullName);
+                }
+                catch (Exception e)
+                {
+                    failed.Add(type.FullName + " (" + e.GetBaseException().Message + ")");
+                }
             }
 
             Assert.True(failed.Count == 0, string.Join(", ", failed));

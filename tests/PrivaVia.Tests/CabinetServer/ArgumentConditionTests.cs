@@ -10,29 +10,11 @@ namespace PrivaVia.Tests.CabinetServer
     public class ArgumentConditionTests
     {
         [Fact]
-        public void FieldData_requires_a_correlation_id_and_a_key()
+        public void A_missing_a_blank_and_an_out_of_range_argument_are_refused_by_name()
         {
-            var missing = Assert.Throws<ArgumentNullException>(() => new FieldData(null, "key", "value"));
-            Assert.Equal("correlationId", missing.ParamName);
-
-            var empty = Assert.Throws<ArgumentException>(() => new FieldData("correlation", "", "value"));
-            Assert.Equal("key", empty.ParamName);
-        }
-
-        [Fact]
-        public void M4Sender_rejects_a_blank_email()
-        {
-            var blank = Assert.Throws<ArgumentException>(() => M4Sender.FromEmailAndName("  ", "name"));
-            Assert.Equal("email", blank.ParamName);
-        }
-
-        [Fact]
-        public void BOMDossier_requires_a_positive_node_id()
-        {
-            var zero = Assert.Throws<ArgumentOutOfRangeException>(() => new BOMDossier(0, DossierBOMStatus.NotSent));
-            Assert.Equal("nodeId", zero.ParamName);
-
-            Assert.Equal(1, new BOMDossier(1, DossierBOMStatus.NotSent).NodeId);
+            Assert.Equal("correlationId", Assert.Throws<ArgumentNullException>(() => new FieldData(null, "key", "value")).ParamName);
+            Assert.Equal("email", Assert.Throws<ArgumentException>(() => M4Sender.FromEmailAndName("  ", "name")).ParamName);
+            Assert.Equal("nodeId", Assert.Throws<ArgumentOutOfRangeException>(() => new BOMDossier(0, DossierBOMStatus.NotSent)).ParamName);
         }
     }
 }

@@ -5,10 +5,10 @@ using System.Text;
 using Castle.MicroKernel.Registration;
 using PrivaVia.Cabinet.Server.Server.CaseTemplates.CaseTemplatesParsing;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
-using PrivaVia.Cabinet.Server.Server.DBAppSettings;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing;
 using PrivaVia.Castle;
-using PrivaVia.DBAppSettings;
+using PrivaVia.Rebus;
+using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CaseTemplates;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
@@ -17,43 +17,26 @@ using Xunit;
 namespace PrivaVia.Tests.Cases
 {
     // A case template file, as the import reads it (behind its licence check), checked against the
-    // shipped CaseTemplates.xsd in the default CaseTemplates folder. The parser's handlers want a
-    // user and a cache bus: the task guide validator's stand-ins, in a domain of its own so that the
-    // other tests' container stays as it is.
-    public class CaseTemplatesParserTests
+    // shipped CaseTemplates.xsd in the default CaseTemplates folder. The parser's handlers want the server's user service
+    // and its cache synchronisation bus, which the bus's start registers.
+    public class CaseTemplatesParserTests : IDisposable
     {
-        public class Run : MarshalByRefObject
+        public CaseTemplatesParserTests()
         {
-            public void Test()
-            {
-                ObjectContainer.Instance.Register(
-                    Component.For<IDBAppSettingsWrapper>().ImplementedBy<AppSettingToDBAppSettingWrapper>(),
-                    Component.For<ICurrentUserService>().ImplementedBy<DummyCurrentUserService>(),
-                    Component.For<ICBus>().ImplementedBy<DummyCBus>(),
-                    Component.For<ICSyncBus>().ImplementedBy<DummyCSyncBus>());
-                // The parser's exceptions do not cross domains: their text does.
-                try { new CaseTemplatesParserTests().ReadTemplates(); } catch (Exception e) { throw new Exception(e.ToString()); }
-            }
+            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
+                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
+            BusDriver.Start(context => new RebusUnitOfWorkForDBHandler(RebusTransactionHandlingType.ManualTransactionHandlingInMessageHandlers, context), false);
         }
+
+        public void Dispose() => BusDriver.Stop();
+
+        private static MemoryStream Xml(string text) => new MemoryStream(Encoding.UTF8.GetBytes(text));
 
         [Fact]
         public void A_template_file_is_read_with_its_items_and_one_outside_the_schema_is_refused()
         {
-            var domain = AppDomain.CreateDomain("CaseTemplates", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                ((Run)domain.CreateInstanceAndUnwrap(typeof(Run).Assembly.FullName, typeof(Run).FullName)).Test();
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        }
-
-        private static MemoryStream Xml(string text) => new MemoryStream(Encoding.UTF8.GetBytes(text));
-
-        private void ReadTemplates()
-        {
+            // The import runs as a signed-in user.
+            using var user = new CurrentUserImpersonator(new EsdhUserInfo { StaffId = 7 });
             var parser = new CaseTemplatesParser();
             var file = parser.Deserialize<CaseTemplatesDefinition>("Permits", Xml(
 @"<CaseTemplates Key='Permits' xmlns='http://privavia.com/F2Service/CaseTemplates/schema/2018/02/22'>

@@ -12,10 +12,6 @@ namespace PrivaVia.Tests.Cases
     // The WHERE clause of a classification (enum type item) search, as the item handlers run it.
     public class EnumSearchWhereClauseTests
     {
-        // The journal plan setting is read from the settings table, here the config file's.
-        public EnumSearchWhereClauseTests() => ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
-            .Instance(new AppSettingToDBAppSettingWrapper()).Named(Guid.NewGuid().ToString()).IsDefault());
-
         [Fact]
         public void A_paged_text_search_joins_its_filters_and_ranks_only_the_chosen_contexts()
         {

@@ -8,16 +8,16 @@ using Xunit;
 
 namespace PrivaVia.Tests.Communication
 {
-    public class HtmlMergeTests
+    public class HtmlMergeTests : System.IDisposable
     {
-        // The merge reads the dump path setting.
-        public HtmlMergeTests() => ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
-            .Instance(new AppSettingToDBAppSettingWrapper()).Named(System.Guid.NewGuid().ToString()).IsDefault());
+        private string directory;
 
-        private static string TemplateDirectory()
+        public void Dispose() => Directory.Delete(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, directory), true);
+
+        private string TemplateDirectory()
         {
             // Template directories are named relative to the program's base directory.
-            var directory = "htmlmerge-" + Path.GetRandomFileName();
+            directory = "htmlmerge-" + Path.GetRandomFileName();
             Directory.CreateDirectory(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, directory));
             File.WriteAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, directory, "letter.stg"),
                 "group letter;\n" +

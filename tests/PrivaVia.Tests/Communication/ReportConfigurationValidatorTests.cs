@@ -18,16 +18,10 @@ namespace PrivaVia.Tests.Communication
         };
 
         [Fact]
-        public void A_configuration_within_its_foundation_passes()
+        public void A_configuration_within_its_foundation_passes_and_every_fault_of_one_outside_it_is_reported_at_once()
         {
-            var configuration = new ConfigurationDTO { Title = "Open cases", FoundationId = "cases", OutputColumnIds = new List<string> { "title", "created" }, MaxRows = 50 };
+            new ReportConfigurationValidator(new ConfigurationDTO { Title = "Open cases", FoundationId = "cases", OutputColumnIds = new List<string> { "title", "created" }, MaxRows = 50 }, Foundation()).Validate();
 
-            new ReportConfigurationValidator(configuration, Foundation()).Validate();
-        }
-
-        [Fact]
-        public void Every_fault_of_a_configuration_is_reported_at_once()
-        {
             var configuration = new ConfigurationDTO { Title = "", FoundationId = "cases", OutputColumnIds = new List<string> { "title", "owner" }, MaxRows = 500 };
 
             var exception = Assert.Throws<ConfigurationValidationException>(() => new ReportConfigurationValidator(configuration, Foundation()).Validate());

@@ -1,4 +1,5 @@
-using System.Reflection;
+using PrivaVia.API;
+using PrivaVia.Database;
 using Castle.MicroKernel.Registration;
 using CPort.Domain.Configuration;
 using CPort.Domain.Enums;
@@ -19,9 +20,7 @@ namespace PrivaVia.Tests.Communication
     {
         public SqlReportDataProviderTests()
         {
-            // The row limits are settings; the provider binds the current user's staff id.
-            ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
-                .Instance(new AppSettingToDBAppSettingWrapper()).Named(System.Guid.NewGuid().ToString()).IsDefault());
+            // The provider binds the current user's staff id.
             if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
                 ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
         }
@@ -50,13 +49,36 @@ namespace PrivaVia.Tests.Communication
                 }
             };
             var args = ReportDataProviderArgs.CreateArgsWithValidation(foundation, configuration, userConditions);
-            using (new CurrentUserImpersonator(new EsdhUserInfo { StaffId = 7 }))
+            var recorder = new StatementRecorder();
+            var apm = DBHandler.APMClient;
+            DBHandler.APMClient = recorder;
+            // The server's database (not reached: the hook stops the query).
+            DBHandler.ConnectionStringSetting.OverrideWithValue("Data Source=localhost;Initial Catalog=F2;Integrated Security=True");
+            try
             {
-                var provider = ReportDataProviderFactory.CreateDataSourceProvider(args);
-                var sql = (string)provider.GetType().GetMethod("CreateSql", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(provider, new object[] { false, false });
-                var parameters = (Dictionary<string, object>)provider.GetType().GetField("Parameters", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider);
-                return (sql, parameters);
+                using (new CurrentUserImpersonator(new EsdhUserInfo { StaffId = 7 }))
+                    Assert.Throws<OperationCanceledException>(() => ReportDataProviderFactory.CreateDataSourceProvider(args).FetchData(0, null));
             }
+            finally
+            {
+                DBHandler.APMClient = apm;
+                DBHandler.ConnectionStringSetting.OverrideWithValue(null);
+            }
+            return (recorder.Statement, recorder.Parameters.Split(new[] { "; " }, StringSplitOptions.None)
+                .Select(p => p.Split(new[] { " : ", " = " }, StringSplitOptions.None)).ToDictionary(p => p[0], p => (object)p[2]));
+        }
+
+        // The database's statement hook, which sees each query with its parameters before it runs; it stops there (no SQL Server here).
+        private sealed class StatementRecorder : IAPMClient
+        {
+            public string Statement, Parameters;
+            public Task ExecuteAsyncTransaction(string name, string type, Func<Task> asyncExecuter) => asyncExecuter();
+            public void ExecuteSpan(string statement, string parameters, Func<int> executer)
+            {
+                (Statement, Parameters) = (statement, parameters);
+                throw new OperationCanceledException();
+            }
+            public void AddClientTransaction(IAPMClientCommand command) { }
         }
 
         [Fact]
@@ -92,7 +114,7 @@ namespace PrivaVia.Tests.Communication
                 "ORDER BY",
                 "  [title],",
                 "  COUNT(*)", ""), sql);
-            Assert.Equal(7, parameters["F2StaffId"]);
+            Assert.Equal("7", parameters["@F2StaffId"]);
             Assert.Equal(new object[] { "ab%", "x", "2024-01-01", "3" }, new[] { parameters["@p2"], parameters["@p3"], parameters["@p4"], parameters["@p5"] });
         }
 

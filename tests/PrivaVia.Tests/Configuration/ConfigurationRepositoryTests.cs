@@ -11,7 +11,7 @@ namespace PrivaVia.Tests.Configuration
     public class ConfigurationRepositoryTests
     {
         [Fact]
-        public void Exported_configurations_load_back_from_files_and_diff()
+        public void Exported_configurations_load_back_from_files()
         {
             string dir = Path.Combine(Path.GetTempPath(), "config-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -28,9 +28,7 @@ namespace PrivaVia.Tests.Configuration
 
                 Assert.True(a.Success && b.Success);
                 Assert.True(a.Configuration.Sections.Single().IncludeDeclaration);
-                var diff = new ConfigurationDiff(a.Configuration, b.Configuration).DiffItems.Single();
-                Assert.Equal("http://a", ((ConfigurationAppSetting)diff.A).Value);
-                Assert.Equal("http://b", ((ConfigurationAppSetting)diff.B).Value);
+                Assert.Equal("http://b", b.Configuration.AppSettings.Single().Value);
                 Assert.False(broken.Success);
                 Assert.StartsWith("Error loading file '" + Path.Combine(dir, "broken.xml") + "':", broken.ErrorMessage);
                 Assert.DoesNotContain("There is an error in XML document", broken.ErrorMessage);

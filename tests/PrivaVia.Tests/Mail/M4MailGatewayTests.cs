@@ -13,14 +13,6 @@ namespace PrivaVia.Tests.Mail
     [Collection("AppSettingsProvider")]
     public class M4MailGatewayTests
     {
-        /// <summary>The settings table as the database would answer it.</summary>
-        class SettingsTable : IDBAppSettingsWrapper
-        {
-            public Dictionary<string, string> Values = new Dictionary<string, string>();
-            public string GetDBAppSettingValue(string name, string targetKey) => Values.TryGetValue(name, out var value) ? value : null;
-            public DBAppSettingLight GetDBAppSetting(string name, string targetKey) => new DBAppSettingLight { Name = name, Value = GetDBAppSettingValue(name, targetKey), TargetKey = targetKey };
-        }
-
         [Fact]
         public void The_sign_up_check_and_the_send_go_to_the_M4_api_at_the_address_in_its_setting()
         {
@@ -34,9 +26,7 @@ namespace PrivaVia.Tests.Mail
                     : ("text/plain", "");
             }))
             {
-                var settings = new SettingsTable();
-                settings.Values["M4Mail.M4ApiUrl"] = server.BaseUrl + "m4";
-                ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().Instance(settings).IsDefault());
+                TestSetup.Settings.Values["M4Mail.M4ApiUrl"] = server.BaseUrl + "m4";
                 var gateway = new M4MailGateway();
 
                 Assert.True(gateway.SignedUp("x1", "0101701234", "bo@example.org"));
@@ -47,6 +37,7 @@ namespace PrivaVia.Tests.Mail
                 Assert.Equal("/m4/mails", paths[2]);
                 Assert.Equal("message/rfc822", server.LastContentType);
                 Assert.Equal("Subject: Hej\r\n\r\nTekst\r\n", server.LastBody);
+                TestSetup.Settings.Values.Remove("M4Mail.M4ApiUrl");
             }
         }
     }

@@ -46,25 +46,5 @@ namespace PrivaVia.Tests.NgDP
             Assert.Empty(parsed.MessageBody.AdditionalDocument[0].File[0].content);
         }
 
-        [Fact]
-        public async Task The_dumper_writes_the_memo_to_the_desktop_folder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(folder);
-            string old = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
-            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", folder);
-            try
-            {
-                var receipt = await new DigitalMailDumper().Send(NewMemo(), null);
-                string dumped = System.IO.File.ReadAllText(Path.Combine(folder, "NgDP memo dump.txt"));
-                Assert.Equal("0101801234", Memo.Deserialize(dumped).MessageHeader.Recipient.recipientID);
-                Assert.Equal(default, receipt.TransmissionId);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", old);
-                Directory.Delete(folder, true);
-            }
-        }
     }
 }

@@ -22,7 +22,7 @@ namespace PrivaVia.Tests.OutputManager
     public class DispatchBusTests : IDisposable
     {
         /// <summary>
-        /// Registered before the bus first starts, so it sees each reply before 003's handler (which throws without a database).
+        /// Registered before the bus first starts (TestSetup), so it sees each reply before 003's handler (which throws without a database).
         /// </summary>
         public class ReplyCatcher : IHandleMessages<SendToDigitalMailReply>, IHandleMessages<SendToRemotePrintReply>
         {
@@ -31,9 +31,6 @@ namespace PrivaVia.Tests.OutputManager
             public Task Handle(SendToDigitalMailReply reply) { DigitalMail.TrySetResult(reply); return Task.CompletedTask; }
             public Task Handle(SendToRemotePrintReply reply) { RemotePrint.TrySetResult((reply, DateTime.Now)); return Task.CompletedTask; }
         }
-
-        static DispatchBusTests() => ObjectContainer.Instance.Register(Component.For<IHandleMessages<SendToDigitalMailReply>, IHandleMessages<SendToRemotePrintReply>>()
-            .ImplementedBy<ReplyCatcher>().Named(nameof(DispatchBusTests)).LifestyleTransient());
 
         public DispatchBusTests()
         {

@@ -13,9 +13,6 @@ namespace PrivaVia.Tests.OutputManager
     {
         private static readonly XNamespace Fjernprint = "urn:oio:fjernprint:1.0.0";
 
-        public RemotePrintPayloadTests() => ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
-            .Instance(new AppSettingToDBAppSettingWrapper()).Named(Guid.NewGuid().ToString()).IsDefault());
-
         private static XElement Payload(ChannelSelectionType channel)
         {
             var receiver = new ForsendelseModtagerType { Item = "0101801234", ItemElementName = ItemChoiceType.CPRnummerIdentifikator };

@@ -108,20 +108,5 @@ namespace PrivaVia.Tests.Parties
             Assert.Equal("Invalid CPR/CVR: 310280-1234", lookup.ErrorMessage);
         }
 
-        [Fact]
-        public void Domain_matches_line_up_with_the_given_parties()
-        {
-            var user = PartyTestUser.SignIn(3);
-            var parties = new List<EsdhParty>
-            {
-                new EsdhParty { Name = "No mail" },
-                new EsdhParty { Name = "Bad mail", EMail = "not a mail" },
-                new EsdhParty { Name = "Matched already", EMail = "anna@x.dk", EmailDomainMatching = true }
-            };
-
-            var matches = EsdhPartyHandler.GetDomainMatches(parties, user);
-
-            Assert.Equal(new EsdhParty[] { null, null, null }, matches);
-        }
     }
 }

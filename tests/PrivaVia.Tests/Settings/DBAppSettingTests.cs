@@ -16,10 +16,6 @@ namespace PrivaVia.Tests.Settings
     // (TestSetup registers it).
     public class DBAppSettingTests
     {
-        // Other tests register their own settings table: the last default registered is resolved.
-        public DBAppSettingTests() => ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
-            .Instance(new AppSettingToDBAppSettingWrapper()).Named(Guid.NewGuid().ToString()).IsDefault());
-
         [Fact]
         public void A_setting_is_read_typed_from_the_config_file_or_falls_back_to_its_default()
         {

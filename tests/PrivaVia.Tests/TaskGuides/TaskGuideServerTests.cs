@@ -25,11 +25,9 @@ namespace PrivaVia.Tests.TaskGuides
             "<Variables><Variable Name=\"Ready\" Type=\"bool\" Value=\"{1}\" /></Variables>" +
             "<GuideData /><MainProcess Title=\"Main\" ItemKey=\"main\"><Processes><Process Title=\"Step\" ItemKey=\"step\" Visible=\"Ready\" /></Processes></MainProcess></TaskGuide>";
 
-        // The server registers its user service, shared settings and settings table before any parser is made; the parsers resolve them.
+        // The server registers its user service, and shared settings before any parser is made; the parsers resolve them.
         public TaskGuideServerTests()
         {
-            ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>()
-                .Instance(new AppSettingToDBAppSettingWrapper()).Named(Guid.NewGuid().ToString()).IsDefault());
             if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
                 ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
             if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ISharedSettingsService)))

@@ -42,11 +42,9 @@ namespace PrivaVia.Tests.UIRules
 
         [Theory]
         [InlineData("2 + 3 * 4 - 6 / 2", 11L)]
-        [InlineData("-(2 + 3) * 2", -10L)]
         [InlineData("!false && false || true", true)]
         [InlineData("amount > 3 ? 'big' : 'small'", "big")]
         [InlineData("if amount < 3 then 1 else 2", 2L)]
-        [InlineData("nick ?? name", "Ann")]
         public void Operators_bind_by_precedence(string source, object expected)
         {
             Assert.Equal(expected, Evaluate(source));

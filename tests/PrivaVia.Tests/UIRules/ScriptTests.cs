@@ -1,22 +1,31 @@
-using PrivaVia.F2.UIRules;
+using PrivaVia.Cabinet.Server.Scripting;
+using PrivaVia.Cabinet.Server.Scripting.F2Script;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.Calculation.Environment;
-using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
-using PrivaVia.F2.UIRules.Utility.Methods;
-using PrivaVia.F2.UIRules.Utility.Scripting;
 using PrivaVia.F2.UIRules.Utility.Types;
+using PrivaVia.Cabinet.Server.Server;
+using PrivaVia.Castle;
+using PrivaVia.Product.F2.Common;
 using Xunit;
+using Component = Castle.MicroKernel.Registration.Component;
 
 namespace PrivaVia.Tests.UIRules
 {
     public class ScriptTests
     {
-        private static object Run(string source)
+        // The server registers its shared settings before any script runs; the script's types read them.
+        public ScriptTests()
         {
-            var ids = ExpressionTests.Identifiers();
-            var environment = new ConvertEnvironment(ids, StandardMethods.BuildRepository(), StandardClassTypes.BuildRepository(), new ReferenceTypeRepository(), ids.TypeConverterDefinition, null);
-            var script = new F2ScriptConverter(ExpressionConverterSettings.Default, environment).Script(ScriptParsing.ParseScriptWithPosInfo(source));
-            return new F2ScriptExecutor(CalculationEnvironment.CreateStatic(ExpressionTests.Values)).Script(script).Value;
+            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ISharedSettingsService)))
+                ObjectContainer.Instance.Register(Component.For<ISharedSettingsService>().ImplementedBy<SharedSettingsService>());
+        }
+
+        // Through the server's script engine, as a task guide's script runs, with the test values as extra identifiers.
+        private static ScriptExecutionResult Run(string source)
+        {
+            var properties = new[] { new Property("amount", ExpressionType.IntegerType), new Property("scores", new ListType("Scores", ExpressionType.IntegerType)) };
+            return new F2ScriptExecutionService().Execute(source, new ScriptEnvironment(null, null, null, null, null, null, false, false, null),
+                properties, CalculationEnvironment.CreateStatic(ExpressionTests.Values));
         }
 
         [Fact]
@@ -32,20 +41,20 @@ namespace PrivaVia.Tests.UIRules
                 int twice(int x) { return x * 2; }
                 if (total == 20) { return twice(total); }
                 return 0;");
-            Assert.Equal(40L, result);
+            Assert.True(result.Success, string.Join("\n", result.Errors ?? new List<string>()));
+            Assert.Equal(40L, result.Output);
         }
 
         [Fact]
-        public void Assigning_an_undeclared_variable_is_rejected()
+        public void Assigning_an_undeclared_variable_and_an_expression_standing_as_a_statement_are_rejected()
         {
-            var e = Assert.Throws<EvaluationException>(() => Run("total = 1;"));
-            Assert.Contains("undeclared", e.Message);
-        }
+            var undeclared = Run("total = 1;");
+            Assert.False(undeclared.Success);
+            Assert.Contains("undeclared", undeclared.Errors.Single());
 
-        [Fact]
-        public void Only_calls_and_assignments_stand_as_statements()
-        {
-            Assert.Throws<FormatException>(() => ScriptParsing.ParseScriptWithPosInfo("amount + 1;"));
+            var statement = Run("amount + 1;");
+            Assert.False(statement.Success);
+            Assert.Single(statement.Errors);
         }
     }
 }
