@@ -48,10 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.DelayedTimerActions
                 ? System.Globalization.CultureInfo.InvariantCulture.Name
                 : DelayedActionsAppSettings.HolidayBaseCulture.Value;
             if (baseCulture == null)
-            {
-                var generalCulture = F2GeneralServerAppSettings.Culture;
-                baseCulture = generalCulture != null ? generalCulture.Value : System.Globalization.CultureInfo.CurrentCulture.Name;
-            }
+                baseCulture = F2GeneralServerAppSettings.Culture.Value ?? System.Globalization.CultureInfo.CurrentCulture.Name;
 
             var workingDayCultureInfo = new WorkingDayCultureInfo(baseCulture, null);
             var strategy = workingDayCultureInfo.LocateHolidayStrategy(workingDayCultureInfo.Name, null);

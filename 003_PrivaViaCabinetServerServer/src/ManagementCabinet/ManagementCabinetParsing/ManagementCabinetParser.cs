@@ -69,12 +69,12 @@ namespace PrivaVia.Cabinet.Server.Server.ManagementCabinet.ManagementCabinetPars
 
         public ClassificationsDef GetClassificationsFromKey(string key)
         {
-            return (ClassificationsDef)GetKey(availableClassifications, key);
+            return (ClassificationsDef)GetKey(() => availableClassifications, key);
         }
 
         public ClassificationsDef GetDefaultClassifications()
         {
-            return (ClassificationsDef)GetDefault(availableClassifications);
+            return (ClassificationsDef)GetDefault(() => availableClassifications);
         }
 
         public List<FiltersDef> GetFilters()
@@ -85,12 +85,12 @@ namespace PrivaVia.Cabinet.Server.Server.ManagementCabinet.ManagementCabinetPars
 
         public FiltersDef GetFiltersFromKey(string key)
         {
-            return (FiltersDef)GetKey(availableFilters, key);
+            return (FiltersDef)GetKey(() => availableFilters, key);
         }
 
         public FiltersDef GetDefaultFilters()
         {
-            return (FiltersDef)GetDefault(availableFilters);
+            return (FiltersDef)GetDefault(() => availableFilters);
         }
 
         /// <summary>
@@ -104,20 +104,21 @@ namespace PrivaVia.Cabinet.Server.Server.ManagementCabinet.ManagementCabinetPars
 
         public ConditionDefinition GetConditionFromKey(string key)
         {
-            return (ConditionDefinition)GetKey(availableConditions, key);
+            return (ConditionDefinition)GetKey(() => availableConditions, key);
         }
         #endregion
 
-        private IHaveIsDefault GetDefault(IEnumerable<IHaveIsDefault> defs)
+        // The list is read after CheckCache, which may parse again and replace it.
+        private IHaveIsDefault GetDefault(System.Func<IEnumerable<IHaveIsDefault>> defs)
         {
             CheckCache();
-            return defs.FirstOrDefault(d => d.IsDefault);
+            return defs().FirstOrDefault(d => d.IsDefault);
         }
 
-        private IHaveKey GetKey(IEnumerable<IHaveKey> keys, string key)
+        private IHaveKey GetKey(System.Func<IEnumerable<IHaveKey>> keys, string key)
         {
             CheckCache();
-            return keys.FirstOrDefault(k => k.Key == key);
+            return keys().FirstOrDefault(k => k.Key == key);
         }
 
         /// <summary>
