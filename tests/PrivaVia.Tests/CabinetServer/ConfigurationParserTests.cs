@@ -27,8 +27,6 @@ namespace PrivaVia.Tests.CabinetServer
 
         public ConfigurationParserTests()
         {
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(IDBAppSettingsWrapper)))
-                ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().ImplementedBy<AppSettingToDBAppSettingWrapper>());
             if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
                 ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
         }

@@ -14,11 +14,9 @@ namespace PrivaVia.Tests.CabinetServer
 {
     public class DelayedTimerActionTests
     {
-        // The server registers its settings table, user and licence services before any service is made; this one reads them.
+        // The server registers its user and licence services before any service is made; this one reads them.
         public DelayedTimerActionTests()
         {
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(IDBAppSettingsWrapper)))
-                ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().ImplementedBy<AppSettingToDBAppSettingWrapper>());
             if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
                 ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
             if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ILicenseService)))

@@ -47,14 +47,6 @@ namespace PrivaVia.Tests.OutputManager
             "RsFwDEmW4mogY7k6z2do5xzIijacjXCLgnDMC2ath6z3XpkZtErc0ZAenTElMCMGCSqGSIb3DQEJFTEWBBQPyJ7YeeY0fTANjP6P1GOKrTVFMTAtMCEwCQYF" +
             "Kw4DAhoFAAQUTT/u2lh+cxRtbGE4TcuKAiVD3ssECGv4ySpAyWsK";
 
-        private class Settings : IDBAppSettingsWrapper
-        {
-            public Dictionary<string, string> Values;
-            public string GetDBAppSettingValue(string name, string targetKey) => Values.TryGetValue(name, out var value) ? value : null;
-            public DBAppSettingLight GetDBAppSetting(string name, string targetKey) =>
-                GetDBAppSettingValue(name, targetKey) is string value ? new DBAppSettingLight { Name = name, Value = value, TargetKey = targetKey } : null;
-        }
-
         [Fact]
         public void A_remote_print_payload_carries_the_dispatch_and_the_parameters_of_the_chosen_channel_and_is_posted_to_the_configured_host()
         {
@@ -94,9 +86,8 @@ namespace PrivaVia.Tests.OutputManager
                 store.Add(certificate);
                 try
                 {
-                    ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().Instance(new Settings { Values = new Dictionary<string, string>
-                        { ["OutputManager.HostUrl"] = server.BaseUrl, ["OutputManager.CertificateThumbprint"] = certificate.Thumbprint } })
-                        .Named(Guid.NewGuid().ToString()).IsDefault());
+                    TestSetup.Settings.Values["OutputManager.HostUrl"] = server.BaseUrl;
+                    TestSetup.Settings.Values["OutputManager.CertificateThumbprint"] = certificate.Thumbprint;
                     var handler = new StralforsHandler();
 
                     server.Status = HttpStatusCode.Created;
@@ -114,6 +105,8 @@ namespace PrivaVia.Tests.OutputManager
                 }
                 finally
                 {
+                    TestSetup.Settings.Values.Remove("OutputManager.HostUrl");
+                    TestSetup.Settings.Values.Remove("OutputManager.CertificateThumbprint");
                     store.Remove(certificate);
                     key.PersistKeyInCsp = false;
                 }
