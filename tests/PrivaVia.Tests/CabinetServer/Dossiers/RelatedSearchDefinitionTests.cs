@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using PrivaVia.Cabinet.Server.Server.RelatedSearch;
 using PrivaVia.Product.F2.Common;
 using Xunit;
@@ -27,7 +26,20 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
         [Fact]
         public void Related_search_config_is_read_and_bool_conditions_become_search_flags()
         {
-            var definition = (RelatedSearchDefinition)new XmlSerializer(typeof(RelatedSearchDefinition)).Deserialize(new StringReader(Config));
+            // The file named by the parser's path, under the program's folder, as the server reads it.
+            string file = "related-" + System.Guid.NewGuid().ToString("N") + ".config";
+            File.WriteAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, file), Config);
+            RelatedSearchDefinition definition;
+            try
+            {
+                var parser = new RelatedSearchParser();
+                RelatedSearchParser.SourcePath = file;
+                definition = parser.GetResult();
+            }
+            finally
+            {
+                File.Delete(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, file));
+            }
 
             Assert.Equal(new[] { "Open cases", "Dossiers" }, definition.SearchCollection.Select(s => s.Title));
             var partySearch = Assert.IsType<PartySearchDefinition>(definition.SearchCollection[0]);
