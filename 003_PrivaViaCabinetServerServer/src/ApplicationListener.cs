@@ -48,6 +48,9 @@ using PrivaVia.CMail.LimilabsProvider;
 using PrivaVia.F2.M4Mail.Gateway;
 using Ramone;
 using PrivaVia.Cabinet.Server.Server.TaskManagement;
+using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScripts;
+using PrivaVia.Cabinet.Server.Server.Requisition;
+using PrivaVia.Product.F2.Common.SharedServices;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.F2;
@@ -106,6 +109,10 @@ namespace PrivaVia.Cabinet.Server.Server
             ObjectContainer.Instance.Register(Component.For<IExcelReader>().ImplementedBy<PrivaVia.OpenXml.Excel.OpenXmlExcelReader>());
             ObjectContainer.Instance.Register(Component.For<ICAIAuthenticationService>().ImplementedBy<CAIAuthenticationService>());
             ObjectContainer.Instance.Register(Component.For<ICAICommunicationService>().ImplementedBy<CAICommunicationService>());
+            ObjectContainer.Instance.Register(Component.For<ICAIPromptsParser>().ImplementedBy<CAIPromptsParser>());
+            ObjectContainer.Instance.Register(Component.For<IScriptRunner>().ImplementedBy<ScriptRunner>());
+            ObjectContainer.Instance.Register(Component.For<ITaskExecutorBuilder>().ImplementedBy<TaskExecutorBuilder>().LifestyleTransient());
+            ObjectContainer.Instance.Register(Component.For<IRequisitionService>().ImplementedBy<RequisitionService>().LifestyleTransient());
 
 
             // Cport Castle registerations
