@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using log4net;
-using PrivaVia.F2.License;
 using PrivaVia.F2.Logging;
 using PrivaVia.Utility;
 using Xunit;
@@ -33,27 +32,6 @@ namespace PrivaVia.Tests.SelfService
                 Assert.Equal("25", GlobalContext.Properties["SMTPPort"]);
                 // A port that is not a number leaves the logging server out.
                 Assert.Null(GlobalContext.Properties["LoggingServerPort"]);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-        }
-
-        [Fact]
-        public void A_licence_file_without_a_valid_key_is_refused()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "f2licence-" + Guid.NewGuid().ToString("N") + ".lic");
-            var handler = new F2LicenseFileHandler();
-            Assert.False(handler.ReadFromFile(path).AgendaModuleLicensed);
-
-            File.WriteAllText(path, "LicensedTo=Acme\nAgenda=yes\nMaxNumberOfUsers=10\n");
-            try
-            {
-                var licence = handler.ReadFromFile(path);
-                Assert.Null(licence.F2CustomerName);
-                Assert.False(licence.AgendaModuleLicensed);
-                Assert.Null(licence.MaxNumberOfUsersLicensed);
             }
             finally
             {

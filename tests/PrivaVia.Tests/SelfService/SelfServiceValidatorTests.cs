@@ -1,16 +1,27 @@
 using System;
-using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
-using PrivaVia.F2.SelfService.SelfServiceValidator;
-using PrivaVia.Utility;
 using Xunit;
 
 namespace PrivaVia.Tests.SelfService
 {
-    [Collection("AppSettingsProvider")]
     public class SelfServiceValidatorTests
     {
+        // The program as its users start it, from its folder: its standard output.
+        private static string Run(params string[] args)
+        {
+            var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelfServiceValidator.exe"), string.Join(" ", args))
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            using (var process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
         [Fact]
         public void Validator_reports_the_valid_and_the_invalid_extension_of_a_folder()
         {
@@ -26,21 +37,17 @@ namespace PrivaVia.Tests.SelfService
                 "<Properties><Property Name=\"Quantity\" Type=\"Int\" Title=\"Quantity\" /></Properties>" +
                 "<Layout><Page Title=\"First\" Visible=\"Missing &gt; 2\"><DataField Name=\"Quantity\" /></Page></Layout></F2Extension>");
             File.WriteAllText(Path.Combine(dir, "web.config"), "<configuration />");
-            AppSettingsProvider.Initialize(new NameValueCollection { ["ExtensionDir"] = dir, ["SchemaFile"] = "Schema/F2ExtensionGenerator.xsd" });
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
+            string report;
             try
             {
-                new ParsingUtility().CheckParsing();
+                report = Run("SelfServiceValidator.exe.config", dir, ".", "Schema/F2ExtensionGenerator.xsd");
             }
             finally
             {
-                Console.SetOut(console);
                 Directory.Delete(dir, true);
             }
 
-            string report = output.ToString().Replace("\r\n", "\n");
+            report = report.Replace("\r\n", "\n");
             Assert.Contains("<File Name=\"Order.config\">\n      <Errors />", report);
             Assert.Contains("<File Name=\"Broken.config\">\n      <Errors>\n        <Error>", report);
             Assert.Contains("The identifier 'Missing' was not a known identifier.", report);
@@ -51,16 +58,7 @@ namespace PrivaVia.Tests.SelfService
         public void The_program_logs_a_folder_that_does_not_exist()
         {
             string dir = Path.Combine(Path.GetTempPath(), "ssvalidator-missing-" + Guid.NewGuid().ToString("N"));
-            var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelfServiceValidator.exe"), "SelfServiceValidator.exe.config " + dir)
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
-            };
-            using (var process = Process.Start(start))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.Contains($"DirectoryNotFoundException: Could not find a part of the path '{dir}'", output);
-            }
+            Assert.Contains($"DirectoryNotFoundException: Could not find a part of the path '{dir}'", Run("SelfServiceValidator.exe.config", dir));
         }
     }
 }
