@@ -107,6 +107,27 @@ else
         public DateTime? GetDossierLocationsUpdated(int docId, Locations location) =>
             Scalar("select max(modified) from DossierLocation where docId = @docId and location = @location", ("@docId", docId), ("@location", (int)location)) as DateTime?;
 
-        public DossierLocationStatusDTO GetDossiersLocationStatus(DossierLocationStatusArgs args) => new DossierLocationStatusDTO();
+        /// <summary> The user's locations that hold the dossier, each with its unread dossiers counted one past the limit. </summary>
+        public DossierLocationStatusDTO GetDossiersLocationStatus(DossierLocationStatusArgs args, int docId)
+        {
+            var limit = F2GeneralServerAppSettings.DossierLocationStatusUnreadLimit.Value;
+            var cmd = db.BuildCommand(@"select l.location, (select count(*) from (select top (@limit) o.nodeId from DossierLocation o
+  where o.docId = @docId and o.location = l.location
+  and exists (select 1 from F2DossierUnread u where u.dossierId = o.nodeId and u.docId = @docId and u.unread = 1)) x) as unread
+from DossierLocation l where l.nodeId = @nodeId and l.docId = @docId");
+            cmd.Parameters.AddWithValue("@limit", limit + 1);
+            cmd.Parameters.AddWithValue("@docId", docId);
+            cmd.Parameters.AddWithValue("@nodeId", args.DossierNodeId);
+            return new DossierLocationStatusDTO
+            {
+                DossierNodeId = args.DossierNodeId,
+                Locations = db.SqlQuery(cmd).Tables[0].Rows.Cast<DataRow>().Select(row => new DossierLocationStatusDTO.LocationStatus
+                {
+                    Location = (Locations)Convert.ToInt32(row["location"]),
+                    NumberOfUnread = Math.Min(Convert.ToInt32(row["unread"]), limit),
+                    NumberOfUnreadLimitExceded = Convert.ToInt32(row["unread"]) > limit
+                }).ToList()
+            };
+        }
     }
 }

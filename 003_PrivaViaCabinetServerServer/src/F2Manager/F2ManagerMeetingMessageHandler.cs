@@ -1,12 +1,27 @@
 using System.Collections.Generic;
+using System.Linq;
 using PrivaVia.Castle;
 using PrivaVia.F2.Messages.F2Manager;
+using PrivaVia.Utility;
 using Rebus.Bus;
 
 namespace PrivaVia.Cabinet.Server.Server.F2Manager
 {
-    public class F2ManagerMeetingMessageHandler
+    /// <summary>
+    /// Publishes the F2 Manager events; a changed case and changed case participants reach it as
+    /// domain events.
+    /// </summary>
+    public class F2ManagerMeetingMessageHandler : IDomainEventHandler<F2ManagerCaseChangedDomainEvent>, IDomainEventHandler<F2ManagerCaseParticipantsChangedDomainEvent>
     {
+        /// <summary>
+        /// The meeting participants of the case are the ones to notify.
+        /// </summary>
+        public void Handle(F2ManagerCaseChangedDomainEvent e) =>
+            CreateF2ManagerCaseUpdatedEvent(e.Data.MeetingId, e.Data.CaseNodeId, new F2ManagerMeetingHandler().GetParticipantsForMeeting(e.Data.CaseNodeId).Select(p => p.ParticipantDocId));
+
+        public void Handle(F2ManagerCaseParticipantsChangedDomainEvent e) =>
+            CreateF2ManagerCaseParticipantsUpdatedEvent(e.MeetingId, e.CaseNodeId, e.ParticipantsToNotifyDocIds);
+
         /// <summary>
         /// Resolved from the container on each access.
         /// </summary>

@@ -28,7 +28,7 @@ namespace PrivaVia.Tests.Server
     /// settings, so that its statics, container and bus stay apart from the other tests. The start registers the
     /// services and domain event handlers and stops at its first database read, as there is no SQL Server here.
     /// </summary>
-    public class ServerCoreTests : IClassFixture<ServerCoreTests.StartedServer>
+    public partial class ServerCoreTests : IClassFixture<ServerCoreTests.StartedServer>
     {
         public const string DomainName = "PrivaVia.Server start";
 
@@ -52,7 +52,7 @@ namespace PrivaVia.Tests.Server
             public void Dispose() => AppDomain.Unload(domain);
         }
 
-        public class ServerInDomain : MarshalByRefObject
+        public partial class ServerInDomain : MarshalByRefObject
         {
             private ApplicationStarter starter;
 

@@ -489,7 +489,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2.Services
             return userDossierLocations;
         }
 
-        public DossierLocationStatusDTO GetDossierLocationStatus(DossierLocationStatusArgs args) => DossierLocationHandler.GetDossiersLocationStatus(args);
+        public DossierLocationStatusDTO GetDossierLocationStatus(DossierLocationStatusArgs args) => DossierLocationHandler.GetDossiersLocationStatus(args, CurrentUserInformation.CurrentUserId);
 
         /// <summary>
         /// A null message sends nothing; otherwise its DocId is overwritten with the recipient
