@@ -5,11 +5,14 @@ using System.Linq;
 using Castle.MicroKernel.Registration;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.FieldMap.FieldMappingParsing;
+using PrivaVia.Cabinet.Server.Server.IdentityReferences.IdentityReferencesParsing;
 using PrivaVia.Cabinet.Server.Server.ManagementCabinet.ManagementCabinetParsing;
 using PrivaVia.Cabinet.Server.Server.RelatedSearch;
 using PrivaVia.Cabinet.Server.Server.SearchTemplates.SearchTemplatesParsing;
 using PrivaVia.Cabinet.Server.Server.WebTabs;
 using PrivaVia.Castle;
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Rebus;
 using PrivaVia.DBAppSettings;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
@@ -21,15 +24,19 @@ namespace PrivaVia.Tests.CabinetServer
     /// The server's configuration folders and files, each read against the schema shipped in the parser's default
     /// folder: a file in the schema is read, one outside it (another root element in the schema's namespace) is left out.
     /// </summary>
-    public class ConfigurationParserTests
+    public class ConfigurationParserTests : IDisposable
     {
         private static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
 
+        // The identity references' handlers want the server's user service and its cache synchronisation bus, which the bus's start registers.
         public ConfigurationParserTests()
         {
             if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
                 ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
+            BusDriver.Start(context => new RebusUnitOfWorkForDBHandler(RebusTransactionHandlingType.ManualTransactionHandlingInMessageHandlers, context), false);
         }
+
+        public void Dispose() => BusDriver.Stop();
 
         private static string Folder(string root, string name, string ns, string element, string content, string schema = null)
         {
@@ -90,6 +97,15 @@ namespace PrivaVia.Tests.CabinetServer
                 Assert.Equal("Dossiers", related.GetResult().SearchCollection.Single().Title);
                 RelatedSearchParser.SourcePath = name + "/related/outside.config";
                 Assert.Null(related.GetResult());
+
+                // Identity references: a folder handed to the parser, read as a signed-in user.
+                using (new CurrentUserImpersonator(new EsdhUserInfo { StaffId = 7 }))
+                {
+                    Folder(root, "references", "http://privavia.com/F2Service/IdentityReferences/schema/2018/03/06", "References Key='refs'",
+                        "<TitleReference Reference='title.letter'><TitleKey>Letter</TitleKey></TitleReference>", "IdentityReferences/IdentityReferences.xsd");
+                    var references = new IdentityReferencesParser(name + "/references").GetIdentityReferences();
+                    Assert.Equal(new[] { "title.letter" }, references.Keys);
+                }
             }
             finally
             {

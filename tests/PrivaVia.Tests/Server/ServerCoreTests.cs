@@ -75,6 +75,10 @@ namespace PrivaVia.Tests.Server
                     container.Resolve<Product.F2.Common.License.ILicenseService>().GetType().Name,
                     container.Resolve<IScriptExecutionService>().GetType().Name,
                     container.Resolve<Product.F2.Common.ISharedSettingsService>().GetType().Name,
+                    container.Resolve<Cabinet.Server.Server.TaskManagement.IScriptRunner>().GetType().Name,
+                    container.Resolve<Cabinet.Server.Server.TaskManagement.TaskGuideScripts.ITaskExecutorBuilder>().GetType().Name,
+                    container.Resolve<Product.F2.Common.SharedServices.IRequisitionService>().GetType().Name,
+                    container.Resolve<Cabinet.Server.Server.CAI.ICAIPromptsParser>().GetType().Name,
                 };
                 BusDriver.Start(context => new RebusUnitOfWorkForDBHandler(RebusTransactionHandlingType.AutomaticTransactionForAllMessageHandlers, context), false);
                 var bus = container.Resolve<ICBus>().GetType().Name;
@@ -122,7 +126,8 @@ namespace PrivaVia.Tests.Server
         public void The_start_registers_the_services_and_stops_at_the_database_step_without_SQL_Server()
         {
             Assert.Equal("SqlException", started.StartFailure);
-            Assert.Equal(new[] { "CBus", "LicenseService", "IronRubyScriptExecutionService", "SharedSettingsService" }, server.ResolveAndRunBus());
+            Assert.Equal(new[] { "CBus", "LicenseService", "IronRubyScriptExecutionService", "SharedSettingsService", "ScriptRunner", "TaskExecutorBuilder",
+                "RequisitionService", "CAIPromptsParser" }, server.ResolveAndRunBus());
         }
 
         [Fact]
