@@ -1,5 +1,4 @@
-using PrivaVia.API;
-using PrivaVia.Database;
+using PrivaVia.Tests.Database;
 using Castle.MicroKernel.Registration;
 using CPort.Domain.Configuration;
 using CPort.Domain.Enums;
@@ -49,36 +48,16 @@ namespace PrivaVia.Tests.Communication
                 }
             };
             var args = ReportDataProviderArgs.CreateArgsWithValidation(foundation, configuration, userConditions);
-            var recorder = new StatementRecorder();
-            var apm = DBHandler.APMClient;
-            DBHandler.APMClient = recorder;
-            // The server's database (not reached: the hook stops the query).
-            DBHandler.ConnectionStringSetting.OverrideWithValue("Data Source=localhost;Initial Catalog=F2;Integrated Security=True");
-            try
+            using (var recorder = new StatementRecorder())
+            using (new CurrentUserImpersonator(new EsdhUserInfo { StaffId = 7 }))
             {
-                using (new CurrentUserImpersonator(new EsdhUserInfo { StaffId = 7 }))
-                    Assert.Throws<OperationCanceledException>(() => ReportDataProviderFactory.CreateDataSourceProvider(args).FetchData(0, null));
+                // Nothing runs, so the table is missing.
+                Assert.ThrowsAny<IndexOutOfRangeException>(() => ReportDataProviderFactory.CreateDataSourceProvider(args).FetchData(0, null));
+                var sent = Assert.Single(recorder.Statements);
+                int split = sent.LastIndexOf('\n');
+                return (sent.Substring(0, split), sent.Substring(split + 1).Split(new[] { "; " }, StringSplitOptions.None)
+                    .Select(p => p.Split(new[] { " : ", " = " }, StringSplitOptions.None)).ToDictionary(p => p[0], p => (object)p[2]));
             }
-            finally
-            {
-                DBHandler.APMClient = apm;
-                DBHandler.ConnectionStringSetting.OverrideWithValue(null);
-            }
-            return (recorder.Statement, recorder.Parameters.Split(new[] { "; " }, StringSplitOptions.None)
-                .Select(p => p.Split(new[] { " : ", " = " }, StringSplitOptions.None)).ToDictionary(p => p[0], p => (object)p[2]));
-        }
-
-        // The database's statement hook, which sees each query with its parameters before it runs; it stops there (no SQL Server here).
-        private sealed class StatementRecorder : IAPMClient
-        {
-            public string Statement, Parameters;
-            public Task ExecuteAsyncTransaction(string name, string type, Func<Task> asyncExecuter) => asyncExecuter();
-            public void ExecuteSpan(string statement, string parameters, Func<int> executer)
-            {
-                (Statement, Parameters) = (statement, parameters);
-                throw new OperationCanceledException();
-            }
-            public void AddClientTransaction(IAPMClientCommand command) { }
         }
 
         [Fact]

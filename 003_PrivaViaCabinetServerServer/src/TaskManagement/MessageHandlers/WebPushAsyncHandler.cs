@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
                 if (res.StatusCode == HttpStatusCode.Accepted && location != null)
                 {
                     var created = res.Decode<WebPushAsyncPollingActionCreateResponse>();
-                    await Bus.Defer(TimeSpan.FromSeconds(created?.EstimatedDuration ?? created?.RetryInterval ?? 0), new PollWebPushAsyncCommand
+                    await Bus.Defer(TimeSpan.FromSeconds(created?.EstimatedDuration ?? created?.RetryInterval ?? TaskManagementAppSettings.WebPushPollInterval.Value), new PollWebPushAsyncCommand
                     {
                         RequestingUserStaffId = message.RequestingUserStaffId,
                         RequestingUserLanguage = message.RequestingUserLanguage,
@@ -54,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
                 }
                 response = res.Decode<WebPushActionResponse>();
             }
-            catch (WebException e)
+            catch (Exception e)
             {
                 Logger.Error($"External request to '{message.Url}' failed.", e);
                 response = new WebPushActionResponse { Success = false, Message = e.Message };
@@ -94,7 +94,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
                 {
                     if (--message.RemainingRetries > 0)
                     {
-                        await Bus.Defer(message.RetryInterval.HasValue ? TimeSpan.FromSeconds(message.RetryInterval.Value) : TaskManagementAppSettings.AsyncUpdateRetryDelay.Value, message);
+                        await Bus.Defer(TimeSpan.FromSeconds(message.RetryInterval ?? TaskManagementAppSettings.WebPushPollInterval.Value), message);
                         return;
                     }
                     response = new WebPushActionResponse { Success = false, Message = $"The web push at '{message.PollUrl}' did not finish." };
@@ -102,7 +102,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
                 else
                     response = poll.FinishedResponse;
             }
-            catch (WebException e)
+            catch (Exception e)
             {
                 Logger.Error($"Polling '{message.PollUrl}' failed.", e);
                 response = new WebPushActionResponse { Success = false, Message = e.Message };
@@ -141,7 +141,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
                     var guide = new TaskGuideHandler().Get(instance.TaskGuideId);
                     var task = new TaskHandler(TaskTypeMetaManager.AllEntityTypes).Get(message.TaskId);
                     var action = (WebPushAction)new CommonBaseActionHandler().GetAction(message.ActionId, typeof(WebPushAction));
-                    action.HandleWebPushResponse(instance, guide, task, false, null, true, new TaskActionLogEntryHandler(), message.Url, message.Response, message.SuppressAlerts);
+                    action.HandleWebPushResponse(instance, guide, task, action.TaskGuide_Id.HasValue, null, true, new TaskActionLogEntryHandler(), message.Url, message.Response, message.SuppressAlerts);
                     new WebPushPendingAsyncHandler().Delete(instance.Id, message.ActionId);
                 });
             }

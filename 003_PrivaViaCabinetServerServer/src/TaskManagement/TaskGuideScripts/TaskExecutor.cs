@@ -153,8 +153,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScripts
             var result = InTransaction(() =>
             {
                 var task = GetTask(taskId, taskItemKey);
-                // Web push actions are named by their key, the other actions by their name.
-                var action = new TaskBaseActionHandler().GetActionsForTask(task.Id, null).FirstOrDefault(a => (a is WebPushAction w ? w.Key : a.Name) == executeAction.ActionName)
+                // A web push task's actions are named by their key, the other actions by their name.
+                var action = new TaskBaseActionHandler().GetActionsForTask(task.Id, null).FirstOrDefault(a => (task is WebPushTask && a is WebPushAction w ? w.Key : a.Name) == executeAction.ActionName)
                     ?? throw new ValidationException(_("Unknown action '{0}' in task '{1}'.", executeAction.ActionName, taskItemKey));
                 return taskManagementService.TaskAction(new TaskActionArgs
                 {

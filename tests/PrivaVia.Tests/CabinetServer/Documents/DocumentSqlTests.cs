@@ -2,44 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Reflection;
-using System.Threading.Tasks;
-using PrivaVia.API;
 using PrivaVia.Cabinet.Server.Server;
 using PrivaVia.DataLifecycleManagement;
 using PrivaVia.Database;
 using PrivaVia.Database.Generic;
 using PrivaVia.PdfGenerator.Common.Domain;
+using PrivaVia.Tests.Database;
 using PrivaVia.Product.F2.Common;
 using Xunit;
 
 namespace PrivaVia.Tests.CabinetServer.Documents
 {
     // The documents' SQL as the server builds it, checked against the mappings without SQL Server:
-    // DBHandler hands each statement to its APM client, which here records it instead of running it.
+    // DBHandler hands each statement to its APM client, which here records it instead of running it (StatementRecorder).
     public class DocumentSqlTests
     {
-        private sealed class StatementRecorder : IAPMClient, IDisposable
-        {
-            private readonly IAPMClient previous = DBHandler.APMClient;
-            public readonly List<string> Statements = new List<string>();
-
-            public StatementRecorder()
-            {
-                DBHandler.ConnectionStringSetting.OverrideWithValue("Data Source=localhost;Initial Catalog=F2");
-                DBHandler.APMClient = this;
-            }
-
-            public void ExecuteSpan(string statement, string parameters, Func<int> executer) => Statements.Add(statement + "\n" + parameters);
-            public Task ExecuteAsyncTransaction(string name, string type, Func<Task> asyncExecuter) => asyncExecuter();
-            public void AddClientTransaction(IAPMClientCommand command) { }
-
-            public void Dispose()
-            {
-                DBHandler.APMClient = previous;
-                DBHandler.ConnectionStringSetting.OverrideWithValue(null);
-            }
-        }
-
         [Fact]
         public void Document_content_is_looked_up_and_stored_once_per_md5_and_file_extension()
         {
