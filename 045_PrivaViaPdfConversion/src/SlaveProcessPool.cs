@@ -1126,6 +1126,8 @@ namespace PrivaVia.Pdf.Conversion
             // deleted only if the desktop cleanup reports that it may be.
             si.MemoryMappedViewHandle.Close();
             si.TickCountFile.Dispose();
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                File.Delete(Path.Combine(Path.GetTempPath(), si.SlaveId.ToString()));
             try
             {
                 // When the process is gone, zero is passed as the pid.

@@ -51,7 +51,6 @@ namespace PrivaVia.Product.F2.Common
         [NonUIProperty]
         public string LastUpdatedByUserName { get; set; }
 
-        [Mapping(Field.Ignored)]
         [NonUIProperty]
         public override NodeTypes NodeType { get => NodeTypes.EsdhDossier; }
 

@@ -49,7 +49,6 @@ namespace PrivaVia.Product.F2.Common
         [NonUIProperty]
         public int? RefreshIntervalWhenActiveRequisitions { get; set; }
 
-        [Mapping(Field.Ignored)]
         [NonUIProperty]
         public override NodeTypes NodeType { get => NodeTypes.Folder; }
     }

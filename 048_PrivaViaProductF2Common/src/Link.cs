@@ -41,7 +41,7 @@ namespace PrivaVia.Product.F2.Common
       this.CopyAllFrom(copyFrom);
     }
 
-    [Mapping(Field.Simple)]
+    [Mapping(Field.Ignored)]
     public override NodeTypes NodeType
     {
       // Fixed type; Link has no setter for it.

@@ -43,7 +43,7 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
         defaultValue: "",
         description: "Url to ExternalWebservice",
         privilege: 33,
-        group: DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+        group: DBAppSettingGroupEnum.General,
         trim: AppSetting.TrimSetting.EnableTrim);
         /// <summary>
         /// The default is an empty list, so uploaded artifacts are sent to no endpoint until one is
@@ -54,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
                 defaultValue: new List<string>(),
                 description: "Determines the URL endpoints that the artifact service will send the uploaded artifacts to.",
                 privilege: 33,
-                group: DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                group: DBAppSettingGroupEnum.General,
                 DBAppSettingFlagEnum.Empty,
                 trim: AppSetting.TrimSetting.EnableTrim);
         /// <summary>
@@ -80,7 +80,7 @@ namespace PrivaVia.Cabinet.Server.Server.Artifacts
                              "Number of allowed files can be a positive number or '*', '*' means there is no limit on the number of files that can be selected.\r\n\r\n" +
                              "Valid file types are defined using the property definition found here: https://docs.microsoft.com/en-us/dotnet/api/microsoft.win32.filedialog.filter. ';' and ',' needs to be escaped, you must use ';;' and ',,' instead.",
                 privilege: 33,
-                group: DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                group: DBAppSettingGroupEnum.General,
                 trim: AppSetting.TrimSetting.EnableTrim);
     }
 }

@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2Help
             appSettingKey: "F2HelpMainPageUrl",
             defaultValue: @"https://help.docs.example/{0}/help/{1}/",
             description: "Url to the page to be shown when opening the F2 Help window using the button on the F2Help tab. '{0}' and '{1}' are merge fields for language and version respectively.",
-            privileges: DBAppSettingPrivileges.F2Setter | DBAppSettingPrivileges.F2Setter,
+            privileges: DBAppSettingPrivileges.F2Setter,
             groups: DBAppSettingGroupEnum.F2Help,
             flags: DBAppSettingFlagEnum.Cached,
             trim: AppSetting.TrimSetting.EnableTrim);

@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 new string[] { ".doc", ".docx", ".docm", ".dot", ".dotm", ".xlsm", ".xlsx", ".ppt", ".pot", ".potx", ".pptx", ".pptm", ".pps", ".odt", ".ods", ".odp" },
                 "The list of file types supported by the Office365 WOPI server.",
                 (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
-                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingGroupEnum.General,
                 new FlagList { DBAppSettingFlagEnum.HighRisk, DBAppSettingFlagEnum.ParseAsArray });
 
 
@@ -33,7 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 string.Empty,
                 "The key used to encrypt JWT used in WOPI messages using HS256",
                 (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
-                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingGroupEnum.General,
                 DBAppSettingFlagEnum.HighRisk);
 
         public static readonly DBAppSetting<int> WopiCommunicationTokenLifetimeMinutes =
@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 120,
                 "Lifttime in minutes of the token used to encrypt JWT used in WOPI messages",
                 (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
-                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingGroupEnum.General,
                 DBAppSettingFlagEnum.HighRisk);
 
         public static readonly DBAppSetting<string> WopiDiscoveryUrl =
@@ -51,7 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 string.Empty,
                 "The URL of the WOPI discovery document",
                 (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
-                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingGroupEnum.General,
                 DBAppSettingFlagEnum.HighRisk);
 
         public static readonly DBAppSetting<string> WopiHostBaseUrl =
@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.Preview
                 string.Empty,
                 "The base URL of the WOPI host",
                 (int)DBAppSettingPrivileges.PrivaViaSuperSetter,
-                DBAppSettingGroupEnum.General | DBAppSettingGroupEnum.General,
+                DBAppSettingGroupEnum.General,
                 DBAppSettingFlagEnum.HighRisk);
 
         public static string WopiHostBaseUrlFixTrailingSlash

@@ -39,7 +39,7 @@ public class SearchAppSettings
             defaultValue: false,
             description:
             "Setting this to true causes textual searches in Archive or My Archive to be transparently forwarded to cSearch instead of the regular search procedure. The results from cSearch will be used to populate the main window result list.",
-            privileges: (DBAppSettingPrivileges.F2Setter | DBAppSettingPrivileges.F2Setter),
+            privileges: DBAppSettingPrivileges.F2Setter,
             groups: new GroupList { DBAppSettingGroupEnum.General, DBAppSettingGroupEnum.Search },
             hideFromUnderprivilegedUsers: true
         );

@@ -90,21 +90,22 @@ namespace PrivaVia.Tests.CabinetServer
                 WebTabsParser.SourcePath = name + "/tabs/outside.config";
                 Assert.Null(webTabs.GetResult());
 
-                Folder(root, "related", "http://privavia.com/relatedsearch/search/schema/2016/07/19",
-                    "Related", "<Searches><DossierSearch Title='Dossiers' /></Searches>");
+                // Related searches: the file named by the parser's path (RelatedSearchDefinitionTests reads one in the schema).
+                Folder(root, "related", "http://privavia.com/relatedsearch/search/schema/2016/07/19", "Related", "");
                 var related = new RelatedSearchParser();
-                RelatedSearchParser.SourcePath = name + "/related/valid.config";
-                Assert.Equal("Dossiers", related.GetResult().SearchCollection.Single().Title);
                 RelatedSearchParser.SourcePath = name + "/related/outside.config";
                 Assert.Null(related.GetResult());
 
                 // Identity references: a folder handed to the parser, read as a signed-in user.
                 using (new CurrentUserImpersonator(new EsdhUserInfo { StaffId = 7 }))
                 {
-                    Folder(root, "references", "http://privavia.com/F2Service/IdentityReferences/schema/2018/03/06", "References Key='refs'",
+                    // Its schema checks the content too: a child it does not know is refused.
+                    string references = Folder(root, "references", "http://privavia.com/F2Service/IdentityReferences/schema/2018/03/06", "References Key='refs'",
                         "<TitleReference Reference='title.letter'><TitleKey>Letter</TitleKey></TitleReference>", "IdentityReferences/IdentityReferences.xsd");
-                    var references = new IdentityReferencesParser(name + "/references").GetIdentityReferences();
-                    Assert.Equal(new[] { "title.letter" }, references.Keys);
+                    File.WriteAllText(Path.Combine(references, "unknown.config"), "<References xmlns='http://privavia.com/F2Service/IdentityReferences/schema/2018/03/06' Key='unknown'><Colour /></References>");
+                    var parser = new IdentityReferencesParser(name + "/references");
+                    Assert.Equal(new[] { "title.letter" }, parser.GetIdentityReferences().Keys);
+                    Assert.Single(parser.GetCollection().Items);
                 }
             }
             finally

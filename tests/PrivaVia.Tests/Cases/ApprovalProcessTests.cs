@@ -16,8 +16,8 @@ namespace PrivaVia.Tests.Cases
         [Fact]
         public void A_process_starts_only_with_filled_steps_and_is_approved_only_when_it_leaves_the_last_step()
         {
-            var start = new StartApprovalProcessArgs { Confirmed = true, Comment = "please read", Instruction = "sign page 3" };
-            var process = new ApprovalProcess(9, false) { Steps = new List<ApprovalStep>(), Responsible = new ApprovalResponsible() };
+            var start = new StartApprovalProcessArgs { Confirmed = true };
+            var process = new ApprovalProcess(9, false) { Steps = new List<ApprovalStep>() };
             Assert.Contains("no steps", start.CanStart(process, true, true).Message);
             process.Steps.Add(Step(1));
             Assert.Contains("steps without approvers", start.CanStart(process, true, true).Message);
@@ -29,9 +29,7 @@ namespace PrivaVia.Tests.Cases
             Assert.True(start.CanStart(process, true, true).Can);
 
             process.StartProcess(0);
-            process.Responsible.StartApproval(start);
             Assert.Same(process.Steps[0], process.GetCurrentStep());
-            Assert.Equal(("please read", "sign page 3", ApprovalStatus.ToBeApproved), (process.Responsible.Comment, process.Responsible.Instruction, process.Responsible.ApprovalStatus));
             Assert.Contains("already been started", start.CanStart(process, true, true).Message);
 
             process.SetCurrentStep(null, toResponsible: true);

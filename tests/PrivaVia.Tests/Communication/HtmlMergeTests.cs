@@ -1,9 +1,6 @@
 using System.Collections;
 using System.IO;
-using Castle.MicroKernel.Registration;
 using PrivaVia.Cabinet.Server.Server;
-using PrivaVia.Castle;
-using PrivaVia.DBAppSettings;
 using Xunit;
 
 namespace PrivaVia.Tests.Communication

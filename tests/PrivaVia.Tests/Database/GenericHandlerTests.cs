@@ -82,6 +82,14 @@ namespace PrivaVia.Tests.Database
             Assert.Equal(NodeTypes.EsdhOrganizationFolder, ((Dictionary<string, object>)args[1])["@NodeType"]);
             args[1] = null;
             Assert.DoesNotContain("NodeType", (string)handler.GetType().GetMethod("GenerateUpdateSql").Invoke(handler, args));
+
+            // Read back, a node type column is left to the class, which has no setter for it.
+            var table = new DataTable();
+            table.Columns.Add("Name");
+            table.Columns.Add("NodeType", typeof(int));
+            var read = new Folder();
+            GenericHandler<Folder>.AddValuesToObject(read, table.Rows.Add("Finance", (int)NodeTypes.DocumentLink));
+            Assert.Equal(("Finance", NodeTypes.Folder), (read.Name, read.NodeType));
         }
 
         [Fact]

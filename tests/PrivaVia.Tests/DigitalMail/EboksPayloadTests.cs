@@ -1,11 +1,7 @@
 using System.Xml.Linq;
-using Castle.MicroKernel.Registration;
 using DigitalMail.Server;
 using DigitalMail.Server.Handlers;
 using DigitalMail.Server.Interface;
-using PrivaVia.Castle;
-using PrivaVia.DBAppSettings;
-using PrivaVia.Tests.Web;
 using Xunit;
 
 namespace PrivaVia.Tests.DigitalMail

@@ -1,8 +1,5 @@
 using System.Collections.Specialized;
 using System.Text;
-using Castle.MicroKernel.Registration;
-using PrivaVia.Castle;
-using PrivaVia.DBAppSettings;
 using PrivaVia.F2.M4Mail.Gateway;
 using PrivaVia.Tests.Web;
 using PrivaVia.Utility;
@@ -27,17 +24,23 @@ namespace PrivaVia.Tests.Mail
             }))
             {
                 TestSetup.Settings.Values["M4Mail.M4ApiUrl"] = server.BaseUrl + "m4";
-                var gateway = new M4MailGateway();
+                try
+                {
+                    var gateway = new M4MailGateway();
 
-                Assert.True(gateway.SignedUp("x1", "0101701234", "bo@example.org"));
-                Assert.False(gateway.SignedUp("x2", "0202802345", "cy@example.org"));
-                gateway.Send(Encoding.UTF8.GetBytes("Subject: Hej\r\n\r\nTekst\r\n"));
+                    Assert.True(gateway.SignedUp("x1", "0101701234", "bo@example.org"));
+                    Assert.False(gateway.SignedUp("x2", "0202802345", "cy@example.org"));
+                    gateway.Send(Encoding.UTF8.GetBytes("Subject: Hej\r\n\r\nTekst\r\n"));
 
-                Assert.Equal("/m4/recipients?externalId=x1&cpr=0101701234&email=bo%40example.org", paths[0]);
-                Assert.Equal("/m4/mails", paths[2]);
-                Assert.Equal("message/rfc822", server.LastContentType);
-                Assert.Equal("Subject: Hej\r\n\r\nTekst\r\n", server.LastBody);
-                TestSetup.Settings.Values.Remove("M4Mail.M4ApiUrl");
+                    Assert.Equal("/m4/recipients?externalId=x1&cpr=0101701234&email=bo%40example.org", paths[0]);
+                    Assert.Equal("/m4/mails", paths[2]);
+                    Assert.Equal("message/rfc822", server.LastContentType);
+                    Assert.Equal("Subject: Hej\r\n\r\nTekst\r\n", server.LastBody);
+                }
+                finally
+                {
+                    TestSetup.Settings.Values.Remove("M4Mail.M4ApiUrl");
+                }
             }
         }
     }

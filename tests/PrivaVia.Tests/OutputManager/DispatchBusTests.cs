@@ -1,6 +1,5 @@
 using System.Collections.Specialized;
 using System.Threading.Tasks;
-using Castle.MicroKernel.Registration;
 using DigitalMail.Messages;
 using OutputManager.Messages;
 using PrivaVia.Castle;

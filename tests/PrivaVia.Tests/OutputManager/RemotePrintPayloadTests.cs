@@ -1,11 +1,8 @@
 using System.Net;
 using System.Xml.Linq;
-using Castle.MicroKernel.Registration;
 using OutputManager.Server.DataObjects;
 using OutputManager.Server.Handlers;
 using OutputManager.Server.Interface;
-using PrivaVia.Castle;
-using PrivaVia.DBAppSettings;
 using PrivaVia.Tests.Web;
 using Xunit;
 

@@ -100,6 +100,8 @@ namespace PrivaVia.Tests.Pdf
             finally
             {
                 MultiProcessing.StopPools().Wait(TimeSpan.FromSeconds(20));
+                // The stopped slaves' temporary folders.
+                TemporaryFileManager.Cleanup(force: true);
                 TemporaryFileManager.CleanupThrottleMinInterval = throttle;
                 AppSettingsProvider.Initialize(new NameValueCollection());
                 try { Directory.Delete(dir, true); } catch { }

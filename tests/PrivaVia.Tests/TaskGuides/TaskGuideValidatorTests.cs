@@ -35,7 +35,8 @@ namespace PrivaVia.Tests.TaskGuides
             File.WriteAllText(Path.Combine(dir, "broken.guide.xml"), Guide.Replace("<MainProcess Title=\"Main\"", "<MainProcess"));
             try
             {
-                var (exitCode, report, _) = Run(dir, dir, dir, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaskGuides"));
+                // No search templates: the folder beside the program that holds only their schema.
+                var (exitCode, report, _) = Run(dir, "SearchTemplates", dir, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaskGuides"));
 
                 Assert.Equal(0, exitCode);
                 Assert.Contains("<TotalErrors>1</TotalErrors>", report);

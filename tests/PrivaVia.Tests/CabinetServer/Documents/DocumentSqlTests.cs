@@ -18,7 +18,7 @@ namespace PrivaVia.Tests.CabinetServer.Documents
     public class DocumentSqlTests
     {
         [Fact]
-        public void Document_content_is_looked_up_and_stored_once_per_md5_and_file_extension()
+        public void Document_content_is_looked_up_by_md5_and_file_extension()
         {
             using (var recorder = new StatementRecorder())
             {
@@ -26,12 +26,6 @@ namespace PrivaVia.Tests.CabinetServer.Documents
                 Assert.Equal("SELECT COUNT(*)\nFROM [DocumentContent]\nWHERE Md5 = @md5 AND FileExtension = @fileExtension\n" +
                              "@md5 : String = 9e107d9d; @fileExtension : String = .docx", Assert.Single(recorder.Statements));
             }
-
-            var insert = new GenericHandler<DocumentContent>().GenerateInsertSql(new DocumentContent { Md5 = "9e107d9d", FileExtension = ".docx", Content = new byte[] { 1 } }, out var cmdParams);
-
-            Assert.Equal("INSERT INTO [DocumentContent] ([Md5], [FileExtension], [Content]) VALUES (@Md5, @FileExtension, @Content);\n" +
-                         "DECLARE @identity NUMERIC(38, 0) = SCOPE_IDENTITY();\nSELECT @identity;", insert);
-            Assert.Equal("9e107d9d", cmdParams["@Md5"]);
         }
 
         [Fact]

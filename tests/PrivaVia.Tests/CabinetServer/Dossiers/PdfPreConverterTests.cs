@@ -26,7 +26,10 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
                 File.WriteAllBytes(input, Encoding.GetEncoding("iso-8859-1").GetBytes(
                     "<html><meta http-equiv='Content-Type' content='text/html; charset=iso-8859-1'><body><p>P\u00e6re \u0080 5</p></body></html>"));
                 var result = new F2HtmlPdfPreConverter().RunPreConversion(input, new PdfConverterArguments());
-                return new[] { result.NewInputFile == Path.ChangeExtension(input, ".nocid.html") ? "nocid" : result.NewInputFile, File.ReadAllText(result.NewInputFile, Encoding.UTF8) };
+                var converted = new[] { result.NewInputFile == Path.ChangeExtension(input, ".nocid.html") ? "nocid" : result.NewInputFile, File.ReadAllText(result.NewInputFile, Encoding.UTF8) };
+                File.Delete(input);
+                File.Delete(result.NewInputFile);
+                return converted;
             }
 
             public string[] Mail()
@@ -40,11 +43,14 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
                     new UTF8Encoding(false));
                 var result = new F2MailPdfPreConverter().RunPreConversion(input, new PdfConverterArguments());
                 var refused = Record.Exception(() => new F2MailPdfPreConverter().RunPreConversion(input, null));
-                return new[]
+                var converted = new[]
                 {
                     result.NewInputFile == input + ".html" ? "html" : result.NewInputFile, File.ReadAllText(result.NewInputFile, Encoding.UTF8),
                     result.TempResources.Count.ToString(), refused?.GetType().Name,
                 };
+                File.Delete(input);
+                File.Delete(result.NewInputFile);
+                return converted;
             }
         }
 
@@ -114,6 +120,7 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
 
             Assert.Contains("DocumentId", ex.Message);
             Assert.False(File.Exists(input + ".html"));
+            File.Delete(input);
         }
     }
 }

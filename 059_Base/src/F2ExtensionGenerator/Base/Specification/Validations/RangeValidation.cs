@@ -20,7 +20,7 @@ namespace F2ExtensionGenerator.Base.Specification.Validations
     /// Set is included because SetRangeValidation derives from this class.
     /// </summary>
     public static bool AllowedForBaseType(ExpressionType type) =>
-      type.BaseType == ExpressionType.TypeId.Integer || type.BaseType == ExpressionType.TypeId.Double || type.BaseType == ExpressionType.TypeId.Decimal || type.BaseType == ExpressionType.TypeId.Date || type.BaseType == ExpressionType.TypeId.Date ||
+      type.BaseType == ExpressionType.TypeId.Integer || type.BaseType == ExpressionType.TypeId.Double || type.BaseType == ExpressionType.TypeId.Decimal || type.BaseType == ExpressionType.TypeId.Date ||
         type.BaseType == ExpressionType.TypeId.Set;
   }
 }
