@@ -5,8 +5,12 @@ using System.Runtime.CompilerServices;
 using Castle.MicroKernel.Registration;
 using DigitalMail.Messages;
 using OutputManager.Messages;
+using PrivaVia.Cabinet.Server.Server;
+using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Castle;
 using PrivaVia.DBAppSettings;
+using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
 using Rebus.Handlers;
 using Xunit;
@@ -30,6 +34,9 @@ namespace PrivaVia.Tests
             ObjectContainer.Instance.Register(Component.For<IDBAppSettingCache>().ImplementedBy<DBAppSettingsCache>());
             // The settings table: the config file's settings, as a program without a server reads them.
             ObjectContainer.Instance.Register(Component.For<IDBAppSettingsWrapper>().Instance(Settings));
+            // The server's user service and shared settings, which it registers before anything resolves them.
+            ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>(),
+                Component.For<ISharedSettingsService>().ImplementedBy<SharedSettingsService>());
             // Before any test starts the bus, which registers the library's handlers after it.
             ObjectContainer.Instance.Register(Component.For<IHandleMessages<SendToDigitalMailReply>, IHandleMessages<SendToRemotePrintReply>>()
                 .ImplementedBy<OutputManager.DispatchBusTests.ReplyCatcher>().Named(nameof(OutputManager.DispatchBusTests)).LifestyleTransient());

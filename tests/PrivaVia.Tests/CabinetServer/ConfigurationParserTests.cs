@@ -28,11 +28,9 @@ namespace PrivaVia.Tests.CabinetServer
     {
         private static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
 
-        // The identity references' handlers want the server's user service and its cache synchronisation bus, which the bus's start registers.
+        // The identity references' handlers want the server's user service (TestSetup) and its cache synchronisation bus, which the bus's start registers.
         public ConfigurationParserTests()
         {
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
-                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
             BusDriver.Start(context => new RebusUnitOfWorkForDBHandler(RebusTransactionHandlingType.ManualTransactionHandlingInMessageHandlers, context), false);
         }
 

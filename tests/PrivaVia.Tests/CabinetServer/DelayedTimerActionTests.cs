@@ -14,11 +14,9 @@ namespace PrivaVia.Tests.CabinetServer
 {
     public class DelayedTimerActionTests
     {
-        // The server registers its user and licence services before any service is made; this one reads them.
+        // The server registers its licence service before any service is made; this one reads them.
         public DelayedTimerActionTests()
         {
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
-                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
             if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ILicenseService)))
                 ObjectContainer.Instance.Register(Component.For<ILicenseService>().ImplementedBy<LicenseService>());
         }

@@ -18,13 +18,11 @@ namespace PrivaVia.Tests.Cases
 {
     // A case template file, as the import reads it (behind its licence check), checked against the
     // shipped CaseTemplates.xsd in the default CaseTemplates folder. The parser's handlers want the server's user service
-    // and its cache synchronisation bus, which the bus's start registers.
+    // (TestSetup) and its cache synchronisation bus, which the bus's start registers.
     public class CaseTemplatesParserTests : IDisposable
     {
         public CaseTemplatesParserTests()
         {
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
-                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
             BusDriver.Start(context => new RebusUnitOfWorkForDBHandler(RebusTransactionHandlingType.ManualTransactionHandlingInMessageHandlers, context), false);
         }
 

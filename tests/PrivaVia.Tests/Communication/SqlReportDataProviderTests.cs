@@ -1,5 +1,4 @@
 using PrivaVia.Tests.Database;
-using Castle.MicroKernel.Registration;
 using CPort.Domain.Configuration;
 using CPort.Domain.Enums;
 using CPort.Domain.Foundation;
@@ -7,23 +6,13 @@ using CPort.Domain.Report;
 using CPort.Domain.Report.Conditions;
 using PrivaVia.Cabinet.Server.Server.CPort.ReportData.Handlers;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
-using PrivaVia.Castle;
-using PrivaVia.DBAppSettings;
 using PrivaVia.Product.F2.Common;
-using PrivaVia.Product.F2.Common.CurrentUser;
 using Xunit;
 
 namespace PrivaVia.Tests.Communication
 {
     public class SqlReportDataProviderTests
     {
-        public SqlReportDataProviderTests()
-        {
-            // The provider binds the current user's staff id.
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
-                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
-        }
-
         private static ReportColumnConditionDTO Condition(string column, string op, params string[] values) => new ReportColumnConditionDTO
         {
             ColumnId = column, OperatorId = op + "#cPortOperator", ColumnArguments = values.Select(v => new ValueToken(v)).ToList()

@@ -17,8 +17,6 @@ namespace PrivaVia.Tests.Parties
         /// <summary>Signs the user in through the server's own current-user service, as a session does.</summary>
         public static EsdhUserInfo SignIn(int? organizationId, EsdhUserInfo.HasPrivilegeProcType hasPrivilege = null)
         {
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
-                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
             var user = new EsdhUserInfo(7, "ab", "Anne", 0, new List<MembershipObject>(), hasPrivilege) { OrganizationId = organizationId };
             Session.Initialize(user);
             return user;

@@ -1,14 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using Component = Castle.MicroKernel.Registration.Component;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing;
-using PrivaVia.Castle;
-using PrivaVia.DBAppSettings;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Cabinet.Server.Server;
-using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.IgnoreFilter.IgnoreFilterParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement;
 using PrivaVia.ErrorHandling;
@@ -24,15 +20,6 @@ namespace PrivaVia.Tests.TaskGuides
         private const string Guide = "<TaskGuide xmlns=\"http://schemas.example/taskguide/guide/schema/2011/07/01\" Title=\"{0}\">" +
             "<Variables><Variable Name=\"Ready\" Type=\"bool\" Value=\"{1}\" /></Variables>" +
             "<GuideData /><MainProcess Title=\"Main\" ItemKey=\"main\"><Processes><Process Title=\"Step\" ItemKey=\"step\" Visible=\"Ready\" /></Processes></MainProcess></TaskGuide>";
-
-        // The server registers its user service, and shared settings before any parser is made; the parsers resolve them.
-        public TaskGuideServerTests()
-        {
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
-                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ISharedSettingsService)))
-                ObjectContainer.Instance.Register(Component.For<ISharedSettingsService>().ImplementedBy<SharedSettingsService>());
-        }
 
         [Fact]
         public void A_folder_scan_keeps_the_valid_guide_and_a_single_parse_reports_the_unknown_field()

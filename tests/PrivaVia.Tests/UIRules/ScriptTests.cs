@@ -3,23 +3,12 @@ using PrivaVia.Cabinet.Server.Scripting.F2Script;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.Calculation.Environment;
 using PrivaVia.F2.UIRules.Utility.Types;
-using PrivaVia.Cabinet.Server.Server;
-using PrivaVia.Castle;
-using PrivaVia.Product.F2.Common;
 using Xunit;
-using Component = Castle.MicroKernel.Registration.Component;
 
 namespace PrivaVia.Tests.UIRules
 {
     public class ScriptTests
     {
-        // The server registers its shared settings before any script runs; the script's types read them.
-        public ScriptTests()
-        {
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ISharedSettingsService)))
-                ObjectContainer.Instance.Register(Component.For<ISharedSettingsService>().ImplementedBy<SharedSettingsService>());
-        }
-
         // Through the server's script engine, as a task guide's script runs, with the test values as extra identifiers.
         private static ScriptExecutionResult Run(string source)
         {

@@ -17,8 +17,6 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
         [Fact]
         public void The_dossier_list_search_binds_title_case_number_and_limit_as_parameters()
         {
-            if (!ObjectContainer.Instance.Kernel.HasComponent(typeof(ICurrentUserService)))
-                ObjectContainer.Instance.Register(Component.For<ICurrentUserService>().ImplementedBy<CurrentUserService>());
             var args = new F2DossierSearchArguments { Title = "budget", CaseNumber = "2024-117", DocumentNumber = 4711 };
             var cmd = new SqlCommand();
 
