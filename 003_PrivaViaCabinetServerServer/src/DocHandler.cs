@@ -690,15 +690,21 @@ select DocumentId, @staffId, @comment, getdate() from Documents where NodeId = @
                 new BaseMergeDataExtractor().AddPartyToMergeData(mergeData, party, mergePartyPrefix ?? "", false, true);
             }
             var merged = MergeTemplate(template, mergeData, postponeMergeKeyWord, mergePartyPrefix == null ? null : new List<string> { mergePartyPrefix }, replaceSignatures);
-            var md5 = Document.ContentMd5(merged.Content);
+            return MergedDocument(template, title, merged.Content, userInfo);
+        }
+
+        /// <summary> A merged template's content as a new, unstored document copied from the template. </summary>
+        private static DocumentWithContent MergedDocument(Document template, string title, byte[] content, EsdhUserInfo userInfo)
+        {
+            var md5 = Document.ContentMd5(content);
             return new DocumentWithContent
             {
                 Document = new Document(userInfo.Login, userInfo.StaffId)
                 {
-                    Name = title, Title = title, FileExtension = template.FileExtension, Md5 = md5, Size = merged.Content.Length, CopiedFrom = template.DocumentId,
+                    Name = title, Title = title, FileExtension = template.FileExtension, Md5 = md5, Size = content.Length, CopiedFrom = template.DocumentId,
                     FiledDate = DateTime.Now,
                 },
-                Content = merged.Content,
+                Content = content,
                 Md5 = md5,
             };
         }
@@ -722,17 +728,7 @@ select DocumentId, @staffId, @comment, getdate() from Documents where NodeId = @
                     throw new ValidationException(string.Join(Environment.NewLine, merged.ErrorMessages));
                 logger.Warn($"Merge of template {templateNodeId} with dossier {dossierNodeId}: {string.Join("; ", merged.ErrorMessages)}");
             }
-            var md5 = Document.ContentMd5(merged.Content);
-            return new DocumentWithContent
-            {
-                Document = new Document(userInfo.Login, userInfo.StaffId)
-                {
-                    Name = title, Title = title, FileExtension = template.FileExtension, Md5 = md5, Size = merged.Content.Length, CopiedFrom = template.DocumentId,
-                    FiledDate = DateTime.Now,
-                },
-                Content = merged.Content,
-                Md5 = md5,
-            };
+            return MergedDocument(template, title, merged.Content, userInfo);
         }
 
         #endregion
