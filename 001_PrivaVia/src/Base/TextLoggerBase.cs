@@ -538,7 +538,7 @@ namespace PrivaVia.Base
             {
                 if (match.Groups["DATE"].Success)
                 {
-                    string retVal = regex.Replace(fileNameMask, timestamp.ToString(match.Groups["DATE"].Value));
+                    string retVal = regex.Replace(fileNameMask, m => timestamp.ToString(m.Groups["DATE"].Value));
                     return (retVal);
                 }
             }
