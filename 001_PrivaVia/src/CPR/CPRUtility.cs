@@ -103,10 +103,10 @@ namespace PrivaVia.CPR
                 // Der har kun ændret sig noget såfremt tjek tallet (10) bruges, så derfor har det ingen betydning når tallet ikke bliver brugt
                 if (int.TryParse(cpr.Substring(6, 1), out lastDigit))
                 {
-                    // The seventh digit picks the century. 5-9 with yy 58-99 gives 18xx, and 4-9
+                    // The seventh digit picks the century. 5-8 with yy 58-99 gives 18xx, and 4-9
                     // with yy 00-36 gives 20xx. For example, 010203-4xxx gives 2003 and
                     // 010260-5xxx gives 1860.
-                    if (lastDigit < 10 && lastDigit > 4 && yy > 57)
+                    if (lastDigit < 9 && lastDigit > 4 && yy > 57)
                         century = 18;
                     if (lastDigit < 10 && lastDigit > 3 && yy < 37)
                         century = 20;
