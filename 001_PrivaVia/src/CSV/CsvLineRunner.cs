@@ -67,10 +67,12 @@ namespace PrivaVia.CSV
       int numHandled = _hasHeader ? -1 : 0;
       _startTime = DateTime.Now;
       int p = 0;
+      int i = -1;
       try
       {
         foreach (var line in _lines)
         {
+          i++;
           // Empty lines are skipped without advancing p or the counts.
           if (string.IsNullOrEmpty(line)) continue;
 
@@ -111,17 +113,17 @@ namespace PrivaVia.CSV
 
           // Handle header issue
           if (_hasHeader && (p == 0))
-            p++;
+            i++;
 
           // Make sure that last line where error occured will be
           // counted even though its not handled yet..
           int numLines = this._lines.Count;
           // The line that failed and every later line are copied unchanged, without an error
           // column.
-          while (p < numLines)
+          while (i < numLines)
           {
-            unhandled.Add(this._lines[p]);
-            p++;
+            unhandled.Add(this._lines[i]);
+            i++;
           }
         }
         catch
