@@ -15,8 +15,9 @@ namespace PrivaVia.Comparison
         {
             return Comparer<K>.Create((K v1, K v2) =>
             {
-                if (!dict.ContainsKey(v1) || !dict.ContainsKey(v2))
-                    return -1;
+                bool has1 = dict.ContainsKey(v1), has2 = dict.ContainsKey(v2);
+                if (!has1 || !has2)
+                    return has1 == has2 ? 0 : (has1 ? 1 : -1);
                 return dict[v1].CompareTo(dict[v2]);
             });
         }
