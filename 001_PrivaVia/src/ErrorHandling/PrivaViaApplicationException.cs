@@ -87,7 +87,7 @@ namespace PrivaVia.ErrorHandling
         /// <summary>
         /// Message property to use when exception is thrown, contains error numbers
         /// </summary>
-        public virtual string Message
+        public override string Message
         {
             get
             {
