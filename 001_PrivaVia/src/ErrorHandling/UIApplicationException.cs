@@ -47,6 +47,8 @@ namespace PrivaVia.ErrorHandling
 			: base(FileLocalizer.Default.Localize(msg))
 		{
 			MessageForUsers = FileLocalizer.Default.Localize(messageForUsers);
+			Errors = new List<Error>();
+			MyLinks = new List<Link>();
 		}
 
 		/// <summary>
