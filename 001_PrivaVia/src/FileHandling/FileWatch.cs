@@ -51,6 +51,7 @@ namespace PrivaVia.FileHandling
 					DirToRemove.Add(existingDir); //Otherwise existing subdirectories are marked for union
 			}
 
+			Directory.CreateDirectory(dir); //A watcher needs an existing directory
 			// Keys are removed only after the enumeration, because changing MonitoredDirs inside
 			// the foreach would throw.
 			foreach (string existingDir in DirToRemove)
