@@ -70,7 +70,7 @@ namespace PrivaVia.FileHandling
             String[] dstFiles = Directory.GetFileSystemEntries(dst);
 
             // Entries are matched by file name alone, so full source and destination paths can be
-            // compared. The match is ordinal and case-sensitive.
+            // compared. The match is ordinal and case-insensitive.
             var comparer = new SynchronizeFileCompare(src, dst);
 
             // Copy source entries that are missing in the destination
@@ -141,12 +141,12 @@ namespace PrivaVia.FileHandling
                 x = Path.GetFileName(x);
                 y = Path.GetFileName(y);
 
-                return x == y;
+                return string.Equals(x, y, StringComparison.OrdinalIgnoreCase);
             }
 
             public int GetHashCode(string obj)
             {
-                return Path.GetFileName(obj).GetHashCode();
+                return StringComparer.OrdinalIgnoreCase.GetHashCode(Path.GetFileName(obj));
             }
 
             #endregion IEqualityComparer<string> Members
