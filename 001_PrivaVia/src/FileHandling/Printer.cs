@@ -32,8 +32,8 @@ namespace PrivaVia.FileHandling
             }
             catch (System.ComponentModel.Win32Exception ex)
             {
-                // Only Win32 errors 2 and 5 are turned into exceptions. Any other Win32Exception
-                // ends the method normally.
+                // Win32 errors 2 and 5 are turned into specific exceptions. Any other Win32Exception
+                // is rethrown to the caller.
                 if (ex.NativeErrorCode == ERROR_FILE_NOT_FOUND)
                 {
                     throw new FileNotFoundException("Could not find file", filepath);
@@ -43,6 +43,8 @@ namespace PrivaVia.FileHandling
                 {
                     throw new AccessViolationException(String.Format("No access to file '{0}'", filepath));
                 }
+
+                throw;
             }
             finally
             {
