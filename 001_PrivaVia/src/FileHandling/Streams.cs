@@ -70,7 +70,7 @@ namespace PrivaVia.FileHandling
         {
             // The stream is opened without a using block, so it is closed only when reading
             // succeeds.
-            Stream fs = new FileStream(filePath, FileMode.Open);
+            Stream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             // The file length is used as the initial size, so normally no resize happens; an empty
             // file falls back to the 32K default.
             byte[] bytes = ReadToByteArray(fs, fs.Length);

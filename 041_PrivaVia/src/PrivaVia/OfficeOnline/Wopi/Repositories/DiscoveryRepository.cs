@@ -77,7 +77,7 @@ namespace PrivaVia.OfficeOnline.Wopi.Repositories
         private WopiDiscovery LoadFromFile(string discoveryXmlFilePath)
         {
             // FileMode.Open throws if the file does not exist; nothing is created.
-            using (var fs = new FileStream(discoveryXmlFilePath, System.IO.FileMode.Open))
+            using (var fs = new FileStream(discoveryXmlFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 return DeserializeHelper(fs);
             }
