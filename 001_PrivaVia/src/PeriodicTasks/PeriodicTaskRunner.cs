@@ -33,9 +33,17 @@ namespace PrivaVia.PeriodicTasks
         finally
         {          
           // Re-enable the timer.
-          InternalTimer.Change(ExecutionPeriod, TimeSpan.FromMilliseconds(-1));
+          try
+          {
+            InternalTimer.Change(ExecutionPeriod, TimeSpan.FromMilliseconds(-1));
+          }
+          catch (ObjectDisposedException)
+          {
+            // The runner was disposed while the action was executing.
+          }
         }
-      }, null, dueTime, TimeSpan.FromMilliseconds(-1));
+      }, null, TimeSpan.FromMilliseconds(-1), TimeSpan.FromMilliseconds(-1));
+      InternalTimer.Change(dueTime, TimeSpan.FromMilliseconds(-1));
     }
 
     public void Dispose()
