@@ -127,13 +127,14 @@ namespace PrivaVia.Security
                     Logger.Warn("Certificate '" + GetDisplayTitle(selected) + "' with thumbprint '" + selected.Thumbprint + "' was found but verification failed with: " + ex.Message + ".");
                 }
 
-                // Without requirePrivateKeys a certificate with key problems is still returned and
-                // cached.
+                // Without requirePrivateKeys a certificate with key problems is still returned but
+                // not cached.
                 if (requirePrivateKeys && invalidCertMessage != null)
                     throw new MissingResourceException(invalidCertMessage);
 
                 // Cache certificate
-                CertificatesCache.Add(storeName, storeLocation, findType, key, selected);
+                if (invalidCertMessage == null)
+                    CertificatesCache.Add(storeName, storeLocation, findType, key, selected);
                 return selected;
             }
             throw new MissingResourceException(invalidCertMessage ?? $"No matching certificates were found for KeyId='{key}' and X509FindType='{findType}'");
