@@ -18,7 +18,7 @@ namespace PrivaVia.Security
             if (preferedType == CryptoKeyReferenceType.Secret && reference.Secret != null) return LoadKey(reference.Secret);
             if (preferedType == CryptoKeyReferenceType.Certificate && reference.CertificateThumbprint != null) return LoadKey(reference.CertificateLocation, reference.CertificateThumbprint, requirePrivateKeys);
             // Otherwise fall back on regular loading rules using the given preferred type.
-            return LoadKey(reference.Type, reference.Secret, reference.CertificateLocation, reference.CertificateThumbprint);
+            return LoadKey(reference.Type, reference.Secret, reference.CertificateLocation, reference.CertificateThumbprint, requirePrivateKeys);
         }
 
         public static ICryptoKey LoadKey(ICryptoKeyReference reference)
