@@ -245,11 +245,11 @@ namespace PrivaVia.StringUtility
                 return "";
             }
 
-            // Values 1 through 26 map to one letter. Adding v to 'A' with no -1 offset makes 1
-            // give 'B', unlike the wider overloads.
+            // Values 1 through 26 map to one letter. Adding v - 1 to 'A' makes 1
+            // give 'A', like the wider overloads.
             if(v < 27)
             {
-                return new string((char)(az + v), 1);
+                return new string((char)(az + v - 1), 1);
             }
             // Example: 28 - 27 = 1 gives "AB"; the largest byte, 255, becomes 228, giving 'I' and
             // 'U'.
@@ -269,10 +269,11 @@ namespace PrivaVia.StringUtility
 
             if(v < 27)
             {
-                return new string(new char[] { (char)(az + v / 26), (char)(az + v % 26) });
+                return new string((char)(az + v - 1), 1);
             }
+            v -= 27;
 
-            return new string((char)(az + v), 1);
+            return new string(new char[] { (char)(az + v / 26), (char)(az + v % 26) });
         }
     }
 }
