@@ -25,12 +25,12 @@ namespace PrivaVia.StringUtility
 		private static readonly string[] mediumTags = new[] {
 			"h1","h2","h3","ol","ul","li","b","strong","i","em","a","u",
 			"hr","table","tr","td","s", "strike","p","div","br","blockquote",
-			"img","sub","sup","caption","tbody","embed", "script"
+			"img","sub","sup","caption","tbody","embed"
 		};
 
 		private static readonly string[] advancedTags = new[] {
 			"h1","h2","h3","ol","ul","li","b","strong","i","em","a","u",
-			"hr","table","tr","td","s", "strike","p","div","br","blockquote","embed", "script","img"
+			"hr","table","tr","td","s", "strike","p","div","br","blockquote","embed","img"
 		};
 
 		private static readonly string[] noTags = new string[0];
