@@ -42,9 +42,11 @@ public class TagString
             iValueEndCharPos = -1;
             return false;
         }
-        // Plain substring search, so a key that ends another key matches inside it: with
-        // "ab=1;b=2;", key "b" finds "ab=" first and reads "1".
+        // Only a match at the start or right after a value separator counts: with
+        // "ab=1;b=2;", key "b" skips "ab=" and reads "2".
         int p = Contents.IndexOf($"{sTagKey}{KeyEndChar}");
+        while (p > 0 && Contents[p - 1] != ValueEndChar)
+            p = Contents.IndexOf($"{sTagKey}{KeyEndChar}", p + 1);
         if (p < 0)
         {
             iKeyEndCharPos = -1;
