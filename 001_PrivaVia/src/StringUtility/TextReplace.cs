@@ -15,7 +15,7 @@ namespace PrivaVia.StringUtility
         {
             // Matches <% name %> or <%= name %>; group 1 is the name and may not contain
             // whitespace.
-            _r = new Regex(@"<%=?\s*([^\s]+)\s*%>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            _r = new Regex(@"<%=?\s*([^\s]+?)\s*%>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         }
 
         public TextReplace(Regex r)
