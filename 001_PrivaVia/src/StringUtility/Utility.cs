@@ -1783,17 +1783,17 @@ namespace PrivaVia.StringUtility
 		}
 
 		/// <summary>
-		/// Octal escapes for NUL, backspace, SUB, double quote, single quote, backslash and
-		/// backtick; each gets a backslash before it.
+		/// Octal escapes for double quote, single quote and backslash; each gets a backslash
+		/// before it. NUL, backspace and SUB are written as C# escape sequences.
 		/// </summary>
-		private static Regex CSharpStringRegex = new Regex(@"[\000\010\032\042\047\134\140]");
+		private static Regex CSharpStringRegex = new Regex(@"[\042\047\134]");
 
 		public static string EscapeForCSharpString(string s)
 		{
 			if (s == null)
 				return null;
 
-			return CSharpStringRegex.Replace(s, @"\$0").Replace("\n", @"\n").Replace("\r", @"\r").Replace("\t", @"\t");
+			return CSharpStringRegex.Replace(s, @"\$0").Replace("\n", @"\n").Replace("\r", @"\r").Replace("\t", @"\t").Replace("\0", @"\0").Replace("\b", @"\b").Replace("\u001A", @"\u001A");
 		}
 
 		public static string EscapeForCSharpStringWithQuotes(this string s)
