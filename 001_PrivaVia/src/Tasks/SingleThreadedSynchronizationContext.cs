@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 
@@ -61,15 +62,18 @@ namespace PrivaVia.Tasks
             //Force asynchronous execution context via a syncronous channel.
             using(var ev = new ManualResetEventSlim(false))
             {
+                ExceptionDispatchInfo error = null;
 
                 Post(s => {
-                    d(s);
-                    ev.Set();
+                    try { d(s); }
+                    catch(Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                    finally { ev.Set(); }
                 }, state);
 
                 // Blocks the calling thread until the owning thread has run d; if d throws, the
-                // event is never set.
+                // exception is rethrown on the calling thread.
                 ev.Wait();
+                error?.Throw();
             }
 
         }
@@ -100,7 +104,7 @@ namespace PrivaVia.Tasks
         {
             if(!CheckRunning())
             {
-                fallbackCtx.Send(d, state);
+                fallbackCtx.Post(d, state);
                 return;
             }
 
@@ -219,10 +223,8 @@ namespace PrivaVia.Tasks
             Tuple<SendOrPostCallback, object> a;
             while(queue.TryDequeue(out a))
             {
-                // Each callback is posted to the fallback and also invoked directly on the posting
-                // thread.
+                // Each callback is posted to the fallback.
                 fallbackCtx.Post(a.Item1, a.Item2);
-                a.Item1(a.Item2);
             }
         }
 
