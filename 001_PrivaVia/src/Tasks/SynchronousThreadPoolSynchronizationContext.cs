@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace PrivaVia.Tasks
@@ -74,15 +75,28 @@ namespace PrivaVia.Tasks
                 //Force asynchronous execution context via a synchronous channel.
                 using(var ev = new ManualResetEventSlim(false))
                 {
+                    Exception error = null;
 
                     Post(s =>
                     {
-                        d(s);
-                        ev.Set();
+                        try
+                        {
+                            d(s);
+                        }
+                        catch(Exception ex)
+                        {
+                            error = ex;
+                        }
+                        finally
+                        {
+                            ev.Set();
+                        }
                     }, state);
 
-                    // Blocks until a pool thread has run d; if d throws, the event is never set.
+                    // Blocks until a pool thread has run d; an exception from d is rethrown here.
                     ev.Wait();
+                    if(error != null)
+                        ExceptionDispatchInfo.Capture(error).Throw();
                 }
             }
         }
@@ -101,6 +115,7 @@ namespace PrivaVia.Tasks
         {
             private RegisteredWaitHandle registeredWaitHandle;
             private WeakReference<SynchronousThreadPoolSynchronizationContext> owner;
+            private int draining;
 
             public ConcurrentQueue<Tuple<SendOrPostCallback, object>> Queue
                     { get; private set; } = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
@@ -127,7 +142,24 @@ namespace PrivaVia.Tasks
             /// </summary>
             public void DrainQueueCallback(object state, bool timedOut)
             {
-                this.DrainQueue();
+                if(Interlocked.CompareExchange(ref this.draining, 1, 0) != 0)
+                {
+                    // Another drain is running; it signals again when it finishes with work left.
+                    this.WorkEnqueued.Reset();
+                    if(Volatile.Read(ref this.draining) == 0 && this.Queue.Count > 0)
+                        this.WorkEnqueued.Set();
+                    return;
+                }
+                try
+                {
+                    this.DrainQueue();
+                }
+                finally
+                {
+                    Interlocked.Exchange(ref this.draining, 0);
+                }
+                if(this.Queue.Count > 0)
+                    this.WorkEnqueued.Set();
 
                 SynchronousThreadPoolSynchronizationContext owner;
                 // A collected owner plus an empty queue means nothing can post any more, so the
