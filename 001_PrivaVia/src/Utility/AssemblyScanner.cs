@@ -21,7 +21,7 @@ namespace PrivaVia.Utility
 
       foreach (var use_type in ts)
       {
-        if (typeToScanFor.IsAssignableFrom(use_type) && use_type != typeToScanFor)
+        if (typeToScanFor.IsAssignableFrom(use_type) && use_type != typeToScanFor && !use_type.IsAbstract && !use_type.IsInterface)
         {
           object testClassInstance = assembly.CreateInstance(use_type.FullName);
           MethodInfo method = use_type.GetMethod(methodToExecute);
