@@ -618,7 +618,7 @@ public class DataTableUtility
 
     /// <summary>
     /// Returns null, not an empty object, for a null or empty table. Values are written through
-    /// ToString without escaping, and every value becomes a JSON string, e.g. { "Head":[ {
+    /// ToString with JSON string escaping, and every value becomes a JSON string, e.g. { "Head":[ {
     /// "a":"1","b":"x"} ]}.
     /// </summary>
     public static string ConvertDataTableToJSON(DataTable dt)
@@ -634,9 +634,9 @@ public class DataTableUtility
             for (int index2 = 0; index2 < dt.Columns.Count; ++index2)
             {
                 if (index2 < dt.Columns.Count - 1)
-                    stringBuilder.Append("\"" + ((object) dt.Columns[index2].ColumnName).ToString() + "\":\"" + ((object) dt.Rows[index1][index2]).ToString() + "\",");
+                    stringBuilder.Append("\"" + ((object) dt.Columns[index2].ColumnName).ToString() + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(((object) dt.Rows[index1][index2]).ToString()) + "\",");
                 else if (index2 == dt.Columns.Count - 1)
-                    stringBuilder.Append("\"" + ((object) dt.Columns[index2].ColumnName).ToString() + "\":\"" + ((object) dt.Rows[index1][index2]).ToString() + "\"");
+                    stringBuilder.Append("\"" + ((object) dt.Columns[index2].ColumnName).ToString() + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(((object) dt.Rows[index1][index2]).ToString()) + "\"");
             }
             if (index1 == dt.Rows.Count - 1)
                 stringBuilder.Append("} ");
