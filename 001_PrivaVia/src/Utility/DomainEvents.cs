@@ -14,7 +14,8 @@ namespace PrivaVia.Utility
         
         static HashSet<string> _scannedAssemblies = new HashSet<string>();
         
-        static bool _doNotHandle = false;
+        [ThreadStatic]
+        static int _doNotHandle;
         
         public static IDisposable RunWithoutDomainEvents {
             get {
@@ -24,12 +25,16 @@ namespace PrivaVia.Utility
         
         class RunWithoutDomainEventsClass : IDisposable
         {
+            private bool _disposed;
+
             public RunWithoutDomainEventsClass() {
-                _doNotHandle = true;
+                _doNotHandle++;
             }
             
             public void Dispose() {
-                _doNotHandle = false;
+                if (_disposed) return;
+                _disposed = true;
+                _doNotHandle--;
             }
         }
         
@@ -74,7 +79,7 @@ namespace PrivaVia.Utility
 
         public static void Raise<T>(T args) where T : IDomainEvent
         {
-            if (_doNotHandle) return;
+            if (_doNotHandle > 0) return;
 
             if (DependencyContainer.Container != null)
             {
