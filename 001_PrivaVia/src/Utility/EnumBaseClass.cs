@@ -27,7 +27,7 @@ namespace PrivaVia.Utility {
 		}
 
 		public bool Equals(EnumBaseClass other) {
-			return value.HasValue && other.value.HasValue ? value == other.value : false;
+			return !ReferenceEquals(other, null) && value.HasValue && other.value.HasValue ? value == other.value : false;
 		}
 
 		public override bool Equals(object obj) {
@@ -35,15 +35,15 @@ namespace PrivaVia.Utility {
 		}
 
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return value.HasValue ? value.Value.GetHashCode() : base.GetHashCode();
 		}
 
 		public static bool operator ==(EnumBaseClass a, EnumBaseClass b) {
-			return a.Equals(b);
+			return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
 		}
 
 		public static bool operator !=(EnumBaseClass a, EnumBaseClass b) {
-			return !a.Equals(b);
+			return !(a == b);
 		}
 
 		public bool HasValue {
