@@ -411,6 +411,8 @@ namespace PrivaVia.Utility
         public IList<Language> GetLanguages()
         {
             var languages = new List<Language>();
+            if (Dictionary == null)
+                return languages;
 
             string languageName;
 
