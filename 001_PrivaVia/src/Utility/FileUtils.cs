@@ -422,15 +422,15 @@ public static class FileUtils
 
     public static byte[] ReadUploadedContent(byte[] fileguid, string uploadDir)
     {
-        // 49 bytes is the length of "privavia>>", a 36-character id, ".gz" and "<<"; longer input
+        // 51 bytes is the length of "privavia>>", a 36-character id, ".gz" and "<<"; longer input
         // is rejected instead of being searched.
-        if (fileguid.Length > 49)
+        if (fileguid.Length > 51)
         {
             logger.ErrorFormat("Tried to extract a privavia guid from a malformed bytearray with the length of {0}", fileguid.Length);
             return null;
         }
         ASCIIEncoding aSCIIEncoding = new ASCIIEncoding();
-        string text = aSCIIEncoding.GetString(fileguid, 0, Math.Min(fileguid.Length, 49));
+        string text = aSCIIEncoding.GetString(fileguid, 0, Math.Min(fileguid.Length, 51));
         logger.Debug("encoded guid: " + text);
         Match match = new Regex("(privavia>>)(?<guid>[A-Za-z0-9-]{36}(\\.gz)?)(<<)", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace).Match(text);
         if (!match.Success)
