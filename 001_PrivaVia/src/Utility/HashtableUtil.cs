@@ -353,7 +353,7 @@ public static class HashtableUtil
             {
                 // Numeric text is taken as the ordinal, otherwise the name is parsed; any other
                 // value is passed to SetValue as is.
-                if (int.TryParse(obj2.ToString(), out int outResult))
+                if (int.TryParse(obj2?.ToString(), out int outResult))
                     obj2 = Enum.ToObject(propertyInfo.PropertyType, outResult);
                 else if (obj2 is string)
                 {
