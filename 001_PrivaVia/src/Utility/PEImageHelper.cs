@@ -247,7 +247,10 @@ namespace PrivaVia.Utility
 				{
 					OptionalHeaderStandard = PEImageHelper.ReadStruct<OptionalHeaderStandard>( br );
 					if ( OptionalHeaderStandard.Value.Magic == PE32ExecutableMagic )
+					{
+						br.ReadUInt32();	// skip BaseOfData (PE32 only)
 						PE32OptionalHeaderWindowsSpecific = PEImageHelper.ReadStruct<PE32OptionalHeaderWindowsSpecific>( br );
+					}
 				}
 			}
 		}
@@ -335,8 +338,11 @@ namespace PrivaVia.Utility
 
 				fs.Seek( 2, SeekOrigin.Current );	// skip char values
 
-				// go to CLI headers (at 232)
-				fs.Position = PELocation + 232;
+				// read optional header magic
+				UInt16 magic = br.ReadUInt16();
+
+				// go to CLI headers (at 232, or 248 for PE32+)
+				fs.Position = PELocation + ( magic == PE32PlusExecutableMagic ? 248 : 232 );
 
 				// load CLI header location
 				UInt32 virtualCliHeaderAddress = br.ReadUInt32();
