@@ -45,11 +45,11 @@ namespace PrivaVia.Utility
 				}
 				
 			}
-			IPEndPoint ipepServer = new IPEndPoint(heDestination.AddressList[0], 0);
+			IPEndPoint ipepServer = new IPEndPoint(Array.Find(heDestination.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? heDestination.AddressList[0], 0);
 			EndPoint epServer = (EndPoint)ipepServer;
 			
 			heLocal = Dns.GetHostEntry(Dns.GetHostName());
-			IPEndPoint ipepClient = new IPEndPoint(heLocal.AddressList[0], 0);
+			IPEndPoint ipepClient = new IPEndPoint(Array.Find(heLocal.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? heLocal.AddressList[0], 0);
 			EndPoint epClient = (EndPoint)ipepClient;
 			
 			int PacketLength = 0;
