@@ -85,7 +85,7 @@ namespace PrivaVia.Utility
 		}
 		
 		public static string Decrypt (string pwd, string data, bool ispwdHex) {
-			return Encrypt(pwd, data, ispwdHex);
+			return pack("H*", Encrypt(pwd, pack("H*", data), ispwdHex));
 		}
 	}
 }
