@@ -156,13 +156,9 @@ namespace PrivaVia.Utility
             }
         }
 
-        public static string ConvertHashtableToString(Hashtable table)
-        {
-            var dataItems = Convert((IDictionary)table);
-
-            // The derived types are listed here as well as in XmlInclude. Any new DataItem type
-            // must be added in both places.
-            var serializer = new XmlSerializer(typeof(DataItems),
+        // The derived types are listed here as well as in XmlInclude. Any new DataItem type
+        // must be added in both places.
+        private static readonly XmlSerializer HashtableSerializer = new XmlSerializer(typeof(DataItems),
                 new System.Type[] {
                     typeof(IntDataItem),
                     typeof(BooleanDataItem),
@@ -172,6 +168,12 @@ namespace PrivaVia.Utility
                     typeof(HashTableDataItem),
                     typeof(ListHashTableDataItem)
                 });
+
+        public static string ConvertHashtableToString(Hashtable table)
+        {
+            var dataItems = Convert((IDictionary)table);
+
+            var serializer = HashtableSerializer;
 
             var xmlBuilder = new StringBuilder();
             using (var xmlWriter = new StringWriter(xmlBuilder))
@@ -282,7 +284,11 @@ namespace PrivaVia.Utility
                             if (!property.CanRead || property.GetIndexParameters().Length > 0)
                                 continue;
 
-                            propertiesHashtable[property.Name] = property.GetValue(value);
+                            var propertyValue = property.GetValue(value);
+                            if (ReferenceEquals(propertyValue, value))
+                                continue;
+
+                            propertiesHashtable[property.Name] = propertyValue;
                         }
 
                         return new HashTableDataItem(key, Convert(propertiesHashtable).Items);
