@@ -125,7 +125,21 @@ namespace PrivaVia.Utility.Types
             if (type == null)
                 return nonFormatExceptionResult;
 
-            // Must stay ahead of the other checks, since IsEnumerable also matches generic
+            if (type == typeof(Type))
+            {
+                try
+                {
+                    return Type.GetType(input.Trim(), throwOnError: true) != null;
+                }
+                catch (Exception ex)
+                {
+                    Logger.DebugFormat("Could not convert string: '{0}', to type: '{1}', error: {2}",
+                        input, type.FullName, ex.Message);
+                    return false;
+                }
+            }
+
+            // Must stay ahead of the remaining checks, since IsEnumerable also matches generic
             // collections such as List<T>.
             if (IsEnumerable(type))
                 return CheckAppSettingEnumerable(input, type);
