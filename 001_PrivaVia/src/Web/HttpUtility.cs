@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Net;
 using System.Text;
@@ -85,7 +86,7 @@ namespace PrivaVia.Web
                 else
                 {
                     // Subtracting 1 drops the '=' from the name.
-                    name = WebUtility.UrlDecode(decoded.Substring(namePos, valuePos - namePos - 1));
+                    name = UrlDecode(decoded.Substring(namePos, valuePos - namePos - 1), encoding);
                 }
 
                 // No '&' found means this is the last segment. A trailing '&' still gives one more
@@ -100,13 +101,38 @@ namespace PrivaVia.Web
                     namePos = valueEnd + 1;
                 }
 
-                string value = WebUtility.UrlDecode(decoded.Substring(valuePos, valueEnd - valuePos));
+                string value = UrlDecode(decoded.Substring(valuePos, valueEnd - valuePos), encoding);
 
                 // NameValueCollection.Add joins repeated names into one comma-separated value.
                 result.Add(name, value);
                 if (namePos == -1)
                     break;
             }
+        }
+
+        private static string UrlDecode(string s, Encoding e)
+        {
+            var sb = new StringBuilder();
+            var bytes = new List<byte>();
+            for (int i = 0; i < s.Length; i++)
+            {
+                char c = s[i];
+                if (c == '%' && i + 2 < s.Length && Uri.IsHexDigit(s[i + 1]) && Uri.IsHexDigit(s[i + 2]))
+                {
+                    bytes.Add((byte)Convert.ToInt32(s.Substring(i + 1, 2), 16));
+                    i += 2;
+                    continue;
+                }
+                if (bytes.Count > 0)
+                {
+                    sb.Append(e.GetString(bytes.ToArray()));
+                    bytes.Clear();
+                }
+                sb.Append(c == '+' ? ' ' : c);
+            }
+            if (bytes.Count > 0)
+                sb.Append(e.GetString(bytes.ToArray()));
+            return sb.ToString();
         }
 
         private sealed class HttpQSCollection : NameValueCollection
