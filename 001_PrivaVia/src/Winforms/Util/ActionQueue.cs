@@ -126,14 +126,15 @@ namespace PrivaVia.Winforms.Util
         }
 
         /// <summary>
-        /// The worker checks the flag only between actions. Dispose neither cancels the running
-        /// action nor wakes a waiting worker.
+        /// The worker checks the flag only between actions. Dispose does not cancel the running
+        /// action, but it wakes a waiting worker.
         /// </summary>
         public void Dispose()
         {
             lock (_lockObject)
             {
                 _stopped = true;
+                Monitor.Pulse(_lockObject);
             }
         }
 
@@ -142,6 +143,7 @@ namespace PrivaVia.Winforms.Util
             while (!_stopped)
             {
                 TAction action = WaitForAction();
+                if (action == null) break;
                 // The true raised here is always matched by the false in finally, even when the
                 // action throws.
                 OnProgressIndication(true);
@@ -191,7 +193,7 @@ namespace PrivaVia.Winforms.Util
                 TAction action;
                 // Waits again if nothing is allowed. An action that becomes allowed later is taken
                 // only after the next enqueue or ProcessDisallowedActions pulses.
-                while ((action = GetAction()) == null)
+                while ((action = GetAction()) == null && !_stopped)
                     Monitor.Wait(_lockObject);
 
                 _queue.Remove(action);
