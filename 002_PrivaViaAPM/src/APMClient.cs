@@ -344,6 +344,8 @@ namespace PrivaVia.APM
         private Func<System.Exception,bool> ShouldCaptureException;
         private ClientCommandExecution addClientCommandExecution(string commandGUID)
         {
+            if (currentExecutions == null)
+                return null;
             var ret = new ClientCommandExecution(commandGUID);
             // If another thread stored this GUID first, the add reports false and the stored entry
             // is used instead, so all web calls of one command share one parent transaction.
@@ -405,7 +407,7 @@ namespace PrivaVia.APM
                 }
                 // The command transaction's outgoing trace data becomes the parent of the web
                 // call's transaction, which groups web calls under the command.
-                return execution.GetOutgoingDistributedTracingData();
+                return execution?.GetOutgoingDistributedTracingData();
             }
             catch (System.Exception ex)
             {
