@@ -32,7 +32,10 @@ namespace PrivaVia.APM
                         // context even if creation threw or returned null.
                         _configured = true;
                         if( span )
+                        {
+                            _oldTraceparent = LogicalThreadContext.Properties["traceparent"] as string;
                             _spanOrTransaction = createSpan( name, typeExternal, labels );
+                        }
                         else
                             _spanOrTransaction = createTransaction( name, typeExternal, labels );
 
@@ -103,8 +106,8 @@ namespace PrivaVia.APM
                         _spanOrTransaction.End();
 
                     // Restores the value saved at creation, so after a transaction the log context
-                    // goes back to the incoming traceparent. After a span this field is still
-                    // null, so the property is cleared rather than restored.
+                    // goes back to the incoming traceparent. After a span it goes back to the
+                    // traceparent that was set when the span was opened.
                     LogicalThreadContext.Properties["traceparent"] = _oldTraceparent;
                 }
 				catch (Exception ex)
