@@ -1090,6 +1090,7 @@ namespace PrivaVia.Cabinet.Server.Server.AdministratorControl {
             {
                 Logger.Error($"Cannot retrieve the selected administrator approval process template with id '{approvalProcess.ApprovalProcessTemplateId}'.");
                 result.ErrorMessage = _("Cannot retrieve the selected administrator approval process template.");
+                return;
             }
             else
                 result.SelectedTemplate = new AdministratorApprovalTemplateDTO(selectedAPTemplate.Id, selectedAPTemplate.Name);
