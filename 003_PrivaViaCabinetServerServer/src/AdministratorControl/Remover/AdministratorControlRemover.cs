@@ -118,8 +118,8 @@ internal abstract class AdministratorControlRemover<ItemDelayedActionArgs>(IAdmi
             // confirm each item before the removal goes ahead.
             ValidateNoUnconfirmedIds(args, template.Name, items.Select(item => item.Id), affectedItems.Select(item => item.Id).ToList());
 
-            // Deletes args.Ids as given, not only the matched ids used in the branch above.
-            Handler.Delete(args.Ids);
+            // Deletes only the matched ids, as in the branch above.
+            Handler.Delete(affectedItems.Select(u => u.Id));
         }
     }
 
