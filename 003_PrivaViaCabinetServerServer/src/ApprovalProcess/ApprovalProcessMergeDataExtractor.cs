@@ -177,7 +177,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
                 if (party != null)
                 {
                     infoRecipient.MergeData["inforecipient_displaytitle"] = party.DisplayTitle;
-                    infoRecipient.MergeData["inforecipient_ellipsedComment"] = GetEllipsedString(infoRecipient.RecipientObj.SeenRemark, ellipsedCommentMaxLength);
+                    infoRecipient.MergeData["inforecipient_ellipsedComment"] = GetEllipsedString(infoRecipient.MergeData["inforecipient_seenremark"] as string, ellipsedCommentMaxLength);
                     infoRecipient.MergeData["inforecipient_ellipsedName"] = GetEllipsedString(infoRecipient.RecipientObj.RecipientName, ellipsedNameMaxLength);
                 }
             }
