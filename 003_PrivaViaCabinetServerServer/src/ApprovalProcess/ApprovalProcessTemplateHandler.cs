@@ -310,7 +310,7 @@ OR Owner_DocId = @param2";
             // Compares against template.StepTemplates, so that list must be non-null even when it
             // holds no steps. Existing steps missing from it are deleted.
             var stepsToDelete = existingStepTemplates.Where(st => !template.StepTemplates.Select(s => s.Id).Contains(st.Id)).ToList();
-            this.StepTemplateHandler.Delete(stepsToDelete);
+            this.DeleteStepsFromTemplateRecursive(template.Id, stepsToDelete.Select(s => s.Id).ToList());
                     
             // Save the steps.
             if (template.StepTemplates != null && template.StepTemplates.Any())
