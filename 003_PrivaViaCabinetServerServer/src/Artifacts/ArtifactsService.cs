@@ -298,6 +298,8 @@ public class ArtifactsService : IArtifactsService
 
 	public DownloadArtifactResult DownloadArtifact(DownloadArtifactArgs args)
 	{
+		if (!this.EsdhUserInfo.HasUserPrivilege(PrivilegeTypeType.CanAccessArtifactUpload)) return null;
+
 		ArtifactUploadInfo artifactUploadInfo;
 		if (args.FromArtifactId)
 			artifactUploadInfo = ArtifactUploadInfoHandler.GetLatest(args.ArtifactId!.Value);
