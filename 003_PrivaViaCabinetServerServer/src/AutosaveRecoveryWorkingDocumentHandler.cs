@@ -16,7 +16,8 @@ namespace PrivaVia.Cabinet.Server.Server
             Handler = new GenericHandler<AutosaveRecoveryWorkingDocument>(this);
         }
         public AutosaveRecoveryWorkingDocument GetAutosaveRecoveryWorkingDocument(int workingDocumentId) =>
-            Handler.GetNullable(workingDocumentId);
+            Handler.GetNullable(workingDocumentId) is AutosaveRecoveryWorkingDocument document
+                && document.StaffId == _userInfo.StaffId ? document : null;
         public List<AutosaveRecoveryWorkingDocument> GetAutosaveRecoveryWorkingDocuments() =>
             Handler.Read("staffId = @param1", _userInfo.StaffId);
         public string GetHtmlWorkingDocumentContent(int workingDocumentId)
