@@ -80,13 +80,14 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
             CAIAuthenticationService.ValidateAdminEditAccessToCAI();
             ValidateArgs(args);
             var model = ValidateExistingCustomPrompt(args.Id);
+            var oldPrompt = model.Prompt;
 
             model.Update(args);
             Handler.Update(model);
 
-            // The old text is read from the model after Update, so the logged before and after
-            // values depend on what Update changes.
-            var eventLogArgs = new CAIPromptEventUpdatedLogArgs(model.Prompt, args.Prompt, args.ExternalId, args.ContextType);
+            // The old text is read from the model before Update, so the log holds both the
+            // previous and the new values.
+            var eventLogArgs = new CAIPromptEventUpdatedLogArgs(oldPrompt, args.Prompt, args.ExternalId, args.ContextType);
             LogHandler.Create(new CAIPromptEventLog(eventLogArgs));
 
             // Raised only when users can see the prompt; a change to a hidden prompt does not
