@@ -139,7 +139,17 @@ namespace PrivaVia.Cabinet.Server.Server.CAI
         private void Parse(string filePath, bool notify)
         {
             // Files whose MD5 matches the last successful parse are skipped.
-            if (IsSameFile(filePath, out var md5)) return;
+            string md5;
+            try
+            {
+                if (IsSameFile(filePath, out md5)) return;
+            }
+            catch (Exception ex)
+            {
+                // A file still held open by its writer is skipped; the writer's later change event parses it.
+                Logger.Warn("Could not read prompt file at '" + filePath + "'", ex);
+                return;
+            }
             var parsedModel = ParseFile(filePath);
             if (parsedModel == null) return;
 
