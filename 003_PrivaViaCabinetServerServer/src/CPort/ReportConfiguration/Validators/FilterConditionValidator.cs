@@ -39,10 +39,10 @@ internal class FilterConditionValidator : ConditionValidator
         if (!ConditionHasOperator(filterCondition))
             ConditionValidationErrors.Add(_("Filter condition {0} is missing an operator", index));
 
-        if (!ConditionColumnExists(filterCondition))
+        if (ConditionHasColumn(filterCondition) && !ConditionColumnExists(filterCondition))
             ConditionValidationErrors.Add(_("Filter condition {0} uses column {1}, but no such column exists in foundation", index, _(filterCondition.ColumnId)));
 
-        if (!ConditionOperatorExists(filterCondition))
+        if (ConditionHasOperator(filterCondition) && !ConditionOperatorExists(filterCondition))
             ConditionValidationErrors.Add(_("Filter condition {0} uses operator {1}, but no such operator exists in foundation", index,
                 _(filterCondition.OperatorId)));
 
@@ -52,16 +52,16 @@ internal class FilterConditionValidator : ConditionValidator
         if (ConditionValidationErrors.IsNullOrEmpty() && !ConditionHasAppropriateInputs(filterCondition))
             ConditionValidationErrors.Add(_("Filter condition {0} is missing one or more values", index));
 
-        // The checks from here on run even after earlier failures and can throw when the column or
-        // operator is missing or null.
-        if (ConditionUsesCustomOperatorForNonApplicapleColumn(filterCondition))
+        // The checks from here on run even after earlier failures, each only when the column or
+        // operator it needs is present and known.
+        if (ConditionHasOperator(filterCondition) && ConditionUsesCustomOperatorForNonApplicapleColumn(filterCondition))
             ConditionValidationErrors.Add(_("Filter condition {0} uses Operator {1}, which is not applicable for column {2}", index,
                 _(filterCondition.OperatorId), _(filterCondition.ColumnId)));
 
-        if (ConditionValueHasIncorrectType(filterCondition))
+        if (ConditionHasColumn(filterCondition) && ConditionColumnExists(filterCondition) && ConditionValueHasIncorrectType(filterCondition))
             ConditionValidationErrors.Add(_("Filter condition {0} expected a value of type {1}", index, TranslateColumnType(filterCondition.ColumnId)));
 
-        if (!ConditionHasCorrectNumberOfInputs(filterCondition))
+        if (ConditionHasOperator(filterCondition) && ConditionOperatorExists(filterCondition) && !ConditionHasCorrectNumberOfInputs(filterCondition))
             ConditionValidationErrors.Add(_("Filter condition {0} has a mismatch in the number of actual and expected inputs", index));
     }
 }
