@@ -39,10 +39,14 @@ internal class InputConditionValidator : ConditionValidator
 
     private void ValidateInputConditionWithValue(ReportColumnConditionDTO condition, int index)
     {
+        var errorCountBefore = ConditionValidationErrors.Count;
         ValidateInputCondition(condition, index);
 
-        // The value checks run whether or not the structural checks failed, so an unknown operator
-        // or column throws here instead of adding an error.
+        // The value checks run only when the structural checks passed, since an unknown operator
+        // or column would throw here instead of adding an error.
+        if (ConditionValidationErrors.Count > errorCountBefore)
+            return;
+
         if (!ConditionHasAppropriateInputs(condition))
             ConditionValidationErrors.Add(_("Input condition {0} is missing one or more values", index));
 
@@ -79,9 +83,9 @@ internal class InputConditionValidator : ConditionValidator
             ConditionValidationErrors.Add(_("Input condition {0} uses Operator {1}, which is not applicable for column {2}", index,
                 _(inputCondition.OperatorId), _(inputCondition.ColumnId)));
         
-        // Throws on an unknown operator id, because this check runs even after the existence check
-        // has failed.
-        if (ConditionHasNoOperatorArguments(inputCondition))
+        // Looking up an unknown operator id throws, so this check runs only once the operator
+        // is known to exist.
+        if (ConditionOperatorExists(inputCondition) && ConditionHasNoOperatorArguments(inputCondition))
             ConditionValidationErrors.Add(_("You cannot use '{0}' as an operator in field no. {1} as it has no field to fill in. You can create it as a filter or use another operator.", 
                 _(inputCondition.OperatorId), index));
     }
