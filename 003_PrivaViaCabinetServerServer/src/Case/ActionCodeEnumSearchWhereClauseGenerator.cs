@@ -66,12 +66,12 @@ internal class ActionCodeEnumSearchWhereClauseGenerator : EnumSearchWhereClauseG
             //so it is not neccasary to change the code to support common temp table.
             preSelect.AppendLine(DBHandler.DropTempTableIfExistsSQL("#actionCodeTree"));
             // Each required category is expanded to its whole subtree, so any code beneath a
-            // required category matches. The id primary key rejects duplicates, so categories with
-            // overlapping subtrees would make the insert fail.
+            // required category matches. The id primary key rejects duplicates, so ids are made
+            // distinct first, as categories may have overlapping subtrees.
             preSelect.AppendFormat(@"
           create table #actionCodeTree (id BigInt PRIMARY KEY)
           insert into #actionCodeTree
-            select subtree.id
+            select distinct subtree.id
             from EnumTypeItems
             cross apply ( select id from dbo.EnumTypeItemChildren(EnumTypeItems.id, 1) ) subtree
             where EnumTypeItems.id in
@@ -91,12 +91,12 @@ internal class ActionCodeEnumSearchWhereClauseGenerator : EnumSearchWhereClauseG
                 actionCodeWhereStatement.AppendLine("  select id from #actionCodeTreeWithParents");
 
                 preSelect.AppendLine(DBHandler.DropTempTableIfExistsSQL("#actionCodeTreeWithParents"));
-                // Walks each required category up to the root; the primary key again assumes no id
-                // repeats across the inserted paths.
+                // Walks each required category up to the root; shared ancestors are made distinct
+                // before the insert, as the primary key rejects repeated ids.
                 preSelect.AppendFormat(@"
           create table #actionCodeTreeWithParents (id BigInt PRIMARY KEY)
           insert into #actionCodeTreeWithParents
-            select parentpath.enumTypeItemId
+            select distinct parentpath.enumTypeItemId
               from EnumTypeItems
              cross apply ( select enumTypeItemId from dbo.pathtoenumtypeitem(EnumTypeItems.id, 0) ) parentpath
              where EnumTypeItems.id in
