@@ -123,7 +123,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseExport
             // documents returns no row.
             string query = @"
         select count(*) DocumentCount, 
-               sum(case when contentSize > @MaximumDocumentSize then 0 else contentsize end) DocumentsContentSize, 
+               sum(case when @MaximumDocumentSize > 0 and contentSize > @MaximumDocumentSize then 0 else contentsize end) DocumentsContentSize, 
                count(distinct f2dossier.nodeid) DossierCount
           from f2case
           join node dossiernode on dossiernode.parentid = f2case.nodeid and dossiernode.deleted is null
