@@ -160,7 +160,7 @@ public class ChatService
 		{
 			Chat = GetChat(chat.Id, useLock: false),
 			ChatParticipants = addChatParticipantsResult?.ChatParticipants,
-			ChatEntries = addChatEntryResult.ChatEntries
+			ChatEntries = addChatEntryResult?.ChatEntries
 		};
 
 		return new CreateNewChatResult() { ChatId = chat.Id, ChatDTO = chatDTO };
