@@ -215,7 +215,7 @@ namespace PrivaVia.Cabinet.Server.Server.ClientFeedback
             char[] charArr = null;
             if (zipContents != null && zipContents.Length != 0)
             {
-                charArr = new char[zipContents.Length * 4];
+                charArr = new char[((zipContents.Length + 2) / 3) * 4];
                 Convert.ToBase64CharArray(zipContents, 0, zipContents.Length, charArr, 0);
             }
             cmd.Parameters.AddWithValue("@Zipcontents", (zipContents != null && zipContents.Length != 0) ? charArr : (object)DBNull.Value);
