@@ -245,7 +245,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
                 // loaded is reused instead of being loaded a second time.
                 assembly = assemblyName.ToLower() == "privavia.dbappsettings" ? dbAppSettingAssembly : Assembly.Load(assemblyName);
             }
-            catch (System.IO.FileNotFoundException e)
+            catch (Exception e) when (e is System.IO.FileNotFoundException || e is System.IO.FileLoadException || e is BadImageFormatException || e is ArgumentException)
             {
                 Logger.Warn($"Got an error when attempting to load assembly with name: '{assemblyName}', error message: '{e.Message}'.", e);
             }
