@@ -417,9 +417,9 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
       if (!string.IsNullOrWhiteSpace(adminMsg))
       {
         text += "<br><br>";
-        // The message is embedded in HTML, so newlines are turned into line breaks. Other
-        // characters in adminMsg are inserted unescaped.
-        text += adminMsg.Replace("\n", "<br>");
+        // The message is embedded in HTML, so it is HTML-encoded and newlines are turned into
+        // line breaks.
+        text += System.Net.WebUtility.HtmlEncode(adminMsg).Replace("\n", "<br>");
       }
 
       string msg = $@"
