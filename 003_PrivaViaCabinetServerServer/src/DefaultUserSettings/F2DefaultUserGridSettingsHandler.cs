@@ -88,7 +88,8 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 		     WHERE
 		       F2DefaultuserGridSettings.DocId = GridSettings.DocId AND
 			     F2DefaultuserGridSettings.GridName = GridSettings.GridName AND
-			     F2DefaultuserGridSettings.AssociatedObjectId = GridSettings.AssociatedObjectId AND
+			     (F2DefaultuserGridSettings.AssociatedObjectId = GridSettings.AssociatedObjectId OR
+			      (F2DefaultuserGridSettings.AssociatedObjectId IS NULL AND GridSettings.AssociatedObjectId IS NULL)) AND
            F2DefaultuserGridSettings.DefaultUserSettingsId = @defaultSettingsId
            ";
             DBHandler dbHandler = new DBHandler();
