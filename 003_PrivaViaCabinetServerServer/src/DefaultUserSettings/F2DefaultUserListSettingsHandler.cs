@@ -81,8 +81,8 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         {
             AdministratorCheck();
 
-            // The filter compares F2DefaultUserListSettings.Id, the row key, with the value passed
-            // as defaultUserSettingsId; a template id only matches when the two coincide.
+            // The filter compares F2DefaultUserListSettings.F2UserDefaultSettingsId with the value passed
+            // as defaultUserSettingsId, so every list row of that template is updated.
             var sql = @"
        UPDATE 
 		    F2DefaultUserListSettings 
@@ -97,7 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 		     WHERE
 			     F2DefaultUserListSettings.ListId = F2UserListSettings.ListId AND
 			     F2UserListSettings.StaffId = @staffId AND
-           F2DefaultUserListSettings.Id = @defaultSettingsId";
+           F2DefaultUserListSettings.F2UserDefaultSettingsId = @defaultSettingsId";
 
             DBHandler dbHandler = new DBHandler();
             SqlCommand command = dbHandler.BuildCommand(sql);
