@@ -99,7 +99,8 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         /// </summary>
         public void DeleteDefaultUserSettingRoleTypeById(int id)
         {
-            // No privilege check is made on this delete.
+            // The privilege check is made before this delete.
+            AdministratorCheck();
             this.Handler.DeleteById(id, null, true);
         }
 
