@@ -382,6 +382,13 @@ and synchronizationKey is not null and synchronizationKey <> ' '
 
             if (args.IsPrivate.HasValue)
             {
+                if (!args.IsPrivate.Value && distributionList.IsPrivate)
+                {
+                    if (!this.CurrentUser.HasUserPrivilege(PrivilegeTypeType.DistributionListEditor))
+                        throw new MissingPrivilegeException(_("You do not have rights to create non private distribution lists."), PrivilegeTypeType.DistributionListEditor);
+                    if (args.Criterias == null)
+                        this.ValidateCriteriaDocIds(args.DistributionListDocId, this.DistributionListHandler.Read(args.DistributionListDocId).Select(c => c.CriteriaDocId).ToList(), false);
+                }
                 distributionList.IsPrivate = args.IsPrivate.Value;
                 isDistributionListUpdated = true;
             }
@@ -430,6 +437,7 @@ and synchronizationKey is not null and synchronizationKey <> ' '
             };
             var result = this.ReactivateDistributionList(reactivateArgs);
             if (!result.Success) throw new ApplicationException(_("Failed to reactivate the deactivated distribution list."));
+            this.DistributionListHandler.DeleteCriterias(distributionListDocId);
             this.DistributionListHandler.CreateCriterias(distributionListDocId, criteria);
 
             var dto = new CreateDistributionListDTO();
