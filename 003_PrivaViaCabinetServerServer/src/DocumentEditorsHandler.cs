@@ -262,7 +262,7 @@ AND (SessionId IS NULL OR EXISTS (SELECT 1 FROM Sessions WHERE SessionGuid = Ses
         {
             // SQL oneliner: the lock gets a reference to the node derived from the document key
             const string sql = @"
-if ((select count(*) from documenteditors with (nolock) where documentKey=@Param2) = 0)
+if ((select count(*) from documenteditors with (updlock, holdlock) where documentKey=@Param2) = 0)
   insert into documenteditors (staffid,documentKey,sessionid,editorSpecialization,nodeid)
   values(
     @Param1,
