@@ -138,7 +138,7 @@ namespace PrivaVia.Cabinet.Server.Server.Documents
             throw new UIApplicationException(_("Document selection could not be transfered to {0}.", clientId));
           }
 
-          if (response.StatusCode == HttpStatusCode.OK && response.ContentLength > 0)
+          if (response.StatusCode == HttpStatusCode.OK && response.ContentLength != 0)
           {
             // The reply codecs are registered on the response's service before decoding, so JSON,
             // application/xml and text/xml replies can all be read.
