@@ -57,14 +57,15 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         public DateTime GetLastModified(long dossierNodeId)
         {
             // This reads the view, not the table written above, so the value returned can come
-            // from other sources in the view. MAX over no rows gives NULL and the cast to DateTime
-            // then throws.
+            // from other sources in the view. MAX over no rows gives NULL, which is returned as
+            // DateTime.MinValue.
             const string command = "SELECT MAX(LastModified) FROM DossierModifiedView WHERE DossierNodeId = @DossierNodeId";
             var db = new DBHandler();
             var cmd = db.BuildCommand(command);
             cmd.Parameters.AddWithValue("@DossierNodeId", dossierNodeId);
 
-            var result = (DateTime) db.ExecuteScalar(cmd);
+            var scalar = db.ExecuteScalar(cmd);
+            var result = scalar == null || scalar == DBNull.Value ? DateTime.MinValue : (DateTime) scalar;
             return result;
         }
     }
