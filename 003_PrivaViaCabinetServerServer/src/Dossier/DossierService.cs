@@ -2171,8 +2171,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
         }
 
         /// <summary>
-        /// The edit lock begins before the move and ends after it. An exception in between leaves
-        /// the lock held.
+        /// The edit lock begins before the move and ends after it, also when the move throws.
         /// </summary>
         public void MoveDocumentDisplayIndex(
             MoveDcoumentDisplayIndexArgs args,
@@ -2198,13 +2197,18 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                 }
             );
 
-            EsdhTreeHandler.MoveDisplayIndexTo(args.SourceDocumentNodeId,
-                args.TargetDocumentNodeId, CurrentUserInfo);
-
-            DocumentEditorsHandler.DocumentEditEnd(
-                documentEditLockKey,
-                CurrentUserInfo
-            );
+            try
+            {
+                EsdhTreeHandler.MoveDisplayIndexTo(args.SourceDocumentNodeId,
+                    args.TargetDocumentNodeId, CurrentUserInfo);
+            }
+            finally
+            {
+                DocumentEditorsHandler.DocumentEditEnd(
+                    documentEditLockKey,
+                    CurrentUserInfo
+                );
+            }
 
             PrivaVia.Utility.DomainEvents.Raise(
                 new DossierUpdatedDomainEvent(CurrentUserInfo,
@@ -3811,8 +3815,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                     restoreDossiersFromBin.Combine(
                         RestoreDossierForEveryone(
                             dossier,
-                            caseNode,
                             currentOrganizationBinFolder,
+                            caseNode,
                             archive
                         )
                     );
