@@ -134,10 +134,10 @@ namespace PrivaVia.Cabinet.Server.Server.Endorsement
 
         protected EndorsementDTO CreateEndorsementFromImport(Endorsement endorsement)
         {
-            // This flag is set on the handler instance fetched here, and the same instance is not
-            // reused by the next handler access.
-            handler.skipSettingAutomaticValues = true;
-            var id = handler.Save(endorsement);
+            // This flag is set on one handler instance, and that same instance is used for the save.
+            var importHandler = handler;
+            importHandler.skipSettingAutomaticValues = true;
+            var id = importHandler.Save(endorsement);
 
             // Types are stored only after the save, because they need the new endorsement id.
             typeHandler.SaveTypes(endorsement.EndorsementTypes, id, endorsement.NodeId);
