@@ -94,7 +94,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
                 var to = SearchArguments.GetFromIndex.Value + MaxResults;
                 // Joins the @mytmp table variable that ContainsTextWhere always declares in
                 // PreSelect.
-                var from = " enumtypeitems \r\n\t       join @mytmp mytmp on enumtypeitems.id= mytmp.id";
+                var from = " enumtypeitems \r\n\t       left join @mytmp mytmp on enumtypeitems.id= mytmp.id";
                 whereClause = GenerateIndexClause(
                     "EnumTypeItems.Id",
                     orderByString, from, 
