@@ -58,17 +58,18 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 		}
 		
 		/// <summary>
-		/// Replaces each element with a copy in place and returns the same array, so callers can
+		/// Returns a new array holding a copy of each element, so callers can
 		/// change items without touching the cached instances.
 		/// </summary>
 		static EnumTypeItem[] Clone(EnumTypeItem[] items)
 		{
+			var copies = new EnumTypeItem[items.Length];
 			for (int i = 0; i < items.Length; i++)
 			{
-				items[i] = new EnumTypeItem(items[i]);
+				copies[i] = new EnumTypeItem(items[i]);
 			}
 
-			return items;
+			return copies;
 		}
 
 		/// <summary>
@@ -398,14 +399,15 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 			{
 				refItem = GetItemByIdOrThrow(refId.Value);
 				TestForCyclesInTree(refItem, item);
+				if (newPosition == PositionType.LastChildOf && refItem.Id == item.Id)
+					throw new ValidationException(_("The move cannot be executed. An enum value cannot be moved so that it becomes a subvalue to itself."));
 			}
 
 			switch (newPosition)
 			{
 				case PositionType.Before:
-					// Compares the item's parent with the reference id, not the reference's
-					// parent.
-					if (item.ParentId == refId)
+					// Compares the item's parent with the reference's parent.
+					if (item.ParentId == refItem.ParentId)
 					{
 						IncrementPriority(item.TypeId, item.ParentId, refItem.Priority, item.Priority);
 					}
@@ -420,7 +422,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 					item.ParentId = refItem.ParentId;
 					break;
 				case PositionType.After:
-					if (item.ParentId == refId)
+					if (item.ParentId == refItem.ParentId)
 					{
 						// Within the same parent, items between the old and target positions shift
 						// down, so the item lands on the reference's old priority.
