@@ -182,17 +182,27 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 				// Update the parent id of the top new child that was beeing moved to be a root item
 				foreach (var childItem in childNewItems)
 				{
-					// Only direct children are remapped. A new child whose parent is itself a new
-					// child keeps its negative ParentId when it is inserted.
+					// Only direct children are remapped here. A new child whose parent is itself a
+					// new child is remapped when that parent is inserted below.
 					if (childItem.ParentId == prevId)
 						childItem.ParentId = id;
 				}
 			}
 
-			foreach (var item in childNewItems)
+			var pendingChildItems = new List<EnumTypeItem>(childNewItems);
+			while (pendingChildItems.Count > 0)
 			{
+				var item = pendingChildItems.FirstOrDefault(c => c.ParentId >= 0) ?? pendingChildItems[0];
+				pendingChildItems.Remove(item);
+				int prevId = item.Id;
 				// Sort keys are skipped per insert and rebuilt once per type below.
-				Insert(item, false);
+				int id = Insert(item, false);
+
+				foreach (var childItem in pendingChildItems)
+				{
+					if (childItem.ParentId == prevId)
+						childItem.ParentId = id;
+				}
 			}
 
 			//Update the sort keys
@@ -946,8 +956,8 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 
 		private EnumTypeItem FindFromExternalIdOrAbbreviation(EnumTypeImportExportItem item, EnumTypeItem[] activeItems)
 		{
-			// Matching ignores case. This throws if an ExternalId is null on either side.
-			EnumTypeItem foundItem = activeItems.FirstOrDefault(i => i.ExternalId.ToLower() == item.ExternalId.ToLower());
+			// Matching ignores case. An import element without an ExternalId is not matched by it.
+			EnumTypeItem foundItem = activeItems.FirstOrDefault(i => !String.IsNullOrEmpty(item.ExternalId) && i.ExternalId?.ToLower() == item.ExternalId.ToLower());
 			if (foundItem == null)
 			{
 				// The abbreviation fallback matches only when both abbreviations are non-empty.
