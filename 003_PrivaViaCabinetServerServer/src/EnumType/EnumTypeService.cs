@@ -47,6 +47,8 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
 
         public string RenameEnumType(RenameEnumTypeArgs args)
         {
+            if (!currentUserInformation.CurrentUserInfo.HasUserPrivilege(Product.F2.Common.RolePrivilege.PrivilegeTypeType.ValueListAdministrator))
+                throw new MissingPrivilegeException(_("Only valuelist administrators can rename enum types"), Product.F2.Common.RolePrivilege.PrivilegeTypeType.ValueListAdministrator);
             EnumType enumType = EnumTypesHandler.GetEnumTypeByTypeIdUnlocalized(args.EnumTypeId);
             enumType.Title = args.EnumTypeName;
             EnumType t = EnumTypesHandler.Update(enumType);
