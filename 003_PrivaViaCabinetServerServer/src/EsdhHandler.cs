@@ -258,8 +258,8 @@ namespace PrivaVia.Cabinet.Server.Server
 
             SqlCommand command = dbh.BuildCommand(sql);
             command.Parameters.AddWithValue("@nodeId", nodeId);
-            command.Parameters.AddWithValue("@oldIndex", oldIndex);
-            command.Parameters.AddWithValue("@newIndex", newIndex);
+            command.Parameters.Add("@oldIndex", SqlDbType.Int).Value = (object)oldIndex ?? DBNull.Value;
+            command.Parameters.Add("@newIndex", SqlDbType.Int).Value = (object)newIndex ?? DBNull.Value;
             command.CommandType = System.Data.CommandType.Text;
             object result = dbh.ExecuteNonQuery(command);
         }
