@@ -93,9 +93,10 @@ namespace PrivaVia.Cabinet.Server.Server
           NodePartyActive = true
         };
         // Every contact and address field is set to "", so callers get empty strings rather than
-        // nulls. CVRCPR is part of this chain and is blanked as well, which overrides the value
-        // given in the initializer above, so the returned placeholder carries an empty CVRCPR.
+        // nulls. CVRCPR is part of this chain and is then set back to the given number, so the
+        // returned placeholder carries the CVRCPR it was asked for.
         party.Role = party.AddressCo = party.AddressRoadName = party.AddressHouseNumber = party.AddressHouseLetter = party.AddressFloor = party.AddressDoor = party.Address1 = party.Address2 = party.CountryCode = party.PostalCode = party.City = party.Phone = party.MobilePhone = party.PrivatePhone = party.Local = party.Telefax = party.Web = party.CVRCPR = party.ContactPerson = "";
+        party.CVRCPR = cvrcpr;
         return new EsdhParty[] { party };
       }
       else
