@@ -251,9 +251,9 @@ namespace PrivaVia.Cabinet.Server.Server
         private static bool EveryoneHasWriteAccessToExternalParty(int partyOrganizationId)
         {
             int[] externalPartyOrgDocSearchIdsCanBeEditedByAnyoneSetting = Party.PartyAppSettings.ExternalPartiesWhereEveryoneCanEdit.Value;
-            // A null setting means no organisations are open for editing by everyone, so the
-            // database is not queried at all.
-            return externalPartyOrgDocSearchIdsCanBeEditedByAnyoneSetting != null && OrganizationIsChild(partyOrganizationId, externalPartyOrgDocSearchIdsCanBeEditedByAnyoneSetting);
+            // A null or empty setting means no organisations are open for editing by everyone, so
+            // the database is not queried at all.
+            return externalPartyOrgDocSearchIdsCanBeEditedByAnyoneSetting != null && externalPartyOrgDocSearchIdsCanBeEditedByAnyoneSetting.Length > 0 && OrganizationIsChild(partyOrganizationId, externalPartyOrgDocSearchIdsCanBeEditedByAnyoneSetting);
         }
 
         private static bool OrganizationIsChild(int organizationId, IEnumerable<int> docSearchIds)
