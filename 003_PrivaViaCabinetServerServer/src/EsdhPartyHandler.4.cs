@@ -324,9 +324,8 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             if (receivers != null)
             {
-                // Null entries are skipped here and in SetPartiesForDossier.
-                // maintainNodePartyOrder still reads p.Id.Value for every entry, so a null entry
-                // or a null list would throw there.
+                // Null entries are skipped here, in SetPartiesForDossier and in
+                // maintainNodePartyOrder, which also accepts a null list.
                 foreach (var receiver in receivers.Where(receiver => receiver != null))
                 {
                     // Internal recipients get read access only once the dossier has been sent.
@@ -362,8 +361,7 @@ namespace PrivaVia.Cabinet.Server.Server
             }
 
             bool changedMailRecipients = SetPartiesForDossier(dossier, ccList, GetCCList, PartyType.CopyTo, updateDossierNodeAccesAction, userInfo, false);
-            // As with receivers, the ordering step needs a non-null list in which every entry has
-            // an Id.
+            // As with receivers, the ordering step needs every non-null entry to have an Id.
             maintainNodePartyOrder(ccList);
             return changedMailRecipients;
         }
@@ -376,6 +374,9 @@ namespace PrivaVia.Cabinet.Server.Server
         /// </summary>
         internal static void maintainNodePartyOrder(List<EsdhParty> parties)
         {
+            if (parties == null)
+                return;
+            parties = parties.Where(p => p != null).ToList();
             var nodePartyOrderingHandler = new NodePartyOrderingHandler();
             var orderings = nodePartyOrderingHandler.GetFromNodePartyIds(parties.Select(p => p.Id.Value).ToList());
             var mustUpdateOrderingNumbers = parties.Count != orderings.Count;
@@ -571,8 +572,8 @@ namespace PrivaVia.Cabinet.Server.Server
             }
 
             bool changedMailRecipients = SetPartiesForDossier(dossier, bccList, GetBccList, PartyType.BCCReceiver, updateDossierNodeAccesAction, userInfo, false);
-            // The BCC list is ordered like receivers and CC, so it must not be null and every
-            // entry must have an Id.
+            // The BCC list is ordered like receivers and CC, so every non-null entry must have an
+            // Id.
             maintainNodePartyOrder(bccList);
             return changedMailRecipients;
         }
