@@ -446,8 +446,11 @@ namespace PrivaVia.Cabinet.Server.Server {
                          * */
                         var ss = new DistributionListService();
                         var sres = ss.ExpandDistributionList(r.DocId.Value, returnOnlyUsers: true);
-                        if (sres != null && HasExternalReceiver(sres, authorityId, internalDomains, checkDistributionLists, userInfo))
+                        var listReceivers = sres == null ? ExternalReceiverTypes.None : HasExternalReceiverAndTrustedReceiver(sres, authorityId, internalDomains, checkDistributionLists, userInfo);
+                        if ((listReceivers & ExternalReceiverTypes.ExternalReceiver) == ExternalReceiverTypes.ExternalReceiver)
                             hasUntrustedReceivere = true;
+                        if ((listReceivers & ExternalReceiverTypes.ExternalTrustedReceiver) == ExternalReceiverTypes.ExternalTrustedReceiver)
+                            hasTrustedReceivere = true;
                     } else {
                         if (DistributionListHandler.ExternalPartiesInDistributionList(r.DocId.Value))
                             hasUntrustedReceivere = true;
