@@ -148,7 +148,7 @@ OPTION (RECOMPILE)";
             if (string.IsNullOrEmpty(orderBy)) orderBy = "name";
 
             if (!string.IsNullOrEmpty(extraWhere))
-                sql += " AND " + extraWhere;
+                sql += " AND (" + extraWhere + ")";
 
             var query = "";
             if (!string.IsNullOrEmpty(preClause))
@@ -410,7 +410,7 @@ OPTION (RECOMPILE)";
                     {
                         if (emailMatches.Count > 1)
                         {
-                            var actives = emailMatches.FindAll(delegate (EsdhParty p) { return p.DocId.HasValue && p.DocReplacedByDocId.HasValue; });
+                            var actives = emailMatches.FindAll(delegate (EsdhParty p) { return p.DocId.HasValue && p.PartyActive; });
                             if (actives.Count == 1) party = actives[0];
                         }
                         else
