@@ -150,6 +150,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     var party2 = new EsdhParty()
                     {
                         IsOrganization = true,
+                        IsExternal = true,
                         Name = name,
                         OrganizationTitle = _("Unknown"),
                         EMail = email,
