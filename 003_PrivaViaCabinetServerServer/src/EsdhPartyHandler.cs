@@ -535,7 +535,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
             // A party may gain a DocId when the stored row had none, but once a DocId is stored it
             // may never be replaced by a different one or cleared.
-            if (oldParty.DocId != null && party.DocId != oldParty.DocId)
+            if (oldParty != null && oldParty.DocId != null && party.DocId != oldParty.DocId)
                 throw new Exception("DocId cannot be changed in an update of a nodeparty");
 
             string sqlq = @"UPDATE [nodeParty]
