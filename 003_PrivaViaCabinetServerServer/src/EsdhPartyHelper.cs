@@ -42,9 +42,10 @@ namespace PrivaVia.Cabinet.Server.Server {
           });
           break;
         case SortablePartyType.External:
-          // External returns the input list itself, not a filtered copy, so a change made to the
-          // result also changes the caller's list.
-          filteredParties = parties;
+          // External parties belong to no authority, so authorityOnly does not narrow them.
+          filteredParties = parties.FindAll(p => {
+            return p.IsExternal && (!activeOnly || p.PartyActive);
+          });
           break;
 
         default:
