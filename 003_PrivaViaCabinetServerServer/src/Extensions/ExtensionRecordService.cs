@@ -199,7 +199,10 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
                 {
                     // Only duplicate-key violations are retried; every other exception goes
                     // straight to the record error handler.
-                    return DBHandler.IsViolationOfAnyDuplicateConstraint(ex);
+                    if (!DBHandler.IsViolationOfAnyDuplicateConstraint(ex))
+                        return false;
+                    existingDataRecord = ExtensionRecordWithXmlHandler.GetEntryNullable(nodeId, name, AccessHandler.AccessCheckType.NoCheck);
+                    return true;
                 });
 
                 return record;
@@ -517,6 +520,7 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
                     }
                     else if (listAction is DeleteListAction deleteList)
                     {
+                        fieldAccessValidator.VerifyAccess(new FieldValidationArgs(deleteList.ExtensionListName));
                         ExecuteWithExtensionErrorHandling(() =>
                         {
                             // The list-deleted entry is written only if at least one row was
