@@ -395,15 +395,17 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 			// created the dossier.
 			CopyDossierFields(dossierCopy, activeDossier);
 
+            // Copy saves the copy and then the active dossier with its next version number.
+            var copyArgs = new CopyArgs { activeDossier = activeDossier, activeDossierNodeId = activeDossierNodeId, dossierCopy = dossierCopy, copyPartiesResult = copyPartiesResult, skipValidation = skipValidation };
             if (skipValidation)
             {
-                // When validation is skipped, access control is switched off only for this single
-                // Update. The finally block turns both flags back off even if the update throws.
+                // When validation is skipped, access control is switched off only while Copy
+                // saves. The finally block turns both flags back off even if a save throws.
                 DisableAccessControlOnUpdates = true;
                 devineRights = true;
                 try
                 {
-                    Update(activeDossier, null);
+                    Copy(ref copyArgs);
                 }
                 catch (Exception)
                 {
@@ -418,7 +420,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             }
             else
             {
-                Update(activeDossier, null);
+                Copy(ref copyArgs);
             }
 
             // The event is raised only after the copy and the update of the active dossier have
@@ -616,12 +618,12 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Copy Aktindsigtkontaktperson (i.e. InvolvedParty)
             if (newActiveDossier.CanEdit())
             {
-                // These three lists are read back from the new active dossier itself, not from the
-                // previous version, so the restored version keeps its current additional case
+                // These three lists are read from the previous version and written to the new
+                // active dossier, so the restored version gets the previous additional case
                 // workers, involved parties and additional units.
-                EsdhPartyHandler.SetAdditionalCaseWorkers(newActiveDossier, EsdhPartyHandler.GetAdditionalCaseWorkers(newActiveDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, false, CurrentUserInfo, false);
-                EsdhPartyHandler.SetInvolvedParties(newActiveDossier, EsdhPartyHandler.GetInvolvedParties(newActiveDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
-                EsdhPartyHandler.SetAdditionalUnits(newActiveDossier, EsdhPartyHandler.GetAdditionalUnits(newActiveDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, false, CurrentUserInfo, false);
+                EsdhPartyHandler.SetAdditionalCaseWorkers(newActiveDossier, EsdhPartyHandler.GetAdditionalCaseWorkers(previousVersionDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, false, CurrentUserInfo, false);
+                EsdhPartyHandler.SetInvolvedParties(newActiveDossier, EsdhPartyHandler.GetInvolvedParties(previousVersionDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
+                EsdhPartyHandler.SetAdditionalUnits(newActiveDossier, EsdhPartyHandler.GetAdditionalUnits(previousVersionDossier.NodeId, CurrentUserInfo), EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, false, CurrentUserInfo, false);
             }
             
             // Node access is recalculated once all party changes are done and before the dossier
