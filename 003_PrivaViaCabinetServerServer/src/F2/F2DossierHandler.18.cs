@@ -393,7 +393,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                           ChatEntry.TimeStamp > @updatedSince";
 
             if (!string.IsNullOrEmpty(extraWhereClause))
-                sql += string.Format(" and {0}", extraWhereClause);
+                sql = string.Format(@"select updated.nodeId from ({0}) updated
+                        where updated.nodeId in (select nodeId from EsdhDossierBase join Node on node.id = nodeid where {1})", sql, extraWhereClause);
 
             SqlCommand cmd = dbh.BuildCommand(sql);
 
@@ -444,7 +445,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                           ChatEntry.TimeStamp > @updatedSince";
 
             if (!string.IsNullOrEmpty(extraWhereClause))
-                sql += string.Format(" and {0}", extraWhereClause);
+                sql = string.Format(@"select updated.nodeId from ({0}) updated
+                        where updated.nodeId in (select nodeId from EsdhDossierBase join Node on node.id = nodeid where {1})", sql, extraWhereClause);
 
             SqlCommand cmd = dbh.BuildCommand(sql);
 
