@@ -80,7 +80,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 				                                _("Either the dossier does not exist or you do not have access to it"), false);
 			// The view is logged only after a successful read, so denied attempts are not logged
 			// as seen.
-			LogDB.WriteDossierSeen(f2Dossier.NodeId, CurrentUserInfo);
+			if (doWriteLog)
+				LogDB.WriteDossierSeen(f2Dossier.NodeId, CurrentUserInfo);
 		
 			return f2Dossier;
 		}
