@@ -184,7 +184,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                     if (isTransitionToMail)
                     {
-                        if (receivers.IsNullOrEmpty()) 
+                        if (receivers != null ? receivers.Count == 0 : EsdhPartyHandler.GetReceivers(dossier.NodeId, CurrentUserInfo).IsNullOrEmpty()) 
                             throw new ValidationException(_("Dossier marked as postal mail but has no receivers"));
 
                         //hvis ændringen foregår fra normal til fysisk eller ovenfor, så skal der beregnes retning før sendingsstatus ændres
@@ -346,10 +346,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                 if(accessControlChanged)
                 {
-                    // This dereferences dossier without a null check, so with a null dossier it
-                    // only runs when the responsible did not change.
-                    var unit = EsdhPartyHandler.GetResponsibleUnitWithId(dossier.NodeId);
-                    EsdhPartyHandler.UpdateDossierAccessTypeRepresentation(dossier, dossier.AccessType, unit?.DocId, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
+                    // With a null dossier argument the stored dossier is used instead.
+                    var accessDossier = dossier ?? currentDossier;
+                    var unit = EsdhPartyHandler.GetResponsibleUnitWithId(accessDossier.NodeId);
+                    EsdhPartyHandler.UpdateDossierAccessTypeRepresentation(accessDossier, accessDossier.AccessType, unit?.DocId, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
                 }
                 
 
