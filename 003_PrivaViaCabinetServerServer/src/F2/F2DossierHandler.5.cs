@@ -576,6 +576,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         private void CopyFormatOptionsFromDossier(DossierMailOptionsHandler dossierMailOptionsHandler, DocumentFormatOptionsHandler documentFormatOptionsHandler, Dictionary<long, long> documentIdMapping, long toDossierNodeId, long fromDossierNodeId, bool userSecureSendSetting)
         {
             var fromDossierOptions = dossierMailOptionsHandler.GetMailOptionsForDossier(fromDossierNodeId);
+            if (fromDossierOptions == null) return;
             var formatOptionsOnDocuments = documentFormatOptionsHandler.GetFormatOptionsForMailOptions(fromDossierOptions.Id);
 
             foreach (var formatOption in formatOptionsOnDocuments)
