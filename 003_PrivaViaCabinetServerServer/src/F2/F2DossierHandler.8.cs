@@ -484,11 +484,14 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 }
             }
             ApplyParametersToCommand(searchArguments, checkcmd);
-            SetBindVariables(checkcmd, searchArguments.StandardSearch, userId, searchArguments.OrgId.HasValue ? searchArguments.OrgId.Value : CurrentUserInfo.OrganizationId.Value);
+            if (CurrentUserInfo.OrganizationId.HasValue)
+                SetBindVariables(checkcmd, searchArguments.StandardSearch, userId, searchArguments.OrgId.HasValue ? searchArguments.OrgId.Value : CurrentUserInfo.OrganizationId.Value);
             checkcmd.Parameters.AddWithValue("@userId", userId);
             checkcmd.Parameters.AddWithValue("@standardSearch_staffId", CurrentUserInformation.CurrentUserInfo.StaffId);
-            checkcmd.Parameters.AddWithValue("@organizationId", CurrentUserInfo.OrganizationId.Value);
-            checkcmd.Parameters.AddWithValue("@authorityId", CurrentUserInfo.AuthorityId.Value);
+            if (CurrentUserInfo.OrganizationId.HasValue)
+                checkcmd.Parameters.AddWithValue("@organizationId", CurrentUserInfo.OrganizationId.Value);
+            if (CurrentUserInfo.AuthorityId.HasValue)
+                checkcmd.Parameters.AddWithValue("@authorityId", CurrentUserInfo.AuthorityId.Value);
             var data = db.SqlQuery(checkcmd);
             var result = data.Tables[0];
 
