@@ -76,8 +76,8 @@ public class F2UserListSettingsHandler
 		Logger.DebugFormat("Updating or creating F2UserListSettings for all users");
 		foreach (F2UserListSettingsDTO setting in listSettings)
 		{
-			// A null staffId marks the layout as shared, but the existence check still looks up
-			// the current user's row, not the shared row.
+			// A null staffId marks the layout as shared, and the existence check looks up the
+			// shared row.
 			CreateOrUpdateSetup(new F2UserListSettings(null, setting));
 		}
 		// Returns the current user's own layouts, not the shared ones just saved.
@@ -134,7 +134,10 @@ public class F2UserListSettingsHandler
 		// handler.
 		Handler.ConvertDuplicateKeyViolation(delegate
 		{
-			F2UserListSettings dbSettings = GetListSettingsHelper(listSettings.ListId, staffId);
+			// A layout without a staffId is the shared one, so the shared row is looked up.
+			F2UserListSettings dbSettings = listSettings.StaffId == null
+				? Handler.Read("staffId is null and listId = @listId", new Dictionary<string, object> { { "@listId", listSettings.ListId } }).FirstOrDefault()
+				: GetListSettingsHelper(listSettings.ListId, staffId);
 			if (dbSettings != null && dbSettings.Id != 0L)
 			{
 				// Newest wins: Nullable.Compare ranks null below any value, so incoming data is
