@@ -302,7 +302,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var existingGridSettings = GetGridSettings(layoutType, gridSettings.GridName, gridSettings.AssociatedObjectId, docId);
             if (existingGridSettings == null)
             {
-                CreateGridSettings(gridSettings, forAllUsers, docId);
+                CreateGridSettings(gridSettings, layoutType == LayoutType.Standard, docId);
                 return true;
             }
 
