@@ -51,9 +51,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             se.SearchScopeId = searchScopeID;
             se.Date = DateTime.Now;
             se.UserId = UserHandler.GetUserId(userInfo);
-            // The lookup filters on the hash alone, not on the user, so a match with another
-            // user's entry of the same hash updates that row.
-            var existingEntry = GetExistingSearchEntryID(se.HashCode);
+            // The lookup filters on the hash, the user and the search string, so only this
+            // user's identical search is updated.
+            var existingParameters = new Dictionary<string, object>();
+            existingParameters["@userId"] = se.UserId;
+            existingParameters["@hashCode"] = se.HashCode;
+            var existing = handler.Read("userId = @userId AND hashCode = @hashCode", existingParameters).FirstOrDefault(e => e.SearchString == se.SearchString);
+            var existingEntry = existing != null ? existing.Id : -1;
             if (existingEntry != -1)
             {
                 se.Id = existingEntry;
