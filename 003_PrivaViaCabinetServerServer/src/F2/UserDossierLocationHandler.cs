@@ -172,11 +172,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             var docTypes = new HashSet<string>();
 
-            // Only Users and Units add doc types. A context of All alone adds none, so the IN
-            // clause is left empty.
-            if(context.HasFlag(UserDossierLocationContextType.Users))
+            // Users and Units add their own doc types. A context of All adds both.
+            if(context.HasFlag(UserDossierLocationContextType.Users) || context.HasFlag(UserDossierLocationContextType.All))
                 docTypes.Add("'user'");
-            if (context.HasFlag(UserDossierLocationContextType.Units))
+            if (context.HasFlag(UserDossierLocationContextType.Units) || context.HasFlag(UserDossierLocationContextType.All))
                 docTypes.Add("'organization'");
 
             var whereClause = string.Format(@"
