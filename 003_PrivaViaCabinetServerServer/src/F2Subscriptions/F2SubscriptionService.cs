@@ -83,7 +83,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2Subscriptions
                 EsdhPartyHandler.RemoveDossierObserver(oldValue.SubscriptionDossier, oldValue.Subscriber, CurrentUserInformation.CurrentUserInfo);
 
             if (newValue.SubscriptionDossier != null)
+            {
                 newValue.Subscriber = EsdhPartyHandler.SetDossierObserver(newValue.SubscriptionDossier, newValue.Subscriber, CurrentUserInformation.CurrentUserInfo);
+                AccessHandler.UpdateDossierNodeAccess(newValue.SubscriptionDossier.NodeId);
+            }
 
             return newValue;
         }
