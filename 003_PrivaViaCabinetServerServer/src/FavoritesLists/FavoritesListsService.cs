@@ -118,10 +118,10 @@ namespace PrivaVia.Cabinet.Server.Server.FavoritesLists
             switch (args.Action)
             {
                 case MoveActions.Before:
-                    // This only closes the gap correctly when the moved item sits after the
-                    // reference. The range next.Index..move.Index also shifts the moved row's own
-                    // stored index, but that is overwritten by the update below.
-                    Handler.IncrementIndex(next.Index, move.Index, CurrentUserInformation.CurrentUserId);
+                    // The range from next.Index on covers the moved item wherever it sits. It may
+                    // also shift the moved row's own stored index, but that is overwritten by the
+                    // update below.
+                    Handler.IncrementIndex(next.Index, int.MaxValue, CurrentUserInformation.CurrentUserId);
                     move.Index = next.Index;
                     break;
 
