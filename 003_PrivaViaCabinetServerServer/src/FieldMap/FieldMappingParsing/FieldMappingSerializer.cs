@@ -140,9 +140,10 @@ public class FieldMappingParser : FileWatchParser<string, FieldMappingContainers
 
     public FieldMappingParser(string fieldMappingDirectory) : this()
     {
-        // Overrides DirectoryPath after the base constructor, so SchemaPath keeps pointing under
-        // the default mapping directory.
+        // Overrides DirectoryPath after the base constructor, so SchemaPath is rebuilt under
+        // the given mapping directory.
         DirectoryPath = fieldMappingDirectory;
+        SchemaPath = Path.Combine(DirectoryPath, FieldMappingAppSettings.SchemaDir ?? "");
     }
 
     #endregion Constructors
