@@ -577,12 +577,12 @@ namespace PrivaVia.Cabinet.Server.Server
       // Recursive CTE: the anchor row set holds the direct child folders of @parentId, and the
       // recursive part adds every folder beneath them. The cSearch and management cabinet
       // restriction in {1} applies only to the anchor, so it hides just those folder types that
-      // sit directly under the given node. Deleted nodes are filtered only in the recursive part,
-      // which means direct children come back whether or not they are deleted.
+      // sit directly under the given node. Deleted nodes are filtered in both the anchor and the
+      // recursive part.
       List<Folder> subFolders = handler.ReadFromRawSql(string.Format(@"with x as
             (
               select Id,parentid, Name, nodetype,DisplayIndex,BinnedBy,BinnedDate, FolderType,[Description] from Node
-              join Folders on Folders.nodeId = Id  where parentid = @parentId and nodetype={0} {1}
+              join Folders on Folders.nodeId = Id  where parentid = @parentId and nodetype={0} and Node.deleted is null {1}
               union all
               select Node.Id,Node.parentid,Node.Name, Node.nodetype,Node.DisplayIndex,Node.BinnedBy,Node.BinnedDate, f.FolderType, f.[Description] from Node 
               inner join Folders f on f.nodeId = Node.Id
@@ -607,7 +607,7 @@ namespace PrivaVia.Cabinet.Server.Server
               select Id, parentid, Name, nodetype, DisplayIndex, BinnedBy, BinnedDate, FolderType,[Description] from Node
               join Folders on Folders.nodeId = Id
 
-              where parentid = @folderParentId and nodetype = 3 
+              where parentid = @folderParentId and nodetype = 3 and Node.deleted is null
               union all
               select Node.Id, Node.parentid, Node.Name, Node.nodetype, Node.DisplayIndex, Node.BinnedBy, Node.BinnedDate, f.FolderType, f.[Description] from Node
                 inner join Folders f on f.nodeId = Node.Id
@@ -739,7 +739,7 @@ namespace PrivaVia.Cabinet.Server.Server
     /// <returns>The requested folder if found, else null</returns>
     public Folder GetFolderByName(string folderName, long parentNodeId)
     {
-      const string whereClause = "node.parentId = @parentNodeId and node.name = @folderName";
+      const string whereClause = "node.parentId = @parentNodeId and node.name = @folderName and node.Deleted is null";
       var paramz = new Dictionary<string, object>();
       paramz["@parentNodeId"] = parentNodeId;
       paramz["@folderName"] = folderName;
