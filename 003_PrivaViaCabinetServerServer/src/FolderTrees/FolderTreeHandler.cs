@@ -424,6 +424,8 @@ namespace PrivaVia.Cabinet.Server.Server.FolderTrees
             
             FolderValues oldParentValue = GetFolderValues(caseId, folderValue.ParentId.Value);
             FolderValues newParentValue = GetFolderValues(caseId, newParentId);
+            if (newParentValue.CaseNodeId != folderValue.CaseNodeId)
+                throw new ValidationException(_("Cannot move case folder from one case to another"));
 
             // A target strictly inside the folder's own bounds would make the folder its own
             // ancestor, and the negate-and-shift steps would scramble the tree.
