@@ -336,7 +336,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
             var caseDTO = cases.FirstOrDefault(c => c.CaseNodeId == dossier.CaseNodeId);
             if (caseDTO != null)
             {
-                caseDTO.ContentContext.Add(dossierDTO);
+                if (!caseDTO.ContentContext.Contains(dossierDTO)) caseDTO.ContentContext.Add(dossierDTO);
                 return;
             }
 
