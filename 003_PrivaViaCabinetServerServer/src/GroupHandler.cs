@@ -90,7 +90,7 @@ namespace PrivaVia.Cabinet.Server.Server
             dbHandler.Open();
             var command = dbHandler.BuildCommand(sql);
             // With a null docId the "=" comparison matches no rows, so the result is false.
-            command.Parameters.AddWithValue("@docId", docId);
+            command.Parameters.AddWithValue("@docId", (object)docId ?? DBNull.Value);
             var dataSet = dbHandler.SqlQuery(command);
             var dt = dataSet.Tables[0];
             var hasUsers = dt.Rows.Count > 0;
@@ -102,7 +102,7 @@ namespace PrivaVia.Cabinet.Server.Server
          join Organization org on org.accessGroupId = grp.groupID
          where organizationId=@docId";
                 command = dbHandler.BuildCommand(nodeAccessSql);
-                command.Parameters.AddWithValue("@docId", docId);
+                command.Parameters.AddWithValue("@docId", (object)docId ?? DBNull.Value);
                 dataSet = dbHandler.SqlQuery(command);
                 dt = dataSet.Tables[0];
                 hasUsers = dt.Rows.Count > 0;
