@@ -567,9 +567,8 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences.IdentityReferencesPa
             if (availableTaskGuides == null || availableTaskGuides.Items == null || availableTaskGuides.Items.Count() == 0)
                 Logger.Warn("We could not find any task guides, one or more of these could contain errors.");
 
-            // Items is dereferenced even after the null warning above, so a null result or null
-            // Items throws here.
-            var foundGuide = availableTaskGuides.Items.FirstOrDefault(i => i.Key == taskGuide.TaskGuideKey);
+            // A null result or null Items yields no match, so the guide is reported as not found.
+            var foundGuide = availableTaskGuides?.Items?.FirstOrDefault(i => i.Key == taskGuide.TaskGuideKey);
             if (foundGuide == null)
                 Logger.Warn($"The task guide with key '{taskGuide.TaskGuideKey}' could not be found, from reference '{taskGuide.Reference}'.");
 
