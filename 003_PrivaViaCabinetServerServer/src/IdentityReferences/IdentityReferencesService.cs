@@ -448,11 +448,12 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         /// </summary>
         private void ValidateAccessToAccessGroup(IdentityReferenceItemType type, int id, int? partyNumber = null)
         {
-            // A positive id means an existing reference, and its stored party number replaces the
-            // one passed in. This makes updates check the group currently attached. An id of 0 or
-            // less uses the supplied party number.
+            // A positive id means an existing reference. The party number passed in is checked
+            // first, then the stored party number replaces it, so updates also check the group
+            // currently attached. An id of 0 or less uses the supplied party number.
             if (id > 0)
             {
+                if (partyNumber != null) ValidateAccessToAccessGroup(type, 0, partyNumber);
                 var identityReference = IdentityReferencesInstanceHandlers.GetReference(type, id);
                 // If the stored reference is missing or is not a party reference, there is no
                 // group to check.
