@@ -111,6 +111,8 @@ namespace PrivaVia.Tests.TaskGuides
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "public.config"), string.Format(Filter, "Drafts"));
             File.WriteAllText(Path.Combine(dir, "other.config"), "<Other />");
+            // With no schema folder set, the schema is looked up beside the filters.
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IgnoreFilters", "filter.xsd"), Path.Combine(dir, "filter.xsd"));
             try
             {
                 var parser = new IgnoreFilterParser(dir);

@@ -56,9 +56,10 @@ namespace PrivaVia.Cabinet.Server.Server.IgnoreFilter.IgnoreFilterParsing
 
         public IgnoreFilterParser(string fieldMappingDirectory) : this()
         {
-            // Overrides the directory chosen by the parameterless constructor. SchemaPath was
-            // computed before this line and keeps the earlier directory.
+            // Overrides the directory chosen by the parameterless constructor. SchemaPath is
+            // computed again so that it follows the new directory.
             DirectoryPath = fieldMappingDirectory;
+            SchemaPath = Path.Combine(DirectoryPath, (string)IgnoreFilterAppSettings.SchemaDir ?? String.Empty);
         }
 
         public IgnoreFilterContainers GetPublicDisclosureIgnoreFilter()
