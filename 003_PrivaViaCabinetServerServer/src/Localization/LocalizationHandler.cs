@@ -53,7 +53,16 @@ namespace PrivaVia.Cabinet.Server.Server.Localization
 				.EnabledUserIndependentBetaFlags()
 				.HasFlag(Product.F2.Common.BetaMode.GeneralBetaFlags.ElaborateServerExtract)) return;
 			var entry = CreateEntry(e);
-			ThreadPool.QueueUserWorkItem(NewServerExtractEntry, entry);
+			ThreadPool.QueueUserWorkItem(o =>
+			{
+				try
+				{
+					NewServerExtractEntry(o);
+				}
+				catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+				{
+				}
+			}, entry);
 		}
 
 		/// <summary>
