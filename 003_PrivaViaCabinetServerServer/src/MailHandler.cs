@@ -360,7 +360,7 @@ namespace PrivaVia.Cabinet.Server.Server
 				r["mailServerAddress"] != DBNull.Value ? (string)r["mailServerAddress"] : string.Empty,
 				(int)r["docId"],
 				(bool)r["checkMailbox"],
-				(bool)r["alwaysUseMailBox"],
+				r["alwaysUseMailBox"] != DBNull.Value && (bool)r["alwaysUseMailBox"],
 				(bool)r["IsPersonalMailbox"]);
 			return info;
 		}
