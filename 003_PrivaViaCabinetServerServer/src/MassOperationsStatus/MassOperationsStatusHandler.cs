@@ -153,13 +153,13 @@ namespace PrivaVia.Cabinet.Server.Server.MassOperationsStatus
 			DataSet dataSet =
 					dbHandler.SqlQuery("select * from MassOperationsStatus with (readuncommitted) where id = @param1", id);
 
-			if (dataSet == null)
+			if (dataSet == null || dataSet.Tables.Count == 0 || dataSet.Tables[0].Rows.Count == 0)
 			{
 				return null;
 			}
 
-			// Assumes the query returned at least one row; an id with no row throws here rather
-			// than returning null.
+			// The query returned at least one row; an id with no row has already returned null
+			// above.
 			DataRow row = dataSet.Tables[0].Rows[0];
 
 			var status = new MassOperationsStatus();
