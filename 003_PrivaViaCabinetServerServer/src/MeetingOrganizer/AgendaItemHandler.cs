@@ -315,7 +315,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                 _meetingDossiersBucketHandler.Delete(item.MeetingDossiersBucketId,
                     newMeetingDossierBucketId, moveContainedMeetingDossiers: true);
                 _agendaItemHandler.Delete(item);
-                _minutesHandler.Delete(item.Id);
+                _minutesItemHandler.Delete(item.Id);
             }
         }
 
