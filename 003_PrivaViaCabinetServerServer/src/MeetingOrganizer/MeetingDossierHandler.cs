@@ -348,7 +348,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             headersForDocuments = new List<string>();
             // content is shared across iterations and is not reset. A node that is neither a
             // document nor an attached dossier, or an attached dossier that could not be read,
-            // therefore reuses the previous node's bytes, or null on the first pass.
+            // is skipped.
             byte[] content = null;
             // Appendix numbers are 1-based and count only nodes that reach the header step, so
             // skipped documents leave no gap in the numbering.
@@ -408,7 +408,11 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                                                                           children.Select(cDoc => new DossierPdfDocumentInfoDTO { NodeId = cDoc.NodeId }).ToList(),
                                                                           true, true, F2HtmlTemplateHandler.MetadataTemplateType.DossierPdf, false, false);
                     }
+                    else
+                        continue;
                 }
+                else
+                    continue;
                 // A temp file is written for each reached node. Its path is returned to the
                 // caller, and headers line up one-to-one with pdfFiles by index.
                 TemporaryFile tempFile = new TemporaryFile(F2GeneralServerAppSettings.TmpDir, "");
