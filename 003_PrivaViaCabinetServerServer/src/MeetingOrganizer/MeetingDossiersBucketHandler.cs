@@ -72,14 +72,16 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
         public void Delete(long bucketId, long newMeetingDossierBucketId, bool moveContainedMeetingDossiers = true)
         {
             int totalCount, missingDossiers;//discard
+            if (moveContainedMeetingDossiers)
+                AssertCanAddToBucket(newMeetingDossierBucketId);
             // Documents are deleted for every dossier in the bucket first, even when the dossiers
             // themselves are only moved to the other bucket.
             var meetingDossiers = _meetingDossierHandler.GetMeetingDossiers(bucketId, out totalCount, out missingDossiers);
             foreach (var meetingDossier in meetingDossiers)
                 _meetingDossierDocumentHandler.DeleteMeetingDossierDocuments(meetingDossier.Id);
 
-            // The move runs AssertCanAddToBucket on the target, so a closed, locked or removed
-            // target throws after the documents above are already gone.
+            // The target is checked with AssertCanAddToBucket before any documents are deleted,
+            // so a closed, locked or removed target throws before anything is removed.
             if (moveContainedMeetingDossiers)
                 MoveMeetingDossiersFromBucketToBucket(bucketId, newMeetingDossierBucketId);
             else
