@@ -118,16 +118,18 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             var newAccessRestrictions = new List<EsdhParty>();            
             foreach (var accessRestrictingParty in meetingForum.AccessRestrictionParties)
             {
-                // DocId.Value throws for a party without a DocId, although
-                // ToMeetingForumAccessRestriction skips such parties.
-                if (accessRestrictionsFromDBDocIds.Contains(accessRestrictingParty.DocId.Value))
+                // Parties without a DocId are skipped, as ToMeetingForumAccessRestriction does.
+                if (!accessRestrictingParty.DocId.HasValue)
+                    continue;
+                MeetingForumAccessRestriction existingAccessRestriction;
+                if (accessRestrictionsFromDB.TryGetValue(accessRestrictingParty.DocId.Value, out existingAccessRestriction))
                 {
-                    existingAccessRestrictions.Add(accessRestrictionsFromDB[accessRestrictingParty.DocId.Value]);
+                    existingAccessRestrictions.Add(existingAccessRestriction);
                     // Whatever is left in accessRestrictionsFromDB after this loop is no longer
                     // wanted and gets deleted below.
                     accessRestrictionsFromDB.Remove(accessRestrictingParty.DocId.Value);
                 }
-                else
+                else if (!accessRestrictionsFromDBDocIds.Contains(accessRestrictingParty.DocId.Value))
                 {
                     newAccessRestrictions.Add(accessRestrictingParty);
                     accessRestrictionsFromDB.Remove(accessRestrictingParty.DocId.Value);
