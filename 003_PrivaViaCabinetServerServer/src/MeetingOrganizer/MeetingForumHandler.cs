@@ -94,7 +94,16 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             meetingForumHandler.Create(meetingForum);
             var meetingForumAccessRestrictionHandler = new MeetingForumAccessRestrictionHandler();
 
-            var meetingForumAccessRestrictions = meetingForumAccessRestrictionHandler.Create(meetingForum);
+            List<MeetingForumAccessRestriction> meetingForumAccessRestrictions;
+            try
+            {
+                meetingForumAccessRestrictions = meetingForumAccessRestrictionHandler.Create(meetingForum);
+            }
+            catch
+            {
+                Delete(meetingForum);
+                throw;
+            }
             meetingForum.AccessRestrictionParties = GetPartiesFromMeetingForumAccessRestrictions(meetingForumAccessRestrictions);
             logger.Debug("Forum created");
             return meetingForum;
