@@ -984,7 +984,7 @@ namespace PrivaVia.Cabinet.Server.Server.Members
         {
             var sql = @"UPDATE org
                         SET " + (clearReplacedBy ? " org.docReplacedByDocId = null," : "") + @"org.docActiveFrom = null, docActive=1, docActiveTo='9999-12-31'
-                       FROM dbo.ChildOrganizations(@orgId, 1, 1) child
+                       FROM dbo.ChildOrganizations(@orgId, 1, 0) child
                        JOIN Organization org
                          ON org.id = child.id
                       ";
