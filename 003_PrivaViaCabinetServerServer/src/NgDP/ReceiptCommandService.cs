@@ -44,7 +44,10 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
 
             // Runs for both completed and failed receipts, so the dossier always leaves the outbox
             // once any receipt arrives.
-            RemoveDossierFromAllOutboxes(receipt.MessageUUID);
+            if (!string.IsNullOrEmpty(receipt.MessageUUID))
+                RemoveDossierFromAllOutboxes(receipt.MessageUUID);
+            else
+                DossierLocationService.RemoveDossierFromOutbox(DispatchItemService.GetByTransmissionId(receipt.TransmissionId).DossierNodeId);
         }
 
         private void HandleReceiptCompleted(NgDPReceiptCommand receipt, DateTime timeStampLocal)
