@@ -16,13 +16,14 @@ namespace PrivaVia.Cabinet.Server.Server.NgDP
         public Result<Guid> GetSenderSystemId(EsdhParty sender)
         {
             var unitIds = UnitHierarchyFinder.Find(sender);
-            // unitIds.Value is read before IsFailure is checked.
+            // unitIds.Value is read after IsFailure is checked.
+            if (unitIds.IsFailure)
+                return Result.Failure<Guid>(unitIds.Error);
             Guid? senderSystemId = GetSenderSystemId(unitIds.Value);
 
-            // A missing system id is reported with unitIds.Error, which may not describe that
-            // case.
-            return unitIds.IsFailure || senderSystemId == null
-                ? Result.Failure<Guid>(unitIds.Error)
+            // A missing system id is reported with its own error.
+            return senderSystemId == null
+                ? Result.Failure<Guid>(new PrivaVia.Functional.Error("No sender system has been configured for the sender's units."))
                 : Result.Ok(senderSystemId.Value);
         }
 
