@@ -157,6 +157,16 @@ namespace PrivaVia.Cabinet.Server.Server
             }
         }
 
+        public override void AfterUpdate(object obj, object original)
+        {
+            base.AfterUpdate(obj, original);
+            NodeBase nodeInfo = (NodeBase)obj;
+            // Dropped again after the write, as NodeHandler.MoveNode does, so an old parent id
+            // read and cached between BeforeUpdate and the update is not kept.
+            if (nodeInfo.parentId != ((NodeBase)original).parentId)
+                NodeHandler.RemoveFromParentIdCache(nodeInfo.NodeId);
+        }
+
         public override void BeforeDelete(object obj)
         {
             NodeBase nodeInfo = (NodeBase)obj;

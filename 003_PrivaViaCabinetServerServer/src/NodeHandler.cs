@@ -215,6 +215,7 @@ namespace PrivaVia.Cabinet.Server.Server
             if (newName != oldName) dbCommand.Parameters.AddWithValue("@newName", newName);
             dbCommand.Parameters.AddWithValue("@itemToMove", itemToMove);
             dbHandler.ExecuteNonQuery(dbCommand);
+            RemoveFromParentIdCache(itemToMove);
         }
 
         public static long GetFolderNodeIdOfType(long parentFolderNodeId, NodeTypes nodeType)
