@@ -283,8 +283,8 @@ namespace PrivaVia.Cabinet.Server.Server.NodeInfo
 
         if (simularTypes.Count == 1)
         {
-          // Only the update path sets nodeInfo.Id. After an insert the value returned at the end
-          // is whatever Id the object already had.
+          // The update path takes the Id of the existing entry. The insert path reads back the Id
+          // of the new row.
           nodeInfo.Id = simularTypes[0].Id;
 
           string sql = @"UPDATE F2NodeInfo WITH (UPDLOCK, HOLDLOCK) SET NodeId = @NodeId, docId=@docId, NodeInfoType = @NodeInfoType, Description = @Description, CreatedDate = @CreatedDate, InfoFrom = @InfoFrom WHERE Id = @Id";
@@ -307,7 +307,8 @@ namespace PrivaVia.Cabinet.Server.Server.NodeInfo
         else
         {
           string sql = @"INSERT INTO F2NodeInfo (NodeId, DocId, NodeInfoType, Description, CreatedDate, InfoFrom)
-                                               VALUES (@NodeId, @DocId, @NodeInfoType, @Description, @CreatedDate, @InfoFrom)";
+                                               VALUES (@NodeId, @DocId, @NodeInfoType, @Description, @CreatedDate, @InfoFrom);
+                         SELECT CAST(SCOPE_IDENTITY() AS bigint);";
           SqlCommand cmd = db.BuildCommand(sql);
 
           cmd.Parameters.AddWithValue("@NodeId", nodeInfo.NodeId);
@@ -321,7 +322,7 @@ namespace PrivaVia.Cabinet.Server.Server.NodeInfo
           cmd.Parameters.AddWithValue("@CreatedDate", nodeInfo.CreatedDate);
           cmd.Parameters.AddWithValue("@InfoFrom", nodeInfo.InfoFrom);
 
-          db.ExecuteNonQuery(cmd);
+          nodeInfo.Id = Convert.ToInt64(db.ExecuteScalar(cmd));
         }
       });
 
