@@ -222,7 +222,7 @@ namespace PrivaVia.Cabinet.Server.Server.OldRequisitions {
         public List<OldRequisition> GetOldRequisitions(long nodeId) {
             // The loader runs only on a cache miss. Type items are loaded inside it, so cached
             // entries already contain them.
-            return OldRequisitionCache.Get(GetCacheKey(nodeId), TimeSpan.FromMinutes(30), () => {
+            var list = OldRequisitionCache.Get(GetCacheKey(nodeId), TimeSpan.FromMinutes(30), () => {
                 Dictionary<string, object> args = new Dictionary<string, object>();
                 args["@nodeId"] = nodeId;
                 var result = new Utility.CloneableList<OldRequisition>( this.handler.Read("nodeId = @nodeId", args));
@@ -231,6 +231,14 @@ namespace PrivaVia.Cabinet.Server.Server.OldRequisitions {
                 }
                 return result;
             });
+            // The cached items are shared by all readers, so each reader gets copies to compute
+            // its own completability on.
+            list = (Utility.CloneableList<OldRequisition>)list.Clone();
+            foreach (OldRequisition note in list) {
+                note.IsCompletableByCurrentUserReason = null;
+                SetCompletableByCurrentUser(note);
+            }
+            return list;
             
         }
 
