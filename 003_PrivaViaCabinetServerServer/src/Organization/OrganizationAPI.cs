@@ -71,13 +71,25 @@ namespace PrivaVia.Cabinet.Server.Server.Organization
 			var currentInspectedRow = toOrgRow;
 			// Walks from the destination up to its top. If the organisation being moved is found
 			// as an ancestor, the child on that path is first moved up to the moved organisation's
-			// parent, so no cycle is formed.
+			// parent, or made top-level when there is no parent, so no cycle is formed.
 			while ((int)currentInspectedRow["organizationID"] != topOrgId)
 			{
 				var potentialParentRow = this.GetParent(currentInspectedRow);
 				if ((int)potentialParentRow["organizationID"] == orgIdFrom)
 				{
-					this.MoveOrganization((int)currentInspectedRow["organizationID"], (int)potentialParentRow["organizationParentOrgId"]);
+					if (Convert.IsDBNull(potentialParentRow["organizationParentOrgId"]))
+					{
+						var childId = (int)currentInspectedRow["organizationID"];
+						var treeUpdate = new Hashtable();
+						treeUpdate["organizationTopOrgId"] = childId;
+						this.Update("organizationTopOrgId=@param1", treeUpdate, null, orgIdFrom);
+						var detachUpdate = new Hashtable();
+						detachUpdate["organizationParentOrgId"] = DBNull.Value;
+						this.Update("organizationId=@param1", detachUpdate, null, childId);
+						topOrgId = childId;
+					}
+					else
+						this.MoveOrganization((int)currentInspectedRow["organizationID"], (int)potentialParentRow["organizationParentOrgId"]);
 					break;
 				}
 
