@@ -145,9 +145,11 @@ namespace PrivaVia.Cabinet.Server.Server.Party.CSVImport {
         // the header.
         InitializeImport();
 
-        // The output file is always created and overwritten, even when no row fails. A null
-        // outputFile makes the StreamWriter constructor throw.
-        using (var writer = new StreamWriter(outputFile, false, encoding ?? Encoding.UTF8))
+        // The output file is always created and overwritten, even when no row fails. With a null
+        // outputFile, failing rows are counted but not written anywhere.
+        using (var writer = outputFile != null
+          ? new StreamWriter(outputFile, false, encoding ?? Encoding.UTF8)
+          : new StreamWriter(Stream.Null, encoding ?? Encoding.UTF8))
         using (CsvWriter = GetCsvWriter(writer)) {
 
           while (CsvReader.Read())
