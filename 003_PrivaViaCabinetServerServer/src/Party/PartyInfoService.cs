@@ -273,7 +273,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
                     var membershipApi = new MembershipEsdhApi();
                     var memberships = membershipApi.GetMemberships(arg.PartyDocId);
 
-                    var employee = EmployeeHandler.GetEmployee(UserHandler.GetStaffId(arg.Party.DocId.Value));
+                    var employee = EmployeeHandler.GetEmployee(UserHandler.GetStaffId(arg.PartyDocId));
                     UserHandler.UpdateUser(arg.Party, memberships, employee.Login, employee.LimitedUserAccess, CurrentUserInfo);
                 }
             }
@@ -288,7 +288,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 
             return new CaseListDTO
             {
-                Cases = cases.Select(c => (taskGuide: TaskManagementService.Value.GetTaskGuideFromCaseNodeId(c.F2CaseId.Value), c: c)).Select(i => new CaseListItemDTO()
+                Cases = cases.Select(c => (taskGuide: c.F2CaseId.HasValue ? TaskManagementService.Value.GetTaskGuideFromCaseNodeId(c.F2CaseId.Value) : null, c: c)).Select(i => new CaseListItemDTO()
                 {
                     CaseNodeId = i.c.NodeId,
                     CaseTitle = i.c.F2CaseTitle,
