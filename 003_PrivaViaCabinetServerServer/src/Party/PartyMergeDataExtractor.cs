@@ -117,11 +117,11 @@ namespace PrivaVia.Cabinet.Server.Server.Party
                     if (partyTypeIndices.ContainsKey(partyType.Title))
                     {
                         object obj1 = partyTypeIndices[partyType.Title];
-                        // partyTypeIndices is never written back after the first add, so a second
-                        // party of a type gets 2, but a third also gets 2 and overwrites the
-                        // second's keys.
+                        // partyTypeIndices is written back after each increment, so each party of a
+                        // type gets the next number.
                         notypeIndex = (int)obj1;
                         notypeIndex++;
+                        partyTypeIndices[partyType.Title] = notypeIndex;
                     }
                     else
                     {
