@@ -213,8 +213,8 @@ namespace PrivaVia.Cabinet.Server.Server.Party
 
             public override int? GetUserDocId()
             {
-                // Throws when the party has no DocId, instead of returning null.
-                return Party.DocId.Value;
+                // Returns null when the party has no DocId.
+                return Party.DocId;
             }
 
             public override string ToString()
