@@ -136,7 +136,8 @@ namespace PrivaVia.Cabinet.Server.Server.Performance {
                 return;
             // PerformanceCounterCategory.Create throws if the category already exists, so it has
             // to be deleted first.
-            PerformanceCounterCategory.Delete(PerformanceCounterCategoryName);
+            if (PerformanceCounterCategory.Exists(PerformanceCounterCategoryName))
+                PerformanceCounterCategory.Delete(PerformanceCounterCategoryName);
             var counterCreationDataCollection = new CounterCreationDataCollection();
             foreach (var kvp in PerformanceCounters)
             {
