@@ -260,8 +260,8 @@ namespace PrivaVia.Cabinet.Server.Log.ClientMachineInfoLog
 		}
 
 		/// <summary>
-		/// The condition is lowercased, but the value is not, so equal-to compares the lowercased
-		/// condition text against the raw value. Numeric forms throw a FormatException on
+		/// The condition is lowercased, so equal-to compares the condition text against the value
+		/// ignoring case. Numeric forms throw a FormatException on
 		/// non-numeric input.
 		/// </summary>
 		private static bool CheckCondition(string condition, string propertyValue)
@@ -311,14 +311,14 @@ namespace PrivaVia.Cabinet.Server.Log.ClientMachineInfoLog
 			{
 				string cV = match.Groups["conditionValue"].Value;
 
-				return cV == propertyValue;
+				return string.Equals(cV, propertyValue, StringComparison.OrdinalIgnoreCase);
 			}
 			regex = new Regex(@"^not-equal-to (?<conditionValue>.*)");
 			match = regex.Match(condition);
 			if (match.Success)
 			{
 				string cV = match.Groups["conditionValue"].Value;
-				return cV != propertyValue;
+				return !string.Equals(cV, propertyValue, StringComparison.OrdinalIgnoreCase);
 			}
 
 			// An unrecognized condition throws, which breaks the login check rather than skipping
