@@ -1309,7 +1309,7 @@ namespace PrivaVia.Cabinet.Server.Log
 
         /// <summary>
         /// Resolves the owning dossier from the document's own parent type. A parent of type
-        /// AttachedDossier is followed one step further through the node tree. Any other parent
+        /// AttachedDossier or NemSMSDelivered is followed one step further through the node tree. Any other parent
         /// type gives null.
         /// </summary>
         private static long? GetParentDossier(Document doc)
@@ -1321,7 +1321,7 @@ namespace PrivaVia.Cabinet.Server.Log
             if(doc.ParentNodeType == (int) NodeTypes.AttachedDossier)
                 return GetParentDossier(doc.parentId);
             else if (doc.ParentNodeType == (int)NodeTypes.NemSMSDelivered)
-                return GetParentDossier(doc.NodeId);
+                return GetParentDossier(doc.parentId);
             return null;
         }
 
