@@ -158,8 +158,10 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             var existingDossiersOnPDIds = existingDossiersOnPD.Select(d => d.Id).ToList();
             var pdDocuments = PublicDisclosureDocumentHandler.GetDocumentsForPublicDisclosure(existingDossiersOnPDIds);
 
-            // This only changes the in-memory documents. The loaded rows are not saved afterwards.
+            // This only changes the in-memory documents. The changed rows are saved afterwards.
             RemoveDuplicateInformation(pdDocuments);
+            foreach (var changedDoc in pdDocuments.Where(d => d.DuplicateOf.HasValue || d.NumberOfDuplicates > 0))
+                PublicDisclosureDocumentHandler.Save(changedDoc);
             return GetFullPublicDisclosure(new GetFullPublicDisclosureArgs { CaseNodeId = args.CaseNodeId });
         }
 
