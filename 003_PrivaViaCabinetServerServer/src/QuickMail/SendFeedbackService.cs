@@ -264,7 +264,7 @@ namespace PrivaVia.Cabinet.Server.Server.QuickMail
                 {
                     Title = _("Send feedback to F2 user experience designers"),
                     MailBody = feedbackMsgHtml,
-                    MailBodyIsHtml = false,
+                    MailBodyIsHtml = true,
                     IgnoreCaseHelp = true,
                     DeliveryType = DeliveryTypes.Email,
                 }
