@@ -75,15 +75,12 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedCase
 
         /// <summary>
         /// A child link is stored as a parent link with the two cases swapped. The returned DTO is
-        /// then rewritten so the caller sees it as a child from its own side.
+        /// then read again from the caller's own side, where the link shows as a child.
         /// </summary>
         private RelatedCaseDTO CreateChildRelationInternal(long caseId, long relatedCaseId)
         {
             var relation = CreateCaseRelationInternal(relatedCaseId, caseId, Relations.Parent);
-            relation.CaseId = caseId;
-            relation.OriginCaseId = relatedCaseId;
-            relation.Relation = RelatedCaseDTO.RelationType.Child;
-            return relation;
+            return RelatedCaseHandler.GetRelatedCasesDTO(caseId, relation.Id)[0];
         }
         private RelatedCaseDTO CreateCaseRelationInternal(long caseId, long relatedCaseId, Relations relation)
         {
