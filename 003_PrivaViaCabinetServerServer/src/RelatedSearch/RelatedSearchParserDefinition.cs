@@ -359,9 +359,9 @@ namespace PrivaVia.Cabinet.Server.Server.RelatedSearch
         {
             var setparty = parties.FirstOrDefault(p => p.DocSearchId == DocSearchId);
 
-            // Only internal organizations count as units. DocId.Value is read without a HasValue
-            // check, unlike the person overload.
-            if (setparty != null && setparty.IsOrganization && !setparty.IsExternal)
+            // Only internal organizations count as units. Like the person overload, a DocId is
+            // required.
+            if (setparty != null && setparty.DocId.HasValue && setparty.IsOrganization && !setparty.IsExternal)
             {
                 list.Add(new F2DossierSearchArguments.ResponsibleUnitOrMyUnit()
                 {
