@@ -66,12 +66,13 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         }
 
         /// <summary>
-        /// Replaces the whole set: every existing row is deleted first. Contributors that already
-        /// carry a nonzero Id then go to Update, which matches no remaining row.
+        /// Replaces the whole set: existing rows that are not in the list are deleted, and the
+        /// listed contributors are then created or updated.
         /// </summary>
         public void Save(long requisitionId, List<Contributor> contributors)
         {
-            Delete(requisitionId);
+            List<long> ids = contributors.ConvertAll(c => c.Id);
+            ReadAll(requisitionId).ForEach(e => { if (!ids.Contains(e.Id)) Delete(e); });
             contributors.ForEach(c => Save(c));
         }
 
