@@ -48,18 +48,20 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             FeatureSetEntry entry = new FeatureSetEntry(authorityName, f2RestBaseUrl, version, acceptsRequisitions);
             // Registering again for the same URL replaces the earlier entry and resets its
             // freshness.
-            Entries[f2RestBaseUrl] = entry;
+            lock (this.Entries) { Entries[f2RestBaseUrl] = entry; }
         }
 
         public bool HasFeatureSet(string f2RestBaseUrl)
         {
-            return this.Entries.ContainsKey(f2RestBaseUrl);
+            lock (this.Entries) { return this.Entries.ContainsKey(f2RestBaseUrl); }
         }
 
         public FeatureSetEntry GetFeatureSet(string f2RestBaseUrl, bool acceptStaleFeatureSet)
         {
             FeatureSetEntry entry;
-            if(Entries.TryGetValue(f2RestBaseUrl, out entry) == false)
+            bool found;
+            lock (this.Entries) { found = Entries.TryGetValue(f2RestBaseUrl, out entry); }
+            if(found == false)
             {
                 return null;
             }
