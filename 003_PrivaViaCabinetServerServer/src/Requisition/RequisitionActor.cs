@@ -166,10 +166,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // The delete runs before any save, so the list fully replaces what is stored. An empty
             // list leaves the requisition with no actors.
             Delete(requisitionId);
-            // Items that already have an Id are sent to Update after their rows were deleted
-            // above, so only items with Id 0 become rows again. Items are not checked against
-            // requisitionId.
-            requisitionActors.ForEach(c => Save(c));
+            // Every item is created as a new row after the delete above, whether or not it
+            // already has an Id. Items are not checked against requisitionId.
+            requisitionActors.ForEach(c => Create(c));
         }
 
         private void Update(T requisitionActor)
