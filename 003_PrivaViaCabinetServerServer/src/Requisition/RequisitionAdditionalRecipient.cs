@@ -165,10 +165,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // All stored recipients for the requisition are removed first, which makes this a
             // replace, not a merge. An empty list clears the recipients.
             Delete(requisitionId);
-            // A recipient that already has an Id goes to Update, but its row was just deleted, so
-            // only recipients with Id 0 are written back. Each item's own Requisition_Id is used
-            // as stored, not requisitionId.
-            additionalRecipient.ForEach(ar => Save(ar));
+            // Every recipient is inserted as a new row, whether or not it already has an Id. Each
+            // item's own Requisition_Id is used as stored, not requisitionId.
+            additionalRecipient.ForEach(ar => Create(ar));
         }
 
         /// <summary>
