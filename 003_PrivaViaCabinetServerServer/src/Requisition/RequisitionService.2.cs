@@ -50,9 +50,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             h.BuildSearchSql(comm, true, "node.id", args.SearchArgs, args.MaxCount);
 
             string sql = comm.CommandText;
+            var jobOrgIds = PrivaVia.StringUtility.Utility.Join(",", CurrentUserInfo.Memberships.Where(m => m.IsJob)
+                    .Select(d => d.OrgId));
             var userMemberships =
-                "(" + PrivaVia.StringUtility.Utility.Join(",", CurrentUserInfo.Memberships.Where(m => m.IsJob)
-                    .Select(d => d.OrgId)) + ")";
+                "(" + (string.IsNullOrEmpty(jobOrgIds) ? "NULL" : jobOrgIds) + ")";
 
 
             var accessSql = string.Format(
