@@ -88,6 +88,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			}
 
 			var party = GetPartyFromRegister(requisition.CreatedByDocId.Value, requisition.CreatedByMembershipId, result, ignoreErrors);
+			if (party == null)
+				return;
 			LogCreatedEvent(requisition.Id, party.DocId, party.MembershipId, party.DisplayTitle, requisition.CreatedDate);
 		}
 
@@ -105,6 +107,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			}
 			
 			var serviceParty = GetPartyFromRegister(requisition.SentByDocId.Value, requisition.SentByMembershipId, result, ignoreErrors);
+			if (serviceParty == null)
+				return;
 			LogSentEvent(nodePartyForLog.NodePartyId, requisition.Id, nodePartyForLog.DisplayTitle, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.SentDate);
 		}
 
@@ -119,6 +123,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			// The membership is passed as null because the record holds only the DocId of whoever
 			// edited after sending.
 			var serviceParty = GetPartyFromRegister(requisition.EditedAfterSentByDocId.Value, null, result, ignoreErrors);
+			if (serviceParty == null)
+				return;
 			LogEditedAfterSendEvent(requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.EditedAfterSentDate);
 		}
 
@@ -132,6 +138,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			}
 
 			var serviceParty = GetPartyFromRegister(requisition.RetractedByDocId.Value, requisition.RetractedByMembershipId, result, ignoreErrors);
+			if (serviceParty == null)
+				return;
 			// Retraction is logged with no node party id, matching the comment above.
 			LogRetractedEvent(null, requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.RetractedDate);
 		}
@@ -145,6 +153,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			}
 
 			var serviceParty = GetPartyFromRegister(requisition.SeenByDocId.Value, requisition.SeenByMembershipId, result, ignoreErrors);
+			if (serviceParty == null)
+				return;
 			LogAcceptedWithoutCommentEvent(requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.SeenDate);
 		}
 
@@ -157,6 +167,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			}
 
 			var serviceParty = GetPartyFromRegister(requisition.ReceiverAssessedByDocId.Value, requisition.ReceiverAssessedByMembershipId, result, ignoreErrors);
+			if (serviceParty == null)
+				return;
 			LogReceiverAssessedEvent(requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.ReceiverAssessedDate);
 		}
 
@@ -169,6 +181,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			}
 
 			var serviceParty = GetPartyFromRegister(requisition.ExecutedByDocId.Value, requisition.ExecutedByMembershipId, result, ignoreErrors);
+			if (serviceParty == null)
+				return;
 			LogExecutedEvent(requisition.ExecutedComment, requisition.Id, serviceParty.DocId, serviceParty.MembershipId, serviceParty.DisplayTitle, requisition.ExecutedDate);
 		}
 
@@ -225,6 +239,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			}
 
 			var party = GetPartyFromRegister(docId.Value, membershipId, result, ignoreErrors);
+			if (party == null)
+				return;
 			// The membership logged is the one passed in, not the one on the party returned from
 			// the register.
 			LogFinishedEvent(comment, requisitionId, party.DocId, membershipId, party.DisplayTitle, eventTime);
