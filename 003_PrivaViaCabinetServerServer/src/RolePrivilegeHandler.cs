@@ -104,8 +104,8 @@ public class RolePrivilegeHandler : NotificationReceiver
         handler = new GenericHandler<RolePrivilege>(this, LoggingProvider.LoggingProviderFactory.Construct(tableName, this.userInfo));
     }
     /// <summary>
-    /// Returns null when the membership lookup returns null; callers in this file iterate the
-    /// result without checking.
+    /// Returns null when the membership lookup returns null; callers in this file treat a null
+    /// result as empty.
     /// </summary>
     public List<int> GetEmployeesWithPrivilege(RolePrivilege rolePrivilege)
     {
@@ -143,9 +143,9 @@ public class RolePrivilegeHandler : NotificationReceiver
 
     private void ValidateArchiveAccess(int trustId)
     {
-        // PrivilegeType 0 is compared here as archive access. More than one distinct organization
+        // PrivilegeType 0 is compared here as archive access. More than one distinct authority
         // for a roletype counts as a conflict.
-        string sql = "select count( distinct  RolePrivilege.organizationId ) from RolePrivilege where PrivilegeType=0 and trustId=@param1";
+        string sql = "select count( distinct  dbo.GetOrganizationPartyAuthorityId(RolePrivilege.organizationId) ) from RolePrivilege where PrivilegeType=0 and trustId=@param1";
         DBHandler dbH = new DBHandler();
         int count = (int)dbH.ExecuteScalar(sql, trustId);
         if (count > 1)
@@ -221,7 +221,7 @@ where PrivilegeType=0
                 return null;
 
             List<int> staffIds = GetEmployeesWithPrivilege(rolePrivilege);
-            foreach (int staffId in staffIds)
+            foreach (int staffId in staffIds ?? new List<int>())
             {
                 EmployeeHandler.CreateEmployeeGroup(staffId, rolePrivilege.GroupId.Value);
             }
@@ -411,7 +411,7 @@ AND EXISTS
         if (rolePrivilege.PrivilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess)
         {
             List<int> staffIds = GetEmployeesWithPrivilege(rolePrivilege);
-            foreach (int staffId in staffIds)
+            foreach (int staffId in staffIds ?? new List<int>())
             {
                 if (rolePrivilege.GroupId.HasValue && !EmployeeHaveAccessGroup(staffId, rolePrivilege.GroupId.Value))
                     EmployeeHandler.DeleteEmployeeFromGroup(staffId, rolePrivilege.GroupId.Value);
