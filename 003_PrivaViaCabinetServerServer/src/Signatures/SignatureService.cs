@@ -78,10 +78,9 @@ namespace PrivaVia.Cabinet.Server.Server.Signatures
                 var imageType = Drawing.ImageUtil.SupportedFileExtensionToImageFormat(Path.GetExtension(image.FileName));
                 if (imageType != null && !args.ForceAttachedImages)
                 {
-                    // The file name is used as a regex pattern without escaping, so the "." in
-                    // "logo.png" matches any character. The data URI subtype is the lower-cased
-                    // format name, e.g. "png".
-                    signature.Html = Regex.Replace(signature.Html, $@"Images/{image.FileName}", $@"data:image/{imageType.ToString().ToLower()};base64,{Convert.ToBase64String(image.Content)}");
+                    // The file name is escaped, so it is matched literally. The data URI subtype
+                    // is the lower-cased format name, e.g. "png".
+                    signature.Html = Regex.Replace(signature.Html, $@"Images/{Regex.Escape(image.FileName)}", $@"data:image/{imageType.ToString().ToLower()};base64,{Convert.ToBase64String(image.Content)}");
                 }
                 else if( args.DossierId > 0)
                 {
@@ -99,7 +98,7 @@ namespace PrivaVia.Cabinet.Server.Server.Signatures
                     };
                     DocHandler.CreateDocument(doc,image.Content, image.MD5, args.DossierId, CurrentUserInformation.CurrentUserInfo);
                     // Unlike the data-URI branch, this replacement ignores case.
-                    signature.Html = Regex.Replace(signature.Html, string.Format(@"Images/{0}", image.FileName), string.Format(@"cid:{0}", doc.ContentId), RegexOptions.IgnoreCase);
+                    signature.Html = Regex.Replace(signature.Html, string.Format(@"Images/{0}", Regex.Escape(image.FileName)), string.Format(@"cid:{0}", doc.ContentId), RegexOptions.IgnoreCase);
                 }
             }
             return ConvertSignatureToDto(signature,null,true);
