@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 bool isOrganization = (bool)row["isOrganization"];
                 string name = (string)row["name"];
                 string organizationTitle = (string)row["organizationTitle"];
-                string _RoleName = (string)row["role"];
+                string _RoleName = (string)(row["role"] == System.DBNull.Value ? "" : row["role"]);
                 string organizationType = (string)row["organizationType"];
 
                 // Missing text fields become "" here, while fields such as emaildomain below

@@ -96,9 +96,9 @@ namespace PrivaVia.Cabinet.Server.Server
         bool isOrganization = (bool)row["isOrganization"];
         string name = (string)row["name"];
         string organizationTitle = (string)row["organizationTitle"];
-        // Role is cast without a null check. The user query takes it from a subselect, so a
-        // membership with no matching trust code would give DBNull and this cast would throw.
-        string role = (string)row["role"];
+        // The user query takes role from a subselect, so a membership with no matching trust
+        // code gives DBNull, which is read as an empty string.
+        string role = (string)(row["role"] == DBNull.Value ? "" : row["role"]);
         string email = (string)(row["email"] == DBNull.Value ? "" : row["email"]);
         string organizationType = (string)(row["organizationType"] == DBNull.Value ? "" : row["organizationType"]);
         string parentOrganizationName = (string)(row["parentOrganizationName"] == DBNull.Value ? "" : row["parentOrganizationName"]);

@@ -215,7 +215,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
       return EsdhParty.CreateDisplayTitle(Get<bool>("isDistributionList", dr), Get<bool>("isPrivate", dr),
         Get<string>("name", dr),
         Get<bool>("isOrganization", dr), GetIfString("membershipOrganizationTitle", dr),
-        GetIfString("email", dr), Get<string>("role", dr), GetIf<string>("specificPartyName", dr),
+        GetIfString("email", dr), GetIfString("role", dr), GetIf<string>("specificPartyName", dr),
         GetIf<string>("specificPartyEmail", dr),
         GetIf<string>("sentByEmailAdress", dr), GetIf<string>("sentByName", dr), Get<bool>("protectedAddress", dr),
         GetIfString("CPRStatusCode", dr), GetIfString("telefax", dr), GetIfString("web", dr),
