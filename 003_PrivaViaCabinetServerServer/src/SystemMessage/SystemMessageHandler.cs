@@ -194,9 +194,8 @@ AND NOT EXISTS (
 
         public SystemMessageViewer MarkAsSeenByUser(SystemMessageViewer messageViewer, int userId)
         {
-            // The existence check uses the user id already on the viewer, while a new row is
-            // stored with the userId argument.
-            var exists = SystemMessageViewerExists(messageViewer.SystemMessageId, messageViewer.UserId);
+            // The existence check and a new row both use the userId argument.
+            var exists = SystemMessageViewerExists(messageViewer.SystemMessageId, userId);
             if (!exists)
             {
                 // The caller's user id overwrites whatever the viewer held before it is stored.
@@ -209,7 +208,7 @@ AND NOT EXISTS (
             {
                 // An existing row is returned as stored, so DoNotShowAgain on the incoming viewer
                 // is not saved here; UpdateSystemMessageViewer does that.
-                return GetSystemMessageViewer(messageViewer.SystemMessageId, messageViewer.UserId);
+                return GetSystemMessageViewer(messageViewer.SystemMessageId, userId);
             }
         }
 
