@@ -68,8 +68,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
             // This lookup has no NodeId filter and takes at most one row ordered by Id, so an item
             // and extension row hold one attachment here. Calling again with another nodeId only
             // updates AssignedAs and keeps the old NodeId.
-            var rows = SimpleHandler.Read("TaskGuideInstance_Id = @taskGuideInstanceId and ItemKey = @itemKey and ExtensionRowId = @extensionRowId",
-                new { taskGuideInstanceId, itemKey, extensionRowId }, 1, "Id");
+            var rows = extensionRowId == null
+                ? SimpleHandler.Read("TaskGuideInstance_Id = @taskGuideInstanceId and ItemKey = @itemKey and ExtensionRowId is null",
+                    new { taskGuideInstanceId, itemKey }, 1, "Id")
+                : SimpleHandler.Read("TaskGuideInstance_Id = @taskGuideInstanceId and ItemKey = @itemKey and ExtensionRowId = @extensionRowId",
+                    new { taskGuideInstanceId, itemKey, extensionRowId }, 1, "Id");
 
             var found = rows?.FirstOrDefault();
             if (found == null)
@@ -154,8 +157,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 
             var dossier = dossierHandlerWithoutReadAccessChecks.Read(assignedDossierNodeId, false) as F2SimpleDossierDerived;
 
-            // GetAssignedDossier returns null on a missing or duplicate link, which makes the
-            // AssignedAs read below throw.
+            // GetAssignedDossier returns null on a missing or duplicate link, in which case
+            // AssignedAs below falls back to Link.
             var assignedDossier = GetAssignedDossier(taskGuideInstanceId, itemKey, assignedDossierNodeId, extensionRowId);
 
             var item = new MatterTaskAssignedDossierViewItem
@@ -163,7 +166,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
                 NodeId = assignedDossierNodeId,
                 IsActiveDossier = false,
                 ExtensionRowId = extensionRowId,
-                AssignedAs = assignedDossier.AssignedAs
+                AssignedAs = assignedDossier?.AssignedAs ?? AssignAsEnum.Link
             };
 
             if (dossier == null)
