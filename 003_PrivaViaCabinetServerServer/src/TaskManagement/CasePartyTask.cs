@@ -164,7 +164,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 					if (globalDictionary[DataSource.VarName] is IReadOnlyList<object> currentDataSource)
 					{
 						var currentRecordFields = currentDataSource.OfType<IReadOnlyDictionary<string, object>>()
-							.FirstOrDefault(r => r.TryGetValue("#RecordId", out var id) && Equals(id, record));
+							.FirstOrDefault(r => r.TryGetValue("#RecordId", out var id) && Equals(id, record.Id));
 						if (currentRecordFields != null)
 							recordFields = currentRecordFields.AddScope(recordFields);
 					}
@@ -209,11 +209,14 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 				{
 					//SAPI SO129874
 					var assignedPartyData = AssignedPartiesData.FirstOrDefault(ap => ap.ExtensionRowId == casePartyTaskArgs.RecordGuid);
-					result = ExecuteTaskForOneParty(null, taskGuideInstance, assignedPartyData, lazyVarCalculationEnvironment, casePartyTaskArgs.RecordGuid, involvedPartiesData, taskGuide.TransactionalTaskExecution);
-					// A single-row run reports Ok as Cancel so the client stays on this step
-					// instead of advancing after one row.
-					if (result.Status == ExecuteTaskResult.StatusType.Ok)
-						result.Status = ExecuteTaskResult.StatusType.Cancel;
+					if (assignedPartyData != null)
+					{
+						result = ExecuteTaskForOneParty(null, taskGuideInstance, assignedPartyData, lazyVarCalculationEnvironment, casePartyTaskArgs.RecordGuid, involvedPartiesData, taskGuide.TransactionalTaskExecution);
+						// A single-row run reports Ok as Cancel so the client stays on this step
+						// instead of advancing after one row.
+						if (result.Status == ExecuteTaskResult.StatusType.Ok)
+							result.Status = ExecuteTaskResult.StatusType.Cancel;
+					}
 				}
 				else
 				{
@@ -546,9 +549,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 		{
 			IF2OrganizationCPRService orgCPRService = PrivaVia.Castle.ObjectContainer.Instance.Resolve<IF2OrganizationCPRService>();
 			GetDataFromCPRDTO cprDataDTO = null;
-			// cvrCpr must not be null; an empty or blank value after trimming is reported as
-			// having no assigned CPR.
-			var cpr = cvrCpr.Trim();
+			// A null, empty or blank value after trimming is reported as having no assigned CPR.
+			var cpr = cvrCpr?.Trim();
 			if (string.IsNullOrWhiteSpace(cpr))
 			{
 				errorMsg = _("The party with the given details cannot be updated from CPR because the party has no assigned CPR.");
