@@ -51,9 +51,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             base.PopulateDTO(item, args);
             // The cast holds because CreateDTO returns a GroupTaskDTO for this task type.
             var dto = (GroupTaskDTO)item!;
-            // Assumes at least one content group; with no keys stored, ContentGroups is null and
-            // this throws.
-            dto.ContentGroups = this.ContentGroups!.ToArray();
+            // With no keys stored, ContentGroups is null and an empty array is used.
+            dto.ContentGroups = this.ContentGroups?.ToArray() ?? new string[0];
         }
     }
 }
