@@ -141,7 +141,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers
                             // Position counts from 1 while the scope list counts from 0, so record
                             // 3 reads element 2. A missing element leaves recordVars null, so only
                             // global variables apply.
-                            recordVars = varScopes[recordName].ElementAtOrDefault(promotedRecord.Position - 1);
+                            if (varScopes.TryGetValue(recordName, out var recordScopes))
+                                recordVars = recordScopes.ElementAtOrDefault(promotedRecord.Position - 1);
                         }
                     }
                 }
