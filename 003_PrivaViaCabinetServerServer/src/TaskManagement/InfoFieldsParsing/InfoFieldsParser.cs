@@ -33,6 +33,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing
             : this(referenceTypes, throwOnParseErrors)
         {
             DirectoryPath = infoFieldsDirectory;
+            SchemaPath = Path.Combine(DirectoryPath, TaskManagementAppSettings.TaskGuideSchemaDir);
         }
 
         public IReferenceTypeRepository ReferenceTypes { get; set; }
