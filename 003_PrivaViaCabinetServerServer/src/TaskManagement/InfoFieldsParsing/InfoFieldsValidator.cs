@@ -662,9 +662,13 @@ public class InfoFieldsValidator
         if (string.IsNullOrEmpty(comp))
             return null;
 
-        // int.Parse uses the current culture. Non-numeric text throws here instead of adding an
-        // error.
-        int ival = int.Parse(comp);
+        // int.TryParse uses the current culture. Non-numeric text adds an error.
+        if (!int.TryParse(comp, out int ival))
+        {
+            Errors.Add(new Error($"The field '{field.Name}' has a non-numeric {compName}.", field.FileName));
+            InvalidateField(field.Name, parentRecordType);
+            return null;
+        }
 
         if (ival < 0)
         {
@@ -978,7 +982,7 @@ public class InfoFieldsValidator
                     // The set's enumeration is read from the configuration. Values are split on
                     // commas and trimmed, so "A, B" checks "A" and "B".
                     var enumType = infoFields.TypeLookup[setType.EnumType] as EnumerationTypeDefinition;
-                    if (defaultValue.Split(',')
+                    if (enumType != null && defaultValue.Split(',')
                         .Select(v => v.Trim())
                         .Any(v => !enumType.EnumerationItems.Any(i => i.Value == v)))
                     {
