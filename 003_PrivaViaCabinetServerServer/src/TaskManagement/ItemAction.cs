@@ -487,7 +487,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
       {
         // SendVia is stored as its integer value, not its name. Renumbering SendViaType therefore
         // changes the meaning of stored rows.
-        itemActionValues.Add(new ItemActionValue(ItemActionValueType.SendVia, ((int)this.SendVia.Value).ToString()));
+        itemActionValues.Add(new ItemActionValue(ItemActionValueType.SendVia, this.SendVia.HasValue ? ((int)this.SendVia.Value).ToString() : null));
         // Optional sub-settings are written only when non-null. A missing row reads back as the
         // property's untouched value.
         if (this.SendViaDigitalMailV3MailType != null) itemActionValues.Add(new ItemActionValue(ItemActionValueType.DigitalMailV3MailType, this.SendViaDigitalMailV3MailType));
