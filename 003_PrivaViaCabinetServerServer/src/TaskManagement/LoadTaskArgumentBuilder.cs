@@ -101,7 +101,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
             // Apply DynamicLists
             var withDynamicListData =
-                withAssignedDossiers.WithDynamicListData(DynamicLists[t.ItemKey] ?? new Dictionary<Guid, TaskDynamicListData>());
+                withAssignedDossiers.WithDynamicListData((!string.IsNullOrWhiteSpace(t.ItemKey) ? DynamicLists[t.ItemKey] : null) ?? new Dictionary<Guid, TaskDynamicListData>());
 
             // Apply Layouts
             var withLayouts = withDynamicListData.WithLayouts(Layouts);
