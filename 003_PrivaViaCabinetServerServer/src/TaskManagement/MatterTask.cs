@@ -450,7 +450,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 	            };
             }
 
-            var simpleDossierHandler = new F2SimpleDossierDerivedHandler();
+            var simpleDossierHandler = new F2SimpleDossierDerivedHandler()
+            {
+	            DisableNodeAccessChecksOnReads = true
+            };
             result.MatterData = MatterData.Select(p => CreateMatterDynamicListDataDTO(taskGuideInstance.Id, p, simpleDossierHandler)).ToList();
             result.FormActivation = activation;
             result.SetQualifiedTaskInfo(taskGuideInstance.TaskGuideKey, ItemKey, null);

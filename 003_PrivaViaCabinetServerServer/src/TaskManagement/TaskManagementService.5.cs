@@ -158,7 +158,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
       this.AssignedDossierService.Save(args.CaseNodeId, taskGuideInstance.TaskGuideId, taskGuideInstance.Id, taskGuideItem.ItemKey, args.NodeId, args.AssignedAs, args.ExtensionRowId);
 
-      var dosHandler = new F2SimpleDossierDerivedHandler();
+      var dosHandler = new F2SimpleDossierDerivedHandler()
+      {
+        DisableNodeAccessChecksOnReads = true
+      };
       return new CreateNewAssignedDossierResult()
       {
         AssignedDossier = this.AssignedDossierService.CreateAssignedDossierViewItem(args.NodeId, taskGuideInstance.Id, taskGuideItem.ItemKey, args.ExtensionRowId, dosHandler)
