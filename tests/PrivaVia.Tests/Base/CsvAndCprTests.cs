@@ -27,6 +27,19 @@ namespace PrivaVia.Tests.Base
         }
 
         [Fact]
+        public void CsvLineRunner_returns_the_line_that_broke_the_run_and_the_rest_after_a_leading_empty_line()
+        {
+            var lines = new List<string> { "", "Anna", "Bo", "Carl" };
+            var runner = new CsvLineRunner(lines, line =>
+            {
+                if (line.GetRequiredString(0) == "Bo")
+                    throw new InvalidOperationException("not a csv error");
+            }, separators: new[] { ';' });
+
+            Assert.Equal(new[] { "Bo", "Carl" }, runner.Run());
+        }
+
+        [Fact]
         public void ValidateCPR_checks_length_digits_and_date()
         {
             Assert.True(CPRUtility.ValidateCPR("010180-1234"));
@@ -42,6 +55,12 @@ namespace PrivaVia.Tests.Base
             Assert.Equal(30, CPRUtility.GetAge("0203801234", new DateTime(2010, 3, 2)));
             // The seventh digit 4 with year 03 means 2003.
             Assert.Equal(7, CPRUtility.GetAge("0102034321", new DateTime(2010, 2, 1)));
+        }
+
+        [Fact]
+        public void GetAge_places_a_seventh_digit_9_with_a_year_from_37_in_the_1900s()
+        {
+            Assert.Equal(45, CPRUtility.GetAge("0101659234", new DateTime(2010, 2, 1)));
         }
     }
 }

@@ -32,5 +32,23 @@ namespace PrivaVia.Tests.Base
             Assert.Equal(new[] { 1, 3 }, SomethingHappenedHandler.Handled);
             Assert.Equal(new[] { 1 }, callbacks);
         }
+
+        [Fact]
+        public void Events_stay_suppressed_until_the_outer_of_two_nested_scopes_ends()
+        {
+            var callbacks = new List<int>();
+            using (DomainEvents.RegisterScopedAction<SomethingHappened>(e => callbacks.Add(e.Value)))
+            {
+                using (DomainEvents.RunWithoutDomainEvents)
+                {
+                    using (DomainEvents.RunWithoutDomainEvents)
+                        DomainEvents.Raise(new SomethingHappened { Value = 1 });
+                    DomainEvents.Raise(new SomethingHappened { Value = 2 });
+                }
+                DomainEvents.Raise(new SomethingHappened { Value = 3 });
+            }
+
+            Assert.Equal(new[] { 3 }, callbacks);
+        }
     }
 }
