@@ -2,6 +2,7 @@ using CPort.Domain.Configuration;
 using CPort.Domain.Exceptions;
 using CPort.Domain.Foundation;
 using CPort.Domain.Report;
+using CPort.Domain.Report.Conditions;
 using PrivaVia.Cabinet.Server.Server.CPort.ReportConfiguration.Validators;
 using Xunit;
 
@@ -23,6 +24,19 @@ namespace PrivaVia.Tests.Communication
             new ReportConfigurationValidator(new ConfigurationDTO { Title = "Open cases", FoundationId = "cases", OutputColumnIds = new List<string> { "title", "created" }, MaxRows = 50 }, Foundation()).Validate();
 
             var configuration = new ConfigurationDTO { Title = "", FoundationId = "cases", OutputColumnIds = new List<string> { "title", "owner" }, MaxRows = 500 };
+
+            var exception = Assert.Throws<ConfigurationValidationException>(() => new ReportConfigurationValidator(configuration, Foundation()).Validate());
+
+            Assert.Equal(3, exception.Errors.Count);
+            Assert.Contains(exception.Errors, e => e.Contains("owner"));
+        }
+
+        [Fact]
+        public void Filter_conditions_without_column_or_operator_or_with_an_unknown_column_are_reported_not_thrown()
+        {
+            var configuration = new ConfigurationDTO { Title = "Open cases", FoundationId = "cases", OutputColumnIds = new List<string> { "title" }, MaxRows = 50 };
+            configuration.FilterConditions.Add(new ReportColumnConditionDTO());
+            configuration.FilterConditions.Add(new ReportColumnConditionDTO { ColumnId = "owner", OperatorId = "Equals#cPortOperator", ColumnArguments = { new ValueToken("x") } });
 
             var exception = Assert.Throws<ConfigurationValidationException>(() => new ReportConfigurationValidator(configuration, Foundation()).Validate());
 
