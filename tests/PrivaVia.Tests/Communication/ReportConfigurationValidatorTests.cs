@@ -43,5 +43,19 @@ namespace PrivaVia.Tests.Communication
             Assert.Equal(3, exception.Errors.Count);
             Assert.Contains(exception.Errors, e => e.Contains("owner"));
         }
+
+        [Fact]
+        public void A_user_input_with_an_unknown_operator_or_column_is_reported_as_a_fault()
+        {
+            foreach (var (column, op) in new[] { ("title", "Contains#cPortOperator"), ("owner", "Equals#cPortOperator") })
+            {
+                var input = new ReportColumnConditionDTO { ColumnId = column, OperatorId = op, ColumnArguments = { new ValueToken("x") } };
+
+                var exception = Assert.Throws<ConfigurationValidationException>(() =>
+                    new InputConditionValidator(new List<ReportColumnConditionDTO> { input }, Foundation()).ValidateInputConditionsAndValues());
+
+                Assert.Single(exception.Errors);
+            }
+        }
     }
 }
