@@ -40,6 +40,14 @@ namespace PrivaVia.Tests.Cases
         }
 
         [Fact]
+        public void A_paged_search_without_text_keeps_the_items_that_the_empty_rank_table_lacks()
+        {
+            var parts = new EnumSearchWhereClauseGenerator(new EnumSearchArguments { TypeId = "DecisionCode", GetFromIndex = 10 }, 10).BuildWhereClause();
+
+            Assert.Contains(" left join @mytmp mytmp on enumtypeitems.id= mytmp.id WHERE typeId = @typeId ) tmp", parts.WhereSql);
+        }
+
+        [Fact]
         public void A_journal_plan_number_is_matched_as_a_dotted_title_prefix_and_one_id_as_a_parameter()
         {
             var parts = new EnumSearchWhereClauseGenerator(new EnumSearchArguments
