@@ -7,6 +7,7 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CPR;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Members;
+using PrivaVia.Tests.Database;
 using Xunit;
 using ResultType = PrivaVia.Product.F2.Common.EsdhPartySearchArguments.ResultObjectType;
 
@@ -88,6 +89,21 @@ namespace PrivaVia.Tests.Parties
             PartyTestUser.SignIn(3, (u, p) => p == RolePrivilege.PrivilegeTypeType.CanSeePartiesWithLimittedAccess);
             Assert.Contains("and (org.AccessRestrictedToUnitId is not null)", EsdhPartyWhereClauseGenerator.GenerateWhereClauses(limited, null).OrganizationWhereclause);
             Assert.DoesNotContain("AccessRestrictedToUnitId", EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments(), null).OrganizationWhereclause);
+        }
+
+        [Fact]
+        public void A_fuzzy_search_by_name_and_email_stays_within_the_chosen_authority()
+        {
+            var user = PartyTestUser.SignIn(3);
+            using (var recorder = new StatementRecorder())
+            {
+                // Nothing runs, so the rows are missing.
+                Assert.ThrowsAny<IndexOutOfRangeException>(() => EsdhPartyHandler.GetPartiesFromPartyRegistryLike(
+                    GetAllPartiesSelectionType.InternalToCurrentAuthority, 5, true, 10, "Anna", "anna@x.dk", null, false, false, user));
+
+                Assert.Contains("WHERE 1=1 and authorityId = @currentAuthorityId AND (DIFFERENCE(name, @like) = 4 or DIFFERENCE(email, @email) = 4 or DIFFERENCE(name, @email) = 4)",
+                    Assert.Single(recorder.Statements));
+            }
         }
 
         [Fact]
