@@ -62,10 +62,10 @@ namespace PrivaVia.Tests.CabinetServer
                 Assert.Equal("open", cabinets.GetDefaultFilters().Key);
                 Assert.Equal(new[] { "plain" }, cabinets.GetClassifications().Select(c => c.Key));
 
-                // Field mappings: a folder handed to the parser, the schema from the default folder.
+                // Field mappings: a folder handed to the parser, the schema beside its files.
                 var mappings = new FieldMappingParser(Folder(root, "mappings", "http://vendor.example/fieldmapping/mapping/schema/2015/02/19",
                     "FieldMapping Key='FieldData'", "<Mappings><Mapping><MappingFields ResultingKey='Name'><MappingField Key='FirstName' Type='cpr' /></MappingFields>" +
-                    "<Rules><Rule PrecedenceType='cpr' /></Rules></Mapping></Mappings><Formats />"));
+                    "<Rules><Rule PrecedenceType='cpr' /></Rules></Mapping></Mappings><Formats />", "FieldMappings/mapping.xsd"));
                 Assert.Equal("Name", mappings.GetFieldDataMapping().FieldMappings["FirstName"].ResultingKey);
                 Assert.Single(mappings.GetCollection().Items);
 
