@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Castle.MicroKernel.Registration;
@@ -6,6 +7,7 @@ using PrivaVia.Cabinet.Server.Server.F2;
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Tests.Database;
 using Xunit;
 
 namespace PrivaVia.Tests.CabinetServer.Dossiers
@@ -37,6 +39,19 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
             Assert.Equal("2024-117", cmd.Parameters["@F2CaseNumber"].Value);
             Assert.Equal(4711L, cmd.Parameters["@documentNumber"].Value);
             Assert.Contains("budget", (string)cmd.Parameters["@title"].Value);
+        }
+
+        // A user with no organization or authority (here the user of a program without a server) checks for new
+        // mails: the count's query is sent (recorded, not run: no SQL Server here) instead of failing on the ids.
+        [Fact]
+        public void New_mails_are_counted_for_a_user_without_an_organization()
+        {
+            using (var recorder = new StatementRecorder())
+            using (new CurrentUserImpersonator(new DummyCurrentUserInformation()))
+            {
+                Assert.ThrowsAny<IndexOutOfRangeException>(() => new F2DossierHandler().SearchForNewMails(new List<long>(), new F2DossierSearchArguments(), 25));
+                Assert.Contains("@userId", Assert.Single(recorder.Statements));
+            }
         }
     }
 }
