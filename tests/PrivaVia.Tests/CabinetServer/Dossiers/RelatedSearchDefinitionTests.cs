@@ -50,5 +50,24 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
             Assert.True(args.CaseBool01);
             Assert.Null(args.Bool02);
         }
+
+        // A responsible-unit condition names units of the party register by their party numbers; a
+        // unit among the search's parties that has no document id is left out of the search.
+        [Fact]
+        public void Responsible_unit_condition_takes_the_registered_units_and_skips_one_without_a_doc_id()
+        {
+            var condition = new ResponsibleUnitSearchDefinition();
+            condition.RegistryParties.Add(new PartySearchConditionDefinition { DocSearchId = 4 });
+            condition.RegistryParties.Add(new PartySearchConditionDefinition { DocSearchId = 5 });
+            var search = new PartySearchDefinition { SearchConditions = new System.Collections.Generic.List<SearchCondition> { condition } };
+            var parties = new System.Collections.Generic.List<EsdhParty>
+            {
+                new EsdhParty { DocSearchId = 4, DocId = 12, IsOrganization = true, Name = "Planning" },
+                new EsdhParty { DocSearchId = 5, IsOrganization = true, Name = "Roads" },
+            };
+
+            var unit = Assert.Single(search.ToSearchArg(parties).ResponsibleUnits);
+            Assert.Equal(12, unit.DocId);
+        }
     }
 }
