@@ -27,6 +27,20 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
 
         public async Task Handle(StartWebPushAsyncActionCommand message)
         {
+            // The push's state, also what its response is applied with when it is not polled.
+            var push = new PollWebPushAsyncCommand
+            {
+                RequestingUserStaffId = message.RequestingUserStaffId,
+                RequestingUserLanguage = message.RequestingUserLanguage,
+                LogOnUserStaffId = message.LogOnUserStaffId,
+                F2sessionId = message.F2sessionId,
+                CaseNodeId = message.CaseNodeId,
+                TaskId = message.TaskId,
+                ActionId = message.ActionId,
+                OriginalUrl = message.Url,
+                IsWebPushTask = message.IsWebPushTask,
+                SuppressAlerts = message.SuppressAlerts
+            };
             WebPushActionResponse response;
             try
             {
@@ -35,21 +49,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
                 if (res.StatusCode == HttpStatusCode.Accepted && location != null)
                 {
                     var created = res.Decode<WebPushAsyncPollingActionCreateResponse>();
-                    await Bus.Defer(TimeSpan.FromSeconds(created?.EstimatedDuration ?? created?.RetryInterval ?? TaskManagementAppSettings.WebPushPollInterval.Value), new PollWebPushAsyncCommand
-                    {
-                        RequestingUserStaffId = message.RequestingUserStaffId,
-                        RequestingUserLanguage = message.RequestingUserLanguage,
-                        LogOnUserStaffId = message.LogOnUserStaffId,
-                        F2sessionId = message.F2sessionId,
-                        CaseNodeId = message.CaseNodeId,
-                        TaskId = message.TaskId,
-                        ActionId = message.ActionId,
-                        OriginalUrl = message.Url,
-                        IsWebPushTask = message.IsWebPushTask,
-                        SuppressAlerts = message.SuppressAlerts,
-                        PollUrl = new Uri(new Uri(message.Url), location).ToString(),
-                        RetryInterval = created?.RetryInterval
-                    });
+                    push.PollUrl = new Uri(new Uri(message.Url), location).ToString();
+                    push.RetryInterval = created?.RetryInterval;
+                    await Bus.Defer(TimeSpan.FromSeconds(created?.EstimatedDuration ?? created?.RetryInterval ?? TaskManagementAppSettings.WebPushPollInterval.Value), push);
                     return;
                 }
                 response = res.Decode<WebPushActionResponse>();
@@ -59,20 +61,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
                 Logger.Error($"External request to '{message.Url}' failed.", e);
                 response = new WebPushActionResponse { Success = false, Message = e.Message };
             }
-            await Bus.Send(new HandleWebPushAsyncResponseCommand
-            {
-                RequestingUserStaffId = message.RequestingUserStaffId,
-                RequestingUserLanguage = message.RequestingUserLanguage,
-                LogOnUserStaffId = message.LogOnUserStaffId,
-                F2sessionId = message.F2sessionId,
-                CaseNodeId = message.CaseNodeId,
-                TaskId = message.TaskId,
-                ActionId = message.ActionId,
-                IsWebPushTask = message.IsWebPushTask,
-                SuppressAlerts = message.SuppressAlerts,
-                Url = message.Url,
-                Response = response
-            });
+            await SendResponse(push, message.Url, response);
         }
 
         /// <summary>
@@ -107,21 +96,24 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.MessageHandlers
                 Logger.Error($"Polling '{message.PollUrl}' failed.", e);
                 response = new WebPushActionResponse { Success = false, Message = e.Message };
             }
-            await Bus.Send(new HandleWebPushAsyncResponseCommand
+            await SendResponse(message, message.PollUrl, response);
+        }
+
+        private Task SendResponse(PollWebPushAsyncCommand push, string url, WebPushActionResponse response)
+            => Bus.Send(new HandleWebPushAsyncResponseCommand
             {
-                RequestingUserStaffId = message.RequestingUserStaffId,
-                RequestingUserLanguage = message.RequestingUserLanguage,
-                LogOnUserStaffId = message.LogOnUserStaffId,
-                F2sessionId = message.F2sessionId,
-                CaseNodeId = message.CaseNodeId,
-                TaskId = message.TaskId,
-                ActionId = message.ActionId,
-                IsWebPushTask = message.IsWebPushTask,
-                SuppressAlerts = message.SuppressAlerts,
-                Url = message.PollUrl,
+                RequestingUserStaffId = push.RequestingUserStaffId,
+                RequestingUserLanguage = push.RequestingUserLanguage,
+                LogOnUserStaffId = push.LogOnUserStaffId,
+                F2sessionId = push.F2sessionId,
+                CaseNodeId = push.CaseNodeId,
+                TaskId = push.TaskId,
+                ActionId = push.ActionId,
+                IsWebPushTask = push.IsWebPushTask,
+                SuppressAlerts = push.SuppressAlerts,
+                Url = url,
                 Response = response
             });
-        }
 
         /// <summary>
         /// Applied as the user who started the push. While the case is locked by someone editing
