@@ -346,8 +346,8 @@ DELETE FROM {itemActionValueTable} WHERE
         }
 
         /// <summary>
-        /// Only the guide-item and task-action sources are cleared here. Script imports tied to
-        /// base actions on the guide itself are not matched by either query.
+        /// The guide-item, task-action and guide-level action sources are all cleared here, one
+        /// query each.
         /// </summary>
         private void RemoveTaskGuideScriptImport(DBHandler dbHandler, long taskGuideId)
         {
@@ -366,6 +366,14 @@ DELETE FROM TaskGuideScriptImport WHERE
   TaskGuideScriptImport.ItemAction_Id IN
     (SELECT TaskGuideItemAction.Id FROM TaskGuideItemAction WHERE
       {ItemActionWhereConditionForTaskActionsOnTasks()})
+";
+            dbHandler.ExecuteNonQuery(query, taskGuideId);
+
+            query = $@"
+DELETE FROM TaskGuideScriptImport WHERE
+  TaskGuideScriptImport.ItemAction_Id IN
+    (SELECT TaskGuideItemAction.Id FROM TaskGuideItemAction WHERE
+      {ItemActionWhereConditionForActionsOnTaskGuide()})
 ";
             dbHandler.ExecuteNonQuery(query, taskGuideId);
         }
@@ -590,6 +598,13 @@ DELETE FROM TaskGuideScriptImport WHERE
                     "Id",
                     "TaskGuideTaskItem_Id",
                     "Id");
+
+            dbHandler.ExecuteNonQuery(query, taskGuideId);
+
+            query = ComplexDelete(
+                "[TaskGuideWebPushPendingAsync]",
+                "[TaskGuideBaseAction]",
+                "TaskGuideBaseAction_Id");
 
             dbHandler.ExecuteNonQuery(query, taskGuideId);
         }
