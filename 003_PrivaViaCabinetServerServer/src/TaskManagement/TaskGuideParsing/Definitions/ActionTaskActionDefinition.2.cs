@@ -77,8 +77,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 			var itemActions = new List<ItemAction>();
 			if (globalAction)
 			{
-				// As with web pushes, a global action must carry a RelatedItemActions list.
-				foreach (var itemActionDefinition in this.RelatedItemActions!)
+				// As with web pushes, a global action takes its related item actions from the RelatedItemActions list.
+				foreach (var itemActionDefinition in this.RelatedItemActions ?? Enumerable.Empty<RelatedItemActionDefinition>())
 				{
 					var targetType = guideDefinition.GetActionTargetType(itemActionDefinition.ItemKey);
 					// Related item actions are tagged with this action's ItemKey, not its Name.
@@ -162,8 +162,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
 			CheckError.AddErrors(args.Errors, displayVarErrors);
 
-			// This throws if RelatedItemActions is null.
-			this.RelatedItemActions!.CheckExecuteOnActions(args, where);
+			// RelatedItemActions is optional; it is only checked when present.
+			this.RelatedItemActions?.CheckExecuteOnActions(args, where);
 			this.CaseAction?.Check(args, null, where);
 
 			//no need to check if the raid exists on the branch or source branch, because they are the same in the related item action
