@@ -83,7 +83,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 List<string> templateErrors = new List<string>();
                 // Template reports plain strings, which are wrapped into CheckError here so they
                 // land in the same error list as the other checks.
-                Template.Check($"Template in ApprovalProcess in {whereIsThis}", templateErrors, true);
+                Template.Check($"Template in ApprovalProcess in {whereIsThis}", templateErrors);
                 args.Errors.AddRange(templateErrors.Select(e => new CheckError(e)));
 
                 // Template is itself an ExpressionDefinition; its own expression is the template's
