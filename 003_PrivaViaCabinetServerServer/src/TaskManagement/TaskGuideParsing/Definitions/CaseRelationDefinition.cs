@@ -116,14 +116,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             var exprContextType = (string)null;
             // Only the Expr branch needs the target field's type, because the expression's
             // parameters are checked against it; Value and SourceFieldName do not use it.
-            if (isExprContext)
             {
                 var field = args.FieldDefinitions.Fields.FirstOrDefault(f => f.Name == Name);
                 if (field == null)
                 {
                     args.Errors.Add(new CheckError($"Task in process '{args.ProcessTitle}' in guide '{args.GuideKey}' in {hereItIs} has a Field element with Name='{Name}'. This field is not defined in any *.fields.xml files."));
                 }
-                else
+                else if (isExprContext)
                 {
                     // Stays null when the field is missing, so the expression check below still
                     // runs but without an expected type, after the missing-field error has been
