@@ -28,12 +28,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             var results = Enumerable.Empty<Tuple<IEnumerable<RecordTypeDefinition>, String>>();
             if (MailType != null)
                 results = results.Concat(MailType.GetDisplayVarReferences(args));
-            // The pairs created for these two expressions are not added to the results; only the
-            // mail type's references are returned.
+            // The pairs created for these two expressions are added to the results along with the
+            // mail type's references.
             if (SendAsMandatory != null)
-                args.CreateDisplayPair(SendAsMandatory);
+                results = results.Concat(new[] { args.CreateDisplayPair(SendAsMandatory) });
             if (IsReplyable != null)
-                args.CreateDisplayPair(IsReplyable);
+                results = results.Concat(new[] { args.CreateDisplayPair(IsReplyable) });
             return results;
         }
 
