@@ -96,7 +96,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
             {
                 string message;
 
-                foreach ( FormDocumentDefinition doc in form.Documents )
+                foreach ( FormDocumentDefinition doc in form.Documents ?? Enumerable.Empty<FormDocumentDefinition>() )
                 {
                     // Exactly one of Key and SourceDataField must be set. Both set or neither set
                     // gives an error; with only a key the template is checked, and with only a

@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             // Each document yields both names; OfType drops the nulls when only one of them is
             // set.
             var dataFieldNames = formDefinitions
-                .SelectMany(form => form.Documents.SelectMany(doc => new[] {doc.SourceDataField, doc.TargetDataField}))
+                .SelectMany(form => form.Documents?.SelectMany(doc => new[] {doc.SourceDataField, doc.TargetDataField}) ?? Enumerable.Empty<string>())
                 .OfType<string>();
             var recordMemberNames = DataSource?.GetRecordMemberNames(env);
             foreach (var dataFieldName in dataFieldNames)
@@ -266,7 +266,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             var form = args.Forms.FirstOrDefault(f => f.Key == formName);
             if (form == null)
                 return;
-            form.Documents.DoForEach(doc => CheckDocumentCompatibility(args, doc, formName));
+            form.Documents?.DoForEach(doc => CheckDocumentCompatibility(args, doc, formName));
         }
 
         protected void CheckDocumentCompatibility(CheckArgs args, FormDocumentDefinition document, string formName)
