@@ -203,7 +203,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             PartyBaseTaskDefinition d = (PartyBaseTaskDefinition)args.TaskDefinition;
             
             ExtraCasePartyTaskFields ecf = new ExtraCasePartyTaskFields();
-            ecf.AddRange(d.ExtraFields.Select(ef => new ExtraCasePartyTaskField()
+            ecf.AddRange((d.ExtraFields ?? Enumerable.Empty<ExtraPartyFieldDefinition>()).Select(ef => new ExtraCasePartyTaskField()
             {
                 PartyField = ef.PartyField,
                 Value = ef.Value

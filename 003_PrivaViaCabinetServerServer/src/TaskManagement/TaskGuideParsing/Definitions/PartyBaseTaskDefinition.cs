@@ -139,8 +139,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             // A party field name may appear only once among the extra fields; the first occurrence
             // is kept and every later one adds its own error, so three copies give two errors.
             List<string> foundFields = new List<string>();
-            // ExtraFields is read without a null test, so this loop expects the list to exist.
-            foreach (var extraField in ExtraFields)
+            // ExtraFields may be absent from the XML, in which case there is nothing to loop over.
+            foreach (var extraField in ExtraFields ?? Enumerable.Empty<ExtraPartyFieldDefinition>())
             {
                 if (foundFields.Contains(extraField.PartyField))
                 {
