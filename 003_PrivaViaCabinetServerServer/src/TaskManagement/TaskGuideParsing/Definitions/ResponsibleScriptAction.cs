@@ -70,14 +70,14 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                         return result;
                 }
 
-                result = HandleError(isDossier, title, number, null);
+                return HandleError(isDossier, title, number, null);
             }
 
             var dEnv = environment as DossierScriptActionEnvironment;
             if (dEnv != null)
             {
-                // The responsible party is still assigned when it is null, which clears any
-                // previous responsible party while the result reports failure.
+                // Only reached when a party was resolved, so a previous responsible party is
+                // never cleared by a failed run.
                 dEnv.Responsible = party;
             }
             else
