@@ -145,7 +145,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             if (FieldNamingPrefix != null)
                 CheckFieldNamingText(FieldNamingPrefix, args);
 
-            if (Login != null)
+            if (Login != null && Login.Actor == null)
+                args.Errors.Add(new CheckError($"Login has no Actor in SelfService task '{Title}'."));
+            else if (Login != null)
             {
                 if (Login.Actor.Value != null || Login.Actor.FieldName != null)
                     CheckField(Login.Actor, args);
