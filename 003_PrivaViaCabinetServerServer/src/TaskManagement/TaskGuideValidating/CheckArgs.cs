@@ -112,7 +112,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
             RecordTypes = env.Guide.Types;
             Variables = env.Guide.PrivateAnonymousVariables;
             Variants = env.Guide.Variants;
-            GlobalActions = env.Guide.Actions.ToList();
+            GlobalActions = env.Guide.Actions.DefaultEmpty().ToList();
             Scripts = env.Guide.Scripts;
             AnonymousValidators = env.Guide.AnonymousValidators;
             NamedValidators = env.Guide.NamedValidators;

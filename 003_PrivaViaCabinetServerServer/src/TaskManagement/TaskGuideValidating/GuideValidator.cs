@@ -904,7 +904,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
 
         private void CheckActions(TaskGuideDefinition guide, CheckArgs args)
         {
-            guide.Actions.DoForEach(a => a.Check(args));
+            guide.Actions.DefaultEmpty().DoForEach(a => a.Check(args));
             guide.Types.Records.DoForEach( r => r.CheckActions(args));
         }
         

@@ -196,8 +196,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 		{
 			get
 			{
-				// The list is built once and kept. Field variables registered later are included
-				// only if this is first read after registration.
+				// The list is built once and kept. Registering field variables resets it, so the
+				// next read includes them.
 				if (_namedVars == null)
 				{
 					_namedVars = Enumerable.Empty<VariableBaseDefinition>()
@@ -296,6 +296,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 			// distinct dictionaries are cleared so their next read rebuilds them.
 			GlobalFieldsVariables.Clear();
 			GlobalFieldsVariables.AddRange(variables.Select(v => new VariableDefinition(v)));
+			_namedVars = null;
 			_distinctNamedVars = null;
 			_distinctNamedVarsWithoutFieldsVariables = null;
 		}
@@ -463,9 +464,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 			if (NamedVars != null)
 			{
 				IEnumerable<RecordTypeDefinition> vs = Enumerable.Empty<RecordTypeDefinition>();
-				// Add throws on a repeated key, so two named variables with the same name in the
-				// guide scope make this method fail.
-				foreach (VariableBaseDefinition v in NamedVars)
+				// Only the distinct named variables are added, so a repeated name in the guide
+				// scope keeps the variable that DistinctNamedVars keeps.
+				foreach (VariableBaseDefinition v in DistinctNamedVars.Values)
 					varLookup.Add(Tuple.Create(vs, v.Name), v);
 			}
 
@@ -484,7 +485,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
 			IEnumerable<Tuple<IEnumerable<RecordTypeDefinition>, string>> guideRefs =
 				Enumerable.Empty<Tuple<IEnumerable<RecordTypeDefinition>, string>>();
-			foreach (ActionTaskBaseActionDefinition action in Actions)
+			foreach (ActionTaskBaseActionDefinition action in Actions.DefaultEmpty())
 			{
 				guideRefs = guideRefs.ConcatDefaultEmpty(action.GetDisplayVarReferences(args));
 			}
@@ -498,7 +499,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
 				if (recDef.NamedVars != null)
 				{
-					foreach (VariableBaseDefinition v in recDef.NamedVars)
+					foreach (VariableBaseDefinition v in recDef.DistinctNamedVars.Values)
 						varLookup.Add(Tuple.Create(recDefRecTypes, v.Name), v);
 				}
 				if (recDef.Actions != null)
@@ -593,7 +594,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 			GetReferencedIdentifiersInVars(fieldNames, env);
 			Types.GetReferencedGlobalIdentifiers(fieldNames, env);
 			Process?.GetUsedFieldsInExpressions(fieldNames, env);
-			Actions.DoForEach(a => a.GetUsedFieldsInExpressions(fieldNames, env));
+			Actions.DefaultEmpty().DoForEach(a => a.GetUsedFieldsInExpressions(fieldNames, env));
 
 			fieldNames.AddRange(UsedFieldsForF2Scripts(env));
 
