@@ -105,9 +105,13 @@ public class CheckIdentifierNamesForFindDossierWhereReducer : IExpressionReduce<
 		{
 			return true;
 		}
-		// Assumes the left side is an identifier when it is not a member access; any other
-		// expression throws an invalid cast.
-		string identifierName = ((Expr.Identifier)m.Item1).Item;
+		// Only an identifier on the left side is checked here; any other expression passes on
+		// its own result.
+		if (m.Item1 is not Expr.Identifier leftIdentifier)
+		{
+			return left;
+		}
+		string identifierName = leftIdentifier.Item;
 		if (!Identifiers.ContainsKey(identifierName))
 		{
 			// No error is added here because the identifier visit already reported it.
