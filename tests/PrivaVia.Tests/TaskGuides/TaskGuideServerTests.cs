@@ -28,6 +28,9 @@ namespace PrivaVia.Tests.TaskGuides
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "simple.guide.xml"), string.Format(Guide, "Simple", "true"));
             File.WriteAllText(Path.Combine(dir, "broken.guide.xml"), string.Format(Guide, "Broken", "NoSuchField = 1"));
+            // With no schema folder set, the schemas are looked up beside the guides.
+            foreach (var schema in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaskGuides"), "*.xsd"))
+                File.Copy(schema, Path.Combine(dir, Path.GetFileName(schema)));
             try
             {
                 var parser = new TaskGuideParser(dir);

@@ -81,6 +81,8 @@ public class TaskGuideParser : SelfActivatingFileWatchParser<string, TaskGuideDe
     public TaskGuideParser(string taskGuideDirectory) : this()
     {
         DirectoryPath = taskGuideDirectory;
+        SchemaPath = Path.Combine(DirectoryPath, TaskManagementAppSettings.TaskGuideSchemaDir);
+        GuideValidator = new GuideValidator(DirectoryPath);
     }
 
     public XmlSchema GetTaskGuideSchema()
@@ -584,7 +586,8 @@ public class TaskGuideParser : SelfActivatingFileWatchParser<string, TaskGuideDe
     public HashSet<string> GetGuidesWithScripts()
     {
         var guides = Directory.EnumerateFiles(DirectoryPath, "*.guide.xml", SearchOption.AllDirectories)
-            .ToDictionary(filepath => Path.GetFileName(filepath));
+            .GroupBy(filepath => Path.GetFileName(filepath))
+            .ToDictionary(g => g.Key, g => g.Last());
 
         var guidesWithScripts = new HashSet<string>();
         string guideKey;
