@@ -200,14 +200,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     }
 
                     // A case-party task with a data source resolves to a list of every row's
-                    // party; the rows must carry a CasePartyDocId, because .Value throws
-                    // otherwise.
+                    // party; rows without a CasePartyDocId are skipped.
                     if (casePartyTask.HasDataSource)
                     {
                         //Multiple (one for each node instance)
                         var ds = new TaskDynamicListDataHandler();
                         var rows = ds.Get<CasePartyDynamicListData>(env.TaskGuideInstanceId, itemKey).ToList();
-                        var parties = rows.Select(p => EsdhPartyHandler.GetPartyFromPartyRegistry(p.CasePartyDocId.Value, null, env.CurrentUser, true, false, false, false)).ToList();
+                        var parties = rows.Where(p => p.CasePartyDocId.HasValue).Select(p => EsdhPartyHandler.GetPartyFromPartyRegistry(p.CasePartyDocId.Value, null, env.CurrentUser, true, false, false, false)).ToList();
 
                         return new ResolvedListPartyReference(parties);
                     }
