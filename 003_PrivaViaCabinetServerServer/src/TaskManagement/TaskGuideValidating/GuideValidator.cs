@@ -380,22 +380,22 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
                     string recordErrorMsg = $"The record {{0}} name '{{1}}' in the record '{infoFieldsRecDef.Name}' in the guide '{env.Guide.Title}' is ambiguous. It is also the name of {{2}}.";
 
                     recordVarNames.Intersect(recordFieldNames).DoForEach(i =>
-                        errors.Add(new CheckError(recordErrorMsg, VarKind(guideRecDef.NamedVars, i), i, "a field in the record")));
+                        errors.Add(new CheckError(recordErrorMsg, RecordVarKind(guideRecDef, i), i, "a field in the record")));
 
                     recordVarNames.Intersect(FieldNames).DoForEach(i =>
-                        errors.Add(new CheckError(recordErrorMsg, VarKind(guideRecDef.NamedVars, i), i, "a global field")));
+                        errors.Add(new CheckError(recordErrorMsg, RecordVarKind(guideRecDef, i), i, "a global field")));
 
                     // A record variable may shadow a global one of the same name only when both
                     // are of the same kind, variant or variable. A kind mismatch is reported as
                     // ambiguous.
                     recordVarNames.Intersect(globalVarNames).DoForEach(i =>
                     {
-                        VariableBaseDefinition recordVar = guideRecDef.NamedVars.FirstOrDefault(v => v.Name == i);
+                        VariableBaseDefinition recordVar = guideRecDef?.NamedVars.FirstOrDefault(v => v.Name == i);
                         VariableBaseDefinition globalVar = env.Guide.NamedVars.First(v => v.Name == i);
                         bool recordVarIsVariant = recordVar is VariantDefinition;
                         bool globalVarIsVariant = globalVar is VariantDefinition;
                         if (recordVarIsVariant != globalVarIsVariant)
-                            errors.Add(new CheckError(recordErrorMsg, VarKind(guideRecDef.NamedVars, i), i, "a global " + VarKind(globalVarIsVariant, false)));
+                            errors.Add(new CheckError(recordErrorMsg, RecordVarKind(guideRecDef, i), i, "a global " + VarKind(globalVarIsVariant, false)));
                     });
 
                     recordFieldNames.Intersect(globalVarNames).DoForEach(i =>
@@ -416,6 +416,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
             }
 
             return errorCount == errors.Count;
+        }
+
+        private static string RecordVarKind(RecordDefinition guideRecDef, string name)
+        {
+            // Names found only in the base record type are variables.
+            VariableBaseDefinition var = guideRecDef?.NamedVars.FirstOrDefault(v => v.Name == name);
+            return var != null ? VarKind(var) : VarKind(false, false);
         }
 
         private HashSet<string> GetRecordVars(RecordDefinition recDef, TaskGuideDefinition guide)
@@ -852,8 +859,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
         private static string VarKind(List<VariableBaseDefinition> vars, string name)
         {
             // Throws if no variable has this name, so callers must only pass names taken from
-            // vars. VarsUseKnownIdentifiers passes names from intersections with guideRecDef,
-            // which can be null when the guide does not extend the record.
+            // vars.
             return VarKind(vars.First(v => v.Name == name));
         }
 
