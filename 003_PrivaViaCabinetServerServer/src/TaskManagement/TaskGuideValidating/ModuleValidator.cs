@@ -49,12 +49,15 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
                     recentlyModified,
                     throwOnException);
             }
-            catch
+            catch (Exception ex)
             {
                 KnownToBeValid.TryRemove(moduleDefName, out _);
 
                 if (throwOnException)
                     throw;
+
+                errors.Add(new CheckError($"Validation of module definition '{moduleDefName}' failed: {ex.Message}"));
+                return;
             }
 
             if (initErrorCount < errors.Count)
