@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             CheckCaseAccess(caseNodeId, CaseService.AccessTypeEnum.Read, false);
             var instance = TaskGuideInstanceHandler.GetFromCaseNodeId(caseNodeId, false);
-            return instance?.TaskGuideId;
+            return instance?.Id;
         }
 
         public string GetTaskGuideTitle(long caseNodeId)
