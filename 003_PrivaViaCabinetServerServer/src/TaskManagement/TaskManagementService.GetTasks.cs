@@ -313,6 +313,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
     public PrivaVia.Product.F2.Common.TaskManagement.GetFullGroupTaskDataResult GetGroupTaskData(PrivaVia.Product.F2.Common.TaskManagement.GetFieldsDataArgs fieldsArgs, PrivaVia.Product.F2.Common.TaskManagement.GetSetupGroupsArgs setupArgs)
     {
       CheckCaseAccess(fieldsArgs.CaseNodeId, Case.CaseService.AccessTypeEnum.Read, false);
+      CheckCaseAccess(setupArgs.CaseNodeId, Case.CaseService.AccessTypeEnum.Read, false);
 
       CheckValidTaskGuide(setupArgs.CaseNodeId, setupArgs.GuideId, out var taskGuideInstance);
 
@@ -403,6 +404,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
       TaskGuideInstance taskGuideInstance;
       string itemKey = null;
+      this.CheckCaseForOperation(args.CaseNodeId);
 
       var caseNodeId = args.CaseNodeId;
 
