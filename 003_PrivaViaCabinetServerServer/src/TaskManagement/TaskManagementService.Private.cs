@@ -372,7 +372,7 @@ public partial class TaskManagementService
         }
 
         // The debug run is logged even when no ItemAction was found. GetRubyDebugScriptDescription
-        // reads itemAction.SourceType, so a null itemAction throws NullReferenceException here.
+        // then describes the context by the task only.
         LogDB.WriteExecutedRubyDebugScript(CurrentUserInfo, caseNodeId, GetRubyDebugScriptDescription(itemAction, taskGuideItem));
 
         return result;
@@ -380,12 +380,12 @@ public partial class TaskManagementService
 
     private string GetRubyDebugScriptDescription(ItemAction itemAction, TaskGuideItem taskGuideItem)
     {
-        if (itemAction.SourceType == ActionSourceType.TaskAction)
+        if (itemAction?.SourceType == ActionSourceType.TaskAction)
         {
             BaseAction sourceAction = new CommonBaseActionHandler().GetActionBase(itemAction.Source_Id);
             return _("Ruby context is Action '{0}' in task '{1}'", sourceAction.Title, taskGuideItem.Title);
         }
-        else if (itemAction.SourceType == ActionSourceType.TaskGuideItem)
+        else if (itemAction?.SourceType == ActionSourceType.TaskGuideItem)
         {
             return _("Ruby context is RelatedItemAction, ExecuteOn='{0}' in task '{1}'", itemAction.ExecutedOn.ToString(), taskGuideItem.Title);
         }
