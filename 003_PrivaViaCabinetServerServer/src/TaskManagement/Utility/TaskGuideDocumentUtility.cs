@@ -104,6 +104,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
                                 continue;
 
                             var doc = DocHandler.GetDocumentInfo(nodeId, -1, currentUserInfo, false);
+                            if (doc == null)
+                                continue;
                             var addedNodeId = DocHandler.CopyDocumentToNodeInternal(doc, dossierNodeId, true, (EsdhUserInfo)currentUserInfo, NodeHandler.DocumentInsertPosition.Bottom, false);
 
                             resultSet.Documents.Add(new DocumentResult(doc, addedNodeId, taskDoc.ShowPDF, isListPrefixedProperty ? (int?)index : null));
