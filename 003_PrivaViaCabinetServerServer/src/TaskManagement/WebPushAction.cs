@@ -876,7 +876,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             RecordTypeDefinition recordTypeDef = null;
             if (listAction.ListName is not null)
             {
-                var listFieldTypeName = (fieldDefinitions.Fields?.FirstOrDefault(f => f.Name == listAction.ListName))?.Type;
+                var mappedListName = GetOutputFieldName(_Outputs, listAction.ListName);
+                var listFieldTypeName = (fieldDefinitions.Fields?.FirstOrDefault(f => f.Name == mappedListName))?.Type;
                 if (listFieldTypeName is null)
                 {
                     Logger.Warn($"Unknown list named '{listAction.ListName}' in WebPush response.");
