@@ -496,10 +496,10 @@ namespace PrivaVia.Cabinet.Server.Server.Teams
             // when deletion is refused.
             if (IsTeamUsedOrReplacingOther(teamId)) throw new ApplicationException($"Team with id {teamId} is not deletable");
             //Team should only be delete if it has no members left
-            RemoveAdministratorsFromTeam(teamId);
             // The exception thrown here is AccessDeniedException, while the other refusals throw
             // ApplicationException.
             if (TeamHasMembers(teamId)) throw new AccessDeniedException(_("Failed deleting team with id {0}. The team has members", teamId));
+            RemoveAdministratorsFromTeam(teamId);
             var teamParty = GetExistingTeamAsEsdhParty(teamId);
             const int deactivateReasonOther = 1;
             var resultCode = EsdhOrganization.DeleteOrDeactivate(teamParty, CurrentUserInformation.CurrentUserInfo, false, true, deactivateReasonOther).ResultCode;
@@ -609,7 +609,7 @@ namespace PrivaVia.Cabinet.Server.Server.Teams
             string syncKey = null;
             // An empty synchronisation key is stored on the Team as null, so callers see a single
             // "no key" value.
-            var syncKeyCol = (string)r["synchronizationKey"];
+            var syncKeyCol = r.Field<string>("synchronizationKey");
             if (!string.IsNullOrEmpty(syncKeyCol)) syncKey = syncKeyCol;
 
             var team = new Team(
