@@ -171,8 +171,9 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             // runs before anything is removed.
             CheckPhraseNotInUse(phrase);
 
-            // All stored versions are deleted before the definition itself, so no version outlives
-            // its phrase.
+            // A stale request is refused before anything is removed. All stored versions are
+            // deleted before the definition itself, so no version outlives its phrase.
+            definitionHandler.CheckLastUpdated(phrase, args.PreviousVersionLastUpdated);
             versionHandler.GetVersions(phrase.Id).ForEach(v => versionHandler.DeleteVersion(v));
 
             definitionHandler.DeletePhrase(phrase.Id, args.PreviousVersionLastUpdated);

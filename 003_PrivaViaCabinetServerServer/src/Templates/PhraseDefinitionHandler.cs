@@ -212,7 +212,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
         /// 10:00:05.100 count as equal. A caller timestamp older than the stored one means a newer
         /// edit exists.
         /// </summary>
-        private void CheckLastUpdated(PhraseDefinition phrase, DateTime previousLastUpdated)
+        public void CheckLastUpdated(PhraseDefinition phrase, DateTime previousLastUpdated)
         {
             previousLastUpdated = previousLastUpdated.TruncateMilliseconds();
 
