@@ -274,7 +274,7 @@ public class TimeRegistrationService
                     CaseNodeId = first.CaseNodeId, 
                     ClassificationId = first.ClassificationId, 
                     StartTime = first.StartTime, 
-                    EndTime = second.EndTime
+                    EndTime = second.EndTime > first.EndTime ? second.EndTime : first.EndTime
                 },
                 registrations.Skip(1));
         }
