@@ -37,9 +37,9 @@ namespace PrivaVia.CMail
 					else if (ResponseType == CMeetingResponseType.Tentative)
 						icalText += string.Format("PARTSTAT=TENTATIVE;");
 				}
-				icalText += string.Format("CN=\"{0}\";RSVP=TRUE:mailto:{1}", Name, SMTPAddress);
 				if (Optional)
-					icalText += "ROLE=OPT-PARTICIPANT";
+					icalText += "ROLE=OPT-PARTICIPANT;";
+				icalText += string.Format("CN=\"{0}\";RSVP=TRUE:mailto:{1}", Name, SMTPAddress);
 				// Long lines are folded before being returned, so callers receive ready-to-write
 				// text.
 				icalText = CMMetingItem.FoldICalLine(icalText);
