@@ -36,17 +36,17 @@ namespace PrivaVia.CMail
                 sb.AppendLine(CMMetingItem.FoldICalLine("TZID:" + meetingItem.StartTimeZone.Id));
                 sb.AppendLine(CMMetingItem.FoldICalLine("X-LIC-LOCATION:" + meetingItem.StartTimeZone.Id));
                 sb.AppendLine(CMMetingItem.FoldICalLine("BEGIN:" + meetingItem.StartTimeZone.DaylightName));
-                // The "+0" prefix gives four digits only for offsets 0 to 9; an offset of 1 gives
+                // Offsets are written as sign, two-digit hours and two-digit minutes; an offset of 1 gives
                 // "+0100", summer time "+0200".
-                sb.AppendLine("TZOFFSETFROM:+0" + meetingItem.StartTimeZone.BaseUtcOffset.Hours.ToString() + "00");
-                sb.AppendLine("TZOFFSETTO:+0" + (meetingItem.StartTimeZone.BaseUtcOffset.Hours + 1).ToString() + "00");
+                sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
+                sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
                 sb.AppendLine("TZNAME:CEST");
                 sb.AppendLine("DTSTART:19700329T020000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=3;BYDAY=-1SU");
                 sb.AppendLine(CMMetingItem.FoldICalLine("END:" + meetingItem.StartTimeZone.DaylightName));
                 sb.AppendLine(CMMetingItem.FoldICalLine("BEGIN:" + meetingItem.StartTimeZone.StandardName));
-                sb.AppendLine("TZOFFSETFROM:+0" + (meetingItem.StartTimeZone.BaseUtcOffset.Hours + 1).ToString() + "00");
-                sb.AppendLine("TZOFFSETTO:+0" + meetingItem.StartTimeZone.BaseUtcOffset.Hours.ToString() + "00");
+                sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
+                sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
                 sb.AppendLine("TZNAME:CET");
                 sb.AppendLine("DTSTART:19701025T030000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=10;BYDAY=-1SU");
@@ -102,9 +102,8 @@ namespace PrivaVia.CMail
             description = CMailMail.GetHtmlBodyText(meetingItem).Replace("\n", " ").Replace("\r", "");
             sb.AppendLine(CMMetingItem.FoldICalLine("LOCATION:" + meetingItem.Location));
             sb.AppendLine(CMMetingItem.FoldICalLine("SEQUENCE:" + meetingItem.SequenceNumber.ToString()));
-            // The plain body is not escaped or flattened, so embedded line breaks end up raw in
-            // the output.
-            sb.AppendLine(CMMetingItem.FoldICalLine("DESCRIPTION:" + meetingItem.PlainTextBody));
+            // Line breaks in the plain body are written as escaped \n sequences.
+            sb.AppendLine(CMMetingItem.FoldICalLine("DESCRIPTION:" + (meetingItem.PlainTextBody ?? string.Empty).Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n")));
             sb.AppendLine(CMMetingItem.FoldICalLine("X-ALT-DESC;FMTTYPE=text/html:" + description));
             sb.AppendLine(CMMetingItem.FoldICalLine("Status:CANCELLED"));
             sb.AppendLine(CMMetingItem.FoldICalLine("SUMMARY:" + meetingItem.Subject));
@@ -114,6 +113,11 @@ namespace PrivaVia.CMail
 
             sb.AppendLine("END:VCALENDAR");
             return Encoding.UTF8.GetBytes(sb.ToString());
+        }
+
+        private static string FormatUtcOffset(TimeSpan offset)
+        {
+            return (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString("hhmm");
         }
     }
 }

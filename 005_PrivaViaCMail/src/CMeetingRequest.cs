@@ -109,7 +109,7 @@ namespace PrivaVia.CMail
             // Property order differs from the cancellation writer; iCalendar does not require an
             // order inside VEVENT.
             sb.AppendLine(CMMetingItem.FoldICalLine(string.Format("CREATED:{0}Z", CMMetingItem.GetDateAsString(meetingItem.DateTimeCreated.ToUniversalTime()))));
-            sb.AppendLine(CMMetingItem.FoldICalLine("DESCRIPTION:" + meetingItem.PlainTextBody));
+            sb.AppendLine(CMMetingItem.FoldICalLine("DESCRIPTION:" + (meetingItem.PlainTextBody ?? string.Empty).Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n")));
             sb.AppendLine(CMMetingItem.FoldICalLine("X-ALT-DESC;FMTTYPE=text/html:" + description));
             sb.AppendLine(CMMetingItem.FoldICalLine(string.Format("LAST-MODIFIED:{0}Z", CMMetingItem.GetDateAsString(meetingItem.DateTimeModified.ToUniversalTime()))));
             sb.AppendLine(CMMetingItem.FoldICalLine("LOCATION:" + meetingItem.Location));
