@@ -148,16 +148,27 @@ namespace PrivaVia.CMail
             {
                 // Convert the body to be a FwEml.
                 var fwEml = mail.Attachments.FirstOrDefault();
-                // GetTempFileName creates an empty file that is never deleted here, so each call
-                // of this branch leaves one file in the temp folder.
+                // GetTempFileName creates an empty file, which is removed again once the attached
+                // mail has been read from it.
                 var tempFileName = System.IO.Path.GetTempFileName();
-                fwEml.SaveAsFile(tempFileName);
+                try
+                {
+                    fwEml.SaveAsFile(tempFileName);
 
-                var simpleEmail = mail;
-                var mailFile = new MailBuilder().CreateFromEmlFile(tempFileName);
-                // Overwrites the body and IsHtml of this very mail, because simpleEmail is the
-                // same reference; later reads see the attached mail's body.
-                SetMailBody(simpleEmail, mailFile);
+                    var simpleEmail = mail;
+                    var mailFile = new MailBuilder().CreateFromEmlFile(tempFileName);
+                    // Overwrites the body and IsHtml of this very mail, because simpleEmail is the
+                    // same reference; later reads see the attached mail's body.
+                    SetMailBody(simpleEmail, mailFile);
+                }
+                finally
+                {
+                    try
+                    {
+                        File.Delete(tempFileName);
+                    }
+                    catch (Exception) { }
+                }
             }
 
             // Get the email content
