@@ -38,12 +38,12 @@ namespace PrivaVia.CMail
 							var linePart = line.Trim();
 							if (linePart != "")
 								lineParts.Add(linePart);
+							continue;
 						}
 					}
 
-					// Every line, continuation or not, is also tried as a new "Name: value"
-					// header, so a folded line that contains a colon starts a new header under the
-					// text before that colon.
+					// A line that is not a folded continuation of the current header is tried as
+					// a new "Name: value" header, starting it under the text before the colon.
 					var split = line.Split(new[] { ':' }, 2);
 					if (split.Length != 2)
 						continue;
