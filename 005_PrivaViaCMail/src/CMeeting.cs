@@ -25,7 +25,7 @@ namespace PrivaVia.CMail
         }
 
         /// <summary>
-        /// Order matters: the index plus one becomes BYSETPOS, so First gives 1 and Last gives 5.
+        /// Order matters: the index plus one becomes BYSETPOS, so First gives 1; Last is written as -1.
         /// </summary>
         public enum DaysOfTheWeekIndex
         {
@@ -190,9 +190,9 @@ namespace PrivaVia.CMail
             if (Interval > 0)
                 iCalText += String.Format("INTERVAL={0};", Interval);
 
-            iCalText += String.Format("BYDAY={0};", DayOfTheWeek);
+            iCalText += String.Format("BYDAY={0};", new CDayOfTheWeekCollection { DayOfTheWeek }.ICalText);
             // E.g. Second becomes BYSETPOS=2.
-            iCalText += String.Format("BYSETPOS={0};", (int)DayOfTheWeekIndex + 1);
+            iCalText += String.Format("BYSETPOS={0};", DayOfTheWeekIndex == DaysOfTheWeekIndex.Last ? -1 : (int)DayOfTheWeekIndex + 1);
             return iCalText;
         }
     }
@@ -234,9 +234,9 @@ namespace PrivaVia.CMail
             if (HasEnd)
                 iCalText += String.Format("UNTIL={0};", CMMetingItem.GetDateAsString(EndDate.Value));
 
-            iCalText += String.Format("BYDAY={0};", DayOfTheWeek);
+            iCalText += String.Format("BYDAY={0};", new CDayOfTheWeekCollection { DayOfTheWeek }.ICalText);
             iCalText += String.Format("BYMONTH={0};", (int)Month);
-            iCalText += String.Format("BYSETPOS={0};", (int)DayOfTheWeekIndex + 1);
+            iCalText += String.Format("BYSETPOS={0};", DayOfTheWeekIndex == DaysOfTheWeekIndex.Last ? -1 : (int)DayOfTheWeekIndex + 1);
             return iCalText;
         }
     }
@@ -276,7 +276,7 @@ namespace PrivaVia.CMail
 
             // Monday is the iCalendar default week start, so WKST is only emitted for other days.
             if (FirstDayOfWeek != DayOfWeek.Monday)
-                iCalText += String.Format("WKST={0};", FirstDayOfWeek);
+                iCalText += String.Format("WKST={0};", FirstDayOfWeek.ToString().Substring(0, 2).ToUpperInvariant());
 
             if (DaysOfTheWeek.Count > 0)
                 iCalText += String.Format("BYDAY={0};", DaysOfTheWeek.ICalText);
@@ -325,8 +325,19 @@ namespace PrivaVia.CMail
     {
         public string ICalText
         {
-            // Takes the first two letters of each name, e.g. TU stays "TU".
-            get { return StringUtility.Utility.Join(",", this.Select(a => a.ToString().Substring(0, 2))); }
+            // Writes each day code, e.g. TU stays "TU"; Day, Weekday and WeekendDay expand to their day codes.
+            get { return StringUtility.Utility.Join(",", this.Select(a => ToICalDays(a))); }
+        }
+
+        private static string ToICalDays(CRecurrence.DaysOfTheWeek day)
+        {
+            switch (day)
+            {
+                case CRecurrence.DaysOfTheWeek.Day: return "SU,MO,TU,WE,TH,FR,SA";
+                case CRecurrence.DaysOfTheWeek.Weekday: return "MO,TU,WE,TH,FR";
+                case CRecurrence.DaysOfTheWeek.WeekendDay: return "SU,SA";
+                default: return day.ToString();
+            }
         }
     }
 }
