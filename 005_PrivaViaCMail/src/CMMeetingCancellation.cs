@@ -35,7 +35,7 @@ namespace PrivaVia.CMail
                 // given.
                 sb.AppendLine(CMMetingItem.FoldICalLine("TZID:" + meetingItem.StartTimeZone.Id));
                 sb.AppendLine(CMMetingItem.FoldICalLine("X-LIC-LOCATION:" + meetingItem.StartTimeZone.Id));
-                sb.AppendLine(CMMetingItem.FoldICalLine("BEGIN:" + meetingItem.StartTimeZone.DaylightName));
+                sb.AppendLine("BEGIN:DAYLIGHT");
                 // Offsets are written as sign, two-digit hours and two-digit minutes; an offset of 1 gives
                 // "+0100", summer time "+0200".
                 sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
@@ -43,21 +43,19 @@ namespace PrivaVia.CMail
                 sb.AppendLine("TZNAME:CEST");
                 sb.AppendLine("DTSTART:19700329T020000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=3;BYDAY=-1SU");
-                sb.AppendLine(CMMetingItem.FoldICalLine("END:" + meetingItem.StartTimeZone.DaylightName));
-                sb.AppendLine(CMMetingItem.FoldICalLine("BEGIN:" + meetingItem.StartTimeZone.StandardName));
+                sb.AppendLine("END:DAYLIGHT");
+                sb.AppendLine("BEGIN:STANDARD");
                 sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
                 sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
                 sb.AppendLine("TZNAME:CET");
                 sb.AppendLine("DTSTART:19701025T030000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=10;BYDAY=-1SU");
-                sb.AppendLine(CMMetingItem.FoldICalLine("END:" + meetingItem.StartTimeZone.StandardName));
+                sb.AppendLine("END:STANDARD");
                 sb.AppendLine("END:VTIMEZONE");
             }
 
             sb.AppendLine("BEGIN:VEVENT");
-            // This test uses DisplayName while the block above tests Id, so both must read "UTC"
-            // to get a matching floating form.
-            if (meetingItem.StartTimeZone.DisplayName != "UTC")
+            if (meetingItem.StartTimeZone.Id != "UTC")
             {
                 sb.AppendLine(CMMetingItem.FoldICalLine(string.Format("DTSTART;TZID=\"{0}\":{1}",
                     meetingItem.StartTimeZone.Id, CMMetingItem.GetDateAsString(meetingItem.Start.Value))));

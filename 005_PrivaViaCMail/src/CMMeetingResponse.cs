@@ -33,20 +33,20 @@ namespace PrivaVia.CMail
                 sb.AppendLine("BEGIN:VTIMEZONE");
                 sb.AppendLine(CMMetingItem.FoldICalLine("TZID:" + meetingItem.StartTimeZone.Id));
                 sb.AppendLine(CMMetingItem.FoldICalLine("X-LIC-LOCATION:" + meetingItem.StartTimeZone.Id));
-                sb.AppendLine(CMMetingItem.FoldICalLine("BEGIN:" + meetingItem.StartTimeZone.DaylightName));
+                sb.AppendLine("BEGIN:DAYLIGHT");
                 sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
                 sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
                 sb.AppendLine("TZNAME:CEST");
                 sb.AppendLine("DTSTART:19700329T020000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=3;BYDAY=-1SU");
-                sb.AppendLine(CMMetingItem.FoldICalLine("END:" + meetingItem.StartTimeZone.DaylightName));
-                sb.AppendLine(CMMetingItem.FoldICalLine("BEGIN:" + meetingItem.StartTimeZone.StandardName));
+                sb.AppendLine("END:DAYLIGHT");
+                sb.AppendLine("BEGIN:STANDARD");
                 sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
                 sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
                 sb.AppendLine("TZNAME:CET");
                 sb.AppendLine("DTSTART:19701025T030000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=10;BYDAY=-1SU");
-                sb.AppendLine(CMMetingItem.FoldICalLine("END:" + meetingItem.StartTimeZone.StandardName));
+                sb.AppendLine("END:STANDARD");
                 sb.AppendLine("END:VTIMEZONE");
             }
 

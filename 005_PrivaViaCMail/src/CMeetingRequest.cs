@@ -44,27 +44,27 @@ namespace PrivaVia.CMail
                 // and base offset vary.
                 sb.AppendLine(CMMetingItem.FoldICalLine("TZID:" + meetingItem.StartTimeZone.Id));
                 sb.AppendLine(CMMetingItem.FoldICalLine("X-LIC-LOCATION:" + meetingItem.StartTimeZone.Id));
-                sb.AppendLine(CMMetingItem.FoldICalLine("BEGIN:" + meetingItem.StartTimeZone.DaylightName));
-                sb.AppendLine("TZOFFSETFROM:+0" + meetingItem.StartTimeZone.BaseUtcOffset.Hours.ToString() + "00");
-                sb.AppendLine("TZOFFSETTO:+0" + (meetingItem.StartTimeZone.BaseUtcOffset.Hours + 1).ToString() + "00");
+                sb.AppendLine("BEGIN:DAYLIGHT");
+                sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
+                sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
                 sb.AppendLine("TZNAME:CEST");
                 sb.AppendLine("DTSTART:19700329T020000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=3;BYDAY=-1SU");
-                sb.AppendLine(CMMetingItem.FoldICalLine("END:" + meetingItem.StartTimeZone.DaylightName));
-                sb.AppendLine(CMMetingItem.FoldICalLine("BEGIN:" + meetingItem.StartTimeZone.StandardName));
-                sb.AppendLine("TZOFFSETFROM:+0" + (meetingItem.StartTimeZone.BaseUtcOffset.Hours + 1).ToString() + "00");
-                sb.AppendLine("TZOFFSETTO:+0" + meetingItem.StartTimeZone.BaseUtcOffset.Hours.ToString() + "00");
+                sb.AppendLine("END:DAYLIGHT");
+                sb.AppendLine("BEGIN:STANDARD");
+                sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
+                sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
                 sb.AppendLine("TZNAME:CET");
                 sb.AppendLine("DTSTART:19701025T030000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=10;BYDAY=-1SU");
-                sb.AppendLine(CMMetingItem.FoldICalLine("END:" + meetingItem.StartTimeZone.StandardName));
+                sb.AppendLine("END:STANDARD");
                 sb.AppendLine("END:VTIMEZONE");
             }
 
             sb.AppendLine("BEGIN:VEVENT");
-            // Tests DisplayName rather than Id, so the time zone block and the DTSTART form can
-            // disagree.
-            if (meetingItem.StartTimeZone.DisplayName != "UTC")
+            // Tests Id, the same as the time zone block, so the time zone block and the DTSTART
+            // form agree.
+            if (meetingItem.StartTimeZone.Id != "UTC")
             {
                 sb.AppendLine(CMMetingItem.FoldICalLine(string.Format("DTSTART;TZID=\"{0}\":{1}",
                     meetingItem.StartTimeZone.Id, CMMetingItem.GetDateAsString(meetingItem.Start.Value))));
@@ -121,6 +121,13 @@ namespace PrivaVia.CMail
 
             sb.AppendLine("END:VCALENDAR");
             return Encoding.UTF8.GetBytes(sb.ToString());
+        }
+
+        private static string FormatUtcOffset(TimeSpan offset)
+        {
+            string sign = offset < TimeSpan.Zero ? "-" : "+";
+            offset = offset.Duration();
+            return sign + offset.Hours.ToString("00") + offset.Minutes.ToString("00");
         }
     } // class
 } // namespace
