@@ -60,7 +60,7 @@ namespace PrivaVia.CMail.LimilabsProvider
 		{
 			if (Owner.FullName == "/")
 				return Owner.Store.ImapSession.GetFolders(Limilabs.Client.IMAP.SubFolders.ChildrenOnly);
-			return Owner.Store.ImapSession.GetFolders(Owner.FullName + "/", Limilabs.Client.IMAP.SubFolders.ChildrenOnly);
+			return Owner.Store.ImapSession.GetFolders(Owner.FullName + Owner.SeparatorCharacter, Limilabs.Client.IMAP.SubFolders.ChildrenOnly);
 		}
 
 		/// <summary>
