@@ -31,6 +31,13 @@ namespace PrivaVia.CMail.LimilabsProvider
 		{
 			var cfg = new IMAPConnectionConfig();
 
+			// An endpoint ending in " trace" turns on Mail.dll protocol logging.
+			if (endpoint.EndsWith(" trace"))
+			{
+				cfg.Trace = true;
+				endpoint = endpoint.Substring(0, endpoint.Length - " trace".Length);
+			}
+
 			// Extract :PORT suffix
 			int endpointColon = endpoint.LastIndexOf(':');
 			ushort endpointPort = 0;
@@ -50,10 +57,6 @@ namespace PrivaVia.CMail.LimilabsProvider
 				if (endpointPort == 0)
 					endpointPort = 993;
 			}
-
-			// An endpoint ending in " trace" turns on Mail.dll protocol logging.
-			if (endpoint.EndsWith(" trace"))
-				cfg.Trace = true;
 
 			cfg.ServerPort = endpointPort == 0 ? (ushort)143 : endpointPort;
 			cfg.ServerAddress = endpoint;
