@@ -85,9 +85,8 @@ namespace PrivaVia.CMail.LimilabsProvider
                 default:
                     throw new NotImplementedException();
             }
-            // Only the top level and one level below are cached, once per Connect; folders created
-            // later by Add are not added here, so lookups stay blind to them until the next
-            // Connect.
+            // Only the top level and one level below are cached; the list is read at Connect and
+            // read again after Add creates a folder.
             OneLevelDownFolders = ImapSession.GetFolders(SubFolders.One);
         }
 
@@ -160,6 +159,7 @@ namespace PrivaVia.CMail.LimilabsProvider
             return Session.EH.Wrap<IMAPFolder>(logger, "Failed creating folder " + folderName, () =>
             {
                 this.ImapSession.CreateFolder(folderName);
+                OneLevelDownFolders = this.ImapSession.GetFolders(SubFolders.One);
                 logger.InfoFormat("Create folder: '{0}' for mailbox: '{1}'", folderName, this.MailboxAddress);
                 // The new folder takes its separator from the inbox, so a nested name is read with
                 // the server's hierarchy character.
