@@ -129,9 +129,9 @@ namespace PrivaVia.CMail.LimilabsProvider
 		MailBox GetSender()
 		{
 			// With a builder and no explicit sender, the first From address stands in. With no
-			// From entries that index fails.
+			// From entries there is no sender.
 			return MailBuilder != null ? 
-				MailBuilder.Sender ?? MailBuilder.From?[0] :
+				MailBuilder.Sender ?? MailBuilder.From?.FirstOrDefault() :
 					HeaderMail.Sender;
 		}
 		/// <summary>
@@ -420,8 +420,9 @@ namespace PrivaVia.CMail.LimilabsProvider
 				{
 					owner.CreateCopyIfIMail();
 					var list = get();
+					var name = Name;
 					list.Clear();
-					list.Add(new MailBox(value, Name));
+					list.Add(new MailBox(value, name));
 				}
 			}
 
@@ -436,8 +437,9 @@ namespace PrivaVia.CMail.LimilabsProvider
 				{
 					owner.CreateCopyIfIMail();
 					var list = get();
+					var address = SMTPAddress;
 					list.Clear();
-					list.Add(new MailBox(SMTPAddress, value));
+					list.Add(new MailBox(address, value));
 				}
 			}
 
