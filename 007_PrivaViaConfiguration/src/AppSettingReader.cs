@@ -95,8 +95,8 @@ namespace PrivaVia.Configuration
       {
         var result =  Encryption.Decrypt(connectionString);
         // Greedy groups mean the match spans to the last semicolon, and a password with no
-        // semicolon after it is left unmasked.
-        return Regex.Replace(result,"^(?<before>.*pwd=)(?:.*)(?<after>\\;.*)$", "${before}*${after}",RegexOptions.IgnoreCase);
+        // semicolon after it is masked to the end of the string.
+        return Regex.Replace(result,"^(?<before>.*pwd=)(?:(?:.*)(?<after>\\;.*)|.*)$", "${before}*${after}",RegexOptions.IgnoreCase);
       }
       catch(Exception)
       {
