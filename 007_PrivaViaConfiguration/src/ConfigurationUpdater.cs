@@ -3,6 +3,7 @@ using System.IO;
 using System.Configuration;
 using PrivaVia.Configuration.Meta;
 using PrivaVia.Configuration.Repository;
+using PrivaVia.Database;
 using PrivaVia.Log;
 using PrivaVia.Utility;
 
@@ -31,9 +32,9 @@ namespace PrivaVia.Configuration
       _serverName = _metaConfigurationHandler.ServerMetaConfig.ServerName;
       _connectionString = _metaConfigurationHandler.ServerMetaConfig.ConnectionString;
 
-      // Sets the value in the process-wide appSettings so that code reading "connectionString"
-      // from it sees the server's connection string.
-      ConfigurationManager.AppSettings["connectionString"] = _connectionString;
+      // Sets the "connectionString" setting for the process so that the database code reading
+      // it sees the server's connection string.
+      DBHandler.ConnectionStringSetting.OverrideWithValue(_connectionString);
     }
 
     /// <summary>
