@@ -29,7 +29,9 @@ namespace PrivaVia.Database
       }
       set
       {
-        context.Value[key] = value;
+        var d = new Dictionary<string, object>(context.Value);
+        d[key] = value;
+        context.Value = d;
       }
     }
 
