@@ -1413,6 +1413,7 @@ namespace PrivaVia.Database
 		}
 
 		protected virtual void AddManyToManyData(DataTable t) {
+			if(!t.Columns.Contains("id")) return;
 			foreach(var pair in ManyToManyRelations) {
 				// Adds a List<int> column per relation. The DataTable holds these in memory only;
 				// the database does not store them.
