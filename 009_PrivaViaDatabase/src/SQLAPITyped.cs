@@ -20,7 +20,7 @@ namespace PrivaVia.Database {
                 if (pi.CanWrite) {
                     // The Columns indexer matches names case-insensitively, so a member that
                     // differs from its column only in case is still filled.
-                    if (row.Table.Columns[pi.Name] != null) {
+                    if (row.Table.Columns[pi.Name] != null && !(row[pi.Name] is DBNull)) {
                         pi.SetValue(obj, row[pi.Name]);
                     }
                 }
