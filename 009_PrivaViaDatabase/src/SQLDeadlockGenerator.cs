@@ -52,6 +52,9 @@ namespace PrivaVia.Database
 
                 // run another operation on client 2 that depends on a lock held by client 1
                 db2.ExecuteNonQuery(StatementA);
+
+                // client 2 got through, so the worker was the victim; let it store its error
+                t.Join();
             }
             finally
             {
