@@ -190,10 +190,10 @@ namespace PrivaVia.Database
 					continue;
 
 				string strNextKeyword;
-				// Looks two tokens ahead, not one. Near the end it uses an empty string, so the
-				// last two tokens are never followed by " and ".
-				if (i < (tokens.Count-2))
-					strNextKeyword = tokens[i+2].Value;
+				// Looks one token ahead. At the end it uses an empty string, so the
+				// last token is never followed by " and ".
+				if (i < (tokens.Count-1))
+					strNextKeyword = tokens[i+1].Value;
 				else
 					strNextKeyword = "";
 
