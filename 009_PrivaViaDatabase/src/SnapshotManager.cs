@@ -70,17 +70,18 @@ SELECT * INTO [{0}] FROM [{1}]", EscapeIdentifier(ssTableName), EscapeIdentifier
 			foreach(String tableName in tableNames) {
 				String ssTableName = GetSnapshotTableName(tableName, sessionKey);
 
-				// All statements go in one batch; IDENTITY_INSERT fails for tables without an
+				// All statements go in one batch; IDENTITY_INSERT is only switched for tables with an
 				// identity column.
 				cmdText.AppendFormat(
 @"
-SET IDENTITY_INSERT [{0}] ON
+IF OBJECTPROPERTY(OBJECT_ID('{3}'), 'TableHasIdentity') = 1 SET IDENTITY_INSERT [{0}] ON
 INSERT INTO [{0}] 
   ({2})
 SELECT {2} FROM [{1}]
-SET IDENTITY_INSERT [{0}] OFF
+IF OBJECTPROPERTY(OBJECT_ID('{3}'), 'TableHasIdentity') = 1 SET IDENTITY_INSERT [{0}] OFF
 --DROP TABLE [{1}]", 
-					EscapeIdentifier(tableName), EscapeIdentifier(ssTableName), columnList[tableName]
+					EscapeIdentifier(tableName), EscapeIdentifier(ssTableName), columnList[tableName],
+					("[" + EscapeIdentifier(tableName) + "]").Replace("'", "''")
 				);
 			} 
 			db.ExecuteNonQuery(cmdText.ToString());
