@@ -213,8 +213,9 @@ namespace PrivaVia.Database
             TransactionContext txContext;
             if (TryGetTransactionContext(out txContext))
             {
-                if (txContext.TransactionItems.ContainsKey(key))
-                    return true;
+                TransactionCacheEntry entry;
+                if (txContext.TransactionItems.TryGetValue(key, out entry))
+                    return !entry.IsRemoved;
 
                 if (txContext.IsCleared)
                     return false;
