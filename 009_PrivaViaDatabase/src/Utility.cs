@@ -304,7 +304,7 @@ namespace PrivaVia.Database
                     }
                     else if (restriction.Value is DateTime)
                     {
-                        keyPart += key + " BETWEEN @" + key + " AND DATEADD(day,1,@" + key + ")";
+                        keyPart += key + " BETWEEN @" + ConvertToParameter(key) + " AND DATEADD(day,1,@" + ConvertToParameter(key) + ")";
                         continue;
                     } 
                     else if (restriction.Value is DateTimeSearch)
@@ -566,7 +566,7 @@ namespace PrivaVia.Database
 
         public static Hashtable copyDataRowToHashtable(DataRow row, string prefix, Hashtable replaceValueDictionary)
         {
-            return copyDataRowToHashtable(row, prefix, replaceValueDictionary, false);
+            return copyDataRowToHashtable(row, prefix, replaceValueDictionary, true);
         }
 
 
@@ -582,7 +582,7 @@ namespace PrivaVia.Database
         /// <returns>Hashtable</returns>
         public static Hashtable copyDataRowToHashtable(DataRow row, string prefix, Hashtable replaceValueDictionary, bool useCaseInsensitivHashtable)
         {
-            Hashtable htable = useCaseInsensitivHashtable ? new Hashtable() : new Hashtable(StringComparer.CurrentCultureIgnoreCase);
+            Hashtable htable = useCaseInsensitivHashtable ? new Hashtable(StringComparer.CurrentCultureIgnoreCase) : new Hashtable();
 
             if (prefix == null)
                 prefix = "";
@@ -757,7 +757,7 @@ namespace PrivaVia.Database
                         if (info.PropertyType == typeof(string) && row[info.Name].GetType() != typeof(string))
                             info.SetValue(objectReference, row[info.Name].ToString(), null);
                         else
-                            info.SetValue(objectReference, row[info.Name], null);
+                            info.SetValue(objectReference, row[info.Name] == DBNull.Value ? null : row[info.Name], null);
                     }
                 }
             }
@@ -779,7 +779,7 @@ namespace PrivaVia.Database
                     if (info.FieldType == typeof(string) && row[info.Name].GetType() != typeof(string))
                         info.SetValue(objectReference, row[info.Name].ToString());
                     else
-                        info.SetValue(objectReference, row[info.Name]);
+                        info.SetValue(objectReference, row[info.Name] == DBNull.Value ? null : row[info.Name]);
                 }
             }
         }
@@ -1135,7 +1135,7 @@ parameterName
 
             selectStatement = string.Format(@"
           SELECT TOP {0} item
-          FROM OPENXML ({1}, '/ItemsDataSet/{2}', {3})
+          FROM OPENXML ({1}, '/ItemsDataSet/{2}', 1)
           WITH([item] VARCHAR(max))
         ",
              defualt,
