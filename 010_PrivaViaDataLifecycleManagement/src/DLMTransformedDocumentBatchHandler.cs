@@ -44,23 +44,26 @@ namespace PrivaVia.DataLifecycleManagement
         }
 
         /// <summary>
-        /// Takes the first row for this id across all batches; if none exists the Read result is
-        /// null and setting the flag throws.
+        /// Takes the most recently added row for this id; if none exists nothing is updated.
         /// </summary>
         public void SetTransformedDocumentCopied(int TransformedDocumentId)
         {
-            var dLMTransformedDocumentBatch = this.genericHandler.Read($"TransformedDocumentId=@param1", TransformedDocumentId).FirstOrDefault();
+            var dLMTransformedDocumentBatch = this.genericHandler.Read($"TransformedDocumentId=@param1", TransformedDocumentId).OrderByDescending(b => b.Id).FirstOrDefault();
+            if (dLMTransformedDocumentBatch == null)
+                return;
             dLMTransformedDocumentBatch.Copied = true;
             this.genericHandler.Update(dLMTransformedDocumentBatch);
         }
 
         /// <summary>
-        /// Same lookup as SetTransformedDocumentCopied, so it also throws when no batch row exists
-        /// for the id.
+        /// Same lookup as SetTransformedDocumentCopied: the most recently added row for this id,
+        /// and nothing is updated when none exists.
         /// </summary>
         public void SetTransformedDocumentPurged(int TransformedDocumentId)
         {
-            var dLMTransformedDocumentBatch = this.genericHandler.Read($"TransformedDocumentId=@param1", TransformedDocumentId).FirstOrDefault();
+            var dLMTransformedDocumentBatch = this.genericHandler.Read($"TransformedDocumentId=@param1", TransformedDocumentId).OrderByDescending(b => b.Id).FirstOrDefault();
+            if (dLMTransformedDocumentBatch == null)
+                return;
             dLMTransformedDocumentBatch.Purged = true;
             this.genericHandler.Update(dLMTransformedDocumentBatch);
         }
