@@ -187,6 +187,7 @@ namespace PrivaVia.DBAppSettings
         long? transactionStartTicks = DBHandler.GetTransactionStartTicks();
         if (Cache.TryGetValue(cacheKey, out Dictionary<long, string> dbValueForDifferentTimes))
         {
+          lock (dbValueForDifferentTimes)
           if (!transactionStartTicks.HasValue)
           {
             if (dbValueForDifferentTimes.ContainsKey(0))
@@ -278,6 +279,7 @@ namespace PrivaVia.DBAppSettings
             var transactionStartTicks = DBHandler.GetTransactionStartTicks();
             if (Cache.TryGetValue(CacheKey, out Dictionary<long, string> dbValueForDifferentTimes))
             {
+              lock (dbValueForDifferentTimes)
               if (!transactionStartTicks.HasValue)
               {
                 if (dbValueForDifferentTimes.ContainsKey(0))

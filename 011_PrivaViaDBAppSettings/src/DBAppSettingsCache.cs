@@ -85,7 +85,8 @@ namespace PrivaVia.DBAppSettings
       {
         // Overwrites only the slot for the current start time; entries stored for other times keep
         // their old values.
-        dbValueForDifferentTimes[transactionStartTicks ?? 0] = value;
+        lock (dbValueForDifferentTimes)
+          dbValueForDifferentTimes[transactionStartTicks ?? 0] = value;
         Logger.Debug($"Value '{value}' replaced in cache for Key '{cacheKey}' and transactionStartTicks: {transactionStartTicks}");
       }
       else
