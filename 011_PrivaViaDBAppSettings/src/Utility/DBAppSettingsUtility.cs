@@ -103,6 +103,7 @@ namespace PrivaVia.DBAppSettings.Utility
 
 				var mergeKeyValue = getValueOrDefaultValue(mergeKey, targetKey);
 				var mergeKeyValueResolved = ResolveMergeKeys(mergeKey, targetKey, mergeKeyValue, stripMergeKeyEcapeChar, usedReferenceEdges, getValueOrDefaultValue, null, nextEdge);
+				usedReferenceEdges.Remove(nextEdge);
 				mergeKeysResolved.Add(mergeKey, mergeKeyValueResolved);
 			}
 		}
