@@ -105,6 +105,10 @@ namespace PrivaVia.F2.Authentication.Server
                     throw new NotSupportedException($"Unsupported UsernameStyle: {LdapAppSettings.UsernameStyle.Value}");
             }
 
+            // An empty password would be accepted by the directory as an unauthenticated bind.
+            if (string.IsNullOrEmpty(plaintextPassword))
+                throw new AccessDeniedException();
+
             using (var principalContext = new DirectoryEntry(LdapAppSettings.BindPath, bindUserName, plaintextPassword, LdapAppSettings.AuthenticationTypes.Value))
             {
                 // Reading NativeObject forces the actual bind. Constructing the DirectoryEntry
