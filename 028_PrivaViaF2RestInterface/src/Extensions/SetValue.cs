@@ -149,13 +149,18 @@ namespace PrivaVia.F2.Rest.Interface.Extensions
         }
 
         /// <summary>
-        /// The hash comes from ToString, so it includes the enumeration and the set order. It can
-        /// differ for sets that Equals treats as equal.
+        /// The hash combines only the element hashes, so it ignores the enumeration and the set
+        /// order, as Equals does.
         /// </summary>
         public override int GetHashCode()
         {
             if (!HashCode.HasValue)
-                HashCode = ToString().GetHashCode();
+            {
+                int h = 0;
+                foreach (string e in Elements)
+                    h ^= Elements.Comparer.GetHashCode(e);
+                HashCode = h;
+            }
 
             return HashCode.Value;
         }
