@@ -144,34 +144,33 @@ namespace PrivaVia.F2.Rest.Interface.Parties
             };
         }
         /// <summary>
-        /// organizationNo.Value throws InvalidOperationException when null, even though the
-        /// parameter type is nullable.
+        /// A null organization number is passed through and simply left out of the XML.
         /// </summary>
         public static PartyReference FromPartyNumber(long partyNo, long? organizationNo, bool pickFirstMatch = false)
         {
             return new PartyReference
             {
                 PartyNo = (int)partyNo,
-                OrganizationNo = (int)organizationNo.Value,
+                OrganizationNo = (int?)organizationNo,
                 PickFirstMatch = pickFirstMatch
             };
         }
         /// <summary>
-        /// Same as the overload above, with PartyType added; a null organization number throws here
-        /// too.
+        /// Same as the overload above, with PartyType added; a null organization number is left out
+        /// here too.
         /// </summary>
         public static PartyReference FromPartyNumber(long partyNo, long? organizationNo, string partyType, bool pickFirstMatch = false)
         {
             return new PartyReference
             {
                 PartyNo = (int)partyNo,
-                OrganizationNo = (int)organizationNo.Value,
+                OrganizationNo = (int?)organizationNo,
                 PartyType = partyType,
                 PickFirstMatch = pickFirstMatch
             };
         }
         /// <summary>
-        /// Unlike the long overloads, a null organization number is passed through and simply left
+        /// As in the long overloads, a null organization number is passed through and simply left
         /// out of the XML.
         /// </summary>
         public static PartyReference FromPartyNumber(int partyNo, int? organizationNo, string partyType, bool pickFirstMatch = false)
