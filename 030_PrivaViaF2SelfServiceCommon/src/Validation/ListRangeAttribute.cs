@@ -32,25 +32,25 @@ namespace PrivaVia.F2.SelfService.Common.Validation
 
         public override string FormatErrorMessage(string name)
         {
-            // Casting Minimum and Maximum to int assumes the constructor stored ints, so a double
-            // or string range would throw here.
-            if ((int)Minimum == 0)
+            // Minimum and Maximum are converted to int, so double or numeric string ranges are
+            // compared as whole entry counts.
+            if (Convert.ToInt32(Minimum) == 0)
             {
-                if ((int)Maximum == 1)
+                if (Convert.ToInt32(Maximum) == 1)
                     return _("The list '{0}' must not have more than 1 entry.", name);
                 else
                     return _("The list '{0}' must not have more than {1} entries.", name, Maximum);
             }
-            else if ((int)Maximum == Int32.MaxValue)
+            else if (Convert.ToInt32(Maximum) == Int32.MaxValue)
             {
-                if ((int)Minimum == 1)
+                if (Convert.ToInt32(Minimum) == 1)
                     return _("The list '{0}' must have atleast 1 entry.", name);
                 else
                     return _("The list '{0}' must have atleast {1} entries.", name, Minimum);
             }
-            else if ((int)Minimum == (int)Maximum)
+            else if (Convert.ToInt32(Minimum) == Convert.ToInt32(Maximum))
             {
-                if ((int)Minimum == 1)
+                if (Convert.ToInt32(Minimum) == 1)
                     return _("The list '{0}' must have 1 entry.", name);
                 else
                     return _("The list '{0}' must have {1} entries.", name, Minimum);
@@ -69,7 +69,7 @@ namespace PrivaVia.F2.SelfService.Common.Validation
             if (list != null && (Pages == null || Pages.Contains(currentPage)))
             {
                 // Bounds are inclusive: with 1 and 3, counts of 1, 2 and 3 pass.
-                if (list.Count < (int)Minimum || list.Count > (int)Maximum)
+                if (list.Count < Convert.ToInt32(Minimum) || list.Count > Convert.ToInt32(Maximum))
                     return new ValidationResult(FormatErrorMessage(context.DisplayName));
                 else
                     return ValidationResult.Success;
