@@ -223,6 +223,8 @@ public class F2ScriptDossierType : ExpressionType, ITypeMemberAccess, ITypeMembe
         Member.Get(AddSupplementaryCaseWorker),
       nameof(F2ScriptDossierType.ClearSupplementaryCaseWorkers) =>
         Member.Get(ClearSupplementaryCaseWorkers),
+      nameof(F2ScriptDossierType.AddSupplementaryUnit) => Member.Get(AddSupplementaryUnit),
+      nameof(F2ScriptDossierType.ClearSupplementaryUnits) => Member.Get(ClearSupplementaryUnits),
       nameof(F2ScriptDossierType.AddInvolvedParty) => Member.Get(AddInvolvedParty),
       nameof(F2ScriptDossierType.ClearInvolvedParties) => Member.Get(ClearInvolvedParties),
       nameof(F2ScriptDossierType.AddAccessRestriction) => Member.Get(AddAccessRestriction),
