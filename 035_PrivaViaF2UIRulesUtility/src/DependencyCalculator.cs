@@ -159,7 +159,7 @@ namespace PrivaVia.F2.UIRules.Utility
             if (sourceDep.Count != 0 && !(input.Postfix is null))
             {
                 var firstDep = GetMostRighthandSourceDep(sourceDep.First());
-                var postfix = RemoveMethod(firstDep);
+                var postfix = i.Item1 is Invocation ? RemoveMethod(firstDep) : firstDep.Next ?? firstDep;
                 var memberIdentifier = new MemberIdentifier(input.Postfix.Id, null, postfix);
                 dependencies = dependencies.Union(new[] { memberIdentifier });
             }
