@@ -420,6 +420,7 @@ namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
         /// <inheritdoc />
         public Expr ObjectInitializer(Expr<PosInfo>.ObjectInitializer objectInitializer, IReadOnlyList<(string, Expr)> assignments)
         {
+            if (IdentifierInfo == null) return new Expr.ObjectInitializer(objectInitializer, objectInitializer.typeName, assignments.ToList(), ExpressionType.UnknownType, objectInitializer.Extra);
             // Record types are checked before set types, so a name known as both is treated as a
             // record.
             if (IdentifierInfo.IsRecordType(objectInitializer.typeName))
