@@ -51,8 +51,8 @@ public class ExpressionTypeConverter
             results.Add(e, new Dictionary<ExpressionType, TypeConverter>(TypesEqualNoNullCheck)
             {
                 [e] = new(e, x => new Expr.ConvertTo(x, ExpressionType.StringType), x => new Expr.ConvertTo(x, ExpressionType.StringType)),
-                [ExpressionType.StringType] = new(e, (x) => new Expr.ConvertTo(x, ExpressionType.StringType), null),
-                [ExpressionType.TextType] = new(e, (x) => new Expr.ConvertTo(x, ExpressionType.TextType), null),
+                [ExpressionType.StringType] = new(ExpressionType.StringType, (x) => new Expr.ConvertTo(x, ExpressionType.StringType), null),
+                [ExpressionType.TextType] = new(ExpressionType.TextType, (x) => new Expr.ConvertTo(x, ExpressionType.TextType), null),
             });
 
             var setType = new SetType(e);
