@@ -133,9 +133,9 @@ public class StructuralExpressionComparison: IExpressionReduce<Expr, bool>
   {
     if (input is Expr.ObjectInitializer oi && oi.TypeName == objectInitializer.TypeName)
     {
-      // Zip stops at the shorter list, so the assignment counts are not compared; extra
-      // assignments on either side are not checked.
-      return oi.Assignments.Zip(assignments, (aoia, a) => aoia.Item1 == a.Item1 && a.Item2(aoia.Item2)).All();
+      // Zip stops at the shorter list, so the assignment counts are compared first; extra
+      // assignments on either side make the expressions unequal.
+      return oi.Assignments.Count() == assignments.Count && oi.Assignments.Zip(assignments, (aoia, a) => aoia.Item1 == a.Item1 && a.Item2(aoia.Item2)).All();
     }
     return false;
   }
