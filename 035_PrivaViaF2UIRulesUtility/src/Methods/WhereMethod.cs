@@ -30,12 +30,11 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
                 // A one-parameter lambda gets just the element type from the base implementation.
                 if (lambda.Item1.Count == 1) // x=>expr
                     return defaultParameterTypes;
-                // A two-parameter lambda gets the element type plus Integer for the index. Because
-                // Union drops duplicates, an element type that is already Integer would leave only
-                // one entry.
+                // A two-parameter lambda gets the element type plus Integer for the index. Concat
+                // keeps both entries, even when the element type is already Integer.
                 if (lambda.Item1.Count == 2) // (x,index)=>expr
                     return defaultParameterTypes
-                        .Union(new List<ExpressionType>
+                        .Concat(new List<ExpressionType>
                         {
                             ExpressionType.IntegerType
                         })
