@@ -125,6 +125,10 @@ public class F2ScriptExecutor
             elements = iterable.Values;
         else if (expr is IEnumerable<object> enumerable)
             elements = enumerable;
+        else if (expr is IEnumerable nonGeneric)
+            elements = nonGeneric.Cast<object>();
+        else
+            throw new EvaluationException($"Cannot iterate over value: {expr ?? "null"}");
         F2ScriptStatementResult result = null;
         foreach (var element in elements)
         {
