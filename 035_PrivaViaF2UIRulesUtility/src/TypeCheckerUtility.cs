@@ -65,9 +65,9 @@ namespace PrivaVia.F2.UIRules.Utility
                 throw new EvaluationException((errorContext != null ? "Error context: " + errorContext + ". " : "") + e.Message, (PosInfo)null);
             }
             // Only a non-null parse result is checked. The converted expression returned by the
-            // check is thrown away, so the caller gets the expression as it was parsed.
+            // check replaces the parsed one, so the caller gets the expression in the expected type.
             if(expr != null)
-                VerifyExpressionType(expectedType, expr, errorContext, identifierDeclarations);
+                expr = VerifyExpressionType(expectedType, expr, errorContext, identifierDeclarations);
 
             return expr;
         }
