@@ -25,5 +25,11 @@ namespace PrivaVia.F2.UIRules.Utility.Types
         {
             return ParameterTypes.SequenceEqual(other.ParameterTypes) && Equals(ReturnType, other.ReturnType);
         }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as LambdaType;
+            return other != null && Equals(other);
+        }
     }
 }
