@@ -56,15 +56,14 @@ namespace PrivaVia.F2.UIRules.Utility.Types
               // A property wins over a variable with the same name.
               if (PropertyIndex.TryGetValue(id, out var p))
                 return p;
-              // Throws KeyNotFoundException when the id is neither a property nor a variable. For
-              // that reason ContainsIdentifier throws for an unknown id instead of returning
-              // false.
+              // Throws KeyNotFoundException when the id is neither a property nor a variable.
+              // ContainsIdentifier checks the indexes directly and returns false for such an id.
               return GetVariable(id);
         }
 
         public bool ContainsIdentifier(string id)
         {
-            return GetIdentifier(id) != null;
+            return IsIdentifier(id);
         }
 
         public override string ToString() => Name;
