@@ -36,6 +36,8 @@ namespace PrivaVia.OfficeOnline.Wopi.Repositories
         /// </summary>
         private int updatingDiscovery = 0;
 
+        private readonly object firstLoadLock = new object();
+
         /// <summary>
         /// The URL is read through the provider on every refresh, so a changed setting takes effect
         /// on the next update without recreating the repository.
@@ -55,9 +57,9 @@ namespace PrivaVia.OfficeOnline.Wopi.Repositories
             //Load from web only the first time
             if (WopiDiscoveryDocument == null)
             {
-                // If another thread is already updating, this call returns without loading, so the
-                // document can still be null here and the next line would throw.
-                UpdateWopiDiscoveryDocument();
+                // Waits for any update already in progress before loading, so a concurrent first
+                // load does not leave the document null here.
+                EnsureDiscoveryDocument();
             }
             // A document that deserialized as null (root element of another type) also fails here,
             // because the "as" cast yields null instead of throwing.
@@ -188,10 +190,22 @@ namespace PrivaVia.OfficeOnline.Wopi.Repositories
             GetDiscoveryUrls().Where(keyValuePair => !keyValuePair.Value.EmbedViewUrl.IsNullOrWhiteSpace()).Select(
                 keyValuePair => keyValuePair.Key);
 
+        private void EnsureDiscoveryDocument()
+        {
+            lock (firstLoadLock)
+            {
+                var spinner = new SpinWait();
+                while (WopiDiscoveryDocument == null && Volatile.Read(ref updatingDiscovery) == 1)
+                    spinner.SpinOnce();
+                if (WopiDiscoveryDocument == null)
+                    UpdateWopiDiscoveryDocument();
+            }
+        }
+
         private Dictionary<string, DiscoveryUrls> GetDiscoveryUrls()
         {
             if (WopiDiscoveryDocument == null)
-                UpdateWopiDiscoveryDocument();
+                EnsureDiscoveryDocument();
             var dict = new Dictionary<string, DiscoveryUrls>();
 
             // When several apps list the same extension, the later app overwrites the earlier
