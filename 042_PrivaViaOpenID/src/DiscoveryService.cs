@@ -73,7 +73,7 @@ namespace PrivaVia.OpenID
                 // Expiry is moved five minutes earlier so data is refetched before the provider's
                 // cache lifetime runs out, e.g. a max-age of 3600 seconds gives a refresh after 55
                 // minutes.
-                configuration.Expires = (DateTime.Now + discovery.TimeToLive).AddMinutes(-5);
+                var discoveryExpires = (DateTime.Now + discovery.TimeToLive).AddMinutes(-5);
                 if (!string.IsNullOrEmpty(discovery.jwks_uri))
                 {
                     // When the provider publishes keys they are fetched too, and the earlier of
@@ -81,9 +81,10 @@ namespace PrivaVia.OpenID
                     var keyset = GetSigningKeys(discovery);
                     configuration.KeySet = keyset;
                     var expires = (DateTime.Now + keyset.TimeToLive).AddMinutes(-5);
-                    if (expires < configuration.Expires)
-                        configuration.Expires = expires;
+                    if (expires < discoveryExpires)
+                        discoveryExpires = expires;
                 }
+                configuration.Expires = discoveryExpires;
                 // Set last, so a failure during either fetch leaves the configuration marked as
                 // not loaded and it is retried on the next call.
                 configuration.IsLoaded = true;
