@@ -90,6 +90,8 @@ namespace PrivaVia.OpenXml.Merge
         string ParseStringAnnotation(Paragraph firstParagraph, string annotationId)
         {
             string annotationName = annotationId + ":";
+            if (firstParagraph == null)
+                return string.Empty;
             Paragraph prev = firstParagraph;
             while ((prev = prev.PreviousSibling<Paragraph>()) != null)
             {
@@ -206,6 +208,7 @@ namespace PrivaVia.OpenXml.Merge
             numbering.RemoveAllChildren<NumberingIdMacAtCleanup>();
 
             var numberingIds = mainDocumentPart.Document.Descendants<NumberingId>()
+                .Concat(mainDocumentPart.StyleDefinitionsPart?.Styles?.Descendants<NumberingId>() ?? Enumerable.Empty<NumberingId>())
                 .Select(n => n.Val.Value).ToHashSet();
 
             // Pass one: remove numbering instances that no paragraph in the document refers to.
