@@ -124,7 +124,7 @@ namespace PrivaVia.OpenXml
         {
             // Only pairs whose end is found are removed. A start with no matching end is left in
             // place.
-            foreach (var bookmarkStart in documentPart.RootElement.Descendants<BookmarkStart>().Where(b => b.Name == "_GoBack"))
+            foreach (var bookmarkStart in documentPart.RootElement.Descendants<BookmarkStart>().Where(b => b.Name == "_GoBack").ToList())
             {
                 // Start and end are matched by Id value anywhere in the part, because the end may
                 // sit in a different paragraph from the start.
@@ -677,9 +677,9 @@ namespace PrivaVia.OpenXml
             public static HyperlinkInfo ExtractLinkInfo(OpenXmlPart containingPart, Hyperlink link)
             {
                 // Single throws unless exactly one relationship has the link's id. A hyperlink
-                // with only an anchor and no r:id is not handled by this overload.
-                var linkRelationship = containingPart.HyperlinkRelationships.Where(l => l.Id == link.Id.Value).Single();
-                var target = linkRelationship.Uri.OriginalString;
+                // with only an anchor and no r:id gets a null target.
+                var linkRelationship = link.Id == null ? null : containingPart.HyperlinkRelationships.Where(l => l.Id == link.Id.Value).Single();
+                var target = linkRelationship?.Uri.OriginalString;
                 var contentRuns = link.ChildElements.OfType<Run>();
                 var tooltip = link.Tooltip?.Value;
                 var anchor = link.Anchor?.Value;
