@@ -122,6 +122,9 @@ namespace PrivaVia.OpenXml
                 {
                     var relationship = linkInfo.Item1;
 
+                    // Kept while any remaining element, such as a drawing, still refers to it.
+                    if (documentPart.RootElement.Descendants().Any(e => e.GetAttributes().Any(a => a.Value == relationship.Id))) continue;
+
                     // Safe only after every hyperlink using the id has become a field, so nothing
                     // still refers to it.
                     documentPart.DeleteReferenceRelationship(relationship);
