@@ -10,6 +10,7 @@ using PrivaVia.Utility;
 using HexUtility = PrivaVia.Utility.HexUtility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace PrivaVia.Pdf.Common.Multiprocessing {
 
@@ -20,11 +21,36 @@ namespace PrivaVia.Pdf.Common.Multiprocessing {
         static JsonSerializer CreateSerializer() {
             var s = JsonSerializer.CreateDefault(new JsonSerializerSettings {
                 TypeNameHandling = TypeNameHandling.Auto,
+                Binder = new CommTypeBinder(),
                 CheckAdditionalContent = true
             });
             s.Converters.Add(new Log4NetLevelJsonConverter());
             s.Converters.Add(new Log4NetLocationInfoJsonConverter());
             return s;
+        }
+
+        private sealed class CommTypeBinder : DefaultSerializationBinder {
+            public override Type BindToType(string assemblyName, string typeName) {
+                var type = base.BindToType(assemblyName, typeName);
+                if (type == null || !IsAllowed(type)) throw new JsonSerializationException("Type not permitted: " + typeName);
+                return type;
+            }
+
+            static bool IsAllowed(Type t) {
+                if (t.IsArray) return IsAllowed(t.GetElementType());
+                if (t.IsGenericType && !t.IsGenericTypeDefinition) {
+                    foreach (var a in t.GetGenericArguments()) {
+                        if (!IsAllowed(a)) return false;
+                    }
+                    var def = t.GetGenericTypeDefinition();
+                    if (def == typeof(Nullable<>) || (def.IsPublic && def.Namespace == "System.Collections.Generic")) return true;
+                }
+                if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime)
+                    || t == typeof(TimeSpan) || t == typeof(Guid) || typeof(Exception).IsAssignableFrom(t)) return true;
+                var ns = t.Namespace ?? "";
+                return ns == "PrivaVia" || ns.StartsWith("PrivaVia.", StringComparison.Ordinal) || ns == "System.Collections"
+                    || ns == "log4net" || ns.StartsWith("log4net.", StringComparison.Ordinal);
+            }
         }
 
         public static void SerializeWithLength(Stream remoteStream, object o, string traceMsg = null) {
