@@ -153,12 +153,10 @@ namespace PrivaVia.Pdf.Conversion {
 		}
 
 		internal static Task RestartPools() {
-			// Each pool adds a stop task and a start task side by side; the start is not chained
-			// to wait for the stop.
+			// Each pool adds one task that starts the pool only after its stop has finished.
 			var tasks = new List<Task>();
 			foreach (var pool in pools) {
-				tasks.Add(pool.StopPool());
-				tasks.Add(pool.StartPool());
+				tasks.Add(pool.StopPool().ContinueWith(_ => pool.StartPool()).Unwrap());
 			}
 
 			if (tasks.Count == 0) {
