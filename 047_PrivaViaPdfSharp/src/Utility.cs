@@ -117,7 +117,7 @@ namespace PrivaVia.PdfSharp
             }
             catch (Exception)
             {
-                pdfDocument = null;
+                throw;
             }
             
 
@@ -384,14 +384,22 @@ namespace PrivaVia.PdfSharp
             var outlines = outputDocument.Outlines.AsDepthFirstEnumerable(o => o.Outlines);
             int outlineIndex = 1;
 
+            // Recorded page numbers only count the first TOC page, so shift them by the extra TOC pages.
+            int extraTocPages = outlines.Count() / NumberOfOutlinesPerPage;
+            foreach (var key in outlinesWithPageNumbers.Keys.ToList())
+            {
+                var item = outlinesWithPageNumbers[key];
+                outlinesWithPageNumbers[key] = new TableOfContentsItem(item.Title, item.PageNumber + extraTocPages, item.BookmarkLevel);
+            }
+
             foreach (var outline in outlines)
             {
                 // Starting at 1 means the first TOC page holds 21 entries and each later page 22;
                 // extra TOC pages are inserted right after the previous one.
                 if (outlineIndex % NumberOfOutlinesPerPage == 0)
                 {
-                    // Inserting TOC pages shifts content pages down, but link targets use page
-                    // numbers recorded before any TOC page existed.
+                    // Inserting TOC pages shifts content pages down; the recorded page numbers
+                    // were shifted by the extra TOC page count above.
                     page = outputDocument.InsertPage(outlineIndex / NumberOfOutlinesPerPage);
                     y = BookmarkHeight + HeadingPaddingTop;
                 }
