@@ -46,7 +46,7 @@ namespace PrivaVia.Product.F2.Common
 		/// <summary>
 		/// All supplementary parties (case workers and units) on the dossier should be displayed in one list, but that does not mean that we stopped calling case workers for case workers and organizational units for units, internally. Hence, we have included an AllSupplementaryParties property for this display purpose. Use this property instead of calling SupplementaryUnits.Union(SupplementaryCaseWorkers) everywhere to make the intent clear.
 		/// </summary>
-		public List<EsdhParty> AllSupplementaryParties => SupplementaryCaseWorkers.Union(SupplementaryUnits).ToList();
+		public List<EsdhParty> AllSupplementaryParties => (SupplementaryCaseWorkers ?? new List<EsdhParty>()).Union(SupplementaryUnits ?? new List<EsdhParty>()).ToList();
 
 		public List<EsdhParty> InvolvedParties { get; set; }
 		public List<EsdhParty> CcForDossier { get; set; }
