@@ -37,7 +37,7 @@ public class OverruleProcessArgs
             new OverruleStepArgs(overruleDTO.Steps.IndexOf(s), s.Approvers, ((ApprovalStepDTO)s).CurrentStep,
                 ((ApprovalStepDTO)s).ThisStepIsAfterCurrentStep, overruleDTO.Started, overruleDTO.Steps.Count > 1,
                 s.SequenceNumber,
-                overruleDTO.Steps.IndexOf(s) + 1 < overruleDTO.Steps.Count - 1 &&
+                overruleDTO.Steps.IndexOf(s) + 1 < overruleDTO.Steps.Count &&
                 overruleDTO.Steps[overruleDTO.Steps.IndexOf(s) + 1].Approvers.All(a =>
                     a.ApprovalStatus == ApprovalStatus.Approved ||
                     a.ApprovalStatus == ApprovalStatus.ConditionallyApproved), s.Id)).ToList(),
@@ -184,7 +184,7 @@ public class OverruleProcessArgs
                 int index = Steps.IndexOf(afterThisStep);
                 OverruleStepArgs newStepArgs = new OverruleStepArgs(index + 1, new List<OverruleApproverArgs>(),
                     afterThisStep.OnCurrentStep, afterThisStep.AfterCurrentStep, IsStarted, false,
-                    afterThisStep.SequenceNumber, Steps[index].Approvers
+                    afterThisStep.SequenceNumber, index + 1 < Steps.Count && Steps[index + 1].Approvers
                         .All(a =>
                             a.ApprovalStatus == ApprovalStatus.Approved ||
                             a.ApprovalStatus == ApprovalStatus.ConditionallyApproved), 0);
