@@ -19,11 +19,16 @@ public abstract class CaseHelpFeatureDTO : IEquatable<CaseHelpFeatureDTO>
   public bool Enabled { get; set; }
 
   /// <summary>
-  /// Base equality and hash cover Enabled only.
+  /// Base equality covers the concrete type and Enabled; hash covers Enabled only. Through
+  /// IEquatable, as the default comparer of a base-typed list calls it, the feature's own Equals
+  /// decides, so its settings count too.
   /// </summary>
   public bool Equals(CaseHelpFeatureDTO? other) =>
     other != null
+    && GetType() == other.GetType()
     && Enabled == other.Enabled;
+
+  bool IEquatable<CaseHelpFeatureDTO>.Equals(CaseHelpFeatureDTO? other) => Equals((object?)other);
 
   public override bool Equals(object? obj)
   {
