@@ -46,9 +46,11 @@ namespace PrivaVia.Product.F2.Common.CleaningLists.SearchCriteriaDTOs
         /// <inheritdoc cref="Equals(CleaningListDossierSearchCriteriaDTO)"/>
         public bool Equals(CleaningListDossierSearchCriteriaDTO other)
         {
-            // Only the inherited case criteria are compared. DossierKeyWordIds and
-            // DossierMonthsSinceClosed do not take part.
-            return other is not null && base.Equals(other);
+            // The inherited case criteria are compared, together with DossierKeyWordIds and
+            // DossierMonthsSinceClosed.
+            return other is not null && base.Equals(other)
+                && DossierMonthsSinceClosed == other.DossierMonthsSinceClosed
+                && (DossierKeyWordIds ?? Enumerable.Empty<int>()).SequenceEqual(other.DossierKeyWordIds ?? Enumerable.Empty<int>());
         }
 
         /// <summary>
@@ -79,8 +81,8 @@ namespace PrivaVia.Product.F2.Common.CleaningLists.SearchCriteriaDTOs
         /// <returns>Hashcode</returns>
         public override int GetHashCode()
         {
-            // Kept to the base hash so it stays consistent with Equals, which reads no dossier
-            // fields.
+            // Kept to the base hash; it stays consistent with Equals, since equal instances
+            // always share equal case criteria.
             return base.GetHashCode();
         }
     }
