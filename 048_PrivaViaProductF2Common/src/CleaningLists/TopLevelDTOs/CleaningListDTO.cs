@@ -74,7 +74,7 @@ namespace PrivaVia.Product.F2.Common.CleaningLists.TopLevelDTOs
         /// <inheritdoc />           
         public override int GetHashCode()
         {
-            return HashCodeHelper.CalculateHash(this.Id, this.Name, this.SearchCriteria);
+            return HashCodeHelper.CalculateHash(this.Id, this.Name);
         }
     }
 }
