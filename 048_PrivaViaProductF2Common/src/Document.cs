@@ -325,10 +325,13 @@ namespace PrivaVia.Product.F2.Common
       ConflictResolved = doc.ConflictResolved;
       Size = doc.Size;
       Md5 = doc.Md5;
+      WorkingDocumentMD5 = doc.WorkingDocumentMD5;
+      WorkingDocumentId = doc.WorkingDocumentId;
       FileExtension = doc.FileExtension;
       PdfPages = doc.PdfPages;
       PdfStatus = doc.PdfStatus;
       LastPdfErrorUnformatted = doc.LastPdfErrorUnformatted;
+      PdfContentSize = doc.PdfContentSize;
       ConversionTime = doc.ConversionTime;
       ConverterSource = doc.ConverterSource;
       MetaDataRemoverStatus = doc.MetaDataRemoverStatus;
