@@ -76,15 +76,15 @@ namespace PrivaVia.Product.F2.Common.Documents
                 errorMessages.Add(_("Only 'html' is supported for editable dossier documents and approval documents in privaVia F2", filetype));
             }
 
-            // Every rule is checked, and each match adds its ResponseMessage to the warnings.
-            // Rules only ever add warnings here, never errors.
+            // Every rule is checked, and each match adds its ResponseMessage to the errors or warnings.
+            // A rule whose error check matches sets an error; otherwise its warning check may add a warning.
             foreach (var uploadRule in UploadRules)
             {
                 var isError = uploadRule.IsError(filetype, dossierDocumentOrApprovalDocumentUpload, filesize, network, staffId);
                 if (isError)
                 {
-                    result.Warning = true;
-                    warningMessages.Add(uploadRule.ResponseMessage);
+                    result.Error = true;
+                    errorMessages.Add(uploadRule.ResponseMessage);
                 }
                 else
                 {
