@@ -120,10 +120,10 @@ namespace PrivaVia.Product.F2.Common.DossierOperations;
 		/// <returns></returns>
 		public CanResult CanCreateNewVersion(CaseBase.CaseStatus? caseStatus)
 		{
-			// Without write access the result of the version check is returned as is; with write
-			// access that result is discarded and the shared version checks decide.
+			// The version check, which includes write access, must pass before the shared version
+			// checks decide.
 			var result = Dossier.CanAlterVersions();
-			if (!Dossier.WriteAccessToDossier)
+			if (!result.Can)
 				return result;
 
 			return CanActOnVersions(caseStatus);
