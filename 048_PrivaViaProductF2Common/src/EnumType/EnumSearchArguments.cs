@@ -102,7 +102,7 @@ namespace PrivaVia.Product.F2.Common.EnumType
         /// Virtual, so subclasses append their own fields to this code. Null fields show as empty
         /// text between the dashes.
         /// </summary>
-        public virtual string GetUniqueCode() => $"{this.TypeId}-{this.Ids?.GetHashCode()}-{this.ParentId}-{this.ExternalId}-{Abbreviation}-{this.Active}-{this.Applicable}-{this.ContainsText}-{this.ContainsTextContext}-{this.GetFromIndex}-{this.OrderBy}";
+        public virtual string GetUniqueCode() => $"{this.TypeId}-{this.Ids?.GetHashCode()}-{this.ParentId}-{this.ExternalId}-{Abbreviation}-{this.Active}-{this.Applicable}-{this.ContainsText}-{this.ContainsTextContext}-{this.GetFromIndex}-{this.OrderBy}-{this.FirstLevel}-{this.LimitToOrganization}-{this.OrganizationId}";
         
         /// <summary>
         /// Formulate the contains text to something that makes sense in case of numbers 
