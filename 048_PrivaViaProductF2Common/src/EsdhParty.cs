@@ -1228,7 +1228,7 @@ namespace PrivaVia.Product.F2.Common
                 if (party.DocId == null && p.DocId == null && (party.Id == p.Id))
                     return true;
 
-                if (p != null && (p.DocId == party.DocId))
+                if (p != null && party.DocId != null && (p.DocId == party.DocId))
                     return true;
             }
 
