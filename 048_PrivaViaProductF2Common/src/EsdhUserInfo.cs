@@ -116,17 +116,16 @@ namespace PrivaVia.Product.F2.Common
         public bool HasUserPrivilege(RolePrivilege.PrivilegeTypeType privilegeType) => HasPrivilege != null && HasPrivilege(this, privilegeType);
 
         /// <summary>
-        /// A null trustCode matches any membership in the organization. Memberships must not be
-        /// null here.
+        /// A null trustCode matches any membership in the organization.
         /// </summary>
         public bool HasMembership(int organizationId, int? trustCode)
-            => Memberships.Any(m => m.OrgId == organizationId && (!trustCode.HasValue || m.TrustCode == trustCode.Value));
+            => Memberships != null && Memberships.Any(m => m.OrgId == organizationId && (!trustCode.HasValue || m.TrustCode == trustCode.Value));
         /// <summary>
         /// Ignores Case when performing case insensitive comparison of member of role by trust name.
         /// </summary>
         /// <param name="roleName"></param>
         /// <returns></returns>
-        public bool HasRole(string roleName) => roleName.ToLowerInvariant().Apply(rolename => Memberships.Any(membership => membership.TrustName.ToLowerInvariant() == rolename));
+        public bool HasRole(string roleName) => Memberships != null && roleName.ToLowerInvariant().Apply(rolename => Memberships.Any(membership => membership.TrustName.ToLowerInvariant() == rolename));
         /// <summary>
         /// Throws MissingPrivilegeException carrying the given message when the privilege is
         /// missing.
@@ -170,7 +169,7 @@ namespace PrivaVia.Product.F2.Common
                 return true;
 
             // Only active job memberships count.
-            return Memberships.Any(m => m.IsActive && m.IsJob && m.OrgId == organizationId.Value);
+            return Memberships != null && Memberships.Any(m => m.IsActive && m.IsJob && m.OrgId == organizationId.Value);
         }
 
         /// <summary>
