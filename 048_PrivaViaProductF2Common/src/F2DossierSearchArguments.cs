@@ -168,7 +168,7 @@ namespace PrivaVia.Product.F2.Common
             InBin = e.InBin;
             BinnedBy = e.BinnedBy;
             BinnedDate = e.BinnedDate;
-            ParentIds = e.ParentIds;
+            ParentIds = e.ParentIds?.ToList();
             AllFields = e.AllFields;
             Content = e.Content;
             Title = e.Title;
@@ -209,19 +209,19 @@ namespace PrivaVia.Product.F2.Common
             StandardSearch = e.StandardSearch;
             Flag = e.Flag;
             FlagLocation = e.FlagLocation;
-            Flags = e.Flags;
+            Flags = e.Flags?.ToList();
             HasEndorsement = e.HasEndorsement;
             HasChat = e.HasChat;
             EndorsementText = e.EndorsementText;
             ChatText = e.ChatText;
             ChatParticipant = e.ChatParticipant;
             ChatTitle = e.ChatTitle;
-            // From here on, list properties such as ChatEntryParticipants, NoteEntryParticipants,
+            // List properties such as ChatEntryParticipants, NoteEntryParticipants,
             // the ApprovalProcess person lists, ApprovalProcessSearchVersionActionTypes,
             // KeywordIds, AdvancedCaseKeywordIds, ActionCodeIds, DisposalCodeIds and
-            // DossierNodeIds are assigned by reference. Adding to or clearing one of them on the
-            // copy also changes the source search.
-            ChatEntryParticipants = e.ChatEntryParticipants;
+            // DossierNodeIds get new lists of the same elements. Adding to or clearing one of
+            // them on the copy leaves the source search untouched.
+            ChatEntryParticipants = e.ChatEntryParticipants?.ToList();
             HasNote = e.HasNote;
             NoteTextTypeSearch = e.NoteTextTypeSearch;
             NoteText = e.NoteText;
@@ -229,7 +229,7 @@ namespace PrivaVia.Product.F2.Common
             NoteTitleTypeSearch = e.NoteTitleTypeSearch;
             NoteTitle = e.NoteTitle;
             NoteEntryParticipantsTypeSearch = e.NoteEntryParticipantsTypeSearch;
-            NoteEntryParticipants = e.NoteEntryParticipants;
+            NoteEntryParticipants = e.NoteEntryParticipants?.ToList();
             HasApprovalProcess = e.HasApprovalProcess;
             ApprovalProcessFinishedDateFrom = e.ApprovalProcessFinishedDateFrom;
             ApprovalProcessFinishedDateTo = e.ApprovalProcessFinishedDateTo;
@@ -243,15 +243,15 @@ namespace PrivaVia.Product.F2.Common
             ApprovalProcessStarted = e.ApprovalProcessStarted;
             ApprovalProcessFinished = e.ApprovalProcessFinished;
             ApprovalProcessCancelled = e.ApprovalProcessCancelled;
-            ApprovalProcessResponsible = e.ApprovalProcessResponsible;
-            ApprovalProcessInfoRecipients = e.ApprovalProcessInfoRecipients;
-            ApprovalProcessApprover = e.ApprovalProcessApprover;
-            ApprovalProcessApproverCurrentStep = e.ApprovalProcessApproverCurrentStep;
-            ApprovalProcessApproverCurrentStepOrAfter = e.ApprovalProcessApproverCurrentStepOrAfter;
+            ApprovalProcessResponsible = e.ApprovalProcessResponsible?.ToList();
+            ApprovalProcessInfoRecipients = e.ApprovalProcessInfoRecipients?.ToList();
+            ApprovalProcessApprover = e.ApprovalProcessApprover?.ToList();
+            ApprovalProcessApproverCurrentStep = e.ApprovalProcessApproverCurrentStep?.ToList();
+            ApprovalProcessApproverCurrentStepOrAfter = e.ApprovalProcessApproverCurrentStepOrAfter?.ToList();
             ApprovalProcessType = e.ApprovalProcessType;
             ApprovalState = e.ApprovalState;
             ApprovalProcessSearchFromDate = e.ApprovalProcessSearchFromDate;
-            ApprovalProcessSearchVersionActionTypes = e.ApprovalProcessSearchVersionActionTypes;
+            ApprovalProcessSearchVersionActionTypes = e.ApprovalProcessSearchVersionActionTypes?.ToList();
             ApprovalProcessSearchStaffId = e.ApprovalProcessSearchStaffId;
             ApprovalProcessInfoRecipientDocId = e.ApprovalProcessInfoRecipientDocId;
             IsApprovalProcessInfoRecipient = e.IsApprovalProcessInfoRecipient;
@@ -273,17 +273,17 @@ namespace PrivaVia.Product.F2.Common
             AccessRestrictionSearchType = e.AccessRestrictionSearchType;
             AccessRestriction = e.AccessRestriction;
             SupplementaryUnitsTypeSearch = e.SupplementaryUnitsTypeSearch;
-            SupplementaryUnits = e.SupplementaryUnits;
+            SupplementaryUnits = e.SupplementaryUnits?.ToList();
             SupplementaryCaseWorkersTypeSearch = e.SupplementaryCaseWorkersTypeSearch;
-            SupplementaryCaseWorkers = e.SupplementaryCaseWorkers;
-            CcReceivers = e.CcReceivers;
-            BccReceivers = e.BccReceivers;
+            SupplementaryCaseWorkers = e.SupplementaryCaseWorkers?.ToList();
+            CcReceivers = e.CcReceivers?.ToList();
+            BccReceivers = e.BccReceivers?.ToList();
             CprNumberTypeSearch = e.CprNumberTypeSearch;
             CprNumber = e.CprNumber;
             ExternalCaseId = e.ExternalCaseId;
             KeywordsJunctionOperator = e.KeywordsJunctionOperator;
             KeyWordTypeSearch = e.KeyWordTypeSearch;
-            KeywordIds = e.KeywordIds;
+            KeywordIds = e.KeywordIds?.ToList();
             TitleTypeSearch = e.TitleTypeSearch;
             InvolvedPartiesType = e.InvolvedPartiesType;
             InvolvedPartiesLogicAnd = e.InvolvedPartiesLogicAnd;
@@ -318,9 +318,9 @@ namespace PrivaVia.Product.F2.Common
             BucketId = e.BucketId;
             TaskGuideKey = e.TaskGuideKey;
             SelectedProcessSteps = new List<EnumTypeItem>(e.SelectedProcessSteps.Select(p => new EnumTypeItem(p)));
-            AdvancedCaseKeywordIds = e.AdvancedCaseKeywordIds;
-            ActionCodeIds = e.ActionCodeIds;
-            DisposalCodeIds = e.DisposalCodeIds;
+            AdvancedCaseKeywordIds = e.AdvancedCaseKeywordIds?.ToList();
+            ActionCodeIds = e.ActionCodeIds?.ToList();
+            DisposalCodeIds = e.DisposalCodeIds?.ToList();
             ProgressCode = e.ProgressCode;
             CaseFolderId = e.CaseFolderId;
             Bool01 = e.Bool01;
@@ -353,9 +353,9 @@ namespace PrivaVia.Product.F2.Common
             CaseText08 = e.CaseText08;
             CaseText09 = e.CaseText09;
             CaseText10 = e.CaseText10;
-            ExtensionDataConstituent = e.ExtensionDataConstituent;
+            ExtensionDataConstituent = e.ExtensionDataConstituent?.ToList();
 
-            @DossierNodeIds = e.DossierNodeIds;
+            @DossierNodeIds = e.DossierNodeIds?.ToList();
             ListId = e.ListId;
             ListTitle = e.ListTitle;
             DocumentAccessSearchType = e.DocumentAccessSearchType;

@@ -50,9 +50,7 @@ namespace PrivaVia.Product.F2.Common
             InBin = arg.InBin;
             BinnedBy = arg.BinnedBy;
             BinnedDate = arg.BinnedDate;
-            // The same ParentIds list is shared, not copied, so changes to one object show in the
-            // other.
-            ParentIds = arg.ParentIds;
+            ParentIds = arg.ParentIds?.ToList();
         }
 
         public NodeSearchArguments(long? nodeId,
