@@ -11,7 +11,7 @@ namespace PrivaVia.Product.F2.Common.FolderTrees
         /// Builds a new Folder on every read, copying FolderNodeId, Name and Type as they stand
         /// then, so edits to the returned object are not kept.
         /// </summary>
-        public Folder Folder => new Folder() { NodeId = FolderNodeId, Name = Name, Type = (Folder.FolderTypes)Type };
+        public Folder Folder => new Folder() { NodeId = FolderNodeId, Name = Name, Type = (Folder.FolderTypes?)Type };
         /// <summary>
         /// Starts empty so a childless folder can be enumerated without a null check.
         /// </summary>
