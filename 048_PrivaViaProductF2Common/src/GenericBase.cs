@@ -6,8 +6,8 @@ namespace PrivaVia.Product.F2.Common
     using System.Reflection.Emit;
 
     /// <summary>
-    /// Base for records compared by property values; Equals is value-based but GetHashCode stays
-    /// reference-based, so equal instances can hash differently.
+    /// Base for records compared by property values; Equals and GetHashCode are both value-based,
+    /// so equal instances hash the same.
     /// </summary>
     [Serializable]
     [ProtoBuf.ProtoContract]
@@ -30,7 +30,16 @@ namespace PrivaVia.Product.F2.Common
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = GetType().GetHashCode();
+            foreach (PropertyInfo pi in GetType().GetProperties())
+            {
+                object[] attr = pi.GetCustomAttributes(typeof(Database.Generic.MappingAttribute), true);
+                if (attr.Length > 0 && ((Database.Generic.MappingAttribute)attr[0]).Field == Database.Generic.Field.Ignored)
+                    continue;
+                object value = pi.GetValue(this, null);
+                hash = unchecked(hash * 31 + (value == null ? 0 : value.GetHashCode()));
+            }
+            return hash;
         }
         /// <summary>
         /// Equal only when both have the same runtime type and every public property matches,

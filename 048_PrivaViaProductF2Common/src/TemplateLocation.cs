@@ -88,13 +88,9 @@ namespace PrivaVia.Product.F2.Common
 			return NodeId == other.NodeId;
 		}
 
-		/// <summary>
-		/// The hash comes from the base type, not from NodeId, so equal locations may hash
-		/// differently; avoid using these as dictionary or set keys.
-		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return NodeId.GetHashCode();
 		}
 
 		public TemplateLocation()
