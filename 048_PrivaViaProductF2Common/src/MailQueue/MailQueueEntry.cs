@@ -96,9 +96,10 @@ namespace PrivaVia.Product.F2.Common.MailQueue
 
             var mailAddresses = new List<MailAddress>();
             // A new list is built on each get. A blank part, such as one from a trailing ';',
-            // makes the MailAddress constructor throw.
+            // is skipped.
             foreach (var address in BccReceivers.Split(';'))
-               mailAddresses.Add(new MailAddress(address));
+               if (!string.IsNullOrWhiteSpace(address))
+                  mailAddresses.Add(new MailAddress(address));
 
             return mailAddresses;
          }
