@@ -74,8 +74,8 @@ namespace PrivaVia.Product.F2.Common.ManagementCabinet.DTOs
 
                // This snaps back to firstDayOfWeek within the same week. If today is Wednesday and
                // the week starts on Monday, it moves two days earlier.
-               var weekDate = currentDate.AddDays((int) firstDayOfWeek -
-                                                  (int) currentDate.DayOfWeek);
+               var weekDate = currentDate.AddDays(-(((int) currentDate.DayOfWeek -
+                                                     (int) firstDayOfWeek + 7) % 7));
 
                // In reverse mode the anchor moves one week later, so the current week is included
                // as the first period going back.
