@@ -102,12 +102,14 @@ namespace PrivaVia.Product.F2.Common.Members
         }
 
         /// <summary>
-        /// The hash stays the default reference hash, so equal memberships can land in different
-        /// hash buckets.
+        /// The hash uses only OrgId and TrustCode, since StaffId can act as a wildcard in Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                return (OrgId * 397) ^ TrustCode;
+            }
         }
 
         /// <summary>
