@@ -30,8 +30,8 @@ namespace PrivaVia.Product.F2.Common.Members
         public bool IsDecentral { get; set; }
 
         /// <summary>
-        /// Equality goes by Name while the hash goes by Id, so two types with the same name and
-        /// different ids compare equal yet hash differently.
+        /// Equality and the hash both go by Name, so two types with the same name and
+        /// different ids compare equal and hash alike.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -42,7 +42,7 @@ namespace PrivaVia.Product.F2.Common.Members
 
         public override int GetHashCode()
         {
-            return this.Id;
+            return this.Name == null ? 0 : this.Name.GetHashCode();
         }
 
         /// <summary>
