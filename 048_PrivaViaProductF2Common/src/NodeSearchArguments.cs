@@ -32,7 +32,7 @@ namespace PrivaVia.Product.F2.Common
 
         public NodeSearchArguments()
         {
-            // The Name.Length checks below require a non-null Name, and only this constructor
+            // The Name.Length checks below require a non-null Name, and every constructor
             // defaults it to an empty string.
             Name = "";
             // By default, searches exclude nodes in the bin.
@@ -42,7 +42,7 @@ namespace PrivaVia.Product.F2.Common
         public NodeSearchArguments(NodeSearchArguments arg)
         {
             NodeId = arg.NodeId;
-            Name = arg.Name;
+            Name = arg.Name ?? "";
             NodeType = arg.NodeType;
             ParentId = arg.ParentId;
             Deleted = arg.Deleted;
@@ -76,7 +76,7 @@ namespace PrivaVia.Product.F2.Common
             List<long> parentIds)
         {
             NodeId = nodeId;
-            Name = name;
+            Name = name ?? "";
             NodeType = nodeType;
             ParentId = parentId;
             Deleted = deleted;
