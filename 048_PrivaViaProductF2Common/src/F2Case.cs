@@ -920,21 +920,17 @@ select 1 hasWriteAccess
                 LastUpdated == case2.LastUpdated &&
                 HasCaseRelations == case2.HasCaseRelations;
 
-            // The list is compared with List.Equals, which is reference equality. Two cases with
-            // separately loaded but identical values are therefore not equal. Values are compared
-            // only when this instance has a non-empty list, which makes the check asymmetric.
-            if (SearchTemplateValues != null && SearchTemplateValues.Count > 0)
-                return result && SearchTemplateValues.Equals(case2.SearchTemplateValues);
-
-            return result;
+            // The lists are compared element by element on both sides; no list and an empty list
+            // count as equal.
+            return result && (SearchTemplateValues ?? new List<SearchTemplates.DTOs.SearchTemplateSearchValue>()).SequenceEqual(case2.SearchTemplateValues ?? new List<SearchTemplates.DTOs.SearchTemplateSearchValue>());
         }
 
         public override int GetHashCode()
         {
-            // This mirrors the Equals branches, but HasCaseRelations is left out of the hash,
+            // This follows Equals, but HasCaseRelations is left out of the hash,
             // which is allowed since equal objects still hash alike.
             if (SearchTemplateValues != null && SearchTemplateValues.Count > 0)
-                return string.Format("{0}_{1}_{2}", NodeId, LastUpdated, SearchTemplateValues.GetHashCode()).GetHashCode();
+                return string.Format("{0}_{1}_{2}", NodeId, LastUpdated, string.Join("_", SearchTemplateValues.Select(v => v == null ? 0 : v.GetHashCode()))).GetHashCode();
             return string.Format("{0}_{1}", NodeId, LastUpdated).GetHashCode();
         }
 

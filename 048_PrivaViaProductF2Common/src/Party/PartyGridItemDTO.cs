@@ -293,7 +293,7 @@ namespace PrivaVia.Product.F2.Common.Party
                 DossierSeenDate == item.DossierSeenDate;
 
             //Then determine template search match
-            return SearchTemplateValues == null || SearchTemplateValues.Count <= 0 ? baseEquals : (baseEquals && SearchTemplateValues.Equals(item.SearchTemplateValues));
+            return baseEquals && (SearchTemplateValues ?? new List<SearchTemplateSearchValue>()).SequenceEqual(item.SearchTemplateValues ?? new List<SearchTemplateSearchValue>());
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace PrivaVia.Product.F2.Common.Party
 
             return SearchTemplateValues == null || SearchTemplateValues.Count <= 0
                 ? _hashCode.Value
-                : $"{_hashCode.Value}_{SearchTemplateValues.GetHashCode()}".GetHashCode();
+                : $"{_hashCode.Value}_{string.Join("_", SearchTemplateValues.Select(v => v == null ? 0 : v.GetHashCode()))}".GetHashCode();
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace PrivaVia.Product.F2.Common.Party
 
             return SearchTemplateValues == null || SearchTemplateValues.Count <= 0
                 ? _hashCode.Value
-                : $"{_hashCode.Value}_{SearchTemplateValues.GetHashCode()}".GetHashCode();
+                : $"{_hashCode.Value}_{string.Join("_", SearchTemplateValues.Select(v => v == null ? 0 : v.GetHashCode()))}".GetHashCode();
         }
 
         /// <summary>
