@@ -4,10 +4,11 @@ using System.Xml.Serialization;
 namespace PrivaVia.Product.F2.Common.PartyProperties.LayoutDTOs;
 
 /// <summary>
-/// XmlInclude lists the derived types the serializer may write. BlankPartyPictureDTO is not listed
+/// XmlInclude lists the derived types the serializer may write. BlankPartyPictureDTO is listed
 /// here.
 /// </summary>
 [XmlInclude(typeof(PartyPropertiesPictureDTO))]
+[XmlInclude(typeof(BlankPartyPictureDTO))]
 public abstract class PartyPropertiesPictureDTOBase
 {
     /// <summary>
