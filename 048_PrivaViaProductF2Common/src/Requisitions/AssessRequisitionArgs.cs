@@ -104,7 +104,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
 		/// </summary>
 		public CanResult CanAutomaticallyAssess(IRequisition req)
 		{
-			if (req.Executed)
+			if (!req.Executed)
 				return CanResult.Failure(_("The requisition cannot be closed because it has not been executed."));
 			if (req.AnswerCreated)
 				return CanResult.Failure(_("The requisition cannot be closed because an answer has been created."));
