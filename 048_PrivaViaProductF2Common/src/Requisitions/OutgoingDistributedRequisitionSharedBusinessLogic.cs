@@ -35,8 +35,8 @@ namespace PrivaVia.Product.F2.Common.Requisitions
         }
 
         /// <summary>
-        /// A forced deadline change alone does not make the requisition savable, although
-        /// SaveRequisition would perform it.
+        /// Any action that SaveRequisition would perform, including a forced deadline change,
+        /// makes the requisition savable.
         /// </summary>
         public bool CanSaveRequisition(IOutgoingDistributedRequisitionViewModel viewModel, bool dossierIsLocked)
         {
@@ -46,7 +46,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
             var canForcedChangeDeadline = CanForcedChangeDeadline(viewModel, dossierIsLocked);
             var canAssessUpdate = CanAssessUpdate(viewModel, dossierIsLocked);
 
-            return canEditReceiver || canSendUpdate || canAcceptUpdate || canAssessUpdate;
+            return canEditReceiver || canSendUpdate || canAcceptUpdate || canForcedChangeDeadline || canAssessUpdate;
         }
 
         public bool CanEditDeadline(IOutgoingDistributedRequisitionViewModel viewModel, bool dossierIsLocked)
