@@ -768,13 +768,11 @@ namespace PrivaVia.Product.F2.Common.Requisitions
 		}
 
 		/// <summary>
-		/// This keeps the reference-based hash while Equals compares values. Two equal DTOs can get
-		/// different hashes, so as keys in a dictionary or hash set they are treated as separate
-		/// entries.
+		/// Hash built from Id and NodeId, both compared in Equals, so equal DTOs get equal hashes.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return unchecked((Id.GetHashCode() * 397) ^ NodeId.GetHashCode());
 		}
 	}
 }
