@@ -54,8 +54,8 @@ namespace PrivaVia.Product.F2.Common.Requisitions
 				return CanResult.Failure(_("The requisition cannot be retracted because the answer has already been approved."));
 			if (req.Executed)
 				return CanResult.Failure(_("The requisition cannot be retracted because it has been executed"));
-			// Only the creating unit may retract. CreatedByUnitDocId is read with .Value.
-			if (RequisitionSharedHelper.IsInUnit(req.CreatedByUnitDocId.Value) == false)
+			// Only the creating unit may retract; a requisition without one is refused here.
+			if (RequisitionSharedHelper.IsInUnit(req.CreatedByUnitDocId) == false)
 				return CanResult.Failure(_("You cannot retract this requisition because you are not in the creating unit - only users in {0} can retract the requisition", req.CreatedByUnitName));
 
 			return CanResult.Success;

@@ -48,7 +48,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
 
             // Checks run in order and return the first failure, so a requisition that is both
             // locked and retracted reports only the locked reason.
-            if (!RequisitionSharedHelper.IsInUnit(req.CreatedByUnitDocId.Value))
+            if (!RequisitionSharedHelper.IsInUnit(req.CreatedByUnitDocId))
                 return CanResult.Failure(_("You cannot retract this requisition because you are not in the creating unit - only users in {0} can retract the requisition", req.CreatedByUnitName));
 
             return CanResult.Success;
