@@ -25,8 +25,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
                     return CanResult.Failure(_("You cannot send this requisition because you are not in the creating unit - only users in {0} can send the requisition", req.CreatedByUnitName));
             }
 
-            // A FeatureSetVersion of 0 is reported as having no receiver.
-            if (req.FeatureSetVersion == 0)
+            if (!req.HasReceiver)
                 return CanResult.Failure(_("The requisition cannot be sent because it does not have a receiver."));
             
             return CanResult.Success;
