@@ -72,9 +72,9 @@ namespace PrivaVia.Product.F2.Common.CleaningLists.TopLevelDTOs
         /// <returns>the hashcode</returns>
         public override int GetHashCode()
         {
-            // Uses only CleaningLists, the one field Equals compares, so equal instances share a
-            // hash.
-            return HashCodeHelper.CalculateHash(CleaningLists);
+            // Uses only CleaningLists, the one field Equals compares, summed so that the same
+            // lists in any order, which Equals takes as equal, share a hash.
+            return CleaningLists?.Aggregate(0, (hash, list) => unchecked(hash + (list?.GetHashCode() ?? 0))) ?? 0;
         }
     }
 }

@@ -22,6 +22,23 @@ namespace PrivaVia.Product.F2.Common.SecurityGroupsAdministration.DTOs
 
         public static bool operator !=(SecurityGroupsDTO left, SecurityGroupsDTO right) => !(left == right);
 
-        public override int GetHashCode() => HashCodeHelper.CalculateHash(SecurityGroups);
+        public override int GetHashCode()
+        {
+            if (SecurityGroups is null)
+            {
+                return 0;
+            }
+
+            int hash = 0;
+            foreach (var group in SecurityGroups)
+            {
+                unchecked
+                {
+                    hash += group?.GetHashCode() ?? 0;
+                }
+            }
+
+            return hash;
+        }
     }
 }
