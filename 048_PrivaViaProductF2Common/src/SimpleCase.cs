@@ -85,6 +85,7 @@ namespace PrivaVia.Product.F2.Common
             this.ClosedDate = simpleCase.ClosedDate;
             this.HasAccessRestriction = simpleCase.HasAccessRestriction;
             this.HasPublicDisclosure = simpleCase.HasPublicDisclosure;
+            this.AccessToCase = simpleCase.AccessToCase;
         }
 
         /// <summary>
