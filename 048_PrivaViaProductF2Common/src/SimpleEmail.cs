@@ -261,7 +261,12 @@ namespace PrivaVia.Product.F2.Common
                 return;
 
             if (this.ZippedBodyText == null || this.ZippedBodyText.Length == 0)
+            {
                 this.BodyText = null;
+                this.ZippedBodyText = null;
+                IsZipped = false;
+                return;
+            }
 
             // Restores the text and drops the compressed copy, so the two never hold the body at
             // the same time.
@@ -363,6 +368,7 @@ namespace PrivaVia.Product.F2.Common
                 if (value != null)
                     IsHtml = false;
                 this._zippedBodyText = null;
+                this._isZipped = false;
                 this._bodyText = value;
             }
         }
@@ -381,6 +387,7 @@ namespace PrivaVia.Product.F2.Common
                 if (value != null)
                     IsHtml = true;
                 this._zippedBodyText = null;
+                this._isZipped = false;
                 this._bodyText = value;
             }
         }
