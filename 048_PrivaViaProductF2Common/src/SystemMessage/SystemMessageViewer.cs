@@ -59,9 +59,9 @@ namespace PrivaVia.Product.F2.Common.SystemMessage
         {
             SystemMessageId = message.Id;
             UserId = userId;
-            // Only startup messages start with DoNotShowAgain false; every other type starts with
+            // Only messages with the startup flag start with DoNotShowAgain false; every other type starts with
             // it true.
-            DoNotShowAgain = message.Type != SystemMessageType.SystemMessageTypeStartup;
+            DoNotShowAgain = (message.Type & SystemMessageType.SystemMessageTypeStartup) != SystemMessageType.SystemMessageTypeStartup;
             ShowFrom = message.ShowFrom;
             Title = message.Title;
             Text = message.Text;
