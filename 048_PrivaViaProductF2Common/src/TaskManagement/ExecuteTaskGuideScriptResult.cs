@@ -96,9 +96,9 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
         public HashSet<string> GetDirtyTasks()
         {
             // The dirty tasks are the distinct ItemKeys of every action that ran, whatever its
-            // outcome. Unlike GetPendingTaskGuideScripts, this does not guard against null step
-            // results.
-            return Results?.SelectMany(stepResult => stepResult.Results.SelectMany(stepActionResult => new string[1] {
+            // outcome. Null steps, null step results and null action results are skipped.
+            return Results?.Where(stepResult => stepResult?.Results != null).SelectMany(stepResult => stepResult.Results!
+                .Where(stepActionResult => stepActionResult != null).SelectMany(stepActionResult => new string[1] {
                 stepActionResult.ItemKey
             })).ToHashSet() ?? new HashSet<string>();
         }
