@@ -75,8 +75,9 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields.EnumItemVisibility
             var context = $"ItemVisible.Item for DataField '{field.Name}' in {args.ContextDescription}";
             Check(context, args.Errors);
             args.CheckVar(new CheckVarArgs(GetExpression(), true, typeId, context, args.RecordScopes, args.Errors));
-            // Values are trimmed and then looked up in the enumeration; a null Values throws here.
-            var values = Values.Split(',').DefaultEmpty().Select(v => v.Trim()).ToList();
+            // Values are trimmed and then looked up in the enumeration; a missing Values is checked
+            // like an empty one and reported as an invalid empty value.
+            var values = (Values ?? "").Split(',').Select(v => v.Trim()).ToList();
             // Names are matched exactly, so "a,,b" reports an empty value as invalid.
             var invalidValues = values.Where(v => !enumType.EnumItemValueLookup.ContainsKey(v));
             foreach(var invalidValue in invalidValues)
@@ -88,7 +89,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields.EnumItemVisibility
         /// </summary>
         public IEnumerable<(string Value, string Expression)> GetItemExpressions()
         {
-            return Values.Split(new[] {','}, System.StringSplitOptions.RemoveEmptyEntries).Select(s => (s.Trim(), GetExpression()));
+            return (Values ?? "").Split(new[] {','}, System.StringSplitOptions.RemoveEmptyEntries).Select(s => (s.Trim(), GetExpression()));
         }
     }
 }
