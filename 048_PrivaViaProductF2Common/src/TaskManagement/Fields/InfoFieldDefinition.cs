@@ -88,8 +88,9 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields
             if (src.StringLengthValidator != null) StringLengthValidator = new StringLengthDefinition(src.StringLengthValidator);
             if (src.RegexValidator != null) RegexValidator = new RegexValidatorDefinition(src.RegexValidator);
             // Writable is shared with the source, not copied, unlike the validators and
-            // ItemVisible; LayoutOnly is not copied at all.
+            // ItemVisible; LayoutOnly is copied as a plain value.
             Writable = src.Writable;
+            LayoutOnly = src.LayoutOnly;
             HelpTextAttribute = src.HelpTextAttribute;
             HelpTextElement = src.HelpTextElement;
             if (src.ItemVisible != null) ItemVisible = new EnumItemVisibility.ItemVisibleDefinition(src.ItemVisible);
