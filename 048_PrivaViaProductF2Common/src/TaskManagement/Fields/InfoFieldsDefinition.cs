@@ -171,9 +171,9 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields
         public RecordTypeDefinition GetRecordTypeFromListName(string fieldName, bool throwOnMissingType = true)
         {
             if (GetListTypeFromListFieldName(fieldName, throwOnMissingType) is not ListTypeDefinition listType) return null;
-            // throwOnMissingType is not passed on, so a missing record type still throws even when
-            // the caller asked not to.
-            return GetRecordTypeFromListType(listType);
+            // throwOnMissingType is passed on, so a missing record type gives null when the caller
+            // asked not to throw.
+            return GetRecordTypeFromListType(listType, throwOnMissingType);
         }
 
         public RecordTypeDefinition GetRecordTypeFromRecordName(string recordName, bool throwOnMissingType = true)
@@ -219,7 +219,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields
 
         /// <summary>
         /// One entry per member of the list's record type, each its typed default or empty value;
-        /// an unknown list gives an empty record, but a missing record type still throws.
+        /// an unknown list or a missing record type gives an empty record.
         /// </summary>
         public IDictionary<string, object> GetDefaultRecord(string listFieldName)
         {
