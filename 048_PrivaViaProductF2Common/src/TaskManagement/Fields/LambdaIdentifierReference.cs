@@ -16,10 +16,10 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields
         public override string ToString() => Parent?.ToString() + "(" + Name + "(" + Type + "))";
 
         /// <summary>
-        /// A null Parent throws here, even though the constructor and ToString allow it.
+        /// A null Parent is compared like any other, as the constructor and ToString allow it.
         /// </summary>
         public override bool Equals(object obj) => obj is LambdaIdentifierReference other
-            && Parent.Equals(other.Parent)
+            && object.Equals(Parent, other.Parent)
             && Name == other.Name
             && Type == other.Type;
 
