@@ -272,21 +272,22 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Layout.Fields
             {
                 // It's a member field in a list
                 FieldInfo = memberField;
-                // Peek takes the innermost list scope, which is the one the member was found in by
-                // GetFromScope.
-                Extension = new MemberDataFieldExtension(this, memberField, args.ListScopes.Peek().Type);
+                // The list scope used is the one whose record type holds the member found by
+                // GetFromScope, which may be an outer list.
+                var memberListScope = GetListScopeOfMember(args, memberField);
+                Extension = new MemberDataFieldExtension(this, memberField, memberListScope.Type);
                 if (args.AddWritableToReadOnly && !ExcludeWritable)
                 {
                     if (!string.IsNullOrEmpty(memberField.Writable?.GetExpression()))
                         Writables.Add(memberField.Writable.GetExpression());
-                    var lswex = args.ListScopes.Peek().Writable?.GetExpression();
+                    var lswex = memberListScope.Writable?.GetExpression();
                     // The list's own writable rule is skipped when a parent element has excluded
                     // writable checks, while the member and record-type rules still apply.
                     if (!string.IsNullOrEmpty(lswex) && !args.ParentHasExcludeWritable)
                         Writables.Add(lswex);
                     // The second argument true is passed to the record-type lookup here, unlike
                     // the false used in GetFromScope.
-                    var rtwex = args.InfoFields.GetRecordTypeFromListTypeName(args.ListScopes.Peek().Type, true).Writable?.GetExpression();
+                    var rtwex = args.InfoFields.GetRecordTypeFromListTypeName(memberListScope.Type, true).Writable?.GetExpression();
                     if (!string.IsNullOrEmpty(rtwex))
                         Writables.Add(rtwex);
                 }
@@ -418,6 +419,19 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Layout.Fields
                 scope?.GuideVars?.TryGetValue(Name, out guideVar);
                 return (caseField, null, null, null, null, guideVar);
             }
+        }
+
+        private InfoFieldDefinition GetListScopeOfMember(ParseLayoutArgs args, MemberFieldDefinition memberField)
+        {
+            foreach (InfoFieldDefinition fieldDef in args.ListScopes)
+            {
+                var listType = args.InfoFields.GetListType(fieldDef.Type);
+                if (listType == null) continue;
+                var recordType = args.InfoFields.GetRecordTypeFromListType(listType, false);
+                if (recordType != null && recordType.Members.Contains(memberField))
+                    return fieldDef;
+            }
+            return args.ListScopes.Peek();
         }
 
         /// <summary>
