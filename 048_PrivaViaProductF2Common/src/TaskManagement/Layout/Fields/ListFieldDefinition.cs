@@ -198,9 +198,8 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Layout.Fields
 
       var uniqueActionNames = new HashSet<string>();
       var duplicateActionNames = new HashSet<string>();
-      // Throws if no Actions element was read, since ActionReferences is not null-checked here
-      // unlike in the other methods.
-      foreach (var ar in ActionReferences)
+      // An absent Actions element leaves ActionReferences null and is treated as no actions.
+      foreach (var ar in ActionReferences ?? new List<ActionReferenceDefinition>())
       {
         if (uniqueActionNames.Contains(ar.Name))
           duplicateActionNames.Add(ar.Name);
@@ -211,7 +210,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Layout.Fields
       // Each duplicated name is reported once however often it repeats, e.g. three actions named
       // "Save" give one error.
       duplicateActionNames.DoForEach(n => args.Errors.Add($"Name '{n}' is used on more Actions in {args.ContextDescription}"));
-      ActionReferences.DoForEach(ar => ar.Check(args));
+      ActionReferences?.DoForEach(ar => ar.Check(args));
 
       // Undoes the insert and context change above; an exception thrown by a child check skips
       // this, leaving the scope and description altered.
