@@ -125,9 +125,15 @@ namespace PrivaVia.Product.F2.Common.Variants
           }
           if (fieldsData.ContainsKey(name))
           {
-            // A list field is expected to hold a List of dictionaries; anything else yields null
-            // and the loop below throws a NullReferenceException, which is not caught here.
+            // A list field is expected to hold a List of dictionaries; anything else is logged and
+            // the property is set to null.
             var dictionaryList = fieldsData[name] as List<Dictionary<string, object>>;
+            if (dictionaryList == null)
+            {
+              errors.Add($"List field '{name}' does not hold a list of records.");
+              env[name] = null;
+              continue;
+            }
             var listType = (ListType)property.Type;
             var recordType = (PrivaVia.F2.UIRules.Utility.Types.RecordType)listType.ItemType;
             var newList = new List<Dictionary<string, object>>();
