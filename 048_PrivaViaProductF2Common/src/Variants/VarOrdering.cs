@@ -83,9 +83,9 @@ namespace PrivaVia.Product.F2.Common.Variants
 				var varDependencies = dependencyCalculator(varDto.Value)
 					.Where(depId =>
 					{
-						// A bare member reference with no parent and no further path is dropped,
+						// A member reference with no parent is dropped,
 						// so it adds no edge to the graph.
-						if (depId is MemberIdentifier mid && mid.Parent == null && depId.Next == null)
+						if (depId is MemberIdentifier mid && mid.Parent == null)
 							return false;
 
 						// Plain identifiers that name an enumeration type are constants and add no
