@@ -18,9 +18,8 @@ namespace PrivaVia.Rebus
             // id must be a Guid string, such as the gateway process ID logged on fatal errors;
             // otherwise the Guid constructor throws.
             var command = new ResetGatewayProcessingCommand() { SagaId = new Guid(id) };
-            // The returned task is not awaited, so the message is printed before the send
-            // finishes.
-            bus.Send(command);
+            // Wait for the send to finish so that errors surface before the message is printed.
+            bus.Send(command).GetAwaiter().GetResult();
             Console.WriteLine("Send request for restting gateway saga ID {0}. Ok.", id);
         }
     }
