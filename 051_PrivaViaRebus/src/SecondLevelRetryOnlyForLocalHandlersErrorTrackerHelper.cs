@@ -153,26 +153,33 @@ namespace PrivaVia.Rebus
 				if (htmt.HandlerType.GetCustomAttribute<NoRetryAttribute>() != null)
 					return true;
 
-				var handleMessageImplementation = typeof(IHandleMessages<>).MakeGenericType(messageType);
-				var handleMethod = handleMessageImplementation.GetMethod("Handle");
-
-				// GetInterfaceMap requires the handler to implement IHandleMessages for exactly
-				// this runtime message type.
-				var map = htmt.HandlerType.GetInterfaceMap(handleMessageImplementation);
-
-				MethodInfo targetMethod = null;
-				for (int i = 0; i < map.InterfaceMethods.Length; i++)
+				foreach (var handleMessageImplementation in htmt.HandlerType.GetInterfaces()
+					.Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IHandleMessages<>)
+						&& t.GetGenericArguments()[0].IsAssignableFrom(htmt.MessageType)))
 				{
-					// Matching through the interface map also finds explicit interface
-					// implementations of Handle.
-					if (map.InterfaceMethods[i].Equals(handleMethod))
+					var handleMethod = handleMessageImplementation.GetMethod("Handle");
+
+					// Each IHandleMessages interface the handler implements for this message type,
+					// or for one of its base types or interfaces, is checked.
+					var map = htmt.HandlerType.GetInterfaceMap(handleMessageImplementation);
+
+					MethodInfo targetMethod = null;
+					for (int i = 0; i < map.InterfaceMethods.Length; i++)
 					{
-						targetMethod = map.TargetMethods[i];
-						break;
+						// Matching through the interface map also finds explicit interface
+						// implementations of Handle.
+						if (map.InterfaceMethods[i].Equals(handleMethod))
+						{
+							targetMethod = map.TargetMethods[i];
+							break;
+						}
 					}
+
+					if (targetMethod != null && targetMethod.GetCustomAttribute<NoRetryAttribute>() != null)
+						return true;
 				}
 
-				return targetMethod.GetCustomAttribute<NoRetryAttribute>() != null;
+				return false;
 			});
 
 			return result;
