@@ -141,7 +141,7 @@ namespace PrivaVia.Windows.FileHandling
         public TemporaryFile AddSibling(string extension)
         {
             // A sibling is created in the same folder and is disposed together with its owner.
-            var sibling = new TemporaryFile(Path.GetDirectoryName(this.FilePath), extension);
+            var sibling = new TemporaryFile(Path.GetDirectoryName(this.FilePath), extension, this.EnsureCleanup);
 
             siblings.Add(sibling);
             return sibling;
