@@ -312,13 +312,21 @@ namespace PrivaVia.Windows.FileHandling
 		{
 			// The throttle interval is measured from the start of each run.
 			cleanupThrottleSw.Restart();
-			if (!onlyPending)
-				CleanupCoreDirs(baseDir);
-			CleanupCorePending();
-
-			// If anything above throws, this reset does not happen, and every later cleanup is
-			// skipped.
-			cleanupInAction = 0;
+			try
+			{
+				if (!onlyPending)
+					CleanupCoreDirs(baseDir);
+				CleanupCorePending();
+			}
+			catch
+			{
+				// Cleanup is best effort; a failure here must not end the process.
+			}
+			finally
+			{
+				// The flag is reset even if anything above throws, so later cleanups still run.
+				cleanupInAction = 0;
+			}
 		}
 
 		private static void CleanupCorePending()
