@@ -294,12 +294,12 @@ namespace PrivaVia.Windows.FileHandling
         }
 
         [DllImport("shell32.dll", EntryPoint = "FindExecutable")]
-        public static extern long FindExecutableA(string lpFile, string lpDirectory, StringBuilder lpResult);
+        public static extern IntPtr FindExecutableA(string lpFile, string lpDirectory, StringBuilder lpResult);
 
         public static string FindExecutable(string filename)
         {
             StringBuilder executable = new StringBuilder(1024);
-            long result = FindExecutableA(filename, String.Empty, executable);
+            long result = FindExecutableA(filename, String.Empty, executable).ToInt64();
             // ShellExecute-family calls return values of 32 or less on failure, so those map to
             // null.
             if (result >= 32) return executable.ToString();
@@ -396,7 +396,7 @@ namespace PrivaVia.Windows.FileHandling
 
         /// <summary>
         /// Turns a Win32 path into the native form NtCreateFile needs: "\\?\" and "\\.\" prefixes
-        /// become "\??\", UNC shares go under "\UNC\", and other paths are made absolute first.
+        /// become "\??\", UNC shares go under "\??\UNC\", and other paths are made absolute first.
         /// </summary>
         private static string GetNtPath(string fileName)
         {
@@ -407,7 +407,7 @@ namespace PrivaVia.Windows.FileHandling
             }
             else if (fileName.StartsWith(@"\\"))
             {
-                return @"\UNC\" + fileName.Substring(2);
+                return @"\??\UNC\" + fileName.Substring(2);
             }
             else
             {
