@@ -201,7 +201,7 @@ namespace PrivaVia.Windows.LDAP
             // Consumes the characters after a backslash and advances the shared index i. For
             // example, "\2C" gives ',' (0x2C) and "\," gives ','. A lone backslash at the end
             // throws.
-            char ParseHexChar()
+            string ParseHexChar()
             {
                 char ch;
                 byte? h1;
@@ -224,11 +224,22 @@ namespace PrivaVia.Windows.LDAP
                     h2 = HexUtility.TryHexToByte(dn[i]) ?? throw new FormatException(String.Format("Unexpected '{0}' at {1} in \"{2}\"", dn[i], i, dn));
 
                     int cValue = (h1.Value << 4) | h2;
-                    return (char)cValue;
+                    int needed = cValue >= 0xF0 ? 3 : cValue >= 0xE0 ? 2 : cValue >= 0xC0 ? 1 : 0;
+                    List<byte> bytes = new List<byte> { (byte)cValue };
+                    while (bytes.Count <= needed && i + 3 < dn.Length && dn[i + 1] == '\\'
+                        && HexUtility.TryHexToByte(dn[i + 2]) is byte n1 && n1 >= 0x8 && n1 <= 0xB
+                        && HexUtility.TryHexToByte(dn[i + 3]) is byte n2)
+                    {
+                        bytes.Add((byte)((n1 << 4) | n2));
+                        i += 3;
+                    }
+                    if (bytes.Count == 1)
+                        return ((char)cValue).ToString();
+                    return Encoding.UTF8.GetString(bytes.ToArray());
                 }
                 else
                 {
-                    return ch;
+                    return ch.ToString();
                 }
             }
         }
