@@ -219,9 +219,9 @@ namespace PrivaVia.Windows.LDAP
 					throw new InvalidEnumArgumentException("searchProperty", (int)searchProperty, typeof(UsernameSearchProperty));
 			}
 
-			// Both parts are joined with AND. A null SearchFilter adds nothing, which leaves only
-			// the username condition.
-			string filter = string.Format("(&{0}{1})", sp.SearchFilter, usernameCondition);
+			// All parts are joined with AND. The default user conditions always apply; a null
+			// SearchFilter adds nothing beyond them and the username condition.
+			string filter = string.Format("(&{0}{1}{2})", DefaultUserSearchFilter, sp.SearchFilter, usernameCondition);
 
 			// Create a new searcher for the query.
 			var searcher = new DirectorySearcher(searchRoot, filter, sp.PropertiesToLoad);
@@ -231,25 +231,26 @@ namespace PrivaVia.Windows.LDAP
 			searcher.SizeLimit = 2;
 
 			// Execute the search.
-			SearchResultCollection users = searcher.FindAll();
+			using (SearchResultCollection users = searcher.FindAll())
+			{
+				// Check if there were multiple matches.
+				if (users.Count > 1)
+				{
+					// A size limit of 2 is enough to detect ambiguity, so this count never goes above
+					// 2.
+					throw new MultipleMatchesException(string.Format("Found multiple users matching {0}", sp.Username));
+				}
 
-			// Check if there were multiple matches.
-			if (users.Count > 1)
-			{
-				// A size limit of 2 is enough to detect ambiguity, so this count never goes above
-				// 2.
-				throw new MultipleMatchesException(string.Format("Found multiple users matching {0}", sp.Username));
-			}
-
-			// Check if there were no matches.
-			if (users.Count == 0)
-			{
-				return null;
-			}
-			else
-			{
-				// Return the single result that was returned from the search.
-				return users[0];
+				// Check if there were no matches.
+				if (users.Count == 0)
+				{
+					return null;
+				}
+				else
+				{
+					// Return the single result that was returned from the search.
+					return users[0];
+				}
 			}
 		}
 
