@@ -11,7 +11,7 @@ namespace PrivaVia.Windows.Utility
     {
         private static ILog logger = LogManager.GetLogger(typeof(OpenWithChooser));
 
-        [DllImport("Shell32.dll")]
+        [DllImport("Shell32.dll", CharSet = CharSet.Auto)]
         public static extern int ShellExecuteEx(SHELLEXECUTEINFO lpExecInfo);
 
         /// <summary>
@@ -72,9 +72,9 @@ namespace PrivaVia.Windows.Utility
                     {
                         // This occurs if the process doesn't have a Window Handle.
                         // We'll only consider this an error if the process is actually dead.
-                        if (p.HasExited)
+                        if (!p.HasExited)
                         {
-                            // A process without a window that has already exited counts as a
+                            // A process without a window that is still running counts as a
                             // successful open.
                             return true;
                         }
@@ -94,7 +94,7 @@ namespace PrivaVia.Windows.Utility
                     SHELLEXECUTEINFO info = new SHELLEXECUTEINFO();
                     // Struct size expected by the shell for this layout; it must match the
                     // marshalled size of SHELLEXECUTEINFO.
-                    info.cbSize = 60;
+                    info.cbSize = Marshal.SizeOf(typeof(SHELLEXECUTEINFO));
                     // Mask flag passed so the shell fills in the process handle of the launched
                     // program.
                     info.fMask = 0x00000040;
