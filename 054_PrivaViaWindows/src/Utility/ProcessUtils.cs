@@ -193,7 +193,7 @@ namespace PrivaVia.Windows.Utility
                 {
                     handle = process.Handle;
                 }
-                catch (InvalidOperationException)
+                catch (Exception e) when (e is InvalidOperationException || e is Win32Exception)
                 {
                     // This happens if we don't have the right access to the process.
                     // Use alternate method into the win32 API.
