@@ -120,7 +120,7 @@ namespace PrivaVia.Windows.Utility
                 logger.Debug("Found service " + service.ServiceName);
                 return service;
             }
-            catch (ArgumentException)
+            catch (Exception ex) when (ex is ArgumentException || ex is InvalidOperationException)
             {
                 // no such service
                 logger.Debug("Service " + serviceName + " not found");
