@@ -209,11 +209,12 @@ namespace PrivaVia.Zip
             {
                 using (var zipStream = new ZipOutputStream(fsOut))
                 {
-                    foreach (var fi in new DirectoryInfo(folderToZip).GetFiles("*", SearchOption.AllDirectories))
+                    var dirToZip = new DirectoryInfo(folderToZip);
+                    foreach (var fi in dirToZip.GetFiles("*", SearchOption.AllDirectories))
                     {
                         // The entry name is the path relative to folderToZip, with leading
                         // separators of either kind removed so entries are not rooted.
-                        var entry = new ZipEntry(fi.FullName.Remove(0, folderToZip.Length).TrimStart('\\', '/'));
+                        var entry = new ZipEntry(fi.FullName.Remove(0, dirToZip.FullName.Length).TrimStart('\\', '/'));
                         zipStream.PutNextEntry(entry);
                         // The whole file is read into memory and its length is cast to int, which
                         // limits each file to about 2 GB.
