@@ -54,7 +54,7 @@ namespace DigitalMail.Server.DataObjects
                 // below detects it and drops it, so the returned string starts at the XML
                 // declaration.
                 XmlTextWriter textWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
-                XmlSerializer serializer = new XmlSerializer(typeof(Dispatch));
+                XmlSerializer serializer = new XmlSerializer(GetType());
                 serializer.Serialize(textWriter, this);
                 // Serializing leaves the stream positioned at the end, so it is rewound before
                 // reading.
