@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using Ramone;
 
 namespace DigitalMail.Server.Utilities;
@@ -22,6 +24,9 @@ public class AllowSelfSignedCertificateBehaviour : IRequestInterceptor
     /// <param name="context">The context.</param>
     public void HeadersReady(RequestContext context)
     {
-      context.Request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => true;
+      context.Request.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
+        sslPolicyErrors == SslPolicyErrors.None ||
+        (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors && chain != null &&
+         chain.ChainStatus.All(status => status.Status == X509ChainStatusFlags.UntrustedRoot || status.Status == X509ChainStatusFlags.NoError));
     }
   }
