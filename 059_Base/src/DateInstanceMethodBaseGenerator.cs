@@ -43,7 +43,7 @@ public class DateInstanceMethodBaseGenerator : IMethodGenerator
             case "DayOfYear":
                 // Day 0 of January is the last day of the previous year, so 1 January gives
                 // 86400000 / 86400000 = 1.
-                return "(" + code + " - new Date((new Date(" + code + ").getFullYear()), 0, 0)) / 86400000";
+                return "(function(d) { return (Date.UTC(d.getFullYear(), d.getMonth(), d.getDate()) - Date.UTC(d.getFullYear(), 0, 0)) / 86400000; })(new Date(" + code + "))";
             default:
                 // Only the five names above have a script form; any other instanceType fails at
                 // generation time.
