@@ -36,7 +36,7 @@ namespace F2ExtensionGenerator.Base
                 }
 
                 if (recordType != null)
-                    cond = string.Format("((MyParent != null ? " + cond + " : false) || IsTypeTemplate)");
+                    cond = string.Format("((MyParent != null ? {0} : false) || IsTypeTemplate)", cond);
 
                 sb.AppendLine(VisibleActionString(item.Name, cond));
             }
@@ -70,7 +70,7 @@ namespace F2ExtensionGenerator.Base
                         var gen = new Specification.Actions.CSharpModelExpressionGenerator(identifierInfo, recordType, null);
                         string csExpr = gen.GenerateCode(reqAct.Expression);
                         if (recordType != null)
-                            csExpr = string.Format("(Parent != null ? (" + csExpr + ") : false)");
+                            csExpr = string.Format("(Parent != null ? ({0}) : false)", csExpr);
                         sb.AppendFormat(@"
 [UIHint(""Invisible"")]
 [XmlIgnore]
@@ -104,7 +104,7 @@ public bool {0}_IsRequired {{ get {{ return {1}; }} }}
                             // Without a parent the range is left open: MinValue for a minimum,
                             // MaxValue for a maximum.
                             string emptyVal = dateRangeAct.Type == Specification.Actions.SetDateRangeAction.MinOrMax.Min ? "DateTime.MinValue" : "DateTime.MaxValue";
-                            csExpr = string.Format("(Parent != null ? (" + csExpr + ") : (" + emptyVal + "))");
+                            csExpr = string.Format("(Parent != null ? ({0}) : ({1}))", csExpr, emptyVal);
                         }
 
                         sb.AppendFormat(@"
