@@ -359,9 +359,10 @@ namespace F2ExtensionGenerator.Base {
 		/// <param name="dependencies"></param>
 		/// <param name="actionNameToActionItem"></param>
 		private static void Visit (string actionName, ref int pos, Dictionary<string, int> orderedActions, HashSet<string> unmarkedNodes, Dictionary<Dependency, HashSet<string>> dependencies, Dictionary<string, ActionItemResult> actionNameToActionItem, HashSet<string> modifyingActions) {
-			// A node already numbered is skipped, so every action gets exactly one position.
+			// A node already numbered or in progress is skipped, so every action gets exactly one position.
 			if (!unmarkedNodes.Contains (actionName))
 				return;
+			unmarkedNodes.Remove (actionName);
 
 			// Ignore non modifying actions.
 			if (modifyingActions.Contains (actionName)) {
@@ -369,8 +370,8 @@ namespace F2ExtensionGenerator.Base {
 				var indActionName = new Dependency { Name = action.ActionItem.Name, ParentName = ((IdentifierDefinition)action.ParentProperty)?.Name };
 				IEnumerable<string> depResult = dependencies.ContainsKey (indActionName) ? dependencies[indActionName] : Enumerable.Empty<string> ();
 				if (indActionName.ParentName != null) {
-					var invertedInternal = new Dependency { Name = indActionName.Name, ParentName = indActionName.Name, External = true };
-					var invertedDepResult = dependencies.ContainsKey (indActionName) ? dependencies[indActionName] : Enumerable.Empty<string> ();
+					var invertedInternal = new Dependency { Name = indActionName.Name, ParentName = indActionName.ParentName, External = true };
+					var invertedDepResult = dependencies.ContainsKey (invertedInternal) ? dependencies[invertedInternal] : Enumerable.Empty<string> ();
 					depResult = depResult.Union (invertedDepResult);
 				}
 
