@@ -115,7 +115,7 @@ namespace F2ExtensionGenerator.Base.Parser
         private List<Language> LoadLanguages(List<LanguageDefinition> languageDefinitions)
         {
             var languages = new List<Language>();
-            if(languages != null)
+            if(languageDefinitions != null)
             { 
                 foreach (var def in languageDefinitions)
                 {
@@ -209,7 +209,7 @@ namespace F2ExtensionGenerator.Base.Parser
             return new WebInformation
             {
                 PageTitle = pages.Main.Title,
-                PageDescription = pages.Main.Title
+                PageDescription = pages.Main.Description
             };
         }
 
