@@ -121,7 +121,10 @@ namespace F2ExtensionGenerator.Base.Parser
             {
                 InlineValidator validator = ext.InlineValidators.FirstOrDefault(v => v.ValidatorName == validation.Name);
                 if (validator == null)
+                {
                     ErrorHandler.handleError("Unknown validator '" + validation.Name + "' referenced in Validations for a page.");
+                    continue;
+                }
 
                 if (!string.IsNullOrEmpty(validator.ForProperty) && !page.GetAllDataFieldOrListField().Any(f => f.Name == validator.ForProperty))
                     ErrorHandler.handleError("Validator '" + validator.ValidatorName + "' has For='" + validator.ForProperty + "' but is used on a page where the property is not used in a DataField. The For attribute must reference a property used on the same page.");
@@ -344,7 +347,7 @@ namespace F2ExtensionGenerator.Base.Parser
                 ForeachElementInXPath(headElement, "x:Cell",
                 (cellElement) =>
                 {
-                    Cell c = ParseCell(cellElement, ext, pageNo, parentProperty);
+                    Cell c = ParseCell(cellElement, ext, pageNo, parentProperty, parentReadOnlyExpr);
                     table.AddHeadCell(c);
                 });
             }
@@ -352,7 +355,7 @@ namespace F2ExtensionGenerator.Base.Parser
             ForeachElementInXPath(innerContent, "x:Row",
             (rowElement) =>
                 {
-                    Row r = ParseRow(rowElement, ext, pageNo, parentProperty);
+                    Row r = ParseRow(rowElement, ext, pageNo, parentProperty, parentReadOnlyExpr);
                     table.Rows.Add(r);
                 });
             string cssClass = GetOptionalAttributeValue(innerContent, "CssClass");
