@@ -392,6 +392,9 @@ namespace F2ExtensionGenerator.Base.Parser
         /// <param name="recordType"></param>
         private void ValidateItemInDropDownList(string item, PrivaVia.F2.UIRules.Utility.Types.RecordType recordType, string itemName, string propertyName)
         {
+            // A data source that could not be resolved has already been reported.
+            if (recordType == null)
+                return;
             if (!recordType.IsProperty(item))
             {
                 ErrorHandler.handleError($"{itemName} for the DropDownList for DataField '{propertyName}' referes to an unknown record property '{item}'" +
