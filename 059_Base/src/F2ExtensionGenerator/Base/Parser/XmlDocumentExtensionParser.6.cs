@@ -225,7 +225,7 @@ namespace F2ExtensionGenerator.Base.Parser
             }
 
             if (validationsElement != null) {
-                foreach(XmlElement validationElement in validationsElement) {
+                foreach(XmlElement validationElement in validationsElement.ChildNodes.OfType<XmlElement>()) {
                     
                     // Every child element of Validations is read as a validation. Its Name must
                     // match an inline validator first, then an external validator, on the record
