@@ -363,7 +363,7 @@ namespace F2ExtensionGenerator.Base.Parser {
     private RecordLayout BuildDefaultRecordLayout(IEnumerable<Property> recordProperties, string listName) {
       List<Row> rows = recordProperties.Where(p => !p.IsPredefinedProperty).Select(p => BuildDefaultPropertyRow(p, listName, true)).ToList();
       RecordLayout result = new RecordLayout {
-        Name = new Guid().ToString(),
+        Name = Guid.NewGuid().ToString(),
         Content = new Grid {
           Rows = rows
         }
