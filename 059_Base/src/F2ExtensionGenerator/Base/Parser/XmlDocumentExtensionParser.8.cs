@@ -351,7 +351,7 @@ namespace F2ExtensionGenerator.Base.Parser
                 foreach (XmlElement element in fieldsElement.SelectNodes("x:Field", NSMgr))
                 {
                     string name = GetRequiredAttributeValue(element, "Name");
-                    string value = element.ChildNodes[0].Value;
+                    string value = element.ChildNodes.Count > 0 ? element.ChildNodes[0].Value : "";
                     // Dictionary.Add throws on a second Field with the same Name, so duplicates
                     // stop the parse.
                     dictionary.Add(name, value);
@@ -483,7 +483,7 @@ namespace F2ExtensionGenerator.Base.Parser
                            {
                                PaymentProvider = GetRequiredAttributeValue(paymentNode, "PaymentProvider"),
                                CartPageName = GetOptionalAttributeValue(paymentNode, "CartPageName"),
-                               InsertDefaultPage = GetOptionalBoolAttributeValue(paymentNode, "InsertDefaultPage").Value.ToString(),
+                               InsertDefaultPage = GetOptionalBoolAttributeValue(paymentNode, "InsertDefaultPage").GetValueOrDefault().ToString(),
                            };
             }
             return null;
