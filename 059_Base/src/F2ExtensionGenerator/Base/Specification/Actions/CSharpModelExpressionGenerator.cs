@@ -340,7 +340,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
         {
             // Only the first index is used; the printed indexer text is passed so the helper can
             // name the expression at runtime.
-            var code = "CSharpExpressionsUtility.GetElementOrNull(" + reference.Code + ", " + parameters.First().Code + ", \"" + i.Print() + "\")";
+            var code = "CSharpExpressionsUtility.GetElementOrNull(" + reference.Code + ", " + parameters.First().Code + ", \"" + PrivaVia.StringUtility.Utility.EscapeForCSharpString(i.Print()) + "\")";
             return new Result(code, i.Info.Type);
         }
 
