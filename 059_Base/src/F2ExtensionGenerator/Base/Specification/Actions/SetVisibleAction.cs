@@ -79,7 +79,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
 
                 // Wrapping the expression in parentheses keeps its own OR terms from binding with
                 // the AND joins below. A null Expr drops out of the join.
-                string expr = Expr != null ? "(" + Expr + ")" : null;
+                string expr = !string.IsNullOrEmpty(Expr) ? "(" + Expr + ")" : null;
                 string layoutExpr = null;
                 string pageExpr = null;
                 string parentListExpr = null;
