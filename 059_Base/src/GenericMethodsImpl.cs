@@ -600,7 +600,7 @@ public class EmptyMethodGenerator : IMethodGenerator
             case ExpressionType.TypeId.Date:
                 return utilityClassName + "IsNullOrEmptyField" + "(" + code + ")";
             // Lists are tested by their Count property, not through the utility class.
-            case ExpressionType.TypeId.List: return code + ".Count == 0";
+            case ExpressionType.TypeId.List: return "(" + code + ".Count == 0)";
             case ExpressionType.TypeId.Set: return utilityClassName + "IsEmptySet" + "(" + code + ")";
             case ExpressionType.TypeId.Document: return utilityClassName + "IsEmptyDocument" + "(" + code + ")";
         }
