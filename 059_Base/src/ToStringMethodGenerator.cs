@@ -30,7 +30,7 @@ public class ToStringMethodGenerator : IMethodGenerator
         }
         else if (thisType.BaseType == ExpressionType.TypeId.Bool)
         {
-            return $@"({code}) ? 'True' : 'False'";
+            return $@"(({code}) ? 'True' : 'False')";
         }
         return $@"({code}).toString()";
     }
