@@ -10,8 +10,8 @@ public class TotalDaysMethodGenerator : IMethodGenerator
         switch (thisType.BaseType)
         {
             case ExpressionType.TypeId.TimeSpan:
-                // Days is the whole-day component, while the script side divides milliseconds and
-                // can keep a fraction.
+                // Days is the whole-day component, as the rules' TotalDays gives; the script side
+                // truncates its division of milliseconds to match.
                 return code + ".Days";
             default:
                 return null;
@@ -19,5 +19,5 @@ public class TotalDaysMethodGenerator : IMethodGenerator
     }
 
     public string GetJavaScriptCode(string code, ExpressionType thisType, IReadOnlyList<string> parameters, bool IsInRecord)
-        => "(" + code + ") / 86400000";
+        => "ValueExpr.Truncate((" + code + ") / 86400000)";
 }
