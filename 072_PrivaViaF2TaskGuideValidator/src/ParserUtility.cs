@@ -154,7 +154,7 @@ namespace PrivaVia.F2.TaskGuideValidator
                 try
                 {
                     // If form parsing threw, forms is null and this throws a non-ParserException,
-                    // which is not caught here.
+                    // which is reported by the general catch below.
                     var formNames = forms.GetKeys().ToList();
 
                     var moduleErrors = new List<CheckError>();
@@ -171,6 +171,14 @@ namespace PrivaVia.F2.TaskGuideValidator
                 catch (ParserException e)
                 {
                     result.GetOrAddFile("ModuleFiles").Errors.Add(new StandaloneParserResult.Error
+                    {
+                        Message = e.Message,
+                        StackTrace = e.StackTrace
+                    });
+                }
+                catch (Exception e)
+                {
+                    result.GlobalErrors.Add(new StandaloneParserResult.Error
                     {
                         Message = e.Message,
                         StackTrace = e.StackTrace
