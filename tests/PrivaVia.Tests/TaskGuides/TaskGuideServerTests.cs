@@ -7,6 +7,11 @@ using PrivaVia.Product.F2.Common;
 using PrivaVia.Cabinet.Server.Server;
 using PrivaVia.Cabinet.Server.Server.IgnoreFilter.IgnoreFilterParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement;
+using PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing;
+using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
+using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
+using PrivaVia.Product.F2.Common.TaskManagement.Fields;
+using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using PrivaVia.ErrorHandling;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.Types;
@@ -46,6 +51,88 @@ namespace PrivaVia.Tests.TaskGuides
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        // A folder of guides beside the shipped task-guide schemas; the files' paths are relative to it.
+        private static string GuideFolder(params string[] pathsAndXml)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tgparser-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (var schema in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaskGuides"), "*.xsd"))
+                File.Copy(schema, Path.Combine(dir, Path.GetFileName(schema)));
+            for (int i = 0; i < pathsAndXml.Length; i += 2)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, pathsAndXml[i])));
+                File.WriteAllText(Path.Combine(dir, pathsAndXml[i]), pathsAndXml[i + 1]);
+            }
+            return dir;
+        }
+
+        [Fact]
+        public void Guide_files_of_one_name_in_two_subfolders_leave_the_other_guides_with_scripts_listed()
+        {
+            string dir = GuideFolder("a/simple.guide.xml", string.Format(Guide, "First", "true"), "b/simple.guide.xml", string.Format(Guide, "Second", "true"),
+                "other.guide.xml", string.Format(Guide, "Other", "true"), "other.scripts.xml", "<Scripts />");
+            try
+            {
+                Assert.Equal(new[] { "other" }, new TaskGuideParser(dir).GetGuidesWithScripts());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void A_guide_variable_named_like_a_field_variable_is_kept_beside_the_field_variables_and_its_display_references()
+        {
+            string dir = GuideFolder("simple.guide.xml", string.Format(Guide, "Simple", "true"));
+            try
+            {
+                var parser = new TaskGuideParser(dir);
+                var guide = parser.AllGuides.Single();
+                var env = new TaskGuideEnvironment(guide, new InfoFieldsParser(TaskManagementReferenceTypes.CaseOnly).GetCollection().Items.Single(), parser.ParseForms(false, out _), new[] { guide });
+
+                guide.RegisterGlobalFieldsVariables(new[]
+                {
+                    new FieldsVariableDefinition { Name = "Ready", Type = "bool", ValueAttr = "false" },
+                    new FieldsVariableDefinition { Name = "Limit", Type = "int", ValueAttr = "3" },
+                });
+
+                Assert.Equal(new[] { "Ready", "Ready", "Limit" }, guide.NamedVars.Select(v => v.Name));
+                Assert.Equal("true", guide.DistinctNamedVars["Ready"].GetExpressionString());
+                Assert.Equal(new[] { "Ready" }, guide.GetDisplayVarReferences(env));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void A_self_service_login_without_an_actor_is_reported_as_a_check_error()
+        {
+            string dir = GuideFolder("selfservice.guide.xml", string.Format(Guide, "Self service", "true").Replace(" Visible=\"Ready\" />",
+                "><Tasks><SelfService Title=\"Apply\" ItemKey=\"apply\"><Login /></SelfService></Tasks></Process>"));
+            try
+            {
+                var error = Assert.Throws<ValidationException>(() => new TaskGuideParser(dir).ParseFullGuide("selfservice"));
+                Assert.Contains("Login has no Actor in SelfService task 'Apply'.", string.Join("\n", error.Errors.Select(e => e.Message)));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void A_find_dossier_condition_may_read_a_member_of_an_indexed_or_invoked_value()
+        {
+            var errors = new List<CheckError>();
+            var reducer = new CheckIdentifierNamesForFindDossierWhereReducer(errors, "here", new HashSet<string> { "Names" });
+
+            Assert.True(ExpressionParser.ParseAndConvert("Field.Names[0].Length > 2 && Dossier.Title.Trim().Length > 2", TaskGuideExpressionConversion.TaskGuideExpressionConverterSettings).Reduce(reducer));
+            Assert.Empty(errors);
         }
 
         // The Access action saves the dossier alone (F2DossierHandler.Update(F2Dossier)), whose own
