@@ -82,6 +82,33 @@ namespace PrivaVia.Tests.TaskGuides
             }
         }
 
+        // The names come from the fields' record type alone: the guide extends the record and adds no variable.
+        [Fact]
+        public void A_base_record_variable_named_like_a_global_field_or_variant_is_reported_as_ambiguous()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tgvalidator-record-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "rows.fields.xml"), "<FieldsDefinition xmlns=\"http://privavia.com/infofields/schema/2012/04/01\">" +
+                "<Fields><Field Name=\"Amount\" Type=\"int\" Title=\"Amount\" /><Field Name=\"Rows\" Type=\"RowList\" Title=\"Rows\" /></Fields>" +
+                "<Types><Record Name=\"Row\"><Variables><Variable Name=\"Amount\" Type=\"int\" Value=\"1\" /><Variable Name=\"Total\" Type=\"int\" Value=\"2\" /></Variables>" +
+                "<Fields><Field Name=\"Text\" Type=\"string\" Title=\"Text\" /></Fields></Record><List Name=\"RowList\" Type=\"Row\" /></Types></FieldsDefinition>");
+            File.WriteAllText(Path.Combine(dir, "rows.guide.xml"), Guide.Replace("<GuideData />",
+                "<Variants><Variant Name=\"Total\" Type=\"int\" Value=\"3\" /></Variants><Types><Record Extends=\"Row\" /></Types><GuideData />"));
+            try
+            {
+                var (exitCode, report, _) = Run(dir, "SearchTemplates", dir, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaskGuides"));
+
+                Assert.Equal(0, exitCode);
+                Assert.Contains("<TotalErrors>2</TotalErrors>", report);
+                Assert.Contains("The record variable name 'Amount' in the record 'Row' in the guide 'Simple' is ambiguous. It is also the name of a global field.", report);
+                Assert.Contains("The record variable name 'Total' in the record 'Row' in the guide 'Simple' is ambiguous. It is also the name of a global variant.", report);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         [Fact]
         public void A_missing_folder_is_named_and_nothing_is_reported()
         {
