@@ -23,17 +23,17 @@ namespace PrivaVia.Tests.Mail
             }
         }
 
-        [Fact]
-        public void A_mailbox_is_read_over_imap_into_the_mail_model()
+        /// <summary>Starts the server on a free port with its own settings; gives its settings file, port and folder.</summary>
+        static string StartMailServer(out int port, out string dir)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             // Dovecot runs neither its login nor its mail processes as root.
             bool root = Environment.UserName == "root";
             string user = root ? "dovecot" : Environment.UserName;
-            var dir = Path.Combine(Path.GetTempPath(), "imap-" + Guid.NewGuid().ToString("N"));
+            dir = Path.Combine(Path.GetTempPath(), "imap-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             var config = Path.Combine(dir, "dovecot.conf");
             File.WriteAllText(config, $@"protocols = imap
@@ -63,6 +63,20 @@ service imap-login {{
 }}
 ");
             Run("dovecot", $"-c {config}");
+            return config;
+        }
+
+        static void StopMailServer(string config, string dir)
+        {
+            Run("dovecot", $"-c {config} stop");
+            Directory.Delete(dir, true);
+            Directory.Delete(dir + "-mail", true);
+        }
+
+        [Fact]
+        public void A_mailbox_is_read_over_imap_into_the_mail_model()
+        {
+            var config = StartMailServer(out int port, out string dir);
             try
             {
                 Run("doveadm", $"-c {config} save -u bo",
@@ -82,10 +96,37 @@ service imap-login {{
             }
             finally
             {
-                Run("dovecot", $"-c {config} stop");
-                Directory.Delete(dir, true);
-                Directory.Delete(dir + "-mail", true);
+                StopMailServer(config, dir);
             }
+        }
+
+        [Fact]
+        public void A_folder_made_in_a_session_is_found_again_in_that_session()
+        {
+            var config = StartMailServer(out int port, out string dir);
+            try
+            {
+                using (var session = new IMAPProvider().LogOn("bo", "secret", "127.0.0.1:" + port))
+                using (var store = session.GetMailbox("bo@example.org"))
+                {
+                    Assert.NotNull(store.EnsureFolder("Arkiv"));
+                    Assert.Equal("Arkiv", store.GetFolderById("Arkiv", "Arkiv")?.Name);
+                }
+            }
+            finally
+            {
+                StopMailServer(config, dir);
+            }
+        }
+
+        [Fact]
+        public void An_endpoint_that_ends_in_trace_names_its_host_and_port()
+        {
+            var session = (IMAPSession)new IMAPProvider().LogOn("bo", "secret", "imap.example.org:1143 trace");
+
+            Assert.Equal("imap.example.org", session.ConnectionConfig.ServerAddress);
+            Assert.Equal(1143, session.ConnectionConfig.ServerPort);
+            Assert.True(session.ConnectionConfig.Trace);
         }
     }
 }

@@ -93,5 +93,38 @@ namespace PrivaVia.Tests.Mail
             }
             File.Delete(path);
         }
+
+        [Fact]
+        public void An_edited_mail_without_a_from_address_has_no_sender()
+        {
+            using (var mail = new EMLProvider().LoadFromBytes(Encoding.UTF8.GetBytes("To: Bo Berg <bo@example.org>\r\nSubject: Hej\r\n\r\nTekst\r\n")))
+            {
+                mail.Subject = "Sv: Hej";
+
+                Assert.Null(mail.Sender.SMTPAddress);
+            }
+        }
+
+        [Fact]
+        public void Setting_the_address_or_the_name_of_the_sent_on_behalf_of_sender_keeps_the_other()
+        {
+            using (var mail = new EMLProvider().LoadFromBytes(Encoding.UTF8.GetBytes(Eml)))
+            {
+                mail.SentOnBehalfOf.SMTPAddress = "anne.ager@example.org";
+                Assert.Equal("Anne Ager", mail.SentOnBehalfOf.Name);
+
+                mail.SentOnBehalfOf.Name = "Anne B. Ager";
+                Assert.Equal("anne.ager@example.org", mail.SentOnBehalfOf.SMTPAddress);
+            }
+        }
+
+        [Fact]
+        public void A_folded_header_line_that_holds_a_colon_stays_part_of_its_header()
+        {
+            var headers = CMailUtils.GetRfc822Headers("Received: from a.example.org\r\n\tby b.example.org; Tue, 5 Mar 2024 12:30:00 +0100\r\nMessage-ID: <m1@example.org>\r\n");
+
+            Assert.Equal("from a.example.org by b.example.org; Tue, 5 Mar 2024 12:30:00 +0100", headers["Received"]);
+            Assert.Equal("<m1@example.org>", headers["Message-ID"]);
+        }
     }
 }
