@@ -20,6 +20,12 @@ namespace PrivaVia.Tests.Database
         }
 
         [Fact]
+        public void FormatSearchString_joins_two_plain_words_with_and()
+        {
+            Assert.Equal("cat and dog ", SearchExpression.FormatSearchString("cat dog"));
+        }
+
+        [Fact]
         public void ExtendedSearchExpression_keeps_operators_drops_separators_and_refuses_input_of_only_separators()
         {
             AppSettingsProvider.Initialize(new NameValueCollection());

@@ -5,6 +5,8 @@ using PrivaVia.Castle;
 using PrivaVia.DBAppSettings;
 using PrivaVia.DBAppSettings.Messages;
 using PrivaVia.DBAppSettings.Services;
+using PrivaVia.DBAppSettings.Utility;
+using PrivaVia.ErrorHandling;
 using PrivaVia.F2.NgDP.Sending;
 using PrivaVia.PublicF2Service.DBAppSettings;
 using Xunit;
@@ -49,6 +51,16 @@ namespace PrivaVia.Tests.Settings
             Assert.Equal("a;b", queues.Value);
             Assert.Equal(new[] { "a", "b" }, queues.CachedValue);
             Assert.Equal(2, transforms);
+        }
+
+        [Fact]
+        public void Two_references_that_lead_to_one_shared_setting_are_no_loop()
+        {
+            var values = new Dictionary<string, string> { { "B", "b:$D$" }, { "C", "c:$D$" }, { "D", "d:$E$" }, { "E", "e" }, { "X", "$Y$" }, { "Y", "$X$" } };
+            string Get(string name, string targetKey) => values[name];
+
+            Assert.Equal("b:d:e and c:d:e", DBAppSettingsUtility.ResolveMergeKeys("A", null, "$B$ and $C$", true, new HashSet<Tuple<string, string>>(), Get));
+            Assert.Throws<ValidationException>(() => DBAppSettingsUtility.ResolveMergeKeys("A", null, "$X$", true, new HashSet<Tuple<string, string>>(), Get));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using PrivaVia.F2.Rest.Interface;
+using PrivaVia.F2.Rest.Interface.Extensions;
 using PrivaVia.F2.Rest.Interface.Parties;
 using Ramone;
 using Xunit;
@@ -48,6 +49,21 @@ namespace PrivaVia.Tests.Web
                 Assert.Equal("http://dr.example/requisitions/{id}", DistributedRequisitionsServiceIndex.DistributedRequisitionLookupByIdUrlTemplate);
                 Assert.Throws<InvalidOperationException>(() => DistributedRequisitionsServiceIndex.CreateDistributedRequisitionUrl);
             }
+        }
+
+        [Fact]
+        public void Set_values_with_the_same_elements_in_another_order_are_one_key()
+        {
+            var sets = new HashSet<SetValue> { new SetValue("Colors;red, blue") };
+
+            Assert.Contains(new SetValue("Colors;blue, red"), sets);
+        }
+
+        [Fact]
+        public void A_party_reference_by_long_numbers_leaves_a_missing_organization_unset()
+        {
+            Assert.Null(PartyReference.FromPartyNumber(7L, (long?)null).OrganizationNo);
+            Assert.Null(PartyReference.FromPartyNumber(7L, (long?)null, "Person").OrganizationNo);
         }
     }
 }
