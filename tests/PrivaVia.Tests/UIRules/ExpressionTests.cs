@@ -71,5 +71,52 @@ namespace PrivaVia.Tests.UIRules
             var ids = expr.CalculateDependencies(excludeMethods: true).Select(i => i.ToString()).OrderBy(i => i);
             Assert.Equal(new[] { "amount", "name", "scores" }, ids);
         }
+
+        [Fact]
+        public void A_two_parameter_where_lambda_gets_the_element_and_its_index()
+        {
+            Assert.Equal(true, Evaluate("scores.Where((s, i) => i > 2).Count() = 2"));
+        }
+
+        [Fact]
+        public void With_methods_kept_a_member_after_an_indexer_is_recorded_against_the_indexed_list()
+        {
+            var ids = new IdentifierDeclarations();
+            var people = ids.DeclareListType(new ListType("Persons", ids.DeclareRecordType(new RecordType("Person", new[] { new Property("name", ExpressionType.StringType) }))));
+            ids.DeclareProperty(new Property("owner", ids.DeclareRecordType(new RecordType("Owner", new[] { new Property("people", people) }))));
+            string ParentOfName(string source) => ExpressionParser.ParseAndConvert(source, ExpressionConverterSettings.Default, ids, StandardMethods.BuildRepository())
+                .CalculateDependencies(excludeMethods: false).OfType<MemberIdentifier>().Single(m => m.Id == "name").Parent.ToString();
+
+            Assert.Equal("people", ParentOfName("owner.people[0].name"));
+            Assert.Equal("people", ParentOfName("owner.people.Where(p => true)[0].name"));
+        }
+
+        [Fact]
+        public void An_enumeration_coalesced_with_a_string_is_a_string()
+        {
+            var ids = new IdentifierDeclarations();
+            var colour = ids.DeclareEnumerationType(new EnumerationType("Colour", new[] { new EnumerationItem("Red", "r") }));
+            ids.DeclareProperty(new Property("a", colour));
+            ids.DeclareProperty(new Property("b", colour));
+            ExpressionType TypeOf(string source) => ExpressionParser.ParseAndConvert(source, ExpressionConverterSettings.Default, ids, StandardMethods.BuildRepository()).Info.Type;
+
+            Assert.Equal(ExpressionType.StringType, TypeOf("a ?? 'x'"));
+            Assert.Equal(colour, TypeOf("a ?? b ?? Colour.r"));
+        }
+
+        [Fact]
+        public void Record_values_compare_equal_only_with_the_same_assignments()
+        {
+            var comparer = ExpressionComparison.NormalizedExpressionComparer<string>(s => s, ExpressionConverterSettings.Default);
+            Assert.True(comparer.Equals("new Person { name = 'Ann' }", "new Person { name = 'Ann' }"));
+            Assert.False(comparer.Equals("new Person { name = 'Ann' }", "new Person { name = 'Ann', age = 3 }"));
+        }
+
+        [Fact]
+        public void A_checked_rule_comes_back_converted_to_the_expected_type()
+        {
+            var expr = TypeCheckerUtility.VerifyExpressionType(ExpressionType.DecimalType, "amount", Identifiers(), ExpressionConverterSettings.Default, null);
+            Assert.Equal(5m, expr.Reduce(new PredicateCalculator(Values)));
+        }
     }
 }

@@ -10,11 +10,11 @@ namespace PrivaVia.Tests.UIRules
     public class ScriptTests
     {
         // Through the server's script engine, as a task guide's script runs, with the test values as extra identifiers.
-        private static ScriptExecutionResult Run(string source)
+        private static ScriptExecutionResult Run(string source, Dictionary<string, object> values = null)
         {
             var properties = new[] { new Property("amount", ExpressionType.IntegerType), new Property("scores", new ListType("Scores", ExpressionType.IntegerType)) };
             return new F2ScriptExecutionService().Execute(source, new ScriptEnvironment(null, null, null, null, null, null, false, false, null),
-                properties, CalculationEnvironment.CreateStatic(ExpressionTests.Values));
+                properties, CalculationEnvironment.CreateStatic(values ?? ExpressionTests.Values));
         }
 
         [Fact]
@@ -32,6 +32,15 @@ namespace PrivaVia.Tests.UIRules
                 return 0;");
             Assert.True(result.Success, string.Join("\n", result.Errors ?? new List<string>()));
             Assert.Equal(40L, result.Output);
+        }
+
+        [Fact]
+        public void A_script_loops_over_a_list_held_as_plain_numbers()
+        {
+            var result = Run("var total = 0; foreach (var s in scores) { total = total + s; } return total;",
+                new Dictionary<string, object>(ExpressionTests.Values) { ["scores"] = new[] { 1L, 3L, 4L } });
+            Assert.True(result.Success, string.Join("\n", result.Errors ?? new List<string>()));
+            Assert.Equal(8L, result.Output);
         }
 
         [Fact]

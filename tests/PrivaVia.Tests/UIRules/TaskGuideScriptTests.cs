@@ -34,5 +34,19 @@ namespace PrivaVia.Tests.UIRules
             var e = Assert.Throws<EvaluationException>(() => Convert("return f2case.FieldData.nosuch;"));
             Assert.Contains("nosuch", e.Message);
         }
+
+        [Fact]
+        public void A_script_may_clear_the_dossiers_supplementary_units()
+        {
+            var script = Convert("dossier.ClearSupplementaryUnits();");
+            Assert.Single(script.Body);
+        }
+
+        [Fact]
+        public void A_script_is_converted_without_guide_identifiers()
+        {
+            var script = F2ScriptParser.ParseAndConvertScript("return 1 + 1;", null, ExpressionConverterSettings.Default, new IScriptImportDefinition[0]);
+            Assert.Single(script.Body);
+        }
     }
 }
