@@ -1,4 +1,5 @@
 using System.Collections.Specialized;
+using System.Net;
 using PrivaVia.OfficeOnline.Wopi.Repositories;
 using PrivaVia.OpenID;
 using PrivaVia.Utility;
@@ -50,6 +51,24 @@ namespace PrivaVia.Tests.Web
         }
 
         [Fact]
+        public void A_refresh_whose_key_fetch_fails_is_tried_again_on_the_next_call()
+        {
+            LocalServer server = null;
+            server = new LocalServer((r, _) =>
+            {
+                server.Status = r.Url.AbsolutePath == "/jwks" ? HttpStatusCode.InternalServerError : HttpStatusCode.OK;
+                return ("application/json", @"{""issuer"":""https://idp.example"",""jwks_uri"":""" + r.Url.GetLeftPart(UriPartial.Authority) + @"/jwks""}");
+            });
+            using (server)
+            {
+                var idp = new IdentityProviderDefinition { DiscoveryEndpoint = server.BaseUrl + ".well-known/openid-configuration", IsLoaded = true, Expires = DateTime.Now.AddMinutes(-1) };
+
+                Assert.ThrowsAny<Exception>(() => new DiscoveryService().PopulateProviderData(idp));
+                Assert.ThrowsAny<Exception>(() => new DiscoveryService().PopulateProviderData(idp));
+            }
+        }
+
+        [Fact]
         public void Office_Online_discovery_gives_the_proof_keys_and_the_actions_per_extension()
         {
             const string discovery = @"<wopi-discovery><net-zone name=""external-https"">
@@ -69,6 +88,23 @@ namespace PrivaVia.Tests.Web
                 Assert.Null(repository.LookupExtension("pdf"));
                 Assert.Equal(new[] { "docx" }, repository.EditExtensions());
                 Assert.Equal(new[] { "doc" }, repository.PreviewExtensions());
+            }
+        }
+
+        [Fact]
+        public void Proof_keys_asked_for_by_two_threads_before_the_first_load_reach_both()
+        {
+            const string discovery = @"<wopi-discovery><net-zone name=""external-https""/><proof-key value=""new"" modulus=""m"" exponent=""e""/></wopi-discovery>";
+            using (var server = new LocalServer((r, _) => { Thread.Sleep(500); return ("text/xml", discovery); }))
+            {
+                var repository = new DiscoveryRepository(() => server.BaseUrl + "hosting/discovery");
+
+                var first = Task.Run(() => repository.GetProofKeys());
+                Thread.Sleep(100);
+                var second = Task.Run(() => repository.GetProofKeys());
+
+                Assert.Equal("new", first.Result.Key.Value);
+                Assert.Equal("new", second.Result.Key.Value);
             }
         }
     }
