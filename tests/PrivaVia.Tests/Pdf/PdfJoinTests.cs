@@ -1,5 +1,8 @@
 using System.IO;
 using PdfSharp.Pdf;
+using PdfSharp.Pdf.Advanced;
+using PdfSharp.Pdf.IO;
+using PrivaVia.ErrorHandling;
 using PrivaVia.Pdf.Common;
 using PrivaVia.PdfGenerator.Server.Tools;
 using Xunit;
@@ -47,6 +50,48 @@ namespace PrivaVia.Tests.Pdf
             finally
             {
                 Directory.Delete(dir, true);
+            }
+        }
+
+        // 22 bookmarks and the contents' own line fill more than the first contents page, so a
+        // second one is inserted and every link points two pages on.
+        [Fact]
+        public void A_table_of_contents_over_two_pages_links_past_both()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "pdfjoin-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var files = PdfUtility.GetFilesToConcatenate(
+                    Enumerable.Range(0, 22).Select(i => MakePdf(dir, i + ".pdf", 1)).ToList(), null,
+                    Enumerable.Range(0, 22).Select(i => "Letter " + i).ToList());
+                using var output = new MemoryStream();
+                PdfUtility.ConcatenatePDFFiles(files, output, out int pageCount, false, true, new List<string>(), null,
+                    null, new PdfOverlayParameters());
+
+                using var joined = PdfReader.Open(output, PdfDocumentOpenMode.Import);
+                Assert.Equal(24, pageCount);
+                var firstLink = joined.Pages[0].Annotations[0].Elements.GetArray("/Dest").Elements[0] as PdfReference;
+                Assert.Equal(joined.Pages[2].Reference.ObjectNumber, firstLink.ObjectNumber);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void Extracting_pages_from_a_file_that_is_no_pdf_reports_it_as_malformed()
+        {
+            var input = Path.GetTempFileName();
+            File.WriteAllText(input, "no pdf");
+            try
+            {
+                Assert.Throws<MalformedPdfException>(() => PdfUtility.ExtractPDFPages(input, input + ".pdf", 0, 1));
+            }
+            finally
+            {
+                File.Delete(input);
             }
         }
     }
