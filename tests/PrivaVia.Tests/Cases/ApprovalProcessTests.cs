@@ -70,5 +70,24 @@ namespace PrivaVia.Tests.Cases
             Assert.Null(approver.ReturnersId);
             Assert.Equal(ReturnProgressEnum.Me, approver.LowerFwdReturnProgress);
         }
+
+        [Fact]
+        public void An_overrule_allows_no_new_step_before_a_fully_approved_step()
+        {
+            ApprovalStepDTO StepDTO(bool current, ApprovalStatus status) => new ApprovalStepDTO
+            {
+                CurrentStep = current, ThisStepIsAfterCurrentStep = !current,
+                Approvers = new List<ApprovalActorBaseDTO> { new ApproverDTO { ApprovalStatus = status } }
+            };
+            var process = new ApprovalProcessDTO { StartDate = DateTime.Now, Steps = new List<ApprovalStepBaseDTO>
+                { StepDTO(true, ApprovalStatus.None), StepDTO(false, ApprovalStatus.None), StepDTO(false, ApprovalStatus.Approved) } };
+
+            var overrule = new OverruleProcessArgs(process);
+            Assert.True(overrule.Steps[0].CanAddStepAfterThis);
+            Assert.False(overrule.Steps[1].CanAddStepAfterThis);
+
+            overrule.AddStep(1, new Product.F2.Common.EsdhParty());
+            Assert.False(overrule.Steps[2].CanAddStepAfterThis);
+        }
     }
 }

@@ -30,5 +30,12 @@ namespace PrivaVia.Tests.Common
             Assert.True(dossier.HasEditAccess());
             Assert.False(dossier.CanEdit());
         }
+
+        [Fact]
+        public void A_new_version_is_refused_on_a_dossier_version_that_is_not_active_even_with_write_access()
+        {
+            var dossier = new F2Dossier { ActiveVersion = false, WriteAccessToDossier = true };
+            Assert.Equal("The dossier is not the active version.", new DossierBusinessLogic(dossier, null).CanCreateNewVersion(null).Message);
+        }
     }
 }
