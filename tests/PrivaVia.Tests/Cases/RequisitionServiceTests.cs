@@ -37,5 +37,15 @@ namespace PrivaVia.Tests.Cases
                 Assert.DoesNotMatch(@"(?i)\bin \(\s*\)", sql);
             }
         }
+
+        // Once its answer is sent, an executed requisition with no answer of its own may close by itself.
+        [Fact]
+        public void An_executed_requisition_can_be_closed_automatically_and_an_unexecuted_one_cannot()
+        {
+            var args = new AssessRequisitionArgs();
+
+            Assert.True(args.CanAutomaticallyAssess(new RequisitionDTO { ExecutedDate = new DateTime(2024, 3, 1) }).Can);
+            Assert.Contains("has not been executed", args.CanAutomaticallyAssess(new RequisitionDTO()).Message);
+        }
     }
 }

@@ -110,6 +110,29 @@ namespace PrivaVia.Tests.TaskGuides
         }
 
         [Fact]
+        public void An_item_visibility_rule_without_values_is_reported_as_an_invalid_value()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tgvalidator-itemvisible-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "colours.fields.xml"), "<FieldsDefinition xmlns=\"http://privavia.com/infofields/schema/2012/04/01\">" +
+                "<Types><Enumeration Name=\"Palette\"><Item Value=\"Red\" Title=\"Red\" /></Enumeration></Types>" +
+                "<Fields><Field Name=\"Picked\" Type=\"Palette\"><ItemVisible><Item>true</Item></ItemVisible></Field></Fields></FieldsDefinition>");
+            File.WriteAllText(Path.Combine(dir, "colours.guide.xml"), Guide.Replace("<GuideData />", "<GuideData><Layout><DataField Name=\"Picked\" /></Layout></GuideData>"));
+            try
+            {
+                var (exitCode, report, _) = Run(dir, "SearchTemplates", dir, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaskGuides"));
+
+                Assert.Equal(0, exitCode);
+                Assert.Contains("<TotalErrors>1</TotalErrors>", report);
+                Assert.Contains("Invalid enum Value '' in ItemVisible.Item for DataField 'Picked'", report);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void A_missing_folder_is_named_and_nothing_is_reported()
         {
             string dir = Path.Combine(Path.GetTempPath(), "tgvalidator-missing-" + Guid.NewGuid().ToString("N"));
