@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 using DigitalMail.Server;
+using DigitalMail.Server.DataObjects;
 using DigitalMail.Server.Handlers;
 using DigitalMail.Server.Interface;
 using Xunit;
@@ -24,6 +25,16 @@ namespace PrivaVia.Tests.DigitalMail
             Assert.Equal("AQI=", (string)payload.Element(Dkal + "MeddelelseIndholdData"));
 
             Assert.Equal("001067-7-1234", EboksHandler.CreateDanishDispatchId(new DigitalMailConfiguration(1067), 7, 1234));
+        }
+
+        [Fact]
+        public void A_dispatch_with_a_delivery_condition_is_serialized_with_it()
+        {
+            string xml = new DispatchInfo { Title = "Afgørelse", DeliveryCondition = DeliveryCondition.scheduled }.Serialize();
+
+            var payload = XElement.Parse(xml);
+            Assert.Equal("Afgørelse", (string)payload.Element(payload.Name.Namespace + "Title"));
+            Assert.Equal("scheduled", (string)payload.Element(payload.Name.Namespace + "DeliveryCondition"));
         }
     }
 }

@@ -44,27 +44,7 @@ namespace PrivaVia.Tests.SelfService
                 foreach (string generated in new[] { extension.CreateMvcModel(), extension.CreateMvcProcessInformation() })
                     Assert.DoesNotContain("[line ", File.ReadAllText(generated));
 
-                foreach (var library in new[] { typeof(PrivaVia.F2.SelfService.Common.ModelBase), typeof(Newtonsoft.Json.JsonConvert) })
-                    File.Copy(library.Assembly.Location, Path.Combine(cfg.LibrariesDirectory, Path.GetFileName(library.Assembly.Location)));
-                // The compiler finds the bare "netstandard.dll" reference in the framework directory on
-                // Windows; Mono keeps it among its facades, so it is handed over in the working directory.
-                string facade = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "Facades", "netstandard.dll");
-                if (File.Exists(facade))
-                    File.Copy(facade, Path.Combine(dir, "netstandard.dll"));
-                string workingDirectory = Environment.CurrentDirectory;
-                Environment.CurrentDirectory = dir;
-                System.CodeDom.Compiler.CompilerResults result;
-                try
-                {
-                    result = new ExtensionCompiler(cfg).CompileCommonCode(new Dictionary<long, List<string>> { [1] = new List<string> { extension.ExtensionName } }).Single();
-                }
-                finally
-                {
-                    Environment.CurrentDirectory = workingDirectory;
-                }
-                Assert.Empty(result.Errors.Cast<System.CodeDom.Compiler.CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
-
-                var assembly = Assembly.LoadFrom(Path.Combine(cfg.CommonBinaryDirectory, "F2Extensions.Common.1.dll"));
+                var assembly = CompileCommonCode(cfg, dir, extension, 1);
                 dynamic model = Activator.CreateInstance(assembly.GetType("F2Extensions.Common." + extension.ExtensionName + "Model"));
                 Assert.Equal(new[] { "Quantity", "Note", "Favourite", "Extras", "OrderLines", "Mail" }, (string[])model.AllProperties);
                 Assert.Equal("Order \"A\"", assembly.GetType("F2Extensions.Common." + extension.ExtensionName + "ExtensionModel").GetField("Title").GetValue(null));
@@ -86,6 +66,91 @@ namespace PrivaVia.Tests.SelfService
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        [Fact]
+        public void A_rule_on_an_empty_list_and_on_a_field_of_its_record_compiles_into_the_model()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ssgenerator-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var cfg = new GeneratorConfiguration { BaseDirectory = dir, CollectAllErrors = true, XsdFilepath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "F2ExtensionGenerator.xsd") };
+                string file = Path.Combine(dir, "Lines.config");
+                File.WriteAllText(file,
+                    "<F2Extension xmlns=\"http://privavia.com/f2extension-generator/schema/\"><Title>Lines</Title><Web><PageTitle>Lines</PageTitle></Web>" +
+                    "<Types><Record Name=\"Line\"><Properties><Property Name=\"Amount\" Type=\"Int\" Title=\"Amount\" /></Properties></Record><List Name=\"Lines\" Type=\"Line\" /></Types>" +
+                    "<Properties><Property Name=\"OrderLines\" Type=\"Lines\" Title=\"Lines\" /><Property Name=\"Confirmed\" Type=\"Bool\" Title=\"Confirmed\" />" +
+                    "<Property Name=\"Note\" Type=\"String\" Title=\"Note\"><Required Expr=\"Confirmed = OrderLines.Empty() OR OrderLines[0].Amount &gt; 2\" /></Property></Properties>" +
+                    "<Layout><Page Title=\"First\"><StackPanel><DataField Name=\"Confirmed\" /><DataField Name=\"Note\" /></StackPanel></Page></Layout></F2Extension>");
+                var parser = new XmlDocumentExtensionParser(cfg);
+                var extension = (SubmissionExtension)parser.Parse(file, ExtensionParser.GetReaderSettings(cfg));
+                Assert.Empty(parser.GetErrors());
+                extension.CreateBasicModel();
+                extension.CreateBasicExtensionModel();
+
+                var assembly = CompileCommonCode(cfg, dir, extension, 2);
+                dynamic model = Activator.CreateInstance(assembly.GetType("F2Extensions.Common." + extension.ExtensionName + "Model"));
+                Assert.Empty(Invalid(model));
+                model.Confirmed = true;
+                Assert.Equal(new[] { "Note" }, Invalid(model));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void A_form_with_an_empty_case_field_and_a_payment_without_its_optional_flag_is_parsed()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ssgenerator-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var cfg = new GeneratorConfiguration { BaseDirectory = dir, CollectAllErrors = true, XsdFilepath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "F2ExtensionGenerator.xsd") };
+                string file = Path.Combine(dir, "Shop.config");
+                File.WriteAllText(file,
+                    "<F2Extension xmlns=\"http://privavia.com/f2extension-generator/schema/\"><Title>Shop</Title><Web><PageTitle>Shop</PageTitle></Web>" +
+                    "<Properties><Property Name=\"Note\" Type=\"String\" Title=\"Note\" /></Properties>" +
+                    "<Layout><Page Title=\"First\"><StackPanel><DataField Name=\"Note\" /></StackPanel></Page></Layout>" +
+                    "<F2><Fields><Field Name=\"Remark\" /></Fields></F2><Payment PaymentProvider=\"Card\" /></F2Extension>");
+                var parser = new XmlDocumentExtensionParser(cfg);
+                var extension = (SubmissionExtension)parser.Parse(file, ExtensionParser.GetReaderSettings(cfg));
+
+                Assert.Empty(parser.GetErrors());
+                Assert.Equal("", extension.F2.Fields["Remark"]);
+                Assert.Equal("False", extension.Payment.InsertDefaultPage);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private static Assembly CompileCommonCode(GeneratorConfiguration cfg, string dir, SubmissionExtension extension, long id)
+        {
+            foreach (var library in new[] { typeof(PrivaVia.F2.SelfService.Common.ModelBase), typeof(Newtonsoft.Json.JsonConvert) })
+                File.Copy(library.Assembly.Location, Path.Combine(cfg.LibrariesDirectory, Path.GetFileName(library.Assembly.Location)));
+            // The compiler finds the bare "netstandard.dll" reference in the framework directory on
+            // Windows; Mono keeps it among its facades, so it is handed over in the working directory.
+            string facade = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "Facades", "netstandard.dll");
+            if (File.Exists(facade))
+                File.Copy(facade, Path.Combine(dir, "netstandard.dll"));
+            string workingDirectory = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            System.CodeDom.Compiler.CompilerResults result;
+            try
+            {
+                result = new ExtensionCompiler(cfg).CompileCommonCode(new Dictionary<long, List<string>> { [id] = new List<string> { extension.ExtensionName } }).Single();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = workingDirectory;
+            }
+            Assert.Empty(result.Errors.Cast<System.CodeDom.Compiler.CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
+
+            return Assembly.LoadFrom(Path.Combine(cfg.CommonBinaryDirectory, "F2Extensions.Common." + id + ".dll"));
         }
 
         private static string[] Invalid(object model)

@@ -24,6 +24,16 @@ namespace PrivaVia.Tests.Utilities
             Assert.EndsWith(".txt", path);
         }
 
+        [Fact]
+        public void A_sibling_is_removed_with_its_owner()
+        {
+            string sibling;
+            using (var file = new TemporaryFile(dir, ".txt", ensureCleanup: true))
+                sibling = file.AddSibling(".pdf").FilePath;
+
+            Assert.False(File.Exists(sibling));
+        }
+
         public class KeepingHandler : ICleanupHandler
         {
             public static string SeenLine;
@@ -61,6 +71,22 @@ namespace PrivaVia.Tests.Utilities
             Assert.Equal("state", KeepingHandler.SeenLine);
             Assert.True(File.Exists(Path.Combine(custom, "master.lock")));
             Assert.True(Directory.Exists(other));
+        }
+
+        [Fact]
+        public void A_cleanup_that_fails_does_not_stop_later_cleanups()
+        {
+            TemporaryFileManager.Cleanup(Path.Combine(dir, "missing"), force: true);
+            var released = Directory.CreateDirectory(Path.Combine(dir, "PrivaVia-99999993-1-0")).FullName;
+
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (Directory.Exists(released) && DateTime.UtcNow < deadline)
+            {
+                TemporaryFileManager.Cleanup(dir, force: true);
+                Thread.Sleep(50);
+            }
+
+            Assert.False(Directory.Exists(released));
         }
     }
 }

@@ -38,6 +38,26 @@ namespace PrivaVia.Tests.Utilities
         }
 
         [Fact]
+        public void A_folder_named_relative_to_the_working_folder_is_zipped_with_names_relative_to_it()
+        {
+            var folder = Path.GetFileName(dir);
+            Directory.CreateDirectory(Path.Combine(folder, "sub"));
+            File.WriteAllText(Path.Combine(folder, "sub", "b.txt"), "beta");
+            var zip = folder + ".zip";
+            try
+            {
+                ZipFileUtils.ZipFolder(zip, folder, false, false);
+                using (var archive = new ZipFile(zip))
+                    Assert.Equal(new[] { "sub/b.txt" }, archive.Cast<ZipEntry>().Select(e => e.Name));
+            }
+            finally
+            {
+                File.Delete(zip);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void An_entry_pointing_outside_the_target_folder_is_refused()
         {
             var zip = Path.Combine(dir, "evil.zip");
