@@ -38,15 +38,15 @@ namespace PrivaVia.CMail
                 sb.AppendLine("BEGIN:DAYLIGHT");
                 // Offsets are written as sign, two-digit hours and two-digit minutes; an offset of 1 gives
                 // "+0100", summer time "+0200".
-                sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
-                sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
+                sb.AppendLine("TZOFFSETFROM:" + CMMetingItem.FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
+                sb.AppendLine("TZOFFSETTO:" + CMMetingItem.FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
                 sb.AppendLine("TZNAME:CEST");
                 sb.AppendLine("DTSTART:19700329T020000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=3;BYDAY=-1SU");
                 sb.AppendLine("END:DAYLIGHT");
                 sb.AppendLine("BEGIN:STANDARD");
-                sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
-                sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
+                sb.AppendLine("TZOFFSETFROM:" + CMMetingItem.FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
+                sb.AppendLine("TZOFFSETTO:" + CMMetingItem.FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
                 sb.AppendLine("TZNAME:CET");
                 sb.AppendLine("DTSTART:19701025T030000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=10;BYDAY=-1SU");
@@ -101,7 +101,7 @@ namespace PrivaVia.CMail
             sb.AppendLine(CMMetingItem.FoldICalLine("LOCATION:" + meetingItem.Location));
             sb.AppendLine(CMMetingItem.FoldICalLine("SEQUENCE:" + meetingItem.SequenceNumber.ToString()));
             // Line breaks in the plain body are written as escaped \n sequences.
-            sb.AppendLine(CMMetingItem.FoldICalLine("DESCRIPTION:" + (meetingItem.PlainTextBody ?? string.Empty).Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n")));
+            sb.AppendLine(CMMetingItem.FoldICalLine("DESCRIPTION:" + CMMetingItem.EscapeLineBreaks(meetingItem.PlainTextBody)));
             sb.AppendLine(CMMetingItem.FoldICalLine("X-ALT-DESC;FMTTYPE=text/html:" + description));
             sb.AppendLine(CMMetingItem.FoldICalLine("Status:CANCELLED"));
             sb.AppendLine(CMMetingItem.FoldICalLine("SUMMARY:" + meetingItem.Subject));
@@ -111,11 +111,6 @@ namespace PrivaVia.CMail
 
             sb.AppendLine("END:VCALENDAR");
             return Encoding.UTF8.GetBytes(sb.ToString());
-        }
-
-        private static string FormatUtcOffset(TimeSpan offset)
-        {
-            return (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString("hhmm");
         }
     }
 }

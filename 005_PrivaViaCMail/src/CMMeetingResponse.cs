@@ -34,15 +34,15 @@ namespace PrivaVia.CMail
                 sb.AppendLine(CMMetingItem.FoldICalLine("TZID:" + meetingItem.StartTimeZone.Id));
                 sb.AppendLine(CMMetingItem.FoldICalLine("X-LIC-LOCATION:" + meetingItem.StartTimeZone.Id));
                 sb.AppendLine("BEGIN:DAYLIGHT");
-                sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
-                sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
+                sb.AppendLine("TZOFFSETFROM:" + CMMetingItem.FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
+                sb.AppendLine("TZOFFSETTO:" + CMMetingItem.FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
                 sb.AppendLine("TZNAME:CEST");
                 sb.AppendLine("DTSTART:19700329T020000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=3;BYDAY=-1SU");
                 sb.AppendLine("END:DAYLIGHT");
                 sb.AppendLine("BEGIN:STANDARD");
-                sb.AppendLine("TZOFFSETFROM:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
-                sb.AppendLine("TZOFFSETTO:" + FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
+                sb.AppendLine("TZOFFSETFROM:" + CMMetingItem.FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset + TimeSpan.FromHours(1)));
+                sb.AppendLine("TZOFFSETTO:" + CMMetingItem.FormatUtcOffset(meetingItem.StartTimeZone.BaseUtcOffset));
                 sb.AppendLine("TZNAME:CET");
                 sb.AppendLine("DTSTART:19701025T030000");
                 sb.AppendLine("RRULE:FREQ=YEARLY;BYMONTH=10;BYDAY=-1SU");
@@ -91,7 +91,7 @@ namespace PrivaVia.CMail
             // Line breaks are flattened so the HTML fits one folded property value.
             description = CMailMail.GetHtmlBodyText(meetingItem).Replace("\n", " ").Replace("\r", "");
             sb.AppendLine(CMMetingItem.FoldICalLine(string.Format("CREATED:{0}Z", CMMetingItem.GetDateAsString(meetingItem.DateTimeCreated.ToUniversalTime()))));
-            sb.AppendLine(CMMetingItem.FoldICalLine("DESCRIPTION:" + (meetingItem.PlainTextBody ?? string.Empty).Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n")));
+            sb.AppendLine(CMMetingItem.FoldICalLine("DESCRIPTION:" + CMMetingItem.EscapeLineBreaks(meetingItem.PlainTextBody)));
             sb.AppendLine(CMMetingItem.FoldICalLine("X-ALT-DESC;FMTTYPE=text/html:" + description));
             sb.AppendLine(CMMetingItem.FoldICalLine(string.Format("LAST-MODIFIED:{0}Z", CMMetingItem.GetDateAsString(meetingItem.DateTimeModified.ToUniversalTime()))));
             sb.AppendLine(CMMetingItem.FoldICalLine("LOCATION:" + meetingItem.Location));
@@ -103,13 +103,6 @@ namespace PrivaVia.CMail
 
             sb.AppendLine("END:VCALENDAR");
             return Encoding.UTF8.GetBytes(sb.ToString());
-        }
-
-        private static string FormatUtcOffset(TimeSpan offset)
-        {
-            string sign = offset < TimeSpan.Zero ? "-" : "+";
-            TimeSpan abs = offset.Duration();
-            return sign + abs.Hours.ToString("00") + abs.Minutes.ToString("00");
         }
     }
 }

@@ -42,5 +42,21 @@ namespace PrivaVia.CMail
 
             return str;
         }
+
+        /// <summary>
+        /// A UTC offset as iCalendar writes it: sign, two-digit hours and two-digit minutes, e.g. +0100 or -0500.
+        /// </summary>
+        public static string FormatUtcOffset(TimeSpan offset)
+        {
+            return (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString("hhmm");
+        }
+
+        /// <summary>
+        /// Text for a property value such as DESCRIPTION, with each line break written as an escaped \n.
+        /// </summary>
+        public static string EscapeLineBreaks(string text)
+        {
+            return (text ?? string.Empty).Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n");
+        }
     }
 }
