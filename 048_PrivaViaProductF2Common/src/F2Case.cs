@@ -930,7 +930,7 @@ select 1 hasWriteAccess
             // This follows Equals, but HasCaseRelations is left out of the hash,
             // which is allowed since equal objects still hash alike.
             if (SearchTemplateValues != null && SearchTemplateValues.Count > 0)
-                return string.Format("{0}_{1}_{2}", NodeId, LastUpdated, string.Join("_", SearchTemplateValues.Select(v => v == null ? 0 : v.GetHashCode()))).GetHashCode();
+                return HashCodeHelper.CalculateHash(NodeId, LastUpdated, SearchTemplateValues);
             return string.Format("{0}_{1}", NodeId, LastUpdated).GetHashCode();
         }
 

@@ -307,7 +307,7 @@ namespace PrivaVia.Product.F2.Common.Party
 
             return SearchTemplateValues == null || SearchTemplateValues.Count <= 0
                 ? _hashCode.Value
-                : $"{_hashCode.Value}_{string.Join("_", SearchTemplateValues.Select(v => v == null ? 0 : v.GetHashCode()))}".GetHashCode();
+                : HashCodeHelper.CalculateHash(_hashCode.Value, SearchTemplateValues);
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace PrivaVia.Product.F2.Common.Party
 
             return SearchTemplateValues == null || SearchTemplateValues.Count <= 0
                 ? _hashCode.Value
-                : $"{_hashCode.Value}_{string.Join("_", SearchTemplateValues.Select(v => v == null ? 0 : v.GetHashCode()))}".GetHashCode();
+                : HashCodeHelper.CalculateHash(_hashCode.Value, SearchTemplateValues);
         }
 
         /// <summary>

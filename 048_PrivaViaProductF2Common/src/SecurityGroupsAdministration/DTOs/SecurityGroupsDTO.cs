@@ -22,23 +22,7 @@ namespace PrivaVia.Product.F2.Common.SecurityGroupsAdministration.DTOs
 
         public static bool operator !=(SecurityGroupsDTO left, SecurityGroupsDTO right) => !(left == right);
 
-        public override int GetHashCode()
-        {
-            if (SecurityGroups is null)
-            {
-                return 0;
-            }
-
-            int hash = 0;
-            foreach (var group in SecurityGroups)
-            {
-                unchecked
-                {
-                    hash += group?.GetHashCode() ?? 0;
-                }
-            }
-
-            return hash;
-        }
+        // Summed, so that the same groups in any order, which Equals takes as equal, share a hash.
+        public override int GetHashCode() => SecurityGroups?.Aggregate(0, (hash, group) => unchecked(hash + (group?.GetHashCode() ?? 0))) ?? 0;
     }
 }
