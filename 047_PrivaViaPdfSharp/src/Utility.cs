@@ -109,19 +109,8 @@ namespace PrivaVia.PdfSharp
 
         public static PdfDocument OpenPdfWithErrorHandling(string filepath)
         {
-            PdfDocument pdfDocument;
-            try
-            {
-                pdfDocument = OpenWithErrorHandling(() =>
-                    PdfReader.Open(filepath, PdfDocumentOpenMode.Import));
-            }
-            catch (Exception)
-            {
-                throw;
-            }
-            
-
-            return pdfDocument;
+            return OpenWithErrorHandling(() =>
+                PdfReader.Open(filepath, PdfDocumentOpenMode.Import));
         }
 
         public static List<FileToConcatenate> GetFilesToConcatenate(List<string> filePaths, List<string> headerTexts = null, List<string> bookmarkTitles = null)
