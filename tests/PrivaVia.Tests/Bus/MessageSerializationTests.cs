@@ -9,7 +9,7 @@ namespace PrivaVia.Tests.Bus
     public class MessageSerializationTests
     {
         /// <summary>
-        /// The namespaces of the message parts (016, 019, 022, 023, 025, 026, 032, 052, 057, 067, 069, 070).
+        /// The namespaces of the message parts.
         /// </summary>
         static readonly string[] MessageNamespaces =
         {

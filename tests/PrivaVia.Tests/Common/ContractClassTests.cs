@@ -20,7 +20,7 @@ using Xunit;
 
 namespace PrivaVia.Tests.Common
 {
-    // The shared contract classes (part 048) as the server and its clients use them.
+    // The shared contract classes (PrivaVia.Product.F2.Common) as the server and its clients use them.
     public class ContractClassTests
     {
         [Fact]

@@ -12,8 +12,8 @@ using Xunit;
 namespace PrivaVia.Tests.OutputManager
 {
     /// <summary>
-    /// The digital mail and remote print requests as 003 publishes them, served by 058's and 068's
-    /// handlers on the server's bus (in-memory transport), the replies coming back to 003's reply
+    /// The digital mail and remote print requests as the server publishes them, served by DigitalMail.Server's and OutputManager.Server's
+    /// handlers on the server's bus (in-memory transport), the replies coming back to the server's reply
     /// handlers. Without SQL Server the request handlers stop at their first database read (the
     /// system user), so the replies carry that failure.
     /// </summary>
@@ -21,7 +21,7 @@ namespace PrivaVia.Tests.OutputManager
     public class DispatchBusTests : IDisposable
     {
         /// <summary>
-        /// Registered before the bus first starts (TestSetup), so it sees each reply before 003's handler (which throws without a database).
+        /// Registered before the bus first starts (TestSetup), so it sees each reply before the server's handler (which throws without a database).
         /// </summary>
         public class ReplyCatcher : IHandleMessages<SendToDigitalMailReply>, IHandleMessages<SendToRemotePrintReply>
         {

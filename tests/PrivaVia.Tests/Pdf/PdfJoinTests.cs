@@ -22,7 +22,7 @@ namespace PrivaVia.Tests.Pdf
         }
 
         // Two PDFs joined with headers, page numbers and a table of contents, counted, then cut to
-        // the preview's page limit (PreviewMaxPages is 2 in App.config) by 046's page extract.
+        // the preview's page limit (PreviewMaxPages is 2 in App.config) by PrivaVia.PdfGenerator's page extract.
         [Fact]
         public void JoinsWithTableOfContentsCountsAndExtractsPages()
         {
