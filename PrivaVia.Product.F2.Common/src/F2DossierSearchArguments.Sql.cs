@@ -1007,8 +1007,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
       if (this.IsApprovalProcessInfoRecipient)
       {
         // The window setting is read from the container on every call.
-        var sharedSettsingsService = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>();
-        var syncWindowSize = sharedSettsingsService.InfoRecipientSyncWindowSize;
+        var syncWindowSize = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().InfoRecipientSyncWindowSize;
         
         where += " AND F2Dossier.nodeid in (select NodeId from NodeParty where PartyType=@infoRecipientPartyType and (AddedToInboxDate is not null and AddedToInboxDate + " + syncWindowSize.ToString() + " >= GETDATE()) and Active=1 and docId = @approvalinforecipientUserId and exists (select top 1 1 from approvalinforecipient where approvalinforecipient.recipientnodepartyid=nodeparty.id and approvalinforecipient.seen <> 1))";
       }
@@ -1018,8 +1017,7 @@ select ApprovalResponsible.ApprovalProcess_Id ProcessId from ApprovalActor join 
       // dossier does not match.
       if (this.IsApprovalChatOriented)
       {
-        var ourSharedSettsingsService = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>();
-        var syncWindowSize = ourSharedSettsingsService.ChatOrientedSyncWindowSize;
+        var syncWindowSize = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().ChatOrientedSyncWindowSize;
         where += $@" AND EXISTS
                     (
                       SELECT 1 

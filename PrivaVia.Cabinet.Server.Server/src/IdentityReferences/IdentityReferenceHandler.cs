@@ -40,8 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
             // Get is expected to return the row for the id; the shown code does not check the
             // result before reading Reference, so a missing id surfaces as an error here rather
             // than as a null string.
-            var result = Handler.Get<int>(id);
-            return result.Reference;
+            return Handler.Get<int>(id).Reference;
         }
 
         /// <summary>
@@ -71,8 +70,7 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         {
             // Runs the same query as GetReference(string) but returns only the id, so callers get
             // null when the reference text is not stored.
-            var result = Handler.Read("Reference = @param1", reference).FirstOrDefault();
-            return result?.Id;
+            return Handler.Read("Reference = @param1", reference).FirstOrDefault()?.Id;
         }
     }
 }

@@ -34,8 +34,7 @@ namespace PrivaVia.Linq
         /// DelegateEqualityComparer.
         /// </summary>
         public static bool SequenceEqual<T>(this IEnumerable<T> fst, IEnumerable<T> snd, Func<T, T, bool> comparer) {
-            IEqualityComparer<T> _comparer = new DelegateEqualityComparer<T>(comparer, null);
-            return fst.SequenceEqual(snd, _comparer);
+            return fst.SequenceEqual(snd, new DelegateEqualityComparer<T>(comparer, null));
         }
     }
 }

@@ -89,8 +89,7 @@ namespace PrivaVia.Cabinet.Server.Server.SearchTemplates.SearchTemplatesParsing
 
 		private SearchTemplatesDefinition ParseSearchTemplatesFile(string filename, XmlReaderSettings settings)
 		{
-			SearchTemplatesDefinition definition = Deserialize<SearchTemplatesDefinition>(filename, TemplatesSerializer, TemplatesSerializerLock, settings);
-			return definition;
+			return Deserialize<SearchTemplatesDefinition>(filename, TemplatesSerializer, TemplatesSerializerLock, settings);
 		}
 
 		#region Templates serialization
