@@ -485,7 +485,7 @@ namespace F2ExtensionGenerator.Base.Parser
             do
             {
                 if (n is XmlElement)
-                    path = ((XmlElement)n).Name + (path.Length > 0 ? "/" + path : "");
+                    path = n.Name + (path.Length > 0 ? "/" + path : "");
                 else
                     path = n.Value + "/" + path;
                 n = n.ParentNode;

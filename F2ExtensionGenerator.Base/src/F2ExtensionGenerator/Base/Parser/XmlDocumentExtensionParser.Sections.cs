@@ -109,9 +109,9 @@ namespace F2ExtensionGenerator.Base.Parser
                         Orientation = orientationString != null ? (OrientationType)Enum.Parse(typeof(OrientationType), orientationString) : OrientationType.Both,
                         PagesInFocus = ParseExtensions.TryParseStruct<string, int>(pagesInFocus, int.TryParse) ?? 5,
                         NavigationsAllowed =
-                            (NavigationsAllowedType)(navigationsAllowed != null
-                                                         ? (int)(NavigationsAllowedType)Enum.Parse(typeof(NavigationsAllowedType), navigationsAllowed)
-                                                         : (int)NavigationsAllowedType.OnlyToPreviousPages)
+                            navigationsAllowed != null
+                                ? (NavigationsAllowedType)Enum.Parse(typeof(NavigationsAllowedType), navigationsAllowed)
+                                : NavigationsAllowedType.OnlyToPreviousPages
                     };
                 return navigationPanel;
             }
@@ -324,7 +324,7 @@ namespace F2ExtensionGenerator.Base.Parser
             // are ignored.
             foreach (XmlElement element in groupElement.SelectNodes("x:" + tagName, NSMgr))
             {
-                var party = CreatePartyAndOrganization((XmlElement)element, path);
+                var party = CreatePartyAndOrganization(element, path);
                 if (party != null)
                     partyList.Add(party);
             }

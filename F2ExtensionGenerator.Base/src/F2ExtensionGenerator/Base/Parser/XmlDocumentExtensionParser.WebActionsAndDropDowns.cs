@@ -288,9 +288,7 @@ namespace F2ExtensionGenerator.Base.Parser
             // Check type of property, must be string for drop down list
             if (ext.IdentifierScope.IsProperty(propertyName))
             {
-                // The cast assumes that every property in the identifier scope is an
-                // IdentifierDefinition.
-                var type = ((IdentifierDefinition)ext.IdentifierScope.GetProperty(propertyName)).Type.BaseType;
+                var type = ext.IdentifierScope.GetProperty(propertyName).Type.BaseType;
                 if (type != ExpressionType.TypeId.String)
                     ErrorHandler.handleError($"DropDownList can only be used on DataFields for properties of type string, but '{propertyName}' is type '{type}'.");
             }
@@ -342,7 +340,7 @@ namespace F2ExtensionGenerator.Base.Parser
                     if (output.SourceExpression != null && ext.IdentifierScope.IsProperty(output.Destination))
                     {
                         // This is coupling js output expression parsing to web output expression parsing #HACK
-                        ExpressionType destinationType = ((IdentifierDefinition)ext.IdentifierScope.GetProperty(output.Destination)).Type;
+                        ExpressionType destinationType = ext.IdentifierScope.GetProperty(output.Destination).Type;
                         Expr ex = ExtensionValidator.VerifyExpressionType(destinationType, output.SourceExpression, ext,
                             $" of the property '{output.Destination}' in the DropDownList for DataField '{propertyName}'.", DataSourceListprop);
 
@@ -402,7 +400,7 @@ namespace F2ExtensionGenerator.Base.Parser
             }
             else
             {
-                ExpressionType.TypeId type = ((IdentifierDefinition)recordType.GetProperty(item)).Type.BaseType;
+                ExpressionType.TypeId type = recordType.GetProperty(item).Type.BaseType;
                 if (type != ExpressionType.TypeId.String)
                     ErrorHandler.handleError($"{itemName} '{item}' for the DropDownList for DataField '{propertyName}' must be of type string, but is '{type}'.");
             }
