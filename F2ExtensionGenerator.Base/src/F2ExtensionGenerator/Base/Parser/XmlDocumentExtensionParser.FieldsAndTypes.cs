@@ -434,8 +434,8 @@ namespace F2ExtensionGenerator.Base.Parser {
     private void ParseEnumerationType(XmlElement enumerationElement, SubmissionExtension ext) {
       string name = GetRequiredAttributeValue(enumerationElement, "Name");
       // Names are limited to the identifier character rules and 200 characters.
-      if (!IdentifierValidation.IdentifierIsValid(name, 200))
-        ErrorHandler.handleException(new ParserException(String.Format("Invalid enumeration name '{0}'. Enumeration names are restricted to certain characters, and a maximum length of {1}. See the documentation for identifier naming rules for more detail.", name, 200), GetPathTo(enumerationElement)));
+      if (!IdentifierValidation.IdentifierIsValid(name, Constants.MaxIdentifierLength))
+        ErrorHandler.handleException(new ParserException(String.Format("Invalid enumeration name '{0}'. Enumeration names are restricted to certain characters, and a maximum length of {1}. See the documentation for identifier naming rules for more detail.", name, Constants.MaxIdentifierLength), GetPathTo(enumerationElement)));
 
       string sort = this.GetOptionalAttributeValue(enumerationElement, "Sort");
 
@@ -451,8 +451,8 @@ namespace F2ExtensionGenerator.Base.Parser {
       List<EnumerationItem> items = new List<EnumerationItem>();
       ForeachElementInXPath(enumerationElement, "x:Item", delegate(XmlElement itemElement) {
         EnumerationItem item = new EnumerationItem(GetRequiredAttributeValue(itemElement, "Title"), GetRequiredAttributeValue(itemElement, "Value"));
-        if (!IdentifierValidation.IdentifierIsValid(item.Value, 200))
-          ErrorHandler.handleException(new ParserException(String.Format("Invalid enumeration item value '{0}'. Enumeration item names are restricted to certain characters, and a maximum length of {1}. See the documentation for identifier naming rules for more detail.", item.Value, 200), GetPathTo(enumerationElement)));
+        if (!IdentifierValidation.IdentifierIsValid(item.Value, Constants.MaxIdentifierLength))
+          ErrorHandler.handleException(new ParserException(String.Format("Invalid enumeration item value '{0}'. Enumeration item names are restricted to certain characters, and a maximum length of {1}. See the documentation for identifier naming rules for more detail.", item.Value, Constants.MaxIdentifierLength), GetPathTo(enumerationElement)));
         // Item values must be unique within one enumeration. Titles may repeat.
         if (items.Any(i => i.Value == item.Value))
           ErrorHandler.handleError("More than one item in the Enumeration type '" + name + "' has the value '" + item.Value + "'.");
@@ -465,7 +465,7 @@ namespace F2ExtensionGenerator.Base.Parser {
       string name = GetRequiredAttributeValue(setElement, "Name");
       string enumerationTypeName = GetRequiredAttributeValue(setElement, "Type");
 
-      if (!IdentifierValidation.IdentifierIsValid(name, 200))
+      if (!IdentifierValidation.IdentifierIsValid(name, Constants.MaxIdentifierLength))
         ErrorHandler.handleException(new ParserException("Invalid Set name '" + name + "'.", GetPathTo(setElement)));
 
       // The referenced enumeration must be declared earlier. The error lists all defined
@@ -478,7 +478,7 @@ namespace F2ExtensionGenerator.Base.Parser {
 
     private void ParseRecordTypePhase1(XmlDocument extensionXml, SubmissionExtension ext, XmlElement recordElement) {
       string name = GetRequiredAttributeValue(recordElement, "Name");
-      if (!IdentifierValidation.IdentifierIsValid(name, 200))
+      if (!IdentifierValidation.IdentifierIsValid(name, Constants.MaxIdentifierLength))
         ErrorHandler.handleException(new ParserException("Invalid Record name '" + name + "'.", GetPathTo(recordElement)));
 
       // The record is declared with no members yet; phase 2 fills it in after list types exist.

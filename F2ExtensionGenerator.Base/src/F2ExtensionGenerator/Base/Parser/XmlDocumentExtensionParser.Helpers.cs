@@ -154,7 +154,7 @@ namespace F2ExtensionGenerator.Base.Parser
         private bool IsValidIdentifierName(string name)
         {
             return !string.IsNullOrEmpty(name)
-                && name.Length <= 200
+                && name.Length <= Constants.MaxIdentifierLength
                 && Regex.IsMatch(name, @"^((?!\d)\w+)$");
         }
 

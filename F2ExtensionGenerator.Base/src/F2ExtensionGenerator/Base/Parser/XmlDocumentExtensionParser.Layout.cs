@@ -95,7 +95,7 @@ namespace F2ExtensionGenerator.Base.Parser
 
 
             // OnLoad must be a valid identifier of at most 200 characters.
-            if (page.OnLoad != null && !IdentifierValidation.IdentifierIsValid(page.OnLoad, 200))
+            if (page.OnLoad != null && !IdentifierValidation.IdentifierIsValid(page.OnLoad, Constants.MaxIdentifierLength))
                 ErrorHandler.handleException(new ParserException("Invalid Page onLoad handler '" + page.OnLoad + "'.",
                                                                  GetPathTo(
                                                                      pageElement, null /*parentProperty*/

@@ -19,6 +19,7 @@ using static PrivaVia.Utility.XmlExtensions.XmlExtensions;
 using Property = F2ExtensionGenerator.Base.Specification.Properties.Property;
 using ListProperty = F2ExtensionGenerator.Base.Specification.Properties.ListProperty;
 using Variable = F2ExtensionGenerator.Base.Specification.Variables.Variable;
+using Constants = PrivaVia.F2.SelfService.Common.Constants;
 
 namespace F2ExtensionGenerator.Base.Parser
 {
@@ -28,9 +29,8 @@ namespace F2ExtensionGenerator.Base.Parser
         {
             var xmlName = innerContent.SelectSingleElement("x:Name", NSMgr);
 
-            // 200 is the maximum identifier length.
-            if (!IdentifierValidation.IdentifierIsValid(xmlName.InnerText, 200))
-                ErrorHandler.handleException(new ParserException($"Invalid identifier name '{xmlName.InnerText}'. Identifier names are restricted to certain characters, and a maximum length of {200}. See the documentation for identifier naming rules for more detail.", GetPathTo(innerContent)));
+            if (!IdentifierValidation.IdentifierIsValid(xmlName.InnerText, Constants.MaxIdentifierLength))
+                ErrorHandler.handleException(new ParserException($"Invalid identifier name '{xmlName.InnerText}'. Identifier names are restricted to certain characters, and a maximum length of {Constants.MaxIdentifierLength}. See the documentation for identifier naming rules for more detail.", GetPathTo(innerContent)));
 
             var xmlMinimapId = innerContent.SelectSingleElement("x:MinimapId", NSMgr);
             var xmlSelfServiceToMapMappings = innerContent.SelectElements("x:SelfServiceToMapMappings/x:Mapping", NSMgr);
@@ -66,8 +66,8 @@ namespace F2ExtensionGenerator.Base.Parser
             var fieldName = xmlFieldName != null ? xmlFieldName.InnerText : null;
 
             // FieldName is optional. It is validated only when present.
-            if (fieldName != null && !IdentifierValidation.IdentifierIsValid(fieldName, 200))
-                ErrorHandler.handleException(new ParserException($"Invalid field name '{fieldName}'. Field names are restricted to certain characters, and a maximum length of {200}. See the documentation for identifier naming rules for more detail.", GetPathTo(xmlFieldName)));
+            if (fieldName != null && !IdentifierValidation.IdentifierIsValid(fieldName, Constants.MaxIdentifierLength))
+                ErrorHandler.handleException(new ParserException($"Invalid field name '{fieldName}'. Field names are restricted to certain characters, and a maximum length of {Constants.MaxIdentifierLength}. See the documentation for identifier naming rules for more detail.", GetPathTo(xmlFieldName)));
 
             var title = imageElement.SelectSingleElement("x:Title", NSMgr)?.InnerText;
             // A missing or whitespace-only Title falls back to the fixed default "Kortudsnit".
@@ -293,7 +293,7 @@ namespace F2ExtensionGenerator.Base.Parser
 
             string onLoad = GetOptionalAttributeValue(listFieldElement, "OnLoad");
             // An OnLoad handler name must satisfy the same identifier rules, up to 200 characters.
-            if (onLoad != null && !IdentifierValidation.IdentifierIsValid(onLoad, 200))
+            if (onLoad != null && !IdentifierValidation.IdentifierIsValid(onLoad, Constants.MaxIdentifierLength))
                 ErrorHandler.handleException(new ParserException($"Invalid List onLoad handler '{onLoad}'.", GetPathTo(listFieldElement)));
 
             var list = new ListField("Model")

@@ -23,6 +23,7 @@ using ListType = F2ExtensionGenerator.Base.Specification.Types.ListType;
 
 using RecordType = F2ExtensionGenerator.Base.Specification.Types.RecordType;
 using EnumerationType = F2ExtensionGenerator.Base.Specification.Types.EnumerationType;
+using Constants = PrivaVia.F2.SelfService.Common.Constants;
 namespace F2ExtensionGenerator.Base.Parser
 {
     // Inside the namespace, so the alias wins over the OpenXml namespace of the same name.
@@ -145,9 +146,9 @@ namespace F2ExtensionGenerator.Base.Parser
                 {
                     // Identifier rules with a 200-character limit keep resource names usable as
                     // generated identifiers.
-                    if (!IdentifierValidation.IdentifierIsValid(resource.Name, 200))
+                    if (!IdentifierValidation.IdentifierIsValid(resource.Name, Constants.MaxIdentifierLength))
                         ErrorHandler.handleException(new ParserException(
-                            $"Invalid resource name '{resource.Name}'. Resource names are restricted to certain characters and a maximum length of {200}. See the documentation for identifier naming rules more detail.",
+                            $"Invalid resource name '{resource.Name}'. Resource names are restricted to certain characters and a maximum length of {Constants.MaxIdentifierLength}. See the documentation for identifier naming rules more detail.",
                             GetPathTo(resourceElement)));
 
                     else if (resources.Any(x => x.Name.ToLower() == resource.Name.ToLower()))
@@ -351,9 +352,9 @@ namespace F2ExtensionGenerator.Base.Parser
                     // The name checks run in order and stop at the first failure. The property is
                     // added only when all of them pass, which keeps the returned list free of
                     // invalid or clashing names.
-                    if (!IdentifierValidation.IdentifierIsValid(p.Name, 200))
+                    if (!IdentifierValidation.IdentifierIsValid(p.Name, Constants.MaxIdentifierLength))
                         ErrorHandler.handleException(new ParserException(
-                                $"Invalid property name '{p.Name}'. Property names are restricted to certain characters, and a maximum length of {200}. See the documentation for identifier naming rules for more detail.",
+                                $"Invalid property name '{p.Name}'. Property names are restricted to certain characters, and a maximum length of {Constants.MaxIdentifierLength}. See the documentation for identifier naming rules for more detail.",
                                 GetPathTo(propertyElement)));
 
                     else if (properties.Any(x => x.Name.ToLower() == p.Name.ToLower()))
@@ -415,9 +416,9 @@ namespace F2ExtensionGenerator.Base.Parser
 
                 // An invalid name is reported but the variable is still built and may still be
                 // added.
-                if (!IdentifierValidation.IdentifierIsValid(name, 200))
+                if (!IdentifierValidation.IdentifierIsValid(name, Constants.MaxIdentifierLength))
                     ErrorHandler.handleException(new ParserException(
-                            $"Invalid variable name '{name}'. Variable names are restricted to certain characters, and a maximum length of {200}. See the documentation for identifier naming rules for more detail.",
+                            $"Invalid variable name '{name}'. Variable names are restricted to certain characters, and a maximum length of {Constants.MaxIdentifierLength}. See the documentation for identifier naming rules for more detail.",
                             GetPathTo(variableElement)));
 
                 var (clrType, type, control) = ParseTypeName(ext, name, typename, inRecord);

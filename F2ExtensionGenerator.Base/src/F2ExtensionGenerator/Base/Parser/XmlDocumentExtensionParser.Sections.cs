@@ -32,7 +32,7 @@ namespace F2ExtensionGenerator.Base.Parser
             // Phase 2 looks up a record type that must already be declared in the identifier
             // scope. A name that fails validation stops here silently, so no properties, variables
             // or validators are read for it.
-            if (!IdentifierValidation.IdentifierIsValid(recordName, 200)) return;
+            if (!IdentifierValidation.IdentifierIsValid(recordName, Constants.MaxIdentifierLength)) return;
             RecordType recordType = (RecordType)ext.IdentifierScope.GetRecordType(recordName);
 
             List<Property> properties = ParseRecordProperties(extensionXml, ext, recordElement, recordName);
@@ -70,7 +70,7 @@ namespace F2ExtensionGenerator.Base.Parser
 
             // An invalid name is reported through the error handler. If the handler returns, the
             // list type is still declared below under that name.
-            if (!IdentifierValidation.IdentifierIsValid(name, 200)) ErrorHandler.handleException(
+            if (!IdentifierValidation.IdentifierIsValid(name, Constants.MaxIdentifierLength)) ErrorHandler.handleException(
                 new ParserException("Invalid List name '" + name + "'.", GetPathTo(listElement)));
 
             // A List must wrap a Record type, so the record types have to be declared before any
@@ -458,9 +458,8 @@ namespace F2ExtensionGenerator.Base.Parser
                 var priceExpression = GetRequiredAttributeValue(productElement, "Price");
                 var orderedCondition = GetRequiredAttributeValue(productElement, "IsOrdered");
 
-                // 200 is the same identifier length limit used for record and list names.
-                if (!IdentifierValidation.IdentifierIsValid(name, 200))
-                    ErrorHandler.handleException(new ParserException(string.Format("Invalid product name '{0}'. Product names are restricted to certain characters, and a maximum length of {1}.", name, 200)));
+                if (!IdentifierValidation.IdentifierIsValid(name, Constants.MaxIdentifierLength))
+                    ErrorHandler.handleException(new ParserException(string.Format("Invalid product name '{0}'. Product names are restricted to certain characters, and a maximum length of {1}.", name, Constants.MaxIdentifierLength)));
 
                 products.Add(new Product
                 {
