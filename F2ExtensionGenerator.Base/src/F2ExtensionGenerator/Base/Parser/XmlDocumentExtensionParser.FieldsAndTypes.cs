@@ -362,13 +362,12 @@ namespace F2ExtensionGenerator.Base.Parser {
 
     private RecordLayout BuildDefaultRecordLayout(IEnumerable<Property> recordProperties, string listName) {
       List<Row> rows = recordProperties.Where(p => !p.IsPredefinedProperty).Select(p => BuildDefaultPropertyRow(p, listName, true)).ToList();
-      RecordLayout result = new RecordLayout {
+      return new RecordLayout {
         Name = Guid.NewGuid().ToString(),
         Content = new Grid {
           Rows = rows
         }
       };
-      return result;
     }
 
     private void ParseUsingTypes(string usingName, SubmissionExtension ext) {

@@ -168,8 +168,7 @@ namespace F2ExtensionGenerator.Base.Parser
 
             foreach (XmlNode node in nodes)
             {
-                XmlElement xe = (XmlElement)node;
-                f(xe);
+                f((XmlElement)node);
             }
         }
 
@@ -264,9 +263,7 @@ namespace F2ExtensionGenerator.Base.Parser
             XmlAttribute attr = e.Attributes[name];
             if (attr == null)
                 return null;
-            var value = attr.Value;
-
-            return value;
+            return attr.Value;
         }
 
 

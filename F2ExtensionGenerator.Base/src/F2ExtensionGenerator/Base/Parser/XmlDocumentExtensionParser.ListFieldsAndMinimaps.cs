@@ -118,7 +118,7 @@ namespace F2ExtensionGenerator.Base.Parser
                     visibleExpr = GetRequiredAttributeValue(xmlVisible, "Expr");
             }
 
-            var image = new Image(
+            return new Image(
                ext,
                innerContentElements.First(c => c.Name == "ImageUrl").InnerText,
                innerContentElements.FirstOrDefault(c => c.Name == "RefUrl")?.InnerText,
@@ -128,8 +128,6 @@ namespace F2ExtensionGenerator.Base.Parser
                parentProperty as ListProperty,
                GetRequiredAttributeValue(imageElement, "AlternativeText")
            );
-
-            return image;
         }
 
         private SignaturePanel ParseSignaturePanel(XmlElement innerContent)
@@ -137,12 +135,10 @@ namespace F2ExtensionGenerator.Base.Parser
             var gotoNextPage = GetOptionalEnumAttributeValue<SignaturePanel.AutoNavigateToNextPageType>(innerContent, "AutoNavigateToNextPage");
             // .Value assumes the attribute resolved to a value. When it is absent, the result
             // depends on how GetOptionalEnumAttributeValue defaults.
-            var signature = new SignaturePanel(gotoNextPage.Value)
+            return new SignaturePanel(gotoNextPage.Value)
             {
                 CssClass = GetOptionalAttributeValue(innerContent, "CssClass")
             };
-
-            return signature;
         }
 
         private ListField ParseListField(XmlElement listFieldElement, SubmissionExtension ext, int pageNo, Property grandParentProperty = null, string parentReadOnlyExpr = null)
@@ -296,7 +292,7 @@ namespace F2ExtensionGenerator.Base.Parser
             if (onLoad != null && !IdentifierValidation.IdentifierIsValid(onLoad, Constants.MaxIdentifierLength))
                 ErrorHandler.handleException(new ParserException($"Invalid List onLoad handler '{onLoad}'.", GetPathTo(listFieldElement)));
 
-            var list = new ListField("Model")
+            return new ListField("Model")
             {
                 Name = listFieldName,
                 RecordTitle = recordTitle,
@@ -315,8 +311,6 @@ namespace F2ExtensionGenerator.Base.Parser
                 DisableDeleteButton = disableDeleteButton,
                 OnLoad = onLoad
             };
-
-            return list;
         }
 
         private RecordLayout ParseRecordLayout(XmlElement recordLayoutElement, SubmissionExtension ext, int pageNo, Property parentProperty = null, string parentReadOnlyExpr  = null)
@@ -333,13 +327,11 @@ namespace F2ExtensionGenerator.Base.Parser
 
             var innerContent = ParseInnerContent(xmlLayout, ext, pageNo, parentProperty, readOnly);
 
-            var recordLayout = new RecordLayout()
+            return new RecordLayout()
             {
                 Content = innerContent,
                 Name = localLayoutGuid.ToString()
             };
-
-            return recordLayout;
         }
 
         private MinimapImage ParseMinimapImage(XmlElement innerContent)

@@ -103,8 +103,7 @@ namespace F2ExtensionGenerator.Base.Parser
                 var pagesInFocus = GetOptionalAttributeValue(element, "PagesInFocus");
                 var navigationsAllowed = GetOptionalAttributeValue(element, "NavigationsAllowed");
 
-                NavigationPanelInformation navigationPanel =
-                    new NavigationPanelInformation
+                return new NavigationPanelInformation
                     {
                         Orientation = orientationString != null ? (OrientationType)Enum.Parse(typeof(OrientationType), orientationString) : OrientationType.Both,
                         PagesInFocus = ParseExtensions.TryParseStruct<string, int>(pagesInFocus, int.TryParse) ?? 5,
@@ -113,7 +112,6 @@ namespace F2ExtensionGenerator.Base.Parser
                                 ? (NavigationsAllowedType)Enum.Parse(typeof(NavigationsAllowedType), navigationsAllowed)
                                 : NavigationsAllowedType.OnlyToPreviousPages
                     };
-                return navigationPanel;
             }
             else
                 return null;
@@ -191,7 +189,7 @@ namespace F2ExtensionGenerator.Base.Parser
 
             // Missing contact children become empty strings, never null, while a missing Contact
             // element gives null.
-            var contactInformation = new ContactInformation
+            return new ContactInformation
             {
                 FullName = GetOptionalSingleNodeInnerText(contactNode, "x:FullName", ""),
                 Department = GetOptionalSingleNodeInnerText(contactNode, "x:Department", ""),
@@ -201,7 +199,6 @@ namespace F2ExtensionGenerator.Base.Parser
                 EMail = GetOptionalSingleNodeInnerText(contactNode, "x:EMail", ""),
                 PhoneNumber = GetOptionalSingleNodeInnerText(contactNode, "x:PhoneNumber", "")
             };
-            return contactInformation;
         }
 
         private ContactPropertiesInformation ParseContactProperties(XmlDocument extensionXml)
@@ -210,7 +207,7 @@ namespace F2ExtensionGenerator.Base.Parser
             if (contactPropertiesNode == null)
                 return null;
 
-            var contactPropertiesInformation = new ContactPropertiesInformation
+            return new ContactPropertiesInformation
                 {
                     NameField = GetOptionalAttributeValue(contactPropertiesNode, "Name"),
                     EMailField = GetOptionalAttributeValue(contactPropertiesNode, "EMail"),
@@ -219,21 +216,19 @@ namespace F2ExtensionGenerator.Base.Parser
                         contactPropertiesNode.ChildNodes.OfType<XmlElement>().Select(a => a.GetAttribute("Field")).ToArray() :
                         new string[0]
                 };
-            return contactPropertiesInformation;
         }
 
         private WebInformation ParseWebInformation(XmlDocument extensionXml)
         {
             var webNode = extensionXml.SelectSingleNode("/x:F2Extension/x:Web", NSMgr);
             if (webNode == null) return null;
-            var webInformation = new WebInformation()
+            return new WebInformation()
             {
                 PageTitle = GetOptionalSingleNodeInnerText(webNode, "x:PageTitle", ""),
                 PageDescription = GetOptionalSingleNodeInnerText(webNode, "x:PageDescription", ""),
                 MaxUploadSize = GetOptionalSingleNodeInnerTextInt(webNode, "x:MaxUploadSize"),
                 ThanksPage = ParseThanksPage(webNode.SelectSingleElement("x:ThanksPage", NSMgr))
             };
-            return webInformation;
         }
 
         private F2Information.PartyAndOrganization CreatePartyAndOrganization(XmlElement partyElement, string xpath)
@@ -275,7 +270,7 @@ namespace F2ExtensionGenerator.Base.Parser
             // The login is parsed first so its required Username is checked before the remaining
             // F2 values.
             var loginNode = ParseF2RestLogin(extensionXml);
-            var f2Information = new F2Information {
+            return new F2Information {
                 ResponsibleParty = CreatePartyAndOrganization(extensionXml, "Responsible"),
                 ResponsibleCaseParty = CreatePartyAndOrganization(extensionXml, "CaseResponsible"),
                 CaseWorkerParties = ParseF2Parties(extensionXml, "CaseWorkers", "CaseWorker"),
@@ -295,7 +290,6 @@ namespace F2ExtensionGenerator.Base.Parser
                 F2RestLogin = loginNode,
                 ProgressCode = GetOptionalSingleNodeInnerText(extensionXml, "/x:F2Extension/x:F2/x:ProgressCode")
             };
-            return f2Information;
         }
 
         private F2RestLogin ParseF2RestLogin(XmlDocument extensionXml)

@@ -352,8 +352,7 @@ namespace F2ExtensionGenerator.Base.Parser
                         else
                         {
                             // This is coupling js output expression parsing to web output expression parsing #HACK
-                            var pdlp = new DropDownListProperty(ext, output.SourceName, "title", ex, destinationType, DataSourceType, getClrTypeName(destinationType));
-                            properties.Add(pdlp);
+                            properties.Add(new DropDownListProperty(ext, output.SourceName, "title", ex, destinationType, DataSourceType, getClrTypeName(destinationType)));
                         }
                     }
                 }
