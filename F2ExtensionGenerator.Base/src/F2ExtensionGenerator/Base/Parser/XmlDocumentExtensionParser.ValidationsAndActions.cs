@@ -68,7 +68,7 @@ namespace F2ExtensionGenerator.Base.Parser
                 Description = GetOptionalAttributeValueOrSingleNodeInnerText(setElement, "Description", ""),
                 ToolTip = GetOptionalAttributeValueOrSingleNodeInnerText(setElement, "HelpText", ""),
                 Validations =
-                    CreateValidationsFromElement(ext, setType, setElement, false, setName, recordName, out var actionsToAdd2),
+                    CreateValidationsFromElement(ext, setType, setElement, false, setName, recordName, out var actionsToAdd),
                 HasValueWhenHidden = hasValueWhenHidden,
                 AllowExternalDefaultValue = GetOptionalBoolAttributeValue(setElement, "AllowExternalDefaultValue").GetValueOrDefault(),
                 Actions = CreateActionsFromElement(setName, setElement, ext, hasValueWhenHidden, false, recordName),
@@ -76,7 +76,7 @@ namespace F2ExtensionGenerator.Base.Parser
             // Actions produced while building validations, such as the Min/Max actions of a date
             // Range, come back through the out list. They are appended only after the initializer
             // has assigned Actions, so they are added to the property's final action list.
-            foreach (Action action in actionsToAdd2)
+            foreach (Action action in actionsToAdd)
                 ((IActionItem)setProperty).AddAction(action);
 
             return setProperty;
@@ -118,7 +118,7 @@ namespace F2ExtensionGenerator.Base.Parser
                 Validations =
                     CreateValidationsFromElement(ext, new DocumentType(), documentElement, true, documentName,
                         recordName,
-                        out var actionsToAdd2),
+                        out var actionsToAdd),
                 Actions = CreateActionsFromElement(documentName, documentElement, ext, hasValueWhenHidden, false,
                     recordName),
                 HasValueWhenHidden = hasValueWhenHidden,
@@ -128,7 +128,7 @@ namespace F2ExtensionGenerator.Base.Parser
             };
             // Same pattern as for set properties: actions that validations produce are added after
             // Actions has been assigned.
-            foreach (Action action in actionsToAdd2)
+            foreach (Action action in actionsToAdd)
                 ((IActionItem)docProperty).AddAction(action);
             return docProperty;
         }

@@ -454,7 +454,7 @@ namespace F2ExtensionGenerator.Base.Parser
             // return path, including the one that returns null.
             expression = ExtensionParser.GetExpression(dataSource, ext);
 
-            string error1 = $"DataSource '{dataSource}' for the DropDownList for DataField '{propertyName}' referes to ";
+            string errorPrefix = $"DataSource '{dataSource}' for the DropDownList for DataField '{propertyName}' referes to ";
 
             // Data Source refers to list property
             if (ext.IdentifierScope.IsProperty(dataSource))
@@ -464,7 +464,7 @@ namespace F2ExtensionGenerator.Base.Parser
                 if (property is ListProperty listProperty)
                     return listProperty.MyRecordType;
                 else
-                    ErrorHandler.handleError(error1 + $"a property '{dataSource}' that is not a list.");
+                    ErrorHandler.handleError(errorPrefix + $"a property '{dataSource}' that is not a list.");
             }
 
             // Data Source refers to list resource
@@ -475,26 +475,26 @@ namespace F2ExtensionGenerator.Base.Parser
                 if (resource.Type is ListType listType && listType.ItemType is RecordType recordType)
                     return recordType;
                 else
-                    ErrorHandler.handleError(error1 + $"a resource '{dataSource}' that is not a list.");
+                    ErrorHandler.handleError(errorPrefix + $"a resource '{dataSource}' that is not a list.");
             }
 
             // Data Source refers to an expression (for instance a filter on another DataField)
             if (expression != null)
             {
                 if (expression.Info.Type.BaseType != ExpressionType.TypeId.List)
-                    ErrorHandler.handleError(error1 + $"an expression '{dataSource}' that is not a list.");
+                    ErrorHandler.handleError(errorPrefix + $"an expression '{dataSource}' that is not a list.");
                 else
                 {
                     var listType = expression.Info.Type as ListType;
                     if (listType?.ItemType is RecordType returnType)
                         return returnType;
                     else
-                        ErrorHandler.handleError(error1 + $"an expression '{dataSource}' that is not a list of records.");
+                        ErrorHandler.handleError(errorPrefix + $"an expression '{dataSource}' that is not a list of records.");
                 }
             }
 
             // No suitable datasource was found
-            ErrorHandler.handleError(error1 + "an unknown resource or list property.");
+            ErrorHandler.handleError(errorPrefix + "an unknown resource or list property.");
             // Null is returned only after an error has been reported. Callers check DataSourceType
             // for null before using it.
             return null;
