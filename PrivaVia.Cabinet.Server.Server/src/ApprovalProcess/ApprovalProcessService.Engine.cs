@@ -311,7 +311,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
                     // An approver keeps its node party while its person stays the same; an
                     // approver without a person is left empty, to be filled in before the start.
                     var samePerson = approver?.ApproverNodePartyId != null && approverArgs.Person != null &&
-                                     EsdhPartyHandler.GetNodeParty(approver.ApproverNodePartyId.Value, (UserInfo)userInfo)?.DocId == approverArgs.Person.DocId;
+                                     EsdhPartyHandler.GetNodeParty(approver.ApproverNodePartyId.Value, userInfo)?.DocId == approverArgs.Person.DocId;
                     var nodePartyId = samePerson ? approver.ApproverNodePartyId
                         : approverArgs.Person == null ? null : AddActorNodeParty(dossier, approverArgs.Person, PartyType.Approver, userInfo);
                     var nodePartyIds = nodePartyId == null ? null : Tuple.Create(nodePartyId, (long?)null);
@@ -382,7 +382,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         {
             var handler = new ApprovalProcessHandler();
             var process = GetApprovalProcessRecursive(args.ApprovalProcessId);
-            var hasDossierResponsible = EsdhPartyHandler.GetResponsible(process.DossierNodeId, (UserInfo)CurrentUserInformation.CurrentUserInfo) != null;
+            var hasDossierResponsible = EsdhPartyHandler.GetResponsible(process.DossierNodeId, CurrentUserInformation.CurrentUserInfo) != null;
             args.CanStart(process, hasDossierResponsible, true).ThrowIfCannot();
 
             var firstStep = process.Steps.OrderBy(s => s.SequenceNumber).First();
@@ -409,7 +409,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
                 return null;
 
             var process = GetApprovalProcessRecursive(found.Id);
-            var userInfo = (UserInfo)CurrentUserInformation.CurrentUserInfo;
+            var userInfo = CurrentUserInformation.CurrentUserInfo;
             var dossier = new F2DossierHandler().Read(process.DossierNodeId);
             var finished = process.FinishedDate != null;
             var responsibleParty = EsdhPartyHandler.GetResponsible(process.DossierNodeId, userInfo);
@@ -445,7 +445,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
                 return result;
 
             var html = new StringBuilder("<html><body>");
-            DocHandler.GetApprovalProcessDocument(args.DossierNodeId, out var content, out var fileExtension, (UserInfo)CurrentUserInformation.CurrentUserInfo);
+            DocHandler.GetApprovalProcessDocument(args.DossierNodeId, out var content, out var fileExtension, CurrentUserInformation.CurrentUserInfo);
             if (content != null && string.Equals(fileExtension?.TrimStart('.'), "html", StringComparison.OrdinalIgnoreCase))
                 html.Append(Encoding.UTF8.GetString(content));
             html.Append("<h2>").Append(WebUtility.HtmlEncode(_("Approval process"))).Append("</h2>");
