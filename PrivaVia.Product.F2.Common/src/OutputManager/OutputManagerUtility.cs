@@ -12,7 +12,7 @@ namespace PrivaVia.Product.F2.Common.OutputManager
     {
         private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
-        private static ISharedSettingsService SharedSettingsService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>();
+        private static ISharedSettingsService SharedSettingsService => ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>();
 
         public static CanResult ValidateSelectedChannel(ChannelSelectionType channel) =>
             SharedSettingsService.OutputManager_AllowedChannels.Contains(channel)

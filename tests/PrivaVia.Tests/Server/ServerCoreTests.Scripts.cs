@@ -33,7 +33,7 @@ namespace PrivaVia.Tests.Server
             {
                 // A script runs in a user's request.
                 ObjectContainer.Instance.Resolve<ICurrentUserService>().Context = new DummyCurrentUserInformation();
-                var runner = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<IScriptRunner>();
+                var runner = ObjectContainer.PrivaViaInstance.Resolve<IScriptRunner>();
                 var dossier = new F2Dossier { Title = "Letter" };
                 return new[] { ScriptLanguageType.F2, ScriptLanguageType.Ruby }.Select(language =>
                     string.Join("\n", runner.RunScript(language, "return dossier.Title;", false, false, null, null, dossier, null, new GuideArgs()).Errors)).ToArray();
