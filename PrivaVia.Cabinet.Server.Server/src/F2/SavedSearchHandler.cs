@@ -40,7 +40,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         {
             var docId = args?.DocId ?? UserHandler.GetUserId(userInfo);
             var all = handler.Read("DocId is null and OrgId is null or DocId = @docId or OrgId = @orgId",
-                new Dictionary<string, object> { ["@docId"] = docId, ["@orgId"] = (object)userInfo.OrganizationId ?? -1 }, -1, "Priority desc");
+                new Dictionary<string, object> { ["@docId"] = docId, ["@orgId"] = userInfo.OrganizationId ?? -1 }, -1, "Priority desc");
             var collection = new SavedSearchCollection
             {
                 StandardSearches = all.Where(s => s.DocId == null && s.OrgId == null).ToList(),
