@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PrivaVia.F2.UIRules.Utility;
 using F2ExtensionGenerator.Base.Specification.Actions;
 
 namespace F2ExtensionGenerator.Base.Specification.Layouts
@@ -75,7 +74,7 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
         public override void CalculateLayoutInformation(LayoutInformation info, LayoutInformationContext context)
         {
             // A global property shown inside a record is registered under its own name only.
-            string parentName = IsGlobalProperty ? null : ((IdentifierDefinition)this.ParentProperty)?.Name;
+            string parentName = IsGlobalProperty ? null : this.ParentProperty?.Name;
             foreach (string expr in context.ContainingVisibilityExpressions)
                 info.RegisterVisibilityForProperty(expr, this.Name, context.PageNo, parentName);
 
