@@ -105,7 +105,7 @@ namespace DigitalMail.Server.Handlers
         }
 
         private static byte[] Pdf(Document document, EsdhUserInfo userInfo) =>
-            DocHandler.GetPdfTransformation(out var content, out var fileType, document.DocumentId, userInfo) ? content : null;
+            DocHandler.GetPdfTransformation(out var content, out _, document.DocumentId, userInfo) ? content : null;
 
         private sealed class ClientCertificateInterceptor : IRequestInterceptor
         {

@@ -109,6 +109,6 @@ namespace OutputManager.Server.Handlers
                 .ToList();
 
         private static byte[] Pdf(Document document, EsdhUserInfo userInfo) =>
-            DocHandler.GetPdfTransformation(out var content, out var fileType, document.DocumentId, userInfo) ? content : null;
+            DocHandler.GetPdfTransformation(out var content, out _, document.DocumentId, userInfo) ? content : null;
     }
 }
