@@ -1,6 +1,6 @@
-// The Konfiguration contract and the data types of the generated Konfiguration proxy that were
-// missing, written in its style from their callers. Types whose content no caller reads are kept
-// empty; the contract holds the one operation that is called.
+// The Konfiguration contract and the data types of the generated Konfiguration proxy, in its
+// style. Types whose content no caller reads are empty; the contract holds the one operation
+// that is called.
 namespace PrivaVia.F2.BOMConnector.BOMAPI.KonfigurationService {
     
     

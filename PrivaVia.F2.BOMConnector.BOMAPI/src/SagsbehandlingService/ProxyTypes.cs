@@ -1,6 +1,5 @@
-// The proxy types that the generated Sagsbehandling proxy names and that were missing, written
-// in its style from their callers. Types whose content no caller reads are kept empty; enums list
-// only the members that the callers name.
+// The proxy types that the generated Sagsbehandling proxy names, in its style. Types whose
+// content no caller reads are empty; enums list only the members that the callers name.
 namespace PrivaVia.F2.BOMConnector.BOMAPI.SagsbehandlingService {
     
     
