@@ -1,6 +1,0 @@
-namespace PrivaVia.Utility.StringExtensions
-{
-    public static class StructExtensions
-    {
-    }
-}
