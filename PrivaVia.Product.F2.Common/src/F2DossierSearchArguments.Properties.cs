@@ -11,7 +11,7 @@ using PrivaVia.Utility;
 namespace PrivaVia.Product.F2.Common
 {
     /// <summary>
-    /// The criteria of a dossier search. WhereExpression (F2DossierSearchArguments.2.cs) turns them
+    /// The criteria of a dossier search. WhereExpression (F2DossierSearchArguments.Sql.cs) turns them
     /// into SQL and SetBindVariables binds their values as parameters.
     /// </summary>
     public partial class F2DossierSearchArguments
