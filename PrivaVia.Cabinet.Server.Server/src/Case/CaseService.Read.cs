@@ -2,7 +2,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 {
 	public partial class CaseService
 	{
-		private sealed partial class bcq
+		private sealed partial class CaseDeletedReportMergeData
 		{
 			public global::System.Collections.Generic.List<CaseDeletedEventLog> logs;
 			public global::PrivaVia.Cabinet.Server.Server.AttachedDossiers.AttachedDossierMergeDataExtractor attachedDossierExtractor;
@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			/// Builds the merge data for the case-deletion report. Attached dossiers are grouped by
 			/// parent first, so the dossier loop below can look them up by its own node id.
 			/// </summary>
-			internal void jrl(global::PrivaVia.Product.F2.Common.EsdhUserInfo userInfo)
+			internal void ExtractMergeData(global::PrivaVia.Product.F2.Common.EsdhUserInfo userInfo)
 			{
 				global::PrivaVia.Cabinet.Server.Server.F2.AttachedDossierHandler attachedDossierHandler;
 				attachedDossierHandler = new global::PrivaVia.Cabinet.Server.Server.F2.AttachedDossierHandler();
