@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				global::System.Collections.Generic.List<long> deletedDossierIds;
 				// Only log entries for attached dossiers are used here. Each one's parent node id
 				// is read separately and becomes the grouping key.
-				foreach (CaseDeletedEventLog log in global::System.Linq.Enumerable.ToList<CaseDeletedEventLog>(global::System.Linq.Enumerable.Where<CaseDeletedEventLog>((global::System.Collections.Generic.IEnumerable<CaseDeletedEventLog>)logs, (global::System.Func<CaseDeletedEventLog, bool>)((CaseDeletedEventLog l) => l.DeletedItemType == global::PrivaVia.Product.F2.Common.NodeTypes.AttachedDossier)))) {
+				foreach (CaseDeletedEventLog log in global::System.Linq.Enumerable.ToList<CaseDeletedEventLog>(global::System.Linq.Enumerable.Where<CaseDeletedEventLog>(logs, (CaseDeletedEventLog l) => l.DeletedItemType == global::PrivaVia.Product.F2.Common.NodeTypes.AttachedDossier))) {
 					long parentNodeId;
 					parentNodeId = NodeHandler.ReadNodeParentId(log.DeletedNodeId);
 					global::PrivaVia.Product.F2.Common.AttachedDossier attachedDossier;
@@ -36,8 +36,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 					if (attachedDossier != null) {
 						global::System.Collections.Hashtable attachedDossierData;
 						attachedDossierData = attachedDossierExtractor.ExtractMergeData(attachedDossier, false);
-						if (attachedDocuments.ContainsKey(((global::PrivaVia.Product.F2.Common.NodeBase)attachedDossier).NodeId)) {
-							attachedDossierData["documents"] = attachedDocuments[((global::PrivaVia.Product.F2.Common.NodeBase)attachedDossier).NodeId];
+						if (attachedDocuments.ContainsKey(attachedDossier.NodeId)) {
+							attachedDossierData["documents"] = attachedDocuments[attachedDossier.NodeId];
 							attachedDossierData["hasDocuments"] = true;
 						}
 						// Several attached dossiers under the same parent build up in one list, in
@@ -52,7 +52,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				mergeData["caseDeleted"] = caseDeletedDTO.CaseDeleted;
 				// The "extracterrors" key is set only when there is at least one error, so a
 				// template can test whether the key is present.
-				if (global::System.Linq.Enumerable.Any<string>((global::System.Collections.Generic.IEnumerable<string>)caseDeletedDTO.ExtractMergeDataErrors))
+				if (global::System.Linq.Enumerable.Any<string>(caseDeletedDTO.ExtractMergeDataErrors))
 					mergeData["extracterrors"] = caseDeletedDTO.ExtractMergeDataErrors;
 				// The reason is HTML-encoded before it is turned into HTML, so markup typed into
 				// the reason comes out as literal text.
@@ -61,7 +61,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				dossierExtractor = new global::PrivaVia.Cabinet.Server.Server.Dossier.DossierMergeDataExtractor();
 				// These are the node ids of dossiers logged as deleted. They are used to set the
 				// per-dossier "dossierDeleted" flag.
-				deletedDossierIds = global::System.Linq.Enumerable.ToList<long>(global::System.Linq.Enumerable.Select<CaseDeletedEventLog, long>(global::System.Linq.Enumerable.Where<CaseDeletedEventLog>((global::System.Collections.Generic.IEnumerable<CaseDeletedEventLog>)logs, (global::System.Func<CaseDeletedEventLog, bool>)((CaseDeletedEventLog l) => l.DeletedItemType == global::PrivaVia.Product.F2.Common.NodeTypes.EsdhDossier)), (global::System.Func<CaseDeletedEventLog, long>)((CaseDeletedEventLog d) => d.DeletedNodeId)));
+				deletedDossierIds = global::System.Linq.Enumerable.ToList<long>(global::System.Linq.Enumerable.Select<CaseDeletedEventLog, long>(global::System.Linq.Enumerable.Where<CaseDeletedEventLog>(logs, (CaseDeletedEventLog l) => l.DeletedItemType == global::PrivaVia.Product.F2.Common.NodeTypes.EsdhDossier), (CaseDeletedEventLog d) => d.DeletedNodeId));
 				// Every dossier of the case is listed, deleted or not. The flag below tells the
 				// two apart.
 				using (global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.F2Dossier>.Enumerator enumerator = caseDossiers.GetEnumerator()) {
@@ -73,20 +73,20 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 						global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO dossierResult;
 						// Only the first result with a matching node id is used. If none matches,
 						// no "extracterrors" key is set for this dossier.
-						dossierResult = global::System.Linq.Enumerable.FirstOrDefault<global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO>((global::System.Collections.Generic.IEnumerable<global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO>)caseDeletedDTO.DossierResults, (global::System.Func<global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO, bool>)((global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO dr) => dr.NodeId == ((global::PrivaVia.Product.F2.Common.NodeBase)dossier).NodeId));
-						if (dossierResult != null && global::System.Linq.Enumerable.Any<string>((global::System.Collections.Generic.IEnumerable<string>)dossierResult.ExtractMergeDataErrors))
+						dossierResult = global::System.Linq.Enumerable.FirstOrDefault<global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO>(caseDeletedDTO.DossierResults, (global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO dr) => dr.NodeId == dossier.NodeId);
+						if (dossierResult != null && global::System.Linq.Enumerable.Any<string>(dossierResult.ExtractMergeDataErrors))
 							dossierData["extracterrors"] = dossierResult.ExtractMergeDataErrors;
 						// This is true only when a Dossier-type log entry has this dossier's node
 						// id.
-						dossierData["dossierDeleted"] = deletedDossierIds.Contains(((global::PrivaVia.Product.F2.Common.NodeBase)dossier).NodeId);
-						if (attachedDocuments.ContainsKey(((global::PrivaVia.Product.F2.Common.NodeBase)dossier).NodeId)) {
-							dossierData["documents"] = attachedDocuments[((global::PrivaVia.Product.F2.Common.NodeBase)dossier).NodeId];
+						dossierData["dossierDeleted"] = deletedDossierIds.Contains(dossier.NodeId);
+						if (attachedDocuments.ContainsKey(dossier.NodeId)) {
+							dossierData["documents"] = attachedDocuments[dossier.NodeId];
 							dossierData["hasDocuments"] = true;
 						}
 						// The attached dossiers were grouped by parent node id earlier, and that
 						// id matches this dossier's node id.
-						if (attachedDossiers.ContainsKey(((global::PrivaVia.Product.F2.Common.NodeBase)dossier).NodeId)) {
-							dossierData["attacheddossiers"] = attachedDossiers[((global::PrivaVia.Product.F2.Common.NodeBase)dossier).NodeId];
+						if (attachedDossiers.ContainsKey(dossier.NodeId)) {
+							dossierData["attacheddossiers"] = attachedDossiers[dossier.NodeId];
 							dossierData["hasAttachedDossiers"] = true;
 						}
 						dossierMergeData.Add(dossierData);
