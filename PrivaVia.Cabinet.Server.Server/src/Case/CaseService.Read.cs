@@ -20,22 +20,16 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			/// </summary>
 			internal void ExtractMergeData(global::PrivaVia.Product.F2.Common.EsdhUserInfo userInfo)
 			{
-				global::PrivaVia.Cabinet.Server.Server.F2.AttachedDossierHandler attachedDossierHandler;
-				attachedDossierHandler = new global::PrivaVia.Cabinet.Server.Server.F2.AttachedDossierHandler();
-				global::PrivaVia.Cabinet.Server.Server.Dossier.DossierMergeDataExtractor dossierExtractor;
-				global::System.Collections.Generic.List<long> deletedDossierIds;
+				global::PrivaVia.Cabinet.Server.Server.F2.AttachedDossierHandler attachedDossierHandler = new global::PrivaVia.Cabinet.Server.Server.F2.AttachedDossierHandler();
 				// Only log entries for attached dossiers are used here. Each one's parent node id
 				// is read separately and becomes the grouping key.
 				foreach (CaseDeletedEventLog log in global::System.Linq.Enumerable.ToList<CaseDeletedEventLog>(global::System.Linq.Enumerable.Where<CaseDeletedEventLog>(logs, (CaseDeletedEventLog l) => l.DeletedItemType == global::PrivaVia.Product.F2.Common.NodeTypes.AttachedDossier))) {
-					long parentNodeId;
-					parentNodeId = NodeHandler.ReadNodeParentId(log.DeletedNodeId);
-					global::PrivaVia.Product.F2.Common.AttachedDossier attachedDossier;
-					attachedDossier = attachedDossierHandler.ReadAttachedDossier(log.DeletedNodeId);
+					long parentNodeId = NodeHandler.ReadNodeParentId(log.DeletedNodeId);
+					global::PrivaVia.Product.F2.Common.AttachedDossier attachedDossier = attachedDossierHandler.ReadAttachedDossier(log.DeletedNodeId);
 					// An attached dossier that can no longer be read is skipped without adding
 					// anything, so its parent gets no entry for it.
 					if (attachedDossier != null) {
-						global::System.Collections.Hashtable attachedDossierData;
-						attachedDossierData = attachedDossierExtractor.ExtractMergeData(attachedDossier, false);
+						global::System.Collections.Hashtable attachedDossierData = attachedDossierExtractor.ExtractMergeData(attachedDossier, false);
 						if (attachedDocuments.ContainsKey(attachedDossier.NodeId)) {
 							attachedDossierData["documents"] = attachedDocuments[attachedDossier.NodeId];
 							attachedDossierData["hasDocuments"] = true;
@@ -58,22 +52,19 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				// the reason comes out as literal text.
 				if (caseDeletedOperation != null)
 					mergeData["deleteReason"] = global::PrivaVia.StringUtility.HtmlTagCleaner.ConvertText2HTML(global::System.Web.HttpUtility.HtmlEncode(caseDeletedOperation.Reason), true);
-				dossierExtractor = new global::PrivaVia.Cabinet.Server.Server.Dossier.DossierMergeDataExtractor();
+				global::PrivaVia.Cabinet.Server.Server.Dossier.DossierMergeDataExtractor dossierExtractor = new global::PrivaVia.Cabinet.Server.Server.Dossier.DossierMergeDataExtractor();
 				// These are the node ids of dossiers logged as deleted. They are used to set the
 				// per-dossier "dossierDeleted" flag.
-				deletedDossierIds = global::System.Linq.Enumerable.ToList<long>(global::System.Linq.Enumerable.Select<CaseDeletedEventLog, long>(global::System.Linq.Enumerable.Where<CaseDeletedEventLog>(logs, (CaseDeletedEventLog l) => l.DeletedItemType == global::PrivaVia.Product.F2.Common.NodeTypes.EsdhDossier), (CaseDeletedEventLog d) => d.DeletedNodeId));
+				global::System.Collections.Generic.List<long> deletedDossierIds = global::System.Linq.Enumerable.ToList<long>(global::System.Linq.Enumerable.Select<CaseDeletedEventLog, long>(global::System.Linq.Enumerable.Where<CaseDeletedEventLog>(logs, (CaseDeletedEventLog l) => l.DeletedItemType == global::PrivaVia.Product.F2.Common.NodeTypes.EsdhDossier), (CaseDeletedEventLog d) => d.DeletedNodeId));
 				// Every dossier of the case is listed, deleted or not. The flag below tells the
 				// two apart.
 				using (global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.F2Dossier>.Enumerator enumerator = caseDossiers.GetEnumerator()) {
 					while (enumerator.MoveNext()) {
-						global::PrivaVia.Product.F2.Common.F2Dossier dossier;
-						dossier = enumerator.Current;
-						global::System.Collections.Hashtable dossierData;
-						dossierData = dossierExtractor.ExtractMergeData(dossier, false, false, false, false, false, true, false, true, null, false, null);
-						global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO dossierResult;
+						global::PrivaVia.Product.F2.Common.F2Dossier dossier = enumerator.Current;
+						global::System.Collections.Hashtable dossierData = dossierExtractor.ExtractMergeData(dossier, false, false, false, false, false, true, false, true, null, false, null);
 						// Only the first result with a matching node id is used. If none matches,
 						// no "extracterrors" key is set for this dossier.
-						dossierResult = global::System.Linq.Enumerable.FirstOrDefault<global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO>(caseDeletedDTO.DossierResults, (global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO dr) => dr.NodeId == dossier.NodeId);
+						global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO dossierResult = global::System.Linq.Enumerable.FirstOrDefault<global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO>(caseDeletedDTO.DossierResults, (global::PrivaVia.Product.F2.Common.Cases.DeleteCaseDossierDTO dr) => dr.NodeId == dossier.NodeId);
 						if (dossierResult != null && global::System.Linq.Enumerable.Any<string>(dossierResult.ExtractMergeDataErrors))
 							dossierData["extracterrors"] = dossierResult.ExtractMergeDataErrors;
 						// This is true only when a Dossier-type log entry has this dossier's node
