@@ -29,12 +29,12 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// fields first.
 			fields = global::System.Linq.Enumerable.Union<global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(
 				global::System.Linq.Enumerable.Select<global::PrivaVia.Product.F2.Common.Extensions.ExtensionField, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(
-					(global::System.Collections.Generic.IEnumerable<global::PrivaVia.Product.F2.Common.Extensions.ExtensionField>)Environment.FieldsDataDTO.Data.Record.GetFields(),
-					(global::System.Func<global::PrivaVia.Product.F2.Common.Extensions.ExtensionField, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>)((global::PrivaVia.Product.F2.Common.Extensions.ExtensionField f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Name, f.Value))
+					Environment.FieldsDataDTO.Data.Record.GetFields(),
+					(global::PrivaVia.Product.F2.Common.Extensions.ExtensionField f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Name, f.Value)
 				),
 				global::System.Linq.Enumerable.Select<global::PrivaVia.Product.F2.Common.Extensions.ExtensionListDTO, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(
-					(global::System.Collections.Generic.IEnumerable<global::PrivaVia.Product.F2.Common.Extensions.ExtensionListDTO>)Environment.FieldsDataDTO.Data.Lists,
-					(global::System.Func<global::PrivaVia.Product.F2.Common.Extensions.ExtensionListDTO, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>)((global::PrivaVia.Product.F2.Common.Extensions.ExtensionListDTO l) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(l.Name, new global::PrivaVia.Cabinet.Server.Server.Case.MergeFieldDataList(l.Rows)))
+					Environment.FieldsDataDTO.Data.Lists,
+					(global::PrivaVia.Product.F2.Common.Extensions.ExtensionListDTO l) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(l.Name, new global::PrivaVia.Cabinet.Server.Server.Case.MergeFieldDataList(l.Rows))
 				)
 			);
 			return fields;
@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		/// </summary>
 		public MergeFieldDataList(global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow> rows)
 		{
-			Rows = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow, global::PrivaVia.Cabinet.Server.Server.Case.MergeFieldDataRecord>((global::System.Collections.Generic.IReadOnlyList<global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow>)rows, (global::System.Func<global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow, global::PrivaVia.Cabinet.Server.Server.Case.MergeFieldDataRecord>)((global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow r) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeFieldDataRecord(r)));
+			Rows = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow, global::PrivaVia.Cabinet.Server.Server.Case.MergeFieldDataRecord>(rows, (global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow r) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeFieldDataRecord(r));
 		}
 	}
 	public class MergeFieldDataRecord : IMergeRecord
@@ -56,7 +56,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		public global::System.Collections.Generic.IReadOnlyCollection<global::PrivaVia.Cabinet.Server.Server.Case.MergeField> Fields { get; set; }
 		public MergeFieldDataRecord(global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow row)
 		{
-			Fields = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::PrivaVia.Product.F2.Common.Extensions.ExtensionField, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(row.GetFields(), (global::System.Func<global::PrivaVia.Product.F2.Common.Extensions.ExtensionField, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>)((global::PrivaVia.Product.F2.Common.Extensions.ExtensionField f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Name, ToListIfRequired(f.Value))));
+			Fields = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::PrivaVia.Product.F2.Common.Extensions.ExtensionField, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(row.GetFields(), (global::PrivaVia.Product.F2.Common.Extensions.ExtensionField f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Name, ToListIfRequired(f.Value)));
 		}
 		/// <summary>
 		/// A field whose value is a list of extension rows becomes a nested merge list. Any other
@@ -95,7 +95,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				// key holds more than one scope instance.
 				if (varValues.TryGetValue("", out globalScopes)) {
 					global::System.Collections.Generic.IReadOnlyDictionary<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> globalScope;
-					globalScope = globalScopes != null ? global::System.Linq.Enumerable.SingleOrDefault<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>((global::System.Collections.Generic.IEnumerable<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>)globalScopes) : null;
+					globalScope = globalScopes != null ? global::System.Linq.Enumerable.SingleOrDefault<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>(globalScopes) : null;
 					// A missing key, a null list or an empty list all give an empty set of global
 					// variables rather than an error.
 					globalVars = globalScope ?? new global::System.Collections.Generic.Dictionary<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>();
@@ -103,14 +103,14 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 					globalVars = new global::System.Collections.Generic.Dictionary<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>();
 				global::System.Collections.Generic.IEnumerable<global::PrivaVia.Cabinet.Server.Server.Case.MergeField> fields;
 				// Anonymous variables are never exposed as merge fields.
-				fields = global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>((global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>)globalVars, (global::System.Func<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, bool>)((global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> v) => !v.Value.Var.IsAnonymous)), (global::System.Func<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>)((global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Key, ToListIfRequired(f.Value))));
+				fields = global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>(globalVars, (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> v) => !v.Value.Var.IsAnonymous), (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Key, ToListIfRequired(f.Value)));
 				return fields;
 			} else {
 				global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>> namedScopes;
 				// Every non-empty key is a named scope. Each becomes a list with one record per
 				// scope instance. The empty key is left out because it holds the global scope.
-				namedScopes = global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>>((global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>>)varValues, (global::System.Func<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>, bool>)((global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>> s) => !string.IsNullOrEmpty(s.Key)));
-				return global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(namedScopes, (global::System.Func<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>)((global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>> l) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(l.Key, new global::PrivaVia.Cabinet.Server.Server.Case.MergeVariableList(l.Value))));
+				namedScopes = global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>>(varValues, (global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>> s) => !string.IsNullOrEmpty(s.Key));
+				return global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(namedScopes, (global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>> l) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(l.Key, new global::PrivaVia.Cabinet.Server.Server.Case.MergeVariableList(l.Value)));
 			}
 		}
 		/// <summary>
@@ -135,7 +135,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		public global::System.Collections.Generic.IReadOnlyList<IMergeRecord> Rows { get; protected set; }
 		public MergeVariableList(global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance> rows)
 		{
-			Rows = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance, global::PrivaVia.Cabinet.Server.Server.Case.MergeVariableRecord>((global::System.Collections.Generic.IReadOnlyList<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>)rows, (global::System.Func<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance, global::PrivaVia.Cabinet.Server.Server.Case.MergeVariableRecord>)((global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance r) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeVariableRecord(r)));
+			Rows = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance, global::PrivaVia.Cabinet.Server.Server.Case.MergeVariableRecord>(rows, (global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance r) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeVariableRecord(r));
 		}
 	}
 	public class MergeVariableRecord : IMergeRecord
@@ -145,7 +145,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		{
 			// Anonymous variables are filtered out here too, so a record holds only the named
 			// variables.
-			Fields = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>((global::System.Collections.Generic.IReadOnlyList<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>)global::System.Linq.Enumerable.ToList<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>(global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>((global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>)row, (global::System.Func<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, bool>)((global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> v) => !v.Value.Var.IsAnonymous))).AsReadOnly(), (global::System.Func<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>)((global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> v) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(v.Key, ToListIfRequired(v.Value))));
+			Fields = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(global::System.Linq.Enumerable.ToList<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>(global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>(row, (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> v) => !v.Value.Var.IsAnonymous)).AsReadOnly(), (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> v) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(v.Key, ToListIfRequired(v.Value)));
 		}
 		/// <summary>
 		/// Only a list of dictionaries becomes a nested list here. A List&lt;object&gt; value is
@@ -181,11 +181,11 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		/// </summary>
 		public CalculatedMergeVariableList(global::System.Collections.Generic.List<object> rows)
 		{
-			Rows = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<object, IMergeRecord>((global::System.Collections.Generic.IReadOnlyList<object>)rows, (global::System.Func<object, IMergeRecord>)((object r) => new global::PrivaVia.Cabinet.Server.Server.Case.CalculatedMergeVariableRecord(r)));
+			Rows = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<object, IMergeRecord>(rows, (object r) => new global::PrivaVia.Cabinet.Server.Server.Case.CalculatedMergeVariableRecord(r));
 		}
 		public CalculatedMergeVariableList(global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>> rows)
 		{
-			Rows = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::System.Collections.Generic.Dictionary<string, object>, IMergeRecord>((global::System.Collections.Generic.IReadOnlyList<global::System.Collections.Generic.Dictionary<string, object>>)rows, (global::System.Func<global::System.Collections.Generic.Dictionary<string, object>, IMergeRecord>)((global::System.Collections.Generic.Dictionary<string, object> r) => new global::PrivaVia.Cabinet.Server.Server.Case.CalculatedMergeVariableRecord(r)));
+			Rows = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::System.Collections.Generic.Dictionary<string, object>, IMergeRecord>(rows, (global::System.Collections.Generic.Dictionary<string, object> r) => new global::PrivaVia.Cabinet.Server.Server.Case.CalculatedMergeVariableRecord(r));
 		}
 	}
 	public class CalculatedMergeVariableRecord : IMergeRecord
@@ -200,13 +200,13 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			global::System.Collections.Generic.Dictionary<string, object> dictionary;
 			dictionary = row as global::System.Collections.Generic.Dictionary<string, object>;
 			if (dictionary != null) {
-				Fields = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::System.Collections.Generic.KeyValuePair<string, object>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>((global::System.Collections.Generic.IReadOnlyList<global::System.Collections.Generic.KeyValuePair<string, object>>)global::System.Linq.Enumerable.ToList<global::System.Collections.Generic.KeyValuePair<string, object>>((global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, object>>)dictionary).AsReadOnly(), (global::System.Func<global::System.Collections.Generic.KeyValuePair<string, object>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>)((global::System.Collections.Generic.KeyValuePair<string, object> v) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(v.Key, ToListIfRequired(v.Value))));
+				Fields = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::System.Collections.Generic.KeyValuePair<string, object>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(global::System.Linq.Enumerable.ToList<global::System.Collections.Generic.KeyValuePair<string, object>>(dictionary).AsReadOnly(), (global::System.Collections.Generic.KeyValuePair<string, object> v) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(v.Key, ToListIfRequired(v.Value)));
 			} else
 				throw new global::System.ArgumentException($"Could not convert row of type '{row?.GetType()}' to internal list of fields for merging. Expected dictionary of <string,object>.");
 		}
 		public CalculatedMergeVariableRecord(global::System.Collections.Generic.Dictionary<string, object> row)
 		{
-			Fields = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::System.Collections.Generic.KeyValuePair<string, object>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>((global::System.Collections.Generic.IReadOnlyList<global::System.Collections.Generic.KeyValuePair<string, object>>)global::System.Linq.Enumerable.ToList<global::System.Collections.Generic.KeyValuePair<string, object>>((global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, object>>)row).AsReadOnly(), (global::System.Func<global::System.Collections.Generic.KeyValuePair<string, object>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>)((global::System.Collections.Generic.KeyValuePair<string, object> v) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(v.Key, ToListIfRequired(v.Value))));
+			Fields = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::System.Collections.Generic.KeyValuePair<string, object>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(global::System.Linq.Enumerable.ToList<global::System.Collections.Generic.KeyValuePair<string, object>>(row).AsReadOnly(), (global::System.Collections.Generic.KeyValuePair<string, object> v) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(v.Key, ToListIfRequired(v.Value)));
 		}
 		/// <summary>
 		/// Nested lists of dictionaries are converted at every depth through the constructor that
