@@ -23,11 +23,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		}
 		public global::System.Collections.Generic.IEnumerable<global::PrivaVia.Cabinet.Server.Server.Case.MergeField> GetFields()
 		{
-			global::System.Collections.Generic.IEnumerable<global::PrivaVia.Cabinet.Server.Server.Case.MergeField> fields;
 			// MergeField does not override Equals, so Union compares by reference and removes
 			// nothing. A record field and a list with the same name are both returned, record
 			// fields first.
-			fields = global::System.Linq.Enumerable.Union<global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(
+			return global::System.Linq.Enumerable.Union<global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(
 				global::System.Linq.Enumerable.Select<global::PrivaVia.Product.F2.Common.Extensions.ExtensionField, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(
 					Environment.FieldsDataDTO.Data.Record.GetFields(),
 					(global::PrivaVia.Product.F2.Common.Extensions.ExtensionField f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Name, f.Value)
@@ -37,7 +36,6 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 					(global::PrivaVia.Product.F2.Common.Extensions.ExtensionListDTO l) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(l.Name, new global::PrivaVia.Cabinet.Server.Server.Case.MergeFieldDataList(l.Rows))
 				)
 			);
-			return fields;
 		}
 	}
 	public class MergeFieldDataList : IMergeList
@@ -101,10 +99,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 					globalVars = globalScope ?? new global::System.Collections.Generic.Dictionary<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>();
 				} else
 					globalVars = new global::System.Collections.Generic.Dictionary<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>();
-				global::System.Collections.Generic.IEnumerable<global::PrivaVia.Cabinet.Server.Server.Case.MergeField> fields;
 				// Anonymous variables are never exposed as merge fields.
-				fields = global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>(globalVars, (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> v) => !v.Value.Var.IsAnonymous), (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Key, ToListIfRequired(f.Value)));
-				return fields;
+				return global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>(globalVars, (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> v) => !v.Value.Var.IsAnonymous), (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Key, ToListIfRequired(f.Value)));
 			} else {
 				global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>> namedScopes;
 				// Every non-empty key is a named scope. Each becomes a list with one record per
