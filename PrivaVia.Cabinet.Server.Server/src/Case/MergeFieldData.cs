@@ -62,8 +62,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		/// </summary>
 		private object ToListIfRequired(object value)
 		{
-			global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow> rows;
-			rows = value as global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow>;
+			global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow> rows = value as global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Extensions.ExtensionRow>;
 			if (rows != null)
 				return new global::PrivaVia.Cabinet.Server.Server.Case.MergeFieldDataList(rows);
 			return value;
@@ -84,16 +83,14 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		}
 		public global::System.Collections.Generic.IEnumerable<global::PrivaVia.Cabinet.Server.Server.Case.MergeField> GetFields()
 		{
-			global::System.Collections.Generic.Dictionary<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>> varValues;
-			varValues = Environment.VarValues;
+			global::System.Collections.Generic.Dictionary<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>> varValues = Environment.VarValues;
 			if (FetchGlobalFields) {
 				global::System.Collections.Generic.IReadOnlyDictionary<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> globalVars = null;
 				global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance> globalScopes;
 				// The global scope is stored under the empty key. SingleOrDefault throws if that
 				// key holds more than one scope instance.
 				if (varValues.TryGetValue("", out globalScopes)) {
-					global::System.Collections.Generic.IReadOnlyDictionary<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> globalScope;
-					globalScope = globalScopes != null ? global::System.Linq.Enumerable.SingleOrDefault<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>(globalScopes) : null;
+					global::System.Collections.Generic.IReadOnlyDictionary<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> globalScope = globalScopes != null ? global::System.Linq.Enumerable.SingleOrDefault<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>(globalScopes) : null;
 					// A missing key, a null list or an empty list all give an empty set of global
 					// variables rather than an error.
 					globalVars = globalScope ?? new global::System.Collections.Generic.Dictionary<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>();
@@ -102,10 +99,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				// Anonymous variables are never exposed as merge fields.
 				return global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance>>(globalVars, (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> v) => !v.Value.Var.IsAnonymous), (global::System.Collections.Generic.KeyValuePair<string, global::PrivaVia.Product.F2.Common.Variants.VarInstance> f) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(f.Key, ToListIfRequired(f.Value)));
 			} else {
-				global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>> namedScopes;
 				// Every non-empty key is a named scope. Each becomes a list with one record per
 				// scope instance. The empty key is left out because it holds the global scope.
-				namedScopes = global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>>(varValues, (global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>> s) => !string.IsNullOrEmpty(s.Key));
+				global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>> namedScopes = global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>>(varValues, (global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>> s) => !string.IsNullOrEmpty(s.Key));
 				return global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(namedScopes, (global::System.Collections.Generic.KeyValuePair<string, global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.Variants.IVarScopeInstance>> l) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(l.Key, new global::PrivaVia.Cabinet.Server.Server.Case.MergeVariableList(l.Value)));
 			}
 		}
@@ -115,12 +111,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		/// </summary>
 		private object ToListIfRequired(global::PrivaVia.Product.F2.Common.Variants.VarInstance var)
 		{
-			global::System.Collections.Generic.List<object> objectList;
-			objectList = var.Value as global::System.Collections.Generic.List<object>;
+			global::System.Collections.Generic.List<object> objectList = var.Value as global::System.Collections.Generic.List<object>;
 			if (objectList != null)
 				return new global::PrivaVia.Cabinet.Server.Server.Case.CalculatedMergeVariableList(objectList);
-			global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>> dictionaryList;
-			dictionaryList = var.Value as global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>>;
+			global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>> dictionaryList = var.Value as global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>>;
 			if (dictionaryList != null)
 				return new global::PrivaVia.Cabinet.Server.Server.Case.CalculatedMergeVariableList(dictionaryList);
 			return var.Value;
@@ -150,8 +144,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		/// </summary>
 		private object ToListIfRequired(object value)
 		{
-			global::PrivaVia.Product.F2.Common.Variants.VarInstance varInstance;
-			varInstance = value as global::PrivaVia.Product.F2.Common.Variants.VarInstance;
+			global::PrivaVia.Product.F2.Common.Variants.VarInstance varInstance = value as global::PrivaVia.Product.F2.Common.Variants.VarInstance;
 			global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>> dictionaryList = null;
 			bool isDictionaryList;
 			if (varInstance != null) {
@@ -161,8 +154,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				isDictionaryList = false;
 			if (isDictionaryList)
 				return new global::PrivaVia.Cabinet.Server.Server.Case.CalculatedMergeVariableList(dictionaryList);
-			global::PrivaVia.Product.F2.Common.Variants.VarInstance otherVarInstance;
-			otherVarInstance = value as global::PrivaVia.Product.F2.Common.Variants.VarInstance;
+			global::PrivaVia.Product.F2.Common.Variants.VarInstance otherVarInstance = value as global::PrivaVia.Product.F2.Common.Variants.VarInstance;
 			if (otherVarInstance != null)
 				return otherVarInstance.Value;
 			return value;
@@ -193,8 +185,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		/// </summary>
 		public CalculatedMergeVariableRecord(object row)
 		{
-			global::System.Collections.Generic.Dictionary<string, object> dictionary;
-			dictionary = row as global::System.Collections.Generic.Dictionary<string, object>;
+			global::System.Collections.Generic.Dictionary<string, object> dictionary = row as global::System.Collections.Generic.Dictionary<string, object>;
 			if (dictionary != null) {
 				Fields = new global::PrivaVia.Collections.List.ValueTransformerListDecorator<global::System.Collections.Generic.KeyValuePair<string, object>, global::PrivaVia.Cabinet.Server.Server.Case.MergeField>(global::System.Linq.Enumerable.ToList<global::System.Collections.Generic.KeyValuePair<string, object>>(dictionary).AsReadOnly(), (global::System.Collections.Generic.KeyValuePair<string, object> v) => new global::PrivaVia.Cabinet.Server.Server.Case.MergeField(v.Key, ToListIfRequired(v.Value)));
 			} else
@@ -210,8 +201,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		/// </summary>
 		private object ToListIfRequired(object value)
 		{
-			global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>> dictionaryList;
-			dictionaryList = value as global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>>;
+			global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>> dictionaryList = value as global::System.Collections.Generic.List<global::System.Collections.Generic.Dictionary<string, object>>;
 			if (dictionaryList != null)
 				return new global::PrivaVia.Cabinet.Server.Server.Case.CalculatedMergeVariableList(dictionaryList);
 			return value;
