@@ -7,7 +7,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		{
 			string relationName;
 			relationName = global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.F2Case>.GetRelationName(typeof(global::PrivaVia.Product.F2.Common.F2Case));
-			Handler = new global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.NavigationSimpleCase>((global::PrivaVia.Database.Generic.INotificationReceiver)this, (global::PrivaVia.Database.Generic.LoggingProvider.LoggingProviderBase)global::PrivaVia.Cabinet.Server.LoggingProvider.LoggingProviderFactory.Construct(relationName, CurrentUserInfo), (global::PrivaVia.Database.DBHandler)null);
+			Handler = new global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.NavigationSimpleCase>(this, global::PrivaVia.Cabinet.Server.LoggingProvider.LoggingProviderFactory.Construct(relationName, CurrentUserInfo), null);
 		}
 		/// <summary>
 		/// Returns the matching cases, newest id first, up to numbersToFetch.
@@ -27,12 +27,12 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// F2CaseClosedSemantics is 0. In every other case all statuses are returned.
 			statusFilter = !(!ExcludeClosedCasesIfFullCaseSemantics || settings.F2CaseClosedSemantics != 0) ? " and Status = 0 " : "";
 			global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.NavigationSimpleCase> cases;
-			cases = Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", (string)null, (string)null, false);
+			cases = Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", null, null, false);
 			return cases;
 		}
 		public global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.NavigationSimpleCase> Read(string whereClause, global::System.Collections.Generic.Dictionary<string, object> parameters, string orderBy, int numbersToFetch)
 		{
-			return Handler.Read(whereClause, parameters, numbersToFetch, orderBy, (string)null, (string)null, false);
+			return Handler.Read(whereClause, parameters, numbersToFetch, orderBy, null, null, false);
 		}
 		public global::PrivaVia.Product.F2.Common.NavigationSimpleCase Read(long caseNodeId)
 		{

@@ -7,7 +7,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		{
 			string relationName;
 			relationName = global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.F2Case>.GetRelationName(typeof(global::PrivaVia.Product.F2.Common.F2Case));
-			Handler = new global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.SimpleCase>((global::PrivaVia.Database.Generic.INotificationReceiver)this, (global::PrivaVia.Database.Generic.LoggingProvider.LoggingProviderBase)global::PrivaVia.Cabinet.Server.LoggingProvider.LoggingProviderFactory.Construct(relationName, CurrentUserInfo), (global::PrivaVia.Database.DBHandler)null);
+			Handler = new global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.SimpleCase>(this, global::PrivaVia.Cabinet.Server.LoggingProvider.LoggingProviderFactory.Construct(relationName, CurrentUserInfo), null);
 		}
 		public global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> SimpleCaseNodeIdSearch(global::System.Collections.Generic.List<long> nodeIds, int numbersToFetch, bool ExcludeClosedCasesIfFullCaseSemantics)
 		{
@@ -22,7 +22,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// 0.
 			statusFilter = !(!ExcludeClosedCasesIfFullCaseSemantics || settings.F2CaseClosedSemantics != 0) ? " and Status = 0 " : "";
 			global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> cases;
-			cases = Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", (string)null, (string)null, false);
+			cases = Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", null, null, false);
 			return cases;
 		}
 		/// <summary>
@@ -66,7 +66,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 				string whereClause;
 				whereClause = "node.id in (" + string.Join(" UNION ", selectStatements) + ")";
 				global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> cases;
-				cases = Handler.Read(whereClause, parameters, numbersToFetch, " id desc ", (string)null, (string)null, false);
+				cases = Handler.Read(whereClause, parameters, numbersToFetch, " id desc ", null, null, false);
 				// An exact case-number match is moved to the front, and its other copy is removed
 				// so it appears only once. This also applies when the exact match was not among
 				// the fetched rows.
@@ -76,7 +76,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 					// The reordering happens only when an exact match exists. The read is capped
 					// at one row.
 					if (exactMatches.Count == 1) {
-						cases = global::System.Linq.Enumerable.ToList<global::PrivaVia.Product.F2.Common.SimpleCase>(global::System.Linq.Enumerable.Where<global::PrivaVia.Product.F2.Common.SimpleCase>((global::System.Collections.Generic.IEnumerable<global::PrivaVia.Product.F2.Common.SimpleCase>)cases, (global::System.Func<global::PrivaVia.Product.F2.Common.SimpleCase, bool>)((global::PrivaVia.Product.F2.Common.SimpleCase c) => c.F2CaseNumber != normalizedPartialNumber)));
+						cases = global::System.Linq.Enumerable.ToList<global::PrivaVia.Product.F2.Common.SimpleCase>(global::System.Linq.Enumerable.Where<global::PrivaVia.Product.F2.Common.SimpleCase>(cases, (global::PrivaVia.Product.F2.Common.SimpleCase c) => c.F2CaseNumber != normalizedPartialNumber));
 						cases.Insert(0, exactMatches[0]);
 					}
 				}
@@ -110,7 +110,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		}
 		public global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> Read(string whereClause, global::System.Collections.Generic.Dictionary<string, object> parameters, string orderBy, int numbersToFetch)
 		{
-			return Handler.Read(whereClause, parameters, numbersToFetch, orderBy, (string)null, (string)null, false);
+			return Handler.Read(whereClause, parameters, numbersToFetch, orderBy, null, null, false);
 		}
 		public global::PrivaVia.Product.F2.Common.SimpleCase Read(long caseNodeId)
 		{
