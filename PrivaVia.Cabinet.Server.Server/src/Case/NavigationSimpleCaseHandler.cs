@@ -26,9 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// Only open cases (Status = 0) are kept, and only when the caller asks for it and
 			// F2CaseClosedSemantics is 0. In every other case all statuses are returned.
 			statusFilter = !(!ExcludeClosedCasesIfFullCaseSemantics || settings.F2CaseClosedSemantics != 0) ? " and Status = 0 " : "";
-			global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.NavigationSimpleCase> cases;
-			cases = Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", null, null, false);
-			return cases;
+			return Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", null, null, false);
 		}
 		public global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.NavigationSimpleCase> Read(string whereClause, global::System.Collections.Generic.Dictionary<string, object> parameters, string orderBy, int numbersToFetch)
 		{

@@ -21,9 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// The Status = 0 filter applies only when the flag is set and F2CaseClosedSemantics is
 			// 0.
 			statusFilter = !(!ExcludeClosedCasesIfFullCaseSemantics || settings.F2CaseClosedSemantics != 0) ? " and Status = 0 " : "";
-			global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> cases;
-			cases = Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", null, null, false);
-			return cases;
+			return Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", null, null, false);
 		}
 		/// <summary>
 		/// Searches case titles (full text and LIKE) and, if the text parses as a partial case
@@ -49,11 +47,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// normalizedPartialNumber is filled through ref and used only when this returns true.
 			isCaseNumber = global::PrivaVia.Product.F2.Common.F2Case.IsValidPartialCaseNumber(searchtext, out normalizedPartialNumber);
 			if (isCaseNumber) {
-				string caseNumberPattern;
 				// This is a prefix match: a normalized number N matches every case number that
 				// starts with N.
-				caseNumberPattern = normalizedPartialNumber + "%";
-				parameters["@CaseNumber"] = caseNumberPattern;
+				parameters["@CaseNumber"] = normalizedPartialNumber + "%";
 				parameters["@ExactCaseNumber"] = normalizedPartialNumber;
 			}
 			// If the full-text expression is blank, nothing is searched, not even the case number,
