@@ -5,8 +5,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		protected global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.NavigationSimpleCase> Handler;
 		public NavigationSimpleCaseHandler() : base()
 		{
-			string relationName;
-			relationName = global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.F2Case>.GetRelationName(typeof(global::PrivaVia.Product.F2.Common.F2Case));
+			string relationName = global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.F2Case>.GetRelationName(typeof(global::PrivaVia.Product.F2.Common.F2Case));
 			Handler = new global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.NavigationSimpleCase>(this, global::PrivaVia.Cabinet.Server.LoggingProvider.LoggingProviderFactory.Construct(relationName, CurrentUserInfo), null);
 		}
 		/// <summary>
@@ -18,14 +17,12 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// would be "node.id in ()", which is not valid SQL.
 			if (nodeIds == null || nodeIds.Count == 0)
 				return new global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.NavigationSimpleCase>();
-			global::PrivaVia.Product.F2.Common.ISharedSettingsService settings;
 			// The settings service is resolved on every call, so a change to the closed-case
 			// setting applies to the next search.
-			settings = global::PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::PrivaVia.Product.F2.Common.ISharedSettingsService>();
-			string statusFilter;
+			global::PrivaVia.Product.F2.Common.ISharedSettingsService settings = global::PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::PrivaVia.Product.F2.Common.ISharedSettingsService>();
 			// Only open cases (Status = 0) are kept, and only when the caller asks for it and
 			// F2CaseClosedSemantics is 0. In every other case all statuses are returned.
-			statusFilter = !(!ExcludeClosedCasesIfFullCaseSemantics || settings.F2CaseClosedSemantics != 0) ? " and Status = 0 " : "";
+			string statusFilter = !(!ExcludeClosedCasesIfFullCaseSemantics || settings.F2CaseClosedSemantics != 0) ? " and Status = 0 " : "";
 			return Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", null, null, false);
 		}
 		public global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.NavigationSimpleCase> Read(string whereClause, global::System.Collections.Generic.Dictionary<string, object> parameters, string orderBy, int numbersToFetch)

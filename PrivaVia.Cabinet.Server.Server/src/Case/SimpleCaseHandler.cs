@@ -5,8 +5,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		protected global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.SimpleCase> Handler;
 		public SimpleCaseHandler() : base()
 		{
-			string relationName;
-			relationName = global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.F2Case>.GetRelationName(typeof(global::PrivaVia.Product.F2.Common.F2Case));
+			string relationName = global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.F2Case>.GetRelationName(typeof(global::PrivaVia.Product.F2.Common.F2Case));
 			Handler = new global::PrivaVia.Database.Generic.GenericHandler<global::PrivaVia.Product.F2.Common.SimpleCase>(this, global::PrivaVia.Cabinet.Server.LoggingProvider.LoggingProviderFactory.Construct(relationName, CurrentUserInfo), null);
 		}
 		public global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> SimpleCaseNodeIdSearch(global::System.Collections.Generic.List<long> nodeIds, int numbersToFetch, bool ExcludeClosedCasesIfFullCaseSemantics)
@@ -15,12 +14,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// ()" is not valid SQL.
 			if (nodeIds == null || nodeIds.Count == 0)
 				return new global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase>();
-			global::PrivaVia.Product.F2.Common.ISharedSettingsService settings;
-			settings = global::PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::PrivaVia.Product.F2.Common.ISharedSettingsService>();
-			string statusFilter;
+			global::PrivaVia.Product.F2.Common.ISharedSettingsService settings = global::PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::PrivaVia.Product.F2.Common.ISharedSettingsService>();
 			// The Status = 0 filter applies only when the flag is set and F2CaseClosedSemantics is
 			// 0.
-			statusFilter = !(!ExcludeClosedCasesIfFullCaseSemantics || settings.F2CaseClosedSemantics != 0) ? " and Status = 0 " : "";
+			string statusFilter = !(!ExcludeClosedCasesIfFullCaseSemantics || settings.F2CaseClosedSemantics != 0) ? " and Status = 0 " : "";
 			return Handler.Read("node.id in (" + string.Join(",", nodeIds.ToArray()) + ")" + statusFilter, (global::System.Collections.Generic.Dictionary<string, object>)null, numbersToFetch, " id desc ", null, null, false);
 		}
 		/// <summary>
@@ -29,23 +26,18 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		/// </summary>
 		public global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> SimpleCaseSearch(string searchtext, int numbersToFetch, bool ExcludeClosedCasesIfFullCaseSemantics)
 		{
-			global::System.Collections.Generic.Dictionary<string, object> parameters;
-			parameters = new global::System.Collections.Generic.Dictionary<string, object>();
-			global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> result;
-			result = new global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase>();
-			string likeSearchText;
-			likeSearchText = new global::PrivaVia.Database.SearchExpression(searchtext, false).SearchString;
+			global::System.Collections.Generic.Dictionary<string, object> parameters = new global::System.Collections.Generic.Dictionary<string, object>();
+			global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> result = new global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase>();
+			string likeSearchText = new global::PrivaVia.Database.SearchExpression(searchtext, false).SearchString;
 			likeSearchText = "%" + global::PrivaVia.Database.ExtendedSearchExpression.FixSentenceForLikeOperator(searchtext) + "%";
 			// The text is cut to 1000 characters before the full-text expression and the
 			// case-number check are built. The LIKE pattern above is built from the text before
 			// truncation.
 			searchtext = global::PrivaVia.Utility.StringExtensions.StringExtensions.Truncate(searchtext, 1000, "");
-			string fullTextSearchText;
-			fullTextSearchText = new global::PrivaVia.Database.SearchExpression(searchtext, true).SearchString;
+			string fullTextSearchText = new global::PrivaVia.Database.SearchExpression(searchtext, true).SearchString;
 			string normalizedPartialNumber = "";
-			bool isCaseNumber;
 			// normalizedPartialNumber is filled through ref and used only when this returns true.
-			isCaseNumber = global::PrivaVia.Product.F2.Common.F2Case.IsValidPartialCaseNumber(searchtext, out normalizedPartialNumber);
+			bool isCaseNumber = global::PrivaVia.Product.F2.Common.F2Case.IsValidPartialCaseNumber(searchtext, out normalizedPartialNumber);
 			if (isCaseNumber) {
 				// This is a prefix match: a normalized number N matches every case number that
 				// starts with N.
@@ -57,18 +49,14 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			if (!string.IsNullOrWhiteSpace(fullTextSearchText)) {
 				parameters["@SearchText"] = fullTextSearchText;
 				parameters["@originalSearchText"] = likeSearchText;
-				global::System.Collections.Generic.IEnumerable<string> selectStatements;
-				selectStatements = GetNodeIdSelectStatements(isCaseNumber, ExcludeClosedCasesIfFullCaseSemantics);
-				string whereClause;
-				whereClause = "node.id in (" + string.Join(" UNION ", selectStatements) + ")";
-				global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> cases;
-				cases = Handler.Read(whereClause, parameters, numbersToFetch, " id desc ", null, null, false);
+				global::System.Collections.Generic.IEnumerable<string> selectStatements = GetNodeIdSelectStatements(isCaseNumber, ExcludeClosedCasesIfFullCaseSemantics);
+				string whereClause = "node.id in (" + string.Join(" UNION ", selectStatements) + ")";
+				global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> cases = Handler.Read(whereClause, parameters, numbersToFetch, " id desc ", null, null, false);
 				// An exact case-number match is moved to the front, and its other copy is removed
 				// so it appears only once. This also applies when the exact match was not among
 				// the fetched rows.
 				if (isCaseNumber) {
-					global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> exactMatches;
-					exactMatches = Handler.Read("F2CaseNumber = @ExactCaseNumber", parameters, 1);
+					global::System.Collections.Generic.List<global::PrivaVia.Product.F2.Common.SimpleCase> exactMatches = Handler.Read("F2CaseNumber = @ExactCaseNumber", parameters, 1);
 					// The reordering happens only when an exact match exists. The read is capped
 					// at one row.
 					if (exactMatches.Count == 1) {
@@ -96,11 +84,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 		}
 		private global::System.Collections.Generic.IEnumerable<string> GetSelectNodeIdWhereSearchTextInTitleColumn(bool ExcludeClosedCasesIfFullCaseSemantics)
 		{
-			string excludeClosedCasesSql;
 			// This follows the same rule as SimpleCaseNodeIdSearch: closed cases are excluded only
 			// when asked for and F2CaseClosedSemantics is 0. The case-number select is never
 			// filtered by status.
-			excludeClosedCasesSql = !(!ExcludeClosedCasesIfFullCaseSemantics || global::PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::PrivaVia.Product.F2.Common.ISharedSettingsService>().F2CaseClosedSemantics != 0) ? " and Status = 0 " : string.Empty;
+			string excludeClosedCasesSql = !(!ExcludeClosedCasesIfFullCaseSemantics || global::PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::PrivaVia.Product.F2.Common.ISharedSettingsService>().F2CaseClosedSemantics != 0) ? " and Status = 0 " : string.Empty;
 			yield return "select nodeid from EsdhCaseBase where contains(title, @SearchText) " + excludeClosedCasesSql;
 			yield return "select nodeid from EsdhCaseBase where title like @originalSearchText " + excludeClosedCasesSql;
 		}
