@@ -155,9 +155,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
     public int GetDossierCount(long caseNodeId)
     {
         DBHandler dbHandler = new DBHandler();
-        int dossiersCount = (int)dbHandler.ExecuteScalar("Select count(*) from node join f2dossier on node.id=F2Dossier.nodeid where parentId=@param1 and deleted is null and ActiveVersion=1", caseNodeId);
-
-        return dossiersCount;
+        return (int)dbHandler.ExecuteScalar("Select count(*) from node join f2dossier on node.id=F2Dossier.nodeid where parentId=@param1 and deleted is null and ActiveVersion=1", caseNodeId);
     }
 
     public F2Case ReadWithoutNodeAccessChecks( long caseNodeId, bool useLock )
@@ -630,15 +628,12 @@ WHERE [nodeId] IN ( " + StringUtility.Utility.Join(",", nodeIds) + " )";
 
     public List<F2Case> GetCasesFromJournalPlan(int journalPlanCode)
     {
-      List<F2Case> cases = Handler.Read("JournalPlanCode = @param1", new object[] { journalPlanCode });
-      return cases;
+      return Handler.Read("JournalPlanCode = @param1", new object[] { journalPlanCode });
     }
 
     public F2Case Get(long caseNodeId)
     {
-      F2Case esdhCase = Handler.Get( caseNodeId );
-
-      return esdhCase;
+      return Handler.Get( caseNodeId );
     }
 
     public static List<long> GetLatestAddedCases( int docId )

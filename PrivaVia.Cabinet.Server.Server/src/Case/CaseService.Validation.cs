@@ -467,10 +467,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
 		private int? GetFavoriteSecurityGroup()
 		{
-			var settingsHandler = F2UserSettings;
 			// Settings are read with user id 0.
-			var settings = settingsHandler.GetSettingsForUser(0);
-			return settings.FavoriteSecurityGroup;
+			return F2UserSettings.GetSettingsForUser(0).FavoriteSecurityGroup;
 		}
 		#endregion
 
@@ -580,9 +578,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 			// No key means no task guide; callers must handle a null result.
 			if (taskGuideKey == null) return null;
 
-			var taskGuide = TaskManagementService.InstantiateAndSaveTaskGuide(taskGuideKey, caseNodeId, false);
-
-			return taskGuide;
+			return TaskManagementService.InstantiateAndSaveTaskGuide(taskGuideKey, caseNodeId, false);
 		}
 		#endregion
 

@@ -370,8 +370,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
 
         private long CopyMailOptions(DossierMailOptions mailOptions, long nodeId)
         {
-            var newMailOptionsId = DossierMailOptionsHandler.Save(nodeId, mailOptions.SecureSend);
-            return newMailOptionsId;
+            return DossierMailOptionsHandler.Save(nodeId, mailOptions.SecureSend);
         }
 
         private void CopyMailFormatOptions(long mailOptionsId, List<DocumentFormatOptions> mailFormatOptionsList, Dictionary<long, long> originalDocumentIdToNewDocumentIdMapping)
