@@ -164,7 +164,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             DocHandler.CreateDocument(document, content, Document.ContentMd5(content), parentNodeId: reportDossierNodeId, userInfo: this.CurrentUserInfo, insertPosition: NodeHandler.DocumentInsertPosition.Top);
 
             // Add the report dossier to the inboxes of the people closing the report
-            new DossierLocationService().AddDossierToInbox(reportDossierNodeId, ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserId, null);
+            new DossierLocationService().AddDossierToInbox(reportDossierNodeId, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserId, null);
         }
 
 
@@ -228,7 +228,7 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             }
 
             // Add the report dossier to the inboxes of the people closing the report
-            new DossierLocationService().AddDossierToInbox(reportDossier.NodeId, ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserId, null);
+            new DossierLocationService().AddDossierToInbox(reportDossier.NodeId, ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserId, null);
 
             return (reportDossier.NodeId, mergeData);
         }
