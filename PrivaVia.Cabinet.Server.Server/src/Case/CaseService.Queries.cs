@@ -158,12 +158,10 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 });
             }
 
-            var ret = new GetCaseAndDossierPartiesDTO
+            return new GetCaseAndDossierPartiesDTO
             {
                 CaseAndDossierInvolvedParties = new XmlSerializableDictionaryWrapper<CaseAndDossierInvolvedParties>(dict)
             };
-
-            return ret;
         }
 
         public bool CanRead(long caseNodeId)
@@ -279,11 +277,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // ExtractBaseCaseMergeData is called with empty strings and false for its last three
             // arguments.
             Hashtable extractedDataHash = extractor.ExtractBaseCaseMergeData(f2case, "", "", false);  
-            StringsKeyValuePair[] result = extractedDataHash.Cast<DictionaryEntry>()
+            return extractedDataHash.Cast<DictionaryEntry>()
                  .Where(entry => casePropertiesLookup.ContainsKey((string) entry.Key))
                 .Select(entry => new StringsKeyValuePair((string) entry.Key, ConvertMergeDataToString(entry.Value, casePropertiesLookup[entry.Key.ToString()].Format, entry.Key.ToString(), f2case.NodeId))).ToArray();
-
-            return result;
         }
 
         /// <summary>
