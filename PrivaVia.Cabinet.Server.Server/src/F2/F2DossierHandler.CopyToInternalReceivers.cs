@@ -88,9 +88,8 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
         handler.UpdateInternal(dossierCopy);
 
         // Requisition linking only happens when the case handler is itself one of the receivers.
-        // Every party here must be an EsdhPartyWithId, or the casts throw.
         if (req != null &&
-            receivers.Select(r => ((EsdhPartyWithId)r).Id).Contains(((EsdhPartyWithId)caseHandler).Id))
+            receivers.Select(r => r.Id).Contains(caseHandler.Id))
         {
             var reqHandler = new RequisitionService();
             switch (dossier.ExternalMessageType)

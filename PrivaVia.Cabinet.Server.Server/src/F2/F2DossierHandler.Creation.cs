@@ -302,7 +302,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (caseNodeId.HasValue)
                 newDossier.parentId = caseNodeId.Value;
             else if (isPrivate)
-                newDossier.parentId = ((UserInfo)CurrentUserInfo).PersonalFolderNodeId;
+                newDossier.parentId = CurrentUserInfo.PersonalFolderNodeId;
             else
                 newDossier.parentId = UserHandler.GetDraftFolderForUser();
 
@@ -506,7 +506,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // If the creator is itself an organizational unit, it is the responsible unit.
             // Otherwise the unit is looked up from the dossier's responsible party, and it may be
             // null.
-            var responsibleUnitNodeId = creator.IsOrganizationalUnit ? creator.DocId : (int?)EsdhPartyHandler.GetResponsibleUnitWithId(newDossier.NodeId)?.DocId;
+            var responsibleUnitNodeId = creator.IsOrganizationalUnit ? creator.DocId : EsdhPartyHandler.GetResponsibleUnitWithId(newDossier.NodeId)?.DocId;
 
             EsdhPartyHandler.UpdateDossierAccessTypeRepresentation(newDossier, newDossier.AccessType, responsibleUnitNodeId, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
             // Callers that update node access themselves pass another action to skip this final

@@ -294,7 +294,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // DocId is compared with the creator's user id, so for internal parties DocId
                 // holds the user id. A null DocId never equals the creator and counts as another
                 // internal party.
-                if (receiver.IsExternal == false && (int?)receiver.DocId != dossier.CreatedByUserId)
+                if (receiver.IsExternal == false && receiver.DocId != dossier.CreatedByUserId)
                     return true;
             }
             return false;

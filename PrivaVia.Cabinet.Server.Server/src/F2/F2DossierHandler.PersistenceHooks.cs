@@ -257,13 +257,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
       if (!dossierOrig.ActiveVersion) {
         if (dossier.BinnedBy != dossierOrig.BinnedBy) {
           if (!AccessHandler.AccessRightWrite(dossierOrig.ActiveNodeId, CurrentUserInfo))
-            throw new ValidationException(DossierErrorReason.NoWriteAccess, _("No permission to Update Dossier {0}, staffid: {1}", ((F2Dossier)original).Name, CurrentUserInfo.StaffId));
+            throw new ValidationException(DossierErrorReason.NoWriteAccess, _("No permission to Update Dossier {0}, staffid: {1}", dossierOrig.Name, CurrentUserInfo.StaffId));
         } else if (dossier.IsPrivate != dossierOrig.IsPrivate || dossier.InLibrary != dossierOrig.InLibrary) {
           if (!dossierOrig.WriteAccessToDossier)
-            throw new ValidationException(DossierErrorReason.NoWriteAccess, _("No permission to Update Dossier {0}, staffid: {1}", ((F2Dossier)original).Name, CurrentUserInfo.StaffId));
+            throw new ValidationException(DossierErrorReason.NoWriteAccess, _("No permission to Update Dossier {0}, staffid: {1}", dossierOrig.Name, CurrentUserInfo.StaffId));
         }
       } else if (!dossierOrig.HasEditAccess() && !devineRights) {
-        throw new ValidationException(DossierErrorReason.NoWriteAccess, _("No permission to Update Dossier {0}, staffid: {1}", ((F2Dossier)original).Name, CurrentUserInfo.StaffId));
+        throw new ValidationException(DossierErrorReason.NoWriteAccess, _("No permission to Update Dossier {0}, staffid: {1}", dossierOrig.Name, CurrentUserInfo.StaffId));
       }
 
       if (dossier.parentId != dossierOrig.parentId) {

@@ -447,7 +447,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
               // matchesSearch.
               commandWithSearchLocation.Parameters["@SearchLocation"].Value = -1;
               if (matchSearchLocation != null)
-                 ((SqlParameter)commandWithSearchLocation.Parameters.Add("@MatchSearchlocation", SqlDbType.Int)).Value = matchSearchLocation;
+                 commandWithSearchLocation.Parameters.Add("@MatchSearchlocation", SqlDbType.Int).Value = matchSearchLocation;
 
               List<F2Dossier> lstObjects = new List<F2Dossier>();
               DataSet dataSet = handler.SqlQuery(commandWithSearchLocation);
@@ -521,7 +521,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
           
           commandWithSearchLocation.Parameters["@SearchLocation"].Value = -1;
           if (matchSearchLocation != null)
-              ((SqlParameter)commandWithSearchLocation.Parameters.Add("@MatchSearchlocation", SqlDbType.Int)).Value = matchSearchLocation;
+              commandWithSearchLocation.Parameters.Add("@MatchSearchlocation", SqlDbType.Int).Value = matchSearchLocation;
 
           List<F2CaseSearchDossierListEntry> lstObjects = new List<F2CaseSearchDossierListEntry>();
           DataSet dataSet = handler.SqlQuery(commandWithSearchLocation);

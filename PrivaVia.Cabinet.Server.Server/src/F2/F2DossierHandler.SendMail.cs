@@ -174,7 +174,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 foreach (var p in receieversIncludingLists)
                 {
                     var esdhUserInfo = EmployeeHandler.GetUserInfo(p.IsOrganization ? 0 : UserHandler.GetStaffId(p.DocId.Value));
-                    esdhUserInfo.OrganizationId = p.IsOrganization ? (int?) p.DocId.Value : EsdhPartyHandler.GetOrganizationIdByMembershipId(p.MembershipId.Value);
+                    esdhUserInfo.OrganizationId = p.IsOrganization ? p.DocId.Value : EsdhPartyHandler.GetOrganizationIdByMembershipId(p.MembershipId.Value);
                     esdhUserInfo.AuthorityId = p.AuthorityId.Value;
                     var senderParty = EsdhPartyHandler.GetSender(dossier.NodeId, CurrentUserInfo).ToCleanParty();
 
