@@ -251,9 +251,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         false, null);
 
       // Copies extension data from the active node to the copy's node; the first argument is
-      // passed through as a fixed value.
+      // the dossier node type.
       ExtensionDataHandler.CopyToNewVersion(
-        14,
+        (int)NodeTypes.EsdhDossier,
         a.activeDossierNodeId,
           a.dossierCopy.NodeId);
       new Dossier.DossierMailOptionsHandler().Copy(a.activeDossierNodeId, a.dossierCopy.NodeId);

@@ -472,7 +472,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                 resultInfo.DossierVersions = GetDossierVersions(dossier.ActiveNodeId, dossier.DocumentNumber);
                 resultInfo.ExtensionData = ReadDossierExtensionData(dossier.NodeId);
-                resultInfo.ActiveExtensions = ExtensionDataHandler.GetActiveExtensions(14, dossier.NodeId);
+                resultInfo.ActiveExtensions = ExtensionDataHandler.GetActiveExtensions((int)NodeTypes.EsdhDossier, dossier.NodeId);
                 resultInfo.NavigationUrl = NodeNavigationHandler.GetNavigationUrlFromNodeId(dossier.NodeId);
 
                 // Oplysninger om en eventuel forsendelse via OutputManager

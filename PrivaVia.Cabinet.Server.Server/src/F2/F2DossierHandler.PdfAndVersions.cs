@@ -638,7 +638,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             UpdateInternal(newActiveDossier, null, null, null, null);
 
             //Copy extension data
-            ExtensionDataHandler.CopyToExistingVersion(14, previousVersionDossierNodeId,
+            ExtensionDataHandler.CopyToExistingVersion((int)NodeTypes.EsdhDossier, previousVersionDossierNodeId,
                 newActiveDossier.NodeId);
 
             LogDB.WriteNewDossierVersionCreated(CurrentUserInfo, newActiveDossier.NodeId);
