@@ -258,21 +258,21 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var attachedInDocuments = new List<F2Dossier>();
             if (includeAttachedDossiers)
             {
-                foreach (var attachedDossiers in GetDossiersAttachedtoDossier(dossier.NodeId))
+                foreach (var attachedDossierNodeId in GetDossiersAttachedtoDossier(dossier.NodeId))
                 {
-                    var d = TryGetDossierIgnoreAccessDenied(attachedDossiers);
-                    if (d != null && !attachedDocuments.Select(t => t.NodeId).Contains(attachedDossiers))
+                    var d = TryGetDossierIgnoreAccessDenied(attachedDossierNodeId);
+                    if (d != null && !attachedDocuments.Select(t => t.NodeId).Contains(attachedDossierNodeId))
                         attachedDocuments.Add(d);
                 }
 
-                foreach (var attachedInDossiers in GetDossiersWhereDossierIsAttached(dossier.NodeId))
+                foreach (var attachedInDossierNodeId in GetDossiersWhereDossierIsAttached(dossier.NodeId))
                 {
                     // attachedDossiersIds is never filled in this method, so this check passes
                     // every id through; duplicates are kept out only by the NodeId check below.
-                    if (!attachedDossiersIds.Contains(attachedInDossiers)) // Ignore circular references
+                    if (!attachedDossiersIds.Contains(attachedInDossierNodeId)) // Ignore circular references
                     {
-                        var d = TryGetDossierIgnoreAccessDenied(attachedInDossiers);
-                        if (d != null && !attachedInDocuments.Select(t => t.NodeId).Contains(attachedInDossiers))
+                        var d = TryGetDossierIgnoreAccessDenied(attachedInDossierNodeId);
+                        if (d != null && !attachedInDocuments.Select(t => t.NodeId).Contains(attachedInDossierNodeId))
                             attachedInDocuments.Add(d);
                     }
                 }
@@ -286,15 +286,15 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Removing binned dossiers
             priorDocuments = priorDocuments.Where(d => !d.IsBinned).ToList();
 
-            var afterDocumentsNodeIds = new List<F2Dossier>();
+            var afterDocuments = new List<F2Dossier>();
             var replyOrForwardDocsNodeIds = GetReplyOrForwardDossiers(dossier.NodeId);
 
             foreach (var documentNodeId in replyOrForwardDocsNodeIds)
             {
-                GetAfterConversationDossier(dossier.NodeId, documentNodeId, afterDocumentsNodeIds);
+                GetAfterConversationDossier(dossier.NodeId, documentNodeId, afterDocuments);
             }
             // Removing binned dossiers
-            afterDocumentsNodeIds = afterDocumentsNodeIds.Where(d => !d.IsBinned).ToList();
+            afterDocuments = afterDocuments.Where(d => !d.IsBinned).ToList();
 
 
             // Elapsed time is computed from raw ticks; for example 2,500,000 ticks at a Frequency
@@ -302,7 +302,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             logger.DebugFormat("Executing GetRelatedDossierInfo before CreateRelatedDossierInfo; execution time: {0:0.000}ms",
                     1000.0 * sw.ElapsedTicks / Stopwatch.Frequency);
 
-            var dossierRelatedDossierInfo = CreateRelatedDossierInfo(dossier, priorDocuments, afterDocumentsNodeIds, attachedDocuments, attachedInDocuments, includeClosed,
+            var dossierRelatedDossierInfo = CreateRelatedDossierInfo(dossier, priorDocuments, afterDocuments, attachedDocuments, attachedInDocuments, includeClosed,
                                 includeGivenDossier, includeGivenControlsOnly, includeReceiverRegistrations, includePersonalControl, includeAllReadAccessDossiers, includeIfDossierHasEditLock);
 
             logger.DebugFormat("Executing GetRelatedDossierInfo; execution time: {0:0.000}ms",

@@ -45,9 +45,9 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
         // every other path.
         long? newReqId = null;
         var handler = new F2DossierHandler();
-        var nameProvider = new F2DossierImportFactory();
+        var importFactory = new F2DossierImportFactory();
 
-        long dossierNodeId = nameProvider.CreateIncomingDossierAndAddToInboxes(
+        long dossierNodeId = importFactory.CreateIncomingDossierAndAddToInboxes(
             subject,  // dossierName
             PrivaVia.Cabinet.Server.Server.Party.PartyReference.FromEsdhParty(caseHandler.ToCleanParty()), // proleCaseHandler
             null,
@@ -151,7 +151,7 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
             {
                 var dossierDoc = new Document(attachments[postFormat.Documents_DocumentId]);
                 byte[] content = null;
-                string errorMsgKey = null;
+                string fileExtension = null;
 
                 // A linked mail document or a source that is already PDF always gets the plain
                 // copy, whatever format was asked for. This is why the print branch below excludes
@@ -162,7 +162,7 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
                     dossierDoc.FileExtension == ".pdf")
                 {
                     // Create the regular document copy
-                    DocHandler.GetDocumentLogged(out content, out errorMsgKey, dossierDoc.NodeId, -1, true, senderUserInfo, false);
+                    DocHandler.GetDocumentLogged(out content, out fileExtension, dossierDoc.NodeId, -1, true, senderUserInfo, false);
                     DocHandler.CreateDocument(dossierDoc, content, dossierDoc.Md5, dossierNodeId, esdhUserInfo, false, 0, true, false,
                         NodeHandler.DocumentInsertPosition.Bottom, false, false, true, false);
                 }
@@ -172,7 +172,7 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
                      postFormat.DocumentAttachmentFormat == DossierOperations.DocumentAttachmentFormat.PdfCleaned) &&
                     dossierDoc.FileExtension != ".pdf")
                 {
-                    DocHandler.GetTransformedDoc(out content, out errorMsgKey, dossierDoc.DocumentId,
+                    DocHandler.GetTransformedDoc(out content, out fileExtension, dossierDoc.DocumentId,
                         Transform.AutoPdf, senderUserInfo, false);
                     if (content != null)
                     {
@@ -187,7 +187,7 @@ public partial class F2DossierHandler : EsdhDossierBaseHandler
                     else
                     {
                         // Fallback if the transform is not available
-                        DocHandler.GetDocumentLogged(out content, out errorMsgKey, dossierDoc.NodeId, -1, true, senderUserInfo, false);
+                        DocHandler.GetDocumentLogged(out content, out fileExtension, dossierDoc.NodeId, -1, true, senderUserInfo, false);
                         DocHandler.CreateDocument(dossierDoc, content, dossierDoc.Md5, dossierNodeId, esdhUserInfo, false, 0, true, false,
                             NodeHandler.DocumentInsertPosition.Bottom, false, false, true, false);
                     }

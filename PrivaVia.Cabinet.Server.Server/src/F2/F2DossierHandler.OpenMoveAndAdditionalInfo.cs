@@ -72,20 +72,20 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             {
                 DossierUnreadHandler dossierUnreadHandler = new DossierUnreadHandler();
 
-                bool result1 = dossierUnreadHandler.MarkDossierAsReadOrUnreadForCurrentUser(args.DossierNodeId, UnreadStatus.Read, true);
-                bool result2 = false;
+                bool userReadChanged = dossierUnreadHandler.MarkDossierAsReadOrUnreadForCurrentUser(args.DossierNodeId, UnreadStatus.Read, true);
+                bool unitReadChanged = false;
 
                 if (args.OpenedFromUnitList)
                 {
                     // FromUnitListInOrganization must have a value whenever OpenedFromUnitList is
                     // true. Otherwise .Value throws InvalidOperationException after the user-level
                     // read mark has already been written.
-                    result2 = dossierUnreadHandler.MarkDossierAsReadOrUnreadForOrganization(args.DossierNodeId, args.FromUnitListInOrganization.Value, UnreadStatus.Read);
+                    unitReadChanged = dossierUnreadHandler.MarkDossierAsReadOrUnreadForOrganization(args.DossierNodeId, args.FromUnitListInOrganization.Value, UnreadStatus.Read);
                 }
 
                 // Both marks are always attempted, and the flag is true if either the user mark or
                 // the unit mark changed something.
-                result.DossierReadChanged = result1 || result2;
+                result.DossierReadChanged = userReadChanged || unitReadChanged;
 
 
                 // On Open Dossier we remove any NodeInfo for this Dossier, of types:
@@ -239,7 +239,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         internal void DeleteDossierVersion(F2Dossier dossierVersion, bool putInBin, DeleteNodeContextArgs deleteArgs)
         {
-            LinkHandler H = new LinkHandler();
+            LinkHandler linkHandler = new LinkHandler();
             DossierLocationService dossierLocService = new DossierLocationService();
 
             //Sæt i papirkurv
@@ -264,7 +264,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     return;
 
                 //slet links til andre sager
-                H.DeleteAllLinks(dossierVersion.NodeId);
+                linkHandler.DeleteAllLinks(dossierVersion.NodeId);
 
                 //slet alle interne reminders
                 if(dossierVersion.Reminder_RemindDate != null)

@@ -227,14 +227,14 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // The access restriction is read once, with the dossier's inherit flag, and shared by
             // every check below, so all parties are measured against the same list. The check
             // methods do not fetch it themselves when it is passed in.
-            var validations = NodeAccessHandler.GetSecurityGroups<HashSet<NodeAccess>>(dossierNodeId, dossierAccessInherit, CurrentUserInfo);
+            var accessRestriction = NodeAccessHandler.GetSecurityGroups<HashSet<NodeAccess>>(dossierNodeId, dossierAccessInherit, CurrentUserInfo);
             var validationErrors = new List<ServerAccessRestrictionError>();
-            var responsibleError = CheckSecurityGroupAccessForResponsible(dossierNodeId, responsible, responsibleChanged, validations);
+            var responsibleError = CheckSecurityGroupAccessForResponsible(dossierNodeId, responsible, responsibleChanged, accessRestriction);
 
             if (responsibleError != null)
                 validationErrors.Add(responsibleError);
 
-            var caseWorkerErrors = CheckSecurityGroupAccessForSupplCaseWorkers(dossierNodeId, supplCaseWorkers, validations);
+            var caseWorkerErrors = CheckSecurityGroupAccessForSupplCaseWorkers(dossierNodeId, supplCaseWorkers, accessRestriction);
 
             if (caseWorkerErrors != null)
                 validationErrors.AddRange(caseWorkerErrors);
@@ -242,11 +242,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var supplUnitErrors = CheckAccessRestrictionForSupplUnits(
                 dossierNodeId,
                 supplUnits,
-                validations);
+                accessRestriction);
             if (supplUnitErrors != null)
                 validationErrors.AddRange(supplUnitErrors);
 
-            var approvalErrors = CheckSecurityGroupAccessForApprovalProcess(dossierNodeId, validations);
+            var approvalErrors = CheckSecurityGroupAccessForApprovalProcess(dossierNodeId, accessRestriction);
 
             if (approvalErrors != null)
                 validationErrors.AddRange(approvalErrors);
@@ -258,7 +258,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if ((aboutToSend && !dossierIsPrivate) || dossierIsSent)
             {
                 var receiversErrorsByParty = CheckSecurityGroupAccessForSenderAndReceivers(
-                    dossierNodeId, sender, receivers, ccReceivers, bccReceivers, validations, aboutToSend);
+                    dossierNodeId, sender, receivers, ccReceivers, bccReceivers, accessRestriction, aboutToSend);
 
                 if (receiversErrorsByParty != null)
                     validationErrors.AddRange(receiversErrorsByParty);
@@ -267,19 +267,19 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // This covers the creator only when no responsible party is set; see the called
             // method.
             var noResponsibleError = CheckSecurityGroupAccessForCreatorIfNoResponsible(
-                dossierNodeId, responsible, validations);
+                dossierNodeId, responsible, accessRestriction);
             if (noResponsibleError != null)
                 validationErrors.Add(noResponsibleError);
 
-            var chatParticipantErrors = CheckSecurityGroupAccessForChatParticipants(dossierNodeId, validations);
+            var chatParticipantErrors = CheckSecurityGroupAccessForChatParticipants(dossierNodeId, accessRestriction);
             if (chatParticipantErrors != null)
                 validationErrors.AddRange(chatParticipantErrors);
 
-            var reviewerErrors = CheckSecurityGroupAccessForDocumentEditors(dossierNodeId, validations);
-            if (reviewerErrors != null)
-                validationErrors.AddRange(reviewerErrors);
+            var documentEditorErrors = CheckSecurityGroupAccessForDocumentEditors(dossierNodeId, accessRestriction);
+            if (documentEditorErrors != null)
+                validationErrors.AddRange(documentEditorErrors);
 
-            var requisitionExecutorErrors = CheckSecurityGroupAccessForRequisitionExecutors(dossierNodeId, validations);
+            var requisitionExecutorErrors = CheckSecurityGroupAccessForRequisitionExecutors(dossierNodeId, accessRestriction);
             if (requisitionExecutorErrors != null)
                 validationErrors.AddRange(requisitionExecutorErrors);
 
@@ -296,11 +296,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // reordering the checks invalidates a checksum the user already accepted.
             if (errors.Count > 0)
             {
-                string str = "";
+                string joinedMessages = "";
                 foreach (var e in errors)
-                    str += e.Message;
+                    joinedMessages += e.Message;
 
-                var checkSum = MD5.CalculateMD5String(str);
+                var checkSum = MD5.CalculateMD5String(joinedMessages);
                 // skip if error is identical to accepted error
                 if (partiesWithoutAccessArgs != null && checkSum == partiesWithoutAccessArgs.ErrorMd5Checksum)
                 {

@@ -558,13 +558,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Sender/To
             if (businessLogic.CanEditTo())
             {
-                bool oldValueIsOurForce;
+                bool senderChanged;
                 EsdhPartyHandler.SetSender(newActiveDossier,
                                            EsdhPartyHandler.GetSender(previousVersionDossier.NodeId, CurrentUserInfo),
                                            EsdhPartyHandler.UpdateDossierNodeAccesAction.
                                                UpdateDossierNodeAccessHandledByMe,
                                            CurrentUserInfo,
-                                           out oldValueIsOurForce);
+                                           out senderChanged);
 
                 EsdhPartyHandler.SetSpecificSender(newActiveDossier,
                                                    EsdhPartyHandler.GetSpecificSender(

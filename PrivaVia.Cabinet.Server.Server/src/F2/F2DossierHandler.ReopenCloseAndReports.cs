@@ -406,7 +406,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// </summary>
         public DossierListUpdatedTime GetDossierListLastUpdated(StandardSearch standardSearch, int? orgId)
         {
-            var dln = new DossierListUpdatedTime();
+            var listUpdatedTime = new DossierListUpdatedTime();
             int? userId = null;
             Locations? location = null;
             if (standardSearch == StandardSearch.InboxForMe
@@ -427,14 +427,14 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 || standardSearch == StandardSearch.UnitAccess)
                 location = Locations.Inbox;
             if (!userId.HasValue || !location.HasValue)
-                return dln;
-            dln.UpdatedTime = new DossierLocationHandler().GetDossierLocationsUpdated(userId.Value, location.Value);
+                return listUpdatedTime;
+            listUpdatedTime.UpdatedTime = new DossierLocationHandler().GetDossierLocationsUpdated(userId.Value, location.Value);
             // Only MyAccess also reports when mail was last imported for the user.
             if (standardSearch == StandardSearch.MyAccess)
             {
-                dln.LastSyncronizedWithMailServer = new MailHandler().GetLastImportedMailsTime(userId.Value);
+                listUpdatedTime.LastSyncronizedWithMailServer = new MailHandler().GetLastImportedMailsTime(userId.Value);
             }
-            return dln;
+            return listUpdatedTime;
         }
 
         public F2Dossier CreateReportDossier(List<long> dossierNodes, List<DossierPdfDocumentInfoDTO> documentsInfo, bool includeContent)

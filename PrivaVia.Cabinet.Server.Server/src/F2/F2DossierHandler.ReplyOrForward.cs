@@ -453,11 +453,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 BOMDossierHandler.CreateOrUpdate(newDossier.NodeId, status: PrivaVia.Product.F2.Common.BOM.DossierBOMStatus.UdbudtTilKandidat);
 
                 // Hvis titlen allerede indeholder Re:, så slet alt efter et evt kolon
-                bool hasReJunk = newDossier.Title.StartsWith(_("Re:"));
+                bool hasRePrefix = newDossier.Title.StartsWith(_("Re:"));
                 // The colon search starts after a leading "Re:" so that prefix survives. For
                 // example, "Re: Offer: 12" finds the colon at index 9 and becomes "Re: Offer". A
                 // colon at index 0 leaves the title unchanged.
-                int colonPos = newDossier.Title.IndexOf(':', hasReJunk ? _("Re:").Length : 0);
+                int colonPos = newDossier.Title.IndexOf(':', hasRePrefix ? _("Re:").Length : 0);
                 if (colonPos > 0)
                     newDossier.Title = newDossier.Title.Substring(0, colonPos);
 

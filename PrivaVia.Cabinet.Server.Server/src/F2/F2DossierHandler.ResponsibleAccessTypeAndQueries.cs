@@ -547,9 +547,9 @@ WHERE F2Dossier.nodeId = @dossierNodeId";
 
         private List<EsdhParty> GetPartiesFromEmailAddresses(string emailAddresses, bool isIncommingMail)
         {
-            CanResult Can = StringUtility.Utility.IsValidEMails(emailAddresses);
-            if (!Can.Can)
-                throw new ValidationException(Can.Message);
+            CanResult emailsCheck = StringUtility.Utility.IsValidEMails(emailAddresses);
+            if (!emailsCheck.Can)
+                throw new ValidationException(emailsCheck.Message);
 
             List<EsdhParty> result = new List<EsdhParty>();
 

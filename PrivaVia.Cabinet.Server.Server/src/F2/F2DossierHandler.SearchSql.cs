@@ -215,10 +215,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             Dictionary<string, object> additionalParameters = new Dictionary<string, object>();
             if (searchTemplateDefinition != null)
             {
-                var htmlTemplateExpr = searchTemplateDefinition.GenerateSQL(
+                var templateConditionSql = searchTemplateDefinition.GenerateSQL(
                     searchArguments.SearchTemplateSearchArgs.ConditionValues, additionalParameters
                 );
-                where += " and node.parentid in (" + htmlTemplateExpr + ")";
+                where += " and node.parentid in (" + templateConditionSql + ")";
             }
             
             string sql = "";
@@ -248,14 +248,14 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // The pre-select returned by the generator has to run ahead of the main query, so it
             // is prepended to the returned text.
             sql = preSelectForOuterSelect + sql;
-            var non = new Dictionary<string, object>();
+            var noExtraParameters = new Dictionary<string, object>();
 
             // These placeholders must exist before AddSearchParameters runs, because
             // SetBindVariables sets them through the indexer for location-based standard searches.
             cmd.Parameters.AddWithValue("@SearchLocation", -1);
             cmd.Parameters.AddWithValue("@LocationDocid", -1);
 
-            AddSearchParameters(cmd, searchArguments, non);
+            AddSearchParameters(cmd, searchArguments, noExtraParameters);
 
             // Copies every bound command parameter into the returned dictionary, overwriting keys
             // with the same name. The caller then gets the access, template and search-expression
@@ -284,8 +284,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var searchTemplateDefinition = templateId != null ? new SearchTemplatesParser().GetElement(templateId, true) : null;
             if (searchTemplateDefinition != null)
             {
-                var htmlTemplateExpr = searchTemplateDefinition.GenerateSQL(searchArguments.SearchTemplateSearchArgs.ConditionValues, additionalParameters);
-                where += " and node.parentid in (" + htmlTemplateExpr + ")";
+                var templateConditionSql = searchTemplateDefinition.GenerateSQL(searchArguments.SearchTemplateSearchArgs.ConditionValues, additionalParameters);
+                where += " and node.parentid in (" + templateConditionSql + ")";
             }
 
             Dictionary<string, object> parameters = null;
@@ -344,8 +344,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var searchTemplateDefinition = templateId != null ? new SearchTemplatesParser().GetElement(templateId, true) : null;
             if (searchTemplateDefinition != null)
             {
-                var htmlTemplateExpr = searchTemplateDefinition.GenerateSQL(searchArguments.SearchTemplateSearchArgs.ConditionValues, additionalParameters);
-                where += " and node.parentid in (" + htmlTemplateExpr + ")";
+                var templateConditionSql = searchTemplateDefinition.GenerateSQL(searchArguments.SearchTemplateSearchArgs.ConditionValues, additionalParameters);
+                where += " and node.parentid in (" + templateConditionSql + ")";
             }
 
             Dictionary<string, object> parameters = new Dictionary<string, object>();

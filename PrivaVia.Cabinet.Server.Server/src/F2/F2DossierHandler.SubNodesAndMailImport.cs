@@ -46,16 +46,16 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             retval.Sort(
                 delegate (DossierSubNode s1, DossierSubNode s2)
                 {
-                    var nullable1 = s1.IsDocument ? s1.Document.DisplayIndex : s1.AttachedDossier.DisplayIndex;
-                    var nullable2 = s2.IsDocument ? s2.Document.DisplayIndex : s2.AttachedDossier.DisplayIndex;
+                    var displayIndex1 = s1.IsDocument ? s1.Document.DisplayIndex : s1.AttachedDossier.DisplayIndex;
+                    var displayIndex2 = s2.IsDocument ? s2.Document.DisplayIndex : s2.AttachedDossier.DisplayIndex;
                     // when we are dealing with the mail or the approval process documents, we want to have them on top
-                    nullable1 = FetchIndex(s1.Document, nullable1);
-                    nullable2 = FetchIndex(s2.Document, nullable2);
+                    displayIndex1 = FetchIndex(s1.Document, displayIndex1);
+                    displayIndex2 = FetchIndex(s2.Document, displayIndex2);
 
                     // Nullable.Compare puts null before every value, so sub-nodes without a
                     // display index sort ahead of even the -2 and -1 entries. List.Sort is not
                     // stable, so nodes with equal indexes may come back in any order.
-                    return Nullable.Compare(nullable1, nullable2);
+                    return Nullable.Compare(displayIndex1, displayIndex2);
                 }
             );
             return retval;
@@ -164,15 +164,15 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             }
             var simpleEmail = new SimpleEmail(args.Mail);
             var isEnc = args.Mail.Sender.SMTPAddress == ReceiveSecureEmailAddress;
-            SecureEmailWrapperInfo wi = null;
+            SecureEmailWrapperInfo secureEmailInfo = null;
             if (isEnc)
-                wi = ParseSecureEmailWrapper(args.Mail);
+                secureEmailInfo = ParseSecureEmailWrapper(args.Mail);
             // A mail from the secure-mail address counts as encrypted only when its wrapper body
             // could also be parsed; otherwise it is imported as an ordinary mail under its own
             // subject.
-            isEnc &= (wi != null);
+            isEnc &= (secureEmailInfo != null);
 
-            var title = wi != null ? wi.OriginalSubject : args.Mail.Subject;
+            var title = secureEmailInfo != null ? secureEmailInfo.OriginalSubject : args.Mail.Subject;
             title = title.StripControlCharacters();
             if (string.IsNullOrEmpty(title)) title = _("No subject");
             var defaultAccess = args.GetAccessType();
@@ -201,7 +201,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 dossier.NodeId, title, isEnc, true, null, false);
             // Attachment documents are created without the access lookup. The lookup is set once
             // for the whole dossier after its access has been updated below.
-            CreateDocumentsFromAttachments(args.Mail, dossier.NodeId, wi, isRecursive: false, doSetNodeAccesslookup: false);
+            CreateDocumentsFromAttachments(args.Mail, dossier.NodeId, secureEmailInfo, isRecursive: false, doSetNodeAccesslookup: false);
             if (simpleEmail != null)
             {
                 logger.Debug("Saving simple email to database");
@@ -215,7 +215,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // Parties, message ids and the reply matching are applied only after the documents
             // exist, because the requisition lookup inside searches the dossier's documents.
-            UpdateDossierFromImportedMail(dossier, args.MailUniqueId, simpleEmail, wi, partyMatchingService, args.FromUnitMailbox);
+            UpdateDossierFromImportedMail(dossier, args.MailUniqueId, simpleEmail, secureEmailInfo, partyMatchingService, args.FromUnitMailbox);
 
             // If it's a imported dossier, add it to the first editor/creator inbox
             EsdhPartyHandler.AddDossierToCreatorInbox(dossier.NodeId, CurrentUserInfo);
@@ -527,9 +527,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Hent indstillingerne i aktuelle authority       
             var settings = MailSubjectSettingsService.GetSettingsForAuthority(CurrentUserInfo.AuthorityId.Value);
 
-            F2DossierInternetMessageIdsService partyHandler = new F2DossierInternetMessageIdsService();
+            F2DossierInternetMessageIdsService messageIdsService = new F2DossierInternetMessageIdsService();
             logger.DebugFormat("Looking for a replydossier using ReplyTo-MessageId");
-            var dossierFound = partyHandler.GetReplyDossier(mailDossier);
+            var dossierFound = messageIdsService.GetReplyDossier(mailDossier);
 
             if (dossierFound != null)
             {
@@ -547,10 +547,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     // Tilordning er kun mulig hvis sagbehandlingen allerede er journaliseret
                     if (dossierFound.IsOnCase)
                     {
-                        var case1 = new CaseHandler().ReadWithoutNodeAccessChecks(dossierFound.parentId, false);
-                        if (case1 != null)
+                        var dossierCase = new CaseHandler().ReadWithoutNodeAccessChecks(dossierFound.parentId, false);
+                        if (dossierCase != null)
                         {
-                            TryAssignDossierToCase(mailDossier, case1, receivingParty);
+                            TryAssignDossierToCase(mailDossier, dossierCase, receivingParty);
                             matchFound = true;
                         }
                     }

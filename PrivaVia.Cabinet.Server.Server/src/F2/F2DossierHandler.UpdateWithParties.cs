@@ -133,17 +133,17 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                         if (caseworker.IsDistributionList)
                         {
 
-                            var destmp = DistributionListService.ExpandDistributionList(caseworker.DocId.Value, false, false, false, CurrentUserInfo.AuthorityId);
-                            if (destmp != null)
+                            var members = DistributionListService.ExpandDistributionList(caseworker.DocId.Value, false, false, false, CurrentUserInfo.AuthorityId);
+                            if (members != null)
                             {
-                                destmp.ForEach(u =>
+                                members.ForEach(u =>
                                 {
                                     u.FromDistributionListId = null;
                                     u.WriteAccessToNode = caseworker.WriteAccessToNode;
                                     u.DocumentWriteAccess = caseworker.DocumentWriteAccess;
                                 }
                                 );
-                                caseWorkers.AddRange(destmp);
+                                caseWorkers.AddRange(members);
                             }
                         }
                         else

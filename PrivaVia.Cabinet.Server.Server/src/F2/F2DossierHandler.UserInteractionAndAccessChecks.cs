@@ -166,8 +166,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             shouldUpdateDossier = CaseHelpService.Value.ExecuteForcedCaseHelp(dossier);
             // A fully decided answer always runs the decision step; otherwise the mass operations
             // setting decides. The results are ORed so one save covers both steps.
-            var shouldExecuteCaseHelpCansh = args?.CaseHelpArgs?.FullyDecided == true ? true : !MassOperationsAppSettings.DisableCaseHelpOnMainWindowActions;
-            if(shouldExecuteCaseHelpCansh)
+            var shouldExecuteCaseHelpDecision = args?.CaseHelpArgs?.FullyDecided == true ? true : !MassOperationsAppSettings.DisableCaseHelpOnMainWindowActions;
+            if(shouldExecuteCaseHelpDecision)
                 shouldUpdateDossier |= CaseHelpService.Value.ValidateCaseHelpAndExecuteDecision(dossier, args);
 
             // The dossier is saved at most once here, and only if a step reported a change.

@@ -441,8 +441,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Each extra field is written into the SQL text as it stands, with its name in
             // brackets. The first list gives the select expressions and the second gives the
             // matching table columns, in the same order.
-            var joinedSelectFields1 = string.Join(",", ExtraSelectFields.Select(f => f.SelectListText + " [" + f.FieldName + "]"));
-            var joinedSelectFields2 = string.Join(",", ExtraSelectFields.Select(f => "[" + f.FieldName + "] " + f.DatabaseTypeName));
+            var extraSelectList = string.Join(",", ExtraSelectFields.Select(f => f.SelectListText + " [" + f.FieldName + "]"));
+            var extraColumnDefinitions = string.Join(",", ExtraSelectFields.Select(f => "[" + f.FieldName + "] " + f.DatabaseTypeName));
 
             string sortDateString;
             // Every favourite variant, whether open, filed or binned, single or plural, must be
@@ -492,19 +492,19 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             
             // A trailing comma is added only when there are extra fields, so an empty list leaves
             // valid SQL around the fixed columns.
-            string joinedFields1 = string.IsNullOrWhiteSpace(joinedSelectFields1) ? "" : $"{joinedSelectFields1}, ";
-            string joinedFields2 = string.IsNullOrWhiteSpace(joinedSelectFields2) ? "" : $"{joinedSelectFields2}, ";
+            string extraSelectListWithComma = string.IsNullOrWhiteSpace(extraSelectList) ? "" : $"{extraSelectList}, ";
+            string extraColumnDefinitionsWithComma = string.IsNullOrWhiteSpace(extraColumnDefinitions) ? "" : $"{extraColumnDefinitions}, ";
             
             // The returned text is a format template: {{0}} and {{1}} survive interpolation as {0}
             // and {1} for a later string.Format, so any literal brace added to this SQL must be
             // doubled twice over or that later formatting fails.
             return $@"
-                DECLARE @searchList table (Id bigint primary key, parentId bigint, SortDate datetime, {joinedFields2} LastModified datetime)
+                DECLARE @searchList table (Id bigint primary key, parentId bigint, SortDate datetime, {extraColumnDefinitionsWithComma} LastModified datetime)
                 INSERT INTO @searchList
                 SELECT {{0}} Node.ID,
                            Node.ParentId,
                            DossierLocation.SortDate,
-                           {joinedFields1}
+                           {extraSelectListWithComma}
                            (SELECT MAX(LastModified) FROM 
 (
 SELECT LastModified FROM DossierLastModified where DossierNodeID=F2Dossier.nodeid
