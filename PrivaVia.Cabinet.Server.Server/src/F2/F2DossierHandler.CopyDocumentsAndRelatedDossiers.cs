@@ -120,8 +120,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var dbHandler = new DBHandler();
             var cmd = dbHandler.BuildCommand(query);
             cmd.Parameters.AddWithValue("@dossierNodeId", dossierNodeId);
-            var result = dbHandler.SqlQuery(cmd);
-            foreach (DataRow row in result.Tables[0].Rows)
+            foreach (DataRow row in dbHandler.SqlQuery(cmd).Tables[0].Rows)
                 replyOrForwardDossiers.Add((long)row["nodeId"]);
             return replyOrForwardDossiers;
         }
@@ -144,8 +143,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var dbHandler = new DBHandler();
             var cmd = dbHandler.BuildCommand(query);
             cmd.Parameters.AddWithValue("@attachedDossierNodeId", dossierNodeId);
-            var result = dbHandler.SqlQuery(cmd);
-            foreach (DataRow row in result.Tables[0].Rows)
+            foreach (DataRow row in dbHandler.SqlQuery(cmd).Tables[0].Rows)
             {
                 attachedDossierIn.Add((long)row["id"]);
             }
@@ -169,8 +167,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var dbHandler = new DBHandler();
             var cmd = dbHandler.BuildCommand(query);
             cmd.Parameters.AddWithValue("@dossierNodeId", dossierNodeId);
-            var result = dbHandler.SqlQuery(cmd);
-            foreach (DataRow row in result.Tables[0].Rows)
+            foreach (DataRow row in dbHandler.SqlQuery(cmd).Tables[0].Rows)
                 attachedDossiers.Add((long)row["attachedDossierNodeId"]);
             return attachedDossiers;
         }
@@ -235,8 +232,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     result.Add(document);
                     // Forward walk branches: every reply or forward of this dossier is followed,
                     // so the result is a depth-first listing of the whole later tree.
-                    var replyOrForwardDocs = GetReplyOrForwardDossiers(document.NodeId);
-                    foreach (var documentNodeId in replyOrForwardDocs)
+                    foreach (var documentNodeId in GetReplyOrForwardDossiers(document.NodeId))
                     {
                         GetAfterConversationDossier(sourceNodeId, documentNodeId, result);
                     }
@@ -287,9 +283,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             priorDocuments = priorDocuments.Where(d => !d.IsBinned).ToList();
 
             var afterDocuments = new List<F2Dossier>();
-            var replyOrForwardDocsNodeIds = GetReplyOrForwardDossiers(dossier.NodeId);
-
-            foreach (var documentNodeId in replyOrForwardDocsNodeIds)
+            foreach (var documentNodeId in GetReplyOrForwardDossiers(dossier.NodeId))
             {
                 GetAfterConversationDossier(dossier.NodeId, documentNodeId, afterDocuments);
             }
@@ -372,7 +366,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             name = registration.Name;
 
 
-                        var dossierInfo = new RelatedDossierInfo(
+                        result.Add(new RelatedDossierInfo(
                             type,
                             RelatedDossierLineType.ReceiverRegistration,
                             dossier.NodeId,
@@ -393,8 +387,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             dossier.MailSendDate,
                             requisitons == null ? new List<long>() : requisitons.Select(r => r.Id).ToList(),
                             true
-                        );
-                        result.Add(dossierInfo);
+                        ));
                     }
                 }
             }
@@ -406,7 +399,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 var userDossierLocation = dossierLocationService.GetMyUserDossierLocation(dossier.NodeId, false);
                 if (userDossierLocation != null && (userDossierLocation.DossierInInbox || userDossierLocation.DossierOnDesktop))
                 {
-                    var dossierInfo = new RelatedDossierInfo(
+                    result.Add(new RelatedDossierInfo(
                             type,
                             RelatedDossierLineType.PersonalControl,
                             dossier.NodeId,
@@ -427,8 +420,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             dossier.MailSendDate,
                             requisitons == null ? new List<long>() : requisitons.Select(r => r.Id).ToList(),
                             true
-                        );
-                    result.Add(dossierInfo);
+                        ));
                 }
 
                 // One unit control line is added per unit location where the dossier is in the
@@ -438,7 +430,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     if (myUnitsUserDossierLocation != null && (myUnitsUserDossierLocation.DossierInInbox || myUnitsUserDossierLocation.DossierOnDesktop))
                     {
-                        var dossierInfo = new RelatedDossierInfo(
+                        result.Add(new RelatedDossierInfo(
                             type,
                             RelatedDossierLineType.UnitsPersonalControl,
                             dossier.NodeId,
@@ -461,8 +453,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                             true,
                             myUnitsUserDossierLocation.Name,
                             myUnitsUserDossierLocation.DocId
-                        );
-                        result.Add(dossierInfo);
+                        ));
                     }
                 }
             }

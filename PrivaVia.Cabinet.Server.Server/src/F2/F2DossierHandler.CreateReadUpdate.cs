@@ -90,10 +90,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 		{
 			var argDictionary = new Dictionary<string, object>();
 			argDictionary["@dossierNodeId"] = dossierNodeId;
-			var querystatus = dossierHandler
-				.ExistsWhere("F2Dossier.NodeId=@dossierNodeId", argDictionary);
 			// Any count of one or more means the dossier exists.
-			return querystatus >= 1;
+			return dossierHandler
+				.ExistsWhere("F2Dossier.NodeId=@dossierNodeId", argDictionary) >= 1;
 		}
 		/// <summary>
 		/// Read F2Dossier but write log only if dossier has been read

@@ -134,8 +134,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if ((bool)DossierAppSettings.OverwriteUserDefaultSender)
                 return (DefaultSenderEnum)DossierAppSettings.DefaultSender;
 
-            F2UserSettings userSettings = F2UserSettingsService.GetSettingsForUser(new GetF2UserSettingsArgs());
-            return userSettings.DefaultSender;
+            return F2UserSettingsService.GetSettingsForUser(new GetF2UserSettingsArgs()).DefaultSender;
         }
 
         /// <summary>
@@ -194,8 +193,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             IEnumerable<EsdhParty> receiversParsed = EsdhPartiesParser(receiverEmails);
             IEnumerable<EsdhParty> ccReceiversParsed = EsdhPartiesParser(ccEmails);
             IEnumerable<EsdhParty> bccReceiversParsed = EsdhPartiesParser(bccEmails);
-            var returnValue = 
-                this.CreateNewEmptyDossier(
+            return this.CreateNewEmptyDossier(
                     dossierName,
                     receiversParsed as List<EsdhParty>,
                     ccReceiversParsed as List<EsdhParty>,
@@ -224,8 +222,6 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     updateDossierNodeAccesAction,
                     doCreateMessageIds
                     );
-
-            return returnValue;
         }
 
         /// <summary>
@@ -628,9 +624,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <param name="dossierNodeId"> The dossier to attach the special document to.</param>
         private void CreateSpecialDocument(long dossierNodeId, string language = null, SignatureDTO defaultSignature = null)
         {
-            var templateHandler = new F2HtmlTemplateHandler(this);
-
-            string template = templateHandler.GetDossierDocumentContent();
+            string template = new F2HtmlTemplateHandler(this).GetDossierDocumentContent();
             string styleTemplate = F2HtmlTemplateHandler.GetEditorStyleTemplate();
 
             // The template is normalized to full UTF-8 HTML with the editor style before the

@@ -328,8 +328,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             //Update the title if changed
             if (dos.Title != title)
             {
-                var titleWrite = bl.CanEditTitle();
-                if (!titleWrite)
+                if (!bl.CanEditTitle())
                 {
                     throw new ValidationException(Product.F2.Common.Dossiers.DossierErrorReason.NoWriteAccess, _("You are not allowed to change the title of this dossier"));
                 }
@@ -382,9 +381,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (dossier == null)
                 return false;
 
-            var serverDossierBusinessLogic = new ServerDossierBusinessLogic(dossier);
-            var result = serverDossierBusinessLogic.CanEditDocuments(false);
-            if (result.Cannot)
+            if (new ServerDossierBusinessLogic(dossier).CanEditDocuments(false).Cannot)
                 return false;
 
             var dossierDocument = DocHandler.GetChildDocumentByF2DocumentType(dossier.NodeId, F2DocumentType.DossierDocument, CurrentUserInfo);
@@ -492,8 +489,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                         var fileName = Path.Combine(System.IO.Path.GetTempPath(), Path.GetRandomFileName() + ".html");
                         System.Text.Encoding encoding;
                         Product.F2.Common.SimpleEmail email;
-                        var genStatus = this.MailHandler.ExtractToHtmlFile(doc.NodeId, doc.Version, CurrentUserInfo, null, fileName, out encoding, out email);
-                        if (genStatus)
+                        if (this.MailHandler.ExtractToHtmlFile(doc.NodeId, doc.Version, CurrentUserInfo, null, fileName, out encoding, out email))
                         {
                             var data = File.ReadAllBytes(fileName);
                             var md5 = Document.ContentMd5(data);
@@ -522,8 +518,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (copyAttachedDocuments)
             {
                 AttachedDossierHandler adh = new AttachedDossierHandler();
-                var attached = adh.Read(fromDossierNodeId);
-                foreach (var ad in attached)
+                foreach (var ad in adh.Read(fromDossierNodeId))
                 {
                     adh.Copy(ad, toDossierNodeId, documentIdMapping);
                 }
@@ -569,8 +564,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (replyToDos == null)
                 return;
 
-            var documents = DocHandler.GetChildrenDocuments(replyToDos.NodeId, false, false, CurrentUserInfo);
-            foreach (var doc in documents)
+            foreach (var doc in DocHandler.GetChildrenDocuments(replyToDos.NodeId, false, false, CurrentUserInfo))
             {
                 // Only Original documents that are not linked mail documents are copied, and they
                 // go to the bottom.
@@ -582,8 +576,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             }
 
             AttachedDossierHandler adh = new AttachedDossierHandler();
-            var attached = adh.Read(replyToDos.NodeId);
-            foreach (var ad in attached)
+            foreach (var ad in adh.Read(replyToDos.NodeId))
             {
                 // Attached dossiers are copied without a document id mapping, so they keep their
                 // original document references.
@@ -686,8 +679,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Attached dossiers are copied without a document id mapping, so their links are not
             // redirected to the duplicated documents.
             var adh = new AttachedDossierHandler();
-            var attached = adh.Read(sourceDossierNodeId);
-            foreach (var ad in attached)
+            foreach (var ad in adh.Read(sourceDossierNodeId))
             {
                 adh.Copy(ad, targetDossierNodeId, documentIdMapping: null);
             }

@@ -421,8 +421,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 }
                 else
                 {
-                    var message = _("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossierToUpdate.Title, lockInfo[0].UserName, lockInfo[0].StartTime.ToDefaultDateTimeString());
-                    throw new AccessDeniedException(message, false, true);
+                    throw new AccessDeniedException(_("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossierToUpdate.Title, lockInfo[0].UserName, lockInfo[0].StartTime.ToDefaultDateTimeString()), false, true);
                 }
             }
             else
@@ -449,8 +448,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 }
                 else
                 {
-                    var alreadyUpdatedMessage = _("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossierToUpdate.Title, lockInfo[0].UserName, lockInfo[0].StartTime.ToDefaultDateTimeString());
-                    throw new AccessDeniedException(alreadyUpdatedMessage, false, true);
+                    throw new AccessDeniedException(_("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossierToUpdate.Title, lockInfo[0].UserName, lockInfo[0].StartTime.ToDefaultDateTimeString()), false, true);
                 }
             }
             else
@@ -562,8 +560,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 }
                 else
                 {
-                    var message = _("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossier.Title, lockInfo[0].UserName, lockInfo[0].StartTime.ToDefaultDateTimeString());
-                    throw new AccessDeniedException(message + "\n\r", false, true);
+                    throw new AccessDeniedException(_("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossier.Title, lockInfo[0].UserName, lockInfo[0].StartTime.ToDefaultDateTimeString()) + "\n\r", false, true);
                 }
             }
             else

@@ -177,8 +177,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     continue;
                 }
 
-                ServerDossierBusinessLogic dossierBusinessLogic = new ServerDossierBusinessLogic(dossier, new ServerContextInformation(CurrentUserInfo));
-                CanResult dossierCanMoveCheck = dossierBusinessLogic.CanMoveToWithResult(moveTo);
+                CanResult dossierCanMoveCheck = new ServerDossierBusinessLogic(dossier, new ServerContextInformation(CurrentUserInfo)).CanMoveToWithResult(moveTo);
                 if (!dossierCanMoveCheck.Can)
                 {
                     errorMessages.Add(dossierCanMoveCheck.Message);
@@ -190,11 +189,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // Only the first editor is named in the message, even when several hold a lock.
                 if (editors.Count > 0)	//Der er locks på dossieret
                 {
-                    string errorMessage = _("The dossier '{0}' cannot be moved because it has been locked by {1} at {2}.",
+                    errorMessages.Add(_("The dossier '{0}' cannot be moved because it has been locked by {1} at {2}.",
                                                         dossier.Title,
                                                         editors[0].UserName,
-                                                        editors[0].StartTime.ToDefaultDateTimeString());
-                    errorMessages.Add(errorMessage);
+                                                        editors[0].StartTime.ToDefaultDateTimeString()));
                     continue;
                 }
 
@@ -203,8 +201,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     if (EsdhPartyHandler.HasInternalPartiesOtherThanCreator(dossier.NodeId))
                     {
-                        string errorMessage = _("The dossier '{0}' cannot be moved because it has internal receivers.", dossier.Title);
-                        errorMessages.Add(errorMessage);
+                        errorMessages.Add(_("The dossier '{0}' cannot be moved because it has internal receivers.", dossier.Title));
                         continue;
                     }
                 }
@@ -258,9 +255,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             else //slet permanent
             {
                 //sletter "rekursivt" dossieret og alt dets indhold. Det er derfor vi går videre ned et niveau i traverseringen for at komme til MatchFiles.
-                bool success = TreeHandler.SoftDeleteTree(dossierVersion.NodeId, false, CurrentUserInfo, deleteArgs);
-
-                if (!success)
+                if (!TreeHandler.SoftDeleteTree(dossierVersion.NodeId, false, CurrentUserInfo, deleteArgs))
                     return;
 
                 //slet links til andre sager
@@ -288,8 +283,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <returns></returns>
         public bool HasInternalPartiesOtherThanCreator(F2Dossier dossier, UserInfo uinf)
         {
-            List<EsdhParty> receivers = EsdhPartyHandler.GetRelatedParties(dossier.NodeId, uinf, false);
-            foreach (var receiver in receivers)
+            foreach (var receiver in EsdhPartyHandler.GetRelatedParties(dossier.NodeId, uinf, false))
             {
                 // DocId is compared with the creator's user id, so for internal parties DocId
                 // holds the user id. A null DocId never equals the creator and counts as another
@@ -317,8 +311,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             SqlCommand cmd = dbh.BuildCommand(query);
             cmd.Parameters.AddWithValue("@exchangeEntryId", entryId);
 
-            DataSet ds = dbh.SqlQuery(cmd);
-            DataTable dt = ds.Tables[0];
+            DataTable dt = dbh.SqlQuery(cmd).Tables[0];
 
             // Returns a node id only when exactly one row comes back. Because of TOP 1 that means
             // any non-deleted match, and null when there is none.
@@ -381,8 +374,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             {
                 // One entry is added per input id, in input order, even when the lookup returns
                 // null, so the result lines up with the ids by index.
-                EsdhParty p = EsdhPartyHandler.GetReceiverRegistrationForMe(nodeid, CurrentUserInfo);
-                resultlist.Add(p);
+                resultlist.Add(EsdhPartyHandler.GetReceiverRegistrationForMe(nodeid, CurrentUserInfo));
             }
 
             return resultlist;
@@ -396,11 +388,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// <returns></returns>
         public AdditionalF2DossierInfo GetAdditionalF2DossierInfo(long dossierNodeId)
         {
-            var dossier = Read(dossierNodeId);
-
             // A dossier the user cannot read comes back as null. The overload then returns an
             // object with only empty party fields.
-            return GetAdditionalF2DossierInfo(dossier);
+            return GetAdditionalF2DossierInfo(Read(dossierNodeId));
         }
 
         /// <summary>
@@ -431,8 +421,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             if (dossier != null)
             {
-                EsdhPartyWithId responsibleWithId = EsdhPartyHandler.GetResponsibleUnitWithId(dossier.NodeId);
-                resultInfo.ResponsibleUnitDocId = responsibleWithId?.DocId;
+                resultInfo.ResponsibleUnitDocId = EsdhPartyHandler.GetResponsibleUnitWithId(dossier.NodeId)?.DocId;
                 resultInfo.KeyWords = new KeyWordHandler().Read(dossier.NodeId);
                 // Case security groups only exist for journalized dossiers, whose parentId is the
                 // case. Otherwise both fields stay null.
@@ -535,8 +524,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     resultInfo.NgDPDispatchInfoDTO = ngdpDispatchResult.Value.ToDTO(new DBHandler().Now);
                 }
 
-                BOMCase bomCase = new BOMCaseHandler().GetNullable(dossier.parentId);
-                resultInfo.IsBOMRelated = (bomCase != null);
+                resultInfo.IsBOMRelated = (new BOMCaseHandler().GetNullable(dossier.parentId) != null);
                 resultInfo.NodeLockDescription = NodeLockService.CheckLock(dossier.NodeId);
 
                 if (dossier.CaseCopyId != null)

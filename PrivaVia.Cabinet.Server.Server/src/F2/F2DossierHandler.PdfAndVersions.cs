@@ -156,9 +156,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 logger.ErrorFormat("Error in deleting temporaryfile: {0}, not critical...", exception);
             }
 
-            Guid pdfGuid = TempDocumentsHandler.CreateTempDocument(readbytes);
-
-            return pdfGuid;
+            return TempDocumentsHandler.CreateTempDocument(readbytes);
         }
 
         /// <summary> Creates a dossier pdf and stores it in the temp folder </summary>
@@ -291,10 +289,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         private bool BlockOperationBecauseCaseIsClosed(long caseNodeId, out string f2CaseNumber)
         {
-            CaseHandler caseHandler = new CaseHandler();
             // The case is read without node access checks, so the closed-case check gives the same
             // answer for every user.
-            F2Case f2case = caseHandler.ReadWithoutNodeAccessChecks(caseNodeId, false);
+            F2Case f2case = new CaseHandler().ReadWithoutNodeAccessChecks(caseNodeId, false);
             f2CaseNumber = f2case?.F2CaseNumber;
             return BlockOperationBecauseCaseIsClosed(f2case);
         }
@@ -334,8 +331,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // closed-case check applies.
             if (activeDossier.IsOnCase)
             {
-                CaseHandler caseHandler = new CaseHandler();
-                F2Case f2case = caseHandler.ReadWithoutNodeAccessChecks(activeDossier.parentId, false);
+                F2Case f2case = new CaseHandler().ReadWithoutNodeAccessChecks(activeDossier.parentId, false);
                 // A closed case is reported as a ValidationException that carries the case number.
                 // This happens before the business logic ever sees the status.
                 if (BlockOperationBecauseCaseIsClosed(f2case))
@@ -357,9 +353,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (!skipValidation)
             {
 
-                var serverDossierBusinessLogic = new ServerDossierBusinessLogic(activeDossier); ;
-
-                var canResult = serverDossierBusinessLogic.CanCreateNewVersion(GetCaseStatusForDossier(activeDossier));
+                var canResult = new ServerDossierBusinessLogic(activeDossier).CanCreateNewVersion(GetCaseStatusForDossier(activeDossier));
                 if (!canResult.Can)
                 {
                     throw new AccessDeniedException(_("Could not create new dossier version. Error {0}", canResult.Message), localizeMsg: false, showMessageOnClient: true);
@@ -630,8 +624,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // is saved.
             AccessHandler.UpdateDossierNodeAccess(newActiveDossier.NodeId);
 
-            var responsibleUnitWithId = EsdhPartyHandler.GetResponsibleUnitWithId(newActiveDossier.NodeId);
-            newActiveDossier.ResponsibleUnitId = responsibleUnitWithId?.DocId;
+            newActiveDossier.ResponsibleUnitId = EsdhPartyHandler.GetResponsibleUnitWithId(newActiveDossier.NodeId)?.DocId;
 
             // The restored field values are saved in one internal update after all the copying is
             // finished.

@@ -203,8 +203,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
 
     public override void AfterReadList(object objectList) {
       base.AfterReadList(objectList);
-      var result = (IEnumerable<F2Dossier>)objectList;
-      foreach (var dossier in result) {
+      foreach (var dossier in (IEnumerable<F2Dossier>)objectList) {
         DeserializeNodeInfoDescription(dossier);
         if (!ApprovalProcessLicensed) dossier.HasApprovalProcess = false;
       }
@@ -383,9 +382,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2 {
     private List<string> GetContentIds(byte[] content) {
       var encoding = EncodingUtility.TryResolveEncoding(content);
       var html = encoding.GetString(content);
-      var imageContentIds = ImageHelper.GetImageContentIds(html);
 
-      return imageContentIds;
+      return ImageHelper.GetImageContentIds(html);
     }
 
     /// <summary>

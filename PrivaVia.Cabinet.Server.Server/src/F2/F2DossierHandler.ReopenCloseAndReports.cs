@@ -118,8 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             if (lockedList.Count > 0)
             {
-                var message = _("The dossier '{0}' cannot be closed because it has been locked by {1} at {2}.", dossier.Title, lockedList[0].UserName, lockedList[0].StartTime.ToDefaultDateTimeString());
-                throw new ValidationException(message);
+                throw new ValidationException(_("The dossier '{0}' cannot be closed because it has been locked by {1} at {2}.", dossier.Title, lockedList[0].UserName, lockedList[0].StartTime.ToDefaultDateTimeString()));
             }
 
             if (dossier.Status == DossierStatusTypes.InProgress)
@@ -156,8 +155,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             if (lockedList.Count > 0)
             {
-                var message = _("The dossier '{0}' cannot be closed because it has been locked by {1} at {2}.", dossier.Title, lockedList[0].UserName, lockedList[0].StartTime.ToDefaultDateTimeString());
-                throw new ValidationException(message);
+                throw new ValidationException(_("The dossier '{0}' cannot be closed because it has been locked by {1} at {2}.", dossier.Title, lockedList[0].UserName, lockedList[0].StartTime.ToDefaultDateTimeString()));
             }
 
             if (dossier.HasUnseenEndorsements)
@@ -324,8 +322,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     // Only dossier lines are relinked, and each link call skips all user
                     // interaction. The empty string and -1 are passed as they stand to the DTO
                     // constructor.
-                    var dossier = new LinkCaseToDossierDTO(relDoss.NodeId, "", -1);
-                    LinkCaseToDossier(dossier, newCaseNodeId, null, userInfo, UserInteractionArgs.SkipAll);
+                    LinkCaseToDossier(new LinkCaseToDossierDTO(relDoss.NodeId, "", -1), newCaseNodeId, null, userInfo, UserInteractionArgs.SkipAll);
                 }
             }
         }
@@ -365,8 +362,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             var db = new DBHandler();
             var cmd = db.BuildCommand(sqlDossierDocuments);
             cmd.Parameters.AddWithValue("@dossierNodeId", dossierNodeId);
-            var ds = db.SqlQuery(cmd);
-            var dtable = ds.Tables[0];
+            var dtable = db.SqlQuery(cmd).Tables[0];
 
             // The document fields are filled only when exactly one journalized document matches.
             // With zero or several matches, lastupdatedInfo keeps whatever values it already had.
@@ -469,8 +465,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             fakeDocument.FileExtension = ".pdf";
             fakeDocument.F2DocumentType = F2DocumentType.Other;
             var pdfFile = CreateReportPdf(args.DossierNodes, args.DocumentsInfo, args.IncludeContent);
-            var tempDocGuid = TempDocumentsHandler.CreateTempDocument(pdfFile);
-            return tempDocGuid;
+            return TempDocumentsHandler.CreateTempDocument(pdfFile);
         }
 
         /// <summary>

@@ -205,8 +205,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         private bool IsBOMDossier(F2Dossier originalDossier)
         {
-            BOMDossier bomDossier = BOMDossierHandler.GetNullable(originalDossier.NodeId);
-            return bomDossier != null;
+            return BOMDossierHandler.GetNullable(originalDossier.NodeId) != null;
         }
 
         /// <summary>
@@ -475,8 +474,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             string senderDisplayName = null;
             if (sender == null)
             {
-                EsdhParty senderParty = EsdhPartyHandler.GetSender(originalDossier.NodeId, CurrentUserInfo);
-                senderDisplayName = senderParty?.DisplayTitle;
+                senderDisplayName = EsdhPartyHandler.GetSender(originalDossier.NodeId, CurrentUserInfo)?.DisplayTitle;
             }
             else
                 senderDisplayName = sender;

@@ -53,8 +53,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 }
                 else
                 {
-                    string errorMessage = _("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossier.Title, documentEditors[0].UserName, documentEditors[0].StartTime.ToDefaultDateTimeString());
-                    throw new AccessDeniedException(errorMessage + "\n\r");
+                    throw new AccessDeniedException(_("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossier.Title, documentEditors[0].UserName, documentEditors[0].StartTime.ToDefaultDateTimeString()) + "\n\r");
                 }
             }
             else
@@ -63,8 +62,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         private void AddConfiguredMergeToCasePartiesKeyWord(long dossierNodeId)
         {
-            var dossier = Read(dossierNodeId);
-            this.AddConfiguredMergeToCasePartiesKeyWordToDossier(dossier);
+            this.AddConfiguredMergeToCasePartiesKeyWordToDossier(Read(dossierNodeId));
 
         }
 
@@ -142,8 +140,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // Update extra dossier access eventhough EsdhPartyHandler.UpdateDossierNodeAccess will update access
             // Before AccessHandler.UpdateDossierNodeAccess is executed, new responsible's access is not right
-            EsdhPartyWithId responsibleUnitWithDocId = EsdhPartyHandler.GetResponsibleUnitWithId(dossier.NodeId);
-            int? responsibleUnitDocId = responsibleUnitWithDocId?.DocId;
+            int? responsibleUnitDocId = EsdhPartyHandler.GetResponsibleUnitWithId(dossier.NodeId)?.DocId;
             EsdhPartyHandler.UpdateDossierAccessTypeRepresentation(
                 dossier,
                 dossier.AccessType,
@@ -165,14 +162,12 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         [Obsolete("Use SetUnitAsDossierResponsible or SetCaseWorkerAsDossierResponsible instead")]
         public void SetUserAsDossierResponsible(long dossierNodeId, int docId, UserInteractionArgs userInteractionArgs)
         {
-            EsdhParty party = EsdhPartyHandler.GetUserAsEsdhParty(null, docId, CurrentUserInfo, false);
-            SetPartyAsDossierResponsible(dossierNodeId, party, userInteractionArgs);
+            SetPartyAsDossierResponsible(dossierNodeId, EsdhPartyHandler.GetUserAsEsdhParty(null, docId, CurrentUserInfo, false), userInteractionArgs);
         }
 
         public void SetCaseWorkerAsDossierResponsible(long dossierNodeId, int caseWorkerMembershipId, UserInteractionArgs userInteractionArgs)
         {
-            EsdhParty party = EsdhPartyHandler.GetUserByMembershipId(caseWorkerMembershipId, CurrentUserInfo);
-            SetPartyAsDossierResponsible(dossierNodeId, party, userInteractionArgs);
+            SetPartyAsDossierResponsible(dossierNodeId, EsdhPartyHandler.GetUserByMembershipId(caseWorkerMembershipId, CurrentUserInfo), userInteractionArgs);
         }
 
         private void SetPartyAsDossierResponsible(long dossierNodeId, EsdhParty party, UserInteractionArgs userInteractionArgs)
@@ -233,8 +228,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             List<F2ConcurrentEditorInfo> documentEditors = DocumentEditorsHandler.GetDocumentEditors(NodeBase.DocumentLockKey(dossierId), CurrentUserInfo);
             if (documentEditors.Count > 0)
             {
-                string errorMessage = _("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossier.Title, documentEditors[0].UserName, documentEditors[0].StartTime.ToDefaultDateTimeString());
-                throw new AccessDeniedException(errorMessage);
+                throw new AccessDeniedException(_("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossier.Title, documentEditors[0].UserName, documentEditors[0].StartTime.ToDefaultDateTimeString()));
             }
 
             if (!AccessHandler.AccessRightWrite(dossier.NodeId, CurrentUserInfo))
@@ -268,8 +262,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             List<F2ConcurrentEditorInfo> documentEditors = DocumentEditorsHandler.GetDocumentEditors(NodeBase.DocumentLockKey(dossierId), CurrentUserInfo);
             if (documentEditors.Count > 0)
             {
-                string errorMessage = _("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossier.Title, documentEditors[0].UserName, documentEditors[0].StartTime.ToDefaultDateTimeString());
-                throw new AccessDeniedException(errorMessage);
+                throw new AccessDeniedException(_("The dossier '{0}' cannot be updated because it has been locked by {1} at {2}.", dossier.Title, documentEditors[0].UserName, documentEditors[0].StartTime.ToDefaultDateTimeString()));
             }
 
             if (!AccessHandler.AccessRightWrite(dossier.NodeId, CurrentUserInfo))

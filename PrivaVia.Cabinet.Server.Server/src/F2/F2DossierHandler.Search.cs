@@ -84,19 +84,17 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // An empty extra field list means rows carry only Id, SortDate and LastModified, which
             // are the only columns read below.
             BuildSearchListSql(command, true, searchArguments, new List<ExtraSelectField>(), maxResults);
-            DataSet dataSet = handler.SqlQuery(command);
-            DataTable tblListEntries = dataSet.Tables[0];
+            DataTable tblListEntries = handler.SqlQuery(command).Tables[0];
 
             List<F2DossierListEntry> lstEntries = new List<F2DossierListEntry>();
             foreach (DataRow row in tblListEntries.Rows)
             {
-                F2DossierListEntry f2DossierListEntry = new F2DossierListEntry()
+                lstEntries.Add(new F2DossierListEntry()
                 {
                     NodeId = (long)row["Id"],
                     ListDate = (DateTime)row["SortDate"],
                     LastModified = (DateTime)row["LastModified"]
-                };
-                lstEntries.Add(f2DossierListEntry);
+                });
             }
             // The timing is only written when the performance logger has info enabled.
             if (performanceLogger.IsInfoEnabled)
@@ -114,9 +112,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             DBHandler handler = new DBHandler();
             SqlCommand command = handler.NewCommand();
             this.BuildSearchSql(command, true, string.Empty, searchArguments, maxResults);
-            DataSet dataSet = handler.SqlQuery(command);
-            DataTable tblListEntries = dataSet.Tables[0];
-            return tblListEntries;
+            return handler.SqlQuery(command).Tables[0];
         }
 
         /// <summary>
@@ -199,8 +195,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
             command.Parameters.AddWithValue(prefix + keyPair.Key, keyPair.Value);
           }
           var dossiers = new List<F2Dossier>();
-          var results = handler.SqlQuery(command);
-          foreach (DataRow row in results.Tables[0].Rows)
+          foreach (DataRow row in handler.SqlQuery(command).Tables[0].Rows)
           {
             var dossier = new F2Dossier();
             GenericHandler<F2Dossier>.AddValuesToObject(dossier, row, "");
@@ -241,9 +236,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
           DBHandler handler = new DBHandler();
           SqlCommand command = handler.NewCommand();
           BuildSearchSql(command, true, selectionList, searchArguments, maxResults, false, true);
-          DataSet ds = handler.SqlQuery(command);
-          DataTable tbl = ds.Tables[0];
-          return tbl.AsEnumerable();
+          return handler.SqlQuery(command).Tables[0].AsEnumerable();
         }
 
       /// <summary>
@@ -284,18 +277,14 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
 
         // PreSelect has to come before the select so that any setup it contains runs first in the
         // same batch.
-        var cmd = (string.IsNullOrEmpty(searchArguments.PreSelect) ? "" : searchArguments.PreSelect + "\n") + $"select f2dossier.nodeId {fromStatement} where {whereStatement}";
-
-        command.CommandText = cmd;
+        command.CommandText = (string.IsNullOrEmpty(searchArguments.PreSelect) ? "" : searchArguments.PreSelect + "\n") + $"select f2dossier.nodeId {fromStatement} where {whereStatement}";
         // Adds both the parameters from the generated FROM clause, including @filterNodeId, and
         // those created by WhereExpression.
         AddSearchParameters(command, searchArguments, sqlParameters);
 
         var res = new List<long>();
 
-        var ds = handler.SqlQuery(command);
-        var tbl = ds.Tables[0];
-        foreach (DataRow row in tbl.Rows){
+        foreach (DataRow row in handler.SqlQuery(command).Tables[0].Rows){
             res.Add((long) row["nodeId"]);
         }
         return res;
@@ -338,8 +327,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
         if (addNodeTypeRestriction) searchArguments.NodeType = NodeTypes.EsdhDossier;
 
         // find alle attributes med typen PartySearchArgument
-        var propertyInfos = searchArguments.GetType().GetProperties();
-        foreach (var propertyInfo in propertyInfos)
+        foreach (var propertyInfo in searchArguments.GetType().GetProperties())
         {
           if (propertyInfo.PropertyType == typeof(F2DossierSearchArguments.PersonOrUnit))
           {
@@ -450,8 +438,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
                  commandWithSearchLocation.Parameters.Add("@MatchSearchlocation", SqlDbType.Int).Value = matchSearchLocation;
 
               List<F2Dossier> lstObjects = new List<F2Dossier>();
-              DataSet dataSet = handler.SqlQuery(commandWithSearchLocation);
-              DataTable tblObjects = dataSet.Tables[0];
+              DataTable tblObjects = handler.SqlQuery(commandWithSearchLocation).Tables[0];
 
               // The match flag is read from its own column before the generic mapping fills the
               // rest of the dossier.
@@ -468,8 +455,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
           {
               F2DossierSearchArguments searchArguments2 = F2DossierSearchArguments.Empty();
               searchArguments2.ParentId = esdhCaseNodeId;
-              List<F2Dossier> lstObjects = Search(searchArguments2, maxResults).Dossiers;
-              return lstObjects;
+              return Search(searchArguments2, maxResults).Dossiers;
           }
       }
 
@@ -524,8 +510,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
               commandWithSearchLocation.Parameters.Add("@MatchSearchlocation", SqlDbType.Int).Value = matchSearchLocation;
 
           List<F2CaseSearchDossierListEntry> lstObjects = new List<F2CaseSearchDossierListEntry>();
-          DataSet dataSet = handler.SqlQuery(commandWithSearchLocation);
-          DataTable tblObjects = dataSet.Tables[0];
+          DataTable tblObjects = handler.SqlQuery(commandWithSearchLocation).Tables[0];
 
           foreach (DataRow row in tblObjects.Rows)
           {
@@ -564,9 +549,8 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
                                                       AND dossierlocation.location = @MatchSearchlocation
                                                       AND dossierlocation.nodeId = Node.id)";
           }
-          sql = sql.Replace("$matchsearchlocationsql$", matchSearchLocationSQL);
 
-          return sql;
+          return sql.Replace("$matchsearchlocationsql$", matchSearchLocationSQL);
       }
 
       /// <summary>
@@ -576,11 +560,9 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
       /// </summary>
       public bool ResendDossier(long dossierNodeId, EsdhUserInfo userInfo)
       {
-          var handler = new F2NodeInfoHandler(userInfo);
-
           // This runs even when nothing is requeued, so the envelope result is removed in every
           // case.
-          handler.DeleteNodeInfoForNode(dossierNodeId, null, NodeInfoTypes.SendDossierFailed);
+          new F2NodeInfoHandler(userInfo).DeleteNodeInfoForNode(dossierNodeId, null, NodeInfoTypes.SendDossierFailed);
 
           var result = MailOutQueueHandler.ClearErrorResult(dossierNodeId);
           if (result > 0)
@@ -599,8 +581,7 @@ EXEC sp_xml_preparedocument @xmlHandle output, @DossierListAsXML
       public void AddNodeInfoForSendDossier(long dossierNodeId, LazyLocalizedString description, string infoFrom)
       {
           var info = new F2NodeInfo(dossierNodeId, CurrentUserInformation.CurrentUserId, NodeInfoTypes.SendDossierFailed, infoFrom, description, null);
-          var infoHandler = new F2NodeInfoHandler();
-          infoHandler.CreateNewNodeInfo(info);
+          new F2NodeInfoHandler().CreateNewNodeInfo(info);
       }
   }
 }

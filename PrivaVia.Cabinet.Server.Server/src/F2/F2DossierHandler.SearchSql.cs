@@ -69,15 +69,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     // Due date for the "today" task searches is the end of tomorrow, not of today.
                     // For example, run on 10 March it binds 11 March 23:59:59, so tasks due
                     // tomorrow are included.
-                    var today = DateTime.Today.AddDays(1) + new TimeSpan(23, 59, 59);
-                    cmd.Parameters.AddWithValue("@standardSearch_tomorrow", today);
+                    cmd.Parameters.AddWithValue("@standardSearch_tomorrow", DateTime.Today.AddDays(1) + new TimeSpan(23, 59, 59));
                     cmd.Parameters.AddWithValue("@standardSearch_receiverRegistration", PartyType.ReceiverRegistration);
                     cmd.Parameters.AddWithValue("@standardSearch_InProgress", 0);
                     break;
                 case StandardSearch.OtherEmployeesTasksToday:
                     cmd.Parameters.AddWithValue("@standardSearch_userDocId", userId);
-                    var today2 = DateTime.Today.AddDays(1) + new TimeSpan(23, 59, 59);
-                    cmd.Parameters.AddWithValue("@standardSearch_tomorrow", today2);
+                    cmd.Parameters.AddWithValue("@standardSearch_tomorrow", DateTime.Today.AddDays(1) + new TimeSpan(23, 59, 59));
                     cmd.Parameters.AddWithValue("@standardSearch_organizationDocId", organizationId);
                     cmd.Parameters.AddWithValue("@standardSearch_receiverRegistration", PartyType.ReceiverRegistration);
                     cmd.Parameters.AddWithValue("@standardSearch_InProgress", 0);
@@ -96,23 +94,19 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     // Responsible-unit dossiers count as due when unread for two days. The
                     // very-due variant uses seven days. With today 10 March, this binds 8 March
                     // and 3 March.
-                    var dueFromDate2 = DateTime.Today.AddDays(-2);
-                    cmd.Parameters.AddWithValue("@DossierReadFromDate", dueFromDate2);
+                    cmd.Parameters.AddWithValue("@DossierReadFromDate", DateTime.Today.AddDays(-2));
                     break;
                 case StandardSearch.ResponsibleMeVeryDue:
                     cmd.Parameters.AddWithValue("@standardSearch_organizationDocId", organizationId);
-                    var veryDueFromDate2 = DateTime.Today.AddDays(-7);
-                    cmd.Parameters.AddWithValue("@DossierReadFromDate", veryDueFromDate2);
+                    cmd.Parameters.AddWithValue("@DossierReadFromDate", DateTime.Today.AddDays(-7));
                     break;
                 case StandardSearch.CaseWorkerMeDue:
                     cmd.Parameters.AddWithValue("@standardSearch_userDocId", userId);
-                    var dueFromDate = DateTime.Today.AddDays(-2);
-                    cmd.Parameters.AddWithValue("@DossierReadFromDate", dueFromDate);
+                    cmd.Parameters.AddWithValue("@DossierReadFromDate", DateTime.Today.AddDays(-2));
                     break;
                 case StandardSearch.CaseWorkerMeVeryDue:
                     cmd.Parameters.AddWithValue("@standardSearch_userDocId", userId);
-                    var veryDueFromDate = DateTime.Today.AddDays(-7);
-                    cmd.Parameters.AddWithValue("@DossierReadFromDate", veryDueFromDate);
+                    cmd.Parameters.AddWithValue("@DossierReadFromDate", DateTime.Today.AddDays(-7));
                     break;
                 case StandardSearch.MyDocuments:
                     cmd.Parameters["@SearchLocation"].Value = 2;
@@ -468,12 +462,10 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             string where = "node.deleted is null\n and " + searchArguments.WhereExpression(checkcmd, CurrentUserInfo, CurrentUserInformation.CurrentUserId);
             var userId = CurrentUserInformation.CurrentUserId;
             ResolveMeAndMyUnit(searchArguments, false, userId);
-            string sql;
             Dictionary<string, object>
             parameters,
             parameters2;
-            sql = $"SELECT f2Dossier.NodeId {dossierHandler.GenerateFromListSql(null, typeof(F2Dossier), false, null, out parameters)}" + dossierHandler.GenerateWhereSql(null, typeof(F2Dossier), where, out parameters2);
-            checkcmd.CommandText = sql;
+            checkcmd.CommandText = $"SELECT f2Dossier.NodeId {dossierHandler.GenerateFromListSql(null, typeof(F2Dossier), false, null, out parameters)}" + dossierHandler.GenerateWhereSql(null, typeof(F2Dossier), where, out parameters2);
 
             if (parameters2 != null)
             {
@@ -492,10 +484,8 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 checkcmd.Parameters.AddWithValue("@organizationId", CurrentUserInfo.OrganizationId.Value);
             if (CurrentUserInfo.AuthorityId.HasValue)
                 checkcmd.Parameters.AddWithValue("@authorityId", CurrentUserInfo.AuthorityId.Value);
-            var data = db.SqlQuery(checkcmd);
-            var result = data.Tables[0];
 
-            foreach (DataRow row in result.Rows)
+            foreach (DataRow row in db.SqlQuery(checkcmd).Tables[0].Rows)
             {
                 // NodeId is read as long, so the column must come back as bigint or the cast
                 // throws.
@@ -584,15 +574,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             cSearchArgs.SearchString = searchText;
             cSearchArgs.Mode = ExtractDossierNodeIdsArgs.ExtractMode.ExtractFromTopSearcHits;
             // The asynchronous call is waited on here, so the ids are available before returning.
-            var res = TaskUtils.ExecuteSingleThreaded(() => CSearchServiceClient.ExtractDossierNodeIdsAsync(CurrentUserInfo.SessionGuid.Value, cSearchArgs));
-            return res.Dossiers;
+            return TaskUtils.ExecuteSingleThreaded(() => CSearchServiceClient.ExtractDossierNodeIdsAsync(CurrentUserInfo.SessionGuid.Value, cSearchArgs)).Dossiers;
         }
 
         private List<F2DossierListEntry> ConductCSearch(F2DossierSearchArguments searchArguments, int maxResults, Stopwatch w)
         {
             var tempwatch = Stopwatch.StartNew();
-            var searchstring = searchArguments.ToCSearchSearchString();
-            var nodeIds = FindDossierNodeIdsUsingCSearch(searchstring, maxResults);
+            var nodeIds = FindDossierNodeIdsUsingCSearch(searchArguments.ToCSearchSearchString(), maxResults);
             tempwatch.Stop();
             logger.Debug($"FindDossierNodeIdsUsingCSearch return {nodeIds.Count} nodeids in {tempwatch.ElapsedMilliseconds} milliseconds");
             // No hits gives an empty list right away, so no SQL runs for an empty id set.

@@ -49,16 +49,13 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             //Collect all docs to be sent from dossier and possibly subdossiers
             var linkedDocs = new List<Document>();
 
-            var subNodes = GetSubNodesForF2Dossier(dossier.NodeId, true, false);
-
-            foreach (var n in subNodes)
+            foreach (var n in GetSubNodesForF2Dossier(dossier.NodeId, true, false))
             {
                 if (n.IsDocument)
                     linkedDocs.Add(n.Document);
                 else
                 {
-                    var docs = DocHandler.GetChildrenDocuments(n.AttachedDossier.NodeId, false, false, CurrentUserInfo);
-                    foreach (var doc in docs)
+                    foreach (var doc in DocHandler.GetChildrenDocuments(n.AttachedDossier.NodeId, false, false, CurrentUserInfo))
                         linkedDocs.Add(doc);
                 }
             }
@@ -443,8 +440,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // therefore stores no partial set of documents.
             foreach (var item in images)
             {
-                Document doc = SaveInlineDocument(dossierNodeId, item.Key, item.Value);
-                attachmentList.Add(doc);
+                attachmentList.Add(SaveInlineDocument(dossierNodeId, item.Key, item.Value));
             }
 
             return returnValue;
@@ -627,8 +623,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (displayName != null)
                 displayName = displayName.Trim();
 
-            MailAddress mailAddress = BuildMailAddress(email, displayName);
-            return mailAddress;
+            return BuildMailAddress(email, displayName);
         }
 
         private void ValidateCopyDocument(long targetDossierNodeId)

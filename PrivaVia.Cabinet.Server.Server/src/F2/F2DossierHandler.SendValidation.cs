@@ -74,8 +74,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         public CanResult CanSendDossier(F2Dossier dossier, bool hasSender, bool hasReceivers, F2Case.CaseStatus? caseStatus)
         {
-            ServerDossierBusinessLogic serverDossierBusinessLogic = new ServerDossierBusinessLogic(dossier, new ServerContextInformation(CurrentUserInfo));
-            return serverDossierBusinessLogic.CanSendDossierWithResult(hasSender, hasReceivers, caseStatus);
+            return new ServerDossierBusinessLogic(dossier, new ServerContextInformation(CurrentUserInfo)).CanSendDossierWithResult(hasSender, hasReceivers, caseStatus);
         }
 
         public string[] GetTrustedDomains()
@@ -100,8 +99,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         public ExternalReceiverTypes CanActivateMetaDataAssistent(long dossierNodeId, List<EsdhParty> parties, EsdhUserInfo userInfo)
         {
 
-            var result = EsdhPartyHandler.HasExternalReceiverAndTrustedReceiver(parties, userInfo.AuthorityId, GetTrustedDomains(), true, userInfo);
-            return result;
+            return EsdhPartyHandler.HasExternalReceiverAndTrustedReceiver(parties, userInfo.AuthorityId, GetTrustedDomains(), true, userInfo);
         }
 
         /// <summary>
@@ -120,8 +118,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             string senderEmail;
             if (sender.IsOrganization)
             {
-                DataRow dataRow = (new OrganizationAPI()).Get(sender.DocId.Value);
-                senderEmail = GetOrganizationSenderWithExtraEmails(sender, dataRow);
+                senderEmail = GetOrganizationSenderWithExtraEmails(sender, (new OrganizationAPI()).Get(sender.DocId.Value));
             }
             else
             {
@@ -181,10 +178,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             if (!SharedMailboxesLicensed)
                 return null;
 
-            List<ExtraEmailDTO> extraEmailDTOS = new ExtraEmailsService().GetExtraEmails(docId);
             // The match is exact and case-sensitive on the stored email; the first match wins when
             // several entries are the same.
-            return extraEmailDTOS.FirstOrDefault((ExtraEmailDTO e) => e.Email == email);
+            return new ExtraEmailsService().GetExtraEmails(docId).FirstOrDefault((ExtraEmailDTO e) => e.Email == email);
         }
 
         public MailAddress ValidateSenderEmailAddress(F2Dossier dossier)
@@ -282,8 +278,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     try
                     {
-                        MailAddress mailAddress = BuildEsdhPartyMailAddress(party);
-                        toParties.Add(mailAddress);
+                        toParties.Add(BuildEsdhPartyMailAddress(party));
                     }
                     catch (MalformedEmailException e)
                     {

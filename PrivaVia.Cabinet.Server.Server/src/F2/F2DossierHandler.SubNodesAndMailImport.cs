@@ -84,8 +84,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // Hidden documents are excluded at both levels: in the sub-node list and in the
             // contents read from each attached dossier. The result keeps the sorted sub-node
             // order, with each attached dossier's documents in place of that node.
-            var subNodes = GetSubNodesForF2Dossier(dossierNodeId, false, includeApprovalProcessDocuments);
-            foreach (var sn in subNodes)
+            foreach (var sn in GetSubNodesForF2Dossier(dossierNodeId, false, includeApprovalProcessDocuments))
             {
                 if (sn.IsDocument)
                 {
@@ -289,8 +288,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             foreach (var s in attachments)
             {
-                var fileInfo = new FileInfo(s);
-                DocHandler.LoadFileAndAttachToNode(s, Path.GetFileNameWithoutExtension(fileInfo.Name),
+                DocHandler.LoadFileAndAttachToNode(s, Path.GetFileNameWithoutExtension(new FileInfo(s).Name),
                     CurrentUserInfo,
                     nodeId);
             }
@@ -507,9 +505,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
             // Then check receivers
 
-            var receivers = GetAllReceivers(dossierNodeId, out var _, out var _, out var _);
-
-            if (receivers.Any(p => !p.IsInternalToAuthority(authority)))
+            if (GetAllReceivers(dossierNodeId, out var _, out var _, out var _).Any(p => !p.IsInternalToAuthority(authority)))
             {
                 return PrivaVia.Product.F2.Common.F2Dossier.DocumentTypes.Outbound;
             }

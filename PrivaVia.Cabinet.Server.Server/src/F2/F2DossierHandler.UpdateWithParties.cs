@@ -413,8 +413,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 EsdhPartyHandler.SetInvolvedParties(currentDossier, involvedParties, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
 
 
-                KeyWordHandler keyWordHandler = new KeyWordHandler();
-                keyWordHandler.SetKeyWordList(dossierNodeId, keywords);
+                new KeyWordHandler().SetKeyWordList(dossierNodeId, keywords);
 
                 // A dossier-less call, which only changes parties, asks for the access check when
                 // writing extension data.

@@ -25,8 +25,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
     {
         private XElement FindExternalRequisitionDataFile(long dossierNodeId)
         {
-            var documents = DocHandler.GetChildrenDocuments(dossierNodeId, false, false, CurrentUserInfo);
-            var xmlDocuments = documents.Where(d => d.FileExtension == ".xml");
+            var xmlDocuments = DocHandler.GetChildrenDocuments(dossierNodeId, false, false, CurrentUserInfo).Where(d => d.FileExtension == ".xml");
             foreach (var xmlDocument in xmlDocuments)
             {
                 // Only the file data is used; the second out value is discarded.
@@ -82,8 +81,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     // so users can see why the link was not made.
                     var msg = _($"Attempted to automatically associate this dossier as the answer to requisition #{reqId}, but it failed for the following reason:\n\n{ex.Message}");
                     logger.Warn(msg, ex);
-                    var chatHander = new ChatHandler();
-                    chatHander.CreateChatWithSingleEntry(dossier.NodeId, F2ChatTypes.Anonymous, msg, new HashSet<int>(), true);
+                    new ChatHandler().CreateChatWithSingleEntry(dossier.NodeId, F2ChatTypes.Anonymous, msg, new HashSet<int>(), true);
                     try
                     {
                         // As a fallback the answer dossier is moved under the requisition
@@ -290,9 +288,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 var user = EmployeeHandler.GetUserInfoBasic(editorId);
                 // Each editor is turned into a party from the staff record so the same
                 // users-and-units check can be used.
-                var editor = EsdhPartyHandler.GetUserAsEsdhParty(null, UserHandler.GetUserId(user), user.StaffId, false, false);
-
-                documentEditors.Add(editor);
+                documentEditors.Add(EsdhPartyHandler.GetUserAsEsdhParty(null, UserHandler.GetUserId(user), user.StaffId, false, false));
             }
 
             var unauthorizedDocumentEditors = NodeAccessHandler.CheckAccessRestrictionAccessForUsersAndUnits(documentEditors, dossierNodeId, CurrentUserInfo, "{0} is currently editing documents on the dossier and is not included in the access restriction.", accessRestriction);

@@ -405,7 +405,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             // The process step is looked up only when one is set, otherwise it is null.
             EnumTypeItem processStep = dossier.ProcessStepId.HasValue ? EnumTypeItemsHandler.GetItemByIdLocalized(dossier.ProcessStepId.Value, false) : null;
 
-            var dossierModel = new DossierModel(dossier, additionalInfo, myUnitUserDossierLocation, myUserDossierLocation,
+            return new DossierModel(dossier, additionalInfo, myUnitUserDossierLocation, myUserDossierLocation,
                                                 deliveryOptions,
                                                 new Dossier.DossierMailService().GetMailOptions(new Product.F2.Common.DossierOperations.GetDossierMailOptionsArgs()
                                                 {
@@ -413,8 +413,6 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                                                 }),
                                                 userInfos, subnodes, approvalProcess, relatedRelations, publicDisclosureCount, unsavedChangesDtos, processStep); 
-
-            return dossierModel;
         }
 
         #endregion
@@ -427,8 +425,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// </summary>
         private List<int> TryGetWorkingDocumentId(long dossierNodeId)
         {
-            var tmp = (new WorkingDocumentHandler()).GetMyWorkingDocuments();
-            var workingDocsForDossier = tmp.FindAll(workingDocument => workingDocument.DossierNodeId == dossierNodeId);
+            var workingDocsForDossier = (new WorkingDocumentHandler()).GetMyWorkingDocuments().FindAll(workingDocument => workingDocument.DossierNodeId == dossierNodeId);
             workingDocsForDossier.RemoveAll(
                 workingDocument => workingDocument.F2DocumentType != F2DocumentType.Incoming && workingDocument.F2DocumentType != F2DocumentType.Outgoing);
 
