@@ -217,7 +217,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 // one they neither block nor get reported.
                 if (child.F2DocumentType == F2DocumentType.ApprovalProcessDocument && !approvalProcessInUse)
                 {
-                    continue;;
+                    continue;
                 }
                 // Documents in any PDF status other than UnderConstruction or Error are treated as
                 // ready and are not listed.
@@ -400,10 +400,6 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 try
                 {
                     Copy(ref copyArgs);
-                }
-                catch (Exception)
-                {
-                    throw;
                 }
                 finally
                 {
