@@ -16,7 +16,7 @@ public class DataTableUtility
         if (!Table.Columns.Contains(ColumnName))
             throw new ApplicationException("Column: " + ColumnName + " does not exist in Table");
         int num = 0;
-        foreach (DataRow row in (InternalDataCollectionBase) Table.Rows)
+        foreach (DataRow row in Table.Rows)
         {
             if ((int) row[ColumnName] == Value)
                 ++num;
@@ -27,7 +27,7 @@ public class DataTableUtility
     public static bool ExistsInDataTable(string _value, DataTable data, string rowTitle)
     {
         bool flag = false;
-        foreach (DataRow row in (InternalDataCollectionBase) data.Rows)
+        foreach (DataRow row in data.Rows)
         {
             if (row[rowTitle].ToString() == _value)
                 flag = true;
@@ -38,7 +38,7 @@ public class DataTableUtility
     public static bool ExistsInDataTable(int _value, DataTable data, string rowTitle)
     {
         bool flag = false;
-        foreach (DataRow row in (InternalDataCollectionBase) data.Rows)
+        foreach (DataRow row in data.Rows)
         {
             if ((int) row[rowTitle] == _value)
                 flag = true;
@@ -50,7 +50,7 @@ public class DataTableUtility
     {
         bool flag1 = false;
         int rowInDataTable = 0;
-        foreach (DataRow row in (InternalDataCollectionBase) data.Rows)
+        foreach (DataRow row in data.Rows)
         {
             int index;
             for (index = 0; index < _value.Length; ++index)
@@ -75,7 +75,7 @@ public class DataTableUtility
     public static ArrayList GetColumnAsArrayList(DataTable table, string columnName)
     {
         ArrayList columnAsArrayList = new ArrayList();
-        foreach (DataRow row in (InternalDataCollectionBase) table.Rows)
+        foreach (DataRow row in table.Rows)
         {
             columnAsArrayList.Add(row[columnName]);
         }
@@ -89,46 +89,46 @@ public class DataTableUtility
         StringWriter sw = new StringWriter(sb);
         ds.Merge(data, true, MissingSchemaAction.AddWithKey);
         ds.Tables[0].TableName = tableName;
-        foreach (DataColumn column in (InternalDataCollectionBase) ds.Tables[0].Columns)
+        foreach (DataColumn column in ds.Tables[0].Columns)
         {
             column.ColumnMapping = MappingType.Attribute;
         }
-        ds.WriteXml((TextWriter) sw, XmlWriteMode.WriteSchema);
+        ds.WriteXml(sw, XmlWriteMode.WriteSchema);
         return sb.ToString();
     }
 
     public static string ConvertDataSetToXML(DataSet ds)
     {
-        foreach (DataTable table in (InternalDataCollectionBase) ds.Tables)
+        foreach (DataTable table in ds.Tables)
         {
-            foreach (DataColumn column in (InternalDataCollectionBase) table.Columns)
+            foreach (DataColumn column in table.Columns)
             {
                 column.ColumnMapping = MappingType.Attribute;
             }
         }
         StringBuilder sb = new StringBuilder();
         using (StringWriter sw = new StringWriter(sb))
-            ds.WriteXml((TextWriter) sw, XmlWriteMode.WriteSchema);
+            ds.WriteXml(sw, XmlWriteMode.WriteSchema);
         return sb.ToString();
     }
 
     public static void ConvertDataSetToXMLFile(DataSet ds, string fileName)
     {
-        foreach (DataTable table in (InternalDataCollectionBase) ds.Tables)
+        foreach (DataTable table in ds.Tables)
         {
-            foreach (DataColumn column in (InternalDataCollectionBase) table.Columns)
+            foreach (DataColumn column in table.Columns)
             {
                 column.ColumnMapping = MappingType.Attribute;
             }
         }
         using (FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None, 4096 /*0x1000*/, FileOptions.None))
-            ds.WriteXml((Stream) fs, XmlWriteMode.WriteSchema);
+            ds.WriteXml(fs, XmlWriteMode.WriteSchema);
     }
 
     public static List<T> GetColumnAsList<T>(DataTable table, string columnName)
     {
         List<T> columnAsList = new List<T>(table.Rows.Count);
-        foreach (DataRow row in (InternalDataCollectionBase) table.Rows)
+        foreach (DataRow row in table.Rows)
         {
             if (row[columnName] is T)
                 columnAsList.Add((T) row[columnName]);
@@ -146,7 +146,7 @@ public class DataTableUtility
         List<string> stringList = new List<string>();
         Dictionary<string, string> dictionary = new Dictionary<string, string>();
         SortedList<string, List<DataRow>> sortedList = new SortedList<string, List<DataRow>>();
-        foreach (DataRow row in (InternalDataCollectionBase) data.Rows)
+        foreach (DataRow row in data.Rows)
         {
             string index1 = row[pivotFieldName].ToString();
             string index2 = row[fieldName].ToString();
@@ -182,21 +182,21 @@ public class DataTableUtility
         {
             DataRow row = table.NewRow();
             if (flag)
-                row["Sum"] = (object) Decimal.Zero;
+                row["Sum"] = Decimal.Zero;
             Hashtable hashtable = new Hashtable();
             foreach (DataRow dataRow in keyValuePair.Value)
             {
-                hashtable[(object) dataRow[pivotFieldName].ToString()] = dataRow[dataFieldName];
+                hashtable[dataRow[pivotFieldName].ToString()] = dataRow[dataFieldName];
                 if (flag)
-                    row["Sum"] = (object) ((Decimal) row["Sum"] + (dataType == typeof (Decimal) ? (Decimal) dataRow[dataFieldName] : (Decimal) (int) dataRow[dataFieldName]));
+                    row["Sum"] = (Decimal) row["Sum"] + (dataType == typeof (Decimal) ? (Decimal) dataRow[dataFieldName] : (Decimal) (int) dataRow[dataFieldName]);
             }
             foreach (string index in stringList)
             {
                 string key = dictionary[index];
-                object obj = hashtable[(object) key];
+                object obj = hashtable[key];
                 row[key.Length == 0 ? DataTableUtility.PivotEmptyValue : key] = obj == null ? DBNull.Value : obj;
             }
-            foreach (DataColumn column in (InternalDataCollectionBase) data.Columns)
+            foreach (DataColumn column in data.Columns)
             {
                 if (column.ColumnName != pivotFieldName && column.ColumnName != dataFieldName)
                     row[column.ColumnName] = keyValuePair.Value[0][column.ColumnName];
@@ -215,7 +215,7 @@ public class DataTableUtility
         string sortFieldName)
     {
         string str = "";
-        foreach (DataColumn column in (InternalDataCollectionBase) row.Table.Columns)
+        foreach (DataColumn column in row.Table.Columns)
         {
             if (column.ColumnName != pivotFieldName && column.ColumnName != dataFieldName && column.ColumnName != sortFieldName)
                 str = str + "," + row[column].ToString();
@@ -225,7 +225,7 @@ public class DataTableUtility
 
     public static DataTable ConvertIEnumerableToDataTable(IEnumerable dataSource)
     {
-        PropertyInfo[] propertyInfoArray = (PropertyInfo[]) null;
+        PropertyInfo[] propertyInfoArray = null;
         DataTable dataTable = new DataTable();
         foreach (object obj in dataSource)
         {
@@ -246,7 +246,7 @@ public class DataTableUtility
             DataRow row = dataTable.NewRow();
             for (int index = 0; index <= propertyInfoArray.Length - 1; ++index)
             {
-                object objA = obj1.GetType().InvokeMember(propertyInfoArray[index].Name, BindingFlags.GetProperty, (Binder) null, obj1, new object[0]);
+                object objA = obj1.GetType().InvokeMember(propertyInfoArray[index].Name, BindingFlags.GetProperty, null, obj1, new object[0]);
                 string fullName = propertyInfoArray[index].PropertyType.FullName;
                 if (objA != null)
                 {
@@ -254,7 +254,7 @@ public class DataTableUtility
                     if (str == "System.DateTime")
                         row[index] = objA;
                     else
-                        row[index] = (object) objA.ToString();
+                        row[index] = objA.ToString();
                 }
             }
             dataTable.Rows.Add(row);
@@ -276,7 +276,7 @@ public class DataTableUtility
         }
         foreach (T instance in list)
         {
-            object[] values = DataTableUtility.GetValues(columns, (object) instance);
+            object[] values = DataTableUtility.GetValues(columns, instance);
             dataTable.Rows.Add(values);
         }
         return dataTable;
@@ -288,7 +288,7 @@ public class DataTableUtility
         for (int index = 0; index < values.Length; ++index)
         {
             PropertyInfo property = instance.GetType().GetProperty(columns[index]);
-            object obj = property.GetValue(instance, (object[]) null);
+            object obj = property.GetValue(instance, null);
             values[index] = obj;
         }
         return values;
@@ -297,7 +297,7 @@ public class DataTableUtility
     public static Dictionary<string, object> GetRowAsDictionary(DataRow row)
     {
         Dictionary<string, object> asDictionary = new Dictionary<string, object>(row.Table.Columns.Count);
-        foreach (DataColumn column in (InternalDataCollectionBase) row.Table.Columns)
+        foreach (DataColumn column in row.Table.Columns)
             asDictionary[column.ColumnName] = row[column.ColumnName];
         return asDictionary;
     }
@@ -333,25 +333,25 @@ public class DataTableUtility
         }
         else
         {
-            foreach (DataRow row in (InternalDataCollectionBase) tab.Rows)
+            foreach (DataRow row in tab.Rows)
             {
-                row["start_action"] = (object) "";
-                row["end_action"] = (object) "";
+                row["start_action"] = "";
+                row["end_action"] = "";
             }
         }
-        tab.Rows[0]["start_action"] = (object) "start";
-        tab.Rows[tab.Rows.Count - 1]["end_action"] = (object) "end";
+        tab.Rows[0]["start_action"] = "start";
+        tab.Rows[tab.Rows.Count - 1]["end_action"] = "end";
         for (int index = 0; index < keyColumns.Length; ++index)
         {
-            tab.Rows[0]["start_action"] = (object) (tab.Rows[0]["start_action"].ToString() + " " + keyColumns[index].Replace(',', '_'));
-            tab.Rows[tab.Rows.Count - 1]["end_action"] = (object) (keyColumns[index].Replace(',', '_') + " " + tab.Rows[tab.Rows.Count - 1]["end_action"].ToString());
+            tab.Rows[0]["start_action"] = tab.Rows[0]["start_action"].ToString() + " " + keyColumns[index].Replace(',', '_');
+            tab.Rows[tab.Rows.Count - 1]["end_action"] = keyColumns[index].Replace(',', '_') + " " + tab.Rows[tab.Rows.Count - 1]["end_action"].ToString();
         }
         // Runs one step past the last row so the previous row can be compared with a null "next"
         // row; at that step nothing is written, because the final end marker was already set
         // above.
         for (int index1 = 0; index1 < tab.Rows.Count + 1; ++index1)
         {
-            DataRow dataRow = index1 == tab.Rows.Count ? (DataRow) null : tab.Rows[index1];
+            DataRow dataRow = index1 == tab.Rows.Count ? null : tab.Rows[index1];
             // On the first row the previous row is the row itself, so the keys compare equal and
             // no extra start is added beyond the one set above.
             DataRow row = index1 == 0 ? dataRow : tab.Rows[index1 - 1];
@@ -372,8 +372,8 @@ public class DataTableUtility
                 {
                     if (dataRow != null)
                     {
-                        dataRow["start_action"] = (object) (dataRow["start_action"].ToString() + " " + str1);
-                        row["end_action"] = (object) (" " + str1 + row["end_action"].ToString());
+                        dataRow["start_action"] = dataRow["start_action"].ToString() + " " + str1;
+                        row["end_action"] = " " + str1 + row["end_action"].ToString();
                     }
                 }
             }
@@ -396,7 +396,7 @@ public class DataTableUtility
         foreach (string columnName in valueColumns)
         {
             if (!tab.Columns.Contains(columnName))
-                DataTableUtility.AddColumnToDataTable(tab, columnName, typeof (Decimal), (DataTableUtility.AddColumnDelegate) (r => (object) 0.0));
+                DataTableUtility.AddColumnToDataTable(tab, columnName, typeof (Decimal), r => 0.0);
         }
         if (tab.Rows.Count < 1)
             return;
@@ -407,7 +407,7 @@ public class DataTableUtility
                 sumFunctions[index] = "sum";
         }
         else if (sumFunctions.Length != valueColumns.Length)
-            throw new ApplicationException(string.Format("sumFunctions contains {0} elements, should equal number of elements in valueColumns {1}", (object) sumFunctions.Length, (object) valueColumns.Length));
+            throw new ApplicationException(string.Format("sumFunctions contains {0} elements, should equal number of elements in valueColumns {1}", sumFunctions.Length, valueColumns.Length));
         // Boundary markers are written only when this method creates the action columns; if
         // AddActionsToTable already ran, the existing markers are kept.
         bool flag = true;
@@ -417,12 +417,12 @@ public class DataTableUtility
         {
             tab.Columns.Add("end_action", typeof (string));
             tab.Columns.Add("start_action", typeof (string));
-            tab.Rows[0]["start_action"] = (object) "start";
-            tab.Rows[tab.Rows.Count - 1]["end_action"] = (object) "end";
+            tab.Rows[0]["start_action"] = "start";
+            tab.Rows[tab.Rows.Count - 1]["end_action"] = "end";
             for (int index = 0; index < keyColumns.Length; ++index)
             {
-                tab.Rows[0]["start_action"] = (object) (tab.Rows[0]["start_action"].ToString() + " " + keyColumns[index].Replace(',', '_'));
-                tab.Rows[tab.Rows.Count - 1]["end_action"] = (object) (keyColumns[index].Replace(',', '_') + " " + tab.Rows[tab.Rows.Count - 1]["end_action"].ToString());
+                tab.Rows[0]["start_action"] = tab.Rows[0]["start_action"].ToString() + " " + keyColumns[index].Replace(',', '_');
+                tab.Rows[tab.Rows.Count - 1]["end_action"] = keyColumns[index].Replace(',', '_') + " " + tab.Rows[tab.Rows.Count - 1]["end_action"].ToString();
             }
         }
         for (int index1 = 0; index1 < valueColumns.Length; ++index1)
@@ -439,7 +439,7 @@ public class DataTableUtility
         // closes the last group so its total is written back.
         for (int index3 = 0; index3 < tab.Rows.Count + 1; ++index3)
         {
-            DataRow dataRow1 = index3 == tab.Rows.Count ? (DataRow) null : tab.Rows[index3];
+            DataRow dataRow1 = index3 == tab.Rows.Count ? null : tab.Rows[index3];
             DataRow dataRow2 = index3 == 0 ? dataRow1 : tab.Rows[index3 - 1];
             for (int index4 = 0; index4 < keyColumns.Length; ++index4)
             {
@@ -458,8 +458,8 @@ public class DataTableUtility
                     {
                         if (flag)
                         {
-                            dataRow1["start_action"] = (object) (dataRow1["start_action"].ToString() + " " + str1);
-                            dataRow2["end_action"] = (object) (" " + str1 + dataRow2["end_action"].ToString());
+                            dataRow1["start_action"] = dataRow1["start_action"].ToString() + " " + str1;
+                            dataRow2["end_action"] = " " + str1 + dataRow2["end_action"].ToString();
                         }
                         for (int index5 = 0; index5 < valueColumns.Length; ++index5)
                             dataRow1[valueColumns[index5] + "_sum_" + str1] = DBNull.Value;
@@ -546,34 +546,34 @@ public class DataTableUtility
                     switch (sumFunction.ToLower())
                     {
                         case "sum":
-                            r[index] = (object) ((int) r[index] + (int) addMe);
+                            r[index] = (int) r[index] + (int) addMe;
                             return;
                         case "max":
-                            r[index] = (object) Math.Max((int) r[index], (int) addMe);
+                            r[index] = Math.Max((int) r[index], (int) addMe);
                             return;
                         case "min":
-                            r[index] = (object) Math.Min((int) r[index], (int) addMe);
+                            r[index] = Math.Min((int) r[index], (int) addMe);
                             return;
                         default:
-                            throw new ApplicationException(string.Format("Unknown sumFunction for column '{0}'", (object) sumFunction));
+                            throw new ApplicationException(string.Format("Unknown sumFunction for column '{0}'", sumFunction));
                     }
                 case "System.Decimal":
                     switch (sumFunction.ToLower())
                     {
                         case "sum":
-                            r[index] = (object) ((Decimal) r[index] + (Decimal) addMe);
+                            r[index] = (Decimal) r[index] + (Decimal) addMe;
                             return;
                         case "max":
-                            r[index] = (object) Math.Max((Decimal) r[index], (Decimal) addMe);
+                            r[index] = Math.Max((Decimal) r[index], (Decimal) addMe);
                             return;
                         case "min":
-                            r[index] = (object) Math.Min((Decimal) r[index], (Decimal) addMe);
+                            r[index] = Math.Min((Decimal) r[index], (Decimal) addMe);
                             return;
                         default:
-                            throw new ApplicationException(string.Format("Unknown sumFunction for column '{0}'", (object) sumFunction));
+                            throw new ApplicationException(string.Format("Unknown sumFunction for column '{0}'", sumFunction));
                     }
                 default:
-                    throw new ApplicationException(string.Format("Unknown datatype for column '{0}'", (object) dataType.ToString()));
+                    throw new ApplicationException(string.Format("Unknown datatype for column '{0}'", dataType.ToString()));
             }
         }
     }
@@ -585,7 +585,7 @@ public class DataTableUtility
         DataTableUtility.AddColumnDelegate d)
     {
         dt.Columns.Add(columnName, columnType);
-        foreach (DataRow row in (InternalDataCollectionBase) dt.Rows)
+        foreach (DataRow row in dt.Rows)
         {
             row[columnName] = d(row);
         }
@@ -625,7 +625,7 @@ public class DataTableUtility
     {
         StringBuilder stringBuilder = new StringBuilder();
         if (dt == null || dt.Rows.Count <= 0)
-            return (string) null;
+            return null;
         stringBuilder.Append("{ ");
         stringBuilder.Append("\"Head\":[ ");
         for (int index1 = 0; index1 < dt.Rows.Count; ++index1)
@@ -634,9 +634,9 @@ public class DataTableUtility
             for (int index2 = 0; index2 < dt.Columns.Count; ++index2)
             {
                 if (index2 < dt.Columns.Count - 1)
-                    stringBuilder.Append("\"" + ((object) dt.Columns[index2].ColumnName).ToString() + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(((object) dt.Rows[index1][index2]).ToString()) + "\",");
+                    stringBuilder.Append("\"" + dt.Columns[index2].ColumnName.ToString() + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(dt.Rows[index1][index2].ToString()) + "\",");
                 else if (index2 == dt.Columns.Count - 1)
-                    stringBuilder.Append("\"" + ((object) dt.Columns[index2].ColumnName).ToString() + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(((object) dt.Rows[index1][index2]).ToString()) + "\"");
+                    stringBuilder.Append("\"" + dt.Columns[index2].ColumnName.ToString() + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(dt.Rows[index1][index2].ToString()) + "\"");
             }
             if (index1 == dt.Rows.Count - 1)
                 stringBuilder.Append("} ");
