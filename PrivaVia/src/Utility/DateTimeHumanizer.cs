@@ -64,7 +64,7 @@ public class DateTimeHumanizer : ICommonDateTimeHumanizer
         bool showSecondsOnPassedTime = true)
     {
         if (dt.Ticks > DateTime.Now.Ticks)
-            return this.GetDateAsText(dt, string.Format(showSecondsOnPassedTime ? this.SecondsAgoFormat : this.MinutesAgoFormat, (object) 0));
+            return this.GetDateAsText(dt, string.Format(showSecondsOnPassedTime ? this.SecondsAgoFormat : this.MinutesAgoFormat, 0));
         TimeSpan timeSpan = new TimeSpan(DateTime.Now.Ticks - dt.Ticks);
         if (dt.Date == DateTime.Today)
         {
@@ -73,7 +73,7 @@ public class DateTimeHumanizer : ICommonDateTimeHumanizer
             // minute ago", below 2700 (45 min) gives minutes, below 5400 (90 min) gives "an hour
             // ago", and anything beyond that gives whole hours. Since the date is today, the span
             // is under 24 h, so the Minutes and Hours parts equal the totals.
-            return totalSeconds < 60 & showSecondsOnPassedTime ? this.GetDateAsText(dt, totalSeconds == 1 ? this.OneSecondAgo : string.Format(this.SecondsAgoFormat, (object) totalSeconds)) : (totalSeconds < 60 && !showSecondsOnPassedTime ? this.GetDateAsText(dt, string.Format(this.MinutesAgoFormat, (object) 0)) : (totalSeconds < 120 ? this.GetDateAsText(dt, this.AMinuteAgo) : (totalSeconds < 2700 ? this.GetDateAsText(dt, string.Format(this.MinutesAgoFormat, (object) timeSpan.Minutes)) : (totalSeconds < 5400 ? this.GetDateAsText(dt, this.AnHourAgo) : this.GetDateAsText(dt, string.Format(this.HoursAgoFormat, (object) timeSpan.Hours))))));
+            return totalSeconds < 60 & showSecondsOnPassedTime ? this.GetDateAsText(dt, totalSeconds == 1 ? this.OneSecondAgo : string.Format(this.SecondsAgoFormat, totalSeconds)) : (totalSeconds < 60 && !showSecondsOnPassedTime ? this.GetDateAsText(dt, string.Format(this.MinutesAgoFormat, 0)) : (totalSeconds < 120 ? this.GetDateAsText(dt, this.AMinuteAgo) : (totalSeconds < 2700 ? this.GetDateAsText(dt, string.Format(this.MinutesAgoFormat, timeSpan.Minutes)) : (totalSeconds < 5400 ? this.GetDateAsText(dt, this.AnHourAgo) : this.GetDateAsText(dt, string.Format(this.HoursAgoFormat, timeSpan.Hours))))));
         }
         // Counts calendar days between midnights, not elapsed hours, so 23:59 yesterday counts as
         // 1 day ago even a minute later.
@@ -81,20 +81,20 @@ public class DateTimeHumanizer : ICommonDateTimeHumanizer
         if (totalDates == 1)
             return this.GetDateAsText(dt, this.Yesterday);
         if (totalDates < 30)
-            return this.GetDateAsText(dt, string.Format(this.DaysAgoFormat, (object) totalDates));
+            return this.GetDateAsText(dt, string.Format(this.DaysAgoFormat, totalDates));
         int num1 = totalDates / 30;
         // Days 30–59 give num1 = 1, which becomes "one month ago"; from 360 days on num1 is 12, so
         // the year branch is used.
         if (num1 < 12)
-            return this.GetDateAsText(dt, num1 <= 1 ? this.OneMonthAgo : string.Format(this.MonthsAgoFormat, (object) num1));
+            return this.GetDateAsText(dt, num1 <= 1 ? this.OneMonthAgo : string.Format(this.MonthsAgoFormat, num1));
         int num2 = totalDates / 365;
-        return this.GetDateAsText(dt, num2 <= 1 ? this.OneYearAgo : string.Format(this.YearsAgoFormat, (object) num2));
+        return this.GetDateAsText(dt, num2 <= 1 ? this.OneYearAgo : string.Format(this.YearsAgoFormat, num2));
     }
 
     private string GetDateAsText(DateTime dt, string timeAgo)
     {
         // For yesterday the timeAgo text is dropped and only the time is shown.
-        return dt.Date == DateTime.Today ? DateTimeHumanizer._("today {0:HH:mm} ({1})", (object) dt, (object) timeAgo) : (dt.Date == DateTime.Today.AddDays(-1.0) ? DateTimeHumanizer._("yesterday {0:HH:mm}", (object) dt) : DateTimeHumanizer._("{0:d MMMM yyyy HH:mm} ({1})", (object) dt, (object) timeAgo));
+        return dt.Date == DateTime.Today ? DateTimeHumanizer._("today {0:HH:mm} ({1})", dt, timeAgo) : (dt.Date == DateTime.Today.AddDays(-1.0) ? DateTimeHumanizer._("yesterday {0:HH:mm}", dt) : DateTimeHumanizer._("{0:d MMMM yyyy HH:mm} ({1})", dt, timeAgo));
     }
 
     public static string ToPDFDate(DateTime dateTime)
@@ -172,12 +172,12 @@ public class DateTimeHumanizer : ICommonDateTimeHumanizer
         if (showSeconds)
         {
             dateTime = input.Value;
-            return dateTime.ToString(string.Format("{0} {1}", (object) DateTimeHumanizer.DefaultDateFormat, (object) this.DefaultTimeWithSecondsFormat));
+            return dateTime.ToString(string.Format("{0} {1}", DateTimeHumanizer.DefaultDateFormat, this.DefaultTimeWithSecondsFormat));
         }
         dateTime = input.Value;
         // Times of exactly 00:00 or 23:59 are taken as date-only values and printed without a
         // time; seconds are ignored in that check.
-        return dateTime.Minute == 0 && dateTime.Hour == 0 || dateTime.Minute == 59 && dateTime.Hour == 23 ? input.Value.ToString(DateTimeHumanizer.DefaultDateFormat) : dateTime.ToString(string.Format("{0} {1}", (object) DateTimeHumanizer.DefaultDateFormat, (object) this.DefaultTimeFormat));
+        return dateTime.Minute == 0 && dateTime.Hour == 0 || dateTime.Minute == 59 && dateTime.Hour == 23 ? input.Value.ToString(DateTimeHumanizer.DefaultDateFormat) : dateTime.ToString(string.Format("{0} {1}", DateTimeHumanizer.DefaultDateFormat, this.DefaultTimeFormat));
     }
 
     public virtual string ToDefaultTime(DateTime? input)
