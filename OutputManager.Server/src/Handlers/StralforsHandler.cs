@@ -43,15 +43,15 @@ namespace OutputManager.Server.Handlers
       {
         return fun(payload);
       }
-      catch (WebException ex) when ((ex.Response as HttpWebResponse) is HttpWebResponse httpWebResponse && httpWebResponse.StatusCode == HttpStatusCode.Conflict)
+      catch (WebException ex) when (ex.Response is HttpWebResponse httpWebResponse && httpWebResponse.StatusCode == HttpStatusCode.Conflict)
       {
         Response<string> response = httpWebResponse.AsRamoneResponse<string>(session);
         XDocument xdocument = XDocument.Parse(response.Body);
-        XNamespace xnamespace = (XNamespace) "urn:oio:sagdok:3.0.0";
+        XNamespace xnamespace = "urn:oio:sagdok:3.0.0";
         if (xdocument.Root.Element(xnamespace + "StatusKode").Value == "1212")
         {
-          StralforsHandler.Logger.Info((object) ("Message (" + dispatchId + ") has already been sent to remote print"));
-          StralforsHandler.Logger.Debug((object) ("Stralfors error message: " + xdocument.Root.Element(xnamespace + "FejlbeskedTekst").Value));
+          StralforsHandler.Logger.Info("Message (" + dispatchId + ") has already been sent to remote print");
+          StralforsHandler.Logger.Debug("Stralfors error message: " + xdocument.Root.Element(xnamespace + "FejlbeskedTekst").Value);
           return response;
         }
         // Any other conflict is rethrown, and the bare throw keeps the original stack trace.
@@ -113,7 +113,7 @@ namespace OutputManager.Server.Handlers
     /// With no ContentTypeId configured, DigitalPostParametre stays null and no content type is
     /// sent.
     /// </summary>
-    private static void AddDigitalMailParameters(ForsendelseIType forsendelse) => forsendelse.DigitalPostParametre = StralforsHandler.ContentTypeId == null ? (DigitalPostParametreType) null : new DigitalPostParametreType() { MeddelelseIndholdstypeIdentifikator = StralforsHandler.ContentTypeId };
+    private static void AddDigitalMailParameters(ForsendelseIType forsendelse) => forsendelse.DigitalPostParametre = StralforsHandler.ContentTypeId == null ? null : new DigitalPostParametreType() { MeddelelseIndholdstypeIdentifikator = StralforsHandler.ContentTypeId };
 
     private static void AddPostalMailParameters(
       ForsendelseIType forsendelse,
@@ -132,10 +132,10 @@ namespace OutputManager.Server.Handlers
     public HttpStatusCode SendDispatch(string dispatchId, string payload)
     {
       ISession session = RamoneConfiguration.NewSession(UriFactory.New(StralforsHandler.HostUrl, "output manager host URL"));
-      session.RequestInterceptors.Add((IRequestInterceptor) new RamoneCertificateInjector());
-      Request request = session.Bind(string.Format("/fjernprint/1.0.0/{0}/forsendelse/{1}", (object) StralforsHandler.SystemId, (object) dispatchId));
+      session.RequestInterceptors.Add(new RamoneCertificateInjector());
+      Request request = session.Bind(string.Format("/fjernprint/1.0.0/{0}/forsendelse/{1}", StralforsHandler.SystemId, dispatchId));
       if (StralforsHandler.LogAllPayloads)
-        StralforsHandler.Logger.Debug((object) payload);
+        StralforsHandler.Logger.Debug(payload);
       using (Response<string> response = StralforsHandler.HandleError(p => request.AsXml().AcceptXml().Post<string>(p), payload, session, dispatchId))
         return response.StatusCode;
     }
@@ -146,12 +146,12 @@ namespace OutputManager.Server.Handlers
     public List<ForsendelseHaendelseType> GetDispatchLog(string dispatchId)
     {
       ISession session = RamoneConfiguration.NewSession(UriFactory.New(StralforsHandler.HostUrl, "output manager host URL"));
-      session.RequestInterceptors.Add((IRequestInterceptor) new RamoneCertificateInjector());
-      Request request = session.Bind(string.Format("/fjernprint/1.0.0/{0}/forsendelse/{1}/haendelse", (object) StralforsHandler.SystemId, (object) dispatchId));
+      session.RequestInterceptors.Add(new RamoneCertificateInjector());
+      Request request = session.Bind(string.Format("/fjernprint/1.0.0/{0}/forsendelse/{1}/haendelse", StralforsHandler.SystemId, dispatchId));
       using (Response<string> response = request.AcceptXml().Get<string>())
       {
         if (StralforsHandler.LogAllPayloads)
-          StralforsHandler.Logger.Debug((object) response.Body);
+          StralforsHandler.Logger.Debug(response.Body);
         return ForsendelseHaendelseSamlingType.Deserialize(response.Body).ForsendelseHaendelse;
       }
     }
@@ -163,18 +163,18 @@ namespace OutputManager.Server.Handlers
     {
       ISession session = RamoneConfiguration.NewSession(UriFactory.New(StralforsHandler.HostUrl, "output manager host URL"));
       // Each call opens a new session, so the certificate interceptor has to be added every time.
-      session.RequestInterceptors.Add((IRequestInterceptor) new RamoneCertificateInjector());
+      session.RequestInterceptors.Add(new RamoneCertificateInjector());
       // The ContentTypeId segment is appended only when it is configured, for example
       // ".../digitalpost/{cxr}/{DispatchTypeId}/{ContentTypeId}".
-      string str = StralforsHandler.ContentTypeId == null ? string.Format("/fjernprint/1.0.0/{0}/kanal/valg/digitalpost/{1}/{2}", (object) StralforsHandler.SystemId, (object) cxr, (object) StralforsHandler.DispatchTypeId) : string.Format("/fjernprint/1.0.0/{0}/kanal/valg/digitalpost/{1}/{2}/{3}", (object) StralforsHandler.SystemId, (object) cxr, (object) StralforsHandler.DispatchTypeId, (object) StralforsHandler.ContentTypeId);
+      string str = StralforsHandler.ContentTypeId == null ? string.Format("/fjernprint/1.0.0/{0}/kanal/valg/digitalpost/{1}/{2}", StralforsHandler.SystemId, cxr, StralforsHandler.DispatchTypeId) : string.Format("/fjernprint/1.0.0/{0}/kanal/valg/digitalpost/{1}/{2}/{3}", StralforsHandler.SystemId, cxr, StralforsHandler.DispatchTypeId, StralforsHandler.ContentTypeId);
       Request request = session.Bind(str);
-      StralforsHandler.Logger.Debug((object) ("Sending GET to " + StralforsHandler.HostUrl + str));
+      StralforsHandler.Logger.Debug("Sending GET to " + StralforsHandler.HostUrl + str);
       try
       {
         using (Response<string> response = request.AcceptXml().Get<string>())
         {
           if (StralforsHandler.LogAllPayloads)
-            StralforsHandler.Logger.Debug((object) response.Body);
+            StralforsHandler.Logger.Debug(response.Body);
           KanalValgResultatType valgResultatType = KanalValgResultatType.Deserialize(response.Body);
           return valgResultatType.KanalValgKode;
         }
@@ -187,9 +187,9 @@ namespace OutputManager.Server.Handlers
         {
           HttpStatusCode statusCode = ((HttpWebResponse) ex.Response).StatusCode;
           if (statusCode == HttpStatusCode.NotFound)
-            throw new UIApplicationException(StralforsHandler._("Unknown CXR '{0}'.", (object) cxr), (Exception) ex);
+            throw new UIApplicationException(StralforsHandler._("Unknown CXR '{0}'.", cxr), ex);
         }
-        throw new UIApplicationException(ex.Message, (Exception) ex);
+        throw new UIApplicationException(ex.Message, ex);
       }
     }
   }
