@@ -1,7 +1,6 @@
 using PrivaVia;
 using PrivaVia.Functional;
 using PrivaVia.F2.UIRules;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System;
@@ -49,7 +48,7 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
     /// gives an empty initializer. The bool is lower-cased so it forms a valid C# literal, for
     /// example "False" becomes "false".
     /// </summary>
-    public string BuildLayoutConstructor(Layout layout, Extension ext) => "new Page\r\n      {\r\n        IsSummaryPage = " + this.IsSummaryPage.ToString().ToLower() + ",\r\n        Title = " + Base.EscapeForCSharpString(this.Title) + ",\r\n        Name = " + Base.EscapeForCSharpString(this.Name) + "," + (this.CssClass != null ? "\r\n        CssClass = " + Base.EscapeForCSharpString(this.CssClass) + "," : "") + (this.OnLoad != null ? "\r\n        OnLoad = " + Base.EscapeForCSharpString(this.OnLoad) + "," : "") + "\r\n        Content = " + (this.Content != null ? this.Content.BuildLayoutConstructor(3, layout, ext) : "null") + ",\r\n        WebActions = new List<WebAction>\r\n        {\r\n" + string.Join(",\n", this.WebActions.Select<WebAction, string>((Func<WebAction, string>) (wa => wa.BuildLayoutConstructor(3, layout, ext)))) + "\r\n        },\r\n        WebActionsLoadingMessage = " + Base.EscapeForCSharpString(this.WebActionsLoadingMessage) + ",\r\n      }";
+    public string BuildLayoutConstructor(Layout layout, Extension ext) => "new Page\r\n      {\r\n        IsSummaryPage = " + this.IsSummaryPage.ToString().ToLower() + ",\r\n        Title = " + Base.EscapeForCSharpString(this.Title) + ",\r\n        Name = " + Base.EscapeForCSharpString(this.Name) + "," + (this.CssClass != null ? "\r\n        CssClass = " + Base.EscapeForCSharpString(this.CssClass) + "," : "") + (this.OnLoad != null ? "\r\n        OnLoad = " + Base.EscapeForCSharpString(this.OnLoad) + "," : "") + "\r\n        Content = " + (this.Content != null ? this.Content.BuildLayoutConstructor(3, layout, ext) : "null") + ",\r\n        WebActions = new List<WebAction>\r\n        {\r\n" + string.Join(",\n", this.WebActions.Select<WebAction, string>(wa => wa.BuildLayoutConstructor(3, layout, ext))) + "\r\n        },\r\n        WebActionsLoadingMessage = " + Base.EscapeForCSharpString(this.WebActionsLoadingMessage) + ",\r\n      }";
 
     public void CalculateLayoutInformation(LayoutInformation info, LayoutInformationContext context)
     {
@@ -62,8 +61,8 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
     {
       // Only an exact type match counts; a subclass of T does not match here.
       if (typeof (T) == this.GetType())
-        return this as object;
-      return this.Content == null ? (object) null : (object) this.Content.GetFirstElement<T>();
+        return this;
+      return this.Content == null ? null : this.Content.GetFirstElement<T>();
     }
 
     public IEnumerable<T> GetNextElement<T>() where T : class
@@ -83,7 +82,7 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
       // All DataFields come first and all ListFields after them, so the result is grouped by kind,
       // not in layout order.
       if (this.Content != null)
-        return Enumerable.Cast<FieldBase>((IEnumerable) this.Content.GetNextElement<DataField>()).Concat<FieldBase>(Enumerable.Cast<FieldBase>((IEnumerable) this.Content.GetNextElement<ListField>()));
+        return Enumerable.Cast<FieldBase>(this.Content.GetNextElement<DataField>()).Concat<FieldBase>(Enumerable.Cast<FieldBase>(this.Content.GetNextElement<ListField>()));
       return Enumerable.Empty<FieldBase>();
     }
   }
@@ -185,7 +184,7 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
       get
       {
         if (this.SetVisibleAction != null)
-          yield return (F2ExtensionGenerator.Base.Specification.Actions.Action) this.SetVisibleAction;
+          yield return this.SetVisibleAction;
       }
     }
 
@@ -201,7 +200,7 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
     /// </summary>
     private int GetPageNumberFromName(string name, Layout layout)
     {
-      List<Page> list = layout.Pages.Where<Page>((Func<Page, bool>) (p => p.Name == name)).ToList<Page>();
+      List<Page> list = layout.Pages.Where<Page>(p => p.Name == name).ToList<Page>();
       if (list.Count == 1)
         return layout.Pages.IndexOf(list[0]);
       if (list.Count == 0)
@@ -213,7 +212,7 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
     /// The lambda defers page lookups until the navigation is built, so every page must already be
     /// in layout.Pages when this runs.
     /// </summary>
-    private string BuildNavigationFrontEnd(Layout layout) => this.Navigation.IsNotNull<Navigation>() ? this.Navigation.BuildFrontEnd((Func<string, int>) (title => this.GetPageNumberFromName(title, layout))) : "null";
+    private string BuildNavigationFrontEnd(Layout layout) => this.Navigation.IsNotNull<Navigation>() ? this.Navigation.BuildFrontEnd(title => this.GetPageNumberFromName(title, layout)) : "null";
 
     public override void CalculatePropertyName2PageMapping(
       Dictionary<Layout.PropertyToPageMappingKey, List<PageInfo>> mapping,
@@ -250,8 +249,8 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
     public override object GetFirstElement<T>()
     {
       if (typeof (T) == this.GetType())
-        return (object) this;
-      return this.Content == null ? (object) null : this.Content.GetFirstElement<T>();
+        return this;
+      return this.Content == null ? null : this.Content.GetFirstElement<T>();
     }
 
     public override IEnumerable<T> GetNextElement<T>()
@@ -313,8 +312,8 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
     public override object GetFirstElement<T>()
     {
       if (typeof (T) == this.GetType())
-        return this as object;
-      return this.Content == null ? (object) null : this.Content.GetFirstElement<T>();
+        return this;
+      return this.Content == null ? null : this.Content.GetFirstElement<T>();
     }
 
     public override IEnumerable<T> GetNextElement<T>()
@@ -353,7 +352,7 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
       get
       {
         if (this.SetVisibleAction != null)
-          yield return (F2ExtensionGenerator.Base.Specification.Actions.Action) this.SetVisibleAction;
+          yield return this.SetVisibleAction;
       }
     }
 
@@ -363,7 +362,7 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
     /// ColumnCount comes from the enclosing table and not from this row's own cell count, so a row
     /// with fewer cells still reports the table's width.
     /// </summary>
-    public string BuildLayoutConstructor(int indent, int columnCount, Layout layout, Extension ext) => this.Cells == null ? "new Row()" : "new Row\r\n" + Base.BuildIndent(indent) + "{\r\n" + Base.BuildIndent(indent) + "  ColumnCount = " + columnCount.ToString() + "," + (this.CssClass != null ? "\r\n" + Base.BuildIndent(indent) + "  CssClass = " + Base.EscapeForCSharpString(this.CssClass) + "," : "") + "\r\n" + Base.BuildIndent(indent) + "  Name = " + Base.EscapeForCSharpString(this.Name + "_box") + ",\r\n" + Base.BuildIndent(indent) + "  IsVisible = " + InnerContent.BuildIsVisible(this.SetVisibleAction?.Expression, this.SetVisibleAction?.Expr, ext) + ",\r\n" + Base.BuildIndent(indent) + "  Cells = new List<Cell>\r\n" + Base.BuildIndent(indent) + "  {\r\n" + string.Join(",\r\n", this.Cells.Select<Cell, string>((Func<Cell, string>) (c => Base.BuildIndent(indent + 2) + c.BuildLayoutConstructor(indent + 2, layout, ext)))) + "\r\n" + Base.BuildIndent(indent) + "  }\r\n" + Base.BuildIndent(indent) + "}";
+    public string BuildLayoutConstructor(int indent, int columnCount, Layout layout, Extension ext) => this.Cells == null ? "new Row()" : "new Row\r\n" + Base.BuildIndent(indent) + "{\r\n" + Base.BuildIndent(indent) + "  ColumnCount = " + columnCount.ToString() + "," + (this.CssClass != null ? "\r\n" + Base.BuildIndent(indent) + "  CssClass = " + Base.EscapeForCSharpString(this.CssClass) + "," : "") + "\r\n" + Base.BuildIndent(indent) + "  Name = " + Base.EscapeForCSharpString(this.Name + "_box") + ",\r\n" + Base.BuildIndent(indent) + "  IsVisible = " + InnerContent.BuildIsVisible(this.SetVisibleAction?.Expression, this.SetVisibleAction?.Expr, ext) + ",\r\n" + Base.BuildIndent(indent) + "  Cells = new List<Cell>\r\n" + Base.BuildIndent(indent) + "  {\r\n" + string.Join(",\r\n", this.Cells.Select<Cell, string>(c => Base.BuildIndent(indent + 2) + c.BuildLayoutConstructor(indent + 2, layout, ext))) + "\r\n" + Base.BuildIndent(indent) + "  }\r\n" + Base.BuildIndent(indent) + "}";
 
     public void AddAction(
       F2ExtensionGenerator.Base.Specification.Actions.Action a)
@@ -482,8 +481,8 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
         return "new Table()";
       string str = "null";
       if (this.Head != null)
-        str = "new List<Cell>\r\n" + Base.BuildIndent(indent) + "  {\r\n        " + string.Join(",\r\n", this.Head.Select<Cell, string>((Func<Cell, string>) (c => Base.BuildIndent(indent + 2) + c.BuildLayoutConstructor(indent + 2, layout, ext)))) + "\r\n" + Base.BuildIndent(indent) + "  }\r\n";
-      return "new Table \r\n" + Base.BuildIndent(indent) + "{" + (this.CssClass != null ? "\r\n" + Base.BuildIndent(indent) + "  CssClass = " + Base.EscapeForCSharpString(this.CssClass) + "," : "") + "\r\n" + Base.BuildIndent(indent) + "  IsInRecord = " + this.IsInRecord.ToString().ToLower() + ",\r\n" + Base.BuildIndent(indent) + "  HeadColumnCount = " + this.HeadColumnCount.ToString() + ",\r\n" + Base.BuildIndent(indent) + "  Rows = new List<Row>\r\n" + Base.BuildIndent(indent) + "  {\r\n" + string.Join(",\r\n", this.Rows.Select<Row, string>((Func<Row, string>) (r => Base.BuildIndent(indent + 2) + r.BuildLayoutConstructor(indent + 2, this.ColumnCount, layout, ext)))) + "\r\n" + Base.BuildIndent(indent) + "  },\r\n" + Base.BuildIndent(indent) + "  Head = " + str + Base.BuildIndent(indent) + "}";
+        str = "new List<Cell>\r\n" + Base.BuildIndent(indent) + "  {\r\n        " + string.Join(",\r\n", this.Head.Select<Cell, string>(c => Base.BuildIndent(indent + 2) + c.BuildLayoutConstructor(indent + 2, layout, ext))) + "\r\n" + Base.BuildIndent(indent) + "  }\r\n";
+      return "new Table \r\n" + Base.BuildIndent(indent) + "{" + (this.CssClass != null ? "\r\n" + Base.BuildIndent(indent) + "  CssClass = " + Base.EscapeForCSharpString(this.CssClass) + "," : "") + "\r\n" + Base.BuildIndent(indent) + "  IsInRecord = " + this.IsInRecord.ToString().ToLower() + ",\r\n" + Base.BuildIndent(indent) + "  HeadColumnCount = " + this.HeadColumnCount.ToString() + ",\r\n" + Base.BuildIndent(indent) + "  Rows = new List<Row>\r\n" + Base.BuildIndent(indent) + "  {\r\n" + string.Join(",\r\n", this.Rows.Select<Row, string>(r => Base.BuildIndent(indent + 2) + r.BuildLayoutConstructor(indent + 2, this.ColumnCount, layout, ext))) + "\r\n" + Base.BuildIndent(indent) + "  },\r\n" + Base.BuildIndent(indent) + "  Head = " + str + Base.BuildIndent(indent) + "}";
     }
 
     public override void CalculateLayoutInformation(LayoutInformation info, LayoutInformationContext context)
@@ -512,7 +511,7 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
     public override object GetFirstElement<T>()
     {
       if (typeof (T) == this.GetType())
-        return (object) this;
+        return this;
       // Head cells are searched before the grid rows, so a match in the head wins over one in the
       // body.
       if (this.Head != null)
