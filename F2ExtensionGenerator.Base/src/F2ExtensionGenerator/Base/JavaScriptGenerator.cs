@@ -94,7 +94,7 @@ namespace F2ExtensionGenerator.Base {
 						// through Next, not the set node itself.
 						var id = setIdentifier?.Next?.Id ?? (setIdentifier != null ? variable.Next.Id : variable.Id);
 						var memberIdentifier = variable as MemberIdentifier;
-						var idParent = memberIdentifier != null ? memberIdentifier.Parent.Id : (ai.HasParent ? ((IdentifierDefinition)ai.ParentProperty).Name : null);
+						var idParent = memberIdentifier != null ? memberIdentifier.Parent.Id : (ai.HasParent ? ai.ParentProperty.Name : null);
 						// && binds tighter than ||, so enumeration values are skipped only when
 						// they have no parent, while "__ParentName" is always skipped.
 						if (ext.IdentifierScope.IsEnumerationType(id) && idParent == null || id == "__ParentName")
@@ -102,11 +102,11 @@ namespace F2ExtensionGenerator.Base {
 
 						// Special case: Parent and Identifier refer to current row, take it as is
 						if (ai.HasParent && id == "Parent")
-							id = ((IdentifierDefinition)ai.ParentProperty).Name;
+							id = ai.ParentProperty.Name;
 						// Inside a list row "Parent" means the enclosing list, so it is rewritten
 						// to that list's real name to match the keys used elsewhere.
 						if (ai.HasParent && idParent == "Parent")
-							idParent = ((IdentifierDefinition)ai.ParentProperty).Name;
+							idParent = ai.ParentProperty.Name;
 
 						// Row actions use their parent's record type. Otherwise the record type
 						// comes from the item type of the list named by idParent, and is null when
@@ -151,9 +151,9 @@ namespace F2ExtensionGenerator.Base {
 							listActionItems[listName].Add (actionName);
 						}
 					} else {
-						if (!listActionItems.ContainsKey (((IdentifierDefinition)ai.ParentProperty).Name))
-							listActionItems[((IdentifierDefinition)ai.ParentProperty).Name] = new List<string> ();
-						listActionItems[((IdentifierDefinition)ai.ParentProperty).Name].Add (actionName);
+						if (!listActionItems.ContainsKey (ai.ParentProperty.Name))
+							listActionItems[ai.ParentProperty.Name] = new List<string> ();
+						listActionItems[ai.ParentProperty.Name].Add (actionName);
 					}
 
 					if (action.IsModifyingAction) {
@@ -435,7 +435,7 @@ namespace F2ExtensionGenerator.Base {
 					pages = ext.Layout.Pages.Where (p => p.InlineValidations.Any (iv => iv.Name == validator.ValidatorName)).Select (p => p.PageNumber);
 				else
 					pages = validatorResult.ParentProperty.MyRecordType.InlineValidationPages
-										   .Where (p => p.InlineValidators.Any (iv => iv.ListName == ((IdentifierDefinition)validatorResult.ParentProperty).Name && iv.ValidatorName == validator.ValidatorName))
+										   .Where (p => p.InlineValidators.Any (iv => iv.ListName == validatorResult.ParentProperty.Name && iv.ValidatorName == validator.ValidatorName))
 										   .Select (p => p.PageNumber);
 
 				// Pages 1 and 3 give "[1,3]". No matching page gives "[]".

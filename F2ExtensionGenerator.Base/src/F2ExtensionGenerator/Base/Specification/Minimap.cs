@@ -108,10 +108,9 @@ namespace F2ExtensionGenerator.Base.Specification
 			var constructionStart = BuildIndent(indent) + "new MapToSelfServiceMapping" + "(";
 			var constructionArgs = EscapeForCSharpString(mapping.SelfServiceProperty);
 
-			// The property has to be declared in the extension's identifier scope as an
-			// IdentifierDefinition. Otherwise the cast throws, or a null lookup fails on the next
-			// line.
-			IdentifierDefinition p = (IdentifierDefinition)ext.IdentifierScope.GetProperty(mapping.SelfServiceProperty);
+			// The property has to be declared in the extension's identifier scope; otherwise
+			// GetProperty throws.
+			IdentifierDefinition p = ext.IdentifierScope.GetProperty(mapping.SelfServiceProperty);
 			string type = p.Type.BaseType.ToString();
 			constructionArgs += ", " + EscapeForCSharpString(type);
 

@@ -191,11 +191,11 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
                             // The operand is evaluated at generation time with empty variables, so
                             // this branch works only when the operand is a constant; the value
                             // becomes an @-escaped enum member name.
-                            var enumName = ((object)c.Item1.Evaluate(new Dictionary<string, object>(), new MethodRepository(), new ClassTypeRepository()));
+                            var enumName = c.Item1.Evaluate(new Dictionary<string, object>(), new MethodRepository(), new ClassTypeRepository());
                             code = $"@{(c.Info.Type as EnumerationType).Name}.@{enumName}";
                             break;
                         case BaseType.Set:
-                            var enumValue = ((object)c.Item1.Evaluate(new Dictionary<string, object>(), new MethodRepository(), new ClassTypeRepository()));
+                            var enumValue = c.Item1.Evaluate(new Dictionary<string, object>(), new MethodRepository(), new ClassTypeRepository());
                             // A comma list such as "A, B" becomes "new XSet() { A = true, B = true
                             // }"; each part is trimmed and used as a member name.
                             var enumValues = enumValue.ToString().Split(',').Select(e => e.Trim());
