@@ -120,9 +120,7 @@ namespace PrivaVia.F2.UIRules.Utility.ExpressionConversion
             }
             else if (IdentifierInfo.IsDeclaredTypeName(id.name))
             {
-                // This cast assumes the resolver also implements the declaration lookup whenever
-                // it reports a declared type name.
-                var typeInfo = ((IIdentifierDeclarationLookup)IdentifierInfo).GetType(id.name);
+                var typeInfo = IdentifierInfo.GetType(id.name);
                 return new Expr.Identifier(id, id.name, new ExpressionInfo(ExpressionType.TypeType, true, id.extra, new IdentifierType(id.name, typeInfo)));
             }
             else
