@@ -126,7 +126,7 @@ namespace PrivaVia.CSV
       catch (Exception)
       {
 				// Any conversion failure becomes a CsvException naming the 1-based column.
-				throw new CsvException("Kolonne {0} er formateret forkert", index == null ? null : (int?)(index + 1));
+				throw new CsvException("Kolonne {0} er formateret forkert", index == null ? null : index + 1);
       }
       
     }

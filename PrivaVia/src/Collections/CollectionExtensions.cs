@@ -29,7 +29,7 @@ namespace PrivaVia.Collections
         /// <summary>
         /// Returns src itself when it already implements IReadOnlyCollection; no copy is made.
         /// </summary>
-        public static IReadOnlyCollection<T> AsReadOnly<T>(this ICollection<T> src) => src as IReadOnlyCollection<T> ?? (IReadOnlyCollection<T>)new ReadOnlyCollectionWrapper<T>(src);
+        public static IReadOnlyCollection<T> AsReadOnly<T>(this ICollection<T> src) => src as IReadOnlyCollection<T> ?? new ReadOnlyCollectionWrapper<T>(src);
 
         /// <summary>
         /// A read-only copy of src with map applied to each value.

@@ -411,7 +411,7 @@ public static class HashtableUtil
         if (src == null) return null;
         Hashtable result = new Hashtable();
         foreach (var item in src)
-            result[keySelector(item)] = valueSelector != null ? valueSelector(item) : (object)item;
+            result[keySelector(item)] = valueSelector != null ? valueSelector(item) : item;
         return result;
     }
 

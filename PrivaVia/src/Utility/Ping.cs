@@ -46,11 +46,11 @@ namespace PrivaVia.Utility
 				
 			}
 			IPEndPoint ipepServer = new IPEndPoint(Array.Find(heDestination.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? heDestination.AddressList[0], 0);
-			EndPoint epServer = (EndPoint)ipepServer;
+			EndPoint epServer = ipepServer;
 			
 			heLocal = Dns.GetHostEntry(Dns.GetHostName());
 			IPEndPoint ipepClient = new IPEndPoint(Array.Find(heLocal.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? heLocal.AddressList[0], 0);
-			EndPoint epClient = (EndPoint)ipepClient;
+			EndPoint epClient = ipepClient;
 			
 			int PacketLength = 0;
 			IcmpPacket icmpSend = new IcmpPacket();

@@ -171,7 +171,7 @@ namespace PrivaVia.Utility
 
         public static string ConvertHashtableToString(Hashtable table)
         {
-            var dataItems = Convert((IDictionary)table);
+            var dataItems = Convert(table);
 
             var serializer = HashtableSerializer;
 
