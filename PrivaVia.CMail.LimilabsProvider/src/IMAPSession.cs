@@ -169,11 +169,11 @@ namespace PrivaVia.CMail.LimilabsProvider
 					// level; later ones are logged as warnings.
 					if (LogAsWarningAfterOneError && ErrorsLoged)
                     {
-						((log4net.Core.ILoggerWrapper)logger).Logger.Log(typeof(IMAPSessionEH), log4net.Core.Level.Warn, message, exception);
+						logger.Logger.Log(typeof(IMAPSessionEH), log4net.Core.Level.Warn, message, exception);
 					}
 					else
                     {
-						((log4net.Core.ILoggerWrapper)logger).Logger.Log(typeof(IMAPSessionEH), log4net.Core.Level.Error, message, exception);
+						logger.Logger.Log(typeof(IMAPSessionEH), log4net.Core.Level.Error, message, exception);
 						ErrorsLoged = true;
 					}
 				}

@@ -458,11 +458,11 @@ namespace PrivaVia.CMail.LimilabsProvider
 			}
 			public IEnumerator<ICMAttachment> GetEnumerator()
 			{
-				return (IEnumerator<ICMAttachment>)attachments.GetEnumerator();
+				return attachments.GetEnumerator();
 			}
 			System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 			{
-				return (System.Collections.IEnumerator)attachments.GetEnumerator();
+				return attachments.GetEnumerator();
 			}
 
 			public void Dispose()
