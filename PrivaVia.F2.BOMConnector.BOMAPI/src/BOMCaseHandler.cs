@@ -25,7 +25,7 @@ namespace PrivaVia.F2.BOMConnector.BOMAPI
         /// Resolves the current user from the container, so this overload needs a user context to
         /// be available.
         /// </summary>
-        public BOMCaseHandler() : this((UserInfo)((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo)
+        public BOMCaseHandler() : this(ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo)
         { }
 
         public BOMCaseHandler(UserInfo currentUser)
