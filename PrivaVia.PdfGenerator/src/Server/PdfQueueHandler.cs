@@ -505,7 +505,7 @@ where
       entry.NumOfAttempts++;
       SavePdfConverterError(entry);
 
-      if (entry.NumOfAttempts >= ((AppSetting<int, int>) NumberOfAttempts))
+      if (entry.NumOfAttempts >= NumberOfAttempts)
         logger.Error("Producing pdf for docId: " + entry.DocId + " has failed too many times, giving up. Info on the error can be found in the databasetable PdfConverterError. Details: " + entry.LatestErrorMessage);
     }
 
@@ -530,7 +530,7 @@ where
     /// </summary>
     public static DateTime GetNextAttempt(int previousAttemptCount)
     {
-      var lastAttempt = previousAttemptCount == ((AppSetting<int, int>) NumberOfAttempts) - 1;
+      var lastAttempt = previousAttemptCount == NumberOfAttempts - 1;
       TimeSpan timeSpan;
       var wtVals = RetryWaitTimes.Value;
       if (lastAttempt || previousAttemptCount > wtVals.Length)
