@@ -579,7 +579,7 @@ namespace PrivaVia.APM
                 // The traceparent is stored so nested calls on this logical thread continue this
                 // trace; ExecuteAsyncTransaction restores the incoming value when the transaction
                 // ends.
-                LogicalThreadContext.Properties["traceparent"] = (object)newTraceParent;
+                LogicalThreadContext.Properties["traceparent"] = newTraceParent;
                 var userService = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
                 var CurrentUserInfo = userService?.Context?.CurrentUserInfo;
 

@@ -604,7 +604,7 @@ namespace PrivaVia.OpenXml
                 // Carry over AbstractNums and NumberingInstances. Depending on what order they appear in the definitions part
                 // we might need to ensure that they remain in order. AbstractNums usually come before NumberingInstances but it's
                 // not a rule so we need to use the insert logic to move all of the NumberingInstances to the end if necessary.
-                var abstractNums = numbering.OfType<AbstractNum>().Select(a => (OpenXmlElement)a.CloneNode(true));
+                var abstractNums = numbering.OfType<AbstractNum>().Select(a => a.CloneNode(true));
                 // In the schema, w:abstractNum elements must come before any w:num. New
                 // abstractNums therefore go in ahead of the first existing instance.
                 var firstNumberingInstance = targetNumbering.OfType<NumberingInstance>().FirstOrDefault();
@@ -620,7 +620,7 @@ namespace PrivaVia.OpenXml
 
                 // Select is lazy, so the source elements are cloned while they are being inserted,
                 // and each node is cloned once.
-                var numberingInstances = numbering.OfType<NumberingInstance>().Select(n => (OpenXmlElement)n.CloneNode(true));
+                var numberingInstances = numbering.OfType<NumberingInstance>().Select(n => n.CloneNode(true));
                 // w:numIdMacAtCleanup has to stay after every w:num, so new instances are inserted
                 // before it when it is present.
                 var idMacAtCleanup = targetNumbering.OfType<NumberingIdMacAtCleanup>().FirstOrDefault();

@@ -119,7 +119,7 @@ namespace PrivaVia.Rebus
 				if (!(handlerInvoker.Handler is IHandleMessages))
 					continue;
 
-				bool currentNoRetry = HasNoRetryAttribute(((object)handlerInvoker.Handler).GetType(), messageType);
+				bool currentNoRetry = HasNoRetryAttribute(handlerInvoker.Handler.GetType(), messageType);
 				// All handlers of a message must agree on NoRetryAttribute. A mix throws from
 				// inside error registration.
 				if (hasNoRetry != null && hasNoRetry.Value != currentNoRetry)

@@ -19,8 +19,8 @@ namespace PrivaVia.F2.SelfService.Common.Validation
 		/// The values are slightly above/below the min/max values for a Double to avoid rounding
 		/// cast to a Decimal which is 64 bits and within a .NET float (result of Javascript .toString() of these values)
 		/// </summary>
-		private static readonly double DoubleMinValue = (double)-1.797693134862315E+308;
-		private static readonly double DoubleMaxValue = (double)1.797693134862315E+308;
+		private static readonly double DoubleMinValue = -1.797693134862315E+308;
+		private static readonly double DoubleMaxValue = 1.797693134862315E+308;
 
 		/// <summary>
 		/// The min and max range for a Decimal type
