@@ -140,8 +140,7 @@ namespace PrivaVia.CSV
 
       // Conversion uses the given culture, so with a comma decimal separator "1,5" converts to
       // 1.5.
-      T result = (T)Convert.ChangeType(input, typeof(T), _cultureProvider);
-      return result;
+      return (T)Convert.ChangeType(input, typeof(T), _cultureProvider);
     }
 
     private void PreParse(Type targetType, ref string input)

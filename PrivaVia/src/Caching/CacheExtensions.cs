@@ -81,8 +81,7 @@ namespace PrivaVia.Caching
       var type = value.GetType();
       // Value types and strings... only class types need ICloneable; structs are copied on
       // assignment.
-      bool isValid = !type.IsClass || value is ICloneable || IgnoredUncloneableTypes.ContainsKey(type);
-      return isValid;
+      return !type.IsClass || value is ICloneable || IgnoredUncloneableTypes.ContainsKey(type);
     }
 
     public static object EnsureCacheClone(string cacheName, string key, object value)

@@ -28,8 +28,7 @@ namespace PrivaVia.FileHandling
                 if (settings == null) settings = new XmlReaderSettings();
                 using (var oReader = XmlReader.Create(filename, settings))
                 {
-                    var ConfigurationContainer = (T)MySerializer.Deserialize(oReader);
-                    return ConfigurationContainer;
+                    return (T)MySerializer.Deserialize(oReader);
                 }
             }
         }

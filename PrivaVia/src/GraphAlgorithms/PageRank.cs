@@ -83,8 +83,7 @@ namespace PrivaVia.GraphAlgorithms
                     }
                 }
 
-                var rtn = vertexData.ToDictionary(v => v.Vertex.index, v => v.PageRank);
-                return rtn;
+                return vertexData.ToDictionary(v => v.Vertex.index, v => v.PageRank);
             }
         }
     }

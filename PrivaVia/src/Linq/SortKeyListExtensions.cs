@@ -59,8 +59,7 @@ namespace PrivaVia.Linq
 		/// </summary>
 		public static IEnumerable<TSource> OrderByPaged<TSource>(this IEnumerable<TSource> query, int pageIndex, int pageSize, SortKeyList<TSource> sortKeys)
 		{
-			var result = query.OrderBy(sortKeys).Skip(pageIndex * pageSize).Take(pageSize);
-			return result;
+			return query.OrderBy(sortKeys).Skip(pageIndex * pageSize).Take(pageSize);
 		}
 
 		/// <summary>
@@ -115,8 +114,7 @@ namespace PrivaVia.Linq
 		/// </summary>
 		public static IQueryable<TSource> OrderByPaged<TSource>(this IQueryable<TSource> query, int pageIndex, int pageSize, SortKeyList<TSource> sortKeys)
 		{
-			var result = query.OrderBy(sortKeys).Skip(pageIndex * pageSize).Take(pageSize);
-			return result;
+			return query.OrderBy(sortKeys).Skip(pageIndex * pageSize).Take(pageSize);
 		}
 		#endregion
     }

@@ -147,7 +147,6 @@ public class TextMerge
                 parser.AddFunction(func.Key, func.Value);
         }
 
-        string result = parser.Parse(text);
-        return result;
+        return parser.Parse(text);
     }
 }

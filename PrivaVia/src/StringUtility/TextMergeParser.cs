@@ -692,8 +692,7 @@ namespace PrivaVia.StringUtility
             {
                 var parameters = new TextMergeParameterProvider(functionName, values, tokenizer);
                 // A function that returns null renders as "".
-                var result = (Functions[functionName])(parameters) ?? "";
-                return result;
+                return (Functions[functionName])(parameters) ?? "";
             }
             else
             {
@@ -758,8 +757,7 @@ namespace PrivaVia.StringUtility
 
         private object HtmlFunction(ITextMergeParameterProvider parameters)
         {
-            string str1 = parameters.GetParameter<string>(0);
-            return str1;
+            return parameters.GetParameter<string>(0);
         }
 
         /// <summary>

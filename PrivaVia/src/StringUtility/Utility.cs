@@ -2005,8 +2005,7 @@ namespace PrivaVia.StringUtility
 
 			char[] asciiChars = new char[ascii.GetCharCount(asciiBytes, 0, asciiBytes.Length)];
 			ascii.GetChars( asciiBytes, 0, asciiBytes.Length, asciiChars, 0 );
-			string asciiString = new string( asciiChars );
-			return asciiString;
+			return new string( asciiChars );
 		}
 
         /// <summary>

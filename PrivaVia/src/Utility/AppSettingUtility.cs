@@ -15,8 +15,7 @@ namespace PrivaVia.Utility
       foreach (string matchingKey in matchingAppSettingKeys)
         appsettings.Add(matchingKey.Substring(prefix.Length), createNewAppsetting(matchingKey));
 
-      var appsettingsDict = appsettings;
-      return appsettingsDict;
+      return appsettings;
     }
   }
 }

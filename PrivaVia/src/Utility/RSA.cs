@@ -32,8 +32,7 @@ namespace PrivaVia.Utility
             byte[] data = encoder.GetBytes(dataStr);
             bool fOAEP = false;
             byte[] encryptedData = RSAProvider.Encrypt(data, fOAEP);
-            string encryptedDataStr = Convert.ToBase64String(encryptedData);
-            return encryptedDataStr;
+            return Convert.ToBase64String(encryptedData);
         }
 
         public static string EncryptLongData(string dataStr, string publicKeyXML)
@@ -90,8 +89,7 @@ namespace PrivaVia.Utility
             byte[] data = Convert.FromBase64String(dataStrBase64);
             bool fOAEP = false;
             byte[] encryptedData = RSAProvider.Decrypt(data, fOAEP);
-            string encryptedDataStr = encoder.GetString(encryptedData);
-            return encryptedDataStr;
+            return encoder.GetString(encryptedData);
         }
 
         /// <summary>
@@ -146,8 +144,7 @@ namespace PrivaVia.Utility
                 var decrypts = RSAProvider.Decrypt(temp, fOAEP);
                 byteBlockOfData.AddRange(decrypts);
             }
-            var decryptStr = encoder.GetString(byteBlockOfData.ToArray());
-            return decryptStr;
+            return encoder.GetString(byteBlockOfData.ToArray());
         }
 
         /// <summary>
