@@ -395,8 +395,7 @@ namespace PrivaVia.Database
 			sql = Regex.Replace(sql, pattern, replacement);
 
 			logger.Debug("SQL Macro\r\n" + sql);
-			var cmd = BuildCommand(sql);
-			return cmd;
+			return BuildCommand(sql);
 		}
 
 		public SqlBulkCopy NewBulkCopy()

@@ -451,8 +451,7 @@ namespace PrivaVia.Database
 				PrimaryKey.ColumnName,
 				String.Join(", ", parameters.Select(p => p.ParameterName).ToList())
 				);
-			DataTable res = GetSubset(whereClause, orderBy, parameters.Select(p => p.Value).ToArray());
-			return res;
+			return GetSubset(whereClause, orderBy, parameters.Select(p => p.Value).ToArray());
 		}
 
 		/// <summary>
