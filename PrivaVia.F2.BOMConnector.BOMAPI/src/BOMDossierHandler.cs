@@ -45,8 +45,7 @@ namespace PrivaVia.F2.BOMConnector.BOMAPI
         public BOMDossier CreateOrUpdate(long nodeId, DossierBOMStatus status, string logEntry = null)
         {
             Condition.Requires(nodeId, "nodeId").IsGreaterThan(0);
-            var dossier = Handler.Upsert(nodeId, () => new BOMDossier(nodeId, status, logEntry), (BOMDossier bd) => bd.Update(status, logEntry) );
-            return dossier;
+            return Handler.Upsert(nodeId, () => new BOMDossier(nodeId, status, logEntry), (BOMDossier bd) => bd.Update(status, logEntry) );
         }
 
     }
