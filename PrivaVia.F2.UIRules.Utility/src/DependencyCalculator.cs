@@ -125,8 +125,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 var memberIdentifier = new MemberIdentifier(state.Postfix.Id, null, postfix);
                 dependencies = dependencies.Union(new[] { memberIdentifier });
             }
-            var hashSet = dependencies.ToHashSet();
-            return hashSet;
+            return dependencies.ToHashSet();
         }
 
         /// <summary>
@@ -163,8 +162,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 var memberIdentifier = new MemberIdentifier(input.Postfix.Id, null, postfix);
                 dependencies = dependencies.Union(new[] { memberIdentifier });
             }
-            var hashSet = dependencies.ToHashSet();
-            return hashSet;
+            return dependencies.ToHashSet();
         }
 
         /// <summary>
@@ -197,8 +195,7 @@ namespace PrivaVia.F2.UIRules.Utility
                         parameter.Parent = input.LamdaParent.Id;
                     LambdaParameters.Push(parameter);
                 }
-                var hashSet = expr.Reduce(this, new State());
-                return hashSet;
+                return expr.Reduce(this, new State());
             } finally
             {
                 foreach (var parameter in parameters)

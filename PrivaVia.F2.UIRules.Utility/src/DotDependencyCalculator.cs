@@ -48,8 +48,7 @@ namespace PrivaVia.F2.UIRules.Utility
 			// The accessed member wraps the scope built so far and is pushed down to the target,
 			// so for a.b.c the result is a -> b -> c.
 			var scope = new Scope(m.Item2, input);
-			var d = expr(scope);
-			return d;
+			return expr(scope);
 		}
 
 		public Scope Invocation(Expr.Invocation i, Scope input, Func<Scope, Scope> reference, IReadOnlyList<Func<Scope, Scope>> parameters)

@@ -69,8 +69,7 @@ namespace PrivaVia.F2.UIRules.Utility
 
 		private static Expr<PosInfo> ParseExpr(string expr)
 		{
-			var result = Parsing.ParseExprWithPosInfo(expr);
-			return result;
+			return Parsing.ParseExprWithPosInfo(expr);
 		}
 	}
 
@@ -101,8 +100,7 @@ namespace PrivaVia.F2.UIRules.Utility
 
 		private static Expr<PosInfo> ParseExpr(string expr)
 		{
-			var result = ScriptParsing.ParseExprWithPosInfo(expr);
-			return result;
+			return ScriptParsing.ParseExprWithPosInfo(expr);
 		}
 	}
 }

@@ -63,8 +63,7 @@ namespace PrivaVia.F2.UIRules.Utility
         {
 			try
 			{
-				var value = expr.EvaluatePredicate(new Dictionary<string, object>(), new MethodRepository(), new ClassTypeRepository());
-				return value;
+				return expr.EvaluatePredicate(new Dictionary<string, object>(), new MethodRepository(), new ClassTypeRepository());
 			}
 			catch (EvaluationException) {
 				return null;

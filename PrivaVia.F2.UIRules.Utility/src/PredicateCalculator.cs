@@ -243,8 +243,7 @@ namespace PrivaVia.F2.UIRules.Utility
                 if (m.Item1.Info.Type is ITypeHasDefaultValue hasDefaultValue)
                     return MemberAccess(m, hasDefaultValue.DefaultValue);
 
-                object defaultValue = ValueConverter.Coerce(m.Print(), null, m.Info.Type, false, true);
-                return defaultValue;
+                return ValueConverter.Coerce(m.Print(), null, m.Info.Type, false, true);
             }
 
             throw new EvaluationException($"Unhandled member access '{m.Item2}' on type '{left?.GetType()}'", (PosInfo)null);
@@ -506,8 +505,7 @@ namespace PrivaVia.F2.UIRules.Utility
             {
                 // A record becomes a plain string-keyed dictionary, which MemberAccess reads back.
                 // ToDictionary throws if a field name repeats.
-                var dict = assignments.ToDictionary();
-                return dict;
+                return assignments.ToDictionary();
             }
             else if(objectInitializer.Info.Type is SetType st)
             {

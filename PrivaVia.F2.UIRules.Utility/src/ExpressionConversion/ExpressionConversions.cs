@@ -26,8 +26,7 @@ public static class Extensions {
     /// </summary>
     public static Expr Convert(this Expr<PosInfo> expr, ExpressionConverterSettings settings) {
         var converter = new ExpressionConverter(settings);
-        var result = ExpressionIterator.Reduce(expr, converter);
-        return result;
+        return ExpressionIterator.Reduce(expr, converter);
     }
     public static Expr Convert(
             this Expr<PosInfo> expr,
@@ -264,8 +263,7 @@ public class F2ScriptConverter {
             }
             if (!hasReturnValue) throw new EvaluationException("Not all code paths return a value in the function '" + function.fName + "'.", function.fNameExtra);
         }
-        var res = new Statement.Function(function, returnType, function.fName, parameters, body, new StatementInfo(function));
-        return res;
+        return new Statement.Function(function, returnType, function.fName, parameters, body, new StatementInfo(function));
     }
 
     /// <summary>

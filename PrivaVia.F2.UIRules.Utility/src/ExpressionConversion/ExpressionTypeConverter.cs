@@ -282,8 +282,7 @@ public class ExpressionTypeConverter
         // For example, -x with x Double looks up [Double][Integer] and gives Double. Decimal gives
         // Decimal, and Integer stays Integer. Any converter for the partner slot has no operand to
         // apply to.
-        var booleanOrDecimalTypeConverter = GetTypeConverter(dict, expr.Info.Type, right);
-        return booleanOrDecimalTypeConverter;
+        return GetTypeConverter(dict, expr.Info.Type, right);
     }
 
     public TypeConverter? GetTypeConverterForBinaryOperator(BinaryOperator b, Expr left, Expr right)
@@ -335,8 +334,7 @@ public class ExpressionTypeConverter
         if(TypesEqualNoNullCheck.Equals(leftType, rightType)) return new TypeConverter(leftType, null, null);
         // This table is rebuilt on every call.
         var dict = BaseNumberTypes.Union(BaseTextTypes).ToDictionary(TypesEqualNoNullCheck);
-        var typeConverter = GetTypeConverter(dict, leftType, rightType);
-        return typeConverter;
+        return GetTypeConverter(dict, leftType, rightType);
     }
     
     /// <summary>
