@@ -160,8 +160,7 @@ namespace PrivaVia.JWT
 		{
 			var encodedPayload = token.Split('.')[1]; // JWT is Base64UrlEncoded as a 3 part string, so split by '.' and take the second Base64UrlEncoded part.
 			var payloadAsJson = Encoding.UTF8.GetString(Base64Url.Decode(encodedPayload));
-			var result = JsonConvert.DeserializeObject<T>(payloadAsJson);
-			return result;
+			return JsonConvert.DeserializeObject<T>(payloadAsJson);
 		}
 
 		public static string GenerateSelfServiceBearerHeader(string receiver, ICryptoKey key, TimeSpan validTimeSpan)
@@ -184,8 +183,7 @@ namespace PrivaVia.JWT
 				using (var sr = new StringReader(json))
 				using (var reader = new JsonTextReader(sr))
 				{
-					var result = serializer.Deserialize<T>(reader);
-					return result;
+					return serializer.Deserialize<T>(reader);
 				}
 			}
 		}
