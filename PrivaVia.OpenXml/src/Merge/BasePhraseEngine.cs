@@ -173,8 +173,7 @@ namespace PrivaVia.OpenXml.Merge
             if (!string.IsNullOrWhiteSpace(checkText))
             {
                 // remove phrasename and syntax defining check (to avoid breaking up the document)
-                var txt = (m.Groups[0].Value).Replace(phraseName + "::", "");
-                return txt;
+                return (m.Groups[0].Value).Replace(phraseName + "::", "");
             }
             var merge = m.Groups[0].Value.Trim('$');
             var error = WordTemplateMerger.GetErrorMessage(merge, _( "Unknown phrase '{0}'.", phraseName));

@@ -444,8 +444,7 @@ namespace PrivaVia.Windows.FileHandling
 
             parts[filenameIndex] = filenameWithoutExtension + extension;
 
-            var truncatedPath = string.Join(Path.DirectorySeparatorChar.ToString(), parts);
-            return truncatedPath;
+            return string.Join(Path.DirectorySeparatorChar.ToString(), parts);
         }
 
         /// <summary>

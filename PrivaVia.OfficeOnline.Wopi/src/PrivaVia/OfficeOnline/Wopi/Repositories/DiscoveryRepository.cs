@@ -118,8 +118,7 @@ namespace PrivaVia.OfficeOnline.Wopi.Repositories
             var serializer = new XmlSerializer(typeof(WopiDiscovery));
             // "as" turns a wrong root type into null rather than an exception; callers dereference
             // the result without checking.
-            var discoveryDocument = serializer.Deserialize(stream) as WopiDiscovery;
-            return discoveryDocument;
+            return serializer.Deserialize(stream) as WopiDiscovery;
         }
 
         /// <summary>
