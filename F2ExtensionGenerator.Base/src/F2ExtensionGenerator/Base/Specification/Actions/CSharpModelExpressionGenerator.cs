@@ -77,8 +77,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
         {
             try
             {
-                var code = expr.Reduce(this).Code;
-                return code;
+                return expr.Reduce(this).Code;
             }
             catch (ParserException ex)
             {

@@ -109,8 +109,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
         /// </summary>
         public string ConvertTo(ConvertTo c, State state, Func<State, string> operand)
         {
-            var a = operand(state);
-            return a;
+            return operand(state);
         }
 
         public string Unary(Unary u, State state, Func<State, string> operand)
@@ -275,8 +274,7 @@ namespace F2ExtensionGenerator.Base.Specification.Actions
             var paramString = string.Join(", ", parameters.Select(r => r.Name));
 
             // Example: parameter x with body (x > 1) renders as function(x) { return (x > 1) }.
-            var lambda = $"function({paramString}) {{ return {code} }}";
-            return lambda;
+            return $"function({paramString}) {{ return {code} }}";
         }
 
         public string IfThenElse(IfThenElse ifElse, State state, Func<State, string> condition, Func<State, string> trueExpr, Func<State, string> falseExpr)
