@@ -227,8 +227,7 @@ namespace PrivaVia.F2.TaskGuideValidator
         {
             using (var reader = XmlReader.Create(filename, settings))
             {
-                var res = (TaskGuideDefinition) TaskGuideParser.TaskGuideSerializer.Deserialize(reader);
-                return res;
+                return (TaskGuideDefinition) TaskGuideParser.TaskGuideSerializer.Deserialize(reader);
             }
         }
     }

@@ -247,8 +247,7 @@ namespace OutputManager.Server.Interface
             using (StringReader stringReader = new StringReader(xml))
             {
                 XmlReader r = System.Xml.XmlReader.Create(stringReader);
-                var obj = (ForsendelseIType)Serializer.Deserialize(r);
-                return obj;
+                return (ForsendelseIType)Serializer.Deserialize(r);
             }
         }
 

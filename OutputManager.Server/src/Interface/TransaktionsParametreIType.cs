@@ -169,8 +169,7 @@ namespace OutputManager.Server.Interface
             using (StringReader stringReader = new StringReader(xml))
             {
                 XmlReader r = System.Xml.XmlReader.Create(stringReader);
-                var obj = (TransaktionsParametreIType)Serializer.Deserialize(r);
-                return obj;
+                return (TransaktionsParametreIType)Serializer.Deserialize(r);
             }
         }
 
