@@ -15,40 +15,40 @@ public class DataTableUtility
     {
         if (!Table.Columns.Contains(ColumnName))
             throw new ApplicationException("Column: " + ColumnName + " does not exist in Table");
-        int num = 0;
+        int count = 0;
         foreach (DataRow row in Table.Rows)
         {
             if ((int) row[ColumnName] == Value)
-                ++num;
+                ++count;
         }
-        return num;
+        return count;
     }
 
     public static bool ExistsInDataTable(string _value, DataTable data, string rowTitle)
     {
-        bool flag = false;
+        bool exists = false;
         foreach (DataRow row in data.Rows)
         {
             if (row[rowTitle].ToString() == _value)
-                flag = true;
+                exists = true;
         }
-        return flag;
+        return exists;
     }
 
     public static bool ExistsInDataTable(int _value, DataTable data, string rowTitle)
     {
-        bool flag = false;
+        bool exists = false;
         foreach (DataRow row in data.Rows)
         {
             if ((int) row[rowTitle] == _value)
-                flag = true;
+                exists = true;
         }
-        return flag;
+        return exists;
     }
 
     public static int GetRowInDataTable(string[] _value, DataTable data, string[] rowTitle)
     {
-        bool flag1 = false;
+        bool matches = false;
         int rowInDataTable = 0;
         foreach (DataRow row in data.Rows)
         {
@@ -57,15 +57,15 @@ public class DataTableUtility
             {
                 if (row[rowTitle[index]].ToString() == _value[index])
                 {
-                    flag1 = true;
+                    matches = true;
                 }
                 else
                 {
-                    flag1 = false;
+                    matches = false;
                     break;
                 }
             }
-            if (flag1)
+            if (matches)
                 return rowInDataTable;
             ++rowInDataTable;
         }
@@ -170,24 +170,24 @@ public class DataTableUtility
             if (!table.Columns.Contains(columnName))
                 table.Columns.Add(new DataColumn(columnName, dataType));
         }
-        bool flag = false;
+        bool hasSumColumn = false;
         if (dataType == typeof (int) || dataType == typeof (Decimal))
         {
             table.Columns.Add(new DataColumn("Sum", typeof (Decimal)));
-            flag = true;
+            hasSumColumn = true;
         }
         table.Columns.Remove(pivotFieldName);
         table.Columns.Remove(dataFieldName);
         foreach (KeyValuePair<string, List<DataRow>> keyValuePair in sortedList)
         {
             DataRow row = table.NewRow();
-            if (flag)
+            if (hasSumColumn)
                 row["Sum"] = Decimal.Zero;
             Hashtable hashtable = new Hashtable();
             foreach (DataRow dataRow in keyValuePair.Value)
             {
                 hashtable[dataRow[pivotFieldName].ToString()] = dataRow[dataFieldName];
-                if (flag)
+                if (hasSumColumn)
                     row["Sum"] = (Decimal) row["Sum"] + (dataType == typeof (Decimal) ? (Decimal) dataRow[dataFieldName] : (Decimal) (int) dataRow[dataFieldName]);
             }
             foreach (string index in stringList)
@@ -357,23 +357,23 @@ public class DataTableUtility
             DataRow row = index1 == 0 ? dataRow : tab.Rows[index1 - 1];
             for (int index2 = 0; index2 < keyColumns.Length; ++index2)
             {
-                string str1 = keyColumns[index2].Replace(',', '_');
-                string str2 = "";
-                string str3 = "";
+                string keyName = keyColumns[index2].Replace(',', '_');
+                string currentKey = "";
+                string previousKey = "";
                 // Key parts are joined with no separator here, so "ab"+"c" and "a"+"bc" compare
                 // equal; AddSumsToDataTable joins with "##" instead.
                 foreach (string columnName in keyColumns[index2].Split(','))
                 {
                     if (dataRow != null)
-                        str2 += dataRow[columnName].ToString();
-                    str3 += row[columnName].ToString();
+                        currentKey += dataRow[columnName].ToString();
+                    previousKey += row[columnName].ToString();
                 }
-                if (dataRow == null || str2 != str3)
+                if (dataRow == null || currentKey != previousKey)
                 {
                     if (dataRow != null)
                     {
-                        dataRow["start_action"] = dataRow["start_action"].ToString() + " " + str1;
-                        row["end_action"] = " " + str1 + row["end_action"].ToString();
+                        dataRow["start_action"] = dataRow["start_action"].ToString() + " " + keyName;
+                        row["end_action"] = " " + keyName + row["end_action"].ToString();
                     }
                 }
             }
@@ -410,10 +410,10 @@ public class DataTableUtility
             throw new ApplicationException(string.Format("sumFunctions contains {0} elements, should equal number of elements in valueColumns {1}", sumFunctions.Length, valueColumns.Length));
         // Boundary markers are written only when this method creates the action columns; if
         // AddActionsToTable already ran, the existing markers are kept.
-        bool flag = true;
+        bool writeActions = true;
         if (tab.Columns.Contains("start_action"))
-            flag = false;
-        if (flag)
+            writeActions = false;
+        if (writeActions)
         {
             tab.Columns.Add("end_action", typeof (string));
             tab.Columns.Add("start_action", typeof (string));
@@ -443,26 +443,26 @@ public class DataTableUtility
             DataRow dataRow2 = index3 == 0 ? dataRow1 : tab.Rows[index3 - 1];
             for (int index4 = 0; index4 < keyColumns.Length; ++index4)
             {
-                string str1 = keyColumns[index4].Replace(',', '_');
-                string str2 = "";
-                string str3 = "";
-                foreach (string str4 in keyColumns[index4].Split(','))
+                string keyName = keyColumns[index4].Replace(',', '_');
+                string currentKey = "";
+                string previousKey = "";
+                foreach (string columnName in keyColumns[index4].Split(','))
                 {
                     if (dataRow1 != null)
-                        str2 = str2 + "##" + dataRow1[str4].ToString();
-                    str3 = str3 + "##" + dataRow2[str4].ToString();
+                        currentKey = currentKey + "##" + dataRow1[columnName].ToString();
+                    previousKey = previousKey + "##" + dataRow2[columnName].ToString();
                 }
-                if (dataRow1 == null || str2 != str3)
+                if (dataRow1 == null || currentKey != previousKey)
                 {
                     if (dataRow1 != null)
                     {
-                        if (flag)
+                        if (writeActions)
                         {
-                            dataRow1["start_action"] = dataRow1["start_action"].ToString() + " " + str1;
-                            dataRow2["end_action"] = " " + str1 + dataRow2["end_action"].ToString();
+                            dataRow1["start_action"] = dataRow1["start_action"].ToString() + " " + keyName;
+                            dataRow2["end_action"] = " " + keyName + dataRow2["end_action"].ToString();
                         }
                         for (int index5 = 0; index5 < valueColumns.Length; ++index5)
-                            dataRow1[valueColumns[index5] + "_sum_" + str1] = DBNull.Value;
+                            dataRow1[valueColumns[index5] + "_sum_" + keyName] = DBNull.Value;
                     }
                     // Walks back over the rows of the group that just ended and copies its final
                     // running sum, held by the previous row, into V_total_K. Example: group rows
@@ -470,15 +470,15 @@ public class DataTableUtility
                     // = 10.
                     for (int index6 = index3 - 1; index6 >= 0; --index6)
                     {
-                        string str5 = "";
+                        string rowKey = "";
                         foreach (string columnName in keyColumns[index4].Split(','))
-                            str5 = str5 + "##" + tab.Rows[index6][columnName].ToString();
-                        if (str5 != str3)
+                            rowKey = rowKey + "##" + tab.Rows[index6][columnName].ToString();
+                        if (rowKey != previousKey)
                             break;
                         else
                         {
                             for (int index7 = 0; index7 < valueColumns.Length; ++index7)
-                                tab.Rows[index6][valueColumns[index7] + "_total_" + str1] = dataRow2[valueColumns[index7] + "_sum_" + str1];
+                                tab.Rows[index6][valueColumns[index7] + "_total_" + keyName] = dataRow2[valueColumns[index7] + "_sum_" + keyName];
                         }
                     }
                 }
