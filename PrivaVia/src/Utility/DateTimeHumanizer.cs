@@ -82,13 +82,13 @@ public class DateTimeHumanizer : ICommonDateTimeHumanizer
             return this.GetDateAsText(dt, this.Yesterday);
         if (totalDates < 30)
             return this.GetDateAsText(dt, string.Format(this.DaysAgoFormat, totalDates));
-        int num1 = totalDates / 30;
-        // Days 30–59 give num1 = 1, which becomes "one month ago"; from 360 days on num1 is 12, so
+        int months = totalDates / 30;
+        // Days 30–59 give months = 1, which becomes "one month ago"; from 360 days on months is 12, so
         // the year branch is used.
-        if (num1 < 12)
-            return this.GetDateAsText(dt, num1 <= 1 ? this.OneMonthAgo : string.Format(this.MonthsAgoFormat, num1));
-        int num2 = totalDates / 365;
-        return this.GetDateAsText(dt, num2 <= 1 ? this.OneYearAgo : string.Format(this.YearsAgoFormat, num2));
+        if (months < 12)
+            return this.GetDateAsText(dt, months <= 1 ? this.OneMonthAgo : string.Format(this.MonthsAgoFormat, months));
+        int years = totalDates / 365;
+        return this.GetDateAsText(dt, years <= 1 ? this.OneYearAgo : string.Format(this.YearsAgoFormat, years));
     }
 
     private string GetDateAsText(DateTime dt, string timeAgo)
