@@ -233,8 +233,7 @@ public class DataTableUtility
             for (int index = 0; index <= propertyInfoArray.Length - 1; ++index)
             {
                 string fullName = propertyInfoArray[index].PropertyType.FullName;
-                string str = fullName;
-                if (str == "System.DateTime")
+                if (fullName == "System.DateTime")
                     dataTable.Columns.Add(propertyInfoArray[index].Name, propertyInfoArray[index].PropertyType);
                 else
                     dataTable.Columns.Add(propertyInfoArray[index].Name);
@@ -250,8 +249,7 @@ public class DataTableUtility
                 string fullName = propertyInfoArray[index].PropertyType.FullName;
                 if (objA != null)
                 {
-                    string str = fullName;
-                    if (str == "System.DateTime")
+                    if (fullName == "System.DateTime")
                         row[index] = objA;
                     else
                         row[index] = objA.ToString();
@@ -276,8 +274,7 @@ public class DataTableUtility
         }
         foreach (T instance in list)
         {
-            object[] values = DataTableUtility.GetValues(columns, instance);
-            dataTable.Rows.Add(values);
+            dataTable.Rows.Add(DataTableUtility.GetValues(columns, instance));
         }
         return dataTable;
     }
@@ -288,8 +285,7 @@ public class DataTableUtility
         for (int index = 0; index < values.Length; ++index)
         {
             PropertyInfo property = instance.GetType().GetProperty(columns[index]);
-            object obj = property.GetValue(instance, null);
-            values[index] = obj;
+            values[index] = property.GetValue(instance, null);
         }
         return values;
     }
@@ -493,8 +489,7 @@ public class DataTableUtility
                 {
                     for (int index9 = 0; index9 < valueColumns.Length; ++index9)
                     {
-                        Type dataType = tab.Columns[valueColumns[index9]].DataType;
-                        DataTableUtility.SumIt(dataType, ref dataRow1, valueColumns[index9] + "_sum_" + keyColumns[index4].Replace(',', '_'), dataRow1[valueColumns[index9]], sumFunctions[index9]);
+                        DataTableUtility.SumIt(tab.Columns[valueColumns[index9]].DataType, ref dataRow1, valueColumns[index9] + "_sum_" + keyColumns[index4].Replace(',', '_'), dataRow1[valueColumns[index9]], sumFunctions[index9]);
                     }
                 }
             }
