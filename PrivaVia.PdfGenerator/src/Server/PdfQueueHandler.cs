@@ -397,8 +397,7 @@ order by transformation desc
         sqlDataRecords.Add(rec);
       }
       sqlCommand.Parameters.Add(new SqlParameter("@documentIds", SqlDbType.Structured) {TypeName = "dbo.IdList", Value = sqlDataRecords});
-      var result = dbHandler.SqlQuery(sqlCommand);
-      var queueResultTable = result.Tables[0];
+      var queueResultTable = dbHandler.SqlQuery(sqlCommand).Tables[0];
 
       var ret = new long[queueResultTable.Rows.Count];
 
@@ -489,8 +488,7 @@ where
       errEntry.DocumentId = entry.DocId;
       errEntry.ErrorMessage = "Assumed failure - currently converting, or we crashed hard.";
       errEntry.ErrorTime = DateTime.Now;
-      var pdfConverterErrorHandler = new PdfConverterErrorHandler();
-      pdfConverterErrorHandler.CreateOrUpdateEntry(errEntry);
+      new PdfConverterErrorHandler().CreateOrUpdateEntry(errEntry);
 
     }
 
@@ -517,8 +515,7 @@ where
       errEntry.ErrorMessage = entry.LatestErrorMessage.Truncate(4000, "...");
       errEntry.ErrorTime = DateTime.Now;
 
-      var pdfConverterErrorHandler = new PdfConverterErrorHandler();
-      pdfConverterErrorHandler.CreateOrUpdateEntry(errEntry);
+      new PdfConverterErrorHandler().CreateOrUpdateEntry(errEntry);
     }
 
     /// <summary>
@@ -730,9 +727,7 @@ and tdc.content is not null
       var sqlCommand = dbHandler.BuildCommand(sql);
       sqlCommand.Parameters.AddWithValue("@documentId", docId);
 
-      var ds3 = dbHandler.SqlQuery(sqlCommand);
-
-      var dataTable = ds3.Tables[0];
+      var dataTable = dbHandler.SqlQuery(sqlCommand).Tables[0];
 
       if (dataTable.Rows.Count > 0)
       {
