@@ -370,8 +370,7 @@ namespace PrivaVia.Rebus
         /// </summary>
         public void Cleanup(IMessageContext context)
         {
-            DBHandler db = new DBHandler();
-            db.Close();
+            new DBHandler().Close();
         }
     }
 
@@ -402,9 +401,8 @@ namespace PrivaVia.Rebus
             // Valid only inside a message handler. Throws if the rbs2-senttime header is missing
             // or not in round-trip ("O") format. The offset is converted, so the result is always
             // UTC.
-            var dt = DateTimeOffset.ParseExact(
-                global::Rebus.Pipeline.MessageContext.Current.Headers["rbs2-senttime"], "O", CultureInfo.InvariantCulture);
-            return dt.UtcDateTime;
+            return DateTimeOffset.ParseExact(
+                global::Rebus.Pipeline.MessageContext.Current.Headers["rbs2-senttime"], "O", CultureInfo.InvariantCulture).UtcDateTime;
         }
 
         /// <summary>
