@@ -175,8 +175,7 @@ namespace OutputManager.Server.Handlers
         {
           if (StralforsHandler.LogAllPayloads)
             StralforsHandler.Logger.Debug(response.Body);
-          KanalValgResultatType valgResultatType = KanalValgResultatType.Deserialize(response.Body);
-          return valgResultatType.KanalValgKode;
+          return KanalValgResultatType.Deserialize(response.Body).KanalValgKode;
         }
       }
       catch (WebException ex)
@@ -185,8 +184,7 @@ namespace OutputManager.Server.Handlers
         // is unknown, and every other failure is rethrown with the original message.
         if (ex.Status == WebExceptionStatus.ProtocolError && ex.Response != null)
         {
-          HttpStatusCode statusCode = ((HttpWebResponse) ex.Response).StatusCode;
-          if (statusCode == HttpStatusCode.NotFound)
+          if (((HttpWebResponse) ex.Response).StatusCode == HttpStatusCode.NotFound)
             throw new UIApplicationException(StralforsHandler._("Unknown CXR '{0}'.", cxr), ex);
         }
         throw new UIApplicationException(ex.Message, ex);
