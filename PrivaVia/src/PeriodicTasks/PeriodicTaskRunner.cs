@@ -35,15 +35,15 @@ namespace PrivaVia.PeriodicTasks
           // Re-enable the timer.
           try
           {
-            InternalTimer.Change(ExecutionPeriod, TimeSpan.FromMilliseconds(-1));
+            InternalTimer.Change(ExecutionPeriod, Timeout.InfiniteTimeSpan);
           }
           catch (ObjectDisposedException)
           {
             // The runner was disposed while the action was executing.
           }
         }
-      }, null, TimeSpan.FromMilliseconds(-1), TimeSpan.FromMilliseconds(-1));
-      InternalTimer.Change(dueTime, TimeSpan.FromMilliseconds(-1));
+      }, null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+      InternalTimer.Change(dueTime, Timeout.InfiniteTimeSpan);
     }
 
     public void Dispose()
