@@ -95,7 +95,7 @@ namespace PrivaVia.F2.UIRules.Utility.Types
             var values = CoerceString(value);
             // Entries that are empty, not valid identifiers, or longer than 255 characters are
             // dropped without an error.
-            var trimmedValues = values.Split(',').Select(v => v.Trim()).Where(v => IdentifierValidation.IdentifierIsValid(v, 255));
+            var trimmedValues = values.Split(',').Select(v => v.Trim()).Where(v => IdentifierValidation.IdentifierIsValid(v, IdentifierValidation.MaxIdentifierLength));
             foreach (var v in trimmedValues)
             {
                 // A duplicate entry overwrites the same key, so it adds only one update.
