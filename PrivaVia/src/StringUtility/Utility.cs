@@ -921,9 +921,9 @@ namespace PrivaVia.StringUtility
 			// Inserts a space before each upper-case letter, including Danish Æ, Ø and Å; a
 			// leading space is trimmed. Consecutive capitals are each split, so "ABCd" gives "A B
 			// Cd".
-			Regex cc2s = new Regex(@"(?<letter>[A-ZÅÆØ])", RegexOptions.Compiled);
+			Regex capitalLetterRegex = new Regex(@"(?<letter>[A-ZÅÆØ])", RegexOptions.Compiled);
 
-			str = cc2s.Replace(str, SplitCamelCasingEvaluator);
+			str = capitalLetterRegex.Replace(str, SplitCamelCasingEvaluator);
 
 			return str.Trim();
 		}
@@ -1009,8 +1009,8 @@ namespace PrivaVia.StringUtility
             // longer than splitLength cannot match whole and is split at arbitrary points or
             // partly lost.
             longString = longString.Trim() + " ";
-            Regex nre = new Regex(".{0," + splitLength + @"}\s");
-            MatchCollection results = nre.Matches(longString);
+            Regex partRegex = new Regex(".{0," + splitLength + @"}\s");
+            MatchCollection results = partRegex.Matches(longString);
             List<string> parts = new List<string>(results.Count);
             foreach (Match m in results)
                 parts.Add(m.ToString().Trim());
@@ -1059,8 +1059,8 @@ namespace PrivaVia.StringUtility
 		{
 			// The lookbehind stops a local part ending in a dot; top-level domains of 2 to 4
 			// letters only are linked.
-			Regex mktl = new Regex(@"([A-Z0-9._+%\-]+(?<!\.)@([A-Z0-9_+%\-]+\.)+[A-Z]{2,4})", RegexOptions.IgnoreCase);
-			return mktl.Replace(text, "<a href=\"mailto:$1\" class=\"hl email\">$1</a>");
+			Regex emailAddressRegex = new Regex(@"([A-Z0-9._+%\-]+(?<!\.)@([A-Z0-9_+%\-]+\.)+[A-Z]{2,4})", RegexOptions.IgnoreCase);
+			return emailAddressRegex.Replace(text, "<a href=\"mailto:$1\" class=\"hl email\">$1</a>");
 		}
 
 		public static bool HasNonDigit(string src)
