@@ -78,8 +78,7 @@ public static class FileUtils
             throw new ArgumentOutOfRangeException("maxPathPartLength");
         }
         StringBuilder stringBuilder = new StringBuilder(suggestedName.Length);
-        string text = suggestedName;
-        foreach (char c in text)
+        foreach (char c in suggestedName)
         {
             if (stringBuilder.Length == maxPathPartLength)
             {
@@ -416,8 +415,7 @@ public static class FileUtils
         {
             return true;
         }
-        string text = StripInvalidFileNameCharacters(filename);
-        return string.Compare(filename, text) != 0;
+        return string.Compare(filename, StripInvalidFileNameCharacters(filename)) != 0;
     }
 
     public static byte[] ReadUploadedContent(byte[] fileguid, string uploadDir)
@@ -429,8 +427,7 @@ public static class FileUtils
             logger.ErrorFormat("Tried to extract a privavia guid from a malformed bytearray with the length of {0}", fileguid.Length);
             return null;
         }
-        ASCIIEncoding aSCIIEncoding = new ASCIIEncoding();
-        string text = aSCIIEncoding.GetString(fileguid, 0, Math.Min(fileguid.Length, 51));
+        string text = new ASCIIEncoding().GetString(fileguid, 0, Math.Min(fileguid.Length, 51));
         logger.Debug("encoded guid: " + text);
         Match match = new Regex("(privavia>>)(?<guid>[A-Za-z0-9-]{36}(\\.gz)?)(<<)", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace).Match(text);
         if (!match.Success)
