@@ -55,16 +55,16 @@ public static class FileUtils
         {
             throw new ArgumentException("You did not supply a valid mask.", "mask");
         }
-        string text = suggestedPath;
-        int num = 2;
-        while (File.Exists(text) || Directory.Exists(text))
+        string candidate = suggestedPath;
+        int counter = 2;
+        while (File.Exists(candidate) || Directory.Exists(candidate))
         {
             // Each candidate is rebuilt from the original suggestedPath, so suffixes never stack
             // into names like "a-2-3".
-            text = Path.Combine(Path.GetDirectoryName(suggestedPath), string.Format("{0}{1}{2}", Path.GetFileNameWithoutExtension(suggestedPath), string.Format(mask, num), Path.GetExtension(suggestedPath)));
-            num++;
+            candidate = Path.Combine(Path.GetDirectoryName(suggestedPath), string.Format("{0}{1}{2}", Path.GetFileNameWithoutExtension(suggestedPath), string.Format(mask, counter), Path.GetExtension(suggestedPath)));
+            counter++;
         }
-        return text;
+        return candidate;
     }
 
     /// <summary>
@@ -161,9 +161,9 @@ public static class FileUtils
     {
         // The extra trailing zero byte keeps the little-endian BigInteger from being read as
         // negative, so every byte pattern yields a non-negative number.
-        byte[] array = new byte[length + 1];
-        Array.Copy(value, index, array, 0, length);
-        BigInteger bigInteger = new BigInteger(array);
+        byte[] bytes = new byte[length + 1];
+        Array.Copy(value, index, bytes, 0, length);
+        BigInteger bigInteger = new BigInteger(bytes);
         StringBuilder stringBuilder = new StringBuilder();
         // Leading zero bytes add no digits, so inputs that differ only in trailing zero bytes of
         // the slice produce the same code.
@@ -220,11 +220,11 @@ public static class FileUtils
 
     public static void CopyStream(Stream input, Stream output)
     {
-        byte[] array = new byte[8192];
+        byte[] buffer = new byte[8192];
         int count;
-        while ((count = input.Read(array, 0, array.Length)) > 0)
+        while ((count = input.Read(buffer, 0, buffer.Length)) > 0)
         {
-            output.Write(array, 0, count);
+            output.Write(buffer, 0, count);
         }
     }
 
@@ -240,10 +240,10 @@ public static class FileUtils
         {
             for (DirectoryInfo directoryInfo = ExecutableDirectory.Parent; directoryInfo != null; directoryInfo = directoryInfo.Parent)
             {
-                string text = Path.Combine(directoryInfo.FullName, "ServerMeta.config");
-                if (File.Exists(text))
+                string serverMetaPath = Path.Combine(directoryInfo.FullName, "ServerMeta.config");
+                if (File.Exists(serverMetaPath))
                 {
-                    return text;
+                    return serverMetaPath;
                 }
             }
         }
@@ -317,8 +317,8 @@ public static class FileUtils
         }
         // A UNC path starting with "\\" is remembered here, because the backslash collapsing below
         // removes one of its two leading backslashes and it is put back at the end.
-        bool flag = path.StartsWith("\\\\");
-        if (!flag && !path.Contains("~"))
+        bool isUncPath = path.StartsWith("\\\\");
+        if (!isUncPath && !path.Contains("~"))
         {
             // "x" becomes "~/x" and "/x" becomes "~/x"; a single character path gets only "~"
             // prepended.
@@ -336,7 +336,7 @@ public static class FileUtils
         // Mapping can leave "\/" or doubled backslashes where "~/" met the base directory; these
         // are reduced to single backslashes.
         path = path.Replace("\\/", "\\").Replace("\\\\", "\\");
-        if (flag)
+        if (isUncPath)
         {
             path = "\\" + path;
         }
@@ -374,15 +374,15 @@ public static class FileUtils
         {
             // Only the file name is cut, by exactly the excess; the directory and extension are
             // kept whole.
-            int num = path.Length - filePathMaxLength;
+            int excess = path.Length - filePathMaxLength;
             // At least one character of the name must remain, otherwise PathTooLongException is
             // thrown.
-            if (num + 1 > filename.Length)
+            if (excess + 1 > filename.Length)
             {
                 throw new PathTooLongException($"Shortening the file path {path} to {filePathMaxLength} characters would destroy it.");
             }
-            string text = filename.Substring(0, filename.Length - num);
-            path = Path.Combine(filePath, text + fileExtension);
+            string shortenedName = filename.Substring(0, filename.Length - excess);
+            path = Path.Combine(filePath, shortenedName + fileExtension);
         }
         return path;
     }
@@ -427,53 +427,53 @@ public static class FileUtils
             logger.ErrorFormat("Tried to extract a privavia guid from a malformed bytearray with the length of {0}", fileguid.Length);
             return null;
         }
-        string text = new ASCIIEncoding().GetString(fileguid, 0, Math.Min(fileguid.Length, 51));
-        logger.Debug("encoded guid: " + text);
-        Match match = new Regex("(privavia>>)(?<guid>[A-Za-z0-9-]{36}(\\.gz)?)(<<)", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace).Match(text);
+        string encodedGuid = new ASCIIEncoding().GetString(fileguid, 0, Math.Min(fileguid.Length, 51));
+        logger.Debug("encoded guid: " + encodedGuid);
+        Match match = new Regex("(privavia>>)(?<guid>[A-Za-z0-9-]{36}(\\.gz)?)(<<)", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace).Match(encodedGuid);
         if (!match.Success)
         {
             return null;
         }
         // Only letters, digits and '-' can come from the match, so the captured name cannot leave
         // uploadDir.
-        string text2 = uploadDir + "\\" + match.Groups["guid"].Value;
-        logger.DebugFormat("filePath='{0}'", text2);
+        string filePath = uploadDir + "\\" + match.Groups["guid"].Value;
+        logger.DebugFormat("filePath='{0}'", filePath);
         using (MemoryStream memoryStream = new MemoryStream())
         {
-            if (text2.ToLower().EndsWith(".gz"))
+            if (filePath.ToLower().EndsWith(".gz"))
             {
-                using FileStream stream = File.OpenRead(text2);
+                using FileStream stream = File.OpenRead(filePath);
                 using GZipStream gZipStream = new GZipStream(stream, CompressionMode.Decompress);
-                byte[] array = new byte[16384];
+                byte[] buffer = new byte[16384];
                 while (true)
                 {
-                    int num = gZipStream.Read(array, 0, array.Length);
-                    if (num == 0)
+                    int bytesRead = gZipStream.Read(buffer, 0, buffer.Length);
+                    if (bytesRead == 0)
                     {
                         break;
                     }
-                    memoryStream.Write(array, 0, num);
+                    memoryStream.Write(buffer, 0, bytesRead);
                 }
             }
             else
             {
-                using FileStream source = File.OpenRead(text2);
+                using FileStream source = File.OpenRead(filePath);
                 byte[] buffer = new byte[16384];
                 while (true)
                 {
-                    int num2 = source.Read(buffer, 0, buffer.Length);
-                    if (num2 == 0)
+                    int bytesRead = source.Read(buffer, 0, buffer.Length);
+                    if (bytesRead == 0)
                     {
                         break;
                     }
-                    memoryStream.Write(buffer, 0, num2);
+                    memoryStream.Write(buffer, 0, bytesRead);
                 }
             }
             // The uploaded file is deleted after it is fully read, so each upload can be read only
             // once; a read failure leaves the file in place.
-            if (File.Exists(text2))
+            if (File.Exists(filePath))
             {
-                File.Delete(text2);
+                File.Delete(filePath);
             }
             return memoryStream.ToArray();
         }
