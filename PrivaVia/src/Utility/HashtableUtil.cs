@@ -231,14 +231,14 @@ public static class HashtableUtil
             if ((convertAllValuesToString && propertyInfo.PropertyType != typeof(DateTime)) ||
                 (convertEnumsToString && propertyInfo.PropertyType.BaseType == typeof(Enum)))
             {
-                object obj2 = propertyInfo.GetValue(obj, null);
-                if (obj2 == null || !(obj2 is DateTime))
+                object value = propertyInfo.GetValue(obj, null);
+                if (value == null || !(value is DateTime))
                 {
-                    obj2 = (obj2 == null) ? string.Empty : obj2.ToString();
+                    value = (value == null) ? string.Empty : value.ToString();
                 }
                 // With mergeValuePrefix the value is always a string, including DateTime values,
                 // which are then formatted by ToString.
-                hashtable[key] = mergeValuePrefix != null ? mergeValuePrefix + obj2?.ToString() : obj2;
+                hashtable[key] = mergeValuePrefix != null ? mergeValuePrefix + value?.ToString() : value;
             }
             else
             {
@@ -332,34 +332,34 @@ public static class HashtableUtil
         if (ignoreCase)
             data = new Hashtable(data, new CaseInsensitiveHashCodeProvider(), new CaseInsensitiveComparer());
 
-        string text;
+        string key;
         foreach (var propertyInfo in obj.GetType().GetProperties())
         {
-            text = propertyInfo.Name;
+            key = propertyInfo.Name;
             // Only writable properties with a matching key are set; properties missing from data
             // keep their values.
-            if (!data.ContainsKey(text) || !propertyInfo.CanWrite)
+            if (!data.ContainsKey(key) || !propertyInfo.CanWrite)
             {
                 continue;
             }
-            object obj2 = data[text];
+            object value = data[key];
             // DBNull clears the property; for a non-nullable value type SetValue throws.
-            if (obj2 == DBNull.Value)
+            if (value == DBNull.Value)
             {
-                obj2 = null;
-                propertyInfo.SetValue(obj, obj2, null);
+                value = null;
+                propertyInfo.SetValue(obj, value, null);
             }
             else if (propertyInfo.PropertyType.BaseType == typeof(Enum))
             {
                 // Numeric text is taken as the ordinal, otherwise the name is parsed; any other
                 // value is passed to SetValue as is.
-                if (int.TryParse(obj2?.ToString(), out int outResult))
-                    obj2 = Enum.ToObject(propertyInfo.PropertyType, outResult);
-                else if (obj2 is string)
+                if (int.TryParse(value?.ToString(), out int outResult))
+                    value = Enum.ToObject(propertyInfo.PropertyType, outResult);
+                else if (value is string)
                 {
-                    obj2 = Enum.Parse(propertyInfo.PropertyType, obj2.ToString());
+                    value = Enum.Parse(propertyInfo.PropertyType, value.ToString());
                 }
-                propertyInfo.SetValue(obj, obj2, null);
+                propertyInfo.SetValue(obj, value, null);
             }
             else
             {
@@ -367,8 +367,8 @@ public static class HashtableUtil
                 // its old value.
                 try
                 {
-                    obj2 = ChangeType(obj2, propertyInfo.PropertyType);
-                    propertyInfo.SetValue(obj, obj2, null);
+                    value = ChangeType(value, propertyInfo.PropertyType);
+                    propertyInfo.SetValue(obj, value, null);
                 }
                 catch (Exception)
                 {
