@@ -165,12 +165,12 @@ namespace PrivaVia.Windows.FileHandling
 				string lockFilePath;
 				LockFile oldLockFile = lockFile;
 
-				int num = 0;
+				int folderNumber = 0;
 				while (true)
 				{
 					// Folders are tried as -0, -1, -2 and so on until a lock file can be reserved
 					// exclusively.
-					tempFolder = Path.Combine(tempFileDir, namePrefix + "-" + num);
+					tempFolder = Path.Combine(tempFileDir, namePrefix + "-" + folderNumber);
 					lockFilePath = Path.Combine(tempFolder, "master.lock");
 
 					// The lock file strategy relies entirely on the DeleteOnClose functionality to signal release of the lock
@@ -180,7 +180,7 @@ namespace PrivaVia.Windows.FileHandling
 						break;
 					}
 					else
-						num++;
+						folderNumber++;
 				}
 
 				// The old lock is released only after the new one is held. Releasing it deletes
