@@ -479,10 +479,10 @@ namespace F2ExtensionGenerator.Base.Specification.Layouts
       // A table with no rows is emitted as an empty table, and its head is dropped as well.
       if (this.Rows == null)
         return "new Table()";
-      string str = "null";
+      string headConstructor = "null";
       if (this.Head != null)
-        str = "new List<Cell>\r\n" + Base.BuildIndent(indent) + "  {\r\n        " + string.Join(",\r\n", this.Head.Select<Cell, string>(c => Base.BuildIndent(indent + 2) + c.BuildLayoutConstructor(indent + 2, layout, ext))) + "\r\n" + Base.BuildIndent(indent) + "  }\r\n";
-      return "new Table \r\n" + Base.BuildIndent(indent) + "{" + (this.CssClass != null ? "\r\n" + Base.BuildIndent(indent) + "  CssClass = " + Base.EscapeForCSharpString(this.CssClass) + "," : "") + "\r\n" + Base.BuildIndent(indent) + "  IsInRecord = " + this.IsInRecord.ToString().ToLower() + ",\r\n" + Base.BuildIndent(indent) + "  HeadColumnCount = " + this.HeadColumnCount.ToString() + ",\r\n" + Base.BuildIndent(indent) + "  Rows = new List<Row>\r\n" + Base.BuildIndent(indent) + "  {\r\n" + string.Join(",\r\n", this.Rows.Select<Row, string>(r => Base.BuildIndent(indent + 2) + r.BuildLayoutConstructor(indent + 2, this.ColumnCount, layout, ext))) + "\r\n" + Base.BuildIndent(indent) + "  },\r\n" + Base.BuildIndent(indent) + "  Head = " + str + Base.BuildIndent(indent) + "}";
+        headConstructor = "new List<Cell>\r\n" + Base.BuildIndent(indent) + "  {\r\n        " + string.Join(",\r\n", this.Head.Select<Cell, string>(c => Base.BuildIndent(indent + 2) + c.BuildLayoutConstructor(indent + 2, layout, ext))) + "\r\n" + Base.BuildIndent(indent) + "  }\r\n";
+      return "new Table \r\n" + Base.BuildIndent(indent) + "{" + (this.CssClass != null ? "\r\n" + Base.BuildIndent(indent) + "  CssClass = " + Base.EscapeForCSharpString(this.CssClass) + "," : "") + "\r\n" + Base.BuildIndent(indent) + "  IsInRecord = " + this.IsInRecord.ToString().ToLower() + ",\r\n" + Base.BuildIndent(indent) + "  HeadColumnCount = " + this.HeadColumnCount.ToString() + ",\r\n" + Base.BuildIndent(indent) + "  Rows = new List<Row>\r\n" + Base.BuildIndent(indent) + "  {\r\n" + string.Join(",\r\n", this.Rows.Select<Row, string>(r => Base.BuildIndent(indent + 2) + r.BuildLayoutConstructor(indent + 2, this.ColumnCount, layout, ext))) + "\r\n" + Base.BuildIndent(indent) + "  },\r\n" + Base.BuildIndent(indent) + "  Head = " + headConstructor + Base.BuildIndent(indent) + "}";
     }
 
     public override void CalculateLayoutInformation(LayoutInformation info, LayoutInformationContext context)
