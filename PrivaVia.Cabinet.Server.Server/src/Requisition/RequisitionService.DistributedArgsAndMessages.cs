@@ -534,9 +534,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                     return party;
             }
 
-            // The setting is cast to int before the lookup, so it must fit in an int. A null doc
-            // id means no fallback unit is configured or found for that search id.
-            var fallbackUnitDocId = EsdhOrganization.GetOrganizationIdFromSearchId((int)RequisitionAppSettings.ReturnToFallbackUnitSearchId);
+            // A null doc id means no fallback unit is configured or found for that search id.
+            var fallbackUnitDocId = EsdhOrganization.GetOrganizationIdFromSearchId(RequisitionAppSettings.ReturnToFallbackUnitSearchId);
             if (fallbackUnitDocId.HasValue)
                 party = EsdhPartyHandler.GetPartyFromPartyRegistry(fallbackUnitDocId.Value, null, CurrentUserInfo, true, false, false, false);
             if (party != null)

@@ -522,7 +522,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 if (returnToUnitParty == null)
                 {
                     // Fallback: the first unit found by the configured search
-                    var fallbackUnitParty = EsdhPartyHandler.GetPartiesFromSearchIdHelper((int)RequisitionAppSettings.ReturnToFallbackUnitSearchId, null, CurrentUserInfo, true).FirstOrDefault();
+                    var fallbackUnitParty = EsdhPartyHandler.GetPartiesFromSearchIdHelper(RequisitionAppSettings.ReturnToFallbackUnitSearchId, null, CurrentUserInfo, true).FirstOrDefault();
                     if (fallbackUnitParty == null || !fallbackUnitParty.DocId.HasValue)
                         return null;
 

@@ -90,7 +90,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             DossierService = new DossierService();
             DeliveryOptionsService = new PrivaVia.Cabinet.Server.Server.Dossier.DeliveryOptionsService();
             LockService = new NodeLockService();
-            TemplateLoader = new RequisitionDescriptionTemplateLoader((string) RequisitionAppSettings.RequisitionDescriptionTemplatesDir);
+            TemplateLoader = new RequisitionDescriptionTemplateLoader(RequisitionAppSettings.RequisitionDescriptionTemplatesDir);
             DistributedRequisitionHandler = new DistributedRequisitionHandler();
             ForeignRequisitionEnumTypeItemHandler = new ForeignRequisitionEnumTypeItemHandler();
             ForeignRequisitionPartyHandler = new ForeignRequisitionPartyHandler();
