@@ -133,9 +133,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // any DTO is mapped, so the access check runs first.
             ReadDossier(requisition.NodeId, _("No access"));
 
-            DistributedRequisitionDTO dto = ToDTOWithRelatedData(requisition);
-
-            return dto;
+            return ToDTOWithRelatedData(requisition);
         }
 
         /// <summary>
@@ -170,9 +168,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         {
             DistributedRequisition requisition = GetDistributedRequisitionAndRelatedData(id, false);
 
-            DistributedRequisitionDTO dto = ToDTOWithRelatedData(requisition);
-
-            return dto;
+            return ToDTOWithRelatedData(requisition);
         }
 
         private DistributedRequisitionDTO GetDistributedRequisitionDTOAndRelatedDataNullable(long id, bool useLock)

@@ -350,9 +350,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
             var bytes = CreatePdfOfRequisition(requisition);
 
-            Guid tempdocId = TempDocumentsHandler.CreateTempDocument(bytes);
-
-            return tempdocId;
+            return TempDocumentsHandler.CreateTempDocument(bytes);
         }
 
         public void CreateAndAttachPdfOfRequisitionToDossier(long requisitionId, long dossierNodeId)

@@ -397,8 +397,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             var contributors = GetContributors(req);
             var answerDossier = GetAnswerDossier(req);
 
-            var dto = req.ToDTO(receiver, returnTo, executor, contributors, answerDossier);
-            return dto;
+            return req.ToDTO(receiver, returnTo, executor, contributors, answerDossier);
         }
 
         /// <summary>
@@ -410,8 +409,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             var req = new DistributedRequisition();
             req.Initialize(args);
             var dbId = DistributedRequisitionHandler.Save(req);
-            var retVal = DistributedRequisitionHandler.Get(dbId);
-            return retVal;
+            return DistributedRequisitionHandler.Get(dbId);
         }
 
         /// <summary>

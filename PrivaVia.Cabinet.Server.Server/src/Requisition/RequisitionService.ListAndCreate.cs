@@ -245,8 +245,7 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
                 //still has its status from the requisition view as it should only be requisitions
                 requisitionListItemDto.Status = MapRequisitionToItsStatus(requisitionListItemDto);
             }
-            var r = requisitionListDTO;
-            return r;
+            return requisitionListDTO;
         }
 
 
@@ -343,7 +342,7 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
             Action validateLicense = () => VerifyLicenseForExternalRequisitions();
             LockService.AssertNotLocked(args.DossierNodeId);
 
-            var createdReq = CreateRequisition<CreateExternalRequisitionArgs, RequisitionDTO>(args, true, validateArgs, validateLicense,
+            return CreateRequisition<CreateExternalRequisitionArgs, RequisitionDTO>(args, true, validateArgs, validateLicense,
                 (originalDossier) =>
                 {
                     var dossier = originalDossier;
@@ -396,8 +395,6 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
                 },
                 (req) => LogDB.WriteExternalRequisitionCreated(CurrentUserInfo, req)
                 );
-
-            return createdReq;
         }
 
         public RequisitionDTO CreateRequisition(CreateRequisitionArgs args)
@@ -405,7 +402,7 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
             Action validateArgs = () => Condition.Requires(args, "args").IsNotNull();
             Action validateLicense = () => { };
 
-            var createdReq = CreateRequisition<CreateRequisitionArgs, RequisitionDTO>(args, false, validateArgs, validateLicense,
+            return CreateRequisition<CreateRequisitionArgs, RequisitionDTO>(args, false, validateArgs, validateLicense,
                 (dossier) =>
                 {
                     var req = new Requisition();
@@ -418,7 +415,6 @@ AND (DocId IS NULL OR DocId = @userDocId OR DocId = @orgDocId)) AS SendFailed,
                     if (req.IsLatestDesign) LogCreatedEvent(req.Id, null, null);
                 }
             );
-            return createdReq;
         }
 
         public RequisitionDTO CreateCopyFromDTO(long newDossierNodeId, RequisitionDTO dto)

@@ -330,9 +330,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			while (strippedDossierTitle.StartsWith(ourPrefixWithLocalizedNoExt))
 				strippedDossierTitle = strippedDossierTitle.ReplaceFirstOccurrence(ourPrefixWithLocalizedNoExt, "").Trim();
 
-			strippedDossierTitle = PrivaVia.StringUtility.Utility.GenerateReplyMailSubject(strippedDossierTitle, ourPrefixWithLocalizedNoExt);
-
-			return strippedDossierTitle;
+			return PrivaVia.StringUtility.Utility.GenerateReplyMailSubject(strippedDossierTitle, ourPrefixWithLocalizedNoExt);
 		}
 
 		#region Notify Helpers

@@ -352,7 +352,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 					throw new NotImplementedException();
 			}
 
-			var dto = this.SaveDistributedRequisitionAndGetDTOWithRelatedData(requisition); return dto;
+			return this.SaveDistributedRequisitionAndGetDTOWithRelatedData(requisition);
 		}
 
 		#endregion
