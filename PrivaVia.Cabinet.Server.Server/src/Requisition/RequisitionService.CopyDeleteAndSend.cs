@@ -252,10 +252,9 @@ public partial class RequisitionService : IRequisitionService, IRequisitionServi
             throw new ValidationException(_("The requisition cannot be sent because there is no read access to the dossier"));
         }
 
-        var dossierBusinessLogic = new DossierBusinessLogic(dossier);
         // The permission to edit the responsible party is computed once and used only when the
         // responsible party is set on send.
-        var setDossierResponsibleCorrespondentPermission = dossierBusinessLogic.CanEditResponsible();
+        var setDossierResponsibleCorrespondentPermission = new DossierBusinessLogic(dossier).CanEditResponsible();
 
         if (args.SetResponsibleOnSend)
         {
@@ -523,8 +522,7 @@ public partial class RequisitionService : IRequisitionService, IRequisitionServi
         // Distributing requires the dossier document to exist. This is checked before any
         // permission check or change.
         AssertDossierDocumentExist(dossier);
-        var dossierBusinessLogic = new DossierBusinessLogic(dossier);
-        var setDossierResponsibleCorrespondentPermission = dossierBusinessLogic.CanEditResponsible();
+        var setDossierResponsibleCorrespondentPermission = new DossierBusinessLogic(dossier).CanEditResponsible();
 
         if (args.SetResponsibleOnDistribute)
         {

@@ -361,9 +361,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         private void PublishDistributedRequisitionAnsweredEvent(DistributedRequisitionDTO dto)
         {
             var dischargeToken = BuildDischargeToken(dto, AuthorityNameSelectorType.Sender);
-            var bus = ObjectContainer.Instance.Resolve<IBus>().Advanced.SyncBus;
-
-            bus.Publish(new DistributedRequisitionAnsweredEvent
+            ObjectContainer.Instance.Resolve<IBus>().Advanced.SyncBus.Publish(new DistributedRequisitionAnsweredEvent
             {
                 RequisitionId = dto.Id,
                 RequisitionTitle = dto.DisplayTitle,
@@ -385,9 +383,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         private void PublishDistributedRequisitionAnswerRemovedEvent(DistributedRequisitionDTO dto)
         {
             var dischargeToken = BuildDischargeToken(dto, AuthorityNameSelectorType.Sender);
-            var bus = ObjectContainer.Instance.Resolve<IBus>().Advanced.SyncBus;
-
-            bus.Publish(new DistributedRequisitionAnswerRemovedEvent
+            ObjectContainer.Instance.Resolve<IBus>().Advanced.SyncBus.Publish(new DistributedRequisitionAnswerRemovedEvent
             {
                 RequisitionId = dto.Id,
                 Title = dto.DisplayTitle,

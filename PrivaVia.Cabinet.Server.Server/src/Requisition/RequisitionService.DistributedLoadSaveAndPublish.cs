@@ -506,8 +506,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             e.DischargeToken = dischargeToken;
             e.RemoteRequisitionUrl = dto.OtherPartysUrl;
             e.ActingUserStaffId = CurrentUserInfo.StaffId;
-            var bus = PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::Rebus.Bus.IBus>();
-            bus.Advanced.SyncBus.Publish(e);
+            PrivaVia.Castle.ObjectContainer.Instance.Resolve<global::Rebus.Bus.IBus>().Advanced.SyncBus.Publish(e);
         }
 
         private void PublishDistributedRequisitionReceiverAssessedEvent(DistributedRequisitionDTO dto, ReceiverAssessIncomingDistributedRequisitionArgs args)

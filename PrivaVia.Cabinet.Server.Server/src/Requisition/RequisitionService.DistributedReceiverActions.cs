@@ -37,9 +37,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
             SaveDistributedRequisition(distributedRequisition);
 
-            DossierLocationService dossierLocationService = new DossierLocationService();
             // The dossier leaves the outbox only after the sent-complete state has been saved.
-            dossierLocationService.RemoveDossierFromOutbox(distributedRequisition.NodeId);
+            new DossierLocationService().RemoveDossierFromOutbox(distributedRequisition.NodeId);
         }
 
         #endregion

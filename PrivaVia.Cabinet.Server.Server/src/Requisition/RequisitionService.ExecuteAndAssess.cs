@@ -516,8 +516,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
             PopulateRequisitionEventLog(eventData, requisitionId);
 
-            var eventHandler = new RequisitionEventLogInstanceHandler<RequisitionAutomaticFinishedFailedEventLog>();
-            eventHandler.CreateEventLog(eventData);
+            new RequisitionEventLogInstanceHandler<RequisitionAutomaticFinishedFailedEventLog>().CreateEventLog(eventData);
         }
 
         public RequisitionEventLogMergeData GetRequisitionEventLogMergeData(long requisitionId)

@@ -60,8 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 {
                     DossierNodeId = answerDossier.NodeId
                 };
-                var dossierMailService = new DossierMailService();
-                dossierMailService.UpdateAndSend(sendArgs, answerDossier, pp);
+                new DossierMailService().UpdateAndSend(sendArgs, answerDossier, pp);
             }
 
             // Clears the distributed-requisition notices on the requisition dossier now that its
@@ -359,8 +358,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         void ResetDossierNodeInfo(long nodeId)
         {
-            var handler = new F2NodeInfoHandler();
-            handler.DeleteNodeInfoForNode(nodeId, null, NodeInfoTypes.DistributedRequisition);
+            new F2NodeInfoHandler().DeleteNodeInfoForNode(nodeId, null, NodeInfoTypes.DistributedRequisition);
         }
 
         public CreateDistributedRequisitionInfoMailDTO CreateInfoMail(CreateDistributedRequisitionInfoMailArgs args)
@@ -422,8 +420,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             EsdhUserInfo returnToUserInfo = GetUserInfoFromParty(returnTo, "return-to");
             using (new CurrentUserImpersonator(returnToUserInfo))
             {
-                var importFactory = new F2DossierImportFactory();
-                var answerDossierNodeId = importFactory.CreateIncomingDossierAndAddToInboxes(
+                var answerDossierNodeId = new F2DossierImportFactory().CreateIncomingDossierAndAddToInboxes(
                     args.AnswerDossierArgs.Title,
                     PartyReference.FromEsdhParty(returnTo),
                     "Created answer from distributed requisition",
@@ -456,8 +453,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // they land in the receiver's inbox.
             return Session.Impersonate(receiverUserInfo, () =>
             {
-                var importFactory = new F2DossierImportFactory();
-                var dossierNodeId = importFactory.CreateIncomingDossierAndAddToInboxes(args.Title,
+                var dossierNodeId = new F2DossierImportFactory().CreateIncomingDossierAndAddToInboxes(args.Title,
                     PartyReference.FromEsdhParty(args.Receiver), "Created request from distributed requisition", sender: PartyReference.FromEsdhParty(args.Sender),
                     receivers: new[] { PartyReference.FromEsdhParty(args.Receiver) }, sentDate: sentDate, letterDate: sentDate,
                     bodyText: args.MailBody, accessType: F2Dossier.AccessTypes.Involved,

@@ -403,11 +403,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			// push message.
 			var pushMessageOrNull = (partyIsUnit || partyDocId.HasReadAccessTo(dossierNodeId)) ? pushMessage : null;
 
-			var dossierLocationService = new DossierLocationService();
-			dossierLocationService.AddDossierToInbox(dossierNodeId, partyDocId, pushMessageOrNull);
+			new DossierLocationService().AddDossierToInbox(dossierNodeId, partyDocId, pushMessageOrNull);
 
-			var dossierEventHandler = new F2DossierEventHandler(currentUserInfo);
-			dossierEventHandler.Create(dossierNodeId, F2DossierEvent.F2DossierEventTypes.HasOpen, docId: partyDocId);
+			new F2DossierEventHandler(currentUserInfo).Create(dossierNodeId, F2DossierEvent.F2DossierEventTypes.HasOpen, docId: partyDocId);
 		}
 
 		#endregion

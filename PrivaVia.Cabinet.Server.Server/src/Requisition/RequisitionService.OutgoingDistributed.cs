@@ -93,11 +93,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
 					this.F2DossierHandler.Update(dossier);
 
-					var deliveryOptionsService = new Dossier.DeliveryOptionsService();
-
 					// Delivery type is switched only after the dossier update above, so the change
 					// applies to the dossier that now carries the requisition link.
-					deliveryOptionsService.SetNewDeliveryType(dossier.NodeId, Product.F2.Common.DossierOperations.DeliveryTypes.DistributedRequisition);
+					new Dossier.DeliveryOptionsService().SetNewDeliveryType(dossier.NodeId, Product.F2.Common.DossierOperations.DeliveryTypes.DistributedRequisition);
 
 					var requisition = this.DistributedRequisitionHandler.Get(createdRequisition.Id);
 					if (requisition == null)

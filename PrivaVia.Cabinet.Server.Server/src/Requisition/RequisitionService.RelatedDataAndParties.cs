@@ -416,8 +416,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                     var message = returnToParty.MembershipId == null ? __("The unit has been added as return to for a requsition on the dossier") : __("You have been added as return to for a requsition on the dossier");
                     // Note: No info for the user assigning the receiver, therefor we add the notification as being assigned by F2Client
                     var reqNodeInfo = new F2NodeInfo(nodeId, returnToDocId, nodeInfoType, "F2Client", message);
-                    var reqNodeInfoHandler = new F2NodeInfoHandler();
-                    reqNodeInfoHandler.CreateNewNodeInfo(reqNodeInfo);
+                    new F2NodeInfoHandler().CreateNewNodeInfo(reqNodeInfo);
                 }
             }
         }

@@ -296,8 +296,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         public bool GetSendFailed(long dossierNodeId)
         {
-            var ids = new F2NodeInfoHandler();
-            var infos = ids.GetUserInfosForDossierInternal(dossierNodeId);
+            var infos = new F2NodeInfoHandler().GetUserInfosForDossierInternal(dossierNodeId);
 
             // A send counts as failed if any node info for the dossier has type SendDossierFailed. Null
             // or empty info means false.
