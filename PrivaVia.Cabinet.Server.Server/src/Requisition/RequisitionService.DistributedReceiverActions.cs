@@ -256,7 +256,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 // The answer dossier is decoupled before RemoveAnswer clears the requisition's
                 // reference to it. Reversing the order would lose the link needed to find that
                 // dossier.
-                F2Dossier answerDossier = DecoupleAnswerDossier(distributedRequisition, false);
+                DecoupleAnswerDossier(distributedRequisition, false);
 
                 distributedRequisition.RemoveAnswer(args, LockService.IsLocked(distributedRequisition.NodeId));
             }

@@ -222,7 +222,6 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         private IEnumerable<(bool isKnownRequisitionType, int? id, string title)> MatchReceivedRequisitionTypesWithKnown(XElement requisitionTypesNode)
         {
             var knownRequisitionTypes = DynamicEnums.Impl.F2EndorsementMinisterItemTypes;
-            var selectedRequisitionTypes = requisitionTypesNode.Elements();
             
             foreach (var child in requisitionTypesNode.Elements())
             {
