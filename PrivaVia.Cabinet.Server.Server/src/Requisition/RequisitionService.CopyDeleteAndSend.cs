@@ -41,8 +41,7 @@ public partial class RequisitionService : IRequisitionService, IRequisitionServi
             // because the copy will live there.
             if (dossier.ForwardOfDossier != null)
             {
-                bool forwardDossierReadAccess = AccessHandler.AccessRightRead(dossier.ForwardOfDossier.Value, CurrentUserInfo);
-                if (forwardDossierReadAccess == false)
+                if (!AccessHandler.AccessRightRead(dossier.ForwardOfDossier.Value, CurrentUserInfo))
                 {
                     throw new ValidationException(_("The external requisition cannot be copied because there is no read access to its original dossier"));
                 }
@@ -148,8 +147,7 @@ public partial class RequisitionService : IRequisitionService, IRequisitionServi
         // Deleting an external requisition also removes the requisition marking from its dossier.
         if (requisition.IsExternalRequisition)
         {
-            var dossier = requisition.NodeId.ToDossier();
-            RemoveRequisitionDossierMarking(dossier);
+            RemoveRequisitionDossierMarking(requisition.NodeId.ToDossier());
         }
 
         RequisitionEventLogInstanceHandler.DeleteAllReferences(requisition.Id);

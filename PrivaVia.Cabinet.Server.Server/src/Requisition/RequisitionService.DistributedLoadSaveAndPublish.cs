@@ -226,12 +226,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         public RequisitionDTO GetRequisitionOrDistributedRequisitionDTOByIdNullable(long id)
         {
-            var args = new GetRequisitionArgs
-                       {
-                           RequisitionId = id
-                       };
-
-            RequisitionDTO dto = GetRequisitionByIdNullable(args);
+            RequisitionDTO dto = GetRequisitionByIdNullable(new GetRequisitionArgs { RequisitionId = id });
 
             if (dto == null)
                 return null;

@@ -521,8 +521,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         public RequisitionEventLogMergeData GetRequisitionEventLogMergeData(long requisitionId)
         {
-            var eventLogs = RequisitionEventLogInstanceHandler.GetAllLogs(requisitionId);
-            return new RequisitionEventLogMergeData(eventLogs);
+            return new RequisitionEventLogMergeData(RequisitionEventLogInstanceHandler.GetAllLogs(requisitionId));
         }
 
         private void VerifyLicenseForExternalRequisitions()

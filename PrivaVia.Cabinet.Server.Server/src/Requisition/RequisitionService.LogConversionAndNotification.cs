@@ -374,8 +374,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 		private static void SetNodeInfo(EsdhUserInfo currentUserInfo, LazyLocalizedString message, long dossierNodeId, int? partyDocId)
 		{
 			var nodeInfoHandler = new F2NodeInfoHandler(currentUserInfo);
-			var nodeInfo = new F2NodeInfo(dossierNodeId, partyDocId, NodeInfoTypes.ReminderTodo, "F2Client", message);
-			nodeInfoHandler.CreateNewNodeInfo(nodeInfo);
+			nodeInfoHandler.CreateNewNodeInfo(new F2NodeInfo(dossierNodeId, partyDocId, NodeInfoTypes.ReminderTodo, "F2Client", message));
 		}
 
 		private static void AddToInboxUnread(EsdhUserInfo currentUserInfo, int partyDocId, int? partyMembershipId, F2Dossier dossier, LazyLocalizedString pushMessage)

@@ -119,9 +119,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 					// so the DTO reflects what was stored rather than the in-memory object.
 					var requisitionIdNew = this.DistributedRequisitionHandler.Save(requisition);
 
-					var saved = this.DistributedRequisitionHandler.Get(requisitionIdNew);
-
-					return ToDTOWithRelatedData(saved);
+					return ToDTOWithRelatedData(this.DistributedRequisitionHandler.Get(requisitionIdNew));
 				},
 
 				writeToLogDB: req =>

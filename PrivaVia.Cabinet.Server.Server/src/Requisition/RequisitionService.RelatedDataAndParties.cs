@@ -50,8 +50,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         private RequisitionDTO SaveRequisitionAndGetDTOWithReceiver(Requisition req)
         {
-            var id = RequisitionHandler.Save(req);
-            return GetRequisitionDTOWithRelatedData(id);
+            return GetRequisitionDTOWithRelatedData(RequisitionHandler.Save(req));
         }
 
         protected void SaveRequisitionTypes(long requisitionId, List<int> enumTypeItemIds)
@@ -106,8 +105,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         protected RequisitionDTO GetRequisitionDTOWithRelatedData(long requisitionId)
         {
-            var req = GetRequisitionAndRelatedData(requisitionId);
-            return GetRequisitionDTOWithRelatedData(req);
+            return GetRequisitionDTOWithRelatedData(GetRequisitionAndRelatedData(requisitionId));
         }
 
         private RequisitionDTO GetRequisitionDTOWithRelatedData(Requisition req)
@@ -119,8 +117,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         {
             var eventLogMessages = new List<RequisitionLogMessageBaseDTO>();
 
-            var logs = RequisitionEventLogInstanceHandler.GetAllLogs(requisitionId);
-            foreach (var log in logs)
+            foreach (var log in RequisitionEventLogInstanceHandler.GetAllLogs(requisitionId))
             {
                 eventLogMessages.Add(log.ToDTO());
             }
@@ -466,8 +463,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
         private void CreateAndAttachPdfOfRequisitionToDossier(Requisition requisition, long dossierNodeId)
         {
-            var pdf = CreatePdfOfRequisition(requisition);
-            AttachRequisitionPdfToDossier(pdf, requisition.Id, dossierNodeId);
+            AttachRequisitionPdfToDossier(CreatePdfOfRequisition(requisition), requisition.Id, dossierNodeId);
         }
 
         public byte[] CreatePdfOfRequisition(Requisition req)

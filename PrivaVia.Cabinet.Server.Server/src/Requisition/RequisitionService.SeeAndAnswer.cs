@@ -190,8 +190,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             PartiesWithoutAccessResult addExecutorAsNodePartyResult = null;
             F2Dossier answerDossier;
 
-            var userInfoOrganizationId = CurrentUserInfo.OrganizationId;
-            if (!userInfoOrganizationId.HasValue) throw new ArgumentException("Current user does not have an organization id");
+            if (!CurrentUserInfo.OrganizationId.HasValue) throw new ArgumentException("Current user does not have an organization id");
 
             var requisition = GetRequisitionAndRelatedDataNullable(args.RequisitionId, true);
             if (requisition == null) throw new ValidationException("Could not find the specified requisition");

@@ -267,8 +267,6 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 
             var xml = CreateRequisitionXml(requisition, dossier, nodeInfo, parentDossier);
 
-            string xmlReturnValue = null;
-
             // The output is indented with two spaces and uses CRLF line endings. Encoding is set
             // to UTF-8, but a StringBuilder target makes the XML declaration report UTF-16 because
             // the writer writes to a .NET string.
@@ -289,9 +287,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 // before it is read. Disposing the writer also flushes it.
                 xmlWriter.Flush();
             }
-            xmlReturnValue = stringBuilder.ToString();
 
-            return new RequisitionXmlExport { XmlString = xmlReturnValue, FileName = RequisitionXmlFileName(requisition.Id) };
+            return new RequisitionXmlExport { XmlString = stringBuilder.ToString(), FileName = RequisitionXmlFileName(requisition.Id) };
         }
 
         public bool GetSendFailed(long dossierNodeId)
