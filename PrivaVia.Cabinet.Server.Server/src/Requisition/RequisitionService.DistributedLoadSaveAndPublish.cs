@@ -33,8 +33,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         {
             // The dossier is read with the second argument true before the case is made, because
             // the template copy needs the dossier data.
-            var d = new F2DossierHandler().Read(dossierNodeId, true);
-            var caseId = CreateCaseFromConfiguredCaseTemplate(d);
+            var dossier = new F2DossierHandler().Read(dossierNodeId, true);
+            var caseId = CreateCaseFromConfiguredCaseTemplate(dossier);
             // No configured template, or no case created, means the dossier is simply left
             // unlinked.
             if (!caseId.HasValue)

@@ -453,11 +453,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         {
             // This chooses the wording. Null means no access at all; otherwise the user has read
             // access but no write access.
-            bool ad = answerDossier == null;
+            bool noAccess = answerDossier == null;
             string msg1 =
-                ad ? @_("You do not have access to the answer dossier. Do you want to continue and remove the dossier as answer to this requisition even if other users may still have access?")
+                noAccess ? @_("You do not have access to the answer dossier. Do you want to continue and remove the dossier as answer to this requisition even if other users may still have access?")
                 : @_("You do not have write access to the answer dossier. Do you want to continue and remove the dossier as answer to this requisition even if other users may still have access?");
-            string msg2 = ad ? @_("You do not have access to the answer dossier.") : @_("You do not have write access to the answer dossier.");
+            string msg2 = noAccess ? @_("You do not have access to the answer dossier.") : @_("You do not have write access to the answer dossier.");
             throw new UserConfirmationException(msg1, msg2);
         }
 

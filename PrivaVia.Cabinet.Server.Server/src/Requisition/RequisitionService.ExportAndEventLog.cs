@@ -189,11 +189,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // Other XML files are passed over.
             foreach (var doc in requisitionXmlDocuments)
             {
-                var fbstring = PrivaVia.EncodingTools.EncodingUtility.GetString(doc.Content, false);
+                var xmlText = PrivaVia.EncodingTools.EncodingUtility.GetString(doc.Content, false);
                 XDocument xml = null;
                 try
                 {
-                    xml = XDocument.Parse(fbstring);
+                    xml = XDocument.Parse(xmlText);
                 }
                 catch (XmlException ex)
                 {

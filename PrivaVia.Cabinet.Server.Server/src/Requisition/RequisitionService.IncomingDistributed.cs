@@ -51,16 +51,16 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
             // Value is read without a check, so SendAnswer must leave an answer dossier attached
             // to the requisition.
             var answerDossier = req.AnswerDossierNodeId.Value.ToDossierWithDBReadLock();
-            var pp = new F2DossierHandler().GetAllSendersAndReceivers(answerDossier.NodeId);
+            var sendersAndReceivers = new F2DossierHandler().GetAllSendersAndReceivers(answerDossier.NodeId);
             // The mail step runs only when there are Cc or Bcc receivers; the main receiver is
             // reached through the requisition itself.
-            if (pp.CcReceivers.Count > 0 || pp.BccReceivers.Count > 0)
+            if (sendersAndReceivers.CcReceivers.Count > 0 || sendersAndReceivers.BccReceivers.Count > 0)
             {
                 var sendArgs = new SendWithCheckArgs()
                 {
                     DossierNodeId = answerDossier.NodeId
                 };
-                new DossierMailService().UpdateAndSend(sendArgs, answerDossier, pp);
+                new DossierMailService().UpdateAndSend(sendArgs, answerDossier, sendersAndReceivers);
             }
 
             // Clears the distributed-requisition notices on the requisition dossier now that its

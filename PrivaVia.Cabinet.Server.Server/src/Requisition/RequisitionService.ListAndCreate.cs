@@ -41,13 +41,13 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         /// <returns>A collection of <see cref="RequisitionListItemDTO"/></returns>
         public RequisitionListDTO GetRequisitions(GetRequisitionsListArgs args)
         {
-            var h = new F2DossierHandler();
+            var dossierHandler = new F2DossierHandler();
             var dbHandler = new DBHandler();
             var comm = dbHandler.NewCommand();
 
             args.SearchArgs.IsRequisition = false;
 
-            h.BuildSearchSql(comm, true, "node.id", args.SearchArgs, args.MaxCount);
+            dossierHandler.BuildSearchSql(comm, true, "node.id", args.SearchArgs, args.MaxCount);
 
             string sql = comm.CommandText;
             var jobOrgIds = PrivaVia.StringUtility.Utility.Join(",", CurrentUserInfo.Memberships.Where(m => m.IsJob)

@@ -347,18 +347,18 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 // Receiver or executor has not been selected
                 return null;
 
-            string has_access_message = NodeAccessHandler.CheckAccessRestrictionAccessForUserOrUnit(
+            string accessError = NodeAccessHandler.CheckAccessRestrictionAccessForUserOrUnit(
                 party,
                 dossier.NodeId,
                 CurrentUserInfo,
                 message: "{0} is not included in the access restriction.");
 
-            if (!string.IsNullOrEmpty(has_access_message))
+            if (!string.IsNullOrEmpty(accessError))
                 return AccessRestrictionHelper.HandlePartiesWithoutAccess(
                     partiesWithoutAccessArgs,
-                    has_access_message,
+                    accessError,
                     dossier.NodeId,
-                    new List<ServerAccessRestrictionError> { new(party, has_access_message, role) },
+                    new List<ServerAccessRestrictionError> { new(party, accessError, role) },
                     CurrentUserInfo);
 
             return null;
