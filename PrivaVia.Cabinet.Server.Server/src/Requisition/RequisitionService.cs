@@ -111,19 +111,18 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
                 requisitions = RequisitionHandler.GetRequisitionsForNodeId(dossierNodeId);
                 if (!skipAccessCheck && !edit)
                 {
-                    var CurrentUserId = UserHandler.GetUserId(CurrentUserInfo);
+                    var userId = UserHandler.GetUserId(CurrentUserInfo);
 
                     // Without edit rights, a reader sees a requisition only if one of these holds.
                     // It was created by one of the user's units. It has a status that is
                     // unanswered, a query or open. The user or one of their units is the executor
-                    // or the return-to party. Or it has been answered and distributed. This local
-                    // CurrentUserId comes from UserHandler and hides the static property, so the
-                    // comparisons use the UserHandler id.
+                    // or the return-to party. Or it has been answered and distributed. The user id
+                    // compared here comes from UserHandler.
                     requisitions = requisitions.Where(r => (r.CreatedByUnitDocId.HasValue && IsInUnit(r.CreatedByUnitDocId.Value))
                         || (HasStatus(r) && (IsUnanswered(r) || IsQuery(r) || IsOpen(r)))
-                        || r.ExecutorDocId == CurrentUserId
+                        || r.ExecutorDocId == userId
                         || (r.ExecutorDocId.HasValue && IsInUnit(r.ExecutorDocId.Value))
-                        || r.ReturnToDocId == CurrentUserId
+                        || r.ReturnToDocId == userId
                         || (r.ReturnToDocId.HasValue && IsInUnit(r.ReturnToDocId.Value))
                         || IsAnsweredAndDistributed(r)).ToList();
                 }
