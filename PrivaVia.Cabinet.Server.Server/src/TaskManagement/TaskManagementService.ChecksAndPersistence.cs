@@ -65,8 +65,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         {
                             Id = group.Id,
                             Title = group.Title,
-                            Key = ((ExclusiveGroup)group).Key,
-                            Groups = ((ExclusiveGroup)group).Groups.Select(g => new GroupDTO { Id = g.Id, Key = g.Key, Title = g.Title, Active = g.Active }).OrderBy(g => g.Id).ToArray()
+                            Key = gr.Key,
+                            Groups = gr.Groups.Select(g => new GroupDTO { Id = g.Id, Key = g.Key, Title = g.Title, Active = g.Active }).OrderBy(g => g.Id).ToArray()
                         });
                 }
                 else

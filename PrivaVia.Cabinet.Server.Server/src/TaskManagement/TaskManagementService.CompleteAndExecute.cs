@@ -59,7 +59,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 					// With rubyArgs set, the script actions are not executed one by one; the
 					// single ad hoc script runs against the case and the method returns after
 					// storing its output in rubyArgs.Result.
-					var scriptRunner = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<IScriptRunner>();
+					var scriptRunner = ObjectContainer.PrivaViaInstance.Resolve<IScriptRunner>();
 					var result       = scriptRunner.RunScript(rubyArgs.Language, rubyArgs.Script, rubyArgs.IncludeExtendedPartyData, rubyArgs.IncludeIdentityReferences, rubyArgs.Imports, recordScopeSpecifier, null, caseNodeId, guideArgs);
 
 					if (result.Errors != null) errors.Add(RelatedItemActionErrorsForNodeDTO.Create(readCase, result.Errors));

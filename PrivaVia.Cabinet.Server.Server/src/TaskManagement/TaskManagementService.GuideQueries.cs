@@ -290,7 +290,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 Vars = new TaskGuideVarDTO[0],
                 AllowVariantIdentifiersInVariants = false,
                 LayoutVersion = guide.LayoutVersion ?? taskGuideInstance.DefaultLayoutVersion,
-                RemoveIllegalCharacters = (bool)TaskManagementAppSettings.RemoveIllegalCharacters,
+                RemoveIllegalCharacters = TaskManagementAppSettings.RemoveIllegalCharacters,
                 Localize = guide.Localize
             };
 
@@ -376,7 +376,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             // needs it.
             Lazy<VarCalculationEnvironment> lazyVarCalculationEnvironment = this.GetLazyVarCalculationEnvironment(taskGuideInstance, infoFieldsDefinition, false, true, null, f2Case);
 
-            FieldsDataDTO fieldsData = TaskGuideFieldsService.GetFieldsDataWithSearchTemplateResults(f2Case, taskGuide, infoFieldsDefinition, false, lazyVarCalculationEnvironment, (ExtensionRecordDTO)null);
+            FieldsDataDTO fieldsData = TaskGuideFieldsService.GetFieldsDataWithSearchTemplateResults(f2Case, taskGuide, infoFieldsDefinition, false, lazyVarCalculationEnvironment, null);
 
             return fieldsData;
         }

@@ -178,7 +178,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             // otherwise null is passed on and no layout XML is parsed for action references.
             Func<string, List<RubyDebugActionReference>> actionReferenceExtractor = TaskManagementAppSettings.RubyDebugEnabled(null, nodeId)
                 ? xml => GetReferencedLayoutActions(xml, layoutActions, infoFields)
-                : (Func<string, List<RubyDebugActionReference>>)null;
+                : null;
 
             // The index starts at zero because the first item in TreeLeft order is the root
             // process.
