@@ -455,14 +455,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             // A single script is wrapped in a one-item batch, with retries signalled by exception
             // and error text naming the script and case.
-            var args = new ExecuteTaskGuideScriptsArgs
+            return ExecuteTaskGuideScripts(new ExecuteTaskGuideScriptsArgs
             {
                 ScriptArgs = new List<ExecuteTaskGuideScriptArgs> { arg },
                 ThrowExceptionForRetry = true,
                 ContextDisplayOnError = $"Task guide script '{arg.Name}' on case node id {arg.CaseNodeId}",
                 StartRebusTransaction = arg.StartRebusTransaction,
-            };
-            return ExecuteTaskGuideScripts(args);
+            });
         }
 
         public List<ExecuteTaskGuideScriptRecursiveResult> ExecuteTaskGuideScripts(ExecuteTaskGuideScriptsArgs args)

@@ -141,9 +141,8 @@ where TaskGuideTaskItem_Id in
             // A layout XML row can be shared by several items. Grouping by XmlLayoutId keeps only
             // the first row per layout, so the result has one ItemId per layout, not every item
             // that uses it. The SQL union has already removed exact duplicate rows.
-            IEnumerable<XmlLayoutWithItemId> res = new DBHandler().Command(query).Parameter("taskGuideId", taskGuideId)
-                .Query(fn).GroupBy(l => l.XmlLayoutId).Select(g => g.FirstOrDefault());
-            return res.ToReadOnlyList();
+            return new DBHandler().Command(query).Parameter("taskGuideId", taskGuideId)
+                .Query(fn).GroupBy(l => l.XmlLayoutId).Select(g => g.FirstOrDefault()).ToReadOnlyList();
         }
 
         #endregion
@@ -252,8 +251,7 @@ where TaskGuideTaskItem_Id in
             // fails the whole guide instantiation.
             if (TaskTypeMetaManager.IsKnownDefinitionType(defType))
             {
-                var typeManager = TaskTypeMetaManager.GetTypeByDefinition(defType);
-                return typeManager.CreateInstance(args);
+                return TaskTypeMetaManager.GetTypeByDefinition(defType).CreateInstance(args);
             }
             else
             {

@@ -141,7 +141,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
             var displayFieldReferences = taskGuideDef.GetDisplayFieldReferences(env);
 
-            var guide = new TaskGuideWithAdditionalInfo
+            return new TaskGuideWithAdditionalInfo
             (
                 title: taskGuideDef.Title,
                 taskGuideKey: taskGuideDef.Key,
@@ -180,8 +180,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 textRenderingEngine: taskGuideDef.TextRenderingEngine,
                 autoNavigate: taskGuideDef.AutoNavigate
             );
-
-            return guide;
         }
 
         /// <summary>
@@ -292,7 +290,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var dirtyTasks = new List<string>();
             if (actions != null) errors = ExecuteItemActions(actions, recordGuid, taskGuideInstance, createdCases, pendingTaskGuideScripts, allowEditingCase, rubyArgs: null, guideArgs: guideArgs, alertAndLogArgs: alertAndLogArgs, affectedTasks: dirtyTasks);
 
-            var relatedItemActions = new ItemActionsResult
+            return new ItemActionsResult
             {
                 Errors = errors,
                 CreatedCases = createdCases,
@@ -301,8 +299,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 TransactionalTaskExecution = guideArgs.TransactionalTaskExecution,
                 DirtyTasks = dirtyTasks
             };
-
-            return relatedItemActions;
 
         }
 

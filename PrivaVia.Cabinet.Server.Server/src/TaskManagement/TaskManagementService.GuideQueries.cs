@@ -113,9 +113,9 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             List<BaseAction> baseActionList = new GlobalBaseActionHandler().GetActionsForTaskGuide(taskGuide.Id, actionPrimaryKeyToValidationDictionary);
             // Each global action is returned with its state validations and a PendingAsync flag
             // taken from the supplied set.
-            LayoutActionDTO[] actions = baseActionList.Select(a =>
+            return baseActionList.Select(a =>
             {
-                var action = new LayoutActionDTO()
+                return new LayoutActionDTO()
                 {
                     Id = a.Id,
                     Name = a.Name,
@@ -128,9 +128,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     ButtonText = a.ButtonText,
                     PendingAsync = pendingAsyncActions.Contains(a.Id)
                 };
-                return action;
             }).ToArray();
-            return actions;
         }
 
         private TaskGuideVarDTO[] GetTaskGuideVarDTOs(TaskGuide guide)
@@ -139,8 +137,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             List<Variable> variables = this.VariableHandler.GetFromTaskGuideId(guide.Id);
             // Variants are listed before variables; variants are always typed as boolean with
             // their condition as value and no title.
-            TaskGuideVarDTO[] taskGuideVars =
-                variants.Select(v => new TaskGuideVarDTO()
+            return variants.Select(v => new TaskGuideVarDTO()
                 {
                     IsVariant = true,
                     Name = v.Name,
@@ -165,7 +162,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     ControlsDisplay = this.IsForDisplay(v.Name, v.RecordType, guide)
                 }))
                 .ToArray();
-            return taskGuideVars;
         }
 
         private StateValidatorDTO[] GetStateValidatorDTOs(TaskGuide guide)
@@ -273,7 +269,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             // This assumes the guide has an info-fields XML id; Value throws when it is null.
             string infoFieldsXmlString = this.InfoFieldsXmlHandler.Get(guide.InfoFieldsXml_Id.Value).Content;
 
-            TaskGuideDTO taskGuideDto = new TaskGuideDTO
+            return new TaskGuideDTO
             {
                 Id = guide.Id,
                 TaskGuideKey = guide.TaskGuideKey,
@@ -293,8 +289,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 RemoveIllegalCharacters = TaskManagementAppSettings.RemoveIllegalCharacters,
                 Localize = guide.Localize
             };
-
-            return taskGuideDto;
         }
 
         private bool IsForDisplay(string varName, string recordType, TaskGuide guide)
@@ -376,9 +370,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             // needs it.
             Lazy<VarCalculationEnvironment> lazyVarCalculationEnvironment = this.GetLazyVarCalculationEnvironment(taskGuideInstance, infoFieldsDefinition, false, true, null, f2Case);
 
-            FieldsDataDTO fieldsData = TaskGuideFieldsService.GetFieldsDataWithSearchTemplateResults(f2Case, taskGuide, infoFieldsDefinition, false, lazyVarCalculationEnvironment, null);
-
-            return fieldsData;
+            return TaskGuideFieldsService.GetFieldsDataWithSearchTemplateResults(f2Case, taskGuide, infoFieldsDefinition, false, lazyVarCalculationEnvironment, null);
         }
 
         public GetCaseFieldRelatedDataResult GetCaseFieldRelatedData(GetCaseFieldRelatedDataArgs arg)
@@ -412,14 +404,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 ? TaskGuideFieldsService.BuildFieldDataCases(extensionRecord, infoFieldsDefinition).ToList()
                 : new List<NavigationSimpleCase>();
 
-            GetCaseFieldRelatedDataResult result = new GetCaseFieldRelatedDataResult
+            return new GetCaseFieldRelatedDataResult
             {
                 ExtensionRecord = extensionRecord,
                 DocumentFieldDocuments = fieldDataDocuments,
                 CaseFieldCases = fieldDataCases
             };
-
-            return result;
         }
 
 
@@ -543,8 +533,7 @@ LEFT JOIN EnumTypes et
         public bool HasTaskGuideInstance(long caseNodeId)
         {
             this.CheckCaseAccess(caseNodeId, CaseService.AccessTypeEnum.Read);
-            var taskGuideInstance = this.TaskGuideInstanceHandler.GetFromCaseNodeId(caseNodeId, false);
-            return taskGuideInstance != null;
+            return this.TaskGuideInstanceHandler.GetFromCaseNodeId(caseNodeId, false) != null;
         }
     }
 }

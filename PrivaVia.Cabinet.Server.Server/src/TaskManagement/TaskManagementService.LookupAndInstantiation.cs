@@ -51,8 +51,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         public long? GetTaskGuideInstanceID(long caseNodeId)
         {
             CheckCaseAccess(caseNodeId, CaseService.AccessTypeEnum.Read, false);
-            var instance = TaskGuideInstanceHandler.GetFromCaseNodeId(caseNodeId, false);
-            return instance?.Id;
+            return TaskGuideInstanceHandler.GetFromCaseNodeId(caseNodeId, false)?.Id;
         }
 
         public string GetTaskGuideTitle(long caseNodeId)
@@ -116,8 +115,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
 		public long? GetTaskIdFromTaskGuideId(long taskGuideId, string itemKey)
 		{
-			var item = TaskGuideItemHandler.GetFromItemKey(taskGuideId, itemKey);
-			return item?.Id;
+			return TaskGuideItemHandler.GetFromItemKey(taskGuideId, itemKey)?.Id;
 		}
 
 		public GetMatterTaskDossiersResult GetMatterTaskDossiers(GetMatterTaskDossiersArgs args)

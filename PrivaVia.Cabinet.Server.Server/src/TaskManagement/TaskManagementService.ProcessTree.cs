@@ -183,10 +183,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             // The index starts at zero because the first item in TreeLeft order is the root
             // process.
             var index = 0;
-            var process = BuildProcessTree(itemList, groupReferences, links, actionReferenceExtractor, pendingAsyncActionIds,
+            return BuildProcessTree(itemList, groupReferences, links, actionReferenceExtractor, pendingAsyncActionIds,
                 ref index, false, tgi, itemInstances, guide.Localize, infoFields, extensionRecordDTO, lazyVarCalculationEnvironment);
-
-            return process;
         }
 
 
@@ -289,7 +287,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 return new List<RubyDebugActionReference>();
 
             var actionRefs = layout.GetActionReferences(infoFields);
-            var refs = actionRefs.Select(ar =>
+            return actionRefs.Select(ar =>
             {
                 // First throws when a referenced action has no match by name and record type, so
                 // every action a layout refers to must be in layoutActions.
@@ -302,8 +300,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     ListName = ar.DataSource
                 };
             }).ToList();
-
-            return refs;
         }
 
 
@@ -327,13 +323,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 {
                     XmlSerializerSingleton.Serialize(taskDtoType, stream, rTask);
 
-                    var externalTaskDTO = new ExternalTaskDTO
+                    return new ExternalTaskDTO
                     {
                         TypeName = taskDtoType.AssemblyQualifiedName,
                         Content = System.Text.Encoding.UTF8.GetString(stream.ToArray())
                     };
-
-                    return externalTaskDTO;
                 }
             }
 

@@ -84,8 +84,7 @@ public class TaskTypeMeta
         {
             // Reflection wraps anything the constructor throws in a TargetInvocationException, so
             // the handler below unwraps it.
-            var instance = EntityConstructor.Invoke(new object[] { args });
-            return (Task)instance;
+            return (Task)EntityConstructor.Invoke(new object[] { args });
         }
         catch (System.Reflection.TargetInvocationException ex)
         {
