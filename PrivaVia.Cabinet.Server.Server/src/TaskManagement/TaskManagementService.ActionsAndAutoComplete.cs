@@ -97,8 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         // An alert is shown for errors from another case or from an aborted
                         // script, unless the issuing context suppresses alerts.
                         var showAlert = !taskGuideScriptResultDTO.IssuingContextSuppressesAlerts && (taskGuideScriptResultDTO.CaseNodeId != caseNodeId || taskGuideScriptResultDTO.TaskGuideScriptAborted);
-                        var logEntry = new TaskActionLogEntry(taskGuideInstance.Id, itemKey, timeOfExecution, false, taskGuideScriptResultDTO.ErrorMessage(!(taskGuideScriptResultDTO.CaseNodeId == caseNodeId)), CurrentUserInfo, null, null, false, logType, showAlert);
-                        alertLogEntries.Add(logEntry);
+                        alertLogEntries.Add(new TaskActionLogEntry(taskGuideInstance.Id, itemKey, timeOfExecution, false, taskGuideScriptResultDTO.ErrorMessage(!(taskGuideScriptResultDTO.CaseNodeId == caseNodeId)), CurrentUserInfo, null, null, false, logType, showAlert));
                     }
                 }
             }
@@ -298,8 +297,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                             // partial list.
                             if (string.IsNullOrEmpty(item.Value))
                                 throw new InvalidOperationException("Error in AutoComplete response with Key '" + ac.Key + "': An item contains no Value.");
-                            var itemlog = ResultFromResponse(ac, item.Outputs, item.Value, item.Display ?? item.Value);
-                            items.Add(itemlog);
+                            items.Add(ResultFromResponse(ac, item.Outputs, item.Value, item.Display ?? item.Value));
                         }
                     }
                 }
@@ -357,8 +355,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             if (taskGuideInstance.HasTaskGuide)
             {
                 // The static guide is deleted only when no other instance refers to it.
-                bool inUse = TaskGuideInstanceHandler.IsTaskGuideInUse(taskGuideInstance.TaskGuideId);
-                if (!inUse)
+                if (!TaskGuideInstanceHandler.IsTaskGuideInUse(taskGuideInstance.TaskGuideId))
                 {
                     Logger.Debug($"Static TaskGuide with id={taskGuideInstance.TaskGuideId} is nolonger in use. It is deleted.");
                     TaskGuideHandler.Remove(taskGuideInstance.TaskGuideId);
@@ -383,8 +380,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
             // The usage check runs after the update, so the detached instance no longer counts as
             // a user of the guide.
-            bool inUse = TaskGuideInstanceHandler.IsTaskGuideInUse(taskGuideId);
-            if (!inUse)
+            if (!TaskGuideInstanceHandler.IsTaskGuideInUse(taskGuideId))
             {
                 Logger.Debug($"Static TaskGuide with id={taskGuideId} is nolonger in use. It is deleted.");
                 new TaskGuideHandler().Remove(taskGuideId);

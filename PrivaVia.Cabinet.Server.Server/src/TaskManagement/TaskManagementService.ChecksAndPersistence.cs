@@ -316,8 +316,7 @@ where TaskGuideTaskItem_Id in
 
         protected void CreateActions(IEnumerable<BaseAction> actions, StateValidatorsArgs stateValidators)
         {
-            BaseActionHandler handler = new CommonBaseActionHandler();
-            handler.Save(actions.ToList(), stateValidators);
+            new CommonBaseActionHandler().Save(actions.ToList(), stateValidators);
         }
 
         protected void RegisterLayoutsXml(TaskGuideWithAdditionalInfo guide)
@@ -330,8 +329,7 @@ where TaskGuideTaskItem_Id in
 
         protected void RegisterInfoFieldsXml(TaskGuideWithAdditionalInfo guide)
         {
-            var id = FindOrCreateInfoFieldsXml(guide.InfoFieldsXml);
-            guide.SetInfoFieldsXmlId(id);
+            guide.SetInfoFieldsXmlId(FindOrCreateInfoFieldsXml(guide.InfoFieldsXml));
         }
 
         public long FindOrCreateInfoFieldsXml(XmlDBDetails infoFieldsXml)
@@ -483,8 +481,7 @@ where TaskGuideTaskItem_Id in
 
         public string GetNavigationItemKeyFromNodeId(long nodeId)
         {
-            string url = NodeNavigationHandler.GetNavigationUrlFromNodeId(nodeId);
-            return GetItemKeyFromNavigationUrl(url);
+            return GetItemKeyFromNavigationUrl(NodeNavigationHandler.GetNavigationUrlFromNodeId(nodeId));
         }
 
         public string GetItemKeyFromNavigationUrl(string url)

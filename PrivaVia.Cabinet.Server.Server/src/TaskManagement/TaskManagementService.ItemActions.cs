@@ -54,8 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
         // List fields are found by declared type name matching the list's name. This comparison is
         // case-sensitive, unlike the "case" type check above.
-        var valuesArray = fieldsDataDTO.FieldDeclarations.Where(f => f.Type == listTypeName);
-        foreach (var listdecl in valuesArray)
+        foreach (var listdecl in fieldsDataDTO.FieldDeclarations.Where(f => f.Type == listTypeName))
         {
           // Rows are expanded only when the value is a sequence of string-keyed dictionaries. Any
           // other shape is left unchanged.

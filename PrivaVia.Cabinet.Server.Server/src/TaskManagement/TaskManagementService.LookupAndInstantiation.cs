@@ -101,8 +101,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
 			// The switcher is built from the case's own guide key, so the case stays on the same
 			// guide and only moves to its current definition.
-			var taskGuideSwitcher = TaskGuideSwitcher.Create(_case.TaskGuideKey);
-			taskGuideSwitcher.Switch(args.CaseNodeId);
+			TaskGuideSwitcher.Create(_case.TaskGuideKey).Switch(args.CaseNodeId);
 		}
 
 		public long? GetTaskIdFromCaseNodeId(long caseNodeId, string itemKey)
