@@ -39,10 +39,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// </summary>
         public TaskGuideWithAdditionalInfo CreateTaskGuide(TaskGuideDefinition taskGuideDef)
         {
-            var infoFields =
-                new InfoFieldsSerializer()
-                    .Parse(taskGuideDef.InfoFieldsXml.Content);
-
             // This stays lazy; each enumeration of Forms creates new Form instances. Save iterates
             // it once, so registered keys and created ids apply to the instances seen in that
             // loop.
