@@ -254,19 +254,19 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             }
             else
             {
-                var b = new Dictionary<string, string>() {
+                var flatBody = new Dictionary<string, string>() {
                     { "F2SessionId", CurrentUserInfo.SessionGuid?.ToString() },
                     { "F2Username", CurrentUserInfo.Username },
                     { "F2PartyNo", UserHandler.GetDocSearchIdFromStaffId(CurrentUserInfo.StaffId).ToString() },
                     { "CaseId", arg.CaseNodeId.ToString() },
                     { "Query", arg.Query },
                 };
-                body = b;
+                body = flatBody;
                 // Input names are added to the same dictionary as the fixed keys, so an input
                 // named like a fixed key or a repeated input name makes Add throw.
                 foreach (var input in inputs ?? Enumerable.Empty<ExternalRequestInput>())
                 {
-                    b.Add(input.Name, ExternalRequestHelper.ParameterValueToString(input.Value));
+                    flatBody.Add(input.Name, ExternalRequestHelper.ParameterValueToString(input.Value));
                 }
             }
 

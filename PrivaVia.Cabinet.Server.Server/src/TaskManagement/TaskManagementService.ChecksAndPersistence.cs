@@ -137,12 +137,12 @@ join TaskGuideLayoutXml x on x.Id = LayoutXml_Id
 where TaskGuideTaskItem_Id in 
   (select Id from TaskGuideItem where TaskGuide_Id = @taskGuideId)
   and LayoutXml_Id is not null";
-            Func<IDataRow, XmlLayoutWithItemId> fn = r => new XmlLayoutWithItemId() { XmlLayoutId = (long)r["XmlLayoutId"], ItemId = (long)r["ItemId"], Layout = (string)r["Layout"], MD5 = (string)r["MD5"] };
+            Func<IDataRow, XmlLayoutWithItemId> readLayout = r => new XmlLayoutWithItemId() { XmlLayoutId = (long)r["XmlLayoutId"], ItemId = (long)r["ItemId"], Layout = (string)r["Layout"], MD5 = (string)r["MD5"] };
             // A layout XML row can be shared by several items. Grouping by XmlLayoutId keeps only
             // the first row per layout, so the result has one ItemId per layout, not every item
             // that uses it. The SQL union has already removed exact duplicate rows.
             return new DBHandler().Command(query).Parameter("taskGuideId", taskGuideId)
-                .Query(fn).GroupBy(l => l.XmlLayoutId).Select(g => g.FirstOrDefault()).ToReadOnlyList();
+                .Query(readLayout).GroupBy(l => l.XmlLayoutId).Select(g => g.FirstOrDefault()).ToReadOnlyList();
         }
 
         #endregion

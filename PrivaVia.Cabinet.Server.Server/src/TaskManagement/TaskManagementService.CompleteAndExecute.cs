@@ -335,7 +335,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 			var scope = new Dictionary<string, object>();
 
 			foreach (var list in lists) {
-				var aList = new List<Dictionary<string, object>>();
+				var rowsData = new List<Dictionary<string, object>>();
 
 				foreach (ExtensionRow row in list.Rows) {
 					var rowDict = new Dictionary<string, object>();
@@ -346,11 +346,11 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
 					if (!row.ContainsKey("Counter")) rowDict.Add("Counter", (long)row.Position);
 					VarCalculation.SetRecordId(rowDict, row.Id);
 
-					aList.Add(rowDict);
+					rowsData.Add(rowDict);
 				}
 				// The indexer is used, so a later list with the same name replaces an earlier one
 				// instead of being merged, unlike BuildScopeFromRows.
-				scope[list.Name] = aList;
+				scope[list.Name] = rowsData;
 			}
 			return scope;
 		}

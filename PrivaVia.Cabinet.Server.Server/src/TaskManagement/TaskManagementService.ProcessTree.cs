@@ -100,8 +100,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             // This keys on TaskGuideTaskItem_Id.Value without a HasValue filter, unlike the
             // base-action lookup below, so every state validation is expected to carry a task item
             // id.
-            var tvStateValidations = stateValidations.ToLookup(sv => sv.TaskGuideTaskItem_Id.Value);
-            var bsStateValidations = stateValidations.Where(sv => sv.TaskGuideBaseAction_Id.HasValue)
+            var taskStateValidations = stateValidations.ToLookup(sv => sv.TaskGuideTaskItem_Id.Value);
+            var baseActionStateValidations = stateValidations.Where(sv => sv.TaskGuideBaseAction_Id.HasValue)
                 .ToLookup(sv => sv.TaskGuideBaseAction_Id.Value);
 
             var mailReceiversLookup = new MailReceiverHandler().GetMailReceiversForTaskGuide(taskGuideInstance.TaskGuideId);
@@ -117,7 +117,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 
             // Actions with no task item id are left out, because the lookup can only be keyed by a
             // present id.
-            var actionsLookup = new TaskBaseActionHandler().GetAllActionsForTaskGuide(taskGuideInstance.TaskGuideId, bsStateValidations)
+            var actionsLookup = new TaskBaseActionHandler().GetAllActionsForTaskGuide(taskGuideInstance.TaskGuideId, baseActionStateValidations)
                 .Where(a => a.TaskGuideTaskItem_Id.HasValue)
                 .ToLookup(g => g.TaskGuideTaskItem_Id.Value);
 
@@ -143,7 +143,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 .ToDictionary(g => g.Key, g => g.ToList())
                 .ToNullableDictionary();
 
-            return new LoadTaskArgumentBuilder(taskGuideInstance, infoFields, lazyVarCalculationEnvironment, tvStateValidations,
+            return new LoadTaskArgumentBuilder(taskGuideInstance, infoFields, lazyVarCalculationEnvironment, taskStateValidations,
                 mailReceiversLookup, taskGuidesApprovalProcesses, assignedDossierLookup, actionsLookup,
                 dynamicListDataLookup, layoutLookup, formLookup, documentLookup, selfServiceTaskPropertiesLookup
             );
@@ -159,13 +159,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             var nodeId = tgi.CaseNodeId;
 
-            var mdsProcesses = ProcessHandler.GetProcessesForTaskGuide(guide.Id);
+            var processes = ProcessHandler.GetProcessesForTaskGuide(guide.Id);
             var tasks = LoadTasksForTaskGuide(tgi, infoFields, lazyVarCalculationEnvironment);
 
             // Ordering processes and tasks together by TreeLeft puts each parent before its
             // descendants, which is the order BuildProcessTree needs to rebuild the nesting in one
             // forward pass.
-            var itemList = mdsProcesses.Cast<TaskGuideItem>().Union(tasks.Cast<TaskGuideItem>()).OrderBy(i => i.TreeLeft).ToList();
+            var itemList = processes.Cast<TaskGuideItem>().Union(tasks.Cast<TaskGuideItem>()).OrderBy(i => i.TreeLeft).ToList();
             var itemInstances = TaskGuideItemInstanceHandler.GetFromTaskGuideInstance(tgi.Id);
 
             var links = LinkHandler.GetLinksForTaskGuide(guide.Id);
@@ -208,8 +208,8 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             var descriptionDocuments = BuildDescriptionDocuments(process.DescriptionDocumentId);
             var itemGroupReferences = BuildGroupReferences(process, groupReferences);
 
-            var rDTO = new ProcessDTO();
-            process.PopulateDTO(rDTO, new PopulateTaskGuideItemDTOArgs(itemGroupReferences, itemLinks, descriptionDocuments,
+            var processDTO = new ProcessDTO();
+            process.PopulateDTO(processDTO, new PopulateTaskGuideItemDTOArgs(itemGroupReferences, itemLinks, descriptionDocuments,
                 actionReferenceExtractor, pendingAsyncActionIds, derivedIgnored, tgi, itemInstance, tgi.TaskGuideKey, localize,
                 infoFields, extensionRecordDTO, lazyVarCalculationEnvironment));
 
@@ -250,10 +250,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 }
             }
 
-            rDTO.Processes = childProcesses.ToArray();
-            rDTO.Tasks = childTasks.ToArray();
+            processDTO.Processes = childProcesses.ToArray();
+            processDTO.Tasks = childTasks.ToArray();
 
-            return rDTO;
+            return processDTO;
         }
 
         /// <summary>
@@ -308,12 +308,12 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             bool derivedIgnored, TaskGuideInstance tgi, TaskGuideItemInstance itemInstance, bool localize,
             InfoFieldsDefinition infoFields, ExtensionRecordDTO extensionRecordDTO, Lazy<VarCalculationEnvironment> lazyVarCalculationEnvironment)
         {
-            var rTask = task.CreateDTO();
-            task.PopulateDTO(rTask, new PopulateTaskGuideItemDTOArgs(groupReferences, links, descriptionDocuments, 
+            var taskDTO = task.CreateDTO();
+            task.PopulateDTO(taskDTO, new PopulateTaskGuideItemDTOArgs(groupReferences, links, descriptionDocuments, 
                 actionReferenceExtractor, pendingAsyncActionIds, derivedIgnored, tgi, itemInstance, tgi.TaskGuideKey, 
                 localize, infoFields, extensionRecordDTO, lazyVarCalculationEnvironment));
 
-            var taskDtoType = rTask.GetType();
+            var taskDtoType = taskDTO.GetType();
             // Task DTO types that TaskTypeMetaManager does not know are sent as XML text together
             // with their assembly-qualified type name, so the client can rebuild them without the
             // type being declared in the service contract.
@@ -321,7 +321,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             {
                 using (var stream = new MemoryStream())
                 {
-                    XmlSerializerSingleton.Serialize(taskDtoType, stream, rTask);
+                    XmlSerializerSingleton.Serialize(taskDtoType, stream, taskDTO);
 
                     return new ExternalTaskDTO
                     {
@@ -331,7 +331,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 }
             }
 
-            return rTask;
+            return taskDTO;
         }
 
         protected string[] BuildGroupReferences(TaskGuideItem item, List<GroupReference> groupReferences)
@@ -363,7 +363,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                 return DescriptionDocumentCache[documentId];
 
             long id;
-            Document[] rValue = null;
+            Document[] documents = null;
 
             try
             {
@@ -375,7 +375,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     var dossier = DossierHandler.GetDossierByDocumentNumber(id);
                     if (dossier != null)
                     {
-                        rValue = DocHandler.GetChildrenDocuments(dossier.NodeId, false, false, CurrentUserInfo);
+                        documents = DocHandler.GetChildrenDocuments(dossier.NodeId, false, false, CurrentUserInfo);
                     }
                     else
                     {
@@ -383,7 +383,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         // document gives null here instead of an exception.
                         var doc = DocHandler.GetDocumentInfo(id, version: -1, userInfo: CurrentUserInfo);
                         if (doc != null)
-                            rValue = new[] { doc };
+                            documents = new[] { doc };
                     }
                 }
                 else
@@ -397,7 +397,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     {
                         var doc = DocHandler.GetDocumentInfo(nodeId.Value, version: -1, userInfo: CurrentUserInfo);
                         if (doc != null)
-                            rValue = new[] { doc };
+                            documents = new[] { doc };
                     }
                 }
             }
@@ -407,16 +407,16 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     documentId);
             }
 
-            if (rValue == null)
+            if (documents == null)
             {
-                rValue = new Document[0];
+                documents = new Document[0];
                 Logger.WarnFormat("Could not locate either dossier or document with ID {0} for use as description document in process", documentId);
             }
 
             // Add throws if the key is already present; the ContainsKey check above keeps that
             // from happening within one call.
-            DescriptionDocumentCache.Add(documentId, rValue);
-            return rValue;
+            DescriptionDocumentCache.Add(documentId, documents);
+            return documents;
         }
 
 #region Setup
