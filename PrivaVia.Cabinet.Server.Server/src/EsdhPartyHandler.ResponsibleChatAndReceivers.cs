@@ -128,7 +128,7 @@ namespace PrivaVia.Cabinet.Server.Server {
         /// throws.
         /// </summary>
         public static void AddChatParticipant(long chatId, int userDocId, F2Dossier dossier, UpdateDossierNodeAccesAction updateDossierNodeAccesAction, bool giveParticipantDossierWriteAccess = true) {
-            var uinf = ((PrivaVia.Utility.IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo;
+            var uinf = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
             var chatHandler = new ChatHandler();
             var chat = chatHandler.GetChat(chatId, false);
             // The participant is looked up on the chat's parent node, not on dossier.NodeId.

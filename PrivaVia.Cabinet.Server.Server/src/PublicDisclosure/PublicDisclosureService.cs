@@ -58,7 +58,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         {
             get
             {
-                return ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+                return ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
             }
         }
 
