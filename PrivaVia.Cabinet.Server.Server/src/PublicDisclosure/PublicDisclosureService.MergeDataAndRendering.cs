@@ -165,7 +165,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     htmlEscapeMergefields: false);
                 // When the setting is on, dates in title merge data are shortened to short date
                 // strings; the body merge data is not shortened here.
-                if ((bool)MergeFieldAppSettings.TruncateDateMergeFields)
+                if (MergeFieldAppSettings.TruncateDateMergeFields)
                     mergeDataForTitle = DocumentMergeHelper.AllDatesToShortDateString(mergeDataForTitle);
 
                 var eoData = new PublicDisclosureMergeData.Dossier
@@ -181,7 +181,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 // remark, the remark gets 3.
                 var orderNo = 1;
 
-                var documents = F2DossierHandler.GetDocumentsForF2Dossier(f2Dossier.NodeId, (bool)PublicDisclosureAppSettings.IncludeApprovalProcessDocument);
+                var documents = F2DossierHandler.GetDocumentsForF2Dossier(f2Dossier.NodeId, PublicDisclosureAppSettings.IncludeApprovalProcessDocument);
                 // Hidden documents are always skipped, even when they appear in the shown set.
                 foreach (var document in documents.Where(d => !d.IsHiddenDocument))
                 {
@@ -308,7 +308,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             hashtable["remark_shortdescription"] = StringUtility.Utility.Truncate((string)hashtable["remark_description"], 60, "...");
             // Endorsement type titles are joined with commas and HTML-encoded before conversion;
             // when there are no types the field is null.
-            hashtable["remark_endorsementtypesstring"] = endorsement.EndorsementTypes != null ? HtmlTagCleaner.ConvertText2HTML((string)HttpUtility.HtmlEncode(string.Join(", ", endorsement.EndorsementTypes.Select(t => t.Title)))) : null;
+            hashtable["remark_endorsementtypesstring"] = endorsement.EndorsementTypes != null ? HtmlTagCleaner.ConvertText2HTML(HttpUtility.HtmlEncode(string.Join(", ", endorsement.EndorsementTypes.Select(t => t.Title)))) : null;
 
             return new PublicDisclosureMergeData.Remark
             {
@@ -381,7 +381,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             // Comments are HTML-encoded before the text-to-HTML conversion so user text cannot add
             // markup, and blank comments leave the field unset.
             if (!string.IsNullOrWhiteSpace(dossier.Args.Comment))
-                dossier.MergeData["comment"] = HtmlTagCleaner.ConvertText2HTML((string)HttpUtility.HtmlEncode(dossier.Args.Comment) ?? "");
+                dossier.MergeData["comment"] = HtmlTagCleaner.ConvertText2HTML(HttpUtility.HtmlEncode(dossier.Args.Comment) ?? "");
             dossier.MergeData["included"] = dossier.Args.IsIncluded;
             dossier.MergeData["documents"] = dossier.Documents.Select(d => d.MergeData).ToList();
             dossier.MergeData["requisitions"] = dossier.Requisitions.Select(r => r.MergeData).ToList();
@@ -400,9 +400,9 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 
             document.MergeData = SanitizeKeysAndValues(document.MergeData);
             if (!string.IsNullOrWhiteSpace(document.Args.Comment))
-                document.MergeData["comment"] = HtmlTagCleaner.ConvertText2HTML((string)HttpUtility.HtmlEncode(document.Args.Comment));
+                document.MergeData["comment"] = HtmlTagCleaner.ConvertText2HTML(HttpUtility.HtmlEncode(document.Args.Comment));
             if (!string.IsNullOrWhiteSpace(document.Args.DuplicateComment))
-                document.MergeData["duplicatecomment"] = HtmlTagCleaner.ConvertText2HTML((string)HttpUtility.HtmlEncode(document.Args.DuplicateComment));
+                document.MergeData["duplicatecomment"] = HtmlTagCleaner.ConvertText2HTML(HttpUtility.HtmlEncode(document.Args.DuplicateComment));
 
             document.MergeData["isduplicate"] = document.Args.IsDuplicate;
             document.MergeData["isoriginaldocument"] = document.Args.IsOriginalDocument;
@@ -420,7 +420,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 
             requisition.MergeData = SanitizeKeysAndValues(requisition.MergeData);
             if (!string.IsNullOrWhiteSpace(requisition.Args.Comment))
-                requisition.MergeData["comment"] = HtmlTagCleaner.ConvertText2HTML((string)HttpUtility.HtmlEncode(requisition.Args.Comment));
+                requisition.MergeData["comment"] = HtmlTagCleaner.ConvertText2HTML(HttpUtility.HtmlEncode(requisition.Args.Comment));
             requisition.MergeData["included"] = requisition.Args.IsIncluded;
         }
 
@@ -435,7 +435,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 
             remark.MergeData = SanitizeKeysAndValues(remark.MergeData);
             if (!string.IsNullOrWhiteSpace(remark.Args.Comment))
-                remark.MergeData["comment"] = HtmlTagCleaner.ConvertText2HTML((string)HttpUtility.HtmlEncode(remark.Args.Comment));
+                remark.MergeData["comment"] = HtmlTagCleaner.ConvertText2HTML(HttpUtility.HtmlEncode(remark.Args.Comment));
             remark.MergeData["included"] = remark.Args.IsIncluded;
         }
 
