@@ -316,8 +316,7 @@ and exists
         #region MeetingAbsentees
         public static bool SetMeetingAbsenteesForCase(long caseNodeId, List<EsdhParty> involvedParties, EsdhUserInfo userInfo)
         {
-            bool result = SetPartiesForCase(caseNodeId, involvedParties, GetMeetingAbsenteesForCase, PartyType.MeetingAbsentee, userInfo);
-            return result;
+            return SetPartiesForCase(caseNodeId, involvedParties, GetMeetingAbsenteesForCase, PartyType.MeetingAbsentee, userInfo);
         }
 
         public static List<EsdhParty> GetMeetingAbsenteesForCase(long nodeId, UserInfo userInfo)

@@ -398,9 +398,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // FirstMembershipIgnoreAccess returns one row per person, taking the first membership
             // regardless of access.
-            List<EsdhParty> result = GetActiveUsersOrUnitsUsingSearchIds(new int[]{docSearchId}, EsdhPartySearchArguments.UserMembershipSelectionType.PickOne, uinf);
-            
-            return result.FirstOrDefault();
+            return GetActiveUsersOrUnitsUsingSearchIds(new int[]{docSearchId}, EsdhPartySearchArguments.UserMembershipSelectionType.PickOne, uinf).FirstOrDefault();
         }
 
         /// <summary>

@@ -589,8 +589,6 @@ WHERE mbr.id = @id";
     }
     public static List<OrganizationDTO> GetOrganizationTree(int organizationId, bool includeInactive)
     {
-      List<Product.F2.Common.Party.OrganizationDTO> tree = new List<Product.F2.Common.Party.OrganizationDTO>();
-
       var gh = new GenericHandler<Product.F2.Common.Party.OrganizationDTO>();
 
       var query = $@"
@@ -611,15 +609,12 @@ WHERE mbr.id = @id";
 ";
 
       // ActiveOnly is the inverse of includeInactive.
-      tree = gh.ReadFromRawSql(query, new { OrganizationId = organizationId, ActiveOnly = !includeInactive });
-      return tree;
+      return gh.ReadFromRawSql(query, new { OrganizationId = organizationId, ActiveOnly = !includeInactive });
 
     }
 
     public static List<Product.F2.Common.Party.OrganizationDTO> GetOrganizationTreeExcludeSubTree(int organizationId, bool includeInactive, int excludeOrganizationId)
     {
-      List<Product.F2.Common.Party.OrganizationDTO> tree = new List<Product.F2.Common.Party.OrganizationDTO>();
-
       var gh = new GenericHandler<Product.F2.Common.Party.OrganizationDTO>();
 
       // The excluded subtree includes excludeOrganizationId itself and is built with the same
@@ -648,8 +643,7 @@ except
 select id from @excludeOrgs)                           
 order by title 
 ";
-      tree = gh.ReadFromRawSql(query, new { OrganizationId = organizationId, ActiveOnly = !includeInactive, excludeOrganizationId });
-      return tree;
+      return gh.ReadFromRawSql(query, new { OrganizationId = organizationId, ActiveOnly = !includeInactive, excludeOrganizationId });
 
     }
   }

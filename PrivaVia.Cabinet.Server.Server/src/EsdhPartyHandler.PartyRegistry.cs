@@ -89,7 +89,7 @@ OPTION (RECOMPILE)";
             // the user holds an address-list-owner membership in that top org. The second branch
             // returns every party under a non-private top org. The result feeds an IN clause, so
             // duplicates from UNION ALL do not matter.
-            var getDocIdsForOrgs = @"SELECT partyOrg.organizationId
+            return @"SELECT partyOrg.organizationId
                FROM organization partyOrg
                JOIN organization TopOrg ON partyOrg.organizationTopOrgId=TopOrg.organizationId
                JOIN organizationType ON TopOrg.organizationType=organizationType.name AND isPrivate=1
@@ -102,8 +102,6 @@ OPTION (RECOMPILE)";
                FROM organization partyOrg
                JOIN organization TopOrg ON partyOrg.organizationTopOrgId=TopOrg.organizationId
                JOIN organizationType ON TopOrg.organizationType=organizationType.name AND isPrivate=0";
-
-            return getDocIdsForOrgs;
         }
 
         public static List<EsdhParty> GetPartiesFromPartyRegistry(GetAllPartiesSelectionType selectionType, int? currentAuthorityId,
@@ -232,8 +230,7 @@ OPTION (RECOMPILE)";
 
             var dataSet = dBHandler.SqlQuery(cmd);
             var table = dataSet.Tables[0];
-            var result = ReadParties(table);
-            return result;
+            return ReadParties(table);
         }
 
         public static List<EsdhParty> GetPartiesFromPartyRegistry(GetAllPartiesSelectionType selectionType, int? currentAuthorityId,

@@ -246,9 +246,7 @@ namespace PrivaVia.Cabinet.Server.Server {
         /// dossierNodeId is not used. The registration is found by its nodeParty id alone.
         /// </summary>
         public static EsdhParty GetReceiverRegistration(long dossierNodeId, long receiverRegId, UserInfo userInfo) {
-            var receiverRegistration = GetNodeParty(receiverRegId, userInfo);
-
-            return receiverRegistration;
+            return GetNodeParty(receiverRegId, userInfo);
         }
 
         /// <summary>

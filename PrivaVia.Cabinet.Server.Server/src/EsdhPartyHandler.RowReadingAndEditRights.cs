@@ -287,13 +287,12 @@ namespace PrivaVia.Cabinet.Server.Server
             // The conditions are tried in order and stop at the first true one, so cheap checks
             // such as IsSystemUser come before the database lookups. For teams, either the right
             // to create teams or being administrator of that team is enough.
-            bool editParty = uinf.IsSystemUser ||
+            return uinf.IsSystemUser ||
                 (Party.PartyAppSettings.EveryoneHasWriteAccessToExternalParties && EsdhPartyHandler.IsNonPrivateExternalParty(partyOrganizationId)) ||
                 EsdhPartyHandler.EveryoneHasWriteAccessToExternalParty(partyOrganizationId) ||
                 privilegeHandler.HasUserPrivilegeAtSuperiorOrgLevel(partyOrganizationId, PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.OrganizationAdministrator) ||
                 privilegeHandler.HasUserTrustCodeAtSuperiorOrgLevel(partyOrganizationId, PrivaVia.Product.F2.Common.Members.TrustCodes.ADMINISTRATOR) ||
                 isTeam && (privilegeHandler.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.TeamCreator) || new Teams.TeamHandler().CurrentUserIsTeamAdmin(partyOrganizationId));
-            return editParty;
         }
 
         public static bool CanUserEditParty(int PartyOrganizationId, PrivaVia.Product.F2.Common.EsdhUserInfo uinf, bool creatingUnit = false, bool isTeam = false)

@@ -46,9 +46,7 @@ namespace PrivaVia.Cabinet.Server.Server
             };
 
             // Takes at most one match over all parties, active or not; null means no match.
-            EsdhParty party = Search(ca, 1, uinf).FirstOrDefault();
-
-            return party; // Can be null. No match found in party register for the given syncKey
+            return Search(ca, 1, uinf).FirstOrDefault(); // Can be null. No match found in party register for the given syncKey
         }
 
         public static EsdhParty GetPartyFromLogin(string login, UserInfo uinf, bool includeTeamOnlyMembers = false) => GetPartyFromLogin(login, null, uinf, includeTeamOnlyMembers);
@@ -412,9 +410,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             DBHandler db = new DBHandler();
 
-            var result = db.ExecuteScalar("SELECT docTitle FROM Doc WHERE id = @param1", docId);
-
-            return result as string;
+            return db.ExecuteScalar("SELECT docTitle FROM Doc WHERE id = @param1", docId) as string;
         }
 
         /// <summary>

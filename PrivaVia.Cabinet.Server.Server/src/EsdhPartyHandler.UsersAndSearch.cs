@@ -20,8 +20,6 @@ namespace PrivaVia.Cabinet.Server.Server
   {
     public static List<OrganizationDTO> GetSubOrganizations(long organizationId, bool includeInactive)
     {
-      var result = new List<OrganizationDTO>();
-
       string includeInactiveCondition = "";
       if (!includeInactive)
         includeInactiveCondition = "and org.docActive=1 ";
@@ -39,9 +37,7 @@ namespace PrivaVia.Cabinet.Server.Server
 	                      and 1=(SELECT TOP 1 1 FROM OrganizationDetails child WHERE child.organizationParentOrgId = org.organizationId {includeInactiveCondition})
 	                      order by Title";
 
-      result = handler.ReadFromRawSql(query, new { organizationId }, 0);
-
-      return result;
+      return handler.ReadFromRawSql(query, new { organizationId }, 0);
     }
 
     private static string PartyHasItemsQuery(string organizationIdentifier, bool includeNonOrganizations)
@@ -506,8 +502,7 @@ where id =
       var userSelectList = EsdhPartySQL.SelectUser(@"NULL AS " + DBColumns.IsPrivateForMe);
       var organizationSelectList = EsdhPartySQL.SelectOrganization(EsdhPartyRawSQL.IsPrivateForMeSQL);
       var result = SearchForPartiesInPartyRegistry(args, maxResults, orderBy, userSelectList, organizationSelectList, uinf, skipAccessCheck, includeDeactivatedMemberships);
-      var table = result.Item1;
-      return ReadParties(table);
+      return ReadParties(result.Item1);
     }
 
     public static List<EsdhParty> GetParties<TUserReference>(List<TUserReference> docAndMemberships, EsdhUserInfo uinf) 

@@ -168,8 +168,7 @@ namespace PrivaVia.Cabinet.Server.Server
                 // SCOPE_IDENTITY() comes back from SQL Server as numeric(38,0), which ADO.NET
                 // boxes as decimal. It must be unboxed as decimal first, because a direct (long)
                 // cast on the boxed object would throw InvalidCastException.
-                var newPartyId = (long)(decimal)obj;
-                party.Id = newPartyId;
+                party.Id = (long)(decimal)obj;
 
                 // Clear the cache to make sure we don't have wrong information available 
                 ClearCache(nodeId);
@@ -355,8 +354,7 @@ namespace PrivaVia.Cabinet.Server.Server
             {
                 // SCOPE_IDENTITY() arrives as a boxed decimal, so it is unboxed as decimal before
                 // narrowing to long. A direct (long) cast would throw.
-                var newPartyId = (long)(decimal)result;
-                party.Id = newPartyId;
+                party.Id = (long)(decimal)result;
                 // Locations are created only after the insert, so the party has its database id
                 // when the location logic runs.
                 if (CreateDossierLocations) CreateDossierLocationFromNodeParty(party, dossier, userinfo);
