@@ -152,13 +152,11 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 dossierDtoList.Add(dossierDto);
             }
 
-            var dto = new PublicDisclosureDTO
+            return new PublicDisclosureDTO
             {
                 Dossiers = dossierDtoList.ToArray(),
                 FailedDossierNodeIds = dossierIdList.ToArray()
             };
-
-            return dto;
         }
         #endregion
 
@@ -223,9 +221,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
 
             var createCaseResult = CaseService.Instance.CreateCaseWithPendingTaskGuideScripts(args.CreateCaseArgs);
             
-            var chainResult = new CaseCreatingChainResult<NewEmptyPublicDisclosureArgs, FullPublicDisclosureDTO>(args, createCaseResult);
-
-            return chainResult;
+            return new CaseCreatingChainResult<NewEmptyPublicDisclosureArgs, FullPublicDisclosureDTO>(args, createCaseResult);
         }
 
         /// <summary>
@@ -414,8 +410,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             LogDB.WritePublicDisclosureImported(CurrentUserInfo, args.CaseNodeId, caseToImportFrom);
 
             // Return the fullpublicdisclosuredto
-            var dto = GetFullPublicDisclosure(new GetFullPublicDisclosureArgs() { CaseNodeId = args.CaseNodeId });
-            return dto;
+            return GetFullPublicDisclosure(new GetFullPublicDisclosureArgs() { CaseNodeId = args.CaseNodeId });
 
         }
 

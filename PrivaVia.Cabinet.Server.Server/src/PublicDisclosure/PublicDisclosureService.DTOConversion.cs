@@ -81,13 +81,11 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     IsIncluded = en.IsIncluded
                 };
             }
-            F2Dossier PrivaViaDossier = dossier;
 
-            string dossierHtml = null;
             PublicDisclosureMergeData.Dossier mergeDossier = GetDossierMergeData(new CreatePublicDisclosureDossierArg
             {
-                NodeId = PrivaViaDossier?.NodeId ?? d.Dossier_NodeId,
-                Dossier = PrivaViaDossier,
+                NodeId = dossier?.NodeId ?? d.Dossier_NodeId,
+                Dossier = dossier,
                 IsIncluded = d.IsIncluded,
                 Comment = d.Comment
             }, docIdsToInclude, requisitionIdsToInclude, endorsementIdsToInclude, mergeData);
@@ -99,10 +97,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             // user text is not put raw into the HTML template.
             SanitizeAndPrepareDossierForRendering(mergeDossier);
             mergeDossier.MergeData = SanitizeKeysAndValues(mergeDossier.MergeData);
-            var dossierMergeResult = MergeDossier(mergeDossier, new Indices(), "DossierFrontPageContent");
-            dossierHtml = dossierMergeResult.FrontPageHtml;
-
-            return dossierHtml;
+            return MergeDossier(mergeDossier, new Indices(), "DossierFrontPageContent").FrontPageHtml;
         }
 
         private FullPublicDisclosureDocumentDTO FromPublicDisclosureDocumentToDTO(PublicDisclosureDocument d, Document originalDoc, Document pdf_doc, long dossierNodeId, string f2CaseNumber, int index, bool removeUnwantedContent, Dictionary<long, long?> dossierDocumentNumbersForMotherDocs)

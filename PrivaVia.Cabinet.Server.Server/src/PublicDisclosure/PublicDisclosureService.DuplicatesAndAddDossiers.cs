@@ -253,8 +253,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             newOriginal.DuplicateOf = null;
             PublicDisclosureDocumentHandler.Save(newOriginal);
 
-            var pdFull = GetFullPublicDisclosure(new GetFullPublicDisclosureArgs { CaseNodeId = args.CaseNodeId });
-            return pdFull;
+            return GetFullPublicDisclosure(new GetFullPublicDisclosureArgs { CaseNodeId = args.CaseNodeId });
         }
 
         /// <summary>
@@ -293,9 +292,8 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     motherGroupDuplicates.Add(new FileExtensionMD5(doc), motherPDDoc.OriginalDocument_NodeId);
             }
 
-            var result = new Tuple<Dictionary<FileExtensionMD5, long>, 
+            return new Tuple<Dictionary<FileExtensionMD5, long>, 
                 List<PublicDisclosureDocument>>(motherGroupDuplicates, potentialMotherPDDocs);
-            return result;
         }
 
         /// <summary>

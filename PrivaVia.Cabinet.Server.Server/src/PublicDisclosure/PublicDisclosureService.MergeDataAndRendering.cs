@@ -32,14 +32,12 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         /// </summary>
         protected CreatePublicDisclosureDocumentMergingArg ConvertArgsToEvent(CreatePublicDisclosureDocumentArg arg)
         {
-            var result = new CreatePublicDisclosureDocumentMergingArg()
+            return new CreatePublicDisclosureDocumentMergingArg()
             {
                 NodeId = arg.NodeId,
                 Comment = arg.Comment,
                 IsIncluded = arg.IsIncluded
             };
-
-            return result;
         }
 
         /// <summary>
@@ -47,14 +45,12 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         /// </summary>
         protected CreatePublicDisclosureRemarkMergingArg ConvertArgsToEvent(CreatePublicDisclosureRemarkArg arg)
         {
-            var result = new CreatePublicDisclosureRemarkMergingArg()
+            return new CreatePublicDisclosureRemarkMergingArg()
             {
                 Id = arg.Id,
                 Comment = arg.Comment,
                 IsIncluded = arg.IsIncluded
             };
-
-            return result;
         }
 
         /// <summary>
@@ -62,14 +58,12 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
         /// </summary>
         protected CreatePublicDisclosureRequisitionMergingArg ConvertArgsToEvent(CreatePublicDisclosureRequisitionArg arg)
         {
-            var result = new CreatePublicDisclosureRequisitionMergingArg()
+            return new CreatePublicDisclosureRequisitionMergingArg()
             {
                 Id = arg.Id,
                 Comment = arg.Comment,
                 IsIncluded = arg.IsIncluded
             };
-
-            return result;
         }
 
         /// <summary>
@@ -641,8 +635,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
             pdfData.CopyTo(content);
             string md5Hash = Document.ContentMd5(content.ToArray());
             // The new document is placed at the top of the file.
-            long docNodeId = DocHandler.CreateDocument(document, content.ToArray(), md5Hash, dossierNodeId, CurrentUserInfo, false, 0, true, false, NodeHandler.DocumentInsertPosition.Top);
-            return docNodeId;
+            return DocHandler.CreateDocument(document, content.ToArray(), md5Hash, dossierNodeId, CurrentUserInfo, false, 0, true, false, NodeHandler.DocumentInsertPosition.Top);
         }
     }
 }

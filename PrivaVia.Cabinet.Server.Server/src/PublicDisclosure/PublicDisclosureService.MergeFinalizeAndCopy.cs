@@ -248,8 +248,7 @@ public partial class PublicDisclosureService
         }
 
         // The DTO is read again so the caller receives the statuses as they were saved.
-        var updatedDto = GetFullPublicDisclosure(new GetFullPublicDisclosureArgs { CaseNodeId = args.CaseNodeId });
-        return updatedDto;
+        return GetFullPublicDisclosure(new GetFullPublicDisclosureArgs { CaseNodeId = args.CaseNodeId });
     }
 
     /// <summary>
@@ -286,9 +285,7 @@ public partial class PublicDisclosureService
 		    partiesList.Add(singlePartyData);
 	    }
 	    
-	    var mergeData = new Hashtable { ["parties"] = partiesList };
-	    
-	    return mergeData;
+	    return new Hashtable { ["parties"] = partiesList };
     }
     
     private Stream GetPartiesTemplatePDFData(Hashtable mergeData, out int pageCount)
@@ -360,8 +357,7 @@ public partial class PublicDisclosureService
 
         // The destination case is created first in the chain. The main executor copies into it.
         var result = CaseService.Instance.CreateCaseWithPendingTaskGuideScripts(args.CreateCaseArgs);
-        var chainResult = new CaseCreatingChainResult<CopyPublicDisclosureArgs, FullPublicDisclosureDTO>(args, result);
-        return chainResult;
+        return new CaseCreatingChainResult<CopyPublicDisclosureArgs, FullPublicDisclosureDTO>(args, result);
     }
 
     public CaseCreatingChainResult<CopyPublicDisclosureArgs, FullPublicDisclosureDTO> CopyPublicDisclosure_MainExecutor(CaseCreatingChainResult<CopyPublicDisclosureArgs, FullPublicDisclosureDTO> chainResult)
@@ -460,12 +456,11 @@ public partial class PublicDisclosureService
 
     protected CreatePublicDisclosureDossierMergingArg ConvertArgsToEvent(CreatePublicDisclosureDossierArg arg)
     {
-        var mergeArg = new CreatePublicDisclosureDossierMergingArg
+        return new CreatePublicDisclosureDossierMergingArg
         {
             NodeId = arg.NodeId,
             Comment = arg.Comment,
             IsIncluded = arg.IsIncluded
         };
-        return mergeArg;
     }
 }

@@ -66,9 +66,7 @@ public partial class PublicDisclosureService
         }
 
         //6. Fill result
-        var result = casesAndPD.Select(cPd => ToOverviewDTO(cPd)).ToList();
-
-        return result;
+        return casesAndPD.Select(cPd => ToOverviewDTO(cPd)).ToList();
     }
 
     public List<FullPublicDisclosureOverviewDTO> GetPublicDisclosureOverviewForEndorsement(GetPublicDisclosureOverviewForEndorsementArgs args)
@@ -108,9 +106,7 @@ public partial class PublicDisclosureService
         }
 
         //6. Fill result
-        var result = casesAndPD.Select(cPd => ToOverviewDTO(cPd)).ToList();
-
-        return result;
+        return casesAndPD.Select(cPd => ToOverviewDTO(cPd)).ToList();
     }
 
 

@@ -320,9 +320,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     casesPdTuples.Add(new Tuple<F2Case, PublicDisclosure>(cs, pd));
             }
 
-            var searchDTOs = casesPdTuples.Select(cPd => ToSearchDTO(cPd)).ToList();
-
-            return searchDTOs;
+            return casesPdTuples.Select(cPd => ToSearchDTO(cPd)).ToList();
         }
 
         private FullPublicDisclosureSearchDTO ToSearchDTO(Tuple<F2Case, PublicDisclosure> cPds)
@@ -368,15 +366,13 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     casesPdsTuples.Add(new Tuple<F2Case, PublicDisclosure>(c, pd));
             }
 
-            var dtos = casesPdsTuples.Select(c => new FullPublicDisclosureSearchDTO
+            return casesPdsTuples.Select(c => new FullPublicDisclosureSearchDTO
             {
                 CaseNodeId = c.Item1.NodeId,
                 F2CaseNumber = c.Item1.F2CaseNumber,
                 Title = c.Item1.Title,
                 Finished = c.Item2.Finished,
             }).ToList();
-
-            return dtos;
         }
 
         public List<FullPublicDisclosureOverviewDTO> GetPublicDisclosureOverviewForDossier(GetPublicDisclosureOverviewForDossierArgs args)
@@ -401,9 +397,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     casesPdPdds.Add(new Tuple<F2Case, PublicDisclosure, PublicDisclosureDossier>(c, pd, pdds.FirstOrDefault(d => d.PublicDisclosure_Id == pd.Id)));
             }
 
-            var dtos = casesPdPdds.Select(cPd => ToOverviewDTO(cPd)).ToList();
-
-            return dtos;
+            return casesPdPdds.Select(cPd => ToOverviewDTO(cPd)).ToList();
         }
 
         public List<FullPublicDisclosureOverviewDTO> GetPublicDisclosureOverviewForDocument(GetPublicDisclosureOverviewForDocumentArgs args)
@@ -442,9 +436,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     casesPdsDocuments.Add(new Tuple<F2Case, PublicDisclosure, PublicDisclosureDossierItem>(c, pd, pd.Documents.FirstOrDefault(d => d.OriginalDocument_NodeId == args.Document_NodeId)));
             }
 
-            var dtos = casesPdsDocuments.Select(cPd => ToOverviewDTO(cPd)).ToList();
-
-            return dtos;
+            return casesPdsDocuments.Select(cPd => ToOverviewDTO(cPd)).ToList();
         }
     }
 }
