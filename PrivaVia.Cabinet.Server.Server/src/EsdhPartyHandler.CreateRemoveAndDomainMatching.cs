@@ -285,25 +285,25 @@ namespace PrivaVia.Cabinet.Server.Server
 				return true;
 			if ( list1.Count != list2.Count )
 				return false;
-			// a[j] holds the index in list1 that claimed list2[j]; -1 means not yet claimed.
-			var a = new int[ list1.Count ];
+			// claimedBy[j] holds the index in list1 that claimed list2[j]; -1 means not yet claimed.
+			var claimedBy = new int[ list1.Count ];
 			for ( int k = 0 ; k < list1.Count ; k++ )
-				a[ k ] = -1;
+				claimedBy[ k ] = -1;
 			for ( int i = 0 ; i < list1.Count ; i++ )
 			{
 				EsdhParty partyI = list1[ i ];
 				for ( int j = 0 ; j < list2.Count ; j++ )
 				{
 					EsdhParty partyJ = list2[ j ];
-					if ( a[ j ] == -1 && EsdhPartyEquals( partyI, partyJ, writeAccessToDossierAllowed ) )
+					if ( claimedBy[ j ] == -1 && EsdhPartyEquals( partyI, partyJ, writeAccessToDossierAllowed ) )
 					{
-						a[ j ] = i;
+						claimedBy[ j ] = i;
 						break;
 					}
 				}
 			}
-			foreach ( int t in a )
-				if ( t == -1 )
+			foreach ( int claimant in claimedBy )
+				if ( claimant == -1 )
 					return false;
 			return true;
 		}

@@ -163,8 +163,8 @@ namespace PrivaVia.Cabinet.Server.Server
             // This snapshot is taken before any change. The lambda returns the same list, so both
             // the equality check and the "newly added" test below compare against the state before
             // the call.
-            var oldAdditionalCaseWorkers = GetAdditionalUnits(dossier.NodeId, userInfo);
-            GetPartiesHandler getExisitingAdditional = (did, ui) => oldAdditionalCaseWorkers;
+            var oldAdditionalUnits = GetAdditionalUnits(dossier.NodeId, userInfo);
+            GetPartiesHandler getExisitingAdditional = (did, ui) => oldAdditionalUnits;
 
             SetPartiesForDossier(dossier, additionalUnits, getExisitingAdditional, PartyType.AdditionalUnit, updateDossierNodeAccesAction, userInfo, writeAccess, skipCreateLocation);
 
@@ -178,7 +178,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     foreach (EsdhParty party in additionalUnits)
                     {
                         if (party.DocId != null &&
-                            !oldAdditionalCaseWorkers.Exists(p => p.DocId != null && party.DocId.Value == p.DocId.Value))
+                            !oldAdditionalUnits.Exists(p => p.DocId != null && party.DocId.Value == p.DocId.Value))
                         {
                             new F2DossierEventHandler(userInfo).Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.AddedToInbox, party.DocId.Value);
                             // mark all as processed, no need to send a notification mail when you are added
@@ -300,8 +300,8 @@ namespace PrivaVia.Cabinet.Server.Server
                 // The call is allowed when both senders are null or when the existing sender is
                 // not really changed. It is also allowed when the same stored row (same Id, no
                 // DocId) is passed back in. Anything else throws.
-                bool changes = (existingSender == null && sender == null) || (existingSender != null && !existingSender.IsPartyReallyChanged(sender));
-                if (!changes && !(existingSender != null && sender != null && existingSender.DocId == null && existingSender.Id != null && existingSender.Id == sender.Id))
+                bool unchanged = (existingSender == null && sender == null) || (existingSender != null && !existingSender.IsPartyReallyChanged(sender));
+                if (!unchanged && !(existingSender != null && sender != null && existingSender.DocId == null && existingSender.Id != null && existingSender.Id == sender.Id))
                     throw new ValidationException(_("Cannot change sender, since the dossier has already been sent"));
             }
             

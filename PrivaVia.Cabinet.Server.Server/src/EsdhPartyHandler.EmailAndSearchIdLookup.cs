@@ -477,11 +477,11 @@ namespace PrivaVia.Cabinet.Server.Server
 		        AND distributionListOrg.id in (SELECT id FROM  dbo.PathToOrganization(@CurrentOrganizationId))
           " + (includeDeactivatedLists ? string.Empty : "WHERE distributionList.docActive = 1");
 
-            var cmd = new DBHandler();
-            SqlCommand sqlComm = cmd.BuildCommand(statement);
+            var dbHandler = new DBHandler();
+            SqlCommand sqlComm = dbHandler.BuildCommand(statement);
             sqlComm.Parameters.AddWithValue("@CurrentOrganizationId", uinf.OrganizationId);
             sqlComm.Parameters.AddWithValue("@StaffId", uinf.StaffId);
-            var dataTable = cmd.SqlQuery(sqlComm).Tables[0];
+            var dataTable = dbHandler.SqlQuery(sqlComm).Tables[0];
 
             var result = new List<DistributionListInfo>(dataTable.Rows.Count);
             foreach (DataRow row in dataTable.Rows)

@@ -436,7 +436,7 @@ OPTION (RECOMPILE)";
                         emailMatches = emailMatches.GetRange(0, 10);
                 }
 
-                bool s = matchCriteria == PartyPropertyMatchCriteria.OnlyOnEMail;
+                bool matchOnlyOnEMail = matchCriteria == PartyPropertyMatchCriteria.OnlyOnEMail;
 
                 // With several e-mail matches the result is ambiguous, so no party is resolved.
                 // The e-mail matches are put in front of the fuzzy matches unless a fuzzy match
@@ -445,13 +445,13 @@ OPTION (RECOMPILE)";
                 {
                     party = null;
                     matches = emailMatches;
-                    matches = GetPartiesFromPartyRegistryLike(selectionType, currentAuthorityId, activeOnly, maxResults, eParty.Name, eParty.EMail, null, strongMatch, s, uinf);
+                    matches = GetPartiesFromPartyRegistryLike(selectionType, currentAuthorityId, activeOnly, maxResults, eParty.Name, eParty.EMail, null, strongMatch, matchOnlyOnEMail, uinf);
                     foreach (EsdhParty pe in emailMatches)
                         if (pe != null && !matches.Exists(p1 => p1.DocId == pe.DocId))
                             matches.Insert(0, pe);
                 }
                 else
-                    matches = GetPartiesFromPartyRegistryLike(selectionType, currentAuthorityId, activeOnly, maxResults, eParty.Name, eParty.EMail, null, strongMatch, s, uinf);
+                    matches = GetPartiesFromPartyRegistryLike(selectionType, currentAuthorityId, activeOnly, maxResults, eParty.Name, eParty.EMail, null, strongMatch, matchOnlyOnEMail, uinf);
 
 
                 // null is added on purpose so that index 0 always holds the resolved slot.

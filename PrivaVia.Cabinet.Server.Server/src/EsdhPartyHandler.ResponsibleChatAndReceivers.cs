@@ -207,10 +207,10 @@ namespace PrivaVia.Cabinet.Server.Server {
                 newResponsibleUnit = GetPartyFromPartyRegistry(uinf.AuthorityId.Value, null, uinf, true);
 
                 //Force readaccess and writeaccess for current responsible on next UpdateParties
-                var currentCaseworker = GetResponsibleUnitWithId(dossier.NodeId);
-                if (currentCaseworker != null) {
-                    GiveReadAccessToNode(currentCaseworker);
-                    GiveWriteAccessToNode(currentCaseworker);
+                var currentResponsibleUnit = GetResponsibleUnitWithId(dossier.NodeId);
+                if (currentResponsibleUnit != null) {
+                    GiveReadAccessToNode(currentResponsibleUnit);
+                    GiveWriteAccessToNode(currentResponsibleUnit);
                 }
 
                 // Write access for the whole authority follows the application setting. The cast
@@ -256,13 +256,13 @@ namespace PrivaVia.Cabinet.Server.Server {
         /// </summary>
         public static EsdhParty GetReceiverRegistrationForMe(long nodeId, UserInfo userInfo) {
             //Vi kender ikke departmentId, så orgId er den jeg har i userinfo
-            var useId = UserHandler.GetUserId(userInfo);
+            var userId = UserHandler.GetUserId(userInfo);
             var sender = GetSender(nodeId, userInfo);
             if (sender == null) { return null; } //No need to bother to go any further.
             foreach (var r in GetReceiverRegistrations(nodeId, userInfo)) {
                 var isForMe = false;
                 //When sent to organization
-                if (r.DocId != null && (r.DocId == userInfo.OrganizationId.Value || r.DocId == useId)) isForMe = true;
+                if (r.DocId != null && (r.DocId == userInfo.OrganizationId.Value || r.DocId == userId)) isForMe = true;
                 else if (r.MembershipId != null) {
                     var o = GetOrganizationByMembershipIdWithId(r.MembershipId.Value);
                     if (o != null && o.DocId == userInfo.OrganizationId.Value) isForMe = true;
@@ -270,7 +270,7 @@ namespace PrivaVia.Cabinet.Server.Server {
 
                 // Registrations on a node the user sent themselves are never treated as the user's
                 // inbox items, even when addressed to the user or their unit.
-                if (sender.DocId == useId) //Sent by me, so this is not in my inbox
+                if (sender.DocId == userId) //Sent by me, so this is not in my inbox
                     isForMe = false;
                 if (isForMe)
                     return r;
@@ -284,14 +284,14 @@ namespace PrivaVia.Cabinet.Server.Server {
         /// </summary>
         public static void UpdateReceiverRegistration(F2Dossier dossier, EsdhParty receiverRegistration, UpdateDossierNodeAccesAction updateDossierNodeAccesAction, EsdhUserInfo uinf) {
             if (receiverRegistration.Id != null) {
-                EsdhParty org = GetReceiverRegistration(dossier.NodeId, receiverRegistration.Id.Value, uinf);
+                EsdhParty storedRegistration = GetReceiverRegistration(dossier.NodeId, receiverRegistration.Id.Value, uinf);
                 // An existing record that is no longer active means a concurrent change happened.
                 // The update is refused so it doesn't overwrite that change.
-                if (org != null && org.NodePartyActive == false) throw new UpdatedByAnotherUserException(_("The receiverregistration has been changed by another user. Your changes will not be saved."));
+                if (storedRegistration != null && storedRegistration.NodePartyActive == false) throw new UpdatedByAnotherUserException(_("The receiverregistration has been changed by another user. Your changes will not be saved."));
                 // Changing the recipient DocId is handled as deactivate-and-create, not an
                 // in-place update. The old recipient's access then goes with the old row.
-                if (org != null && org.DocId != receiverRegistration.DocId) { //Docid has been changed
-                    DeactivateDossierNodeParty(dossier, org, updateDossierNodeAccesAction, uinf);
+                if (storedRegistration != null && storedRegistration.DocId != receiverRegistration.DocId) { //Docid has been changed
+                    DeactivateDossierNodeParty(dossier, storedRegistration, updateDossierNodeAccesAction, uinf);
                     CreateNodeParty(dossier, receiverRegistration, uinf, updateDossierNodeAccesAction);
                 } else {
                     InternalUpdateNodeParty(dossier, receiverRegistration, uinf);
@@ -442,9 +442,9 @@ namespace PrivaVia.Cabinet.Server.Server {
                          * fordi vi så ikke skal undersøge om sendelisten evt bare indeholder intern email 
 
                          * */
-                        var ss = new DistributionListService();
-                        var sres = ss.ExpandDistributionList(r.DocId.Value, returnOnlyUsers: true);
-                        var listReceivers = sres == null ? ExternalReceiverTypes.None : HasExternalReceiverAndTrustedReceiver(sres, authorityId, internalDomains, checkDistributionLists, userInfo);
+                        var distributionListService = new DistributionListService();
+                        var listMembers = distributionListService.ExpandDistributionList(r.DocId.Value, returnOnlyUsers: true);
+                        var listReceivers = listMembers == null ? ExternalReceiverTypes.None : HasExternalReceiverAndTrustedReceiver(listMembers, authorityId, internalDomains, checkDistributionLists, userInfo);
                         if ((listReceivers & ExternalReceiverTypes.ExternalReceiver) == ExternalReceiverTypes.ExternalReceiver)
                             hasUntrustedReceivere = true;
                         if ((listReceivers & ExternalReceiverTypes.ExternalTrustedReceiver) == ExternalReceiverTypes.ExternalTrustedReceiver)

@@ -299,57 +299,57 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // CanEdit runs before the lookup because its result is the starting value that the
             // party-specific rules below can only widen.
-            bool CanEdit = EsdhPartyHandler.CanEdit(PartyOrganizationId, uinf, isTeam);
+            bool canEdit = EsdhPartyHandler.CanEdit(PartyOrganizationId, uinf, isTeam);
 
-            var par = GetPartyFromPartyRegistry(PartyOrganizationId, null, uinf);
+            var party = GetPartyFromPartyRegistry(PartyOrganizationId, null, uinf);
             // A party that the user cannot see, or that does not exist, always gives false, even
             // for a system user or one whose privileges passed CanEdit.
-            if (par == null)
+            if (party == null)
             {
-                CanEdit = false;
+                canEdit = false;
             }
-            else if (!CanEdit)
+            else if (!canEdit)
             {
-                if (par.IsDistributionList)
-                    CanEdit = uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.DistributionListEditor);
-                if (!CanEdit)
+                if (party.IsDistributionList)
+                    canEdit = uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.DistributionListEditor);
+                if (!canEdit)
                 {
                     
                     // Private external top organisations let every user create persons beneath
                     // them, so this grants edit rights after the privilege and distribution-list
                     // checks have both failed.
-                    if (par.IsPrivateExternalTopPart) //Private eksterne -> alle skal kunne oprette personer her
+                    if (party.IsPrivateExternalTopPart) //Private eksterne -> alle skal kunne oprette personer her
                     {
-                        CanEdit = true;
+                        canEdit = true;
                     }
-                    else if ((par.IsExternal || par.IsDistributionList))
+                    else if ((party.IsExternal || party.IsDistributionList))
                     {
                         // For an external party or a distribution list, only the first party in
                         // the parent path decides the result: edit rights are granted when that
                         // party is a private external top organisation. A null or empty path
                         // leaves the result false.
-                        List<PrivaVia.Product.F2.Common.EsdhParty> partiesInPath = GetParentParties(par, uinf);
+                        List<PrivaVia.Product.F2.Common.EsdhParty> partiesInPath = GetParentParties(party, uinf);
                         if (partiesInPath != null && partiesInPath.Count > 0)
-                            CanEdit = partiesInPath[0].IsPrivateExternalTopPart;
+                            canEdit = partiesInPath[0].IsPrivateExternalTopPart;
                     }
                 }
                 // These checks run even when the user could already edit, and they can only turn
                 // the result to true, never to false. Internal organisations need the
                 // OrganizationAdministrator privilege and external ones need PartyEditor.
-                if (par.IsOrganization)
+                if (party.IsOrganization)
                 {
-                    if (!par.IsExternal && uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.OrganizationAdministrator))
+                    if (!party.IsExternal && uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.OrganizationAdministrator))
                     {
-                        CanEdit = true;
+                        canEdit = true;
                     }
-                    if (par.IsExternal && uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.PartyEditor))
+                    if (party.IsExternal && uinf.HasUserPrivilege(PrivaVia.Product.F2.Common.RolePrivilege.PrivilegeTypeType.PartyEditor))
                     {
-                        CanEdit = true;
+                        canEdit = true;
                     }
                 }
 
             }
-            return CanEdit;
+            return canEdit;
         }
 
         public static PrivaVia.Product.F2.Common.BoolResult[] CanUserEditParties(int?[] partyOrganizationIds, PrivaVia.Product.F2.Common.EsdhUserInfo uinf)

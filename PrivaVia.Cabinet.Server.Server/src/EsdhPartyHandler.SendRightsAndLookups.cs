@@ -27,18 +27,18 @@ namespace PrivaVia.Cabinet.Server.Server
             // auth_id, so return early.
             if (partyDocIds.Count() == 0)
                 return new List<EsdhParty>(); // Otherwise it will use auth_id as part of the search
-            EsdhPartySearchArguments ca = new EsdhPartySearchArguments
+            EsdhPartySearchArguments args = new EsdhPartySearchArguments
             {
                 ResultTypes = searchResult,
                 PartyDocIds = partyDocIds.ToList() // need ToList() or else it will use the IQueryable for real when the user only requests the first result (returns the first element of a sequence, or a default value if the sequence contains no elements).
             };
             // Duplicates are removed by DocId unless a comparer is given.
-            return Search(ca, null, uinf).Distinct(comparer ?? EqualityComparers.FromNullableValueSelector((EsdhParty p) => p.DocId));
+            return Search(args, null, uinf).Distinct(comparer ?? EqualityComparers.FromNullableValueSelector((EsdhParty p) => p.DocId));
         }
 
         public static EsdhParty GetPartyFromSynchronizationKey(string syncKey, EsdhUserInfo uinf)
         {
-            EsdhPartySearchArguments ca = new EsdhPartySearchArguments
+            EsdhPartySearchArguments args = new EsdhPartySearchArguments
             {
                 ResultTypes = EsdhPartySearchArguments.ResultObjectType.All,
                 ActiveFilter = EsdhPartySearchArguments.ActiveFilterType.All,
@@ -46,7 +46,7 @@ namespace PrivaVia.Cabinet.Server.Server
             };
 
             // Takes at most one match over all parties, active or not; null means no match.
-            return Search(ca, 1, uinf).FirstOrDefault(); // Can be null. No match found in party register for the given syncKey
+            return Search(args, 1, uinf).FirstOrDefault(); // Can be null. No match found in party register for the given syncKey
         }
 
         public static EsdhParty GetPartyFromLogin(string login, UserInfo uinf, bool includeTeamOnlyMembers = false) => GetPartyFromLogin(login, null, uinf, includeTeamOnlyMembers);
@@ -148,8 +148,8 @@ namespace PrivaVia.Cabinet.Server.Server
 
             if (!canSetTo)
             {
-                var toApi = new F2DossierHandler();
-                var dossier = toApi.Read(dossierNodeId, false);
+                var dossierHandler = new F2DossierHandler();
+                var dossier = dossierHandler.Read(dossierNodeId, false);
                 if (dossier == null)
                 {
                     logger.ErrorFormat("Unable to find dossier with nodeid = {0}", dossierNodeId);
@@ -258,7 +258,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             var listReceiverPartyTypes = new List<ReceiverPartyTypes>();
             bool receiverHasProblems = false; // 3
-            bool isReceiverExternalToAuthority = false; // 2
+            bool isReceiverInOtherUnit = false; // 2
             // Stops at the first problem: a null id, an unknown party, an external party, or a
             // mailbox-only party with e-mail. Any one yields only ReceiverHasProblems.
             foreach (var partyDocId in partiesDocId)
@@ -304,7 +304,7 @@ namespace PrivaVia.Cabinet.Server.Server
                     // without MembershipId never sets the flag. Requires uinf.OrganizationId to
                     // have a value.
                     if (party.IsOrganization ? party.DocId != uinf.OrganizationId.Value : party.MembershipId != null && GetOrganizationByMembershipIdWithId((int)party.MembershipId) is EsdhPartyWithId o && o.DocId != uinf.OrganizationId.Value)
-                        isReceiverExternalToAuthority = true;
+                        isReceiverInOtherUnit = true;
                 }
 
                 // Leaves the outer loop once the inner loop has flagged a problem.
@@ -320,7 +320,7 @@ namespace PrivaVia.Cabinet.Server.Server
             else
             {
                 listReceiverPartyTypes.Add(ReceiverPartyTypes.OnlyInternal);
-                if (isReceiverExternalToAuthority)
+                if (isReceiverInOtherUnit)
                 {
                     listReceiverPartyTypes.Add(ReceiverPartyTypes.ExternalForMyUnit);
                 }

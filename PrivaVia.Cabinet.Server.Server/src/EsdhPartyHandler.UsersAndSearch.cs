@@ -97,14 +97,14 @@ namespace PrivaVia.Cabinet.Server.Server
         SQL += " AND [user].docActive = 1";
 
       DBHandler handler = new DBHandler();
-      SqlCommand p = handler.BuildCommand(SQL);
-      p.Parameters.AddWithValue("@userId", userDocId);
+      SqlCommand cmd = handler.BuildCommand(SQL);
+      cmd.Parameters.AddWithValue("@userId", userDocId);
       if (organizationId.HasValue)
-        p.Parameters.AddWithValue("@organizationId", organizationId);
+        cmd.Parameters.AddWithValue("@organizationId", organizationId);
 
-      p.Parameters.AddWithValue("@staffId", staffId);
+      cmd.Parameters.AddWithValue("@staffId", staffId);
 
-      DataSet dataSet = handler.SqlQuery(p);
+      DataSet dataSet = handler.SqlQuery(cmd);
       DataTable dataTable = dataSet.Tables[0];
 
       var list = ReadParties(dataTable);
@@ -125,11 +125,11 @@ namespace PrivaVia.Cabinet.Server.Server
                     where mbr.id = @membershipId";
 
       DBHandler handler = new DBHandler();
-      SqlCommand p = handler.BuildCommand(SQL);
-      p.Parameters.AddWithValue("@membershipId", membershipId);
-      p.Parameters.AddWithValue("@staffId", userInfo.StaffId);
+      SqlCommand cmd = handler.BuildCommand(SQL);
+      cmd.Parameters.AddWithValue("@membershipId", membershipId);
+      cmd.Parameters.AddWithValue("@staffId", userInfo.StaffId);
 
-      DataSet dataSet = handler.SqlQuery(p);
+      DataSet dataSet = handler.SqlQuery(cmd);
       DataTable dataTable = dataSet.Tables[0];
 
       var list = ReadParties(dataTable);
@@ -156,10 +156,10 @@ namespace PrivaVia.Cabinet.Server.Server
   and active=1 and nodeid=@NodeId";
 
       DBHandler handler = new DBHandler();
-      SqlCommand p = handler.BuildCommand(query);
-      p.Parameters.AddWithValue("@NodeId", nodeId);
+      SqlCommand cmd = handler.BuildCommand(query);
+      cmd.Parameters.AddWithValue("@NodeId", nodeId);
 
-      DataSet dataSet = handler.SqlQuery(p);
+      DataSet dataSet = handler.SqlQuery(cmd);
       DataTable dataTable = dataSet.Tables[0];
 
       // Returns null when no active party of the given type exists, or when its docId is NULL. If
@@ -181,10 +181,10 @@ where id =
   and active=1 and nodeid=@NodeId)";
 
       DBHandler handler = new DBHandler();
-      SqlCommand p = handler.BuildCommand(query);
-      p.Parameters.AddWithValue("@NodeId", nodeId);
+      SqlCommand cmd = handler.BuildCommand(query);
+      cmd.Parameters.AddWithValue("@NodeId", nodeId);
 
-      DataSet dataSet = handler.SqlQuery(p);
+      DataSet dataSet = handler.SqlQuery(cmd);
       DataTable dataTable = dataSet.Tables[0];
 
       if (dataTable.Rows.Count == 0 || dataTable.Rows[0][0] == DBNull.Value)
@@ -196,7 +196,7 @@ where id =
     private static List<EsdhParty> GetUsersByTrustCode(int trustCode, EsdhUserInfo userInfo, int? authorityId, bool activeOnly = false)
     {
       DBHandler handler = new DBHandler();
-      SqlCommand p = handler.NewCommand();
+      SqlCommand cmd = handler.NewCommand();
 
       string SQL = $@"select * from (select {EsdhPartySQL.SelectUser()} from [user] join membership mbr on mbr.StaffId = [user].StaffId
                                  join trustcode on mbr.trustcode = trustcode.trustcode and mbr.endDate > getdate()
@@ -210,14 +210,14 @@ where id =
       if (authorityId is int)
       {
         SQL += " where authorityId = @authorityId";
-        p.Parameters.AddWithValue("@authorityId", authorityId.Value);
+        cmd.Parameters.AddWithValue("@authorityId", authorityId.Value);
       }
 
-      p.CommandText = SQL;
-      p.Parameters.AddWithValue("@trustCode", trustCode);
-      p.Parameters.AddWithValue("@staffId", userInfo.StaffId);
+      cmd.CommandText = SQL;
+      cmd.Parameters.AddWithValue("@trustCode", trustCode);
+      cmd.Parameters.AddWithValue("@staffId", userInfo.StaffId);
 
-      DataSet dataSet = handler.SqlQuery(p);
+      DataSet dataSet = handler.SqlQuery(cmd);
       DataTable dataTable = dataSet.Tables[0];
 
       return ReadParties(dataTable);
@@ -256,11 +256,11 @@ where id =
                         AND dbo.GetOrganizationPartyAuthorityId(memberOrg.id) = @AuthorityId";
 
       DBHandler handler = new DBHandler();
-      SqlCommand p = handler.BuildCommand(SQL);
-      p.Parameters.AddWithValue("@trustCode", trustCode);
-      p.Parameters.AddWithValue("@AuthorityId", AuthorityId);
+      SqlCommand cmd = handler.BuildCommand(SQL);
+      cmd.Parameters.AddWithValue("@trustCode", trustCode);
+      cmd.Parameters.AddWithValue("@AuthorityId", AuthorityId);
 
-      DataSet dataSet = handler.SqlQuery(p);
+      DataSet dataSet = handler.SqlQuery(cmd);
       DataTable dataTable = dataSet.Tables[0];
 
       // Exactly one matching unit is required. Zero or several matches throw.
@@ -315,9 +315,9 @@ where id =
                       where Membership.StaffId = [User].StaffId and Membership.endDate > getDate() and TrustCode.trustCategory = 'job')";
 
       DBHandler handler = new DBHandler();
-      SqlCommand p = handler.BuildCommand(query);
+      SqlCommand cmd = handler.BuildCommand(query);
 
-      DataSet dataSet = handler.SqlQuery(p);
+      DataSet dataSet = handler.SqlQuery(cmd);
       DataTable dataTable = dataSet.Tables[0];
 
       foreach (DataRow row in dataTable.Rows)
@@ -445,9 +445,9 @@ where id =
       SQL += ") x ORDER BY " + orderBy;
 
       DBHandler handler = new DBHandler();
-      SqlCommand p = handler.BuildCommand(SQL);
-      p.Parameters.AddWithValue("@staffId", uinf.StaffId);
-      p.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
+      SqlCommand cmd = handler.BuildCommand(SQL);
+      cmd.Parameters.AddWithValue("@staffId", uinf.StaffId);
+      cmd.Parameters.AddWithValue("@addressListOwnerTrustCode", TrustCodes.ADDRESSELISTOWNER);
 
       foreach (var currentParam in whereClauses.Parameters)
       {
@@ -455,15 +455,15 @@ where id =
         // keeps them from being sent with a type the server would infer on its own.
         if (currentParam.Value is string)
         {
-          p.Parameters.Add(currentParam.Key, System.Data.SqlDbType.NVarChar, (currentParam.Value as string).Length).Value = currentParam.Value;
+          cmd.Parameters.Add(currentParam.Key, System.Data.SqlDbType.NVarChar, (currentParam.Value as string).Length).Value = currentParam.Value;
         }
         else
         {
-          p.Parameters.AddWithValue(currentParam.Key, currentParam.Value);
+          cmd.Parameters.AddWithValue(currentParam.Key, currentParam.Value);
         }
       }
 
-      DataSet dataSet = handler.SqlQuery(p);
+      DataSet dataSet = handler.SqlQuery(cmd);
 
       List<int> docIds = new List<int>();
       // Every row is patched before it is read. docIds are collected only when a template is
