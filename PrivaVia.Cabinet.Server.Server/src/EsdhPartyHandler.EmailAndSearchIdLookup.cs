@@ -9,6 +9,7 @@ using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.DistributionList.Helpers;
+using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Utility;
 
 
@@ -438,7 +439,7 @@ namespace PrivaVia.Cabinet.Server.Server
         public static List<DistributionListInfo> GetDistributionLists(EsdhUserInfo uinf, bool includeDeactivatedLists)
         {
             // Private lists are lists whose parent organisation the user holds a membership in
-            // with trust code 1003. Public lists are lists whose parent organisation lies on the
+            // with the address-list-owner trust code. Public lists are lists whose parent organisation lies on the
             // path returned by PathToOrganization for the current organisation. UNION also drops
             // identical rows, so a list found by both branches with the same IsPrivate value
             // appears once. A list found by both branches with different IsPrivate values appears
@@ -458,7 +459,7 @@ namespace PrivaVia.Cabinet.Server.Server
 		        AND iscontactgroup = 1
         WHERE StaffId = @StaffId
           " + (includeDeactivatedLists ? string.Empty : "AND DistributionList.docActive = 1") + @"
-          AND membership.trustcode=" + 1003 + @"
+          AND membership.trustcode=" + (int)TrustCodes.ADDRESSELISTOWNER + @"
        
         UNION
 
