@@ -177,14 +177,14 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     // stored.
                     using (var tf = ConvertHtmlToPdfFile(result.Html))
                     {
-                        var space = tf.ReadAllBytes();
-                        var md5 = Document.ContentMd5(space);
+                        var pdfBytes = tf.ReadAllBytes();
+                        var md5 = Document.ContentMd5(pdfBytes);
                         var endorsementDoc = new Document(CurrentUserInfo.Login, CurrentUserInfo.StaffId)
                         {
                             Name = _("Endorsement (id: {0})", endorsement.Id),
                             FileExtension = ".pdf"
                         };
-                        var docNodeId = DocHandler.CreateDocument(endorsementDoc, space, md5, caseNodeId, CurrentUserInfo, true);
+                        var docNodeId = DocHandler.CreateDocument(endorsementDoc, pdfBytes, md5, caseNodeId, CurrentUserInfo, true);
 
                         // Set default comment for items that are not included on GDPR public disclosure
                         defaultComment = isPersonalDataDisclosure ? GetGDPRNotIncludedComment() : null;
@@ -301,11 +301,11 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 }
 
                 // Remove endorsements
-                foreach (var req in endorsements.Where(d => d.PublicDisclosureDossier_Id == currentDossier.Id))
+                foreach (var endorsement in endorsements.Where(d => d.PublicDisclosureDossier_Id == currentDossier.Id))
                 {
-                    DocHandler.DeleteDocument(req.PDF_NodeId, CurrentUserInfo);
+                    DocHandler.DeleteDocument(endorsement.PDF_NodeId, CurrentUserInfo);
                     // Then remove from database
-                    PublicDisclosureEndorsementHandler.DeletePublicDisclosureEndorsement(req);
+                    PublicDisclosureEndorsementHandler.DeletePublicDisclosureEndorsement(endorsement);
                 }
 
 

@@ -162,7 +162,7 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                 if (MergeFieldAppSettings.TruncateDateMergeFields)
                     mergeDataForTitle = DocumentMergeHelper.AllDatesToShortDateString(mergeDataForTitle);
 
-                var eoData = new PublicDisclosureMergeData.Dossier
+                var mergeDossier = new PublicDisclosureMergeData.Dossier
                 {
                     Args = dossierArg,
                     MergeData = dossierMergeData,
@@ -182,24 +182,24 @@ namespace PrivaVia.Cabinet.Server.Server.PublicDisclosure
                     // Only items whose id is in the matching shown dictionary are added, and they
                     // are added in the order the service returns them, not the dictionary order.
                     if (shownDocuments.ContainsKey(document.NodeId))
-                        eoData.Documents.Add(GetDocumentMergeData(shownDocuments[document.NodeId], document, orderNo++, true));
+                        mergeDossier.Documents.Add(GetDocumentMergeData(shownDocuments[document.NodeId], document, orderNo++, true));
                 }
 
                 var reqs = RequisitionService.GetRequisitionAndDistributedForDossier(dossierArg.NodeId, false);
                 foreach (var req in reqs)
                 {
                     if (shownRequisitions.ContainsKey(req.Id))
-                        eoData.Requisitions.Add(GetRequisitionMergeData(shownRequisitions[req.Id], req, orderNo++, true));
+                        mergeDossier.Requisitions.Add(GetRequisitionMergeData(shownRequisitions[req.Id], req, orderNo++, true));
                 }
 
                 var remarks = this.EndorsementService.GetEndorsementsForNode(dossierArg.NodeId);
                 foreach (var remark in remarks)
                 {
                     if (shownRemarks.ContainsKey(remark.Id))
-                        eoData.Remarks.Add(GetRemarkMergeData(shownRemarks[remark.Id], remark, orderNo++));
+                        mergeDossier.Remarks.Add(GetRemarkMergeData(shownRemarks[remark.Id], remark, orderNo++));
                 }
 
-                return eoData;
+                return mergeDossier;
             }
 
             return null;

@@ -125,7 +125,7 @@ public partial class PublicDisclosureService
         // These are two separate progress trackers: the first counts dossiers and the second
         // counts merging operations. Both ids travel in the event so the background merge can
         // report against them. They are also returned so the client can poll them.
-        var docParOperationId = masHandler.StartMassOperation("Action 1/2: Preparing dossiers for public disclosure",
+        var dossiersMassOperationId = masHandler.StartMassOperation("Action 1/2: Preparing dossiers for public disclosure",
             "Action 1/2: Preparing dossiers for public disclosure", pd.NumberOfDossiers, false, 1, 0, CurrentUserInfo);
         var docOperationId = masHandler.StartMassOperation(
             "Action 2/2: Collecting documents for public disclosure",
@@ -134,7 +134,7 @@ public partial class PublicDisclosureService
 
         var mergeEvt = ConvertArgsToEvent(
             args, existingDossierNodeId, reportDossierNodeId,
-            reportDossier.DocumentNumber, docParOperationId, docOperationId);
+            reportDossier.DocumentNumber, dossiersMassOperationId, docOperationId);
 
         var f2Bus = ObjectContainer.PrivaViaInstance.Resolve<global::Rebus.Bus.IBus>();
         // The merge work is done by whoever handles this event. This method only prepares the
@@ -143,7 +143,7 @@ public partial class PublicDisclosureService
 
         return new CreatePublicDisclosureResult
         {
-            DossiersMassOperationId = docParOperationId,
+            DossiersMassOperationId = dossiersMassOperationId,
             MassOperationId = docOperationId
         };
     }
@@ -363,10 +363,10 @@ public partial class PublicDisclosureService
     public CaseCreatingChainResult<CopyPublicDisclosureArgs, FullPublicDisclosureDTO> CopyPublicDisclosure_MainExecutor(CaseCreatingChainResult<CopyPublicDisclosureArgs, FullPublicDisclosureDTO> chainResult)
     {
         var destCase = chainResult.CreateCaseResult.Case;
-        var srcPDHelper = PublicDisclosureHandler.GetFromCaseNodeId(chainResult.Args.FromCaseNodeId);
+        var publicDisclosure = PublicDisclosureHandler.GetFromCaseNodeId(chainResult.Args.FromCaseNodeId);
         // All source items are loaded before Reset. After Reset the same record belongs to the
         // destination case.
-        var oldDossiers = PublicDisclosureDossierHandler.GetDossiersForPublicDisclosureId(srcPDHelper.Id);
+        var oldDossiers = PublicDisclosureDossierHandler.GetDossiersForPublicDisclosureId(publicDisclosure.Id);
         var oldDocuments = PublicDisclosureDocumentHandler.GetDocumentsForPublicDisclosure(oldDossiers.Select(pdd => pdd.Id).ToList());
         var oldRequisitions =
             PublicDisclosureRequisitionHandler.GetRequisitionsForPublicDisclosure(
@@ -380,20 +380,20 @@ public partial class PublicDisclosureService
         var userId = UserHandler.GetUserId(CurrentUserInfo);
         // The source disclosure record is reset onto the new case and saved. The copies below then
         // attach to the saved record's id.
-        srcPDHelper.Reset(destCase.NodeId, now, userId);
-        srcPDHelper = PublicDisclosureHandler.Save(srcPDHelper);
+        publicDisclosure.Reset(destCase.NodeId, now, userId);
+        publicDisclosure = PublicDisclosureHandler.Save(publicDisclosure);
 
         var oldDossierDocs = GetDocumentInfosFromIds(oldDossiers.Select(d => d.Dossier_NodeId).ToList(), "n.parentId");
         // The hashes of the PDFs already in the source dossiers are gathered once. Every dossier
         // copy then shares them for duplicate detection.
         var hashResult = InitializeDuplicateRetrieval(new List<PrivaVia.Product.F2.Common.Document>(), oldDossierDocs, new List<PublicDisclosureDossier>());
         var allExistingPdfHashes = hashResult.Item1;
-        var oldDocuments1 = hashResult.Item2;
+        var potentialMotherPDDocs = hashResult.Item2;
 
         foreach (var srcDossier in oldDossiers)
         {
-	        CopyPublicDisclosureElements(destCase.NodeId, srcPDHelper.Id, srcDossier, oldDocuments, oldRequisitions,
-		        oldEndorsements, allExistingPdfHashes, oldDocuments1, oldDossierDocs, oldDocPDFNodes);
+	        CopyPublicDisclosureElements(destCase.NodeId, publicDisclosure.Id, srcDossier, oldDocuments, oldRequisitions,
+		        oldEndorsements, allExistingPdfHashes, potentialMotherPDDocs, oldDossierDocs, oldDocPDFNodes);
         }
 
         LogDB.WritePublicDisclosureCopied(CurrentUserInfo, chainResult.Args.FromCaseNodeId, destCase.F2CaseNumber, destCase.Title);
