@@ -112,7 +112,7 @@ namespace PrivaVia.Cabinet.Server.Server
         public static EsdhParty GetPartyFromEmail(string email, string name, int? organizationNo, bool onlyActive, bool objectIfNotInDb, bool matchCurrentUser, EsdhUserInfo uinf)
         {
             List<EsdhParty> parties = null;
-            bool allowSameMail = (bool)EsdhPartyAppSettings.AllowSameEmailForMultipleParties;
+            bool allowSameMail = EsdhPartyAppSettings.AllowSameEmailForMultipleParties;
             parties = GetPartyFromEmail(email, name, organizationNo, onlyActive, objectIfNotInDb, allowSameMail, matchCurrentUser, uinf);
 
             if (parties != null && parties.Count > 0)

@@ -213,9 +213,8 @@ namespace PrivaVia.Cabinet.Server.Server {
                     GiveWriteAccessToNode(currentResponsibleUnit);
                 }
 
-                // Write access for the whole authority follows the application setting. The cast
-                // throws if that setting is null.
-                newResponsibleUnit.WriteAccessToNode = (bool)DossierAppSettings.WriteAccessToAccessTypeAll;
+                // Write access for the whole authority follows the application setting.
+                newResponsibleUnit.WriteAccessToNode = DossierAppSettings.WriteAccessToAccessTypeAll;
 
             } else if (dossierAccessType == F2Dossier.AccessTypes.Involved) {
                 var currentResponsibleUnit = GetResponsibleUnitWithId(dossier.NodeId);

@@ -424,7 +424,7 @@ namespace PrivaVia.Cabinet.Server.Server
                         else
                         {
                             // The recipient is user, create location as defined by config
-                            addToInbox = (bool)ReceiverRegistrationAppSettings.AddDossierToUnitInbox;
+                            addToInbox = ReceiverRegistrationAppSettings.AddDossierToUnitInbox;
                         }
                         break;
                 }
