@@ -26,7 +26,7 @@ namespace PrivaVia.Cabinet.Server.Server
 		private static readonly ILog logger = LogManager.GetLogger(typeof(AuthenticationHandler));
 		private static RSACryptoServiceProvider RSAProvider = new RSACryptoServiceProvider();
 
-        public static IIdentityProviderService IdentityProviderService { get; set; } = ((IDependencyResolver)DependencyContainer.Container).Resolve<IIdentityProviderService>();
+        public static IIdentityProviderService IdentityProviderService { get; set; } = DependencyContainer.Container.Resolve<IIdentityProviderService>();
 
         protected static string AuthenticationServerUrl => AuthenticationAppSettings.AuthenticationServerUrl;
 

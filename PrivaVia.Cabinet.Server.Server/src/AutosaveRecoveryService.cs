@@ -20,7 +20,7 @@ public class AutosaveRecoveryService
     /// Resolved from the container on every access, so it always reflects the current request's
     /// user.
     /// </summary>
-    private EsdhUserInfo CurrentUserInfo => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo;
+    private EsdhUserInfo CurrentUserInfo => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
     private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(AutosaveRecoveryService));
 
     public AutosaveRecoveryWorkingDocumentsDTO GetDossierDocumentsDTO()

@@ -27,7 +27,7 @@ public class BaseMergeDataExtractor
         PartyMergeDataExtractor = new PartyMergeDataExtractor();
     }
 
-    private ICurrentUserService CurrentUserService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+    private ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
     private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
     protected EsdhUserInfo CurrentUserInfo => CurrentUserInformation.CurrentUserInfo;
 

@@ -386,7 +386,7 @@ namespace PrivaVia.Cabinet.Server.Server
 		{
 			// The user comes from the current context, not from CurrentUser, so the lock is owned
 			// by whoever is calling at run time.
-			var cui = (ObjectContainer.PrivaViaInstance as IDependencyResolver).Resolve<ICurrentUserService>().Context;
+			var cui = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context;
 			var db = new DBHandler(true);
 			bool hasLock = false;
 

@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server
         {
             // The current user is captured once, when the handler is constructed, so a handler
             // must not be reused across users.
-            CurrentUser = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo;
+            CurrentUser = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
             this.handler = new GenericHandler<EventLogBase>(this, null, null);
         }
 

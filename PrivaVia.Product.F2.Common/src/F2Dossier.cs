@@ -48,7 +48,7 @@ namespace PrivaVia.Product.F2.Common
         /// Resolved from the container on every access. Only LicenseInformation calls it, and that
         /// caches the result after the first call.
         /// </summary>
-        private ILicenseService LicenseService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ILicenseService>();
+        private ILicenseService LicenseService => ObjectContainer.PrivaViaInstance.Resolve<ILicenseService>();
         private PrivaVia.F2.License.LicenseInformation LicenseInformation
         {
             get
@@ -64,7 +64,7 @@ namespace PrivaVia.Product.F2.Common
         /// Not cached. Each access resolves the service again, so every call to MarkAsSent and
         /// every first read of RequisitionExecuteOnAnswerAction goes through the container.
         /// </summary>
-        private ISharedSettingsService SharedSettingsService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>();
+        private ISharedSettingsService SharedSettingsService => ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>();
 
         /// <summary>
         /// Nullable so that "not loaded yet" can be told apart from a loaded value.

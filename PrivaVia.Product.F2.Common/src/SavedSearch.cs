@@ -239,7 +239,7 @@ namespace PrivaVia.Product.F2.Common
         /// <param name="searchTemplateSearchArgs">The search template search args.</param>
         public static void DeserializeCaseSearchTemplateArgs(SearchTemplateSearchArgs searchTemplateSearchArgs)
         {
-			var settingsService = ((IDependencyResolver) ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>();
+			var settingsService = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>();
             var availableSearchTemplates = settingsService.AvailableCaseSearchTemplates;
             // Null if there are no templates, no matching template id, or the template has no
             // condition values; the arguments are then left as parsed.

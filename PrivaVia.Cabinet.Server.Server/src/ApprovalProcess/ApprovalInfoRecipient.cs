@@ -221,7 +221,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
         public ApprovalInfoRecipientHandler()
         {
-            CurrentUserInformation = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context;
+            CurrentUserInformation = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context;
             Handler = new GenericHandler<ApprovalInfoRecipient>();
         }
 

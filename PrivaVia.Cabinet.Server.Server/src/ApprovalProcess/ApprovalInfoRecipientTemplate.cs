@@ -30,7 +30,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         /// <summary>
         /// Resolved at construction, including for instances the mapper builds on read.
         /// </summary>
-        private ICurrentUserInformation CurrentUserInformation = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context;
+        private ICurrentUserInformation CurrentUserInformation = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context;
 
         public ApprovalInfoRecipientTemplate()
         {
@@ -98,7 +98,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
         public ApprovalInfoRecipientTemplateHandler()
         {
-            CurrentUserInformation = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context;
+            CurrentUserInformation = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context;
             Handler = new GenericHandler<ApprovalInfoRecipientTemplate>();
         }
 

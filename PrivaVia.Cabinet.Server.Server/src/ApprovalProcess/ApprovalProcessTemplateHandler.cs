@@ -34,7 +34,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         {
             // The current user is resolved once at construction, so every ownership check and "my
             // templates" query on this instance uses that user.
-            this.CurrentUserInformation = ((IDependencyResolver)PrivaVia.Castle.ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context;
+            this.CurrentUserInformation = PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context;
             this.Handler = new GenericHandler<ApprovalProcessTemplate>();
             this.ResponsibleTemplateHandler = new ApprovalResponsibleTemplateHandler();
             this.StepTemplateHandler = new ApprovalStepTemplateHandler();

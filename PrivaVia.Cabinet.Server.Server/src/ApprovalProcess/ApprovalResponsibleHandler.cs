@@ -24,7 +24,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
 
         public ApprovalResponsibleHandler()
         {
-            this.CurrentUserInformation = ((IDependencyResolver)PrivaVia.Castle.ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context;
+            this.CurrentUserInformation = PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context;
             this.Handler = new GenericHandler<ApprovalResponsible>();
         }
         public long CreateNewApprovalResponsible(ApprovalResponsible responsible)

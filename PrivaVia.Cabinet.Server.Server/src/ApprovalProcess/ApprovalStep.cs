@@ -141,7 +141,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         {
             // Resolved from the container at construction, so the handler cannot be built before
             // the current-user service is registered.
-            CurrentUserInformation = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context;
+            CurrentUserInformation = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context;
             
             Handler = new GenericHandler<ApprovalStep>();
             ApproverHandler = new ApproverHandler();

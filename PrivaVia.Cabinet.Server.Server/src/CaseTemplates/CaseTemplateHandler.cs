@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates;
 public class CaseTemplateHandler
 {
     private static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
-    private ICurrentUserService CurrentUserService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+    private ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
     private ICurrentUserInformation CurrentUserContext => CurrentUserService.Context;
     private EsdhUserInfo CurrentUserInfo => CurrentUserContext.CurrentUserInfo;
     

@@ -24,7 +24,7 @@ namespace PrivaVia.Cabinet.Server.Server.CurrentUser
         {
             // The original context is captured before it is overwritten, so Dispose can put it
             // back even when the impersonated work throws.
-            var userService = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+            var userService = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
             this.OriginalUserInformation = userService.Context;
             userService.Context = otherUserInformation;
             this.ImpersonatingUserInformation = otherUserInformation;
@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Server.CurrentUser
         {
             // The service is resolved again here instead of being kept from the constructor, so
             // whatever the container returns at dispose time is the one that gets reset.
-            var userService = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+            var userService = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
             userService.Context = this.OriginalUserInformation;
         }
     }

@@ -30,7 +30,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
     {
       get
       {
-        return ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<IEsdhOrganizationHandler>();
+        return ObjectContainer.PrivaViaInstance.Resolve<IEsdhOrganizationHandler>();
       }
     }
     F2DossierImportFactory DossierImportFactory { get; }

@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         protected static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
         protected static ICurrentUserService CurrentUserService
         {
-            get => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+            get => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
         }
         protected static ICurrentUserInformation CurrentUserInformation
         {

@@ -17,12 +17,12 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
         private EnumTypesHandler EnumTypesHandler;
         private ILicenseService LicenseService;
 
-        public EnumTypeService() : this(((IDependencyResolver)PrivaVia.Castle.ObjectContainer.PrivaViaInstance).Resolve<ILicenseService>()) {}
+        public EnumTypeService() : this(PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<ILicenseService>()) {}
 
         public EnumTypeService(ILicenseService licenseService)
         {
             Condition.Requires(licenseService, "licenseService").IsNotNull();
-            currentUserInformation = ((IDependencyResolver)PrivaVia.Castle.ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context;
+            currentUserInformation = PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context;
             EnumTypesHandler = new EnumTypesHandler(); 
             LicenseService = licenseService;
         }

@@ -107,7 +107,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// </summary>
         private void CheckAccess()
         {
-            var currentUser = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo;
+            var currentUser = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
             if (!currentUser.HasUserPrivilege(PrivilegeTypeType.PartyEditor))
                 throw new MissingPrivilegeException(_("Only a party administrator can edit partytypes"), false, true,
                     PrivilegeTypeType.PartyEditor);

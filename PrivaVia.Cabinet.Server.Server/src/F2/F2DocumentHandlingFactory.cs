@@ -28,7 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// Resolved from the container on every access, so the user context is read afresh for each
         /// request.
         /// </summary>
-        public ICurrentUserService CurrentUserService => ((IDependencyResolver)PrivaVia.Castle.ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+        public ICurrentUserService CurrentUserService => PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
         private ICurrentUserInformation CurrentUserInformation
         {
             get { return CurrentUserService.Context; }

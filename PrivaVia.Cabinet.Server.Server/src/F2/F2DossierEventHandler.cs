@@ -19,7 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
         /// Takes the current user from the container at construction time. That user is then fixed
         /// for the life of the instance.
         /// </summary>
-        public F2DossierEventHandler() : this(((IDependencyResolver)PrivaVia.Castle.ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo)
+        public F2DossierEventHandler() : this(PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo)
         {
 
         }

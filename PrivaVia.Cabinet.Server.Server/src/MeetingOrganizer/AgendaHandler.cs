@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 	{
 		private static readonly ILog logger = LogManager.GetLogger(typeof(AgendaHandler));
 
-		public ICurrentUserService CurrentUserService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+		public ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
 		private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
 		private EsdhUserInfo CurrentUserInfo => CurrentUserInformation.CurrentUserInfo;
 		private static LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;

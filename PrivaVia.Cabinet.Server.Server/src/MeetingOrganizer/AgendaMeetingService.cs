@@ -48,7 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
         /// Resolved from the container on every access rather than cached, so the current user
         /// always reflects the calling context of each request.
         /// </summary>
-        public ICurrentUserService CurrentUserService { get { return ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>(); } }
+        public ICurrentUserService CurrentUserService { get { return ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>(); } }
         private ICurrentUserInformation CurrentUserInformation { get { return CurrentUserService.Context; } }
         private EsdhUserInfo CurrentUserInfo { get { return CurrentUserInformation.CurrentUserInfo; } }
         /// <summary>

@@ -66,7 +66,7 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 		{
 			get { 
 
-	return ((PrivaVia.Utility.IDependencyResolver)PrivaVia.Castle.ObjectContainer.PrivaViaInstance).Resolve<PrivaVia.Product.F2.Common.CurrentUser.ICurrentUserService>(); }
+	return PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<PrivaVia.Product.F2.Common.CurrentUser.ICurrentUserService>(); }
 
 		}
 

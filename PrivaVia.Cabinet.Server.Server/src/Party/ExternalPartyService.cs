@@ -28,7 +28,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
         /// instance, so one instance serves one user.
         /// </summary>
         private ICurrentUserInformation CurrentUserInformation =>
-        _currentUserInformation ??= ((IDependencyResolver)ObjectContainer.PrivaViaInstance)
+        _currentUserInformation ??= ObjectContainer.PrivaViaInstance
             .Resolve<ICurrentUserService>()
             .Context;
 

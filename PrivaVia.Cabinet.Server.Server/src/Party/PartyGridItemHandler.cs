@@ -87,7 +87,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party
       // Without the privilege to view units and users, a user search is narrowed to the caller's
       // own security groups.
       if (args.ResultTypes.HasFlag(EsdhPartySearchArguments.ResultObjectType.Users) &&
-          !((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo
+          !ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo
             .HasUserPrivilege(RolePrivilege.PrivilegeTypeType
               .OP_DOSSIER_UNITS_USERS_VIEW)) // the client may only show users from the user's own security groups without this privilege
         args.ReturnOnlySecurityGroupsUserAreMemberOff = true;

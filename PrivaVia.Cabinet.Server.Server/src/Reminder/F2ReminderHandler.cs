@@ -35,7 +35,7 @@ namespace PrivaVia.Cabinet.Server.Server.Reminder
         /// Resolved from the container on every access, so each call sees the current request's
         /// user context.
         /// </summary>
-        public ICurrentUserService CurrentUserService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+        public ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
         private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
 
 

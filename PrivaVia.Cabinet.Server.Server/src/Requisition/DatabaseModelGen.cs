@@ -411,7 +411,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition {
         /// </summary>
         private static PrivaVia.Product.F2.Common.EsdhUserInfo CurrentUserInfo {
             get {
-                return ((PrivaVia.Utility.IDependencyResolver)PrivaVia.Castle.ObjectContainer.PrivaViaInstance).Resolve<PrivaVia.Product.F2.Common.CurrentUser.ICurrentUserService>().Context.CurrentUserInfo;
+                return PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<PrivaVia.Product.F2.Common.CurrentUser.ICurrentUserService>().Context.CurrentUserInfo;
             }
         }
         

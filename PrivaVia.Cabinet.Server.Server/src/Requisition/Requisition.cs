@@ -32,7 +32,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     protected EsdhUserInfo CurrentUser => CurrentUserInformation.CurrentUserInfo;
 
     private PrivaVia.F2.License.LicenseInformation LicenseInformation =>
-      ((IDependencyResolver) ObjectContainer.PrivaViaInstance).Resolve<ILicenseService>().LicenseInformation;
+      ObjectContainer.PrivaViaInstance.Resolve<ILicenseService>().LicenseInformation;
 
     private DefaultReturnToType DefaultReturnToType
     {

@@ -18,7 +18,7 @@ public class SimpleNotesService
     /// Resolved on every access, so the current user comes from the container at call time.
     /// </summary>
     public ICurrentUserService CurrentUserService =>
-        ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+        ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
 
     private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
 

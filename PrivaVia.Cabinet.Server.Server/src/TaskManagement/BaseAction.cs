@@ -25,7 +25,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             get
             {
-                return ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+                return ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
             }
         }
 

@@ -292,7 +292,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 		private List<MatterTaskDossierBaseViewItem> GetMatterTaskCollectionViewItems(long taskGuideInstanceId, Guid? extensionRowId, long? activeDossierNodeId,
 			HashSet<long> dossierNodeIds, long? assignedDossierNodeId, F2SimpleDossierDerivedHandler dossierHandlerWithoutReadAccessChecks)
 		{
-			var currentUser = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo;
+			var currentUser = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
 			var dossiers = GetDossiers(dossierNodeIds, dossierHandlerWithoutReadAccessChecks);
 			var items = new List<MatterTaskDossierBaseViewItem>();
 			foreach (var nodeId in dossierNodeIds)
@@ -912,7 +912,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 				{
 					Deadline = stepDeadline,
 					Approvers = approvers,
-					SubscribedToActions = approvalProcessStep.SubscribedToAction ?? ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>().DefaultSubscribedToAction
+					SubscribedToActions = approvalProcessStep.SubscribedToAction ?? ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().DefaultSubscribedToAction
 				});
 			}
 			var result = approvalProcessService.SaveDesignModeChangesToProcess(protoApprovalProcess, false);

@@ -78,7 +78,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// </summary>
         protected void ExecuteRuby(string rubySource, ScriptLanguageType language,  bool rubyIncludePartyDetails, bool rubyIncludeIdentityReferences, IReadOnlyList<IScriptImportDefinition> rubyImports, RecordScopeSpecifier recordScopeSpecifier, ref F2Dossier dossier, long? caseNodeId, List<string> errors)
         {
-            IScriptRunner scriptRunner = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<IScriptRunner>();
+            IScriptRunner scriptRunner = ObjectContainer.PrivaViaInstance.Resolve<IScriptRunner>();
             var apmName = language == ScriptLanguageType.Ruby ? "Ruby script action" : "F2 Script action";
             using (APMGlobal.ExecuteInAPMSpan(apmName, "taskmanagement", ("CaseNodeId", caseNodeId?.ToString()), ("DossierNodeId", dossier?.NodeId.ToString())))
             {

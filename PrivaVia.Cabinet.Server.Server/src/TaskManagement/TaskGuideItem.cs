@@ -25,7 +25,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// </summary>
         [Mapping(Field.Ignored)]
         public ICurrentUserService CurrentUserService =>
-            ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+            ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
 
         protected ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
 

@@ -42,7 +42,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
 
         public PhraseDefinitionHandler()
         {
-            currentUser = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo;
+            currentUser = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
             handler = new GenericHandler<PhraseDefinition>(this);
             groupHandler = new PhraseDefinitionGroupHandler();
         }

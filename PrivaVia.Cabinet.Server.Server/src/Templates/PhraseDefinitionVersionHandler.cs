@@ -39,7 +39,7 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
 
         public PhraseDefinitionVersionHandler()
         {
-            currentUser = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserInfo;
+            currentUser = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
             handler = new GenericHandler<PhraseDefinitionVersion>(this);
             groupHandler = new PhraseDefinitionVersionGroupHandler();
         }

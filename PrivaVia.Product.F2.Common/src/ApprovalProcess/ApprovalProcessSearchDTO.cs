@@ -42,7 +42,7 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
                 ApprovalStepDTO step = GetCurrentStep();
                 string status = null;
                 if (Cancelled)
-                    status = _("Cancelled at {0}", ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICommonDateTimeHumanizer>().ToDefaultDateAndTime(CancelledDate, false));
+                    status = _("Cancelled at {0}", ObjectContainer.PrivaViaInstance.Resolve<ICommonDateTimeHumanizer>().ToDefaultDateAndTime(CancelledDate, false));
                 else if (!StartDate.HasValue)
                     status = _("Approval process has not yet been started");
                 else

@@ -15,7 +15,7 @@ public class DigitalMailDispatchArgs : SendWithCheckArgs
     /// </summary>
     protected static ISharedSettingsService SharedSettingsService
     {
-        get { return _sharedSettingsService ?? (_sharedSettingsService = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>()); }
+        get { return _sharedSettingsService ?? (_sharedSettingsService = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>()); }
     }
     private static ISharedSettingsService _sharedSettingsService;
 

@@ -55,7 +55,7 @@ namespace PrivaVia.Product.F2.Common.Endorsements
             // user is resolved from the container on each call.
             if (this.Dossier.NodeIsLocked)
                 return CanResult.Failure(_("The dossier is locked."));
-            else if (Dossier.ResponsibleId != null && Dossier.ResponsibleId != ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>().Context.CurrentUserId)
+            else if (Dossier.ResponsibleId != null && Dossier.ResponsibleId != ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserId)
                 return CanResult.Failure(_("Only the person responsible for the dossier may edit its endorsements."));
             else 
                 return CanResult.Success;

@@ -18,8 +18,8 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
         /// Resolved from the container on first read and cached per instance, so the settings
         /// service is asked at most once for each template.
         /// </summary>
-        private string EditorStyleTemplate => _editorStyleTemplate ?? (_editorStyleTemplate = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>().EditorStyleTemplate);
-        private string InitialCommentTemplate => _initialCommentTemplate ?? (_initialCommentTemplate = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>().MeetingInitialDescriptionAndCommentTemplate);
+        private string EditorStyleTemplate => _editorStyleTemplate ?? (_editorStyleTemplate = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().EditorStyleTemplate);
+        private string InitialCommentTemplate => _initialCommentTemplate ?? (_initialCommentTemplate = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().MeetingInitialDescriptionAndCommentTemplate);
         
         [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }

@@ -10,12 +10,12 @@ namespace PrivaVia.Product.F2.Common.MeetingOrganizer
     {
         private string _editorStyleTemplate;
         private string _initialConclusionTemplate;
-        private string EditorStyleTemplate => _editorStyleTemplate ?? (_editorStyleTemplate = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>().EditorStyleTemplate);
+        private string EditorStyleTemplate => _editorStyleTemplate ?? (_editorStyleTemplate = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().EditorStyleTemplate);
         /// <summary>
         /// Uses the same initial template setting as the meeting comment, cached per instance on
         /// first use.
         /// </summary>
-        private string InitialConclusionTemplate => _initialConclusionTemplate ?? (_initialConclusionTemplate = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>().MeetingInitialDescriptionAndCommentTemplate);
+        private string InitialConclusionTemplate => _initialConclusionTemplate ?? (_initialConclusionTemplate = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().MeetingInitialDescriptionAndCommentTemplate);
         
         [Mapping(Field.PrimaryKey, PrimaryKeyAutoIncrement = true)]
         public long Id { get; set; }

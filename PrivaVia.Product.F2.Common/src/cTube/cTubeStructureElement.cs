@@ -63,7 +63,7 @@ public class cTubeStructureElement
         if (ServerPath == null)
             return "";
 
-        var cTubeSitePath = ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ISharedSettingsService>().cTubeUrl;
+        var cTubeSitePath = ObjectContainer.PrivaViaInstance.Resolve<ISharedSettingsService>().cTubeUrl;
 
         // Exactly one separator is placed between site and path, so "a.mp4" and "/a.mp4" both
         // become base + "/a.mp4".

@@ -65,7 +65,7 @@ public class RelatedItemActionsHelper
     private const string ExternalAccessCode_PartlyOpen = "PartlyOpen";
     private const string ExternalAccessCode_Closed = "Closed";
 
-    public ICurrentUserService CurrentUserService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+    public ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
     private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
     private EsdhUserInfo CurrentUserInfo => CurrentUserInformation.CurrentUserInfo;
 

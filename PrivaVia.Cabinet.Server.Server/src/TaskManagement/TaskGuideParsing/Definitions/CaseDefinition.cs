@@ -105,7 +105,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 		/// <summary>
 		/// The service is resolved from the container on every access, not cached.
 		/// </summary>
-		public ICurrentUserService CurrentUserService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ICurrentUserService>();
+		public ICurrentUserService CurrentUserService => ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>();
 		private ICurrentUserInformation CurrentUserInformation => CurrentUserService.Context;
 		private EsdhUserInfo CurrentUserInfo => CurrentUserInformation.CurrentUserInfo;
 

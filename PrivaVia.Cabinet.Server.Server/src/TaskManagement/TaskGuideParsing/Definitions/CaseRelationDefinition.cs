@@ -262,7 +262,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         /// <summary>
         /// Resolved from the container on every access instead of being cached.
         /// </summary>
-        private static ITaskGuideDBValidator TaskGuideDBValidator => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ITaskGuideDBValidator>();
+        private static ITaskGuideDBValidator TaskGuideDBValidator => ObjectContainer.PrivaViaInstance.Resolve<ITaskGuideDBValidator>();
 
         [XmlElement("Copy")]
         public List<CasePartiesActionCopyDefinition> PartyTypes { get; set; }
