@@ -607,11 +607,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       // A caller-supplied creation date is kept, for imports. Otherwise the local server time is
       // used.
       DateTime dateTime = args.CreatedDate ?? (DateTime.Now);
-      int id = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int id = UserHandler.GetUserId(this.CurrentUser);
       // Validation runs after args are completed, so CanCreate sees the defaulted return-to
       // values. It is evaluated again only to get the message.
-      if (!args.CanCreate((IRequisition) this).Can)
-        throw new ValidationException((args.CanCreate((IRequisition) this).Message));
+      if (!args.CanCreate(this).Can)
+        throw new ValidationException((args.CanCreate(this).Message));
       this.NodeId = args.DossierNodeId;
       this.CreatedDate = dateTime;
       this.CreatedByDocId = id;
@@ -699,7 +699,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       this.ForwardedDate = dto.ForwardedDate;
       this.SeenComment = dto.SeenComment;
       this.LastUpdatedDateTime = DateTime.Now;
-      this.LastUpdatedByDocId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      this.LastUpdatedByDocId = UserHandler.GetUserId(this.CurrentUser);
     }
 
     public void SetExternals(
@@ -718,8 +718,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void Delete(DeleteRequisitionArgs args, bool dossierIsLocked)
     {
       Condition.Requires<DeleteRequisitionArgs>(args, "args").IsNotNull<DeleteRequisitionArgs>();
-      if (!args.CanDelete((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanDelete((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanDelete(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanDelete(this, dossierIsLocked).Message);
     }
 
     /// <summary>
@@ -730,9 +730,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     {
       Condition.Requires<SendUpdateRequisitionArgs>(args, "args").IsNotNull<SendUpdateRequisitionArgs>();
       DateTime now = DateTime.Now;
-      int id = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
-      if (!args.CanUpdate((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanUpdate((IRequisition) this, dossierIsLocked).Message);
+      int id = UserHandler.GetUserId(this.CurrentUser);
+      if (!args.CanUpdate(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanUpdate(this, dossierIsLocked).Message);
       this.Deadline = args.Deadline;
       this.InternalDeadline = args.InternalDeadline;
       this.Description = args.Description;
@@ -769,7 +769,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.SentDate = nullable2;
       SendRequisitionArgs requisitionArgs2 = args;
       int? nullable3 = args.SentByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable4 = new int?(nullable3 ?? userId);
       requisitionArgs2.SentByDocId = nullable4;
       SendRequisitionArgs requisitionArgs3 = args;
@@ -814,7 +814,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     {
       Condition.Requires<RejectRequisitionArgs>(args, "args").IsNotNull<RejectRequisitionArgs>();
       DateTime now = DateTime.Now;
-      CanResult canResult = args.CanReject((IRequisition) this, dossierIsLocked);
+      CanResult canResult = args.CanReject(this, dossierIsLocked);
       if (!canResult.Can)
         throw new ValidationException(canResult.Message);
       this.RejectedDate = (new DateTime?(DateTimeUtility.GetPrivaViaNow()));
@@ -839,7 +839,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.RetractedDate = nullable1;
       RetractRequisitionArgs requisitionArgs2 = args;
       int? retractedByDocId = args.RetractedByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(retractedByDocId ?? userId);
       requisitionArgs2.RetractedByDocId = nullable2;
       RetractRequisitionArgs requisitionArgs3 = args;
@@ -847,8 +847,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       int? nullable3 = this.CurrentUser.SelectedMembershipId;
       int? nullable4 = byMembershipId ?? nullable3;
       requisitionArgs3.RetractedByMembershipId = nullable4;
-      if (!args.CanRetract((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanRetract((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanRetract(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanRetract(this, dossierIsLocked).Message);
       this.RetractedDate = args.RetractedDate;
       this.RetractedByDocId = args.RetractedByDocId;
       this.RetractedByMembershipId = args.RetractedByMembershipId;
@@ -873,11 +873,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.UpdatedDate = nullable1;
       SeeUpdateRequisitionArgs requisitionArgs2 = args;
       int? updatedByDocId = args.UpdatedByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(updatedByDocId ?? userId);
       requisitionArgs2.UpdatedByDocId = nullable2;
-      if (!args.CanUpdate((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanUpdate((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanUpdate(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanUpdate(this, dossierIsLocked).Message);
       // Each flag is computed before the matching field is overwritten. Moving an assignment above
       // its comparison would always report no change.
       returnValue.ExecutorChanged = this.ExecutorDocId != args.ExecutorDocId || this.ExecutorMembershipId != args.ExecutorMembershipId;
@@ -915,11 +915,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.DistributedDate = nullable1;
       DistributeRequisitionArgs requisitionArgs2 = args;
       int? distributedByDocId = args.DistributedByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(distributedByDocId ?? userId);
       requisitionArgs2.DistributedByDocId = nullable2;
-      if (!args.CanDistribute((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanDistribute((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanDistribute(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanDistribute(this, dossierIsLocked).Message);
       this.ReceiverDocId = args.ReceiverDocId;
       this.ReceiverMembershipId = args.ReceiverMembershipId;
       this.LastUpdatedDateTime = (args.DistributedDate.Value);
@@ -940,7 +940,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.SeenDate = nullable1;
       SeeRequisitionArgs requisitionArgs2 = args;
       int? seenByDocId = args.SeenByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(seenByDocId ?? userId);
       requisitionArgs2.SeenByDocId = nullable2;
       SeeRequisitionArgs requisitionArgs3 = args;
@@ -948,8 +948,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       int? nullable3 = this.CurrentUser.SelectedMembershipId;
       int? nullable4 = byMembershipId ?? nullable3;
       requisitionArgs3.SeenByMembershipId = nullable4;
-      if (!args.CanSee((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanSee((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanSee(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanSee(this, dossierIsLocked).Message);
       this.SeenDate = args.SeenDate;
       this.SeenByDocId = args.SeenByDocId;
       this.SeenByMembershipId = args.SeenByMembershipId;
@@ -973,7 +973,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.AnswerDate = nullable1;
       AnswerRequisitionArgs requisitionArgs2 = args;
       int? answerByDocId = args.AnswerByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(answerByDocId ?? userId);
       requisitionArgs2.AnswerByDocId = nullable2;
       AnswerRequisitionArgs requisitionArgs3 = args;
@@ -981,8 +981,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       int? nullable3 = this.CurrentUser.SelectedMembershipId;
       int? nullable4 = byMembershipId ?? nullable3;
       requisitionArgs3.AnswerByMembershipId = nullable4;
-      if (!args.CanAnswer((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanAnswer((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanAnswer(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanAnswer(this, dossierIsLocked).Message);
       this.AnswerDossierNodeId = args.AnswerDossierNodeId;
       // A null node id leaves AnswerCreated as it was; it is never reset to false here. Only
       // RemoveAnswer clears it.
@@ -1002,7 +1002,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       if (this.AnswerDossierNodeId.HasValue)
         this.AnswerCreated = true;
       this.LastUpdatedDateTime = DateTime.Now;
-      this.LastUpdatedByDocId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      this.LastUpdatedByDocId = UserHandler.GetUserId(this.CurrentUser);
     }
 
     public void SetExecutor(int executorDocId, int? executorMembershipId)
@@ -1010,7 +1010,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       this.ExecutorDocId = new int?(executorDocId);
       this.ExecutorMembershipId = executorMembershipId;
       this.LastUpdatedDateTime = DateTime.Now;
-      this.LastUpdatedByDocId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      this.LastUpdatedByDocId = UserHandler.GetUserId(this.CurrentUser);
     }
 
     public void SetExecutionComment(string comment)
@@ -1022,13 +1022,13 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     {
       this.AnswerSent = true;
       this.LastUpdatedDateTime = DateTime.Now;
-      this.LastUpdatedByDocId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      this.LastUpdatedByDocId = UserHandler.GetUserId(this.CurrentUser);
     }
 
     public void SetApprovalApprovedUpdated()
     {
       this.LastUpdatedDateTime = DateTime.Now;
-      this.LastUpdatedByDocId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      this.LastUpdatedByDocId = UserHandler.GetUserId(this.CurrentUser);
     }
 
     /// <summary>
@@ -1041,7 +1041,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         return false;
       this.SyncRequisitionId = new long ?(syncRequisitionId);
       this.LastUpdatedDateTime = DateTime.Now;
-      this.LastUpdatedByDocId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      this.LastUpdatedByDocId = UserHandler.GetUserId(this.CurrentUser);
       return true;
     }
 
@@ -1104,11 +1104,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.UpdatedDate = nullable1;
       ForcedChangeDeadlineRequisitionArgs requisitionArgs2 = args;
       int? updatedByDocId = args.UpdatedByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(updatedByDocId ?? userId);
       requisitionArgs2.UpdatedByDocId = nullable2;
-      if (!args.CanUpdate((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanUpdate((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanUpdate(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanUpdate(this, dossierIsLocked).Message);
       this.Deadline = args.Deadline;
       this.EditedAfterSentDate = args.UpdatedDate;
       this.EditedAfterSentByDocId = args.UpdatedByDocId;
@@ -1123,10 +1123,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void ForcedChangeReceiver(ForcedChangeReceiverRequisitionArgs args, bool dossierIsLocked)
     {
       Condition.Requires<ForcedChangeReceiverRequisitionArgs>(args, "args").IsNotNull<ForcedChangeReceiverRequisitionArgs>();
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       DateTime now = DateTime.Now;
-      if (!args.CanUpdate((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanUpdate((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanUpdate(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanUpdate(this, dossierIsLocked).Message);
       this.ReceiverDocId = args.ReceiverDocId;
       this.ReceiverMembershipId = args.ReceiverMembershipId;
       this.VisibleFor = args.VisibleFor;
@@ -1150,11 +1150,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.UpdatedDate = nullable1;
       ExecuteUpdateRequisitionArgs requisitionArgs2 = args;
       int? updatedByDocId = args.UpdatedByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(updatedByDocId ?? userId);
       requisitionArgs2.UpdatedByDocId = nullable2;
-      if (!args.CanUpdate((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException((args.CanUpdate((IRequisition) this, dossierIsLocked).Message));
+      if (!args.CanUpdate(this, dossierIsLocked).Can)
+        throw new ValidationException((args.CanUpdate(this, dossierIsLocked).Message));
       int? executorDocId1 = ExecutorDocId;
       int? executorDocId2 = args.ExecutorDocId;
       bool flag;
@@ -1189,7 +1189,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.ExecutedDate = nullable1;
       ExecuteRequisitionArgs requisitionArgs2 = args;
       int? executedByDocId = args.ExecutedByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(executedByDocId ?? userId);
       requisitionArgs2.ExecutedByDocId = nullable2;
       ExecuteRequisitionArgs requisitionArgs3 = args;
@@ -1197,8 +1197,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       int? nullable3 = this.CurrentUser.SelectedMembershipId;
       int? nullable4 = byMembershipId ?? nullable3;
       requisitionArgs3.ExecutedByMembershipId = nullable4;
-      if (!args.CanExecute((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanExecute((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanExecute(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanExecute(this, dossierIsLocked).Message);
       this.ExecutedDate = args.ExecutedDate;
       this.ExecutedByDocId = args.ExecutedByDocId;
       this.ExecutedByMembershipId = args.ExecutedByMembershipId;
@@ -1223,10 +1223,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.UpdatedDate = nullable1;
       AssessUpdateRequisitionArgs requisitionArgs2 = args;
       int? updatedByDocId = args.UpdatedByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(updatedByDocId ?? userId);
       requisitionArgs2.UpdatedByDocId = nullable2;
-      CanResult canResult = args.CanUpdate((IRequisition) this, dossierIsLocked, isSystemUser);
+      CanResult canResult = args.CanUpdate(this, dossierIsLocked, isSystemUser);
       if (!canResult.Can)
         throw new ValidationException((canResult.Message));
       this.Assessment = args.Assessment;
@@ -1253,7 +1253,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       requisitionArgs1.AssessedDate = nullable1;
       AssessRequisitionArgs requisitionArgs2 = args;
       int? assessedByDocId = args.AssessedByDocId;
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       int? nullable2 = new int?(assessedByDocId ?? userId);
       requisitionArgs2.AssessedByDocId = nullable2;
       AssessRequisitionArgs requisitionArgs3 = args;
@@ -1261,7 +1261,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       int? nullable3 = this.CurrentUser.SelectedMembershipId;
       int? nullable4 = byMembershipId ?? nullable3;
       requisitionArgs3.AssessedByMembershipId = nullable4;
-      CanResult canResult = args.CanAssess((IRequisition) this, dossierIsLocked, isSystemUser);
+      CanResult canResult = args.CanAssess(this, dossierIsLocked, isSystemUser);
       if (!canResult.Can)
         throw new ValidationException((canResult.Message));
       this.AssessedDate = args.AssessedDate;
@@ -1280,10 +1280,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       bool dossierIsLocked)
     {
       Condition.Requires<ReceiverAssessRequisitionArgs>(args, "args").IsNotNull<ReceiverAssessRequisitionArgs>();
-      int userId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      int userId = UserHandler.GetUserId(this.CurrentUser);
       DateTime now = DateTime.Now;
-      if (!args.CanAssess((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(args.CanAssess((IRequisition) this, dossierIsLocked).Message);
+      if (!args.CanAssess(this, dossierIsLocked).Can)
+        throw new ValidationException(args.CanAssess(this, dossierIsLocked).Message);
       this.ReceiverAssessedDate = new DateTime ?(now);
       this.ReceiverAssessedComment = (args.AssessedComment);
       this.ReceiverAssessment = args.AssessmentEnumTypeItemId;
@@ -1313,12 +1313,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       // HasChanged stays false. Two nulls count as unchanged.
       if (internalDeadline1.HasValue == internalDeadline2.HasValue && (!internalDeadline1.HasValue || internalDeadline1.GetValueOrDefault() == internalDeadline2.GetValueOrDefault()))
         return internalDeadlineChanged;
-      CanResult canResult = args.CanUpdate((IRequisition) this, dossierIsLocked);
+      CanResult canResult = args.CanUpdate(this, dossierIsLocked);
       if (skipValidation || canResult.Can)
       {
         this.InternalDeadline = args.InternalDeadline;
         this.LastUpdatedDateTime = DateTime.Now;
-        this.LastUpdatedByDocId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+        this.LastUpdatedByDocId = UserHandler.GetUserId(this.CurrentUser);
       }
       else
         throw new ValidationException(canResult.Message);
@@ -1497,7 +1497,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void Touch()
     {
       this.LastUpdatedDateTime = (DateTime.Now);
-      this.LastUpdatedByDocId = (UserHandler.GetUserId((UserInfoBasic) this.CurrentUser));
+      this.LastUpdatedByDocId = (UserHandler.GetUserId(this.CurrentUser));
     }
 
     public void PopulateRequisitionTypesString()
@@ -1514,8 +1514,8 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// </summary>
     public void RemoveAnswer(bool dossierIsLocked)
     {
-      if (!RemoveRequisitionAnswerArgs.CanRemoveAnswer((IRequisition) this, dossierIsLocked).Can)
-        throw new ValidationException(RemoveRequisitionAnswerArgs.CanRemoveAnswer((IRequisition) this, dossierIsLocked).Message);
+      if (!RemoveRequisitionAnswerArgs.CanRemoveAnswer(this, dossierIsLocked).Can)
+        throw new ValidationException(RemoveRequisitionAnswerArgs.CanRemoveAnswer(this, dossierIsLocked).Message);
       this.RemoveAnswer();
     }
 
@@ -1529,7 +1529,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       this.AnswerDossierNodeId = new long?();
       this.AnswerSent = false;
       this.LastUpdatedDateTime = DateTime.Now;
-      this.LastUpdatedByDocId = UserHandler.GetUserId((UserInfoBasic) this.CurrentUser);
+      this.LastUpdatedByDocId = UserHandler.GetUserId(this.CurrentUser);
     }
 
     /// <summary>
@@ -1547,7 +1547,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       // The Unit branch can only be reached with a selected membership, because
       // DefaultReturnToType falls back to CurrentUser without one. It also needs the unit's DocId
       // to have a value.
-      return this.DefaultReturnToType != DefaultReturnToType.Unit ? UserHandler.GetUserId((UserInfoBasic) this.CurrentUser) : EsdhPartyHandler.GetOrganizationByMembershipId(this.CurrentUser.SelectedMembershipId.Value, this.CurrentUser).DocId.Value;
+      return this.DefaultReturnToType != DefaultReturnToType.Unit ? UserHandler.GetUserId(this.CurrentUser) : EsdhPartyHandler.GetOrganizationByMembershipId(this.CurrentUser.SelectedMembershipId.Value, this.CurrentUser).DocId.Value;
     }
 
     private int? GetDefaultReturnToMembershipId()
