@@ -580,30 +580,23 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void Initialize(CreateRequisitionArgs args, bool isVanillaRequisition)
     {
       Condition.Requires<CreateRequisitionArgs>(args, "args").IsNotNull<CreateRequisitionArgs>();
-      CreateRequisitionArgs createRequisitionArgs = args;
-      int? membershipId1;
-      int? nullable1;
+      int? returnToMembershipId;
       // The membership must be resolved before ReturnToDocId is defaulted below. A null
       // ReturnToDocId here is the only signal that no return-to was chosen. An explicit doc id
       // without a membership is kept with no membership. When nothing was given, the default
       // membership is used.
       if (args.ReturnToMembershipId != null)
       {
-        membershipId1 = args.ReturnToMembershipId;
-        nullable1 = membershipId1;
+        returnToMembershipId = args.ReturnToMembershipId;
       }
       else
       {
-        int? docId = args.ReturnToDocId;
-        nullable1 = docId == null ? GetDefaultReturnToMembershipId() : new int?();
+        returnToMembershipId = args.ReturnToDocId == null ? GetDefaultReturnToMembershipId() : new int?();
       }
-      createRequisitionArgs.ReturnToMembershipId = nullable1;
-      CreateRequisitionArgs createRequisitionArgs1 = args;
-      int? returnToDocId = args.ReturnToDocId;
+      args.ReturnToMembershipId = returnToMembershipId;
       // The doc id default is applied only when the caller gave none. Swapping this with the block
       // above would make the membership default never apply.
-      int num1 = returnToDocId ?? (GetDefaultReturnToDocId());
-      createRequisitionArgs1.ReturnToDocId = num1;
+      args.ReturnToDocId = args.ReturnToDocId ?? GetDefaultReturnToDocId();
       // A caller-supplied creation date is kept, for imports. Otherwise the local server time is
       // used.
       DateTime dateTime = args.CreatedDate ?? (DateTime.Now);
@@ -760,23 +753,14 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       bool dossierIsLocked)
     {
       Condition.Requires<SendRequisitionArgs>(args, "args").IsNotNull<SendRequisitionArgs>();
-      SendRequisitionArgs requisitionArgs1 = args;
-      DateTime? nullable1 = args.SentDate;
-      DateTime now = DateTime.Now;
       // Missing date, sender and membership are filled into args before validation, so validators
       // and callers see the values that will be stored.
-      DateTime? nullable2 = new DateTime?(nullable1 ?? now);
-      requisitionArgs1.SentDate = nullable2;
-      SendRequisitionArgs requisitionArgs2 = args;
-      int? nullable3 = args.SentByDocId;
+      DateTime now = DateTime.Now;
+      args.SentDate = args.SentDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable4 = new int?(nullable3 ?? userId);
-      requisitionArgs2.SentByDocId = nullable4;
-      SendRequisitionArgs requisitionArgs3 = args;
-      int? nullable5 = args.SentByMembershipId;
-      int? nullable6 = this.CurrentUser.SelectedMembershipId;
-      int? nullable7 = nullable5 ?? nullable6;
-      requisitionArgs3.SentByMembershipId = nullable7;
+      args.SentByDocId = args.SentByDocId ?? userId;
+      int? selectedMembershipId = this.CurrentUser.SelectedMembershipId;
+      args.SentByMembershipId = args.SentByMembershipId ?? selectedMembershipId;
       // Cleared before either branch runs, so a send always removes an earlier rejection.
       this.RejectedDate = new DateTime?();
       // CanResend is evaluated again in the else branch, and the message is taken from a third
@@ -833,20 +817,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void Retract(RetractRequisitionArgs args, bool dossierIsLocked)
     {
       Condition.Requires<RetractRequisitionArgs>(args, "args").IsNotNull<RetractRequisitionArgs>();
-      RetractRequisitionArgs requisitionArgs1 = args;
-      DateTime? retractedDate = args.RetractedDate;
-      DateTime? nullable1 = new DateTime?(retractedDate ?? DateTime.Now);
-      requisitionArgs1.RetractedDate = nullable1;
-      RetractRequisitionArgs requisitionArgs2 = args;
-      int? retractedByDocId = args.RetractedByDocId;
+      args.RetractedDate = args.RetractedDate ?? DateTime.Now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(retractedByDocId ?? userId);
-      requisitionArgs2.RetractedByDocId = nullable2;
-      RetractRequisitionArgs requisitionArgs3 = args;
-      int? byMembershipId = args.RetractedByMembershipId;
-      int? nullable3 = this.CurrentUser.SelectedMembershipId;
-      int? nullable4 = byMembershipId ?? nullable3;
-      requisitionArgs3.RetractedByMembershipId = nullable4;
+      args.RetractedByDocId = args.RetractedByDocId ?? userId;
+      int? selectedMembershipId = this.CurrentUser.SelectedMembershipId;
+      args.RetractedByMembershipId = args.RetractedByMembershipId ?? selectedMembershipId;
       if (!args.CanRetract(this, dossierIsLocked).Can)
         throw new ValidationException(args.CanRetract(this, dossierIsLocked).Message);
       this.RetractedDate = args.RetractedDate;
@@ -866,16 +841,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     {
       Condition.Requires<SeeUpdateRequisitionArgs>(args, "args").IsNotNull<SeeUpdateRequisitionArgs>();
       Requisition.RequisitionChangedDetails returnValue = new Requisition.RequisitionChangedDetails();
-      SeeUpdateRequisitionArgs requisitionArgs1 = args;
-      DateTime? updatedDate = args.UpdatedDate;
       DateTime now = DateTime.Now;
-      DateTime? nullable1 = new DateTime?(updatedDate ?? now);
-      requisitionArgs1.UpdatedDate = nullable1;
-      SeeUpdateRequisitionArgs requisitionArgs2 = args;
-      int? updatedByDocId = args.UpdatedByDocId;
+      args.UpdatedDate = args.UpdatedDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(updatedByDocId ?? userId);
-      requisitionArgs2.UpdatedByDocId = nullable2;
+      args.UpdatedByDocId = args.UpdatedByDocId ?? userId;
       if (!args.CanUpdate(this, dossierIsLocked).Can)
         throw new ValidationException(args.CanUpdate(this, dossierIsLocked).Message);
       // Each flag is computed before the matching field is overwritten. Moving an assignment above
@@ -908,16 +877,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void Distribute(DistributeRequisitionArgs args, bool dossierIsLocked)
     {
       Condition.Requires<DistributeRequisitionArgs>(args, "args").IsNotNull<DistributeRequisitionArgs>();
-      DistributeRequisitionArgs requisitionArgs1 = args;
-      DateTime? distributedDate = args.DistributedDate;
       DateTime now = DateTime.Now;
-      DateTime? nullable1 = new DateTime?(distributedDate ?? now);
-      requisitionArgs1.DistributedDate = nullable1;
-      DistributeRequisitionArgs requisitionArgs2 = args;
-      int? distributedByDocId = args.DistributedByDocId;
+      args.DistributedDate = args.DistributedDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(distributedByDocId ?? userId);
-      requisitionArgs2.DistributedByDocId = nullable2;
+      args.DistributedByDocId = args.DistributedByDocId ?? userId;
       if (!args.CanDistribute(this, dossierIsLocked).Can)
         throw new ValidationException(args.CanDistribute(this, dossierIsLocked).Message);
       this.ReceiverDocId = args.ReceiverDocId;
@@ -933,21 +896,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void See(SeeRequisitionArgs args, bool dossierIsLocked)
     {
       Condition.Requires<SeeRequisitionArgs>(args, "args").IsNotNull<SeeRequisitionArgs>();
-      SeeRequisitionArgs requisitionArgs1 = args;
-      DateTime? seenDate = args.SeenDate;
       DateTime now = DateTime.Now;
-      DateTime? nullable1 = new DateTime?(seenDate ?? now);
-      requisitionArgs1.SeenDate = nullable1;
-      SeeRequisitionArgs requisitionArgs2 = args;
-      int? seenByDocId = args.SeenByDocId;
+      args.SeenDate = args.SeenDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(seenByDocId ?? userId);
-      requisitionArgs2.SeenByDocId = nullable2;
-      SeeRequisitionArgs requisitionArgs3 = args;
-      int? byMembershipId = args.SeenByMembershipId;
-      int? nullable3 = this.CurrentUser.SelectedMembershipId;
-      int? nullable4 = byMembershipId ?? nullable3;
-      requisitionArgs3.SeenByMembershipId = nullable4;
+      args.SeenByDocId = args.SeenByDocId ?? userId;
+      int? selectedMembershipId = this.CurrentUser.SelectedMembershipId;
+      args.SeenByMembershipId = args.SeenByMembershipId ?? selectedMembershipId;
       if (!args.CanSee(this, dossierIsLocked).Can)
         throw new ValidationException(args.CanSee(this, dossierIsLocked).Message);
       this.SeenDate = args.SeenDate;
@@ -966,21 +920,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void Answer(AnswerRequisitionArgs args, bool dossierIsLocked)
     {
       Condition.Requires<AnswerRequisitionArgs>(args, "args").IsNotNull<AnswerRequisitionArgs>();
-      AnswerRequisitionArgs requisitionArgs1 = args;
-      DateTime? answerDate = args.AnswerDate;
       DateTime now = DateTime.Now;
-      DateTime? nullable1 = new DateTime?(answerDate ?? now);
-      requisitionArgs1.AnswerDate = nullable1;
-      AnswerRequisitionArgs requisitionArgs2 = args;
-      int? answerByDocId = args.AnswerByDocId;
+      args.AnswerDate = args.AnswerDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(answerByDocId ?? userId);
-      requisitionArgs2.AnswerByDocId = nullable2;
-      AnswerRequisitionArgs requisitionArgs3 = args;
-      int? byMembershipId = args.AnswerByMembershipId;
-      int? nullable3 = this.CurrentUser.SelectedMembershipId;
-      int? nullable4 = byMembershipId ?? nullable3;
-      requisitionArgs3.AnswerByMembershipId = nullable4;
+      args.AnswerByDocId = args.AnswerByDocId ?? userId;
+      int? selectedMembershipId = this.CurrentUser.SelectedMembershipId;
+      args.AnswerByMembershipId = args.AnswerByMembershipId ?? selectedMembershipId;
       if (!args.CanAnswer(this, dossierIsLocked).Can)
         throw new ValidationException(args.CanAnswer(this, dossierIsLocked).Message);
       this.AnswerDossierNodeId = args.AnswerDossierNodeId;
@@ -1097,16 +1042,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void ForcedChangeDeadline(ForcedChangeDeadlineRequisitionArgs args, bool dossierIsLocked)
     {
       Condition.Requires<ForcedChangeDeadlineRequisitionArgs>(args, "args").IsNotNull<ForcedChangeDeadlineRequisitionArgs>();
-      ForcedChangeDeadlineRequisitionArgs requisitionArgs1 = args;
-      DateTime? updatedDate = args.UpdatedDate;
       DateTime now = DateTime.Now;
-      DateTime? nullable1 = new DateTime?(updatedDate ?? now);
-      requisitionArgs1.UpdatedDate = nullable1;
-      ForcedChangeDeadlineRequisitionArgs requisitionArgs2 = args;
-      int? updatedByDocId = args.UpdatedByDocId;
+      args.UpdatedDate = args.UpdatedDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(updatedByDocId ?? userId);
-      requisitionArgs2.UpdatedByDocId = nullable2;
+      args.UpdatedByDocId = args.UpdatedByDocId ?? userId;
       if (!args.CanUpdate(this, dossierIsLocked).Can)
         throw new ValidationException(args.CanUpdate(this, dossierIsLocked).Message);
       this.Deadline = args.Deadline;
@@ -1143,37 +1082,30 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public bool ExecuteUpdate(ExecuteUpdateRequisitionArgs args, bool dossierIsLocked)
     {
       Condition.Requires(args, nameof(args)).IsNotNull();
-      ExecuteUpdateRequisitionArgs requisitionArgs1 = args;
-      DateTime? updatedDate = args.UpdatedDate;
       DateTime now = DateTime.Now;
-      DateTime? nullable1 = new DateTime?(updatedDate ?? now);
-      requisitionArgs1.UpdatedDate = nullable1;
-      ExecuteUpdateRequisitionArgs requisitionArgs2 = args;
-      int? updatedByDocId = args.UpdatedByDocId;
+      args.UpdatedDate = args.UpdatedDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(updatedByDocId ?? userId);
-      requisitionArgs2.UpdatedByDocId = nullable2;
+      args.UpdatedByDocId = args.UpdatedByDocId ?? userId;
       if (!args.CanUpdate(this, dossierIsLocked).Can)
         throw new ValidationException((args.CanUpdate(this, dossierIsLocked).Message));
       int? executorDocId1 = ExecutorDocId;
       int? executorDocId2 = args.ExecutorDocId;
-      bool flag;
+      bool executorChanged;
       // Written out as value-and-HasValue checks, so null equals null and null differs from 0.
       if (executorDocId1.GetValueOrDefault() == executorDocId2.GetValueOrDefault() & executorDocId1.HasValue == executorDocId2.HasValue)
       {
         int? executorMembershipId1 = ExecutorMembershipId;
         int? executorMembershipId2 = args.ExecutorMembershipId;
-        flag = !(executorMembershipId1.GetValueOrDefault() == executorMembershipId2.GetValueOrDefault() & executorMembershipId1.HasValue == executorMembershipId2.HasValue);
+        executorChanged = !(executorMembershipId1.GetValueOrDefault() == executorMembershipId2.GetValueOrDefault() & executorMembershipId1.HasValue == executorMembershipId2.HasValue);
       }
       else
-        flag = true;
-      bool returnValue = flag;
+        executorChanged = true;
       this.ExecutorDocId = args.ExecutorDocId;
       this.ExecutorMembershipId = args.ExecutorMembershipId;
       this.ExecutedComment = (args.ExecutedComment);
       this.LastUpdatedDateTime = (args.UpdatedDate.Value);
       this.LastUpdatedByDocId = (args.UpdatedByDocId.Value);
-      return returnValue;
+      return executorChanged;
     }
 
     /// <summary>
@@ -1182,21 +1114,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void Execute(ExecuteRequisitionArgs args, bool dossierIsLocked)
     {
       Condition.Requires<ExecuteRequisitionArgs>(args, "args").IsNotNull<ExecuteRequisitionArgs>();
-      ExecuteRequisitionArgs requisitionArgs1 = args;
-      DateTime? executedDate = args.ExecutedDate;
       DateTime now = DateTime.Now;
-      DateTime? nullable1 = new DateTime?(executedDate ?? now);
-      requisitionArgs1.ExecutedDate = nullable1;
-      ExecuteRequisitionArgs requisitionArgs2 = args;
-      int? executedByDocId = args.ExecutedByDocId;
+      args.ExecutedDate = args.ExecutedDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(executedByDocId ?? userId);
-      requisitionArgs2.ExecutedByDocId = nullable2;
-      ExecuteRequisitionArgs requisitionArgs3 = args;
-      int? byMembershipId = args.ExecutedByMembershipId;
-      int? nullable3 = this.CurrentUser.SelectedMembershipId;
-      int? nullable4 = byMembershipId ?? nullable3;
-      requisitionArgs3.ExecutedByMembershipId = nullable4;
+      args.ExecutedByDocId = args.ExecutedByDocId ?? userId;
+      int? selectedMembershipId = this.CurrentUser.SelectedMembershipId;
+      args.ExecutedByMembershipId = args.ExecutedByMembershipId ?? selectedMembershipId;
       if (!args.CanExecute(this, dossierIsLocked).Can)
         throw new ValidationException(args.CanExecute(this, dossierIsLocked).Message);
       this.ExecutedDate = args.ExecutedDate;
@@ -1216,24 +1139,17 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void AssessUpdate(AssessUpdateRequisitionArgs args, bool dossierIsLocked, bool isSystemUser)
     {
       Condition.Requires(args, nameof(args)).IsNotNull();
-      AssessUpdateRequisitionArgs requisitionArgs1 = args;
-      DateTime? updatedDate = args.UpdatedDate;
       DateTime now = DateTime.Now;
-      DateTime? nullable1 = new DateTime?(updatedDate ?? now);
-      requisitionArgs1.UpdatedDate = nullable1;
-      AssessUpdateRequisitionArgs requisitionArgs2 = args;
-      int? updatedByDocId = args.UpdatedByDocId;
+      args.UpdatedDate = args.UpdatedDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(updatedByDocId ?? userId);
-      requisitionArgs2.UpdatedByDocId = nullable2;
+      args.UpdatedByDocId = args.UpdatedByDocId ?? userId;
       CanResult canResult = args.CanUpdate(this, dossierIsLocked, isSystemUser);
       if (!canResult.Can)
         throw new ValidationException((canResult.Message));
       this.Assessment = args.Assessment;
-      bool? approved = args.Approved;
       // A null Approved in args keeps the current value, so callers can update the assessment
       // without changing approval.
-      this.Approved = approved ?? this.Approved;
+      this.Approved = args.Approved ?? this.Approved;
       this.AssessedComment = (args.AssessedComment);
       this.LastUpdatedDateTime = (args.UpdatedDate.Value);
       this.LastUpdatedByDocId = (args.UpdatedByDocId.Value);
@@ -1246,21 +1162,12 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     public void Assess(AssessRequisitionArgs args, bool dossierIsLocked, bool isSystemUser)
     {
       Condition.Requires(args, nameof(args)).IsNotNull();
-      AssessRequisitionArgs requisitionArgs1 = args;
-      DateTime? assessedDate = args.AssessedDate;
       DateTime now = DateTime.Now;
-      DateTime? nullable1 = new DateTime?(assessedDate ?? now);
-      requisitionArgs1.AssessedDate = nullable1;
-      AssessRequisitionArgs requisitionArgs2 = args;
-      int? assessedByDocId = args.AssessedByDocId;
+      args.AssessedDate = args.AssessedDate ?? now;
       int userId = UserHandler.GetUserId(this.CurrentUser);
-      int? nullable2 = new int?(assessedByDocId ?? userId);
-      requisitionArgs2.AssessedByDocId = nullable2;
-      AssessRequisitionArgs requisitionArgs3 = args;
-      int? byMembershipId = args.AssessedByMembershipId;
-      int? nullable3 = this.CurrentUser.SelectedMembershipId;
-      int? nullable4 = byMembershipId ?? nullable3;
-      requisitionArgs3.AssessedByMembershipId = nullable4;
+      args.AssessedByDocId = args.AssessedByDocId ?? userId;
+      int? selectedMembershipId = this.CurrentUser.SelectedMembershipId;
+      args.AssessedByMembershipId = args.AssessedByMembershipId ?? selectedMembershipId;
       CanResult canResult = args.CanAssess(this, dossierIsLocked, isSystemUser);
       if (!canResult.Can)
         throw new ValidationException((canResult.Message));
@@ -1376,35 +1283,31 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       dto.AnswerDossierId = answerDossier?.DocumentNumber;
       dto.AnswerSent = this.AnswerSent;
       dto.RelevantAnswerSent = this.RelevantAnswerSent;
-      RequisitionDTO requisitionDto1 = dto;
-      DateTime? nullable1;
-      DateTime? nullable2;
+      DateTime? answerSentDateTime;
       // The answer's sent time prefers the dossier date and falls back to the mail send date.
       // Without an answer dossier it is null.
       if (answerDossier == null)
       {
-        nullable1 = new DateTime?();
-        nullable2 = nullable1;
+        answerSentDateTime = new DateTime?();
       }
       else
-        nullable2 = (answerDossier.DossierDate ?? answerDossier.MailSendDate);
-      requisitionDto1.AnswerSentDateTime = nullable2;
-      RequisitionDTO requisitionDto2 = dto;
-      string str;
+        answerSentDateTime = (answerDossier.DossierDate ?? answerDossier.MailSendDate);
+      dto.AnswerSentDateTime = answerSentDateTime;
+      string answerSentBy;
       if (answerDossier == null)
       {
-        str = null;
+        answerSentBy = null;
       }
       else
       {
         // The sender name is reported only when one of those dates exists. An unsent answer
         // dossier therefore yields null even if it has a sender name.
-        DateTime? nullable = answerDossier.DossierDate;
-        if (!nullable.HasValue)
-          nullable = answerDossier.MailSendDate;
-        str = nullable.HasValue ? answerDossier.SenderName : null;
+        DateTime? sentDate = answerDossier.DossierDate;
+        if (!sentDate.HasValue)
+          sentDate = answerDossier.MailSendDate;
+        answerSentBy = sentDate.HasValue ? answerDossier.SenderName : null;
       }
-      requisitionDto2.AnswerSentBy = str;
+      dto.AnswerSentBy = answerSentBy;
       dto.EditedAfterSentDate = this.EditedAfterSentDate;
       dto.EditedAfterSentByDocId = this.EditedAfterSentByDocId;
       dto.EditedAfterSentByUserName = this.EditedAfterSentByUserName;
@@ -1451,7 +1354,6 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       dto.OriginalDossiersSenderEmail = this.OriginalDossiersSenderEmail;
       dto.OriginalDossiersLetterDate = this.OriginalDossiersLetterDate;
       dto.SyncRequisitionId = this.SyncRequisitionId;
-      RequisitionDTO requisitionDto3 = dto;
       List<RequisitionType> requisitionTypes = this.RequisitionTypes;
       List<RequisitionTypeDTO> requisitionTypeDtoList;
       // A null type list stays null instead of becoming empty, so consumers can tell "not loaded"
@@ -1464,7 +1366,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       {
         requisitionTypeDtoList = requisitionTypes.Select<RequisitionType, RequisitionTypeDTO>(r => r.ToDTO()).ToList<RequisitionTypeDTO>();
       }
-      requisitionDto3.RequisitionTypes = requisitionTypeDtoList;
+      dto.RequisitionTypes = requisitionTypeDtoList;
       dto.Contributors = contributors;
       dto.SendFailed = this.SendFailed;
       dto.AdditionalRecipients = additionalRecipients;
@@ -1569,11 +1471,9 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
     /// </summary>
     private void ClearSeen()
     {
-      int? nullable1;
-      int? nullable2 = nullable1 = new int?();
-      this.SeenByUnitDocId = nullable1;
-      this.SeenByMembershipId = nullable2;
-      this.SeenByDocId = nullable2;
+      this.SeenByUnitDocId = new int?();
+      this.SeenByMembershipId = new int?();
+      this.SeenByDocId = new int?();
       this.SeenDate = new DateTime?();
     }
 
