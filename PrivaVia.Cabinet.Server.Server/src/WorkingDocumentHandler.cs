@@ -46,11 +46,10 @@ namespace PrivaVia.Cabinet.Server.Server
         protected static readonly LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
         
         /// <summary>
-        /// Takes the user from the container's current-user context; the cast assumes that context
-        /// always holds a UserInfo.
+        /// Takes the user from the container's current-user context.
         /// </summary>
         public WorkingDocumentHandler()
-            : this((UserInfo)ObjectContainer.Instance.Resolve<ICurrentUserService>().Context.CurrentUserInfo)
+            : this(ObjectContainer.Instance.Resolve<ICurrentUserService>().Context.CurrentUserInfo)
         { }
         public WorkingDocumentHandler(UserInfo userInfo)
         {

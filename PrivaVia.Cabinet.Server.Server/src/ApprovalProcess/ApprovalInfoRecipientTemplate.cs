@@ -45,14 +45,14 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         }
 
         /// <summary>
-        /// Requires the party to be an EsdhPartyWithId with a doc id; any other type makes the cast
-        /// throw. StepTemplate_Id stays 0 until RegisterStepTemplate is called.
+        /// Requires the party to have a doc id. StepTemplate_Id stays 0 until RegisterStepTemplate is
+        /// called.
         /// </summary>
         public ApprovalInfoRecipientTemplate(EsdhParty party)
         {
             party.Requires("party").IsNotNull();
-            ((EsdhPartyWithId)party).DocId.Requires("party.DocId").IsNotNull();
-            Doc_Id = ((EsdhPartyWithId)party).DocId.Value;
+            party.DocId.Requires("party.DocId").IsNotNull();
+            Doc_Id = party.DocId.Value;
             Membership_Id = party.MembershipId;
         }
 
@@ -64,8 +64,8 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
         public void UpdateRecipientTemplate(EsdhParty party)
         {
             party.Requires("party").IsNotNull();
-            ((EsdhPartyWithId)party).DocId.Requires("party.DocId").IsNotNull();
-            Doc_Id = ((EsdhPartyWithId)party).DocId.Value;
+            party.DocId.Requires("party.DocId").IsNotNull();
+            Doc_Id = party.DocId.Value;
             Membership_Id = party.MembershipId;
         }
 

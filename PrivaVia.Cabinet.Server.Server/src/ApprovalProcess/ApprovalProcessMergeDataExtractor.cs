@@ -241,7 +241,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
                 process.Responsible,
                 process.DossierNodeId,
                 isAtResponsible,
-                AccessHandler.AccessRightWrite(process.DossierNodeId, (UserInfo)CurrentUserInfo),
+                AccessHandler.AccessRightWrite(process.DossierNodeId, CurrentUserInfo),
                 htmlEscapeMergefields
             );
 
@@ -255,7 +255,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             string templateData = null;
             // Returns null when the dossier has no approval-process document; the returned format
             // is not used.
-            Document document = DocHandler.GetApprovalProcessDocument(process.DossierNodeId, out tem, out format, (UserInfo)CurrentUserInfo);
+            Document document = DocHandler.GetApprovalProcessDocument(process.DossierNodeId, out tem, out format, CurrentUserInfo);
             if (document != null)
                 templateData = EncodingUtility.GetString(tem, false);
 

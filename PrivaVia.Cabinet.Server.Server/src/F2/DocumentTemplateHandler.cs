@@ -810,7 +810,7 @@ WHERE organizationFolderNode = @nodeId";
             SqlCommand cmd = dbHandler.BuildCommand(sql);
             cmd.Parameters.AddWithValue("@nodeId", nodeId);
             DataRow tplRow = dbHandler.SqlQuery(cmd).Tables[0].Rows[0];
-            return GetTemplateLocation(new TemplateNode(tplRow), (UserInfo)uinf);
+            return GetTemplateLocation(new TemplateNode(tplRow), uinf);
         }
 
         /// <summary>

@@ -19,8 +19,7 @@ namespace PrivaVia.Cabinet.Server.Server.M4Mail
 			string cpr = string.IsNullOrWhiteSpace(party.CVRCPR) ? "null" : party.CVRCPR;
 
 			string emailString = $"#F2PartyId={f2PartyId}#ExternalId={externalId}#Cpr={cpr}#mail={party.EMail}";
-			// The party must actually be an EsdhPartyWithId, or this cast throws.
-			return new MailAddress(emailString, ((EsdhPartyWithId)party).Name);
+			return new MailAddress(emailString, party.Name);
 		}
 	}
 }

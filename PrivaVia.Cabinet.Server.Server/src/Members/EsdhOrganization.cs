@@ -64,10 +64,9 @@ namespace PrivaVia.Cabinet.Server.Server.Members
 
         public static EsdhParty CreateWithNameValidation(int parentOrganizationId, EsdhParty esdhparty, EsdhUserInfo uinf, bool avoidDLPrivilegeCheck = false, Hashtable extraColumns = null, bool creatingUnit = false, bool copyAccessRestrictionFromParent = true, bool isTeam = false, bool skipAuthorityLicenseCheck = true)
         {
-            // The cast throws InvalidCastException if esdhparty is not an EsdhPartyWithId. A null
-            // party skips the name check and goes on to Create. A name of only whitespace is
+            // A null party skips the name check and goes on to Create. A name of only whitespace is
             // rejected, for example "  ".
-            if (esdhparty != null && string.IsNullOrEmpty(((EsdhPartyWithId)esdhparty).Name?.Trim()))
+            if (esdhparty != null && string.IsNullOrEmpty(esdhparty.Name?.Trim()))
                 throw new ValidationException(_("The party must have a valid name (must contain characters other than whitespace)."));
 
             // accessGroupTrustCodeSynchronizationKey, refreshFromDatabaseAfterCreate and parentOrg

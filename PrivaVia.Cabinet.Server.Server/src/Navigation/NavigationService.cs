@@ -184,13 +184,13 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 				return new NavigationOrganizationsDTO
 				{ 
 				Organizations = 
-	EsdhPartyHandler.GetOrganizationTree(((PrivaVia.Product.F2.Common.UserInfoBasic)this.CurrentUserInfo).OrganizationId.Value, args.IncludeInactive) };
+	EsdhPartyHandler.GetOrganizationTree(this.CurrentUserInfo.OrganizationId.Value, args.IncludeInactive) };
 			}
 			var refId = args.SubTreeReferenceOrgId;
 			// Defaults to the user's authority when no sub-tree reference is given. Because of the
 			// explicit new int?, this value is never null, so the HasValue check below always
 			// passes.
-			int? orgReferenceId = new int?(refId.HasValue ? refId.GetValueOrDefault() : ((PrivaVia.Product.F2.Common.UserInfoBasic)this.CurrentUserInfo).AuthorityId.Value);
+			int? orgReferenceId = new int?(refId.HasValue ? refId.GetValueOrDefault() : this.CurrentUserInfo.AuthorityId.Value);
 			NavigationOrganizationsDTO navigationOrganizationsDto = new NavigationOrganizationsDTO
 			{
 				Organizations = new List<OrganizationDTO>()

@@ -208,7 +208,7 @@ namespace PrivaVia.Cabinet.Server.Server.SecurityGroups
                     GroupId = securityGroupId.Value,
                     GroupName = securityGroup.OrganizationTitle,
                     AuthorityId = securityGroup.AuthorityId.Value,
-                    AuthorityTitle = GetAuthorityTitle(((EsdhParty)securityGroup).AuthorityId.Value),
+                    AuthorityTitle = GetAuthorityTitle(securityGroup.AuthorityId.Value),
                     DocSearchId = securityGroup.DocSearchId,
                     SynchronizationKey = securityGroup.SynchronizationKey,
                     Active = securityGroup.PartyActive

@@ -14,7 +14,7 @@ namespace PrivaVia.Cabinet.Server.Server.SystemMessage
             // The receiving session is identified by a hash of the session id salted with the
             // configured pepper.
             if (e.Data.ShowFrom <= System.DateTime.Now)
-                SystemMessageHelper.RaiseSystemMessageWithSignalR(e.Data, new SystemMessageHandler(e.UserInfo), ((UserInfo)e.UserInfo).GetSessionIdHash((string)F2GeneralServerAppSettings.CryptographicPepper));
+                SystemMessageHelper.RaiseSystemMessageWithSignalR(e.Data, new SystemMessageHandler(e.UserInfo), e.UserInfo.GetSessionIdHash((string)F2GeneralServerAppSettings.CryptographicPepper));
         }
     }
 }

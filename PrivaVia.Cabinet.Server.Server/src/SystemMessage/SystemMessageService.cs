@@ -95,7 +95,7 @@ namespace PrivaVia.Cabinet.Server.Server.SystemMessage
         {
             // Either the admin privilege or the administrator flag on the user is enough.
             var isAdmin = CurrentUser.HasUserPrivilege(PrivilegeTypeType.SystemMessageAdministrator)
-                          || ((UserInfo)CurrentUser).IsAdministrator;
+                          || CurrentUser.IsAdministrator;
             if (!isAdmin)
             {
                 throw new AccessDeniedException(

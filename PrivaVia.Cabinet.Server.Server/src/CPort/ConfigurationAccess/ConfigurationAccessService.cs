@@ -135,7 +135,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
         public void UpdateConfigurationNodeAccess(INodeAccessInfoProvider configuration)
         {
             // Admins may change any node. Other users need write access to this particular node.
-            if (!IsCPortAdmin && !AccessHandler.AccessRightWrite(configuration.NodeId, (UserInfo)CurrentUserService.Context.CurrentUserInfo))
+            if (!IsCPortAdmin && !AccessHandler.AccessRightWrite(configuration.NodeId, CurrentUserService.Context.CurrentUserInfo))
                 throw new AccessDeniedException($"You do not have permission to change node access for node {configuration.NodeId}");
 
             // Contains and Remove depend on how AccessParty implements equality, so a separately
@@ -167,7 +167,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
         private void UpdateNodeAccess(INodeAccessInfoProvider configuration)
         {
             var nodeAccessToBe = handler.GetNodeAccessFromInfoProvider(configuration);
-            var nodeAccessCurrentlyInDB = NodeAccessHandler.GetSecurityGroups(configuration.NodeId, false, (UserInfo)CurrentUserService.Context.CurrentUserInfo);
+            var nodeAccessCurrentlyInDB = NodeAccessHandler.GetSecurityGroups(configuration.NodeId, false, CurrentUserService.Context.CurrentUserInfo);
             // Existing access entries that are absent from the new set are revoked first, then the
             // new set is granted.
             var nodeAccessToRevoke = nodeAccessCurrentlyInDB.Except(nodeAccessToBe);

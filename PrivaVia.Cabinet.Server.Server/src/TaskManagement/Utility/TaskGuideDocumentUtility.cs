@@ -106,7 +106,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
                             var doc = DocHandler.GetDocumentInfo(nodeId, -1, currentUserInfo, false);
                             if (doc == null)
                                 continue;
-                            var addedNodeId = DocHandler.CopyDocumentToNodeInternal(doc, dossierNodeId, true, (EsdhUserInfo)currentUserInfo, NodeHandler.DocumentInsertPosition.Bottom, false);
+                            var addedNodeId = DocHandler.CopyDocumentToNodeInternal(doc, dossierNodeId, true, currentUserInfo, NodeHandler.DocumentInsertPosition.Bottom, false);
 
                             resultSet.Documents.Add(new DocumentResult(doc, addedNodeId, taskDoc.ShowPDF, isListPrefixedProperty ? (int?)index : null));
 
@@ -158,7 +158,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
                         var stateDocuments = DocHandler.GetNoneHiddenChildrenDocuments(listMatterData.ActiveDossierNodeId.Value, false, currentUserInfo);
                         foreach (var stateDoc in stateDocuments)
                         {
-                            var addedNodeId = DocHandler.CopyDocumentToNodeInternal(stateDoc, dossierNodeId, true, (EsdhUserInfo)currentUserInfo, NodeHandler.DocumentInsertPosition.Bottom, false);
+                            var addedNodeId = DocHandler.CopyDocumentToNodeInternal(stateDoc, dossierNodeId, true, currentUserInfo, NodeHandler.DocumentInsertPosition.Bottom, false);
                             resultSet.Documents.Add(new DocumentResult(stateDoc, addedNodeId, taskDoc.ShowPDF, null));
                         }
                     }

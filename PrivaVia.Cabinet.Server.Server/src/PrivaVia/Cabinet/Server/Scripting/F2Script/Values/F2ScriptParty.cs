@@ -22,11 +22,7 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values
 
         public EsdhParty Party { get; }
 
-        /// <summary>
-        /// The cast throws InvalidCastException when the party is not an EsdhPartyWithId, and only
-        /// when Name is read.
-        /// </summary>
-        public string Name => ((EsdhPartyWithId)Party).Name;
+        public string Name => Party.Name;
 
         public int? PartyNo => Party.DocSearchId;
 

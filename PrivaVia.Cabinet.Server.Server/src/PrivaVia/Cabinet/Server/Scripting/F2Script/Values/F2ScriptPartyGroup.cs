@@ -36,9 +36,7 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values
 
         private F2ScriptPartyGroup(EsdhParty esdhParty)
         {
-            // The cast throws InvalidCastException at construction when the party is not an
-            // EsdhPartyWithId.
-            Name = ((EsdhPartyWithId)esdhParty).Name;
+            Name = esdhParty.Name;
             PartyNo = esdhParty.DocSearchId;
             Kind = DetermineKind(esdhParty);
             EsdhParty = esdhParty;
