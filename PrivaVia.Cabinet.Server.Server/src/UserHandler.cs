@@ -121,7 +121,7 @@ namespace PrivaVia.Cabinet.Server.Server
 
 			command.Parameters.AddWithValue("@staffId", staffId);
 
-			return (string)(object)dbHandler.ExecuteScalar(command);
+			return (string)dbHandler.ExecuteScalar(command);
 
 			
 		}
@@ -133,7 +133,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			SqlCommand command = dbHandler.BuildCommand(query);
 
 			command.Parameters.AddWithValue("@staffId", staffId);
-			return (int)(object)dbHandler.ExecuteScalar(command);
+			return (int)dbHandler.ExecuteScalar(command);
 		}
 
 		public static int GetStaffIdByEmail(string email)
@@ -680,7 +680,7 @@ namespace PrivaVia.Cabinet.Server.Server
 			var command = new DBCommand(new DBHandler(), sql);
 
 			var result = command
-				.Parameter("@staffId", (object)staffId)
+				.Parameter("@staffId", staffId)
 				.Scalar<object>();
 			// The column is nullable, so both DBNull and a missing row mean no group.
 			if (result == DBNull.Value || result == null)
@@ -702,8 +702,8 @@ namespace PrivaVia.Cabinet.Server.Server
 			var command = new DBCommand(new DBHandler(), sql);
 
 			command
-				.Parameter("@groupId", (object)groupId)
-				.Parameter("@staffId", (object)staffId)
+				.Parameter("@groupId", groupId)
+				.Parameter("@staffId", staffId)
 				.Execute();
 
 			return groupId;

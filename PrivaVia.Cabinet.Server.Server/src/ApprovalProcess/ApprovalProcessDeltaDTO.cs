@@ -15,7 +15,7 @@ namespace PrivaVia.Cabinet.Server.Server.ApprovalProcess
             {
                 // A delete record has no process, so the node id comes from the stored field; a
                 // modified record takes it from the process itself.
-                return IsModified ? ((IApprovalProcess)ApprovalProcess).DossierNodeId : _dossierNodeId;
+                return IsModified ? ApprovalProcess.DossierNodeId : _dossierNodeId;
             }
         }
 

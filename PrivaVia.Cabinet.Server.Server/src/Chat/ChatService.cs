@@ -658,7 +658,7 @@ public class ChatService
 			}
 		}
 
-		var parties = EsdhPartyHandler.GetDistinctParties(approvers.Where(a => ((IApprover)a).IApproverDocId != null).Select(a => ((IApprover)a).IApproverDocId.Value), CurrentUserInfo);
+		var parties = EsdhPartyHandler.GetDistinctParties(approvers.Where(a => a.IApproverDocId != null).Select(a => a.IApproverDocId.Value), CurrentUserInfo);
 
 		var result = FilterAndConvertToChatParty(parties);
 		return new GetApproversWhoHaveApprovedAsChatPartiesResult(result);

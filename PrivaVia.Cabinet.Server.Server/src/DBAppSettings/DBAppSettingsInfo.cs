@@ -112,7 +112,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
 
                     // The names come from a setting, and each one is loaded by name. A name that
                     // fails to load is logged and skipped.
-                    var assemblies = (string[])(PrivaVia.Utility.AppSetting<string[], string[]>)DBAppSettingsDBAppSettings.Assemblies;
+                    var assemblies = (string[])DBAppSettingsDBAppSettings.Assemblies;
                     foreach (var assemblyName in assemblies)
                     {
                         Assembly assembly = this.LoadAssemblyWithErrorHandling(assemblyName, dbAppSettingAssembly);
@@ -280,7 +280,7 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
             {
                 MethodInfo method = typeof(PrivaVia.Utility.Types.TypeParsingUtility).GetMethod("DefaultDictionaryToString", BindingFlags.Static | BindingFlags.Public);
                 method = method.MakeGenericMethod(t.GetGenericArguments());
-                return (string) method.Invoke(null, new object[] {((dynamic) dbAppSetting).DefaultValue});
+                return (string) method.Invoke(null, new object[] {dbAppSetting.DefaultValue});
             }
 
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(OrdinalIgnoreCaseStringDictionary<>))
@@ -290,13 +290,13 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
                 // type. For OrdinalIgnoreCaseStringDictionary<int>, the helper is built with
                 // <string,int>.
                 method = method.MakeGenericMethod(typeof(string), t.GetGenericArguments()[0]);
-                return (string)method.Invoke(null, new object[] { ((dynamic)dbAppSetting).DefaultValue });
+                return (string)method.Invoke(null, new object[] { dbAppSetting.DefaultValue });
             }
 
             if (t.IsArray)
             {
                 // Arrays are joined with ", ". For example, {1,2} becomes "1, 2".
-                return String.Join(", ", ((dynamic)dbAppSetting).DefaultValue);
+                return String.Join(", ", dbAppSetting.DefaultValue);
             }
 
             // Checked after arrays and dictionaries, which are also enumerable but need the
@@ -305,10 +305,10 @@ namespace PrivaVia.Cabinet.Server.Server.DBAppSettings
             {
                 MethodInfo method = typeof(TypeParsingHelper).GetMethod("DefaultEnumerableToString", BindingFlags.Static | BindingFlags.Public);
                 method = method.MakeGenericMethod(t.GetGenericArguments());
-                return (string) method.Invoke(null, new object[] {((dynamic) dbAppSetting).DefaultValue});
+                return (string) method.Invoke(null, new object[] {dbAppSetting.DefaultValue});
             }
 
-            return ((dynamic) dbAppSetting).DefaultValue.ToString();
+            return dbAppSetting.DefaultValue.ToString();
         }
         #endregion
     }

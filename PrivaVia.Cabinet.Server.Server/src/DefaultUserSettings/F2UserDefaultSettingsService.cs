@@ -62,15 +62,15 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         if (args.SelectedUserSettings == null)
           throw new ArgumentNullException(nameof(args.SelectedUserSettings), "User settings has not been initialized");
         
-        DefaultSettingsItemHandler.UpdateDefaultSetting(new F2UserDefaultSettingsItem((DefaultSettingsDTO)args.DefaultUserSetting));
+        DefaultSettingsItemHandler.UpdateDefaultSetting(new F2UserDefaultSettingsItem(args.DefaultUserSetting));
         UserSettingsHandler.SaveSettings(args.DefaultUserSetting.UserSettings);
         // The selected settings are replaced wholesale: every row for this template is deleted and
         // the new selection recreated, so duplicates in the input become duplicate rows.
-        F2DefaultUserSettingsHandler.Delete(((DefaultSettingsDTO)args.DefaultUserSetting).Id);
+        F2DefaultUserSettingsHandler.Delete(args.DefaultUserSetting.Id);
 
         foreach (var userSetting in args.SelectedUserSettings)
         {
-          F2DefaultUserSettingsHandler.Create(((DefaultSettingsDTO)args.DefaultUserSetting).Id, userSetting);
+          F2DefaultUserSettingsHandler.Create(args.DefaultUserSetting.Id, userSetting);
         }
 
         return GetSelectedDefaultUserSettings(item);

@@ -786,11 +786,11 @@ namespace PrivaVia.Cabinet.Server.Server.Extensions
             {
                 action();
                 return UnitType.Value;
-            }, (Func<Exception, UnitType>)((ex) =>
+            }, (ex) =>
             {
                 errorHandler(ex);
                 return UnitType.Value;
-            }));
+            });
         }
         private T ExtensionRecordErrorHandler<T>(NodeTypes? nodeType, long nodeId, string name, string action, Exception ex)
         {

@@ -737,7 +737,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                     F2DocumentType = (F2DocumentType)document.F2DocumentType,
                     Title = document.Title,
                     ResultType = GDPRSearchResultType.Document,
-                    ParentId = ((SearchHitWithDossierRelationDTO)document).DossierNodeId.Value
+                    ParentId = document.DossierNodeId.Value
                 };
 
                 AddCSearchDossierBasedResult(document, documentDTO, searchText, dossiers, cases);
@@ -748,7 +748,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 var chatDTO = new GDPRChatItemDTO
                 {
                     ChatId = chat.ChatId,
-                    ParentId = ((SearchHitWithDossierRelationDTO)chat).DossierNodeId.Value,
+                    ParentId = chat.DossierNodeId.Value,
                     ResultType = GDPRSearchResultType.Chat,
                     Title = chat.Title
                 };
@@ -766,15 +766,15 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
 
                 // Notes and endorsements can belong to a dossier or directly to a case. The
                 // context type decides which parent the hit is filed under.
-                if (((SearchHitWithCaseOrDossierRelationDTO)note).Context == SearchHitWithCaseOrDossierRelationDTO.ContextType.Dossier)
+                if (note.Context == SearchHitWithCaseOrDossierRelationDTO.ContextType.Dossier)
                 {
-                    noteDTO.ParentId = ((SearchHitWithDossierRelationDTO)note).DossierNodeId.Value;
+                    noteDTO.ParentId = note.DossierNodeId.Value;
                     noteDTO.ParentNodeType = NodeTypes.EsdhDossier;
                     AddCSearchDossierBasedResult(note, noteDTO, searchText, dossiers, cases);
                 }
                 else
                 {
-                    noteDTO.ParentId = ((SearchHitWithCaseOrDossierRelationDTO)note).CaseNodeId.Value;
+                    noteDTO.ParentId = note.CaseNodeId.Value;
                     noteDTO.ParentNodeType = NodeTypes.EsdhCase;
                     AddCSearchCaseBasedResult(note, noteDTO, searchText, cases);
                 }
@@ -786,7 +786,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 GDPRRequisitionItemDTO requisitionDTO = new ()
                 {
                     RequisitionId = requisition.RequisitionId,
-                    ParentId = ((SearchHitWithDossierRelationDTO)requisition).DossierNodeId.Value,
+                    ParentId = requisition.DossierNodeId.Value,
                     ResultType = GDPRSearchResultType.Requisition,
                     Title = requisition.Title
                 };
@@ -803,15 +803,15 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                     Title = endorsement.Title
                 };
 
-                if (((SearchHitWithCaseOrDossierRelationDTO)endorsement).Context == SearchHitWithCaseOrDossierRelationDTO.ContextType.Dossier)
+                if (endorsement.Context == SearchHitWithCaseOrDossierRelationDTO.ContextType.Dossier)
                 {
-                    endorsementDTO.ParentId = ((SearchHitWithDossierRelationDTO)endorsement).DossierNodeId.Value;
+                    endorsementDTO.ParentId = endorsement.DossierNodeId.Value;
                     endorsementDTO.ParentNodeType = NodeTypes.EsdhDossier;
                     AddCSearchDossierBasedResult(endorsement, endorsementDTO, searchText, dossiers, cases);
                 }
                 else
                 {
-                    endorsementDTO.ParentId = ((SearchHitWithCaseOrDossierRelationDTO)endorsement).CaseNodeId.Value;
+                    endorsementDTO.ParentId = endorsement.CaseNodeId.Value;
                     endorsementDTO.ParentNodeType = NodeTypes.EsdhCase;
                     AddCSearchCaseBasedResult(endorsement, endorsementDTO, searchText, cases);
                 }

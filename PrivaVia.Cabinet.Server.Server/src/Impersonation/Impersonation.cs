@@ -156,7 +156,7 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
         {
             // The handler reports notifications back to this instance through
             // INotificationReceiver.
-            handler = new GenericHandler<ImpersonationEventLog>((INotificationReceiver)this);
+            handler = new GenericHandler<ImpersonationEventLog>(this);
         }
 
         public void LogImpersonationCreated(Impersonation impersonation)

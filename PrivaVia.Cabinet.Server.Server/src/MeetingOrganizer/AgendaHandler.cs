@@ -105,7 +105,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
 			DBHandler db = new DBHandler();
 			SqlCommand cmd = db.BuildCommand( sql ); 
 			cmd.Parameters.AddWithValue( "@meetingId" , meetingComponent.MeetingId ); 
-			return (string) (object) db.ExecuteScalar( cmd );
+			return (string) db.ExecuteScalar( cmd );
 		}
 	}
 }

@@ -582,7 +582,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
                 // The dossier is marked as sent and its documents are locked, which freezes the
                 // finalized content.
                 dossier.MailSendDate = DateTime.Now;
-                ((DossierBase)dossier).DossierType = DossierTypes.NotSendViaF2;
+                dossier.DossierType = DossierTypes.NotSendViaF2;
                 dossier.DocumentsLocked = true;
 
                 _dossierHandler.Update(new F2DossierHandler.UpdateDossierArgs(dossier));

@@ -44,7 +44,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
           // user with no selected membership always gets Party (the current user). That is also what lets
           // GetDefaultReturnToDocId read SelectedMembershipId.Value on the Unit branch.
           _defaultReturnToType = this.CurrentUser.SelectedMembershipId.HasValue
-            ? (DefaultReturnToType) (AppSetting<DefaultReturnToType, DefaultReturnToType>) RequisitionAppSettings
+            ? (DefaultReturnToType) RequisitionAppSettings
               .DefaultReturnToType
             : DefaultReturnToType.Party;
         }
@@ -60,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
         // instance that has already read it.
         if (_executeOnAnswerAction == null)
           _executeOnAnswerAction =
-            (ExecuteOnAnswerAction) (AppSetting<ExecuteOnAnswerAction, ExecuteOnAnswerAction>) RequisitionAppSettings
+            (ExecuteOnAnswerAction) RequisitionAppSettings
               .ExecuteOnAnswerDossier;
         return _executeOnAnswerAction.Value;
       }
@@ -623,11 +623,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       this.LastUpdatedDateTime = dateTime;
       this.LastUpdatedByDocId = id;
       // A null in args falls back to the app setting, so false from the caller is respected.
-      this.NotifyCreatorOnExecuted = args.NotifyCreatorOnExecuted ?? ((bool) (AppSetting<bool, bool>) RequisitionAppSettings.DefaultNotifyCreatorOnExecuted);
+      this.NotifyCreatorOnExecuted = args.NotifyCreatorOnExecuted ?? ((bool) RequisitionAppSettings.DefaultNotifyCreatorOnExecuted);
       this.InternalDeadline = args.InternalDeadline;
       this.FinishRequisitionWhenDeadlineIsOverdue = args.FinishRequisitionWhenDeadlineIsOverdue;
       // The latest design is used only for vanilla requisitions, and only when the setting is on.
-      this.IsLatestDesign = isVanillaRequisition && (bool) (AppSetting<bool, bool>) RequisitionAppSettings.UseLatestDesignForRequisitions;
+      this.IsLatestDesign = isVanillaRequisition && (bool) RequisitionAppSettings.UseLatestDesignForRequisitions;
     }
 
     /// <summary>

@@ -233,7 +233,7 @@ WHERE smv.SystemMessageId = @systemMessageId
             var obj =  new SystemMessageViewer();
             // The generic mapper fills the viewer's own columns; the message columns from the join
             // are copied by hand below.
-            GenericHandler<SystemMessageViewer>.AddValuesToObject((object)obj, row, "");
+            GenericHandler<SystemMessageViewer>.AddValuesToObject(obj, row, "");
             obj.ShowFrom = ((DateTime)row["ShowFrom"]);
             // A direct cast, so a null Title or Text in the database throws instead of giving
             // null.

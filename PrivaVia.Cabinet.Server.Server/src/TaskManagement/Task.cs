@@ -597,10 +597,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
             if (calculationEnvironment == null)
                 return null;
 
-            IdentifierDefinition identifier = ((IIdentifierDeclarationLookup)calculationEnvironment.IdentifierDeclarations).GetIdentifier(listName);
+            IdentifierDefinition identifier = calculationEnvironment.IdentifierDeclarations.GetIdentifier(listName);
             var recordType = ((Types.ListType)identifier.Type).ItemType as Types.RecordType;
             IReadOnlyDictionary<string, object> dataFields =
-                (IReadOnlyDictionary<string, object>)calculationEnvironment.FieldsDataDTO.GetSimpleDataFieldsAndDisplayFields(record, listName);
+                calculationEnvironment.FieldsDataDTO.GetSimpleDataFieldsAndDisplayFields(record, listName);
             IReadOnlyDictionary<string, object> varFields =
                 calculationEnvironment.VarValues[listName][record.Position - 1].SelectMany(kvp =>
                     TransformRecFieldOrVar(kvp.Key, kvp.Value.Value, recordType)).ToDictionary(pair => pair.Item1,

@@ -57,7 +57,7 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
             // InvalidCastException.
             foreach (ApprovalStepDTO step in ApprovalSteps)
             {
-                copy.Steps.Add((ApprovalStepBaseDTO)step.Copy());
+                copy.Steps.Add(step.Copy());
             }
             return copy;
         }

@@ -64,7 +64,7 @@ namespace PrivaVia.Product.F2.Common.ApprovalProcess
             copy.Approvers = new List<ApprovalActorBaseDTO>();
             foreach (ApproverDTO approver in Approvers)
             {
-                copy.Approvers.Add((ApprovalActorBaseDTO)approver.Copy());
+                copy.Approvers.Add(approver.Copy());
             }
             return copy;
         }

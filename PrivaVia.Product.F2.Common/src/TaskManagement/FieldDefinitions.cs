@@ -50,7 +50,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
                         LayoutOnly = member.LayoutOnly,
                         ItemVisible = new FieldsDataDTO.ItemVisible
                         {
-                            Items = ((IEnumerable<EnumItemVisibilityDefinition>)member.ItemVisible?.Items).DefaultEmpty().Select(i => new FieldsDataDTO.ItemVisible.Item
+                            Items = (member.ItemVisible?.Items).DefaultEmpty().Select(i => new FieldsDataDTO.ItemVisible.Item
                             {
                                 Values = i.Values,
                                 Expr = i.GetExpression()
@@ -90,7 +90,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
                     LayoutOnly = field.LayoutOnly,
                     ItemVisible = new FieldsDataDTO.ItemVisible
                     {
-                        Items = ((IEnumerable<EnumItemVisibilityDefinition>)field.ItemVisible?.Items).DefaultEmpty().Select(i => new FieldsDataDTO.ItemVisible.Item
+                        Items = (field.ItemVisible?.Items).DefaultEmpty().Select(i => new FieldsDataDTO.ItemVisible.Item
                         {
                             Values = i.Values,
                             Expr = i.GetExpression()

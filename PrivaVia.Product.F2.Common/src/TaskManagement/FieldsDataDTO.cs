@@ -321,14 +321,14 @@ namespace PrivaVia.Product.F2.Common.TaskManagement
                 if (dto.Enumerations != null)
                 {
                     foreach (var enumeration in dto.Enumerations)
-                        ((IIdentifierDeclarator)declarations).DeclareEnumerationType(new EnumerationType(enumeration.Name,
+                        declarations.DeclareEnumerationType(new EnumerationType(enumeration.Name,
                             enumeration.Items.Select(i => new UIEnumerationItem(i.Title, i.Value))));
                 }
 
                 if (dto.FieldDeclarations != null)
                 {
                     foreach (var decl in dto.FieldDeclarations)
-                        ((IIdentifierDeclarator)declarations).DeclareProperty(decl.Name, decl.Type, true);
+                        declarations.DeclareProperty(decl.Name, decl.Type, true);
                 }
             }
 

@@ -302,7 +302,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Helpers
                     {
                         Name = serviceParameter,
                         Values = list.Rows
-                            .Zip(vars, (r, v) => GetRowFieldsAndVars(r, ((IReadOnlyDictionary<string, VarInstance>)v).Values).ToArray())
+                            .Zip(vars, (r, v) => GetRowFieldsAndVars(r, v.Values).ToArray())
                             .ToArray()
                     };
                 }

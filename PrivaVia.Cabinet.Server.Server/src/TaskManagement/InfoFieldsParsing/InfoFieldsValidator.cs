@@ -226,8 +226,7 @@ public class InfoFieldsValidator
         {
             try
             {
-                // The cast assumes GetRecordType returns something usable as an ExpressionType.
-                identifierDeclarations.DeclareListType(new ListType(listType.Name, (ExpressionType)identifierDeclarations.GetRecordType(listType.RecordType)));
+                identifierDeclarations.DeclareListType(new ListType(listType.Name, identifierDeclarations.GetRecordType(listType.RecordType)));
             }
             catch (EvaluationException e)
             {

@@ -211,7 +211,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields
         public RecordTypeDefinition GetRecordType(string typeName)
         {
             if (typeName == null) return null;
-            var type = (InfoTypeDefinition)TypeLookup[typeName];
+            var type = TypeLookup[typeName];
             return type as RecordTypeDefinition;
         }
 
@@ -240,7 +240,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields
         public EnumerationTypeDefinition GetEnumerationType(string typeName)
         {
             if (typeName == null) return null;
-            var type = (InfoTypeDefinition)TypeLookup[typeName];
+            var type = TypeLookup[typeName];
             return type as EnumerationTypeDefinition;
         }
 
@@ -250,7 +250,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields
         public SetTypeDefinition GetSetType(string typeName)
         {
             if (typeName == null) return null;
-            var type = (InfoTypeDefinition)TypeLookup[typeName];
+            var type = TypeLookup[typeName];
             return type as SetTypeDefinition;
         }
 
@@ -261,7 +261,7 @@ namespace PrivaVia.Product.F2.Common.TaskManagement.Fields
         public ListTypeDefinition GetListType(string typeName)
         {
             if (typeName == null) return null;
-            var type = (InfoTypeDefinition)TypeLookup[typeName];
+            var type = TypeLookup[typeName];
             return type as ListTypeDefinition;
         }
 

@@ -41,11 +41,11 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportFoundation.Repositories
         {
             // Custom foundations are searched before standard ones, so a custom definition with
             // the same name takes precedence.
-            Maybe<FoundationDefinition> customReport = (FoundationDefinition)CustomFoundationCache.GetElement(name, false);
+            Maybe<FoundationDefinition> customReport = CustomFoundationCache.GetElement(name, false);
             if (customReport.HasValue)
                 return customReport.Value.ToSurely();
             
-            Maybe<FoundationDefinition> standardReport = (FoundationDefinition)StandardFoundationCache.GetElement(name, false);
+            Maybe<FoundationDefinition> standardReport = StandardFoundationCache.GetElement(name, false);
             if (standardReport.HasValue)
                 return standardReport.Value.ToSurely();
             

@@ -144,7 +144,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
                 var errors = new List<string>();
                 // Errors are gathered into a local string list first and only then wrapped as
                 // CheckError, since the checker reports plain strings.
-                args.VarUtil.CheckTaskManagementDisplayVar(Expr, CheckVarArgs.StandardVarNamer, false, true, exprContextType, hereItIs, args.DistinctNamedVars, args.RecordTypes, args.Variables, args.Variants?.DynamicIdentifiers, args.GuideKey, args.FieldDefinitions, args.RecordScope != null ? new List<string>{((InfoTypeDefinition)args.RecordScope).Name} : new List<string>(), errors);
+                args.VarUtil.CheckTaskManagementDisplayVar(Expr, CheckVarArgs.StandardVarNamer, false, true, exprContextType, hereItIs, args.DistinctNamedVars, args.RecordTypes, args.Variables, args.Variants?.DynamicIdentifiers, args.GuideKey, args.FieldDefinitions, args.RecordScope != null ? new List<string>{args.RecordScope.Name} : new List<string>(), errors);
                 args.Errors.AddRange(errors.Select(e => new CheckError(e)));
             }
         }
@@ -529,7 +529,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
 
             // The value is still checked when it is missing or ambiguous, so one bad Form can
             // produce several messages.
-            args.VarUtil.CheckTaskManagementDisplayVar(Value, CheckVarArgs.StandardVarNamer, false, true, "Form", "FormType", args.DistinctNamedVars, args.RecordTypes, args.Variables, args.Variants?.DynamicIdentifiers, args.GuideKey, args.FieldDefinitions, args.RecordScope != null ? new List<string> { ((InfoTypeDefinition)args.RecordScope).Name } : new List<string>(), infos);
+            args.VarUtil.CheckTaskManagementDisplayVar(Value, CheckVarArgs.StandardVarNamer, false, true, "Form", "FormType", args.DistinctNamedVars, args.RecordTypes, args.Variables, args.Variants?.DynamicIdentifiers, args.GuideKey, args.FieldDefinitions, args.RecordScope != null ? new List<string> { args.RecordScope.Name } : new List<string>(), infos);
             CheckError.AddErrors(args.Errors, infos);
         }
 

@@ -48,9 +48,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         IEnumerable<string> UsedFields
         {
             get {
-                var res = new List<string>();
-
-                return ((IEnumerable<string>)res).ConcatDefaultEmpty(Documents?.Select(d => d?.DataFieldProperty)).WhereNot(s => s.IsNullOrEmpty());
+                return new List<string>().ConcatDefaultEmpty(Documents?.Select(d => d?.DataFieldProperty)).WhereNot(s => s.IsNullOrEmpty());
             }
         }
 
@@ -62,7 +60,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
         {
             get
             {
-                return ((IEnumerable<string>)new List<string>())
+                return new List<string>()
                     .ConcatDefaultEmpty(Login?.Actor?.Fields?.Select(f => f?.FieldName))
                     .ConcatDefaultEmpty(Login?.Actor?.FieldName.AsSingleton())
                     .WhereNot(s => s.IsNullOrEmpty());
