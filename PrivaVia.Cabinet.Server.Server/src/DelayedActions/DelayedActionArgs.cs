@@ -23,7 +23,7 @@ public abstract class DelayedActionArgs
         ExecutingUserId = currentUserInformation.CurrentUserId;
         // Cast to int; the organization id is stored as a plain int so it serializes alongside the
         // user id.
-        ExecutingUserOrgId = (int)currentUserInformation.CurrentOrganizationId;
+        ExecutingUserOrgId = currentUserInformation.CurrentOrganizationId;
     }
 
     /// <summary>

@@ -1184,7 +1184,7 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             return new MeetingParticipantsWithMissingAccess
             {
                 MeetingParticipantsWithoutReadAccessToCase = participants?
-                    .Where(p => !p.IsOrganization && p.DocId.HasValue && !AccessHandler.AccessRightRead((long)caseNodeId, UserHandler.GetStaffId(p.DocId.Value)))
+                    .Where(p => !p.IsOrganization && p.DocId.HasValue && !AccessHandler.AccessRightRead(caseNodeId, UserHandler.GetStaffId(p.DocId.Value)))
                     .Select(p => p.Name)
                     .ToList() ?? new List<string>()
             };

@@ -1351,8 +1351,8 @@ WHERE organizationId in " + inClause;
             if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanReplaceExternalParties))
                 throw new MissingPrivilegeException(RolePrivilege.PrivilegeTypeType.CanReplaceExternalParties);
 
-            EsdhParty party = EsdhPartyHandler.GetPartyFromPartyRegistry((int)args.DocIdFromPartyToBeReplaced, uinf);
-            EsdhParty replacingParty = EsdhPartyHandler.GetPartyFromPartyRegistry((int)args.DocIdFromPartyToReplaceWith, uinf);
+            EsdhParty party = EsdhPartyHandler.GetPartyFromPartyRegistry(args.DocIdFromPartyToBeReplaced, uinf);
+            EsdhParty replacingParty = EsdhPartyHandler.GetPartyFromPartyRegistry(args.DocIdFromPartyToReplaceWith, uinf);
 
             if (replacingParty == null)
             {
@@ -1520,7 +1520,7 @@ SELECT accessGroupId
                     throw new ValidationException(_("An external party cannot be moved to a internal authority."));
                 // Moving between the global and the private external trees needs the private-party
                 // privilege or trust code.
-                if (GetIdForTopOrganization(newParentDocId) != GetIdForTopOrganization((int)childDocId))
+                if (GetIdForTopOrganization(newParentDocId) != GetIdForTopOrganization(childDocId))
                 {
                     if (!uinf.HasUserPrivilege(RolePrivilege.PrivilegeTypeType.CanCreatePrivateExternalParties) &&
                         !uinf.HasTrustCode(Product.F2.Common.Members.TrustCodes.IsUsedForPrivateExternalPartiesDoesntShareWithOthers))

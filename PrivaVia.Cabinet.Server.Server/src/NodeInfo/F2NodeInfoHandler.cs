@@ -264,7 +264,7 @@ namespace PrivaVia.Cabinet.Server.Server.NodeInfo
 
     public long CreateNewNodeInfo(long nodeId, int? infoForDocId, Product.F2.Common.NodeInfoTypes infoType, string infoFrom, LazyLocalizedString description)
     {
-      F2NodeInfo nodeInfo = new F2NodeInfo(nodeId, infoForDocId, (NodeInfoTypes)infoType, infoFrom, description);
+      F2NodeInfo nodeInfo = new F2NodeInfo(nodeId, infoForDocId, infoType, infoFrom, description);
       return CreateNewNodeInfo(nodeInfo);
     }
 

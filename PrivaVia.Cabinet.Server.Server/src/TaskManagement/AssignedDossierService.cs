@@ -155,7 +155,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
         {
             var dossierHandler = new F2DossierHandler();
 
-            var dossier = dossierHandlerWithoutReadAccessChecks.Read(assignedDossierNodeId, false) as F2SimpleDossierDerived;
+            var dossier = dossierHandlerWithoutReadAccessChecks.Read(assignedDossierNodeId, false);
 
             // GetAssignedDossier returns null on a missing or duplicate link, in which case
             // AssignedAs below falls back to Link.

@@ -146,7 +146,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 		private IReadOnlyDictionary<string, object> FieldRefLookup(Lazy<VarCalculationEnvironment> lazyVarCalculationEnvironment, Guid? recordId)
 		{
 			var fieldsDataDTO = lazyVarCalculationEnvironment.Value.FieldsDataDTO;
-			IReadOnlyDictionary<string, object> dataFieldsAndDisplayFields = (Dictionary<string, object>)fieldsDataDTO.GetSimpleDataFieldsAndDisplayFields();
+			IReadOnlyDictionary<string, object> dataFieldsAndDisplayFields = fieldsDataDTO.GetSimpleDataFieldsAndDisplayFields();
 			IReadOnlyDictionary<string, object> globalDictionary = lazyVarCalculationEnvironment.Value.GlobalCalculationEnvironment;
 
 			var allFields = globalDictionary.AddScope(dataFieldsAndDisplayFields);
@@ -158,7 +158,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
 				var record = DataSourceList.FirstOrDefault(r => r.Id == recordId);
 				if(record != null)
 				{
-					IReadOnlyDictionary<string, object> recordFields = record.GetFields().ToDictionary(f => f.Name, f => (object)f.Value);
+					IReadOnlyDictionary<string, object> recordFields = record.GetFields().ToDictionary(f => f.Name, f => f.Value);
 
 					// Add entries from the current DataSource row, if any
 					if (globalDictionary[DataSource.VarName] is IReadOnlyList<object> currentDataSource)

@@ -61,7 +61,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         {
             // Returns null, not an empty sequence, when no data source has been loaded. Each row
             // is cast to ExtensionRecord, so the cast throws for rows of any other type.
-            return DataSourceList?.Select(r => (r.Id, (object)((ExtensionRecord)r)[fieldName]));
+            return DataSourceList?.Select(r => (r.Id, ((ExtensionRecord)r)[fieldName]));
         }
 
         protected DataSourceInfo DataSource { get; set; } = null;

@@ -100,7 +100,7 @@ namespace PrivaVia.Product.F2.Common.CPR
                 // Revers numbers and get complete bit coverage
                 identifier = ((int)uIdentifier - int.MaxValue) * -1;
 
-            return (int)identifier;
+            return identifier;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace PrivaVia.Cabinet.Server.Server.Performance.Log
             // Passing this type as the declaring type lets log4net skip wrapper frames when
             // resolving caller location.
             LoggingEvent ev = new LoggingEvent(ThisDeclaringType, Logger.Repository, Logger.Name,
-                Level.Info, (object)"TestDataItem logging", null);
+                Level.Info, "TestDataItem logging", null);
             // Fields go into event properties so an appender can map them to columns; the
             // timestamp argument is not copied, the event uses its own time.
             ev.Properties["TestCaseName"] = testCaseName;

@@ -371,7 +371,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
                 // NOTE: Perhaps this node lookup for task with data source is not from data source (e.g. read-only task), if so, task.GetCaseNodeId() could be used
                 if (sources == null)
                 {
-                    sources = (Guid.Empty, (object)caseInfoLazy.Value.Record[taskDocument.DataField]).AsSingleton();
+                    sources = (Guid.Empty, caseInfoLazy.Value.Record[taskDocument.DataField]).AsSingleton();
                 }
 
                 foreach (var source in sources)

@@ -38,7 +38,7 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values
         public IReadOnlyDictionary<object, object> ModifiedFields => new ValueTransformerDictionaryDecorator<object, object, object>(_modifiedFields, F2ScriptValueConversion.F2ScriptValueToUIRulesValue)
             .AddScope(Case.TransformedCalculationEnvironment.Value
                 .Where(kvp => kvp.Value is F2ScriptList l && l.IsDirty)
-                .ToDictionary(kvp => kvp.Key as object, kvp => kvp.Value as object));
+                .ToDictionary(kvp => kvp.Key as object, kvp => kvp.Value));
 
         public F2ScriptFieldData(F2ScriptCase scase, bool isWritable, bool isImported)
         {
