@@ -49,32 +49,32 @@ namespace PrivaVia.Cabinet.Server.Server {
       if ( isAuthority ) {
         // An authority's node access holds only the write group. The read group is created but not
         // added to the node here.
-        AccessHandler.InsertIntoNodeAccess( folder.NodeId, null, accessGroupId, (NodeAccess.AccessDimensions) 0, true, true, false, false );
+        AccessHandler.InsertIntoNodeAccess( folder.NodeId, null, accessGroupId, NodeAccess.AccessDimensions.DMSAccess, true, true, false, false );
         // Turns off inheritance so the authority folder does not take on the access rules of its
         // parent.
         AccessHandler.SetNodeInherit( folder.NodeId, false, this.CurrentUserInfo, false );
-        AccessHandler.SetNodeAccessLookup( folder.NodeId, (NodeAccess.AccessDimensions) 0, true );
-        NodeHandler.CreateNode( folder.NodeId, "Drafts", (NodeTypes) 17 );
-        NodeHandler.CreateNode( folder.NodeId, "Library", (NodeTypes) 23 );
+        AccessHandler.SetNodeAccessLookup( folder.NodeId, NodeAccess.AccessDimensions.DMSAccess, true );
+        NodeHandler.CreateNode( folder.NodeId, "Drafts", NodeTypes.EsdhDraftFolder );
+        NodeHandler.CreateNode( folder.NodeId, "Library", NodeTypes.LibraryFolder );
         // The current user is given access just long enough to create the shared folder, and that
         // access is removed straight after. Both calls must use the same dimension and flags, or
         // the grant is left behind.
-        AccessHandler.AddEmployeeNodeAccess( folder.NodeId, this.CurrentUserInfo.StaffId, (NodeAccess.AccessDimensions) 0, true, true, false, false, this.CurrentUserInfo, true );
+        AccessHandler.AddEmployeeNodeAccess( folder.NodeId, this.CurrentUserInfo.StaffId, NodeAccess.AccessDimensions.DMSAccess, true, true, false, false, this.CurrentUserInfo, true );
         new FolderHandler().CreateWithDefaultLayout( folder.NodeId, _( "Shared Folders ({0})", organizationTitle ), null, Folder.FolderTypes.Portfolio );
-        AccessHandler.RemoveEmployeeNodeAccess( folder.NodeId, this.CurrentUserInfo.StaffId, (NodeAccess.AccessDimensions) 0, true, true, false, false, this.CurrentUserInfo, true );
+        AccessHandler.RemoveEmployeeNodeAccess( folder.NodeId, this.CurrentUserInfo.StaffId, NodeAccess.AccessDimensions.DMSAccess, true, true, false, false, this.CurrentUserInfo, true );
         // The access lookup is rebuilt after the temporary grant is removed, so it no longer lists
         // the current user.
-        AccessHandler.SetNodeAccessLookup( folder.NodeId, (NodeAccess.AccessDimensions) 0, true );
+        AccessHandler.SetNodeAccessLookup( folder.NodeId, NodeAccess.AccessDimensions.DMSAccess, true );
         // Each authority gets its own DocumentNumber sequence, keyed by the folder node.
         DbSequenceHandler.CreateSequence( folder.NodeId, "DocumentNumber" );
       } else if ( createAccessGroup ) {
-        AccessHandler.InsertIntoNodeAccess( folder.NodeId, null, accessGroupId, (NodeAccess.AccessDimensions) 0, true, true, false, false );
-        AccessHandler.InsertIntoNodeAccess( folder.NodeId, null, readAccessGroupId, (NodeAccess.AccessDimensions) 0, true, true, false, false );
-        AccessHandler.SetNodeAccessLookup( folder.NodeId, (NodeAccess.AccessDimensions) 0, true );
-        NodeHandler.CreateNode( folder.NodeId, "Drafts", (NodeTypes) 17 );
+        AccessHandler.InsertIntoNodeAccess( folder.NodeId, null, accessGroupId, NodeAccess.AccessDimensions.DMSAccess, true, true, false, false );
+        AccessHandler.InsertIntoNodeAccess( folder.NodeId, null, readAccessGroupId, NodeAccess.AccessDimensions.DMSAccess, true, true, false, false );
+        AccessHandler.SetNodeAccessLookup( folder.NodeId, NodeAccess.AccessDimensions.DMSAccess, true );
+        NodeHandler.CreateNode( folder.NodeId, "Drafts", NodeTypes.EsdhDraftFolder );
       }
       // A Templates subnode is created for every organisation folder, whichever flags are set.
-      NodeHandler.CreateNode( folder.NodeId, "Templates", (NodeTypes) 22 );
+      NodeHandler.CreateNode( folder.NodeId, "Templates", NodeTypes.EsdhTemplateFolder );
       return folder.NodeId;
     }
 

@@ -1076,10 +1076,10 @@ ISNULL(
         {
             get
             {
-                // Parent node type 11 means private and 23 means library. Anything else, including
-                // an unloaded parent type, counts as the normal archive.
-                if (ParentNodeType == 11) return ArchiveLocationType.Private;
-                else if (ParentNodeType == 23) return ArchiveLocationType.Library;
+                // A personal folder parent means private and a library folder parent means library.
+                // Anything else, including an unloaded parent type, counts as the normal archive.
+                if (ParentNodeType == (int)NodeTypes.PersonalFolder) return ArchiveLocationType.Private;
+                else if (ParentNodeType == (int)NodeTypes.LibraryFolder) return ArchiveLocationType.Library;
                 else return ArchiveLocationType.Normal;
             }
         }
@@ -1640,7 +1640,7 @@ SELECT ISNULL(DeliveryType, (CASE WHEN PlainMail=1 and SelectedLayout=0 and Deli
         /// IsOnCase
         /// </summary>
         [Mapping(Field.Ignored), NonUIProperty]
-        public bool IsOnCase => ParentNodeType == 13;
+        public bool IsOnCase => ParentNodeType == (int)NodeTypes.EsdhCase;
 
         /// <summary>
         /// True once the dossier has been sent: MarkAsSent stamps MailSendDate.

@@ -57,16 +57,16 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             {
                 currentDossierScript = environment as DossierScriptActionEnvironment;
                 nodeId = currentDossierScript.GetDossierNodeId();
-                // Node type and extra data type pick the stored record: 14 with
-                // DossierExtensionData for a dossier, 13 with CaseExtensionData for a case.
-                nodeType = 14;
+                // Node type and extra data type pick the stored record: EsdhDossier with
+                // DossierExtensionData for a dossier, EsdhCase with CaseExtensionData for a case.
+                nodeType = (int)NodeTypes.EsdhDossier;
                 extensionDataType = "DossierExtensionData";
             }
             else if (isCaseScript)
             {
                 currentCaseScript = environment as CaseScriptActionEnvironment;
                 nodeId = currentCaseScript.Case.NodeId;
-                nodeType = 13;
+                nodeType = (int)NodeTypes.EsdhCase;
                 extensionDataType = "CaseExtensionData";
             }
             else
