@@ -232,9 +232,8 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 				EsdhParty externalOrganization = EsdhPartyHandler.GetPrivateExternalOrganization(this.CurrentUserInfo);
 				if (externalOrganization != null)
 				{
-					NavigationOrganizationsDTO navigationOrganizationsDto2 = navigationOrganizationsDto;
 					refId = externalOrganization.DocId;
-					navigationOrganizationsDto2.PrivateTopNode = EsdhPartyHandler.GetOrganization(refId.Value);
+					navigationOrganizationsDto.PrivateTopNode = EsdhPartyHandler.GetOrganization(refId.Value);
 				}
 			}
 			navigationOrganizationsDto.PartySearchTemplates = this.SearchTemplatesService.GetSearchTemplatesSelection().PartySearchTemplates;
@@ -248,7 +247,7 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 		public NavigationOrganizationsDTO GetNavigationSubOrganizationsDTO(NavigationSubOrganizationsArgs args)
 		{
 			CuttingEdge.Conditions.ValidatorExtensions.IsNotNull(CuttingEdge.Conditions.Condition.Requires(args, "args"));
-			IsExpandExternalPartyNodeDisabled(args.ParentDocId);
+			ThrowIfExpandingExternalPartyNodeIsDisabled(args.ParentDocId);
 			return new NavigationOrganizationsDTO
 			{ 
 	Organizations = EsdhPartyHandler.GetSubOrganizations(args.ParentDocId, args.IncludeInactive) };
@@ -337,10 +336,10 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 		}
 
 		/// <summary>
-		/// Despite the name, this returns nothing. It throws a ValidationException when the id is
-		/// the external top organisation and expansion is disabled.
+		/// Throws a ValidationException when the id is the external top organisation and expansion
+		/// is disabled.
 		/// </summary>
-		private void IsExpandExternalPartyNodeDisabled(long organizationId)
+		private void ThrowIfExpandingExternalPartyNodeIsDisabled(long organizationId)
 		{
 			if (organizationId != EsdhOrganization.GetIdForExternalTopOrganization())
 			{
