@@ -103,13 +103,12 @@ public class BaseMergeDataExtractor
     protected void AddPartiesToMergeData(Hashtable mergeData, List<EsdhParty> partyList,
         string keyPrefix, bool PartyFromDossier, bool PartyFromRegistry, bool htmlEscapeMergefields = false)
     {
-        var keyPrefixDos = keyPrefix;
         // Each party gets an index-based prefix. Example: prefix "party_" gives "party_0_" and
         // "party_1_".
         for (var i = 0; i < partyList.Count; i++)
         {
             var party = partyList[i];
-            var currentkeyPrefix = keyPrefixDos + i.ToString() + "_";
+            var currentkeyPrefix = keyPrefix + i.ToString() + "_";
             AddPartyToMergeData(mergeData, party, currentkeyPrefix, PartyFromDossier, PartyFromRegistry, htmlEscapeMergefields);
         }
     }

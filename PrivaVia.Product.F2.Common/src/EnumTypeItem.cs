@@ -326,8 +326,7 @@ namespace PrivaVia.Product.F2.Common
 						Id = (int) v,
 						Title = loc(Enum.GetName(typeof (T), v))
 					};
-					EnumTypeItem item = newItem;
-					rlist.Add(item);
+					rlist.Add(newItem);
 				}
 			}
 			return rlist;

@@ -157,8 +157,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
 
       foreach (var item in result)
       {
-        var item1 = item;
-        var defaultUserSettingsItem = defaultUserSettingsItems.FirstOrDefault(m => m.Id == item1.DefaultUserSettingId);
+        var defaultUserSettingsItem = defaultUserSettingsItems.FirstOrDefault(m => m.Id == item.DefaultUserSettingId);
         // Every role type must point at an existing template item; one missing item aborts the
         // whole list rather than skipping it.
         if (defaultUserSettingsItem == null)
@@ -167,7 +166,7 @@ namespace PrivaVia.Cabinet.Server.Server.DefaultUserSettings
         var f2UserSettingsId = F2UserDefaultUserSettingsMappingHandler.GetF2UserSettingsId(defaultUserSettingsItem.Id);
 
         // The settings id may be null when no single mapping is found.
-        roleTypeDTOs.Add(item1.ToDTO(f2UserSettingsId ?? null, defaultUserSettingsItem.SettingsType));
+        roleTypeDTOs.Add(item.ToDTO(f2UserSettingsId ?? null, defaultUserSettingsItem.SettingsType));
       }
 
       return roleTypeDTOs;

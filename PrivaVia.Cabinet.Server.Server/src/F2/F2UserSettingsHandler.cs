@@ -176,10 +176,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         public static int? GetDefaultMembershipIdForUser(int staffId)
         {
-            var userId = staffId;
             // This is static and uses its own handler, so it reads without the current user's
             // logging provider.
-            var userSettings = new GenericHandler<F2UserSettings.F2UserSettings>().Read("staffId = @param1", userId).FirstOrDefault();
+            var userSettings = new GenericHandler<F2UserSettings.F2UserSettings>().Read("staffId = @param1", staffId).FirstOrDefault();
             return userSettings?.DefaultJobRole_MembershipId;
         }
         #endregion

@@ -157,9 +157,8 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
 
         public List<Impersonation> GetListOfUsersWhoCanImpersonate(int staffId, ImpersonationScope? onlyThisScope, ActiveIntervals activeInterval)
         {
-            var activeIntervals = activeInterval;
             Dictionary<string, object> parameters;
-            var where = ImpersonationUtility.BuildWhere(out parameters, activeIntervals, null, staffId, onlyThisScope);
+            var where = ImpersonationUtility.BuildWhere(out parameters, activeInterval, null, staffId, onlyThisScope);
             return Handler.Read(where, parameters);
         }
 

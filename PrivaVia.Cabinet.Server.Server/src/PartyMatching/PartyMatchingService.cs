@@ -43,14 +43,13 @@ namespace PrivaVia.Cabinet.Server.Server.PartyMatching
             // away.
             return args.Parties.Select((party, i) =>
             {
-                var queriedParty = party;
                 var match = args.WithCpr ?
                     EsdhPartyHandler.GetPartiesFromCVRCPR(party.CVRCPR, party.CVR_P, CurrentUserInfo) :
                     EsdhPartyHandler.GetPartiesFromEmail(party.EMail, null, true, false, CurrentUserInfo);
 
                 // Indexing by i assumes GetDomainMatches returns one entry per party, in the same
                 // order as args.Parties.
-                return new PartyMatchingItemDTO(queriedParty, match, domainMatches?[i]);
+                return new PartyMatchingItemDTO(party, match, domainMatches?[i]);
             });
         }
 

@@ -12,10 +12,8 @@ public class CprFieldTuple : ICollectionViewItemIdentifier
 
     public CprFieldTuple(string value1, string value2)
     {
-        var val1 = value1;
-        var val2 = value2;
-        Value1 = val1;
-        Value2 = val2;
+        Value1 = value1;
+        Value2 = value2;
     }
     
     /// <summary>
