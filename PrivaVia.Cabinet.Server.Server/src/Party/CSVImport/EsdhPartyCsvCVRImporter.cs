@@ -177,9 +177,9 @@ namespace PrivaVia.Cabinet.Server.Server.Party.CSVImport
 		{
 			string partOne, partTwo, partThree;
 
-			// Despite the name, a range is joined with "-". A lone from or to value is used as is,
-			// and null means neither is set.
-			string ConcatNumberWithForwardSlash()
+			// A range is joined with "-". A lone from or to value is used as is, and null means
+			// neither is set.
+			string ConcatNumberRange()
 			{
 				if (string.IsNullOrWhiteSpace(numberFrom))
 				{
@@ -202,7 +202,7 @@ namespace PrivaVia.Cabinet.Server.Server.Party.CSVImport
 				}
 			}
 
-			string ConcatLetterWithForwardSlash()
+			string ConcatLetterRange()
 			{
 				if (string.IsNullOrWhiteSpace(letterFrom))
 				{
@@ -225,12 +225,12 @@ namespace PrivaVia.Cabinet.Server.Server.Party.CSVImport
 				}
 			}
 
-			var nFs = ConcatNumberWithForwardSlash();
-			var lFs = ConcatLetterWithForwardSlash();
+			var numberRange = ConcatNumberRange();
+			var letterRange = ConcatLetterRange();
 
 			// The number range comes first, then the letter range, separated by a space. Either
 			// part may be missing.
-			partTwo = (nFs == null ? lFs : (lFs == null ? nFs : $"{nFs} {lFs}"));
+			partTwo = (numberRange == null ? letterRange : (letterRange == null ? numberRange : $"{numberRange} {letterRange}"));
 
 			string ConcatFloorAndDoor()
 			{
@@ -255,11 +255,11 @@ namespace PrivaVia.Cabinet.Server.Server.Party.CSVImport
 				}
 			}
 
-			var fd = ConcatFloorAndDoor();
+			var floorAndDoor = ConcatFloorAndDoor();
 			// For example, street "Vej", numbers "1" and "3", letter "A", floor "2", door "tv"
 			// gives "Vej 1-3 A, 2 tv". With no number, letter, floor or door it gives the street
 			// plus a trailing space, and an all-empty input gives a single space.
-			partOne = fd == null ? $"{street ?? ""} {partTwo ?? ""}" : $"{street ?? ""} {partTwo ?? ""}, {fd}";
+			partOne = floorAndDoor == null ? $"{street ?? ""} {partTwo ?? ""}" : $"{street ?? ""} {partTwo ?? ""}, {floorAndDoor}";
 			return partOne;
 		}
 
