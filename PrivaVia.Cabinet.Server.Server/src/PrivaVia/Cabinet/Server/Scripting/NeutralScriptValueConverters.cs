@@ -188,8 +188,8 @@ namespace PrivaVia.Cabinet.Server.Scripting
             {
                 // The cast assumes EsdhParty references wrap an EsdhParty with a DocId; the party
                 // is re-read instead of the passed instance being used.
-                var str = (EsdhParty)reference.EsdhParty;
-                var list = new List<UserReference> { new UserReference(str.DocId.Value, str.MembershipId) };
+                var esdhParty = (EsdhParty)reference.EsdhParty;
+                var list = new List<UserReference> { new UserReference(esdhParty.DocId.Value, esdhParty.MembershipId) };
 
                 party = EsdhPartyHandler.GetParties<UserReference>(list, currentUserInfo.CurrentUserInfo).FirstOrDefault();
             }
