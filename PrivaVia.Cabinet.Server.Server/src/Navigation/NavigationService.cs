@@ -186,11 +186,10 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 				Organizations = 
 	EsdhPartyHandler.GetOrganizationTree(this.CurrentUserInfo.OrganizationId.Value, args.IncludeInactive) };
 			}
-			var refId = args.SubTreeReferenceOrgId;
 			// Defaults to the user's authority when no sub-tree reference is given. Because of the
 			// explicit new int?, this value is never null, so the HasValue check below always
 			// passes.
-			int? orgReferenceId = new int?(refId.HasValue ? refId.GetValueOrDefault() : this.CurrentUserInfo.AuthorityId.Value);
+			int? orgReferenceId = new int?(args.SubTreeReferenceOrgId ?? this.CurrentUserInfo.AuthorityId.Value);
 			NavigationOrganizationsDTO navigationOrganizationsDto = new NavigationOrganizationsDTO
 			{
 				Organizations = new List<OrganizationDTO>()
@@ -203,8 +202,7 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 			// is added twice.
 			if (args.IncludeSelectedAuthority)
 			{
-				refId = args.SubTreeReferenceOrgId;
-				if (refId.HasValue)
+				if (args.SubTreeReferenceOrgId.HasValue)
 				{
 					navigationOrganizationsDto.Organizations.AddRange(EsdhPartyHandler.GetOrganizationTree(args.SubTreeReferenceOrgId.Value, args.IncludeInactive));
 				}
@@ -214,12 +212,8 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 			// on the user.
 			if (args.IncludeOtherAuthorities)
 			{
-				List<OrganizationDTO> organizations = navigationOrganizationsDto.Organizations;
-				refId = this.CurrentUserInfo.OrganizationId;
-				int idForTopOrganization = EsdhOrganization.GetIdForTopOrganization(refId.Value);
-				bool includeInactive = args.IncludeInactive;
-				refId = this.CurrentUserInfo.AuthorityId;
-				organizations.AddRange(EsdhPartyHandler.GetOrganizationTreeExcludeSubTree(idForTopOrganization, includeInactive, refId.Value));
+				int idForTopOrganization = EsdhOrganization.GetIdForTopOrganization(this.CurrentUserInfo.OrganizationId.Value);
+				navigationOrganizationsDto.Organizations.AddRange(EsdhPartyHandler.GetOrganizationTreeExcludeSubTree(idForTopOrganization, args.IncludeInactive, this.CurrentUserInfo.AuthorityId.Value));
 			}
 			if (args.IncludeExternal)
 			{
@@ -232,8 +226,7 @@ namespace PrivaVia.Cabinet.Server.Server.Navigation
 				EsdhParty externalOrganization = EsdhPartyHandler.GetPrivateExternalOrganization(this.CurrentUserInfo);
 				if (externalOrganization != null)
 				{
-					refId = externalOrganization.DocId;
-					navigationOrganizationsDto.PrivateTopNode = EsdhPartyHandler.GetOrganization(refId.Value);
+					navigationOrganizationsDto.PrivateTopNode = EsdhPartyHandler.GetOrganization(externalOrganization.DocId.Value);
 				}
 			}
 			navigationOrganizationsDto.PartySearchTemplates = this.SearchTemplatesService.GetSearchTemplatesSelection().PartySearchTemplates;
