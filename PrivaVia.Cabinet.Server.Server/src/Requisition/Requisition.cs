@@ -852,11 +852,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       returnValue.ExecutorChanged = this.ExecutorDocId != args.ExecutorDocId || this.ExecutorMembershipId != args.ExecutorMembershipId;
       this.ExecutorDocId = args.ExecutorDocId;
       this.ExecutorMembershipId = args.ExecutorMembershipId;
-      DateTime? nullable3 = this.Deadline;
+      DateTime? oldDeadline = this.Deadline;
       DateTime? deadline = args.Deadline;
       // Two nulls count as equal. A null against a value counts as changed, for example null
       // versus 1 May.
-      returnValue.DeadlineChanged = nullable3.HasValue != deadline.HasValue || nullable3.HasValue && nullable3.GetValueOrDefault() != deadline.GetValueOrDefault();
+      returnValue.DeadlineChanged = oldDeadline.HasValue != deadline.HasValue || oldDeadline.HasValue && oldDeadline.GetValueOrDefault() != deadline.GetValueOrDefault();
       this.Deadline = args.Deadline;
       returnValue.DescriptionChanged = (this.Description != args.Description);
       this.Description = args.Description;
