@@ -21,7 +21,7 @@ namespace PrivaVia.Cabinet.Server.Server
     /// </summary>
     static PingHandler()
     {
-      myServerRequiresClientVersion = 5;
+      myServerRequiresClientVersion = Versions.ServerRequiresClientVersion;
       var str = F2GeneralServerAppSettings.ServerRequiresClientVersion;
       if (str != null)
       {
@@ -47,11 +47,11 @@ namespace PrivaVia.Cabinet.Server.Server
       string checkMessage = "";
       if (clientVersion < myServerRequiresClientVersion)
       {
-        checkMessage += "Client program is too old; Client has protocol version " + clientVersion + ", but server has version " + 5 + " and requires version " + myServerRequiresClientVersion + ".\n";
+        checkMessage += "Client program is too old; Client has protocol version " + clientVersion + ", but server has version " + Versions.CodeVersion + " and requires version " + myServerRequiresClientVersion + ".\n";
       }
-      if (5 < clientRequires)
+      if (Versions.CodeVersion < clientRequires)
       {
-        checkMessage += "Server is too old; Server has protocol version " + 5 + ", but client has version " + clientVersion + " and requires version " + clientRequires + ".\n";
+        checkMessage += "Server is too old; Server has protocol version " + Versions.CodeVersion + ", but client has version " + clientVersion + " and requires version " + clientRequires + ".\n";
       }
       logger.Debug("checkMessage=" + checkMessage);
 
