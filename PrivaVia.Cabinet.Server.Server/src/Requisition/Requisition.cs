@@ -1088,15 +1088,15 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       args.UpdatedByDocId = args.UpdatedByDocId ?? userId;
       if (!args.CanUpdate(this, dossierIsLocked).Can)
         throw new ValidationException((args.CanUpdate(this, dossierIsLocked).Message));
-      int? executorDocId1 = ExecutorDocId;
-      int? executorDocId2 = args.ExecutorDocId;
+      int? oldExecutorDocId = ExecutorDocId;
+      int? newExecutorDocId = args.ExecutorDocId;
       bool executorChanged;
       // Written out as value-and-HasValue checks, so null equals null and null differs from 0.
-      if (executorDocId1.GetValueOrDefault() == executorDocId2.GetValueOrDefault() & executorDocId1.HasValue == executorDocId2.HasValue)
+      if (oldExecutorDocId.GetValueOrDefault() == newExecutorDocId.GetValueOrDefault() & oldExecutorDocId.HasValue == newExecutorDocId.HasValue)
       {
-        int? executorMembershipId1 = ExecutorMembershipId;
-        int? executorMembershipId2 = args.ExecutorMembershipId;
-        executorChanged = !(executorMembershipId1.GetValueOrDefault() == executorMembershipId2.GetValueOrDefault() & executorMembershipId1.HasValue == executorMembershipId2.HasValue);
+        int? oldExecutorMembershipId = ExecutorMembershipId;
+        int? newExecutorMembershipId = args.ExecutorMembershipId;
+        executorChanged = !(oldExecutorMembershipId.GetValueOrDefault() == newExecutorMembershipId.GetValueOrDefault() & oldExecutorMembershipId.HasValue == newExecutorMembershipId.HasValue);
       }
       else
         executorChanged = true;
@@ -1214,11 +1214,11 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
       {
         OldInternalDeadline = this.InternalDeadline
       };
-      DateTime? internalDeadline1 = this.InternalDeadline;
-      DateTime? internalDeadline2 = args.InternalDeadline;
+      DateTime? oldInternalDeadline = this.InternalDeadline;
+      DateTime? newInternalDeadline = args.InternalDeadline;
       // An unchanged value returns early, without validation or a last-updated stamp, and
       // HasChanged stays false. Two nulls count as unchanged.
-      if (internalDeadline1.HasValue == internalDeadline2.HasValue && (!internalDeadline1.HasValue || internalDeadline1.GetValueOrDefault() == internalDeadline2.GetValueOrDefault()))
+      if (oldInternalDeadline.HasValue == newInternalDeadline.HasValue && (!oldInternalDeadline.HasValue || oldInternalDeadline.GetValueOrDefault() == newInternalDeadline.GetValueOrDefault()))
         return internalDeadlineChanged;
       CanResult canResult = args.CanUpdate(this, dossierIsLocked);
       if (skipValidation || canResult.Can)
