@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using PrivaVia.CPR;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.Members;
 using PrivaVia.Castle;
 using System.Linq;
 
@@ -99,7 +100,7 @@ select id from dbo.ChildOrganizations(@referenceOrgId, 1, 0);
             }
 
             // Same table as the plain child-org variant, plus contact-group organisations under
-            // the top org of @Staffid's current membership with trust code 1003. The caller has to
+            // the top org of @Staffid's current membership with the address-list-owner trust code. The caller has to
             // supply @Staffid.
             if (tmpTableForChildOrgsAndPrivateParties)
             {
@@ -109,7 +110,7 @@ insert into @referenceChildOrgs
 select id from dbo.ChildOrganizations(@referenceOrgId, 1, 0)
 union 	
 select organizationId from organization 
-	where organizationTopOrgId = (select orgId from Membership where Staffid=@Staffid and trustCode=" + 1003.ToString() + @" and endDate>getDate())
+	where organizationTopOrgId = (select orgId from Membership where Staffid=@Staffid and trustCode=" + ((int)TrustCodes.ADDRESSELISTOWNER).ToString() + @" and endDate>getDate())
 	  and OrganizationType= (select name from OrganizationType where isContactGroup=1)
 ");
             }

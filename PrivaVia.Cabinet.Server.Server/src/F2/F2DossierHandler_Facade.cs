@@ -132,7 +132,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 }
 
                 // Copy extensionsdata:
-                ExtensionDataHandler.CopyToNewVersion(14, dossier.NodeId, newDossier.NodeId);
+                ExtensionDataHandler.CopyToNewVersion((int)NodeTypes.EsdhDossier, dossier.NodeId, newDossier.NodeId);
 
                 receivers = EsdhPartyHandler.GetReceivers(newDossier.NodeId, CurrentUserInfo);
                 ccList = EsdhPartyHandler.GetCCList(newDossier.NodeId, CurrentUserInfo);
@@ -236,7 +236,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
             new KeyWordHandler().ReplaceKeywordsForNode(dossier.NodeId, newDossier.NodeId);
 
             // Copy extensionsdata:
-            ExtensionDataHandler.CopyToNewVersion(14, dossier.NodeId, newDossier.NodeId);
+            ExtensionDataHandler.CopyToNewVersion((int)NodeTypes.EsdhDossier, dossier.NodeId, newDossier.NodeId);
 
             new DossierMailOptionsHandler().Copy(dossier.NodeId, newDossier.NodeId);
             // Whether any receivers exist comes from the party copy. The delivery options
