@@ -56,7 +56,7 @@ namespace PrivaVia.F2.CSearch.Common
         public bool UseFuzzySearch { get; set; }
 
         /// <summary>
-        /// Defaults all properties to most common values according to user story F2-422
+        /// Defaults all properties to most common values
         /// </summary>
         public BaseSearchArgs()
         {

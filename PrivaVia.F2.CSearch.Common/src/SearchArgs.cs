@@ -140,7 +140,7 @@ namespace PrivaVia.F2.CSearch.Common
         public AccessControlType AccessControl { get; set; }
 
         /// <summary>
-        /// Defaults all properties to most common values according to user story F2-422
+        /// Defaults all properties to most common values
         /// </summary>
         public SearchArgs()
         {

@@ -78,7 +78,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             // date is set to now and saved before anything else is created.
             if (internalReceiver)
             {
-                // Hvis dokumentet sendes til én modtager INDEN FOR autoriteten skal dette ændres til modtaget nu (#18527).
+                // Hvis dokumentet sendes til én modtager INDEN FOR autoriteten skal dette ændres til modtaget nu.
                 dossier.MailReceivedDate = DateTime.Now;
                 DossierHandler.UpdateInternal(dossier);
             }

@@ -352,7 +352,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                 {
                     //technically the second part of this check should not be necessary as the DossiersDao.GetRelatedDossierNodes
                     //should only fetch those dossiers this user can read - however, this has also been tested working living, but I don't want to leave
-                    //a security gap here at the moment as I am unsure if the GetRelatedDossierNodes used by 2081016-0010 and 2081016-0009 are guaranteed to only return
+                    //a security gap here at the moment as I am unsure if the GetRelatedDossierNodes results are guaranteed to only return
                     //dossiers that has not been closed
                     if ((registration.DocId == userId || registration.DocId == CurrentUserInfo.OrganizationId.Value) &&
                         registration.Status != DossierStatusTypes.Closed)

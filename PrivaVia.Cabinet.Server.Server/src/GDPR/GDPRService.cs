@@ -291,7 +291,7 @@ namespace PrivaVia.Cabinet.Server.Server.GDPR
                 // 2) Senders and receivers (to, cc, bcc)
                 var sendersReceivers = DossierHandler.GetAllSendersAndReceivers(dossier.NodeId);
 
-                // #1595618: Each party displayed to be in the context of its particular role (Sender, To, CC or BCC)
+                // Each party displayed to be in the context of its particular role (Sender, To, CC or BCC)
                 if (sendersReceivers.Sender?.DocId == party.DocId)
                 {
                     context.Add(new GDPRPartyMatch() { Title = sendersReceivers.Sender.Name, PartyType = PartyType.Sender, NodePartyId = sendersReceivers.Sender.Id.Value });

@@ -590,7 +590,7 @@ namespace PrivaVia.Product.F2.Common.DossierOperations;
 		}
 
 		/// <summary>
-		/// F2-999 - Forwarding note should be allowed for dossiers which is external answers
+		/// Forwarding note should be allowed for dossiers which is external answers
 		/// </summary>
 		public CanResult ForwardEnabled(bool hasUnseenEndorsements)
 		{

@@ -1,7 +1,7 @@
 namespace PrivaVia.Product.F2.Common.DossierOperations
 {
 	/// <summary>
-	/// Added with F2-974, current status of dossiers user has beenw orking on so we can allow next/previous/additional information
+	/// Current status of dossiers user has been working on so we can allow next/previous/additional information
 	/// </summary>
 	public class DossierOpenedArgs
 	{
