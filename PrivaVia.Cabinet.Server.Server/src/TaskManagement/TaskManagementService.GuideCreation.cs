@@ -39,6 +39,10 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
         /// </summary>
         public TaskGuideWithAdditionalInfo CreateTaskGuide(TaskGuideDefinition taskGuideDef)
         {
+            InfoFieldsDefinition fieldsDefinition =
+                new InfoFieldsSerializer()
+                    .Parse(taskGuideDef.InfoFieldsXml.Content);
+
             // This stays lazy; each enumeration of Forms creates new Form instances. Save iterates
             // it once, so registered keys and created ids apply to the instances seen in that
             // loop.
@@ -49,10 +53,6 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                     CurrentUserInfo));
 
             var usedForms = taskGuideDef.UsedForms;
-
-            InfoFieldsDefinition fieldsDefinition =
-                new InfoFieldsSerializer()
-                    .Parse(taskGuideDef.InfoFieldsXml.Content);
 
             ITaskGuideEnvironment env =
                 new TaskGuideEnvironment(taskGuideDef, fieldsDefinition, usedForms, TaskGuideParser.AllGuides);
