@@ -106,10 +106,7 @@ namespace PrivaVia.Product.F2.Common.Members
         /// </summary>
         public override int GetHashCode()
         {
-            unchecked
-            {
-                return (OrgId * 397) ^ TrustCode;
-            }
+            return HashCodeHelper.CalculateHash(OrgId, TrustCode);
         }
 
         /// <summary>

@@ -772,7 +772,7 @@ namespace PrivaVia.Product.F2.Common.Requisitions
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return unchecked((Id.GetHashCode() * 397) ^ NodeId.GetHashCode());
+			return PrivaVia.Utility.HashCodeHelper.CalculateHash(Id, NodeId);
 		}
 	}
 }
