@@ -72,6 +72,8 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
         public void Delete(long bucketId, long newMeetingDossierBucketId, bool moveContainedMeetingDossiers = true)
         {
             int totalCount, missingDossiers;//discard
+            // The target is checked with AssertCanAddToBucket before any documents are deleted,
+            // so a closed, locked or removed target throws before anything is removed.
             if (moveContainedMeetingDossiers)
                 AssertCanAddToBucket(newMeetingDossierBucketId);
             // Documents are deleted for every dossier in the bucket first, even when the dossiers
@@ -80,10 +82,9 @@ namespace PrivaVia.Cabinet.Server.Server.MeetingOrganizer
             foreach (var meetingDossier in meetingDossiers)
                 _meetingDossierDocumentHandler.DeleteMeetingDossierDocuments(meetingDossier.Id);
 
-            // The target is checked with AssertCanAddToBucket before any documents are deleted,
-            // so a closed, locked or removed target throws before anything is removed.
+            // The target was checked above, so the dossiers are moved without checking it again.
             if (moveContainedMeetingDossiers)
-                MoveMeetingDossiersFromBucketToBucket(bucketId, newMeetingDossierBucketId);
+                _meetingDossierHandler.UpdateMeetingDossiersBucket(bucketId, newMeetingDossierBucketId);
             else
                 //Delete meeting dossiers, since cannot be hanged to null
                 foreach (var meetingDossier in meetingDossiers)
