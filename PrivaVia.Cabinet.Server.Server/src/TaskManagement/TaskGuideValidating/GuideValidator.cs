@@ -395,7 +395,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating
                         bool recordVarIsVariant = recordVar is VariantDefinition;
                         bool globalVarIsVariant = globalVar is VariantDefinition;
                         if (recordVarIsVariant != globalVarIsVariant)
-                            errors.Add(new CheckError(recordErrorMsg, RecordVarKind(guideRecDef, i), i, "a global " + VarKind(globalVarIsVariant, false)));
+                            errors.Add(new CheckError(recordErrorMsg, VarKind(recordVarIsVariant, false), i, "a global " + VarKind(globalVarIsVariant, false)));
                     });
 
                     recordFieldNames.Intersect(globalVarNames).DoForEach(i =>
