@@ -33,14 +33,23 @@ namespace PrivaVia.Product.F2.Common
             int hash = GetType().GetHashCode();
             foreach (PropertyInfo pi in GetType().GetProperties())
             {
-                object[] attr = pi.GetCustomAttributes(typeof(Database.Generic.MappingAttribute), true);
-                if (attr.Length > 0 && ((Database.Generic.MappingAttribute)attr[0]).Field == Database.Generic.Field.Ignored)
+                if (IsMappedAsIgnored(pi))
                     continue;
                 object value = pi.GetValue(this, null);
                 hash = unchecked(hash * 31 + (value == null ? 0 : value.GetHashCode()));
             }
             return hash;
         }
+
+        /// <summary>
+        /// A property mapped as Ignored takes part in neither Equals nor GetHashCode.
+        /// </summary>
+        private static bool IsMappedAsIgnored(PropertyInfo pi)
+        {
+            object[] attr = pi.GetCustomAttributes(typeof(Database.Generic.MappingAttribute), true);
+            return attr.Length > 0 && ((Database.Generic.MappingAttribute)attr[0]).Field == Database.Generic.Field.Ignored;
+        }
+
         /// <summary>
         /// Equal only when both have the same runtime type and every public property matches,
         /// skipping properties mapped as Ignored.
@@ -55,15 +64,9 @@ namespace PrivaVia.Product.F2.Common
 
             foreach (PropertyInfo pi in gb.GetType().GetProperties())
             {
-                Database.Generic.MappingAttribute ma;
-                object[] attr = pi.GetCustomAttributes(typeof(Database.Generic.MappingAttribute), true);
-                if (attr.Length > 0)
-                {
-                    ma = ((Database.Generic.MappingAttribute)attr[0]);
-                    // Ignored properties are left out, so they never make two records unequal.
-                    if (ma.Field == Database.Generic.Field.Ignored)
-                        continue;
-                }
+                // Ignored properties are left out, so they never make two records unequal.
+                if (IsMappedAsIgnored(pi))
+                    continue;
                 // For some reason the test p.GetIndexParameters().Length == 0 is not available but seem to work
                 object ownValue = pi.GetValue(this, null);
                 object otherValue = pi.GetValue(gb, null);
