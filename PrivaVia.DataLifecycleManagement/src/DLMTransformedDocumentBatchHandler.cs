@@ -48,7 +48,7 @@ namespace PrivaVia.DataLifecycleManagement
         /// </summary>
         public void SetTransformedDocumentCopied(int TransformedDocumentId)
         {
-            var dLMTransformedDocumentBatch = this.genericHandler.Read($"TransformedDocumentId=@param1", TransformedDocumentId).OrderByDescending(b => b.Id).FirstOrDefault();
+            var dLMTransformedDocumentBatch = GetLatestBatch(TransformedDocumentId);
             if (dLMTransformedDocumentBatch == null)
                 return;
             dLMTransformedDocumentBatch.Copied = true;
@@ -61,11 +61,19 @@ namespace PrivaVia.DataLifecycleManagement
         /// </summary>
         public void SetTransformedDocumentPurged(int TransformedDocumentId)
         {
-            var dLMTransformedDocumentBatch = this.genericHandler.Read($"TransformedDocumentId=@param1", TransformedDocumentId).OrderByDescending(b => b.Id).FirstOrDefault();
+            var dLMTransformedDocumentBatch = GetLatestBatch(TransformedDocumentId);
             if (dLMTransformedDocumentBatch == null)
                 return;
             dLMTransformedDocumentBatch.Purged = true;
             this.genericHandler.Update(dLMTransformedDocumentBatch);
+        }
+
+        /// <summary>
+        /// The most recently added batch row for this id, or null when there is none.
+        /// </summary>
+        private DLMTransformedDocumentBatch GetLatestBatch(int TransformedDocumentId)
+        {
+            return this.genericHandler.Read($"TransformedDocumentId=@param1", TransformedDocumentId).OrderByDescending(b => b.Id).FirstOrDefault();
         }
     }
 
