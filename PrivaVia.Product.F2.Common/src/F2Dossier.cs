@@ -48,7 +48,7 @@ namespace PrivaVia.Product.F2.Common
         /// Resolved from the container on every access. Only LicenseInformation calls it, and that
         /// caches the result after the first call.
         /// </summary>
-        private ILicenseService LicenseService => ObjectContainer.PrivaViaInstance.Resolve<ILicenseService>();
+        private ILicenseService LicenseService => ((IDependencyResolver)ObjectContainer.PrivaViaInstance).Resolve<ILicenseService>();
         private PrivaVia.F2.License.LicenseInformation LicenseInformation
         {
             get
