@@ -21,8 +21,7 @@ public abstract class DelayedActionArgs
     public DelayedActionArgs(ICurrentUserInformation currentUserInformation)
     {
         ExecutingUserId = currentUserInformation.CurrentUserId;
-        // Cast to int; the organization id is stored as a plain int so it serializes alongside the
-        // user id.
+        // The organization id is stored as a plain int so it serializes alongside the user id.
         ExecutingUserOrgId = currentUserInformation.CurrentOrganizationId;
     }
 
