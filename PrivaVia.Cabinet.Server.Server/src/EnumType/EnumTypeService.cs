@@ -17,7 +17,7 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
         private EnumTypesHandler EnumTypesHandler;
         private ILicenseService LicenseService;
 
-        public EnumTypeService() : this(PrivaVia.Castle.ObjectContainer.PrivaViaInstance.Resolve<ILicenseService>()) {}
+        public EnumTypeService() : this(((IDependencyResolver)PrivaVia.Castle.ObjectContainer.PrivaViaInstance).Resolve<ILicenseService>()) {}
 
         public EnumTypeService(ILicenseService licenseService)
         {
