@@ -1,9 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
 using PrivaVia.Caching;
+using PrivaVia.Castle;
 using PrivaVia.Database;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
+using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Utility;
 using CuttingEdge.Conditions;
 using log4net;
@@ -58,8 +60,6 @@ namespace PrivaVia.Cabinet.Server.Server.NodeLock
 
         public void LockNode(long nodeId, int lockId, bool lockSubnodes, EsdhUserInfo userInfo)
         {
-            // Only LockNode checks the caller's rights. UnlockNode takes no user and checks
-            // nothing.
             if(!userInfo.IsAdministrator && !userInfo.IsSystemUser)
             {
                 throw new AccessDeniedException("Only administrators and SystemUser can lock nodes.");
@@ -77,6 +77,13 @@ namespace PrivaVia.Cabinet.Server.Server.NodeLock
 
         public bool UnlockNode(long nodeId, bool unlockSubnodes)
         {
+            // UnlockNodeArgs carry no user, so the rights are those of the current user.
+            EsdhUserInfo userInfo = ObjectContainer.PrivaViaInstance.Resolve<ICurrentUserService>().Context.CurrentUserInfo;
+            if(!userInfo.IsAdministrator && !userInfo.IsSystemUser)
+            {
+                throw new AccessDeniedException("Only administrators and SystemUser can unlock nodes.");
+            }
+
             int rowsAffected = new DBHandler().Command("exec dbo.UnlockNode @nodeId, @lockSubnodes")
                        .Parameter("@nodeId", nodeId)
                        .Parameter("@lockSubnodes", unlockSubnodes)
