@@ -271,11 +271,11 @@ namespace PrivaVia.Cabinet.Server.Server.Templates
             {
                 if (location.Type == TemplateLocation.LocationType.Standard)
                 {
-                    permitted = true;
+                    permitted = false;
                 }
                 else if (location.Type == TemplateLocation.LocationType.Personal)
                 {
-                    permitted = false;
+                    permitted = true;
                 }
                 else
                 { // Unit
