@@ -195,9 +195,9 @@ namespace PrivaVia.Cabinet.Server.Server
         if (!Guid.TryParse(row.Field<string>("SessionGuid"), out var sessionGuid))
           continue;
         var userInfo = GetUserInfo(staffId, organizationId, logOnUserStaffId);
-        // Here activity is checked on StaffId, not on the logging-on user as GetUser does. Rows
-        // that fail are left in the returned list as dead.
-        if (userInfo == null || !UserHandler.IsUserActive(staffId))
+        // Activity is checked on the logging-on user, falling back to StaffId, as GetUser does.
+        // Rows that fail are left in the returned list as dead.
+        if (userInfo == null || !UserHandler.IsUserActive(logOnUserStaffId ?? staffId))
         {
           continue;
         }
