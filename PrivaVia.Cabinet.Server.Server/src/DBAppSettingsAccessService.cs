@@ -18,7 +18,7 @@ namespace PrivaVia.Cabinet.Server.Server
       /// Resolved from the container on every use; may be null, hence the null checks below, in
       /// which case the cache steps are skipped.
       /// </summary>
-      IDBAppSettingCache DBAppSettingCache => ObjectContainer.PrivaViaInstance.Resolve<IDBAppSettingCache>();
+      IDBAppSettingCache DBAppSettingCache => ObjectContainer.Instance.Kernel.HasComponent(typeof(IDBAppSettingCache)) ? ObjectContainer.PrivaViaInstance.Resolve<IDBAppSettingCache>() : null;
       static ILog _logger = LogManager.GetLogger(typeof(DBAppSettingsAccessService));
       static LocalizeFormatDelegate _ = FileLocalizer.Default.Localize;
 
