@@ -177,8 +177,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
             DocumentService.QueueDossierDocumentForPDFGeneration(dossier.NodeId, 0, true);
 
-            // Internal receivers with a DocId get a ReceiverRegistration event under the same
-            // mailbox rule. An organization already handled above gets a second event here.
+            // Internal receivers with a DocId get an AddedToInbox event under the same mailbox
+            // rule. An organization already registered above also gets this inbox event.
             foreach (EsdhParty receiver in senderAndReceivers.AllReceivers)
             {
                 // AuthorityId.Value throws when the current user has no authority id.
@@ -187,7 +187,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
                             receiver.AlwaysUseMailBox && (receiver.EMail == null || receiver.EMail != null && receiver.EMail.Length == 0))
                     { 
                         var eventHandler = new F2DossierEventHandler();
-                        eventHandler.Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.ReceiverRegistration, (int)receiver.DocId);
+                        eventHandler.Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.AddedToInbox, (int)receiver.DocId);
                     }
             }
 

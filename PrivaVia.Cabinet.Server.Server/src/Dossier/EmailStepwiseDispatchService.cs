@@ -136,8 +136,8 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
             // empty.
             EsdhPartyHandler.SetReceiverRegistrations(dossier, createdReceiverRegistrations, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccessHandledByMe, CurrentUserInfo);
             // Separate from the organisation pass above: every internal receiver with an id gets
-            // its own registration event, apart from mailbox-only receivers with an address. An
-            // internal organisation can therefore get both events.
+            // an inbox event, apart from mailbox-only receivers with an address. An internal
+            // organisation can therefore get both a registration and an inbox event.
             foreach (var receiver in parties.AllReceivers)
             {
                 if (!receiver.IsInternalToAuthority(CurrentUserInfo.AuthorityId.Value) || !receiver.DocId.HasValue)
@@ -145,7 +145,7 @@ namespace PrivaVia.Cabinet.Server.Server.Dossier
 
                 if (receiver.AlwaysUseMailBox && receiver.EMail != null && receiver.EMail != "")
                     continue;
-                new PrivaVia.Cabinet.Server.Server.F2.F2DossierEventHandler().Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.ReceiverRegistration, receiver.DocId.Value);
+                new PrivaVia.Cabinet.Server.Server.F2.F2DossierEventHandler().Create(dossier.NodeId, F2DossierEvent.F2DossierEventTypes.AddedToInbox, receiver.DocId.Value);
             }
 
             var alsoGiveReadAccessToParties = new List<EsdhParty>();
