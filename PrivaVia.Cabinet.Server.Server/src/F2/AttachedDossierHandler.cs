@@ -330,7 +330,7 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         public Document GetAttachedDossierDocument(long attachedDossierNodeId)
         {
-            return DocHandler.GetChildDocumentByF2DocumentType(attachedDossierNodeId, F2DocumentType.DossierMetadataDescription, CurrentUserInfo);
+            return DocHandler.GetChildDocumentByF2DocumentType(attachedDossierNodeId, F2DocumentType.AttachedDossierDocument, CurrentUserInfo);
         }
     }
 }
