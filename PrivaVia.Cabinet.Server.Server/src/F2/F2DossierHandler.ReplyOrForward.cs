@@ -274,9 +274,9 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
         public void SetDocumentType(F2Dossier newDossier)
         {
-            // Any external receiver makes the record incoming; otherwise it is internal.
+            // Any external receiver makes the record outgoing; otherwise it is internal.
             bool hasExternal = EsdhPartyHandler.HasExternalReceiver(newDossier.NodeId, CurrentUserInfo.AuthorityId, null, false, CurrentUserInfo);
-            newDossier.DocumentType = hasExternal ? F2Dossier.DocumentTypes.Inbound : F2Dossier.DocumentTypes.Internal;
+            newDossier.DocumentType = hasExternal ? F2Dossier.DocumentTypes.Outbound : F2Dossier.DocumentTypes.Internal;
         }
 
         /// <summary>
