@@ -800,7 +800,11 @@ namespace PrivaVia.Cabinet.Server.Server.F2
 
                 return null;
             };
-            // check if there are document that where password protected
+            concatenator.BeginConcatPDFFiles(filesToAppend, finalPath, headerParams, docHeaders);
+
+            // check if there are document that where password protected: the ErrorHandler above
+            // records them while BeginConcatPDFFiles reads the files, before the front page is
+            // inserted below
             if (passwordProtectedPDFDocuments.Count > 0)
             {
                 // re-render meta page to show that documents where password protected
@@ -811,8 +815,6 @@ namespace PrivaVia.Cabinet.Server.Server.F2
                     passwordProtectedDocIds: passwordProtectedPDFDocuments
                     );
             }
-
-            concatenator.BeginConcatPDFFiles(filesToAppend, finalPath, headerParams, docHeaders);
 
             if (includeMetaDataPage)
                 concatenator.InsertDocument(frontPagefilePath, 1);
