@@ -11,8 +11,8 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
 {
     /// <summary>
     /// Routes identity reference operations to a per-type handler. Only the types registered in the
-    /// constructor are served; any other type, such as AccessGroupBlank, makes the dictionary
-    /// indexer throw KeyNotFoundException.
+    /// constructor are served; any other type makes the dictionary indexer throw
+    /// KeyNotFoundException, except AccessGroupBlank, which Search reads through AccessGroup's handler.
     /// </summary>
     public class IdentityReferencesInstanceHandlers
     {
@@ -135,13 +135,14 @@ namespace PrivaVia.Cabinet.Server.Server.IdentityReferences
         private List<IdentityReference> Search(IdentityReferenceItemType type, Func<IdentityReferenceItemType, List<IdentityReference>> searchFunc)
         {
             // Splits the combined type into its single flags. Each flag must be registered in
-            // InstanceHandlers unless searchFunc ignores the handler map.
+            // InstanceHandlers unless searchFunc ignores the handler map; AccessGroupBlank has no
+            // handler of its own and is searched among the access groups.
             var allowedTypes = type.GetFlags(true).Cast<IdentityReferenceItemType>();
 
             var searchedReferences = new List<IdentityReference>();
             foreach (var itemType in allowedTypes)
             {
-                var returnedRefs = searchFunc(itemType);
+                var returnedRefs = searchFunc(itemType == IdentityReferenceItemType.AccessGroupBlank ? IdentityReferenceItemType.AccessGroup : itemType);
 
                 // Both access-group flags are filtered by the caller's rights. The row is always
                 // looked up again under AccessGroup, because that is the only type that has a
