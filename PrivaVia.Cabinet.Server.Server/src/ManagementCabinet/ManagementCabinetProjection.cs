@@ -79,7 +79,7 @@ namespace PrivaVia.Cabinet.Server.Server.ManagementCabinet
 					// A condition key is looked up first in the collection's own Conditions, then
 					// through the parser; a condition found by key overrides the shelf's own
 					// Condition.
-					keyCondition = cabinets.Conditions.FirstOrDefault(c => c.Key == shelfDef.ConditionKey);
+					keyCondition = cabinets.Conditions?.FirstOrDefault(c => c.Key == shelfDef.ConditionKey);
 					if (keyCondition == null)
 						keyCondition = new ManagementCabinetParser().GetConditionFromKey(shelfDef.ConditionKey);
 				}

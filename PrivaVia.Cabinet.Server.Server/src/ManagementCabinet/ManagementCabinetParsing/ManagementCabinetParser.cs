@@ -197,7 +197,8 @@ namespace PrivaVia.Cabinet.Server.Server.ManagementCabinet.ManagementCabinetPars
                         {
                             classifications.Add(cls);
                         }
-                        foreach (var cond in def.Conditions)
+                        // Conditions is a wrapped list, left null when the file has no Conditions element.
+                        foreach (var cond in def.Conditions ?? new List<ConditionDefinition>())
                         {
                             conditions.Add(cond);
                         }
