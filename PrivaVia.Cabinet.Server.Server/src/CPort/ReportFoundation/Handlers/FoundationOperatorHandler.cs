@@ -28,8 +28,8 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ReportFoundation.Handlers
             
             foreach (var op in StandardReportColumnOperator.AllOperators)
             {
-                // The operator objects come from a shared collection, so naming them for one
-                // language renames them in every language's list too.
+                // AllOperators builds new operator objects on each read, so naming them for one
+                // language leaves the other languages' lists as they were.
                 op.Name = _(op.Id);
                 Operators[LanguageKey].Add(op);
             }
