@@ -38,6 +38,19 @@ namespace PrivaVia.Tests.Cases
             }
         }
 
+        // Only the executor or a member of the creating, receiving or return-to unit may send a requisition back.
+        [Fact]
+        public void A_requisition_can_be_rejected_only_by_those_involved_in_it()
+        {
+            var requisition = new RequisitionDTO { CreatedByUnitDocId = 5, ReceiverUnitDocId = 6, ReturnToUnitDocId = 5 };
+            using (new CurrentUserImpersonator(new UserWithoutJobs()))
+            {
+                Assert.Contains("you are not the executor", new RejectRequisitionArgs().CanReject(requisition, false).Message);
+                requisition.ExecutorDocId = 7;
+                Assert.True(new RejectRequisitionArgs().CanReject(requisition, false).Can);
+            }
+        }
+
         // Once its answer is sent, an executed requisition with no answer of its own may close by itself.
         [Fact]
         public void An_executed_requisition_can_be_closed_automatically_and_an_unexecuted_one_cannot()
