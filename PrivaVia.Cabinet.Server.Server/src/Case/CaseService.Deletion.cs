@@ -397,8 +397,8 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 throw new AccessDeniedException("User does not have a role or privilege with access to deleting cases");
 
 
-            // Saves the current value of the shared flag so it can be put back after the read. If
-            // Read throws, the restore below never runs and the flag keeps the relaxed value.
+            // Saves the current value of the shared flag so it can be put back after the read,
+            // also when Read throws.
             bool oldDisableNodeAccessChecksOnReads = CaseHandler.DisableNodeAccessChecksOnReads;
             
             // Users with either ignore-access trust code can load a case they could not otherwise
@@ -406,9 +406,15 @@ namespace PrivaVia.Cabinet.Server.Server.Case
             // access checks.
             CaseHandler.DisableNodeAccessChecksOnReads = CurrentUserInfo.HasTrustCode(TrustCodes.CanDeleteCasesWithoutAccess) || CurrentUserInfo.HasTrustCode(TrustCodes.CanUseCleaningListsWithExtraAccess);
                       
-            F2Case f2Case = Read(caseNodeId);
-
-            CaseHandler.DisableNodeAccessChecksOnReads = oldDisableNodeAccessChecksOnReads;
+            F2Case f2Case;
+            try
+            {
+                f2Case = Read(caseNodeId);
+            }
+            finally
+            {
+                CaseHandler.DisableNodeAccessChecksOnReads = oldDisableNodeAccessChecksOnReads;
+            }
             
             // A missing case and an unreadable case give the same access-denied error, so the
             // caller cannot tell whether the node exists.
