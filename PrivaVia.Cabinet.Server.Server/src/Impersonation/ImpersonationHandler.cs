@@ -70,9 +70,9 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
             {
                 int userToImpersonateStaffId = impersonation.StaffId;
                 int onBehalfOfUserId = impersonation.OnBehalfOfStaffId;
-                // Another active Approval entry for the same pair still needs the group
-                // membership, so it is removed only when none is left.
-                Impersonation imp = GetImpersonation(userToImpersonateStaffId, onBehalfOfUserId, ImpersonationScope.Approvals);
+                // Another active or future Approval entry for the same pair still needs the group
+                // membership, which it got when it was created, so it is removed only when none is left.
+                Impersonation imp = GetListOfUsersWhoCanImpersonate(onBehalfOfUserId, ImpersonationScope.Approvals, ActiveIntervals.ActiveAndFutrure).FirstOrDefault(i => i.StaffId == userToImpersonateStaffId);
                 if (imp == null)
                 {
                     int? groupId = UserHandler.GetOnBehalfOfApproverGroupId(UserIdentification.FromStaffId(onBehalfOfUserId), CurrentUserInformation.CurrentUserInfo);

@@ -2,6 +2,7 @@ using PrivaVia.Cabinet.Server.Server.Impersonation;
 using PrivaVia.ErrorHandling;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Impersonation;
+using PrivaVia.Tests.Database;
 using Xunit;
 
 namespace PrivaVia.Tests.Parties
@@ -26,6 +27,24 @@ namespace PrivaVia.Tests.Parties
                 Assert.Throws<ValidationException>(() => service.CreateImpersonation(Args(now.AddDays(3), now.AddDays(2)))).Message);
             Assert.Equal("Cannot create impersonations in the past.",
                 Assert.Throws<ValidationException>(() => service.CreateImpersonation(Args(null, now.AddDays(-1)))).Message);
+        }
+
+        // The approver group membership that a later Approval entry of the same pair was given when it
+        // was created stays when an earlier entry is deleted: the lookup of remaining entries counts future ones.
+        [Fact]
+        public void Deleting_an_approval_entry_looks_for_remaining_active_and_future_entries_of_the_pair()
+        {
+            PartyTestUser.SignIn(3);
+            using (var recorder = new StatementRecorder())
+            {
+                // Nothing runs, so the table is missing.
+                Assert.ThrowsAny<IndexOutOfRangeException>(() => new ImpersonationHandler().AfterDelete(
+                    new Impersonation { StaffId = 8, OnBehalfOfStaffId = 7, Scope = ImpersonationScope.Approvals }));
+
+                var lookup = Assert.Single(recorder.Statements);
+                Assert.Contains("ActiveTo IS NULL OR ActiveTo > GETDATE()", lookup);
+                Assert.DoesNotContain("ActiveFrom < GETDATE()", lookup);
+            }
         }
 
         [Fact]
