@@ -53,15 +53,15 @@ namespace PrivaVia.Cabinet.Server.Server.Impersonation
             // Validation runs before anything is written.
             ValidateCreateImpersonation(userToImpersonateStaffId, onBehalfOfUserId, args);
 
+            // This runs before the row is created, so nothing is stored while the change waits
+            // for approval.
+            if (!approved && new AdministratorControlService().IsOnBehalfOfUnderApproval)
+                throw new AdministratorControlChangesException(_("Adding on-behalf-of is under approval. Do you want to start the approval now?"), _("Adding on-behalf-of is under approval"));
+
             Logger.DebugFormat("Adding impersonation. User {0} can now act on behalf of on user {1}", args.User, args.OnBehalfOfUser);
 
             var impersonation = Handler.Create(userToImpersonateStaffId, onBehalfOfUserId, 
                 args.Scope, args.NotificationType, args.NotificationOrgId, args.ActiveFrom, args.ActiveTo);
-
-            // This runs after the row is created, so the exception is raised with the entry
-            // already stored.
-            if (!approved && new AdministratorControlService().IsOnBehalfOfUnderApproval)
-                throw new AdministratorControlChangesException(_("Adding on-behalf-of is under approval. Do you want to start the approval now?"), _("Adding on-behalf-of is under approval"));
 
             return impersonation.ToDTO(CurrentUserInformation.CurrentUserId);
         }
