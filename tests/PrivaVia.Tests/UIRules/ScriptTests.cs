@@ -1,5 +1,6 @@
 using PrivaVia.Cabinet.Server.Scripting;
 using PrivaVia.Cabinet.Server.Scripting.F2Script;
+using PrivaVia.Cabinet.Server.Scripting.F2Script.Values;
 using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.Calculation.Environment;
 using PrivaVia.F2.UIRules.Utility.Types;
@@ -41,6 +42,17 @@ namespace PrivaVia.Tests.UIRules
                 new Dictionary<string, object>(ExpressionTests.Values) { ["scores"] = new[] { 1L, 3L, 4L } });
             Assert.True(result.Success, string.Join("\n", result.Errors ?? new List<string>()));
             Assert.Equal(8L, result.Output);
+        }
+
+        // Text past the log's fixed buffer fails the write itself, and leaves nothing for Dispose, which the log's finalizer calls, to flush.
+        [Fact]
+        public void Log_text_past_the_buffer_fails_its_own_write_and_disposing_the_log_flushes_nothing()
+        {
+            var log = new F2ScriptLog();
+            log.Write(new string('x', log.LogSize.Value));
+
+            Assert.Throws<NotSupportedException>(() => log.Write("y"));
+            log.Dispose();
         }
 
         [Fact]

@@ -52,10 +52,12 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values
 			if (LogWriter != null) return;
 
 			// The MemoryStream wraps a fixed array and cannot grow, so text beyond this size makes
-			// the stream throw. The size is read only here, at first use.
+			// the stream throw. The size is read only here, at first use. The writer flushes on
+			// each write, so that throw comes from the script's own write and no text is left in
+			// the writer for Dispose, or the finalizer, to flush into the full stream.
 			LogBuffer = new byte[RubyAppSettings.CustomLogBufferSize];
 			LogBufferStream = new MemoryStream(LogBuffer);
-			LogWriter = new StreamWriter(LogBufferStream, LogEncoding);
+			LogWriter = new StreamWriter(LogBufferStream, LogEncoding) { AutoFlush = true };
 		}
 
 		public void Write(string str)
@@ -74,8 +76,7 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script.Values
 		{
 			if (LogWriter == null) return "";
 
-			// StreamWriter holds characters in its own buffer, so flush before reading Position or
-			// the newest text is missing.
+			// Flushed before reading Position, so Position counts all written text.
 			LogWriter.Flush();
 			var logContent = LogEncoding.GetString(LogBuffer, 0, (int)LogBufferStream.Position);
 			// Rewinding lets later writes overwrite the old bytes; the Position bound on the next
