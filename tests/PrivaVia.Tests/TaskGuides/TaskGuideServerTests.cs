@@ -10,6 +10,7 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
+using PrivaVia.Cabinet.Server.Server.TaskManagement.Utility;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using PrivaVia.ErrorHandling;
@@ -189,6 +190,21 @@ namespace PrivaVia.Tests.TaskGuides
 
             Assert.Equal(new[] { "shown:True", "failing:False" }, processes.Select(p => p.ItemKey + ":" + p.Visible));
             Assert.Equal(new[] { "hidden:False:True", "always:True:False" }, processes[0].Tasks.Select(t => $"{t.ItemKey}:{t.Visible}:{t.Complete}"));
+        }
+
+        private class FailedAction : ICheckTransactionalComplete
+        {
+            public bool TransactionalTaskExecution { get; set; } = true;
+            public bool TransactionalComplete() => false;
+            public IEnumerable<string> GetErrorMessages() => new[] { "No receiver", "No title" };
+        }
+
+        [Fact]
+        public void A_transactional_action_that_fails_is_named_with_the_count_of_its_errors()
+        {
+            var error = Assert.Throws<CheckTransactionalCompleteHelper.TransactionalCompleteException>(() => CheckTransactionalCompleteHelper.ThrowOnError(new FailedAction(), "Archive"));
+
+            Assert.Equal("The action 'Archive' could not be completed due to 2 underlying errors. Correct the errors and try again.", error.Message);
         }
 
         private const string Filter = "<IgnoreFilter xmlns=\"http://privavia.com/ignorefilter/filter/schema/2015/03/31\" Key=\"PublicDisclosure\">" +

@@ -129,28 +129,28 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScripts
 
         public ICheckTransactionalComplete CompleteTaskAction(long? taskId, string itemKey, CompleteTaskDefinition completeTask, ExecuteStepResult stepResult)
         {
-            var result = InTransaction(() => taskManagementService.CompleteTask(new CompleteTaskArgs { CaseNodeId = caseNodeId, TaskId = GetTask(taskId, itemKey).Id }));
+            var result = InTransaction("CompleteTask", () => taskManagementService.CompleteTask(new CompleteTaskArgs { CaseNodeId = caseNodeId, TaskId = GetTask(taskId, itemKey).Id }));
             stepResult.Results.Add(new ExecuteCompleteTaskActionResult { ItemKey = itemKey, IgnoreErrors = completeTask.IgnoreErrors, Result = result });
             return result;
         }
 
         public ICheckTransactionalComplete UnCompleteTaskAction(long? taskId, string itemKey, UnCompleteTaskDefinition unCompleteTask, ExecuteStepResult stepResult)
         {
-            var result = InTransaction(() => taskManagementService.UnCompleteTask(new CompleteTaskArgs { CaseNodeId = caseNodeId, TaskId = GetTask(taskId, itemKey).Id }));
+            var result = InTransaction("UncompleteTask", () => taskManagementService.UnCompleteTask(new CompleteTaskArgs { CaseNodeId = caseNodeId, TaskId = GetTask(taskId, itemKey).Id }));
             stepResult.Results.Add(new ExecuteCompleteTaskActionResult { ItemKey = itemKey, IgnoreErrors = unCompleteTask.IgnoreErrors, Result = result, IsComplete = false });
             return result;
         }
 
         public ICheckTransactionalComplete ExecuteTaskAction(long? taskId, string itemKey, ExecuteTaskDefinition executeTask, ExecuteStepResult stepResult)
         {
-            var result = InTransaction(() => taskManagementService.ExecuteTask(new ExecuteTaskArgs { CaseNodeId = caseNodeId, TaskId = GetTask(taskId, itemKey).Id }));
+            var result = InTransaction("ExecuteTask", () => taskManagementService.ExecuteTask(new ExecuteTaskArgs { CaseNodeId = caseNodeId, TaskId = GetTask(taskId, itemKey).Id }));
             stepResult.Results.Add(new ExecuteExecuteTaskActionResult { ItemKey = itemKey, IgnoreErrors = executeTask.IgnoreErrors, Result = result });
             return result;
         }
 
         public ICheckTransactionalComplete ExecuteActionTaskAction(long? taskId, string taskItemKey, ExecuteActionTaskActionDefinition executeAction, ExecuteStepResult stepResult)
         {
-            var result = InTransaction(() =>
+            var result = InTransaction(executeAction.ActionName, () =>
             {
                 var task = GetTask(taskId, taskItemKey);
                 // A web push task's actions are named by their key, the other actions by their name.
@@ -167,7 +167,7 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScripts
 
         public ICheckTransactionalComplete DeleteReplyLinkAction(long? taskId, string itemKey, DeleteReplyLinkDefinition deleteReplyLink, ExecuteStepResult stepResult)
         {
-            var result = InTransaction(() => taskManagementService.DeleteReplyProcess(new DeleteReplyProcessArgs { CaseNodeId = caseNodeId, TaskId = GetTask(taskId, itemKey).Id }));
+            var result = InTransaction("DeleteReplyLink", () => taskManagementService.DeleteReplyProcess(new DeleteReplyProcessArgs { CaseNodeId = caseNodeId, TaskId = GetTask(taskId, itemKey).Id }));
             stepResult.Results.Add(new ExecuteDeleteReplyLinkResult
             {
                 ItemKey = itemKey, IgnoreErrors = deleteReplyLink.IgnoreErrors, Errors = result.GetErrorMessages().Select(m => new MessageWithIgnored(m, false)).ToList()
@@ -184,15 +184,15 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideScripts
 
         /// <summary>
         /// With transactional task execution, an action whose related actions failed throws, so that
-        /// its transaction is rolled back.
+        /// its transaction is rolled back; the message names the action by actionName.
         /// </summary>
-        private T InTransaction<T>(Func<T> call) where T : ICheckTransactionalComplete
+        private T InTransaction<T>(string actionName, Func<T> call) where T : ICheckTransactionalComplete
         {
             T result = default;
             taskManagementService.RetryOnSqlDeadlockWithTransaction(() =>
             {
                 result = call();
-                CheckTransactionalCompleteHelper.ThrowOnError(result);
+                CheckTransactionalCompleteHelper.ThrowOnError(result, actionName);
             }, startRebusTransactions, $"Task guide script '{script.Name}' on case with nodeid '{caseNodeId}' failed.");
             return result;
         }

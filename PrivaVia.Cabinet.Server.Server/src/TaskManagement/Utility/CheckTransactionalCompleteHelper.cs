@@ -17,21 +17,21 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.Utility
 
         /// <summary>
         /// Throws only when the task runs transactionally and has not completed; otherwise returns
-        /// silently.
+        /// silently. The message names the action by actionName.
         /// </summary>
-        public static void ThrowOnError(ICheckTransactionalComplete tc)
+        public static void ThrowOnError(ICheckTransactionalComplete tc, string actionName)
         {
             if (tc.TransactionalTaskExecution && !tc.TransactionalComplete())
             {
                 var subErrors = tc.GetErrorMessages().ToList();
 
                 TransactionalCompleteException ex;
-                // The plural overload gets the count for its message, so more than one sub error
-                // chooses the plural text; zero or one error uses the singular text.
+                // More than one sub error chooses the plural text, which also gets the count; zero
+                // or one error uses the singular text.
                 if (subErrors.Count > 1)
-                    ex = new TransactionalCompleteException(_("The action '{0}' could not be completed due to {1} underlying errors. Correct the errors and try again.", "The action '{0}' could not be completed due to an underlying error. Correct the error and try again.", subErrors.Count), subErrors);
+                    ex = new TransactionalCompleteException(_("The action '{0}' could not be completed due to {1} underlying errors. Correct the errors and try again.", actionName, subErrors.Count), subErrors);
                 else
-                    ex = new TransactionalCompleteException(_("The action '{0}' could not be completed due to an underlying error. Correct the error and try again."), subErrors);
+                    ex = new TransactionalCompleteException(_("The action '{0}' could not be completed due to an underlying error. Correct the error and try again.", actionName), subErrors);
 
                 throw ex;
             }
