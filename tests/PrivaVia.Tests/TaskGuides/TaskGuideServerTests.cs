@@ -11,6 +11,8 @@ using PrivaVia.Cabinet.Server.Server.TaskManagement.InfoFieldsParsing;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Expressions;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideValidating;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.Utility;
+using PrivaVia.Castle;
+using PrivaVia.DBAppSettings;
 using PrivaVia.Product.F2.Common.TaskManagement.Fields;
 using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using PrivaVia.ErrorHandling;
@@ -190,6 +192,29 @@ namespace PrivaVia.Tests.TaskGuides
 
             Assert.Equal(new[] { "shown:True", "failing:False" }, processes.Select(p => p.ItemKey + ":" + p.Visible));
             Assert.Equal(new[] { "hidden:False:True", "always:True:False" }, processes[0].Tasks.Select(t => $"{t.ItemKey}:{t.Visible}:{t.Complete}"));
+        }
+
+        [Fact]
+        public void A_task_introduction_read_from_a_file_is_checked_for_its_localization()
+        {
+            string dir = GuideFolder("intro.guide.xml", string.Format(Guide, "Intro", "true").Replace("<Variables>", "<Features><Localize>true</Localize></Features><Variables>")
+                .Replace(" Visible=\"Ready\" />", "><Tasks><Task Title=\"Read\" ItemKey=\"read\"><Introduction FileName=\"intro.txt\" /></Task></Tasks></Process>"),
+                "Texts/intro.txt", "Read the letter first");
+            var cache = ObjectContainer.PrivaViaInstance.Resolve<IDBAppSettingCache>();
+            try
+            {
+                TestSetup.Settings.Values["TaskGuideShouldThrowOnMissingLocalization"] = "true";
+                cache.DBAppSettingsChanged(new List<DBAppSettingLight> { new DBAppSettingLight { Name = "TaskGuideShouldThrowOnMissingLocalization" } });
+
+                var error = Assert.Throws<ValidationException>(() => new TaskGuideParser(dir).ParseFullGuide("intro"));
+                Assert.Contains("Did not find a localization for text 'Read the letter first' in 'Introduction' in Task with ItemKey 'read'", string.Join("\n", error.Errors.Select(e => e.Message)));
+            }
+            finally
+            {
+                TestSetup.Settings.Values.Remove("TaskGuideShouldThrowOnMissingLocalization");
+                cache.DBAppSettingsChanged(new List<DBAppSettingLight> { new DBAppSettingLight { Name = "TaskGuideShouldThrowOnMissingLocalization" } });
+                Directory.Delete(dir, true);
+            }
         }
 
         private class FailedAction : ICheckTransactionalComplete

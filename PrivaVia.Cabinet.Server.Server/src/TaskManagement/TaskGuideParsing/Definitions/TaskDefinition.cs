@@ -114,17 +114,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing.Definit
             if (String.IsNullOrWhiteSpace(Title))
                 args.Errors.Add(new CheckError(String.Format("The guide XML file: '{0}' contains a task where 'Title' is empty", args.GuideKey)));
 
-            // This must run before Description.Check, because it loads the file content into
-            // Description.Text, which that check then sees.
+            // These must run before Description.Check and Introduction.Check, because they load the
+            // file content into Description.Text and Introduction.Text, which those checks then see.
             CheckDescriptionInternal("task", args.ExternalTextPath, args.Errors);
+            CheckIntroductionInternal("task", args.ExternalTextPath, args.Errors);
 
             Description?.Check(args, " in 'Description' in Task with ItemKey '" + ItemKey + "'");
             Introduction?.Check(args, " in 'Introduction' in Task with ItemKey '" + ItemKey + "'");
-
-            // This runs after Introduction.Check, so that check sees the Text from the XML and not
-            // the file content loaded here.
-            CheckIntroductionInternal("task", args.ExternalTextPath, args.Errors);
-
 
             // The validation contexts are checked in global scope, without the task's record
             // scope.
