@@ -11,11 +11,7 @@ namespace PrivaVia.Cabinet.Server.Scripting.F2Script.TypeConstruction
 	public class ExtendedTypeFactory : SharedExtendableTypeFactory
 	{
 		public override F2ScriptCaseType Case(F2ScriptTypeEnvironment typeEnvironment, bool isWritable, bool isImported) => new F2ScriptCaseTypeExtended(typeEnvironment, isWritable, isImported);
-		/// <summary>
-		/// Dossier builds the base type, so dossiers made through this factory carry no default
-		/// value.
-		/// </summary>
-		public override F2ScriptDossierType Dossier(F2ScriptTypeEnvironment typeEnvironment) => new F2ScriptDossierType(typeEnvironment);
+		public override F2ScriptDossierType Dossier(F2ScriptTypeEnvironment typeEnvironment) => new F2ScriptDossierTypeExtended(typeEnvironment);
 		/// <summary>
 		/// The enum type is created with a default value of an empty entry.
 		/// </summary>
