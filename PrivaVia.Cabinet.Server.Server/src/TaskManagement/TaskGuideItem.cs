@@ -154,52 +154,49 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement
                         throw new ValidationException($"Invalid task referenced by item key '{ItemKey}' in task '{Title}'. {ex.Message}");
                     }
                 }
-                
-                
-                // Only runs when RelatedItemActions is not null. A web push or action task with no
-                // related actions gets none of its per-action entries.
-                if (args.TaskGuideItemDefinition is WebPushTaskDefinition webPushTaskDefinition)
-                {
-                    foreach (var action in webPushTaskDefinition.Actions)
-                    {
-                        foreach (var relatedItemActionDefinition in action.RelatedItemActions)
-                        {
-                            var actionTargetType =
-                                args.TaskGuideDefinition.GetActionTargetType(relatedItemActionDefinition.ItemKey);
-                            ItemActions.Add(new ItemAction(relatedItemActionDefinition, actionTargetType, 
-                                ActionSourceType.TaskGuideItem, actionKey:action.Key)
-                                {
-                                    ExecutedOn = ExecuteOnActions.WebPushAction,
-                                });
-                        }
+            }
 
-                        if (action.CaseAction != null)
-                        {
-                            ItemActions.Add(new ItemAction(action.CaseAction, ActionSourceType.TaskGuideItem, actionKey: action.Key));
-                        }
+            if (args.TaskGuideItemDefinition is WebPushTaskDefinition webPushTaskDefinition)
+            {
+                foreach (var action in webPushTaskDefinition.Actions)
+                {
+                    foreach (var relatedItemActionDefinition in action.RelatedItemActions)
+                    {
+                        var actionTargetType =
+                            args.TaskGuideDefinition.GetActionTargetType(relatedItemActionDefinition.ItemKey);
+                        ItemActions.Add(new ItemAction(relatedItemActionDefinition, actionTargetType, 
+                            ActionSourceType.TaskGuideItem, actionKey:action.Key)
+                            {
+                                ExecutedOn = ExecuteOnActions.WebPushAction,
+                            });
+                    }
+
+                    if (action.CaseAction != null)
+                    {
+                        ItemActions.Add(new ItemAction(action.CaseAction, ActionSourceType.TaskGuideItem, actionKey: action.Key));
                     }
                 }
-                else if (args.TaskGuideItemDefinition is ActionTaskDefinition actionTaskDefinition)
+            }
+            else if (args.TaskGuideItemDefinition is ActionTaskDefinition actionTaskDefinition)
+            {
+                // Only web push entries of an action task add actions; any other action kind
+                // is skipped.
+                foreach (var actionTaskActionDef in actionTaskDefinition.ActionTaskActions.OfType<ActionTaskWebPushDefinition>())
                 {
-                    // Only web push entries of an action task add actions; any other action kind
-                    // is skipped.
-                    foreach (var actionTaskActionDef in actionTaskDefinition.ActionTaskActions.OfType<ActionTaskWebPushDefinition>())
+                    foreach (var relatedItemActionDefinition in actionTaskActionDef.RelatedItemActions)
                     {
-                        foreach (var relatedItemActionDefinition in actionTaskActionDef.RelatedItemActions)
-                        {
-                            var actionTargetType =
-                                args.TaskGuideDefinition.GetActionTargetType(relatedItemActionDefinition.ItemKey);
-                            ItemActions.Add(new ItemAction(relatedItemActionDefinition, actionTargetType, 
-                                ActionSourceType.TaskGuideItem, actionKey:actionTaskActionDef.Key) 
-                                {
-                                    ExecutedOn = ExecuteOnActions.WebPushAction,
-                                });
-                        }
-                        
-                        if (actionTaskActionDef.CaseAction != null)
-                        {
-                            ItemActions.Add(new ItemAction(actionTaskActionDef.CaseAction, ActionSourceType.TaskGuideItem, actionKey: actionTaskActionDef.Key));
-                        }
+                        var actionTargetType =
+                            args.TaskGuideDefinition.GetActionTargetType(relatedItemActionDefinition.ItemKey);
+                        ItemActions.Add(new ItemAction(relatedItemActionDefinition, actionTargetType, 
+                            ActionSourceType.TaskGuideItem, actionKey:actionTaskActionDef.Key) 
+                            {
+                                ExecutedOn = ExecuteOnActions.WebPushAction,
+                            });
+                    }
+                    
+                    if (actionTaskActionDef.CaseAction != null)
+                    {
+                        ItemActions.Add(new ItemAction(actionTaskActionDef.CaseAction, ActionSourceType.TaskGuideItem, actionKey: actionTaskActionDef.Key));
                     }
                 }
             }
