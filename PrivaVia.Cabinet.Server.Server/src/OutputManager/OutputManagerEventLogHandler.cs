@@ -32,9 +32,9 @@ namespace PrivaVia.Cabinet.Server.Server.OutputManager
             return Handler.Get(id, useLock);
         }
 
-        public List<OutputManagerEventLogEntry> Read(long dispatchId)
+        public List<OutputManagerEventLogEntry> Read(long dispatchItemId)
         {
-            return Handler.Read("DispatchId = @param1", dispatchId);
+            return Handler.Read("DispatchItemId = @param1", dispatchItemId);
         }
 
         /// <summary>
