@@ -24,13 +24,15 @@ namespace PrivaVia.Cabinet.Server.Server.Party
       var list = new List<PartyGridItemDTO>();
       foreach (DataRow dt in arg.Table.Rows)
       {
-        // The ID-number column becomes the result of the CPR validity check, so the DTO gets a
-        // check result rather than the raw string.
+        // The ID-number column becomes the result of the CPR/CVR validity check, so the DTO gets a
+        // check result rather than the raw string. The minimum length is that of a CPR number, so an
+        // organisation's eight-digit CVR number is checked against the format alone.
+        var cvrCpr = PartyHandlerUtility.GetIf<string>("CVRCPR", dt);
         var party =
           new PartyGridItemDTO(PartyHandlerUtility.GetIf<int?>("docId", dt),
             PartyHandlerUtility.GetIf<string>("name", dt),
             PartyHandlerUtility.GetIf<int?>("DocSearchId", dt),
-            CPRCVRUtility.IsValidCprNumberWithNullAndLengthCheck(PartyHandlerUtility.GetIf<string>("CVRCPR", dt)),
+            (bool)dt["isOrganization"] ? !string.IsNullOrEmpty(cvrCpr) && CPRCVRUtility.IsValidCprNumber(cvrCpr) : CPRCVRUtility.IsValidCprNumberWithNullAndLengthCheck(cvrCpr),
             PartyHandlerUtility.GetIf<string>("eMail", dt),
             PartyHandlerUtility.GetIf<string>("phone", dt),
             PartyHandlerUtility.GetIf<string>("mobilePhone", dt),

@@ -1,12 +1,17 @@
+using System.Data;
+using System.Reflection;
 using Castle.MicroKernel.Registration;
 using PrivaVia.Cabinet.Server.Server;
 using PrivaVia.Cabinet.Server.Server.CPR;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
+using PrivaVia.Cabinet.Server.Server.Party;
 using PrivaVia.Castle;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CPR;
 using PrivaVia.Product.F2.Common.CurrentUser;
 using PrivaVia.Product.F2.Common.Members;
+using PrivaVia.Product.F2.Common.Party;
+using PrivaVia.Product.F2.Common.SearchTemplates.DTOs;
 using PrivaVia.Tests.Database;
 using Xunit;
 using ResultType = PrivaVia.Product.F2.Common.EsdhPartySearchArguments.ResultObjectType;
@@ -104,6 +109,36 @@ namespace PrivaVia.Tests.Parties
                 Assert.Contains("WHERE 1=1 and authorityId = @currentAuthorityId AND (DIFFERENCE(name, @like) = 4 or DIFFERENCE(email, @email) = 4 or DIFFERENCE(name, @email) = 4)",
                     Assert.Single(recorder.Statements));
             }
+        }
+
+        [Fact]
+        public void A_found_organisation_with_an_eight_digit_cvr_number_is_shown_as_having_one()
+        {
+            PartyTestUser.SignIn(3);
+            var table = new DataTable();
+            foreach (var column in new[] { "name", "CVRCPR", "eMail", "phone", "mobilePhone", "address1", "syncKey", "parentOrganizationName", "role",
+                "membershipOrganizationTitle", "specificPartyName", "specificPartyEmail", "sentByEmailAdress", "sentByName", "CPRStatusCode", "Telefax", "Web", "ContactPerson" })
+                table.Columns.Add(column, typeof(string));
+            foreach (var column in new[] { "docId", "DocSearchId", "TopPartyId", "membershipId", "accessRestrictedToUnitID" })
+                table.Columns.Add(column, typeof(int));
+            foreach (var column in new[] { "IsExternal", "IsPrivate", "isActive", "isOrganization", "isDistributionList", "isTeam", "ProtectedAddress" })
+                table.Columns.Add(column, typeof(bool));
+            foreach (var isOrganization in new[] { true, false })
+            {
+                var row = table.NewRow();
+                foreach (DataColumn column in table.Columns)
+                    row[column] = column.DataType == typeof(bool) ? (object)false : DBNull.Value;
+                row["isOrganization"] = isOrganization;
+                row["CVRCPR"] = "12345678";
+                table.Rows.Add(row);
+            }
+
+            var readParties = typeof(PartyGridItemHandler).GetMethod("ReadParties", BindingFlags.NonPublic | BindingFlags.Static);
+            var items = (List<PartyGridItemDTO>)readParties.Invoke(null, new object[] { (table, (Dictionary<int, List<List<SearchTemplateSearchValue>>>)null) });
+
+            Assert.True(items[0].HasCPR);
+            // A user's number is a CPR number, which is longer.
+            Assert.False(items[1].HasCPR);
         }
 
         [Fact]
