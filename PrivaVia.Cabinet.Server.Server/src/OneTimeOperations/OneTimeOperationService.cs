@@ -64,9 +64,9 @@ namespace PrivaVia.Cabinet.Server.Server.OneTimeOperations
 			string transactionId,
 			out string correlationId)
 		{
-			// Only checks whether a committed row exists and inserts nothing. Two callers can both
-			// get true before either commits, and the later Commit fails on the duplicate key.
-			var item = this.OneTimeOperationHandler.ReadSingleNullable(true, "TransactionId = @param1", new AnsiString(transactionId));
+			// Inserts nothing, but holds the key range locked until the caller's transaction ends,
+			// so a second caller with the same id waits and then sees the committed row.
+			var item = this.OneTimeOperationHandler.ReadFromRawSql("select * from [OneTimeOperation] with (updlock, holdlock) where [TransactionId] = @param1", new AnsiString(transactionId)).SingleOrDefault();
 
 			correlationId = item?.CorrelationId;
 
@@ -84,8 +84,8 @@ namespace PrivaVia.Cabinet.Server.Server.OneTimeOperations
 			string correlationId,
 			DateTime? now = null)
 		{
-			// Call this only after the operation has succeeded; until then AcquireOperationLock
-			// keeps returning true.
+			// Call this only after the operation has succeeded, in the transaction that acquired the
+			// lock; without the row, AcquireOperationLock returns true again once that transaction ends.
 			var otItem = new OneTimeOperation(transactionId, correlationId, now);
 
 			this.OneTimeOperationHandler.Create(otItem);
