@@ -147,14 +147,14 @@ namespace PrivaVia.Cabinet.Server.Server
 
       //opdater last active
       var now = db.GetDatabaseTime();
-      // The first access after a cache miss pushes ExpirationTime forward by ExtensionSeconds,
+      // The first access after a cache miss sets ExpirationTime to ExtensionSeconds after now,
       // which AddUser stored as the whole lifetime or 0. A 7-day extending session read on day 3
-      // now ends on day 14, counted from the old expiry rather than from now. Sessions created
-      // without extension keep their fixed end because the added seconds are 0.
+      // now ends on day 10, a lifetime from this access. Sessions created without extension keep
+      // their fixed end because their seconds are 0.
       command = db.BuildCommand(@"
         UPDATE Sessions WITH (UPDLOCK, HOLDLOCK) 
            SET LastActive = @LastActive,
-               ExpirationTime = DATEADD(second, ExtensionSeconds, ExpirationTime)
+               ExpirationTime = CASE WHEN ExtensionSeconds > 0 THEN DATEADD(second, ExtensionSeconds, @LastActive) ELSE ExpirationTime END
          WHERE SessionGuid = @SessionGuid");
       command.Parameters.Add("@SessionGuid", SqlDbType.VarChar, 50).Value = sessionguid.ToString();
       command.Parameters.Add("@LastActive", SqlDbType.DateTime).Value = now;
