@@ -135,7 +135,7 @@ WHERE sm.IsDeleted = 0");
         {
             // Selects pop-ups inside their show window that have not yet been pushed; the
             // SentToSignalR flag keeps each one from being pushed twice.
-            return systemMessageHandler.Read("\r\n    ShowFrom <= GETDATE() AND GETDATE() < ShowTo\r\n AND Type = " + (int)SystemMessageType.SystemMessageTypePush + "\r\n AND IsDeleted = 0\r\n AND SentToSignalR = 0");
+            return systemMessageHandler.Read("\r\n    ShowFrom <= GETDATE() AND (ShowTo IS NULL OR GETDATE() < ShowTo)\r\n AND Type = " + (int)SystemMessageType.SystemMessageTypePush + "\r\n AND IsDeleted = 0\r\n AND SentToSignalR = 0");
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ WHERE sm.IsDeleted = 0");
 SELECT COUNT(*)
 FROM SystemMessage sm
 WHERE IsDeleted = 0
-  AND ShowFrom <= GETDATE() AND GETDATE() < ShowTo
+  AND ShowFrom <= GETDATE() AND (ShowTo IS NULL OR GETDATE() < ShowTo)
   AND Type in (" + GetTypeString(type) + @")
   AND NOT EXISTS (
   SELECT 1 FROM SystemMessageViewer smv
@@ -181,9 +181,9 @@ WHERE IsDeleted = 0
             // The where clause refers to the user as @param2, so the user id has to be the second
             // argument after the type.
             return systemMessageHandler.Read(@"
-    ShowFrom <= GETDATE() AND GETDATE() < ShowTo
+    ShowFrom <= GETDATE() AND (ShowTo IS NULL OR GETDATE() < ShowTo)
 AND IsDeleted = 0 
-AND ShowFrom <= GETDATE() AND GETDATE() < ShowTo
+AND ShowFrom <= GETDATE() AND (ShowTo IS NULL OR GETDATE() < ShowTo)
 AND Type in (" + GetTypeString(type) + @")
 AND NOT EXISTS (
     SELECT 1 FROM SystemMessageViewer smv 

@@ -71,9 +71,9 @@ namespace PrivaVia.Cabinet.Server.Server.SystemMessage
             Validate(message);
             Handler.UpdateSystemMessage(message);
             var updated = Handler.Get(message.Id);
-            // On update the event is raised only for an unsent pop-up inside its show window, so
-            // messages already pushed are not raised again.
-            if (updated.SentToSignalR == false && updated.Type == SystemMessageType.SystemMessageTypePush && updated.ShowFrom <= DateTime.Now && updated.ShowTo >= DateTime.Now)
+            // On update the event is raised only for an unsent pop-up inside its show window (one
+            // without ShowTo has no end), so messages already pushed are not raised again.
+            if (updated.SentToSignalR == false && updated.Type == SystemMessageType.SystemMessageTypePush && updated.ShowFrom <= DateTime.Now && (updated.ShowTo == null || updated.ShowTo >= DateTime.Now))
             {
                 SendSystemMessageRaisedDomainEvent(updated, nameof(UpdateSystemMessage));
             }
