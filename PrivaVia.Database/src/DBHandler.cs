@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
@@ -34,8 +35,8 @@ namespace PrivaVia.Database
 		private SqlTransaction _myTransaction = null;
 		private static SqlTransaction _myGlobalTransaction = null;
 
-		private static Dictionary<int, SqlConnection> myThreadConnections = new Dictionary<int, SqlConnection>();
-		private static Dictionary<int, SqlTransaction> myThreadTransactions = new Dictionary<int, SqlTransaction>();
+		private static ConcurrentDictionary<int, SqlConnection> myThreadConnections = new ConcurrentDictionary<int, SqlConnection>();
+		private static ConcurrentDictionary<int, SqlTransaction> myThreadTransactions = new ConcurrentDictionary<int, SqlTransaction>();
 
 		public EventHandler<EventArgs<SqlCommand>> CommandCreated;
 

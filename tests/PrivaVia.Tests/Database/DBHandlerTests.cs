@@ -1,0 +1,46 @@
+using System.Linq;
+using System.Threading;
+using PrivaVia.Database;
+using Xunit;
+
+namespace PrivaVia.Tests.Database
+{
+    public class DBHandlerTests
+    {
+        [Fact]
+        public void Threads_that_start_their_thread_connections_at_once_each_keep_their_own()
+        {
+            using (new StatementRecorder())
+            {
+                var failed = 0;
+                for (var round = 0; round < 20; round++)
+                {
+                    var start = new ManualResetEventSlim();
+                    var threads = Enumerable.Range(0, 64).Select(_ => new Thread(() =>
+                    {
+                        start.Wait();
+                        try
+                        {
+                            for (var i = 0; i < 10; i++)
+                            {
+                                DBHandler.StartThreadConnection();
+                                if (!ReferenceEquals(new DBHandler().myConnection, new DBHandler().myConnection))
+                                    Interlocked.Increment(ref failed);
+                                DBHandler.CloseThreadConnection();
+                            }
+                        }
+                        catch
+                        {
+                            Interlocked.Increment(ref failed);
+                        }
+                    }) { IsBackground = true }).ToList();
+                    threads.ForEach(t => t.Start());
+                    start.Set();
+                    // A corrupted dictionary may also loop for ever.
+                    Assert.All(threads, t => Assert.True(t.Join(30000)));
+                }
+                Assert.Equal(0, failed);
+            }
+        }
+    }
+}
