@@ -24,5 +24,9 @@ namespace PrivaVia.NgDP.Sending
 			TimeStamp = timeStamp;
 			ReceiptStatus = CompletedStatus;
 		}
+
+		// For the XML serializer, which needs a parameterless constructor; JSON still uses the one above.
+		private ReceiptCommand()
+		{ }
 	}
 }

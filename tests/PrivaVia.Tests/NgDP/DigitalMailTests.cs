@@ -91,5 +91,28 @@ namespace PrivaVia.Tests.NgDP
                 }
             }
         }
+
+        [Fact]
+        public async Task A_receipt_is_dumped_as_XML_to_the_desktop()
+        {
+            var desktop = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(desktop);
+            var previous = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
+            // Mono finds the desktop folder by this variable.
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "NgDP receipt dump.txt");
+            try
+            {
+                await new BusinessReceiptDumper().SendAsync(new PrivaVia.NgDP.Sending.ReceiptCommand("2f1e4c9a-0d3b-4a57-9c1e-5b0a6f2d8e11", new DateTime(2024, 5, 2)), null);
+
+                Assert.Contains("<MessageUUID>2f1e4c9a-0d3b-4a57-9c1e-5b0a6f2d8e11</MessageUUID>", System.IO.File.ReadAllText(path));
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", previous);
+                Directory.Delete(desktop, true);
+            }
+        }
     }
 }
