@@ -3,6 +3,7 @@ using PrivaVia.F2.UIRules.Utility;
 using PrivaVia.F2.UIRules.Utility.ExpressionConversion;
 using PrivaVia.F2.UIRules.Utility.Methods;
 using PrivaVia.F2.UIRules.Utility.Types;
+using PrivaVia.Product.F2.Common.TaskManagement.Utility;
 using Xunit;
 
 namespace PrivaVia.Tests.UIRules
@@ -110,6 +111,18 @@ namespace PrivaVia.Tests.UIRules
             var comparer = ExpressionComparison.NormalizedExpressionComparer<string>(s => s, ExpressionConverterSettings.Default);
             Assert.True(comparer.Equals("new Person { name = 'Ann' }", "new Person { name = 'Ann' }"));
             Assert.False(comparer.Equals("new Person { name = 'Ann' }", "new Person { name = 'Ann', age = 3 }"));
+        }
+
+        [Fact]
+        public void Two_case_references_to_the_same_case_id_are_equal()
+        {
+            var ids = new IdentifierDeclarations(TaskManagementReferenceTypes.CaseOnly);
+            ids.DeclareProperty(new Property("parent", TaskManagementReferenceTypes.CaseReferenceType));
+            ids.DeclareProperty(new Property("origin", TaskManagementReferenceTypes.CaseReferenceType));
+            var values = new Dictionary<string, object> { ["parent"] = 42L, ["origin"] = 42L };
+
+            Assert.Equal(true, ExpressionParser.ParseAndConvert("parent = origin", ExpressionConverterSettings.Default, ids, StandardMethods.BuildRepository())
+                .Reduce(new PredicateCalculator(values)));
         }
 
         [Fact]
