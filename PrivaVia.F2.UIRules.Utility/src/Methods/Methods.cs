@@ -326,9 +326,9 @@ namespace PrivaVia.F2.UIRules.Utility.Methods
             { 
                 var firstIndex = Convert.ToInt32(GetParameterOrDefaultValue(parameters[0], typeof(long)));
                 var lastIndex = Convert.ToInt32(GetParameterOrDefaultValue(parameters[1], typeof(long)));
-                // .NET treats the second argument as a length, not an end index. For "abcdef", (1,
-                // 3) gives "bcd". An out-of-range value throws ArgumentOutOfRangeException.
-                return string_object.Substring(firstIndex, lastIndex);
+                // The end index is exclusive and becomes the length for .NET. For "abcdef", (1, 3)
+                // gives "bc". An out-of-range value throws ArgumentOutOfRangeException.
+                return string_object.Substring(firstIndex, lastIndex - firstIndex);
             }
         }
     }

@@ -114,6 +114,12 @@ namespace PrivaVia.Tests.UIRules
         }
 
         [Fact]
+        public void Substring_returns_the_text_from_the_start_index_up_to_the_end_index()
+        {
+            Assert.Equal("nn", Evaluate("name.Substring(1, 3)"));
+        }
+
+        [Fact]
         public void Two_case_references_to_the_same_case_id_are_equal()
         {
             var ids = new IdentifierDeclarations(TaskManagementReferenceTypes.CaseOnly);
