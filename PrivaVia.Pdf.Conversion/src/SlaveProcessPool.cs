@@ -628,7 +628,7 @@ namespace PrivaVia.Pdf.Conversion
 
         /// <summary>
         /// Called either with a slave already popped or with null after slaveReadyNotify fired.
-        /// With null, it pops a slave itself, and waits again if none is usable.
+        /// With null, it pops slaves itself until one is usable, and waits again if none is.
         /// </summary>
         private void SlaveReadyCallback(SlaveTask readyTask, SlaveInfo readySlave)
         {
@@ -641,9 +641,11 @@ namespace PrivaVia.Pdf.Conversion
                 slaveReadyWait = null;
                 slaveReadyNotify.Reset();
 
-                if (readySlave is null)
+                // Slaves that began shutting down are skipped, as in TaskReadyCallback, so ready
+                // slaves below them are still used.
+                while (readySlave is null || readySlave.State >= SlaveState.ShutdownRequested)
                 {
-                    if (!readyStack.TryPop(out readySlave) || readySlave.State >= SlaveState.ShutdownRequested)
+                    if (!readyStack.TryPop(out readySlave))
                     {
                         slaveReadyWait = ThreadPool.UnsafeRegisterWaitForSingleObject(
                             slaveReadyNotify,

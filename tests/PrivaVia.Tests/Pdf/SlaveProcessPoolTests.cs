@@ -1,5 +1,7 @@
+using System.Collections.Concurrent;
 using System.Collections.Specialized;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using PdfSharp.Pdf;
@@ -26,6 +28,8 @@ namespace PrivaVia.Tests.Pdf
             PdfSlaveErrorHandler onError = (slave, e) => slaveError ??= e;
             MultiProcessing.SlaveError += onError;
             MultiProcessing.SlaveException += onError;
+            // Another test may have stopped the pools.
+            MultiProcessing.StartPools();
             try
             {
                 var conversion = MultiProcessing.PdfConversionTaskAsync(engine, kind, input, dest, new PdfConverterArguments { TempPath = dir },
@@ -103,6 +107,49 @@ namespace PrivaVia.Tests.Pdf
                 // The stopped slaves' temporary folders.
                 TemporaryFileManager.Cleanup(force: true);
                 TemporaryFileManager.CleanupThrottleMinInterval = throttle;
+                AppSettingsProvider.Initialize(new NameValueCollection());
+                try { Directory.Delete(dir, true); } catch { }
+            }
+        }
+
+        // A task waits for a free slave. Then the ready slave is pushed, and above it one that began shutting down
+        // (as StopInactiveSlaves leaves one on the stack): the task goes to the ready slave below, instead of waiting
+        // for a signal that no slave gives.
+        [Fact]
+        public void AWaitingTaskGoesToTheReadySlaveBelowOneThatIsShuttingDown()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "pdfpool-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            AppSettingsProvider.Initialize(new NameValueCollection { ["Pdf.TempResourcesPath"] = dir });
+            var input = Path.Combine(dir, "letter.htm");
+            File.WriteAllText(input, "<html><body><p>Hello from the pool.</p></body></html>");
+            var dest = Path.Combine(dir, "letter.pdf");
+            var pool = (SlaveProcessPool)MultiProcessing.GetPoolForEngine(typeof(WebKitHtmlToPdfConverter));
+            T Field<T>(string name) => (T)typeof(SlaveProcessPool).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pool);
+            var readyStack = Field<ConcurrentStack<SlaveInfo>>("readyStack");
+            var stopping = new SlaveInfo(pool);
+            try
+            {
+                RunInSlave(typeof(WebKitHtmlToPdfConverter), PdfConversionTaskKind.Conversion, input, dest, dir);
+                SlaveInfo ready = null;
+                for (int i = 0; i < 300 && !readyStack.TryPop(out ready); i++) Thread.Sleep(100);
+                Field<ManualResetEvent>("slaveReadyNotify").Reset();
+                var conversion = MultiProcessing.PdfConversionTaskAsync(typeof(WebKitHtmlToPdfConverter), PdfConversionTaskKind.Conversion, input, dest,
+                    new PdfConverterArguments { TempPath = dir }, TimeSpan.FromMinutes(2), TimeSpan.FromMinutes(2), null);
+                for (int i = 0; i < 300 && Field<RegisteredWaitHandle>("slaveReadyWait") == null; i++) Thread.Sleep(100);
+
+                stopping.TransitionState(SlaveState.ShutdownRequested);
+                readyStack.Push(ready);
+                readyStack.Push(stopping);
+                Field<ManualResetEvent>("slaveReadyNotify").Set();
+                Assert.True(conversion.Wait(TimeSpan.FromSeconds(60)));
+                Assert.Equal(dest, conversion.Result);
+            }
+            finally
+            {
+                MultiProcessing.StopPools().Wait(TimeSpan.FromSeconds(20));
+                typeof(SlaveProcessPool).GetMethod("CleanupSlave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pool, new object[] { stopping });
+                TemporaryFileManager.Cleanup(force: true);
                 AppSettingsProvider.Initialize(new NameValueCollection());
                 try { Directory.Delete(dir, true); } catch { }
             }
