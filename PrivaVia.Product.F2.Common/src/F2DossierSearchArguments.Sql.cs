@@ -471,6 +471,7 @@ select * from " + this.ContentFieldsSearchFunction + "( @ContainsExpr, @UserDocI
             // The case table is filled with the same rule, applied to F2Case nodes.
             if (this.ResponsibleTypeSearch == BaseDocumentTypesSearch.Cases || this.ResponsibleTypeSearch == BaseDocumentTypesSearch.DossiersAndCases)
             {
+              this.PreSelect += PrivaVia.Database.DBHandler.DropTempTableIfExistsSQL(@"#caseResponsiblesTempTable");
               this.PreSelect += String.Format(@"CREATE TABLE #caseResponsiblesTempTable (id BigINT PRIMARY KEY)");
               string whereClauseCaseResponsibles = @"select distinct nodeId from nodeparty where nodeparty.docId in " + responsibleList + @"
                                                                 and nodeParty.active = 1

@@ -53,5 +53,21 @@ namespace PrivaVia.Tests.CabinetServer.Dossiers
                 Assert.Contains("@userId", Assert.Single(recorder.Statements));
             }
         }
+
+        // A responsible search over cases (or over dossiers and cases, the default) drops the session's case temp
+        // table before creating it, so a second such search on the same connection doesn't fail on CREATE TABLE.
+        [Fact]
+        public void A_responsible_search_over_cases_drops_the_case_temp_table_before_creating_it()
+        {
+            var args = new F2DossierSearchArguments { ResponsibleTypeSearch = BaseDocumentTypesSearch.Cases,
+                Responsibles = new List<F2DossierSearchArguments.PersonOrUnit> { new() { DocId = 12 } } };
+            var cmd = new SqlCommand();
+
+            using (new CurrentUserImpersonator(new DummyCurrentUserInformation()))
+                new F2DossierHandler().BuildSearchListSql(cmd, true, args, new List<ExtraSelectField>(), 25);
+
+            var sql = cmd.CommandText;
+            Assert.InRange(sql.IndexOf("drop table #caseResponsiblesTempTable"), 0, sql.IndexOf("CREATE TABLE #caseResponsiblesTempTable"));
+        }
     }
 }
