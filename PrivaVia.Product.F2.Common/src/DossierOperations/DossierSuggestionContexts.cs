@@ -11,7 +11,7 @@ namespace PrivaVia.Product.F2.Common.DossierOperations
 		/// <summary>
 		/// Search in dossier receiver list.
 		/// </summary>
-		Receivers = 0x0000,
+		Receivers = 0x0004,
 
 		/// <summary>
 		/// Search in case list.
