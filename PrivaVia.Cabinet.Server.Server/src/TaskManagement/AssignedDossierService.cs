@@ -65,14 +65,13 @@ namespace PrivaVia.Cabinet.Server.Server.TaskManagement {
             // Runs before the lookup so the stored value is never Ask. An existing row holding
             // Original then counts as unchanged.
             ValidateAssignedAs(ref assignedAs);
-            // This lookup has no NodeId filter and takes at most one row ordered by Id, so an item
-            // and extension row hold one attachment here. Calling again with another nodeId only
-            // updates AssignedAs and keeps the old NodeId.
+            // This lookup takes at most one row ordered by Id for this document, so another nodeId
+            // on the same item and extension row adds a row, and the same one only updates AssignedAs.
             var rows = extensionRowId == null
-                ? SimpleHandler.Read("TaskGuideInstance_Id = @taskGuideInstanceId and ItemKey = @itemKey and ExtensionRowId is null",
-                    new { taskGuideInstanceId, itemKey }, 1, "Id")
-                : SimpleHandler.Read("TaskGuideInstance_Id = @taskGuideInstanceId and ItemKey = @itemKey and ExtensionRowId = @extensionRowId",
-                    new { taskGuideInstanceId, itemKey, extensionRowId }, 1, "Id");
+                ? SimpleHandler.Read("TaskGuideInstance_Id = @taskGuideInstanceId and ItemKey = @itemKey and NodeId = @nodeId and ExtensionRowId is null",
+                    new { taskGuideInstanceId, itemKey, nodeId }, 1, "Id")
+                : SimpleHandler.Read("TaskGuideInstance_Id = @taskGuideInstanceId and ItemKey = @itemKey and NodeId = @nodeId and ExtensionRowId = @extensionRowId",
+                    new { taskGuideInstanceId, itemKey, nodeId, extensionRowId }, 1, "Id");
 
             var found = rows?.FirstOrDefault();
             if (found == null)

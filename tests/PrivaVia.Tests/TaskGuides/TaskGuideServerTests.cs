@@ -262,5 +262,20 @@ namespace PrivaVia.Tests.TaskGuides
                 Directory.Delete(dir, true);
             }
         }
+
+        // A second document attached to an item that holds one already is looked up by its own node id, so it gets its own row.
+        [Fact]
+        public void Attaching_a_document_looks_for_that_document_on_the_item()
+        {
+            using (var recorder = new PrivaVia.Tests.Database.StatementRecorder())
+            {
+                // The lock lookup finds no lock; the attachment lookup then has no table, as nothing runs.
+                Assert.ThrowsAny<Exception>(() => new AssignedDossierService().Save(1, 2, 3, "step", 44, AssignAsEnum.Copy, null));
+
+                var lookup = Assert.Single(recorder.Statements, s => s.Contains("TaskGuideAssignedDossier"));
+                Assert.Contains("NodeId = @nodeId", lookup);
+                Assert.Contains("@nodeId : Int64 = 44", lookup);
+            }
+        }
     }
 }
