@@ -317,11 +317,6 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 			// Get receiver
 			var receiver = GetReceiver(requisition);
 
-			// Receivers are set on the dossier, updating its node access, before the remote
-			// compatibility check, so a refused receiver throws after the dossier parties have
-			// already changed.
-			EsdhPartyHandler.SetReceivers(dossier, new List<EsdhParty> { receiver }, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess, CurrentUserInfo);
-
 			var featureSetVersionResult = this.DistributedRequisitionsService.GetCommonFeatureSetVersion(new Product.F2.Common.DistributedRequisitions.GetCommonFeatureSetVersionArgs
 			{
 				AcceptStaleFeatureSet = false,
@@ -347,6 +342,10 @@ namespace PrivaVia.Cabinet.Server.Server.Requisition
 				default:
 					throw new NotImplementedException();
 			}
+
+			// Receivers are set on the dossier, updating its node access, only after the remote
+			// compatibility check, so a refused receiver leaves the dossier parties unchanged.
+			EsdhPartyHandler.SetReceivers(dossier, new List<EsdhParty> { receiver }, EsdhPartyHandler.UpdateDossierNodeAccesAction.UpdateDossierNodeAccess, CurrentUserInfo);
 
 			return this.SaveDistributedRequisitionAndGetDTOWithRelatedData(requisition);
 		}
