@@ -341,9 +341,9 @@ namespace PrivaVia.Cabinet.Server.Server.Case
                 reportData["caseDeleted"] = dto.CaseDeleted;
                 reportData["dossiers"] = dto.DossierResults.Where(d => d.Success).ToList();
 
-                // A report is saved only when one was requested and the extracted data contains
-                // items that were removed.
-                if (args.GenerateReportForDeletedItems && ReportContainsItemsToCleaningListsPresented(reportData))
+                // A report is saved only when one was requested, the case has a dossier to hold it
+                // and the extracted data contains items that were removed.
+                if (args.GenerateReportForDeletedItems && caseDossiers.Any(d => d.CaseNodeId == c.NodeId) && ReportContainsItemsToCleaningListsPresented(reportData))
                 {
                     reportNodeId = AdvancedRasteringService.TrySaveReport(
                         "CasesDeletedAuditReport",
