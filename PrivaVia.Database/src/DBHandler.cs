@@ -737,14 +737,15 @@ SET CONTEXT_INFO @BinVar;";
 				}
 				catch (SqlException ex)
 				{
-					// Without a converter, a failure while starting the transaction is swallowed
-					// and the executor then runs with no transaction.
+					// Without a converter, a failure while starting the transaction is thrown as it
+					// is, so the executor never runs without its transaction.
 					if (ExceptionConverter != null)
 					{
 						var convertedException = ExceptionConverter.ConvertException(ex);
 						if (convertedException == null) throw;
 						throw convertedException;
 					}
+					throw;
 				}
 
 				try

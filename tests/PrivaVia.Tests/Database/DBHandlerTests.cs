@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using System.Linq;
 using System.Threading;
 using PrivaVia.Database;
@@ -40,6 +41,24 @@ namespace PrivaVia.Tests.Database
                     Assert.All(threads, t => Assert.True(t.Join(30000)));
                 }
                 Assert.Equal(0, failed);
+            }
+        }
+
+        [Fact]
+        public void Without_an_exception_converter_a_transaction_that_cannot_begin_fails_with_its_sql_error_and_runs_nothing()
+        {
+            var converter = DBHandler.ExceptionConverter;
+            DBHandler.ExceptionConverter = null;
+            try
+            {
+                var ran = false;
+                // No SQL Server here: opening the connection fails.
+                Assert.Throws<SqlException>(() => new DBHandler("Data Source=localhost;Initial Catalog=F2;Connect Timeout=1").ExecuteInTransaction(() => { ran = true; }));
+                Assert.False(ran);
+            }
+            finally
+            {
+                DBHandler.ExceptionConverter = converter;
             }
         }
     }
