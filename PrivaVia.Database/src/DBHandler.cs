@@ -957,7 +957,7 @@ SET CONTEXT_INFO @BinVar;";
 		{
 			var res = ExecuteScalar(sql, parameters);
 
-			if (res == null) return null;
+			if (res == null || res is DBNull) return null;
 
 			if (res is T) return new T?((T)res);
 

@@ -61,5 +61,17 @@ namespace PrivaVia.Tests.Database
                 DBHandler.ExceptionConverter = converter;
             }
         }
+
+        [Fact]
+        public void A_typed_scalar_query_whose_value_is_sql_null_gives_no_value()
+        {
+            Assert.Null(new NullScalarDBHandler().ExecuteScalarWithTypeCheck<int>("SELECT MAX(staffId) FROM Employees WHERE login = @param1", "nobody"));
+        }
+
+        /// <summary>The value that SQL Server gives for an aggregate over no rows.</summary>
+        private sealed class NullScalarDBHandler : DBHandler
+        {
+            public override object ExecuteScalar(string sql, params object[] parameters) => System.DBNull.Value;
+        }
     }
 }
