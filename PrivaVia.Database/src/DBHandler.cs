@@ -477,8 +477,8 @@ namespace PrivaVia.Database
 
 			if (APMClient != null)
 			{
-				// The span's return value is the row count of the first table; an empty result set
-				// with no table would make Tables[0] throw.
+				// The span's return value is the row count of the first table, or 0 when the
+				// statement returns no result set.
 				APMClient.ExecuteSpan(adapter.SelectCommand.CommandText, mkParamString(adapter.SelectCommand), () =>
 				{
 					try
@@ -491,7 +491,7 @@ namespace PrivaVia.Database
 						throw;
 					}
 
-					return ds == null ? 0 : ds.Tables[0].Rows.Count;
+					return ds.Tables.Count == 0 ? 0 : ds.Tables[0].Rows.Count;
 				});
 			}
 			else
