@@ -45,18 +45,22 @@ namespace PrivaVia.DataLifecycleManagement
         }
         public void SetDocumentContentCopied(int documentContentId)
         {
-            // Looks up by DocumentContentId only, not by batch, and takes the first match; if no
-            // row exists the result is null and the next line throws.
-            var dLMDocumentContentBatch = this.genericHandler.Read($"DocumentContentId=@param1", documentContentId).FirstOrDefault();
+            // Takes the most recently added row for this content id, that is the current batch's;
+            // if none exists nothing is updated.
+            var dLMDocumentContentBatch = this.genericHandler.Read($"DocumentContentId=@param1", documentContentId).OrderByDescending(b => b.Id).FirstOrDefault();
+            if (dLMDocumentContentBatch == null)
+                return;
             dLMDocumentContentBatch.Copied = true;
             this.genericHandler.Update(dLMDocumentContentBatch);
         }
 
         public void SetDocumentContentPurged(int documentContentId)
         {
-            // Same lookup rule as SetDocumentContentCopied: first row for the content id across
-            // all batches, and null when none exists.
-            var dLMDocumentContentBatch = this.genericHandler.Read($"DocumentContentId = @param1", documentContentId).FirstOrDefault();
+            // Same lookup rule as SetDocumentContentCopied: the most recently added row for the
+            // content id, and nothing is updated when none exists.
+            var dLMDocumentContentBatch = this.genericHandler.Read($"DocumentContentId = @param1", documentContentId).OrderByDescending(b => b.Id).FirstOrDefault();
+            if (dLMDocumentContentBatch == null)
+                return;
             dLMDocumentContentBatch.Purged = true;
             this.genericHandler.Update(dLMDocumentContentBatch);
         }
