@@ -477,8 +477,8 @@ namespace PrivaVia.Database
 
 			if (APMClient != null)
 			{
-				// The span's return value is the row count of the first table; an empty result set
-				// with no table would make Tables[0] throw.
+				// The span's return value is the row count of the first table, or 0 when the
+				// statement returns no result set.
 				APMClient.ExecuteSpan(adapter.SelectCommand.CommandText, mkParamString(adapter.SelectCommand), () =>
 				{
 					try
@@ -491,7 +491,7 @@ namespace PrivaVia.Database
 						throw;
 					}
 
-					return ds == null ? 0 : ds.Tables[0].Rows.Count;
+					return ds.Tables.Count == 0 ? 0 : ds.Tables[0].Rows.Count;
 				});
 			}
 			else
@@ -737,14 +737,15 @@ SET CONTEXT_INFO @BinVar;";
 				}
 				catch (SqlException ex)
 				{
-					// Without a converter, a failure while starting the transaction is swallowed
-					// and the executor then runs with no transaction.
+					// Without a converter, a failure while starting the transaction is thrown as it
+					// is, so the executor never runs without its transaction.
 					if (ExceptionConverter != null)
 					{
 						var convertedException = ExceptionConverter.ConvertException(ex);
 						if (convertedException == null) throw;
 						throw convertedException;
 					}
+					throw;
 				}
 
 				try
@@ -956,7 +957,7 @@ SET CONTEXT_INFO @BinVar;";
 		{
 			var res = ExecuteScalar(sql, parameters);
 
-			if (res == null) return null;
+			if (res == null || res is DBNull) return null;
 
 			if (res is T) return new T?((T)res);
 

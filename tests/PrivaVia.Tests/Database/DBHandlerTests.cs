@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using System.Linq;
 using System.Threading;
 using PrivaVia.Database;
@@ -41,6 +42,36 @@ namespace PrivaVia.Tests.Database
                 }
                 Assert.Equal(0, failed);
             }
+        }
+
+        [Fact]
+        public void Without_an_exception_converter_a_transaction_that_cannot_begin_fails_with_its_sql_error_and_runs_nothing()
+        {
+            var converter = DBHandler.ExceptionConverter;
+            DBHandler.ExceptionConverter = null;
+            try
+            {
+                var ran = false;
+                // No SQL Server here: opening the connection fails.
+                Assert.Throws<SqlException>(() => new DBHandler("Data Source=localhost;Initial Catalog=F2;Connect Timeout=1").ExecuteInTransaction(() => { ran = true; }));
+                Assert.False(ran);
+            }
+            finally
+            {
+                DBHandler.ExceptionConverter = converter;
+            }
+        }
+
+        [Fact]
+        public void A_typed_scalar_query_whose_value_is_sql_null_gives_no_value()
+        {
+            Assert.Null(new NullScalarDBHandler().ExecuteScalarWithTypeCheck<int>("SELECT MAX(staffId) FROM Employees WHERE login = @param1", "nobody"));
+        }
+
+        /// <summary>The value that SQL Server gives for an aggregate over no rows.</summary>
+        private sealed class NullScalarDBHandler : DBHandler
+        {
+            public override object ExecuteScalar(string sql, params object[] parameters) => System.DBNull.Value;
         }
     }
 }
