@@ -110,9 +110,9 @@ namespace PrivaVia.Product.F2.Common
 
         public override int GetHashCode()
         {
-            // Hashes the id's text, so every instance with a null id hashes the same as the empty
-            // string.
-            return string.Format("{0}", this.F2CaseId).GetHashCode();
+            // Hashes the case number's text, as Equals matches on the case number when either side
+            // has no id; a null case number hashes the same as the empty string.
+            return string.Format("{0}", this.F2CaseNumber).GetHashCode();
         }
 		#region ICollectionViewItemIdentifier Members
 		public int GetIdentifier()

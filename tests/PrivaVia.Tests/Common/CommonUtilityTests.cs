@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.Dossiers.Utility;
 using PrivaVia.Product.F2.Common.ErrorHandling;
 using PrivaVia.Product.F2.Common.PublicDocuments;
@@ -19,6 +20,14 @@ namespace PrivaVia.Tests.Common
 
             Assert.Equal(new[] { "", "unknown" }, numbers.Take(2).OrderBy(n => n));
             Assert.Equal(new[] { "2020-9", "2020-10", "2021-2" }, numbers.Skip(2));
+        }
+
+        [Fact]
+        public void A_case_without_id_is_found_in_a_hash_set_by_its_case_number()
+        {
+            var cases = new HashSet<SimpleCase> { new SimpleCase(5, "2020-1", "Title") };
+
+            Assert.Contains(new SimpleCase(null, "2020-1", "Title"), cases);
         }
 
         [Fact]
