@@ -148,6 +148,8 @@ namespace PrivaVia.StringUtility
                 // This consumes the 'end' (or whatever token ended the block).
                 tokenizer.FetchNextToken();
 
+                if (!(check is bool))
+                    throw tokenizer.BuildError("Unsupported type '{0}' for if condition", check?.GetType());
                 if ((bool)check)
                     return ifvalue;
                 else

@@ -34,6 +34,7 @@ namespace PrivaVia.Tests.Base
             Assert.Equal("Unknown function 'nothing' [line 2,13] ()", error.Message);
 
             Assert.Equal("a Division by zero [line 1,6] () b", TextMerge.Merge("a $[5 / 0]$ b", new Hashtable(), new TextMergeSettings { EmbedErrorMessages = true }));
+            Assert.Equal("a Unsupported type 'System.Int32' for if condition [line 1,8] () b", TextMerge.Merge("a $[if 1]$x$[end]$ b", new Hashtable(), new TextMergeSettings { EmbedErrorMessages = true }));
         }
     }
 }
