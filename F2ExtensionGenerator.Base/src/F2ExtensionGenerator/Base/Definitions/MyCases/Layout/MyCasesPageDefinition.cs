@@ -12,11 +12,10 @@ namespace F2ExtensionGenerator.Base.Definitions.MyCases.Layout
   public class MyCasesPageDefinition : MyCasesPageBaseDefinition, IMyCasesRequiresCheck, IMyCasesRequiresSetup, IMyCasesLayoutConstructor
   {
     /// <summary>
-    /// The two item names are distinguished only by element name; the serializer needs type
-    /// information from the base class or from XmlInclude to map them to subclasses.
+    /// Each item name maps to its own subclass of the abstract base.
     /// </summary>
-    [XmlArrayItem("QueryElement")]
-    [XmlArrayItem("WaitingReplies")]
+    [XmlArrayItem("QueryElement", typeof(MyCasesQueryElementDefinition))]
+    [XmlArrayItem("WaitingReplies", typeof(MyCasesWaitingRepliesDefinition))]
     public List<MyCasesMetaElementBaseDefinition> MetaElements { get; set; }
 
     [XmlAttribute("BackTo")]
