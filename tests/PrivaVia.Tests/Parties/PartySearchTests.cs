@@ -2,6 +2,7 @@ using System.Data;
 using System.Reflection;
 using Castle.MicroKernel.Registration;
 using PrivaVia.Cabinet.Server.Server;
+using PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess;
 using PrivaVia.Cabinet.Server.Server.CPR;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.Party;
@@ -77,6 +78,21 @@ namespace PrivaVia.Tests.Parties
             var mail = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { AutoCompleterSearchString = " ann@x " }, null);
             Assert.Contains("o1.organizationemail like @AutoCompleterSearchStringAsEMail", mail.OrganizationWhereclause);
             Assert.Equal("ann@x%", mail.Parameters["@AutoCompleterSearchStringAsEMail"]);
+        }
+
+        [Fact]
+        public void An_access_administrator_searches_active_parties_to_grant_node_access()
+        {
+            PartyTestUser.SignIn(3, (u, p) => p == RolePrivilege.PrivilegeTypeType.AccessToCPort);
+            using (var recorder = new StatementRecorder())
+            {
+                // Nothing runs, so the rows are missing.
+                Assert.ThrowsAny<IndexOutOfRangeException>(() => new ConfigurationAccessService().GetAccessParties("Anna"));
+
+                var statement = Assert.Single(recorder.Statements);
+                Assert.Contains("org.docActive = 1", statement);
+                Assert.DoesNotContain("docActive = 0", statement);
+            }
         }
 
         [Fact]

@@ -54,7 +54,7 @@ namespace PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess
                 FullTextWildcardMode = FullTextWildcardType.AutoWildcardIfSimpleQuery,
                 ReturnOnlySecurityGroupsUserAreMemberOff = CurrentUserService.Context.CurrentUserInfo.HasUserPrivilege(PrivilegeTypeType.AccessManageSearchOnlySecurityGroupsAreMemberOffIncaseOfNonAccessAdministrator),
                 ResultTypes = ResultObjectType.Users | ResultObjectType.NonSystemOrganizations | ResultObjectType.AccessGroups | ResultObjectType.Teams,
-                ActiveFilter = ActiveFilterType.Inactive,
+                ActiveFilter = ActiveFilterType.Active,
                 MembershipSelection = UserMembershipSelectionType.PickOne
             };
 
