@@ -35,8 +35,8 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
         protected int MaxResults { get; private set; }
 
         /// <summary>
-        /// Only a GetFromIndex above zero pages. A value of 0 is not an index search, but
-        /// BuildWhereClause still sets MaxResults to -1 for it.
+        /// Only a GetFromIndex above zero pages. A value of 0 is not an index search, so
+        /// BuildWhereClause keeps MaxResults for it.
         /// </summary>
         public bool IsIndexSearch { get { return SearchArguments.GetFromIndex.HasValue && SearchArguments.GetFromIndex.Value > 0; } }
 
@@ -103,15 +103,14 @@ namespace PrivaVia.Cabinet.Server.Server.EnumType
                     to,
                     sqlParts.Parameters);
             }
-            // Whenever GetFromIndex has a value the row window does the limiting, so MaxResults is
-            // passed as -1.
+            // In an index search the row window does the limiting, so MaxResults is passed as -1.
             return new SqlQueryParts
             {
                 WhereSql = whereClause,
                 Parameters = sqlParts.Parameters,
                 ExtraSelectList = sqlParts.ExtraSelectList,
                 PreSelect = sqlParts.PreSelect,
-                MaxResults = SearchArguments.GetFromIndex.HasValue ? -1 : MaxResults,
+                MaxResults = IsIndexSearch ? -1 : MaxResults,
                 OrderBy = orderByString,
             };
         }

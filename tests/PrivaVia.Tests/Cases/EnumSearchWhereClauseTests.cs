@@ -48,6 +48,15 @@ namespace PrivaVia.Tests.Cases
         }
 
         [Fact]
+        public void A_search_from_index_zero_is_not_paged_and_keeps_its_result_cap()
+        {
+            var parts = new EnumSearchWhereClauseGenerator(new EnumSearchArguments { TypeId = "DecisionCode", GetFromIndex = 0 }, 10).BuildWhereClause();
+
+            Assert.Equal("typeId = @typeId", parts.WhereSql);
+            Assert.Equal(10, parts.MaxResults);
+        }
+
+        [Fact]
         public void A_journal_plan_number_is_matched_as_a_dotted_title_prefix_and_one_id_as_a_parameter()
         {
             var parts = new EnumSearchWhereClauseGenerator(new EnumSearchArguments
