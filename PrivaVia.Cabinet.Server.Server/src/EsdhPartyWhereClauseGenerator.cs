@@ -133,11 +133,11 @@ select [key], rank from containstable(doc, docTitle, @name);
 @"
 DECLARE @toFromFieldMatches TABLE (useridOrOrgId INT primary key)
 insert into @toFromFieldMatches
-  select x0.[key] as id from containstable(doc, *, @like) x0
+  select x0.[key] as id from containstable(doc, *, @toFromLike) x0
 union
-  select x1.[key] as id from containstable(userDetails, (MailserverAccountId,userEMail), @like) x1
+  select x1.[key] as id from containstable(userDetails, (MailserverAccountId,userEMail), @toFromLike) x1
 union
-  select x2.[key] as id from containstable(OrganizationDetails, (MailserverAccountId,organizationEMail), @like) x2
+  select x2.[key] as id from containstable(OrganizationDetails, (MailserverAccountId,organizationEMail), @toFromLike) x2
 ");
             }
 
@@ -446,9 +446,7 @@ union
                 this.userWhere.Append(" and userId in (select useridOrOrgId from @toFromFieldMatches)");
                 this.organizationWhere.Append(" and org.organizationId in ( select useridOrOrgId from @toFromFieldMatches)");
                 this.tmpTableForToFromField = true;
-                // Shares @like with AllFields. When both are given, this value wins because this
-                // builder runs later.
-                this.parameters["@like"] = like;
+                this.parameters["@toFromLike"] = like;
             }
         }
 

@@ -81,6 +81,18 @@ namespace PrivaVia.Tests.Parties
         }
 
         [Fact]
+        public void All_fields_and_to_from_texts_each_match_their_own_text()
+        {
+            PartyTestUser.SignIn(3);
+            var parts = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { AllFields = "Anna", ToFromField = "Lee" }, null);
+
+            Assert.Contains("containstable(userDetails, *, @like)", parts.PreSelectStatements);
+            Assert.Contains("containstable(userDetails, (MailserverAccountId,userEMail), @toFromLike)", parts.PreSelectStatements);
+            Assert.Equal("\"Anna\"", parts.Parameters["@like"]);
+            Assert.Equal("\"Lee\"", parts.Parameters["@toFromLike"]);
+        }
+
+        [Fact]
         public void An_access_administrator_searches_active_parties_to_grant_node_access()
         {
             PartyTestUser.SignIn(3, (u, p) => p == RolePrivilege.PrivilegeTypeType.AccessToCPort);
