@@ -505,7 +505,7 @@ union
                         this.organizationWhere.AppendFormat(" org.organizationId in ({0}  union select organizationid from organization where organizationemail like @AutoCompleterSearchStringAsEMail or organizationCVRNumber like @CVR)", namesubselect);
 
                         // For example, "123456-7890" becomes "1234567890%" when the hyphen is
-                        // removed. This overwrites any @CVR set by the CVR builder.
+                        // removed.
                         var cvrStriped = CPRUtility.StripCPRPrefixHyphen(this.searchArgs.AutoCompleterSearchString).Trim() + "%";
                         this.parameters["@CVR"] = cvrStriped;
 
@@ -663,10 +663,10 @@ union
         {
             if (!string.IsNullOrEmpty(this.searchArgs.CVR))
             {
-                this.userWhere.Append(" and userCPR = @CVR");
-                this.organizationWhere.Append(" and org.organizationCVRNumber = @CVR");
+                this.userWhere.Append(" and userCPR = @exactCVR");
+                this.organizationWhere.Append(" and org.organizationCVRNumber = @exactCVR");
                 var cpr = CPRUtility.StripCPRHyphen(this.searchArgs.CVR);
-                this.parameters["@CVR"] = cpr;
+                this.parameters["@exactCVR"] = cpr;
             }
         }
 

@@ -50,15 +50,15 @@ namespace PrivaVia.Tests.Parties
             Assert.Contains(" or (orgType.isExternal = 1 and topOrgType.isPrivate = 0)", parts.OrganizationWhereclause);
             Assert.Contains("(org.AccessRestrictedToUnitId is null or org.AccessRestrictedToUnitId = @CurrentUserOrgId)", parts.OrganizationWhereclause);
             Assert.Contains("and userId in (select docId from @docNameMatches)", parts.UserWhereClause);
-            Assert.Contains("and userCPR = @CVR", parts.UserWhereClause);
-            Assert.Contains("and org.organizationCVRNumber = @CVR", parts.OrganizationWhereclause);
+            Assert.Contains("and userCPR = @exactCVR", parts.UserWhereClause);
+            Assert.Contains("and org.organizationCVRNumber = @exactCVR", parts.OrganizationWhereclause);
             Assert.Contains("and useremail = @email", parts.UserWhereClause);
             Assert.Contains("or trustCategory='job'", parts.UserMembershipWhereClause);
             Assert.Contains("containstable(doc, docTitle, @name)", parts.PreSelectStatements);
             foreach (var clause in new[] { parts.UserWhereClause, parts.OrganizationWhereclause, parts.PreSelectStatements })
                 Assert.DoesNotContain("Hansen", clause);
             Assert.Equal("\"Anna\" AND \"Hansen\"", parts.Parameters["@name"]);
-            Assert.Equal("0101832345", parts.Parameters["@CVR"]);
+            Assert.Equal("0101832345", parts.Parameters["@exactCVR"]);
             Assert.Equal("anna@x.dk", parts.Parameters["@email"]);
             Assert.Equal(3, parts.Parameters["@CurrentUserOrgId"]);
         }
@@ -74,6 +74,11 @@ namespace PrivaVia.Tests.Parties
             var withName = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { Name = "Anna", AutoCompleterSearchString = "010183-2345" }, null);
             Assert.Contains("or userCPR = @CVR)", withName.UserWhereClause);
             Assert.Equal("0101832345", withName.Parameters["@CVR"]);
+
+            // An exact number beside the autocompleter's prefix keeps its own value.
+            var withCvr = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { CVR = "010183-2345", AutoCompleterSearchString = "010183" }, null);
+            Assert.Contains("and userCPR = @exactCVR", withCvr.UserWhereClause);
+            Assert.Equal("0101832345", withCvr.Parameters["@exactCVR"]);
 
             var mail = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { AutoCompleterSearchString = " ann@x " }, null);
             Assert.Contains("o1.organizationemail like @AutoCompleterSearchStringAsEMail", mail.OrganizationWhereclause);
