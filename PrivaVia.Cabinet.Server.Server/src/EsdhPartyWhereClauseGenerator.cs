@@ -558,8 +558,7 @@ union
             if (!string.IsNullOrEmpty(this.searchArgs.Email))
             {
                 // An explicit search is an exact compare on the raw value. Otherwise it is a
-                // full-text search on the resolved value, and that value may be null when it
-                // cannot be resolved.
+                // full-text search on the resolved value, left out when that cannot be resolved.
                 if (this.searchArgs.EmailSearchExplicit)
                 {
                     this.userWhere.Append(" and useremail = @email");
@@ -569,6 +568,8 @@ union
                 else
                 {
                     var searchString = ResolveSearchString(this.searchArgs.Email);
+                    if (string.IsNullOrEmpty(searchString))
+                        return;
                     this.userWhere.Append(" and userId in (select [key] from containstable(userdetails, useremail, @email))");
                     this.organizationWhere.Append(" and org.organizationId in (select [key] from containstable(organizationdetails, organizationemail, @email))");
                     this.parameters["@email"] = searchString;

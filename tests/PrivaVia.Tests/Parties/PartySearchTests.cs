@@ -98,6 +98,16 @@ namespace PrivaVia.Tests.Parties
         }
 
         [Fact]
+        public void An_email_text_without_a_searchable_word_adds_no_full_text_condition()
+        {
+            PartyTestUser.SignIn(3);
+            var parts = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { Email = "<>" }, null);
+
+            Assert.DoesNotContain("@email", parts.UserWhereClause);
+            Assert.DoesNotContain("@email", parts.OrganizationWhereclause);
+        }
+
+        [Fact]
         public void An_access_administrator_searches_active_parties_to_grant_node_access()
         {
             PartyTestUser.SignIn(3, (u, p) => p == RolePrivilege.PrivilegeTypeType.AccessToCPort);
