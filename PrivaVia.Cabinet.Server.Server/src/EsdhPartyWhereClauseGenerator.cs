@@ -133,11 +133,11 @@ select [key], rank from containstable(doc, docTitle, @name);
 @"
 DECLARE @toFromFieldMatches TABLE (useridOrOrgId INT primary key)
 insert into @toFromFieldMatches
-  select x0.[key] as id from containstable(doc, *, @like) x0
+  select x0.[key] as id from containstable(doc, *, @toFromLike) x0
 union
-  select x1.[key] as id from containstable(userDetails, (MailserverAccountId,userEMail), @like) x1
+  select x1.[key] as id from containstable(userDetails, (MailserverAccountId,userEMail), @toFromLike) x1
 union
-  select x2.[key] as id from containstable(OrganizationDetails, (MailserverAccountId,organizationEMail), @like) x2
+  select x2.[key] as id from containstable(OrganizationDetails, (MailserverAccountId,organizationEMail), @toFromLike) x2
 ");
             }
 
@@ -446,9 +446,7 @@ union
                 this.userWhere.Append(" and userId in (select useridOrOrgId from @toFromFieldMatches)");
                 this.organizationWhere.Append(" and org.organizationId in ( select useridOrOrgId from @toFromFieldMatches)");
                 this.tmpTableForToFromField = true;
-                // Shares @like with AllFields. When both are given, this value wins because this
-                // builder runs later.
-                this.parameters["@like"] = like;
+                this.parameters["@toFromLike"] = like;
             }
         }
 
@@ -507,7 +505,7 @@ union
                         this.organizationWhere.AppendFormat(" org.organizationId in ({0}  union select organizationid from organization where organizationemail like @AutoCompleterSearchStringAsEMail or organizationCVRNumber like @CVR)", namesubselect);
 
                         // For example, "123456-7890" becomes "1234567890%" when the hyphen is
-                        // removed. This overwrites any @CVR set by the CVR builder.
+                        // removed.
                         var cvrStriped = CPRUtility.StripCPRPrefixHyphen(this.searchArgs.AutoCompleterSearchString).Trim() + "%";
                         this.parameters["@CVR"] = cvrStriped;
 
@@ -560,8 +558,7 @@ union
             if (!string.IsNullOrEmpty(this.searchArgs.Email))
             {
                 // An explicit search is an exact compare on the raw value. Otherwise it is a
-                // full-text search on the resolved value, and that value may be null when it
-                // cannot be resolved.
+                // full-text search on the resolved value, left out when that cannot be resolved.
                 if (this.searchArgs.EmailSearchExplicit)
                 {
                     this.userWhere.Append(" and useremail = @email");
@@ -571,6 +568,8 @@ union
                 else
                 {
                     var searchString = ResolveSearchString(this.searchArgs.Email);
+                    if (string.IsNullOrEmpty(searchString))
+                        return;
                     this.userWhere.Append(" and userId in (select [key] from containstable(userdetails, useremail, @email))");
                     this.organizationWhere.Append(" and org.organizationId in (select [key] from containstable(organizationdetails, organizationemail, @email))");
                     this.parameters["@email"] = searchString;
@@ -665,10 +664,10 @@ union
         {
             if (!string.IsNullOrEmpty(this.searchArgs.CVR))
             {
-                this.userWhere.Append(" and userCPR = @CVR");
-                this.organizationWhere.Append(" and org.organizationCVRNumber = @CVR");
+                this.userWhere.Append(" and userCPR = @exactCVR");
+                this.organizationWhere.Append(" and org.organizationCVRNumber = @exactCVR");
                 var cpr = CPRUtility.StripCPRHyphen(this.searchArgs.CVR);
-                this.parameters["@CVR"] = cpr;
+                this.parameters["@exactCVR"] = cpr;
             }
         }
 

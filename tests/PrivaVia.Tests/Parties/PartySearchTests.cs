@@ -2,6 +2,7 @@ using System.Data;
 using System.Reflection;
 using Castle.MicroKernel.Registration;
 using PrivaVia.Cabinet.Server.Server;
+using PrivaVia.Cabinet.Server.Server.CPort.ConfigurationAccess;
 using PrivaVia.Cabinet.Server.Server.CPR;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.Party;
@@ -49,15 +50,15 @@ namespace PrivaVia.Tests.Parties
             Assert.Contains(" or (orgType.isExternal = 1 and topOrgType.isPrivate = 0)", parts.OrganizationWhereclause);
             Assert.Contains("(org.AccessRestrictedToUnitId is null or org.AccessRestrictedToUnitId = @CurrentUserOrgId)", parts.OrganizationWhereclause);
             Assert.Contains("and userId in (select docId from @docNameMatches)", parts.UserWhereClause);
-            Assert.Contains("and userCPR = @CVR", parts.UserWhereClause);
-            Assert.Contains("and org.organizationCVRNumber = @CVR", parts.OrganizationWhereclause);
+            Assert.Contains("and userCPR = @exactCVR", parts.UserWhereClause);
+            Assert.Contains("and org.organizationCVRNumber = @exactCVR", parts.OrganizationWhereclause);
             Assert.Contains("and useremail = @email", parts.UserWhereClause);
             Assert.Contains("or trustCategory='job'", parts.UserMembershipWhereClause);
             Assert.Contains("containstable(doc, docTitle, @name)", parts.PreSelectStatements);
             foreach (var clause in new[] { parts.UserWhereClause, parts.OrganizationWhereclause, parts.PreSelectStatements })
                 Assert.DoesNotContain("Hansen", clause);
             Assert.Equal("\"Anna\" AND \"Hansen\"", parts.Parameters["@name"]);
-            Assert.Equal("0101832345", parts.Parameters["@CVR"]);
+            Assert.Equal("0101832345", parts.Parameters["@exactCVR"]);
             Assert.Equal("anna@x.dk", parts.Parameters["@email"]);
             Assert.Equal(3, parts.Parameters["@CurrentUserOrgId"]);
         }
@@ -74,9 +75,51 @@ namespace PrivaVia.Tests.Parties
             Assert.Contains("or userCPR = @CVR)", withName.UserWhereClause);
             Assert.Equal("0101832345", withName.Parameters["@CVR"]);
 
+            // An exact number beside the autocompleter's prefix keeps its own value.
+            var withCvr = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { CVR = "010183-2345", AutoCompleterSearchString = "010183" }, null);
+            Assert.Contains("and userCPR = @exactCVR", withCvr.UserWhereClause);
+            Assert.Equal("0101832345", withCvr.Parameters["@exactCVR"]);
+
             var mail = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { AutoCompleterSearchString = " ann@x " }, null);
             Assert.Contains("o1.organizationemail like @AutoCompleterSearchStringAsEMail", mail.OrganizationWhereclause);
             Assert.Equal("ann@x%", mail.Parameters["@AutoCompleterSearchStringAsEMail"]);
+        }
+
+        [Fact]
+        public void All_fields_and_to_from_texts_each_match_their_own_text()
+        {
+            PartyTestUser.SignIn(3);
+            var parts = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { AllFields = "Anna", ToFromField = "Lee" }, null);
+
+            Assert.Contains("containstable(userDetails, *, @like)", parts.PreSelectStatements);
+            Assert.Contains("containstable(userDetails, (MailserverAccountId,userEMail), @toFromLike)", parts.PreSelectStatements);
+            Assert.Equal("\"Anna\"", parts.Parameters["@like"]);
+            Assert.Equal("\"Lee\"", parts.Parameters["@toFromLike"]);
+        }
+
+        [Fact]
+        public void An_email_text_without_a_searchable_word_adds_no_full_text_condition()
+        {
+            PartyTestUser.SignIn(3);
+            var parts = EsdhPartyWhereClauseGenerator.GenerateWhereClauses(new EsdhPartySearchArguments { Email = "<>" }, null);
+
+            Assert.DoesNotContain("@email", parts.UserWhereClause);
+            Assert.DoesNotContain("@email", parts.OrganizationWhereclause);
+        }
+
+        [Fact]
+        public void An_access_administrator_searches_active_parties_to_grant_node_access()
+        {
+            PartyTestUser.SignIn(3, (u, p) => p == RolePrivilege.PrivilegeTypeType.AccessToCPort);
+            using (var recorder = new StatementRecorder())
+            {
+                // Nothing runs, so the rows are missing.
+                Assert.ThrowsAny<IndexOutOfRangeException>(() => new ConfigurationAccessService().GetAccessParties("Anna"));
+
+                var statement = Assert.Single(recorder.Statements);
+                Assert.Contains("org.docActive = 1", statement);
+                Assert.DoesNotContain("docActive = 0", statement);
+            }
         }
 
         [Fact]
