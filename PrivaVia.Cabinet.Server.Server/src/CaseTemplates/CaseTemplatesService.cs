@@ -228,9 +228,10 @@ namespace PrivaVia.Cabinet.Server.Server.CaseTemplates
                    throw new UserConfirmationException(_("You are changing the name a template which is used when receiving external requisitions. Want to continue?"), _("Confirm change"));
 
                 // Items are replaced wholesale. Old items and their selected references are
-                // deleted before the update, and the new ones are created below.
-                DeleteCaseTemplateItems((int)caseTemplateArgs.Id);
+                // deleted after the update, so a refused update keeps them, and the new ones are
+                // created below.
                 ct = CaseTemplateHandler.Update(new CaseTemplate(caseTemplateArgs));
+                DeleteCaseTemplateItems((int)caseTemplateArgs.Id);
                 AddAndRemoveCaseTemplateUnits(ct.Id, caseTemplateArgs.AttachedUnits);
                 log = new CaseTemplatesEventLog(ct.Id, EventLogDTO.EventLogTypes.CaseTemplateUpdated, existingCaseTemplate.Title, ct.Title);
 
