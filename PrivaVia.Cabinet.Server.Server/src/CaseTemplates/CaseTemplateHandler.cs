@@ -61,7 +61,7 @@ public class CaseTemplateHandler
         // CaseTemplate that uses only @staffId.
         var accessibleTemplates = $"select distinct CaseTemplate.* from CaseTemplate where {sqlCheck}";
         // A template drops out when one of its selected references no longer exists, or when a
-        // reference user points at a staff number with no matching user.
+        // reference user points at a party number that no user has.
         var invalidTemplates = @"select distinct CaseTemplate.*
           from CaseTemplate
           left join CaseTemplateItem CTI on CaseTemplate.Id=CTI.CaseTemplateId
@@ -69,7 +69,7 @@ public class CaseTemplateHandler
           left join IdentityReference IR on CTSI.Reference=IR.Reference
           left join IdentityReferenceUser IRU on IR.Id=IRU.IdentityReferencePartyId
           left join IdentityReferenceParty IRP on IR.Id=IRP.IdentityReferenceId
-          left join [User] U on U.StaffId=IRP.PartyNumber
+          left join [User] U on U.DocSearchId=IRP.PartyNumber
           where (CTSI.Id is not null and IR.Reference is null)
           OR (IRU.IdentityReferencePartyId is not null and U.id is null)";
         // "except" compares whole rows, so a template is removed only if its row matches an

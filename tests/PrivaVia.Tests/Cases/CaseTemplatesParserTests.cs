@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Castle.MicroKernel.Registration;
+using PrivaVia.Cabinet.Server.Server.CaseTemplates;
 using PrivaVia.Cabinet.Server.Server.CaseTemplates.CaseTemplatesParsing;
 using PrivaVia.Cabinet.Server.Server.CurrentUser;
 using PrivaVia.Cabinet.Server.Server.TaskManagement.TaskGuideParsing;
@@ -11,6 +12,7 @@ using PrivaVia.Rebus;
 using PrivaVia.Product.F2.Common;
 using PrivaVia.Product.F2.Common.CaseTemplates;
 using PrivaVia.Product.F2.Common.CurrentUser;
+using PrivaVia.Tests.Database;
 using PrivaVia.Utility;
 using Xunit;
 
@@ -67,6 +69,18 @@ namespace PrivaVia.Tests.Cases
 
             Assert.Throws<ParserException>(() => parser.Deserialize<CaseTemplatesDefinition>("Bad", Xml(
                 "<CaseTemplates Key='Bad' xmlns='http://privavia.com/F2Service/CaseTemplates/schema/2018/02/22'><CaseTemplate Title='X'><Colour/></CaseTemplate></CaseTemplates>")));
+        }
+
+        [Fact]
+        public void A_user_reference_of_a_template_is_valid_when_a_user_has_its_party_number()
+        {
+            using var user = new CurrentUserImpersonator(new EsdhUserInfo { StaffId = 7 });
+            using var recorder = new StatementRecorder();
+            // Nothing runs, so the rows are missing.
+            Assert.ThrowsAny<Exception>(() => new CaseTemplateHandler().GetValidCaseTemplateTitles(CaseTemplateHandler.AccessCheck.FullAccessCheck));
+
+            // A user reference's party number is the user's search id, not the staff id.
+            Assert.Contains("left join [User] U on U.DocSearchId=IRP.PartyNumber", Assert.Single(recorder.Statements));
         }
     }
 }
