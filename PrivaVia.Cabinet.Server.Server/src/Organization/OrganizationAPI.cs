@@ -63,8 +63,8 @@ namespace PrivaVia.Cabinet.Server.Server.Organization
 				throw new CriticalException("An organization cannot be set as a sub-organization of itself.");
 
 			var toOrgRow = Get(orgIdTo);
-			// The moved organisation takes the destination's top id, but its own descendants are
-			// not updated here.
+			// The moved organisation takes the destination's top id, and so do its own descendants
+			// at the end.
 			var topOrgId = (int)toOrgRow["organizationTopOrgId"];
 
 			// Sanity check that the 'from' organization is not already a parent of the 'to' organization.
@@ -101,6 +101,9 @@ namespace PrivaVia.Cabinet.Server.Server.Organization
 			dataToUpdateWith["organizationTopOrgId"] = topOrgId;
 
 			this.Update("organizationId=@param1", dataToUpdateWith, null, orgIdFrom);
+			this.ExecuteNonQuery(@"with subOrgs as (select organizationId from Organization where organizationParentOrgId=@param1
+				union all select org.organizationId from Organization org join subOrgs on org.organizationParentOrgId=subOrgs.organizationId)
+				update Organization set organizationTopOrgId=@param2 where organizationId in (select organizationId from subOrgs)", orgIdFrom, topOrgId);
 		}
 
 		private DataRow GetParent(DataRow childRow)
