@@ -261,8 +261,8 @@ namespace PrivaVia.Cabinet.Server.Log.ClientMachineInfoLog
 
 		/// <summary>
 		/// The condition is lowercased, so equal-to compares the condition text against the value
-		/// ignoring case. Numeric forms throw a FormatException on
-		/// non-numeric input.
+		/// ignoring case. Numeric forms do not match a value that is not a number, such as an
+		/// empty one.
 		/// </summary>
 		private static bool CheckCondition(string condition, string propertyValue)
 		{
@@ -273,7 +273,8 @@ namespace PrivaVia.Cabinet.Server.Log.ClientMachineInfoLog
 			Match match = regex.Match(condition);
 			if (match.Success)
 			{
-				double pV = Double.Parse(propertyValue);
+				if (!Double.TryParse(propertyValue, out double pV))
+					return false;
 				double cV = Double.Parse(match.Groups["conditionValue"].Value);
 
 				return pV > cV;
@@ -282,7 +283,8 @@ namespace PrivaVia.Cabinet.Server.Log.ClientMachineInfoLog
 			match = regex.Match(condition);
 			if (match.Success)
 			{
-				double pV = Double.Parse(propertyValue);
+				if (!Double.TryParse(propertyValue, out double pV))
+					return false;
 				double cV = Double.Parse(match.Groups["conditionValue"].Value);
 
 				return pV >= cV;
@@ -291,7 +293,8 @@ namespace PrivaVia.Cabinet.Server.Log.ClientMachineInfoLog
 			match = regex.Match(condition);
 			if (match.Success)
 			{
-				double pV = Double.Parse(propertyValue);
+				if (!Double.TryParse(propertyValue, out double pV))
+					return false;
 				double cV = Double.Parse(match.Groups["conditionValue"].Value);
 
 				return pV < cV;
@@ -300,7 +303,8 @@ namespace PrivaVia.Cabinet.Server.Log.ClientMachineInfoLog
 			match = regex.Match(condition);
 			if (match.Success)
 			{
-				double pV = Double.Parse(propertyValue);
+				if (!Double.TryParse(propertyValue, out double pV))
+					return false;
 				double cV = Double.Parse(match.Groups["conditionValue"].Value);
 
 				return pV <= cV;
