@@ -49,6 +49,27 @@ namespace PrivaVia.Tests.CabinetServer
         }
 
         [Fact]
+        public void Management_cabinet_conditions_are_read_when_asked_for_and_again_after_any_file_in_their_folder_changed()
+        {
+            string root = Path.Combine(Base, "serverconfig-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                ManagementCabinetParser.DirectoryPath = Folder(root, "cabinets", "http://privavia.com/managementcabinet/cabinet/schema/2014/09/12",
+                    "ManagementCabinet", "<Conditions><Condition Key='closed' Condition='Closed' /></Conditions>", "ManagementCabinets/cabinet.xsd");
+                var cabinets = new ManagementCabinetParser();
+                Assert.Equal(new[] { "closed" }, cabinets.GetConditions().Select(c => c.Key));
+
+                // What the folder's watcher calls on a change of any file in it, such as the schema beside the cabinets.
+                ManagementCabinetParser.OnCabinetsChanged(null, null);
+                Assert.Equal(new[] { "closed" }, cabinets.GetConditions().Select(c => c.Key));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
         public void Each_configuration_parser_reads_a_file_in_its_shipped_schema_and_refuses_one_outside_it()
         {
             // Folders in the settings are read under the program's folder.

@@ -93,12 +93,9 @@ namespace PrivaVia.Cabinet.Server.Server.ManagementCabinet.ManagementCabinetPars
             return (FiltersDef)GetDefault(() => availableFilters);
         }
 
-        /// <summary>
-        /// Unlike the other getters this one skips CheckCache, so it can return null after a file
-        /// change until some other call reparses.
-        /// </summary>
         public List<ConditionDefinition> GetConditions()
         {
+            CheckCache();
             return availableConditions;
         }
 
@@ -155,13 +152,16 @@ namespace PrivaVia.Cabinet.Server.Server.ManagementCabinet.ManagementCabinetPars
 
         #region Events
         /// <summary>
-        /// Static, so one watcher event clears the sets for every parser instance.
+        /// Static, so one watcher event clears the sets for every parser instance. A change of any
+        /// file, not only a cabinet file, marks the files as changed, so the cleared sets are parsed
+        /// again.
         /// </summary>
         public static void OnCabinetsChanged(object sender, FileSystemEventArgs e)
         {
             availableClassifications = null;
             availableConditions = null;
             availableFilters = null;
+            FilesChanged = true;
         }
 
         #endregion
