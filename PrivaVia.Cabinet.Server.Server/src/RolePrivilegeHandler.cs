@@ -213,13 +213,9 @@ where PrivilegeType=0
         // rolls it back if the caller's transaction covers it.
         long Id = (long)handler.Create(rolePrivilege);
 
-        if (rolePrivilege.PrivilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess)
+        // Only an archive privilege with a security group puts the role type's members into it.
+        if (rolePrivilege.PrivilegeType == RolePrivilege.PrivilegeTypeType.ArchiveAccess && rolePrivilege.GroupId.HasValue)
         {
-            // An archive privilege without a group returns null instead of the Id, and skips the
-            // licence checks, logging and cache clear.
-            if (!rolePrivilege.GroupId.HasValue)
-                return null;
-
             List<int> staffIds = GetEmployeesWithPrivilege(rolePrivilege);
             foreach (int staffId in staffIds ?? new List<int>())
             {
